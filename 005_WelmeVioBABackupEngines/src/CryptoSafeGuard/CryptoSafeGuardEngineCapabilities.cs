@@ -1,0 +1,89 @@
+using WelmeVio.Settings;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.Globalization;
+using WelmeVio.BA.BackupSelections;
+using WelmeVio.Software;
+
+using System;
+using WelmeVio.BA.BackupEngines.Controls;
+namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
+{
+	[ClassSetting(ClassSectionType.SERIALIZABLE)]
+	[Serializable]
+	public class CryptoSafeGuardEngineCapabilities : EngineCapabilities
+	{
+		#region Construction
+
+		/// <summary>
+		/// Selection types this engine accepts; Init passes them to SetupSelections after
+		/// deserialization.
+		/// </summary>
+		private readonly SelectionTypeEnum[] supportedSelectionTypes = new SelectionTypeEnum[]
+																		   {
+																			   SelectionTypeEnum.None,
+																			   SelectionTypeEnum.File,
+																			   SelectionTypeEnum.Volume,
+																			   SelectionTypeEnum.System,
+																			   SelectionTypeEnum.Vss
+																		   };
+
+
+		/// <summary>
+		/// Override to deal with serialization errors
+		/// </summary>
+		/// <param name="sender"></param>
+		public override void OnDeserialization(object sender)
+		{
+			base.OnDeserialization(sender);
+
+			// Runs after the base has restored its state, so the selection setup is rebuilt from
+			// this fixed list rather than from whatever was stored.
+			Init();
+		}
+
+		private void Init()
+		{
+			SetupSelections(supportedSelectionTypes);
+		}
+
+		#endregion Construction
+		#region IEngineCapabilities Members
+
+		/// <summary>
+		/// Only UNAVAILABLE is offered, so no backup method can be chosen for this engine.
+		/// </summary>
+		public override BackupMethod[] BackupMethods
+		{
+			get
+			{
+				return new[] {BackupMethod.UNAVAILABLE};
+			}
+		}
+
+		public override BackupMode[] BackupModes
+		{
+			get
+			{
+				return new[] {BackupMode.BACKUP_ENGINE_CONTROLLED};
+			}
+		}
+
+		public override string BackupFileExtension
+		{
+			get
+			{
+				// Empty because this engine writes no backup file of its own.
+				return "";
+			}
+		}
+
+		public override bool SupportsAdvancedOpenFilesAddon
+		{
+			get
+			{
+				return false;
+			}
+		}
+		#endregion IEngineCapabilities Members
+	}
+}

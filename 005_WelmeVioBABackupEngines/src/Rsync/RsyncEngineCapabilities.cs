@@ -1,0 +1,45 @@
+using System;
+
+using WelmeVio.BA.BackupSelections;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.Settings;
+
+namespace WelmeVio.BA.BackupEngines.Rsync
+{
+	[ClassSettingAttribute( ClassSectionType.ClassInstance )]
+	[Serializable]
+	public class RsyncEngineCapabilities : EngineCapabilities
+	{
+		public override void OnDeserialization( Object sender )
+		{
+			base.OnDeserialization( sender );
+
+			// Rebuilds the selection setup after the base restores state, using the type list kept
+			// on this instance; if the list is null, what happens depends on the base method.
+			SetupSelections( supportedSelectionTypes );
+		}
+
+		public override bool SupportsOpenFilesOptions { get { return true; } }
+		/// <summary>
+		/// Rsync is the only method and full backup the only mode, so the defaults below must stay
+		/// inside these arrays.
+		/// </summary>
+		public override BackupMethod[] BackupMethods { get { return new BackupMethod[] { BackupMethod.RSync }; } }
+		public override BackupMode[] BackupModes { get { return new BackupMode[] { BackupMode.FullBackup }; } }
+		public override BackupMode DefaultBackupMode { get { return BackupMode.FullBackup; } }
+		public override BackupMethod DefaultBackupMethod { get { return BackupMethod.RSync; } }
+		public override bool UI_SupportsEngineOptions { get { return true; } }
+		/// <summary>
+		/// Empty because the copy writes plain files rather than one backup file with an extension.
+		/// </summary>
+		public override string BackupFileExtension { get { return ""; } }
+		public override bool SupportsAdvancedOpenFilesAddon { get { return false; } }
+
+
+		#region member variables
+
+		private SelectionTypeEnum[] supportedSelectionTypes;
+
+		#endregion member variables
+	}
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Management;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+
+using WelmeVio.ApplicationSettings;
+using WelmeVio.Custom;
+using WelmeVio.ExternalDevices;
+using WelmeVio.Functional;
+using WelmeVio.Globalization;
+using WelmeVio.Help;
+using WelmeVio.Logging;
+using WelmeVio.MyTools;
+using WelmeVio.PatchesUtilities;
+using WelmeVio.RecoverAssist;
+using WelmeVio.Replicator;
+using WelmeVio.Replicator.IO;
+using WelmeVio.Security;
+using WelmeVio.Security.Cryptography;
+using WelmeVio.Security.Permissions;
+using WelmeVio.Settings;
+using WelmeVio.Software;
+using WelmeVio.VirtualDevices;
+
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSchemes.Fixed.RecoverAssist;
+using WelmeVio.BA.Help;
+
+using WelmeVio.BA.BackupDestinations.Portable;
+
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.BackupSchemes.Portable;
+
+using WelmeVio.Windows.Forms.Components;
+
+using WelmeVio.ExternalDevices;
+using WelmeVio.ExternalDevices.WMI;
+
+
+
+
+namespace WelmeVio.BA.BackupDestinations.Fixed
+{
+    /// <summary>
+    /// Medium type for FTP destinations; it only adds constructors for creation and
+    /// deserialization.
+    /// </summary>
+    [Serializable, ClassSetting(ClassSectionType.ClassInstance)]
+    public class FTPLocation : FixedMediumLocation
+    {
+        #region Constructors
+        /// <summary>
+        /// FTPServer.CreateTestGenericMedium builds one of these with a null cache.
+        /// </summary>
+        public FTPLocation() : base()
+        {
+        }
+
+        public FTPLocation(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,15 @@
+namespace WelmeVio.BA.BackupDestinations
+{
+	/// <summary>
+	/// Raises ProgressEvent while making media bootable.
+	/// </summary>
+	public interface IBootableDestination
+	{
+		event BootableDestinationProgressEventHandler ProgressEvent;
+		bool MakeMediaBootable
+		{
+			get;
+			set;
+		}
+	}
+}

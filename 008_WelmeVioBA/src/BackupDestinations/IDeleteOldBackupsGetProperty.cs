@@ -1,0 +1,13 @@
+namespace WelmeVio.BA.BackupDestinations
+{
+	/// <summary>
+	/// Read side only; the setter is a separate interface.
+	/// </summary>
+	public interface IDeleteOldBackupsGetProperty
+	{
+		bool DeleteOldBackups
+		{
+			get;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace WelmeVio.BA.BackupDestinations
+{
+	/// <summary>
+	/// Links a destination to its job.
+	/// </summary>
+	public interface IHaveJobKey
+	{
+		string JobKey
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace WelmeVio.BA.BackupDestinations
+{
+	/// <summary>
+	/// Called on a copied destination to repair copied state.
+	/// </summary>
+	public interface INeedFixupAfterCloning
+	{
+		void Fixup();
+	}
+}

@@ -1,0 +1,12 @@
+namespace WelmeVio.BA.BackupDestinations
+{
+	/// <summary>
+	/// None leaves the setting as is; the others force it.
+	/// </summary>
+	public enum SPMHandling
+	{
+		None,
+		ForceSPMEnabled,
+		ForceSPMDisabled
+	}
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Windows.Forms;
+using System.Collections.Generic;
+using System.Collections;
+using WelmeVio.Functional;
+using WelmeVio.Data;
+using WelmeVio.Security;
+using WelmeVio.Settings;
+using WelmeVio.BA.BackupCaps;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupEncryption;
+using WelmeVio.BA.BackupEvents;
+using WelmeVio.BA.BackupLocationInformation;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSelections;
+using WelmeVio.BA.BackupSources;
+using WelmeVio.BA.BackupStates;
+using WelmeVio.BA.BackupStates.Ephemeral;
+using WelmeVio.BA.BackupStates.Persistent;
+using WelmeVio.BA.BackupStates.Persistent.Exchange;
+using WelmeVio.BA.BackupStates.Persistent.LocalCatalog;
+using WelmeVio.BA.BackupStates.Persistent.UsageCounters;
+using WelmeVio.BA.BackupVerification;
+using WelmeVio.BA.BackupYMD;
+using WelmeVio.BA.ConnectionSecurity;
+using WelmeVio.BA.Daemons.Core;
+using WelmeVio.BA.FileProperties;
+using WelmeVio.BA.FilesystemPermissions;
+using WelmeVio.BA.FilesystemVersions;
+using WelmeVio.BA.GFSSchemes;
+using WelmeVio.BA.ISCSIMasqueradeService;
+using WelmeVio.BA.Logging;
+using WelmeVio.BA.Poller;
+using WelmeVio.BA.TimeMachineSchemes;
+using WelmeVio.BA.Tools;
+
+namespace WelmeVio.BA.BackupJobs
+{
+	[Serializable]
+	public class BackupJobComparers
+	{
+		public BackupJobComparers()
+		{
+		}
+
+		/// <summary>
+		/// A comparer that compares the date when the job will run the next time.
+		/// </summary>
+		[Serializable]
+		public class NextStartTime : IComparer
+		{
+			/// <summary>
+			/// Stored but never read, so the reverse flag has no effect on the order.
+			/// </summary>
+			private bool reverse;
+
+			public NextStartTime()
+			{
+				this.reverse = false;
+			}
+
+			public NextStartTime(bool reverse)
+			{
+				this.reverse = reverse;
+			}
+
+			public int Compare(object x, object y)
+			{
+				BackupJob a = x as BackupJob;
+
+				// Anything that is not a BackupJob compares equal to everything.
+				if ( a == null ) {
+					return 0;
+				}
+
+				BackupJob b = y as BackupJob;
+
+				if ( b == null ) {
+					return 0;
+				}
+
+				return Compare(a, b);
+			}
+
+			public int Compare(BackupJob x, BackupJob y)
+			{
+				// Jobs are ordered by their next backup time, looking no more than seven days
+				// ahead and taking suspension into account.
+				return DateTime.Compare(x.Destination.BackupScheme.GetNextBackupTimeFromNowTo( DateTimeEx.Now.AddDays(7), x.Suspended ), y.Destination.BackupScheme.GetNextBackupTimeFromNowTo( DateTimeEx.Now.AddDays(7), y.Suspended ));
+			}
+		}
+
+		/// <summary>
+		/// A comparer that sorts alphabetically.
+		/// </summary>
+		[Serializable]
+		public class Alphabetical : IComparer
+		{
+			private bool reverse;
+
+			public Alphabetical()
+			{
+				this.reverse = false;
+			}
+
+			public Alphabetical(bool reverse)
+			{
+				this.reverse = reverse;
+			}
+
+			public int Compare(object x, object y)
+			{
+				BackupJob a = x as BackupJob;
+
+				if ( a == null ) {
+					return 0;
+				}
+
+				BackupJob b = y as BackupJob;
+
+				if ( b == null ) {
+					return 0;
+				}
+
+				return Compare(a, b);
+			}
+
+			public int Compare(BackupJob x, BackupJob y)
+			{
+				// Culture-sensitive, case-insensitive order by job name.
+				return String.Compare( x.Name, y.Name );
+			}
+		}
+	}
+}

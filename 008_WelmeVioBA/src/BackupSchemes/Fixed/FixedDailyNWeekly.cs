@@ -1,0 +1,71 @@
+namespace WelmeVio.BA.BackupSchemes.Fixed
+{
+	using System;
+	using System.Windows.Forms;
+
+	using System.Runtime.Serialization;	
+
+	using WelmeVio.Globalization;
+	using WelmeVio.Settings;
+	using WelmeVio.BA.BackupSchemes;
+	using WelmeVio.BA.BackupSchemes.Fixed.Controls;
+	using WelmeVio.BA.BackupDestinations;
+	using WelmeVio.BA.BackupEngines;
+	using WelmeVio.Windows.Forms.Components;
+	using WelmeVio.Scheduling;
+
+	/// <summary>
+	/// Daily-and-weekly scheme on fixed disks; the file name cannot be chosen, so no destination
+	/// controls are offered.
+	/// </summary>
+	[Serializable]
+	[ClassSetting( ClassSectionType.STATIC  )]
+	public abstract class FixedDailyNWeekly : GenericDailyNWeekly, IFileBasedScheme
+	{
+		#region Settings Variables
+
+		[Setting]
+		protected string backupFilename;
+
+		#endregion
+
+		
+
+		public FixedDailyNWeekly( EngineCapabilities engineCapabilities ) : base( engineCapabilities )
+		{
+			// Placeholder value; AllowFileNaming is false, so the name is never set through the
+			// UI.
+			backupFilename = STR_THISSHOULDNOTBEUSED;
+		}
+
+		public FixedDailyNWeekly( SerializationInfo info, StreamingContext context ) : base( info, context ) {}
+
+		public override ExpandableSettingControl[] UI_GetDestinationControls( BackupDestination backupDestination )
+		{
+			// An empty array means no destination settings are shown for this scheme.
+			ExpandableSettingControl[] ret = new ExpandableSettingControl[ 0 ];			
+			return ret;
+		}
+		
+		public override Control UI_GetViewControl()
+		{
+			return new ViewFixedDailyNWeekly( engineCapabilities.BackupFileExtension );
+		}
+
+		#region IFileBasedScheme
+
+		public string BackupFilename
+		{
+			get { return RequestTranslate( backupFilename ); }
+			set	{ backupFilename = value; }
+		}
+
+		public bool AllowFileNaming
+		{
+			get { return false; }
+		}
+
+		#endregion
+
+	}
+}

@@ -1,0 +1,39 @@
+namespace WelmeVio.BA.BackupSchemes.Fixed.ISCSIForDirectory
+{
+	using BA.BackupDestinations.Fixed;
+	using WelmeVio.BA.BackupEngines;
+	using WelmeVio.Globalization;
+	using WelmeVio.Settings;
+	using System;
+	using System.Runtime.Serialization;
+	using System.Windows.Forms;
+
+	//******************************************************************************
+	/// <summary>
+	/// Summary description for ISCSIMostRecentFullForDirectory.
+	/// </summary>
+	[Serializable ()]
+	[ClassSetting(WelmeVio.Settings.ClassSectionType.Default)]
+	public class ISCSIMostRecentFullForDirectory : FixedMostRecentFullForDirectory
+	{
+		//****************************************************
+		public ISCSIMostRecentFullForDirectory(EngineCapabilities engineCapabilities) : base(engineCapabilities)
+		{
+		}
+		
+		//****************************************************
+		public ISCSIMostRecentFullForDirectory(SerializationInfo info, StreamingContext context) : base(info, context)
+		{
+		}
+		#region Overrides
+		//****************************************************
+		protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
+		{
+			// This is a folder backup, so no extension is appended; only the destination is
+			// linked.
+			ISCSILocation iscsiLoc = new ISCSILocation();
+			si.LinkedGenericMedium = iscsiLoc;
+		}
+		#endregion
+	}
+}

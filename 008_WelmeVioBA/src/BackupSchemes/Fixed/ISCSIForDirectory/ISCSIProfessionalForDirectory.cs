@@ -1,0 +1,39 @@
+namespace WelmeVio.BA.BackupSchemes.Fixed.ISCSIForDirectory
+{
+	using BA.BackupDestinations.Fixed;
+	using WelmeVio.BA.BackupEngines;
+	using WelmeVio.Globalization;
+	using WelmeVio.Settings;
+	using System;
+	using System.Runtime.Serialization;
+	using System.Windows.Forms;
+
+	//******************************************************************************
+	/// <summary>
+	/// Summary description for ISCSIProfessionalForDirectory.
+	/// </summary>
+	[Serializable ()]
+	[ClassSetting(WelmeVio.Settings.ClassSectionType.Default)]
+	public class ISCSIProfessionalForDirectory : FixedProfessionalForDirectory
+	{
+		//****************************************************
+		public ISCSIProfessionalForDirectory(EngineCapabilities engineCapabilities) : base(engineCapabilities)
+		{
+		}
+		
+		//****************************************************
+		public ISCSIProfessionalForDirectory(SerializationInfo info, StreamingContext context) : base(info, context)
+		{
+		}
+		#region Overrides
+		//****************************************************
+		protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
+		{
+			// This is a folder backup, so no extension is added and each run gets its own
+			// ISCSILocation.
+			ISCSILocation iscsiLoc = new ISCSILocation();
+			si.LinkedGenericMedium = iscsiLoc;
+		}
+		#endregion
+	}
+}

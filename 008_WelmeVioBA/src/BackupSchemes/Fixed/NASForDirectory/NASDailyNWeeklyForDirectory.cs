@@ -1,0 +1,45 @@
+using System;
+using System.Windows.Forms;
+using System.Runtime.Serialization;
+
+using WelmeVio.Globalization;
+using WelmeVio.Settings;
+using WelmeVio.RecoverAssist.Common.Diagnostics;
+using WelmeVio.RecoverAssist.Common.JobSystem;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSchemes.Controls;
+using WelmeVio.DiscUtils.AlertEngine;
+
+namespace WelmeVio.BA.BackupSchemes.Fixed.NASForDirectory
+{	
+	/// <summary>
+	/// Daily and weekly scheme aimed at a NAS location.
+	/// </summary>
+	[Serializable]
+	[ClassSetting(ClassSectionType.Full)]
+	public class NASDailyNWeeklyForDirectory : FixedDailyNWeeklyforDirectory
+	{
+		public NASDailyNWeeklyForDirectory(EngineCapabilities engineCapabilities)
+			: base(engineCapabilities)
+		{
+		}
+
+		public NASDailyNWeeklyForDirectory(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+		}
+
+		/// <summary>
+		/// Each schedule instance gets its own new NAS location. The base implementation is not
+		/// called.
+		/// </summary>
+		protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
+		{
+			//Create a New LinkedGene
+			BackupDestinations.Fixed.NASLocation medium = new BackupDestinations.Fixed.NASLocation();
+			si.LinkedGenericMedium = medium;
+		}
+	}
+
+}

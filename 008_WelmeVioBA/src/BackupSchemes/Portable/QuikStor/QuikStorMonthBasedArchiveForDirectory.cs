@@ -1,0 +1,58 @@
+using System;
+using System.Runtime.Serialization;
+using WelmeVio.Globalization;
+using WelmeVio.Controls;
+using WelmeVio.Settings;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupSchemes.Portable.Disk;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupDestinations.Portable;
+using WelmeVio.BA.BackupSchemes.Portable.Disk;
+
+namespace WelmeVio.BA.BackupSchemes.Portable.QuikStor
+{
+    /// <summary>
+    /// Generic Month Based Archive Scheme for QuikStor.
+    /// </summary>
+    [Serializable]
+    [ClassSetting(ClassSectionType.UserSetting)]
+    public class QuikStorMonthBasedArchiveForDirectory : PortableMonthBasedArchiveForDirectory
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        /// <param name="engineCapabilities"></param>
+        public QuikStorMonthBasedArchiveForDirectory(EngineCapabilities engineCapabilities) : base(engineCapabilities) { }
+
+        /// <summary>
+        /// Deserialization constructor.  Place any initialization in the OnDeserialized method.
+        /// </summary>
+        /// <param name="info"></param>
+        /// <param name="context"></param>
+        public QuikStorMonthBasedArchiveForDirectory(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        /// <summary>
+        /// Sets both the cartridge and the backup path on every scheduled run.
+        /// </summary>
+        protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
+        {
+            si.LinkedGenericMedium = new QuikStorCartridge(mediumLabel);
+            // Uses the scheme's stored directory, so any path already on the instance is replaced.
+            si.BackupPath = backupDirectory;
+        }
+
+        #region overrides
+        
+        /// <summary>
+        /// Customising is turned off because the path is always set from the backup directory.
+        /// </summary>
+        public override bool AllowCustomiseBackupPath
+        {
+            get
+            {
+                return false;
+            }
+        }
+        #endregion overrides
+    }
+
+}

@@ -1,0 +1,16 @@
+using WelmeVio.BA.BackupEngines.CryptoSafeGuard;
+using WelmeVio.Config;
+using WelmeVio.Data;
+using WelmeVio.Database.Link;
+
+namespace WelmeVio.BA.CryptoSafeGuard
+{
+	public interface ICryptoSafeGuardStatusFacade
+	{
+		CryptoSafeGuardRuntimeInfoForJob GetRuntimeInfoForJob();
+		/// <summary>
+		/// Gets and sets the job's scan status.
+		/// </summary>
+		CryptoSafeGuardJobStatus JobStatus { get; set; }
+	}
+}

@@ -1,0 +1,11 @@
+namespace WelmeVio.BA.CryptoSafeGuard
+{
+	public enum ProtectorFilterHandlingPolicy
+	{
+		/// <summary>
+		/// KeepNew or DeleteNew tells what happens to new items.
+		/// </summary>
+		KeepNew,
+		DeleteNew
+	}
+}

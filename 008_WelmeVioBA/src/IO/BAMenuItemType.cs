@@ -1,0 +1,9 @@
+namespace WelmeVio.BA.IO
+{
+    public enum BAMenuItemType
+    {
+        BARunJobNow,
+        BARunJobNowForConfiguration,
+        BAGetJob
+    }
+}

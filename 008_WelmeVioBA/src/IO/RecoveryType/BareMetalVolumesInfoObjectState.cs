@@ -1,0 +1,9 @@
+namespace WelmeVio.BA.IO.RecoveryType
+{
+    public enum BareMetalVolumesInfoObjectState
+    {
+        None,
+        InProgress,
+        Completed,
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using WelmeVio.BA.Properties;
+using WelmeVio.BA.IO.DirectoryPicker;
+using WelmeVio.BA.IO.MultiVolume;
+using WelmeVio.BA.Storage;
+using WelmeVio.Device;
+using WelmeVio.FileSystem;
+using WelmeVio.FileSystem.FileEnumerators;
+using WelmeVio.Logging;
+using WelmeVio.Support.Res;
+using WelmeVio.Traverser;
+using WelmeVio.Traverser.Results;
+using System.Windows.Forms;
+using WelmeVio.Traverser.BackupSelections;
+using WelmeVio.Windows.Drawing;
+using WelmeVio.Windows.Forms;
+
+
+namespace WelmeVio.BA.IO.VolumePicker
+{
+	#region VolumeController
+
+	/// <summary>
+	/// Carries the volume selection after it changes. The container is stored by reference, and
+	/// serializing these args needs it to be serializable too.
+	/// </summary>
+	[Serializable]
+	public class VolumeSelectionsChangedEventArgs:EventArgs
+	{
+		public IPathContainer SelectedVolumes;
+
+		public VolumeSelectionsChangedEventArgs(IPathContainer selectedVolumes)
+		{
+			SelectedVolumes = selectedVolumes;
+		}
+    }
+
+    #endregion VolumeController
+}

@@ -1,0 +1,20 @@
+using System;
+using WelmeVio.BA.SupportedApplications.CentralMonitoring;
+using WelmeVio.BA.License;
+using WelmeVio.Preferences;
+
+namespace WelmeVio.BA.SupportedApplications.CentralMonitoring
+{
+    [Serializable]
+    public class Ping : BaseMessage
+    {
+        /// <summary>
+        /// Sends only the base message fields.
+        /// </summary>
+        public Ping()
+            : base()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,53 @@
+namespace WelmeVio.BA.Restore.RestoreObjects.Checks
+{
+	using System.Collections.Generic;
+	using WelmeVio.BA.BackupDestinations;
+	using WelmeVio.BA.Images;
+	using WelmeVio.BA.Restore.Reporting;
+	using WelmeVio.Restore;
+	using WelmeVio.Traverser;
+	using WelmeVio.Logging;
+
+	public partial class BackupConnectionCheck : IRestoreCheck
+	{
+		#region IRestoreCheck Members
+
+		public CheckType CheckType
+		{
+			get { return CheckType.BackupLocationConnection; }
+		}
+
+		/// <summary>
+		/// Uses the destination context only when at least one file is selected, and checks it just
+		/// once; with no selected files the default result is returned.
+		/// </summary>
+		public Result PerformCheck(Restorer restorer)
+		{
+			Result result = new Result();
+
+			foreach (KeyValuePair<Path, FileInfo> kvp in restorer.SelectedFilesAndFileInfos)
+			{
+				BackupDestination backupDestination = restorer.DestinationContext as BackupDestination;
+				// Destinations without metadata are not tested and pass with the default result.
+				if (backupDestination != null && !(backupDestination.Metadata is null))
+				{
+					string message;
+					bool isConnected = backupDestination.IsConnected(out message);
+					EventLog.AlternateLog("BackupConnectionCheck", string.IsNullOrWhiteSpace(message)
+						? "Backup destination is connected"
+						: "Backup destination is not connected: " + message);
+
+					if (!isConnected)
+						result.ResultType = ResultImagesType.MajorError;
+				}
+
+				break;
+			}
+
+			EventLog.AlternateLog("BackupConnectionCheck", "Returning connection check result of " + ImageTypeToString(result.ResultType));
+			return result;
+		}
+
+		#endregion
+	}
+}

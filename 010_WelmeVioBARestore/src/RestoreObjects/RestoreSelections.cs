@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using WelmeVio.Functional;
+using WelmeVio.BA.BackupSelections;
+using WelmeVio.Traverser.BackupSelections;
+using WelmeVio.FileCatalogue;
+using WelmeVio.Traverser;
+using WelmeVio.VSSInterop;
+
+namespace WelmeVio.BA.Restore.RestoreObjects
+{
+    public class RestoreSelections
+    {
+        FileCatalogueTraverser traverser;
+        ITraverserSelections fileTraverserSelections = new WelmeVio.BA.BackupSelections.FileSelections();
+        IVssBackupSelections vssSelections = new VssSelections();
+        ExchangeMailboxSelections mailboxSelections = new ExchangeMailboxSelections();
+        public RestoreSelections (FileCatalogueTraverser traverser, SelectionsCollection selections)
+        {
+            this.traverser = traverser;
+            // When several selections of one type exist, the last one wins because each iteration
+            // overwrites the field.
+            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(WelmeVio.BA.BackupSelections.FileSelections)))
+            {
+                WelmeVio.BA.BackupSelections.FileSelections fileSelections = (WelmeVio.BA.BackupSelections.FileSelections)obj;
+                this.fileTraverserSelections = fileSelections;
+            }
+            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(IVssBackupSelections)))
+            {
+                IVssBackupSelections fileSelections = (IVssBackupSelections)obj;
+                this.vssSelections = fileSelections;
+            }
+            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(SystemSelections)))
+            {
+                // A system-state selection wraps whatever VSS selections were set just before, so
+                // it must be applied after the VSS loop.
+                if (((SystemSelections)obj).SystemState) this.vssSelections = new VssSelectionsSelectSystemState(vssSelections);
+            }
+            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(ExchangeMailboxSelections)))
+            {
+                ExchangeMailboxSelections fileSelections = (ExchangeMailboxSelections)obj;
+                this.mailboxSelections = fileSelections;
+            }
+        }
+        public RestoreSelections(FileCatalogueTraverser traverser, ITraverserSelections selections)
+        {
+            this.fileTraverserSelections = selections;
+            this.traverser = traverser;
+        }
+
+        public FileCatalogueTraverser Traverser { get => traverser; set => traverser = value; }
+
+        public ITraverserSelections FileTraverserSelections { get => fileTraverserSelections; set => fileTraverserSelections = value; }
+        public IVssBackupSelections VssSelections { get => vssSelections; set => vssSelections = value; }
+        public ExchangeMailboxSelections MailboxSelections { get => mailboxSelections; set => mailboxSelections = value; }
+
+        public List<IPathSelection> GetPathSelections()
+        {
+            return GetTaskSelections(this.FileTraverserSelections, this.VssSelections, this.Traverser);
+        }
+        public static List<IPathSelection> GetTaskSelections(Maybe<IPathSelections> fileSelections, IVssBackupSelections vssSelections, FileCatalogueTraverser catalogueTraverser)
+        {
+            List<IPathSelection> selectionsToBackup = new List<IPathSelection>();
+
+            // With no file selections, or any active VSS selection, every directory of the
+            // catalogue is restored and file selections are ignored.
+            if (fileSelections.IsEmpty || vssSelections.HasActiveSelections) // no file selections or files and vss are selected
+            {
+                // The catalogue traverser must derive from Traverser or this cast throws.
+                foreach (var path in ((Traverser.Traverser)catalogueTraverser).GetDirectoryPaths())
+                {
+
+                    selectionsToBackup.Add(new PathSelection(true, true, path));
+                }
+                return selectionsToBackup;
+
+            }
+            foreach (IPathSelections traverser in fileSelections)
+            {
+                foreach (IPathSelection pSelection in traverser)
+                {
+                    bool add = true;
+                    // A path is skipped when it lies under one already kept, so order matters: a
+                    // child listed before its parent is kept alongside the parent.
+                    foreach (var selection in selectionsToBackup) // check if the path has already been selected
+                    {
+                        if (pSelection.Path.IsSubPath(selection.Path)) //path is already a subpath of an existing selection
+                        {
+                            add = false;
+                            break;
+                        }
+
+                    }
+                    if (add)
+                        selectionsToBackup.Add(pSelection);
+                }
+            }
+            return selectionsToBackup;
+
+        }
+
+        public static List<IPathSelection> GetTaskSelections(ITraverserSelections fileSelections, IVssBackupSelections vssSelections, FileCatalogueTraverser catalogueTraverser)
+        {
+            // Wrapped in Just, so this overload never takes the empty branch on its own; only
+            // active VSS selections trigger a full restore.
+            return GetTaskSelections(Maybe<IPathSelections>.Just(new PathSelections(fileSelections)), vssSelections, catalogueTraverser);
+
+        }
+
+        public static List<IPathSelection> GetTaskSelections(SelectionsCollection selections, FileCatalogueTraverser catalogeTraverser)
+        {
+
+            ITraverserSelections fileTraverserSelections = new WelmeVio.Traverser.BackupSelections.FileSelections();
+            IVssBackupSelections vssSelections = new VssSelections();
+            ExchangeMailboxSelections mailboxSelections = new ExchangeMailboxSelections();
+
+            // Mailbox selections are collected but not passed on, so they do not affect the
+            // result.
+            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(ITraverserSelections)))
+            {
+                ITraverserSelections fileSelections = (ITraverserSelections)obj;
+                fileTraverserSelections = fileSelections;
+            }
+            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(IVssSelections)))
+            {
+                IVssBackupSelections fileSelections = (IVssBackupSelections)obj;
+                vssSelections = fileSelections;
+            }
+            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(ExchangeMailboxSelections)))
+            {
+                ExchangeMailboxSelections fileSelections = (ExchangeMailboxSelections)obj;
+                mailboxSelections = fileSelections;
+            }
+            return GetTaskSelections(fileTraverserSelections, vssSelections, catalogeTraverser);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace WelmeVio.BA.Restore.Sources
+{
+    public enum ResponseType
+    {
+        /// <summary>
+        /// None is the first member, so it is the default value of this enum.
+        /// </summary>
+        None,
+        Abort,
+        Skip,
+        Retry,
+        IgnoreError
+    }
+}

@@ -1,0 +1,6 @@
+namespace WelmeVio.BA.WinImage {
+  /// <summary>
+  /// Reports how far one drive's work has got, as a whole-number percentage.
+  /// </summary>
+  public delegate void DriveProgressHandler(string drive, int progress);
+}

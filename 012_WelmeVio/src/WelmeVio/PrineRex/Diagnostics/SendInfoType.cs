@@ -1,0 +1,11 @@
+namespace WelmeVio.PrineRex.Diagnostics
+{
+	public enum SendInfoType
+	{
+		None,
+		Error,
+		Bug,
+		Query,
+		Feedback
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace WelmeVio.PrineRex.Services
+{
+	[Serializable]
+	public enum PrineRexServiceRequestType
+	{
+		CheckIsAlive
+	}
+}

@@ -1,0 +1,7 @@
+namespace WelmeVio.PrineRex.Setup
+{
+	public interface IShowWelcomeAtStartup
+	{
+		void SetShowWelcomeAtStartUp();
+	}
+}

@@ -1,0 +1,4 @@
+namespace WelmeVio.PrineRex.Setup
+{
+	public delegate void RunMigratorUIEventHandler(object sender, RunMigratorUIEventArgs args);
+}

@@ -1,0 +1,10 @@
+namespace WelmeVio.Commands
+{
+    /// <summary>
+    /// For commands that need an explicit EndInvoke call once they finish.
+    /// </summary>
+    public interface INeedEndInvoking
+    {
+        void EndInvoke();
+    }
+}

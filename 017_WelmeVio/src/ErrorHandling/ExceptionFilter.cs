@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlTypes;
+using System.Text;
+
+namespace WelmeVio.ErrorHandling
+{
+    /// <summary>
+    /// Matches exact runtime types only: an entry for a base type does not match its subclasses.
+    /// </summary>
+    public class ExceptionFilter
+    {
+        /// <summary>
+        /// Shared instance: Include and Exclude leave it unchanged, so IsIncluded is always false
+        /// on it. Use New() to get a filter that can be configured.
+        /// </summary>
+        private static ExceptionFilter _emptyFilter = new ExceptionFilter();
+        public static ExceptionFilter Empty
+        {
+            get { return _emptyFilter; }
+        }
+
+
+        #region Constructor
+
+        private ExceptionFilter()
+        {
+        }
+
+        public static ExceptionFilter New()
+        {
+            return new ExceptionFilter();
+        }
+        #endregion
+
+        private List<Type> _inclusions = new List<Type>();
+        private List<Type> _exclusions = new List<Type>();
+
+        #region "Fluid" Inclusion / Exclusion
+        /// <summary>
+        /// Including a type removes it from the exclusions, so a type is never in both lists and
+        /// the last call wins.
+        /// </summary>
+        public ExceptionFilter Include<E>()
+        {
+            if (this == _emptyFilter)
+                return this;
+
+            Type T = typeof(E);
+            if (_exclusions.Contains(T))
+                _exclusions.Remove(T);
+            if (!_inclusions.Contains(T))
+                _inclusions.Add(T);
+
+            return this;
+        }
+
+        public ExceptionFilter Exclude<E>()
+        {
+            if (this == _emptyFilter)
+                return this;
+
+            Type T = typeof(E);
+            if (_inclusions.Contains(T))
+                _inclusions.Remove(T);
+            if (!_exclusions.Contains(T))
+                _exclusions.Add(T);
+
+            return this;
+        }
+        #endregion
+
+        #region Methods
+
+        public bool IsExplicitlyIncluded(object e)
+        {
+            if (e == null)
+                return false;
+
+            Type T = e.GetType();
+            bool included = _inclusions.Contains(T);
+            return included;
+        }
+
+        public bool IsExcluded(object e)
+        {
+            if (e == null)
+                return false;
+
+            Type T = e.GetType();
+            bool excluded = _exclusions.Contains(T);
+            return excluded;
+        }
+
+        public bool IsIncluded(object e)
+        {
+            if (e == null)
+                return false;
+
+            Type T = e.GetType();
+            // Exclusions only means everything not excluded is included. With no rules at all
+            // nothing is included; otherwise only the listed types are. For example
+            // New().Exclude<TimeoutException>() includes ArgumentException but not
+            // TimeoutException.
+            bool included = (_inclusions.Count == 0 && _exclusions.Count > 0) || (IsExplicitlyIncluded(e));
+            return included && !IsExcluded(e);
+        }
+        #endregion
+
+        #region Overrides
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append(string.Format("{0}: Inclusions = [", GetType().Name));
+
+            foreach (Type T in _inclusions)
+            {
+                // AppendLine puts each name on its own line, leaving a line break before the
+                // closing bracket.
+                sb.AppendLine(T.Name);
+            }
+
+            sb.Append("] Exclusions = [");
+
+            foreach (Type T in _exclusions)
+            {
+                sb.AppendLine(T.Name);
+            }
+
+            sb.Append("]");
+            return sb.ToString();
+        }
+        #endregion
+    }
+}

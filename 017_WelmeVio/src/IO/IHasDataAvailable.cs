@@ -1,0 +1,7 @@
+namespace WelmeVio.IO
+{
+    public interface IHasDataAvailable
+    {
+        bool DataAvailable { get; }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace WelmeVio.IO
+{
+    // PACK
+    [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("3B69D7F5-9D94-4648-91CA-79939BA263BF")]
+    public interface IVdsPack
+    {
+        /// <summary>
+        /// Slot order must match the native interface.
+        /// </summary>
+        void CreatePack(out IVdsPack pPack);
+        /// <summary>
+        /// These return an HRESULT as int, and the out enumerator is only meaningful when that code
+        /// indicates success.
+        /// </summary>
+        int QueryDisks(out IEnumVdsObject ppEnum);
+        int QueryVolumes(out IEnumVdsObject ppEnum);
+    }
+}

@@ -1,0 +1,10 @@
+namespace WelmeVio
+{
+	public interface IStoppableService
+	{
+		/// <summary>
+		/// Stops the service.
+		/// </summary>
+		void Stop();
+	}
+}

@@ -1,0 +1,3 @@
+namespace WelmeVio.Scheduling.Flexible {
+public enum MonthlyScheduleType { WorkingDay, NonWorkingDay, DayInWeek, DayInMonth, Error }
+}

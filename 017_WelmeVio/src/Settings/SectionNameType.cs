@@ -1,0 +1,3 @@
+namespace WelmeVio.Settings {
+public enum SectionNameType { None, Static, Default, Normal }
+}

@@ -1,0 +1,6 @@
+using WelmeVio.Settings.Considerations;
+
+
+namespace WelmeVio.Settings {
+public delegate void SettingClassSelectedEventHandler(object sender, SettingClassSelectedEventArgs e);
+}

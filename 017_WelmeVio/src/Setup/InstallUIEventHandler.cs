@@ -1,0 +1,6 @@
+using WelmeVio.Setup.Lists;
+
+
+namespace WelmeVio.Setup {
+public delegate void InstallUIEventHandler(object sender, InstallUIEventArgs args);
+}

@@ -1,0 +1,3 @@
+namespace WelmeVio.SupportedApplications {
+public enum BackupType { unknown, full, incremental }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Management.Automation.Runspaces;
+using System.Management.Automation;
+
+namespace WelmeVio.SupportedApplications.Exchange
+{
+    [Serializable]
+    public class ExchangeMailbox : LDAPItem
+	{
+        /// <summary>
+        /// Passes null to LDAPItem, so a new mailbox entry starts empty.
+        /// </summary>
+        public ExchangeMailbox()
+            : base(null)
+        {
+        }
+    }
+}

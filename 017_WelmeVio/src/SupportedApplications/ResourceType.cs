@@ -1,0 +1,8 @@
+namespace WelmeVio.SupportedApplications {
+public enum ResourceType {
+	RESOURCETYPE_ANY=0,
+	RESOURCETYPE_DISK=0x00000001,
+	RESOURCETYPE_PRINT=0x00000002,
+	RESOURCETYPE_RESERVED=0x00000003
+}
+}

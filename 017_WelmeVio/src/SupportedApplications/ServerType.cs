@@ -1,0 +1,5 @@
+namespace WelmeVio.SupportedApplications {
+public enum ServerType {
+	Exchange
+}
+}

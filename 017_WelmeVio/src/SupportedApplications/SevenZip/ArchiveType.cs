@@ -1,0 +1,3 @@
+namespace WelmeVio.SupportedApplications.SevenZip {
+public enum ArchiveType { notSet, sevenZip, zip, gzip, bzip2, tar }
+}

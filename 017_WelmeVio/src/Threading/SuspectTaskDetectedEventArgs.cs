@@ -1,0 +1,3 @@
+namespace WelmeVio.Threading {
+public delegate void SuspectTargetDetectedEventHandler(object sender, SuspectTargetDetectedEventArgs args);
+}

@@ -1,0 +1,3 @@
+namespace WelmeVio.Web.Mail {
+public enum AuthenticationType { Undefined, SMTP, Office365, Google, CustomOAuth2 }
+}

@@ -1,0 +1,12 @@
+using System.CodeDom.Compiler;
+using System.Net.Mail;
+using System.Windows.Forms;
+using WelmeVio.OAuth2;
+using WelmeVio.Text;
+
+using ConsoleApplication = WelmeVio.Windows.Automation.ConsoleApplication;
+
+
+namespace WelmeVio.Web {
+public enum WebProxyMode { DotNetDefault, ForceNoProxy, SpecificProxy }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace WelmeVio.DB.MSSql
+{
+    /// <summary>
+    /// Serializable lets instances cross serialization boundaries; no serialization constructor is
+    /// defined.
+    /// </summary>
+    [Serializable()]
+    public class ServiceDisabledException : Exception
+    {
+        /// <summary>
+        /// Carries only the base default message; no inner exception.
+        /// </summary>
+        public ServiceDisabledException() : base() { }
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSchemes.Controls;
+using WelmeVio.BA.BackupSchemes.Portable.Disk;
+using WelmeVio.BA.Help;
+using WelmeVio.Settings;
+using WelmeVio.Windows.Forms.Components;
+
+namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
+{
+	/// <summary>
+	/// Backup scheme that adds the chain settings (count, length, reverse-incremental, minimum
+	/// kept) to the daily/weekly rotating-full imaging scheme, held in one nested settings object.
+	/// </summary>
+	[ClassSetting(ClassSectionType.BackupScheme)]
+	[Serializable]
+	public class DailyWeeklyRotatingFullForLazarus : DailyWeeklyRotatingFullForImaging, ILazarusSchemeSettings
+	{
+		[Setting] private LazarusSchemeSettings _lazarusSchemeSettings;
+
+		public DailyWeeklyRotatingFullForLazarus(EngineCapabilities engineCapabilities) : base(engineCapabilities)
+		{
+			Initialize(false);
+		}
+
+		/// <summary>
+		/// Deserialization constructor leaves _lazarusSchemeSettings to be restored from the
+		/// stream; nothing here creates a default.
+		/// </summary>
+		public DailyWeeklyRotatingFullForLazarus(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+		}
+
+		public override void OnDeserialization(object sender)
+		{
+			base.OnDeserialization(sender);
+			// Runs after the base has finished; with true, Initialize keeps the restored settings
+			// object unchanged.
+			Initialize(true);
+		}
+
+		public override bool AllowCustomizeSchemeDetails
+		{
+			get
+			{
+				return true;
+			}
+		}
+
+		public override ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
+		{
+			// The chain settings control is appended after the base destination controls.
+			return LazarusSchemeHelper.UI_GetDestinationControls(this, base.UI_GetDestinationControls(backupDestination));
+		}
+
+		public override SettingContainer UI_GetWizardControl()
+		{
+			return LazarusSchemeHelper.UI_GetWizardControl(this, base.UI_GetWizardControl());
+		}
+
+		private void Initialize(bool deserializing)
+		{
+			// Only a freshly constructed scheme gets default settings; a deserialized one keeps
+			// what was stored, even if that is null.
+			if (!deserializing)
+			{
+				_lazarusSchemeSettings = new LazarusSchemeSettings();
+			}
+		}
+
+		public int MaxNumberOfChains
+		{
+			get
+			{
+				return _lazarusSchemeSettings.MaxNumberOfChains;
+			}
+
+			set
+			{
+				_lazarusSchemeSettings.MaxNumberOfChains = value;
+			}
+		}
+
+		public int MaxChainLength
+		{
+			get
+			{
+				return _lazarusSchemeSettings.MaxChainLength;
+			}
+
+			set
+			{
+				_lazarusSchemeSettings.MaxChainLength = value;
+			}
+		}
+
+		public bool ReverseIncremental
+		{
+			get
+			{
+				return _lazarusSchemeSettings.ReverseIncremental;
+			}
+
+			set
+			{
+				_lazarusSchemeSettings.ReverseIncremental = value;
+			}
+		}
+
+		public int BackupsToKeepAtLeast
+		{
+			get
+			{
+				return _lazarusSchemeSettings.BackupsToKeepAtLeast;
+			}
+
+			set
+			{
+				_lazarusSchemeSettings.BackupsToKeepAtLeast = value;
+			}
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using WelmeVio.BA.Core.RestoreEngineFactory;
+using WelmeVio.Ransomware.Common.RestoreEngine;
+using WelmeVio.Restore;
+using WelmeVio.FileCatalogue;
+
+namespace WelmeVio.Lazarus.LazarusEngine
+{
+    /// <summary>
+    /// factory
+    /// </summary>
+    class LazarusFileRestorerFactory
+    {
+        private static LazarusFileRestorerFactory _instance = new LazarusFileRestorerFactory();
+
+        public static LazarusFileRestorerFactory Instance
+        {
+            get { return _instance; }
+        }
+
+        /// <summary>
+        /// Returns null for any medium type other than LazarusStorage, so the caller can try other
+        /// factories; the prompter and Exchange flag are unused.
+        /// </summary>
+        public LazarusFileRestorer Create(RestoreSelections selections, IPasswordPrompter<CatalogueID> passwordPrompter, bool hasEmbeddedExchangeEngine)
+        {
+            if (selections.BackupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.LazarusStorage)
+            {
+                return new LazarusFileRestorer(selections);
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelmeVio.Replicator
+{
+    /// <summary>
+    /// FilesAndFolder covers both kinds; Files and Folders each restrict a rule to one.
+    /// </summary>
+    public enum Applicability
+    {
+        Files = 0,
+        Folders = 1,
+        FilesAndFolder = 2
+    }
+}

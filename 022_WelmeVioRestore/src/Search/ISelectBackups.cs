@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using WelmeVio.Traverser;
+using WelmeVio.FileCatalogue.Searchable;
+using WelmeVio.BA.Core.BackupManagement;
+using WelmeVio.FileCatalogue.BackupManagement;
+
+namespace WelmeVio.Restore.Search
+{
+    /// <summary>
+    /// The backups the user selected.
+    /// </summary>
+    public interface ISelectBackups
+    {
+        IList<BackupSummary> SelectedBackups { get; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace WelmeVio.Ransomware.Common.Enums
+{
+    /// <summary>
+    /// Start and finish values come in pairs. Periodic is raised only by the one-second timer.
+    /// </summary>
+    public enum RansomwareDetectorAction
+    {
+        FileTraversalStart,
+        FileTraversalFinish,
+        RuleGroupStart,
+        RuleGroupFinish,
+        RuleStart,
+        RuleFinish,
+        SaveResultStart,
+        SaveResultFinish,
+        Periodic
+    }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Opaque native layout; the size must match the native type exactly.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 0x2c), NativeCppClass]
+internal struct NativeRecord44A
+{
+    private int data;
+}

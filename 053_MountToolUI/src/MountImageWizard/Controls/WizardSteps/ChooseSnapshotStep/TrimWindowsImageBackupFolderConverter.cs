@@ -1,0 +1,22 @@
+using System;
+using WelmeVio.Windows.Forms.Validation.Convertors;
+using MountToolLib.Providers.VHD;
+
+namespace MountToolUI.MountImageWizard.Controls.WizardSteps.ChooseSnapshotStep
+{
+    /// <summary>
+    /// Adapts VHDBackupHelper.TrimWindowsImageBackupFolderFromPath to IConverter so the helper can
+    /// be used wherever a converter is expected.
+    /// </summary>
+    public class TrimWindowsImageBackupFolderConverter : IConverter
+    {
+        #region IConverter Members
+
+        public string Convert(string textToConvert)
+        {
+            return VHDBackupHelper.TrimWindowsImageBackupFolderFromPath(textToConvert);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+
+using WelmeVio.Core;
+
+using MountToolUI.MountImageWizard;
+using WelmeVio.PrineRex.Functional;
+
+namespace MountToolUI.MountImageWizard {
+	/// <summary>
+	/// none is the first member, so it is the default value.
+	/// </summary>
+	public enum SnapshotLocationType {
+
+		none,
+		localDrive,
+		specifiedPath,
+	}
+}

@@ -1,0 +1,28 @@
+using WelmeVio.Encryption;
+using WelmeVio.Backup;
+using WelmeVio.Data;
+using WelmeVio.Logging;
+using WelmeVio.Traverser;
+using WelmeVio.Preferences;
+using WelmeVio.RetriableRuntime;
+using WelmeVio.BackupEncryption;
+using WelmeVio.Serialization;
+using WelmeVio.Serialization.Stores;
+using WelmeVio.Exceptions;
+
+
+namespace WelmeVio.FileCatalogue
+{
+	/// <summary>
+	/// Holds no state and no members beyond the default constructor, so creating one has no effect.
+	/// </summary>
+	internal class FileCatalogueGenerator
+	{
+
+		public FileCatalogueGenerator()
+			: base()
+		{
+		} // FileCatalogueGenerator
+		//end of FileCatalogueGenerator
+	}
+}

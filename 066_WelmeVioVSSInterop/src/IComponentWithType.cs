@@ -1,0 +1,10 @@
+namespace WelmeVio.VSSInterop
+{
+    /// <summary>
+    /// Adds the component type, needed when adding restore targets.
+    /// </summary>
+    public interface IComponentWithType : IComponent
+    {
+        ComponentType Type { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WelmeVio.VSSInterop
+{
+    /// <summary>
+    /// Raised when a writer reports a failure.
+    /// </summary>
+    public delegate void WriterFailureHandler( VssWriterFailure vssWriterFailure );
+}

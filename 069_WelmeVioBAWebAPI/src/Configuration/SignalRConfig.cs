@@ -1,0 +1,38 @@
+using WelmeVio.BA.WebAPI.SignalR;
+using Microsoft.AspNet.SignalR;
+using Microsoft.Owin.Cors;
+using Owin;
+
+namespace WelmeVio.BA.WebAPI.Configuration
+{
+    public static class SignalRConfig
+    {
+        /// <summary>
+        /// Maps the notifications persistent connection onto the OWIN pipeline.
+        /// </summary>
+        public static void ConfigureSignalR(this IAppBuilder app)
+        {
+            RegisterPersistentConnection<NotificationsConnection>(app, "/api/v1/rt/Notifications");
+        }
+
+        public static void ConfigureSignalRDocumentation(this System.Web.Http.HttpConfiguration httpConfiguration)
+        {
+            // Must run after the default explorer is registered, since that instance is wrapped
+            // rather than rebuilt.
+            var decoratedApiExplorer = new DecoratedApiExplorer(httpConfiguration.Services.GetApiExplorer(), httpConfiguration, "SignalR Endpoints");
+            httpConfiguration.Services.Replace(typeof(System.Web.Http.Description.IApiExplorer), decoratedApiExplorer);
+        }
+
+        private static void RegisterPersistentConnection<T>(IAppBuilder app, string path) where T : PersistentConnection
+        {
+            var cc = new ConnectionConfiguration();
+            app.Map(path, map =>
+            {
+                // CORS is opened to every origin only under this path, and must come before
+                // RunSignalR to apply.
+                map.UseCors(CorsOptions.AllowAll);
+                map.RunSignalR<T>(cc);
+            });
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.Web.Http;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.Licensing.MOP;
+using WelmeVio.BA.Marketing;
+using WelmeVio.BA.WebAPI.Helpers;
+using Ninject.Modules;
+
+namespace WelmeVio.BA.WebAPI.DependencyInjection
+{
+    /// <summary>
+    /// Sets up the bindings this service needs in the shared kernel.
+    /// </summary>
+    public class NinjectBinder : NinjectModule
+    {
+        public override void Load()
+        {
+            // Existing HttpConfiguration bindings are removed so the kernel does not supply its
+            // own configuration instance.
+            var bindings = Kernel.GetBindings(typeof(HttpConfiguration));
+
+            foreach (var binding in bindings)
+            {
+                Kernel.RemoveBinding(binding);
+            }
+
+            Kernel.Rebind<IMapperHelper>().ToMethod(context => MapperHelper.Instance);
+            // Both interfaces map to MopManager in singleton scope, giving one instance per
+            // interface binding.
+            Kernel.Rebind<IMopManagerApi>().To<MopManager>().InSingletonScope();
+            Kernel.Rebind<IMopManager>().To<MopManager>().InSingletonScope();
+
+            Kernel.Rebind<IEmailManager>().To<EmailManager>().InSingletonScope();
+
+            Kernel.Rebind<IAttributionSettings>().To<AttributionSettings>().InSingletonScope();
+        }
+    }
+
+}

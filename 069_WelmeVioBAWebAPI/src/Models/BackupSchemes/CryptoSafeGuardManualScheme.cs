@@ -1,0 +1,9 @@
+namespace WelmeVio.BA.WebAPI.Models.BackupSchemes
+{
+    /// <summary>
+    /// A scheme type with no settings of its own beyond its base.
+    /// </summary>
+    public class CryptoSafeGuardManualScheme : BackupScheme
+    {
+    }
+}

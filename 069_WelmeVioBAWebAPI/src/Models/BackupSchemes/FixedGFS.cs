@@ -1,0 +1,10 @@
+namespace WelmeVio.BA.WebAPI.Models.BackupSchemes
+{
+    /// <summary>
+    /// GFS scheme that writes to one fixed file name.
+    /// </summary>
+    public class FixedGFS : GenericGFS
+    {
+        public string BackupFilename { get; set; }
+    }
+}

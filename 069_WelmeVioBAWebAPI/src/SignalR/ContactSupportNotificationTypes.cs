@@ -1,0 +1,10 @@
+namespace WelmeVio.BA.WebAPI.SignalR
+{
+  /// <summary>
+  /// Only progress updates are sent.
+  /// </summary>
+  public enum ContactSupportNotificationTypes
+  {
+    ProgressChanged,
+  }
+}

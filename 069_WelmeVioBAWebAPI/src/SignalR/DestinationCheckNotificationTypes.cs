@@ -1,0 +1,10 @@
+namespace WelmeVio.BA.WebAPI.SignalR
+{
+  /// <summary>
+  /// A single notification kind.
+  /// </summary>
+  public enum DestinationCheckNotificationTypes
+  {
+    DestinationCheckModified
+  }
+}

@@ -1,0 +1,14 @@
+using System.Web;
+using WelmeVio.BA.CloudCity;
+using WelmeVio.BA.Core.Licensing;
+using WelmeVio.BA.Core.Notifications;
+
+namespace WelmeVio.BA.WebAPI.SignalR
+{
+	/// <summary>
+	/// Describes the licence notification enum for clients; has no members of its own.
+	/// </summary>
+	public class LicenseNotificationsSource : NotificationsSource<LicenseNotificationTypes>
+	{
+	}
+}

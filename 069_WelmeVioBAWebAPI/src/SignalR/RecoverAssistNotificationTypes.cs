@@ -1,0 +1,10 @@
+namespace WelmeVio.BA.WebAPI.SignalR
+{
+  /// <summary>
+  /// A single catch-all update notification.
+  /// </summary>
+  public enum RecoverAssistNotificationTypes
+  {
+    Updated,
+  }
+}

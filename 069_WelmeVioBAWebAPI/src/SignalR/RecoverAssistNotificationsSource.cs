@@ -1,0 +1,6 @@
+namespace WelmeVio.BA.WebAPI.SignalR
+{
+	public class RecoverAssistNotificationsSource : NotificationsSource<RecoverAssistNotificationTypes>
+	{
+	}
+}

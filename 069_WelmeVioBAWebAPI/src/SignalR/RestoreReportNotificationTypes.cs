@@ -1,0 +1,10 @@
+namespace WelmeVio.BA.WebAPI.SignalR
+{
+  public enum RestoreReportNotificationTypes
+  {
+    /// <summary>
+    /// A single notification kind.
+    /// </summary>
+    RestoreReportsModified
+  }
+}

@@ -1,0 +1,9 @@
+namespace WelmeVio.Traverser {
+	[System.Serializable]
+	public class ArchiveBitFilter : Filter {
+		protected override bool FilterFile (FileInfo fileInfo)
+		{
+			return fileInfo.ArchiveBit;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace WelmeVio.Traverser {
+	/// <summary>
+	/// File attributes, in addition to those in System.IO.FileAttributes.
+	/// </summary>
+	[Flags()] 
+	public enum FileAttributesEx: uint {
+		None        = 0x00000000u,
+		UserContent = 0x00000001u,
+	}
+}
