@@ -54,6 +54,12 @@ namespace WelmeVio.Settings {
 		public readonly string		Description;		// Can be null
 		public readonly string		ImageFilename;		// Can be null
 
+		public							SettingContextAttribute					() : this( null, null ) {
+		}
+
+		public							SettingContextAttribute					( string description ) : this( description, null ) {
+		}
+
 		public							SettingContextAttribute					( string description, string imageFilename ) {
 			Description	= description;
 			ImageFilename	= imageFilename;

@@ -1,0 +1,376 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Xml;
+
+using WelmeVio.Serialization;
+using WelmeVio.Serialization.Stores;
+using WelmeVio.Serialization.UnRemoting;
+
+namespace WelmeVio.Settings
+{
+	/// <summary>
+	/// Base of the settings classes: the fields marked as settings are saved to and loaded from
+	/// the object's section in the settings store (see ClassSettingAttribute and
+	/// SettingsSerializer), and the object is copied whole by serialization.
+	/// </summary>
+	[Serializable]
+	public abstract class SettingsBase : ContextBoundDisposableObject, ISerializable, IDeserializationCallback, IUnRemoteSerializable
+	{
+		/// <summary>
+		/// When set, sections are read and written through the settings daemon of the service
+		/// process, which keeps the files, instead of by this process.
+		/// </summary>
+		public static bool UseServer;
+
+		/// <summary>
+		/// The version of the class the settings were saved by; 0 for settings saved before the
+		/// class had versions. A new object has CurrentSettingsVersion.
+		/// </summary>
+		[Setting]
+		protected int settingsVersion;
+
+		protected SettingsBase()
+		{
+			settingsVersion = CurrentSettingsVersion;
+		}
+
+		/// <summary>
+		/// Restores the fields that GetObjectData wrote. Settings read from a section carry only the
+		/// setting fields; the others keep the values their initializers give.
+		/// </summary>
+		protected SettingsBase(SerializationInfo info, StreamingContext context)
+		{
+			settingsVersion = 0;
+			Dictionary<string, FieldInfo> fields = GetCopiedFields(GetType());
+			foreach (SerializationEntry entry in info)
+			{
+				FieldInfo field;
+				if (!fields.TryGetValue(entry.Name, out field))
+				{
+					SettingField setting = FindSettingField(GetType(), entry.Name);
+					if (setting == null)
+						continue;
+					field = setting.Field;
+				}
+				if (entry.Value == null && field.FieldType.IsValueType && Nullable.GetUnderlyingType(field.FieldType) == null)
+					continue;
+				field.SetValue(this, ConvertValue(entry.Value, field.FieldType));
+			}
+		}
+
+		#region Versions
+		/// <summary>
+		/// The version the class's settings have now; a class raises it with each change that its
+		/// HandleSettingsUpgrade steps upgrade older settings for.
+		/// </summary>
+		public virtual int CurrentSettingsVersion
+		{
+			get { return 0; }
+		}
+
+		/// <summary>
+		/// Whether CheckSettingsUpgrade saves the settings once it has upgraded them.
+		/// </summary>
+		protected virtual bool SaveOnSettingsUpgrade
+		{
+			get { return false; }
+		}
+
+		/// <summary>
+		/// Upgrades settings saved by an older version; overrides add a step for each version
+		/// below the current one. Returns true when an upgrade was needed.
+		/// </summary>
+		protected virtual bool HandleSettingsUpgrade()
+		{
+			return HandleChildSettingsUpgrades() | (settingsVersion < CurrentSettingsVersion);
+		}
+
+		/// <summary>
+		/// Upgrades the settings objects this one holds; true when one of them needed it.
+		/// </summary>
+		protected virtual bool HandleChildSettingsUpgrades()
+		{
+			bool upgraded = false;
+			foreach (SettingField field in SettingsSerializer.GetSettingFields(GetType(), FieldSetType.Normal))
+			{
+				SettingsBase child = field.Field.GetValue(this) as SettingsBase;
+				if (child != null && child != this && child.settingsVersion < child.CurrentSettingsVersion)
+				{
+					child.HandleSettingsUpgrade();
+					child.settingsVersion = child.CurrentSettingsVersion;
+					upgraded = true;
+				}
+			}
+			return upgraded;
+		}
+
+		/// <summary>
+		/// Runs HandleSettingsUpgrade when the settings are older than the class, marks them
+		/// current and, where SaveOnSettingsUpgrade says so, saves them. True when they were
+		/// upgraded.
+		/// </summary>
+		public bool CheckSettingsUpgrade()
+		{
+			if (settingsVersion >= CurrentSettingsVersion)
+				return false;
+			HandleSettingsUpgrade();
+			settingsVersion = CurrentSettingsVersion;
+			if (SaveOnSettingsUpgrade)
+				SaveSettings();
+			return true;
+		}
+		#endregion
+
+		#region Loading and saving
+		/// <summary>
+		/// Loads the object's section from the store. Returns false, leaving the fields as they
+		/// are, when there is none or it cannot be read.
+		/// </summary>
+		public virtual bool LoadSettings()
+		{
+			return LoadSettings(this, FieldSetType.Normal, null, true, null);
+		}
+
+		/// <summary>
+		/// Loads the defaults saved for the class by SaveDefaultSettings.
+		/// </summary>
+		public bool LoadDefaultSettings()
+		{
+			return LoadSettings(this, FieldSetType.Default, null, true, null);
+		}
+
+		/// <summary>
+		/// Loads obj's section for setType from sections (section name to XML) when it holds it;
+		/// otherwise, when fromStore is set, from the store. Returns false when there is no such
+		/// section or it cannot be read; the error is logged and the fields keep their values.
+		/// </summary>
+		public static bool LoadSettings(object obj, FieldSetType setType, string[] members, bool fromStore, Hashtable sections)
+		{
+			string sectionName = SettingsSerializer.GetLoadSectionName(obj, setType);
+			Type type = obj as Type ?? obj.GetType();
+			ClassSettingAttribute classSetting = ClassSettingAttribute.GetAttribute(type);
+			bool keepWhenNull = classSetting != null && classSetting.AutoUpdateWhenNull;
+			SettingsBase settings = obj as SettingsBase;
+			try
+			{
+				if ((sections == null || sections[sectionName] == null) && fromStore)
+					sections = LoadSection(obj, setType);
+
+				if (sections == null || sections[sectionName] == null)
+				{
+					if (fromStore && classSetting != null && classSetting.AutoCreateWhenMissing && settings != null)
+						SaveSections(settings, setType);
+					return false;
+				}
+
+				int version = settings == null ? 0 : settings.settingsVersion;
+				if (settings != null)
+					settings.settingsVersion = 0;
+				if (!SettingsSerializer.LoadInstance(obj, setType, members, sections, keepWhenNull))
+				{
+					if (settings != null)
+						settings.settingsVersion = version;
+					return false;
+				}
+				return true;
+			}
+			catch (Exception e) when (e is XmlException || e is SerializationException || e is FormatException || e is OverflowException || e is ArgumentException || e is InvalidCastException)
+			{
+				SettingsLog.LogError("Unable to load settings section " + sectionName, e);
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Saves the object's setting fields as its section.
+		/// </summary>
+		public virtual void SaveSettings()
+		{
+			SaveSections(this, FieldSetType.Normal);
+		}
+
+		/// <summary>
+		/// Saves the object's setting fields as the defaults of its class, which
+		/// LoadDefaultSettings gives to new objects.
+		/// </summary>
+		public void SaveDefaultSettings()
+		{
+			SaveSections(this, FieldSetType.Default);
+		}
+
+		/// <summary>
+		/// Saves the section straight to its file in the store, past the settings daemon; into
+		/// directory when one is given, else into the class's own store directory.
+		/// </summary>
+		protected void SaveSettingsDirectToFile(string directory)
+		{
+			BeforeSerialization();
+			Hashtable sections = new Hashtable();
+			string sectionName = SettingsSerializer.SaveInstance(this, FieldSetType.Normal, null, sections);
+			if (directory == null)
+			{
+				SettingsService service = SettingsService.GetInstance();
+				service.SaveSections(sectionName, sections);
+				service.ProcessRequests();
+				return;
+			}
+			new AppConfigStore(directory).Save(SettingsService.GetSpecification(sectionName), SettingsSerializer.GetSectionElement(sections, sectionName));
+		}
+
+		protected void SaveSettingsDirectToFile()
+		{
+			SaveSettingsDirectToFile(null);
+		}
+
+		/// <summary>
+		/// Removes the object's section from the store.
+		/// </summary>
+		public void DeleteSettings()
+		{
+			SettingsService service = SettingsService.GetInstance();
+			service.DeleteSection(SettingsSerializer.GetStoreSectionName(this, FieldSetType.Normal));
+			service.ProcessRequests();
+		}
+
+		/// <summary>
+		/// The section of obj for setType from the store, in a table under its load name; null
+		/// when it is not saved.
+		/// </summary>
+		static Hashtable LoadSection(object obj, FieldSetType setType)
+		{
+			string storeName = SettingsSerializer.GetStoreSectionName(obj, setType);
+			Hashtable stored = SettingsService.GetInstance().LoadSections(storeName);
+			if (stored[storeName] == null)
+				return null;
+			Hashtable sections = new Hashtable();
+			sections[SettingsSerializer.GetLoadSectionName(obj, setType)] = stored[storeName];
+			return sections;
+		}
+
+		/// <summary>
+		/// Writes the fields of obj (a settings object, or a Type for its static settings) for
+		/// setType to the store.
+		/// </summary>
+		internal static void SaveSections(object obj, FieldSetType setType)
+		{
+			SettingsBase settings = obj as SettingsBase;
+			if (settings != null)
+				settings.BeforeSerialization();
+			Hashtable sections = new Hashtable();
+			string loadName = SettingsSerializer.SaveInstance(obj, setType, null, sections);
+			string storeName = SettingsSerializer.GetStoreSectionName(obj, setType);
+			if (storeName != loadName)
+			{
+				XmlElement element = SettingsSerializer.GetSectionElement(sections, loadName);
+				XmlElement renamed = element.OwnerDocument.CreateElement(SettingsXmlFormatter.EncodeName(storeName));
+				while (element.HasChildNodes)
+					renamed.AppendChild(element.FirstChild);
+				sections.Remove(loadName);
+				sections[storeName] = renamed.OuterXml;
+			}
+			SettingsService service = SettingsService.GetInstance();
+			service.SaveSections(storeName, sections);
+			service.ProcessRequests();
+		}
+
+		/// <summary>
+		/// Called before the object's fields are written, so a class can bring derived fields up
+		/// to date first.
+		/// </summary>
+		protected virtual void BeforeSerialization()
+		{
+		}
+		#endregion
+
+		#region Copies
+		/// <summary>
+		/// Writes every field except those marked NonSetting or NonSerialized, and event handlers.
+		/// </summary>
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			BeforeSerialization();
+			foreach (KeyValuePair<string, FieldInfo> field in GetCopiedFields(GetType()))
+				info.AddValue(field.Key, field.Value.GetValue(this), field.Value.FieldType);
+		}
+
+		public virtual void OnDeserialization(object sender)
+		{
+		}
+
+		void IUnRemoteSerializable.GetObjectData(out string[] members, out object[] data)
+		{
+			BeforeSerialization();
+			Dictionary<string, FieldInfo> fields = GetCopiedFields(GetType());
+			members = new string[fields.Count];
+			data = new object[fields.Count];
+			int i = 0;
+			foreach (KeyValuePair<string, FieldInfo> field in fields)
+			{
+				members[i] = field.Value.Name;
+				data[i++] = field.Value.GetValue(this);
+			}
+		}
+
+		void IUnRemoteSerializable.SetObjectData(MemberInfo[] members, object[] data)
+		{
+			for (int i = 0; i < members.Length; i++)
+				((FieldInfo)members[i]).SetValue(this, data[i]);
+			OnDeserialization(this);
+		}
+
+		static readonly Hashtable copiedFieldsCache = Hashtable.Synchronized(new Hashtable());
+
+		/// <summary>
+		/// The fields a copy carries, by the name they are written under: the field's name, or for
+		/// a base class field hidden by a derived one, its class's name and the field's.
+		/// </summary>
+		static Dictionary<string, FieldInfo> GetCopiedFields(Type type)
+		{
+			Dictionary<string, FieldInfo> fields = (Dictionary<string, FieldInfo>)copiedFieldsCache[type];
+			if (fields != null)
+				return fields;
+			fields = new Dictionary<string, FieldInfo>();
+			for (Type t = type; t != null && t != typeof(MarshalByRefObject); t = t.BaseType)
+			{
+				foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (field.IsNotSerialized || typeof(Delegate).IsAssignableFrom(field.FieldType))
+						continue;
+					MemberSettingAttribute attrib = MemberSettingAttribute.GetAttribute(field);
+					if (attrib is NonSettingAttribute)
+						continue;
+					string name = fields.ContainsKey(field.Name) ? t.Name + "+" + field.Name : field.Name;
+					fields[name] = field;
+				}
+			}
+			copiedFieldsCache[type] = fields;
+			return fields;
+		}
+
+		static SettingField FindSettingField(Type type, string name)
+		{
+			foreach (SettingField field in SettingsSerializer.GetSettingFields(type, FieldSetType.Normal))
+			{
+				if (field.Name == name)
+					return field;
+			}
+			return null;
+		}
+
+		static object ConvertValue(object value, Type fieldType)
+		{
+			if (value == null || fieldType.IsInstanceOfType(value))
+				return value;
+			Type type = Nullable.GetUnderlyingType(fieldType) ?? fieldType;
+			if (type.IsEnum)
+				return Enum.ToObject(type, value);
+			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
+				return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+			return value;
+		}
+		#endregion
+	}
+}
