@@ -19,7 +19,6 @@ using WelmeVio.Wizard;
 using WelmeVio.Windows.Forms.Api;
 using WelmeVio.BA.Shared;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.BA.Settings;
 using System.Runtime.Serialization;
 using WelmeVio.FileCatalogue;
 using WelmeVio.BA.BackupService;

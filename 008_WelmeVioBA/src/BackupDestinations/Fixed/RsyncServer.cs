@@ -8,7 +8,6 @@ using System.Web.UI;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Help;
 using WelmeVio.BA.Localization;
-using WelmeVio.BA.Settings;
 using WelmeVio.BA.UI;
 using WelmeVio.BA.UI.Status;
 using WelmeVio.DB;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using WelmeVio.BA.Localization;
-using WelmeVio.BA.Settings;
 using WelmeVio.DB;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;

@@ -6,7 +6,6 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Help;
 using WelmeVio.BA.Localization;
-using WelmeVio.BA.Settings;
 using WelmeVio.DB;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
