@@ -11,7 +11,7 @@ using WelmeVio.Web;
 using WelmeVio.Windows.Forms.BorderedPanels;
 using WelmeVio.Windows.Forms.Validation;
 
-namespace WelmeVio.Windows.Forms.Components
+namespace WelmeVio.Windows.Forms.Components.BannerForm
 {
     public class BannerForm : Form, IValidatable
     {
@@ -60,7 +60,7 @@ namespace WelmeVio.Windows.Forms.Components
         private bool buttonsEnabled = true;
         private string noButtonText = "&No";
         private string okButtonText = "OK";
-        private BorderedPanel smallTitlePanel;
+        private BorderedPanels.BorderedPanel smallTitlePanel;
         private Panel panel2;
         private PictureBox pictureBox2;
         private Label smallTitleTitleLabel;
@@ -570,7 +570,7 @@ namespace WelmeVio.Windows.Forms.Components
             this.okButton = new CortexButton();
             this.separator2 = new Separator();
             this.separator1 = new Separator();
-            this.smallTitlePanel = new BorderedPanel();
+            this.smallTitlePanel = new BorderedPanels.BorderedPanel();
             this.panel2 = new Panel();
             this.pictureBox2 = new PictureBox();
             this.smallTitleTitleLabel = new Label();

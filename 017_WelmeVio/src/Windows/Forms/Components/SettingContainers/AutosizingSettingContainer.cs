@@ -20,6 +20,11 @@ namespace WelmeVio.Windows.Forms.Components
 		private bool resizing;
 
 		/// <summary>
+		/// Space a subclass keeps below its controls, besides ResizeMargin.
+		/// </summary>
+		protected int bottomPadding;
+
+		/// <summary>
 		/// Raised after the container has fitted its height to its controls.
 		/// </summary>
 		public event EventHandler AutoResize;
@@ -116,7 +121,7 @@ namespace WelmeVio.Windows.Forms.Components
 			resizing = true;
 			try
 			{
-				int height = GetContentHeight() + resizeMargin + Padding.Bottom + (Height - ClientSize.Height);
+				int height = GetContentHeight() + resizeMargin + bottomPadding + Padding.Bottom + (Height - ClientSize.Height);
 				height = Math.Max(height, minSize);
 				if (height != Height)
 				{

@@ -18,6 +18,10 @@ namespace WelmeVio.Windows.Forms.Components
 		private const int TitleHeight = 22;
 
 		protected Panel titlePanel;
+		/// <summary>
+		/// Holds the title and whatever a subclass shows after it in the title bar.
+		/// </summary>
+		protected FlowLayoutPanel flowLayoutTitlePanel;
 		private Label expandLabel;
 		private Label titleLabel;
 		private HelpLink helpLinkLabel;
@@ -35,6 +39,7 @@ namespace WelmeVio.Windows.Forms.Components
 		public ExpandableSettingControl()
 		{
 			this.titlePanel = new Panel();
+			this.flowLayoutTitlePanel = new FlowLayoutPanel();
 			this.expandLabel = new Label();
 			this.titleLabel = new Label();
 			this.helpLinkLabel = new HelpLink();
@@ -49,10 +54,10 @@ namespace WelmeVio.Windows.Forms.Components
 			this.expandLabel.Cursor = Cursors.Hand;
 			this.expandLabel.Click += new EventHandler(this.Title_Click);
 
-			this.titleLabel.Dock = DockStyle.Fill;
+			this.titleLabel.AutoSize = true;
+			this.titleLabel.Margin = new Padding(0, 4, 3, 0);
 			this.titleLabel.TextAlign = ContentAlignment.MiddleLeft;
 			this.titleLabel.Font = new Font("Tahoma", 8.25F, FontStyle.Bold);
-			this.titleLabel.AutoEllipsis = true;
 			this.titleLabel.Click += new EventHandler(this.Title_Click);
 
 			this.helpLinkLabel.Dock = DockStyle.Right;
@@ -61,7 +66,13 @@ namespace WelmeVio.Windows.Forms.Components
 			this.helpLinkLabel.TextAlign = ContentAlignment.MiddleRight;
 			this.helpLinkLabel.Visible = false;
 
-			this.titlePanel.Controls.Add(this.titleLabel);
+			this.flowLayoutTitlePanel.Dock = DockStyle.Fill;
+			this.flowLayoutTitlePanel.WrapContents = false;
+			this.flowLayoutTitlePanel.Margin = new Padding(0);
+			this.flowLayoutTitlePanel.Controls.Add(this.titleLabel);
+			this.flowLayoutTitlePanel.Click += new EventHandler(this.Title_Click);
+
+			this.titlePanel.Controls.Add(this.flowLayoutTitlePanel);
 			this.titlePanel.Controls.Add(this.helpLinkLabel);
 			this.titlePanel.Controls.Add(this.expandLabel);
 			this.titlePanel.Dock = DockStyle.Top;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using WelmeVio.Windows.Forms.BorderedPanels;
+using WelmeVio.Windows.Forms.Menus;
 using WelmeVio.Windows.Forms.Validation;
 
 namespace WelmeVio.Windows.Forms.Components
@@ -13,13 +14,33 @@ namespace WelmeVio.Windows.Forms.Components
 	/// when the user edits anything. The base clears HasChanged on load and save, and checks
 	/// the validatable controls it holds.
 	/// </summary>
-	public class SettingContainer : BorderedPanels.BorderedPanel, ISaveLoadableEndPoint, IValidatable
+	public class SettingContainer : BorderedPanels.BorderedPanel, ISaveLoadableEndPoint, IValidatable, IMenuItemContainer
 	{
 		private bool hasChanged;
 
 		public SettingContainer()
 		{
 			this.RectangleEdges = RectangleEdges.None;
+		}
+
+		/// <summary>
+		/// Raised when a panel asks the window for a menu action, such as running the job now.
+		/// </summary>
+		public event MenuItemClickedEvent.MenuItemClickedEventHandler MenuItemClicked;
+
+		protected virtual void OnMenuItemClicked(object sender, MenuItemClickedEventArgs args)
+		{
+			if (MenuItemClicked != null)
+				MenuItemClicked(sender, args);
+		}
+
+		/// <summary>
+		/// True while the form designer, not the program, shows the panel.
+		/// </summary>
+		[Browsable(false)]
+		public bool InDesigner
+		{
+			get { return DesignMode || LicenseManager.UsageMode == LicenseUsageMode.Designtime; }
 		}
 
 		/// <summary>

@@ -1,0 +1,23 @@
+namespace WelmeVio.Windows.Forms.Validation.Converters
+{
+	using System;
+	using System.Text.RegularExpressions;
+
+	/// <summary>
+	/// Turns "e", "e:" or "e:\" into "E:"; any other text is left as it is for the check to
+	/// refuse.
+	/// </summary>
+	[Serializable]
+	public class DriveLetterConverter : IConverter
+	{
+		public string Convert(string textToConvert)
+		{
+			if (textToConvert == null)
+				return null;
+			string text = textToConvert.Trim();
+			if (Regex.IsMatch(text, @"^[A-Za-z](:\\?)?$"))
+				return char.ToUpperInvariant(text[0]) + ":";
+			return textToConvert;
+		}
+	}
+}
