@@ -1,5 +1,4 @@
 using WelmeVio.Collections;
-using WelmeVio.EM.Shared;
 using WelmeVio.IO;
 using WelmeVio.Logging;
 using WelmeVio.Text;
