@@ -1,7 +1,5 @@
 using WelmeVio.Functional;
 using WelmeVio.IO;
-using WelmeVio.IO.FileSystem;
-using WelmeVio.Windows.Registry;
 using Microsoft.Win32;
 
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using WelmeVio.OAuth2;
 using WelmeVio.Text;
 
-using ConsoleApplication = WelmeVio.Windows.Automation.ConsoleApplication;
 
 
 namespace WelmeVio.Web {

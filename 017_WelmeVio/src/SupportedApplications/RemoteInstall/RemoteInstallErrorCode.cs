@@ -1,5 +1,4 @@
 using WelmeVio.Globalization;
-using WelmeVio.Windows.OperatingSystem.RPC;
 
 
 namespace WelmeVio.SupportedApplications.RemoteInstall {
