@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Win32.SafeHandles;
-using WelmeVio.Exceptions;
 
 namespace WelmeVio.Tape {
 	internal enum CreationDisposition:uint {

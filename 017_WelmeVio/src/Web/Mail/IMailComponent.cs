@@ -1,4 +1,3 @@
-using WelmeVio.Exceptions;
 using WelmeVio.OAuth2;
 
 

@@ -1,8 +1,6 @@
 using System.Net.Mail;
 using WelmeVio.Globalization;
 using WelmeVio.Text;
-using WelmeVio.VariableParameters;
-using MimeMessage=Mabry.Net.Mime.MimeMessage;
 using Mabry.Net.Mime;
 
 namespace WelmeVio.Web.Mail {
