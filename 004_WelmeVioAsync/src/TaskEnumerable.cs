@@ -169,7 +169,7 @@ namespace WelmeVio.Async
 
         public static Task<IEnumerable<T>> Do<T>(this Task<IEnumerable<T>> txs, Action<T> action)
         {
-            return txs.Do(xs => xs.Do(action));
+            return txs.Do(xs => xs.ForAll(action));
         }
 
         public static IObservable<T> TaskEnumerableToObservable<T>(this Task<IEnumerable<T>> txs)

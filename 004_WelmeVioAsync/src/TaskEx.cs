@@ -239,7 +239,7 @@ namespace WelmeVio.Async
 						{
 							linkedCts.Dispose();
 							cts.Dispose();
-							return completed.FromMaybe();
+							return completed.OrDefault();
 						}
 
 						try

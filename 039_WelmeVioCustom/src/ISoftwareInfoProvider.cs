@@ -1,4 +1,4 @@
-namespace WelmeVio.Custom {
+namespace WelmeVio.SoftwareInfo {
     /// <summary>
     /// Implementations supply the product's registry location and value-protection scheme.
     /// </summary>

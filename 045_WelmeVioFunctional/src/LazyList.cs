@@ -327,7 +327,7 @@ namespace WelmeVio.Functional
         }
         public static LazyList<T> Flatten(LazyList<LazyList<T>> ll)
         {
-            return ll.SelectMany(x => x);
+            return ll.SelectMany<T>(x => x);
         }
         /// <summary>
         /// Only include items where function evaluates to true

@@ -159,7 +159,7 @@ namespace WelmeVio.Functional
         }
         public static LinkedList<T> Flatten(LinkedList<LinkedList<T>> ll)
         {
-            return ll.SelectMany(x => x);
+            return ll.SelectMany<T>(x => x);
         }
 
 

@@ -13,7 +13,7 @@ namespace WelmeVio.Functional
 	/// </para>
 	/// </summary>
 	[Serializable]
-	public struct Maybe<T>: ICollection<T>, IMonoid<Maybe<T>>, IDisposable
+	public struct Maybe<T>: ICollection<T>, IMonoid<Maybe<T>>, IDisposable, IMonad<T>
 	{
 		/// <summary>
 		/// Represents nothing, i.e. absence of a value

@@ -5,6 +5,10 @@ using System.Runtime.ExceptionServices;
 namespace WelmeVio.Functional
 {
   //these are the type classes
+  public interface IMonad<T>
+  {
+  }
+
   public interface IUnit<M, T> where M : IMonad<T>
   {
     M Unit(T x);

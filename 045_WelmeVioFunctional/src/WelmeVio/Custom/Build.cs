@@ -6,7 +6,7 @@ namespace WelmeVio.Custom
   /// <summary>
   /// How a feature is presented in this build: visible, shown but disabled, or removed from view.
   /// </summary>
-  public enum FeatureAvailability { Show, Disable, Hide }
+  public enum FeatureAvailability { Enabled, Disabled, Hidden }
 
   /// <summary>
   /// Per-build branding: names, links, optional images and feature switches; a build supplies one
