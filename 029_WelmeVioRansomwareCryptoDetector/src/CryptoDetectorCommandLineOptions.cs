@@ -61,12 +61,13 @@ namespace WelmeVio.Ransomware.CryptoDetector.Application
 			// paths without a null check.
 			var detectorPaths = options.Paths?.Select(p => new RansomwareDetectorPath(p)).ToList() ?? new List<RansomwareDetectorPath>();
 			var ransomwareDetectorOptions = new RansomwareDetectorOptions(
-				playlistName:options.Playlist,
+				playlist:options.Playlist,
 				paths:detectorPaths,
-				rescanFindings:options.Rescan, 
+				rescan:options.Rescan, 
 				jobId:options.JobId, 
+				sequenceNumber:null,
 				modifiedSince:options.ModifiedSince,
-				outputXML:options.OutputXmlFile,
+				outputXmlFile:options.OutputXmlFile,
 				synchronisationGuid:options.SynchronisationGuid);
 			return ransomwareDetectorOptions;
 		}

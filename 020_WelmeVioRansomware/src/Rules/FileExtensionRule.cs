@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using WelmeVio.Ransomware.Common.FileSystem;
+using WelmeVio.Ransomware.Extensions;
 using WelmeVio.Ransomware.Facades.Logging;
 using WelmeVio.Ransomware.FileSystem;
 using WelmeVio.Ransomware.Filters;

@@ -5,14 +5,14 @@ namespace WelmeVio.Ransomware.Common.Enums
     /// </summary>
     public enum RansomwareDetectorAction
     {
-        FileTraversalStart,
-        FileTraversalFinish,
-        RuleGroupStart,
-        RuleGroupFinish,
-        RuleStart,
-        RuleFinish,
-        SaveResultStart,
-        SaveResultFinish,
+        TraversePathSet,
+        TraversePathSetComplete,
+        StartRuleGroup,
+        FinishRuleGroup,
+        StartRule,
+        FinishRule,
+        SaveResultsFile,
+        SaveResultsFileComplete,
         Periodic
     }
 }

@@ -3,15 +3,14 @@ using System;
 namespace WelmeVio.Ransomware.Common.Enums
 {
     /// <summary>
-    /// Ratings are bit flags and can be combined. Safe is zero, so it cannot be tested with
-    /// HasFlag.
+    /// Ratings run from 0 to 3 in rising order of threat, so the highest of several results is
+    /// their maximum.
     /// </summary>
-    [Flags]
     public enum ThreatRating
     {
-        Safe = 0,
-        Unlikely = 1,
-        Possible = 2,
-        Infected = 4
+        NoThreat = 0,
+        ScanIncomplete = 1,
+        SuspectedThreat = 2,
+        ConfirmedThreat = 3
     }
 }

@@ -1,11 +1,11 @@
 using System.Runtime.Serialization;
 
-using Core = WelmeVio.Text.Encoding;
-
 using Newtonsoft.Json;
 
 namespace WelmeVio.Ransomware.Common.FileSystem
 {
+    using Core = WelmeVio.Text.Encoding;
+
     /// <summary>
     /// A path holding an unpaired surrogate keeps a readable safe form in the plain field and the
     /// exact text in the Base64 field. Consumers should read the *ToUse properties.

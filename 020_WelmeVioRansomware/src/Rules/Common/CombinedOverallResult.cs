@@ -18,10 +18,10 @@ namespace WelmeVio.Ransomware.Rules.Common
         {
             get
             {
-                // Max throws on an empty sequence, so an empty combination reports NoWarnings.
+                // Max throws on an empty sequence, so an empty combination reports NoThreat.
                 if (!overallResults.Any())
                 {
-                    return ThreatRating.NoWarnings;
+                    return ThreatRating.NoThreat;
                 }
 
                 return overallResults.Max(r => r.OverallThreatRating);

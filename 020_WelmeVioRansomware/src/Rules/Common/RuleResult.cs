@@ -64,9 +64,9 @@ namespace WelmeVio.Ransomware.Rules.Common
 
         /// <summary>
         /// Any suspicious file, warning or error counts as a threat. There is no rating between
-        /// Safe and HighlySuspicious.
+        /// NoThreat and ConfirmedThreat.
         /// </summary>
-        public ThreatRating ThreatRating => HasThreat ? ThreatRating.HighlySuspicious : ThreatRating.Safe;
+        public ThreatRating ThreatRating => HasThreat ? ThreatRating.ConfirmedThreat : ThreatRating.NoThreat;
 
         public List<IFileInfoAdapter> SuspiciousFiles { get; private set; }
 
