@@ -107,13 +107,28 @@ namespace Ninject
             }
         }
 
-        /// <summary>Loads every public module class with a parameterless constructor in the assemblies.</summary>
+        /// <summary>
+        /// Loads every public module class with a parameterless constructor in the assemblies; types
+        /// that cannot be loaded (their own references missing) are passed over.
+        /// </summary>
         public void Load(IEnumerable<Assembly> assemblies)
         {
-            Load(assemblies.SelectMany(a => a.GetExportedTypes())
-                .Where(t => typeof(INinjectModule).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+            Load(assemblies.SelectMany(LoadableTypes)
+                .Where(t => t.IsPublic && typeof(INinjectModule).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 .Select(t => (INinjectModule)Activator.CreateInstance(t))
                 .ToArray());
+        }
+
+        internal static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         public object Resolve(Type service, string name, bool optional)
@@ -134,6 +149,14 @@ namespace Ninject
             lock (sync)
             {
                 matching = bindings.Where(b => b.Service == service && (name == null || b.Name == name)).ToList();
+                if (matching.Count == 0 && service.IsGenericType)
+                {
+                    // An open generic binding (IFoo<> to Foo<>) serves every closed form of IFoo<>.
+                    Type definition = service.GetGenericTypeDefinition();
+                    matching = bindings.Where(b => b.Service == definition && (name == null || b.Name == name))
+                        .Select(b => new Binding(service) { Name = b.Name, Implementation = b.Implementation.MakeGenericType(service.GetGenericArguments()) })
+                        .ToList();
+                }
             }
 
             if (matching.Count > 1)

@@ -21,16 +21,33 @@ namespace WelmeVio.DependencyInjection
             var standardKernel = new StandardKernel();
             Assembly assembly = typeof(NinjectKernel).Assembly;
 
-            foreach (Type type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters))
+            foreach (Type type in LoadableTypes(assembly).Where(t => t.IsClass && !t.IsAbstract))
             {
                 foreach (Type service in type.GetInterfaces().Where(i => i.Assembly == assembly && i.Name == "I" + type.Name))
                 {
-                    standardKernel.Bind(service).To(type);
+                    // A generic class (Deserializer<T>) binds the open interface (IDeserializer<>).
+                    standardKernel.Bind(type.IsGenericTypeDefinition ? service.GetGenericTypeDefinition() : service).To(type);
                 }
             }
 
             standardKernel.Load(new[] { assembly });
             return standardKernel;
+        }
+
+        /// <summary>
+        /// Types whose own references cannot be loaded on this machine are passed over, and bind
+        /// nothing.
+        /// </summary>
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null).ToArray();
+            }
         }
     }
 }
