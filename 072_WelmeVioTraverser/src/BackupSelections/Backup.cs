@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 
-using WelmeVio.Traverser.BackupPaths;
 using WelmeVio.Traverser.BackupSelections;
 
 namespace WelmeVio.Traverser.BackupSelections
