@@ -459,7 +459,7 @@ namespace WelmeVio.Traverser
 				switch (kind)
 				{
 					case RootKind.Drive:
-						return CygdrivePrefix + char.ToLowerInvariant(root[0]) + (components.Length > 0 ? "/" : string.Empty) + Join(string.Empty, '/', false);
+						return CygdrivePrefix + char.ToLowerInvariant(root[0]) + string.Concat(components.Select(c => "/" + c.Name));
 					case RootKind.Unix:
 					case RootKind.None:
 						return LogicalPath.Replace('\\', '/');
