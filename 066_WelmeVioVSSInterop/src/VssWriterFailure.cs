@@ -38,7 +38,7 @@ namespace WelmeVio.VSSInterop
             var sb = new StringBuilder();
 
             // "GatherWriterMetadata" or "GatherWriterStatus"
-            if ( Stage != VssWriterFailureStage.None )
+            if ( Stage != VssWriterFailureStage.Unknown )
                 sb.Append( string.Format( "{0} - ", Stage ) );
 
             // Produces, for example, "GatherWriterStatus - {writer-guid}: Name (State);

@@ -615,6 +615,25 @@ namespace WelmeVio.Traverser
 		}
 
 		/// <summary>
+		/// Whether the path is on a share or on a volume this machine mounts from the network.
+		/// </summary>
+		public bool IsOnNetworkVolume
+		{
+			get
+			{
+				if (kind == RootKind.Unc)
+					return true;
+				if (kind != RootKind.Drive && kind != RootKind.Unix)
+					return false;
+				var drive = System.IO.DriveInfo.GetDrives()
+					.Where(d => FromString(d.Name).Contains(this))
+					.OrderByDescending(d => d.Name.Length)
+					.FirstOrDefault();
+				return drive != null && drive.DriveType == System.IO.DriveType.Network;
+			}
+		}
+
+		/// <summary>
 		/// The file system's extended information of what is at this path; Nothing when it can't
 		/// be read.
 		/// </summary>
