@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using WelmeVio.Cloud;
 using WelmeVio.Globalization;
 using WelmeVio.Preferences;
+using WelmeVio.Settings;
 using WelmeVio.Settings.Samples;
 using Xunit;
 
@@ -60,6 +64,74 @@ namespace WelmeVio.Tests.SettingsTests
 			Assert.Equal("Nightly", settings.Name);
 			Assert.Equal(new DateTime(2024, 2, 29, 23, 15, 0, DateTimeKind.Utc), settings.Date);
 			Assert.True(File.Exists(directory.ConfigurationFile(typeof(SettingsSingle))));
+		}
+
+		[Fact]
+		public void ContainedSettingsObjectsLoadBackWithTheirHolder()
+		{
+			CloudConfiguration configuration = CloudConfiguration.GetInstance();
+			CloudLimiterConfig limits = new CloudLimiterConfig(new[]
+			{
+				new CloudLimiterConfigEntry("https://s3.example.test", 50, true, false, 0, 100),
+				new CloudLimiterConfigEntry(null, 10, false, true, 5, null),
+			});
+			configuration.LimiterConfig = limits;
+			configuration.GarbageCollectionEnabled = true;
+			configuration.Save();
+
+			configuration.LimiterConfig = null;
+			configuration.GarbageCollectionEnabled = false;
+			configuration.Load();
+
+			Assert.True(configuration.GarbageCollectionEnabled);
+			Assert.True(CloudLimiterConfig.Equals(limits, configuration.LimiterConfig));
+			Assert.Null(configuration.LimiterConfig.Entries[1].ServiceUrl);
+		}
+
+		[Fact]
+		public void MissingOrMalformedSettingsFileLeavesTheValuesAndReportsNoLoad()
+		{
+			SettingsSingle settings = SettingsSingle.GetInstance();
+			string file = directory.ConfigurationFile(typeof(SettingsSingle));
+			if (File.Exists(file))
+				File.Delete(file);
+			settings.Name = "kept";
+
+			Assert.False(settings.LoadSettings());
+			Assert.Equal("kept", settings.Name);
+
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "<configuration><WelmeVio.Settings.Samples.SettingsSingle><Name>half");
+			Assert.False(settings.LoadSettings());
+			Assert.Equal("kept", settings.Name);
+
+			File.WriteAllText(file, "<configuration><WelmeVio.Settings.Samples.SettingsSingle><Date>not a date</Date></WelmeVio.Settings.Samples.SettingsSingle></configuration>");
+			Assert.False(settings.LoadSettings());
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void TranslatedTextReachesTheControlItNames()
+		{
+			BasicPreferences preferences = BasicPreferences.GetInstance();
+			string languageDirectory = Path.Combine(preferences.I18nPath, "de");
+			Directory.CreateDirectory(languageDirectory);
+			File.WriteAllText(Path.Combine(languageDirectory, typeof(SettingClassSelector).FullName + ".config"),
+				"<configuration><configSections/><WelmeVio.Settings.SettingClassSelector><lsSelectButtonText>Auswählen</lsSelectButtonText></WelmeVio.Settings.SettingClassSelector></configuration>");
+			preferences.LanguageCode = "de";
+			try
+			{
+				using (SettingClassSelector selector = new SettingClassSelector())
+				{
+					Button button = selector.Controls.OfType<Button>().Single();
+					Assert.Equal("Auswählen", button.Text);
+				}
+			}
+			finally
+			{
+				preferences.LanguageCode = "en";
+				Directory.Delete(preferences.I18nPath, true);
+			}
 		}
 	}
 }

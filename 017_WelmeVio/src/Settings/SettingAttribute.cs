@@ -59,5 +59,36 @@ namespace WelmeVio.Settings
 		public KeySettingAttribute() : base(MemberSettingType.Key)
 		{
 		}
+
+		/// <summary>
+		/// The keys of the objects of type that have a section saved.
+		/// </summary>
+		public static string[] GetAllKeysForSavedSections(Type type)
+		{
+			string[] sectionNames = SettingsService.GetInstance().FindSections(SettingsSerializer.GetSectionName(type, "*"));
+			return ToKeys(type, sectionNames);
+		}
+
+		/// <summary>
+		/// The keys of the objects of type that have a section saved, with the sections' data
+		/// (section name to XML) to load the objects from.
+		/// </summary>
+		public static KeysAndRawSectionData GetAllKeysAndDataForSavedSections(Type type)
+		{
+			KeysAndRawSectionData found = SettingsService.GetInstance().FindSectionsAndData(SettingsSerializer.GetSectionName(type, "*"));
+			return new KeysAndRawSectionData(ToKeys(type, found.Keys), found.RawSectionData);
+		}
+
+		static string[] ToKeys(Type type, string[] sectionNames)
+		{
+			System.Collections.Generic.List<string> keys = new System.Collections.Generic.List<string>();
+			foreach (string sectionName in sectionNames)
+			{
+				string key = SettingsSerializer.GetKeyFromSectionName(type, sectionName);
+				if (key != null)
+					keys.Add(key);
+			}
+			return keys.ToArray();
+		}
 	}
 }

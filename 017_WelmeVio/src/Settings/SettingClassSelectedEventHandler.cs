@@ -1,4 +1,3 @@
-using WelmeVio.Settings.Considerations;
 
 
 namespace WelmeVio.Settings {
