@@ -7,7 +7,21 @@ namespace WelmeVio.Globalization {
         Inherited = true
     )]
     public class LocalizedSettingVerificationAttribute : Attribute {
+        public enum LocalizationVerificationCode { MessageNeedsFormat }
+
+        public enum VerificationType { NumericParameterCheck }
+
         private int numFormatValues;
+        private object check;
+
+        /// <summary>
+        /// The check named instead of a count of format values; null when a count is given.
+        /// </summary>
+        public object Check {
+            get {
+                return check;
+            }
+        }
         private string[] requiredStrings;
 
         public int NumFormatValues {
@@ -28,6 +42,16 @@ namespace WelmeVio.Globalization {
         public LocalizedSettingVerificationAttribute(
             params string[] requiredStrings) :
             this(0, requiredStrings) { }
+
+        /// <summary>
+        /// Names a check; LocalizedSettingVerification.Numbers gives the count of format values.
+        /// </summary>
+        public LocalizedSettingVerificationAttribute(
+            object check,
+            params string[] requiredStrings) :
+            this(check is LocalizedSettingVerification.Numbers ? System.Convert.ToInt32(check) : 0, requiredStrings) {
+            this.check = check;
+        }
 
         /// <summary>
         /// The array is stored as passed and exposed through RequiredStrings unchanged, so callers

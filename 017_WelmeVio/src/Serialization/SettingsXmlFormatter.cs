@@ -163,11 +163,22 @@ namespace WelmeVio.Serialization
 		/// </summary>
 		public static void WriteSettingFields(XmlElement element, object obj, SettingField[] fields)
 		{
-			foreach (SettingField field in fields)
+			object[] values = new object[fields.Length];
+			SettingsBase settings = obj as SettingsBase;
+			if (settings != null)
 			{
-				object value = field.Field.GetValue(field.Field.IsStatic ? null : obj);
-				WriteValue(Append(element, field.Name), value, field.Field.FieldType, field.Encrypted);
+				FieldInfo[] fieldMembers = new FieldInfo[fields.Length];
+				for (int i = 0; i < fields.Length; i++)
+					fieldMembers[i] = fields[i].Field;
+				settings.GetObjectData(fieldMembers, out values);
 			}
+			else
+			{
+				for (int i = 0; i < fields.Length; i++)
+					values[i] = fields[i].Field.GetValue(fields[i].Field.IsStatic ? null : obj);
+			}
+			for (int i = 0; i < fields.Length; i++)
+				WriteValue(Append(element, fields[i].Name), values[i], fields[i].Field.FieldType, fields[i].Encrypted);
 		}
 
 		static XmlElement Append(XmlElement parent, string name)

@@ -38,6 +38,10 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public bool AutoCreateWhenMissing { get; set; }
 
+		public ClassSettingAttribute() : this(ClassSectionType.SingleOrContained)
+		{
+		}
+
 		public ClassSettingAttribute(ClassSectionType section) : this(section, StoreType.Default, null, true)
 		{
 		}

@@ -65,7 +65,7 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public static string[] GetAllKeysForSavedSections(Type type)
 		{
-			string[] sectionNames = SettingsService.GetInstance().FindSections(SettingsSerializer.GetSectionName(type, "*"));
+			string[] sectionNames = SettingsBase.FindStoredSections(SettingsSerializer.GetSectionName(type, "*"));
 			return ToKeys(type, sectionNames);
 		}
 
@@ -75,7 +75,7 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public static KeysAndRawSectionData GetAllKeysAndDataForSavedSections(Type type)
 		{
-			KeysAndRawSectionData found = SettingsService.GetInstance().FindSectionsAndData(SettingsSerializer.GetSectionName(type, "*"));
+			KeysAndRawSectionData found = SettingsBase.FindStoredSectionsAndData(SettingsSerializer.GetSectionName(type, "*"));
 			return new KeysAndRawSectionData(ToKeys(type, found.Keys), found.RawSectionData);
 		}
 

@@ -131,7 +131,16 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public virtual bool LoadSettings()
 		{
-			return LoadSettings(this, FieldSetType.Normal, null, true, null);
+			return LoadSettings(false);
+		}
+
+		/// <summary>
+		/// Loads the object's section; with direct from the files themselves, also where the
+		/// settings daemon of the service is used.
+		/// </summary>
+		public bool LoadSettings(bool direct)
+		{
+			return Load(this, FieldSetType.Normal, null, true, null, direct);
 		}
 
 		/// <summary>
@@ -149,6 +158,11 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public static bool LoadSettings(object obj, FieldSetType setType, string[] members, bool fromStore, Hashtable sections)
 		{
+			return Load(obj, setType, members, fromStore, sections, false);
+		}
+
+		static bool Load(object obj, FieldSetType setType, string[] members, bool fromStore, Hashtable sections, bool direct)
+		{
 			string sectionName = SettingsSerializer.GetLoadSectionName(obj, setType);
 			Type type = obj as Type ?? obj.GetType();
 			ClassSettingAttribute classSetting = ClassSettingAttribute.GetAttribute(type);
@@ -157,12 +171,12 @@ namespace WelmeVio.Settings
 			try
 			{
 				if ((sections == null || sections[sectionName] == null) && fromStore)
-					sections = LoadSection(obj, setType);
+					sections = LoadSection(obj, setType, direct);
 
 				if (sections == null || sections[sectionName] == null)
 				{
 					if (fromStore && classSetting != null && classSetting.AutoCreateWhenMissing && settings != null)
-						SaveSections(settings, setType);
+						SaveSections(settings, setType, direct);
 					return false;
 				}
 
@@ -189,7 +203,16 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public virtual void SaveSettings()
 		{
-			SaveSections(this, FieldSetType.Normal);
+			SaveSettings(false);
+		}
+
+		/// <summary>
+		/// Saves the object's section; with direct to the files themselves, also where the
+		/// settings daemon of the service is used.
+		/// </summary>
+		public void SaveSettings(bool direct)
+		{
+			SaveSections(this, FieldSetType.Normal, direct);
 		}
 
 		/// <summary>
@@ -198,7 +221,7 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public void SaveDefaultSettings()
 		{
-			SaveSections(this, FieldSetType.Default);
+			SaveSections(this, FieldSetType.Default, false);
 		}
 
 		/// <summary>
@@ -212,9 +235,7 @@ namespace WelmeVio.Settings
 			string sectionName = SettingsSerializer.SaveInstance(this, FieldSetType.Normal, null, sections);
 			if (directory == null)
 			{
-				SettingsService service = SettingsService.GetInstance();
-				service.SaveSections(sectionName, sections);
-				service.ProcessRequests();
+				SaveStoredSections(sectionName, sections, true);
 				return;
 			}
 			new AppConfigStore(directory).Save(SettingsService.GetSpecification(sectionName), SettingsSerializer.GetSectionElement(sections, sectionName));
@@ -230,19 +251,17 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public void DeleteSettings()
 		{
-			SettingsService service = SettingsService.GetInstance();
-			service.DeleteSection(SettingsSerializer.GetStoreSectionName(this, FieldSetType.Normal));
-			service.ProcessRequests();
+			DeleteStoredSection(SettingsSerializer.GetStoreSectionName(this, FieldSetType.Normal), false);
 		}
 
 		/// <summary>
 		/// The section of obj for setType from the store, in a table under its load name; null
 		/// when it is not saved.
 		/// </summary>
-		static Hashtable LoadSection(object obj, FieldSetType setType)
+		static Hashtable LoadSection(object obj, FieldSetType setType, bool direct)
 		{
 			string storeName = SettingsSerializer.GetStoreSectionName(obj, setType);
-			Hashtable stored = SettingsService.GetInstance().LoadSections(storeName);
+			Hashtable stored = LoadStoredSections(storeName, direct);
 			if (stored[storeName] == null)
 				return null;
 			Hashtable sections = new Hashtable();
@@ -254,7 +273,7 @@ namespace WelmeVio.Settings
 		/// Writes the fields of obj (a settings object, or a Type for its static settings) for
 		/// setType to the store.
 		/// </summary>
-		internal static void SaveSections(object obj, FieldSetType setType)
+		internal static void SaveSections(object obj, FieldSetType setType, bool direct)
 		{
 			SettingsBase settings = obj as SettingsBase;
 			if (settings != null)
@@ -271,10 +290,42 @@ namespace WelmeVio.Settings
 				sections.Remove(loadName);
 				sections[storeName] = renamed.OuterXml;
 			}
+			SaveStoredSections(storeName, sections, direct);
+		}
+
+		#region Store access
+		/// <summary>
+		/// The stored sections named sectionName (section name to XML).
+		/// </summary>
+		internal static Hashtable LoadStoredSections(string sectionName, bool direct)
+		{
+			return SettingsService.GetInstance().LoadSections(sectionName);
+		}
+
+		internal static void SaveStoredSections(string sectionName, Hashtable sections, bool direct)
+		{
 			SettingsService service = SettingsService.GetInstance();
-			service.SaveSections(storeName, sections);
+			service.SaveSections(sectionName, sections);
 			service.ProcessRequests();
 		}
+
+		internal static void DeleteStoredSection(string sectionName, bool direct)
+		{
+			SettingsService service = SettingsService.GetInstance();
+			service.DeleteSection(sectionName);
+			service.ProcessRequests();
+		}
+
+		internal static string[] FindStoredSections(string sectionNameFilter)
+		{
+			return SettingsService.GetInstance().FindSections(sectionNameFilter);
+		}
+
+		internal static KeysAndRawSectionData FindStoredSectionsAndData(string sectionNameFilter)
+		{
+			return SettingsService.GetInstance().FindSectionsAndData(sectionNameFilter);
+		}
+		#endregion
 
 		/// <summary>
 		/// Called before the object's fields are written, so a class can bring derived fields up
@@ -287,13 +338,40 @@ namespace WelmeVio.Settings
 
 		#region Copies
 		/// <summary>
+		/// The key the object's section is named by: its key settings' values joined by dots, or
+		/// null when its class has none.
+		/// </summary>
+		public virtual object ReadSectionKey()
+		{
+			return SettingsSerializer.GetFieldKey(this);
+		}
+
+		/// <summary>
+		/// The values of the given fields that are saved or copied; a class can give a field's
+		/// value another form here.
+		/// </summary>
+		public virtual void GetObjectData(FieldInfo[] fieldMembers, out object[] fieldData)
+		{
+			fieldData = new object[fieldMembers.Length];
+			for (int i = 0; i < fieldMembers.Length; i++)
+				fieldData[i] = fieldMembers[i].GetValue(this);
+		}
+
+		/// <summary>
 		/// Writes every field except those marked NonSetting or NonSerialized, and event handlers.
 		/// </summary>
 		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			BeforeSerialization();
-			foreach (KeyValuePair<string, FieldInfo> field in GetCopiedFields(GetType()))
-				info.AddValue(field.Key, field.Value.GetValue(this), field.Value.FieldType);
+			Dictionary<string, FieldInfo> fields = GetCopiedFields(GetType());
+			string[] names = new string[fields.Count];
+			FieldInfo[] fieldMembers = new FieldInfo[fields.Count];
+			fields.Keys.CopyTo(names, 0);
+			fields.Values.CopyTo(fieldMembers, 0);
+			object[] data;
+			GetObjectData(fieldMembers, out data);
+			for (int i = 0; i < names.Length; i++)
+				info.AddValue(names[i], data[i], fieldMembers[i].FieldType);
 		}
 
 		public virtual void OnDeserialization(object sender)
@@ -304,14 +382,12 @@ namespace WelmeVio.Settings
 		{
 			BeforeSerialization();
 			Dictionary<string, FieldInfo> fields = GetCopiedFields(GetType());
-			members = new string[fields.Count];
-			data = new object[fields.Count];
-			int i = 0;
-			foreach (KeyValuePair<string, FieldInfo> field in fields)
-			{
-				members[i] = field.Value.Name;
-				data[i++] = field.Value.GetValue(this);
-			}
+			FieldInfo[] fieldMembers = new FieldInfo[fields.Count];
+			fields.Values.CopyTo(fieldMembers, 0);
+			members = new string[fieldMembers.Length];
+			for (int i = 0; i < fieldMembers.Length; i++)
+				members[i] = fieldMembers[i].Name;
+			GetObjectData(fieldMembers, out data);
 		}
 
 		void IUnRemoteSerializable.SetObjectData(MemberInfo[] members, object[] data)

@@ -141,9 +141,21 @@ namespace WelmeVio.Settings
 		}
 
 		/// <summary>
-		/// The key values of obj joined by dots, or null when its class has no key settings.
+		/// The key of obj's section: for a settings object the one it reads, else its key values.
 		/// </summary>
 		public static string GetKey(object obj)
+		{
+			SettingsBase settings = obj as SettingsBase;
+			if (settings == null)
+				return GetFieldKey(obj);
+			object key = settings.ReadSectionKey();
+			return key == null ? null : Convert.ToString(key, System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The key values of obj joined by dots, or null when its class has no key settings.
+		/// </summary>
+		public static string GetFieldKey(object obj)
 		{
 			List<string> parts = new List<string>();
 			foreach (SettingField field in GetSettingFields(obj.GetType(), FieldSetType.Normal))

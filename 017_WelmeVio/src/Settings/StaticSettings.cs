@@ -19,7 +19,7 @@ namespace WelmeVio.Settings
 
 		public static void Save(Type type)
 		{
-			SettingsBase.SaveSections(type, FieldSetType.Static);
+			SettingsBase.SaveSections(type, FieldSetType.Static, false);
 		}
 	}
 }
