@@ -3,7 +3,7 @@ using System.Management;
 
 namespace WelmeVio.HyperV
 {
-    public class Msvm_SummaryInformation : WMI.HyperV.WMIHyperVAPIObject<Msvm_SummaryInformation>
+    public class Msvm_SummaryInformation : WMIHyperVAPIObject<Msvm_SummaryInformation>
     {
         public Msvm_SummaryInformation()
             : base()

@@ -4,7 +4,7 @@ using System.Management;
 
 namespace WelmeVio.HyperV
 {
-    public class Msvm_VirtualHardDiskInfo : WMI.HyperV.WMIHyperVAPIObject<Msvm_VirtualHardDiskInfo>
+    public class Msvm_VirtualHardDiskInfo : WMIHyperVAPIObject<Msvm_VirtualHardDiskInfo>
     {
         public Msvm_VirtualHardDiskInfo()
             : base()
