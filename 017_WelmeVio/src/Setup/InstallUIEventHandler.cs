@@ -1,4 +1,3 @@
-using WelmeVio.Setup.Lists;
 
 
 namespace WelmeVio.Setup {
