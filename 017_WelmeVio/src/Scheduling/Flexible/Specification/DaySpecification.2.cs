@@ -21,7 +21,7 @@ namespace WelmeVio.Scheduling.Flexible.Specification
 			if (IsEveryDay) return 31; 
 			// 23 is the most weekdays any month can hold (31 days with 5 weeks of 5 weekdays is
 			// capped by length); weekend days top out at 10.
-			if (DayType==DayType.Week) return 23; 
+			if (DayType==DayType.Weekday) return 23; 
 			if (DayType==DayType.Weekend) return 10; 
 			throw new Exception("Wasn't expecting that");
 		}
@@ -133,7 +133,7 @@ namespace WelmeVio.Scheduling.Flexible.Specification
 		/// </summary>
 		bool IsCorrectDayType(DayOfWeek dayOfWeek) {
 			bool weekDay=dayOfWeek!=DayOfWeek.Saturday && dayOfWeek!=DayOfWeek.Sunday;
-			return weekDay && DayType==DayType.Week || !weekDay && DayType==DayType.Weekend;
+			return weekDay && DayType==DayType.Weekday || !weekDay && DayType==DayType.Weekend;
 		}
 	}
 	
