@@ -744,6 +744,8 @@ namespace WelmeVio.Data.FileSystem
             {
                 // Create disk file and close it immediately
                 m_info.Create().Close();
+                // Mono keeps the FileInfo's "missing" state until refreshed, and then refuses the setters below.
+                m_info.Refresh();
                 fileCreated = true;
 
                 // We don't want the file's creation/modification/access time to

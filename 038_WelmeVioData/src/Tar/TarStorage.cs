@@ -2,7 +2,6 @@ using System.IO;
 
 using WelmeVio.Data.FileSystem;
 using WelmeVio.Data.Utils.Streams;
-using WelmeVio.Data.Utils.Tracing;
 using WelmeVio.Data.Utils.Storage;
  
 namespace WelmeVio.Data.Tar {

@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 
-using WelmeVio.Data.Legacy.Diagnostics;
 
 namespace WelmeVio.Data.Legacy.Utils.Encryption
 {
