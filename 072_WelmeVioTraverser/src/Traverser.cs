@@ -291,7 +291,7 @@ namespace WelmeVio.Traverser
 		{
 			// An empty component sequence resolves to this node; otherwise the first child with a
 			// matching name is searched for the rest, and no match gives Nothing.
-			return components.Match(Functional.Maybe.Create(this),(c,cs)=>
+			return Functional.Enumerable<Path.Component>.Match(components, Functional.Maybe.Create(this),(c,cs)=>
 				this.Where(t=>t.GetName()==c).FirstOrNothing().SelectMany(t=>t.LookupDirectoryComponents(cs))
 			);
 		}
