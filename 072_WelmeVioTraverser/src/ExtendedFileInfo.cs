@@ -53,7 +53,7 @@ namespace WelmeVio.Traverser
 				ByHandleFileInformation info;
 				if (!GetFileInformationByHandle(handle, out info))
 					throw new Win32Exception(Marshal.GetLastWin32Error());
-				return new ExtendedFileInfo(fileInfo, info.VolumeSerialNumber, Converters.UintsToUlong(info.FileIndexLow, info.FileIndexHigh), info.NumberOfLinks);
+				return new ExtendedFileInfo(fileInfo, info.VolumeSerialNumber, ((ulong)info.FileIndexHigh << 32) | info.FileIndexLow, info.NumberOfLinks);
 			}
 		}
 
