@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using WelmeVio.Cloud;
+using WelmeVio.DB;
 using WelmeVio.Globalization;
 using WelmeVio.Preferences;
 using WelmeVio.Settings;
@@ -86,6 +87,24 @@ namespace WelmeVio.Tests.SettingsTests
 			Assert.True(configuration.GarbageCollectionEnabled);
 			Assert.True(CloudLimiterConfig.Equals(limits, configuration.LimiterConfig));
 			Assert.Null(configuration.LimiterConfig.Entries[1].ServiceUrl);
+		}
+
+		[Fact]
+		public void StaticSettingsLoadBackIntoTheClass()
+		{
+			BackupFileSpecification.FullBackupSpecifier = "COMPLETE";
+			StaticSettings.Save(typeof(BackupFileSpecification));
+			BackupFileSpecification.FullBackupSpecifier = "FULL";
+			try
+			{
+				Assert.True(StaticSettings.Load(typeof(BackupFileSpecification)));
+				Assert.EndsWith("-COMPLETE.bak", BackupFileSpecification.GetBackupFilename("SRV", "Sales", new DateTime(2024, 1, 1), BackupType.Full));
+			}
+			finally
+			{
+				BackupFileSpecification.FullBackupSpecifier = "FULL";
+				StaticSettings.Save(typeof(BackupFileSpecification));
+			}
 		}
 
 		[Fact]

@@ -23,7 +23,8 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public readonly string Subdirectory;
 		/// <summary>
-		/// False keeps the class out of the sections the settings service lists to other machines.
+		/// Whether the class's sections are meant to be shared rather than kept for this machine
+		/// only; the stores keep every section on this machine either way.
 		/// </summary>
 		public readonly bool Global;
 
