@@ -254,8 +254,8 @@ namespace WelmeVio.Serialization.Stores
 		}
 
 		/// <summary>
-		/// Writes to a new file first and then puts it in place, so a failed write leaves the old
-		/// file as it was.
+		/// Writes to a new file first and then puts it in the old one's place, so a failed write
+		/// leaves the old file as it was and a reader never finds the file missing.
 		/// </summary>
 		static void Write(XmlDocument doc, string fileName)
 		{
@@ -263,8 +263,9 @@ namespace WelmeVio.Serialization.Stores
 			string newFile = fileName + ".new";
 			doc.Save(newFile);
 			if (File.Exists(fileName))
-				File.Delete(fileName);
-			File.Move(newFile, fileName);
+				File.Replace(newFile, fileName, null);
+			else
+				File.Move(newFile, fileName);
 		}
 	}
 }
