@@ -1,4 +1,3 @@
-using WelmeVio.AppModule.NamedPipes;
 
 namespace WelmeVio
 {

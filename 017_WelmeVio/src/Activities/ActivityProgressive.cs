@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using WelmeVio.Settings;
-using WelmeVio.Settings.BaseObjects;
 
 namespace WelmeVio.Activities
 {
@@ -125,7 +124,7 @@ namespace WelmeVio.Activities
             {
                 progressString = String.Format("{0:f1}%", this.CurrentProgress);
             }
-            if (this.ProgressType == ProgressType.ItemCount)
+            if (this.ProgressType == ProgressType.Steps)
             {
                 if (this.IsMaxProgressUnknown)
                 {

@@ -47,7 +47,7 @@ namespace WelmeVio.Daemons
 
             // Options are flags, so both can be combined; None leaves both false.
             command.ExecuteImmediatelyDontRequest = (options & ParameterizedDaemonCommandOptions.ExecuteImmediatelyDontRequest) != 0;
-            command.IsRemoteReturnValue = (options & ParameterizedDaemonCommandOptions.RemoteReturnValue) != 0;
+            command.IsRemoteReturnValue = (options & ParameterizedDaemonCommandOptions.IsRemoteReturnValue) != 0;
 
             return command;
         }

@@ -15,6 +15,7 @@ namespace WelmeVio.Logging
         private ManualResetEvent newCommandEvent = new ManualResetEvent(false);
         private SynchronizedQueue<StandardLogEntry> commandQueue;
         private bool pause;
+        private readonly object processLock = new object();
 
         private FileLoggingService eventLogger;
         public FileLoggingService EventLogger
@@ -88,6 +89,10 @@ namespace WelmeVio.Logging
 
         public void ProcessCommandQueue()
         {
+            // One drain at a time, so a caller that drains to read the file waits for the lines the
+            // processing thread has already taken.
+            lock (this.processLock)
+            {
             // Rotation is checked once per batch, before any line of the batch is written.
             this.eventLogger.CheckRotate();
 
@@ -101,6 +106,7 @@ namespace WelmeVio.Logging
                 catch
                 {
                 }
+            }
             }
         }
     }

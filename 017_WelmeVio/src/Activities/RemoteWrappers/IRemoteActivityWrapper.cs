@@ -1,4 +1,3 @@
-using System.Activities;
 
 namespace WelmeVio.Activities.RemoteWrappers
 {

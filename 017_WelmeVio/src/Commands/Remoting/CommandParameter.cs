@@ -3,7 +3,6 @@ using WelmeVio.Commands.Remoting.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Commands;
 using WelmeVio.Serialization.UnRemoting;
-using WelmeVio.Serialization.UnRemoting.ObjectGraph;
 using WelmeVio.Runtime.Remoting.Lifetime;
 
 namespace WelmeVio.Commands.Remoting

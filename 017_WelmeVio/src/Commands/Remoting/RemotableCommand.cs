@@ -3,7 +3,6 @@ using WelmeVio.Commands.Remoting.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Commands;
 using WelmeVio.Serialization.UnRemoting;
-using WelmeVio.Serialization.UnRemoting.ObjectGraph;
 
 namespace WelmeVio.Commands.Remoting
 {

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
+using System.Runtime.Remoting.Channels.Ipc;
 using System.Security.Principal;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -330,6 +331,7 @@ namespace WelmeVio.Runtime.Remoting
             // Setup the ipc channel using the given channel name, and the given number of threads processing inbound requests
             Hashtable ipcProperties = new Hashtable();
             ipcProperties.Add("name", channelName);
+            ipcProperties.Add("portName", channelName);
             ipcProperties.Add("numthreads", threadCount.ToString());
             IpcChannel ipcChannel = new IpcChannel(ipcProperties, null, ipcBinarySink);
 
@@ -360,7 +362,7 @@ namespace WelmeVio.Runtime.Remoting
             ChannelServices.RegisterChannel(localIpcChannel, false);
 
             // Return the specific channel base URL
-            return IpcChannelHelper.GetBaseUrl(channelName);
+            return "ipc://" + channelName + "/";
         } // private static string RegisterClientIpcChannels(string channelName, int threadCount)
 
 

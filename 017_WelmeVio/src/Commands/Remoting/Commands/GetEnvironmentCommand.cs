@@ -1,6 +1,5 @@
 using System;
 using WelmeVio.Serialization.UnRemoting;
-using WelmeVio.Serialization.UnRemoting.ObjectGraph;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Commands;
 

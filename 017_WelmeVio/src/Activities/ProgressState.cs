@@ -1,0 +1,65 @@
+using System;
+
+namespace WelmeVio.Activities
+{
+	/// <summary>
+	/// Progress shared between a piece of work and whoever shows it: the work sets Progress (out
+	/// of MaxProgress) and Message and reads Cancelled; the display reads them and sets
+	/// Cancelled. The work sets CancelAcknowledged once it has stopped on a cancel.
+	/// </summary>
+	[Serializable]
+	public class ProgressState
+	{
+		private volatile int progress;
+		private volatile int maxProgress = 100;
+		private volatile string message;
+		private volatile bool cancelled;
+		private volatile bool cancelAcknowledged;
+		private volatile bool cancelEnabled = true;
+		private volatile bool progressEnabled = true;
+
+		public int Progress
+		{
+			get { return progress; }
+			set { progress = value; }
+		}
+
+		public int MaxProgress
+		{
+			get { return maxProgress; }
+			set { maxProgress = value; }
+		}
+
+		public string Message
+		{
+			get { return message; }
+			set { message = value; }
+		}
+
+		public bool Cancelled
+		{
+			get { return cancelled; }
+			set { cancelled = value; }
+		}
+
+		public bool CancelAcknowledged
+		{
+			get { return cancelAcknowledged; }
+			set { cancelAcknowledged = value; }
+		}
+
+		/// <summary>Whether the work can be cancelled from the display.</summary>
+		public bool CancelEnabled
+		{
+			get { return cancelEnabled; }
+			set { cancelEnabled = value; }
+		}
+
+		/// <summary>Whether the work reports how far it has got.</summary>
+		public bool ProgressEnabled
+		{
+			get { return progressEnabled; }
+			set { progressEnabled = value; }
+		}
+	}
+}
