@@ -3,25 +3,31 @@ using System;
 namespace WelmeVio.Activities
 {
 	/// <summary>
-	/// Progress shared between a piece of work and whoever shows it: the work sets Progress (out
-	/// of MaxProgress) and Message and reads Cancelled; the display reads them and sets
-	/// Cancelled. The work sets CancelAcknowledged once it has stopped on a cancel.
+	/// Progress shared between a piece of work and whoever shows it (a progress popup): the work
+	/// sets Progress (out of MaxProgress) and Message and reads Cancelled; the display reads them
+	/// and sets Cancelled. The work sets CancelAcknowledged once it has stopped on a cancel.
+	/// Progress and cancelling are shown only once enabled; setting a progress enables it.
 	/// </summary>
 	[Serializable]
-	public class ProgressState
+	public class ProgressState : ICancelProperty
 	{
 		private volatile int progress;
 		private volatile int maxProgress = 100;
 		private volatile string message;
 		private volatile bool cancelled;
 		private volatile bool cancelAcknowledged;
-		private volatile bool cancelEnabled = true;
-		private volatile bool progressEnabled = true;
+		private volatile bool cancelEnabled;
+		private volatile bool progressEnabled;
 
+		/// <summary>Never more than MaxProgress.</summary>
 		public int Progress
 		{
 			get { return progress; }
-			set { progress = value; }
+			set
+			{
+				progress = value > maxProgress ? maxProgress : value;
+				progressEnabled = true;
+			}
 		}
 
 		public int MaxProgress
