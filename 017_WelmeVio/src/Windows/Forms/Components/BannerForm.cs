@@ -66,6 +66,7 @@ namespace WelmeVio.Windows.Forms.Components.BannerForm
         private Label smallTitleTitleLabel;
         private FlowLayoutPanel flowLayoutPanel1;
         private Panel titlePanel;
+        protected Panel pnlContent;
         private PictureBox pictureBox1;
         private Label descriptionLabel;
         private Label titleLabel;
@@ -557,6 +558,7 @@ namespace WelmeVio.Windows.Forms.Components.BannerForm
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BannerForm));
             this.titlePanel = new Panel();
+            this.pnlContent = new Panel();
             this.titleRightPanel = new Panel();
             this.prineRexWebPageLinkLabel = new LinkLabel();
             this.pictureBox1 = new PictureBox();
@@ -833,6 +835,9 @@ namespace WelmeVio.Windows.Forms.Components.BannerForm
             this.CancelButton = this.cancelButton;
             this.ClientSize = new Size(491, 326);
             this.ControlBox = false;
+            this.pnlContent.Dock = DockStyle.Fill;
+            this.pnlContent.Name = "pnlContent";
+            this.Controls.Add(this.pnlContent);
             this.Controls.Add(this.smallTitlePanel);
             this.Controls.Add(this.separator2);
             this.Controls.Add(this.buttonPanel);

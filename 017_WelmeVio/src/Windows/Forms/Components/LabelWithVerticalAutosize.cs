@@ -75,6 +75,22 @@ namespace WelmeVio.Windows.Forms.Components
 			}
 		}
 
+		/// <summary>
+		/// With AutoSize on and a maximum width, the text wraps at that width and the label
+		/// grows in height to show all of it, up to the maximum height.
+		/// </summary>
+		public override Size GetPreferredSize(Size proposedSize)
+		{
+			if (!AutoSize || MaximumSize.Width <= 0)
+				return base.GetPreferredSize(proposedSize);
+			int width = Math.Max(1, MaximumSize.Width - Padding.Horizontal);
+			Size text = TextRenderer.MeasureText(Text ?? string.Empty, Font, new Size(width, int.MaxValue), TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl);
+			Size size = new Size(Math.Min(text.Width + Padding.Horizontal, MaximumSize.Width), text.Height + Padding.Vertical);
+			if (MaximumSize.Height > 0 && size.Height > MaximumSize.Height)
+				size.Height = MaximumSize.Height;
+			return size;
+		}
+
 		private void FitHeight()
 		{
 			if (!autoresize || AutoSize)

@@ -17,7 +17,7 @@ namespace WelmeVio.Windows.Forms.Components
 
 		public SeparatorVertical()
 		{
-			this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
+			this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint | ControlStyles.SupportsTransparentBackColor, true);
 			this.TabStop = false;
 			this.Size = new Size(2, 100);
 		}

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using WelmeVio.Globalization;
 using WelmeVio.Properties;
+using WelmeVio.Windows.Forms.Helpers;
 
 
 namespace WelmeVio.Windows.Forms.Wizard.Helpers
