@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 
 namespace WelmeVio.IO
 {
@@ -38,6 +43,210 @@ namespace WelmeVio.IO
                 throw new ArgumentException("No drive number in " + physicalDriveName, "physicalDriveName");
             }
             return UInt32.Parse(physicalDriveName.Substring(start));
+        }
+
+        private static class Native
+        {
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool GetVolumeNameForVolumeMountPoint(string volumeMountPoint, StringBuilder volumeName, int bufferLength);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool GetVolumePathName(string fileName, StringBuilder volumePathName, int bufferLength);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool GetVolumePathNamesForVolumeName(string volumeName, char[] volumePathNames, int bufferLength, out int returnLength);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            public static extern IntPtr FindFirstVolume(StringBuilder volumeName, int bufferLength);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool FindNextVolume(IntPtr findVolume, StringBuilder volumeName, int bufferLength);
+
+            [DllImport("kernel32.dll", SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool FindVolumeClose(IntPtr findVolume);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool GetVolumeInformation(string rootPathName, StringBuilder volumeNameBuffer, int volumeNameSize,
+                out uint volumeSerialNumber, out uint maximumComponentLength, out uint fileSystemFlags, StringBuilder fileSystemNameBuffer, int fileSystemNameSize);
+        }
+
+        private const int MaxPath = 1024;
+
+        private static bool Missing(Exception e)
+        {
+            return e is DllNotFoundException || e is EntryPointNotFoundException;
+        }
+
+        /// <summary>
+        /// The mounted drive whose root is the longest start of the path (where there is no
+        /// kernel32).
+        /// </summary>
+        private static DriveInfo FindDriveInfo(string path)
+        {
+            return DriveInfo.GetDrives()
+                .Where(d => path.StartsWith(d.Name, StringComparison.OrdinalIgnoreCase) ||
+                            string.Equals(path.TrimEnd('\\', '/'), d.Name.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(d => d.Name.Length)
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The volume GUID path (\\?\Volume{...}\) mounted at the mount point ("C:\" or a folder,
+        /// with or without its trailing separator); empty where nothing is mounted there.
+        /// </summary>
+        public static string GetVolumeNameFromMountPoint(string mountPoint)
+        {
+            try
+            {
+                StringBuilder name = new StringBuilder(MaxPath);
+                return Native.GetVolumeNameForVolumeMountPoint(PathHandler.AddTrailingDirectorySeparator(mountPoint), name, name.Capacity) ? name.ToString() : string.Empty;
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                return string.Empty;
+            }
+        }
+
+        public static string GetVolumeName(string mountPoint)
+        {
+            return GetVolumeNameFromMountPoint(mountPoint);
+        }
+
+        /// <summary>
+        /// The mount point of the volume holding the path, e.g. "C:\" for "C:\dir\file".
+        /// </summary>
+        public static string GetVolumePathName(string path)
+        {
+            try
+            {
+                StringBuilder name = new StringBuilder(MaxPath);
+                if (!Native.GetVolumePathName(path, name, name.Capacity))
+                {
+                    throw new IOException("No volume holds " + path, Marshal.GetHRForLastWin32Error());
+                }
+                return name.ToString();
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                DriveInfo drive = FindDriveInfo(path);
+                if (drive == null)
+                {
+                    throw new IOException("No volume holds " + path);
+                }
+                return drive.Name;
+            }
+        }
+
+        /// <summary>
+        /// Every drive letter root and folder the volume is mounted at; none where it has none.
+        /// </summary>
+        public static string[] GetVolumeMountPoints(string volumeName)
+        {
+            try
+            {
+                char[] buffer = new char[MaxPath];
+                int length;
+                if (!Native.GetVolumePathNamesForVolumeName(PathHandler.AddTrailingDirectorySeparator(volumeName), buffer, buffer.Length, out length))
+                {
+                    return new string[0];
+                }
+                return new string(buffer, 0, length).Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                DriveInfo drive = FindDriveInfo(volumeName);
+                return drive == null ? new string[0] : new[] { drive.Name };
+            }
+        }
+
+        /// <summary>
+        /// The volume GUID paths of every volume (where there is no kernel32, the mounted drives'
+        /// roots).
+        /// </summary>
+        public static string[] GetVolumes()
+        {
+            try
+            {
+                List<string> volumes = new List<string>();
+                StringBuilder name = new StringBuilder(MaxPath);
+                IntPtr find = Native.FindFirstVolume(name, name.Capacity);
+                if (find == new IntPtr(-1))
+                {
+                    return volumes.ToArray();
+                }
+                try
+                {
+                    do
+                    {
+                        volumes.Add(name.ToString());
+                    }
+                    while (Native.FindNextVolume(find, name, name.Capacity));
+                }
+                finally
+                {
+                    Native.FindVolumeClose(find);
+                }
+                return volumes.ToArray();
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                return DriveInfo.GetDrives().Select(d => d.Name).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The label of the volume (given by mount point or volume GUID path); empty where it has
+        /// none or cannot be read.
+        /// </summary>
+        public static string GetVolumeLabel(string volumePath)
+        {
+            try
+            {
+                StringBuilder label = new StringBuilder(MaxPath);
+                StringBuilder fileSystem = new StringBuilder(MaxPath);
+                uint serial, maximumComponentLength, flags;
+                return Native.GetVolumeInformation(PathHandler.AddTrailingDirectorySeparator(volumePath), label, label.Capacity, out serial, out maximumComponentLength, out flags, fileSystem, fileSystem.Capacity)
+                    ? label.ToString() : string.Empty;
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                DriveInfo drive = FindDriveInfo(volumePath);
+                return drive != null && drive.IsReady ? drive.VolumeLabel ?? string.Empty : string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The drive letter the volume is mounted at; None where it has no letter.
+        /// </summary>
+        public static DriveLetter GetDriveLetter(string volumeName)
+        {
+            foreach (string mountPoint in GetVolumeMountPoints(volumeName))
+            {
+                if (mountPoint.Length == 3 && mountPoint[1] == ':' && Char.IsLetter(mountPoint[0]))
+                {
+                    return new DriveLetter(mountPoint[0]);
+                }
+            }
+            return DriveLetter.None;
+        }
+
+        /// <summary>
+        /// The letter of the drive holding Windows (its system directory).
+        /// </summary>
+        public static DriveLetter GetWindowsDrive()
+        {
+            string systemDirectory = Environment.SystemDirectory;
+            if (systemDirectory.Length >= 2 && systemDirectory[1] == ':')
+            {
+                return new DriveLetter(systemDirectory[0]);
+            }
+            return DriveLetter.None;
         }
     }
 }
