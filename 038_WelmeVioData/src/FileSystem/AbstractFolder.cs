@@ -109,6 +109,25 @@ namespace WelmeVio.Data.FileSystem
 			return file;
 		}
 
+		/// <summary>
+		/// Creates an empty file of a name no other item of this folder has, for intermediary data.
+		/// </summary>
+		public AbstractFile CreateTempFile()
+		{
+			if (!Exists)
+				Create();
+
+			while (true)
+			{
+				AbstractFile file = GetFile("~tmp" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".tmp");
+				if (!file.Exists)
+				{
+					file.Create();
+					return file;
+				}
+			}
+		}
+
 		private string[] SplitRelativeName(string relativeName, string paramName)
 		{
 			if (relativeName == null)

@@ -1747,7 +1747,7 @@ namespace WelmeVio.Data.Zip
 
 				//read all the directory items until all have been found
 				if(zipEvents != null)
-					zipEvents.InitializeTotalItems(m_endHeader.CentralHeadersTotal);
+					zipEvents.InitializeTotalItems((long)m_endHeader.CentralHeadersTotal);
 
 				if (m_endHeader.CentralHeadersTotal > 0)
 				{

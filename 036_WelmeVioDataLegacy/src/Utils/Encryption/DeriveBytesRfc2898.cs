@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 
-using WelmeVio.Data.Legacy.Diagnostics;
 
 namespace WelmeVio.Data.Legacy.Utils.Encryption
 {

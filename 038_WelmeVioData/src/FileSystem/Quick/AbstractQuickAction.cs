@@ -19,14 +19,14 @@ namespace WelmeVio.Data.FileSystem.Quick
 		/// </summary>
 		protected abstract AbstractQuickActionItem OnGetFolderContentItemFound(FileSystemItem fileSystemItem);
 
-		public void AddUserData(string key, object value)
+		public void AddUserData(string key, object[] value)
 		{
 			m_userData[key] = value;
 		}
 
-		public object GetUserData(string key)
+		public object[] GetUserData(string key)
 		{
-			return m_userData[key];
+			return (object[])m_userData[key];
 		}
 
 		public void ResetUserData()

@@ -72,6 +72,22 @@ namespace WelmeVio.Data.Utils.Collections
 
 		#region Protected list members
 
+		/// <summary>
+		/// The items, for the derived lists to go through.
+		/// </summary>
+		protected ArrayList Array
+		{
+			get { return m_list; }
+		}
+
+		/// <summary>
+		/// Adds an item as the list is first filled: no check, no change notice.
+		/// </summary>
+		protected int InternalAdd(object value)
+		{
+			return m_list.Add(value);
+		}
+
 		protected int ListAdd(object value)
 		{
 			CheckResizable();

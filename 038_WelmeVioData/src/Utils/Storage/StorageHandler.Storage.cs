@@ -598,6 +598,14 @@ namespace WelmeVio.Data.Utils.Storage
 			}
 		}
 
+		/// <summary>
+		/// Whether no item of the storage holds that full name yet.
+		/// </summary>
+		internal bool NewFileNameUnique(string fullName)
+		{
+			return !m_itemHandlers.Contains(fullName);
+		}
+
 		protected virtual DuplicateItemAction OnDuplicateItem(
 				StorageItemHandler existingItemHandler, StorageItemHandler newItemHandler)
 		{
