@@ -13,6 +13,7 @@ using WelmeVio.VSSInterop;
 using WelmeVio.VSSWrapper;
 using WelmeVio.ServiceProcess;
 using WelmeVio.Win32;
+using IComponent = WelmeVio.VSSInterop.IComponent;
 
 namespace WelmeVio.Replicator
 {

@@ -210,6 +210,17 @@ namespace WelmeVio.Traverser
 			return FromString(path);
 		}
 
+		/// <summary>
+		/// "C:\" for drive C as a volume root; without the root, "C:" alone, which Windows reads
+		/// relative to the drive's current folder.
+		/// </summary>
+		public static Path FromDriveLetter(WelmeVio.IO.DriveLetter driveLetter, bool asVolumeRoot)
+		{
+			if (asVolumeRoot)
+				return FromString(driveLetter.Path);
+			return RelativeFromComponents(new[] { new Component(driveLetter.Drive) });
+		}
+
 		public static Path FromVolumeGuid(Guid guid)
 		{
 			return new Path(RootKind.VolumeGuid, LongPrefix + "Volume" + guid.ToString("B"), false, new Component[0]);

@@ -10,6 +10,7 @@ using WelmeVio.Traverser;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Logging;
 using WelmeVio.VSSInterop;
+using Path = WelmeVio.Traverser.Path;
 
 namespace WelmeVio.Replicator.ClusterSharedVolume
 {
