@@ -25,7 +25,7 @@ namespace WelmeVio.Windows.Forms.Components
 		private Label expandLabel;
 		private Label titleLabel;
 		private HelpLink helpLinkLabel;
-		private Separator bottomSeparator;
+		protected Separator separator1;
 
 		private bool expanded = true;
 		private bool expandable = true;
@@ -43,7 +43,7 @@ namespace WelmeVio.Windows.Forms.Components
 			this.expandLabel = new Label();
 			this.titleLabel = new Label();
 			this.helpLinkLabel = new HelpLink();
-			this.bottomSeparator = new Separator();
+			this.separator1 = new Separator();
 			this.titlePanel.SuspendLayout();
 			this.SuspendLayout();
 
@@ -79,10 +79,11 @@ namespace WelmeVio.Windows.Forms.Components
 			this.titlePanel.Height = TitleHeight;
 			this.titlePanel.Name = "titlePanel";
 
-			this.bottomSeparator.Dock = DockStyle.Bottom;
-			this.bottomSeparator.Visible = false;
+			this.separator1.Dock = DockStyle.Bottom;
+			this.separator1.Name = "separator1";
+			this.separator1.Visible = false;
 
-			this.Controls.Add(this.bottomSeparator);
+			this.Controls.Add(this.separator1);
 			this.Controls.Add(this.titlePanel);
 			this.MinSize = TitleHeight;
 			this.UpdateExpandGlyph();
@@ -111,7 +112,7 @@ namespace WelmeVio.Windows.Forms.Components
 		{
 			this.content = container;
 			this.Width = Math.Max(this.Width, container.Width);
-			container.Location = new Point(0, TitleHeight);
+			container.Location = new Point(0, titlePanel.Height);
 			container.Width = this.ClientSize.Width;
 			container.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			container.HasChangedChanged += new EventHandler(this.Content_HasChangedChanged);
@@ -179,10 +180,10 @@ namespace WelmeVio.Windows.Forms.Components
 		[DefaultValue(false)]
 		public bool SeparatorVisible
 		{
-			get { return bottomSeparator.Visible; }
+			get { return separator1.Visible; }
 			set
 			{
-				bottomSeparator.Visible = value;
+				separator1.Visible = value;
 				DoAutoResize();
 			}
 		}
@@ -228,13 +229,13 @@ namespace WelmeVio.Windows.Forms.Components
 					expanded = false;
 					foreach (Control control in Controls)
 					{
-						if (control == titlePanel || control == bottomSeparator || !IsSetVisible(control))
+						if (control == titlePanel || control == separator1 || !IsSetVisible(control))
 							continue;
 						hiddenByCollapse.Add(control);
 						control.Visible = false;
 					}
 					if (!AllowAutoResize)
-						Height = titlePanel.Height + (bottomSeparator.Visible ? bottomSeparator.Height : 0) + (Height - ClientSize.Height);
+						Height = titlePanel.Height + (separator1.Visible ? separator1.Height : 0) + (Height - ClientSize.Height);
 				}
 				UpdateExpandGlyph();
 				ResumeLayout(true);
@@ -279,7 +280,7 @@ namespace WelmeVio.Windows.Forms.Components
 
 		protected override int GetContentHeight()
 		{
-			return base.GetContentHeight() + (bottomSeparator.Visible ? bottomSeparator.Height : 0);
+			return base.GetContentHeight() + (separator1.Visible ? separator1.Height : 0);
 		}
 
 		private void Content_HasChangedChanged(object sender, EventArgs e)

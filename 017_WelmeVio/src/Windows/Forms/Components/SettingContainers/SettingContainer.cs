@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
+using WelmeVio.Logging;
 using WelmeVio.Windows.Forms.BorderedPanels;
 using WelmeVio.Windows.Forms.Menus;
 using WelmeVio.Windows.Forms.Validation;
@@ -32,6 +33,14 @@ namespace WelmeVio.Windows.Forms.Components
 		{
 			if (MenuItemClicked != null)
 				MenuItemClicked(sender, args);
+		}
+
+		/// <summary>
+		/// The category the panels log under: the UI components'.
+		/// </summary>
+		protected ILogCategory LogCategory
+		{
+			get { return new WindowsLC(); }
 		}
 
 		/// <summary>
