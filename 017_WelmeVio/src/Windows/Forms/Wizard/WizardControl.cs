@@ -106,6 +106,17 @@ namespace WelmeVio.Windows.Forms.Wizard
 		}
 
 		/// <summary>
+		/// The page of the current step fills what the side list and the bands that subclasses
+		/// add (such as a header) leave, so it is docked last.
+		/// </summary>
+		protected override void OnLayout(LayoutEventArgs e)
+		{
+			if (Controls.GetChildIndex(stepPanel) != 0)
+				stepPanel.BringToFront();
+			base.OnLayout(e);
+		}
+
+		/// <summary>
 		/// Shows or hides the side list of steps.
 		/// </summary>
 		[DefaultValue(true)]

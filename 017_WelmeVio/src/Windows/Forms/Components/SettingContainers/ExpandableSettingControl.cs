@@ -61,9 +61,7 @@ namespace WelmeVio.Windows.Forms.Components
 			this.titleLabel.Click += new EventHandler(this.Title_Click);
 
 			this.helpLinkLabel.Dock = DockStyle.Right;
-			this.helpLinkLabel.AutoSize = false;
-			this.helpLinkLabel.Size = new Size(40, TitleHeight);
-			this.helpLinkLabel.TextAlign = ContentAlignment.MiddleRight;
+			this.helpLinkLabel.Padding = new Padding(0, 4, 4, 0);
 			this.helpLinkLabel.Visible = false;
 
 			this.flowLayoutTitlePanel.Dock = DockStyle.Fill;
