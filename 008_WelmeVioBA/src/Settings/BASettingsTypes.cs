@@ -75,6 +75,25 @@ namespace WelmeVio.BA.Settings
 		}
 	}
 
+	public class KeySettingAttribute : WelmeVio.Settings.KeySettingAttribute
+	{
+	}
+
+	/// <summary>
+	/// WelmeVio.Settings.SettingsBase under this namespace's name.
+	/// </summary>
+	[Serializable]
+	public abstract class SettingsBase : WelmeVio.Settings.SettingsBase
+	{
+		protected SettingsBase()
+		{
+		}
+
+		protected SettingsBase(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
+		{
+		}
+	}
+
 	public class SettingContextAttribute : WelmeVio.Settings.SettingContextAttribute
 	{
 		public SettingContextAttribute(string description) : base(description, null)

@@ -309,7 +309,7 @@ namespace WelmeVio.Preferences
 		public string ConfigurationPath { get { return GetConfigurationPath(); } }
 		public string LogsPath { get { return Path.Combine(DataPath, "logs"); } }
 		public string ReportsPath { get { return Path.Combine(DataPath, "reports"); } }
-		public string RestoreReportsPath { get { return Path.Combine(ReportsPath, "restore"); } }
+		public string RestoreReportsPath { get { return Path.Combine(DataPath, "restoreReports"); } }
 		public string RestoreReportPath { get { return RestoreReportsPath; } }
 		public string HistoryPath { get { return Path.Combine(DataPath, "history"); } }
 		public string JobsPath { get { return Path.Combine(DataPath, "jobs"); } }
@@ -317,14 +317,14 @@ namespace WelmeVio.Preferences
 		public string CataloguesPath { get { return Path.Combine(DataPath, "catalogues"); } }
 		public string DiscoveredCataloguesPath { get { return Path.Combine(CataloguesPath, "discovered"); } }
 		public string AddedCataloguesPath { get { return Path.Combine(CataloguesPath, "added"); } }
-		public string VMRRPath { get { return Path.Combine(DataPath, "vmrr"); } }
+		public string VMRRPath { get { return Path.Combine(DataPath, "VMRR"); } }
 		public string WebServicesPath { get { return Path.Combine(DataPath, "webservices"); } }
 		public string ForensicsPath { get { return Path.Combine(DataPath, "forensics"); } }
-		public string CryptoSafeGuardResultsPath { get { return Path.Combine(DataPath, "cryptosafeguard"); } }
+		public string CryptoSafeGuardResultsPath { get { return Path.Combine(DataPath, "CryptoSafeGuardResults"); } }
 		public string BacaViewsPath { get { return Path.Combine(DataPath, "bacaviews"); } }
-		public string RsyncFsCachePath { get { return Path.Combine(DataPath, "rsync"); } }
-		public string RsyncCryptoKeysPath { get { return Path.Combine(RsyncFsCachePath, "keys"); } }
-		public string RsyncObfuscationPath { get { return Path.Combine(RsyncFsCachePath, "obfuscation"); } }
+		public string RsyncFsCachePath { get { return Path.Combine(DataPath, "fscache"); } }
+		public string RsyncCryptoKeysPath { get { return Path.Combine(DataPath, "keys"); } }
+		public string RsyncObfuscationPath { get { return Path.Combine(DataPath, "obf"); } }
 
 		/// <summary>
 		/// Take temporary files in the Windows temporary directory instead of the program's.
