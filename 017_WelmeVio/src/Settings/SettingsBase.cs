@@ -247,6 +247,37 @@ namespace WelmeVio.Settings
 		}
 
 		/// <summary>
+		/// Loads the section straight from its file, past the settings daemon; from directory when
+		/// one is given, else from the class's own store directory. False when there is no such
+		/// section or it cannot be read.
+		/// </summary>
+		protected bool LoadSettingsDirectFromFile(string directory)
+		{
+			if (directory == null)
+				return LoadSettings(true);
+			string sectionName = SettingsSerializer.GetLoadSectionName(this, FieldSetType.Normal);
+			try
+			{
+				XmlNode node = new AppConfigStore(directory).Load(SettingsService.GetSpecification(sectionName));
+				if (node == null)
+					return false;
+				Hashtable sections = new Hashtable();
+				sections[sectionName] = node.OuterXml;
+				return Load(this, FieldSetType.Normal, null, false, sections, true);
+			}
+			catch (Exception e) when (e is XmlException || e is System.IO.IOException || e is UnauthorizedAccessException)
+			{
+				SettingsLog.LogError("Unable to load settings section " + sectionName + " from " + directory, e);
+				return false;
+			}
+		}
+
+		protected bool LoadSettingsDirectFromFile()
+		{
+			return LoadSettingsDirectFromFile(null);
+		}
+
+		/// <summary>
 		/// Removes the object's section from the store.
 		/// </summary>
 		public void DeleteSettings()
