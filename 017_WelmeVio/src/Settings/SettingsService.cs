@@ -84,21 +84,26 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public void ProcessRequests()
 		{
-			RequestItem[] items;
-			lock (requests)
+			// The store lock is held from taking the requests to writing them, so two callers
+			// cannot write them out of order.
+			lock (storeLock)
 			{
-				items = requests.ToArray();
-				requests.Clear();
-			}
-			foreach (RequestItem item in items)
-			{
-				try
+				RequestItem[] items;
+				lock (requests)
 				{
-					Execute(item);
+					items = requests.ToArray();
+					requests.Clear();
 				}
-				catch (Exception e)
+				foreach (RequestItem item in items)
 				{
-					SettingsLog.LogError("Settings request failed: " + item, new RequestItemException(item, e));
+					try
+					{
+						Execute(item);
+					}
+					catch (Exception e)
+					{
+						SettingsLog.LogError("Settings request failed: " + item, new RequestItemException(item, e));
+					}
 				}
 			}
 		}
