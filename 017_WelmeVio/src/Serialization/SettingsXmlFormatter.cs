@@ -97,7 +97,8 @@ namespace WelmeVio.Serialization
 				return;
 			}
 
-			Type type = value.GetType();
+			// A Type value is a runtime-internal subclass of Type; it is written as a Type.
+			Type type = value is Type ? typeof(Type) : value.GetType();
 			Type declared = Nullable.GetUnderlyingType(declaredType) ?? declaredType;
 			if (type != declared)
 				element.SetAttribute(TypeAttribute, GetTypeName(type));
