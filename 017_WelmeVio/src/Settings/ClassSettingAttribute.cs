@@ -63,17 +63,6 @@ namespace WelmeVio.Settings
 			this.Global = Global;
 		}
 
-		/// <summary>
-		/// True when the class is saved in a section of its own, not only inside its holder.
-		/// </summary>
-		public bool HasOwnSection
-		{
-			get
-			{
-				return SectionType != ClassSectionType.Disabled && SectionType != ClassSectionType.ContainedOnly && SectionType != ClassSectionType.NoSection;
-			}
-		}
-
 		public static ClassSettingAttribute GetAttribute(Type type)
 		{
 			object[] attribs = type.GetCustomAttributes(typeof(ClassSettingAttribute), true);
