@@ -5,11 +5,10 @@ using WelmeVio.Text;
 
 namespace WelmeVio.Settings {
 /// <summary>
-/// How a settings class is stored: Disabled, ContainedOnly and NoSection classes are only saved
-/// inside the object that holds them; the others get a section of their own (named after the class
-/// and, where the class has key settings, its key values). The other names the settings classes
-/// carry are kept as aliases of SingleOrContained, so such a class is saved on its own and inside
-/// its holder alike.
+/// How a settings class is sectioned, as the class declares it. Whatever the type, a class
+/// that loads or saves itself has its own section, named after the class and, where it has key
+/// settings, its key values; and an object held in a setting of another is saved inside that
+/// object's section. The other names the settings classes carry are aliases of SingleOrContained.
 /// </summary>
 public enum ClassSectionType { Disabled, ContainedOnly, SingleOnly, SingleOrContained, ByKeyOnly, ByKeyOrContained, NoSection,
 	None=NoSection,
