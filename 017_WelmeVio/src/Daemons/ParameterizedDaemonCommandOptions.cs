@@ -19,6 +19,9 @@ namespace WelmeVio.Daemons
         IsRemoteReturnValue = 1,
         // EXECUTE IMMEDIATELY - DON'T REQUEST WITH DAEMON
         [Description("Execute immediately instead of passing to CommandDaemon.Request")]
-        ExecuteImmediatelyDontRequest = 2
+        ExecuteImmediatelyDontRequest = 2,
+        // EXECUTE ASYNCHRONOUSLY - the command waits its turn on the daemon's thread
+        [Description("Execute asynchronously on the daemon's thread, as a request does")]
+        ExecuteAsynchDontRequest = 4
     }
 }

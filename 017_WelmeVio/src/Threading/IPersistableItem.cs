@@ -1,4 +1,3 @@
-using WelmeVio.Exceptions;
 
 
 namespace WelmeVio.Threading {

@@ -1,5 +1,4 @@
 using WelmeVio.Data.VersioningReconciler;
-using WelmeVio.Exceptions;
 using WelmeVio.Functional;
 using WelmeVio.IO.FileSystem;
 using WelmeVio.IO.FileSystem.SpecialDirectories;

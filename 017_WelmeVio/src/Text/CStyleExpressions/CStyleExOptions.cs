@@ -1,7 +1,6 @@
 using System;
 using WelmeVio.Globalization;
 using WelmeVio.Functional;
-using WelmeVio.Exceptions;
 
 
 namespace WelmeVio.Text.CStyleExpressions {
