@@ -1,5 +1,4 @@
 using WelmeVio.Activities;
-using WelmeVio.Event;
 using System;
 
 namespace WelmeVio.Diagnostics
