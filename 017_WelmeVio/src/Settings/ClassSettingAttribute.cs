@@ -23,7 +23,8 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public readonly string Subdirectory;
 		/// <summary>
-		/// False keeps the class out of the sections the settings service lists to other machines.
+		/// Whether the class's sections are meant to be shared rather than kept for this machine
+		/// only; the stores keep every section on this machine either way.
 		/// </summary>
 		public readonly bool Global;
 
@@ -37,6 +38,10 @@ namespace WelmeVio.Settings
 		/// section.
 		/// </summary>
 		public bool AutoCreateWhenMissing { get; set; }
+
+		public ClassSettingAttribute() : this(ClassSectionType.SingleOrContained)
+		{
+		}
 
 		public ClassSettingAttribute(ClassSectionType section) : this(section, StoreType.Default, null, true)
 		{
