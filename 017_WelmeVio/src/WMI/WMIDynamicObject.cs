@@ -935,9 +935,9 @@ namespace WelmeVio.WMI
         /// <summary>
         /// iconvertible to a strongly typed dynamic object
         /// </summary>
-        public object Dynamic
+        public dynamic Dynamic
         {
-            // Returns this object. Call WMI members through a dynamic variable holding it.
+            // Returns this object as dynamic, so WMI members can be called on it directly.
             get
             {
                 return _this;
