@@ -74,6 +74,21 @@ namespace WelmeVio.IO
             [return: MarshalAs(UnmanagedType.Bool)]
             public static extern bool GetVolumeInformation(string rootPathName, StringBuilder volumeNameBuffer, int volumeNameSize,
                 out uint volumeSerialNumber, out uint maximumComponentLength, out uint fileSystemFlags, StringBuilder fileSystemNameBuffer, int fileSystemNameSize);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            public static extern uint QueryDosDevice(string deviceName, StringBuilder targetPath, int max);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool DefineDosDevice(DefineDosDeviceFlags flags, string deviceName, string targetPath);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool SetVolumeMountPoint(string volumeMountPoint, string volumeName);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool DeleteVolumeMountPoint(string volumeMountPoint);
         }
 
         private const int MaxPath = 1024;
@@ -247,6 +262,133 @@ namespace WelmeVio.IO
                 return new DriveLetter(systemDirectory[0]);
             }
             return DriveLetter.None;
+        }
+
+        /// <summary>
+        /// Which letters GetFreeDriveLetters looks at.
+        /// </summary>
+        public enum DriveLetterTypes
+        {
+            /// <summary>
+            /// A to Z, floppy letters included.
+            /// </summary>
+            AllLetters
+        }
+
+        [Flags]
+        public enum DefineDosDeviceFlags : uint
+        {
+            RAW_TARGET_PATH = 0x1,
+            REMOVE_DEFINITION = 0x2,
+            EXACT_MATCH_ON_REMOVE = 0x4,
+            NO_BROADCAST_SYSTEM = 0x8
+        }
+
+        /// <summary>
+        /// The letters ("D", "E" ...) no drive uses, in alphabetical order.
+        /// </summary>
+        public static IEnumerable<string> GetFreeDriveLetters(DriveLetterTypes types)
+        {
+            HashSet<char> used = new HashSet<char>(Environment.GetLogicalDrives()
+                .Where(d => d.Length >= 2 && d[1] == ':')
+                .Select(d => Char.ToUpperInvariant(d[0])));
+            for (char letter = 'A'; letter <= 'Z'; letter++)
+            {
+                if (!used.Contains(letter))
+                {
+                    yield return letter.ToString();
+                }
+            }
+        }
+
+        /// <summary>
+        /// What an MS-DOS device name such as "X:" stands for; empty where it is not defined.
+        /// </summary>
+        public static string QueryDosDevice(string deviceName)
+        {
+            try
+            {
+                StringBuilder target = new StringBuilder(MaxPath);
+                return Native.QueryDosDevice(deviceName, target, target.Capacity) == 0 ? string.Empty : target.ToString();
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                return string.Empty;
+            }
+        }
+
+        public static bool DefineDosDevice(DefineDosDeviceFlags flags, string deviceName, string targetPath)
+        {
+            try
+            {
+                return Native.DefineDosDevice(flags, deviceName, targetPath);
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                return false;
+            }
+        }
+
+        public static bool DeleteVolumeMountPoint(string mountPoint)
+        {
+            try
+            {
+                return Native.DeleteVolumeMountPoint(PathHandler.AddTrailingDirectorySeparator(mountPoint));
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Mounts the volume (its GUID path) at the drive letter or empty folder.
+        /// </summary>
+        public static bool Assign(string volumeName, string mountPoint)
+        {
+            try
+            {
+                return Native.SetVolumeMountPoint(PathHandler.AddTrailingDirectorySeparator(mountPoint), PathHandler.AddTrailingDirectorySeparator(volumeName));
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                return false;
+            }
+        }
+
+        public static bool Unassign(string volumeName, string mountPoint)
+        {
+            return DeleteVolumeMountPoint(mountPoint);
+        }
+
+        /// <summary>
+        /// NTFS and ReFS, the file systems Windows Server backs up volumes of.
+        /// </summary>
+        public static bool IsServerFileSystem(string fileSystem)
+        {
+            return string.Equals(fileSystem, "NTFS", StringComparison.OrdinalIgnoreCase) || string.Equals(fileSystem, "ReFS", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsServerFileSystemOnVolume(string volumePath)
+        {
+            return IsServerFileSystem(GetVolumeFileSystem(volumePath));
+        }
+
+        private static string GetVolumeFileSystem(string volumePath)
+        {
+            try
+            {
+                StringBuilder label = new StringBuilder(MaxPath);
+                StringBuilder fileSystem = new StringBuilder(MaxPath);
+                uint serial, maximumComponentLength, flags;
+                return Native.GetVolumeInformation(PathHandler.AddTrailingDirectorySeparator(volumePath), label, label.Capacity, out serial, out maximumComponentLength, out flags, fileSystem, fileSystem.Capacity)
+                    ? fileSystem.ToString() : string.Empty;
+            }
+            catch (Exception e) when (Missing(e))
+            {
+                DriveInfo drive = FindDriveInfo(volumePath);
+                return drive != null && drive.IsReady ? drive.DriveFormat : string.Empty;
+            }
         }
     }
 }

@@ -136,7 +136,7 @@ namespace WelmeVio.WMI
         public static string GetLastAvailableDriveLetter()
         {
             string result = "";
-            result = Volume.GetFreeDriveLetters(Volume.DriveLetterTypes.All)
+            result = Volume.GetFreeDriveLetters(Volume.DriveLetterTypes.AllLetters)
                 .Where(letter => letter != "A" && letter != "B")
                 .Last();
 
