@@ -121,7 +121,7 @@ namespace WelmeVio.Encryption
         {
             // Each piece is parsed as hex. A piece that is not hex makes byte.Parse throw
             // FormatException.
-            return hashString.Substrings(2)
+            return StringHelper.Substrings(hashString, 2)
                 .Select(s => byte.Parse(s, System.Globalization.NumberStyles.AllowHexSpecifier))
                 .ToArray();
         }
