@@ -1,6 +1,7 @@
 using System;
 using WelmeVio.Scheduling;
 using WelmeVio.Scheduling.Occurrences.Simple;
+using WelmeVio.Scheduling.Occurrences.Simple.TimeBased;
 using Xunit;
 
 namespace WelmeVio.Tests.Scheduling
@@ -77,6 +78,19 @@ namespace WelmeVio.Tests.Scheduling
 
 			Assert.Equal(new DateTime(2026, 12, 21), everyOtherWeek.GetNextDate(new DateTime(2026, 12, 14)));
 			Assert.Equal(new DateTime(2027, 1, 4), everyOtherWeek.GetNextDate(new DateTime(2026, 12, 21)));
+		}
+
+		[Fact]
+		public void RotatingMonthlySlotsTakeTurns()
+		{
+			var first = new bool[32];
+			first[0] = true;
+			// A pool of three; each monthly run goes to the next slot, starting from slot 0 in January.
+			Occurrence second = new MonthlyBasedDayInMonthCycleRotatingOccuranceWithTime(first, ScheduleGenerator.AllMonths, new DateTime(2027, 1, 1), 3, 1, new[] { TenPm }, ScheduleGenerator.AllMonths, first);
+
+			Assert.Equal(new DateTime(2027, 2, 1), second.GetNextDate(new DateTime(2027, 1, 1)));
+			Assert.Equal(new DateTime(2027, 5, 1), second.GetNextDate(new DateTime(2027, 2, 1)));
+			Assert.False(second.IsValidTime(new DateTime(2027, 3, 1), TenPm));
 		}
 	}
 }
