@@ -22,7 +22,7 @@ namespace WelmeVio.Data.Ftp.Engine
 		/// <summary>
 		/// The certificate to use on session negociation.
 		/// </summary>
-		private Utils.Security.Ssl.Certificate m_certificate;
+		private Certificate m_certificate;
 		#endregion
 
 		/// <summary>
@@ -55,7 +55,7 @@ namespace WelmeVio.Data.Ftp.Engine
 		/// <param name="method">The authentication method to use.</param>
 		/// <param name="flags">Flags to use when validating the remote server's certificate.</param>
 		/// <param name="certificate">The certificate to use on session negociation.</param>
-		public ConnectSslFtpCommand(IPEndPoint localAddress, string hostName, int port, AuthenticationMethod method, VerificationFlags flags, Utils.Security.Ssl.Certificate certificate) : base(localAddress, hostName, port)
+		public ConnectSslFtpCommand(IPEndPoint localAddress, string hostName, int port, AuthenticationMethod method, VerificationFlags flags, Certificate certificate) : base(localAddress, hostName, port)
 		{
 			if (method != AuthenticationMethod.Ssl && method != AuthenticationMethod.Tls) throw new ArgumentException("Invalid authentication method.", "method");
 			m_protocol = ProtocolFromMethod(method);
@@ -71,7 +71,7 @@ namespace WelmeVio.Data.Ftp.Engine
 		/// <param name="method">The authentication method to use.</param>
 		/// <param name="flags">Flags to use when validating the remote server's certificate.</param>
 		/// <param name="certificate">The certificate to use on session negociation.</param>
-		public ConnectSslFtpCommand(IPEndPoint localAddress, string hostName, AuthenticationMethod method, VerificationFlags flags, Utils.Security.Ssl.Certificate certificate) : base(localAddress, hostName)
+		public ConnectSslFtpCommand(IPEndPoint localAddress, string hostName, AuthenticationMethod method, VerificationFlags flags, Certificate certificate) : base(localAddress, hostName)
 		{
 			if (method != AuthenticationMethod.Ssl && method != AuthenticationMethod.Tls) throw new ArgumentException("Invalid authentication method.", "method");
 			m_protocol = ProtocolFromMethod(method);
@@ -87,7 +87,7 @@ namespace WelmeVio.Data.Ftp.Engine
 		/// <param name="method">The authentication method to use.</param>
 		/// <param name="flags">Flags to use when validating the remote server's certificate.</param>
 		/// <param name="certificate">The certificate to use on session negociation.</param>
-		public ConnectSslFtpCommand(IPEndPoint localAddress, IPEndPoint serverAddress, AuthenticationMethod method, VerificationFlags flags, Utils.Security.Ssl.Certificate certificate) : base(localAddress, serverAddress)
+		public ConnectSslFtpCommand(IPEndPoint localAddress, IPEndPoint serverAddress, AuthenticationMethod method, VerificationFlags flags, Certificate certificate) : base(localAddress, serverAddress)
 		{
 			if (method != AuthenticationMethod.Ssl && method != AuthenticationMethod.Tls) throw new ArgumentException("Invalid authentication method.", "method");
 			m_protocol = ProtocolFromMethod(method);

@@ -153,6 +153,14 @@ namespace WelmeVio.Data.Ftp.Engine
 		/// <summary>Complete the asynchronous operation.</summary>
 		/// <param name="error">Specifies a Exception instance to return to the caller through the End() routine.</param>
 		/// <param name="returnValue">Specifies a value to return to the caller through the End() routine.</param>
+		/// <summary>
+		/// Completes the operation with that error and no return value.
+		/// </summary>
+		public void Complete(Exception error)
+		{
+			Complete(error, null);
+		}
+
 		public void Complete(Exception error, object returnValue)
 		{
 			Complete(error, returnValue, false);

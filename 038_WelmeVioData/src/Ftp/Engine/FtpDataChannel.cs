@@ -6,7 +6,6 @@ using System.Security.Permissions;
 using System.Security;
 using WelmeVio.Data.Compression;
 using WelmeVio.Data.Utils.Exceptions;
-using WelmeVio.Data.Utils.Connections.Proxies;
 using WelmeVio.Data.Utils.Streams;
 using WelmeVio.Data.Utils.Security.Ssl;
 using WelmeVio.Data.Compression.Formats;

@@ -1,5 +1,4 @@
 using WelmeVio.Data.Utils.Exceptions;
-using Proxy = WelmeVio.Data.Utils.Connections.Proxies;
 using System;
 using System.Net;
 using System.Net.Sockets;

@@ -221,7 +221,7 @@ namespace WelmeVio.Data.Ftp.Engine
                     CommandChannel.Engine.Tracing.WriteLine(connectionInfo);
 
                     // Check if we are going through a proxy server
-                    WelmeVio.Data.Utils.Connections.Proxies.ProxyClient proxyClient = CommandChannel.Proxy;
+                    ProxyClient proxyClient = CommandChannel.Proxy;
                     // Without a proxy, security and the stream are set up now. With a proxy, this
                     // happens only after the handshake, in HandshakeCompleted.
                     if (proxyClient == null)

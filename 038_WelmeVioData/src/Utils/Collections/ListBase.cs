@@ -75,9 +75,9 @@ namespace WelmeVio.Data.Utils.Collections
 		/// <summary>
 		/// The items, for the derived lists to go through.
 		/// </summary>
-		protected ArrayList Array
+		protected object[] Array
 		{
-			get { return m_list; }
+			get { return m_list.ToArray(); }
 		}
 
 		/// <summary>

@@ -1,0 +1,25 @@
+namespace WelmeVio.Data.Ftp
+{
+   /// <summary>
+   /// Specifies the authentication method.
+   /// </summary>
+   public enum AuthenticationMethod
+   {
+      /// <summary>
+      /// No authentication method is used.
+      /// </summary>
+      None = 0,
+
+      Clear = None,
+      
+      /// <summary>
+      /// Ssl is 1. Renumbering changes the meaning of any integer cast to this enum.
+      /// </summary>
+      Ssl = 1,
+      
+      /// <summary>
+      /// The connection is encrypted using the AUTH TLS protocol command. 
+      /// </summary>
+      Tls = 2
+   }
+}

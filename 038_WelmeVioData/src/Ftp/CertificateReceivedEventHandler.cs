@@ -1,0 +1,7 @@
+namespace WelmeVio.Data.Ftp
+{
+   /// <summary>
+   /// Represents a method handling a CertificateReceived event.
+   /// </summary>
+   public delegate void CertificateReceivedEventHandler( object sender, CertificateReceivedEventArgs e );
+}

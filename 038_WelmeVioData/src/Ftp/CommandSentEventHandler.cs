@@ -1,0 +1,7 @@
+namespace WelmeVio.Data.Ftp
+{
+   /// <summary>
+   /// Represents a method handling a CommandSent event.
+   /// </summary>
+   public delegate void CommandSentEventHandler( object sender, CommandSentEventArgs e );
+}

@@ -1,0 +1,7 @@
+namespace WelmeVio.Data.Ftp
+{
+   /// <summary>
+   /// Represents a method handling a MultipleFileTransferError event.
+   /// </summary>
+   public delegate void MultipleFileTransferErrorEventHandler( object sender, MultipleFileTransferErrorEventArgs e );
+}

@@ -1,0 +1,7 @@
+namespace WelmeVio.Data.Ftp
+{
+   /// <summary>
+   /// Represents a method handling a TransferringFile event.
+   /// </summary>
+   public delegate void TransferringFileEventHandler( object sender, TransferringFileEventArgs e );
+}
