@@ -123,14 +123,19 @@ namespace WelmeVio.Data.FileSystem
 
 		public Stream CreateWrite(FileShare share)
 		{
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			return CreateWrite(null, null, share);
+		}
+
+		public Stream CreateWrite(FileSystemEvents events, object userData, FileShare share)
+		{
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				if (DoExists)
 					throw new ItemAlreadyExistsException(this);
 
 				AbstractFolder parent = this.ParentFolder;
 				if (parent != null && !parent.Exists)
-					parent.Create();
+					parent.Create(events, userData);
 
 				return DoCreateWrite(session, share);
 			}

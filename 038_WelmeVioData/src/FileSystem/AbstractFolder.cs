@@ -46,9 +46,14 @@ namespace WelmeVio.Data.FileSystem
 		/// </summary>
 		public AbstractFile GetFile(string relativeName)
 		{
+			return GetFile(null, null, relativeName);
+		}
+
+		public AbstractFile GetFile(FileSystemEvents events, object userData, string relativeName)
+		{
 			string[] parts = SplitRelativeName(relativeName, "relativeName");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				AbstractFolder folder = this;
 				for (int i = 0; i < parts.Length - 1; i++)
@@ -63,9 +68,14 @@ namespace WelmeVio.Data.FileSystem
 		/// </summary>
 		public AbstractFolder GetFolder(string relativeName)
 		{
+			return GetFolder(null, null, relativeName);
+		}
+
+		public AbstractFolder GetFolder(FileSystemEvents events, object userData, string relativeName)
+		{
 			string[] parts = SplitRelativeName(relativeName, "relativeName");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				AbstractFolder folder = this;
 				foreach (string part in parts)

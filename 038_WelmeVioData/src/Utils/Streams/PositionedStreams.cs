@@ -170,6 +170,21 @@ namespace WelmeVio.Data.Utils.Streams
 			return false;
 		}
 
+		public bool Find(ushort value)
+		{
+			return Find(BitConverter.GetBytes(value));
+		}
+
+		public bool Find(short value)
+		{
+			return Find(BitConverter.GetBytes(value));
+		}
+
+		public bool Find(uint value)
+		{
+			return Find(BitConverter.GetBytes(value));
+		}
+
 		public bool ReverseFind(int signature)
 		{
 			return ReverseFind(signature, false);
