@@ -11,7 +11,7 @@ using WelmeVio.Web;
 using WelmeVio.Windows.Forms.BorderedPanels;
 using WelmeVio.Windows.Forms.Validation;
 
-namespace WelmeVio.Windows.Forms.Components
+namespace WelmeVio.Windows.Forms.Components.BannerForm
 {
     public class BannerForm : Form, IValidatable
     {
@@ -60,12 +60,13 @@ namespace WelmeVio.Windows.Forms.Components
         private bool buttonsEnabled = true;
         private string noButtonText = "&No";
         private string okButtonText = "OK";
-        private BorderedPanel smallTitlePanel;
+        private BorderedPanels.BorderedPanel smallTitlePanel;
         private Panel panel2;
         private PictureBox pictureBox2;
         private Label smallTitleTitleLabel;
         private FlowLayoutPanel flowLayoutPanel1;
         private Panel titlePanel;
+        protected Panel pnlContent;
         private PictureBox pictureBox1;
         private Label descriptionLabel;
         private Label titleLabel;
@@ -557,6 +558,7 @@ namespace WelmeVio.Windows.Forms.Components
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BannerForm));
             this.titlePanel = new Panel();
+            this.pnlContent = new Panel();
             this.titleRightPanel = new Panel();
             this.prineRexWebPageLinkLabel = new LinkLabel();
             this.pictureBox1 = new PictureBox();
@@ -570,7 +572,7 @@ namespace WelmeVio.Windows.Forms.Components
             this.okButton = new CortexButton();
             this.separator2 = new Separator();
             this.separator1 = new Separator();
-            this.smallTitlePanel = new BorderedPanel();
+            this.smallTitlePanel = new BorderedPanels.BorderedPanel();
             this.panel2 = new Panel();
             this.pictureBox2 = new PictureBox();
             this.smallTitleTitleLabel = new Label();
@@ -833,6 +835,9 @@ namespace WelmeVio.Windows.Forms.Components
             this.CancelButton = this.cancelButton;
             this.ClientSize = new Size(491, 326);
             this.ControlBox = false;
+            this.pnlContent.Dock = DockStyle.Fill;
+            this.pnlContent.Name = "pnlContent";
+            this.Controls.Add(this.pnlContent);
             this.Controls.Add(this.smallTitlePanel);
             this.Controls.Add(this.separator2);
             this.Controls.Add(this.buttonPanel);
