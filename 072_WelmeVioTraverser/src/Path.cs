@@ -171,6 +171,20 @@ namespace WelmeVio.Traverser
 		}
 
 		/// <summary>
+		/// As FromString; a path rooted without a volume ("\Windows") is taken as relative when
+		/// asked, so it stands for that folder on any volume, and %VARIABLES% are expanded when
+		/// asked.
+		/// </summary>
+		public static Path FromString(string path, bool rootedWithoutVolumeIsRelative, bool expandEnvironmentVariables)
+		{
+			if (expandEnvironmentVariables && path != null)
+				path = Environment.ExpandEnvironmentVariables(path);
+			if (rootedWithoutVolumeIsRelative && path != null && path.StartsWith(@"\") && !path.StartsWith(@"\\"))
+				return FromRelativePath(path);
+			return FromString(path);
+		}
+
+		/// <summary>
 		/// As FromString, but a relative string is taken as a file system path from the current
 		/// directory.
 		/// </summary>
