@@ -74,6 +74,23 @@ namespace WelmeVio.Traverser
 			}
 		}
 
+		/// <summary>
+		/// The server and share a UNC path's root names.
+		/// </summary>
+		[Serializable]
+		public class ServerShare
+		{
+			public ServerShare(Component serverName, Component shareName)
+			{
+				ServerName = serverName;
+				ShareName = shareName;
+			}
+
+			public Component ServerName { get; private set; }
+
+			public Component ShareName { get; private set; }
+		}
+
 		enum RootKind
 		{
 			None,
@@ -383,6 +400,20 @@ namespace WelmeVio.Traverser
 		public Maybe<char> DriveLetter
 		{
 			get { return kind == RootKind.Drive ? Maybe.Create(root[0]) : Maybe<char>.Nothing; }
+		}
+
+		/// <summary>
+		/// The server and share, for a path on a share (\\server\share\...).
+		/// </summary>
+		public Maybe<ServerShare> IsUncPath
+		{
+			get
+			{
+				var names = Split(root);
+				if (kind != RootKind.Unc || names.Length < 2)
+					return Maybe<ServerShare>.Nothing;
+				return Maybe.Create(new ServerShare(new Component(names[0]), new Component(names[1])));
+			}
 		}
 
 		public Maybe<Guid> VolumeGuid

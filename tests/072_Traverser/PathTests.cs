@@ -17,6 +17,7 @@ namespace WelmeVio.Tests.TraverserTests
 			Assert.Equal("/cygdrive/c/data/reports/q1.xlsx", path.CygwinPath);
 			Assert.Equal(path, Path.FromCygwinPath("/cygdrive/c/data/reports/q1.xlsx"));
 			Assert.Equal(@"\\server\share\x", Path.FromString(@"\\?\UNC\server\share\x").LogicalPath);
+			Assert.Equal("share", Path.FromString(@"\\server\share\x").IsUncPath.Select(u => u.ShareName.Name).FromMaybe(null));
 
 			Assert.True(path.IsSubPath(Path.FromString(@"C:\data")));
 			Assert.False(Path.FromString(@"C:\database").IsSubPath(Path.FromString(@"C:\data")));
