@@ -74,6 +74,23 @@ namespace WelmeVio.Traverser
 			}
 		}
 
+		/// <summary>
+		/// The server and share a UNC path's root names.
+		/// </summary>
+		[Serializable]
+		public class ServerShare
+		{
+			public ServerShare(Component serverName, Component shareName)
+			{
+				ServerName = serverName;
+				ShareName = shareName;
+			}
+
+			public Component ServerName { get; private set; }
+
+			public Component ShareName { get; private set; }
+		}
+
 		enum RootKind
 		{
 			None,
@@ -168,6 +185,20 @@ namespace WelmeVio.Traverser
 			if (path[0] == '/' || path[0] == System.IO.Path.DirectorySeparatorChar)
 				return Rooted(RootKind.Unix, "/", path);
 			return new Path(RootKind.None, string.Empty, true, ToComponents(Split(path)));
+		}
+
+		/// <summary>
+		/// As FromString; a path rooted without a volume ("\Windows") is taken as relative when
+		/// asked, so it stands for that folder on any volume, and %VARIABLES% are expanded when
+		/// asked.
+		/// </summary>
+		public static Path FromString(string path, bool rootedWithoutVolumeIsRelative, bool expandEnvironmentVariables)
+		{
+			if (expandEnvironmentVariables && path != null)
+				path = Environment.ExpandEnvironmentVariables(path);
+			if (rootedWithoutVolumeIsRelative && path != null && path.StartsWith(@"\") && !path.StartsWith(@"\\"))
+				return FromRelativePath(path);
+			return FromString(path);
 		}
 
 		/// <summary>
@@ -369,6 +400,20 @@ namespace WelmeVio.Traverser
 		public Maybe<char> DriveLetter
 		{
 			get { return kind == RootKind.Drive ? Maybe.Create(root[0]) : Maybe<char>.Nothing; }
+		}
+
+		/// <summary>
+		/// The server and share, for a path on a share (\\server\share\...).
+		/// </summary>
+		public Maybe<ServerShare> IsUncPath
+		{
+			get
+			{
+				var names = Split(root);
+				if (kind != RootKind.Unc || names.Length < 2)
+					return Maybe<ServerShare>.Nothing;
+				return Maybe.Create(new ServerShare(new Component(names[0]), new Component(names[1])));
+			}
 		}
 
 		public Maybe<Guid> VolumeGuid
