@@ -44,7 +44,7 @@ namespace WelmeVio.Config
 		/// </summary>
 		protected RegistryKey GetSectionRegistryKey(string section, bool writable)
 		{
-			string name = BasicPreferences.PrineRexBaseKey;
+			string name = BasicPreferences.BaseKey;
 			if (!string.IsNullOrEmpty(section))
 				name += "\\" + section;
 			try

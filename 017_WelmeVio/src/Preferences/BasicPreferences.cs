@@ -41,7 +41,7 @@ namespace WelmeVio.Preferences
 		/// <summary>
 		/// The program's key under HKEY_LOCAL_MACHINE, which holds its configuration values.
 		/// </summary>
-		public const string PrineRexBaseKey = @"SOFTWARE\PrineRex";
+		internal const string BaseKey = @"SOFTWARE\PrineRex";
 		public const string PrineRexBaseKeyWow6432Node = @"SOFTWARE\Wow6432Node\PrineRex";
 		public const string PrineRexBaseUrl = "https://www.prinerex.com";
 		public const string SupportEmail = "support@prinerex.com";
@@ -147,11 +147,19 @@ namespace WelmeVio.Preferences
 		}
 
 		/// <summary>
+		/// The program's key under HKEY_LOCAL_MACHINE, which holds its configuration values.
+		/// </summary>
+		public string PrineRexBaseKey
+		{
+			get { return BaseKey; }
+		}
+
+		/// <summary>
 		/// The key of this major version under the program's key.
 		/// </summary>
 		public string PrineRexRegistryKey
 		{
-			get { return PrineRexBaseKey + "\\v" + MajorVersionNumber; }
+			get { return BaseKey + "\\v" + MajorVersionNumber; }
 		}
 
 		public string LanguageCode
