@@ -10,13 +10,9 @@ using System.Diagnostics;
 
 
 
-using WelmeVio.Ast;
 using WelmeVio.Functional;
 using WelmeVio.Logging;
 using WelmeVio.Preferences;
-using WelmeVio.Reflecting;
-using WelmeVio.Security.AccessControl.Win32;
-using WelmeVio.Security.Accounts.Win32;
 using WelmeVio.Security.Cryptography;
 using WelmeVio.ServiceProcess;
 using WelmeVio.Win32;
