@@ -4,22 +4,6 @@ using WelmeVio.Activities;
 
 namespace WelmeVio.Zip
 {
-	/// <summary>
-	/// Enumeration for describing the status of the Zip.
-	/// </summary>
-	public enum ZipProgressStatus
-	{
-		/// <summary>
-		/// IsFinished relies on this order: cancelled and done must stay after running, and any new
-		/// terminal state must be added after them.
-		/// </summary>
-		notStarted,
-		running,
-		cancelled,
-		done,
-	}
-
-
 	[Serializable]
 	[ActivityDetailDisplay("WelmeVio.BA.BackupEngines.Zip.ZipProgressDetail, WelmeVio.BA.BackupEngines")]
 	public class ZipProgress
