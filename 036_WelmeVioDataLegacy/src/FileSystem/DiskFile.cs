@@ -817,7 +817,7 @@ namespace WelmeVio.Data.Legacy.FileSystem
         /// </summary>
         /// <param name="target">The item to check against</param>
         /// <returns>Wether the both item are identical.</returns>
-        public override bool IsSameAs(FileSystemItem target)
+        protected override bool IsSameAs(FileSystemItem target)
         {
             if (target == null)
                 return false;

@@ -76,7 +76,7 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		protected abstract bool IsPathRooted(string path);
 
-		public abstract bool IsSameAs(FileSystemItem target);
+		protected abstract bool IsSameAs(FileSystemItem target);
 
 		/// <summary>
 		/// Copies this item's dates and attributes to the target.

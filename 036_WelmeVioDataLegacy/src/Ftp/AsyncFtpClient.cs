@@ -2730,7 +2730,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 					throw new FtpInternalException( "File transfer completed without any error nor data stream." );
 				}
 				NotifyStream notifyStream = new NotifyStream( dataStream, sequenceAsyncResult );
-				notifyStream.ClosingStream += new ClosingStreamEventHandler22( OnDownloadDataStreamClosed );
+				notifyStream.ClosingStream += new ClosingStreamEventHandler( OnDownloadDataStreamClosed );
 				notifyStream.PreventWrite();
 				ftpAsyncResult.Complete( null, notifyStream );
 			}
@@ -2879,7 +2879,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 					throw new FtpInternalException( "File transfer completed without any error nor data stream." );
 				}
 				NotifyStream notifyStream = new NotifyStream( dataStream, sequenceAsyncResult );
-				notifyStream.ClosingStream += new ClosingStreamEventHandler22( OnUploadDataStreamClosed );
+				notifyStream.ClosingStream += new ClosingStreamEventHandler( OnUploadDataStreamClosed );
 				notifyStream.PreventRead();
 				ftpAsyncResult.Complete( null, notifyStream );
 			}

@@ -2797,7 +2797,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 				// Transient is set only on the download wrapper. The upload wrapper does not set
 				// it.
 				wrapper.Transient = true;
-                wrapper.ClosingStream += new ClosingStreamEventHandler22(OnDownloadDataStreamClosed);
+                wrapper.ClosingStream += new ClosingStreamEventHandler(OnDownloadDataStreamClosed);
 				// Reject writes on the returned stream since the data flow was configured for reading
 				wrapper.PreventWrite();
 				return wrapper;
@@ -2897,7 +2897,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 					throw new FtpInternalException("File transfer completed without any error nor data stream.");
 				}
 				NotifyStream wrapper = new NotifyStream(stream, ar);	// use a wrapper that gets the data connection closed notification
-				wrapper.ClosingStream += new ClosingStreamEventHandler22(OnUploadDataStreamClosed);
+				wrapper.ClosingStream += new ClosingStreamEventHandler(OnUploadDataStreamClosed);
 				// Reject reads on the returned stream since the data flow was configured for writing
 				wrapper.PreventRead();
 				return wrapper;
@@ -3402,7 +3402,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 			{
 				IAsyncResult asyncResult = e.UserData as IAsyncResult;
 				NotifyStream wrapper = sender as NotifyStream;
-				wrapper.ClosingStream -= new ClosingStreamEventHandler22(OnDownloadDataStreamClosed);
+				wrapper.ClosingStream -= new ClosingStreamEventHandler(OnDownloadDataStreamClosed);
 				// The sequence comes back from the async state that GetDownloadStream passed to
 				// BeginExecute. Disposing it here matches the sequence that GetDownloadStream left
 				// undisposed on success.
@@ -3448,7 +3448,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 			{
 				IAsyncResult asyncResult = e.UserData as IAsyncResult;
 				NotifyStream wrapper = sender as NotifyStream;
-				wrapper.ClosingStream -= new ClosingStreamEventHandler22(OnUploadDataStreamClosed);
+				wrapper.ClosingStream -= new ClosingStreamEventHandler(OnUploadDataStreamClosed);
 				using (SendFileFtpCommandSequence sequence = asyncResult.AsyncState as SendFileFtpCommandSequence)
 				{
 					try

@@ -3,7 +3,6 @@ using System.IO;
 
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
-using WelmeVio.Data.Legacy.Utils.Diagnostics;
 
 namespace WelmeVio.Data.Legacy.Ftp
 {
@@ -354,7 +353,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 					// The client travels as the NotifyStream's user data so OnReadStreamClosed can
 					// return it to the connection when the stream closes.
 					m_innerStream = new NotifyStream(stream, client);
-					((NotifyStream) m_innerStream).ClosingStream += new ClosingStreamEventHandler22(OnReadStreamClosed);
+					((NotifyStream) m_innerStream).ClosingStream += new ClosingStreamEventHandler(OnReadStreamClosed);
 				}
 				catch (FtpIOException except)
 				{
@@ -398,7 +397,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 		private void OnReadStreamClosed(object sender, NotifyStreamArgs e)
 		{
 			NotifyStream stream = sender as NotifyStream;
-			stream.ClosingStream -= new ClosingStreamEventHandler22(OnReadStreamClosed);
+			stream.ClosingStream -= new ClosingStreamEventHandler(OnReadStreamClosed);
 
             AsyncFtpClient client = e.UserData as AsyncFtpClient;
             

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Globalization;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
-using WelmeVio.Data.Legacy.Buffers;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using WelmeVio.Data.Legacy.Utils.Sockets;
-using WelmeVio.Data.Legacy.Buffers;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {

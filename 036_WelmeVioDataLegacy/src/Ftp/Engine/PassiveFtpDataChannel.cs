@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.Utils.Security.Ssl;
-using WelmeVio.Data.Legacy.Utils.Security.Tls;
 using WelmeVio.Data.Legacy.Utils.Streams;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine

@@ -6,7 +6,6 @@ using System.Threading;
 
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.Utils.Security.Ssl;
-using WelmeVio.Data.Legacy.Utils.Security.Tls;
 
 using System.Security.Cryptography.X509Certificates;
 using SysSsl = System.Net.Security;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 
-using WelmeVio.Data.Legacy.Diagnostics;
 
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using WelmeVio.Data.Legacy.Diagnostics;
 
 using WelmeVio.Data.Legacy.FileSystem;
 

@@ -830,7 +830,7 @@ namespace WelmeVio.Data.Legacy.Utils.Streams
 		/// simply contains the <see cref="NotifyStreamArgs.UserData">user data</see>
 		/// object of the stream.
 		/// </remarks>
-		public event ClosingStreamEventHandler22 ClosingStream;
+		public event ClosingStreamEventHandler ClosingStream;
 
 		#endregion
 		#region IDisposable
@@ -1032,4 +1032,13 @@ namespace WelmeVio.Data.Legacy.Utils.Streams
 	}
 
 	#endregion
+}
+
+namespace WelmeVio.Data.Legacy.Utils.Streams
+{
+	internal delegate void ReadingFromStreamEventHandler(object sender, DataNotifyStreamArgs e);
+
+	internal delegate void WritingToStreamEventHandler(object sender, DataNotifyStreamArgs e);
+
+	internal delegate void ClosingStreamEventHandler(object sender, NotifyStreamArgs e);
 }

@@ -6,7 +6,7 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 #if( FRAMEWORK20 )
 public class ButtonCaptionList : NotifyListBase
 #else
-public class ButtonCaptionList : WelmeVio.Data.Legacy.Utils.Collections.NotifyListBase
+public class ButtonCaptionList : NotifyListBase
 #endif
 {
   internal ButtonCaptionList()
@@ -98,7 +98,7 @@ public class ButtonCaptionList : WelmeVio.Data.Legacy.Utils.Collections.NotifyLi
 #if( FRAMEWORK20 )
 public class DialogMessageList : NotifyListBase
 #else
-public class DialogMessageList : WelmeVio.Data.Legacy.Utils.Collections.NotifyListBase
+public class DialogMessageList : NotifyListBase
 #endif
 {
   internal DialogMessageList()
@@ -190,7 +190,7 @@ public class DialogMessageList : WelmeVio.Data.Legacy.Utils.Collections.NotifyLi
 #if( FRAMEWORK20 )
 public class DialogStringList : NotifyListBase
 #else
-public class DialogStringList : WelmeVio.Data.Legacy.Utils.Collections.NotifyListBase
+public class DialogStringList : NotifyListBase
 #endif
 {
   internal DialogStringList()

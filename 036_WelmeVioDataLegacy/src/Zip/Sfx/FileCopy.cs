@@ -1,4 +1,5 @@
 using System;
+using WelmeVio.Data.Legacy.Utils;
 
 namespace WelmeVio.Data.Legacy.Zip.Sfx
 {

@@ -1,4 +1,5 @@
 using System;
+using WelmeVio.Data.Legacy.Utils;
 using WelmeVio.Data.Legacy.Utils.Collections;
 
 namespace WelmeVio.Data.Legacy.Zip.Sfx

@@ -1,4 +1,5 @@
 using System;
+using WelmeVio.Data.Legacy.Utils;
 using System.ComponentModel;
 using System.IO;
 

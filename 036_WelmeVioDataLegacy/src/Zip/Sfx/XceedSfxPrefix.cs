@@ -1,4 +1,5 @@
 using System;
+using WelmeVio.Data.Legacy.Utils;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;

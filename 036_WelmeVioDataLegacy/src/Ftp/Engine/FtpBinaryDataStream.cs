@@ -1,0 +1,19 @@
+using System.IO;
+
+namespace WelmeVio.Data.Legacy.Ftp.Engine
+{
+	/// <summary>
+	/// Passes bytes through unchanged, unlike FtpAsciiDataStream.
+	/// </summary>
+	internal class FtpBinaryDataStream : FtpDataStream
+	{
+		#region Constructors
+
+		public FtpBinaryDataStream(Stream innerStream)
+			: base(innerStream)
+		{
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,58 @@
+using System;
+
+namespace WelmeVio.Data.Legacy.Ftp.Engine
+{
+	/// <summary>
+	/// Sends MODE; only stream and zlib-compressed modes can be written.
+	/// </summary>
+	internal class TransferModeFtpCommand : FtpCommand
+	{
+		private TransferMode m_mode;
+
+		public TransferModeFtpCommand(TransferMode mode)
+		{
+			if (!Enum.IsDefined(typeof(TransferMode), mode))
+				throw new ArgumentException("Invalid transfer mode.", "mode");
+			m_mode = mode;
+		}
+
+		protected TransferModeFtpCommand(TransferModeFtpCommand template) : base(template)
+		{
+			m_mode = template.m_mode;
+		}
+
+		public TransferMode Mode
+		{
+			get { return m_mode; }
+		}
+
+		public override BaseFtpCommand GetCopy()
+		{
+			return new TransferModeFtpCommand(this);
+		}
+
+		public override string ToString()
+		{
+			string str = "MODE ";
+			switch (m_mode)
+			{
+				case TransferMode.Stream:
+					str += "S"; // Default
+					break;
+				case TransferMode.ZLibCompressed:
+					str += "Z";
+					break;
+				default:
+					throw new FtpInternalException("Invalid transfer mode.");
+			}
+			return str;
+		}
+
+		protected override void ProcessSuccessReply(FtpCommandChannel commandChannel, FtpReply reply)
+		{
+			base.ProcessSuccessReply (commandChannel, reply);
+			// Recorded after success so the data channel uses the mode the server accepted.
+			commandChannel.DataFormat.TransferMode = m_mode;
+		}
+	}
+}
