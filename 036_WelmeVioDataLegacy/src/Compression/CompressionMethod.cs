@@ -20,6 +20,12 @@ namespace WelmeVio.Data.Legacy.Compression
       /// "Deflate64" compression, using a window of 64 KB
       /// (method 9). This is an unofficial extension of the Deflate algorithm.
       /// </summary>
-      Deflated64 = 9
+      Deflated64 = 9,
+
+      BZip2 = 12,
+
+      BWT = 21,
+
+      PPMd = 98
    }
 }

@@ -111,7 +111,49 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		#endregion
 
+		#region CreateWrite
+
+		/// <summary>
+		/// Creates the file (and its folders) and opens it for writing.
+		/// </summary>
+		public Stream CreateWrite()
+		{
+			return CreateWrite(FileShare.None);
+		}
+
+		public Stream CreateWrite(FileShare share)
+		{
+			return CreateWrite(null, null, share);
+		}
+
+		public Stream CreateWrite(FileSystemEvents events, object userData, FileShare share)
+		{
+			using (FileSystemEventsSession session = CreateSession(events, userData))
+			{
+				if (DoExists)
+					throw new ItemAlreadyExistsException(this);
+
+				AbstractFolder parent = this.ParentFolder;
+				if (parent != null && !parent.Exists)
+					parent.Create(events, userData);
+
+				return DoCreateWrite(session, share);
+			}
+		}
+
+		#endregion
+
 		#region Copy
+
+		/// <summary>
+		/// Moves this file over the target file: copied, then deleted here.
+		/// </summary>
+		public AbstractFile MoveTo(AbstractFile destinationFile, bool replaceExistingFile)
+		{
+			AbstractFile copy = CopyTo(destinationFile, replaceExistingFile);
+			Delete();
+			return copy;
+		}
 
 		/// <summary>
 		/// Copies the file into the target file, replacing it only when asked.

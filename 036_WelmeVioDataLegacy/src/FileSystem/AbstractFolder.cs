@@ -46,9 +46,14 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		/// </summary>
 		public AbstractFile GetFile(string relativeName)
 		{
+			return GetFile(null, null, relativeName);
+		}
+
+		public AbstractFile GetFile(FileSystemEvents events, object userData, string relativeName)
+		{
 			string[] parts = SplitRelativeName(relativeName, "relativeName");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				AbstractFolder folder = this;
 				for (int i = 0; i < parts.Length - 1; i++)
@@ -63,9 +68,14 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		/// </summary>
 		public AbstractFolder GetFolder(string relativeName)
 		{
+			return GetFolder(null, null, relativeName);
+		}
+
+		public AbstractFolder GetFolder(FileSystemEvents events, object userData, string relativeName)
+		{
 			string[] parts = SplitRelativeName(relativeName, "relativeName");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				AbstractFolder folder = this;
 				foreach (string part in parts)
@@ -107,6 +117,25 @@ namespace WelmeVio.Data.Legacy.FileSystem
 			}
 
 			return file;
+		}
+
+		/// <summary>
+		/// Creates an empty file of a name no other item of this folder has, for intermediary data.
+		/// </summary>
+		public AbstractFile CreateTempFile()
+		{
+			if (!Exists)
+				Create();
+
+			while (true)
+			{
+				AbstractFile file = GetFile("~tmp" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".tmp");
+				if (!file.Exists)
+				{
+					file.Create();
+					return file;
+				}
+			}
 		}
 
 		private string[] SplitRelativeName(string relativeName, string paramName)

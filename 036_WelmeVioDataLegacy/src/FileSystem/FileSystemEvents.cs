@@ -31,6 +31,11 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		/// </summary>
 		public event ItemExceptionEventHandler ItemException;
 
+		/// <summary>
+		/// The events of an operation nobody listens to.
+		/// </summary>
+		public static readonly FileSystemEvents Empty = new EmptyFileSystemEvents();
+
 		private int m_subOperations;
 
 		/// <summary>
@@ -131,6 +136,8 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		protected FileSystemEvents m_events;
 		protected object m_sender;
 		protected object m_userData;
+		protected FileSystemItem m_currentItem;
+		protected FileSystemItem m_targetItem;
 
 		protected ProgressionInfo m_currentFileBytes = new ProgressionInfo();
 		protected ProgressionInfo m_allFilesBytes = new ProgressionInfo();
@@ -162,6 +169,21 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		{
 			get { return m_userData; }
 			set { m_userData = value; }
+		}
+
+		/// <summary>
+		/// The item the operation is working on, reported with its events.
+		/// </summary>
+		public FileSystemItem CurrentItem
+		{
+			get { return m_currentItem; }
+			set { m_currentItem = value; }
+		}
+
+		public FileSystemItem TargetItem
+		{
+			get { return m_targetItem; }
+			set { m_targetItem = value; }
 		}
 
 		public ProgressionInfo CurrentFileBytes
@@ -203,6 +225,16 @@ namespace WelmeVio.Data.Legacy.FileSystem
 			}
 
 			m_allItems.Processed++;
+		}
+
+		/// <summary>
+		/// Reports a problem met on the current item: it is thrown unless an ItemException
+		/// receiver chooses to ignore it.
+		/// </summary>
+		public void OnException(Exception exception)
+		{
+			if (OnItemException(exception, m_currentItem, m_targetItem) == ItemExceptionAction.Abort)
+				throw exception;
 		}
 
 		/// <summary>
@@ -314,6 +346,10 @@ namespace WelmeVio.Data.Legacy.FileSystem
 	{
 		private object m_userData;
 
+		public FileSystemItem CurrentItem { get; set; }
+
+		public FileSystemItem TargetItem { get; set; }
+
 		public object UserData
 		{
 			get { return m_userData; }
@@ -346,14 +382,14 @@ namespace WelmeVio.Data.Legacy.FileSystem
 			get { return Math.Max(0, m_total - m_processed); }
 		}
 
-		public int Percent
+		public byte Percent
 		{
 			get
 			{
 				if (m_total <= 0)
 					return 0;
 
-				return (int)Math.Min(100, m_processed * 100 / m_total);
+				return (byte)Math.Min(100, m_processed * 100 / m_total);
 			}
 		}
 	}
@@ -366,10 +402,6 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		{
 			m_allItems = allItems;
 		}
-
-		public FileSystemItem CurrentItem { get; set; }
-
-		public FileSystemItem TargetItem { get; set; }
 
 		public ProgressionInfo AllItems
 		{
@@ -387,10 +419,6 @@ namespace WelmeVio.Data.Legacy.FileSystem
 			m_currentFileBytes = currentFileBytes;
 			m_allFilesBytes = allFilesBytes;
 		}
-
-		public FileSystemItem CurrentItem { get; set; }
-
-		public FileSystemItem TargetItem { get; set; }
 
 		public ProgressionInfo CurrentFileBytes
 		{
@@ -421,30 +449,18 @@ namespace WelmeVio.Data.Legacy.FileSystem
 	public class ItemExceptionEventArgs : FileSystemEventArgs
 	{
 		private Exception m_exception;
-		private FileSystemItem m_currentItem;
-		private FileSystemItem m_targetItem;
 		private ItemExceptionAction m_action = ItemExceptionAction.Abort;
 
 		public ItemExceptionEventArgs(Exception exception, FileSystemItem currentItem, FileSystemItem targetItem)
 		{
 			m_exception = exception;
-			m_currentItem = currentItem;
-			m_targetItem = targetItem;
+			CurrentItem = currentItem;
+			TargetItem = targetItem;
 		}
 
 		public Exception Exception
 		{
 			get { return m_exception; }
-		}
-
-		public FileSystemItem CurrentItem
-		{
-			get { return m_currentItem; }
-		}
-
-		public FileSystemItem TargetItem
-		{
-			get { return m_targetItem; }
 		}
 
 		public ItemExceptionAction Action

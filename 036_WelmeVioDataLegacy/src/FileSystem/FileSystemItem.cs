@@ -294,10 +294,15 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		public void ApplyPropertiesTo(FileSystemItem targetItem)
 		{
+			ApplyPropertiesTo(null, null, targetItem);
+		}
+
+		public void ApplyPropertiesTo(FileSystemEvents events, object userData, FileSystemItem targetItem)
+		{
 			if (targetItem == null)
 				throw new ArgumentNullException("targetItem");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				DoApplyPropertiesTo(session, targetItem);
 			}

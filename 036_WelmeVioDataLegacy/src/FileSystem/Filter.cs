@@ -30,6 +30,14 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		}
 
 		/// <summary>
+		/// Whether the item is of a kind (file or folder) the filter applies to.
+		/// </summary>
+		protected bool IsItemInScope(FileSystemItem item)
+		{
+			return AppliesTo(item, this.Scope);
+		}
+
+		/// <summary>
 		/// Tells whether the item passes the filter.
 		/// </summary>
 		public abstract bool IsItemMatching(FileSystemItem item);
@@ -158,11 +166,6 @@ namespace WelmeVio.Data.Legacy.FileSystem
 				else
 					m_batch.BeginUpdate();
 			}
-		}
-
-		public AutoBatchUpdate(FileSystemItem item)
-			: this(item as IBatchUpdateable)
-		{
 		}
 
 		public void Dispose()

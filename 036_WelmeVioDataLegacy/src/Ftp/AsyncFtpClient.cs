@@ -1677,8 +1677,8 @@ namespace WelmeVio.Data.Legacy.Ftp
 
 		private IAsyncResult BeginReceiveFile( FtpCommandChannel commandChannel, RestartFtpCommand restartCommand, RetrieveFileFtpCommand retrieveCommand, AsyncCallback callback, object state )
 		{
-			TypeFtpCommand typeCommand = GetTypeCommand( false );
-			DataFtpCommand dataCommand = GetDataCommand();
+			TypeFtpCommand typeCommand = ((IProvideFtpCommands)this).GetTypeCommand( false );
+			DataFtpCommand dataCommand = ((IProvideFtpCommands)this).GetDataCommand();
 
 			ReceiveFileFtpCommandSequence sequence = new ReceiveFileFtpCommandSequence( typeCommand, dataCommand, restartCommand, retrieveCommand );
 			try
@@ -2059,8 +2059,8 @@ namespace WelmeVio.Data.Legacy.Ftp
 
 		private IAsyncResult BeginSendFile( FtpCommandChannel commandChannel, BaseStoreFileFtpCommand storeCommand, AsyncCallback callback, object state )
 		{
-			TypeFtpCommand typeCommand = GetTypeCommand( false );
-			DataFtpCommand dataCommand = GetDataCommand();
+			TypeFtpCommand typeCommand = ((IProvideFtpCommands)this).GetTypeCommand( false );
+			DataFtpCommand dataCommand = ((IProvideFtpCommands)this).GetDataCommand();
 
 			AllocateFtpCommand allocateCommand = null;
 			if( PreAllocateStorage && storeCommand.LocalFileSize > 0 )
@@ -2642,8 +2642,8 @@ namespace WelmeVio.Data.Legacy.Ftp
 			try
 			{
 				// Build commands
-				TypeFtpCommand typeCommand = GetTypeCommand( false );
-				DataFtpCommand dataCommand = GetDataCommand();
+				TypeFtpCommand typeCommand = ((IProvideFtpCommands)this).GetTypeCommand( false );
+				DataFtpCommand dataCommand = ((IProvideFtpCommands)this).GetDataCommand();
 				RestartFtpCommand restartCommand = offset == 0 ? null : new RestartFtpCommand( offset );
 				RetrieveFileFtpCommand retrieveCommand = new RetrieveFileFtpCommand( LocalToServer( remoteFilename ) );
 
@@ -2792,8 +2792,8 @@ namespace WelmeVio.Data.Legacy.Ftp
 			try
 			{
 				// Build commands
-				TypeFtpCommand typeCommand = GetTypeCommand( false );
-				DataFtpCommand dataCommand = GetDataCommand();
+				TypeFtpCommand typeCommand = ((IProvideFtpCommands)this).GetTypeCommand( false );
+				DataFtpCommand dataCommand = ((IProvideFtpCommands)this).GetDataCommand();
 				BaseStoreFileFtpCommand storeCommand = append ? (BaseStoreFileFtpCommand)new AppendFileFtpCommand( remoteFilename ) : new StoreFileFtpCommand( remoteFilename );
 
 				// Build command sequence

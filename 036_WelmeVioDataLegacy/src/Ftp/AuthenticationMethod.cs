@@ -18,6 +18,8 @@ namespace WelmeVio.Data.Legacy.Ftp
       /// <summary>
       /// The connection is encrypted using the AUTH TLS protocol command. 
       /// </summary>
-      Tls = 2
+      Tls = 2,
+
+      Clear = None
    }
 }

@@ -7,6 +7,13 @@ namespace WelmeVio.Data.Legacy.Ftp
    public enum FtpClientState
    {
       NotConnected = 0,
+
+      Busy = 2,
+
+      GettingExtendedFeatures = 79,
+
+      ChangingTransferMode = 83,
+
       Connecting = 6,
       Connected = 1,
       Authenticating = 75,

@@ -33,7 +33,6 @@ namespace WelmeVio.Data.Legacy.Ftp
         private string m_hostName;
         private string m_userName;
         private string m_password;
-        private TransferMode m_transferMode;
         private ISynchronizeInvoke m_synchronizingObject;
         /// <summary>
         /// Passive transfers are the default until PassiveTransfer is changed.
@@ -55,7 +54,6 @@ namespace WelmeVio.Data.Legacy.Ftp
         /// Replaced by the endpoint's port after a client connects through an IPEndPoint.
         /// </summary>
         private int m_port = 21;
-        private bool m_sendTelnetInterruptSignal = true;
         private AuthenticationMethod m_authenticationMethod;
         private VerificationFlags m_verificationFlags;
         private Certificate m_clientCertificate;
@@ -240,46 +238,6 @@ namespace WelmeVio.Data.Legacy.Ftp
             get
             {
                 return m_hostName;
-            }
-        }
-        /// <summary>
-        /// Gets or sets the transfer mode that is to be used on the connection.
-        /// </summary>
-        /// <exception cref="System.NotSupportedException">Attempt to set <see cref="TransferMode"/> 
-        /// after connections have been established.</exception>
-        /// <exception cref="ObjectDisposedException">Attempt to set <see cref="TransferMode"/> 
-        /// after the connection has been closed.</exception>
-        public TransferMode TransferMode
-        {
-            get
-            {
-                return m_transferMode;
-            }
-            set
-            {
-                this.CheckIfDisposed();
-                // Only idle pooled clients are counted here.
-                if ( m_connections.Count > 0 )
-                {
-                    throw new NotSupportedException(
-                        "Cannot set TransferMode once connections have been made to the FTP server." ) ;
-                }
-                m_transferMode = value;
-            }
-        }
-        /// <summary>
-        /// Gets or sets a value indicating whether a network stream should send a telnet IAC (interpret as command) signal
-        /// when a file transfer is aborted.
-        /// </summary>
-        public bool SendTelnetInterruptSignal
-        {
-            get
-            {
-                return m_sendTelnetInterruptSignal;
-            }
-            set
-            {
-                m_sendTelnetInterruptSignal = value;
             }
         }
         /// <summary>
@@ -912,7 +870,6 @@ namespace WelmeVio.Data.Legacy.Ftp
             client.ServerFolderSeparator = this.ServerFolderSeparator;
             client.Timeout = this.Timeout;
             client.KeepAliveInterval = this.KeepAliveInterval;
-            client.SendTelnetInterruptSignal = this.SendTelnetInterruptSignal;
 
             // After connecting from an endpoint the host name is empty, so it is taken from the
             // client. The server address, and with it Port, is refreshed from the client on every
@@ -1061,14 +1018,6 @@ namespace WelmeVio.Data.Legacy.Ftp
                     {
                         client.Login( m_userName, m_password );
                     }
-
-                    // The transfer mode is sent once, during sign-in. This is why the TransferMode
-                    // setter refuses changes while clients are pooled: pooled clients would keep
-                    // the old mode.
-                    if ( m_transferMode != TransferMode.Default )
-                    {
-                        client.ChangeTransferMode( m_transferMode );
-                    }
                 }
                 else
                 {
@@ -1104,16 +1053,6 @@ namespace WelmeVio.Data.Legacy.Ftp
                     }
 
                     client.EndLogin( result );
-
-                    if ( m_transferMode != TransferMode.Default )
-                    {
-                        result = client.BeginChangeTransferMode( m_transferMode, null, null );
-                        while ( !result.AsyncWaitHandle.WaitOne( 500, false ) )
-                        {
-                            this.OnWaitingForAsyncOperation();
-                        }
-                        client.EndChangeTransferMode( result );
-                    }
                 }
             }
             catch

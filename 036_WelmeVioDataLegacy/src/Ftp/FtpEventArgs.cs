@@ -84,7 +84,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 	/// </summary>
 	public enum VerificationStatus
 	{
-		Success = 0,
+		Ok = 0,
 		Expired,
 		InvalidName,
 		UntrustedRoot,

@@ -9,6 +9,8 @@ namespace WelmeVio.Data.Legacy.Ftp
       /// The item's type is unknown.
       /// </summary>
       Unknown = 0,
+
+      None = Unknown,
       
       /// <summary>
       /// The item is a file.

@@ -42,6 +42,8 @@ namespace WelmeVio.Data.Legacy.Ftp
       /// <summary>
       /// The FTP reply is invalid.
       /// </summary>
-      Invalid = 6
+      Invalid = 6,
+
+      AwaitReply = 7
    }
 }

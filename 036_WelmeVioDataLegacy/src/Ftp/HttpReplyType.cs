@@ -8,7 +8,7 @@ namespace WelmeVio.Data.Legacy.Ftp
       /// <summary>
       /// Values 1 to 5 match the first digit of the HTTP status code.
       /// </summary>
-      Incomplete = 0,
+      Unknown = 0,
       
       Informational = 1,
       
@@ -20,6 +20,6 @@ namespace WelmeVio.Data.Legacy.Ftp
       
       ServerError = 5,
       
-      Invalid = 6
+      Undefined = 6
    }
 }

@@ -7,6 +7,10 @@ namespace WelmeVio.Data.Legacy.Ftp
    {
       Stream = 0,
       Block = 1,
-      Compressed = 2
+      Compressed = 2,
+
+      ZLibCompressed = 3,
+
+      Default = Stream
    }
 }

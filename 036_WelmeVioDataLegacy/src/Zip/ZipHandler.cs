@@ -8,6 +8,7 @@ using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
 using WelmeVio.Data.Legacy.Zip.Sfx;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
+using WelmeVio.Data.Legacy.Utils;
 
 namespace WelmeVio.Data.Legacy.Zip
 {
@@ -1259,7 +1260,7 @@ namespace WelmeVio.Data.Legacy.Zip
 				ZipItemHandler root = GetItemHandler(Path.DirectorySeparatorChar.ToString());
 				if (zipSession != null)
 				{
-					zipSession.InitializeTotalItems(m_endHeader.CentralHeadersTotal);
+					zipSession.InitializeTotalItems((long)m_endHeader.CentralHeadersTotal);
 				}
 				if (m_endHeader.CentralHeadersTotal > 0)
 				{

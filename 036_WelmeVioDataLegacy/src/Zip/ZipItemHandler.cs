@@ -4,6 +4,7 @@ using System.Collections;
 using WelmeVio.Data.Legacy.Compression;
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using WelmeVio.Data.Legacy.Compression.Formats;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

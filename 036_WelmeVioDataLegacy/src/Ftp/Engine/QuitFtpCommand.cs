@@ -10,6 +10,13 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 	{
 		private bool m_sendTelnetInterruptSignal;
 
+		public QuitFtpCommand() : this(false)
+
+		{
+
+		}
+
+
 		public QuitFtpCommand(bool sendTelnetInterruptSignal)
 		{
 			m_sendTelnetInterruptSignal = sendTelnetInterruptSignal;

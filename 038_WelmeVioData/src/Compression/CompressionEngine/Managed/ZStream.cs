@@ -63,10 +63,10 @@ namespace WelmeVio.Data.Compression.CompressionEngine.Managed
 	{
 		private const int Z_DEFLATED = 8;
 
-		public static int DeflateInit2(z_stream_s strm, int level, int method, int windowBits, int memLevel, CompressionStrategy strategy)
+		public static ReturnCode DeflateInit2(z_stream_s strm, int level, int method, int windowBits, int memLevel, CompressionStrategy strategy)
 		{
 			if (strm == null || method != Z_DEFLATED)
-				return (int)ReturnCode.Z_STREAM_ERROR;
+				return ReturnCode.Z_STREAM_ERROR;
 
 			if (level < 0 || level > 9)
 				level = Deflater.DEFAULT_COMPRESSION;
@@ -82,7 +82,7 @@ namespace WelmeVio.Data.Compression.CompressionEngine.Managed
 					break;
 			}
 
-			return (int)ReturnCode.Z_OK;
+			return ReturnCode.Z_OK;
 		}
 
 		public static ReturnCode Deflate(z_stream_s strm, FlushValue flush)
@@ -122,13 +122,13 @@ namespace WelmeVio.Data.Compression.CompressionEngine.Managed
 			return ReturnCode.Z_OK;
 		}
 
-		public static int InflateInit2(ref z_stream_s strm, int method, int windowBits)
+		public static ReturnCode InflateInit2(ref z_stream_s strm, int method, int windowBits)
 		{
 			if (strm == null || method != Z_DEFLATED)
-				return (int)ReturnCode.Z_STREAM_ERROR;
+				return ReturnCode.Z_STREAM_ERROR;
 
 			strm.inflater = new Inflater(windowBits < 0);
-			return (int)ReturnCode.Z_OK;
+			return ReturnCode.Z_OK;
 		}
 
 		public static ReturnCode Inflate(ref z_stream_s strm, FlushValue flush)
