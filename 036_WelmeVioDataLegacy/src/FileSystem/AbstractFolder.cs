@@ -73,6 +73,10 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		public AbstractFolder GetFolder(FileSystemEvents events, object userData, string relativeName)
 		{
+			// A name made only of separators ("\\" or "/") stands for this folder itself.
+			if (relativeName != null && relativeName.Trim('\\', '/').Length == 0 && relativeName.Length > 0)
+				return this;
+
 			string[] parts = SplitRelativeName(relativeName, "relativeName");
 
 			using (FileSystemEventsSession session = CreateSession(events, userData))
