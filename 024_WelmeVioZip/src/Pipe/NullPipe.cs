@@ -9,7 +9,7 @@ namespace WelmeVio.Zip.Pipe
 			maxLengthExpected = 0;
 			defaultPipeLength= 0;
 
-			stream= new NullStream();
+			stream= System.IO.Stream.Null;
 			pipeType= PipeConstants.PipeType.NullPipe;
 			lastBlockDone= true;
 		}
