@@ -76,7 +76,7 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		protected abstract bool IsPathRooted(string path);
 
-		public abstract bool IsSameAs(FileSystemItem target);
+		protected abstract bool IsSameAs(FileSystemItem target);
 
 		/// <summary>
 		/// Copies this item's dates and attributes to the target.
@@ -294,10 +294,15 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		public void ApplyPropertiesTo(FileSystemItem targetItem)
 		{
+			ApplyPropertiesTo(null, null, targetItem);
+		}
+
+		public void ApplyPropertiesTo(FileSystemEvents events, object userData, FileSystemItem targetItem)
+		{
 			if (targetItem == null)
 				throw new ArgumentNullException("targetItem");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				DoApplyPropertiesTo(session, targetItem);
 			}
