@@ -43,7 +43,7 @@ namespace WelmeVio.Replicator
 		/// exclude filter.
 		/// </summary>
 		public NormalCopyManager() :
-			this( null, (IVssSelections)null )
+			this( null, Maybe<IVssSelections>.Nothing )
 		{ }
 
 		protected override Path InternalTranslatePath( Path path )

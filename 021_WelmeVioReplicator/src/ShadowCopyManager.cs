@@ -309,7 +309,7 @@ namespace WelmeVio.Replicator
 
                         // Failed components are reported and marked in VSS, but their details are
                         // not saved as metadata.
-                        if (args.Status != VssSuccessStatus.Failed)
+                        if (args.Status != VssSuccessStatus.None)
                         {
                             foreach (var metadataSaver in vssMetadataSaver)
                             {

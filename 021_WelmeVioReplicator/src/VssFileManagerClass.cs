@@ -102,6 +102,18 @@ namespace WelmeVio.Replicator
         }
 
         /// <summary>
+        /// Whether system state components were selected and none of them lost a file.
+        /// </summary>
+        public bool SystemStateBackupSuccessful
+        {
+            get
+            {
+                var systemState = components.Intersect(writerMetadataCollection.SystemStateComponents).ToList();
+                return systemState.Count > 0 && !systemState.Any(failed.Contains);
+            }
+        }
+
+        /// <summary>
         /// Tells the handler of each selected component, with whether all its files were copied.
         /// </summary>
         public void VisitComponents(EventHandler<VssComponentVisitorArgs> handler)

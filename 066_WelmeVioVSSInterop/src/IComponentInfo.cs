@@ -7,12 +7,8 @@ namespace WelmeVio.VSSInterop
     /// What a writer's metadata tells of one of its components: its identity, how it may be
     /// selected, and the files it covers.
     /// </summary>
-    public interface IComponentInfo : IComponentWithCaption
+    public interface IComponentInfo : IComponentInstance, IComponentWithCaption
     {
-        Guid InstanceId { get; }
-
-        ComponentType Type { get; }
-
         byte[] Icon { get; }
 
         bool RestoreMetadata { get; }
