@@ -73,7 +73,7 @@ namespace WelmeVio.VSSInterop
         }
 
 
-        protected override void SaveSettings()
+        public override void SaveSettings()
         {
             // The CSV is regenerated from the parsed array before saving, so invalid entries from
             // the file are not written back.
