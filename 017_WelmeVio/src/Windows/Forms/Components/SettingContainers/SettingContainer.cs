@@ -15,7 +15,7 @@ namespace WelmeVio.Windows.Forms.Components
 	/// when the user edits anything. The base clears HasChanged on load and save, and checks
 	/// the validatable controls it holds.
 	/// </summary>
-	public class SettingContainer : BorderedPanels.BorderedPanel, ISaveLoadableEndPoint, IValidatable, IMenuItemContainer
+	public partial class SettingContainer : BorderedPanels.BorderedPanel, ISaveLoadableEndPoint, IValidatable, IMenuItemContainer
 	{
 		private bool hasChanged;
 
