@@ -79,30 +79,49 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		protected abstract bool IsSameAs(FileSystemItem target);
 
 		/// <summary>
-		/// Copies this item's dates and attributes to the target.
+		/// Copies this item's dates and attributes to the target, where both keep them, then
+		/// lets the target take what else it keeps from this item.
 		/// </summary>
 		protected virtual void DoApplyPropertiesTo(FileSystemEventsSession session, FileSystemItem targetItem)
 		{
+			// Attributes wait until the data is written, a read-only one would refuse the writing.
+			if (this.HasAttributes && targetItem.HasAttributes && !session.ApplyingBeforeData)
+				ApplyProperty(delegate { targetItem.DoAttributes = this.Attributes; });
+
+			if (this.HasCreationDateTime && targetItem.HasCreationDateTime && this.CreationDateTime != DateTime.MinValue)
+				ApplyProperty(delegate { targetItem.CreationDateTime = this.CreationDateTime; });
+
+			if (this.HasLastWriteDateTime && targetItem.HasLastWriteDateTime && this.LastWriteDateTime != DateTime.MinValue)
+				ApplyProperty(delegate { targetItem.LastWriteDateTime = this.LastWriteDateTime; });
+
+			if (this.HasLastAccessDateTime && targetItem.HasLastAccessDateTime && this.LastAccessDateTime != DateTime.MinValue)
+				ApplyProperty(delegate { targetItem.LastAccessDateTime = this.LastAccessDateTime; });
+
 			targetItem.DoApplyPropertiesFrom(session, this);
 		}
 
 		/// <summary>
-		/// Takes the source's dates and attributes where both items keep them.
+		/// A property the target's file system cannot keep is left as it is.
+		/// </summary>
+		private static void ApplyProperty(Action apply)
+		{
+			try
+			{
+				apply();
+			}
+			catch (FileSystemNotSupportedException)
+			{
+			}
+		}
+
+		/// <summary>
+		/// Takes from the source item what this file system keeps beyond the dates and
+		/// attributes (a tar entry its expected size); the common properties are already set.
 		/// </summary>
 		protected virtual void DoApplyPropertiesFrom(FileSystemEventsSession session, FileSystemItem sourceItem)
 		{
-			// Attributes wait until the data is written, a read-only one would refuse the writing.
-			if (sourceItem.HasAttributes && this.HasAttributes && !session.ApplyingBeforeData)
-				this.DoAttributes = sourceItem.Attributes;
-
-			if (sourceItem.HasCreationDateTime && this.HasCreationDateTime && sourceItem.CreationDateTime != DateTime.MinValue)
-				this.DoCreationDateTime = sourceItem.CreationDateTime;
-
-			if (sourceItem.HasLastWriteDateTime && this.HasLastWriteDateTime && sourceItem.LastWriteDateTime != DateTime.MinValue)
-				this.DoLastWriteDateTime = sourceItem.LastWriteDateTime;
-
-			if (sourceItem.HasLastAccessDateTime && this.HasLastAccessDateTime && sourceItem.LastAccessDateTime != DateTime.MinValue)
-				this.DoLastAccessDateTime = sourceItem.LastAccessDateTime;
+			if (sourceItem == null)
+				throw new ArgumentNullException("sourceItem");
 		}
 
 		/// <summary>

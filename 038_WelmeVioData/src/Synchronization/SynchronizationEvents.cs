@@ -20,14 +20,15 @@ namespace WelmeVio.Data.Synchronization
 	}
 
 	/// <summary>
-	/// Why an item conflicts with the master item.
+	/// Why an item conflicts with the master item; an item may have several reasons.
 	/// </summary>
+	[Flags]
 	public enum SynchronizationConflictReason
 	{
 		NoConflict = 0,
-		ModifiedAfterLastSynchronization = 1,
-		MoreRecentThanMaster = 2,
-		SameDateAsMasterDifferentData = 3
+		ModifiedAfterLastSynchronization = 0x1,
+		MoreRecentThanMaster = 0x2,
+		SameDateAsMasterDifferentData = 0x4
 	}
 
 	/// <summary>
