@@ -44,5 +44,25 @@ namespace WelmeVio.Tests.Data
 			Assert.Equal(new string('c', 3000), File.ReadAllText(Path.Combine(restored, "catalogue.db")));
 			Assert.Equal("started\nfinished\n", File.ReadAllText(Path.Combine(restored, "logs", "run.log")));
 		}
+
+		[Fact]
+		public void CompressedTarIsReadableByGzipAndTar()
+		{
+			// QuickTar with compression: a .tar.gz the system's tar lists, then untarred back.
+			string tarPath = Path.Combine(m_root, "data.tar.gz");
+			QuickTar.Tar(tarPath, true, true, true, true, Path.Combine(m_root, "data", "*"));
+
+			Process list = Process.Start(new ProcessStartInfo("tar", "-tzf \"" + tarPath + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
+			string listing = list.StandardOutput.ReadToEnd();
+			list.WaitForExit();
+			Assert.Equal(0, list.ExitCode);
+			Assert.Contains("run.log", listing);
+
+			string restored = Path.Combine(m_root, "restored");
+			QuickTar.Untar(tarPath, restored, true, true, true, true, "*");
+
+			Assert.Equal(new string('c', 3000), File.ReadAllText(Path.Combine(restored, "catalogue.db")));
+			Assert.Equal("started\nfinished\n", File.ReadAllText(Path.Combine(restored, "logs", "run.log")));
+		}
 	}
 }

@@ -198,7 +198,22 @@ namespace WelmeVio.Data.FileSystem
 
 		public AbstractFolder[] GetFolders(FileSystemEvents events, object userData, bool recursive, params object[] filters)
 		{
-			ArrayList items = Collect(events, userData, recursive, filters, false, true);
+			Filter[] filterList = Filter.GetFiltersFromParams(filters);
+
+			using (FileSystemEventsSession session = CreateSession(events, userData))
+			{
+				return DoGetFolders(session, recursive, filterList);
+			}
+		}
+
+		/// <summary>
+		/// Lists the folders of this folder that pass the filters (a file system without folders
+		/// answers at once).
+		/// </summary>
+		protected virtual AbstractFolder[] DoGetFolders(FileSystemEventsSession session, bool recursive, Filter[] filters)
+		{
+			ArrayList items = new ArrayList();
+			Collect(session, recursive, filters, false, true, items);
 			return (AbstractFolder[])items.ToArray(typeof(AbstractFolder));
 		}
 

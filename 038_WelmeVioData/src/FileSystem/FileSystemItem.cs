@@ -14,6 +14,11 @@ namespace WelmeVio.Data.FileSystem
 		/// <summary>
 		/// Characters that a name or a path cannot hold.
 		/// </summary>
+		/// <summary>
+		/// The separator of the folders in the full names.
+		/// </summary>
+		public static readonly string FolderSeparator = Path.DirectorySeparatorChar.ToString();
+
 		protected internal static readonly char[] InvalidChars = new char[] { '"', '<', '>', '|', '*', '?', '\0' };
 
 		protected FileSystemItem()

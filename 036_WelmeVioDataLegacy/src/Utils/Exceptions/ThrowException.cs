@@ -24,7 +24,7 @@ namespace WelmeVio.Data.Legacy.Utils.Exceptions
 	/// </summary>
 	internal static class ExceptionFilter
 	{
-		public static bool IsPublicException(Exception exception)
+		public static bool IsPublicException(this Exception exception)
 		{
 			return exception is ArgumentException
 				|| exception is InvalidOperationException

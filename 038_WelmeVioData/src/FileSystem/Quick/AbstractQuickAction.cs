@@ -56,6 +56,22 @@ namespace WelmeVio.Data.FileSystem.Quick
 		}
 
 		/// <summary>
+		/// Deletes from the folder the files that match the masks.
+		/// </summary>
+		public void RemoveFiles(AbstractFolder folder, bool recursive, params string[] fileMasks)
+		{
+			if (folder == null)
+				throw new ArgumentNullException("folder");
+
+			if (fileMasks == null || fileMasks.Length == 0)
+				throw new ArgumentNullException("fileMasks");
+
+			object filter = fileMasks.Length == 1 ? (object)fileMasks[0] : new OrFilter(fileMasks);
+			foreach (AbstractFile file in folder.GetFiles(recursive, filter))
+				file.Delete();
+		}
+
+		/// <summary>
 		/// Turns paths into items. With isFromDiskPath the paths name disk files and folders
 		/// (a last part with wildcards is a mask); otherwise they are relative to the folder
 		/// (an archive). A folder named whole is taken whole; a mask takes the matching files
