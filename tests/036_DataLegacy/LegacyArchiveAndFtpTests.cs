@@ -42,6 +42,30 @@ namespace WelmeVio.Tests.DataLegacy
 		}
 
 		[Fact]
+		public void GZippedFileIsStandardGzip()
+		{
+			// Written through the legacy gzip file system, read by the framework's GZipStream;
+			// then a framework gzip read back through the legacy one.
+			string gz = Path.Combine(m_root, "a.txt.gz");
+			WelmeVio.Data.Legacy.FileSystem.AbstractFile source = new WelmeVio.Data.Legacy.FileSystem.DiskFile(Path.Combine(m_root, "src", "a.txt"));
+			WelmeVio.Data.Legacy.GZip.GZippedFile zipped = new WelmeVio.Data.Legacy.GZip.GZippedFile(new WelmeVio.Data.Legacy.FileSystem.DiskFile(gz));
+			source.CopyTo(zipped, true);
+
+			using (System.IO.Compression.GZipStream reader = new System.IO.Compression.GZipStream(File.OpenRead(gz), System.IO.Compression.CompressionMode.Decompress))
+			using (StreamReader text = new StreamReader(reader))
+				Assert.Equal(File.ReadAllText(Path.Combine(m_root, "src", "a.txt")), text.ReadToEnd());
+
+			string other = Path.Combine(m_root, "b.txt.gz");
+			using (System.IO.Compression.GZipStream writer = new System.IO.Compression.GZipStream(File.Create(other), System.IO.Compression.CompressionMode.Compress))
+			using (StreamWriter text = new StreamWriter(writer))
+				text.Write("framework gzip");
+
+			using (Stream read = new WelmeVio.Data.Legacy.GZip.GZippedFile(new WelmeVio.Data.Legacy.FileSystem.DiskFile(other)).OpenRead())
+			using (StreamReader text = new StreamReader(read))
+				Assert.Equal("framework gzip", text.ReadToEnd());
+		}
+
+		[Fact]
 		public void LegacyClientSendsAndReceivesAFile()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

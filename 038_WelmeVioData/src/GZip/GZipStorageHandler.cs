@@ -313,9 +313,19 @@ namespace WelmeVio.Data.GZip
 			m_fullName = fullName;
 		}
 
+		/// <summary>
+		/// The name in the header; a member stored without one is named after the gzip file
+		/// ("data.tar" for "data.tar.gz"), once the item belongs to its storage.
+		/// </summary>
 		public override string FullName
 		{
-			get { return m_fullName; }
+			get
+			{
+				if (m_fullName == null && Location.Storage != null)
+					return Path.DirectorySeparatorChar + GZipStorageHandler.DefaultFileName(Location.Storage.Handler.MainFile.Name);
+
+				return m_fullName;
+			}
 			set { m_fullName = value; }
 		}
 
@@ -379,10 +389,7 @@ namespace WelmeVio.Data.GZip
 			if ((flags & FlagHeaderCrc) != 0)
 				reader.ReadUInt16();
 
-			if (string.IsNullOrEmpty(name))
-				name = GZipStorageHandler.DefaultFileName(((GZipStorage)Location.Storage).Handler.MainFile.Name);
-
-			m_fullName = Path.DirectorySeparatorChar + name;
+			m_fullName = string.IsNullOrEmpty(name) ? null : Path.DirectorySeparatorChar + name;
 			long headerSize = source.Position - start;
 
 			ReadFooterFields(source, start + headerSize);
@@ -468,7 +475,7 @@ namespace WelmeVio.Data.GZip
 			MemoryStream header = new MemoryStream();
 			BinaryWriter writer = new BinaryWriter(header);
 
-			string name = m_fullName.TrimStart(Path.DirectorySeparatorChar);
+			string name = FullName.TrimStart(Path.DirectorySeparatorChar);
 			byte flags = FlagName;
 			if (IsTextFile) flags |= FlagText;
 			if (ExtraHeader.Length > 0) flags |= FlagExtra;
