@@ -15,6 +15,11 @@ namespace WelmeVio.BA.BackupDestinations
 		SkipNTFSCheck = 8,
 		MakeBootable = 16,
 		WrappedDestination = 32,
-		DisconnectAfterCheck = 64
+		DisconnectAfterCheck = 64,
+		Medium = 128,
+		PrepareAndUse = 256,
+		FullCheckOnMirror = 512,
+		DestinationAccessOnly = 1024,
+		FileCatalogueChecks = 2048
 	}
 }
