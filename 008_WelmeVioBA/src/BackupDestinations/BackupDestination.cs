@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.Notifications;
 using WelmeVio.Collections;
+using WelmeVio.FileCatalogue;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 
@@ -17,13 +19,19 @@ namespace WelmeVio.BA.BackupDestinations
     /// </summary>
     [Serializable]
     [ClassSetting(ClassSectionType.BackupDestination)]
-    public abstract class BackupDestination : SettingsBase, IExecutionDictionaryConsumer
+    public abstract class BackupDestination : SettingsBase, IExecutionDictionaryConsumer, ITestConnection
     {
         /// <summary>
         /// The capabilities of the engine the destination serves; the schemes it offers are built on them.
         /// </summary>
-        [NonSetting]
+        [Setting]
         protected EngineCapabilities engineCapabilities;
+
+        /// <summary>
+        /// True after GoSmall: the copy kept beside a catalogue holds its place only, not the engine's capabilities.
+        /// </summary>
+        [Setting]
+        private bool isSmall;
 
         [NonSetting]
         protected DestinationActions myActions;
@@ -92,6 +100,32 @@ namespace WelmeVio.BA.BackupDestinations
             set { howToTestOptions = value; }
         }
 
+        /// <summary>
+        /// Per cent of the medium used above which the media usage report warns.
+        /// </summary>
+        public const uint DefaultMediaUsageWarningThreshold = 90;
+
+        [Setting]
+        private uint mediaUsageWarningThreshold = DefaultMediaUsageWarningThreshold;
+
+        public uint MediaUsageWarningThreshold
+        {
+            get { return mediaUsageWarningThreshold; }
+            set { mediaUsageWarningThreshold = value; }
+        }
+
+        [Setting]
+        private BackupScheme backupScheme;
+
+        /// <summary>
+        /// The scheme the job uses on this destination.
+        /// </summary>
+        public virtual BackupScheme BackupScheme
+        {
+            get { return backupScheme; }
+            set { backupScheme = value; }
+        }
+
         public abstract DestinationType DestinationType { get; }
 
         public virtual string UI_Name
@@ -122,6 +156,14 @@ namespace WelmeVio.BA.BackupDestinations
         /// <summary>
         /// The reminder a portable destination sends to change its medium.
         /// </summary>
+        /// <summary>
+        /// True where the destination needs an add-on bought before it can be used.
+        /// </summary>
+        public virtual bool UI_RequiresAddonPurchase
+        {
+            get { return false; }
+        }
+
         public virtual NotificationDefault ReminderTextDefault
         {
             get { return null; }
@@ -140,6 +182,37 @@ namespace WelmeVio.BA.BackupDestinations
         public virtual BackupScheme[] GetBackupSchemes()
         {
             return new BackupScheme[0];
+        }
+        #endregion
+
+        #region Testing
+        public bool IsExecuteHidden
+        {
+            get { return howToTestOptions.IsExecuteHidden; }
+        }
+
+        public bool IsElevatedRightsRequired
+        {
+            get { return howToTestOptions.IsElevatedRightsRequired; }
+        }
+
+        public bool IsFullUserEnvironmentRequired
+        {
+            get { return howToTestOptions.IsFullUserEnvironmentRequired; }
+        }
+
+        /// <summary>
+        /// Checks the destination as an analysis (progress goes to the saved DestinationAnalyser)
+        /// on the medium given, or a test medium; details gets the report as text.
+        /// </summary>
+        public virtual DestinationCheckSection TestConnection(ref string details, GenericMedium medium, ICanRequestProtectorAccess protectorAccess, IMachineNameJobKey machineNameJobKey)
+        {
+            if (medium == null)
+                medium = CreateTestGenericMedium();
+            // A test runs outside any backup, so the mode is the default one.
+            DestinationCheckSection result = Actions.DestinationCheck(new DestinationCheckArgs(medium, default(BackupMode), DestinationCheckMode.Analyse, machineNameJobKey));
+            details = result.ToPlainText();
+            return result;
         }
         #endregion
 
@@ -165,6 +238,131 @@ namespace WelmeVio.BA.BackupDestinations
         /// </summary>
         public virtual void DoReplaceVariables()
         {
+        }
+        #endregion
+
+        #region File catalogues
+        public bool AmISmall
+        {
+            get { return isSmall; }
+        }
+
+        public void GoSmall()
+        {
+            engineCapabilities = null;
+            isSmall = true;
+        }
+
+        public void GoBig()
+        {
+            if (engineCapabilities == null)
+                engineCapabilities = new EngineCapabilities();
+            isSmall = false;
+        }
+
+        /// <summary>
+        /// The destination that holds the files: this one, unless it decorates another.
+        /// </summary>
+        public virtual IBackupDestinationForFileCatalogues InnerDestination
+        {
+            get { return this; }
+        }
+
+        /// <summary>
+        /// A plain destination is replaced whole by the inner destination given.
+        /// </summary>
+        public virtual IBackupDestinationForFileCatalogues WithInnerDestination(IBackupDestinationForFileCatalogues innerDestination)
+        {
+            return innerDestination;
+        }
+
+        /// <summary>
+        /// True where the destination's path lies under the temporary folder, as for a share mounted there.
+        /// </summary>
+        public virtual bool IsMountInTempFolder
+        {
+            get
+            {
+                IBackupDestinationWithDestinationPath withPath = this as IBackupDestinationWithDestinationPath;
+                if (withPath == null || string.IsNullOrEmpty(withPath.DestinationPath))
+                    return false;
+                string temp = System.IO.Path.GetTempPath().TrimEnd('\\', '/');
+                return withPath.DestinationPath.StartsWith(temp, StringComparison.OrdinalIgnoreCase);
+            }
+        }
+        #endregion
+
+        #region Reference counting
+        [NonSetting]
+        [NonSerialized]
+        private int refCount;
+
+        /// <summary>
+        /// Users of each destination (by MountingPath) over all its instances in this process.
+        /// </summary>
+        private static readonly Dictionary<string, int> refCountTotals = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Names what a mount makes available; mounts of the same thing are counted together.
+        /// </summary>
+        protected virtual string MountingPath
+        {
+            get { return ConcurrencyPath; }
+        }
+
+        private string RefCountKey
+        {
+            get { return MountingPath ?? string.Empty; }
+        }
+
+        /// <summary>
+        /// Counts one more user of this instance (and of the destination it stands for).
+        /// </summary>
+        public void IncrementRefCount(out int newCount)
+        {
+            lock (refCountTotals)
+            {
+                newCount = ++refCount;
+                int total;
+                refCountTotals.TryGetValue(RefCountKey, out total);
+                refCountTotals[RefCountKey] = total + 1;
+            }
+        }
+
+        /// <summary>
+        /// Counts one user less; false where this instance had none.
+        /// </summary>
+        public bool DecrementRefCount(out int newCount)
+        {
+            lock (refCountTotals)
+            {
+                if (refCount == 0)
+                {
+                    newCount = 0;
+                    return false;
+                }
+                newCount = --refCount;
+                int total;
+                refCountTotals.TryGetValue(RefCountKey, out total);
+                if (total <= 1)
+                    refCountTotals.Remove(RefCountKey);
+                else
+                    refCountTotals[RefCountKey] = total - 1;
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Users of the destination over all instances.
+        /// </summary>
+        public int GetRefCountTotal()
+        {
+            lock (refCountTotals)
+            {
+                int total;
+                refCountTotals.TryGetValue(RefCountKey, out total);
+                return total;
+            }
         }
         #endregion
 
