@@ -8,10 +8,8 @@ using WelmeVio.IO;
 using WelmeVio.Logging;
 using WelmeVio.Functional;
 using WelmeVio.Preferences;
-using WelmeVio.Progress;
 using WelmeVio.Settings;
 using WelmeVio.Text;
-using WelmeVio.Traverser.VSS;
 using WelmeVio.Globalization;
 
 namespace WelmeVio.BA.BackupDestinations

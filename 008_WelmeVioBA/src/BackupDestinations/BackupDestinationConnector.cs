@@ -5,14 +5,8 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Settings;
-using WelmeVio.Versioning;
 using WelmeVio.Logging;
-using WelmeVio.BA.BackupFilters;
-using WelmeVio.ISCSI;
-using WelmeVio.BA.BackupDestinations.ISCSI;
 using WelmeVio.FileCatalogue;
-using WelmeVio.BA.MediaWriteDelays;
-using WelmeVio.ISCSI;
 
 namespace WelmeVio.BA.BackupDestinations
 {

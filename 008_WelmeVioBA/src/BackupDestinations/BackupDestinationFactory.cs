@@ -3,10 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.Settings;
-using WelmeVio.Versioning;
 using WelmeVio.Logging;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.Ransomware.Common.Models;
 
 namespace WelmeVio.BA.BackupDestinations
 {

@@ -1,12 +1,9 @@
 using System;
 using System.Security.Cryptography;
 using System.Security.Principal;
-using WelmeVio.BA.BackupDestinations.NetworkDrive;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.Exceptions;
 using WelmeVio.Encryption;
 using WelmeVio.FileCatalogue;
-using WelmeVio.Functional.Option;
 using WelmeVio.HyperV;
 using WelmeVio.Logging;
 using WelmeVio.Security.UserRights;

@@ -5,8 +5,6 @@ using WelmeVio.Settings;
 using System.Text;
 
 using Ftp = WelmeVio.Data.Ftp;
-using WelmeVio.Traverser.Path.SystemPath;
-using WelmeVio.FileCatalogue.Cache;
 
 #endregion
 					 

@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 
-using WelmeVio.BA.Helpers;
 
 using WelmeVio.Functional;
 using WelmeVio.Logging;
-using WelmeVio.Compression;
 using System.Security.Cryptography;
 using WelmeVio.Settings;
 using WelmeVio.Security;

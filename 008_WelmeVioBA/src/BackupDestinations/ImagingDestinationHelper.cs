@@ -1,6 +1,5 @@
 using System;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.LegacyReporting;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Text;
 

@@ -5,16 +5,11 @@ using System.Security.Cryptography;
 using System.IO;
 using WelmeVio;
 using WelmeVio.Encryption;
-using WelmeVio.Encryption.Exceptions;
-using WelmeVio.Encryption.Escrow.MSP;
 using WelmeVio.Preferences;
 using WelmeVio.IO;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.NetUtil;
-using WelmeVio.Protection;
 using WelmeVio.Text;
-using WelmeVio.VSS;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupDestinations

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Help;
-using WelmeVio.BA.LegacyReporting;
 using WelmeVio.Core.CapabilitiesManagement;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using WelmeVio.BA.BackupToEnum;
 using WelmeVio.Traverser;
 using WelmeVio.Replicator;
 using WelmeVio.Logging;

@@ -4,7 +4,6 @@ using System.Configuration;
 using System.Linq;
 using System.Windows.Forms;
 using WelmeVio.BA.SupportedApplications.TrueCrypt;
-using WelmeVio.BA.BackupDestinations.Compression;
 using WelmeVio.BA.Windows.Forms;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
@@ -13,9 +12,7 @@ using System.Security;
 using System.Drawing;
 using WelmeVio.Text;
 using WelmeVio.BA.Images;
-using WelmeVio.BA.BackupDestinations.Containers;
 using WelmeVio.BA.Help;
-using WelmeVio.Helpers;
 
 namespace WelmeVio.BA.BackupDestinations.Controls
 {

@@ -13,7 +13,6 @@ using WelmeVio.Replicator;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.ExternalDevices;
 using WelmeVio.Security.Cryptography;
 
 using WelmeVio.BA.BackupEngines;

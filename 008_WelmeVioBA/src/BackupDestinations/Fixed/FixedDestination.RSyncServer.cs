@@ -8,14 +8,12 @@ using WelmeVio.BA;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.BackupEngines.Rsyncer;
 
 using WelmeVio.Data;
 using WelmeVio.Settings;
 using WelmeVio.Security;
 using WelmeVio.Globalization;
 
-using WelmeVio.Encoding;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Activities;
 using WelmeVio.BA.Daemons.Core;

@@ -5,30 +5,22 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 
-using WelmeVio.ApplicationSettings;
 using WelmeVio.Custom;
-using WelmeVio.ExternalDevices;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.Help;
 using WelmeVio.Logging;
-using WelmeVio.MyTools;
-using WelmeVio.PatchesUtilities;
 using WelmeVio.RecoverAssist;
 using WelmeVio.Replicator;
-using WelmeVio.Replicator.IO;
 using WelmeVio.Security;
 using WelmeVio.Security.Cryptography;
-using WelmeVio.Security.Permissions;
 using WelmeVio.Settings;
 using WelmeVio.Software;
-using WelmeVio.VirtualDevices;
 
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
-using WelmeVio.BA.BackupSchemes.Fixed.RecoverAssist;
 using WelmeVio.BA.Help;
 
 using WelmeVio.BA.BackupDestinations.Portable;
@@ -39,10 +31,7 @@ using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes.Portable;
 
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Security.Permissions;
 
-using WelmeVio.ExternalDevices;
-using WelmeVio.ExternalDevices.WMI;
 
 namespace WelmeVio.BA.BackupDestinations.Fixed
 {

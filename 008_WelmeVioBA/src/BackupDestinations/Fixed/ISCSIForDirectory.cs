@@ -1,10 +1,8 @@
 using System;
 using WelmeVio.Settings;
 using WelmeVio.FileCatalogue;
-using WelmeVio.DrateTroHelp;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Replicator;
-using WelmeVio.WelmeVioBackup.BackupJobs;
 using WelmeVio.Encryption;
 using WelmeVio.Globalization;
 using WelmeVio.BA.BackupReporting;

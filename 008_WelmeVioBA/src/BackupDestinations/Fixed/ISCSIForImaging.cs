@@ -1,7 +1,6 @@
 using System;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.DrateTroHelp;
 using WelmeVio.Replicator;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupReporting;
@@ -9,7 +8,6 @@ using WelmeVio.BA.BackupSchemes.Fixed.ISCSI;
 using WelmeVio.BA.BackupSchemes.Fixed;
 using Environment = System.Environment;
 using WelmeVio.BA.BackupEngines.WinImage;
-using WelmeVio.BA.BackupSchemes.Fixed.NetworkLocation;
 using System.Data.Common;
 using System.Runtime.Serialization;
 

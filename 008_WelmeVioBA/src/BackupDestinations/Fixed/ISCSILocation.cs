@@ -1,7 +1,6 @@
 using System;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.DrateTroHelp;
 using WelmeVio.Replicator;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupDestinations.Controls;

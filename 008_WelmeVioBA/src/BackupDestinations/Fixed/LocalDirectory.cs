@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using WelmeVio.DrateTroHelp;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
 using WelmeVio.Windows.Forms.Components;

@@ -12,7 +12,6 @@ using WelmeVio.Help;
 using HelpKeys = WelmeVio.BA.Help.Keys;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.BackupEngines.Mirror;
 using WelmeVio.BA.BackupDestinations.Fixed;
 
 namespace WelmeVio.BA.BackupDestinations.Fixed

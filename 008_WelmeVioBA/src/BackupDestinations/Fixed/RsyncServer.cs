@@ -7,9 +7,6 @@ using System.Web.UI;
 
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Help;
-using WelmeVio.BA.Localization;
-using WelmeVio.BA.UI;
-using WelmeVio.BA.UI.Status;
 using WelmeVio.DB;
 using WelmeVio.Encryption;
 using WelmeVio.FileCatalogue;
@@ -20,16 +17,10 @@ using WelmeVio.Preferences;
 using WelmeVio.Rsync;
 using WelmeVio.Settings;
 using WelmeVio.Traverser;
-using WelmeVio.Patches.DS;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.MSPProxy.Common;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.Threading;
-using WelmeVio.FromServiceData;
-using WelmeVio.Debug;
 using WelmeVio.RecoverAssist;
 using Newtonsoft.Json.Linq;
-using WelmeVio.Core.Process;
 
 namespace WelmeVio.BA.BackupDestinations.Fixed
 {

@@ -1,5 +1,4 @@
 using System;
-using WelmeVio.DrateTroHelp;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Replicator;
 using WelmeVio.Settings;

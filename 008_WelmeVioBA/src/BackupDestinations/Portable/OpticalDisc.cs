@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using WelmeVio.Settings;
 using WelmeVio.FileCatalogue;
-using WelmeVio.BA.BackupCore;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Portable;
 

@@ -6,17 +6,13 @@ using System.Runtime.Serialization;
 using System.Text;
 
 using WelmeVio.BA;
-using WelmeVio.BA.BackupCore;
-using WelmeVio.BA.Components;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupDestinations.Portable.Controls;
-using WelmeVio.BA.BackupDestinations.Remote;
 using WelmeVio.BA.BackupDestinations.Controls;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
-using WelmeVio.BA.BackupSchemes.Targeted;
 using WelmeVio.BA.BackupSchemes.Portable.Optical;
 using WelmeVio.BA.BackupSchemes.Controls.Helpers;
 using WelmeVio.BA.BackupSchemes.Portable.Optical.Controls;
@@ -24,9 +20,6 @@ using WelmeVio.BA.Daemons;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.Help;
 using WelmeVio.BA.Images;
-using WelmeVio.BA.Schedules;
-using WelmeVio.BA.Reporting;
-using WelmeVio.BA.Software;
 using WelmeVio.BA.Licensing;
 
 using WelmeVio.Data;

@@ -5,7 +5,6 @@ using WelmeVio.Collections;
 using WelmeVio.DB;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
-using WelmeVio.Traverser.Enumerators;
 
 namespace WelmeVio.BA.BackupDestinations.Portable
 {

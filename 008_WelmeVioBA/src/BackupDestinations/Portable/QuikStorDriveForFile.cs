@@ -9,13 +9,11 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.IO;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Licensing;
-using WelmeVio.LanguageTools;
 using WelmeVio.BA.BackupSchemes.Portable.QuikStor;
 using WelmeVio.BA.BackupDestinations.Portable.Controls;
 using WelmeVio.BA.BackupDestinations.Controls;
 using WelmeVio.BA.Images;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.BA.BackupTasks;
 
 namespace WelmeVio.BA.BackupDestinations.Portable
 {

@@ -12,10 +12,8 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupSchemes.Portable.QuikStor;
 using WelmeVio.BA.BackupDestinations.Portable.Controls;
-using WelmeVio.LanguageTools;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.IO;
-using WelmeVio.BA.BackupTasks;
 
 namespace WelmeVio.BA.BackupDestinations.Portable
 {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
 using WelmeVio.Activities;
-using WelmeVio.Activities.Storage;
 using System.ServiceProcess;
 using WelmeVio.BA.Activities.Controls;
 using WelmeVio.Globalization;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using WelmeVio.Globalization;
-using WelmeVio.SmartSaver;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms;

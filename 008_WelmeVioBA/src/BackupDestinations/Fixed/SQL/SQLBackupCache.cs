@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using WelmeVio.BA.Localization;
 using WelmeVio.DB;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Help;
-using WelmeVio.BA.Localization;
 using WelmeVio.DB;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;

@@ -9,9 +9,7 @@ using WelmeVio.Burner;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.Miscelaneous;
 using WelmeVio.Preferences;
-using WelmeVio.Repository;
 using WelmeVio.Security;
 using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
@@ -20,8 +18,6 @@ using WelmeVio.Windows.Forms.Helpers;
 using WelmeVio.Windows.Forms.Popups;
 using WelmeVio.BA.Help;
 using WelmeVio.Help;
-using WelmeVio.BA.BackupJobExtenders;
-using WelmeVio.BA.BackupActions.Portable;
 
 namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using WelmeVio.Windows.Forms.Validation;
 using WelmeVio.Windows.Forms.Validation.Converters;
 using WelmeVio.Windows.Forms.Validation.Validators;
-using WelmeVio.BA.Software;
 using WelmeVio.BA.Windows.Forms;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
@@ -16,7 +15,6 @@ using WelmeVio.IO;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.Windows.Forms.Wizard;
 using WelmeVio.Windows.Forms.Helpers;
 using System.Drawing;
 

@@ -7,9 +7,7 @@ using System.Management;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Popups;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.BAProfiles;
 using IDesign.Threading;
-using WelmeVio.RSM;
 using WelmeVio.Settings;
 using WelmeVio.Logging;
 using WelmeVio.Globalization;
@@ -17,7 +15,6 @@ using WelmeVio.Preferences;
 using WelmeVio.SupportedApplications;
 
 using WelmeVio.BA.ServiceProcess;
-using WelmeVio.RSM.Exceptions;
 
 namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 {

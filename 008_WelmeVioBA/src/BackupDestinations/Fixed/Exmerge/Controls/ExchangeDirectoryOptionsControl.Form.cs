@@ -6,7 +6,6 @@ using WelmeVio.Settings;
 using WelmeVio.Windows.Forms;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Utilities;
 
 namespace WelmeVio.BA.BackupDestinations.Fixed.Exmerge.Controls
 {

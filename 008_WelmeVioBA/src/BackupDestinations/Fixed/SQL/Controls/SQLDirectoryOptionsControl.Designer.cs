@@ -5,7 +5,6 @@ using System.IO;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
 using WelmeVio.Settings;
-using WelmeVio.Software.Licensing;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms;
 using WelmeVio.BA.BackupJobs;
