@@ -5,6 +5,7 @@ using System.IO;
 using WelmeVio.Traverser;
 using WelmeVio.Logging;
 using Path = WelmeVio.Traverser.Path;
+using FileInfo = System.IO.FileInfo;
 
 namespace WelmeVio.BA.BackupDestinations
 {

@@ -24,17 +24,6 @@ using WelmeVio.Windows.Forms.Components;
 
 namespace WelmeVio.BA.BackupDestinations.Fixed
 {
-	/// <summary>
-	/// Member names are shown to users through ServerType.ToString() and used as the scheme in
-	/// MountingPath, so renaming them changes those texts.
-	/// </summary>
-	public enum FTPServerTypeEnum
-	{
-		ftp,
-		ftpsExplicit,
-		sftp
-	}
-
     [Serializable, ClassSetting(ClassSectionType.ClassInstance), SettingContext("Dynamic text used in the area of FTP servers, eg. descriptions, error messages", "FTP_set_test.jpg")]
 	public class FTPServer : FixedDestination
 	{

@@ -349,8 +349,10 @@ namespace WelmeVio.BA.BackupDestinations.Portable
                 get { return true; }
             }
 
-            public override DestinationCheckSection DestinationCheck(GenericMedium medium, BackupMode mode, DestinationCheckMode destinationCheckMode)
+            public override DestinationCheckSection DestinationCheck(DestinationCheckArgs checkArgs)
             {
+                GenericMedium medium = checkArgs.Medium;
+                DestinationCheckMode destinationCheckMode = checkArgs.CheckMode;
                 UpdateProgressForPAN(20, lsCheckingDestination, destinationCheckMode);
                 bool destinationExists, isMediumInserted, isMediumPrepared, isMediumCorrect;
                 MediumId insertedMediumId;

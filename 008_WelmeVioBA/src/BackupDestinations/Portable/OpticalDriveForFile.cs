@@ -307,7 +307,8 @@ namespace WelmeVio.BA.BackupDestinations.Portable {
 		/// UIGetDestinationControls method
 		/// </summary>
 		/// <returns></returns>
-        protected internal override ExpandableSettingControl[] UIGetDestinationControls( DestinationUIContextKind destinationUIContextKind ) {
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls( GetDestinationControlsOptions options ) {
+            DestinationUIContextKind destinationUIContextKind = options.DestinationUIContextKind;
             List<ExpandableSettingControl> settingControls = new List<ExpandableSettingControl>();
 
             settingControls.Add( new OpticalDriveOptionsControl( this ).ToExpandableControl() );
@@ -325,7 +326,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable {
 		/// UIGetWizardControl method
 		/// </summary>
 		/// <returns></returns>
-        protected internal override SettingContainer UIGetWizardControl() {
+        protected internal override SettingContainer UIGetWizardControl( GetWizardControlOptions options ) {
             // The wizard shows only the drive options page.
             return new OpticalDriveOptionsControl(this);
         }
