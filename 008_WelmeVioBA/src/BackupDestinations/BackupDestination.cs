@@ -39,6 +39,16 @@ namespace WelmeVio.BA.BackupDestinations
         [NonSetting]
         private IHowExecuteOptions howToTestOptions;
 
+        /// <summary>
+        /// How tests run, kept from HowToTestOptions so a destination read back from its settings still knows.
+        /// </summary>
+        [Setting]
+        private bool isExecuteHidden;
+        [Setting]
+        private bool isElevatedRightsRequired;
+        [Setting]
+        private bool isFullUserEnvironmentRequired;
+
         #region Constructors
         protected BackupDestination(EngineCapabilities engineCapabilities)
             : base()
@@ -60,6 +70,9 @@ namespace WelmeVio.BA.BackupDestinations
         {
             this.engineCapabilities = other.engineCapabilities;
             this.howToTestOptions = other.howToTestOptions;
+            this.isExecuteHidden = other.isExecuteHidden;
+            this.isElevatedRightsRequired = other.isElevatedRightsRequired;
+            this.isFullUserEnvironmentRequired = other.isFullUserEnvironmentRequired;
             Initialize(false);
         }
         #endregion
@@ -97,7 +110,16 @@ namespace WelmeVio.BA.BackupDestinations
         public IHowExecuteOptions HowToTestOptions
         {
             get { return howToTestOptions; }
-            set { howToTestOptions = value; }
+            set
+            {
+                howToTestOptions = value;
+                if (value != null)
+                {
+                    isExecuteHidden = value.IsExecuteHidden;
+                    isElevatedRightsRequired = value.IsElevatedRightsRequired;
+                    isFullUserEnvironmentRequired = value.IsFullUserEnvironmentRequired;
+                }
+            }
         }
 
         /// <summary>
@@ -154,9 +176,6 @@ namespace WelmeVio.BA.BackupDestinations
         }
 
         /// <summary>
-        /// The reminder a portable destination sends to change its medium.
-        /// </summary>
-        /// <summary>
         /// True where the destination needs an add-on bought before it can be used.
         /// </summary>
         public virtual bool UI_RequiresAddonPurchase
@@ -164,6 +183,9 @@ namespace WelmeVio.BA.BackupDestinations
             get { return false; }
         }
 
+        /// <summary>
+        /// The reminder a portable destination sends to change its medium; none for the others.
+        /// </summary>
         public virtual NotificationDefault ReminderTextDefault
         {
             get { return null; }
@@ -188,17 +210,17 @@ namespace WelmeVio.BA.BackupDestinations
         #region Testing
         public bool IsExecuteHidden
         {
-            get { return howToTestOptions.IsExecuteHidden; }
+            get { return isExecuteHidden; }
         }
 
         public bool IsElevatedRightsRequired
         {
-            get { return howToTestOptions.IsElevatedRightsRequired; }
+            get { return isElevatedRightsRequired; }
         }
 
         public bool IsFullUserEnvironmentRequired
         {
-            get { return howToTestOptions.IsFullUserEnvironmentRequired; }
+            get { return isFullUserEnvironmentRequired; }
         }
 
         /// <summary>

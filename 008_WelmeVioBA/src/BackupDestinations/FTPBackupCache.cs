@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.Settings;
+using WelmeVio.BA.BackupDestinations.Fixed;
 
 namespace WelmeVio.BA.BackupDestinations
 {

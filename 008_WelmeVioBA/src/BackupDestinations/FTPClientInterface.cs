@@ -5,6 +5,7 @@ using WelmeVio.Settings;
 using System.IO;
 using System.Collections;
 using WelmeVio.Data.Ftp;
+using WelmeVio.BA.BackupDestinations.Fixed;
 
 #endregion
 

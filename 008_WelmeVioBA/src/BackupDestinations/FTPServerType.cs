@@ -5,8 +5,7 @@ using System.IO;
 using WelmeVio.Settings;
 using System.Security.Cryptography.X509Certificates;
 using WelmeVio.Data.Ftp;
-
-using FileAccess = WelmeVio.Data.Ftp.FtpFileAccess;
+using WelmeVio.BA.BackupDestinations.Fixed;
 
 #endregion
 

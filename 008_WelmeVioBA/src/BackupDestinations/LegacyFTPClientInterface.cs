@@ -3,6 +3,7 @@ using WelmeVio.Settings;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using WelmeVio.Data.Legacy.Ftp;
+using WelmeVio.BA.BackupDestinations.Fixed;
 
 namespace WelmeVio.BA.BackupDestinations
 {
