@@ -90,6 +90,19 @@ namespace WelmeVio.Tests.SettingsTests
 		}
 
 		[Fact]
+		public void LocalCloneCarriesTheSettingsAndStandsApart()
+		{
+			CloudLimiterConfig limits = new CloudLimiterConfig(new[] { new CloudLimiterConfigEntry("https://s3.example.test", 50, true, false, 0, 100) });
+
+			CloudLimiterConfig copy = SettingsBase.CloneLocal(limits);
+			copy.Entries = new CloudLimiterConfigEntry[0];
+
+			Assert.NotSame(limits, copy);
+			Assert.Single(limits.Entries);
+			Assert.Equal(100, SettingsBase.CloneLocal(limits).Entries[0].ConditionAtMost);
+		}
+
+		[Fact]
 		public void StaticSettingsLoadBackIntoTheClass()
 		{
 			BackupFileSpecification.FullBackupSpecifier = "COMPLETE";

@@ -369,6 +369,22 @@ namespace WelmeVio.Settings
 
 		#region Copies
 		/// <summary>
+		/// A copy of obj in this application domain, made by serializing it whole.
+		/// </summary>
+		public static T CloneLocal<T>(T obj)
+		{
+			if (obj == null)
+				return obj;
+			System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(null, new StreamingContext(StreamingContextStates.Clone));
+			using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
+			{
+				formatter.Serialize(stream, obj);
+				stream.Position = 0;
+				return (T)formatter.Deserialize(stream);
+			}
+		}
+
+		/// <summary>
 		/// The key the object's section is named by: its key settings' values joined by dots, or
 		/// null when its class has none.
 		/// </summary>
