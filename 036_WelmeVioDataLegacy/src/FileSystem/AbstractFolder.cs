@@ -46,9 +46,14 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		/// </summary>
 		public AbstractFile GetFile(string relativeName)
 		{
+			return GetFile(null, null, relativeName);
+		}
+
+		public AbstractFile GetFile(FileSystemEvents events, object userData, string relativeName)
+		{
 			string[] parts = SplitRelativeName(relativeName, "relativeName");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				AbstractFolder folder = this;
 				for (int i = 0; i < parts.Length - 1; i++)
@@ -63,9 +68,18 @@ namespace WelmeVio.Data.Legacy.FileSystem
 		/// </summary>
 		public AbstractFolder GetFolder(string relativeName)
 		{
+			return GetFolder(null, null, relativeName);
+		}
+
+		public AbstractFolder GetFolder(FileSystemEvents events, object userData, string relativeName)
+		{
+			// A name made only of separators ("\\" or "/") stands for this folder itself.
+			if (relativeName != null && relativeName.Trim('\\', '/').Length == 0 && relativeName.Length > 0)
+				return this;
+
 			string[] parts = SplitRelativeName(relativeName, "relativeName");
 
-			using (FileSystemEventsSession session = CreateSession(null, null))
+			using (FileSystemEventsSession session = CreateSession(events, userData))
 			{
 				AbstractFolder folder = this;
 				foreach (string part in parts)
@@ -107,6 +121,25 @@ namespace WelmeVio.Data.Legacy.FileSystem
 			}
 
 			return file;
+		}
+
+		/// <summary>
+		/// Creates an empty file of a name no other item of this folder has, for intermediary data.
+		/// </summary>
+		public AbstractFile CreateTempFile()
+		{
+			if (!Exists)
+				Create();
+
+			while (true)
+			{
+				AbstractFile file = GetFile("~tmp" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".tmp");
+				if (!file.Exists)
+				{
+					file.Create();
+					return file;
+				}
+			}
 		}
 
 		private string[] SplitRelativeName(string relativeName, string paramName)
@@ -165,7 +198,22 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		public AbstractFolder[] GetFolders(FileSystemEvents events, object userData, bool recursive, params object[] filters)
 		{
-			ArrayList items = Collect(events, userData, recursive, filters, false, true);
+			Filter[] filterList = Filter.GetFiltersFromParams(filters);
+
+			using (FileSystemEventsSession session = CreateSession(events, userData))
+			{
+				return DoGetFolders(session, recursive, filterList);
+			}
+		}
+
+		/// <summary>
+		/// Lists the folders of this folder that pass the filters (a file system without folders
+		/// answers at once).
+		/// </summary>
+		protected virtual AbstractFolder[] DoGetFolders(FileSystemEventsSession session, bool recursive, Filter[] filters)
+		{
+			ArrayList items = new ArrayList();
+			Collect(session, recursive, filters, false, true, items);
 			return (AbstractFolder[])items.ToArray(typeof(AbstractFolder));
 		}
 
