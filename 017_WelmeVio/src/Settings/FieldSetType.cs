@@ -6,7 +6,7 @@ using WelmeVio.WMI;
 namespace WelmeVio.Settings {
 /// <summary>
 /// Which fields of a settings class a load or save covers: instance settings (All, Normal, and
-/// Default, which keeps them in the defaults store), static settings, or localized strings. The
+/// Default, the defaults saved for the class), static settings, or localized strings. The
 /// other names are aliases of Normal (All for Any) that the callers use for the instance settings.
 /// </summary>
 public enum FieldSetType { All, Normal, Default, Static, Localized, TargetedLocalized,
