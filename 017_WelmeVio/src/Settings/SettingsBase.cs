@@ -20,8 +20,7 @@ namespace WelmeVio.Settings
 	public abstract class SettingsBase : ContextBoundDisposableObject, ISerializable, IDeserializationCallback, IUnRemoteSerializable
 	{
 		/// <summary>
-		/// When set, sections are read and written through the settings daemon of the service
-		/// process, which keeps the files, instead of by this process.
+		/// Set by the programs whose settings the settings daemon of the service process keeps.
 		/// </summary>
 		public static bool UseServer;
 
