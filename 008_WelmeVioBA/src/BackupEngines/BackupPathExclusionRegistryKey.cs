@@ -1,5 +1,4 @@
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.Exclusions.DefaultExclusions;
 using System.Security.Principal;
 
 namespace WelmeVio.BA.BackupEngines

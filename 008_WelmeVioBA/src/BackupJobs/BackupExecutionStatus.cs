@@ -1,4 +1,3 @@
-using WelmeVio.BA.BackupStates.Ephemeral;
 using WelmeVio.Globalization;
 using System;
 

@@ -1,5 +1,4 @@
 using System;
-using WelmeVio.BA.BackupStates.Ephemeral;
 
 namespace WelmeVio.BA.BackupJobs
 {

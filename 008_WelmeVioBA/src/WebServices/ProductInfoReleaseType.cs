@@ -1,4 +1,3 @@
-using WelmeVio.BA.Upgrade;
 using System;
 
 namespace WelmeVio.BA.WebServices {

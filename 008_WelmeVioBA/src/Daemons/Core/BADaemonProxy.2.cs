@@ -16,7 +16,6 @@ using WelmeVio.Activities.RemoteWrappers;
 
 namespace WelmeVio.BA.Daemons.Core
 {
-	public delegate void BADaemonConnectionErrorEventHandler(object sender, BADaemonConnectionErrorEventArgs e);
 	
 	public class BADaemonProxy : DaemonProxy
 	{
