@@ -5,7 +5,6 @@ using WelmeVio.Activities;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.BackupSelections.BasicSelections;
 
 namespace WelmeVio.BA.BackupEngines
 {

@@ -7,7 +7,6 @@ using System.Threading;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Notifications;
 using WelmeVio.Config;
-using WelmeVio.Core.HelperApplications;
 using WelmeVio.HelperApplications;
 using WelmeVio.IO;
 using WelmeVio.Logging;

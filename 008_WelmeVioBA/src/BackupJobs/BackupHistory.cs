@@ -11,7 +11,6 @@ namespace WelmeVio.BA.BackupJobs
 	using WelmeVio.Preferences;
 	using WelmeVio.Security;
 	using WelmeVio.BA.Properties;
-	using WelmeVio.BA.BackupJobs.Settings;
 	using WelmeVio.BA.BackupReporting;
     using WelmeVio.BA.BackupReporting.ReportCache;
     using WelmeVio.Diagnostics;

@@ -6,35 +6,15 @@ using WelmeVio.Functional;
 using WelmeVio.Data;
 using WelmeVio.Security;
 using WelmeVio.Settings;
-using WelmeVio.BA.BackupCaps;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.BackupEncryption;
-using WelmeVio.BA.BackupEvents;
-using WelmeVio.BA.BackupLocationInformation;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupSources;
-using WelmeVio.BA.BackupStates;
-using WelmeVio.BA.BackupStates.Ephemeral;
-using WelmeVio.BA.BackupStates.Persistent;
-using WelmeVio.BA.BackupStates.Persistent.Exchange;
-using WelmeVio.BA.BackupStates.Persistent.LocalCatalog;
-using WelmeVio.BA.BackupStates.Persistent.UsageCounters;
 using WelmeVio.BA.BackupVerification;
-using WelmeVio.BA.BackupYMD;
-using WelmeVio.BA.ConnectionSecurity;
 using WelmeVio.BA.Daemons.Core;
-using WelmeVio.BA.FileProperties;
-using WelmeVio.BA.FilesystemPermissions;
-using WelmeVio.BA.FilesystemVersions;
-using WelmeVio.BA.GFSSchemes;
-using WelmeVio.BA.ISCSIMasqueradeService;
-using WelmeVio.BA.Logging;
 using WelmeVio.BA.Poller;
-using WelmeVio.BA.TimeMachineSchemes;
-using WelmeVio.BA.Tools;
 
 namespace WelmeVio.BA.BackupJobs
 {

@@ -10,12 +10,10 @@ using System.Threading;
 
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupDestinations.Traverser;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.SQLiteEF.Backup;
 using WelmeVio.Collections;
 using WelmeVio.Diagnostics;
 using WelmeVio.Globalization;
@@ -32,7 +30,6 @@ using WelmeVio.BA.Helpers;
 using WelmeVio.SupportedApplications;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Encryption;
-using WelmeVio.BA.BackupEncryption;
 
 namespace WelmeVio.BA.BackupJobs
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.JobService;
 using WelmeVio.BA.Marketing;
 using WelmeVio.BA.Notifications;
 using WelmeVio.Config;
@@ -16,7 +15,6 @@ using WelmeVio.PowerManagement;
 using WelmeVio.Serialization.Stores;
 using WelmeVio.Settings;
 using WelmeVio.Software;
-using WelmeVio.SupportedApplications.SBS2008;
 
 namespace WelmeVio.BA.BackupJobs
 {

@@ -2,7 +2,6 @@ using WelmeVio.BA.BackupSelections;
 using WelmeVio.Replicator.ClusterSharedVolume;
 using WelmeVio.VSSInterop;
 using WelmeVio.Logging;
-using WelmeVio.Replicator.VssFactory;
 using WelmeVio.Settings;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ namespace WelmeVio.BA.BackupJobs
 	using System.ComponentModel;
 	using System.Windows.Forms;
 	using WelmeVio.Collections;
-	using WelmeVio.DataAccess;
 	using WelmeVio.Globalization;
 	using WelmeVio.BA.BackupReporting;
 	using WelmeVio.BA.BackupEngines;

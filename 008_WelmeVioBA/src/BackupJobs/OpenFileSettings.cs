@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using WelmeVio.Preferences;
-using WelmeVio.VSS.Base;
 using VssBackupType = WelmeVio.VSSInterop.VssBackupType;
 
 namespace WelmeVio.BA.BackupJobs

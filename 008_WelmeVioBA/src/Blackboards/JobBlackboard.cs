@@ -1,17 +1,9 @@
 using System.Runtime.CompilerServices;
 
 using WelmeVio.Globalization;
-using WelmeVio.Common;
 using WelmeVio.Collections;
-using WelmeVio.JobLog;
-using WelmeVio.Crypto;
 using WelmeVio.UserId;
 using WelmeVio.Custom;
-using WelmeVio.Drive;
-using WelmeVio.Proxies;
-using WelmeVio.BA.Coordinator;
-using WelmeVio.Usage.BA;
-using WelmeVio.Options.BA;
 
 namespace WelmeVio.BA.Blackboards
 {

@@ -9,8 +9,6 @@ using SCG = System.Collections.Generic;
 using WelmeVio.Traverser;
 using WelmeVio.Logging;
 using WelmeVio.Settings;
-using WelmeVio.Plugin;
-using WelmeVio.Portable;
 using WelmeVio.Statistics;
 
 namespace WelmeVio.BA.Core

@@ -5,8 +5,6 @@ using System.Threading;
 using WelmeVio.Traverser;
 using WelmeVio.Logging;
 using WelmeVio.Settings;
-using WelmeVio.Plugin;
-using WelmeVio.Portable;
 
 namespace WelmeVio.BA.Core
 {

@@ -1,7 +1,6 @@
 using WelmeVio.BA.BackupEngines.CryptoSafeGuard;
 using WelmeVio.Config;
 using WelmeVio.Data;
-using WelmeVio.Database.Link;
 
 namespace WelmeVio.BA.CryptoSafeGuard
 {

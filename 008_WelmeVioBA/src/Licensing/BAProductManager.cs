@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using WelmeVio.BA.Licensing.MOP;
-using WelmeVio.Core.Patch;
 using WelmeVio.Globalization;
 using WelmeVio.Licensing;
 using WelmeVio.Settings;

@@ -1,6 +1,4 @@
-using WelmeVio.BA.SQLiteEF.Backup;
 using WelmeVio.Data;
-using WelmeVio.Data.SQLite;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

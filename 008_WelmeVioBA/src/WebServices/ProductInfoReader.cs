@@ -7,12 +7,9 @@ using System.Xml.XPath;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Custom;
-using WelmeVio.Cryptography.Hashing;
 using WelmeVio.Functional;
 using WelmeVio.Software;
-using WelmeVio.Soap;
 using WelmeVio.Settings;
-using WelmeVio.Streaming;
 using WelmeVio.Threading;
 using WelmeVio.Web;
 

@@ -3,9 +3,7 @@ using WelmeVio;
 using WelmeVio.Settings;
 using WelmeVio.Logging;
 using WelmeVio.Scheduling;
-using WelmeVio.Streaming;
 using WelmeVio.Rsync;
-using WelmeVio.BA.SPM;
 
 
 

@@ -1,7 +1,5 @@
 using System;
 using WelmeVio.BA;
-using WelmeVio.Base;
-using WelmeVio.BA.Software;
 using WelmeVio.Logging;
 using WelmeVio.Preferences;
 using WelmeVio.Software;

@@ -1,5 +1,4 @@
 using WelmeVio.Activities;
-using WelmeVio.Activities.ActivityViews;
 using WelmeVio.BA.Activities;
 using WelmeVio.Globalization;
 using System;

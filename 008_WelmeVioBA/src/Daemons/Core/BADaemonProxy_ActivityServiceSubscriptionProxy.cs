@@ -12,12 +12,9 @@ using WelmeVio.BA.Activities;
 using WelmeVio.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Daemons;
-using WelmeVio.Encapsulation.IPCEventHandling;
 using WelmeVio.Logging;
 using WelmeVio.Runtime.Remoting;
 using WelmeVio.Runtime.Remoting.Lifetime;
-using WelmeVio.Utils;
-using WelmeVio.Utils.ArrayExtension;
 
 namespace WelmeVio.BA.Daemons.Core
 {

@@ -12,15 +12,11 @@ using WelmeVio.BA.Daemons.Core.Commands;
 using WelmeVio.BA.Licensing;
 using WelmeVio.BA.Licensing.MOP;
 using WelmeVio.BA.Licensing.MOP.API;
-using WelmeVio.BA.Service;
 using WelmeVio.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Daemons;
 using WelmeVio.Logging;
 using WelmeVio.Runtime.Remoting;
-using WelmeVio.Utils;
-using WelmeVio.Utils.Application;
-using WelmeVio.Utils.ArrayExtension;
 
 namespace WelmeVio.BA.Daemons.Core
 {

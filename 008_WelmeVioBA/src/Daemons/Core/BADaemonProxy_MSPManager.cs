@@ -11,7 +11,6 @@ using WelmeVio.MSPProxy;
 using WelmeVio.BA.Daemons.Core.Commands;
 using WelmeVio.BA.Licensing.MOP;
 using WelmeVio.BA.Licensing.MOP.API;
-using WelmeVio.BA.Service;
 using WelmeVio.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Daemons;
@@ -19,9 +18,6 @@ using WelmeVio.DependencyInjection;
 using WelmeVio.Logging;
 using WelmeVio.Runtime.Remoting;
 using WelmeVio.Runtime.Remoting.Lifetime;
-using WelmeVio.Utils;
-using WelmeVio.Utils.Application;
-using WelmeVio.Utils.ArrayExtension;
 
 using Ninject;
 

@@ -13,7 +13,6 @@ using WelmeVio.BA.Licensing;
 using WelmeVio.BA.Licensing.MOP;
 using WelmeVio.BA.Licensing.MOP.API;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.Service;
 using WelmeVio.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Daemons;
@@ -21,11 +20,8 @@ using WelmeVio.DependencyInjection;
 using WelmeVio.Logging;
 using WelmeVio.Runtime.Remoting;
 using WelmeVio.Runtime.Remoting.Lifetime;
-using WelmeVio.Utils;
-using WelmeVio.Utils.Application;
 
 using System.Runtime.CompilerServices;
-using WelmeVio.Utils.ArrayExtension;
 
 using Ninject;
 

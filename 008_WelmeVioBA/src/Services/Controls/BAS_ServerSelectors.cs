@@ -1,5 +1,4 @@
 using WelmeVio.BA.Daemons.Core;
-using WelmeVio.BA.ProgressTracking;
 using WelmeVio.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Globalization;

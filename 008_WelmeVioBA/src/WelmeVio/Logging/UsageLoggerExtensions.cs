@@ -5,7 +5,6 @@ using WelmeVio.BA.Poller;
 using WelmeVio.Licensing;
 using WelmeVio.Logging;
 using WelmeVio.Preferences;
-using WelmeVio.Replicator.VssFactory;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
 
-using WelmeVio.CustomComponents;
 using WelmeVio.Globalization;
 using WelmeVio.UserId;
 using WelmeVio.Windows.Forms.Components.BannerForm;

@@ -1,10 +1,7 @@
 using System;
 using System.ServiceProcess;
-using WelmeVio.BA.Common;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.SupportedApplications.CentralMonitoring;
-using WelmeVio.BA.SupportedApplications.SharePoint;
-using WelmeVio.Databases.MSSQL;
 using WelmeVio.Licensing;
 using WelmeVio.Logging;
 using WelmeVio.Win32;
