@@ -20,7 +20,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
         private readonly List<string> whitelistedApps;
         private readonly ProtectorFilterHandlingPolicy policy;
 
-        private ProtectPathsResult protectPathsResult = new ProtectPathsResult();
+        private ProtectPathResult protectPathsResult = new ProtectPathResult();
 
         public ProtectedDestinationAccessor(IEnumerable<string> protectedPaths, IEnumerable<string> whitelistedApps, ProtectorFilterHandlingPolicy policy)
         {
@@ -114,7 +114,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
         /// <summary>
         /// Thin wrapper kept so grant and revoke go through the same call.
         /// </summary>
-        private ProtectPathsResult AddOrUpdateProtectorFilterEntries(IEnumerable<string> paths, List<string> whitelistApps)
+        private ProtectPathResult AddOrUpdateProtectorFilterEntries(IEnumerable<string> paths, List<string> whitelistApps)
         {
             return ProtectorHelper.ProtectPaths(paths, whitelistApps);
         }

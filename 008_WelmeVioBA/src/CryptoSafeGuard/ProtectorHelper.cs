@@ -358,7 +358,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             protector.Log -= logDelegate;
         }
         
-        public static ProtectPathsResult ProtectPaths(IEnumerable<String> paths, List<String> whitelist)
+        public static ProtectPathResult ProtectPaths(IEnumerable<String> paths, List<String> whitelist)
         {
             return ProtectPaths(GetInstance(), paths, whitelist);
         }
@@ -368,14 +368,14 @@ namespace WelmeVio.BA.CryptoSafeGuard
         /// existed. Returns an empty result when there are no filters or the protector rejects
         /// them.
         /// </summary>
-        internal static ProtectPathsResult ProtectPaths(ProtectorWrapper.Protector protector, IEnumerable<String> paths, List<String> whitelist)
+        internal static ProtectPathResult ProtectPaths(ProtectorWrapper.Protector protector, IEnumerable<String> paths, List<String> whitelist)
         {
             if (protector == null)
             {
                 throw new ArgumentNullException(nameof(protector));
             }
 
-            var protectPathsResult = new ProtectPathsResult();
+            var protectPathsResult = new ProtectPathResult();
 
             lock (_protectLock)
             {
