@@ -76,7 +76,7 @@ namespace WelmeVio.Globalization
 		/// The directory of the program's language, or null for English, whose strings are those
 		/// in the code.
 		/// </summary>
-		static string GetLanguageDirectory()
+		internal static string GetLanguageDirectory()
 		{
 			BasicPreferences preferences = BasicPreferences.GetInstance();
 			string languageCode = preferences.LanguageCode;
