@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Collections;
-using WelmeVio.Core.SharedUtils;
 using WelmeVio.VSSInterop;
 using WelmeVio.Logging;
 using WelmeVio.Functional;

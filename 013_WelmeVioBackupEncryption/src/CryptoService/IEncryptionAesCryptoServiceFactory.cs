@@ -1,0 +1,5 @@
+namespace WelmeVio.BackupEncryption.CryptoService {
+	public interface IEncryptionAesCryptoServiceFactory {
+		IEncryptionAesCryptoService CreateEncryptionAesCryptoService(IEncryptionAesMetaFile metaFile);
+	}
+}

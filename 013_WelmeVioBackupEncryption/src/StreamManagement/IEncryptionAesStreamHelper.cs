@@ -1,0 +1,11 @@
+namespace WelmeVio.BackupEncryption.StreamManagement
+{
+	/// <summary>
+	/// Maps stream positions to encryption blocks.
+	/// </summary>
+	public interface IEncryptionAesStreamHelper
+	{
+		long GetEncryptionBlockIndex(long position);
+		long GetEncryptionBlockStartPositionFromBlockIndex(long blockIndex);
+	}
+}
