@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using WelmeVio.Core;
 using WelmeVio.Data;
-using WelmeVio.Backup;
 
 namespace WelmeVio.FileCatalogue
 {

@@ -7,7 +7,7 @@ using WelmeVio.Functional;
 using WelmeVio.Activities;
 using WelmeVio.Data.FileSystem;
 using WelmeVio.Data.Zip;
-using WelmeVio.FileCatalogue.Utility;
+using Filter = WelmeVio.Traverser.Filter;
 
 namespace WelmeVio.FileCatalogue
 {

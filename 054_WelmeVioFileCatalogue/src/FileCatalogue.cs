@@ -129,7 +129,7 @@ namespace WelmeVio.FileCatalogue
 		public DateTime JobScheduleTime { get { return catalogueMetadata.JobScheduleTime; } set { catalogueMetadata.JobScheduleTime = value; } }
 		public bool HasSystemStateBackup { get { return catalogueMetadata.HasSystemStateBackup; } set { catalogueMetadata.HasSystemStateBackup = value; } }
 		public bool HasEmbeddedExchangeEngine { get { return catalogueMetadata.HasEmbeddedExchangeEngine; } set { catalogueMetadata.HasEmbeddedExchangeEngine = value; } }
-		public bool BackupNtfsStreams { get { return catalogueMetadata.HasNtfsStreams.FromMaybe(false); } set { catalogueMetadata.HasNtfsStreams = Maybe.Just(value); } }
+		public bool BackupNtfsStreams { get { return catalogueMetadata.HasNtfsStreams.FromMaybe(false); } set { catalogueMetadata.HasNtfsStreams = Maybe<bool>.Just(value); } }
 
 		public bool BackupIsEncrypted { get { return catalogueMetadata.BackupIsEncrypted; } }
 
@@ -191,7 +191,7 @@ namespace WelmeVio.FileCatalogue
 		{
 			get
 			{
-				var label = string.IsNullOrEmpty(BackupLocation) ? Maybe<Path.Component>.Nothing : Maybe.Just(new Path.Component(BackupLocation));
+				var label = string.IsNullOrEmpty(BackupLocation) ? Maybe<Path.Component>.Nothing : Maybe<Path.Component>.Just(new Path.Component(BackupLocation));
 				return new BackupLocationInfo(Medium, label, backupDestination);
 			}
 		}
@@ -377,7 +377,7 @@ namespace WelmeVio.FileCatalogue
 			if (!read.ContainsKey(MetadataEntry) || !metadata.Load(new BinaryReader(new MemoryStream(read[MetadataEntry]))))
 				throw new FileCatalogueException("Catalogue corrupted: " + BACFilePath.LogicalPath);
 
-			if (metadata.BackupIsEncrypted && !metadata.EncryptionPasswordHash.IsNullOrEmpty())
+			if (metadata.BackupIsEncrypted && metadata.EncryptionPasswordHash.Length > 0)
 			{
 				var prompter = passwordPrompter ?? NullPasswordPrompter<CatalogueID>.Instance;
 				while (!metadata.ComputePasswordHash(prompter.CurrentPassword(catalogueID) ?? string.Empty).SequenceEqual(metadata.EncryptionPasswordHash))

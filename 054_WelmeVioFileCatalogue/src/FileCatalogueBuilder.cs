@@ -10,7 +10,6 @@ using WelmeVio.Logging;
 using WelmeVio.Preferences;
 using WelmeVio.Text;
 using WelmeVio.Traverser;
-using WelmeVio.RscofsTp;
 using WelmeVio.VSSInterop;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.SupportedApplications;

@@ -3,6 +3,7 @@ using WelmeVio.Functional;
 using WelmeVio.Traverser;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace WelmeVio.FileCatalogue
 {

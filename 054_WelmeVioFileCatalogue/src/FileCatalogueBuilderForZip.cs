@@ -3,7 +3,6 @@ using WelmeVio.Traverser;
 using WelmeVio.ZipWriter.LibraryGlue;
 using System.Collections.Generic;
 using System.IO;
-using WelmeVio.Traverser.Helpers;
 using WelmeVio.Functional;
 using WelmeVio.Encryption;
 using WelmeVio.Logging;

@@ -1,14 +1,11 @@
 using WelmeVio.Encryption;
-using WelmeVio.Backup;
 using WelmeVio.Data;
 using WelmeVio.Logging;
 using WelmeVio.Traverser;
 using WelmeVio.Preferences;
-using WelmeVio.RetriableRuntime;
 using WelmeVio.BackupEncryption;
 using WelmeVio.Serialization;
 using WelmeVio.Serialization.Stores;
-using WelmeVio.Exceptions;
 
 
 namespace WelmeVio.FileCatalogue

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-using WelmeVio.Backup;
 using WelmeVio.Data;
 using WelmeVio.Logging;
 using WelmeVio.Traverser;
-using WelmeVio.RetriableRuntime;
 
 using WelmeVio.Functional;
-using WelmeVio.Software.Debug;
 using System.Collections;
 using System.Text;
 using WelmeVio.Preferences;

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using WelmeVio.Traverser;
 using WelmeVio.Logging;
-using WelmeVio.BackupCompressionToolkit;
 using System.Security.Principal;
 using System.Security.Cryptography;
 using WelmeVio.Data;
-using WelmeVio.Data.Connectivity;
 using WelmeVio.Encryption;
-using WelmeVio.EncryptionGui;
 using WelmeVio.Functional;
 using VolumeLabel = System.String;
 

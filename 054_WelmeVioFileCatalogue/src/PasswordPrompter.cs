@@ -1,4 +1,3 @@
-using WelmeVio.Cryptography;
 using WelmeVio.FileCatalogue.BackupManagement;
 
 namespace WelmeVio.FileCatalogue {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using WelmeVio.Core;
 using WelmeVio.Data;
-using WelmeVio.Backup;
 
 namespace WelmeVio.FileCatalogue
 {

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 using WelmeVio.Core;
 using WelmeVio.Data;
-using WelmeVio.Backup;
 
 namespace WelmeVio.FileCatalogue
 {

@@ -6,7 +6,6 @@ using WelmeVio.Functional;
 using WelmeVio.Preferences;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
-using WelmeVio.VSSInterop.Win32;
 using WelmeVio.Settings;
 using WelmeVio.Serialization.Stores;
 using System.Linq.Expressions;

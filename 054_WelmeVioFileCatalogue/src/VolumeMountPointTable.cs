@@ -8,7 +8,6 @@ using WelmeVio.Preferences;
 using WelmeVio.Traverser;
 
 using WelmeVio.VSSInterop;
-using WelmeVio.VSSInterop.Win32;
 
 using IoPath = System.IO.Path;
 using Path = WelmeVio.Traverser.Path;

@@ -39,7 +39,7 @@ namespace WelmeVio.FileCatalogue
         {
             foreach(var driveletter in path.DriveLetter)
             {
-                if (driveletter == this.DriveLetter)
+                if (new DriveLetter(driveletter) == this.DriveLetter)
                 {
                     return true;
                 }

@@ -1,3 +1,4 @@
+using WelmeVio.BackupEncryption.CBFS;
 using WelmeVio.Config;
 
 namespace WelmeVio.BackupEncryption.Configuration {
@@ -22,5 +23,6 @@ namespace WelmeVio.BackupEncryption.Configuration {
 		public long KeyScopeBlockSizeBytes { get { return keyScopeBlockSizeBytes; } }
 		public int EncryptionMaxBufferSizeBytes { get { return encryptionMaxBufferSizeBytes; } }
 		public int EncryptionMinSizeBytesToInvokeParallel { get { return encryptionMinSizeBytesToInvokeParallel; } }
+		public EncryptionKind EncryptionKind { get; set; }
 	}
 }

@@ -1,3 +1,5 @@
+using WelmeVio.BackupEncryption.CBFS;
+
 namespace WelmeVio.BackupEncryption.Configuration {
 	/// <summary>
 	/// Block sizes by which encrypted backup streams are cut up.
@@ -22,5 +24,10 @@ namespace WelmeVio.BackupEncryption.Configuration {
 		/// Reads and writes from this size on are encrypted in parallel.
 		/// </summary>
 		int EncryptionMinSizeBytesToInvokeParallel { get; }
+
+		/// <summary>
+		/// How the destination being opened stores its data; set before its container is opened.
+		/// </summary>
+		EncryptionKind EncryptionKind { get; set; }
 	}
 }

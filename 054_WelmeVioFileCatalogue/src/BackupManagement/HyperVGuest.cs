@@ -182,7 +182,7 @@ namespace WelmeVio.FileCatalogue.BackupManagement
             foreach (string[] chain in VirtualDisksChains)
             {
                 string previousItem = "";
-                foreach (var item in chain.Reverse())
+                foreach (var item in Enumerable.Reverse(chain))
                 {
                     if (child == Path.FromString(item))
                     {

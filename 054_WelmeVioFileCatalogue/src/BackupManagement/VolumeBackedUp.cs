@@ -39,7 +39,7 @@ namespace WelmeVio.FileCatalogue.BackupManagement
 
         public Maybe<DriveLetter> DriveLetter
         {
-            get { return FullPath.DriveLetter; }
+            get { return FullPath.DriveLetter.Map(letter => new DriveLetter(letter)); }
         }
 
         public bool CompleteVolumeBackup
