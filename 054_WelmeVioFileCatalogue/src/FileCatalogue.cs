@@ -8,6 +8,7 @@ using WelmeVio.Functional;
 using WelmeVio.IO;
 using WelmeVio.Preferences;
 using WelmeVio.Traverser;
+using WelmeVio.VSSInterop;
 using Path = WelmeVio.Traverser.Path;
 
 namespace WelmeVio.FileCatalogue
@@ -158,13 +159,28 @@ namespace WelmeVio.FileCatalogue
 			set { catalogueMetadata.driveInfoProvider = new DriveInfoProvider(value); }
 		}
 
-		public Maybe<WinImageCatalogueMetadata> WinImageMetadata
+		public WinImageCatalogueMetadata WinImageMetadata
 		{
-			set
-			{
-				foreach (var metadata in value)
-					entries[WinImageCatalogueMetadata.XMLFilename] = System.Text.Encoding.UTF8.GetBytes(WinImageCatalogueMetadata.SaveToXml(metadata));
-			}
+			get { return HasWinImageMetadata ? WinImageCatalogueMetadata.LoadFromXml(EntryText(WinImageCatalogueMetadata.XMLFilename)) : null; }
+			set { entries[WinImageCatalogueMetadata.XMLFilename] = System.Text.Encoding.UTF8.GetBytes(WinImageCatalogueMetadata.SaveToXml(value)); }
+		}
+
+		public bool HasWinImageMetadata { get { return entries.ContainsKey(WinImageCatalogueMetadata.XMLFilename); } }
+
+		/// <summary>
+		/// The mailbox job's restore information copied in when the backup was made, or empty.
+		/// </summary>
+		public string ExchangeMetadataXML { get { return EntryText(FixedPath.ExchangeMetadataPathInZip); } }
+
+		/// <summary>
+		/// The writer metadata the Hyper-V VSS writer gave when the backup was made, or empty.
+		/// </summary>
+		public string HyperVVssWriterMetadataXML { get { return EntryText(WriterMetadataFolder + ComponentUtil.HyperVGuid.ToString() + ".xml"); } }
+
+		string EntryText(string entry)
+		{
+			byte[] bytes;
+			return entries.TryGetValue(entry, out bytes) ? System.Text.Encoding.UTF8.GetString(bytes) : string.Empty;
 		}
 
 		public Maybe<VolumeMountPointTable> VolumeMountPointTable { get; set; }
@@ -471,6 +487,17 @@ namespace WelmeVio.FileCatalogue
 			return GetAllFileRecords().Where(file => file.Index == directory.Index);
 		}
 
+		/// <summary>
+		/// The record of the file at the given full path, or null when the backup does not hold it.
+		/// </summary>
+		public FileRecord GetFileRecordFromPath(Path path)
+		{
+			var directory = GetAllDirectoryRecords().FirstOrDefault(d => Path.FromString(d.Name) == path.Parent);
+			if (directory == null)
+				return null;
+			return GetAllFileRecordsInDirectory(directory).FirstOrDefault(f => new Path.Component(f.Name) == path.FileName);
+		}
+
 		public DirectoryRecord GetDirectoryFromFileRecord(FileRecord file)
 		{
 			return GetDirectoryRecord(file.Index);
@@ -486,11 +513,11 @@ namespace WelmeVio.FileCatalogue
 		/// <summary>
 		/// The catalogue serial of the backup that holds the file numbered index (from 0).
 		/// </summary>
-		public ushort FetchCatalogueSerialForFile(uint index)
+		public ushort FetchCatalogueSerialForFile(ulong index)
 		{
-			if (catalogueSerials.Length < (index + 1) * 2L)
+			if ((ulong)catalogueSerials.Length < (index + 1) * 2)
 				return catalogueMetadata.Serial;
-			catalogueSerials.Seek(index * 2L, SeekOrigin.Begin);
+			catalogueSerials.Seek((long)index * 2, SeekOrigin.Begin);
 			return new BinaryReader(catalogueSerials).ReadUInt16();
 		}
 
