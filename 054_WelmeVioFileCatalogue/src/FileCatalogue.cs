@@ -336,7 +336,9 @@ namespace WelmeVio.FileCatalogue
 				zip.AddEntry(DirectoryIndexEntry, directoryIndex.ToArray());
 				zip.AddEntry(FileNamesEntry, fileNames.ToArray());
 				zip.AddEntry(FileIndexEntry, fileIndex.ToArray());
-				zip.AddEntry(FixedPath.CatalogueSerialRecordFilename, catalogueSerials.ToArray());
+				// A serial table copied in by the builder (incremental zip backups) stands for the one kept here.
+				if (!entries.ContainsKey(FixedPath.CatalogueSerialRecordFilename))
+					zip.AddEntry(FixedPath.CatalogueSerialRecordFilename, catalogueSerials.ToArray());
 				zip.AddEntry(JumpListEntry, Serialize(w => jumpList.Save(w)));
 				zip.AddEntry(CSVPathsEntry, string.Join("\n", CSVPaths.Select(p => p.LogicalPath)), System.Text.Encoding.UTF8);
 				foreach (var entry in entries)

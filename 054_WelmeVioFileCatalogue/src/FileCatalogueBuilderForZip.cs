@@ -1,6 +1,5 @@
 using System;
 using WelmeVio.Traverser;
-using WelmeVio.ZipWriter.LibraryGlue;
 using System.Collections.Generic;
 using System.IO;
 using WelmeVio.Functional;
