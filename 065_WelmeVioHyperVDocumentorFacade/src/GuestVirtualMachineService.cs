@@ -62,7 +62,7 @@ namespace WelmeVio.HyperVDocumentor.Facade
             try
             {
                 List<GuestVmConfig> machineConfigurations = new List<GuestVmConfig>();
-                using (IConfigXmlRetriever retriever = ConfigRetrieverFactory.GetRetierver(ConfigRetrieverTypeEnum.MachineConfig, path))
+                using (IConfigXmlRetriever retriever = ConfigRetrieverFactory.GetRetierver(ConfigRetrieverTypeEnum.VmConfigLocalFileSystem, path))
                 {
                     while (retriever.MoveNext())
                     {
@@ -100,8 +100,8 @@ namespace WelmeVio.HyperVDocumentor.Facade
             {
                 List<HostSecurityFile> SecurityConfigurations = new List<HostSecurityFile>();
 				// One value retriever is shared by every security file that this call maps.
-				IConfigValueRetriever registryRetriever = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.MachineXml);
-				using (IConfigXmlRetriever retriever = ConfigRetrieverFactory.GetRetierver(ConfigRetrieverTypeEnum.HostSecurityConfig, path))
+				IConfigValueRetriever registryRetriever = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.SystemUserGroupNameSsidlookup);
+				using (IConfigXmlRetriever retriever = ConfigRetrieverFactory.GetRetierver(ConfigRetrieverTypeEnum.HostSecurityConfigLocalFileSystem, path))
 				{
 					while (retriever.MoveNext())
 					{
@@ -132,8 +132,8 @@ namespace WelmeVio.HyperVDocumentor.Facade
         public static GuestVmConfig PopulateVirtualMachineProperties(XPathDocument currentXmlFile)
         {
             DiagnosticHelperUtility.WriteTraceLine("Start populating virtual machine properties from xml file.");
-            IConfigValueRetriever registryRetriever = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.MachineRegistry);
-            IConfigValueRetriever wmiRetrever = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.WmiWrapper);
+            IConfigValueRetriever registryRetriever = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.Registry);
+            IConfigValueRetriever wmiRetrever = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.WMI);
             var configFileMapper = new ConfigFileMapper(currentXmlFile, registryRetriever, wmiRetrever);
             GuestVmConfig guestVM = new GuestVmConfig(configFileMapper);
             DiagnosticHelperUtility.WriteTraceLine("Start populating properties");
@@ -343,19 +343,19 @@ namespace WelmeVio.HyperVDocumentor.Facade
             // the machine has no controller of that type.
             vmViewSerializable.Append(
                 SerialiseStorageControllers(guestVm.StorageControllers, "IDE_Controller",
-                                            StorageControllerTypeEnum.Ide));
+                                            StorageControllerTypeEnum.IDE));
             DiagnosticHelperUtility.WriteTraceLine("Start serializing SCSI Controller");
             vmViewSerializable.Append(
                 SerialiseStorageControllers(guestVm.StorageControllers, "SCSI_Controller",
-                                            StorageControllerTypeEnum.Scsi));
+                                            StorageControllerTypeEnum.SCSI));
             DiagnosticHelperUtility.WriteTraceLine("Start serializing SCSI Controller without Drives");
             vmViewSerializable.Append(
                 SerialiseStorageControllers(guestVm.StorageControllers, "SCSI_Controller_NoDrive",
-                                            StorageControllerTypeEnum.ScsiNoDrive));
+                                            StorageControllerTypeEnum.SCSI_NoDrive));
             DiagnosticHelperUtility.WriteTraceLine("Start serializing FDD Controller");
             vmViewSerializable.Append(
                 SerialiseStorageControllers(guestVm.StorageControllers, "FDD_Controller",
-                                            StorageControllerTypeEnum.Fdd));
+                                            StorageControllerTypeEnum.VFD));
             foreach (NetworkAdapterDef netdef in guestVm.NetworkAdapters)
             {
                 DiagnosticHelperUtility.WriteTraceLine("Start serializing Network adapter");
@@ -511,7 +511,7 @@ namespace WelmeVio.HyperVDocumentor.Facade
                 vmSummaryReport.Append(String.Format("<a href=\"#{0}\">{1}</a></td>", vmConfig.GuidID, vmConfig.Name));
                 // The operating system name is looked up through the WMI retriever by machine
                 // name, once per machine.
-                string operatingSystem = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.WmiWrapper).GetValue("GetGuestOSName", XmlSerializationHelperService.ReplaceIllegalCharacters(vmConfig.Name));
+                string operatingSystem = ConfigValueRetrieverFactory.GetRetierver(ConfigValueRetrieverTypeEnum.WMI).GetValue("GetGuestOSName", XmlSerializationHelperService.ReplaceIllegalCharacters(vmConfig.Name));
                 vmSummaryReport.Append(String.Format("<td>{0}</td><td>{1}</td></tr>", operatingSystem, vmConfig.SnapShotCount));
             }
             vmSummaryReport.Append("</table></td></tr>");
