@@ -20,8 +20,7 @@ namespace WelmeVio.Settings
 	public abstract class SettingsBase : ContextBoundDisposableObject, ISerializable, IDeserializationCallback, IUnRemoteSerializable
 	{
 		/// <summary>
-		/// When set, sections are read and written through the settings daemon of the service
-		/// process, which keeps the files, instead of by this process.
+		/// Set by the programs whose settings the settings daemon of the service process keeps.
 		/// </summary>
 		public static bool UseServer;
 
@@ -368,6 +367,22 @@ namespace WelmeVio.Settings
 		#endregion
 
 		#region Copies
+		/// <summary>
+		/// A copy of obj in this application domain, made by serializing it whole.
+		/// </summary>
+		public static T CloneLocal<T>(T obj)
+		{
+			if (obj == null)
+				return obj;
+			System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(null, new StreamingContext(StreamingContextStates.Clone));
+			using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
+			{
+				formatter.Serialize(stream, obj);
+				stream.Position = 0;
+				return (T)formatter.Deserialize(stream);
+			}
+		}
+
 		/// <summary>
 		/// The key the object's section is named by: its key settings' values joined by dots, or
 		/// null when its class has none.
