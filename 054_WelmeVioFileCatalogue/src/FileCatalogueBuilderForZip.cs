@@ -1,9 +1,7 @@
 using System;
 using WelmeVio.Traverser;
-using WelmeVio.ZipWriter.LibraryGlue;
 using System.Collections.Generic;
 using System.IO;
-using WelmeVio.Traverser.Helpers;
 using WelmeVio.Functional;
 using WelmeVio.Encryption;
 using WelmeVio.Logging;
