@@ -48,6 +48,8 @@ namespace WelmeVio.FileCatalogue
 		const string CSVPathsEntry = "csvpaths.txt";
 		const string RsyncryptoKeysFolder = "RsyncryptoKeys/";
 		const string RsyncObfuscationEntry = "rsyncobfuscation.txt";
+		// the catalogue format written here: version 2 on hold the machine name (CatalogueMetadata.Load)
+		const int CatalogueVersion = 2;
 		// index entry: name offset, creation time, modification time, index (BaseRecord.Save)
 		const int DirectoryIndexEntrySize = 4 + 8 + 8 + 4;
 		// and the file size after it (FileRecord.Save)
@@ -225,6 +227,8 @@ namespace WelmeVio.FileCatalogue
 			catalogueMetadata.Name = catalogueID.Name;
 			catalogueMetadata.catalogueDirectory = catalogueID.Directory;
 			catalogueMetadata.backupLocation = string.Empty;
+			catalogueMetadata.JobID = string.Empty;
+			catalogueMetadata.Version = CatalogueVersion;
 			CSVPaths = new List<Path>();
 			VolumeMountPointTable = Maybe<VolumeMountPointTable>.Nothing;
 			directoryNames = new MemoryStream(); directoryNamesWriter = new BinaryWriter(directoryNames);
