@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using WelmeVio.BA.BackupToEnum;
 using WelmeVio.Traverser;
 using WelmeVio.Logging;
 using Path = WelmeVio.Traverser.Path;
+using FileInfo = System.IO.FileInfo;
 
 namespace WelmeVio.BA.BackupDestinations
 {
