@@ -32,6 +32,7 @@ using BackupReporting = WelmeVio.BA.BackupReporting;
 using BackupSchemes = WelmeVio.BA.BackupSchemes;
 
 namespace WelmeVio.RalledexDestination {
+    using Encryption = WelmeVio.Ralledex.Api.Encryption;
     [ClassSetting(ClassSectionType.Storage)]
     [Serializable]
     public class RalledexDestination : DecoratedDestination, IBackupDestinationWithDestinationPath, IBackupDestinationForFileCatalogues, IBackupDestinationForImaging

@@ -16,6 +16,7 @@ using WelmeVio.Ralledex.Api;
 
 namespace WelmeVio.RalledexDestination
 {
+    using Encryption = WelmeVio.Ralledex.Api.Encryption;
     public class RalledexDestinationOptionsControl : SettingContainer
     {
         [TargetedLocalizedSetting(nameof(lblPasswordMismatchWarning), nameof(lblPasswordMismatchWarning.Text))]

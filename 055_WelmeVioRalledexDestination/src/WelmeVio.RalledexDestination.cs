@@ -7,6 +7,7 @@ using WelmeVio.Ralledex.Api;
 
 namespace WelmeVio.RalledexDestination
 {
+    using Encryption = WelmeVio.Ralledex.Api.Encryption;
 
     /// <summary>
     /// Only names of settings live here; reading and parsing their values happens in code that uses
