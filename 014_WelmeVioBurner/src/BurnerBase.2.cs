@@ -17,7 +17,12 @@ namespace WelmeVio.Burner
 		/// <summary>
 		/// Append, if possible
 		/// </summary>
-		Append
+		Append,
+
+		/// <summary>
+		/// Write a new disc: the name older callers use for Overwrite
+		/// </summary>
+		Burn = Overwrite
 	}
 
 	/// <summary>
