@@ -9,7 +9,7 @@ namespace TinyPG {
     /// keyword beats KW_UNKNOWN and AND/OR beat WORD.
     /// </summary>
     public enum TokenType {
-        //Non terminal tokens:
+        //Special tokens:
         _NONE_ = 0,
         _UNDETERMINED_ = 1,
 
