@@ -60,7 +60,7 @@ namespace WelmeVio.Globalization
 			try
 			{
 				AppConfigStore store = new AppConfigStore(languageDirectory);
-				XmlElement section = (XmlElement)store.Load(new SectionStoreSpecification(sectionName, sectionName, false, StoreType.Default.ToString(), null));
+				XmlElement section = (XmlElement)store.Load(new SectionStoreSpecification(sectionName, sectionName, false, StoreType.Default.ToString(), string.Empty));
 				if (section == null)
 					return;
 				SettingsXmlFormatter.ReadSettingFields(section, null, SettingsSerializer.GetSettingFields(type, FieldSetType.Localized), true);

@@ -237,7 +237,7 @@ namespace WelmeVio.Settings
 				SaveStoredSections(sectionName, sections, true);
 				return;
 			}
-			new AppConfigStore(directory).Save(SettingsService.GetSpecification(sectionName), SettingsSerializer.GetSectionElement(sections, sectionName));
+			new AppConfigStore(directory).Save(GetDirectorySpecification(sectionName), SettingsSerializer.GetSectionElement(sections, sectionName));
 		}
 
 		protected void SaveSettingsDirectToFile()
@@ -257,7 +257,7 @@ namespace WelmeVio.Settings
 			string sectionName = SettingsSerializer.GetLoadSectionName(this, FieldSetType.Normal);
 			try
 			{
-				XmlNode node = new AppConfigStore(directory).Load(SettingsService.GetSpecification(sectionName));
+				XmlNode node = new AppConfigStore(directory).Load(GetDirectorySpecification(sectionName));
 				if (node == null)
 					return false;
 				Hashtable sections = new Hashtable();
@@ -274,6 +274,15 @@ namespace WelmeVio.Settings
 		protected bool LoadSettingsDirectFromFile()
 		{
 			return LoadSettingsDirectFromFile(null);
+		}
+
+		/// <summary>
+		/// A section kept in a directory the caller gives: its file lies in that directory itself.
+		/// </summary>
+		static SectionStoreSpecification GetDirectorySpecification(string sectionName)
+		{
+			SectionStoreSpecification section = SettingsService.GetSpecification(sectionName);
+			return new SectionStoreSpecification(section.SectionName, section.SectionTypeName, section.IsEncrypted, section.StoreTypeName, string.Empty);
 		}
 
 		/// <summary>

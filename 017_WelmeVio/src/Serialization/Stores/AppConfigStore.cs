@@ -64,11 +64,12 @@ namespace WelmeVio.Serialization.Stores
 		}
 
 		/// <summary>
-		/// Where the sections are kept: the configuration directory of the program's data.
+		/// Where the sections are kept: the program's data directory, in the subdirectory a class
+		/// names (by default its configuration directory).
 		/// </summary>
 		public virtual string RootDirectory
 		{
-			get { return rootDirectory ?? BasicPreferences.GetConfigurationPath(); }
+			get { return rootDirectory ?? BasicPreferences.GetDataPath(); }
 		}
 
 		/// <summary>
@@ -94,12 +95,16 @@ namespace WelmeVio.Serialization.Stores
 
 		public virtual string GetDefaultSubdirectory(string sectionTypeName)
 		{
-			return string.Empty;
+			return "configuration";
 		}
 
+		/// <summary>
+		/// The file of the section's type in the subdirectory its class names, or the default one;
+		/// a subdirectory written with Windows separators is taken as the same path here.
+		/// </summary>
 		public virtual string GetFileName(SectionStoreSpecification section)
 		{
-			string subdirectory = section.Subdirectory ?? GetDefaultSubdirectory(section.SectionTypeName);
+			string subdirectory = (section.Subdirectory ?? GetDefaultSubdirectory(section.SectionTypeName)).Replace('\\', Path.DirectorySeparatorChar);
 			return Path.Combine(Path.Combine(RootDirectory, subdirectory), section.SectionTypeName + extension);
 		}
 
