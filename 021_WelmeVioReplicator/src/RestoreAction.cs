@@ -1,12 +1,6 @@
 using WelmeVio.Traverser;
 using WelmeVio.Encryption;
 using System.Security.Cryptography;
-using WelmeVio.FileCatalogue.Catalogue;
-using WelmeVio.FileCatalogue.Catalogue.DirectoryTable;
-using WelmeVio.FileCatalogue.Catalogue.FileTable;
-using WelmeVio.FileCatalogue.Catalogue.EncryptTable;
-using WelmeVio.FileCatalogue.Catalogue.MD5Table;
-using WelmeVio.Core.LogFile;
 
 namespace WelmeVio.Replicator
 {

@@ -310,7 +310,7 @@ namespace WelmeVio.VSSInterop {
             /// </summary>
             static FileDesc()
             {
-                filterOutFilesCreatedDuringBackup = ConfigHelper.Default.GetPropertyAsBool(ConfigType.BackupSettings, "FilterOutFilesCreatedDuringBackup", false);
+                filterOutFilesCreatedDuringBackup = ConfigHelper.Default.GetPropertyAsBool("BackupSettings", "FilterOutFilesCreatedDuringBackup", false);
             }
 
             public FileDesc(string path, string fileSpec, bool recursive,
