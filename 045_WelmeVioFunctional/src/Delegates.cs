@@ -30,5 +30,31 @@ namespace WelmeVio.Functional
             x = new Lazy<T>(() => f(x).Value);
             return x;
         }
+
+        /// <summary>
+        /// The action as a function returning Unit, so code written for functions runs it. The
+        /// function stays serializable when the action is.
+        /// </summary>
+        public static Func<Unit> ToFunc(this Action action)
+        {
+            return new ActionAsFunc(action).Invoke;
+        }
+
+        [Serializable]
+        private sealed class ActionAsFunc
+        {
+            private readonly Action action;
+
+            public ActionAsFunc(Action action)
+            {
+                this.action = action;
+            }
+
+            public Unit Invoke()
+            {
+                action();
+                return Unit.Instance;
+            }
+        }
     }
 }

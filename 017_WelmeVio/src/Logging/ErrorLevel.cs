@@ -17,7 +17,10 @@ namespace WelmeVio.Logging
         Medium = 16,
         Warning = 32,
         Minor = 64,
-        Low = 128
+        Low = 128,
+        NonCritical = 256,
+        TransientError = 512,
+        DebugVerbose = 1024
     }
 
     /// <summary>
@@ -36,6 +39,9 @@ namespace WelmeVio.Logging
         Warning = ErrorLevel.Warning,
         Minor = ErrorLevel.Minor,
         Low = ErrorLevel.Low,
-        All = Critical | High | Major | Error | Medium | Warning | Minor | Low
+        NonCritical = ErrorLevel.NonCritical,
+        TransientError = ErrorLevel.TransientError,
+        DebugVerbose = ErrorLevel.DebugVerbose,
+        All = Critical | High | Major | Error | Medium | Warning | Minor | Low | NonCritical | TransientError | DebugVerbose
     }
 }

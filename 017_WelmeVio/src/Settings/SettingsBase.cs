@@ -17,7 +17,7 @@ namespace WelmeVio.Settings
 	/// SettingsSerializer), and the object is copied whole by serialization.
 	/// </summary>
 	[Serializable]
-	public abstract class SettingsBase : ContextBoundDisposableObject, ISerializable, IDeserializationCallback, IUnRemoteSerializable
+	public abstract class SettingsBase : WelmeVio.Logging.LoggingBase, ISerializable, IDeserializationCallback, IUnRemoteSerializable
 	{
 		/// <summary>
 		/// Set by the programs whose settings the settings daemon of the service process keeps.
