@@ -1,6 +1,6 @@
 using System;
 
-using WelmeVio.Components;
+
 using WelmeVio.Scheduling;
 
 namespace WelmeVio.Commands

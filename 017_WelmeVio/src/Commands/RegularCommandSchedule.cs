@@ -1,6 +1,6 @@
 using System;
 
-using WelmeVio.Reflecting;
+
 
 namespace WelmeVio.Commands
 {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Management;
 
 using WelmeVio.Logging;
+using EventLog = WelmeVio.Logging.EventLog;
 
 namespace WelmeVio.HelperApplications
 {

@@ -1,5 +1,5 @@
 using System;
-using WelmeVio.Configuration;
+
 using WelmeVio.Logging;
 
 namespace WelmeVio.Text

@@ -97,7 +97,7 @@ namespace WelmeVio.Threading
             get { return _itemFolder; }
         }
 
-        protected override void SaveSettings()
+        public override void SaveSettings()
         {
             // A null item stores null type and data, so a later load finds a blank type and leaves
             // Item null.

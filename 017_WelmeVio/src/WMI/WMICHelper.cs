@@ -3,7 +3,7 @@ namespace WelmeVio.WMI
     using System;
     using System.Collections.Generic;
     using System.Xml;
-    using Core.HelperApplications;
+    using HelperApplications;
     using Logging;
 
     public class WMICHelper
