@@ -121,7 +121,7 @@ namespace WelmeVio.Threading
             }
             catch (Exception ex)
             {
-                LoggingHelper.LogError(this, ex: ex);
+                LoggingHelper.LogError(this, "", ex);
             }
         }
 
