@@ -146,11 +146,11 @@ namespace WelmeVio.BA.BackupJobs
 		#region Execution
 
 		#region Setup
-		protected override Activities.ActivityCollection CreateActivity()
+		protected override WelmeVio.Activities.ActivityCollection CreateActivity()
 		{
 			DateTime now = DateTimeEx.Now;
 
-			Activities.ActivityCollection activityHierarchy = FlexibleBADaemonProxy.Instance.Activities.CreateServerSideActivity( this.executionKey, String.Format(lsActivityNameFormat, jobName, now.ToString( DateTimeFormats.Formats.ShortDateTime )) );
+			WelmeVio.Activities.ActivityCollection activityHierarchy = FlexibleBADaemonProxy.Instance.Activities.CreateServerSideActivity( this.executionKey, String.Format(lsActivityNameFormat, jobName, now.ToString( DateTimeFormats.Formats.ShortDateTime )) );
 
 			return activityHierarchy;
 		}
@@ -173,7 +173,7 @@ namespace WelmeVio.BA.BackupJobs
 			this.runPreScript = (this.execution.PreBackupScript != null) && this.execution.PreBackupScript.ScriptPopulated;
 			if (this.runPreScript)
 			{
-				this.activityHierarchy.AddActivityAtomic( lsPreScript, lsPrejobScript );
+				this.bn.AddActivityAtomic( lsPreScript, lsPrejobScript );
 			}
 		}
 		#endregion
@@ -194,26 +194,26 @@ namespace WelmeVio.BA.BackupJobs
 			this.runPostScript = (this.execution.PostBackupScript != null) && this.execution.PostBackupScript.ScriptPopulated;
 			if (this.runPostScript)
 			{
-				this.activityHierarchy.AddActivityAtomic( lsPostScript, lsPostjobScript );
+				this.bn.AddActivityAtomic( lsPostScript, lsPostjobScript );
 			}
 		}
 
 		protected void AddGenerateReportsStep()
 		{
-			this.activityHierarchy.AddActivityAtomic( lsGenerateReportsActivityKey, lsGenerateReportsActivityDescription );
+			this.bn.AddActivityAtomic( lsGenerateReportsActivityKey, lsGenerateReportsActivityDescription );
 		}
 		#endregion
 
 		protected override void FinaliseActivity()
 		{
-			FlexibleBADaemonProxy.Instance.Activities.AddActivity( this.activityHierarchy );
+			FlexibleBADaemonProxy.Instance.Activities.AddActivity( this.bn );
 		}
 
 		protected override bool PreExecute()
 		{
-			if( this.activityHierarchy != null )
+			if( this.bn != null )
 			{
-				this.activityHierarchy.Start();
+				this.bn.Start();
 			}
 
 			this.execution.PopulateSkeletonReport(this.report);
@@ -229,6 +229,15 @@ namespace WelmeVio.BA.BackupJobs
 				return false;
 			}
 			return true;
+		}
+
+		protected override void PostExecute()
+		{
+			// The job's activity ends with the status its report came to.
+			if( this.bn != null )
+			{
+				this.bn.End( BackupEngine.GetActivityStatusForReport( this.report ) );
+			}
 		}
 
 		protected override bool ExecuteSetup()
@@ -256,7 +265,7 @@ namespace WelmeVio.BA.BackupJobs
 				return true;
 			}
 
-			Activities.Activity a = this.activityHierarchy[lsPreScript];
+			Activities.Activity a = this.bn[lsPreScript];
 			a.Start();
 			ScriptingSection section;
 			section = this.execution.PreBackupScript.Execute();
@@ -284,7 +293,7 @@ namespace WelmeVio.BA.BackupJobs
 				return;
 			}
 
-			Activities.Activity a = this.activityHierarchy[lsPostScript];
+			Activities.Activity a = this.bn[lsPostScript];
 			a.Start();
 
 			// Ending the report and re-reading its variables before the post script runs means the
@@ -313,7 +322,7 @@ namespace WelmeVio.BA.BackupJobs
 
 		private void GenerateReports()
 		{
-			Activities.Activity a = this.activityHierarchy[lsGenerateReportsActivityKey];
+			Activities.Activity a = this.bn[lsGenerateReportsActivityKey];
 			try
 			{
 				a.Start();	
