@@ -20,16 +20,11 @@ using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Preferences;
-using WelmeVio.BA.BackupErrors;
 using WelmeVio.BA.Licensing;
 using WelmeVio.BA.Notifications;
-using WelmeVio.Rsync.Output;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.SQL.Server;
 
 using WelmeVio.BA.Statistics;
-using WelmeVio.Traverser.Windows;
-using WelmeVio.BA.Server;
 using System.Linq;
 
 using WelmeVio.Rsync;

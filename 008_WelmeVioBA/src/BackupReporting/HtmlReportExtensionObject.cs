@@ -9,14 +9,10 @@ using System.Runtime.Serialization;
 using WelmeVio.Settings;
 using WelmeVio.IO;
 using WelmeVio.Logging;
-using WelmeVio.Exceptions;
 using WelmeVio.Globalization;
 
 using WelmeVio.BA.DateTimeFormats;
 using WelmeVio.BA.Notifications;
-using WelmeVio.BA.BackupRuns;
-using WelmeVio.BA.JobCommands;
-using WelmeVio.PrineRexService;
 
 namespace WelmeVio.BA.BackupReporting
 {
