@@ -1,45 +1,22 @@
-using System.Globalization;
-
 namespace WelmeVio.BA.DateTimeFormats
 {
 	/// <summary>
 	/// The date and time formats the reports and notifications print with, written as
-	/// DateTimeFormats.Formats.X: the standard patterns of the current culture.
+	/// DateTimeFormats.Formats.X (or Formats.X under this namespace's using): those of
+	/// WelmeVio.DateTimeFormats, which a translation may replace.
 	/// </summary>
 	public static class Formats
 	{
-		public static string LongDateTime
-		{
-			get { return CultureInfo.CurrentCulture.DateTimeFormat.FullDateTimePattern; }
-		}
+		public static string LongDateTime { get { return WelmeVio.DateTimeFormats.Formats.LongDateTime; } }
 
-		public static string ShortDateTime
-		{
-			get
-			{
-				DateTimeFormatInfo info = CultureInfo.CurrentCulture.DateTimeFormat;
-				return info.ShortDatePattern + " " + info.ShortTimePattern;
-			}
-		}
+		public static string ShortDateTime { get { return WelmeVio.DateTimeFormats.Formats.ShortDateTime; } }
 
-		public static string LongDateOnly
-		{
-			get { return CultureInfo.CurrentCulture.DateTimeFormat.LongDatePattern; }
-		}
+		public static string LongDateOnly { get { return WelmeVio.DateTimeFormats.Formats.LongDateOnly; } }
 
-		public static string ShortDateOnly
-		{
-			get { return CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern; }
-		}
+		public static string ShortDateOnly { get { return WelmeVio.DateTimeFormats.Formats.ShortDateOnly; } }
 
-		public static string LongTimeOnly
-		{
-			get { return CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern; }
-		}
+		public static string LongTimeOnly { get { return WelmeVio.DateTimeFormats.Formats.LongTimeOnly; } }
 
-		public static string ShortTimeOnly
-		{
-			get { return CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern; }
-		}
+		public static string ShortTimeOnly { get { return WelmeVio.DateTimeFormats.Formats.ShortTimeOnly; } }
 	}
 }
