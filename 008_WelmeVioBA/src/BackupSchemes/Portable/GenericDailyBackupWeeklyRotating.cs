@@ -5,12 +5,10 @@ using System.Runtime.Serialization;
 using WelmeVio.Globalization;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupSchemes.Controls;
-using WelmeVio.BA.BackupSchemes.Controls.Base;
 using WelmeVio.Windows.Forms.Components;
 
 using WelmeVio.Scheduling;
 using WelmeVio.Scheduling.Occurrences.Simple;
-using WelmeVio.Scheduling.Occurrences.Helpers;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupSchemes.Portable.Controls;
 

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.BA.BackupSchemes.Controls.Base;
 using WelmeVio.BA.BackupSchemes.Controls;
 
 using WelmeVio.Settings;

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.IO;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.BA.BackupSchemes.Controls.Base;
 using WelmeVio.BA.BackupSchemes.Controls;
 
 using WelmeVio.Settings;

@@ -2,15 +2,12 @@ using System;
 
 using WelmeVio.Globalization;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.DataSource;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupSchemes.Wizards;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Scheduling;
 using WelmeVio.Scheduling.Occurrences.Simple;
 using WelmeVio.Settings;
-using WelmeVio.FileFilter;
 using System.Runtime.Serialization;
 
 namespace WelmeVio.BA.BackupSchemes.Portable

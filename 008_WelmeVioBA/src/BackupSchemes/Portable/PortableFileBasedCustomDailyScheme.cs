@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupSchemes.Controls.Base;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.IO;

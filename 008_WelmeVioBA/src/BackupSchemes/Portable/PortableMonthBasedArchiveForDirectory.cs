@@ -5,10 +5,8 @@ using WelmeVio.BA.Help;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupSchemes.Controls;
-using WelmeVio.BA.BackupSchemes.Wizards;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Settings;
-using WelmeVio.FileFilter;
 using System.Runtime.Serialization;
 
 namespace WelmeVio.BA.BackupSchemes.Portable

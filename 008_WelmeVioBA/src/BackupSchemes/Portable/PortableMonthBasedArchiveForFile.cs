@@ -4,7 +4,6 @@ using WelmeVio.Scheduling;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupSchemes.Controls;
-using WelmeVio.BA.BackupSchemes.Wizards;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 using System.Runtime.Serialization;

@@ -6,8 +6,6 @@ using WelmeVio.Scheduling.Occurrences.Simple;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupSchemes.Controls;
-using WelmeVio.BA.BackupSchemes.Wizards;
-using WelmeVio.FileFilter;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Globalization;

@@ -5,11 +5,9 @@ using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupSchemes.Portable.Dialogs;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Portable.Controls;
 using WelmeVio.BA.Images;
-using WelmeVio.BA.BackupSchemes.Controls.Wave;
 
 namespace WelmeVio.BA.BackupSchemes.Portable
 {

@@ -1,11 +1,8 @@
-using PrineRex.BackupSchemes;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Controls.Helpers;
 using WelmeVio.BA.Images;
-using WelmeVio.BA.SettingsGUI;
-using WelmeVio.BA.Tabs;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms;

@@ -5,7 +5,6 @@ using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupSchemes;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupSchemes.Controls;
-using WelmeVio.BA.BackupSchemes.Data_Manager_backup;
 using System.Windows.Forms;
 // Settings schtuff
 using WelmeVio.Settings;          // ClassSetting

@@ -85,14 +85,14 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 		/// </summary>
 		public override bool AllowCustomiseBackupPath{get{return false;}}
 
-		public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
+		public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
 		{
-			return new Windows.Forms.Components.ExpandableSettingControl[]{new BackupFilenameControl(this, this, engineCapabilities.BackupFileExtension, backupDestination)};
+			return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[]{new BackupFilenameControl(this, this, engineCapabilities.BackupFileExtension, backupDestination)};
 		}
 
-		public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
+		public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
 		{
-			return new Windows.Forms.Components.ExpandableSettingControl[] {new DailyScheduleControl(this.schedule)};
+			return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] {new DailyScheduleControl(this.schedule)};
 		}
 
 		/// <summary>Get control for viewing settings of the full daily archives scheme</summary>

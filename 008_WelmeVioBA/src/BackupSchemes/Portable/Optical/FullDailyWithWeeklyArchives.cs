@@ -98,14 +98,14 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 			ScheduleInstanceCollection.UpdateList(siList, true, AllowCustomiseBackupPath);
 		}
 
-		public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
+		public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
 		{
-			return new Windows.Forms.Components.ExpandableSettingControl[]{new BackupFilenameControl(this, this, engineCapabilities.BackupFileExtension, backupDestination)};
+			return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[]{new BackupFilenameControl(this, this, engineCapabilities.BackupFileExtension, backupDestination)};
 		}
 
-		public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
+		public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
 		{
-			return new Windows.Forms.Components.ExpandableSettingControl[] {new DailyScheduleControl(this.schedule), new ArchiveOptionsControl(archivingDay)};
+			return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] {new DailyScheduleControl(this.schedule), new ArchiveOptionsControl(archivingDay)};
 		}
 
 		/// <summary>Get control for viewing settings of the daily with weekly archives scheme</summary>

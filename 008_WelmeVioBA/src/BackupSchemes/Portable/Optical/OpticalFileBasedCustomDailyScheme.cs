@@ -51,14 +51,14 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 		/// An empty array rather than null is returned, so callers can iterate over it without a
 		/// null check.
 		/// </summary>
-		public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
+		public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
 		{
 			// no destinaton controls because they're specified with each instance
-			return new Windows.Forms.Components.ExpandableSettingControl[0];
+			return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[0];
 		}
 
 		// no wizard for this control
-		public override Windows.Forms.Components.SettingContainer UI_GetWizardControl()
+		public override WelmeVio.Windows.Forms.Components.SettingContainer UI_GetWizardControl()
 		{
 			// Null is returned here; callers must handle having no wizard page.
 			return null;

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using System.Runtime.Serialization;
 
-using WelmeVio.BA.Utils;
 using WelmeVio.Globalization;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations.Portable;

@@ -68,9 +68,9 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 			}
 		}
 
-		public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
+		public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
 		{
-			return new Windows.Forms.Components.ExpandableSettingControl[]{new BackupFilenameControl(this, this, engineCapabilities.BackupFileExtension, backupDestination)};
+			return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[]{new BackupFilenameControl(this, this, engineCapabilities.BackupFileExtension, backupDestination)};
 		}
 
 		/// <summary>Create default schedule of archiving</summary>
@@ -290,9 +290,9 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 		#endregion methods
 		#region UI methods
 
-		public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
+		public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
 		{
-			return new Windows.Forms.Components.ExpandableSettingControl[]{new ArchiveMonthBasedOptionsControl(archivingDay)};
+			return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[]{new ArchiveMonthBasedOptionsControl(archivingDay)};
 		}
 
 		/// <summary>Get settings control for viewing settings of archive monthly scheme</summary>

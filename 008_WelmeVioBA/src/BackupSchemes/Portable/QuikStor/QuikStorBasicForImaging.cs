@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Runtime.Serialization;
 using WelmeVio.Globalization;
-using WelmeVio.Windows.Forms.Schedule;
 using WelmeVio.Settings;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.BackupEngines;

@@ -6,7 +6,6 @@ using WelmeVio.Data;
 using WelmeVio.Settings;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.BackupDestinations.FileDiffs;
 using WelmeVio.BA.BackupSchemes.Portable.Controls;
 using WelmeVio.BA.BackupDestinations.Portable;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using WelmeVio.Controls;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
-using WelmeVio.Windows.Forms.Schedule;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations;

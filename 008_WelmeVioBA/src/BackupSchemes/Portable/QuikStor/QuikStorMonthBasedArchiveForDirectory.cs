@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using WelmeVio.Globalization;
-using WelmeVio.Controls;
 using WelmeVio.Settings;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupSchemes.Portable.Disk;

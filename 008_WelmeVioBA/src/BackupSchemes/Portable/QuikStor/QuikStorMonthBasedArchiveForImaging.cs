@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using WelmeVio.Core;
 using WelmeVio.Globalization;
-using WelmeVio.Controls;
 using WelmeVio.Data;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Settings;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.Forms.Schedule;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupSchemes.Portable.Tape;
 using WelmeVio.BA.BackupSchemes.Portable.Controls;

@@ -94,7 +94,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Tape
         /// <summary>
         /// Returns null, so this tape scheme supplies no wizard page.
         /// </summary>
-        public override Windows.Forms.Components.SettingContainer UI_GetWizardControl()
+        public override WelmeVio.Windows.Forms.Components.SettingContainer UI_GetWizardControl()
         {
             return null;
         }

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using WelmeVio.BA.Images;
-using WelmeVio.Messaging;
 
 namespace WelmeVio.BA.BackupSchemes.Portable.Disk.Controls
 	{
@@ -13,7 +12,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Disk.Controls
 	/// </summary>
 	[Settings.SettingContextAttribute ("Hard drive legend, used in the wizard and when editing a job", "JS_schd_select_portable_dailyrotating.jpg")]
 	public sealed partial class HardDriveLegend :
-		Windows.Forms.Components.AutosizingSettingContainer, Windows.Forms.Components.ISaveLoadableEndPoint
+		WelmeVio.Windows.Forms.Components.AutosizingSettingContainer, WelmeVio.Windows.Forms.Components.ISaveLoadableEndPoint
 		{
 		#region declarations
 		/// <summary>

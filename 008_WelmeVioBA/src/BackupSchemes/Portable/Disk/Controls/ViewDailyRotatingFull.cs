@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using WelmeVio.BA.Images;
-using WelmeVio.Messaging;
-using WelmeVio.RuleBasedValidation;
 using WelmeVio.Windows.Forms.BorderedPanels;
 
 namespace WelmeVio.BA.BackupSchemes.Portable.Disk.Controls

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using IDesign.Helpers;
 
 using WelmeVio.Globalization;
-using WelmeVio.ErrorReporting;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.IO;
 using WelmeVio.Preferences;

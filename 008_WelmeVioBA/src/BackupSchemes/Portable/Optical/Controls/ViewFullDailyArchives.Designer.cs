@@ -24,7 +24,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical.Controls {
         /// </summary>
         private void InitializeComponent() {
         			this.poolControl1 = new WelmeVio.BA.BackupSchemes.Controls.Helpers.PoolControl();
-			this.mediaLegend1 = new WelmeVio.BA.BackupSchemes.Controls.Helpers.MediaLegend();
+			this.mediaLegend1 = new WelmeVio.BA.BackupSchemes.Portable.Optical.Controls.MediaLegend();
 			this.SuspendLayout();
 			// 
 			// poolControl1
@@ -103,7 +103,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical.Controls {
 		[global::WelmeVio.Globalization.TargetedLocalizedSetting("poolControl1", "MediaItems", 6)]
 		protected static string lsPoolControl1MediaItems_6 = ".";
 		private BackupSchemes.Controls.Helpers.PoolControl poolControl1;
-		private global::WelmeVio.BA.BackupSchemes.Controls.Helpers.MediaLegend mediaLegend1;
+		private global::WelmeVio.BA.BackupSchemes.Portable.Optical.Controls.MediaLegend mediaLegend1;
 
     }
 }

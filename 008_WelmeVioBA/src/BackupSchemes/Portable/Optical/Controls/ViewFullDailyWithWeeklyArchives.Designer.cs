@@ -25,7 +25,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical.Controls {
         private void InitializeComponent() {
         			this.poolControl1 = new WelmeVio.BA.BackupSchemes.Controls.Helpers.PoolControl();
 			this.poolControl2 = new WelmeVio.BA.BackupSchemes.Controls.Helpers.PoolControl();
-			this.mediaLegend1 = new WelmeVio.BA.BackupSchemes.Controls.Helpers.MediaLegend();
+			this.mediaLegend1 = new WelmeVio.BA.BackupSchemes.Portable.Optical.Controls.MediaLegend();
 			this.label1 = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
@@ -156,7 +156,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical.Controls {
 
         private global::WelmeVio.BA.BackupSchemes.Controls.Helpers.PoolControl poolControl1;
         private global::WelmeVio.BA.BackupSchemes.Controls.Helpers.PoolControl poolControl2;
-        private global::WelmeVio.BA.BackupSchemes.Controls.Helpers.MediaLegend mediaLegend1;
+        private global::WelmeVio.BA.BackupSchemes.Portable.Optical.Controls.MediaLegend mediaLegend1;
         private System.Windows.Forms.Label label1;
 
     }
