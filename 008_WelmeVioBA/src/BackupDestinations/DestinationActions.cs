@@ -18,7 +18,6 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.Functional;
 using WelmeVio.Logging;
 using WelmeVio.Globalization;
-using IDesign.Helpers.Email;
 using WelmeVio.Ransomware.Common;
 using Path = WelmeVio.Traverser.Path;
 

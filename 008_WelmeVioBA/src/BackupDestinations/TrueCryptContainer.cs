@@ -22,7 +22,6 @@ using WelmeVio.Settings;
 using WelmeVio.Text;
 using WelmeVio.Traverser;
 using WelmeVio.Windows.Forms.Components;
-using MountToolLib.Providers.VSS;
 using WelmeVio.TrueCrypt;
 using Path = WelmeVio.Traverser.Path;
 

@@ -18,7 +18,6 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.Settings;
 using WelmeVio.Security.UserRights;
 using WelmeVio.Traverser;
-using LogWriter = WelmeVio.BA.BackupLogging.LogWriter;
 using WelmeVio.BA.BackupReporting;
 using System.Data;
 

@@ -39,7 +39,6 @@ using System.Runtime.Serialization;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Windows.Forms;
 using WelmeVio.HyperV;
-using DesignBuilder;
 using Ninject;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;

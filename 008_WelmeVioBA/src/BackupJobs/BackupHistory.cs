@@ -6,7 +6,6 @@ namespace WelmeVio.BA.BackupJobs
 	using System.IO;
     using System.Linq;
 	using System.Runtime.Serialization;
-	using IDesign.SettingsFramework;
 	using WelmeVio.Logging;
 	using WelmeVio.Preferences;
 	using WelmeVio.Security;

@@ -1,7 +1,6 @@
 using WelmeVio.BA.Images;
 using WelmeVio.Activities;
 using WelmeVio.Globalization;
-using WelmeVio.BA.Kernel.DI;
 using Ninject;
 
 namespace WelmeVio.BA.BackupReporting

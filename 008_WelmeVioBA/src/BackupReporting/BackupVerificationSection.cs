@@ -7,26 +7,10 @@ using WelmeVio.Settings;
 using WelmeVio.Config;
 using WelmeVio.Text;
 using WelmeVio.Globalization;
-using WelmeVio.Data.XML;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Windows.Forms;
-using WelmeVio.BA.Software;
 using WelmeVio.BA.BackupVerification;
 using WelmeVio.BA.BackupSchemes;
-using WelmeVio.BA.BackupSchemes.BARecovery;
-using WelmeVio.BA.BackupSchemes.BackupGroups;
-using WelmeVio.BA.BackupSchemes.BackupSets;
-using WelmeVio.BA.BackupSchemes.DataSources;
-using WelmeVio.BA.BackupSchemes.DataSources.HyperV;
-using WelmeVio.BA.BackupSchemes.DataSources.MsSqlServer;
-using WelmeVio.BA.BackupSchemes.DataSources.MySqlServer;
-using WelmeVio.BA.BackupSchemes.DataSources.OdbcLinkedDatabase;
-using WelmeVio.BA.BackupSchemes.DataSources.Oracle;
-using WelmeVio.BA.BackupSchemes.DataSources.PostgreSQL;
-using WelmeVio.BA.BackupSchemes.DataSources.Exchange;
-using WelmeVio.BA.BackupSchemes.DataSources.SQLAnyWhere;
-using WelmeVio.BA.BackupSchemes.LinkedJobs;
-using WelmeVio.BA.BackupSchemes.Destinations;
 using WelmeVio.BA.Properties;
 
 namespace WelmeVio.BA.BackupReporting

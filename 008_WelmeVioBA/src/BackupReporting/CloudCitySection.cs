@@ -6,7 +6,6 @@ using System.Text;
 using System.Xml;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.Statistics;
-using WelmeVio.Bootstrap.UI;
 using WelmeVio.Globalization;
 using WelmeVio.Replicator;
 using WelmeVio.Settings;
@@ -15,12 +14,9 @@ using WelmeVio.Text;
 using Newtonsoft.Json;
 using WelmeVio.Threading;
 using WelmeVio.Logging;
-using WelmeVio.Replicator.Cloud;
 using WelmeVio.BA.Properties;
 using WelmeVio.Core;
 using WelmeVio.IO;
-using WelmeVio.Network.Connection;
-using WelmeVio.BA.Models.BackupPairInformation;
 
 namespace WelmeVio.BA.BackupReporting
 {

@@ -7,12 +7,10 @@ using System.Windows.Forms;
 
 #region WelmeVio
 
-using WelmeVio.BA.Media;
 using WelmeVio.BA.Images;
 using WelmeVio.Logging;
 using WelmeVio.Globalization;
 using WelmeVio.Activities;
-using WelmeVio.Security.Encryption;
 using WelmeVio.Settings;
 using WelmeVio.Text;
 

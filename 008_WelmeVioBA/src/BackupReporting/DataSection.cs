@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
-using WelmeVio.BA.Common;
 using WelmeVio.Collections;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;

@@ -5,7 +5,6 @@ using System.Xml.XPath;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Settings;
-using WelmeVio.BA.API.Protocol.Common;
 
 namespace WelmeVio.BA.BackupReporting
 {

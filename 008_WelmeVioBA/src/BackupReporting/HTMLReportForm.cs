@@ -6,16 +6,10 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
-using WelmeVio.Exceptions;
 using WelmeVio.Logging;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupRuns;
 using WelmeVio.BA.Notifications;
 
-using WelmeVio.BA.JobManagement;
-using WelmeVio.BA.Hardware;
-using WelmeVio.BA.Labels;
-using WelmeVio.BA.JobManagement.ExtensionObjects;
 using WelmeVio.BA.DateTimeFormats;
 using WelmeVio.BA.Properties;
 using WelmeVio.BA.Poller;

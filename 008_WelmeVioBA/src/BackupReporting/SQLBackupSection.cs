@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 
-using WelmeVio.Product;
 using WelmeVio.Text;
 
 namespace WelmeVio.BA.BackupReporting

@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Runtime.Serialization;
 
-using WelmeVio.Actions;
 using WelmeVio.Globalization;
 using WelmeVio.Text;
 

@@ -4,8 +4,6 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.Runtime.Serialization;
 
-using WelmeVio.Product;
-using WelmeVio.Backup.Core;
 using WelmeVio.Data;
 using WelmeVio.Data.Legacy;
 using WelmeVio.Globalization;
@@ -14,7 +12,6 @@ using WelmeVio.Text;
 
 using WelmeVio.Settings;
 
-using BinaryMission.WindowsBackupEvents;
 
 namespace WelmeVio.BA.BackupReporting
 {

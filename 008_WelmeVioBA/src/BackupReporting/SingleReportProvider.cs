@@ -2,7 +2,6 @@ using System;
 
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
-using WelmeVio.BA.Reporting;
 
 namespace WelmeVio.BA.BackupReporting
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Runtime.Serialization;
 
-using WelmeVio.Actions;
 using WelmeVio.Globalization;
 using WelmeVio.Text;
 

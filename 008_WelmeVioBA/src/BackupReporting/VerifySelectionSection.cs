@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
 
-using WelmeVio.Actions;
 using WelmeVio.Globalization;
 using WelmeVio.Text;
 

@@ -1,4 +1,3 @@
-using WelmeVio.BA.BackupEngines.CryptoSafeGuard;
 using WelmeVio.Config;
 using WelmeVio.Data;
 

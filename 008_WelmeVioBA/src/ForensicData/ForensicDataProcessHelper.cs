@@ -1,4 +1,3 @@
-using WelmeVio.Core.HelperApplications;
 using WelmeVio.Logging;
 using System;
 using System.Text;

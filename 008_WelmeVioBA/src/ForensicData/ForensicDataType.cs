@@ -1,4 +1,3 @@
-using ServiceStack.Text;
 
 namespace WelmeVio.BA.ForensicData
 {

@@ -3,7 +3,6 @@ namespace WelmeVio.BA.IntegrityData
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel.DataAnnotations.Schema;
     using WelmeVio.Encryption;
-    using SQLite.CodeFirst;
 
     [Table("Files")]
     public class FileIntegrityInfo

@@ -1,26 +1,7 @@
 using System;
 
 using WelmeVio.BA.Core;
-using WelmeVio.BA.Core.Email;
-using WelmeVio.BA.Notifications.Keys;
-using WelmeVio.Cortexiphan;
-using WelmeVio.FileSystem.SpecialTypes;
-using WelmeVio.RSM.WindowsService.Client;
-using WelmeVio.Notifications.CentralMonitoring;
 using WelmeVio.Functional;
-using WelmeVio.RSM;
-using WelmeVio.Functional.Logging;
-using WelmeVio.Cortexiphan.Json;
-using WelmeVio.BackupEngine.Statuses;
-using WelmeVio.BackupEngine;
-using WelmeVio.BackupEngine.Activity;
-using WelmeVio.BackupEngine.AuxiliaryFeatures;
-using WelmeVio.BackupEngine.AuxiliaryFeatures.DAL;
-using WelmeVio.BackupEngine.AuxiliaryFeatures.Monitoring;
-using WelmeVio.BackupEngine.DataCollection.StatsBankiers;
-using WelmeVio.FileSystem.Tools;
-using WelmeVio.Notifications.CentralMonitoring.Requests;
-using WelmeVio.Communications;
 
 namespace WelmeVio.BA.Notifications {
 	/// <summary>

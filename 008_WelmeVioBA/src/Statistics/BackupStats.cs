@@ -4,11 +4,9 @@ using System.Linq;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.Notifications;
-using WelmeVio.Reporting.Logging;
 using WelmeVio.Statistics;
 
 namespace WelmeVio.BA.Statistics

@@ -3,7 +3,6 @@ using System;
 using WelmeVio.Logging;
 using WelmeVio.Text;
 
-using ServiceStack.Text;
 
 namespace WelmeVio.BA.WebServices
 {

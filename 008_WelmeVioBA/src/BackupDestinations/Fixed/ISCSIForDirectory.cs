@@ -11,7 +11,6 @@ using WelmeVio.BA.BackupEngines.WinImage;
 using System.Windows.Forms;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupSchemes.Fixed.ISCSIForDirectory;
-using static WelmeVio.BA.BackupEngines.Rsync.RsyncImplementation;
 using System.Runtime.CompilerServices;
 using WelmeVio.BA.BackupDestinations;
 

@@ -13,7 +13,6 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes.Fixed.ISCSI;
 using WelmeVio.BA.BackupEngines.Rsync;
 using System.Runtime.CompilerServices;
-using static WelmeVio.BA.BackupEngines.Rsync.RsyncImplementation;
 using WelmeVio.BA.BackupDestinations.Controls;
 using WelmeVio.Rsync;
 using System.Runtime.Serialization;

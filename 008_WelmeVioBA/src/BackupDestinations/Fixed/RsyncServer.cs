@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Di = IDesign.Helpers.IDesignize;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Web.UI;

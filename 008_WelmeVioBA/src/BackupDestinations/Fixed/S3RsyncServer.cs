@@ -11,7 +11,6 @@ using WelmeVio.BA.BackupJobs;
 using System.Runtime.Serialization;
 using WelmeVio.Traverser;
 using WelmeVio.Rsync;
-using static WelmeVio.BA.BackupEngines.Rsync.RsyncImplementation;
 
 namespace WelmeVio.BA.BackupDestinations.Fixed
 {

@@ -7,7 +7,6 @@ using WelmeVio.BA.Help.Keys;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.Settings;
 
-using IDS = WelmeVio.IO.DriveSearch;
 using Manage = WelmeVio.BA.Help.Keys.Manage;
 using WelmeVio.BA.BackupDestinations.Portable.Controls;
 using WelmeVio.BA.BackupEngines;

@@ -5,7 +5,6 @@ using WelmeVio.BA.Help.Keys;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.Settings;
 
-using HV = WelmeVio.Validation.HV;
 using Manage = WelmeVio.BA.Help.Keys.Manage;
 using System.Security.Cryptography;
 using GP = WelmeVio.BA.Properties.Resources;

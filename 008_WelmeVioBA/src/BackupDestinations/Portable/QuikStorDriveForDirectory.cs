@@ -8,7 +8,6 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Settings;
 
-using IOF = WelmeVio.BA.IO.Filters;
 using Manage = WelmeVio.BA.Help.Keys.Manage;
 using System.Security.Cryptography;
 using WelmeVio.BA.BackupDestinations.Portable.Controls;

@@ -1,5 +1,4 @@
 using WelmeVio.Core;
-using WelmeVio.Core.HelperApplications;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -8,7 +8,6 @@ using WelmeVio.Globalization;
 using WelmeVio.Preferences;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using IDesign.FileHelpers;
 using Path = WelmeVio.Traverser.Path;
 
 namespace WelmeVio.BA.BackupDestinations.Fixed.Exmerge

@@ -5,7 +5,6 @@ using WelmeVio.BA.SupportedApplications.CentralMonitoring;
 using WelmeVio.Licensing;
 using WelmeVio.Logging;
 using WelmeVio.Win32;
-using Microsoft.SharePoint.Client;
 using WelmeVio.Commands.Remoting;
 
 namespace WelmeVio.BA.Daemons.Core.Commands

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Binarymission.WinFormControls.BinarySmartButtonSuite;
 using WelmeVio.IO;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms;
