@@ -9,7 +9,6 @@ using WelmeVio.BA.IO.ExchangePicker.Helpers;
 using WelmeVio.BA.Notifications;
 using WelmeVio.BA.BackupSelections.MailboxRestore;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.CommonHelpers;
 
 namespace WelmeVio.BA.BackupSelections
 {

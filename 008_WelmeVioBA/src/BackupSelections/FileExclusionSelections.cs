@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Text;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.Utils;
 using WelmeVio.Replicator;
 using WelmeVio.Settings;
 using WelmeVio.Text.RegularExpressions;

@@ -6,7 +6,6 @@ using System.Timers;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using WelmeVio.CommonHelpers;
 using WelmeVio.IO;
 using WelmeVio.VSSInterop;
 using WelmeVio.Traverser.BackupSelections;

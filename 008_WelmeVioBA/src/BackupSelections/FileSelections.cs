@@ -3,7 +3,6 @@ using WelmeVio.BA.GlobalSelections;
 using WelmeVio.Help;
 using WelmeVio.IO;
 using WelmeVio.BA.IO;
-using WelmeVio.BA.IO.DriveInfo;
 using WelmeVio.Settings;
 using WelmeVio.Traverser.BackupSelections;
 using WelmeVio.Windows.Forms;

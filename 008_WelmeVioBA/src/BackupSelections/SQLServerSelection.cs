@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Collections;
 
-using WelmeVio.Core.ErrorHandling;
 using WelmeVio.Logging;
 using WelmeVio.UserId;
 using WelmeVio.Globalization;

@@ -2,7 +2,6 @@ using System;
 using WelmeVio.BA.GlobalSelections;
 using WelmeVio.Diagnostics;
 using WelmeVio.BA.IO;
-using WelmeVio.SQL;
 using WelmeVio.Settings;
 using System.Data.SqlClient;
 using System.Runtime.Serialization;

@@ -5,7 +5,6 @@ using System.Resources;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using WelmeVio.Functional;
-using WelmeVio.Helpers;
 using SWF = System.Windows.Forms;
 
 namespace WelmeVio.BA.Images

@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using WelmeVio.Core.ErrorHandling;
 using WelmeVio.Functional;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Logging;
-using WelmeVio.Search;
 using WelmeVio.Settings;
 using WelmeVio.Serialization;
 using WelmeVio.Serialization.Stores;

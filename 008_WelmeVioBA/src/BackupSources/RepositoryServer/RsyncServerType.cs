@@ -6,10 +6,8 @@ using WelmeVio.BA.Help;
 using HelpKeys = WelmeVio.BA.Help.Keys;
 using WelmeVio.Help;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.BackupAlgorithm;
 using WelmeVio.BA.BackupSources.RepositoryServer;
 using WelmeVio.Globalization;
-using WelmeVio.BA.BackupSources.RepositoryServer.Controls;
 
 namespace WelmeVio.BA.BackupSources.RepositoryServer
 {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing.Printing;
 using System.Collections;
 using WelmeVio.Settings;
-using WelmeVio.Settings.Collections;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.Logging;
 

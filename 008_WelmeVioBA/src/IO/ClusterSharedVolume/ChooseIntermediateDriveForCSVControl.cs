@@ -13,10 +13,7 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSelections;
 
 using WelmeVio.Globalization;
-using WelmeVio.BA.IO.RAW.Vhd;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.IO.Vhd;
-using MountToolLib.Providers.VHD;
 
 namespace WelmeVio.BA.IO.ClusterSharedVolume
 {

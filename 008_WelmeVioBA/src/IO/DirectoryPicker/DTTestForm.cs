@@ -7,7 +7,7 @@ using WelmeVio.BA.GlobalSelections;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Traverser;
 using Path = WelmeVio.Traverser.Path;
 using WelmeVio.Windows.Forms.Components;

@@ -7,7 +7,7 @@ using WelmeVio.BA.IO.DirectoryPicker.DPListView;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Windows.Forms.Components;
 using Path = WelmeVio.Traverser.Path;
 

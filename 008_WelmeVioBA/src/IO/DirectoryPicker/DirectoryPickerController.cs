@@ -12,7 +12,7 @@ using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
 using WelmeVio.Replicator.ClusterSharedVolume;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 namespace WelmeVio.BA.IO.DirectoryPicker {

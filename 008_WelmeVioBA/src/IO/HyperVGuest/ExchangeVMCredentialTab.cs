@@ -1,7 +1,7 @@
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Windows.Forms.Components;
 using System.ComponentModel;
 using System.Drawing;

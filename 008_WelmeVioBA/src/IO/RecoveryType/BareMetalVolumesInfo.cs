@@ -10,7 +10,6 @@ using WelmeVio.BA.Helpers;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Software;
 using WelmeVio.Globalization;
-using WelmeVio.Lang;
 
 using WelmeVio.BA.IO.HyperVGuest;
 using System.Threading;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using WelmeVio.Globalization;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms;
-using WelmeVio.BA.IO.SelectFiles;
 using WelmeVio.BA.BackupJobs;
 
 namespace WelmeVio.BA.IO.RecoveryType

@@ -9,7 +9,6 @@ using WelmeVio.Globalization;
 using WelmeVio.Software;
 using WelmeVio.SupportedApplications;
 using WelmeVio.BA.IO.HyperVGuest;
-using WelmeVio.Lang;
 using WelmeVio.BA.IO.RecoveryType;
 using WelmeVio.Traverser;
 using WelmeVio.BA.Helpers;

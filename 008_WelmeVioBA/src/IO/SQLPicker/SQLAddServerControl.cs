@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using WelmeVio.BA.Static;
 using WelmeVio.Globalization;
 using WelmeVio.DB;
 using WelmeVio.DB.MSSql;

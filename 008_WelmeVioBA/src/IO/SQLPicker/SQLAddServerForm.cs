@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using WelmeVio.BA.Static;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.Settings;
 using WelmeVio.Software;

@@ -16,10 +16,6 @@ using WelmeVio.BA.Help;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Attributes;
-using WelmeVio.BA.VM;
-using WelmeVio.Patches.Forms;
-using WelmeVio.Tasks;
 using System.Runtime;
 
 namespace WelmeVio.BA.IO.SQLPicker

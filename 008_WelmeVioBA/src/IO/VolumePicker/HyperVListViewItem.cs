@@ -4,12 +4,9 @@ using System.Text;
 using System.Windows.Forms;
 using System.Collections;
 
-using WelmeVio.VSSInterop.WriterMetadata;
+using static WelmeVio.VSSInterop.WriterMetadata;
 using WelmeVio.Traverser;
-using WelmeVio.FileTraverser;
-using WelmeVio.Windows.Forms.Design.Support;
 using WelmeVio.VSSInterop;
-using WelmeVio.VSSInterop.Design.Support;
 
 namespace WelmeVio.BA.IO.VolumePicker
 {

@@ -8,7 +8,7 @@ using WelmeVio.BA.BackupSelections;
 using WelmeVio.VSSInterop;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Traverser.BackupSelections;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Globalization;
 using System.Linq;
 

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using WelmeVio.IO.Custom;
 using WelmeVio.IO;
 using WelmeVio.Text;
 using WelmeVio.Windows.Forms.Components;
 using System.Linq;
 using WelmeVio.Globalization;
-using WelmeVio.Windows.Forms.Resources;
 using WelmeVio.Windows.Forms;
-using WelmeVio.VolumeMagnifier;
 using WelmeVio.Traverser;
-using WelmeVio.Filter;
-using WelmeVio.VolumeMagnifier.Exceptions;
-using WelmeVio.BA.Shell;
 
 namespace WelmeVio.BA.IO.VolumePicker
 {

@@ -1,18 +1,10 @@
 using System;
 using WelmeVio.BA.Properties;
 using WelmeVio.BA.IO.DirectoryPicker;
-using WelmeVio.BA.IO.MultiVolume;
-using WelmeVio.BA.Storage;
-using WelmeVio.Device;
-using WelmeVio.FileSystem;
-using WelmeVio.FileSystem.FileEnumerators;
 using WelmeVio.Logging;
-using WelmeVio.Support.Res;
 using WelmeVio.Traverser;
-using WelmeVio.Traverser.Results;
 using System.Windows.Forms;
 using WelmeVio.Traverser.BackupSelections;
-using WelmeVio.Windows.Drawing;
 using WelmeVio.Windows.Forms;
 
 

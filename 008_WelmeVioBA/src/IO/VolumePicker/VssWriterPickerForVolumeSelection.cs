@@ -4,14 +4,12 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using WelmeVio.Core;
-using WelmeVio.Core.Logging;
 using WelmeVio.Globalization;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.IO.DirectoryPicker;
 using WelmeVio.BA.IO.DirectoryPicker.DPManualView;
 using WelmeVio.BA.Licensing;
-using WelmeVio.Windows.Forms.Drawing;
 using WelmeVio.Windows.Forms.Components;
 
 namespace WelmeVio.BA.IO.VolumePicker

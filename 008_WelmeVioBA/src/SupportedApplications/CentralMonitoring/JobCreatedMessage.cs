@@ -1,12 +1,7 @@
 using System;
 using System.Web;
 
-using WelmeVio.Database;
-using WelmeVio.Web.Cache;
 using WelmeVio.Preferences;
-using WelmeVio.SysInfo.Net;
-using WelmeVio.Xml;
-using WelmeVio.Logon;
 using WelmeVio.Core;
 using WelmeVio.Encryption;
 using WelmeVio.Traverser;
@@ -14,9 +9,6 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.Reminders;
-using WelmeVio.Reporting;
-using WelmeVio.BA.Administration;
 using WelmeVio.BA.Notifications;
 
 namespace WelmeVio.BA.SupportedApplications.CentralMonitoring

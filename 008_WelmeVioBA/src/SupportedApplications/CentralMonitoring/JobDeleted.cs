@@ -2,22 +2,13 @@ using System;
 using System.Web;
 using System.Windows.Forms;
 
-using WelmeVio.Web.Cache;
-using WelmeVio.Database;
 using WelmeVio.Preferences;
-using WelmeVio.SysInfo.Net;
-using WelmeVio.Xml;
-using WelmeVio.Logon;
 using WelmeVio.Core;
 using WelmeVio.Encryption;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.Reminders;
-using WelmeVio.Reporting;
-using WelmeVio.BA.Administration;
-using WelmeVio.Reporting.Logging;
 using WelmeVio.BA.Notifications;
 
 using WelmeVio.BA.SupportedApplications.CentralMonitoring;

@@ -1,6 +1,5 @@
 using System;
 using WelmeVio.BA.SupportedApplications.CentralMonitoring;
-using WelmeVio.BA.License;
 using WelmeVio.Preferences;
 
 namespace WelmeVio.BA.SupportedApplications.CentralMonitoring

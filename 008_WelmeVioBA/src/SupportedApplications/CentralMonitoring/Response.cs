@@ -3,9 +3,7 @@ using System.Net;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using WelmeVio.Reporting;
 
-using WelmeVio.Reporting.Logging;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
 

@@ -4,7 +4,6 @@ using WelmeVio.Functional;
 using WelmeVio.Replicator;
 using WelmeVio.SupportedApplications.Exchange;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.Logging;
 using WelmeVio.VSSInterop;
 using WelmeVio.Diagnostics;
 using WelmeVio.Activities;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using WelmeVio.Externals;
 using System.Security.Permissions;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
 using WelmeVio.Globalization;

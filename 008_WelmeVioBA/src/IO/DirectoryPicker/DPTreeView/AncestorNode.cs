@@ -3,14 +3,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Security.Permissions;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.IO.DirectoryPicker.FileLibraryHelpers;
-using WelmeVio.BA.IO.DirectoryPicker.FileTraverserHelpers;
 using Ninject;
 using WelmeVio.Functional;
 using System.ComponentModel;
-using WelmeVio.BA.Kernel;
-using WelmeVio.BA.Constants;
-using WelmeVio.BA.State;
 using WelmeVio.Traverser;
 using WelmeVio.Logging;
 

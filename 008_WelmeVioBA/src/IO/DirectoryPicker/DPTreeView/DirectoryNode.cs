@@ -1,8 +1,5 @@
 using System;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.IO.DirectoryPicker.FileLibraryHelpers;
-using WelmeVio.BA.IO.DirectoryPicker.FileTraverserHelpers;
-using WelmeVio.BA.State;
 using WelmeVio.Traverser;
 using System.IO;
 

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
-using WelmeVio.Log;
-using WelmeVio.Volume;
 using Path = WelmeVio.Traverser.Path;
 
 namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView {

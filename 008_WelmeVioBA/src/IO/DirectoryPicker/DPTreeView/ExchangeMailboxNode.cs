@@ -2,9 +2,7 @@ using WelmeVio.Logging;
 using System.Windows.Forms;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupSelections.MailboxRestore;
-using WelmeVio.BA.IO.ExchangePicker.BackupSelections;
 using WelmeVio.Globalization;
-using WelmeVio.LargeTreeView;
 
 namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView {
     /// <summary>

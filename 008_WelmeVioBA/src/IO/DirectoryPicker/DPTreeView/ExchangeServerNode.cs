@@ -6,11 +6,8 @@ using System.Windows.Forms;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupSelections.MailboxRestore;
 using WelmeVio.BA.IO.ExchangePicker;
-using WelmeVio.BA.IO.ExchangePicker.BackupSelections;
 using WelmeVio.BA.IO.ExchangePicker.Helpers;
-using WelmeVio.Exchange;
 using WelmeVio.Globalization;
-using WelmeVio.LargeTreeView;
 using WelmeVio.SupportedApplications;
 using WelmeVio.UserId;
 

@@ -3,28 +3,15 @@ using System.Diagnostics;
 using System.Management;
 using System.Windows.Forms;
 using Shell32;
-using WelmeVio.BA.Diagnostics;
 using WelmeVio.BA.IO.DirectoryPicker;
-using WelmeVio.BA.IO.FileCatalogue;
-using WelmeVio.BA.IO.MultiVolume;
 using WelmeVio.BA.IO.VolumePicker;
 using WelmeVio.BA.Properties;
-using WelmeVio.Device;
-using WelmeVio.Display.Forms;
-using WelmeVio.FileSystem;
-using WelmeVio.FileSystem.FileEnumerators;
 using WelmeVio.Logging;
 using WelmeVio.Settings;
-using WelmeVio.Settings.SettingValues;
-using WelmeVio.Support.Res;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
-using WelmeVio.Traverser.Results;
-using WelmeVio.UserControls;
-using WelmeVio.Windows.Drawing;
 using WelmeVio.Windows.Forms;
 using WeOnlyDo.Client;
-using WelmeVio.BA.Storage.Default;
 using InflateType = WelmeVio.Traverser.InflateType;
 
 namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using WelmeVio.LargeTreeView;
 
 namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView {
     /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using WelmeVio.BA.Computers;
-using WelmeVio.BA.Selections;
 
 using System.ComponentModel;
 using WelmeVio.Logging;

@@ -2,7 +2,7 @@ using WelmeVio.Globalization;
 using WelmeVio.Text;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
-using WelmeVio.VSSInterop.WriterMetadata;
+using static WelmeVio.VSSInterop.WriterMetadata;
 
 namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 {

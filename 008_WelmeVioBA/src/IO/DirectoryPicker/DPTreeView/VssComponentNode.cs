@@ -1,8 +1,7 @@
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.Validation.VSS;
 using WelmeVio.Text;
 using WelmeVio.VSSInterop;
-using WelmeVio.VSSInterop.WriterMetadata;
+using static WelmeVio.VSSInterop.WriterMetadata;
 using System.Collections;
 using System.Windows.Forms;
 

@@ -13,27 +13,11 @@ using WelmeVio.SupportedApplications;
 using WelmeVio.Software;
 using WelmeVio.BA.IO.ExchangePicker.Helpers;
 using WelmeVio.Globalization;
-using WelmeVio.Log;
-using WelmeVio.Windows.InteropServices.WindowsAPI;
-using WelmeVio.Maintenance;
-using WelmeVio.Windows.Admin.Event;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Settings;
-using WelmeVio.Upgrade;
-using WelmeVio.Sql;
-using WelmeVio.Data.ObjectModel;
-using WelmeVio.BA.Extensions;
-using WelmeVio.Physical;
-using WelmeVio.BA.Replacements;
 using WelmeVio.BA.Help;
-using WelmeVio.Functional.Options;
-using WelmeVio.Reporting.Emailer;
 using WelmeVio.VSSInterop;
-using WelmeVio.Windows.Admin.VSS;
-using WelmeVio.BA.Tree;
-using WelmeVio.Log.Categories;
-using WelmeVio.Windows.Components.VersionSplash;
 
 namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 	/// <summary>

@@ -3,7 +3,6 @@ using WelmeVio.Windows.Forms.Wizard;
 using System.Windows.Forms;
 using WelmeVio.SupportedApplications;
 using WelmeVio.BA.IO.ExchangePicker.Tree;
-using WelmeVio.BackupSchemes.DB;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;

@@ -2,14 +2,11 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using WelmeVio.Helpers;
 using WelmeVio.Data.Legacy;
-using WelmeVio.Data.Factories;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Globalization;
-using WelmeVio.Resources;
 using WelmeVio.Software;
 using WelmeVio.BA.Help;
 
