@@ -780,7 +780,7 @@ namespace WelmeVio.BA.BackupSchemes
 
         readonly protected string STR_THISSHOULDNOTBEUSED = "THIS SHOULD NOT BE USED";
 
-        protected string RequestTranslate(string textToTranslate, string[] ignoreKeys)
+        protected string RequestTranslate(string textToTranslate, params string[] ignoreKeys)
         {
             ExecutionDictionaryTranslateRequestedEventArgs ea = new ExecutionDictionaryTranslateRequestedEventArgs(textToTranslate, ignoreKeys);
             EventsHelper.UnsafeFire(TranslateRequested, this, ea);
