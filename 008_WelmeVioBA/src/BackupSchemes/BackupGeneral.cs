@@ -6,25 +6,17 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 using WelmeVio.Globalization;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.Exceptions;
 using WelmeVio.Scheduling;
 using WelmeVio.Scheduling.Occurrences;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.BackupMethods;
 using WelmeVio.Scheduling.Occurrences.Simple;
 using WelmeVio.Settings;
 using WelmeVio.Windows;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.Helpers;
-using WelmeVio.Windows.Helpers.WindowsDebugging;
-using WelmeVio.RecoverAssist.Helper;
-using WelmeVio.BA.BackupSchemes.Overrides;
 using WelmeVio.BA.Core;
 using WelmeVio.BA.BackupSchemes;
-using WelmeVio.BA.MainUI;
 using WelmeVio.Encryption;
-using WelmeVio.BA.BackupEncryption;
 
 namespace WelmeVio.BA.BackupSchemes
 {

@@ -1,10 +1,7 @@
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.Database;
-using WelmeVio.BA.JobMonitoring;
 using WelmeVio.Collections;
-using WelmeVio.Database;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
 using WelmeVio.Scheduling;

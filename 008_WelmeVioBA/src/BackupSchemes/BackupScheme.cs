@@ -1,28 +1,16 @@
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.BackupFS;
-using WelmeVio.BA.BackupFS.Dirs;
-using WelmeVio.BA.BackupFilters;
-using WelmeVio.BA.BackupProfiling;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.Images;
-using WelmeVio.BusinessCustomization;
 using WelmeVio.Collections;
 using WelmeVio.Data;
-using WelmeVio.Files;
-using WelmeVio.Files.Transactional;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.Licensing;
-using WelmeVio.Operation;
 using WelmeVio.Scheduling;
 using WelmeVio.Settings;
-using WelmeVio.Streams;
-using WelmeVio.Streams.Readers;
-using WelmeVio.Windows.Console;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.Forms.WizardPages;
 
 using IDesign.Helpers;
 

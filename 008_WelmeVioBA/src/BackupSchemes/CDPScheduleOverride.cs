@@ -1,5 +1,4 @@
 using System;
-using WelmeVio.BA.ManualOverrideHandlers;
 using WelmeVio.Globalization;
 using System.Runtime.Serialization;
 using WelmeVio.Settings;

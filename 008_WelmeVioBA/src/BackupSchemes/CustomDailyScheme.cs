@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
+using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.Globalization;
@@ -112,6 +113,29 @@ namespace WelmeVio.BA.BackupSchemes
         }
 
         #region UI
+
+        /// <summary>
+        /// No destination options of its own; file and folder schemes add their naming and
+        /// storage controls.
+        /// </summary>
+        public override ExpandableSettingControl[] UI_GetDestinationControls(BackupDestination backupDestination)
+        {
+            return new ExpandableSettingControl[0];
+        }
+
+        /// <summary>
+        /// The legend shows the frequencies this scheme has runs for.
+        /// </summary>
+        public override Control UI_GetViewControl()
+        {
+            ViewGenericBackupScheme2 view = new ViewGenericBackupScheme2();
+            view.ShowDaily = Schedule.Scheduled;
+            view.ShowWeekly = WeeklySchedule.Scheduled;
+            view.ShowMonthly = MonthlySchedule.Scheduled;
+            view.ShowQuarterly = QuarterlySchedule.Scheduled;
+            view.ShowYearly = YearlySchedule.Scheduled;
+            return view;
+        }
 
         public override ExpandableSettingControl[] UI_GetSchedulingControls()
         {

@@ -2,27 +2,16 @@ using System;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.Common;
 using WelmeVio.Diagnostics;
 using WelmeVio.IO;
 using WelmeVio.Licensing;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Globalization;
-using WelmeVio.BA.RetentionSchemes;
-using WelmeVio.BA.ManualOverrideHandlers;
 using WelmeVio.Scheduling;
-using WelmeVio.BA.Common;
-using WelmeVio.BA.Data.Legacy;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.Configuration;
 using WelmeVio.Data;
-using WelmeVio.Native;
-using WelmeVio.Persistence;
-using WelmeVio.BA.SourceNavigators;
 using WelmeVio.Settings;
-using WelmeVio.BA.BackupConfiguration.Handlers;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.BA.Data;
 using WelmeVio.BackupEncryption;
 
 namespace WelmeVio.BA.BackupSchemes

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
 using WelmeVio.Scheduling;
-using WelmeVio.BA.BackupMethods;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Scheduling.Occurrences.Simple;

@@ -8,7 +8,6 @@ namespace WelmeVio.BA.BackupSchemes
     using WelmeVio.BA.Controls;
     using WelmeVio.Scheduling;
     using WelmeVio.Scheduling.Occurrences.Simple;
-    using D = WelmeVio.Data.Data;
     using WelmeVio.BA.BackupEngines;
     using BA = WelmeVio.BA;
     using WelmeVio.Settings;
@@ -268,11 +267,11 @@ namespace WelmeVio.BA.BackupSchemes
 
         /// <summary>Shows the controls which allow the editing of this backup scheme.</summary>
         /// <returns>The container for this plugin's controls.</returns>
-        public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
+        public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
         {
             // Daily times and archive days are edited through two separate controls on the same
             // objects this scheme reads.
-            return new Windows.Forms.Components.ExpandableSettingControl[] {
+            return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] {
                 new BackupSchemes.Controls.DailyScheduleControl(schedule),
                 new BackupSchemes.Controls.ArchiveOptionsControl(archivingDay)
             };

@@ -11,7 +11,6 @@ namespace WelmeVio.BA.BackupSchemes
     using WelmeVio.Globalization;
     using BA = WelmeVio.BA;
     using WelmeVio.BA.BackupEngines;
-    using D = WelmeVio.Data.Data;
     using WelmeVio.Settings;
 
     /// <summary>
@@ -295,9 +294,9 @@ namespace WelmeVio.BA.BackupSchemes
 
         /// <summary>Shows the controls which allow the editing of this backup scheme.</summary>
         /// <returns>The container for this plugin's controls.</returns>
-        public override Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
+        public override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UI_GetSchedulingControls()
         {
-            return new Windows.Forms.Components.ExpandableSettingControl[] {
+            return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] {
                 new BackupSchemes.Controls.DailyScheduleControl(schedule),
                 new BackupSchemes.Controls.ArchiveOptionsControl(archivingDay)
             };

@@ -1,4 +1,3 @@
-using WelmeVio.Common;
 using WelmeVio.Globalization;
 using WelmeVio.Scheduling;
 using WelmeVio.Settings;

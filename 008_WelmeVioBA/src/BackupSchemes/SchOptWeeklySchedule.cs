@@ -1,4 +1,3 @@
-using WelmeVio.Common;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using WelmeVio.BA.BackupSchemes.Controls.Helpers;
 using WelmeVio.Globalization;
 using WelmeVio.Help;
-using WelmeVio.Resources;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 

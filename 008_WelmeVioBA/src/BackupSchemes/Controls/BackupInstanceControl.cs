@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Globalization;
-using WelmeVio.Resources;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 

@@ -1,6 +1,4 @@
 using WelmeVio.BA.BackupSchemes.Portable;
-using WelmeVio.BA.BackupSchemes.RotationStyles;
-using WelmeVio.FrameworkExtensions;
 using WelmeVio.Globalization;
 using WelmeVio.Scheduling.Controls;
 using WelmeVio.Windows.Forms.BorderedPanels;

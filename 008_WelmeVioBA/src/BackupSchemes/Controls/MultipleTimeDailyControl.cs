@@ -6,7 +6,6 @@ using System.Drawing;
 using WelmeVio.Globalization;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.SupportedApplications;
-using WelmeVio.SupportedApplications.TaskManagement;
 using WelmeVio.Text;
 
 namespace WelmeVio.BA.BackupSchemes.Controls

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Utility.Helpers;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Controls;
 

@@ -12,7 +12,6 @@ namespace WelmeVio.BA.BackupSchemes.Fixed
 	using WelmeVio.Windows.Forms.Components;	
 	using WelmeVio.BA.BackupDestinations;
 	using WelmeVio.BA.BackupSchemes.Controls;
-	using WelmeVio.BA.BackupMedia;
 	using WelmeVio.BA.BackupSchemes.Fixed.Controls;
 	using WelmeVio.BA.BackupEngines;
 

@@ -54,6 +54,6 @@ namespace WelmeVio.BA.BackupSchemes.Controls.Helpers
 
 		#endregion
 
-		private Windows.Forms.Components.LabelWithVerticalAutosize lblNote;
+		private WelmeVio.Windows.Forms.Components.LabelWithVerticalAutosize lblNote;
 	}
 }

@@ -9,20 +9,6 @@ using WelmeVio.Globalization;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Scheduling.Controls;
 using WelmeVio.BA.BackupSchemes;
-using WelmeVio.BA.BackupSchemes.BARecovery;
-using WelmeVio.BA.BackupSchemes.BackupGroups;
-using WelmeVio.BA.BackupSchemes.BackupSets;
-using WelmeVio.BA.BackupSchemes.DataSources;
-using WelmeVio.BA.BackupSchemes.DataSources.HyperV;
-using WelmeVio.BA.BackupSchemes.DataSources.MsSqlServer;
-using WelmeVio.BA.BackupSchemes.DataSources.MySqlServer;
-using WelmeVio.BA.BackupSchemes.DataSources.OdbcLinkedDatabase;
-using WelmeVio.BA.BackupSchemes.DataSources.Oracle;
-using WelmeVio.BA.BackupSchemes.DataSources.PostgreSQL;
-using WelmeVio.BA.BackupSchemes.DataSources.Exchange;
-using WelmeVio.BA.BackupSchemes.DataSources.SQLAnyWhere;
-using WelmeVio.BA.BackupSchemes.LinkedJobs;
-using WelmeVio.BA.BackupSchemes.Destinations;
 #endregion using
 
 namespace WelmeVio.BA.BackupSchemes.Controls.Helpers

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Controls.Helpers;
-using WelmeVio.BA.Preferences;
 using WelmeVio.Data;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
-using WelmeVio.ClusterRoles.Enums;
 
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations.Fixed.Exmerge;

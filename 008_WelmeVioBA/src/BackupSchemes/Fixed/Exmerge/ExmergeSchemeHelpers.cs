@@ -2,25 +2,16 @@ using System;
 using System.ServiceModel;
 using System.Windows.Forms;
 using WelmeVio.Globalization;
-using WelmeVio.Database;
 using WelmeVio.Settings;
-using WelmeVio.Licence;
-using WelmeVio.Helpers;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.Forms.Controls.SettingControls;
-using WelmeVio.RecoverAssist.Web.Host.Common.Exchange;
 using IDesign;
 using System.Xml.Serialization;
 
-using ExecutionState = WelmeVio.RecoverAssist.Common.JobSystem.ExecutionState;
 
-using WelmeVio.BA.BackupLogic.Wizard;
-using WelmeVio.BA.BackupDatabase.SQLite.Global.BackupRun;
 using WelmeVio.BA.Properties;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed.Exmerge;
-using WelmeVio.BA.ConstantDefinitions;
 
 namespace WelmeVio.BA.BackupSchemes.Fixed.Exmerge
 {

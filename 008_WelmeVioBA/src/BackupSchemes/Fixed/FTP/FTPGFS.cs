@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using WelmeVio.BA.DataStructures;
 using WelmeVio.Core;
 
 using WelmeVio.BA.BackupDestinations.Fixed;

@@ -2,7 +2,6 @@ using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Core;
 using WelmeVio.Settings;
-using WelmeVio.Traverser.FolderTraverser;
 using System;
 using System.Drawing.Design;
 using System.Runtime.Serialization;

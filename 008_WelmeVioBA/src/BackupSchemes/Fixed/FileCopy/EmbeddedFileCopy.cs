@@ -3,7 +3,6 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.Core;
 using WelmeVio.Scheduling;
-using WelmeVio.BA.DataStructures;
 using System.Runtime.Serialization;
 
 namespace WelmeVio.BA.BackupSchemes.Fixed.FileCopy

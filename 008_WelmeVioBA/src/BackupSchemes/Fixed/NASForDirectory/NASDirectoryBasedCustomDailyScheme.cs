@@ -4,26 +4,17 @@ using System.Windows.Forms;
 using System.Runtime.Serialization;
 using WelmeVio.Globalization;
 using IDesign;
-using WelmeVio.Helpers;
-using WelmeVio.Database;
 using WelmeVio.Settings;
-using WelmeVio.Windows.Forms.Controls.SettingControls;
-using WelmeVio.Licence;
-using WelmeVio.Release.Collections;
 
-using ExecutionState = WelmeVio.RecoverAssist.Common.JobSystem.ExecutionState;
 
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Controls.Helpers;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.Properties;
-using WelmeVio.BA.ConstantDefinitions;
 
 using WelmeVio.BA.BackupEngines;
 
-using WelmeVio.BA.BackupLogic.Wizard;
-using WelmeVio.BA.BackupDatabase.SQLite.Global.BackupRun;
 
 namespace WelmeVio.BA.BackupSchemes.Fixed.NASForDirectory
 {

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 
-using WelmeVio.DiscUtils.AlertEngine;
 using WelmeVio.BA.BackupEngines;
 
 namespace WelmeVio.BA.BackupSchemes.Fixed.NASForDirectory

@@ -4,14 +4,11 @@ using System.Runtime.Serialization;
 
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
-using WelmeVio.RecoverAssist.Common.Diagnostics;
-using WelmeVio.RecoverAssist.Common.JobSystem;
 
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Controls;
 
-using WelmeVio.DiscUtils.AlertEngine;
 
 namespace WelmeVio.BA.BackupSchemes.Fixed.NASForDirectory
 {

@@ -9,7 +9,6 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.SQL
 	using WelmeVio.Scheduling;
 	using WelmeVio.Windows.Forms.Components;	
 	using WelmeVio.BA.BackupSchemes.Controls;
-	using WelmeVio.BA.BackupMedia;
 	using WelmeVio.BA.BackupSchemes.Fixed.Controls;
 	using WelmeVio.BA.BackupDestinations.Fixed.SQL;
 

@@ -11,7 +11,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.SQL
 	using WelmeVio.BA.BackupSchemes.Fixed.SQL.Controls;
 	using WelmeVio.Windows.Forms.Components;	
 	using WelmeVio.BA.BackupSchemes.Controls;
-	using WelmeVio.BA.BackupMedia;
+	using WelmeVio.BA.BackupEngines;
 	using WelmeVio.BA.BackupDestinations.Fixed.SQL;
 	
 	using WelmeVio.Globalization;

@@ -4,7 +4,6 @@ using System.Drawing;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Data;
-using WelmeVio.Data.Tables;
 using WelmeVio.BA.BackupSchemes.Controls;
 
 using WelmeVio.BA.BackupSchemes.Controls.Helpers;

@@ -1,4 +1,3 @@
-using WelmeVio.BA.Factories.Helpers.SQL;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.Properties;
