@@ -3,6 +3,7 @@ using WelmeVio.BA.GlobalSelections;
 using WelmeVio.Help;
 using WelmeVio.IO;
 using WelmeVio.BA.IO;
+using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
 using WelmeVio.Settings;
 using WelmeVio.Traverser.BackupSelections;
 using WelmeVio.Windows.Forms;

@@ -9,7 +9,7 @@ namespace WelmeVio.BA.BackupSelections
 {
 	[Serializable]
 	[ClassSetting(ClassSectionType.Full)]
-	public class SystemSelections : BackupSelectionsBase, INTBackupSelection
+	public class SystemSelections : BackupSelectionsBase, INTBackupSelection, IBackupSelection
 	{
 		#region Data Members
 		/// <summary>

@@ -4,7 +4,6 @@ using System.IO;
 using WelmeVio.Core;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Licensing;
-using Version = WelmeVio.Core.Version;
 using WelmeVio.Settings;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Globalization;

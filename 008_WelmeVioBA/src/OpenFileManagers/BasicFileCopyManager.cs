@@ -9,7 +9,6 @@ using WelmeVio.Logging;
 using Microsoft.Win32;
 using WelmeVio.Core;
 using WelmeVio.Settings;
-using Version = WelmeVio.Core.Version;
 using WelmeVio.BA.BackupEngines;
 
 namespace WelmeVio.BA.OpenFileManagers

@@ -38,7 +38,7 @@ namespace WelmeVio.BA.IO.VolumePicker
         /// <param name="files">The files.</param>
         /// <param name="selectedVolumes">The selected volumes.</param>
         /// <param name="HyperVName">The Hyper-V name.</param>
-        public HyperVItemDetailsControl(IEnumerable<WelmeVio.VSSInterop.WriterMetadata.FileDesc> files, BackupSelections.IPathContainer selectedVolumes, string HyperVName)
+        public HyperVItemDetailsControl(IEnumerable<WelmeVio.VSSInterop.WriterMetadata.FileDesc> files, WelmeVio.Traverser.BackupSelections.IPathContainer selectedVolumes, string HyperVName)
         {
             // Localization has to run after InitializeComponent, because it sets text on the
             // controls that call creates.

@@ -18,7 +18,7 @@ namespace WelmeVio.BA.IO.VolumePicker
 	{
 		#region Attributes
 		WelmeVio.VSSInterop.WriterMetadata.Component component;
-		BackupSelections.IPathContainer selectedVolumes;
+		WelmeVio.Traverser.BackupSelections.IPathContainer selectedVolumes;
 		string[] volumesRequired;
 		/// <summary>
 		/// Null until the first Update; AllVolumesSelected computes it lazily on first read.
@@ -76,7 +76,7 @@ namespace WelmeVio.BA.IO.VolumePicker
         /// Initializes a new instance of the <see cref="HyperVListViewItem"/> class.
         /// </summary>
         /// <param name="component">The component.</param>
-        public HyperVListViewItem(WelmeVio.VSSInterop.WriterMetadata.Component component, BackupSelections.IPathContainer selectedVolumes)
+        public HyperVListViewItem(WelmeVio.VSSInterop.WriterMetadata.Component component, WelmeVio.Traverser.BackupSelections.IPathContainer selectedVolumes)
         {
             InitializeComponent();
             this.selectedVolumes = selectedVolumes;
@@ -94,7 +94,7 @@ namespace WelmeVio.BA.IO.VolumePicker
         /// </summary>
         /// <param name="selectedVolumes">The selected volumes.</param>
         /// <returns></returns>
-		public bool Update(BackupSelections.IPathContainer selectedVolumes)
+		public bool Update(WelmeVio.Traverser.BackupSelections.IPathContainer selectedVolumes)
 		{
             // Stores the new selection so that a later ShowDialog shows the same container that
             // was used here.

@@ -582,7 +582,7 @@ namespace WelmeVio.BA.IO.VolumePicker
             controller.ApplicationsTabFoundByUser = true;
         }
 
-        private class PathContainer : BackupSelections.IPathContainer
+        private class PathContainer : WelmeVio.Traverser.BackupSelections.IPathContainer
         {
             private List<WelmeVio.Traverser.Path> paths;
 
