@@ -75,7 +75,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
         {
             this.lblIntro1 = new System.Windows.Forms.Label();
             this.lblIntro2 = new System.Windows.Forms.Label();
-            this.btnRunNow = new WelmeVio.Windows.Forms.Components.EvviMex();
+            this.btnRunNow = new WelmeVio.Windows.Forms.Components.CortexButton();
             this.backupInstanceControl1 = new WelmeVio.BA.BackupSchemes.Controls.BackupInstanceControl();
             this.titlePanel.SuspendLayout();
             this.SuspendLayout();
@@ -189,7 +189,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
         #region Fields
         private Label lblIntro1;
         private Label lblIntro2;
-        private EvviMex btnRunNow;
+        private CortexButton btnRunNow;
         private BackupInstanceControl backupInstanceControl1;
         private System.ComponentModel.IContainer components;
         #endregion
