@@ -95,7 +95,7 @@ namespace WelmeVio.BA.BackupSchemes
                         bool[] months = new bool[12];
                         months[monthN - 1] = true;
                         monthsOfYear[monthN - 1] = true;
-                        string label = MonthsOfYear.Long.Get(monthN);
+                        string label = MonthsOfYear.Long.Get(monthN - 1);
                         arr.Add(CreateArchiveInstance(archivingDay.Monthly, months, ScheduleInstanceMajorType.MonthOfYear, monthN, label, FrequencyType.Monthly));
                     }
                 }

@@ -74,7 +74,6 @@ namespace WelmeVio.BA.BackupSchemes.Controls
             this.multipleTimePicker1.LogicalDayApplied = true;
             this.multipleTimePicker1.MultiTimeDaysRunShifted = false;
             this.multipleTimePicker1.Name = "multipleTimePicker1";
-            this.multipleTimePicker1.Schedule = ((WelmeVio.BA.BackupSchemes.SchOptDailySchedule)(resources.GetObject("multipleTimePicker1.Schedule")));
             this.multipleTimePicker1.ScrollLocked = false;
             this.multipleTimePicker1.Size = new System.Drawing.Size(390, 367);
             this.multipleTimePicker1.TabIndex = 2007;
