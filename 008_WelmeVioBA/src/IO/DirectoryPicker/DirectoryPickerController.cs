@@ -416,14 +416,14 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
         }
 
         public bool IsShieldedFromBackupSummary(string hostName) {
-            HyperVGuest guest = this.GetGuestFromBackupSummary(hostName);
+            WelmeVio.FileCatalogue.BackupManagement.HyperVGuest guest = this.GetGuestFromBackupSummary(hostName);
             if (guest == null) {
                 return false;
             }
             return guest.IsShielded;
         }
 
-        public HyperVGuest GetGuestFromBackupSummary(string hostName) {
+        public WelmeVio.FileCatalogue.BackupManagement.HyperVGuest GetGuestFromBackupSummary(string hostName) {
             if (this.backupSummary == null || this.backupSummary.HyperVGuest == null || this.backupSummary.HyperVGuest.Count() == 0) {
                 return null;
             }

@@ -125,7 +125,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPListView {
         }
 
 
-        [Browsable(true), Description("When CheckBoxes is true, this controls whether or not double clicking will toggle the check."), Category("My Controls"), DefaultValue(false)]
+        [Browsable(true), System.ComponentModel.Description("When CheckBoxes is true, this controls whether or not double clicking will toggle the check."), Category("My Controls"), DefaultValue(false)]
         public bool DoubleClickDoesCheck {
             get {
                 return m_doubleClickDoesCheck;

@@ -20,7 +20,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 			LocalizedSettings.Load(typeof(ASRNode));
 		}
 
-		public ASRNode(DirectoryPickerController controller, Traverser traverser):base(controller, traverser, lsASRNode)
+		public ASRNode(DirectoryPickerController controller, WelmeVio.Traverser.Traverser traverser):base(controller, traverser, lsASRNode)
 		{
 			// Populated flags and an empty file list keep this a leaf. The populate overrides are
 			// empty.

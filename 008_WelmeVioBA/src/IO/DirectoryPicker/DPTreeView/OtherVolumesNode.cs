@@ -20,7 +20,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 			LocalizedSettings.Load(typeof(OtherVolumesNode));
 		}
 
-		public OtherVolumesNode(DirectoryPickerController controller, Traverser traverser):base(controller, traverser, lsNodeName)
+		public OtherVolumesNode(DirectoryPickerController controller, WelmeVio.Traverser.Traverser traverser):base(controller, traverser, lsNodeName)
 		{
 			FilePopulated = true;
 			DirPopulated = true;

@@ -17,7 +17,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 			LocalizedSettings.Load(typeof(SystemStateNode));
 		}
 
-		public SystemStateNode(DirectoryPickerController controller, Traverser traverser):base(controller, traverser, lsSystemState)
+		public SystemStateNode(DirectoryPickerController controller, WelmeVio.Traverser.Traverser traverser):base(controller, traverser, lsSystemState)
 		{
 			FilePopulated = true;
 			DirPopulated = true;
