@@ -63,6 +63,13 @@ namespace WelmeVio
 			return first <= second ? first : second;
 		}
 
+		/// <summary>The day, at the same time of day, that starts the week holding dateTime (the culture's first day of week).</summary>
+		public static DateTime GetFirstDayOfWeek(DateTime dateTime)
+		{
+			int daysIntoWeek = (7 + (int)dateTime.DayOfWeek - (int)DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek) % 7;
+			return dateTime.AddDays(-daysIntoWeek);
+		}
+
 		/// <summary>The time in UTC as "yyyy-MM-dd HH:mm:ssZ".</summary>
 		public static string ToUniversalString(DateTime dateTime)
 		{

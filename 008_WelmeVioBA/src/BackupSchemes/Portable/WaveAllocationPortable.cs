@@ -264,8 +264,8 @@ namespace WelmeVio.BA.BackupSchemes.Portable
         /// </summary>
         protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
         {
-            si.Mode = BackupScheme.BackupMode.Automatic;
-            si.Method = BackupScheme.BackupMethod.Automatic;
+            si.Mode = BackupMode.Automatic;
+            si.Method = BackupMethod.Automatic;
         }
     }
 
@@ -555,8 +555,8 @@ namespace WelmeVio.BA.BackupSchemes.Portable
         /// </summary>
         protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
         {
-            si.Mode = BackupScheme.BackupMode.Automatic;
-            si.Method = BackupScheme.BackupMethod.Automatic;
+            si.Mode = BackupMode.Automatic;
+            si.Method = BackupMethod.Automatic;
         }
     }
 
@@ -711,8 +711,8 @@ namespace WelmeVio.BA.BackupSchemes.Portable
         /// </summary>
         protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
         {
-            si.Mode = BackupScheme.BackupMode.Automatic;
-            si.Method = BackupScheme.BackupMethod.Automatic;
+            si.Mode = BackupMode.Automatic;
+            si.Method = BackupMethod.Automatic;
         }
     }
 
@@ -797,8 +797,8 @@ namespace WelmeVio.BA.BackupSchemes.Portable
 
         protected override void CustomiseScheduleInstance(ScheduleInstance si, string mediumLabel)
         {
-            si.Mode = BackupScheme.BackupMode.Automatic;
-            si.Method = BackupScheme.BackupMethod.Automatic;
+            si.Mode = BackupMode.Automatic;
+            si.Method = BackupMethod.Automatic;
         }
 
     }

@@ -31,7 +31,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Controls
             this.poolControl1.BorderWidth = 1;
             this.poolControl1.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom;
             this.poolControl1.CycleIcon = WelmeVio.BA.Images.CycleType.cycle3;
-            this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Daily;
+            this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Daily;
             this.poolControl1.Heading = "Daily (4)";
             this.poolControl1.Location = new System.Drawing.Point(10, 15);
             this.poolControl1.MediaItems = new string[] {
@@ -51,7 +51,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Controls
             this.poolControl2.BorderWidth = 1;
             this.poolControl2.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom;
             this.poolControl2.CycleIcon = WelmeVio.BA.Images.CycleType.cycle2;
-            this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Weekly;
+            this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Weekly;
             this.poolControl2.Heading = "Weekly (4)";
             this.poolControl2.Location = new System.Drawing.Point(112, 15);
             this.poolControl2.MediaItems = new string[] {
@@ -72,7 +72,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Controls
             this.poolControl4.BorderWidth = 1;
             this.poolControl4.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom;
             this.poolControl4.CycleIcon = WelmeVio.BA.Images.CycleType.cycle1;
-            this.poolControl4.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Yearly;
+            this.poolControl4.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Yearly;
             this.poolControl4.Heading = "Yearly (1)";
             this.poolControl4.Location = new System.Drawing.Point(316, 15);
             this.poolControl4.MediaItems = new string[] {
@@ -89,7 +89,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Controls
             this.poolControl3.BorderWidth = 1;
             this.poolControl3.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom;
             this.poolControl3.CycleIcon = WelmeVio.BA.Images.CycleType.cycle2;
-            this.poolControl3.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Monthly;
+            this.poolControl3.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Monthly;
             this.poolControl3.Heading = "Monthly (11)";
             this.poolControl3.Location = new System.Drawing.Point(214, 15);
             this.poolControl3.MediaItems = new string[] {

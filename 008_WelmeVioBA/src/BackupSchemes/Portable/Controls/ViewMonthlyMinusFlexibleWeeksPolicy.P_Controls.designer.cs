@@ -32,7 +32,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Controls
             this.poolControl1.BorderWidth = 1;
             this.poolControl1.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom;
             this.poolControl1.CycleIcon = WelmeVio.BA.Images.CycleType.cycle2;
-            this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.WeeklySet;
+            this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.WeeklySet;
             this.poolControl1.Heading = "Week 1";
             this.poolControl1.Location = new System.Drawing.Point(10, 15);
             this.poolControl1.MediaItems = new string[] {
@@ -53,7 +53,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Controls
             this.poolControl2.BorderWidth = 1;
             this.poolControl2.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom;
             this.poolControl2.CycleIcon = WelmeVio.BA.Images.CycleType.cycle2;
-            this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.WeeklySet;
+            this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.WeeklySet;
             this.poolControl2.Heading = "Week 2";
             this.poolControl2.Location = new System.Drawing.Point(127, 15);
             this.poolControl2.MediaItems = new string[] {
@@ -74,7 +74,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Controls
             this.poolControl3.BorderWidth = 1;
             this.poolControl3.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom;
             this.poolControl3.CycleIcon = WelmeVio.BA.Images.CycleType.cycle2;
-            this.poolControl3.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.WeeklySet;
+            this.poolControl3.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.WeeklySet;
             this.poolControl3.Heading = "Week N";
             this.poolControl3.Location = new System.Drawing.Point(307, 15);
             this.poolControl3.MediaItems = new string[] {

@@ -69,7 +69,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 					Occurrence occurrence = new WeekBasedOccurrenceWithTime(days, schedule.BackupTimes);
 					occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
 					// Full overwrite is used because every run goes to a fresh write-once disc.
-					ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.DayOfWeek, i, siLabel, this.backupFilename, BackupMethod.Full, BackupMode.Overwrite, FrequencyType.Daily, true, true, occurrence, false, Scheduling.ReportAction.SendStandaloneReport);
+					ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.DayOfWeek, i, siLabel, this.backupFilename, BackupMethod.Full, BackupMode.Overwrite, FrequencyType.Daily, true, true, occurrence, false, ReportAction.SendStandaloneReport);
 					// Write-once and offsite, marked as archive, through CreateOpticalDisc(false,
 					// ...).
 					si.LinkedGenericMedium = CreateOpticalDisc(false, medium, false);

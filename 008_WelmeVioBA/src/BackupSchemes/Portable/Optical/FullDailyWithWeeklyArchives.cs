@@ -69,7 +69,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 			bool[] days = Scheduling.ScheduleGenerator.SingleDay(archivingDay.WeeklyArchiveDayOfWeek);
 			Occurrence occurrence = new WeekBasedOccurrenceWithTime(days, schedule.BackupTimes);
 			occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
-			ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.WeekStandalone, 0, siLabel, this.backupFilename, BackupMethod.Full, BackupMode.Overwrite, FrequencyType.Weekly, true, true, occurrence, false, Scheduling.ReportAction.SendStandaloneReport);
+			ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.WeekStandalone, 0, siLabel, this.backupFilename, BackupMethod.Full, BackupMode.Overwrite, FrequencyType.Weekly, true, true, occurrence, false, ReportAction.SendStandaloneReport);
 			// The weekly disc is write-once and offsite, marked as archive.
 			si.LinkedGenericMedium = CreateOpticalDisc(false, medium, false);
 			siList.Add(si);
@@ -88,7 +88,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 					days = Scheduling.ScheduleGenerator.SingleDay(i);
 					occurrence = new WeekBasedOccurrenceWithTime(days, schedule.BackupTimes);
 					occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
-					si = new ScheduleInstance(ScheduleInstanceMajorType.DayOfWeek, i, siLabel, this.backupFilename, BackupMethod.Full, BackupMode.Overwrite, FrequencyType.Daily, true, true, occurrence, true, Scheduling.ReportAction.SendStandaloneReport);
+					si = new ScheduleInstance(ScheduleInstanceMajorType.DayOfWeek, i, siLabel, this.backupFilename, BackupMethod.Full, BackupMode.Overwrite, FrequencyType.Daily, true, true, occurrence, true, ReportAction.SendStandaloneReport);
 					// Rewritable and onsite, not an archive.
 					si.LinkedGenericMedium = CreateOpticalDisc(true, medium, false);
 					siList.Add(si);

@@ -134,7 +134,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 				// DayShiftOccurrence wraps the month rule so the same day shift as the other
 				// schemes applies to every archive date, including the yearly one.
 				occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
-				ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.YearStandalone, 0, siLabel, siLabel, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Yearly, true, true, occurrence, true, Scheduling.ReportAction.SendStandaloneReport);
+				ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.YearStandalone, 0, siLabel, siLabel, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Yearly, true, true, occurrence, true, ReportAction.SendStandaloneReport);
 				CustomiseScheduleInstance(si, siLabel);
 				siList.Add(si);
 			}
@@ -197,7 +197,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 					
 						Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, isLast, archivingDay.BackupTimes);
 						occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
-						ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.QuarterNumbered, quarterN, siLabel, siLabel, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Quarterly, true, true, occurrence, true,  Scheduling.ReportAction.SendStandaloneReport);
+						ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.QuarterNumbered, quarterN, siLabel, siLabel, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Quarterly, true, true, occurrence, true,  ReportAction.SendStandaloneReport);
 						CustomiseScheduleInstance(si, siLabel);
 						siList.Add(si);
 					}
@@ -258,7 +258,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 					
 						Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, isLast, archivingDay.BackupTimes);
 						occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
-						ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.MonthOfYear, monthN, siLabel, siLabel, engineCapabilities.DefaultBackupMethod,engineCapabilities.DefaultBackupMode, FrequencyType.Monthly, true, true, occurrence, true, Scheduling.ReportAction.SendStandaloneReport);
+						ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.MonthOfYear, monthN, siLabel, siLabel, engineCapabilities.DefaultBackupMethod,engineCapabilities.DefaultBackupMode, FrequencyType.Monthly, true, true, occurrence, true, ReportAction.SendStandaloneReport);
 						CustomiseScheduleInstance(si, siLabel);
 						siList.Add(si);
 					}

@@ -17,7 +17,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 	/// </summary>
 	[Serializable]
 	[Settings.ClassSetting( Settings.ClassSectionType.ApplicationAndUserSettings )]
-	abstract public class OpticalScheme : DailyBackupScheme
+	abstract public class OpticalScheme : DailyBackupScheme, IFileBasedScheme
 	{
 		
 		#region fields

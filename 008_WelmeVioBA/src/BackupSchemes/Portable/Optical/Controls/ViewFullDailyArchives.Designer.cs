@@ -35,7 +35,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical.Controls {
 			this.poolControl1.CornerHeightReduction = WelmeVio.Windows.Forms.BorderedPanels.CornerReductionType.None;
 			this.poolControl1.CycleIcon = WelmeVio.BA.Images.CycleType.cycle1;
 			this.poolControl1.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Daily;
+			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Daily;
 			this.poolControl1.Heading = "Daily backups";
 			this.poolControl1.Location = new System.Drawing.Point(15, 5);
 			this.poolControl1.MediaIcon = WelmeVio.BA.Images.MediaImagesType.dvd;

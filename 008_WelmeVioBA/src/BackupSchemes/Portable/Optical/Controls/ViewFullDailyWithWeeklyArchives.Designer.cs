@@ -37,7 +37,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical.Controls {
 			this.poolControl1.CornerHeightReduction = WelmeVio.Windows.Forms.BorderedPanels.CornerReductionType.None;
 			this.poolControl1.CycleIcon = WelmeVio.BA.Images.CycleType.cycle3;
 			this.poolControl1.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Daily;
+			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Daily;
 			this.poolControl1.Heading = "Daily backups";
 			this.poolControl1.Location = new System.Drawing.Point(15, 5);
 			this.poolControl1.MediaIcon = WelmeVio.BA.Images.MediaImagesType.dvdrw;
@@ -61,7 +61,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical.Controls {
 			this.poolControl2.CornerHeightReduction = WelmeVio.Windows.Forms.BorderedPanels.CornerReductionType.None;
 			this.poolControl2.CycleIcon = WelmeVio.BA.Images.CycleType.cycle1;
 			this.poolControl2.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Weekly;
+			this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Weekly;
 			this.poolControl2.Heading = "Weekly archives";
 			this.poolControl2.Location = new System.Drawing.Point(141, 5);
 			this.poolControl2.MediaIcon = WelmeVio.BA.Images.MediaImagesType.dvd;
