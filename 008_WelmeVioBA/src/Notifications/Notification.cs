@@ -165,9 +165,4 @@ namespace WelmeVio.BA.Notifications
 		#endregion
 	}
 
-	public enum NotificationType
-	{
-		Report,
-		Reminder
-	}
 }

@@ -45,7 +45,7 @@ namespace WelmeVio.BA.Daemons.Core
     public abstract class Base_JobServiceCommand : BADaemonCommand
 	{
         [NonSerialized]
-        protected JobService jobService;
+        protected IJobService jobService;
 
 
         static Base_JobServiceCommand()
@@ -53,7 +53,7 @@ namespace WelmeVio.BA.Daemons.Core
             StaticSettings.Load(typeof(Base_JobServiceCommand));
 		}
 
-        public JobService JobService
+        public IJobService JobService
 		{
 			get
 			{
