@@ -1,3 +1,5 @@
+using WelmeVio.BA.WebAPI.Models;
+
 namespace WelmeVio.BA.Validation {
   /// <summary>
   /// Validates one object of type T and returns a ValidationResult.

@@ -6,6 +6,7 @@ using WelmeVio.BA.Help;
 using HelpKeys = WelmeVio.BA.Help.Keys;
 using WelmeVio.Help;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupSources.RepositoryServer;
 using WelmeVio.Globalization;
 

@@ -1,6 +1,7 @@
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.Globalization;
 using WelmeVio.Text;
+using WelmeVio.VSSInterop;
 using static WelmeVio.VSSInterop.WriterMetadata;
 using System;
 using System.Collections;
