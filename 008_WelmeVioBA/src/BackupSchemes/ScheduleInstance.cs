@@ -24,12 +24,12 @@ namespace WelmeVio.BA.BackupSchemes
         /// MajorId together with FrequencyType decides whether the runtime copy adds the year to
         /// its label.
         /// </summary>
-        public ScheduleInstance(ScheduleInstanceMajorType majorId, int minorId, string backupLabel, string backupPath, BackupMethod method, BackupMode mode, FrequencyType frequencyType, bool isMediaChange, bool ejectAfterBackup, Occurrence occurrence, bool mediumNeedsPreparation, ReportAction reportAction)
-            : base(backupLabel, backupPath, method, mode, frequencyType, isMediaChange, ejectAfterBackup, mediumNeedsPreparation, reportAction)
+        public ScheduleInstance(ScheduleInstanceMajorType majorId, int ClassVersion, string Label, string Name, BackupMethod Method, BackupMode Mode, FrequencyType Type, bool IsMediaChange, bool EjectAfterBackup, Occurrence occurrence, bool IsEnabled, ReportAction reportAction)
+            : base(Label, Name, Method, Mode, Type, IsMediaChange, EjectAfterBackup, IsEnabled, reportAction)
         {
             Occurrence = occurrence;
             MajorId = majorId;
-            MinorId = minorId;
+            MinorId = ClassVersion;
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
             this.poolControl1.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left;
             this.poolControl1.CycleIcon = WelmeVio.BA.Images.CycleType.none;
             this.poolControl1.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Daily;
+            this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Daily;
             this.poolControl1.Heading = "";
             this.poolControl1.Location = new System.Drawing.Point(55, 55);
             this.poolControl1.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;
@@ -66,7 +66,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
             this.poolControl2.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Top | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Right | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Left;
             this.poolControl2.CycleIcon = WelmeVio.BA.Images.CycleType.none;
             this.poolControl2.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.Controls.Helpers.FrequencyType.Weekly;
+            this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Weekly;
             this.poolControl2.Heading = "";
             this.poolControl2.Location = new System.Drawing.Point(55, 135);
             this.poolControl2.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;

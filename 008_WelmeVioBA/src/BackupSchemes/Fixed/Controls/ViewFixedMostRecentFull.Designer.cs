@@ -69,7 +69,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
 			this.poolControl1.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.All;
 			this.poolControl1.CycleIcon = WelmeVio.BA.Images.CycleType.none;
 			this.poolControl1.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.Fixed.Controls.FrequencyType.Daily;
+			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Daily;
 			this.poolControl1.Heading = "";
 			this.poolControl1.Location = new System.Drawing.Point(55, 55);
 			this.poolControl1.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;

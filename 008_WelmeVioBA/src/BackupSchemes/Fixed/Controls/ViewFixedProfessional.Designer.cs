@@ -122,7 +122,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
 			this.poolControl1.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.All;
 			this.poolControl1.CycleIcon = WelmeVio.BA.Images.CycleType.none;
 			this.poolControl1.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.Fixed.Controls.FrequencyType.Daily;
+			this.poolControl1.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Daily;
 			this.poolControl1.Heading = "";
 			this.poolControl1.Location = new System.Drawing.Point(55, 55);
 			this.poolControl1.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;
@@ -141,7 +141,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
 			this.poolControl4.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.All;
 			this.poolControl4.CycleIcon = WelmeVio.BA.Images.CycleType.none;
 			this.poolControl4.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl4.FrequencyType = WelmeVio.BA.BackupSchemes.Fixed.Controls.FrequencyType.Quarterly;
+			this.poolControl4.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Quarterly;
 			this.poolControl4.Heading = "";
 			this.poolControl4.Location = new System.Drawing.Point(180, 100);
 			this.poolControl4.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;
@@ -159,7 +159,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
 			this.poolControl3.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.All;
 			this.poolControl3.CycleIcon = WelmeVio.BA.Images.CycleType.none;
 			this.poolControl3.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl3.FrequencyType = WelmeVio.BA.BackupSchemes.Fixed.Controls.FrequencyType.Monthly;
+			this.poolControl3.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Monthly;
 			this.poolControl3.Heading = "";
 			this.poolControl3.Location = new System.Drawing.Point(180, 55);
 			this.poolControl3.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;
@@ -176,7 +176,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
 			this.poolControl2.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.All;
 			this.poolControl2.CycleIcon = WelmeVio.BA.Images.CycleType.none;
 			this.poolControl2.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.Fixed.Controls.FrequencyType.Weekly;
+			this.poolControl2.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Weekly;
 			this.poolControl2.Heading = "";
 			this.poolControl2.Location = new System.Drawing.Point(55, 135);
 			this.poolControl2.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;
@@ -195,7 +195,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Controls
 			this.poolControl5.RectangleEdges = WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.All;
 			this.poolControl5.CycleIcon = WelmeVio.BA.Images.CycleType.none;
 			this.poolControl5.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl5.FrequencyType = WelmeVio.BA.BackupSchemes.Fixed.Controls.FrequencyType.Yearly;
+			this.poolControl5.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Yearly;
 			this.poolControl5.Heading = "";
 			this.poolControl5.Location = new System.Drawing.Point(180, 165);
 			this.poolControl5.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;

@@ -17,17 +17,17 @@ namespace WelmeVio.Windows.Forms.BorderedPanels
 	{
 		private const int TitleHeight = 24;
 
-		protected Panel pnlTitle;
+		protected BorderedPanel pnlTitle;
 		protected CheckBox chkFold;
 		protected Label lblTitle;
-		protected Panel pnlContent;
+		protected BorderedPanel pnlContent;
 
 		public FoldablePanel()
 		{
-			this.pnlTitle = new Panel();
+			this.pnlTitle = new BorderedPanel();
 			this.chkFold = new CheckBox();
 			this.lblTitle = new Label();
-			this.pnlContent = new Panel();
+			this.pnlContent = new BorderedPanel();
 			this.pnlTitle.SuspendLayout();
 			this.SuspendLayout();
 
@@ -62,7 +62,7 @@ namespace WelmeVio.Windows.Forms.BorderedPanels
 		}
 
 		[Browsable(false)]
-		public Panel TitlePanel
+		public BorderedPanel TitlePanel
 		{
 			get { return pnlTitle; }
 		}
@@ -74,7 +74,7 @@ namespace WelmeVio.Windows.Forms.BorderedPanels
 		}
 
 		[Browsable(false)]
-		public Panel ContentPanel
+		public BorderedPanel ContentPanel
 		{
 			get { return pnlContent; }
 		}

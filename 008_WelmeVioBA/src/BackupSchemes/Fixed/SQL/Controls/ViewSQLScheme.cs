@@ -90,7 +90,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.SQL.Controls
             | WelmeVio.Windows.Forms.BorderedPanels.RectangleEdges.Bottom)));
 			this.poolControl.CycleIcon = WelmeVio.BA.Images.CycleType.none;
 			this.poolControl.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.poolControl.FrequencyType = WelmeVio.BA.Helpers.FrequencyType.Daily;
+			this.poolControl.FrequencyType = WelmeVio.BA.BackupSchemes.FrequencyType.Daily;
 			this.poolControl.Heading = "";
 			this.poolControl.Location = new System.Drawing.Point(29, 50);
 			this.poolControl.MediaIcon = WelmeVio.BA.Images.MediaImagesType.document;
