@@ -13,15 +13,15 @@ namespace WelmeVio.BA.IO.VolumePicker
     {
         private TableLayoutPanel tableLayoutPanel1;
         private Label descriptionLabel;
-        private Windows.Forms.Components.StringListLabel requiredVolumesSelectedLabel;
-        private Windows.Forms.Components.CortexButton requiredVolumesSelectButton;
-        private Windows.Forms.Components.CortexButton selectAllButton;
+        private WelmeVio.Windows.Forms.Components.StringListLabel requiredVolumesSelectedLabel;
+        private WelmeVio.Windows.Forms.Components.CortexButton requiredVolumesSelectButton;
+        private WelmeVio.Windows.Forms.Components.CortexButton selectAllButton;
         private Label requiredVolumesHeadingLabel;
         private FlowLayoutPanel flowLayoutPanel1;
         private Label selectAllHeadingLabel;
         private Label selectAllDescriptionLabel;
         private FlowLayoutPanel flowLayoutPanel2;
-        private Windows.Forms.Components.StringListLabel requiredVolumesNotSelectedLabel;
+        private WelmeVio.Windows.Forms.Components.StringListLabel requiredVolumesNotSelectedLabel;
         private Label requiredVolumesNotSelectedDescriptionLabel;
 
         /// <summary>

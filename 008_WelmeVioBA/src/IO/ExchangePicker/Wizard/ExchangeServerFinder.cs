@@ -60,7 +60,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 
 		private CheckBox selectAllCheckBox;
 		private Button searchButton;
-		private TextBoxWithCue textBox1;
+		private TextBoxWithPlaceholder textBox1;
 		private Label label1;
 		private TableLayoutPanel tableLayoutPanel1;
 		private Label noServersFoundLabel;
@@ -269,7 +269,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 			this.noServersFoundLabel = new System.Windows.Forms.Label();
 			this.selectAllCheckBox = new System.Windows.Forms.CheckBox();
 			this.searchButton = new System.Windows.Forms.Button();
-			this.textBox1 = new WelmeVio.Windows.Forms.Components.TextBoxWithCue();
+			this.textBox1 = new WelmeVio.Windows.Forms.Components.TextBoxWithPlaceholder();
 			this.label1 = new System.Windows.Forms.Label();
 			this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
 			this.tableLayoutPanel1.SuspendLayout();
@@ -415,7 +415,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 			this.textBox1.Name = "textBox1";
 			this.textBox1.Size = new System.Drawing.Size(347, 21);
 			this.textBox1.TabIndex = 310;
-			this.textBox1.Tip = "Search for an Exchange server";
+			this.textBox1.PlaceholderText = "Search for an Exchange server";
 			this.textBox1.Enter += new System.EventHandler(this.textBox1_Enter);
 			this.textBox1.Leave += new System.EventHandler(this.textBox1_Leave);
 			// 
