@@ -70,6 +70,44 @@ namespace WelmeVio
 			return dateTime.AddDays(-daysIntoWeek);
 		}
 
+		/// <summary>
+		/// The date at the given time of day. A local time the clock skips (daylight saving) is
+		/// refused (Strict), kept (Relaxed) or moved on to the first valid minute after it.
+		/// </summary>
+		public static DateTime SafeSetTime(DateTime date, TimeSpan time, TimeSetHandling handling)
+		{
+			DateTime result = date.Date.Add(time);
+			if (handling == TimeSetHandling.Relaxed_UniversalTime || !TimeZoneInfo.Local.IsInvalidTime(result))
+				return result;
+			if (handling == TimeSetHandling.Strict_MustBeValidLocalTime)
+				throw new ArgumentOutOfRangeException("time", "The local time " + result + " does not exist.");
+			while (TimeZoneInfo.Local.IsInvalidTime(result))
+				result = result.AddMinutes(1);
+			return result;
+		}
+
+		/// <summary>The ISO 8601 week of the year (weeks start on Monday; week 1 holds the first Thursday).</summary>
+		public static int GetIso8601WeekOfYear(DateTime dateTime)
+		{
+			DayOfWeek day = CultureInfo.InvariantCulture.Calendar.GetDayOfWeek(dateTime);
+			if (day >= DayOfWeek.Monday && day <= DayOfWeek.Wednesday)
+				dateTime = dateTime.AddDays(3);
+			return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(dateTime, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+		}
+
+		/// <summary>Which of its kind the day is in its month: days 1-7 give 1, 8-14 give 2 and so on.</summary>
+		public static int GetWeekOfMonth(DateTime dateTime)
+		{
+			return (dateTime.Day - 1) / 7 + 1;
+		}
+
+		/// <summary>Today if it is a Monday, else the Monday before.</summary>
+		public static DateTime GetMostRecentMonday()
+		{
+			DateTime today = Today;
+			return today.AddDays(-((7 + (int)today.DayOfWeek - (int)DayOfWeek.Monday) % 7));
+		}
+
 		/// <summary>The time in UTC as "yyyy-MM-dd HH:mm:ssZ".</summary>
 		public static string ToUniversalString(DateTime dateTime)
 		{

@@ -32,7 +32,7 @@ namespace WelmeVio.Functional
             return !xs.Any();
         }
 
-        public static bool IsNullOrEmpty<T>(IEnumerable<T> xs)
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> xs)
         {
             return xs == null || !xs.Any();
         }

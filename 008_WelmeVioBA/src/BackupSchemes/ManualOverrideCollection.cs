@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using WelmeVio.Scheduling;
 using WelmeVio.Settings;
@@ -12,7 +14,7 @@ namespace WelmeVio.BA.BackupSchemes
     /// </summary>
     [Serializable]
     [ClassSetting(ClassSectionType.Source)]
-    public class ManualOverrideCollection : SettingsBase, ICollection, IEnumerable
+    public class ManualOverrideCollection : SettingsBase, ICollection, IEnumerable<ManualOverride>
     {
         [Setting]
         ArrayList overrideList;
@@ -75,7 +77,12 @@ namespace WelmeVio.BA.BackupSchemes
             }
         }
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<ManualOverride> GetEnumerator()
+        {
+            return overrideList.Cast<ManualOverride>().GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return overrideList.GetEnumerator();
         }

@@ -259,7 +259,7 @@ namespace WelmeVio.BA.BackupSchemes
 
 		private void picHelp_Click(object sender, EventArgs e)
 		{
-			HelpFile.DisplayTopic(HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.TaskSetupBasic));
+			HelpFile.DisplayTopic(HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.schedule));
 		}
 
 		/// <summary> Is the full backup part of the scheme? </summary>

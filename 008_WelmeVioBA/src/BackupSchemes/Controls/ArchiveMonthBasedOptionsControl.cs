@@ -55,7 +55,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
 			LocalizedSettings.LocalizeControl(this, typeof(ArchiveMonthBasedOptionsControl));
 
-			this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.archiveOptions);
+			this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.schedule);
 
 			this.monthlyArchiveDayControl.FrequencyType = FrequencyType.Monthly;
             this.quarterlyArchiveDayControl.FrequencyType = FrequencyType.Quarterly;

@@ -31,7 +31,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
 			LocalizedSettings.LocalizeControl(this, typeof(ArchiveOptionsControl));
 
-            this.HelpLink = HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Main.Schedule );
+            this.HelpLink = HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Main.schedule );
 
             // A setting without a weekly part is treated as a scheme, so the title reads rotation
             // options; with weekly it reads archiving options.

@@ -71,7 +71,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
             this.scheme = scheme;
             this.backupFileExtension = backupFileExtension;
 
-            HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.BackupFileNaming);
+            HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination);
         }
 
         /// <summary>

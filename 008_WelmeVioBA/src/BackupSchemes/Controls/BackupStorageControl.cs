@@ -30,7 +30,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
             LocalizedSettings.LocalizeControl(this, typeof(BackupStorageControl));
 
-            this.HelpLink = HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.DefaultHelpKey );
+            this.HelpLink = HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.destination );
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
         {
             if (destination is ISCSI)
             {
-                this.HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.ISCSI);
+                this.HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork);
             }
         }
 

@@ -32,7 +32,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			InitializeComponent();
 			
 			Globalization.LocalizedSettings.LocalizeControl(this, this.GetType());
-			HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( Help.Keys.Manage.Main.ScheduleDailyDefaults );
+			HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( Help.Keys.Manage.Main.schedule );
 			setting = new SchOptDailySchedule();
 			LoadMe();
 		}
@@ -48,7 +48,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			InitializeComponent();
 			
 			Globalization.LocalizedSettings.LocalizeControl(this, this.GetType());
-			HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( Help.Keys.Manage.Main.ScheduleDailyDefaults );
+			HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( Help.Keys.Manage.Main.schedule );
 			setting = schedule;
 			
 			// The schedule editor below is added only here, so panel1 is empty for controls built

@@ -89,17 +89,17 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
             if (enginecapabilities == "FileCopyEngineCapabilities") 
             {
-                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.Zip);
+                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.zipOptions);
             }
 
             if (enginecapabilities == "WinImageEngineCapabilities")
             {
-                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.WinImage);
+                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.imagingOptions);
             }
 
             if (enginecapabilities == "ZipEngineCapabilities")
             {
-                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.FileCopy);
+                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.replicationOptions);
             }
 
 			return ExpandableSettingControl.Create(this, lsOptionsTitle, true, PositionPriority.SuperceedingOnly, helpdict);

@@ -31,7 +31,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
             LocalizedSettings.LocalizeControl(this, typeof(ManualBackupDefaultsControl));
 
-            this.HelpLink = HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Main.Manual );
+            this.HelpLink = HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Main.schedule );
 		}
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			LocalizedSettings.LocalizeControl(this, typeof(NumWeeksControl));
 
 			// Display Help Icon
-			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.GetStarted);
+			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.schedule);
 		}
         
 		public NumWeeksControl(SchOptNumWeeks setting)
@@ -63,7 +63,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			LocalizedSettings.LocalizeControl(this, typeof(NumWeeksControl));
 
 			// Display Help Icon
-			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.GetStarted);
+			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.schedule);
 
 			this.setting = setting;
 			

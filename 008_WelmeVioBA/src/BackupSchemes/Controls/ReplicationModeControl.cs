@@ -54,7 +54,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
                     backupStorageControlForWizard} );
 
             LocalizedSettings.LocalizeControl(this, typeof(ReplicationModeControl));
-			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.StorageOptions);
+			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination);
             
 		}
 

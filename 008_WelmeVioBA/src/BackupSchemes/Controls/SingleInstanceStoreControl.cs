@@ -17,11 +17,11 @@ namespace WelmeVio.BA.BackupSchemes.Controls
             Globalization.LocalizedSettings.LocalizeControl(this, typeof(SingleInstanceStoreControl));
 
             this.setting = setting;
-            this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.USB);
+            this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removable);
             // Rsync schemes get their own help page instead of the default destination page.
             if (setting is IRsyncScheme)
             {
-                this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.Rsync);
+                this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.rsyncOptions);
             }
         }
 

@@ -46,11 +46,11 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.CryptoSafeGuard
 
         public override String BackupPathDescription
         {
-            get { return Fixed.ManualBackupScheme.lsDefaultBackupPath; }
+            get { return ManualBackupScheme.lsDefaultBackupPath; }
         }
         public override String MediaLabelDescription
         {
-            get { return Fixed.ManualBackupScheme.lsDefaultMediaLabel; }
+            get { return ManualBackupScheme.lsDefaultMediaLabel; }
         }
         /// <summary>
         /// Lets the user change the path used for the scan.

@@ -48,11 +48,11 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.FTP
 
         public override String BackupPathDescription
         {
-            get { return Fixed.ManualBackupScheme.lsDefaultBackupPath; }
+            get { return ManualBackupScheme.lsDefaultBackupPath; }
         }
         public override String MediaLabelDescription
         {
-            get { return Fixed.ManualBackupScheme.lsDefaultMediaLabel; }
+            get { return ManualBackupScheme.lsDefaultMediaLabel; }
         }
         /// <summary>
         /// Lets the user edit the backup path for this scheme.
