@@ -89,7 +89,7 @@ namespace WelmeVio.Globalization
 		/// Sets the members of control that the targeted localized strings of type name, loading
 		/// the strings first when type's have not been, then lets the control adjust itself.
 		/// </summary>
-		public static void LocalizeControl(Control control, Type type)
+		public static void LocalizeControl(this Control control, Type type)
 		{
 			if (!loadedTypes.ContainsKey(type))
 				Load(type);

@@ -13,7 +13,8 @@ namespace WelmeVio.Logging
         Info = 1,
         Infrastructure = 2,
         Debug = 4,
-        DebugVerbose = 8
+        DebugVerbose = 8,
+        Warning = 16
     }
 
     /// <summary>
@@ -28,6 +29,7 @@ namespace WelmeVio.Logging
         Infrastructure = EventLevel.Infrastructure,
         Debug = EventLevel.Debug,
         DebugVerbose = EventLevel.DebugVerbose,
-        All = Info | Infrastructure | Debug | DebugVerbose
+        Warning = EventLevel.Warning,
+        All = Info | Infrastructure | Debug | DebugVerbose | Warning
     }
 }

@@ -47,7 +47,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
             // The caption mode is chosen from the same flag: schemes get archive captions, others
             // rotation captions.
-            ArchiveDayWeeklyControl.RotationMode displayMode = isScheme ? ArchiveDayWeeklyControl.RotationMode.Archives : ArchiveDayWeeklyControl.RotationMode.Rotations;
+            ArchiveDayWeeklyControl.RotationMode displayMode = isScheme ? ArchiveDayWeeklyControl.RotationMode.WeeklyArchivesOn : ArchiveDayWeeklyControl.RotationMode.MediaOn;
 
 			this.setting = setting;
 

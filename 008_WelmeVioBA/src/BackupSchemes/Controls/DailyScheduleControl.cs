@@ -55,7 +55,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			// with the parameterless constructor.
 			Expanded = true;
 			
-			SettingContainer sc = ScheduleEditorProvider.GetScheduleEditor ( schedule, false);
+			SettingContainer sc = (SettingContainer)ScheduleEditorProvider.GetScheduleEditor ( schedule, false);
 			// Menu clicks from the inner editor are passed on so listeners of this control receive
 			// them as its own.
 			sc.MenuItemClicked += new MenuItemClickedEvent.MenuItemClickedEventHandler(ScheduleControl_MenuItemClicked);

@@ -44,7 +44,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			GroupingPeriod gp = new GroupingPeriod(method, DateTimeEx.Now);
 
 			// Adds one item per period, newest first. It stops once the method turns into
-			// PerMailbox or the period's date is ten years or more in the past.
+			// None (one period only) or the period's date is ten years or more in the past.
 			do 
 			{
 				lvi = new ListViewItem(gp.UI_Name);
@@ -53,9 +53,9 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 				lvi.Tag = gp.Clone();
 				this.lvwGrouping.Items.Add(lvi);
 				gp.MoveBackwardOnePeriod();
-				// If the method is PerMailbox after the step back, the loop stops here, so the
+				// With the method None there is one period only, so the loop stops here and the
 				// list ends with the items already added.
-				if (gp.GroupingMethod == BackupDestinations.Fixed.Exmerge.GroupingMethod.PerMailbox)
+				if (gp.GroupingMethod == BackupDestinations.Fixed.Exmerge.GroupingMethod.None)
 				{
 					break;
 				}

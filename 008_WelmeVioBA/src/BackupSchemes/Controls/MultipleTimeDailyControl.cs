@@ -5,6 +5,7 @@ using System.Text;
 using System.Drawing;
 using WelmeVio.Globalization;
 using WelmeVio.Windows.Forms.Components;
+using WelmeVio.Windows.Forms.Components.SettingContainers;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Text;
 
@@ -245,7 +246,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
             }
 
             // The link text follows the global backup type each time the UI refreshes.
-            if (WbadminGlobalSettings.BackupType == BackupType.IncrementalImage)
+            if (WbadminGlobalSettings.BackupType == BackupType.incremental)
             {
                 this.incrementalImageLinkLabel.Text = lsENABLED;
             }

@@ -14,6 +14,8 @@ namespace WelmeVio.Scheduling.Controls
 		private readonly CheckBox[] boxes;
 		private bool longItemsName = true;
 		private int rows;
+		private int columnWidth;
+		private int rowHeight;
 
 		protected CheckboxList()
 		{
@@ -101,6 +103,34 @@ namespace WelmeVio.Scheduling.Controls
 		}
 
 		/// <summary>
+		/// Width of each column in pixels; 0 lets each column fit its items.
+		/// </summary>
+		[DefaultValue( 0 )]
+		public int ColumnWidth
+		{
+			get { return columnWidth; }
+			set
+			{
+				columnWidth = value;
+				Layout_();
+			}
+		}
+
+		/// <summary>
+		/// Height of each row in pixels; 0 lets each row fit its items.
+		/// </summary>
+		[DefaultValue( 0 )]
+		public int RowHeight
+		{
+			get { return rowHeight; }
+			set
+			{
+				rowHeight = value;
+				Layout_();
+			}
+		}
+
+		/// <summary>
 		/// Lays the items out in the given number of rows and as many columns as that needs.
 		/// </summary>
 		public void SetRowsCalculateColumns( int rows )
@@ -123,6 +153,12 @@ namespace WelmeVio.Scheduling.Controls
 			table.Controls.Clear();
 			table.RowCount = rows;
 			table.ColumnCount = ( boxes.Length + rows - 1 ) / rows;
+			table.ColumnStyles.Clear();
+			for ( int c = 0; c < table.ColumnCount; c++ )
+				table.ColumnStyles.Add( columnWidth > 0 ? new ColumnStyle( SizeType.Absolute, columnWidth ) : new ColumnStyle( SizeType.AutoSize ) );
+			table.RowStyles.Clear();
+			for ( int r = 0; r < rows; r++ )
+				table.RowStyles.Add( rowHeight > 0 ? new RowStyle( SizeType.Absolute, rowHeight ) : new RowStyle( SizeType.AutoSize ) );
 			for ( int i = 0; i < boxes.Length; i++ )
 				table.Controls.Add( boxes[i], i / rows, i % rows );
 			table.ResumeLayout();

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupDestinations.Fixed.Sharepoint;
 using WelmeVio.Custom;
 using WelmeVio.Settings;
 

@@ -16,7 +16,6 @@ namespace WelmeVio.Windows.Forms.Components
 		private bool allowAutoResize;
 		private int resizeMargin;
 		private int minSize = 31;
-		private bool scrollLocked;
 		private bool resizing;
 
 		/// <summary>
@@ -70,16 +69,6 @@ namespace WelmeVio.Windows.Forms.Components
 		}
 
 		/// <summary>
-		/// When on, giving a control the focus does not scroll the container to show it.
-		/// </summary>
-		[DefaultValue(false)]
-		public bool ScrollLocked
-		{
-			get { return scrollLocked; }
-			set { scrollLocked = value; }
-		}
-
-		/// <summary>
 		/// The height the controls need, from the top of the client area.
 		/// </summary>
 		protected virtual int GetContentHeight()
@@ -112,6 +101,16 @@ namespace WelmeVio.Windows.Forms.Components
 		}
 
 		/// <summary>
+		/// Fits the height to the controls, laying them out first when performLayout is on.
+		/// </summary>
+		public void DoAutoResize(bool performLayout)
+		{
+			if (performLayout)
+				PerformLayout();
+			DoAutoResize();
+		}
+
+		/// <summary>
 		/// Fits the height to the controls, if AllowAutoResize is on.
 		/// </summary>
 		public void DoAutoResize()
@@ -133,6 +132,14 @@ namespace WelmeVio.Windows.Forms.Components
 			{
 				resizing = false;
 			}
+		}
+
+		/// <summary>
+		/// Raises AutoResize without fitting the height again.
+		/// </summary>
+		protected void OnAutoResize()
+		{
+			OnAutoResize(EventArgs.Empty);
 		}
 
 		protected virtual void OnAutoResize(EventArgs e)
@@ -167,13 +174,6 @@ namespace WelmeVio.Windows.Forms.Components
 		private void Child_LayoutChanged(object sender, EventArgs e)
 		{
 			DoAutoResize();
-		}
-
-		protected override Point ScrollToControl(Control activeControl)
-		{
-			if (scrollLocked)
-				return AutoScrollPosition;
-			return base.ScrollToControl(activeControl);
 		}
 	}
 }

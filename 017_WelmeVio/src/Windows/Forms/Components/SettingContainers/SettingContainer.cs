@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
 using WelmeVio.Logging;
 using WelmeVio.Windows.Forms.BorderedPanels;
@@ -50,6 +51,25 @@ namespace WelmeVio.Windows.Forms.Components
 		public bool InDesigner
 		{
 			get { return DesignMode || LicenseManager.UsageMode == LicenseUsageMode.Designtime; }
+		}
+
+		private bool scrollLocked;
+
+		/// <summary>
+		/// When on, giving a control the focus does not scroll the container to show it.
+		/// </summary>
+		[DefaultValue(false)]
+		public bool ScrollLocked
+		{
+			get { return scrollLocked; }
+			set { scrollLocked = value; }
+		}
+
+		protected override Point ScrollToControl(Control activeControl)
+		{
+			if (scrollLocked)
+				return AutoScrollPosition;
+			return base.ScrollToControl(activeControl);
 		}
 
 		/// <summary>
