@@ -2,6 +2,7 @@
 
 using System;
 using WelmeVio.Settings;
+using WelmeVio.BA.BackupDestinations.Fixed;
 using System.Text;
 
 using Ftp = WelmeVio.Data.Ftp;

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Help;
+using WelmeVio.Core;
 using WelmeVio.Core.CapabilitiesManagement;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
@@ -122,6 +123,12 @@ namespace WelmeVio.BA.BackupDestinations
         {
             get { return trueCryptPassword; }
             set { this.trueCryptPassword = value; }
+        }
+
+        string IBackupDestinationWithPassword.Password
+        {
+            get { return TrueCryptPassword; }
+            set { TrueCryptPassword = value; }
         }
 
         #region ISupportsEncryption Members

@@ -10,6 +10,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
     using WelmeVio.BA.Help;
     using WelmeVio.Globalization;
     using WelmeVio.IO;
+    using WelmeVio.BA.BackupReporting;
 
     /// <summary>
     /// Destination class that can be used to image a windows operating system to a local drive.

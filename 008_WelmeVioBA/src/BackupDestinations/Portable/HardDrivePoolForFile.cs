@@ -103,9 +103,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 
     #region IBackupDestination Members
 
-    protected internal override Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls( GetDestinationControlsOptions options )
+    protected internal override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls( GetDestinationControlsOptions options )
     {
-      List<Windows.Forms.Components.ExpandableSettingControl> result = new List<Windows.Forms.Components.ExpandableSettingControl>();
+      List<WelmeVio.Windows.Forms.Components.ExpandableSettingControl> result = new List<WelmeVio.Windows.Forms.Components.ExpandableSettingControl>();
       result.Add( new HardDrivePoolOptionsControl( this ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Drive ) ) );
       // Media check and local cache panels only make sense when configuring a backup; other
       // contexts get just the drive options panel.

@@ -1,7 +1,7 @@
 namespace WelmeVio.BA.BackupDestinations.Portable
 {
     using System;
-    using Settings;
+    using WelmeVio.Settings;
     using Globalization;
     using Traverser;
     using System.Text;
@@ -392,13 +392,13 @@ namespace WelmeVio.BA.BackupDestinations.Portable
         }
 
         ///<inheritdoc />
-        protected internal override Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
-            return new Windows.Forms.Components.ExpandableSettingControl[] { Windows.Forms.Components.ExpandableSettingControl.Create(new BackupSchemes.Portable.HighRely.Controls.HighRelySystemControl(this), lsOptionsTitle, true, default(Windows.Forms.Components.PositionPriority), null) };
+            return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] { WelmeVio.Windows.Forms.Components.ExpandableSettingControl.Create(new BackupSchemes.Portable.HighRely.Controls.HighRelySystemControl(this), lsOptionsTitle, true, default(WelmeVio.Windows.Forms.Components.PositionPriority), null) };
         }
 
         ///<inheritdoc />
-        protected internal override Windows.Forms.Components.SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+        protected internal override WelmeVio.Windows.Forms.Components.SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
             return new BackupSchemes.Portable.HighRely.Controls.HighRelySystemControl(this);
         }

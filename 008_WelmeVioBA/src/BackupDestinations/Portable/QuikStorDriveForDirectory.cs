@@ -54,14 +54,14 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 
     #region IBackupDestination Members
 
-    protected internal override Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls( GetDestinationControlsOptions options )
+    protected internal override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls( GetDestinationControlsOptions options )
     {
-      List<WelmeVio.Windows.Forms.Components.ExpandableSettingControl> result = new List<Windows.Forms.Components.ExpandableSettingControl>();
+      List<WelmeVio.Windows.Forms.Components.ExpandableSettingControl> result = new List<WelmeVio.Windows.Forms.Components.ExpandableSettingControl>();
 
       result.Add( WelmeVio.Windows.Forms.Components.ExpandableSettingControl.Create( new RemovableDiskDriveOptionsControl( this ),
          lsOptionsTitle,
          true,
-         Windows.Forms.Components.PositionPriority.Normal, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Media ) ) );
+         WelmeVio.Windows.Forms.Components.PositionPriority.Normal, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Media ) ) );
 
       // The media check panel is shown only when configuring a backup; other contexts get just the
       // drive options panel.

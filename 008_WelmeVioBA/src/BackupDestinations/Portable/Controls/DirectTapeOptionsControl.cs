@@ -540,18 +540,18 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 		/// Backup contexts show the eject, block size and append options. Restore and recovery hide
 		/// them, and other kinds leave visibility unchanged.
 		/// </summary>
-		public void SetDestinationUIContextKind(WelmeVio.BA.BackupDestinations.Portable.DestinationUIContextKind destinationUIContextKind)
+		public void SetDestinationUIContextKind(WelmeVio.BA.BackupDestinations.DestinationUIContextKind destinationUIContextKind)
 		{
 			switch (destinationUIContextKind)
 			{
-				case WelmeVio.BA.BackupDestinations.Portable.DestinationUIContextKind.Backup:
-				case WelmeVio.BA.BackupDestinations.Portable.DestinationUIContextKind.BackupSimplified:
+				case WelmeVio.BA.BackupDestinations.DestinationUIContextKind.Backup:
+				case WelmeVio.BA.BackupDestinations.DestinationUIContextKind.BackupSimplified:
 					this.chkEject.Visible = this.EjectOptionAvailable;
 					tableLayoutPanel2.RowVisible(tableLayoutPanel2.GetRow(label_BlockSize), true );
 					tapeAppendControl1.Visible = true;
 					return;
-				case WelmeVio.BA.BackupDestinations.Portable.DestinationUIContextKind.Restore:
-				case WelmeVio.BA.BackupDestinations.Portable.DestinationUIContextKind.Recovery:
+				case WelmeVio.BA.BackupDestinations.DestinationUIContextKind.Restore:
+				case WelmeVio.BA.BackupDestinations.DestinationUIContextKind.Recovery:
 					this.tapeAppendControl1.Visible = false;
 					tableLayoutPanel2.RowVisible(tableLayoutPanel2.GetRow(label_BlockSize), false);
 					this.chkEject.Visible = false;
