@@ -72,9 +72,12 @@ namespace WelmeVio.BA.BackupSchemes
             return schedule.RequiresDayShift(schedule.BackupTime) ? 1 : 0;
         }
 
+        /// <summary>
+        /// Whether the reports of the runs of one backup day are collated into one.
+        /// </summary>
         public bool IsReportCollationEnabled
         {
-            get { return schedule.ReportCollationSupported && schedule.IsReportCollationEnabled; }
+            get { return schedule.IsReportCollationEnabled; }
         }
 
         public override ITimeControl UI_GetWizardTimeControl()
