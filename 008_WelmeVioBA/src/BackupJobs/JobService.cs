@@ -523,7 +523,7 @@ namespace WelmeVio.BA.BackupJobs
 				{
 					return CryptoSafeGuardScanStatus.Cancelled;
 				}
-				return csgScanSkips.Contains(executionKey) ? CryptoSafeGuardScanStatus.Skipped : CryptoSafeGuardScanStatus.Unknown;
+				return csgScanSkips.Contains(executionKey) ? CryptoSafeGuardScanStatus.Skipped : CryptoSafeGuardScanStatus.Okay;
 			}
 		}
 

@@ -3,9 +3,9 @@ namespace WelmeVio.BA.CryptoSafeGuard
 	public enum CryptoSafeGuardScanStatus
 	{
 		/// <summary>
-		/// Unknown is 0, the default value.
+		/// Okay (go on scanning) is 0, the default value.
 		/// </summary>
-		Unknown,
+		Okay,
 		Cancelled,
 		Skipped
 	}
