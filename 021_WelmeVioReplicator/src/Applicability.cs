@@ -7,6 +7,10 @@ namespace WelmeVio.Replicator
     {
         Files = 0,
         Folders = 1,
-        FilesAndFolder = 2
+        FilesAndFolder = 2,
+        /// <summary>
+        /// Files and folders, in compressed-file (zip) backups only.
+        /// </summary>
+        CompressedFilesBackup = 3
     }
 }

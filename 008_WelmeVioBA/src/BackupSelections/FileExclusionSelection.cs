@@ -50,16 +50,16 @@ namespace WelmeVio.BA.BackupSelections {
 
 		public bool IsApplicableToFiles {
 			get {
-				return applicableTo == Applicability.Files || applicableTo == Applicability.FilesAndFolders;
+				return applicableTo == Applicability.Files || applicableTo == Applicability.FilesAndFolder;
 			}
 		}
 
 		public bool IsApplicableToFolders { get {
-			return applicableTo == Applicability.Folders || applicableTo == Applicability.FilesAndFolders;
+			return applicableTo == Applicability.Folders || applicableTo == Applicability.FilesAndFolder;
 		} }
 
 		public bool IsApplicableToFilesAndFolders { get {
-			return applicableTo == Applicability.FilesAndFolders;
+			return applicableTo == Applicability.FilesAndFolder;
 		} }
 
 		public bool IsApplicableToFilesOnly { get {

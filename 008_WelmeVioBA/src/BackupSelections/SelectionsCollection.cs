@@ -161,7 +161,7 @@ namespace WelmeVio.BA.BackupSelections
 					var fileSelection = backupSelection as FileSelections;
 					// Matches only an included, recursive selection of exactly the destination
 					// path; parent folders that contain the destination are not removed.
-					var selection = new FileSelection(new PathInfo(destPathLd.LogicalPath), isIncluded: true, includeSubdirectories: true);
+					var selection = new FileSelection(new PathInfo(destPathLd.LogicalPath), isInclude: true, isDirectory: true);
 					if (fileSelection.Contains(selection))
 					{
 						fileSelection.RemoveSelection(selection);

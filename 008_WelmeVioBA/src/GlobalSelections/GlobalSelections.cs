@@ -160,7 +160,7 @@ namespace WelmeVio.BA.GlobalSelections
 		{
 			foreach (string drive in Environment.GetLogicalDrives())
 			{
-				if (Drive.GetDriveType(drive) != DriveType.Remote)
+				if (Drive.GetDriveType(drive) != DriveType.Network)
 					continue;
 
 				string uncPath = Drive.GetDriveRemoteName(drive[0]);

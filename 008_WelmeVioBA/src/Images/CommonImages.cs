@@ -81,7 +81,7 @@ namespace WelmeVio.BA.Images
             }
             catch (Exception)
             {
-                EventLog.LogEvent(EventLevel.Error,
+                EventLog.LogEvent(EventLevel.Warning,
                                     "BAImages",
                                     string.Format(ImageFailedText, imageName));
 

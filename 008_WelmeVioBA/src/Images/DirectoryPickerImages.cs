@@ -106,7 +106,7 @@ namespace WelmeVio.BA.Images
 			catch(Exception)
 			{
 				//this is only related to the resource however, not the hashtable
-				WelmeVio.Logging.EventLog.LogEvent(WelmeVio.Logging.EventLevel.Error,"DPImages", string.Format(ImageFailedText, imageName));
+				WelmeVio.Logging.EventLog.LogEvent(WelmeVio.Logging.EventLevel.Warning,"DPImages", string.Format(ImageFailedText, imageName));
 				return new Bitmap(16,16);
 			}
 		}

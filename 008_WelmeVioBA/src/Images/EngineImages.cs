@@ -95,7 +95,7 @@ namespace WelmeVio.BA.Images
 			catch(Exception)
 			{
 				//this is only related to the resource however, not the hashtable
-				WelmeVio.Logging.EventLog.LogEvent(WelmeVio.Logging.EventLevel.Error,"BAImages",string.Format(ImageFailedText, imageName));
+				WelmeVio.Logging.EventLog.LogEvent(WelmeVio.Logging.EventLevel.Warning,"BAImages",string.Format(ImageFailedText, imageName));
 
 				return new Bitmap(16,16);
 			}

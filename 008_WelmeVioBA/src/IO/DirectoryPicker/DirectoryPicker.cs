@@ -142,8 +142,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
         }
 
         public void ShowKey(bool showAtMouseCursor) {
-            using var key = new DirectoryPickerKey();
-            key.ShowAtMouseCursor = showAtMouseCursor;
+            using var key = new DirectoryPickerKeyForm(showAtMouseCursor);
             key.ShowDialog(this);
         }
 

@@ -11,7 +11,6 @@ using WelmeVio.Settings;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
 using WelmeVio.Windows.Forms;
-using SecurityFilter = WelmeVio.Traverser.SecurityFilter;
 
 namespace WelmeVio.BA.IO.DirectoryPicker
 {

@@ -236,13 +236,13 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
             // Types other than Network and LocalDisk fall under ShowOtherDrives. A RAM disk is
             // refused even when other drives are shown.
             if( ( driveType == DriveType.Network && !properties.ShowNetworkDrives )
-                || ( driveType == DriveType.LocalDisk && !properties.ShowLocalDrives )
-                || ( driveType != DriveType.Network && driveType != DriveType.LocalDisk && !properties.ShowOtherDrives ) )
+                || ( driveType == DriveType.Fixed && !properties.ShowLocalDrives )
+                || ( driveType != DriveType.Network && driveType != DriveType.Fixed && !properties.ShowOtherDrives ) )
             {
                 return false;
             }
 
-            if( driveType == DriveType.RamDisk )
+            if( driveType == DriveType.RAMDisk )
             {
                 return false;
             }
@@ -873,7 +873,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
                     continue;
                 }
 
-                if( driveType == DriveType.LocalDisk &&
+                if( driveType == DriveType.Fixed &&
                     ( !includeLocalDrives
                     || 1 != volumePath.IndexOf( ':' ) // exclude Network Drives
                     || ( hasJob && volumePath.Length > 3 ) // exclude OSSS volume (on legacy 14.2 installations)
@@ -882,12 +882,12 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
                     continue;
                 }
 
-                if( driveType != DriveType.Network && driveType != DriveType.LocalDisk && !includeOtherDrives )
+                if( driveType != DriveType.Network && driveType != DriveType.Fixed && !includeOtherDrives )
                 {
                     continue;
                 }
 
-                if (driveType == DriveType.RamDisk)
+                if (driveType == DriveType.RAMDisk)
                 {
                     continue;
                 }

@@ -100,14 +100,14 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 				case WelmeVio.IO.DriveType.CDRom:
 					Images.AddImageIndex(NodeImageType.Default, 16);
 					break;
-				case WelmeVio.IO.DriveType.USB:
+				case WelmeVio.IO.DriveType.Removable:
 					Images.AddImageIndex(NodeImageType.Unselected, 12);
 					Images.AddImageIndex(NodeImageType.PartiallySelectedUnchecked, 13);
 					Images.AddImageIndex(NodeImageType.PartiallySelectedChecked, 14);
 					Images.AddImageIndex(NodeImageType.FullySelected, 15);
 					Images.AddImageIndex(NodeImageType.Disabled, 12);
 					break;
-				case WelmeVio.IO.DriveType.ISCSI:
+				case WelmeVio.IO.DriveType.Unknown:
 					Images.AddImageIndex(NodeImageType.Default, 17);
 					break;
 			}
