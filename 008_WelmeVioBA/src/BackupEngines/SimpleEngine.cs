@@ -129,8 +129,30 @@ namespace WelmeVio.BA.BackupEngines
 
         public override void SetupEngine(RuntimeInstance instance, BackupDestination destination, GenericMedium medium, SelectionsCollection selections, OpenFileSettings openFileSettings, string backupJobKey, string backupJobName, int backupJobSeqNumber)
         {
-
+            this.sequenceNumber = backupJobSeqNumber;
         }
+
+        [NonSetting]
+        private int sequenceNumber;
+
+        /// <summary>
+        /// The engine has no report section of its own, scans nothing and keeps no forensics: it
+        /// has no selections and no destination.
+        /// </summary>
+        protected override BackupReportSection CreateBackupReportSection()
+        {
+            return null;
+        }
+
+        protected override WelmeVio.Ransomware.Common.Services.IDetectorService DetectorService => null;
+
+        protected override WelmeVio.VSSInterop.IVssBackupSelections VssSelections => null;
+
+        protected override string ExecutionKey => new WelmeVio.BA.BackupJobs.ExecutionKey(JobKey, sequenceNumber).Key;
+
+        protected override int SequenceNumber => sequenceNumber;
+
+        protected override string ForensicsPathDestination => null;
 
         public override WelmeVio.Windows.Forms.Components.AutosizingSettingContainer GetEngineControl()
         {
