@@ -424,7 +424,7 @@ namespace WelmeVio.BA.GlobalSelections
 		private bool TestWriteFileAccess(string pathToTest)
 		{
 			string path = System.IO.Path.Combine(pathToTest, PathHandler.GetRandomFileName("NP01"));
-			FileInfo fileInfo = new FileInfo(path);
+			System.IO.FileInfo fileInfo = new System.IO.FileInfo(path);
 			try
 			{
 				// The stream is closed right away so the delete in finally is not blocked by an
@@ -435,7 +435,7 @@ namespace WelmeVio.BA.GlobalSelections
 			}
 			catch (Exception ex)
 			{
-				EventLog.LogError(ErrorLevel.Extended, "TestWriteFileAccess", string.Empty, string.Format("Error creating file \"{0}\" to test write access", path), ex);
+				EventLog.LogError(ErrorLevel.Minor, "TestWriteFileAccess", string.Empty, string.Format("Error creating file \"{0}\" to test write access", path), ex);
 			}
 			finally
 			{
@@ -445,7 +445,7 @@ namespace WelmeVio.BA.GlobalSelections
 				}
 				catch (Exception ex2)
 				{
-					EventLog.LogError(ErrorLevel.Extended, "TestWriteFileAccess", string.Empty, string.Format("Error deleting file \"{0}\" as part of cleanup", path), ex2);
+					EventLog.LogError(ErrorLevel.Minor, "TestWriteFileAccess", string.Empty, string.Format("Error deleting file \"{0}\" as part of cleanup", path), ex2);
 				}
 			}
 			return false;
@@ -461,7 +461,7 @@ namespace WelmeVio.BA.GlobalSelections
 			}
 			catch (Exception ex)
 			{
-				EventLog.LogError(ErrorLevel.Extended, "TestWriteDirectoryAccess", string.Empty, string.Format("Error creating directory \"{0}\" to test write access", path), ex);
+				EventLog.LogError(ErrorLevel.Minor, "TestWriteDirectoryAccess", string.Empty, string.Format("Error creating directory \"{0}\" to test write access", path), ex);
 				return false;
 			}
 			finally
@@ -472,7 +472,7 @@ namespace WelmeVio.BA.GlobalSelections
 				}
 				catch (Exception ex2)
 				{
-					EventLog.LogError(ErrorLevel.Extended, "TestWriteDirectoryAccess", string.Empty, string.Format("Error deleting directory \"{0}\" as part of cleanup", path), ex2);
+					EventLog.LogError(ErrorLevel.Minor, "TestWriteDirectoryAccess", string.Empty, string.Format("Error deleting directory \"{0}\" as part of cleanup", path), ex2);
 				}
 			}
 			return result;
@@ -572,7 +572,7 @@ namespace WelmeVio.BA.GlobalSelections
 			}
 			catch (Exception ex)
 			{
-				EventLog.LogError(ErrorLevel.Extended, "Connect", string.Empty, string.Format("Error connecting to {0}", this.UNCPath), ex);
+				EventLog.LogError(ErrorLevel.Minor, "Connect", string.Empty, string.Format("Error connecting to {0}", this.UNCPath), ex);
 			}
 			return 2;
 		}
@@ -596,7 +596,7 @@ namespace WelmeVio.BA.GlobalSelections
 			}
 			catch (Exception ex)
 			{
-				EventLog.LogError(ErrorLevel.Extended, "Disconnect", string.Empty, string.Format("Error disconnecting from {0}", this.UNCPath), ex);
+				EventLog.LogError(ErrorLevel.Minor, "Disconnect", string.Empty, string.Format("Error disconnecting from {0}", this.UNCPath), ex);
 			}
 			return 2;
 		}
@@ -612,7 +612,7 @@ namespace WelmeVio.BA.GlobalSelections
 			}
 			catch (Exception ex)
 			{
-				EventLog.LogError(ErrorLevel.Extended, "IsConnected", string.Empty, string.Format("Error checking connection to {0} (method='{1}', line={2})", this.UNCPath, methodName, lineNumber), ex);
+				EventLog.LogError(ErrorLevel.Minor, "IsConnected", string.Empty, string.Format("Error checking connection to {0} (method='{1}', line={2})", this.UNCPath, methodName, lineNumber), ex);
 			}
 			return false;
 		}

@@ -207,7 +207,7 @@ namespace WelmeVio.BA.GlobalSelections
             // 
             // UNCAuthFailureForm
             // 
-            this.ButtonSelection = WelmeVio.Windows.Forms.Components.BannerFormType.OkCancelBypass;
+            this.ButtonSelection = WelmeVio.Windows.Forms.Components.BannerFormType.BtnOkCancelCustom;
             this.ClientSize = new System.Drawing.Size(404, 476);
             this.Controls.Add(this.pathLabel);
             this.Controls.Add(this.errorMessageTextBox);

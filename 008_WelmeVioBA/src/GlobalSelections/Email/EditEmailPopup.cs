@@ -82,7 +82,7 @@ namespace WelmeVio.BA.GlobalSelections.Email
             // index-to-value mapping above.
             foreach(string currentName in Enum.GetNames(typeof(MailContentType))) {
                 MailContentType v = (MailContentType)Enum.Parse(typeof(MailContentType), currentName);
-                if(v != MailContentType.NotSet) {
+                if(v != MailContentType.None) {
                     this.contentTypeComboBox.Items.Add(new System.Collections.DictionaryEntry(LocalizedEnums.ToString(v), v));
                 }
             }

@@ -96,7 +96,7 @@ namespace WelmeVio.BA.GlobalSelections.Printer
             }
             catch
             {
-                EventLog.LogError(ErrorLevel._ERROR, "Global settings", "1", "Failed to detect installed Printers");
+                EventLog.LogError(ErrorLevel.Error, "Global settings", "1", "Failed to detect installed Printers");
                 return;
             }
             // Each installed printer not already held by address is added, so printers already

@@ -233,6 +233,49 @@ namespace WelmeVio.BA.IO.RecoveryType
             }
         }
 
+        /// <summary>
+        /// Raised when a recovery type or a system node changes the system selections.
+        /// </summary>
+        public event EventHandler SystemSelectionsChanged;
+
+        public void OnSystemSelectionsChanged()
+        {
+            var handler = SystemSelectionsChanged;
+            if (handler != null)
+            {
+                handler(this, new EventArgs());
+            }
+        }
+
+        // The recovery types are exclusive: each one sets its own flag and clears the others.
+        public void SetBareMetal()
+        {
+            SetRecoveryType(true, false, false);
+        }
+
+        public void SetASR()
+        {
+            SetRecoveryType(false, true, false);
+        }
+
+        public void SetSystemState()
+        {
+            SetRecoveryType(false, false, true);
+        }
+
+        public void SetDataOnly()
+        {
+            SetRecoveryType(false, false, false);
+        }
+
+        private void SetRecoveryType(bool bareMetal, bool asr, bool systemState)
+        {
+            SystemSelections.ASR = asr;
+            SystemSelections.SystemState = systemState;
+            BackupBareMetal = bareMetal;
+            OnSystemSelectionsChanged();
+        }
+
         // objects
         private bool isHyperV;
         private BackupJob backupJob;

@@ -69,7 +69,7 @@ namespace WelmeVio.BA.IO.VolumePicker
         {
             // The description is formatted with an empty machine name, so the HyperVName
             // constructor argument never appears in the dialog.
-            using (WelmeVio.Windows.Forms.Components.BannerForm.BannerForm _bannerForm = new WelmeVio.Windows.Forms.Components.BannerForm.BannerForm(this, WelmeVio.Windows.Forms.Components.BannerFormType.Small, lsSubTitle, string.Format(lsDescription, string.Empty)))
+            using (WelmeVio.Windows.Forms.Components.BannerForm.BannerForm _bannerForm = new WelmeVio.Windows.Forms.Components.BannerForm.BannerForm(this, WelmeVio.Windows.Forms.Components.BannerFormType.Ok, lsSubTitle, string.Format(lsDescription, string.Empty)))
             {
                 _bannerForm.Text = lsTitle;
                 return _bannerForm.ShowDialog();

@@ -116,7 +116,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPManualView
 
         public DialogResult ShowDialog()
         {
-            BannerForm frm = new BannerForm(this, BannerFormType.Warning, ManualFileSelectionManager.STR_RemoveDeletedSelections, ManualFileSelectionManager.STR_RemoveAnyUnwantedSelectionsFromTheList);
+            BannerForm frm = new BannerForm(this, BannerFormType.OkCancel, ManualFileSelectionManager.STR_RemoveDeletedSelections, ManualFileSelectionManager.STR_RemoveAnyUnwantedSelectionsFromTheList);
             frm.Text = STR_PrineRexSelections;
             // The result is kept so callers can read it later through DialogResult.
             dialogResult = frm.ShowDialog();

@@ -119,7 +119,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 		}
 
 		public DialogResult ShowDialog(IWin32Window parent) {
-			using (BannerForm form = new BannerForm(this, BannerFormType.Warning, "", "")) {
+			using (BannerForm form = new BannerForm(this, BannerFormType.OkCancel, "", "")) {
 				form.TitlePanelVisible = false;
 				form.FormBorderStyle = FormBorderStyle.FixedDialog;
 				form.OKButtonText = STR_Add;
