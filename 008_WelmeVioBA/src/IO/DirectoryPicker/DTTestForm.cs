@@ -24,7 +24,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
         public DTTestForm() {
             this.dirPicker = new WelmeVio.BA.IO.DirectoryPicker.DirectoryPicker();
 
-            RootFilesystemTraverser traverser = RootFilesystemTraverser.ForLogicalDrives(GlobalSelections.GlobalSelections.Instance);
+            RootFilesystemTraverser traverser = RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)GlobalSelections.GlobalSelections.Instance);
             var pickerController = new DirectoryPickerController( traverser, VssApplicationSupport.MetadataCollection, false) {
                                                                                                                                 GlobalNetworkSelections = GlobalSelections.GlobalSelections.Instance,
                                                                                                                                 DriveInfoProvider = traverser
@@ -45,7 +45,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
         /// global network selections are set in this overload.
         /// </summary>
         public DTTestForm(FileSelections fileSelections) {
-            RootFilesystemTraverser traverser = RootFilesystemTraverser.ForLogicalDrives(GlobalSelections.GlobalSelections.Instance);
+            RootFilesystemTraverser traverser = RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)GlobalSelections.GlobalSelections.Instance);
             var pickerController = new DirectoryPickerController(traverser, VssApplicationSupport.MetadataCollection, false) {
                                                                                                                                      DriveInfoProvider = traverser
                                                                                                                                  };

@@ -114,7 +114,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
                  includeRemovable = false,
                  includeFixed = !capabilities.SupportsSelection(SelectionTypeEnum.Volumes_Removable);
 
-            GlobalSelections.GlobalSelections globalNetworkSelections = null;
+            WelmeVio.IO.IDriveInfoProvider globalNetworkSelections = null;
 			if (capabilities.SupportsSelection(SelectionTypeEnum.Files_Remote))
 			{ globalNetworkSelections = GlobalSelections.GlobalSelections.Instance; }
 			
@@ -444,14 +444,14 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
                 // On a cluster, volume GUIDs that belong to a cluster shared volume are replaced
                 // by the shared volume's logical path, so they match the paths shown in the tree.
                 // Entries whose lookup yields an empty path keep their GUID.
-                if (ClusterSharedVolume.SupportsCSV) {
+                if (WelmeVio.Replicator.ClusterSharedVolume.ClusterSharedVolume.SupportsCSV) {
                     // swap volume guid with csv path
                     for (int i = 0; i < retval.Count; i++) {
                         Path p = Path.FromString(retval[i]);
-                        bool isCSV = ClusterSharedVolume.IsVolumeGuidCSV(p);
+                        bool isCSV = WelmeVio.Replicator.ClusterSharedVolume.ClusterSharedVolume.IsVolumeGuidCSV(p);
                         string csvPath = "";
                         if (isCSV) {
-                            csvPath = ClusterSharedVolume.GetAllCSVsFromSystemVolume().Where(csv => p.Contains(csv.VolumeNameForMountPoint)).Select(csv => csv.CSVPath.LogicalPath).ElementAt(0);
+                            csvPath = WelmeVio.Replicator.ClusterSharedVolume.ClusterSharedVolume.GetAllCSVsFromSystemVolume().Where(csv => p.Contains(csv.VolumeNameForMountPoint)).Select(csv => csv.CSVPath.LogicalPath).ElementAt(0);
 
                             if (!string.IsNullOrEmpty(csvPath)) {
                                 retval[i] = csvPath;

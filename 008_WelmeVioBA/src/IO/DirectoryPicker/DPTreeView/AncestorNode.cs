@@ -57,7 +57,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
         bool dirPopulating;
         bool filePopulated;
 
-        int state = (int)SelectionState.Unselected;
+        int state = (int)NodeImageType.Unselected;
 
         int timerState = 0;
 

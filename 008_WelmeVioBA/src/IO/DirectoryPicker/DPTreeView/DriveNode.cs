@@ -138,7 +138,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 			{
 				string volumeName= String.Empty;
 				// "C:\" becomes "C:", which is the letter shown in brackets after the label.
-				string driveLetter = logicalPath.TrimEnd(Path.DirectorySeparatorChar);
+				string driveLetter = logicalPath.TrimEnd(System.IO.Path.DirectorySeparatorChar);
 				if(showDriveLabel)
 				{
 					// Reading a mount point's label may throw; the error is ignored and the label

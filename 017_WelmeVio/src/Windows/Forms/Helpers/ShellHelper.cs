@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
 namespace WelmeVio.Windows.Forms
@@ -43,6 +45,48 @@ namespace WelmeVio.Windows.Forms
 				// an unreadable registry leaves the plain name below
 			}
 			return extension.Substring(1).ToUpperInvariant() + " File";
+		}
+	
+
+		private const uint SHGFI_ICON = 0x000000100;
+		private const uint SHGFI_SMALLICON = 0x000000001;
+		private const uint SHGFI_USEFILEATTRIBUTES = 0x000000010;
+		private const uint FILE_ATTRIBUTE_NORMAL = 0x00000080;
+
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		private struct SHFILEINFO
+		{
+			public IntPtr hIcon;
+			public int iIcon;
+			public uint dwAttributes;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+			public string szDisplayName;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+			public string szTypeName;
+		}
+
+		[DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+		private static extern IntPtr SHGetFileInfo(string path, uint fileAttributes, ref SHFILEINFO info, uint size, uint flags);
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr icon);
+
+		/// <summary>
+		/// The icon Explorer shows for a file of this name or extension (the file need not
+		/// exist), small (16x16) or large; throws where the shell has none.
+		/// </summary>
+		public static Icon GetIcon(string fileNameOrExtension, bool small)
+		{
+			SHFILEINFO info = new SHFILEINFO();
+			uint flags = SHGFI_ICON | SHGFI_USEFILEATTRIBUTES | (small ? SHGFI_SMALLICON : 0);
+			SHGetFileInfo(fileNameOrExtension, FILE_ATTRIBUTE_NORMAL, ref info, (uint)Marshal.SizeOf(info), flags);
+			if (info.hIcon == IntPtr.Zero)
+			{
+				throw new FileNotFoundException("The shell has no icon for " + fileNameOrExtension);
+			}
+			Icon icon = (Icon)Icon.FromHandle(info.hIcon).Clone();
+			DestroyIcon(info.hIcon);
+			return icon;
 		}
 	}
 }
