@@ -19,6 +19,14 @@ namespace SHDocVw
 		[DispId(106)]
 		void Stop();
 
+		/// <summary>Loads the page at the URL.</summary>
+		[DispId(104)]
+		void Navigate(string URL);
+
+		/// <summary>Runs an OLE command (such as print) on the loaded page.</summary>
+		[DispId(502)]
+		void ExecWB(int cmdID, int cmdexecopt);
+
 		/// <summary>Closes the browser.</summary>
 		[DispId(300)]
 		void Quit();
