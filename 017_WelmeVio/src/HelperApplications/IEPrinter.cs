@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using WelmeVio.Drawing.Printing;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
+using EventLog = WelmeVio.Logging.EventLog;
 using WelmeVio.Preferences;
 using WelmeVio.Settings;
 
