@@ -118,7 +118,7 @@ namespace WelmeVio.BA.DirectoryPicker
 				          DateTimeEx.Now.AddDays(-fileName.Length),
 				          DateTimeEx.Now.AddDays(-(2*fileName.Length)),
 				          System.IO.FileAttributes.Normal,
-				          Traverser.FileAttributesEx.Exists
+				          Traverser.FileAttributesEx.None
 				         )
 				);
 			}

@@ -27,7 +27,7 @@ namespace WelmeVio.BA.IO.ClusterSharedVolume
         /// <summary>
         /// This is the help key opened by the help link.
         /// </summary>
-        public static string HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.LocalCSVBackup);
+        public static string HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.hyperVBackups);
 
         #region Localization
 

@@ -27,7 +27,7 @@ namespace WelmeVio.BA.IO.HyperVGuest
         static ExchangeVMCredentialTab()
         {
             // The help link is looked up once per type and shared by every instance.
-            ExchangeVMCredentialTab.hyperVGuestCredentialHelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.HyperVGuestCredentials);
+            ExchangeVMCredentialTab.hyperVGuestCredentialHelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.hyperVBackups);
             LocalizedSettings.Load(typeof(ExchangeVMCredentialTab));
         }
 

@@ -94,9 +94,9 @@ namespace WelmeVio.BA.IO.RecoveryType
                     foreach (string letter in _recognized)
                     {
                         WelmeVio.Traverser.Path path = WelmeVio.Traverser.Path.FromStringPath(letter);
-                        foreach (WelmeVio.IO.DriveLetter result in path.DriveLetter)
+                        foreach (char result in path.DriveLetter)
                         {
-                            yield return result;
+                            yield return new WelmeVio.IO.DriveLetter(result);
                         }
                     }
                 }

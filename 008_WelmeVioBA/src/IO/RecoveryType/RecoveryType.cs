@@ -225,7 +225,7 @@ namespace WelmeVio.BA.IO.RecoveryType
             bBareMetalAvailable = backupJob.BackupEngine.EngineCapabilities.SupportsSelection(SelectionTypeEnum.System_BareMetal);
             // ASR is never offered on Windows 8, even when the engine supports it.
             bASRAvailable = backupJob.BackupEngine.EngineCapabilities.SupportsSelection(SelectionTypeEnum.System_ASR)
-                && WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows_8;
+                && WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows8;
             bSystemStateAvailable = backupJob.BackupEngine.EngineCapabilities.SupportsSelection(SelectionTypeEnum.System_SystemState);
 
             IBackupDestinationForImaging idestinationForImaging = backupJob.Destination as IBackupDestinationForImaging;

@@ -79,7 +79,7 @@ namespace WelmeVio.BA.IO.SQLPicker
             // In support mode the add button is disabled; removal through row controls is not
             // blocked here.
             addMSSQLServerButton.Enabled = !WelmeVio.Preferences.BasicPreferences.SupportMode;
-            HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.MssqlSelectServers);
+            HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.sqlServers);
         }
 
         /// <summary>

@@ -204,8 +204,8 @@ namespace WelmeVio.BA.IO.VolumePicker
         public override void SetUpForJob(BackupJob backupJob)
         {
             base.SetUpForJob(backupJob);
-            VolumeSelections = backupJob.Selections.VolumeSelections;
-            VssSelections = backupJob.Selections.VssSelections;
+            VolumeSelections = ((IVolumeSelectionsCollection)backupJob.Selections).VolumeSelections;
+            VssSelections = ((IVssSelectionsCollection)backupJob.Selections).VssSelections;
         }
 
         /// <summary>

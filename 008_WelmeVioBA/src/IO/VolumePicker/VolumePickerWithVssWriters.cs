@@ -36,7 +36,7 @@ namespace WelmeVio.BA.IO.VolumePicker
         /// </summary>
         [IgnoreLocalizedSetting]
         private static string helpFileLink =
-            HelpFactory.GetHelpDictionary().Get(Keys.Manage.Main.Selections);
+            HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.filesAndApplications);
 
         #endregion
 

@@ -56,7 +56,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 
 		[LocalizedSetting, LocalizedSettingVerification(1, "[U]", "[/U]", "[NEWLINE]")]
 		private static string lsExchange2013or2016Detected = "We detected that you are trying to back up an Exchange 2013 or newer server.[NEWLINE][NEWLINE]The correct method for backing up an Exchange 2013 or newer server is with either System Protection, File Protection or File Archiving. Mailbox Protection is used for older versions of Exchange.[NEWLINE][NEWLINE]You can view detailed information about backing up an Exchange 2013 or newer server at [U]{0}[/U]";
-		public static string urlExchangeWhitepaper = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.ExchangeServerBackup);
+		public static string urlExchangeWhitepaper = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.exchangeBackups);
 
 		private CheckBox selectAllCheckBox;
 		private Button searchButton;
