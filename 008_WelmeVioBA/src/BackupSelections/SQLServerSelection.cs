@@ -357,7 +357,7 @@ namespace WelmeVio.BA.BackupSelections
             {
                 // The failure is logged and swallowed; callers see an empty array instead of an
                 // exception.
-                LogError(ErrorLevel.Fatal, "", String.Format("{0} failed.", "GetDatabases"), e);
+                LogError(ErrorLevel.Critical, "", String.Format("{0} failed.", "GetDatabases"), e);
             }
 
             if (allDatabases == null)

@@ -45,7 +45,7 @@ namespace WelmeVio.BA.BackupSelections
             else
                 capability = BACapabilities.OtherVSS;
 
-            bool licensed = BALicenseManager.GetInstance().HasCapability(capability);
+            bool licensed = BALicenseManager.GetInstance().HasCapability(true, capability);
             missingCapability = licensed ? BACapabilities.None : capability;
             return licensed;
         }

@@ -201,7 +201,7 @@ namespace WelmeVio.BA.SupportedApplications.Exchange
             // without the caller handling exceptions.
             ExchangeConsistencyChecker ec = new ExchangeConsistencyChecker();
             ec.OnStart += exchangeActivity.Start;
-            ec.OnEnd += (success) => exchangeActivity.End(success ? ActivityStatus.Success : ActivityStatus.Failed);
+            ec.OnEnd += (success) => exchangeActivity.End(success ? ActivityStatus.Success : ActivityStatus.Error);
             // The snapshot set is checked before Report is read, so the section already holds
             // those results.
             copyManager.VerifySnapshots(ec.CheckConsistency);

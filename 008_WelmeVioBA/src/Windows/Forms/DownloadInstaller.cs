@@ -146,11 +146,11 @@ namespace WelmeVio.BA.Windows.Forms
                         Step0_Uninstall();
                         if (IsInstalled)
                         {
-                            activity.End(ActivityStatus.Failed);
+                            activity.End(ActivityStatus.Error);
                         }
                         else
                         {
-                            activity.End(ActivityStatus.Complete);
+                            activity.End(ActivityStatus.Success);
                         }
                     }
                     else
@@ -167,7 +167,7 @@ namespace WelmeVio.BA.Windows.Forms
                 if (!_cancelPending)
                 {
                     url = Step1_GetURL();
-                    activity.End(ActivityStatus.Complete);
+                    activity.End(ActivityStatus.Success);
                 }
                 else
                 {
@@ -181,7 +181,7 @@ namespace WelmeVio.BA.Windows.Forms
                 if (bSuccess && !_cancelPending)
                 {
                     bSuccess = Step2_Download(url, out localPath);
-                    activity.End(bSuccess ? ActivityStatus.Complete : ActivityStatus.Incomplete);
+                    activity.End(bSuccess ? ActivityStatus.Success : ActivityStatus.Warning);
                 }
                 else
                 {
@@ -195,7 +195,7 @@ namespace WelmeVio.BA.Windows.Forms
                 if (bSuccess && !_cancelPending)
                 {
                     bSuccess = Step3_ExtractPackage(localPath, out packagePath);
-                    activity.End(bSuccess ? ActivityStatus.Complete : ActivityStatus.Incomplete);
+                    activity.End(bSuccess ? ActivityStatus.Success : ActivityStatus.Warning);
                 }
                 else
                 {
@@ -216,7 +216,7 @@ namespace WelmeVio.BA.Windows.Forms
                     }
                     else
                     {
-                        activity.End(bSuccess ? ActivityStatus.Complete : ActivityStatus.Incomplete);
+                        activity.End(bSuccess ? ActivityStatus.Success : ActivityStatus.Warning);
                     }
                 }
                 else
@@ -231,7 +231,7 @@ namespace WelmeVio.BA.Windows.Forms
                 if (bSuccess && !_cancelPending)
                 {
                     bSuccess = Step5_Install(packagePath);
-                    activity.End(bSuccess ? ActivityStatus.Complete : ActivityStatus.Incomplete);
+                    activity.End(bSuccess ? ActivityStatus.Success : ActivityStatus.Warning);
                 }
                 else
                 {
@@ -243,7 +243,7 @@ namespace WelmeVio.BA.Windows.Forms
             }
             catch (Exception ex)
             {
-                activity.End(ActivityStatus.Incomplete);
+                activity.End(ActivityStatus.Warning);
 
                 for (; activityIndex < rootCollection.NumSubActivities - 1; activityIndex++)
                 {
@@ -263,7 +263,7 @@ namespace WelmeVio.BA.Windows.Forms
                 activity = rootCollection[activityIndex++];
                 activity.Start();
                 bSuccess = Step6_Cleanup(localPath, packagePath);
-                activity.End(bSuccess ? ActivityStatus.Complete : ActivityStatus.Failed);
+                activity.End(bSuccess ? ActivityStatus.Success : ActivityStatus.Error);
                 #endregion
             }
         }

@@ -5,6 +5,7 @@ using WelmeVio.Logging;
 using WelmeVio.Text;
 using WelmeVio.Traverser;
 using MountToolLib.Traverser;
+using WelmeVio.BA.IO.VolumePicker;
 using System;
 using System.Linq;
 using System.Collections.Generic;

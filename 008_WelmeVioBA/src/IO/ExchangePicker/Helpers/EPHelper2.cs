@@ -113,7 +113,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
 
             if (PDC.LoginResult == AuthResult.Error)
             {
-                EventLog.LogError(ErrorLevel.StandardError, thisLogCategory.Category, thisLogCategory.CouldntFindPDCForDomain, string.Format(CouldntFindPDCText, domain.Name));
+                EventLog.LogError(ErrorLevel.Error, thisLogCategory.Category, thisLogCategory.CouldntFindPDCForDomain, string.Format(CouldntFindPDCText, domain.Name));
             }
             return PDC;
         }

@@ -105,7 +105,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
                 {
                     return AuthResult.AuthFailure;
                 }
-                EventLog.LogError(ErrorLevel.StandardError, new ExchangeLC().Category, new ExchangeLC().DETECTION_ERROR, "Could not reach storage groups for server" + Name, dsce);
+                EventLog.LogError(ErrorLevel.Error, new ExchangeLC().Category, new ExchangeLC().DETECTION_ERROR, "Could not reach storage groups for server" + Name, dsce);
                 return AuthResult.Error;
             }
             catch (COMException com)
@@ -115,12 +115,12 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
                 {
                     return AuthResult.AuthFailure;
                 }
-                EventLog.LogError(ErrorLevel.StandardError, new ExchangeLC().Category, new ExchangeLC().DETECTION_ERROR, "Could not reach storage groups for server: " + Name, com);
+                EventLog.LogError(ErrorLevel.Error, new ExchangeLC().Category, new ExchangeLC().DETECTION_ERROR, "Could not reach storage groups for server: " + Name, com);
                 return AuthResult.Error;
             }
             catch
             {
-                EventLog.LogError(ErrorLevel.StandardError, new ExchangeLC().Category, new ExchangeLC().DETECTION_ERROR, "Could not reach storage groups for server: " + Name + " .  No available exception information");
+                EventLog.LogError(ErrorLevel.Error, new ExchangeLC().Category, new ExchangeLC().DETECTION_ERROR, "Could not reach storage groups for server: " + Name + " .  No available exception information");
                 return AuthResult.Error;
             }
             return AuthResult.Successful;
