@@ -168,8 +168,8 @@ namespace WelmeVio.BA.IO.SQLPicker
         {
             this.MSSQLServerSelectionLabel = new System.Windows.Forms.Label();
             this.addServerPanel = new System.Windows.Forms.Panel();
-            this.addMSSQLServerButton = new Windows.Forms.Components.CortexButton();
-            this.serversContainer = new Windows.Forms.Components.FlowSettingContainer();
+            this.addMSSQLServerButton = new WelmeVio.Windows.Forms.Components.CortexButton();
+            this.serversContainer = new WelmeVio.Windows.Forms.Components.FlowSettingContainer();
             this.titlePanel.SuspendLayout();
             this.addServerPanel.SuspendLayout();
             this.SuspendLayout();
@@ -282,7 +282,7 @@ namespace WelmeVio.BA.IO.SQLPicker
                     RefreshList();
                     // The instance name is read again after removal; the popup and the row control
                     // stay alive until the using block ends, so the name is still available.
-                    EventLog.LogEvent(EventLevel.Info, base.LogCategory.Category, string.Format(ServerRemovedText, eskc.ServerSelection.InstanceName));
+                    WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, base.LogCategory.Category, string.Format(ServerRemovedText, eskc.ServerSelection.InstanceName));
                     base.HasChanged = true;
                 }
             }
@@ -302,7 +302,7 @@ namespace WelmeVio.BA.IO.SQLPicker
                 {
                     // The event is logged before the selection is added, so the log entry is
                     // written even if adding then throws.
-                    EventLog.LogEvent(EventLevel.Info, base.LogCategory.Category, string.Format(ServerAddedText, eskpf.Result));
+                    WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, base.LogCategory.Category, string.Format(ServerAddedText, eskpf.Result));
                     AddServerSelections(eskpf.Result);
                     base.HasChanged = true;
                 }
