@@ -90,6 +90,12 @@ namespace WelmeVio.Activities
 			get { return endDateTime; }
 		}
 
+		/// <summary>True once End has been called.</summary>
+		public bool HasEnded
+		{
+			get { return endDateTime != DateTime.MinValue; }
+		}
+
 		public virtual bool HasSubActivities
 		{
 			get { return false; }
