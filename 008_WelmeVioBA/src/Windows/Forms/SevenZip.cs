@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using WelmeVio.Logging;
 
 namespace WelmeVio.SupportedApplications.SevenZip
 {
@@ -55,7 +54,7 @@ namespace WelmeVio.SupportedApplications.SevenZip
 			}
 			catch (Win32Exception e)
 			{
-				EventLog.LogEvent(EventLevel.Warning, "SevenZip", "Could not run " + startInfo.ExecutablePath, e.Message);
+				WelmeVio.Logging.EventLog.LogEvent(EventLevel.Warning, "SevenZip", "Could not run " + startInfo.ExecutablePath, e.Message);
 				return false;
 			}
 		}
