@@ -54,7 +54,7 @@ namespace WelmeVio.SupportedApplications.SevenZip
 			}
 			catch (Win32Exception e)
 			{
-				WelmeVio.Logging.EventLog.LogEvent(EventLevel.Warning, "SevenZip", "Could not run " + startInfo.ExecutablePath, e.Message);
+				WelmeVio.Logging.EventLog.LogEvent(WelmeVio.Logging.EventLevel.Warning, "SevenZip", "Could not run " + startInfo.ExecutablePath, e.Message);
 				return false;
 			}
 		}
