@@ -294,9 +294,9 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
                 {
                     ExchangeDB db = new ExchangeDB();
                     db.ADsPath = ADsPath;
-                    db.DatabaseName = SupportedApplications.ExchangeQuery.GetDisplayName(server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
+                    db.DatabaseName = WelmeVio.SupportedApplications.ExchangeQuery.GetDisplayName(server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
                     db.Server = server;
-                    db.LocalEDBPath = SupportedApplications.ExchangeQuery.GetStringProperty("msExchEDBFile", server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
+                    db.LocalEDBPath = WelmeVio.SupportedApplications.ExchangeQuery.GetStringProperty("msExchEDBFile", server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
                     result.Add(db);
                 }
                 return result;
@@ -309,12 +309,12 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
                 string[] paths = ExchangeQuery.EnumerateExchangeStoresWithAuth(server.DirectoryServer, sg.StorageGroupName, server.ADsPath, logon.LDAPUsername, logon.Password) ?? new string[0];
                 foreach (string ADsPath in paths)
                 {
-                    string dbname = SupportedApplications.ExchangeQuery.GetDisplayName(server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
+                    string dbname = WelmeVio.SupportedApplications.ExchangeQuery.GetDisplayName(server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
                     ExchangeDB db = new ExchangeDB();
                     db.ADsPath = ADsPath;
                     db.DatabaseName = String.Format("{0}\\{1}", sg.StorageGroupName, dbname);
                     db.Server = server;
-                    db.LocalEDBPath = SupportedApplications.ExchangeQuery.GetStringProperty("msExchEDBFile", server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
+                    db.LocalEDBPath = WelmeVio.SupportedApplications.ExchangeQuery.GetStringProperty("msExchEDBFile", server.DirectoryServer, ADsPath, logon.LDAPUsername, logon.Password);
                     result.Add(db);
                 }
             }
@@ -335,7 +335,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
             {
                 try
                 {
-                    pdc = SupportedApplications.Winnt.GetPDC(null);
+                    pdc = WelmeVio.SupportedApplications.Winnt.GetPDC(null);
                 }
                 catch
                 {
@@ -349,7 +349,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
 
                 try
                 {
-                    pdc = SupportedApplications.Winnt.GetPDC(domain);
+                    pdc = WelmeVio.SupportedApplications.Winnt.GetPDC(domain);
                 }
                 catch
                 {
