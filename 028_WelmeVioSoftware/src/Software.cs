@@ -49,9 +49,11 @@ namespace WelmeVio.Software
             //Load all available software builds
             Software.builds = new Dictionary<string, Software>();
             Type baseType = typeof(Software);
-            Type[] nestedTypes = baseType.Assembly.GetTypes();
+            Type[] nestedTypes;
+            try { nestedTypes = baseType.Assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { nestedTypes = e.Types; } // types naming an assembly this machine lacks come back null
             foreach (Type st in nestedTypes)
-                if (st.IsSubclassOf(baseType))
+                if (st != null && st.IsSubclassOf(baseType))
                 {
                     // Throws (and fails type initialization) if a subclass has no public
                     // parameterless constructor or is abstract.

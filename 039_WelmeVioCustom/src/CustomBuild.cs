@@ -705,9 +705,12 @@ namespace WelmeVio.Custom
             // Every subclass in this assembly is registered, and each must have a public
             // parameterless constructor or the static constructor throws. Abstract subclasses
             // would also fail at Invoke.
-            foreach (Type t in baseType.Assembly.GetTypes())
+            Type[] types;
+            try { types = baseType.Assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; } // types naming an assembly this machine lacks come back null
+            foreach (Type t in types)
             {
-                if (t.IsSubclassOf(baseType))
+                if (t != null && t.IsSubclassOf(baseType))
                 {
                     CustomBuild build = (CustomBuild)t.GetConstructor(Type.EmptyTypes).Invoke(null);
                     string index = build.Name.ToLower();

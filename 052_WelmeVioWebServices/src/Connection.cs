@@ -58,7 +58,7 @@ namespace WelmeVio.WebServices
 			{
 				EventLog.LogError(
 					this,
-					ErrorLevel.Transient,
+					ErrorLevel.TransientError,
 					string.Empty,
 					"Loop",
 					exception);

@@ -11,6 +11,7 @@ using WelmeVio.Functional;
 using WelmeVio.Functional.Async;
 using WelmeVio.IO;
 using WelmeVio.Logging;
+using WelmeVio.Text;
 
 namespace WelmeVio.WebServices
 {
@@ -46,12 +47,12 @@ namespace WelmeVio.WebServices
     
     public TcpChannel(TcpClient client)
     {
-      task = new TcpChannelImpl(client).ToTask();
+      task = Functional.Async.Async.ToTask(new TcpChannelImpl(client));
     }
 
     public TcpChannel(TcpClient client, Stream stream)
     {
-      task = new TcpChannelImpl(client, stream).ToTask();
+      task = Functional.Async.Async.ToTask(new TcpChannelImpl(client, stream));
     }
 
     /// <summary>
@@ -67,12 +68,12 @@ namespace WelmeVio.WebServices
     public Maybe<EndPoint> LocalEndPoint
     {
       // Any exception, including a failed connect or a closed socket, becomes Nothing.
-      get { return ((Func<EndPoint>)(() => Client.Client.LocalEndPoint)).ExceptionToMaybe(); }
+      get { return MaybeExtensions.ExceptionToMaybe((Func<EndPoint>)(() => Client.Client.LocalEndPoint)); }
     }
 
     public Maybe<EndPoint> RemoteEndPoint
     {
-      get { return ((Func<EndPoint>)(() => Client.Client.RemoteEndPoint)).ExceptionToMaybe(); }
+      get { return MaybeExtensions.ExceptionToMaybe((Func<EndPoint>)(() => Client.Client.RemoteEndPoint)); }
     }
     
     public bool Read(out MemoryStream memStream)
@@ -246,11 +247,11 @@ namespace WelmeVio.WebServices
       catch (Exception e)
       {
         EventLog.LogError
-         (ModuleName: this,
-          ErrorLevel: ErrorLevel.Application,
-          SessionID: string.Empty,
-          Topic: "PutInput",
-          e: e);
+         (sender: this,
+          level: ErrorLevel.Error,
+          errorNumber: string.Empty,
+          title: "PutInput",
+          exception: e);
       }
     }
 
@@ -273,11 +274,11 @@ namespace WelmeVio.WebServices
         if (!(e is InvalidOperationException))
         {
           EventLog.LogError
-           (ModuleName: this,
-            ErrorLevel: ErrorLevel.Application,
-            SessionID: string.Empty,
-            Topic: "Read",
-            e: e);
+           (sender: this,
+            level: ErrorLevel.Error,
+            errorNumber: string.Empty,
+            title: "Read",
+            exception: e);
         }
 
         memStream = new MemoryStream(0);
@@ -694,7 +695,7 @@ namespace WelmeVio.WebServices
             messageStart = tcpTunnelClientManager.NetworkStream.ReadByte();
             if (messageStart == -1)
             {
-              EventLog.LogError(this, ErrorLevel.Application, string.Empty, "ReadBinaryHeader", "Unexpected end of stream");
+              EventLog.LogError(this, ErrorLevel.Error, string.Empty, "ReadBinaryHeader", "Unexpected end of stream");
 
               connectionId = messageLength = 0;
               messageType = MessageType.Normal;
@@ -710,7 +711,7 @@ namespace WelmeVio.WebServices
       }
       catch (Exception e)
       {
-        EventLog.LogError(this, ErrorLevel.Application, string.Empty, "ReadBinaryHeader", e);
+        EventLog.LogError(this, ErrorLevel.Error, string.Empty, "ReadBinaryHeader", e);
         connectionId = messageLength = 0;
         messageType = MessageType.Normal;
         return false;
@@ -755,7 +756,7 @@ namespace WelmeVio.WebServices
               // unconsumed.
               if (!pingResponse.TryPut(connectionId))
               {
-                EventLog.LogError(this, ErrorLevel.Application, String.Empty, "ReadBinaryMessage", "ping response error");
+                EventLog.LogError(this, ErrorLevel.Error, String.Empty, "ReadBinaryMessage", "ping response error");
                 message = new EmptyMessage();
                 return message;
               }
@@ -784,7 +785,7 @@ namespace WelmeVio.WebServices
                     // UTF-8 machine id.
                     if (messageLength < 4) // must be big enough to hold at least the port
                     {
-                      EventLog.LogError(this, ErrorLevel.Application, String.Empty, "ReadBinaryMessage", "port redirection message too short");
+                      EventLog.LogError(this, ErrorLevel.Error, String.Empty, "ReadBinaryMessage", "port redirection message too short");
                       message = new EmptyMessage();
                       return message;
                     }
@@ -803,7 +804,7 @@ namespace WelmeVio.WebServices
               }
               catch (Exception e)
               {
-                EventLog.LogError(this, ErrorLevel.Application, string.Empty, "ReadBinaryMessage", e, "could not read message data");
+                EventLog.LogError(this, ErrorLevel.Error, string.Empty, "ReadBinaryMessage", e, "could not read message data");
                 message = new EmptyMessage();
                 return message;
               }
@@ -840,12 +841,12 @@ namespace WelmeVio.WebServices
             return;
           }
         }
-        EventLog.LogError(this, ErrorLevel.Application, string.Empty, "PingPong", "Expected ping response not received");
+        EventLog.LogError(this, ErrorLevel.Error, string.Empty, "PingPong", "Expected ping response not received");
         tcpTunnelClientManager.RemoteEndIsUnresponsive();
       }
       catch (Exception e)
       {
-        EventLog.LogError(this, ErrorLevel.Application, string.Empty, "PingPong", e);
+        EventLog.LogError(this, ErrorLevel.Error, string.Empty, "PingPong", e);
       }
 
       // Reached only when the ping failed; success returns early. Disposing stops the timer and
@@ -856,7 +857,7 @@ namespace WelmeVio.WebServices
       }
       catch (Exception e)
       {
-        EventLog.LogError(this, ErrorLevel.Application, string.Empty, "PingPong", e, "Dispose");
+        EventLog.LogError(this, ErrorLevel.Error, string.Empty, "PingPong", e, "Dispose");
       }
     }
 

@@ -114,14 +114,14 @@ namespace WelmeVio.WebServices
 					// unique and increasing.
 					var connectionId = Interlocked.Increment (ref  nextConnectionId);
 					var connection = new TcpTunnelConnection (
-						new TcpTunnelChannel (connectionId, tunnelImpl, receiving: false),
+						new TcpTunnelChannel (connectionId, tunnelImpl, isResponder: false),
 						new TcpChannel (tcpSocket));
 					addConnection (connectionId, connection);
 					connection.Start ();
 				}
 			} catch(Exception e) {
 				EventLog.LogError (this,
-					ErrorLevel.Normal,
+					ErrorLevel.Medium,
 					string.Empty,
 					"MessageLoop", e, 
 					string.Format ("Connection error. RemoteEndPoint: {0}", remoteEndPoint));
@@ -146,14 +146,14 @@ namespace WelmeVio.WebServices
 					// response loop.
 					if (channelId <= nextConnectionId) {					
 						EventLog.LogError (this,
-							ErrorLevel.Normal,
+							ErrorLevel.Medium,
 							string.Empty,
 							"ResponseLoop", 
 							string.Format ("Old connection id {0}, RemoteEndPoint: {1}", channelId, remoteEndPoint));
 						return true;
 					} else {					
 						EventLog.LogError (this,
-							ErrorLevel.Normal,
+							ErrorLevel.Medium,
 							string.Empty,
 							"ResponseLoop", 
 							string.Format ("Unknown connection id {0}, RemoteEndPoint: {1}", channelId, remoteEndPoint));
@@ -196,7 +196,7 @@ namespace WelmeVio.WebServices
 			// newConnection.
 			var connection = openReceiverConnections.GetOrAdd (channelId, cid => {	
 					var conn = new TcpTunnelConnection (
-						new TcpTunnelChannel (cid, tunnelImpl, receiving: true),
+						new TcpTunnelChannel (cid, tunnelImpl, isResponder: true),
 						new TcpChannel (hostname, receiverPort));
 					// The OnClose handler removes the entry so a later message with the same id
 					// opens a fresh connection to the receiver port.
@@ -246,7 +246,7 @@ namespace WelmeVio.WebServices
 				}
 			} catch(Exception e) {	
 				EventLog.LogError (this,
-					ErrorLevel.Normal,
+					ErrorLevel.Medium,
 					string.Empty,
 					"ResponseLoop", e, 
 					string.Format ("Connection error.  RemoteEndPoint: {0}", remoteEndPoint));
@@ -301,7 +301,7 @@ namespace WelmeVio.WebServices
 		{
 			var connectionId = Interlocked.Increment (ref nextConnectionId);
 			var connection = new TcpTunnelConnection (
-				new TcpTunnelChannel (connectionId, tunnelImpl, receiving: false), channel);
+				new TcpTunnelChannel (connectionId, tunnelImpl, isResponder: false), channel);
 			addConnection (connectionId, connection);
             // The redirection message is written before Start so the remote side learns the target
             // port before any data for this id arrives.

@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Linq;
 using WelmeVio.WebServices.Api;
 using ServiceStack.ServiceHost;
-using WelmeVio.BA.HostServices;
 using WelmeVio.Functional;
 
 namespace WelmeVio.WebServices

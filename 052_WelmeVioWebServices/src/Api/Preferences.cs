@@ -104,7 +104,7 @@ namespace WelmeVio.WebServices.Api
                     Certificate = service.Certificate.Select(CertificatesService.MkCertificate).FromMaybe(null),
                     Username = service.Username,
                     Hostname = string.IsNullOrWhiteSpace(service.Hostname) ? Net.HostInfo.Hostname : service.Hostname,
-                    DCInformationLink = HelpFactory.GetHelpDictionary().Get(Keys.MultiSiteManager.Main.DigitalCertificatesDialog)
+                    DCInformationLink = HelpFactory.GetHelpDictionary().Get(BA.Help.Keys.MultiSiteManager.Main.digitalCertificates)
                 }
             };
         }

@@ -39,6 +39,27 @@ namespace ServiceStack.Logging.Support.Logging
 			EventLog.LogEvent(level, category, "BALOGGER", messageString);
 		}
 
+        static void Log(ErrorLevel level, string category, object message, Exception exception)
+		{
+			var messageString = message == null ? string.Empty : message.ToString();
+			if (exception != null)
+				messageString = string.Format(FormatMessageWithException, messageString, exception.Message);
+
+			EventLog.LogError(level, category, "BALOGGER", messageString);
+		}
+
+		static void LogFormat(ErrorLevel level, string category, object message, params object[] args)
+		{
+			var messageString = message == null ? string.Empty : message.ToString();
+			EventLog.LogError(level, category, "BALOGGER", string.Format(messageString, args));
+		}
+
+        static void Log(ErrorLevel level, string category, object message)
+		{
+			var messageString = message == null ? string.Empty : message.ToString();
+			EventLog.LogError(level, category, "BALOGGER", messageString);
+		}
+
         public void Debug(object message, Exception exception)
         {
             Log(EventLevel.Debug, Type, message, exception);
@@ -61,64 +82,64 @@ namespace ServiceStack.Logging.Support.Logging
 
         public void Error(object message, Exception exception)
         {
-            Log(EventLevel.Error, Type, message, exception);
+            Log(ErrorLevel.Error, Type, message, exception);
         }
 
         public void Error(object message)
         {
-            Log(EventLevel.Error, Type, message);
+            Log(ErrorLevel.Error, Type, message);
         }
 
         public void ErrorFormat(string format, params object[] args)
         {
-            LogFormat(EventLevel.Error, Type, format, args);
+            LogFormat(ErrorLevel.Error, Type, format, args);
         }
 
         private const string FATAL = "FATAL: ";
 
         public void Fatal(object message, Exception exception)
         {
-            Log(EventLevel.Error, Type, FATAL + message, exception);
+            Log(ErrorLevel.Error, Type, FATAL + message, exception);
         }
 
         public void Fatal(object message)
         {
-            Log(EventLevel.Error, Type, FATAL + message);
+            Log(ErrorLevel.Error, Type, FATAL + message);
         }
 
         public void FatalFormat(string format, params object[] args)
         {
-            LogFormat(EventLevel.Error, Type, FATAL + format, args);
+            LogFormat(ErrorLevel.Error, Type, FATAL + format, args);
         }
 
         public void Info(object message, Exception exception)
         {
-            Log(EventLevel.Information, Type, message, exception);
+            Log(EventLevel.Info, Type, message, exception);
         }
 
         public void Info(object message)
         {
-            Log(EventLevel.Information, Type, message);
+            Log(EventLevel.Info, Type, message);
         }
 
         public void InfoFormat(string format, params object[] args)
         {
-            LogFormat(EventLevel.Information, Type, format, args);
+            LogFormat(EventLevel.Info, Type, format, args);
         }
 
         public void Warn(object message, Exception exception)
         {
-            Log(EventLevel.Warning, Type, message, exception);
+            Log(ErrorLevel.Warning, Type, message, exception);
         }
 
         public void Warn(object message)
         {
-            Log(EventLevel.Warning, Type, message);
+            Log(ErrorLevel.Warning, Type, message);
         }
 
         public void WarnFormat(string format, params object[] args)
         {
-            LogFormat(EventLevel.Warning, Type, format, args);
+            LogFormat(ErrorLevel.Warning, Type, format, args);
         }
     }
 }

@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using Funq;
+using Newtonsoft.Json.Linq;
+using ServiceStack.ServiceInterface.Auth;
+using WelmeVio.Preferences;
+using WelmeVio.WebServices;
+using Xunit;
+
+namespace WelmeVio.Tests.WebServices
+{
+	/// <summary>
+	/// The web service host as a program sets it up: its settings (the internal port on the loopback
+	/// interface), an app host that turns logins on, and one administrator and one plain user.
+	/// </summary>
+	[Serializable]
+	public class LoopbackWebService : WebServiceBase
+	{
+		string username = "admin", password = "secret", email = string.Empty, hostname = "localhost";
+		int port;
+
+		public LoopbackWebService(int internalPort)
+		{
+			InternalHttpPort = internalPort;
+			port = internalPort;
+			SetStaticInstance(this);
+		}
+
+		public override string Username { get { return username; } set { username = value; } }
+		public override string Password { get { return password; } set { password = value; } }
+		public override string Email { get { return email; } set { email = value; } }
+		public override string Hostname { get { return hostname; } set { hostname = value; } }
+		public override int Port { get { return port; } set { port = value; } }
+		public override bool IsConfigured { get { return true; } }
+		protected override string LogName { get { return "webservice-tests"; } }
+		protected override string GetLangJsName() { return "lang.js"; }
+		protected override string GetLibFolder() { return Path.GetTempPath(); }
+
+		public override void SetupAdminAccount(string username, string password) { }
+
+		protected override AppHostBase CreateAppHost() { return new LoginAppHost(); }
+
+		class LoginAppHost : AppHostBase
+		{
+			public LoginAppHost() : base("WebServiceTests", typeof(WelmeVio.WebServices.Api.Settings).Assembly) { }
+
+			public override void Configure(Container container)
+			{
+				base.Configure(container);
+				Plugins.Add(new AuthFeature(() => new AuthUserSession(), new IAuthProvider[] { new CredentialsAuthProvider(), new BasicAuthProvider() }, "~/login"));
+				var users = new InMemoryAuthRepository();
+				container.Register<IUserAuthRepository>(users);
+				users.CreateUserAuth(new UserAuth { UserName = "admin", Roles = { Roles.Admin } }, "secret");
+				users.CreateUserAuth(new UserAuth { UserName = "viewer", Roles = { Roles.User } }, "viewing");
+			}
+		}
+	}
+
+	public class WebServiceFixture : IDisposable
+	{
+		public readonly string DataPath = Path.Combine(Path.GetTempPath(), "welmevio-web-" + Guid.NewGuid().ToString("N"));
+		public readonly LoopbackWebService Service;
+		public readonly string BaseUrl;
+
+		public WebServiceFixture()
+		{
+			BasicPreferences.DiagnosticsPath = DataPath;
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+
+			Service = new LoopbackWebService(port);
+			Service.Start();
+			BaseUrl = string.Format("http://127.0.0.1:{0}", Service.InternalHttpPort);
+		}
+
+		public HttpResponseMessage Get(string path, string user = null, string password = null)
+		{
+			using (var client = new HttpClient())
+			{
+				var request = new HttpRequestMessage(HttpMethod.Get, BaseUrl + path);
+				request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+				if (user != null)
+				{
+					request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+				}
+				return client.SendAsync(request).Result;
+			}
+		}
+
+		public void Dispose()
+		{
+			Service.Stop();
+			if (Directory.Exists(DataPath))
+				Directory.Delete(DataPath, true);
+		}
+	}
+
+	public class WebServiceTests : IClassFixture<WebServiceFixture>
+	{
+		readonly WebServiceFixture web;
+
+		public WebServiceTests(WebServiceFixture web)
+		{
+			this.web = web;
+		}
+
+		[Fact]
+		public void SettingsAreServedToTheAdministratorOverHttp()
+		{
+			var response = web.Get("/settings", "admin", "secret");
+
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			var settings = JObject.Parse(response.Content.ReadAsStringAsync().Result)["Settings"];
+			Assert.Equal(web.Service.Port, (int)settings["Port"]);
+			Assert.Equal("admin", (string)settings["Username"]);
+			Assert.Equal("localhost", (string)settings["Hostname"]);
+		}
+
+		[Fact]
+		public void RequestWithoutLoginIsRefused()
+		{
+			var response = web.Get("/settings");
+
+			Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+		}
+
+		[Fact]
+		public void WrongPasswordIsRefused()
+		{
+			Assert.Equal(HttpStatusCode.Unauthorized, web.Get("/settings", "admin", "guess").StatusCode);
+		}
+
+		[Fact]
+		public void UserWithoutTheAdminRoleIsForbidden()
+		{
+			Assert.Equal(HttpStatusCode.Forbidden, web.Get("/settings", "viewer", "viewing").StatusCode);
+		}
+
+		[Fact]
+		public void UnknownPathIsRedirectedToTheIndex()
+		{
+			using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+			{
+				var response = client.GetAsync(web.BaseUrl + "/no/such/page").Result;
+
+				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+				Assert.Equal("/index", response.Headers.Location.OriginalString);
+			}
+		}
+	}
+}
