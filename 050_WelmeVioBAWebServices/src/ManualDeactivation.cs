@@ -3,6 +3,7 @@ using System.Text;
 using System.Linq;
 using System.IO;
 using System.ComponentModel;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 using System.Net;
 using ServiceStack.Common.Web;
 using ServiceStack.ServiceHost;

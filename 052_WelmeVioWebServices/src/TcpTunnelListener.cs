@@ -24,18 +24,21 @@ namespace WelmeVio.WebServices
     /// certificate named by SslCertThumbprint when UseHttps is set) and passes each connection on to
     /// the service's internal HttpListener on the loopback InternalHttpPort, both ways, until either
     /// side closes. A connection with a header line that the header processor claims (a site or
-    /// machine tunnel) goes to that tunnel connector instead.
+    /// machine tunnel) goes to that tunnel connector instead, and one the listener plugin takes
+    /// (a remote desktop connection) goes to the plugin before anything else reads it.
     /// </summary>
     public class TcpTunnelListener : IDisposable
     {
         private readonly WebServiceBase service;
         private readonly IProcessTunnelHeader headerProcessor;
+        private readonly ITcpListenerPlugin plugin;
         private TcpListener listener;
 
-        public TcpTunnelListener(WebServiceBase service, IProcessTunnelHeader headerProcessor)
+        public TcpTunnelListener(WebServiceBase service, IProcessTunnelHeader headerProcessor, ITcpListenerPlugin plugin)
         {
             this.service = service;
             this.headerProcessor = headerProcessor;
+            this.plugin = plugin;
             this.Certificate = service.UseHttps
                 ? service.SslCertThumbprint.GetCertificateFromThumbprint(StoreName.My, StoreLocation.LocalMachine)
                 : Maybe<X509Certificate2>.Nothing;
@@ -82,7 +85,13 @@ namespace WelmeVio.WebServices
         {
             try
             {
-                Stream stream = client.GetStream();
+                var peekable = new WelmeVio.IO.PeekableNetworkStream(client.GetStream());
+                if (this.plugin.Handle(client, peekable))
+                {
+                    return;
+                }
+
+                Stream stream = peekable;
                 foreach (var certificate in this.Certificate)
                 {
                     var sslStream = new SslStream(stream, false);

@@ -24,10 +24,10 @@ namespace WelmeVio.Tests.WebServices
 		string username = "admin", password = "secret", email = string.Empty, hostname = "localhost";
 		int port;
 
-		public LoopbackWebService(int internalPort)
+		public LoopbackWebService(int internalPort, int publicPort)
 		{
 			InternalHttpPort = internalPort;
-			port = internalPort;
+			port = publicPort;
 			SetStaticInstance(this);
 		}
 
@@ -70,21 +70,30 @@ namespace WelmeVio.Tests.WebServices
 		public WebServiceFixture()
 		{
 			BasicPreferences.DiagnosticsPath = DataPath;
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-
-			Service = new LoopbackWebService(port);
+			Service = new LoopbackWebService(FreePort(), FreePort());
 			Service.Start();
 			BaseUrl = string.Format("http://127.0.0.1:{0}", Service.InternalHttpPort);
 		}
 
+		static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
 		public HttpResponseMessage Get(string path, string user = null, string password = null)
+		{
+			return Get(BaseUrl, path, user, password);
+		}
+
+		public HttpResponseMessage Get(string baseUrl, string path, string user, string password)
 		{
 			using (var client = new HttpClient())
 			{
-				var request = new HttpRequestMessage(HttpMethod.Get, BaseUrl + path);
+				var request = new HttpRequestMessage(HttpMethod.Get, baseUrl + path);
 				request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 				if (user != null)
 				{
@@ -141,6 +150,28 @@ namespace WelmeVio.Tests.WebServices
 		public void UserWithoutTheAdminRoleIsForbidden()
 		{
 			Assert.Equal(HttpStatusCode.Forbidden, web.Get("/settings", "viewer", "viewing").StatusCode);
+		}
+
+		class NoTunnels : IProcessTunnelHeader
+		{
+			public WelmeVio.Functional.Maybe<TunnelConnector> ProcessHeaderLine(string headerLine)
+			{
+				return WelmeVio.Functional.Maybe<TunnelConnector>.Nothing;
+			}
+		}
+
+		[Fact]
+		public void PublicPortPassesRequestsOnToTheService()
+		{
+			using (var listener = new TcpTunnelListener(web.Service, new NoTunnels(), new EmptyTcpListenerPlugin()))
+			{
+				listener.Start();
+
+				var response = web.Get(string.Format("http://127.0.0.1:{0}", web.Service.Port), "/settings", "admin", "secret");
+
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Equal(web.Service.Port, (int)JObject.Parse(response.Content.ReadAsStringAsync().Result)["Settings"]["Port"]);
+			}
 		}
 
 		[Fact]

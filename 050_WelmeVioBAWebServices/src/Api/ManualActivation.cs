@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 using System.IO;
 using System.Net;
 using System.Text;
