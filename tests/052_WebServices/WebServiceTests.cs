@@ -52,7 +52,7 @@ namespace WelmeVio.Tests.WebServices
 			public override void Configure(Container container)
 			{
 				base.Configure(container);
-				Plugins.Add(new AuthFeature(() => new AuthUserSession(), new IAuthProvider[] { new CredentialsAuthProvider(), new BasicAuthProvider() }, "~/login"));
+				Plugins.Add(new AuthFeature(() => new AuthUserSession(), new IAuthProvider[] { new WelmeVio.BA.WebServices.Security.BACredentialsAuthProvider(), new BasicAuthProvider() }, "~/login"));
 				var users = new InMemoryAuthRepository();
 				container.Register<IUserAuthRepository>(users);
 				users.CreateUserAuth(new UserAuth { UserName = "admin", Roles = { Roles.Admin } }, "secret");
@@ -172,6 +172,36 @@ namespace WelmeVio.Tests.WebServices
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 				Assert.Equal(web.Service.Port, (int)JObject.Parse(response.Content.ReadAsStringAsync().Result)["Settings"]["Port"]);
 			}
+		}
+
+		static HttpStatusCode LogInThenGetSettings(WebServiceFixture web, string sessionControl)
+		{
+			using (var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }))
+			{
+				var login = new HttpRequestMessage(HttpMethod.Post, web.BaseUrl + "/auth/credentials")
+				{
+					Content = new StringContent("{\"UserName\":\"admin\",\"Password\":\"secret\"}", Encoding.UTF8, "application/json")
+				};
+				if (sessionControl != null)
+				{
+					login.Headers.Add(WebServiceBase.XSessionControlHeaderName, sessionControl);
+				}
+				Assert.Equal(HttpStatusCode.OK, client.SendAsync(login).Result.StatusCode);
+
+				return client.GetAsync(web.BaseUrl + "/settings").Result.StatusCode;
+			}
+		}
+
+		[Fact]
+		public void LoginSessionServesTheNextRequests()
+		{
+			Assert.Equal(HttpStatusCode.OK, LogInThenGetSettings(web, null));
+		}
+
+		[Fact]
+		public void LoginWithoutSessionIsForgottenAfterItsRequest()
+		{
+			Assert.Equal(HttpStatusCode.Unauthorized, LogInThenGetSettings(web, WebServiceBase.XSessionControlOff));
 		}
 
 		[Fact]
