@@ -2,8 +2,9 @@
 // Support and Extensions namespaces; no package registry serves v3 here), written from the web
 // service parts (050, 052): an app host that finds the services and the routes of their request
 // DTOs in the given assemblies, serves them over .NET's HttpListener, runs the request filters
-// (logins, roles) and writes each answer as JSON through Newtonsoft.Json, or through a content type
-// filter a plugin registered.
+// (logins, roles) and writes each answer as JSON through Newtonsoft.Json (JSONP when allowed), or
+// through a content type filter a plugin registered; files of the program's folder with an allowed
+// extension are sent as they are.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -154,10 +155,44 @@ namespace ServiceStack.WebHost.Endpoints
 			{
 				return new StatusCodeHttpHandler(HttpStatusCode.MethodNotAllowed);
 			}
+			var staticFile = StaticFileHandler.Find(host.Config, pathInfo);
+			if (staticFile != null && httpReq.HttpMethod == "GET")
+			{
+				return staticFile;
+			}
 			IServiceStackHttpHandler notFound;
 			return host.Config.CustomHttpHandlers != null && host.Config.CustomHttpHandlers.TryGetValue(HttpStatusCode.NotFound, out notFound) && notFound != null
 				? notFound
 				: new StatusCodeHttpHandler(HttpStatusCode.NotFound);
+		}
+	}
+
+	/// <summary>Sends a file of the program's folder whose extension the configuration allows.</summary>
+	public class StaticFileHandler : IServiceStackHttpHandler
+	{
+		readonly string path;
+
+		StaticFileHandler(string path)
+		{
+			this.path = path;
+		}
+
+		public static StaticFileHandler Find(EndpointHostConfig config, string pathInfo)
+		{
+			var extension = Path.GetExtension(pathInfo ?? string.Empty).TrimStart('.');
+			if (extension.Length == 0 || !config.AllowFileExtensions.Contains(extension) || pathInfo.Contains("..")) return null;
+			var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Uri.UnescapeDataString(pathInfo).TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
+			return File.Exists(file) ? new StaticFileHandler(file) : null;
+		}
+
+		public void ProcessRequest(IHttpRequest request, IHttpResponse response, string operationName)
+		{
+			response.ContentType = System.Web.MimeMapping.GetMimeMapping(path);
+			using (var file = File.OpenRead(path))
+			{
+				file.CopyTo(response.OutputStream);
+			}
+			response.Close();
 		}
 	}
 
@@ -371,7 +406,13 @@ namespace ServiceStack.WebHost.Endpoints
 			}
 			else
 			{
-				var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body, JsonSettings));
+				var json = JsonConvert.SerializeObject(body, JsonSettings);
+				var callback = httpReq.QueryString["callback"];
+				if (host.Config.AllowJsonpRequests && !string.IsNullOrEmpty(callback))
+				{
+					json = callback + "(" + json + ")";
+				}
+				var bytes = Encoding.UTF8.GetBytes(json);
 				httpRes.ContentType = "application/json; charset=utf-8";
 				httpRes.OutputStream.Write(bytes, 0, bytes.Length);
 			}
