@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using WelmeVio.BA.Core.IO.ExchangePicker;
 using WelmeVio.UserId;
 
 namespace WelmeVio.BA.IO.ExchangePicker.Helpers
@@ -44,6 +45,50 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The logon the tree signs in to this domain with: the backup identity until
+        /// ConfirmAuth asks for another.
+        /// </summary>
+        private LogonUPD logon = new LogonUPD(true);
+
+        /// <summary>
+        /// Like ExchangeServer.ConfirmAuth: while the domain controller refuses the logon, asks
+        /// for another; false when the user cancels or the domain cannot be reached.
+        /// </summary>
+        public bool ConfirmAuth()
+        {
+            AuthResult result = GetPDC(logon).LoginResult;
+            if (result == AuthResult.Successful)
+            {
+                return true;
+            }
+            if (result == AuthResult.Error)
+            {
+                return false;
+            }
+
+            using (var f = new ExchangeAuthForm(name, logon))
+            {
+                f.ShowDialog();
+                if (f.DialogResult != System.Windows.Forms.DialogResult.OK)
+                {
+                    return false;
+                }
+                logon = f.Logon;
+            }
+            return ConfirmAuth();
+        }
+
+        public ArrayList GetExchangeServers()
+        {
+            return GetExchangeServers(logon);
+        }
+
+        public bool IsDomain()
+        {
+            return IsDomain(logon);
         }
 
         public static ArrayList GetAllDomainsAndWorkGroups()

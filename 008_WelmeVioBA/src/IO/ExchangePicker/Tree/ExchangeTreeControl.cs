@@ -253,12 +253,12 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
             }
             catch (Exception exc)
             {
-                EventLog.DWL(exc.ToString());
+                EventLog.UnsavedLog(exc.ToString());
             }
 
             try
             {
-                ExchangeServer server = new ExchangeServer(enteredName, new LogonUPD(true));
+                ExchangeServer server = new ExchangeServer(new WelmeVio.SupportedApplications.ServerInfo { Name = enteredName }, new LogonUPD(true));
 
                 if (server.IsServer() && server.ConfirmAuth())
                 {
@@ -268,7 +268,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
             }
             catch (Exception exc)
             {
-                EventLog.DWL(exc.ToString());
+                EventLog.UnsavedLog(exc.ToString());
             }
 
             e.Result = null;
