@@ -263,7 +263,7 @@ namespace WelmeVio.BA.BackupDestinations
             DateTime deleteUpTo = DateTimeEx.SafeSubtractFromNow(TimeSpan.FromDays(numberOfDaysToKeep - 1) + TimeSpan.FromHours(4)); // this allows for daylight savings time
             var toDelete = GetBackupFilesByDate().Where(file => file.DateTime <= deleteUpTo).ToList();
 
-            DeleteOrRenameFiles(toDelete, nextBackup, (file, renameTo) => LogEvent(EventLevel.Verbose, String.Format("Removing file '{0}' from the cache as it is more than {1} day(s) old (dated '{2}'){3}", file.FullName, numberOfDaysToKeep, file.DateTime.ToString(DateTimeFormats.Formats.ShortDateOnly), formatRenameLogMessage(renameTo))));
+            DeleteOrRenameFiles(toDelete, nextBackup, (file, renameTo) => LogEvent(EventLevel.DebugVerbose, String.Format("Removing file '{0}' from the cache as it is more than {1} day(s) old (dated '{2}'){3}", file.FullName, numberOfDaysToKeep, file.DateTime.ToString(DateTimeFormats.Formats.ShortDateOnly), formatRenameLogMessage(renameTo))));
         }
 
         protected void KeepNumberOfBackups()
@@ -288,7 +288,7 @@ namespace WelmeVio.BA.BackupDestinations
 
             // When the next backup's name already exists, nothing is renamed, so an existing
             // backup is never renamed onto that name.
-            DeleteOrRenameFiles(toDelete, (backupNameExists ? Maybe<Traverser.Path.Component>.Nothing : nextBackup), (file, renameTo) => LogEvent(EventLevel.Verbose, String.Format("Removing file '{0}' from the cache as it is not one of the {1} backup(s) to keep (dated '{2}'){3}", file.FullName, numberOfBackupsToKeep, file.DateTime.ToString(DateTimeFormats.Formats.ShortDateOnly), formatRenameLogMessage(renameTo))));
+            DeleteOrRenameFiles(toDelete, (backupNameExists ? Maybe<Traverser.Path.Component>.Nothing : nextBackup), (file, renameTo) => LogEvent(EventLevel.DebugVerbose, String.Format("Removing file '{0}' from the cache as it is not one of the {1} backup(s) to keep (dated '{2}'){3}", file.FullName, numberOfBackupsToKeep, file.DateTime.ToString(DateTimeFormats.Formats.ShortDateOnly), formatRenameLogMessage(renameTo))));
         }
 
         protected void DeleteAsNecessary(long criticalSpaceLeft)
@@ -373,7 +373,7 @@ namespace WelmeVio.BA.BackupDestinations
                 {
                     CacheFileInfo fi = fileList[i];
                     long lodged = fi.Length;
-                    LogEvent(EventLevel.Verbose, String.Format("Removing file '{0}' from the cache as the cache size (currently {1}) is larger than required ({2})", fi.FullName, SimpleByteSizeFormatter.FormatSize(cacheSize), SimpleByteSizeFormatter.FormatSize(maxCacheSize)));
+                    LogEvent(EventLevel.DebugVerbose, String.Format("Removing file '{0}' from the cache as the cache size (currently {1}) is larger than required ({2})", fi.FullName, SimpleByteSizeFormatter.FormatSize(cacheSize), SimpleByteSizeFormatter.FormatSize(maxCacheSize)));
                     if (DeleteFile(fi))
                     {
                         // A zero length gives no usable estimate, so the size is measured again;
@@ -407,7 +407,7 @@ namespace WelmeVio.BA.BackupDestinations
                 {
                     CacheFileInfo fi = fileList[i];
                     long lodged = fi.Length;
-                    LogEvent(EventLevel.Verbose, String.Format("Removing file '{0}' from the cache as the free space (currently {1}) is less than required ({2})", fi.FullName, SimpleByteSizeFormatter.FormatSize(freeSpace), SimpleByteSizeFormatter.FormatSize(freeSpaceRequired)));
+                    LogEvent(EventLevel.DebugVerbose, String.Format("Removing file '{0}' from the cache as the free space (currently {1}) is less than required ({2})", fi.FullName, SimpleByteSizeFormatter.FormatSize(freeSpace), SimpleByteSizeFormatter.FormatSize(freeSpaceRequired)));
                     if (DeleteFile(fi))
                     {
                         // Without a known length, free space is read from the disk again;

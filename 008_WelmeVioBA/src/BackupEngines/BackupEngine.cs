@@ -699,14 +699,14 @@ namespace WelmeVio.BA.BackupEngines
             // remaining workflow steps still run.
             if (res == CryptoSafeGuardResult.Error)
             {
-                activity.End(ActivityStatus.ErrorWarning, scanEndDateTime);
+                activity.End(ActivityStatus.Warning, scanEndDateTime);
                 return true;
             }
             if (res == CryptoSafeGuardResult.DetectionDuringGracePeriod
                 || res == CryptoSafeGuardResult.PossibleDetectionDuringGracePeriod
                 || res == CryptoSafeGuardResult.UnlikelyDetection)
             {
-                activity.End(ActivityStatus.ErrorWarning, scanEndDateTime);
+                activity.End(ActivityStatus.Warning, scanEndDateTime);
                 return true;
             }
 
@@ -2444,7 +2444,7 @@ namespace WelmeVio.BA.BackupEngines
             switch (status)
             {
                 case BackupReportStatus.None:
-                    return ActivityStatus.NotRun;
+                    return ActivityStatus.NotStarted;
 
                 case BackupReportStatus.Errors:
                     return ActivityStatus.Error;
@@ -2463,7 +2463,7 @@ namespace WelmeVio.BA.BackupEngines
 
                 // MajorWarnings, Unknown and any other value not listed all map to ErrorWarning.
                 default:
-                    return ActivityStatus.ErrorWarning;
+                    return ActivityStatus.Warning;
             }
         }
 
@@ -2479,7 +2479,7 @@ namespace WelmeVio.BA.BackupEngines
         {
             if (reports == null || reports.Length == 0)
             {
-                return ActivityStatus.NotRun;
+                return ActivityStatus.NotStarted;
             }
 
             // Precedence is Error, then ErrorWarning, then Warning, then Skipped, then Success.
@@ -2496,12 +2496,12 @@ namespace WelmeVio.BA.BackupEngines
                     act = ActivityStatus.Error;
 
                 if (report.Status == BackupReportStatus.MajorWarnings && act != ActivityStatus.Error)
-                    act = ActivityStatus.ErrorWarning;
-
-                if (report.Status == BackupReportStatus.MinorWarnings && act != ActivityStatus.Error && act != ActivityStatus.ErrorWarning)
                     act = ActivityStatus.Warning;
 
-                if (report.Status == BackupReportStatus.Skipped && act != ActivityStatus.Error && act != ActivityStatus.ErrorWarning && act != ActivityStatus.Warning)
+                if (report.Status == BackupReportStatus.MinorWarnings && act != ActivityStatus.Error && act != ActivityStatus.Warning)
+                    act = ActivityStatus.Warning;
+
+                if (report.Status == BackupReportStatus.Skipped && act != ActivityStatus.Error && act != ActivityStatus.Warning && act != ActivityStatus.Warning)
                     act = ActivityStatus.Skipped;
             }
 

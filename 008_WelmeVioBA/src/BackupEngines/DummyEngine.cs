@@ -74,7 +74,7 @@ namespace WelmeVio.BA.BackupEngines
 
             Step1(skip);
 
-            ((Activity)this.activity).End((skip ? ActivityStatus.SKIPPED : ActivityStatus.SUCCEEDED));
+            ((Activity)this.activity).End((skip ? ActivityStatus.Skipped : ActivityStatus.Success));
         }
 
         public override WelmeVio.BA.BackupReporting.BackupReportSection[] BackupReportSections
@@ -96,7 +96,7 @@ namespace WelmeVio.BA.BackupEngines
             ((Activity)step).Start();
             if (skip)
             {
-                ((Activity)step).End(ActivityStatus.SKIPPED);
+                ((Activity)step).End(ActivityStatus.Skipped);
                 return;
             }
             // Twenty ticks of 500 ms take about 10 seconds, with progress 0, 5, ... 95 and then
@@ -107,7 +107,7 @@ namespace WelmeVio.BA.BackupEngines
                 Thread.Sleep(500);
             }
             step.CurrentProgress = 100;
-            ((Activity)step).End(ActivityStatus.SUCCEEDED);
+            ((Activity)step).End(ActivityStatus.Success);
         }
         #endregion
 

@@ -51,7 +51,7 @@ namespace WelmeVio.BA.BackupEngines
             }
             catch (Exception e)
             {
-                EventLog.LogError(ErrorLevel.ABORT, "CopyInstantBootApplicationToDestination", string.Empty, "Unexpected error copying InstantBoot application to destination", e);
+                EventLog.LogError(ErrorLevel.Critical, "CopyInstantBootApplicationToDestination", string.Empty, "Unexpected error copying InstantBoot application to destination", e);
                 return false;
             }
         }
@@ -86,7 +86,7 @@ namespace WelmeVio.BA.BackupEngines
                         }
                         catch (Exception e)
                         {
-                            e.LogError(string.Format("Unable to get modified time for {0}", fileToCopy), ErrorLevel.RECOVERED);
+                            e.LogError(string.Format("Unable to get modified time for {0}", fileToCopy), ErrorLevel.Warning);
                         }
 
                         if (shouldCopy)
@@ -101,14 +101,14 @@ namespace WelmeVio.BA.BackupEngines
                         if (!optional)
                         {
                             isSuccess = false;
-                            EventLog.LogError(ErrorLevel.ABORT, "CopyFiles", string.Empty, string.Format("Unable to copy {0}", fileToCopy));
+                            EventLog.LogError(ErrorLevel.Critical, "CopyFiles", string.Empty, string.Format("Unable to copy {0}", fileToCopy));
                         }
                     }
                 }
                 catch (Exception e)
                 {
                     isSuccess = false;
-                    e.LogError(string.Format("Unable to copy {0}", fileToCopy), ErrorLevel.RECOVERED);
+                    e.LogError(string.Format("Unable to copy {0}", fileToCopy), ErrorLevel.Warning);
                 }
             }
 

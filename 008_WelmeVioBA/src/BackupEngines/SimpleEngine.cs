@@ -87,7 +87,7 @@ namespace WelmeVio.BA.BackupEngines
         {
             this.activity.Start();
             Step1(skip);
-            this.activity.End(skip ? ActivityStatus.SkippedWithoutError : ActivityStatus.Success);
+            this.activity.End(skip ? ActivityStatus.Skipped : ActivityStatus.Success);
         }
 
         public override BackupReportSection[] BackupReportSections
@@ -109,7 +109,7 @@ namespace WelmeVio.BA.BackupEngines
             act.Start();
             if(skip)
             {
-                act.End(ActivityStatus.SkippedWithoutError);
+                act.End(ActivityStatus.Skipped);
                 return;
             }
 

@@ -762,7 +762,7 @@ namespace WelmeVio.BA.BackupJobs
                     }
                     catch (Exception ex)
                     {
-                        EventLog.LogError(ErrorLevel.Moderate, "BackupHistory", string.Empty, string.Empty, ex);
+                        EventLog.LogError(ErrorLevel.Medium, "BackupHistory", string.Empty, string.Empty, ex);
                     }
                 }
             }

@@ -585,7 +585,7 @@ namespace WelmeVio.BA.BackupJobs
 				// Notifications that are not report notifications are skipped without a message.
 				if (this.Notifications.MyNotifications.Length > 0)
 				{
-					EventLog.LogEvent(EventLevel.InformationalMessage, "Job Server", string.Format(lsSendingReportForJobFormat, this.Name));
+					EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format(lsSendingReportForJobFormat, this.Name));
 					foreach (NotificationSettings notification in this.Notifications.MyNotifications)
 					{
 						if (notification is ReportNotificationSettings)
@@ -596,14 +596,14 @@ namespace WelmeVio.BA.BackupJobs
 				}
 				else
 				{
-					EventLog.LogEvent(EventLevel.InformationalMessage, "Job Server", string.Format(lsNotSendingReportForJobFormat, this.Name));
+					EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format(lsNotSendingReportForJobFormat, this.Name));
 				}
 			}
 			catch (Exception exception)
 			{
 				// Errors are logged and not rethrown, so a sending failure never aborts the rest
 				// of SendReport.
-				EventLog.LogError(ErrorLevel.Basic, "SendReport", "SR01", "Failed sending report notifications", exception);
+				EventLog.LogError(ErrorLevel.Error, "SendReport", "SR01", "Failed sending report notifications", exception);
 			}
 		}
 
@@ -695,7 +695,7 @@ namespace WelmeVio.BA.BackupJobs
 			} 
 			catch (Exception exception) 
 			{ 
-				EventLog.LogError(ErrorLevel.Basic, "SendReport", "SR02", "Failed writing sbs report", exception); 
+				EventLog.LogError(ErrorLevel.Error, "SendReport", "SR02", "Failed writing sbs report", exception); 
 			}
 			#endregion
 
@@ -726,7 +726,7 @@ namespace WelmeVio.BA.BackupJobs
 			}
 			catch (Exception exception)
 			{
-				EventLog.LogError(ErrorLevel.Basic, "SendReport", "SR03", "Failed writing event report", exception);
+				EventLog.LogError(ErrorLevel.Error, "SendReport", "SR03", "Failed writing event report", exception);
 			}
 			#endregion
 			#region report to MOP
@@ -738,7 +738,7 @@ namespace WelmeVio.BA.BackupJobs
 				}
 				catch (Exception exception)
 				{
-					EventLog.LogError(ErrorLevel.Basic, "SendReport", "SR04", "Failed submitting report to MOP", exception);
+					EventLog.LogError(ErrorLevel.Error, "SendReport", "SR04", "Failed submitting report to MOP", exception);
 				}
 			}
 			#endregion
@@ -755,7 +755,7 @@ namespace WelmeVio.BA.BackupJobs
 			}
 			catch(Exception exception)
 			{
-				EventLog.LogError(ErrorLevel.Basic, "SendReport", "SR04", "Failed submitting report to  CMC", exception);
+				EventLog.LogError(ErrorLevel.Error, "SendReport", "SR04", "Failed submitting report to  CMC", exception);
 			}
 
 		}
@@ -892,7 +892,7 @@ namespace WelmeVio.BA.BackupJobs
 			if (Destination == null)
 			{
 				LogDebug("Destination is null for CreateExecution");
-				LogError(ErrorLevel.Basic, "3442", "Unable to setup job to start. Please submit a bug for this issue.");
+				LogError(ErrorLevel.Error, "3442", "Unable to setup job to start. Please submit a bug for this issue.");
 				return null;
 			}
 
@@ -902,7 +902,7 @@ namespace WelmeVio.BA.BackupJobs
 			if (runtimeInstance == null)
 			{
 				LogDebug(string.Format("Unable to fetch runtimeInstance for CreateExecution for time '{0}'", scheduleTime));
-				LogError(ErrorLevel.Basic, "3443", "Unable to setup job to start. Please submit a bug for this issue.");
+				LogError(ErrorLevel.Error, "3443", "Unable to setup job to start. Please submit a bug for this issue.");
 				return null;
 			}
 
@@ -924,7 +924,7 @@ namespace WelmeVio.BA.BackupJobs
 				if (backupEngine == null)
 				{
 					LogDebug("BackupEngine is null for CreateExecution");
-					LogError(ErrorLevel.Basic, "3444", "Unable to setup job to start. Please submit a bug for this issue.");
+					LogError(ErrorLevel.Error, "3444", "Unable to setup job to start. Please submit a bug for this issue.");
 					return null;
 				}
 
@@ -946,7 +946,7 @@ namespace WelmeVio.BA.BackupJobs
 				if (embeddedEngine == null)
 				{
 					LogDebug(string.Format("Unable to fetch embedded engine of type '{0}' for runtime '{1}'", runtimeInstance.EmbeddedEngineType, scheduleTime));
-					LogError(ErrorLevel.Basic, "3445", "Unable to setup job to start. Please submit a bug for this issue.");
+					LogError(ErrorLevel.Error, "3445", "Unable to setup job to start. Please submit a bug for this issue.");
 					return null;
 				}
 
@@ -1068,12 +1068,12 @@ namespace WelmeVio.BA.BackupJobs
 				// SupportsFilesAndFoldersForDestination receives null.
 				if (this.Destination == null && Key != UNASSIGNED_JOB_KEY)
 				{
-					LogEvent(EventLevel.Bug, string.Format("Destination in BackupJob.ForceVolumesSelection is null. (JobId: {0})", this.Key));
+					LogEvent(EventLevel.Warning, string.Format("Destination in BackupJob.ForceVolumesSelection is null. (JobId: {0})", this.Key));
 				}
 
 				if (this.BackupEngine == null)
 				{
-					LogEvent(EventLevel.Bug, string.Format("BackupEngine in BackupJob.ForceVolumesSelection is null. (JobId: {0})", this.Key));
+					LogEvent(EventLevel.Warning, string.Format("BackupEngine in BackupJob.ForceVolumesSelection is null. (JobId: {0})", this.Key));
 					return false;
 				}
 

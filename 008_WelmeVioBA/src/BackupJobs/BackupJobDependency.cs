@@ -41,7 +41,7 @@ namespace WelmeVio.BA.BackupJobs
             if (lastLogLine.ContainsKey(executionKey) && logString == lastLogLine[executionKey])
                 return;
             lastLogLine[executionKey] = logString;
-            EventLog.LogEvent(EventLevel.High, this.GetType().Name, logString);
+            EventLog.LogEvent(EventLevel.Info, this.GetType().Name, logString);
         }
 
         public BackupJobDependency(SerializationInfo info, StreamingContext context) : base(info, context) { }

@@ -491,7 +491,7 @@ namespace WelmeVio.BA.BackupJobs
 				if (activity != null)
 				{
 					WelmeVio.Logging.EventLog.LogDebug("CheckExecution", "Activity aborting" + Key + " Activity status " + CurrentStatus, " IsExecutorRunning: " + IsExecutorProcessRunning + " ExecutorProcessID: " + executorProcessId + "IsExecutorQueued: " + IsExecutorQueued + "  BAExecutorInstance: " + BAExecutorInstance);
-					activity.End(ActivityStatus.Aborted);
+					activity.End(ActivityStatus.Cancelled);
 				}
 				// This is passed to every dependency reset below, so each dependency knows whether
 				// this run fell over or just ended.
@@ -548,7 +548,7 @@ namespace WelmeVio.BA.BackupJobs
 			}
 			catch (Exception ex)
 			{
-				LogError(ErrorLevel.Caution, "", "Failed adding failed execution to database during initialisation", ex);
+				LogError(ErrorLevel.Warning, "", "Failed adding failed execution to database during initialisation", ex);
 			}
 		}
 
@@ -789,7 +789,7 @@ namespace WelmeVio.BA.BackupJobs
                 // Queued runs that must complete the day are kept even during a cleanup.
                 if(this.RuntimeInstance == null || !this.RuntimeInstance.IsRequiredToCompleteTheDay)
                 {
-                    LogEvent(EventLevel.Minor, "Execution '" + Key + "' was queued but has been cancelled during a cleanup");
+                    LogEvent(EventLevel.Debug, "Execution '" + Key + "' was queued but has been cancelled during a cleanup");
 				    CurrentStatus = BackupExecutionStatus.Cancelled;
 				    SaveSettings();
                 }
@@ -797,7 +797,7 @@ namespace WelmeVio.BA.BackupJobs
 			if (CurrentStatus == BackupExecutionStatus.Pending)
 			{	
 				// reset to queued on next pass
-				LogEvent(EventLevel.Minor, "Execution '" + Key + "' was pending when the server was shutdown - resetting it to queued so it will process next");
+				LogEvent(EventLevel.Debug, "Execution '" + Key + "' was pending when the server was shutdown - resetting it to queued so it will process next");
 				CurrentStatus = BackupExecutionStatus.Queued;
 				SaveSettings();			
 			}
@@ -808,13 +808,13 @@ namespace WelmeVio.BA.BackupJobs
 				if (IsExecutorProcessRunning)
 				{
 					// add back to running jobs queue so it's monitored
-					LogEvent(EventLevel.Minor, string.Format("Execution '{0}' executor process was still running, did not terminate, pid: {1}", Key, ServiceLaunchedProcessId));
+					LogEvent(EventLevel.Debug, string.Format("Execution '{0}' executor process was still running, did not terminate, pid: {1}", Key, ServiceLaunchedProcessId));
 					JobQueue.Instance.AddRunningJobExecution(this);
 				}
 				else
 				{
 					// seems to have completed sucessfully in the interim
-					LogEvent(EventLevel.Minor, string.Format("Exeuction '{0}' was running and has since completed, but the server wasn't aware of it - changing the status to died", Key));
+					LogEvent(EventLevel.Debug, string.Format("Exeuction '{0}' was running and has since completed, but the server wasn't aware of it - changing the status to died", Key));
 					CurrentStatus = BackupExecutionStatus.Died;
 					SaveSettings();
 				}
@@ -836,7 +836,7 @@ namespace WelmeVio.BA.BackupJobs
 					{
 						// A failure in one dependency's cleanup is logged and does not stop the
 						// remaining dependencies from being cleaned up.
-						LogError(ErrorLevel.Caution, LogCategory.ErrorCleaningDependency, string.Format("Error cleaning dependency '{0}' for execution '{1}' of job '{2}')", dependency.GetType().Name, Key, JobName), Ex);
+						LogError(ErrorLevel.Warning, LogCategory.ErrorCleaningDependency, string.Format("Error cleaning dependency '{0}' for execution '{1}' of job '{2}')", dependency.GetType().Name, Key, JobName), Ex);
 					}
 				}
 			}

@@ -271,7 +271,7 @@ namespace WelmeVio.BA.BackupJobs
 		{
 			if (this.job.JobNotSetup)
 			{
-				base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " not setup - no next execution time");
+				base.LogEvent(EventLevel.Debug, "Job " + this.Key + " not setup - no next execution time");
 				return DateTime.MaxValue;
 			}
 			if (!viewOnly)
@@ -282,7 +282,7 @@ namespace WelmeVio.BA.BackupJobs
 				// including queued executions.
 				if (flag && this.job.SelfParallelExecutionOption == ParallelExecutionOption.PreventStartWhenPeerRunning)
 				{
-					base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " not running queued as job is in progress");
+					base.LogEvent(EventLevel.Debug, "Job " + this.Key + " not running queued as job is in progress");
 					return DateTime.MaxValue;
 				}
 				// Only the oldest queued execution is considered. Later ones wait behind it even
@@ -292,12 +292,12 @@ namespace WelmeVio.BA.BackupJobs
 					BackupJobExecution backupJobExecution = (BackupJobExecution)executions.GetByIndex(0);
 					if (backupJobExecution.CheckDependencies(this))
 					{
-						base.LogEvent(EventLevel.ProcessMajor, "Queued job '" + backupJobExecution.JobName + "' is now ready to run");
+						base.LogEvent(EventLevel.Info, "Queued job '" + backupJobExecution.JobName + "' is now ready to run");
 						backupJobExecution.CurrentStatus = BackupExecutionStatus.Pending;
 						BackupJobRuntimeState.LastExecutionChangedTimestamp = DateTimeEx.Now;
 						return backupJobExecution.CreateDate;
 					}
-					base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " queued job waiting on dependencies");
+					base.LogEvent(EventLevel.Debug, "Job " + this.Key + " queued job waiting on dependencies");
 					return DateTime.MaxValue;
 				}
 			}
@@ -319,7 +319,7 @@ namespace WelmeVio.BA.BackupJobs
 					t = t2;
 				}
 			}
-			base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " - checking from: " + t.ToString("HH:mm:ss:ffff"));
+			base.LogEvent(EventLevel.Debug, "Job " + this.Key + " - checking from: " + t.ToString("HH:mm:ss:ffff"));
 			return this.GetTimeToRun(t);
 		}
 
@@ -333,19 +333,19 @@ namespace WelmeVio.BA.BackupJobs
 			DateTime nextBackupTimeToNowFrom = this.job.GetNextBackupTimeToNowFrom(earliestNext);
 			if (nextBackupTimeToNowFrom == DateTime.MaxValue)
 			{
-				base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " - no backup to run");
+				base.LogEvent(EventLevel.Debug, "Job " + this.Key + " - no backup to run");
 			}
 			else
 			{
-				base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " - backup time '" + nextBackupTimeToNowFrom.ToString(DateTimeFormats.Formats.LongDateTime) + "'");
+				base.LogEvent(EventLevel.Debug, "Job " + this.Key + " - backup time '" + nextBackupTimeToNowFrom.ToString(DateTimeFormats.Formats.LongDateTime) + "'");
 			}
 			if (nextBackupTime == DateTime.MaxValue)
 			{
-				base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " - no next backup time");
+				base.LogEvent(EventLevel.Debug, "Job " + this.Key + " - no next backup time");
 			}
 			else
 			{
-				base.LogEvent(EventLevel.ProcessMinor, "Job " + this.Key + " - next backup time '" + nextBackupTime.ToString(DateTimeFormats.Formats.LongDateTime) + "'");
+				base.LogEvent(EventLevel.Debug, "Job " + this.Key + " - next backup time '" + nextBackupTime.ToString(DateTimeFormats.Formats.LongDateTime) + "'");
 			}
 			return nextBackupTimeToNowFrom;
 		}
@@ -359,7 +359,7 @@ namespace WelmeVio.BA.BackupJobs
 			BAExecutorHelper baexecutorHelper = new BAExecutorHelper(execution.Key, requiresElevatedRights, isHidden, execution.BackupEngine.IsFullUserEnvironmentRequired);
 			execution.ServiceLaunchedProcessId = baexecutorHelper.Start();
 			execution.ServiceLaunchedDateTime = DateTimeEx.Now;
-			WelmeVio.Logging.EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", "Job started with PID '" + execution.ServiceLaunchedProcessId);
+			WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, "Job Server", "Job started with PID '" + execution.ServiceLaunchedProcessId);
 			execution.BAExecutorInstance = baexecutorHelper;
 			execution.CurrentStatus = BackupExecutionStatus.Pending;
 		}
@@ -370,7 +370,7 @@ namespace WelmeVio.BA.BackupJobs
 		/// </summary>
 		public BackupJobExecution Execute(DateTime scheduleTime)
 		{
-			base.LogEvent(EventLevel.ProcessHigh, string.Concat(new string[]
+			base.LogEvent(EventLevel.Info, string.Concat(new string[]
 			{
 				"Job ",
 				this.Key,
@@ -434,14 +434,14 @@ namespace WelmeVio.BA.BackupJobs
 				{
 					if (backupJobExecution.CurrentStatus != BackupExecutionStatus.Queued)
 					{
-						WelmeVio.Logging.EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format("Queuing job '{0}' '{1}' for schedule time '{2}'", this.job.Name, backupJobExecution.Key, scheduleTime.ToString(DateTimeEx.Formats.ShortDateTime)));
+						WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Queuing job '{0}' '{1}' for schedule time '{2}'", this.job.Name, backupJobExecution.Key, scheduleTime.ToString(DateTimeEx.Formats.ShortDateTime)));
 						backupJobExecution.CurrentStatus = BackupExecutionStatus.Queued;
 						flag2 = true;
 					}
 				}
 				else
 				{
-					WelmeVio.Logging.EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Concat(new string[]
+					WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, "Job Server", string.Concat(new string[]
 					{
 						"Starting job '",
 						this.job.Name,
@@ -454,7 +454,7 @@ namespace WelmeVio.BA.BackupJobs
 					backupJobExecution.BackupEngine.PreExecutionConfigureByService(out flag5, out backupReport);
 					if (flag5)
 					{
-						base.LogError(ErrorLevel.ProcessFatal, "EX04", "Engine pre-execution failed", (backupReport != null) ? backupReport.ToPlainText() : null);
+						base.LogError(ErrorLevel.Critical, "EX04", "Engine pre-execution failed", (backupReport != null) ? backupReport.ToPlainText() : null);
 					}
 					bool requiresElevatedRights = backupJobExecution.BackupEngine.IsElevatedRightsRequired;
 					bool isHidden = this.job.IsExecuteHidden;
@@ -658,7 +658,7 @@ namespace WelmeVio.BA.BackupJobs
 			while (this.executionKeysList.Contains(null))
 			{
 				this.executionKeysList.Remove(null);
-				base.LogEvent(EventLevel.ProcessWarning, "An invalid (null) execution was removed from the runtime list");
+				base.LogEvent(EventLevel.Warning, "An invalid (null) execution was removed from the runtime list");
 				flag = true;
 			}
 			if (flag)
@@ -729,7 +729,7 @@ namespace WelmeVio.BA.BackupJobs
 		/// </summary>
 		private void FinaliseExecution(BackupJobExecution execution)
 		{
-			base.LogEvent(EventLevel.ProcessHigh, string.Format(BackupJobRuntimeState.lsJobCompleted, new object[]
+			base.LogEvent(EventLevel.Info, string.Format(BackupJobRuntimeState.lsJobCompleted, new object[]
 			{
 				execution.JobName,
 				execution.CurrentStatus,

@@ -149,7 +149,7 @@ namespace WelmeVio.BA.BackupJobs
         {
             // The order matters: the dictionary clients come first, then the engine, which fills
             // the dictionary, then the step tree, which the engine also extends.
-            LogEvent(EventLevel.InformationalSupport, "Executor started");
+            LogEvent(EventLevel.Info, "Executor started");
 
             SetupDictionaryProviders();
             SetupDictionaryConsumers();
@@ -442,7 +442,7 @@ namespace WelmeVio.BA.BackupJobs
                     includeSection = true;
                     // Invalid entries or conditions lower the status to partial success, but never
                     // set abort. Only having no valid selections at all does that.
-                    status = ActivityStatus.PartialSuccess;
+                    status = ActivityStatus.Warning;
                 }
 
                 // conditions
@@ -451,7 +451,7 @@ namespace WelmeVio.BA.BackupJobs
                     selectionCheck.AddConditions(testConditions);
 
                     includeSection = true;
-                    status = ActivityStatus.PartialSuccess;
+                    status = ActivityStatus.Warning;
                 }
 
                 activity.CurrentProgress = activity.CurrentProgress + 1;
@@ -469,7 +469,7 @@ namespace WelmeVio.BA.BackupJobs
 
                 if (abort)
                 {
-                    activitySelections.End(ActivityStatus.Terminated);
+                    activitySelections.End(ActivityStatus.Cancelled);
                     return;
                 }
 
@@ -668,7 +668,7 @@ namespace WelmeVio.BA.BackupJobs
         // 5) What to do finally 
         protected virtual void ExecuteFinally()
         {
-            LogEvent(EventLevel.InformationalSupport, "Executor completed");
+            LogEvent(EventLevel.Info, "Executor completed");
         }
         #endregion
 

@@ -168,7 +168,7 @@ namespace WelmeVio.BA.BackupJobs
 							}
 							catch (Exception e)
 							{
-								EventLog.LogError(ErrorLevel.Moderate, "Job Server", string.Empty, "Unable to load job " + key, e);
+								EventLog.LogError(ErrorLevel.Medium, "Job Server", string.Empty, "Unable to load job " + key, e);
 							}
 						}
 						foreach (string key in jobs.Keys)
@@ -205,7 +205,7 @@ namespace WelmeVio.BA.BackupJobs
 				job.SaveSettings();
 				all[key] = job;
 			}
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format("Job '{0}' added with key '{1}'", job.Name, key));
+			EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Job '{0}' added with key '{1}'", job.Name, key));
 			OnJobsChanged(DataListChangeType.ItemAdded, job);
 			return key;
 		}
@@ -271,7 +271,7 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				runtimeState.DeleteSettings();
 			}
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format("Job '{0}' ({1}) removed", stored.Name, stored.Key));
+			EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Job '{0}' ({1}) removed", stored.Name, stored.Key));
 			OnJobsChanged(DataListChangeType.ItemDeleted, stored);
 			return true;
 		}
@@ -479,7 +479,7 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				cancelledExecutions.Add(executionKey);
 			}
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format("Cancel requested for execution '{0}'", executionKey));
+			EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Cancel requested for execution '{0}'", executionKey));
 			return true;
 		}
 
@@ -613,7 +613,7 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				return true;
 			}
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format("Job '{0}' is not licensed to run", job.Name));
+			EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Job '{0}' is not licensed to run", job.Name));
 			return false;
 		}
 
@@ -655,7 +655,7 @@ namespace WelmeVio.BA.BackupJobs
 				}
 				catch (Exception e)
 				{
-					EventLog.LogError(ErrorLevel.Moderate, "Job Server", string.Empty, "Unable to check job " + job.Key, e);
+					EventLog.LogError(ErrorLevel.Medium, "Job Server", string.Empty, "Unable to check job " + job.Key, e);
 				}
 			}
 		}
@@ -678,7 +678,7 @@ namespace WelmeVio.BA.BackupJobs
 				csgScanSkips.Remove(execution.Key);
 				stepSkips.RemoveWhere(key => key.StartsWith(execution.Key + "\n", StringComparison.Ordinal));
 			}
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format("Execution '{0}' of job '{1}' ended: {2}", execution.Key, execution.JobName, execution.CurrentStatus));
+			EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Execution '{0}' of job '{1}' ended: {2}", execution.Key, execution.JobName, execution.CurrentStatus));
 		}
 
 		/// <summary>
@@ -758,13 +758,13 @@ namespace WelmeVio.BA.BackupJobs
 					{
 						if (notification.ShouldRunForJobBetween(job, from, to))
 						{
-							EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format(JobServiceStrings.lsSendingNotificationForJobFormat, notification.NotificationType, job.Name));
+							EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format(JobServiceStrings.lsSendingNotificationForJobFormat, notification.NotificationType, job.Name));
 							notification.Send(job);
 						}
 					}
 					catch (Exception e)
 					{
-						EventLog.LogError(ErrorLevel.Moderate, "Job Server", string.Empty, "Unable to send a notification for job " + job.Name, e);
+						EventLog.LogError(ErrorLevel.Medium, "Job Server", string.Empty, "Unable to send a notification for job " + job.Name, e);
 					}
 				}
 			}
@@ -804,7 +804,7 @@ namespace WelmeVio.BA.BackupJobs
 					}
 					catch (Exception e)
 					{
-						EventLog.LogError(ErrorLevel.Moderate, "Job Server", string.Empty, "Unable to send the trial mail", e);
+						EventLog.LogError(ErrorLevel.Medium, "Job Server", string.Empty, "Unable to send the trial mail", e);
 					}
 				}
 			}
@@ -823,7 +823,7 @@ namespace WelmeVio.BA.BackupJobs
 		public void WBAdminBackupIsAboutToStartOnSBS(int exchangeConsistencyCheckTimeout)
 		{
 			sbsBackupHoldUntil = DateTimeEx.Now.AddSeconds(exchangeConsistencyCheckTimeout);
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", string.Format("Windows Server Backup starting on SBS: jobs held until {0}", sbsBackupHoldUntil));
+			EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Windows Server Backup starting on SBS: jobs held until {0}", sbsBackupHoldUntil));
 		}
 
 		public void CheckNextBackupTaskForSBS()
@@ -831,7 +831,7 @@ namespace WelmeVio.BA.BackupJobs
 			if (sbsBackupHoldUntil != DateTime.MinValue && DateTimeEx.Now >= sbsBackupHoldUntil)
 			{
 				sbsBackupHoldUntil = DateTime.MinValue;
-				EventLog.LogEvent(EventLevel.ProcessHigh, "Job Server", "Windows Server Backup hold on SBS ended");
+				EventLog.LogEvent(EventLevel.Info, "Job Server", "Windows Server Backup hold on SBS ended");
 			}
 		}
 		#endregion

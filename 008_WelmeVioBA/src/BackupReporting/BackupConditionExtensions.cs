@@ -14,13 +14,13 @@ namespace WelmeVio.BA.BackupReporting
 				// Both Critical and UltraCritical map to Failure.
 				case BackupConditionSeverity.Critical:
 				case BackupConditionSeverity.UltraCritical:
-					return ActivityStatus.Failure;
+					return ActivityStatus.Error;
 
 				case BackupConditionSeverity.MajorWarning:
-					return ActivityStatus.MajorWarning;
+					return ActivityStatus.Warning;
 
 				case BackupConditionSeverity.MinorWarning:
-					return ActivityStatus.MinorWarning;
+					return ActivityStatus.Warning;
 
 				case BackupConditionSeverity.Information:
 					return ActivityStatus.Success;
@@ -28,7 +28,7 @@ namespace WelmeVio.BA.BackupReporting
 				// An unknown severity is logged and reported as Success, so it never marks an
 				// activity as failed.
 				default:
-					WelmeVio.Logging.EventLog.LogError(WelmeVio.Logging.ErrorLevel.UserRecoverable, "ToActivityStatus",
+					WelmeVio.Logging.EventLog.LogError(WelmeVio.Logging.ErrorLevel.Warning, "ToActivityStatus",
 							string.Empty, string.Format("Unexpected {0}={1} ",
 							nameof(BackupConditionSeverity), severity) +
 							string.Format("so returning {0}", nameof(ActivityStatus.Success)));

@@ -593,7 +593,7 @@ namespace WelmeVio.BA.BackupReporting
         {
             WritePropertyElement(writer, "title", name);
             WritePropertyElement(writer, "status", LocalizedEnums.ToString(status));
-            EventLog.LogEvent(EventLevel.VerboseDebugging, "BackupReportSection", $"{GetType().Name}.WriteSectionStartElements->includeConditions={includeConditions}");
+            EventLog.LogEvent(EventLevel.DebugVerbose, "BackupReportSection", $"{GetType().Name}.WriteSectionStartElements->includeConditions={includeConditions}");
 
             // When conditions are left out, the call stack is logged at verbose level unless the
             // last flag is set. In both cases the method returns before writing any conditions.
@@ -602,7 +602,7 @@ namespace WelmeVio.BA.BackupReporting
                 if (!youSuck)
                 {
                     var trace = new StackTrace(true);
-                    EventLog.LogEvent(EventLevel.VerboseDebugging, "BackupReportSection", trace.ToString());
+                    EventLog.LogEvent(EventLevel.DebugVerbose, "BackupReportSection", trace.ToString());
                 } return;
             }
 
@@ -611,7 +611,7 @@ namespace WelmeVio.BA.BackupReporting
 
         protected virtual void WriteSectionConditions(XmlTextWriter writer)
         {
-            EventLog.LogEvent(EventLevel.VerboseDebugging, "BackupReportSection", $"{GetType().Name}.WriteSectionConditions({Conditions.Count} condition(s))");
+            EventLog.LogEvent(EventLevel.DebugVerbose, "BackupReportSection", $"{GetType().Name}.WriteSectionConditions({Conditions.Count} condition(s))");
             WriteSectionConditions(writer, Conditions);
         }
 
@@ -723,23 +723,23 @@ namespace WelmeVio.BA.BackupReporting
                 switch (Status)
                 {
                     case BackupReportStatus.Cancelled:
-                        return ActivityStatus.ABORTED;
+                        return ActivityStatus.Cancelled;
                     case BackupReportStatus.Errors:
-                        return ActivityStatus.FAILED;
+                        return ActivityStatus.Error;
                     case BackupReportStatus.MajorWarnings:
-                        return ActivityStatus.CRITICALWARNINGS;
+                        return ActivityStatus.Warning;
                     case BackupReportStatus.MinorWarnings:
-                        return ActivityStatus.MINORWARNINGS;
+                        return ActivityStatus.Warning;
                     case BackupReportStatus.None:
-                        return ActivityStatus.UNKNOWN;
+                        return ActivityStatus.Unknown;
                     case BackupReportStatus.Skipped:
-                        return ActivityStatus.SKIPPED;
+                        return ActivityStatus.Skipped;
                     case BackupReportStatus.Success:
-                        return ActivityStatus.SUCCESS;
+                        return ActivityStatus.Success;
                     case BackupReportStatus.Unknown:
-                        return ActivityStatus.UNKNOWN;
+                        return ActivityStatus.Unknown;
                 }
-                return ActivityStatus.UNKNOWN;
+                return ActivityStatus.Unknown;
             }
         }
 

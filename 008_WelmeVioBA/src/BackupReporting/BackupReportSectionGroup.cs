@@ -178,7 +178,7 @@ namespace WelmeVio.BA.BackupReporting
 
 		protected override void WriteSectionConditions(XmlTextWriter writer)
 		{
-			EventLog.LogEvent(EventLevel.Information, "BackupReportSectionGroup", string.Format("{0}.WriteSectionConditions({1} condition(s))", GetType().Name, conditions.Count));
+			EventLog.LogEvent(EventLevel.Info, "BackupReportSectionGroup", string.Format("{0}.WriteSectionConditions({1} condition(s))", GetType().Name, conditions.Count));
 
 			// Writes only this group's own conditions. Children write theirs inside their own XML.
 			WriteSectionConditions(writer, conditions.OfType<BackupCondition>().ToList());

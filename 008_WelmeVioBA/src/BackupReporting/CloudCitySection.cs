@@ -246,7 +246,7 @@ namespace WelmeVio.BA.BackupReporting
 			// The line is prefixed with "BA" followed by the numeric condition code.
 			AddLineToLog(String.Format("BA{0} {1} - {2}\n\n", (int)condition.Code, condition.Description, condition.AdditionalInfo));
 
-			LogError(ErrorLevel.UserRecoverable, "", "Cloud Exception", exception);
+			LogError(ErrorLevel.Warning, "", "Cloud Exception", exception);
 		}
 
 		public void AddLifecyclesNotConfiguredToLog()

@@ -248,7 +248,7 @@ namespace WelmeVio.BA.BackupReporting
             }
             
             string txt = sb.ToString();
-            LogEvent(EventLevel.MajorWarning, "Replicator: " + ErrorEventTypeToString(eventType), txt);
+            LogEvent(EventLevel.Warning, "Replicator: " + ErrorEventTypeToString(eventType), txt);
             // We don't need to make a condition out of setting times or linking!
             if ((eventType == TreeReplicator.ErrorEventType.SettingTimes) || (eventType == TreeReplicator.ErrorEventType.Linking))
                 return;

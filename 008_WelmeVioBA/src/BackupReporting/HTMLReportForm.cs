@@ -229,7 +229,7 @@ namespace WelmeVio.BA.BackupReporting
       }
       catch (Exception e)
       {
-        EventLog.LogError( ErrorLevel.Serious, "HtmlReportForm", "7755", "Report fetch failure", e );
+        EventLog.LogError( ErrorLevel.Major, "HtmlReportForm", "7755", "Report fetch failure", e );
         throw;
       }
 
@@ -249,7 +249,7 @@ namespace WelmeVio.BA.BackupReporting
       }
       catch(Exception e)
       {
-        EventLog.LogError( ErrorLevel.Serious, "HtmlReportForm", "7756", "HTML report view failure", e );
+        EventLog.LogError( ErrorLevel.Major, "HtmlReportForm", "7756", "HTML report view failure", e );
 
         PlainTextReportForm f = new PlainTextReportForm( report );
         f.Show();

@@ -350,12 +350,12 @@ namespace WelmeVio.BA.BackupReporting
 		protected override void WriteSectionConditions ( XmlTextWriter writer ) {
 
 			if (this.backupSelection != null) {
-				WelmeVio.Logging.EventLog.LogEvent( WelmeVio.Logging.EventLevel.Detailed, "BackupSelectionSection", this.GetType().Name + ".WriteSectionConditions(" + this.backupSelection.Conditions.Count + " condition(s))" );
+				WelmeVio.Logging.EventLog.LogEvent( WelmeVio.Logging.EventLevel.Debug, "BackupSelectionSection", this.GetType().Name + ".WriteSectionConditions(" + this.backupSelection.Conditions.Count + " condition(s))" );
 				WriteSectionConditions( writer, this.backupSelection.Conditions );
 			}
 
 			if (this.verifySelection != null) {
-				WelmeVio.Logging.EventLog.LogEvent( WelmeVio.Logging.EventLevel.Detailed, "VerifySelectionSection", this.GetType().Name + ".WriteSectionConditions(" + this.verifySelection.Conditions.Count + " condition(s))" );
+				WelmeVio.Logging.EventLog.LogEvent( WelmeVio.Logging.EventLevel.Debug, "VerifySelectionSection", this.GetType().Name + ".WriteSectionConditions(" + this.verifySelection.Conditions.Count + " condition(s))" );
 				WriteSectionConditions( writer, this.verifySelection.Conditions );
 			}
 		}

@@ -451,7 +451,7 @@ namespace WelmeVio.BA.Core
         }
         catch (Exception e)
         {
-          EventLog.LogError(ErrorLevel.Verbose, "ProgressReporting", "", "", e);
+          EventLog.LogError(ErrorLevel.DebugVerbose, "ProgressReporting", "", "", e);
         }
       }
     }
@@ -468,7 +468,7 @@ namespace WelmeVio.BA.Core
         }
         catch (Exception e)
         {
-          EventLog.LogError(ErrorLevel.Verbose, "ProgressReporting", "", "", e);
+          EventLog.LogError(ErrorLevel.DebugVerbose, "ProgressReporting", "", "", e);
         }
       }
     }

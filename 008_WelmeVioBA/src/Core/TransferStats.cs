@@ -327,7 +327,7 @@ namespace WelmeVio.BA.Core
       }
       else
       {
-        EventLog.LogError(ErrorLevel.Verbose, "TransferStats", "", "Lock acqusition failed in AddStats()");
+        EventLog.LogError(ErrorLevel.DebugVerbose, "TransferStats", "", "Lock acqusition failed in AddStats()");
       }
     }
 
@@ -371,7 +371,7 @@ namespace WelmeVio.BA.Core
       }
       else
       {
-        EventLog.LogError(ErrorLevel.Verbose, "TransferStats", "", "Lock acqusition faile in AddStats()");
+        EventLog.LogError(ErrorLevel.DebugVerbose, "TransferStats", "", "Lock acqusition faile in AddStats()");
       }
     }
 
@@ -387,7 +387,7 @@ namespace WelmeVio.BA.Core
         }
         catch (Exception e)
         {
-          EventLog.LogError(ErrorLevel.Verbose, "ProgressReporting", "", "", e);
+          EventLog.LogError(ErrorLevel.DebugVerbose, "ProgressReporting", "", "", e);
         }
       }
     }

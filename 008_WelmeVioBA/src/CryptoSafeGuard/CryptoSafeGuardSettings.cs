@@ -145,7 +145,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, "An error occurred inside SafeScanComplete", ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, "An error occurred inside SafeScanComplete", ex);
             }
         }
 
@@ -167,7 +167,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, "An error occurred inside UnsafeScanComplete", ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, "An error occurred inside UnsafeScanComplete", ex);
             }
         }
 
@@ -187,7 +187,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
                 // the lock.
                 if (!ProductConfig.CryptoSafeGuardEnableGracePeriod)
                 {
-                    EventLog.LogEvent(EventLevel.INFORMATIONAL, "RansomwareScan", string.Empty, "Grace period has been disabled via registry value 'CryptoSafeGuardEnableGracePeriod'");
+                    EventLog.LogEvent(EventLevel.Info, "RansomwareScan", string.Empty, "Grace period has been disabled via registry value 'CryptoSafeGuardEnableGracePeriod'");
                     return false;
                 }
 
@@ -198,7 +198,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, "An error occurred inside IsInGracePeriod", ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, "An error occurred inside IsInGracePeriod", ex);
                 return false;
             }
         }
@@ -217,7 +217,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, "An error occurred inside GetNumberOfConsecutiveSafeScans", ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, "An error occurred inside GetNumberOfConsecutiveSafeScans", ex);
                 return 0;
             }
         }
@@ -233,7 +233,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, String.Format("An error occurred inside {0}", nameof(this.GetCryptoSafeGuardVersion)), ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, String.Format("An error occurred inside {0}", nameof(this.GetCryptoSafeGuardVersion)), ex);
                 return null;
             }
         }
@@ -258,7 +258,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, String.Format("An error occurred inside {0}", nameof(this.SetCryptoSafeGuardVersion)), ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, String.Format("An error occurred inside {0}", nameof(this.SetCryptoSafeGuardVersion)), ex);
                 return false;
             }
             return false;
@@ -280,13 +280,13 @@ namespace WelmeVio.BA.CryptoSafeGuard
 
                 if (config == null)
                 {
-                    EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, $"CryptoSafeGuardConfiguration is null for job {jobKey} - returning {epoch}");
+                    EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, $"CryptoSafeGuardConfiguration is null for job {jobKey} - returning {epoch}");
                     return epoch;
                 }
 
                 if (config.CryptoSafeGuardIncrementalScanEpoch == null)
                 {
-                    EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, $"CryptoSafeGuardIncrementalScanEpoch is null for job {jobKey} - returning {epoch}");
+                    EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, $"CryptoSafeGuardIncrementalScanEpoch is null for job {jobKey} - returning {epoch}");
                     return epoch;
                 }
 
@@ -294,7 +294,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, "An error occurred inside GetCryptoSafeGuardIncrementalScanEpoch", ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, "An error occurred inside GetCryptoSafeGuardIncrementalScanEpoch", ex);
                 return epoch;
             }
         }
@@ -315,7 +315,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, "An error occurred inside RestartGracePeriod", ex);
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, "An error occurred inside RestartGracePeriod", ex);
             }
         }
 
@@ -338,7 +338,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
         {
             if (jobKey == null)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "RansomwareScan", string.Empty, "Job key is null in GetCryptoSafeGuardConfiguration");
+                EventLog.LogError(ErrorLevel.Critical, "RansomwareScan", string.Empty, "Job key is null in GetCryptoSafeGuardConfiguration");
                 return null;
             }
 

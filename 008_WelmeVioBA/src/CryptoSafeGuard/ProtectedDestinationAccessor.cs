@@ -47,7 +47,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             catch (Exception e)
             {
                 result.Conditions.Add(BackupConditionEnum.RANSOMWARE_PROTECTION_UNEXPECTED_ERROR);
-                EventLog.LogError(ErrorLevel.ERROR, "ProtectedDestinationAccessor", String.Empty, $"Error granting access to backup destination for the following apps: {String.Join(",", whitelistedApps)}", e);
+                EventLog.LogError(ErrorLevel.Error, "ProtectedDestinationAccessor", String.Empty, $"Error granting access to backup destination for the following apps: {String.Join(",", whitelistedApps)}", e);
             }
 
             // Runs even if granting failed, so the shield state still follows licence and
@@ -62,7 +62,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             catch (Exception e)
             {
                 result.Conditions.Add(BackupConditionEnum.RANSOMWARE_PROTECTION_UNEXPECTED_ERROR);
-                EventLog.LogError(ErrorLevel.ERROR, "ProtectedDestinationAccessor", String.Empty, "Error starting backup protector", e);
+                EventLog.LogError(ErrorLevel.Error, "ProtectedDestinationAccessor", String.Empty, "Error starting backup protector", e);
             }
 
             return result;
@@ -107,7 +107,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception e)
             {
-                EventLog.LogError(ErrorLevel.ERROR, "ProtectedDestinationAccessor", String.Empty, $"Error denying access to backup destination for the following apps: {String.Join(",", whitelistedApps)}", e);
+                EventLog.LogError(ErrorLevel.Error, "ProtectedDestinationAccessor", String.Empty, $"Error denying access to backup destination for the following apps: {String.Join(",", whitelistedApps)}", e);
             }
         }
 

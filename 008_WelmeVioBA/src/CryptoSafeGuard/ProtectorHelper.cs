@@ -395,7 +395,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
 
                     if (!protector.AddOrUpdateFilters(filters))
                     {
-                        EventLog.LogError(ErrorLevel.ERROR, "CryptoSafeGuard Protector", "",
+                        EventLog.LogError(ErrorLevel.Error, "CryptoSafeGuard Protector", "",
                             $"Failed to add some protector filters ({String.Join(";", paths)} - {String.Join(";", whitelist)}). Check the log.");
                         return protectPathsResult;
                     }
@@ -470,7 +470,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
 
                     if (!protector.DeleteFilters(deleteFilters))
                     {
-                        EventLog.LogError(ErrorLevel.ERROR, "CryptoSafeGuard Protector", "",
+                        EventLog.LogError(ErrorLevel.Error, "CryptoSafeGuard Protector", "",
                             $"Failed to delete some protector filters while unprotect ({String.Join(";", paths)}:{String.Join(";", whitelist)}). Check the log.");
                     }
                 }
@@ -507,7 +507,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
 
                     if (!protector.DeleteFilters(filters))
                     {
-                        EventLog.LogError(ErrorLevel.ERROR, "CryptoSafeGuard Protector", "",
+                        EventLog.LogError(ErrorLevel.Error, "CryptoSafeGuard Protector", "",
                             "Failed to delete some protector filters. Check the log.");
                     }
 
@@ -691,7 +691,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
                         if (!protector.DeleteFilters(filtersToRemove))
                         {
                             removalOk = false;
-                            EventLog.LogError(ErrorLevel.ERROR, "CryptoSafeGuard Protector", "", "Failed to delete some protector filters while removing duplicates. Check the log.");
+                            EventLog.LogError(ErrorLevel.Error, "CryptoSafeGuard Protector", "", "Failed to delete some protector filters while removing duplicates. Check the log.");
                         }
                     }
                 }
@@ -706,7 +706,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch(Exception e)
             {
-                EventLog.LogError(WelmeVio.Logging.ErrorLevel.ERROR, "CryptoSafeGuard", "", "Failed to remove duplicate filter(s)", e);
+                EventLog.LogError(WelmeVio.Logging.ErrorLevel.Error, "CryptoSafeGuard", "", "Failed to remove duplicate filter(s)", e);
             }
         }
 
@@ -785,7 +785,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
                         if (!protector.AddOrUpdateFilters(upgradesFilters))
                         {
                             updateOk = false;
-                            EventLog.LogError(ErrorLevel.ERROR, "CryptoSafeGuard Protector", "", "Failed to update some protector filters. Check the log.");
+                            EventLog.LogError(ErrorLevel.Error, "CryptoSafeGuard Protector", "", "Failed to update some protector filters. Check the log.");
                         }
                     }
                 }
@@ -799,7 +799,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
             }
             catch (Exception e)
             {
-                EventLog.LogError(ErrorLevel.ERROR, nameof(ProtectorHelper), String.Empty, $"Error upgrading protector whitelist version from {whitelistConfigVersion} to {targetWhitelistConfigVersion}", e);
+                EventLog.LogError(ErrorLevel.Error, nameof(ProtectorHelper), String.Empty, $"Error upgrading protector whitelist version from {whitelistConfigVersion} to {targetWhitelistConfigVersion}", e);
             }
         }
     }

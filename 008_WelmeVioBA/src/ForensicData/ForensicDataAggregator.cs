@@ -76,7 +76,7 @@ namespace WelmeVio.BA.ForensicData
 			}
 			catch (Exception e)
 			{
-				EventLog.LogError(ErrorLevel.Debug, nameof(ForensicDataAggregator), string.Empty, string.Format("Collector {0} failed", collector.ForensicDataType), e);
+				EventLog.LogError(ErrorLevel.DebugVerbose, nameof(ForensicDataAggregator), string.Empty, string.Format("Collector {0} failed", collector.ForensicDataType), e);
 				collector.Result = ForensicDataCollectorResult.ErroredResult;
 			}
 			result.AddOrUpdate(collector.ForensicDataType, collector.Result);

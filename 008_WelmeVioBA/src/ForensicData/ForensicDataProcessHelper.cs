@@ -30,7 +30,7 @@ namespace WelmeVio.BA.ForensicData
 
                 if (exitCode != 0)
                 {
-                    EventLog.LogError(ErrorLevel.Debug, nameof(ForensicDataProcessHelper), string.Empty,
+                    EventLog.LogError(ErrorLevel.DebugVerbose, nameof(ForensicDataProcessHelper), string.Empty,
                         $"{filePath} {arguments} returned exit code {exitCode}");
 
                     if (!collectOnFailure)
@@ -47,7 +47,7 @@ namespace WelmeVio.BA.ForensicData
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.Debug, nameof(ForensicDataProcessHelper), string.Empty,
+                EventLog.LogError(ErrorLevel.DebugVerbose, nameof(ForensicDataProcessHelper), string.Empty,
                     $"Error when running {filePath} {arguments}", ex);
 
                 if (ex is TimeoutException)

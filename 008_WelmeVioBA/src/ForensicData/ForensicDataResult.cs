@@ -105,7 +105,7 @@ namespace WelmeVio.BA.ForensicData
                 }
                 catch (Exception ex)
                 {
-                    EventLog.LogError(ErrorLevel.Debug, nameof(ForensicDataResult), string.Empty,
+                    EventLog.LogError(ErrorLevel.DebugVerbose, nameof(ForensicDataResult), string.Empty,
                         $"Error saving forensics to path '{_zipFilePath}'", ex);
 
                     // Cleared so a failed or partial archive is never copied to the destination.
@@ -135,7 +135,7 @@ namespace WelmeVio.BA.ForensicData
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.Debug, nameof(ForensicDataResult), string.Empty,
+                EventLog.LogError(ErrorLevel.DebugVerbose, nameof(ForensicDataResult), string.Empty,
                     $"Error copying forensics to path '{targetFilePath}'", ex);
                 
             }

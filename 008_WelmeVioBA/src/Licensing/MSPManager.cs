@@ -122,7 +122,7 @@ namespace WelmeVio.BA.Licensing
 		/// </summary>
 		public bool Verify(string domainAndUser)
 		{
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Licensing", string.Format("MSP verification of '{0}' refused: the licence server can't be reached", domainAndUser));
+			EventLog.LogEvent(EventLevel.Info, "Licensing", string.Format("MSP verification of '{0}' refused: the licence server can't be reached", domainAndUser));
 			return false;
 		}
 

@@ -202,7 +202,7 @@ namespace WelmeVio.BA.Notifications
 		public static void SendToMailRecipients(Notification notification, MailRecipients recipients)
 		{
 			// The count is taken before sending and includes every recipient type in the list.
-			EventLog.LogEvent(EventLevel.Detail, "Notification", string.Format(lsSendingEmailFormat, notification.ToSubject(), recipients.GetAllRecipients().Count), recipients.ToString());
+			EventLog.LogEvent(EventLevel.Debug, "Notification", string.Format(lsSendingEmailFormat, notification.ToSubject(), recipients.GetAllRecipients().Count), recipients.ToString());
 
 			MailContent mailContent = new MailContent();
 			// Inline images in the HTML body are resolved relative to the reports folder.

@@ -276,17 +276,17 @@ namespace WelmeVio.BA.Notifications
                         File.Copy(imagePath, dst, true);
                     }
                 }
-                EventLog.LogEvent(EventLevel.Detail, "Notification", string.Format(lsSaveFile, dest.FileType.ToString()), destination);
+                EventLog.LogEvent(EventLevel.Debug, "Notification", string.Format(lsSaveFile, dest.FileType.ToString()), destination);
             }
             catch (Win32Exception exc)
             {
                 // Failures are logged and never rethrown, so one bad destination does not stop the
                 // caller.
-                EventLog.LogError(ErrorLevel.MediumError, "Notification", exc.ErrorCode.ToString(), string.Format(lsSaveFile, dest.FileType.ToString()), exc.Message);
+                EventLog.LogError(ErrorLevel.Medium, "Notification", exc.ErrorCode.ToString(), string.Format(lsSaveFile, dest.FileType.ToString()), exc.Message);
             }
             catch (Exception exc)
             {
-                EventLog.LogError(ErrorLevel.MediumError, "Notification", "0", string.Format(lsSaveFile, dest.FileType.ToString()), exc.Message);
+                EventLog.LogError(ErrorLevel.Medium, "Notification", "0", string.Format(lsSaveFile, dest.FileType.ToString()), exc.Message);
             }
         }
 

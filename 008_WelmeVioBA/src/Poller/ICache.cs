@@ -1,4 +1,5 @@
 using WelmeVio.BA.Daemons;
+using PrineRex.Poller;
 
 namespace WelmeVio.BA.Poller {
 	/// <summary>

@@ -67,7 +67,7 @@ namespace WelmeVio.BA.WebServices
                 {
                     // Failures are logged at debug level and the loop goes on, so one bad app does
                     // not stop the rest.
-                    EventLog.LogError(ErrorLevel.Debug, "FirewallHelper", "", "GrantAuthorization", ex);
+                    EventLog.LogError(ErrorLevel.DebugVerbose, "FirewallHelper", "", "GrantAuthorization", ex);
                     success = false;
                 }
             }
@@ -96,7 +96,7 @@ namespace WelmeVio.BA.WebServices
                 }
                 catch (Exception ex)
                 {
-                    EventLog.LogError(ErrorLevel.Debug, "FirewallHelper", "", "RemoveAuthorization", ex);
+                    EventLog.LogError(ErrorLevel.DebugVerbose, "FirewallHelper", "", "RemoveAuthorization", ex);
                     success = false;
                 }
             }

@@ -71,7 +71,7 @@ namespace WelmeVio.BA.WebServices
 
 					if (response.ContentType == UsageLogsWebQuery.ContentTypeEnum.Success)
 					{
-						EventLog.LogEvent(EventLevel.EventDebugAndSupport, "UsageLogsUploader", "Usage logs upload succeeded.");
+						EventLog.LogEvent(EventLevel.Debug, "UsageLogsUploader", "Usage logs upload succeeded.");
 
 						// If the upload succeeded but the file cannot be deleted, it is renamed
 						// with a trailing "~". This appears meant to keep it from being picked up
@@ -84,7 +84,7 @@ namespace WelmeVio.BA.WebServices
 						continue;
 					}
 
-					EventLog.LogError(ErrorLevel.ErrorNotifyAll, "UsageLogsUploader", response.ContentType.ToString(), 
+					EventLog.LogError(ErrorLevel.Error, "UsageLogsUploader", response.ContentType.ToString(), 
 						string.Format("Unexpected response for usage logs upload: {0}", response.Text));
 
 					// It fails to send but it checks and if the file is older than 14 days, delete them to cleanup.
@@ -102,7 +102,7 @@ namespace WelmeVio.BA.WebServices
 		{
 			if (e.Error != null)
 			{
-				EventLog.LogError(ErrorLevel.ErrorMustReport, "UsageLogsUploader", "", "Unexpected error",
+				EventLog.LogError(ErrorLevel.Error, "UsageLogsUploader", "", "Unexpected error",
 					e.Error);
 			}
 		}

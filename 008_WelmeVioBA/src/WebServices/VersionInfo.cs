@@ -580,7 +580,7 @@ namespace WelmeVio.BA.WebServices
 					}
 					catch (Exception ex)
 					{
-						EventLog.LogError(ErrorLevel.ErrorNotifyAll, "Updgrade", "505", "Stop service/Console failed", ex,
+						EventLog.LogError(ErrorLevel.Error, "Updgrade", "505", "Stop service/Console failed", ex,
 							"PrineRex attempted to stop due to an upgrade request, but failed.");
 					}
 				}
@@ -669,7 +669,7 @@ namespace WelmeVio.BA.WebServices
 			}
 			catch (Exception ex)
 			{
-				EventLog.LogError(ErrorLevel.ErrorNotifyAll, "Upgrade", "507", "Failed to determine licence details for the version check",
+				EventLog.LogError(ErrorLevel.Error, "Upgrade", "507", "Failed to determine licence details for the version check",
 					ex, "PrineRex could not determine its licence details while checking for a newer version. The check still ran, and the website answered as it would have before.");
 				return string.Empty;
 			}
@@ -739,7 +739,7 @@ namespace WelmeVio.BA.WebServices
 					// the sixth is refused.
 					if (redirectsRemaining <= 0)
 					{
-						EventLog.LogError(ErrorLevel.ErrorNotifyAll, "Upgrade", "508", "Too many redirects fetching latest version info",
+						EventLog.LogError(ErrorLevel.Error, "Upgrade", "508", "Too many redirects fetching latest version info",
 							string.Format("PrineRex stopped checking for a newer version after following {0} redirects. The last was to {1}.", MaxRedirects, redirectUrl));
 						return;
 					}
@@ -755,7 +755,7 @@ namespace WelmeVio.BA.WebServices
 					string nextBody = resendsBody ? licencePostBody : string.Empty;
 
 					// Do not dump the licence fields, which are on nextBody not here - that would only disclose them to someone collecting debug reports
-					EventLog.LogDebug(EventLevel.EventDebugAndSupport, "VersionInfo", string.Format("Redirecting to {0} after {1} as {2}, licence fields {3}",
+					EventLog.LogDebug(EventLevel.Debug, "VersionInfo", string.Format("Redirecting to {0} after {1} as {2}, licence fields {3}",
 						redirectUrl, (int)webResponse.StatusCode, nextMethod, string.IsNullOrEmpty(nextBody) ? "dropped" : "re-sent"));
 
 					// Location is passed as given, not as the resolved redirectTarget. A relative
@@ -779,7 +779,7 @@ namespace WelmeVio.BA.WebServices
 			}
 			catch (Exception ex)
 			{
-				EventLog.LogError(ErrorLevel.ErrorNotifyAll, "Upgrade", "506", "Failed to fetch latest version info", ex,
+				EventLog.LogError(ErrorLevel.Error, "Upgrade", "506", "Failed to fetch latest version info", ex,
 					string.Format("PrineRex attempted to contact the website to check for newer versions but failed - {0}. Request: {1}; Response: {2}",
 								productName, webAddress, responseFromUrl));
 			}

@@ -112,7 +112,7 @@ namespace WelmeVio.BA.WebServices
                         // Replaces urlServer for this instance, so later calls go straight to the
                         // new location; a redirect loop recurses without limit.
                         urlServer = resp.Headers["Location"];
-                        EventLog.LogDebug(EventLevel.Verbose, logCategory, $"Redirecting to {urlServer}");
+                        EventLog.LogDebug(EventLevel.DebugVerbose, logCategory, $"Redirecting to {urlServer}");
                         return POST(additionalData, out response, httpProtocolVersion);
                     }
 
@@ -132,7 +132,7 @@ namespace WelmeVio.BA.WebServices
                         {
                             respTruncated = respTruncated.Substring(0, 256) + "...";
                         }
-                        EventLog.LogEvent(EventLevel.Basic, logCategory, logTitleQueryPOST,
+                        EventLog.LogEvent(EventLevel.Info, logCategory, logTitleQueryPOST,
                             string.Format(logPOSTDetails, modifiedServerUrl, addDataTruncated, resp.StatusCode, respTruncated)
                         );
                     }
@@ -147,7 +147,7 @@ namespace WelmeVio.BA.WebServices
                 {
                     addDataTruncated = addDataTruncated.Substring(0, 256) + "...";
                 }
-                EventLog.LogError(ErrorLevel.Detailed, 
+                EventLog.LogError(ErrorLevel.DebugVerbose, 
                     logCategory, string.Empty, logTitleQueryError, ex,
                     string.Format(logPOSTDetails, modifiedServerUrl, addDataTruncated, string.Empty, string.Empty)
                 );

@@ -325,7 +325,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
                 }
                 catch (Exception ex)
                 {
-                    LogError(WelmeVio.Logging.ErrorLevel.OpXpress, BackupConditionEnum.SUCCESSFUL, ex);
+                    LogError(WelmeVio.Logging.ErrorLevel.Error, BackupConditionEnum.SUCCESSFUL, ex);
                     throw;
                 }
                 finally

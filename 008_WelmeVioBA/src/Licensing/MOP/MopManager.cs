@@ -55,7 +55,7 @@ namespace WelmeVio.BA.Licensing.MOP
 
 		private static T Refuse<T>(string request) where T : MopResponse, new()
 		{
-			EventLog.LogEvent(EventLevel.ProcessMinor, "Licensing", string.Format("{0} ({1})", Refused, request));
+			EventLog.LogEvent(EventLevel.Debug, "Licensing", string.Format("{0} ({1})", Refused, request));
 			return new T { Success = false, Message = Refused };
 		}
 

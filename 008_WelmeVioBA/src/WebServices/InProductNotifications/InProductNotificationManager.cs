@@ -25,7 +25,7 @@ namespace WelmeVio.BA.WebServices.InProductNotifications
             feed = RuleParser.ParseFeed(json);
             foreach (string error in feed.ParseErrors)
             {
-                EventLog.LogDebug(EventLevel.Verbose, "Notifications", error);
+                EventLog.LogDebug(EventLevel.DebugVerbose, "Notifications", error);
             }
         }
 
@@ -59,7 +59,7 @@ namespace WelmeVio.BA.WebServices.InProductNotifications
                 }
                 catch (Exception ex)
                 {
-                    EventLog.LogError(ErrorLevel.Moderate, "Notifications", "0", "In-product notification rules", ex,
+                    EventLog.LogError(ErrorLevel.Medium, "Notifications", "0", "In-product notification rules", ex,
                         "Skipped a notification rule that failed to evaluate: " + (notification == null ? "<null>" : notification.Id));
                 }
             }
@@ -86,7 +86,7 @@ namespace WelmeVio.BA.WebServices.InProductNotifications
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.Moderate, "Notifications", "0", "In-product notification rules", ex,
+                EventLog.LogError(ErrorLevel.Medium, "Notifications", "0", "In-product notification rules", ex,
                     "Could not read the notification rule file: " + path);
                 return null;
             }
@@ -105,7 +105,7 @@ namespace WelmeVio.BA.WebServices.InProductNotifications
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.Moderate, "Notifications", "0", "In-product notification rules", ex,
+                EventLog.LogError(ErrorLevel.Medium, "Notifications", "0", "In-product notification rules", ex,
                     "Could not resolve the notification rule file path.");
                 return null;
             }

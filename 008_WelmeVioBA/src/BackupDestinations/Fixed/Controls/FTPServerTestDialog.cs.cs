@@ -154,11 +154,11 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
                 // skipped and errorMessage carries the first failure's text into the result.
                 if (success = ftp.Client.Connect(ref errorMessage))
                 {
-                    myActivity[0].End(ActivityStatus.Successful);
+                    myActivity[0].End(ActivityStatus.Success);
                 }
                 else
                 {
-                    myActivity[0].End(ActivityStatus.Failed);
+                    myActivity[0].End(ActivityStatus.Error);
                 };
             }
 
@@ -177,10 +177,10 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
                     myActivity[1].End(ActivityStatus.Skipped);
 
                 else if (success = ftp.Client.Login(ref errorMessage))
-                    myActivity[1].End(ActivityStatus.Successful);
+                    myActivity[1].End(ActivityStatus.Success);
 
                 else
-                    myActivity[1].End(ActivityStatus.Failed);
+                    myActivity[1].End(ActivityStatus.Error);
             }
 
             if (bw.CancellationPending)
@@ -193,11 +193,11 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
                 myActivity[2].Start();
                 if (success = ftp.Client.CreateBackupPath(ref errorMessage))
                 {
-                    myActivity[2].End(ActivityStatus.Successful);
+                    myActivity[2].End(ActivityStatus.Success);
                 }
                 else
                 {
-                    myActivity[2].End(ActivityStatus.Failed);
+                    myActivity[2].End(ActivityStatus.Error);
                 };
             }
 
@@ -227,11 +227,11 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
                 if (success = ftp.Client.TransferSingleFile(fileInfo.FullName, null, ref errorMessage))
                 {
-                    myActivity[3].End(ActivityStatus.Successful);
+                    myActivity[3].End(ActivityStatus.Success);
                 }
                 else
                 {
-                    myActivity[3].End(ActivityStatus.Failed);
+                    myActivity[3].End(ActivityStatus.Error);
                 };
 
                 // The local copy is deleted whether or not the upload succeeded; a failed upload
@@ -251,11 +251,11 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
                 // for a file that was not created.
                 if (success = ftp.Client.DeleteFile(filename, ref errorMessage))
                 {
-                    myActivity[4].End(ActivityStatus.Successful);
+                    myActivity[4].End(ActivityStatus.Success);
                 }
                 else
                 {
-                    myActivity[4].End(ActivityStatus.Failed);
+                    myActivity[4].End(ActivityStatus.Error);
                 };
             }
 
@@ -267,11 +267,11 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
             if (success)
             {
-                myActivity.End(ActivityStatus.Successful);
+                myActivity.End(ActivityStatus.Success);
             }
             else
             {
-                myActivity.End(ActivityStatus.Failed);
+                myActivity.End(ActivityStatus.Error);
             }
 
 

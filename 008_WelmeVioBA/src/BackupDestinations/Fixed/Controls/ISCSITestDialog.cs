@@ -321,7 +321,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
                 bool retVal = TestConnectionStep(stepNum, skip, ref errorMessage);
 
                 if (retVal == true)
-                    this.myActivity[stepNum].End(ActivityStatus.Completed);
+                    this.myActivity[stepNum].End(ActivityStatus.Success);
                 else
                 {
                     this.myActivity[stepNum].End(ActivityStatus.Error);
@@ -333,7 +333,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
             if (skip == true)
                 this.myActivity.End(ActivityStatus.Error);
             else
-                this.myActivity.End(ActivityStatus.Completed);
+                this.myActivity.End(ActivityStatus.Success);
 
             // Success means no step failed and no cancel was seen. A cancel with no error
             // therefore reports as failed with an empty message.

@@ -150,7 +150,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
             this.myActivity[0].Start();
             RsyncExitCode errLvl = replicator.TestConnection(this.rsync.RemotePath);
             bool success = errLvl == RsyncExitCode.Success;
-            ActivityStatus status = (success) ? ActivityStatus.COMPLETED : ActivityStatus.FAILED;
+            ActivityStatus status = (success) ? ActivityStatus.Success : ActivityStatus.Error;
             this.myActivity[0].End(status, default(DateTime));
             this.myActivity.End(status, default(DateTime));
             // Built on success too. TestComplete ignores it then.

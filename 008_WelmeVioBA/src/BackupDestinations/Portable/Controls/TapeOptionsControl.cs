@@ -132,7 +132,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
                         WindowsInfo.Instance.WindowsVersion != WindowsVersion.Win2K ) )
                     {
                         string message2 = string.Format( lsRSMNotInstalled, managementException.Message );
-                        EventLog.LogError( ErrorLevel.LocalizedError, thisLogCategory.Category, "TapeOptionsControl.StartDetect", message2, managementException );
+                        EventLog.LogError( ErrorLevel.Error, thisLogCategory.Category, "TapeOptionsControl.StartDetect", message2, managementException );
                         MessageBox.Show( message2 );
                         return false;
                     }
@@ -151,7 +151,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             {
                 //  could be a problem with the WMI call - proceed and hope for the best
                 string message2 = string.Format( lsUnableToDetermineTheStatusOfTheRSMServiceFormat, e.Message );
-                EventLog.LogError( ErrorLevel.LocalizedError, thisLogCategory.Category, "TapeOptionsControl.StartDetect", message2, e );
+                EventLog.LogError( ErrorLevel.Error, thisLogCategory.Category, "TapeOptionsControl.StartDetect", message2, e );
                 // Detection goes ahead when the service status cannot be read.
                 return true;
             }
