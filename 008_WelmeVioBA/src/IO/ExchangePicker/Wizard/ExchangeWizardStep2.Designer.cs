@@ -46,7 +46,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard
             if (!epTreeControl1.Populated & !SkipOver)
             {
                 epTreeControl1.PopulateTree();
-                WizardControl.ButtonsEnabled = false;
+                OnRequestButtonsDisable(WizardAction.Back, WizardAction.Next, WizardAction.Finish);
             }
             base.WizardGotFocus(action);
         }
@@ -132,13 +132,13 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard
         private void epTreeControl1_TreeSearchStarted(object sender, EventArgs e)
         {
             //Disable the wizard buttons
-            WizardControl.ButtonsEnabled = false;
+            OnRequestButtonsDisable(WizardAction.Back, WizardAction.Next, WizardAction.Finish);
         }
 
         private void epTreeControl1_TreeSearchFinished(object sender, EventArgs e)
         {
             //Enable the wizard buttons
-            WizardControl.ButtonsEnabled = true;
+            OnRequestButtonsEnable(WizardAction.Back, WizardAction.Next, WizardAction.Finish);
         }
 
         #region [ Localized settings ]

@@ -127,6 +127,12 @@ namespace WelmeVio.Windows.Forms.Wizard
 		}
 
 		/// <summary>
+		/// Whether clicking a completed step in the side list goes back to it.
+		/// </summary>
+		[DefaultValue(true)]
+		public bool AllowMouseBack { get; set; } = true;
+
+		/// <summary>
 		/// The form the wizard sits on, or null while it is on none.
 		/// </summary>
 		[Browsable(false)]
@@ -326,7 +332,7 @@ namespace WelmeVio.Windows.Forms.Wizard
 		private void stepLabel_Click(object sender, EventArgs e)
 		{
 			WizardStepLabel label = (WizardStepLabel)sender;
-			if (label.Status != StepStatus.Complete)
+			if (!AllowMouseBack || label.Status != StepStatus.Complete)
 				return;
 			while (currentStepNumber > label.StepNumber)
 			{

@@ -76,6 +76,22 @@ namespace WelmeVio.Windows.Forms.Wizard
 
         #region Events
 
+        /// <summary>
+        /// The wizard this step is shown in; null until it is added to one.
+        /// </summary>
+        protected WizardControl WizardControl
+        {
+            get
+            {
+                Control control = Parent;
+                while (control != null && !(control is WizardControl))
+                {
+                    control = control.Parent;
+                }
+                return (WizardControl)control;
+            }
+        }
+
         public event EventHandler RequestLabelRefresh;
         /// <summary>
         /// The null check is needed because the event field is null when nothing is subscribed.
