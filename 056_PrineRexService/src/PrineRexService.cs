@@ -52,11 +52,11 @@ namespace PrineRexService
 
             var field = typeof(ServiceBase).GetField("acceptedCommands",
                 BindingFlags.Instance | BindingFlags.NonPublic);
-            // If the private field is absent the constructor throws, so the service cannot be
-            // created without preshutdown support.
+            // A ServiceBase without the private field (Mono's) has no service control manager
+            // preshutdown to accept, so the service runs without it.
             if (field == null)
             {
-                throw new Exception("acceptedCommands field not found");
+                return;
             }
 
             // The existing flags are kept and only the preshutdown bit is added; writing the
@@ -102,6 +102,21 @@ namespace PrineRexService
             }
             else
                 base.OnCustomCommand(command);
+        }
+
+        /// <summary>
+        /// Asks the service control manager for more time; a host with no such manager (Mono's
+        /// mono-service) does not implement the request and waits anyway.
+        /// </summary>
+        private new void RequestAdditionalTime(int milliseconds)
+        {
+            try
+            {
+                base.RequestAdditionalTime(milliseconds);
+            }
+            catch (NotImplementedException)
+            {
+            }
         }
 
         protected override void OnStart(string[] args)
@@ -275,7 +290,7 @@ namespace PrineRexService
                 // Any kind of resume checks for jobs that were missed during sleep.
                 case PowerBroadcastStatus.ResumeAutomatic:
                 case PowerBroadcastStatus.ResumeCritical:
-                    LoggingHelper.LogDebug(this, $"{nameof(OnPowerEvent)}: PowerStatus={powerStatus}. Checking for missed jobs...", sourceLineNumber: 226);
+                    LoggingHelper.LogDebug(this, $"{nameof(OnPowerEvent)}: PowerStatus={powerStatus}. Checking for missed jobs...", lineNumber: 226);
                     WelmeVio.PrineRex.Services.PrineRexService.CheckForMissedJobs();
                     break;
             }

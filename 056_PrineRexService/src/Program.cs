@@ -11,7 +11,14 @@ namespace PrineRexService
         static void Main(string[] args)
         {
             // Extra security so service can write to Application event log
-            ComSecurity.InitializeSecurity();
+            try
+            {
+                ComSecurity.InitializeSecurity();
+            }
+            catch (System.DllNotFoundException)
+            {
+                // COM (ole32) exists only on Windows; elsewhere the service runs without it.
+            }
 
             new Program().Main();
         }
