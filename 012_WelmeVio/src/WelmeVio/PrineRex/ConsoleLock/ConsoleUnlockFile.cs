@@ -145,7 +145,7 @@ namespace WelmeVio.PrineRex.ConsoleLock
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.PrineRex, "ConsoleUnlockFile", "", "LoadAndValidate", ex);
+                EventLog.LogError(ErrorLevel.Error, "ConsoleUnlockFile", "", "LoadAndValidate", ex);
                 errorDetails = ex.Message;
                 return false;
             }
