@@ -5,7 +5,6 @@ using WelmeVio.BA.ServiceProcess;
 using WelmeVio.BA.Licensing;
 using WelmeVio.BA.WebServices;
 using WelmeVio.PrineRex.Setup;
-using WelmeVio.BA.BARegistry;
 using WelmeVio.Licensing;
 using System.Collections.Generic;
 using WelmeVio.Preferences;

@@ -26,7 +26,6 @@ using Path = WelmeVio.Traverser.Path;
 using Replicator = WelmeVio.Replicator;
 using EventLog = WelmeVio.Logging.EventLog;
 using ErrorLevel = WelmeVio.Logging.ErrorLevel;
-using WelmeVio.BA.BARegistry;
 
 namespace WelmeVio.PrineRex.Setup
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 
-using WelmeVio.BA.BARegistry;
 using WelmeVio.BA.Licensing;
 using WelmeVio.Logging;
 using WelmeVio.Preferences;
