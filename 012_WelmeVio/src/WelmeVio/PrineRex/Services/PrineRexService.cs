@@ -105,11 +105,6 @@ namespace WelmeVio.PrineRex.Services
             get { return internalShutDown; }
         }
 
-        public StandardLoggingCommandDaemon StandardLoggingCommandDaemon
-        {
-            get { return standardLoggingCommandDaemon; }
-        }
-
         public SettingsCommandDaemon SettingsCommandDaemon
         {
             get { return settingsCommandDaemon; }
@@ -127,6 +122,8 @@ namespace WelmeVio.PrineRex.Services
             }
         }
 
+        // The BA daemon's part is in PrineRexService.BA.cs, which joins the build with 008's
+        // BACommandDaemon; until then the service hosts the settings and logging daemons only.
         partial void StartBADaemon();
         partial void EndBADaemon();
         partial void CheckBADaemonForMissedJobs();
