@@ -288,7 +288,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
             // 2010 and later list databases directly. Older versions go through storage groups,
             // and the names are prefixed as "SG\DB", for example "First Storage Group\Mailbox
             // Database".
-            if (server.IsExchange2010OrHigher)
+            if (server.IsExchange2010 || server.IsExchange2013OrHigher)
             {
                 foreach (string ADsPath in ExchangeQuery.EnumerateExchangeDatabasePathsWithAuth2010(server.DirectoryServer, server.ADsPath, logon.LDAPUsername, logon.Password))
                 {
