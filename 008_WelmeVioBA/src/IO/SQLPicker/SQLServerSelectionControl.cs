@@ -130,7 +130,7 @@ namespace WelmeVio.BA.IO.SQLPicker
                 ssc.LoadMe();
                 controls.Add(ssc);
             }
-            this.serversContainer.Add(controls);
+            this.serversContainer.Add((Control[])controls.ToArray(typeof(Control)));
         }
 
 

@@ -407,7 +407,7 @@ namespace WelmeVio.BA.IO.SQLPicker
                 }
             }
 
-            databasePanel.Add(checkBoxes);
+            databasePanel.Add((Control[])checkBoxes.ToArray(typeof(Control)));
         }
 
 
