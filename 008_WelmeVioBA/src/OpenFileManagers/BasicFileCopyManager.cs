@@ -36,7 +36,7 @@ namespace WelmeVio.BA.OpenFileManagers
             {
                 // A failure to create the folder is ignored here; CopyFile creates each target
                 // directory anyway.
-                DirectoryEx.CreateEntireDirectory(OpenFilesFolder);
+                DirectoryEx.CreateDirectoryWithRetry(OpenFilesFolder);
             }
             catch
             {
