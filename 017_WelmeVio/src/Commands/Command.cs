@@ -25,11 +25,34 @@ namespace WelmeVio.Commands
 			set { priority = value; }
 		}
 
+		private Exception commandException;
+
+		/// <summary>
+		/// The exception Execute ended with; null while it has not failed.
+		/// </summary>
+		public Exception CommandException
+		{
+			get { return commandException; }
+		}
+
+		public bool CommandSuccessful
+		{
+			get { return commandException == null; }
+		}
+
 		protected abstract void Execute();
 
 		public virtual ICommand Invoke()
 		{
-			Execute();
+			try
+			{
+				Execute();
+			}
+			catch (Exception exception)
+			{
+				commandException = exception;
+				throw;
+			}
 			return this;
 		}
 

@@ -115,7 +115,7 @@ namespace WelmeVio.BA.Daemons.Core
         {
             this.runMode = runMode;
 
-            jobService = JobService.Instance;
+            jobService = WelmeVio.BA.BackupJobs.JobService.Instance;
             activityService = ActivityService.GetInstance();
             notificationService = NotificationService.GetInstance();
             backupHistory = BackupHistory.GetInstance();

@@ -71,6 +71,15 @@ namespace WelmeVio.BA.Daemons.Core
 			return BACommandDaemon.GetInstance();
 		}
 
+		/// <summary>
+		/// The callback of a command begun without waiting: ends it, so its async handle is
+		/// closed (a failure of the command surfaces here).
+		/// </summary>
+		protected void EnsureCommandEnded(IAsyncResult result)
+		{
+			((ICommandAsyncResult)result).EndInvoke();
+		}
+
 		private void OnBADaemonConnectionError()
 		{
 			// The call goes through EventsHelper.UnsafeFire with the handler field as it stands,
@@ -139,26 +148,26 @@ namespace WelmeVio.BA.Daemons.Core
 		/// </summary>
 		public override ICommand Invoke(ICommand command, TimeSpan timeout)
 		{
-			LogDebugVerbose(EventLog.WFApplicationEventCode.IPC,
+			EventLog.LogDebugVerbose("IPC",
 				"FlexibleBADaemonProxy.Invoke - Enter",
 				"Called for {0}".FormatWith(command));
 
 			try
 			{
 				ICommand result = base.Invoke(command, timeout);
-				LogDebugVerbose(EventLog.WFApplicationEventCode.IPC, "FlexibleDaemonProxy.Invoke - Exit (success)");
+				EventLog.LogDebugVerbose("IPC", "FlexibleDaemonProxy.Invoke - Exit (success)");
 				return result;
 			}
 			catch (RemotingServerException ex)
 			{
-				LogDebugVerbose(EventLog.WFApplicationEventCode.IPC, "FlexibleDaemonProxy.Invoke", "Exception during invoke - {0}", ex);
+				EventLog.LogDebugVerbose("IPC", "FlexibleDaemonProxy.Invoke", "Exception during invoke - {0}".FormatWith(ex));
 				OnBADaemonConnectionError();
 				Thread.Sleep(1000);
 				throw;
 			}
 			catch (TimeoutException ex)
 			{
-				LogDebugVerbose(EventLog.WFApplicationEventCode.IPC, "FlexibleDaemonProxy.Invoke", "Timeout during invoke - {0}", ex);
+				EventLog.LogDebugVerbose("IPC", "FlexibleDaemonProxy.Invoke", "Timeout during invoke - {0}".FormatWith(ex));
 				OnBADaemonConnectionError();
 				Thread.Sleep(1000);
 				throw;

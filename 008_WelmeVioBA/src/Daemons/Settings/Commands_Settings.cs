@@ -72,7 +72,7 @@ namespace WelmeVio.BA.Daemons.Settings
         protected override void Execute()
         {
             // The result is only filled in here; before execution SectionNamesAndData is null.
-            this.sectionNamesAndData = SettingsDaemonProxy.GetInstance().FindSectionsAndData(sectionNameFilter);
+            this.sectionNamesAndData = SettingsDaemonProxy.Instance.FindSectionsAndData(sectionNameFilter);
         }
     }
 
@@ -127,7 +127,7 @@ namespace WelmeVio.BA.Daemons.Settings
         protected override void Execute()
         {
             // SectionNames stays null until this runs.
-            this.sectionNames = SettingsDaemonProxy.GetInstance().FindSections(sectionNameFilter);
+            this.sectionNames = SettingsDaemonProxy.Instance.FindSections(sectionNameFilter);
         }
     }
 
@@ -173,7 +173,7 @@ namespace WelmeVio.BA.Daemons.Settings
         protected override void Execute()
         {
             // Nothing is returned; success is left to the command's own status.
-            SettingsDaemonProxy.GetInstance().DeleteSection(sectionName);
+            SettingsDaemonProxy.Instance.DeleteSection(sectionName);
         }
     }
 
@@ -201,7 +201,7 @@ namespace WelmeVio.BA.Daemons.Settings
         /// </summary>
         protected override void Execute()
         {
-            SettingsDaemonProxy.GetInstance().CheckIsAlive();
+            SettingsDaemonProxy.Instance.CheckIsAlive();
         }
     }
 
@@ -263,7 +263,7 @@ namespace WelmeVio.BA.Daemons.Settings
 
         protected override void Execute()
         {
-            SettingsDaemonProxy.GetInstance().SaveSections(sectionName, sectionData);
+            SettingsDaemonProxy.Instance.SaveSections(sectionName, sectionData);
         }
     }
 
@@ -318,7 +318,7 @@ namespace WelmeVio.BA.Daemons.Settings
         protected override void Execute()
         {
             // SectionData has no setter; it is set only from the forwarded load.
-            this.sectionData = SettingsDaemonProxy.GetInstance().LoadSections(sectionName);
+            this.sectionData = SettingsDaemonProxy.Instance.LoadSections(sectionName);
         }
     }
 
@@ -331,7 +331,7 @@ namespace WelmeVio.BA.Daemons.Settings
 	public class RedirectedSettingsDaemonProxy : SettingsDaemonProxy
 	{
         public RedirectedSettingsDaemonProxy(ICommandInvoker commandInvoker)
-            : base(commandInvoker)
+            : base(commandInvoker, true)
 		{
 		}
 
