@@ -431,7 +431,7 @@ namespace WelmeVio.BA.BackupJobs
 				// because they may be queued and about to start. The subtraction can throw for an
 				// unset launch time, such as the 666-6-6 default, so any exception just falls
 				// through to the process and queue checks.
-				if (DateTimeEx.SafeSubtractFromNow(ServiceLaunchedDateTime) < TimeSpan.FromSeconds(10))
+				if ((DateTimeEx.Now - ServiceLaunchedDateTime) < TimeSpan.FromSeconds(10))
 				{
 					return true;
 				}

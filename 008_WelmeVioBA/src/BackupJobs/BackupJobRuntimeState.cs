@@ -280,7 +280,7 @@ namespace WelmeVio.BA.BackupJobs
 				SortedList executions = this.GetExecutions(BackupExecutionStatus.Queued);
 				// When the job forbids a start while a peer is running, nothing is scheduled,
 				// including queued executions.
-				if (flag && this.job.SelfParallelExecutionOption == ParallelExecutionOption.PreventStartWhenPeerRunning)
+				if (flag && this.job.SelfParallelExecutionOption == ParallelExecutionOption.Skip)
 				{
 					base.LogEvent(EventLevel.Debug, "Job " + this.Key + " not running queued as job is in progress");
 					return DateTime.MaxValue;
@@ -434,7 +434,7 @@ namespace WelmeVio.BA.BackupJobs
 				{
 					if (backupJobExecution.CurrentStatus != BackupExecutionStatus.Queued)
 					{
-						WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Queuing job '{0}' '{1}' for schedule time '{2}'", this.job.Name, backupJobExecution.Key, scheduleTime.ToString(DateTimeEx.Formats.ShortDateTime)));
+						WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Queuing job '{0}' '{1}' for schedule time '{2}'", this.job.Name, backupJobExecution.Key, scheduleTime.ToString(DateTimeFormats.Formats.ShortDateTime)));
 						backupJobExecution.CurrentStatus = BackupExecutionStatus.Queued;
 						flag2 = true;
 					}
@@ -446,7 +446,7 @@ namespace WelmeVio.BA.BackupJobs
 						"Starting job '",
 						this.job.Name,
 						"' for schedule time '",
-						scheduleTime.ToString(DateTimeEx.Formats.ShortDateTime),
+						scheduleTime.ToString(DateTimeFormats.Formats.ShortDateTime),
 						"'"
 					}));
 					bool flag5;
@@ -750,7 +750,7 @@ namespace WelmeVio.BA.BackupJobs
 				};
 				executionReportCollator.GenerateReport += delegate(object sender, ReportEventArgs args)
 				{
-					new ReportCache.HtmlReportCache(new SingleReportProvider(args.Report)).GenerateHtmlReports(args.Report.Key);
+					new BackupReporting.ReportCache.HtmlReportCache(new SingleReportProvider(args.Report)).GenerateHtmlReports(args.Report.Key);
 				};
 				executionReportCollator.RemoveFromHistory += delegate(object sender, ExecutionEventArgs args)
 				{
@@ -761,7 +761,7 @@ namespace WelmeVio.BA.BackupJobs
 				// flag can turn this off for tests.
 				if (!propertyAsBool && backupJobExecution.CurrentStatus == BackupExecutionStatus.Died && backupJobExecution.BackupReport != null)
 				{
-					new ReportCache.HtmlReportCache(new SingleReportProvider(backupJobExecution.BackupReport)).GenerateHtmlReports(backupJobExecution.Key);
+					new BackupReporting.ReportCache.HtmlReportCache(new SingleReportProvider(backupJobExecution.BackupReport)).GenerateHtmlReports(backupJobExecution.Key);
 				}
 				executionReportCollator.CollateAndSendReports(oldExecution, backupJobExecution);
 				if (execution.BackupReport != null)
