@@ -453,9 +453,9 @@ namespace WelmeVio.BA.BackupEngines
 
         protected void AddBackupCareLicenseWarnings(LicenseSection licenseSection)
         {
-            // The state is set to Trial or NotLicensed even when a valid subscription skips the
+            // The state is set to Trial or None even when a valid subscription skips the
             // warnings below.
-            licenseSection.LicenseState = BAProductManager.GetInstance().IsInTrial ? LicenseCheckState.Trial : LicenseCheckState.NotLicensed;
+            licenseSection.LicenseState = BAProductManager.GetInstance().IsInTrial ? LicenseCheckState.Trial : LicenseCheckState.None;
             if (!BAProductManager.GetInstance().HasValidSubscription(true))
             {
                 int daysToExpiry;
@@ -615,12 +615,12 @@ namespace WelmeVio.BA.BackupEngines
 
             // Inside the grace period, likely and possible threats are both lowered to
             // MinorWarning. Unlikely threats stay MajorWarning in every case.
-            if (threatRating == ThreatRating.VeryVeryLikelyThreat)
+            if (threatRating == ThreatRating.ConfirmedThreat)
             {
                 severity = isInGracePeriod ? BackupConditionSeverity.MinorWarning : BackupConditionSeverity.Critical;
                 conditionEnum = BackupConditionEnum.RANSOMWARE_DETECTION;
             }
-            else if (threatRating == ThreatRating.PotentialThreat)
+            else if (threatRating == ThreatRating.SuspectedThreat)
             {
                 severity = isInGracePeriod ? BackupConditionSeverity.MinorWarning : BackupConditionSeverity.MajorWarning;
                 conditionEnum = BackupConditionEnum.RANSOMWARE_POSSIBLE_DETECTION;
@@ -659,7 +659,7 @@ namespace WelmeVio.BA.BackupEngines
             LogMethodStart();
 
             _watchdog?.Heartbeat("StepRansomwareScan");
-            if (stepCommand == StepCommand.AddStep)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 root.AddActivityAtomic(RansomwareScanKey, FileBasedEngineSteps.RansomwareScan);
                 LogMethodEnd();
@@ -783,7 +783,7 @@ namespace WelmeVio.BA.BackupEngines
         {
             LogMethodStart();
 
-            if (stepCommand == StepCommand.AddStep)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 root.AddActivityAtomic(CollectForensicsStepKey, FileBasedEngineSteps.CollectForensics);
                 LogMethodEnd();
@@ -901,7 +901,7 @@ namespace WelmeVio.BA.BackupEngines
         {
             LogMethodStart();
 
-            if (stepCommand == StepCommand.AddStep)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 // No activity is added for this step, so it has no activity of its own to update.
                 return true;
@@ -2326,7 +2326,7 @@ namespace WelmeVio.BA.BackupEngines
 
         protected bool ProcessAtomicStep(ActivityCollection root, StepCommand stepCommand, string activityKey, string activityDescription, out Activity activity)
         {
-            if (stepCommand == StepCommand.AddStep)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 activity = root.AddActivityAtomic(activityKey, activityDescription);
                 return true;

@@ -115,7 +115,7 @@ namespace WelmeVio.BA.BackupReporting
 		public BackupCondition(
 		BackupConditionSeverity severity,
 		BackupConditionEnum code,
-		string additionalDescription
+		string additionalDescription = null
 		)
 		: this( severity, code, "", "", null, false, true, additionalDescription )
 		{

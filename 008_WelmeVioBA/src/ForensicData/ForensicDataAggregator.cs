@@ -115,6 +115,14 @@ namespace WelmeVio.BA.ForensicData
 			get { return collectors.Where(c => c.Result != null && !c.Result.Success).Select(c => c.ForensicDataType).ToList(); }
 		}
 
+		/// <summary>
+		/// The zip the results were saved to; null until Save made one.
+		/// </summary>
+		public string ForensicsZipFilePath
+		{
+			get { return result.ForensicsZipFilePath; }
+		}
+
 		public bool HasError
 		{
 			get { return ErroredResultTypes.Any(); }

@@ -6,50 +6,21 @@ using WelmeVio.BA.BackupReporting;
 namespace WelmeVio.BA.Statistics
 {
 	/// <summary>
-	/// The Hyper-V guests a backup held, as HyperVSection.GenerateStats counts them.
+	/// The Hyper-V guests a backup held, as HyperVSection.GenerateStats gives them.
 	/// </summary>
 	[Serializable]
 	public class HyperVStats
 	{
-		private int guestsCount;
-		private ulong guestsSize;
-		private int granularRestoreCount;
-		private int rapidVMRecoveryCount;
-		private int shieldedCount;
+		private readonly HyperVSection.GuestInfo[] guestInfos;
 
 		public HyperVStats(IEnumerable<HyperVSection.GuestInfo> guestInfos)
 		{
-			HyperVSection.GuestInfo[] guests = (guestInfos ?? Enumerable.Empty<HyperVSection.GuestInfo>()).ToArray();
-			this.guestsCount = guests.Length;
-			this.guestsSize = guests.Aggregate(0UL, (sum, guest) => sum + guest.GuestSize);
-			this.granularRestoreCount = guests.Count(guest => guest.GranularRestoreAvailable);
-			this.rapidVMRecoveryCount = guests.Count(guest => guest.RapidVMRecoveryAvailabe);
-			this.shieldedCount = guests.Count(guest => guest.IsShielded);
+			this.guestInfos = (guestInfos ?? Enumerable.Empty<HyperVSection.GuestInfo>()).ToArray();
 		}
 
-		public int GuestsCount
+		public IEnumerable<HyperVSection.GuestInfo> GuestInfos
 		{
-			get { return guestsCount; }
-		}
-
-		public ulong GuestsSize
-		{
-			get { return guestsSize; }
-		}
-
-		public int GranularRestoreCount
-		{
-			get { return granularRestoreCount; }
-		}
-
-		public int RapidVMRecoveryCount
-		{
-			get { return rapidVMRecoveryCount; }
-		}
-
-		public int ShieldedCount
-		{
-			get { return shieldedCount; }
+			get { return guestInfos; }
 		}
 	}
 }
