@@ -2,5 +2,5 @@ namespace WelmeVio.BA.WinImage {
   /// <summary>
   /// Signals that backup work on the named drive has started.
   /// </summary>
-  public delegate void DriveStartedEventHandler(string drive);
+  public delegate void ItemStartedEventHandler(string drive);
 }

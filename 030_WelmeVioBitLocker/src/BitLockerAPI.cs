@@ -1,5 +1,4 @@
 using WelmeVio.Core;
-using WelmeVio.Excpt;
 using WelmeVio.IO;
 using WelmeVio.Preferences;
 using WelmeVio.SupportedApplications;

@@ -82,7 +82,7 @@ namespace WelmeVio.TrueCrypt
 			
 			try
 			{
-				Path serverPath = Path.FromString(Environment.GetEnvironmentVariable("PROGRAMFILES")).Construct("TrueCrypt").Construct(getExeName(appName));
+				Path serverPath = Path.FromString(Environment.GetEnvironmentVariable("PROGRAMFILES")).Construct(new Path.Component("TrueCrypt")).Construct(getExeName(appName));
 				if(System.IO.File.Exists(serverPath.LogicalPath))
 				{
 					return Maybe<Path>.Just(serverPath);
@@ -110,9 +110,9 @@ namespace WelmeVio.TrueCrypt
 			{
 				// The Maybe yields zero or one path. The first path is returned; with none, the
 				// configured install folder is used.
-				foreach(Traverser.Path exePath in getRegistryExePath(appName))
+				foreach(Traverser.Path registryExePath in getRegistryExePath(appName))
 				{
-					return exePath;
+					return registryExePath;
 				}
 			}
 			

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using WelmeVio.Traverser;
 using System.Diagnostics;
 using WelmeVio.Functional;
@@ -130,12 +131,12 @@ namespace WelmeVio.TrueCrypt
 		}
 		
 		/// <summary>
-		/// Returns Nothing when no letter is free or the mount fails. Only the first character of
+		/// Returns Nothing when no letter past A and B is free or the mount fails. Only the first character of
 		/// the free letter string is used.
 		/// </summary>
 		public Maybe<char> Mount(Path volumePath, string password)
 		{
-			string driveLetter = Volume.GetFreeDriveLetter();
+			string driveLetter = Volume.GetFreeDriveLetters(Volume.DriveLetterTypes.AllLetters).FirstOrDefault(letter => letter != "A" && letter != "B");
 			if(string.IsNullOrEmpty(driveLetter))
 			{
 				return Maybe<char>.Nothing;

@@ -5,7 +5,6 @@ using WelmeVio.Traverser;
 using System.Runtime.Serialization;
 using WelmeVio.Settings;
 using WelmeVio.Logging;
-using WelmeVio.Exceptions;
 using WelmeVio.Globalization;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Replicator;

@@ -1,5 +1,4 @@
 using System.Linq;
-using WelmeVio.Commands.ExecutableBuilderService;
 using WelmeVio.IO;
 
 namespace MountToolLib.Providers.Mountable.VHDMountable

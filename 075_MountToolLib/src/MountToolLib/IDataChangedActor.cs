@@ -1,0 +1,10 @@
+namespace MountToolLib
+{
+  /// <summary>
+  /// Told each time a mountable's recorded state changes.
+  /// </summary>
+  public interface IDataChangedActor
+  {
+    void DataChangedAction();
+  }
+}
