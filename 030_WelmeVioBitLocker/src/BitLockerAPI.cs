@@ -56,7 +56,7 @@ namespace WelmeVio.BitLocker
             ManagementObjectCollection volumes = WMIHelper.QueryWMI(@"root\CIMV2\Security\MicrosoftVolumeEncryption", "select * from Win32_EncryptableVolume where ProtectionStatus <> 0");
             foreach (ManagementObject volume in volumes)
             {
-                yield return volume["DeviceID"].As<string>();
+                yield return (string)volume["DeviceID"];
             }
         }
 

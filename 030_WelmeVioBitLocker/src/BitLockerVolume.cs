@@ -227,7 +227,7 @@ namespace WelmeVio.BitLocker
                 return volumePath.FullPath;
 
             foreach ( var x in volumePath.DriveLetter )
-                return Volume.GetVolumeNameFromMountPoint( x.Path );
+                return Volume.GetVolumeNameFromMountPoint( new DriveLetter( x ).Path );
 
             return Volume.GetVolumeNameFromMountPoint( volumePath.VolumeRoot.LogicalPath );
         }
