@@ -1,18 +1,12 @@
 using System;
 using System.Windows.Forms;
+using WelmeVio;
 using WelmeVio.Commands;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.PrineRex;
-using WelmeVio.PrineRex.Commands;
 using WelmeVio.PrineRex.Diagnostics.UI;
-using WelmeVio.IO.CatalogFile;
 using WelmeVio.IO.Remoting;
 using WelmeVio.Logging;
-using WelmeVio.ManualRemotableServices.Clients;
-using WelmeVio.ManualRemotableServices.Data;
-using WelmeVio.ManualRemotableServices.Server;
-using WelmeVio.RemotableServices.EventLogRemoting;
-using WelmeVio.Utility;
 using System.Diagnostics;
 using WelmeVio.Functional;
 using WelmeVio.BA.Licensing;
@@ -26,6 +20,12 @@ namespace MountToolUI
 	public class Program : PrineRexExceptionCatchingProgram
 	{
 		public string[] Args { get { return args; } }
+
+		[STAThread]
+		static void Main(string[] args)
+		{
+			new Program(args).Main();
+		}
 
 		public Program(string[] args)
 		{

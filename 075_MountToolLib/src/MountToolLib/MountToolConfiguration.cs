@@ -1,3 +1,6 @@
+using System;
+using System.Runtime.InteropServices;
+
 namespace MountToolLib
 {
   /// <summary>
@@ -26,6 +29,38 @@ namespace MountToolLib
         return old;
       }
     }
+
+    /// <summary>
+    /// Whether this system has the Windows virtual disk API (virtdisk.dll, Windows 7 and Server
+    /// 2008 R2 on), through which the mount tool attaches VHD files.
+    /// </summary>
+    public static bool IsVhdApiAvailable
+    {
+      get
+      {
+        try
+        {
+          IntPtr module = LoadLibrary("virtdisk.dll");
+          if (module == IntPtr.Zero) return false;
+          FreeLibrary(module);
+          return true;
+        }
+        catch (DllNotFoundException)
+        {
+          return false;
+        }
+        catch (EntryPointNotFoundException)
+        {
+          return false;
+        }
+      }
+    }
+
+    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    static extern IntPtr LoadLibrary(string fileName);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    static extern bool FreeLibrary(IntPtr module);
 
     public static IDataChangedActor GetDataChangedActor()
     {

@@ -1,0 +1,88 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using WelmeVio.Globalization;
+using MountToolLib;
+
+namespace MountToolUI
+{
+	/// <summary>
+	/// The mount tool's window: what the mount tool has mounted (source and where it is exposed),
+	/// kept up to date as mounts change, with the selected one unmounted on request.
+	/// </summary>
+	public class MainForm : Form
+	{
+		[LocalizedSetting]
+		static string lsTitle = "PrineRex Mount Tool";
+
+		[LocalizedSetting]
+		static string lsSource = "Mounted";
+
+		[LocalizedSetting]
+		static string lsExposedAt = "As";
+
+		[LocalizedSetting]
+		static string lsUnmount = "Unmount";
+
+		static MainForm()
+		{
+			LocalizedSettings.Load(typeof(MainForm));
+		}
+
+		readonly MountToolService mountTool = MountToolConfiguration.Instance;
+		readonly ListView mountList = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false };
+		readonly Button unmountButton = new Button { Dock = DockStyle.Bottom, Enabled = false };
+
+		public MainForm(MountType mountType, string[] args)
+		{
+			Text = lsTitle;
+			ClientSize = new Size(560, 300);
+			StartPosition = FormStartPosition.CenterScreen;
+			mountList.Columns.Add(lsSource, 340);
+			mountList.Columns.Add(lsExposedAt, 200);
+			unmountButton.Text = lsUnmount;
+			Controls.Add(mountList);
+			Controls.Add(unmountButton);
+
+			mountList.SelectedIndexChanged += delegate { unmountButton.Enabled = mountList.SelectedItems.Count == 1; };
+			unmountButton.Click += delegate { Unmount((IMountable)mountList.SelectedItems[0].Tag); };
+			mountTool.DataChanged += mountTool_DataChanged;
+			FormClosed += delegate { mountTool.DataChanged -= mountTool_DataChanged; };
+			FillMountList();
+		}
+
+		void mountTool_DataChanged(object sender, EventArgs e)
+		{
+			if (IsHandleCreated && InvokeRequired)
+				BeginInvoke((Action)FillMountList);
+			else
+				FillMountList();
+		}
+
+		void FillMountList()
+		{
+			mountList.BeginUpdate();
+			mountList.Items.Clear();
+			foreach (IMountable mountable in mountTool.CurrentMountList)
+			{
+				ListViewItem item = new ListViewItem(new[] { mountable.SourcePath, mountable.ExposedPath });
+				item.Tag = mountable;
+				mountList.Items.Add(item);
+			}
+			mountList.EndUpdate();
+			unmountButton.Enabled = mountList.SelectedItems.Count == 1;
+		}
+
+		void Unmount(IMountable mountable)
+		{
+			try
+			{
+				mountTool.Unmount(mountable, false);
+			}
+			catch (Exception e)
+			{
+				MessageBox.Show(this, e.Message, lsTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			}
+		}
+	}
+}
