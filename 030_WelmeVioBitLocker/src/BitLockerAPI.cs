@@ -1,5 +1,4 @@
 using WelmeVio.Core;
-using WelmeVio.Excpt;
 using WelmeVio.IO;
 using WelmeVio.Preferences;
 using WelmeVio.SupportedApplications;
@@ -57,7 +56,7 @@ namespace WelmeVio.BitLocker
             ManagementObjectCollection volumes = WMIHelper.QueryWMI(@"root\CIMV2\Security\MicrosoftVolumeEncryption", "select * from Win32_EncryptableVolume where ProtectionStatus <> 0");
             foreach (ManagementObject volume in volumes)
             {
-                yield return volume["DeviceID"].As<string>();
+                yield return (string)volume["DeviceID"];
             }
         }
 
