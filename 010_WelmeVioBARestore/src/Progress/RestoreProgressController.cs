@@ -22,7 +22,6 @@ using WelmeVio.Replicator;
 using WelmeVio.Restore;
 using WelmeVio.Restore.RestoreDestination;
 using WelmeVio.Restore.RestoreErrors;
-using WelmeVio.Restore.RestoreObjects;
 using WelmeVio.Threading;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;

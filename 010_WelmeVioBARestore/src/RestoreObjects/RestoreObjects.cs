@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using WelmeVio.Globalization;
-using WelmeVio.Replicator.TreeReplicator;
+using static WelmeVio.Replicator.TreeReplicator;
 using WelmeVio.Software;
 using WelmeVio.Restore.RestoreDestination;
 using WelmeVio.Restore.RestoreDestination.Controls;

@@ -6,7 +6,7 @@ using WelmeVio.FileCatalogue;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 
-namespace WelmeVio.BA.Restore.RestoreObjects
+namespace WelmeVio.Restore
 {
     public class RestoreSelections
     {

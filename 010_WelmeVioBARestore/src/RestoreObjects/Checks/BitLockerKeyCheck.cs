@@ -1,5 +1,4 @@
 using System;
-using WelmeVio.Restore.RestoreObjects.Checks;
 using WelmeVio.Restore;
 using WelmeVio.BA.Restore.Reporting;
 using WelmeVio.BA.Restore.RestoreObjects.Checks;

@@ -4,7 +4,7 @@ using WelmeVio.BA.Restore.Sources;
 using WelmeVio.Globalization;
 using WelmeVio.BA.Restore.Reporting;
 using WelmeVio.Favourites;
-using WelmeVio.Replicator.TreeReplicator;
+using static WelmeVio.Replicator.TreeReplicator;
 using WelmeVio.Traverser.BackupSelections;
 
 namespace WelmeVio.BA.Restore.RestoreObjects.Checks
