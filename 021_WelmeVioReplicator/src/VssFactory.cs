@@ -35,30 +35,30 @@ namespace WelmeVio.Replicator
 
         public static IVssBackup CreateForBackup()
         {
-            return CreateForBackup(false, false, false, VssBackupType.Full);
+            return CreateForBackup(false, false, false, VssBackupType.VSS_BT_FULL);
         }
         public static IVssBackup CreateForBackup(bool noWriters, bool persistentSnapshots, bool exposeSnapshots, VssBackupType backupType)
         {
             var providers = getAllowedProviders();
             var backup = Create(noWriters, persistentSnapshots, false, false, providers, backupType);
 
-            backup.ExposureType = exposeSnapshots ? ExposureType.Expose : ExposureType.None;
+            backup.ExposureType = exposeSnapshots ? ExposureType.MountPoint : ExposureType.NoExposure;
 
             return backup;
         }
 
         public static IVssQuery CreateForQuery()
         {
-            return Create(false, false, false, true, null, VssBackupType.Full);
+            return Create(false, false, false, true, null, VssBackupType.VSS_BT_FULL);
         }
 
         public static void CreateRestorePoint(IEnumerable<string> volumes)
         {
             // Restore point: no writers, persistent and client-accessible snapshots, kept after
             // disposal because DeleteSnapshots is false.
-            using (var backup = Create(true, true, true, false, null, VssBackupType.CopyPreserveBaseDataFiles))
+            using (var backup = Create(true, true, true, false, null, VssBackupType.VSS_BT_COPY))
             {
-                backup.ExposureType = ExposureType.None;
+                backup.ExposureType = ExposureType.NoExposure;
                 backup.DeleteSnapshots = false;
 
                 bool addedVolume = false;
@@ -169,9 +169,9 @@ namespace WelmeVio.Replicator
                     // Remaining providers are appended in priority order: fileshare, then
                     // hardware, then software, then any other type, with no duplicates.
                     // Conflicting ones are dropped at the end, keeping this order.
-                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROVIDER_FILESHARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
-                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROVIDER_HARDWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
-                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROVIDER_SOFTWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
+                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_FILESHARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
+                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_HARDWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
+                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_SOFTWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
                     list.ForEach(p => { if (!providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
                 }
             }

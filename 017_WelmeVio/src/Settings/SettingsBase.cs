@@ -294,6 +294,21 @@ namespace WelmeVio.Settings
 		}
 
 		/// <summary>
+		/// The file the store keeps type's section for setType in; with a key, the file of that
+		/// keyed section.
+		/// </summary>
+		public static string GetFileName(Type type, FieldSetType setType)
+		{
+			return GetFileName(type, setType, null);
+		}
+
+		public static string GetFileName(Type type, FieldSetType setType, string key)
+		{
+			string sectionName = key == null ? SettingsSerializer.GetStoreSectionName(type, setType) : SettingsSerializer.GetSectionName(type, key);
+			return new AppConfigStore(true).GetFileName(SettingsService.GetSpecification(sectionName));
+		}
+
+		/// <summary>
 		/// The section of obj for setType from the store, in a table under its load name; null
 		/// when it is not saved.
 		/// </summary>

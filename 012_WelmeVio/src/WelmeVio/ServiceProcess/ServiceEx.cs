@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.ServiceProcess;
 
 using WelmeVio.BA.ServiceProcess;
 using WelmeVio.Globalization;
@@ -41,6 +43,109 @@ namespace WelmeVio.ServiceProcess
         public static string GetServiceName(BAServiceType type)
         {
             return LocalizedEnums.ToString(type);
+        }
+
+        /// <summary>Whether a service of that name is installed on this machine.</summary>
+        public static bool IsServiceInstalled(string serviceName)
+        {
+            return ServiceController.GetServices().Any(s => string.Equals(s.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static bool IsServiceDisabled(string serviceName)
+        {
+            using (var controller = new ServiceController(serviceName))
+                return controller.StartType == ServiceStartMode.Disabled;
+        }
+
+        public static bool IsServiceInstalledAndNotDisabled(string serviceName)
+        {
+            return IsServiceInstalled(serviceName) && !IsServiceDisabled(serviceName);
+        }
+
+        /// <summary>
+        /// Starts the service (unless it runs already) and waits up to timeoutSeconds for it to
+        /// run; a failure or a timeout throws.
+        /// </summary>
+        public static void ServiceStart(string serviceName, int timeoutSeconds)
+        {
+            bool wasAlreadyStarted;
+            ServiceStart(serviceName, timeoutSeconds, null, out wasAlreadyStarted);
+        }
+
+        /// <summary>
+        /// Stops the service (unless it is stopped already) and waits up to timeoutSeconds for it
+        /// to stop; a failure or a timeout throws.
+        /// </summary>
+        public static bool ServiceStop(string serviceName, int timeoutSeconds)
+        {
+            bool wasAlreadyStopped;
+            ServiceStop(serviceName, timeoutSeconds, null, out wasAlreadyStopped);
+            return true;
+        }
+
+        /// <summary>
+        /// As ServiceStart, on machineName (null: this machine); false instead of an exception.
+        /// </summary>
+        public static bool ServiceStartNoException(string serviceName, int timeoutSeconds, string machineName, out bool wasAlreadyStarted)
+        {
+            wasAlreadyStarted = false;
+            try
+            {
+                ServiceStart(serviceName, timeoutSeconds, machineName, out wasAlreadyStarted);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// As ServiceStop, on machineName (null: this machine); false instead of an exception.
+        /// </summary>
+        public static bool ServiceStopNoException(string serviceName, int timeoutSeconds, string machineName, out bool wasAlreadyStopped)
+        {
+            wasAlreadyStopped = false;
+            try
+            {
+                ServiceStop(serviceName, timeoutSeconds, machineName, out wasAlreadyStopped);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        static ServiceController OpenController(string serviceName, string machineName)
+        {
+            return machineName == null ? new ServiceController(serviceName) : new ServiceController(serviceName, machineName);
+        }
+
+        static void ServiceStart(string serviceName, int timeoutSeconds, string machineName, out bool wasAlreadyStarted)
+        {
+            using (var controller = OpenController(serviceName, machineName))
+            {
+                wasAlreadyStarted = controller.Status == ServiceControllerStatus.Running;
+                if (wasAlreadyStarted)
+                    return;
+                if (controller.Status != ServiceControllerStatus.StartPending)
+                    controller.Start();
+                controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(timeoutSeconds));
+            }
+        }
+
+        static void ServiceStop(string serviceName, int timeoutSeconds, string machineName, out bool wasAlreadyStopped)
+        {
+            using (var controller = OpenController(serviceName, machineName))
+            {
+                wasAlreadyStopped = controller.Status == ServiceControllerStatus.Stopped;
+                if (wasAlreadyStopped)
+                    return;
+                if (controller.Status != ServiceControllerStatus.StopPending)
+                    controller.Stop();
+                controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(timeoutSeconds));
+            }
         }
 
         [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
