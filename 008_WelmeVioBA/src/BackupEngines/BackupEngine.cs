@@ -1513,7 +1513,7 @@ namespace WelmeVio.BA.BackupEngines
                         // Skip and cancel conditions are cached rather than added straight away.
                         // The finally block in PerformScan adds them to the section once, after
                         // the scan ends.
-                        cryptoReportSection.AddCachedBackupCondition(new BackupCondition(BackupReporting.BackupConditionSeverity.MinorWarning, BackupConditionEnum.SKIPPED_RANSOMWARE_DETECTION, string.Empty, LogCategory.Category));
+                        cryptoReportSection.AddCachedBackupCondition(new BackupCondition(BackupReporting.BackupConditionSeverity.MinorWarning, BackupConditionEnum.SKIPPED_RANSOMWARE_DETECTION, string.Empty, Category));
                     }
 
                     if (status == CryptoSafeGuardScanStatus.Skipped)
@@ -1530,7 +1530,7 @@ namespace WelmeVio.BA.BackupEngines
 
                         if (cryptoReportSection != null)
                         {
-                            cryptoReportSection.AddCachedBackupCondition(new BackupCondition(BackupReporting.BackupConditionSeverity.Critical, BackupConditionEnum.USER_CANCELLED_BACKUP, string.Empty, LogCategory.Category));
+                            cryptoReportSection.AddCachedBackupCondition(new BackupCondition(BackupReporting.BackupConditionSeverity.Critical, BackupConditionEnum.USER_CANCELLED_BACKUP, string.Empty, Category));
                         }
                     }
                 }
@@ -1642,7 +1642,7 @@ namespace WelmeVio.BA.BackupEngines
                                                     WelmeVio.BA.BackupReporting.BackupConditionSeverity.MajorWarning,
                                                     BackupConditionEnum.RANSOMWARE_GUEST_CHECKPOINT_TIMEOUT,
                                                     selectedHyperVGuest.ComponentName,
-                                                    LogCategory.Category
+                                                    Category
                                                 )
                                         );
                                 }
@@ -1749,7 +1749,7 @@ namespace WelmeVio.BA.BackupEngines
                                                             WelmeVio.BA.BackupReporting.BackupConditionSeverity.MajorWarning,
                                                             BackupConditionEnum.RANSOMWARE_GUEST_CHECKPOINT_NOT_DELETED,
                                                             string.Format(lsSnapshotFromGuest, guest.Snap?.ElementName ?? lsUnknown, guest.Guest?.ElementName ?? lsUnknown), 
-                                                            LogCategory.Category
+                                                            Category
                                                         )
                                                 );
                                             EventLog.LogError
