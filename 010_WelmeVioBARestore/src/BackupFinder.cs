@@ -161,7 +161,7 @@ namespace WelmeVio.BA.Restore
 
                 if (mountResult.Success && _backupAccessInfo.Restorer != null)
                 {
-                    accessError = !_backupAccessInfo.Restorer.TestConnection(ref connectionTestErrors);
+                    accessError = !_backupAccessInfo.Restorer.TestConnection(out connectionTestErrors);
                 }
 
                 if (accessError)

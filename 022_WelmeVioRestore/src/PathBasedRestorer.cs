@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using WelmeVio.BitLocker;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.Restore.RestoreDestination;
@@ -184,6 +185,30 @@ namespace WelmeVio.Restore
             if (traverser.DirectoryExists() && traverser.GetFiles().ContainsKey(catalogueName))
                 return Maybe<Traverser.Traverser>.Just(traverser);
             return Maybe<Traverser.Traverser>.Nothing;
+        }
+        #endregion
+
+        #region BitLocker
+        /// <summary>
+        /// Whether the volume holding the backup is BitLocker-locked and no password is set yet.
+        /// </summary>
+        public override bool PromptForBitLockerPassword
+        {
+            get
+            {
+                return string.IsNullOrEmpty(BitLockerPassword) && BitLockerVolume.IsBitLockerInstalled
+                    && BitLockerVolume.IsBitLockerVolumeLocked(BackupRoot.VolumeRoot);
+            }
+        }
+
+        /// <summary>
+        /// Unlocks the volume with the BitLocker password given, when it is locked.
+        /// </summary>
+        protected void UnlockBitLockerVolume(Path volumeRoot)
+        {
+            if (!string.IsNullOrEmpty(BitLockerPassword) && BitLockerVolume.IsBitLockerInstalled
+                && BitLockerVolume.IsBitLockerVolumeLocked(volumeRoot))
+                new BitLockerVolume(volumeRoot).UnlockWithPassphrase(BitLockerPassword);
         }
         #endregion
 

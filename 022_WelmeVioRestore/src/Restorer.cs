@@ -210,17 +210,6 @@ namespace WelmeVio.Restore
         #region Abstract and overridable steps
         public abstract bool TestConnection(out IEnumerable<string> errorDetails);
 
-        /// <summary>
-        /// Tests the connection and lists what went wrong, if anything.
-        /// </summary>
-        public bool TestConnection(ref IEnumerable<string> errors)
-        {
-            IEnumerable<string> errorDetails;
-            bool result = TestConnection(out errorDetails);
-            errors = errorDetails;
-            return result;
-        }
-
         protected abstract RestoreTask[] GetTasks();
 
         protected abstract void DoRestore(IVssRestoreManager vssRestoreManager);
@@ -296,11 +285,6 @@ namespace WelmeVio.Restore
             }
             AddToTotals?.Invoke(items, size);
             return size;
-        }
-
-        public ulong GetRestoreSize(ref int items)
-        {
-            return GetRestoreSize(out items);
         }
 
         /// <summary>
