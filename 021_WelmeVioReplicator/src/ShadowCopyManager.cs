@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using WelmeVio.Diagnostics;
-using WelmeVio.Exceptions;
 using WelmeVio.Functional;
 using WelmeVio.Logging;
 using WelmeVio.Replicator.ClusterSharedVolume;
