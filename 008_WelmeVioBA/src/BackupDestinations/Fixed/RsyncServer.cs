@@ -18,6 +18,7 @@ using WelmeVio.Settings;
 using WelmeVio.Traverser;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupSources.RepositoryServer;
 using WelmeVio.RecoverAssist;
 using Newtonsoft.Json.Linq;
 

@@ -7,6 +7,7 @@ using WelmeVio.BA.BackupDestinations.Controls;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Fixed.Rsync;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupSources.RepositoryServer;
 using WelmeVio.BA.BackupJobs;
 using System.Runtime.Serialization;
 using WelmeVio.Traverser;
