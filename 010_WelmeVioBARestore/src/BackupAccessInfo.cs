@@ -1,11 +1,8 @@
-using WelmeVio.CloudStorage;
-using WelmeVio.Localization.Translation;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using WelmeVio.BA.Restore.Progress;
 using WelmeVio.FileCatalogue;
-using WelmeVio.BA.Connection;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Restore;

@@ -4,42 +4,24 @@ using System.Linq;
 using System.Text;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
-using WelmeVio.BA.BackupDestinations.Media;
 using WelmeVio.BA.BackupDestinations.Portable;
-using WelmeVio.BA.BackupDestinations.Online;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.Core.Reporting;
 using WelmeVio.BA.Restore.Progress;
 using IDesign.Helpers;
 
 using WelmeVio.FileCatalogue;
 using WelmeVio.Globalization;
-using WelmeVio.Localization.Translation;
 using WelmeVio.Logging;
 using WelmeVio.Traverser;
 using System.Windows.Forms;
-using WelmeVio.Core.SystemInformationReporter;
 using WelmeVio.BA.Restore.Sources;
-using WelmeVio.Replicator.BackupDestinations.Online;
-using WelmeVio.Cloud.BackupDestinations;
-using WelmeVio.BA.Core.FileCatalogue;
-using WelmeVio.FileCatalogue.Old.Index;
-using WelmeVio.Traverser.Backup;
 using WelmeVio.Software;
-using WelmeVio.Traverser.Configuration.Traverser;
-using WelmeVio.CloudStorage;
 using WelmeVio.Functional;
-using WelmeVio.Localization.Translation.Options;
 using WelmeVio.BitLocker;
 using WelmeVio.BA.BackupEngines;
-using WelmeVio.BA.Core.MonitorAndRun;
-using WelmeVio.BA.Restore.Backup;
 using WelmeVio.Restore;
 using WelmeVio.BA.Restore.Sources.Controls;
-using WelmeVio.ManyOrNone;
 using WelmeVio.Encryption;
-using MountLib;
-using WelmeVio.Traverser.Configuration;
 
 namespace WelmeVio.BA.Restore
 {

@@ -425,8 +425,8 @@ namespace WelmeVio.BA.Restore.Progress
             if (restorer != null)
             {
                 restorer.DeleteExisting = false;
-                restorer.OverwriteExistingFiles = restoreOptions.OverwriteFileType == OverwriteFileType.AlwaysOverwrite;
-                restorer.RestoreNewerFilesOnly = restoreOptions.OverwriteFileType == OverwriteFileType.NewFiles;
+                restorer.OverwriteExistingFiles = restoreOptions.OverwriteFileType == OverwriteFileType.overwriteExisting;
+                restorer.RestoreNewerFilesOnly = restoreOptions.OverwriteFileType == OverwriteFileType.overwriteNewer;
                 restorer.RestoreNtfsStreams = restoreOptions.RestoreNTFSStreams;
                 restorer.TakeOwnership = restoreOptions.TakeOwnership;
                 restorer.CopyTimeStamps = true;
@@ -978,8 +978,8 @@ namespace WelmeVio.BA.Restore.Progress
             {
                 FileReplicationRestoreError fileReplicationRestoreError = restoreError as
                 FileReplicationRestoreError;
-                if (restoreOptions.OverwriteFileType == OverwriteFileType.AlwaysOverwrite ||
-                restoreOptions.OverwriteFileType == OverwriteFileType.NewFiles)
+                if (restoreOptions.OverwriteFileType == OverwriteFileType.overwriteExisting ||
+                restoreOptions.OverwriteFileType == OverwriteFileType.overwriteNewer)
                 {
                     // A volume root can't be overwritten as an item, so in overwrite modes its
                     // errors are only counted and are never reported.

@@ -1,4 +1,5 @@
 using System;
+using static WelmeVio.Replicator.TreeReplicator;
 namespace WelmeVio.BA.Restore.Reporting
 {
     [Serializable ()]

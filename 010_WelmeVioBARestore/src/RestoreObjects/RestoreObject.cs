@@ -18,7 +18,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 	using WelmeVio.Logging;
 	using WelmeVio.Traverser;
 	using WelmeVio.Replicator;
-	using WelmeVio.Replicator.Options;
+	using static WelmeVio.Replicator.Options;
 	using static WelmeVio.Replicator.RestoreManager;
 	using WelmeVio.Restore.RestoreDestination;
 	using WelmeVio.Restore;
@@ -34,13 +34,13 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 	{
 		#region -- Definitions --
 
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 1)]
+		[LocalizedSetting, LocalizedSettingVerification(1)]
 		static string lsStartingTask = "Starting restore of {0}";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 2)]
+		[LocalizedSetting, LocalizedSettingVerification(2)]
 		static string lsSkippedRestore = "The backup for {0} - {1} was not found and the user elected to skip this restore";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 2)]
+		[LocalizedSetting, LocalizedSettingVerification(2)]
 		static string lsAbortedRestore = "The backup for {0} - {1} was aborted by the user";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 3)]
+		[LocalizedSetting, LocalizedSettingVerification(3)]
 		static string lsPasswordFailedAbort = "Password was incorrect.  User chose to {0} restore from {1} {2}";
 		[LocalizedSetting]
 		static string lsRestoreFailedWithException = "Restore failed with exception: ";
@@ -52,23 +52,23 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		static string lsRestoreCompleted = "Restore completed";
 		[LocalizedSetting]
 		static string lsRestoreAborted = "User aborted restore";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 1)]
+		[LocalizedSetting, LocalizedSettingVerification(1)]
 		static string lsRetryWith = "Retrying with: {0}";
 		[LocalizedSetting]
 		static string lsPasswordFailed = "Password failed";
 		[LocalizedSetting]
 		static string lsCheckPassword = "Backup password";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 1)]
+		[LocalizedSetting, LocalizedSettingVerification(1)]
 		static string lsRestoreCategory = "Restore of {0}";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 1)]
+		[LocalizedSetting, LocalizedSettingVerification(1)]
 		static string lsNumErrorsReported = "{0} additional errors";
 		[LocalizedSetting]
 		static string lsError = "Error occurred";
 		[LocalizedSetting]
 		static string lsBootModeError = "You must reboot into Directory Services Repair Mode to restore Active Directory";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 1)]
+		[LocalizedSetting, LocalizedSettingVerification(1)]
 		static string lsStarting = "Starting {0}";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 1)]
+		[LocalizedSetting, LocalizedSettingVerification(1)]
 		static string lsStopping = "Stopping {0}";
 		[LocalizedSetting]
 		public static string lsStarted = "Service started";
@@ -80,7 +80,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		public static string lsServiceStopFailed = "Service stop failed";
 		[LocalizedSetting]
 		public static string lsComponentRestored = "Component restored";
-		[LocalizedSetting, LocalizedSettingVerification(verifications: 2)]
+		[LocalizedSetting, LocalizedSettingVerification(2)]
 		static string lsEnding = "{0} {1}";
 
 		/// <summary>

@@ -7,7 +7,6 @@ using WelmeVio.Traverser;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.Restore.RestoreObjects;
 using WelmeVio.Traverser.BackupSelections;
-using WelmeVio.FileSystemRestorer;
 
 namespace WelmeVio.BA.Restore.RestoreObjects
 {

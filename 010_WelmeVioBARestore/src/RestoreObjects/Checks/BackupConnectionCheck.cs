@@ -33,6 +33,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects.Checks
 				{
 					string message;
 					bool isConnected = backupDestination.IsConnected(out message);
+					resultMessage = message ?? string.Empty;
 					EventLog.AlternateLog("BackupConnectionCheck", string.IsNullOrWhiteSpace(message)
 						? "Backup destination is connected"
 						: "Backup destination is not connected: " + message);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WelmeVio.BA.Restore.Sources;
 using WelmeVio.Globalization;
 using WelmeVio.BA.Restore.Reporting;
-using WelmeVio.Favourites;
 using static WelmeVio.Replicator.TreeReplicator;
 using WelmeVio.Traverser.BackupSelections;
 
