@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using WelmeVio.Traverser;
-using WelmeVio.BA.Core.BackupManagement;
 
 namespace WelmeVio.Restore
 {

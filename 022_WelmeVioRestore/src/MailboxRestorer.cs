@@ -28,7 +28,6 @@ using WelmeVio.Globalization;
 using WelmeVio.HelperApplications;
 using WelmeVio.Logging;
 using WelmeVio.Preferences;
-using WelmeVio.Reporting;
 using WelmeVio.Replicator;
 using WelmeVio.Restore.RestoreDestination;
 using WelmeVio.Restore.RestoreDestination.Controls.Exchange;

@@ -6,7 +6,7 @@ using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Preferences;
-using WelmeVio.Replicator.VssFactory.VssApplicationSupport;
+using static WelmeVio.Replicator.VssFactory.VssApplicationSupport;
 using WelmeVio.Restore.RestoreDestination;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;

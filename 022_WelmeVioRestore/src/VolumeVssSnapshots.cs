@@ -5,7 +5,6 @@ using WelmeVio.Logging;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 using WelmeVio.Replicator;
-using WelmeVio.VSSInterop.Util;
 
 namespace WelmeVio.Restore
 {

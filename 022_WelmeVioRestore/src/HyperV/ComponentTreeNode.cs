@@ -1,4 +1,4 @@
-using WelmeVio.Traverser.Path;
+using static WelmeVio.Traverser.Path;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,8 +1,5 @@
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.Events;
-using WelmeVio.BA.Machines;
-using WelmeVio.BA.Machines.HyperV;
 using WelmeVio.Globalization;
 using WelmeVio.Text;
 using WelmeVio.Traverser;

@@ -1,4 +1,3 @@
-using WelmeVio.BackupAgent;
 using WelmeVio.Core;
 using System;
 using System.Collections.Generic;

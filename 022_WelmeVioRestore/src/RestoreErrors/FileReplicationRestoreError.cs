@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.Replicator.TreeReplicator;
+using static WelmeVio.Replicator.TreeReplicator;
 using WelmeVio.Win32;
 
 namespace WelmeVio.Restore.RestoreErrors

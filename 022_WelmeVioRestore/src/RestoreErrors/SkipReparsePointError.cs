@@ -1,6 +1,6 @@
 using System;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.Replicator.TreeReplicator;
+using static WelmeVio.Replicator.TreeReplicator;
 using WelmeVio.Globalization;
 
 namespace WelmeVio.Restore.RestoreErrors

@@ -4,7 +4,6 @@ using System.ComponentModel;
 
 using WelmeVio.Traverser;
 using WelmeVio.Restore.Passwords;
-using WelmeVio.Restore.Search.Tools;
 using WelmeVio.Globalization;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.Searchable;

@@ -1,6 +1,5 @@
 using WelmeVio.Traverser;
 using WelmeVio.FileCatalogue.Searchable;
-using WelmeVio.BA.Core.BackupManagement;
 
 namespace WelmeVio.Restore.Search
 {

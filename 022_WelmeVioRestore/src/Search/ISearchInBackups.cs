@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using WelmeVio.Traverser;
 using WelmeVio.FileCatalogue.Searchable;
-using WelmeVio.BA.Core.BackupManagement;
 
 namespace WelmeVio.Restore.Search
 {

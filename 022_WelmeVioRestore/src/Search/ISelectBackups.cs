@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using WelmeVio.Traverser;
 using WelmeVio.FileCatalogue.Searchable;
-using WelmeVio.BA.Core.BackupManagement;
 using WelmeVio.FileCatalogue.BackupManagement;
 
 namespace WelmeVio.Restore.Search

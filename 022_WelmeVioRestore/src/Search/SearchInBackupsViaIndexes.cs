@@ -2,10 +2,8 @@ using System;
 using System.IO;
 
 using WelmeVio.Zip;
-using WelmeVio.Log;
 using WelmeVio.Traverser;
 using WelmeVio.Globalization;
-using WelmeVio.Restore.Search.Tools;
 using WelmeVio.Restore.Passwords;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.Searchable;

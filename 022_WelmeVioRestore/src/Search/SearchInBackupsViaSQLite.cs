@@ -4,10 +4,8 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Collections.Generic;
 
-using WelmeVio.Log;
 using WelmeVio.Traverser;
 using WelmeVio.Globalization;
-using WelmeVio.Restore.Search.Tools;
 using WelmeVio.Restore.Search.SQLite;
 using WelmeVio.Restore.Passwords;
 using WelmeVio.FileCatalogue;

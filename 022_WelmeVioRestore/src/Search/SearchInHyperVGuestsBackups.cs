@@ -5,10 +5,8 @@ using System.Linq;
 using System.Collections.Generic;
 
 using WelmeVio.Zip;
-using WelmeVio.Log;
 using WelmeVio.Traverser;
 using WelmeVio.Globalization;
-using WelmeVio.Restore.Search.Tools;
 using WelmeVio.Restore.Passwords;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;

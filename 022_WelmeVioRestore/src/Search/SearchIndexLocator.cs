@@ -2,7 +2,6 @@ using System.IO;
 using System.Security;
 
 
-using WelmeVio.Log;
 using WelmeVio.Traverser;
 using WelmeVio.Preferences;
 using WelmeVio.Zip;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using WelmeVio.BlobAgent.Core;
-using WelmeVio.Core.Helpers;
 using WelmeVio.Core.Trie;
 using WelmeVio.Functional;
 using WelmeVio.FileCatalogue;
