@@ -243,5 +243,50 @@ namespace WelmeVio.IO
                 return false;
             }
         }
+            /// <summary>
+        /// The device holding the drive, as BALib finds it: its device id (description), its
+        /// instance id and the vendor named in the device id (after "VEN_"). False where the
+        /// device cannot be found, or BALib is not there.
+        /// </summary>
+        public static bool GetDeviceInstanceID(char driveLetter, out string description, out string instanceId, out string vendorId)
+        {
+            StringBuilder deviceId = new StringBuilder(1024);
+            StringBuilder deviceInstanceId = new StringBuilder(1024);
+            StringBuilder parentInstanceId = new StringBuilder(1024);
+            description = instanceId = vendorId = string.Empty;
+            try
+            {
+                BALib.GetDeviceInstanceID(driveLetter, deviceId, deviceInstanceId, parentInstanceId);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException || e is BadImageFormatException || e is TypeInitializationException)
+            {
+                return false;
+            }
+            description = deviceId.ToString();
+            instanceId = deviceInstanceId.ToString();
+            int vendor = description.IndexOf("VEN_", StringComparison.OrdinalIgnoreCase);
+            if (vendor >= 0)
+            {
+                int end = description.IndexOfAny(new[] { '&', '\\' }, vendor);
+                vendorId = end < 0 ? description.Substring(vendor + 4) : description.Substring(vendor + 4, end - vendor - 4);
+            }
+            return instanceId.Length > 0;
+        }
+
+        /// <summary>
+        /// Asks Windows (through BALib) to remove the device holding the drive, as "safely remove
+        /// hardware" does; where BALib is not there, nothing is
+        /// removed and the caller finds the drive still present.
+        /// </summary>
+        public static void RemoveByDriveLetter(char driveLetter)
+        {
+            try
+            {
+                BALib.RemoveByDriveLetter(driveLetter);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException || e is BadImageFormatException || e is TypeInitializationException)
+            {
+            }
+        }
     }
 }
