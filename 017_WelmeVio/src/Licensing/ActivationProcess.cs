@@ -94,7 +94,7 @@ namespace WelmeVio.Licensing
 			{
 				handler(this, new ActivationProgressEventArgs(LastError));
 			}
-			EventLog.LogEvent(EventLevel.ProcessHigh, "Licensing", LastError);
+			EventLog.LogEvent(EventLevel.Info, "Licensing", LastError);
 			return false;
 		}
 	}

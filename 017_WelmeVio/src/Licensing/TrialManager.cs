@@ -19,7 +19,7 @@ namespace WelmeVio.Licensing
 		[NonSetting]
 		private static readonly object staticLock = new object();
 
-		[EncryptedSetting]
+		[Setting]
 		private ActivationCode trialActivationCode;
 
 		private TrialManager()

@@ -573,7 +573,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 
 						// DrivePathRoot reflects any temporary drive letter, so the check looks at
 						// the drive that was actually removed.
-						if (Drive.GetDriveType(this.dest.DrivePathRoot) == DriveType.NoRootDirectory)
+						if (Drive.GetDriveType(this.dest.DrivePathRoot) == DriveType.NoRootDir)
 						{
 							return true;
 						}
@@ -629,7 +629,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 			{
 				// Asks Windows to rescan and waits before failing, so that a drive attached late
 				// may be there on the user's next try.
-				if (Drive.GetDriveType(this.dest.DrivePathRoot) == DriveType.NoRootDirectory)
+				if (Drive.GetDriveType(this.dest.DrivePathRoot) == DriveType.NoRootDir)
 				{
 					try
 					{
@@ -890,8 +890,8 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 				string destinationDescription = string.Format(lsDestinationCheckDescription, dest.DrivePathRoot, insertedMediumLabel);
 
 				// A section counts as unsuccessful once any added condition has raised its status
-				// to Warning or above.
-				if (section.Status >= BackupReportStatus.Warning)
+				// to minor warnings or above.
+				if (section.Status >= BackupReportStatus.MinorWarnings)
 				{
 					section.AddUnsuccessful(destinationDescription);
 				}
@@ -923,7 +923,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 
 				var driveType = Drive.GetDriveType( dl.Path );
 				
-				if( driveType == DriveType.Remote || driveType == DriveType.CDRom )
+				if( driveType == DriveType.Network || driveType == DriveType.CDRom )
 				{
 					return true;
 				}

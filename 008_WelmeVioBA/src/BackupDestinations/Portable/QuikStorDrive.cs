@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.Globalization;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupDestinations.Portable

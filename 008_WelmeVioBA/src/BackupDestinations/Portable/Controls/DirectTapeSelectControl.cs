@@ -68,7 +68,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 			// selection.
 			Int32 selectedIndex = driveNameComboBox.SelectedIndex;
 
-			string[] tapeDrives = IO.Devcon.FindTapeDrives();
+			string[] tapeDrives = WelmeVio.IO.Devcon.FindTapeDrives();
 			if (tapeDrives.Length == 0)
 			{
 				if (showPopup == true)

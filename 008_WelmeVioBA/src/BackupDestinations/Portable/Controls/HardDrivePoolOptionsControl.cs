@@ -86,7 +86,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             // Only removable drives are offered by default. Callers can replace this list through
             // DriveTypeFilter before the combo box is populated.
             driveTypeFilter = new List<DriveType>();
-            driveTypeFilter.Add(DriveType.Removeable);
+            driveTypeFilter.Add(DriveType.Removable);
             InitializeComponent();
             LocalizedSettings.LocalizeControl(this, typeof(HardDrivePoolOptionsControl));
 
@@ -264,7 +264,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             {
                 try
                 {
-                    isNTFS = NTFS.IsNTFSVolume(drive);
+                    isNTFS = string.Equals(Drive.GetDriveFileSystem(drive[0]), "NTFS", StringComparison.OrdinalIgnoreCase);
                 }
                 catch
                 {
