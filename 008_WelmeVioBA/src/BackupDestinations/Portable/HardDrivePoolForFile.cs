@@ -106,14 +106,14 @@ namespace WelmeVio.BA.BackupDestinations.Portable
     protected internal override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls( GetDestinationControlsOptions options )
     {
       List<WelmeVio.Windows.Forms.Components.ExpandableSettingControl> result = new List<WelmeVio.Windows.Forms.Components.ExpandableSettingControl>();
-      result.Add( new HardDrivePoolOptionsControl( this ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Drive ) ) );
+      result.Add( new HardDrivePoolOptionsControl( this ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
       // Media check and local cache panels only make sense when configuring a backup; other
       // contexts get just the drive options panel.
       if ( options.DestinationUIContextKind == DestinationUIContextKind.Backup )
       {
-        result.Add( new MediaCheckOptionsControlNew( MediaCheckOptions ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Drive ) ) );
+        result.Add( new MediaCheckOptionsControlNew( MediaCheckOptions ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
 
-        result.Add( new LocalBackupCacheControl( this, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Drive ) ) );
+        result.Add( new LocalBackupCacheControl( this, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
       }
       return result.ToArray();
     }
@@ -154,7 +154,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 
       // Every scheme returned gets the hard drive icon whichever branch built the list.
       foreach ( BackupScheme scheme in result )
-        scheme.UI_MediaIconEnum = Images.MediaImagesType.hardDrive;
+        scheme.UI_MediaIconEnum = WelmeVio.BA.Images.MediaImagesType.hardDrive;
       return result;
     }
 

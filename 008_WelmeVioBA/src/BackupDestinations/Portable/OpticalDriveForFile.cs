@@ -315,8 +315,8 @@ namespace WelmeVio.BA.BackupDestinations.Portable {
             // The media check and local cache pages appear only when viewing, not in other
             // contexts.
             if ( destinationUIContextKind == DestinationUIContextKind.View ) {
-                settingControls.Add( new MediaCheckOptionsControlNew( this.MediaCheckOptions ).ToExpandableControl( HelpFactory.GetHelpDictionary().Get( HelpDictionary.Main.MediaCheck ) ) );
-                settingControls.Add( new LocalBackupCacheControl( this, HelpFactory.GetHelpDictionary().Get( HelpDictionary.Main.MediaCheck ) ) );
+                settingControls.Add( new MediaCheckOptionsControlNew( this.MediaCheckOptions ).ToExpandableControl( HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
+                settingControls.Add( new LocalBackupCacheControl( this, HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
             }
 
             return (settingControls.ToArray());

@@ -61,13 +61,13 @@ namespace WelmeVio.BA.BackupDestinations.Portable
       result.Add( WelmeVio.Windows.Forms.Components.ExpandableSettingControl.Create( new RemovableDiskDriveOptionsControl( this ),
          lsOptionsTitle,
          true,
-         WelmeVio.Windows.Forms.Components.PositionPriority.Normal, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Media ) ) );
+         WelmeVio.Windows.Forms.Components.PositionPriority.Normal, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
 
       // The media check panel is shown only when configuring a backup; other contexts get just the
       // drive options panel.
       if ( options.DestinationUIContextKind == DestinationUIContextKind.Backup )
       {
-        result.Add( new MediaCheckOptionsControlNew( MediaCheckOptions ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.HardDrive_Media ) ) );
+        result.Add( new MediaCheckOptionsControlNew( MediaCheckOptions ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
       }
 
       return result.ToArray();
@@ -96,7 +96,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
         new BackupSchemes.Portable.QuikStor.QuikStorManualSchemeForDirectory(engineCapabilities),
       };
       foreach ( BackupScheme scheme in result )
-        scheme.UI_MediaIconEnum = Images.MediaImagesType.QuikStor;
+        scheme.UI_MediaIconEnum = WelmeVio.BA.Images.MediaImagesType.QuikStor;
       return result;
     }
 

@@ -86,14 +86,14 @@ namespace WelmeVio.BA.BackupDestinations.Portable
         protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> cons = new List<ExpandableSettingControl>();
-            cons.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, WelmeVio.Windows.Forms.Components.PositionPriority.Low, HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.WindowsBackupDestinationLocationAndOptions)));
+            cons.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, WelmeVio.Windows.Forms.Components.PositionPriority.Low, HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableFileArchiving)));
 
             // The media check and local cache panels appear only in the backup section; other
             // contexts get just the drive options panel.
-            if (options.DestinationUIContextKind == DestinationUIContextKind.BackupSection)
+            if (options.DestinationUIContextKind == DestinationUIContextKind.Backup)
             {
-                cons.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.WindowsBackupDestinationLocationAndOptions)));
-                cons.Add(new LocalBackupCacheControl(this, HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.WindowsBackupDestinationLocationAndOptions)));
+                cons.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableFileArchiving)));
+                cons.Add(new LocalBackupCacheControl(this, HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableFileArchiving)));
             }
             return cons.ToArray();
         }

@@ -57,13 +57,13 @@ namespace WelmeVio.BA.BackupDestinations.Portable
         protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> cons = new List<ExpandableSettingControl>();
-            cons.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, WelmeVio.Windows.Forms.Components.PositionPriority.Low, HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.WindowsImageDestinationUsageAndOptions)));
+            cons.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, WelmeVio.Windows.Forms.Components.PositionPriority.Low, HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableSystemProtection)));
 
             // Only the backup section adds the media check panel; this variant has no local cache
             // panel.
-            if (options.DestinationUIContextKind == DestinationUIContextKind.BackupSection)
+            if (options.DestinationUIContextKind == DestinationUIContextKind.Backup)
             {
-                cons.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.WindowsImageDestinationUsageAndOptions)));
+                cons.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableSystemProtection)));
             }
             return cons.ToArray();
         }

@@ -124,7 +124,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 		/// </summary>
         public ExpandableSettingControl ToExpandableControl()
         {
-            return ExpandableSettingControl.Create(this, lsOptionsTitle, true, PositionPriority.MID, HelpFactory.GetHelpDictionary().Get(HelpDictionary.Main.DestinationOptions));
+            return ExpandableSettingControl.Create(this, lsOptionsTitle, true, PositionPriority.MID, HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removable));
         }
         
         /// <summary>
