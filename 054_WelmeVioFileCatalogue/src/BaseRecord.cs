@@ -184,7 +184,7 @@ namespace WelmeVio.FileCatalogue
         public virtual WelmeVio.Traverser.FileInfo GetFileInfo()
         {
             // Size is reported as zero and attributes as none.
-            return new WelmeVio.Traverser.FileInfo(0, this.LastModifiedTime, this.CreationTime, (System.IO.FileAttributes)0, FileAttributesEx.Normal);
+            return new WelmeVio.Traverser.FileInfo(0, this.LastModifiedTime, this.CreationTime, (System.IO.FileAttributes)0, FileAttributesEx.None);
         }
     }
 }

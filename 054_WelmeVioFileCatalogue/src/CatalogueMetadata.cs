@@ -221,7 +221,7 @@ namespace WelmeVio.FileCatalogue
         /// Starts as a known false; Load can set it to Nothing when an older catalogue lacks the
         /// field.
         /// </summary>
-        Maybe<bool> hasNtfsStreams = Maybe.Just(false);
+        Maybe<bool> hasNtfsStreams = Maybe.Create(false);
 
 
         private bool backupIsEncrypted;

@@ -284,7 +284,7 @@ namespace WelmeVio.FileCatalogue
                                 }
                                 catch (Exception e)
                                 {
-                                    EventLog.LogError(ErrorLevel.Basic, "LookForCatalogue", "", e.Message);
+                                    EventLog.LogError(ErrorLevel.Error, "LookForCatalogue", "", e.Message);
                                     // Skips the file completely, so a catalogue whose summary
                                     // fails is not added and not counted.
                                     continue;
@@ -329,7 +329,7 @@ namespace WelmeVio.FileCatalogue
             }
             catch (Exception e)
             {
-                WelmeVio.Logging.EventLog.LogError(ErrorLevel.Basic, "CheckCatalogueFiles", "", e.Message);
+                WelmeVio.Logging.EventLog.LogError(ErrorLevel.Error, "CheckCatalogueFiles", "", e.Message);
                 return false;
             }
             return true;

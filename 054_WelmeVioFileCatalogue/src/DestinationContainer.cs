@@ -38,7 +38,7 @@ namespace WelmeVio.FileCatalogue
 			{
 				this.variables = variables.ToArray();
 			}
-			new ExecutionDictionary( this ).RegisterDictionaryClient( this.destination );
+			new WelmeVio.BA.BackupJobs.ExecutionDictionary( this ).RegisterDictionaryClient( this.destination );
 		}
 
 		public DestinationContainer( SerializationInfo info, StreamingContext context )
@@ -57,11 +57,11 @@ namespace WelmeVio.FileCatalogue
 				File.Copy( Path.Combine( directoryPath, FileName ), FilePath, true );
 				LoadSettingsDirectFromFile();
 				File.Delete( FilePath );
-				new ExecutionDictionary( this ).RegisterDictionaryClient( destination );
+				new WelmeVio.BA.BackupJobs.ExecutionDictionary( this ).RegisterDictionaryClient( destination );
 			}
 			catch ( Exception e )
 			{
-				EventLog.LogError(ErrorLevel.SSS, "DestinationContainer", "", "Error loading DestinationContainer", e);
+				EventLog.LogError(ErrorLevel.Error, "DestinationContainer", "", "Error loading DestinationContainer", e);
 			}
 		}
 

@@ -44,7 +44,7 @@ namespace WelmeVio.FileCatalogue
       List<IDriveInfo> localDriveInfos = new List<IDriveInfo>();
       foreach (IDriveInfo driveInfo in listDriveInfos)
       {
-        if (driveInfo.DriveType == DriveType.localDisk)
+        if (driveInfo.DriveType == DriveType.Fixed)
         {
           localDriveInfos.Add(driveInfo);
         }
@@ -65,7 +65,7 @@ namespace WelmeVio.FileCatalogue
       List<IDriveInfo> networkDriveInfos = new List<IDriveInfo>();
       foreach (IDriveInfo driveInfo in listDriveInfos)
       {
-        if (driveInfo.DriveType == DriveType.networkShare)
+        if (driveInfo.DriveType == DriveType.Network)
         {
           networkDriveInfos.Add(driveInfo);
         }

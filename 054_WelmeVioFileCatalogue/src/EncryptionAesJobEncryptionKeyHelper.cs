@@ -46,7 +46,7 @@ namespace WelmeVio.FileCatalogue
     /// <returns>Path to the job encryption keys directory.</returns>
     public static Path MakePathForJobEncryptionKeysDirectory(Path parentForJobEncryptionKeysDirectory)
     {
-      return parentForJobEncryptionKeysDirectory.Construct(JobEncryptionKeysDirectory);
+      return parentForJobEncryptionKeysDirectory.Construct(new Path.Component(JobEncryptionKeysDirectory));
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ namespace WelmeVio.FileCatalogue
         int DOSErrorNumber = Marshal.GetLastWin32Error();
         string message = lsCantCopyFromAtoB.FormatWith(keyFileSourcePath, keyFileDestinationPath);
 
-        EventLog.LogError(ErrorLevel.high, "CopyKeyFileBetweenBackups", string.Format("{0}", DOSErrorNumber), message);
+        EventLog.LogError(ErrorLevel.High, "CopyKeyFileBetweenBackups", string.Format("{0}", DOSErrorNumber), message);
         throw new Win32ExceptionEx(DOSErrorNumber, message);
       }
     }
@@ -257,7 +257,7 @@ namespace WelmeVio.FileCatalogue
       catch (Exception exception)
       {
         EventLog.LogError(
-          ErrorLevel.high,
+          ErrorLevel.High,
           "ReEncryptLocalKeyFileWithNewPassword",
           string.Empty,
           string.Format("Failed to re-encrypt the key file for the job {0}", jobId),
@@ -361,7 +361,7 @@ namespace WelmeVio.FileCatalogue
         int DOSErrorNumber = Marshal.GetLastWin32Error();
         string message = lsCantCreateKeyFolder1.FormatWith(jobEncryptionKeysDirectory);
 
-        EventLog.LogError(ErrorLevel.high, "CreateKeyDirIfNeeded", string.Format("{0}", DOSErrorNumber), message);
+        EventLog.LogError(ErrorLevel.High, "CreateKeyDirIfNeeded", string.Format("{0}", DOSErrorNumber), message);
         throw new Win32ExceptionEx(DOSErrorNumber, message);
       }
     }

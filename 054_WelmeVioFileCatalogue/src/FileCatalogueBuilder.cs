@@ -46,6 +46,7 @@ namespace WelmeVio.FileCatalogue
 			}
 			public Maybe<ICygwinPath> BACFileFullPath = Maybe<ICygwinPath>.Nothing;
 			public Maybe<bool> IsDestinationCatalogueIgnored = Maybe<bool>.Nothing;
+			public Maybe<bool> CatalogueIsFull = Maybe<bool>.Nothing;
 			public Maybe<DestinationContainer> DestinationContainer = Maybe<DestinationContainer>.Nothing;
 			public Maybe<IDriveInfoProvider> DriveInfoProvider = Maybe<IDriveInfoProvider>.Nothing;
 			public Maybe<string> JobId = Maybe<string>.Nothing;
@@ -223,7 +224,7 @@ namespace WelmeVio.FileCatalogue
 			// Must stay after IsDestinationCatalogueIgnored is applied above, because that flag
 			// decides which file BackupCatalogue later copies and deletes. If ignored, it is the
 			// local BAC file; otherwise it is the destination-side file.
-			instructions.BACFileFullPath = fc.IsDestinationCatalogueIgnored ? (ICygwinPath)fc.BACFilePath : (ICygwinPath)fc.BACFilePathDestination;
+			instructions.BACFileFullPath = Maybe<ICygwinPath>.Just(fc.IsDestinationCatalogueIgnored ? (ICygwinPath)fc.BACFilePath : (ICygwinPath)fc.BACFilePathDestination);
 
 			if(!this.instructions.RsyncryptoKeysDirectory.IsEmpty)
 				fc.AddRsyncryptoKeysDirectory(this.instructions.RsyncryptoKeysPassword, this.instructions.RsyncryptoKeysDirectory);

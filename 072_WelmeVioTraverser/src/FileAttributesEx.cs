@@ -8,5 +8,6 @@ namespace WelmeVio.Traverser {
 	public enum FileAttributesEx: uint {
 		None        = 0x00000000u,
 		UserContent = 0x00000001u,
+		IsDirectory = 0x00000002u,
 	}
 }

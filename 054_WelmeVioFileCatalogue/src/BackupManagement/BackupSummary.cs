@@ -1148,7 +1148,7 @@ namespace WelmeVio.FileCatalogue.BackupManagement
 
 			// if this needs obfuscating, get the  file password and replace with a stub block.
 			// restore after the files have been saved off
-			ISupportsEncryption supportsEncryption = this.BackupDestination as ISupportsEncryption;
+			WelmeVio.BA.BackupDestinations.ISupportsEncryption supportsEncryption = this.BackupDestination as WelmeVio.BA.BackupDestinations.ISupportsEncryption;
 			bool needsReplacement = obfuscatePassword && supportsEncryption != null;
 
 			string encryptionPassword = null;

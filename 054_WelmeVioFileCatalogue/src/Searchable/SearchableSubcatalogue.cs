@@ -93,9 +93,9 @@ namespace WelmeVio.FileCatalogue.Searchable
                 {
                     resultComposer.VolumeLabelToRootMap = this.VolumeLabelToRootMap;
 
-                     bool filterBySize     = query.SizeOption     != SearchQuery.MatchAnyBetweenOrAny.Any;
-                     bool filterByModified = query.ModifiedOption != SearchQuery.MatchAnyBetweenOrAny.Any;
-                     bool filterByCreated  = query.CreatedOption  != SearchQuery.MatchAnyBetweenOrAny.Any;
+                     bool filterBySize     = query.SizeOption     != SearchQuery.SizeEnum.anySize;
+                     bool filterByModified = query.ModifiedOption != SearchQuery.DateEnum.anyDate;
+                     bool filterByCreated  = query.CreatedOption  != SearchQuery.DateEnum.anyDate;
                     
                     // Asking for limit + 1 matches is enough to tell that results exist beyond the
                     // limit without scanning everything.
