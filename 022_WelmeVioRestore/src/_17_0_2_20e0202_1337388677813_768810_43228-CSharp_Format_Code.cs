@@ -14,8 +14,6 @@ using WelmeVio.FileCatalogue;
 using WelmeVio.Functional;
 using WelmeVio.Rsync;
 using WelmeVio.Replicator;
-using WelmeVio.Compression;
-using WelmeVio.BA.BackupDestinations.Exceptions;
 using WelmeVio.Zip;
 using WelmeVio.Logging;
 using WelmeVio.BA.BackupDestinations.Portable;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using WelmeVio.BlobAgent.Core;
 using WelmeVio.Core.Trie;
 using WelmeVio.Functional;
 using WelmeVio.FileCatalogue;
