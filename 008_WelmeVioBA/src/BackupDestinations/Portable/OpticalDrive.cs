@@ -384,8 +384,8 @@ namespace WelmeVio.BA.BackupDestinations.Portable
                 }
                 string desc = string.Format(lsDestinationCheckDescription, insertedMediumLabel, Path.GetPathRoot(dest.DestinationPath));
                 // The description is filed as unsuccessful once the added conditions have lowered
-                // the status to PartiallySuccessfull or worse.
-                if (dcs.Status >= BackupReportStatus.PartiallySuccessfull)
+                // the status to minor warnings or worse.
+                if (dcs.Status >= BackupReportStatus.MinorWarnings)
                 {
                     dcs.AddUnsuccessful(desc);
                 }

@@ -312,9 +312,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable {
             List<ExpandableSettingControl> settingControls = new List<ExpandableSettingControl>();
 
             settingControls.Add( new OpticalDriveOptionsControl( this ).ToExpandableControl() );
-            // The media check and local cache pages appear only when viewing, not in other
-            // contexts.
-            if ( destinationUIContextKind == DestinationUIContextKind.View ) {
+            // The media check and local cache pages appear only in the backup context, not in
+            // other contexts.
+            if ( destinationUIContextKind == DestinationUIContextKind.Backup ) {
                 settingControls.Add( new MediaCheckOptionsControlNew( this.MediaCheckOptions ).ToExpandableControl( HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
                 settingControls.Add( new LocalBackupCacheControl( this, HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.removable ) ) );
             }

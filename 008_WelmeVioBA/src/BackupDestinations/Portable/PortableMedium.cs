@@ -100,7 +100,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 
         public string Label
         {
-            get { return RequestTranslate( label, nMediaLabel ); }
+            get { return RequestTranslate( label, new string[] { nMediaLabel } ); }
             set { this.label = value; }
         }
 

@@ -160,9 +160,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 
                 DestinationCheckSection retVal = base.DestinationCheck( checkArgs ); //Starting point
 
-                // Once the base result is Warning2 or worse, the file-system check is skipped and
+                // Once the base result is major warnings or worse, the file-system check is skipped and
                 // that result is returned.
-                if (retVal.Status >= BackupReportStatus.Warning2)
+                if (retVal.Status >= BackupReportStatus.MajorWarnings)
                     return retVal;
 
                 // The file-system check runs only when the check mode includes the

@@ -160,9 +160,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
                 DetectDrives(500);
                 PopulateDrives();
             }
-            // A checked alternate engine maps to InProcess; any other value leaves the box
+            // A checked alternate engine maps to MagicBurner; any other value leaves the box
             // unchecked.
-            this.chkUseAlternateBurnMethod.Checked = setting.BurnComponent == BurnComponentType.InProcess;
+            this.chkUseAlternateBurnMethod.Checked = setting.BurnComponent == BurnComponentType.MagicBurner;
             this.chkEject.Checked = setting.EjectAfterBackup;
             this.chkVerify.Checked = setting.Verify;
         }
@@ -191,12 +191,12 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             
             setting.EjectAfterBackup = this.chkEject.Checked;
             setting.Verify = this.chkVerify.Checked;
-            // Unchecked always saves ExternalProcess, so any other stored component value is
+            // Unchecked always saves PrimoBurner, so any other stored component value is
             // replaced on save.
             if (chkUseAlternateBurnMethod.Checked)
-                setting.BurnComponent = BurnComponentType.InProcess;
+                setting.BurnComponent = BurnComponentType.MagicBurner;
             else
-                setting.BurnComponent = BurnComponentType.ExternalProcess;
+                setting.BurnComponent = BurnComponentType.PrimoBurner;
             base.SaveMe();
         }
 		
