@@ -13,10 +13,8 @@ namespace WelmeVio.DB.MSSql
     using WelmeVio.Settings;
     using WelmeVio.Logging;
     using WelmeVio.Win32;
-    using WelmeVio.Maths;
-    using WelmeVio.Strings;
-    using WelmeVio.ApplicationManagement;
     using WelmeVio.SupportedApplications;
+    using BackupType = WelmeVio.DB.BackupType;
     using WelmeVio.ServiceProcess;
     using WelmeVio.Config;
     using IDesign.Helpers;
@@ -304,7 +302,7 @@ namespace WelmeVio.DB.MSSql
             do
             {
                 // On a forced retry, every sub-activity left from the failed pass is marked
-                // Cancelled first, so the activity tree does not keep stale Failure or Success
+                // Cancelled first, so the activity tree does not keep stale Error or Success
                 // states.
                 if (force && root != null)
                 {
@@ -312,18 +310,18 @@ namespace WelmeVio.DB.MSSql
                         root[i].End(ActivityStatus.Cancelled);
                 }
 
-                // Once a step returns false, phase becomes Dummy. Every later step then only marks
-                // its activity Dummy and does no work. Steps after one that was skipped are
+                // Once a step returns false, phase becomes Skip. Every later step then only marks
+                // its activity Skipped and does no work. Steps after one that was skipped are
                 // therefore skipped as well.
                 if (!DisasterRecovery_StopService(root, phase, serviceStopAndStartTimeout))
-                    phase = ActivityPhase.Dummy;
+                    phase = ActivityPhase.Skip;
                 try
                 {
                     sqlImpl.ForceRestoreOnly = true;
                     if (!DisasterRecovery_StartInSingleUserMode(root, phase, serviceStopAndStartTimeout))
-                        phase = ActivityPhase.Dummy;
+                        phase = ActivityPhase.Skip;
                     if (!DisasterRecovery_RestoreDatabase(root, phase, filename, singleUserModeSqlTimeout, restoreTimeout, force))
-                        phase = ActivityPhase.Dummy;
+                        phase = ActivityPhase.Skip;
                     // Clearing force here ends the loop after a successful pass. Only the catch
                     // block below can set it back to true.
                     force = false;
@@ -346,7 +344,7 @@ namespace WelmeVio.DB.MSSql
                 {
                     // Runs on success, on rethrow and on retry. It turns off restore-only mode and
                     // takes the server out of single-user mode, so a failed restore does not leave
-                    // the instance unusable. If phase has become Dummy, the restart step is
+                    // the instance unusable. If phase has become Skip, the restart step is
                     // skipped as well.
                     sqlImpl.ForceRestoreOnly = false;
                     DisasterRecovery_RestartService(root, phase, serviceStopAndStartTimeout);
@@ -363,9 +361,9 @@ namespace WelmeVio.DB.MSSql
         {
             Activity stopActivity = null;
 
-            // Count phase only registers the activity in root, which must then be non-null, and
-            // does no work. The Count branch of each step uses the same pattern.
-            if (phase == ActivityPhase.Count)
+            // Prepare phase only registers the activity in root, which must then be non-null, and
+            // does no work. The Prepare branch of each step uses the same pattern.
+            if (phase == ActivityPhase.Prepare)
             {
                 stopActivity = root.AddActivityAtomic("10StopService", lsActivityDescription_StopService);
                 return true;
@@ -373,10 +371,10 @@ namespace WelmeVio.DB.MSSql
 
             if (root != null)
                 stopActivity = root["10StopService"];
-            if (phase == ActivityPhase.Dummy)
+            if (phase == ActivityPhase.Skip)
             {
                 if (stopActivity != null)
-                    stopActivity.End(ActivityStatus.Dummy);
+                    stopActivity.End(ActivityStatus.Skipped);
                 return false;
             }
 
@@ -394,7 +392,7 @@ namespace WelmeVio.DB.MSSql
                 if (stopActivity != null)
                     stopActivity.End(ActivityStatus.Success);
                 // Nulling the local variable after success keeps the finally block from also
-                // marking the activity Failure. The finally block marks it Failure only when an
+                // marking the activity Error. The finally block marks it Error only when an
                 // exception escapes. The other steps use the same pattern.
                 stopActivity = null;
 
@@ -403,7 +401,7 @@ namespace WelmeVio.DB.MSSql
             finally
             {
                 if (stopActivity != null)
-                    stopActivity.End(ActivityStatus.Failure);
+                    stopActivity.End(ActivityStatus.Error);
             }
         }
 
@@ -411,7 +409,7 @@ namespace WelmeVio.DB.MSSql
         {
             Activity singleUserModeActivity = null;
 
-            if (phase == ActivityPhase.Count)
+            if (phase == ActivityPhase.Prepare)
             {
                 singleUserModeActivity = root.AddActivityAtomic("20StartInSingleUserMode", lsActivityDescription_StartInSingleUserMode);
                 return true;
@@ -419,10 +417,10 @@ namespace WelmeVio.DB.MSSql
 
             if (root != null)
                 singleUserModeActivity = root["20StartInSingleUserMode"];
-            if (phase == ActivityPhase.Dummy)
+            if (phase == ActivityPhase.Skip)
             {
                 if (singleUserModeActivity != null)
-                    singleUserModeActivity.End(ActivityStatus.Dummy);
+                    singleUserModeActivity.End(ActivityStatus.Skipped);
                 return false;
             }
 
@@ -443,7 +441,7 @@ namespace WelmeVio.DB.MSSql
             finally
             {
                 if (singleUserModeActivity != null)
-                    singleUserModeActivity.End(ActivityStatus.Failure);
+                    singleUserModeActivity.End(ActivityStatus.Error);
             }
         }
 
@@ -451,7 +449,7 @@ namespace WelmeVio.DB.MSSql
         {
             Activity restoreActivity = null;
 
-            if (phase == ActivityPhase.Count)
+            if (phase == ActivityPhase.Prepare)
             {
                 restoreActivity = root.AddActivityAtomic("30RestoreMaster", lsActivityDescription_RestoreDatabase);
                 return true;
@@ -459,10 +457,10 @@ namespace WelmeVio.DB.MSSql
 
             if (root != null)
                 restoreActivity = root["30RestoreMaster"];
-            if (phase == ActivityPhase.Dummy)
+            if (phase == ActivityPhase.Skip)
             {
                 if (restoreActivity != null)
-                    restoreActivity.End(ActivityStatus.Dummy);
+                    restoreActivity.End(ActivityStatus.Skipped);
                 return false;
             }
 
@@ -486,7 +484,7 @@ namespace WelmeVio.DB.MSSql
             finally
             {
                 if (restoreActivity != null)
-                    restoreActivity.End(ActivityStatus.Failure);
+                    restoreActivity.End(ActivityStatus.Error);
             }
         }
 
@@ -494,7 +492,7 @@ namespace WelmeVio.DB.MSSql
         {
             Activity restartActivity = null;
 
-            if (phase == ActivityPhase.Count)
+            if (phase == ActivityPhase.Prepare)
             {
                 restartActivity = root.AddActivityAtomic("40RestartService", lsActivityDescription_RestartService);
                 return true;
@@ -502,10 +500,10 @@ namespace WelmeVio.DB.MSSql
 
             if (root != null)
                 restartActivity = root["40RestartService"];
-            if (phase == ActivityPhase.Dummy)
+            if (phase == ActivityPhase.Skip)
             {
                 if (restartActivity != null)
-                    restartActivity.End(ActivityStatus.Dummy);
+                    restartActivity.End(ActivityStatus.Skipped);
                 return false;
             }
 
@@ -535,7 +533,7 @@ namespace WelmeVio.DB.MSSql
             finally
             {
                 if (restartActivity != null)
-                    restartActivity.End(ActivityStatus.Failure);
+                    restartActivity.End(ActivityStatus.Error);
             }
         }
 

@@ -4,7 +4,6 @@ namespace WelmeVio.DB.MSSql
     using System.Collections;
     using WelmeVio.Logging;
     using WelmeVio.Settings;
-    using WelmeVio.Strings;
     using WelmeVio.SupportedApplications;
     using IDesign.Helpers;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 
-using WelmeVio.DB.Exceptions;
 using WelmeVio.Logging;
 using IDesign;
 using IDesign.Helpers;

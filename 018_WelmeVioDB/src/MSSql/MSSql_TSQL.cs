@@ -19,6 +19,7 @@ namespace WelmeVio.DB.MSSql
 	using System.Collections.Generic;
 	using System.Runtime.CompilerServices;
 using WelmeVio.SupportedApplications;
+using BackupType = WelmeVio.DB.BackupType;
 
 	#endregion
 

@@ -13,5 +13,10 @@ namespace WelmeVio.DB.MSSql
         /// Carries only the base default message; no inner exception.
         /// </summary>
         public ServiceDisabledException() : base() { }
+
+        /// <summary>
+        /// Names the disabled service in the message.
+        /// </summary>
+        public ServiceDisabledException(string serviceName) : base("The service '" + serviceName + "' is disabled") { }
     }
 }
