@@ -20,6 +20,7 @@ using WelmeVio.Logging;
 using WelmeVio.Globalization;
 using WelmeVio.Ransomware.Common;
 using Path = WelmeVio.Traverser.Path;
+using FileInfo = System.IO.FileInfo;
 
 
 namespace WelmeVio.BA.BackupDestinations

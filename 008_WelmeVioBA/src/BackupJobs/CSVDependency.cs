@@ -540,7 +540,7 @@ namespace WelmeVio.BA.BackupJobs
                     }
                     Logging.EventLog.LogDebug("ExecutionReportCollator", "newExecution.BackupReport is null. No current report will be sent.");
                 }
-                else if (newExecution.BackupReport.Status >= BackupStatus.Failed)
+                else if (newExecution.BackupReport.Status >= BackupReportStatus.Errors)
                 {
                     // A failed or worse run also gets its own report, whatever the configured
                     // action.
@@ -575,7 +575,7 @@ namespace WelmeVio.BA.BackupJobs
                     }
 
                     // update report
-                    if ((action & ReportAction.HideAndCreateNewReport) > 0)
+                    if ((action & ReportAction._collate) > 0)
                     {
                         if (previousExecution != null)
                         {
@@ -628,7 +628,7 @@ namespace WelmeVio.BA.BackupJobs
                     }
 
                     // send current report
-                    if ((action & ReportAction.SendCurrentReport) > 0)
+                    if ((action & ReportAction._sendNew) > 0)
                     {
                         OnSendReport(newExecution);
 

@@ -265,7 +265,7 @@ namespace WelmeVio.BA.BackupJobs
 				return true;
 			}
 
-			Activities.Activity a = this.bn[lsPreScript];
+			WelmeVio.Activities.Activity a = this.bn[lsPreScript];
 			a.Start();
 			ScriptingSection section;
 			section = this.execution.PreBackupScript.Execute();
@@ -293,7 +293,7 @@ namespace WelmeVio.BA.BackupJobs
 				return;
 			}
 
-			Activities.Activity a = this.bn[lsPostScript];
+			WelmeVio.Activities.Activity a = this.bn[lsPostScript];
 			a.Start();
 
 			// Ending the report and re-reading its variables before the post script runs means the
@@ -322,7 +322,7 @@ namespace WelmeVio.BA.BackupJobs
 
 		private void GenerateReports()
 		{
-			Activities.Activity a = this.bn[lsGenerateReportsActivityKey];
+			WelmeVio.Activities.Activity a = this.bn[lsGenerateReportsActivityKey];
 			try
 			{
 				a.Start();	
@@ -342,7 +342,7 @@ namespace WelmeVio.BA.BackupJobs
 			finally
 			{
 				// We never 'fail'
-				a.End( Activities.ActivityStatus.Success );
+				a.End( WelmeVio.Activities.ActivityStatus.Success );
 			}
 		}
         

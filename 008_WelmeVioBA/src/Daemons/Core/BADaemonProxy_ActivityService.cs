@@ -31,6 +31,11 @@ namespace WelmeVio.BA.Daemons.Core
 				return ((BACommandDaemon)daemonCommand.CommandDaemon).ActivityService;
 		}
 
+		public virtual void AddActivity(Activity activity)
+		{
+			Invoke("AddActivity", new CommandParameter("activity", activity));
+		}
+
 		public virtual bool RemoveActivity(Activity activity)
 		{
 			return (bool)Invoke("RemoveActivity", new CommandParameter("activity", activity));
