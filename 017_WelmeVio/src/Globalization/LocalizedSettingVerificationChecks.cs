@@ -9,6 +9,8 @@ namespace WelmeVio.Globalization
 
 	public enum LocalizedSettingVerificationFlags { Format }
 
+	public enum LocalizedSettingVerifyAction { LocalizationSanityCheckString }
+
 	/// <summary>
 	/// The [[NAME]] replacement patterns of the English text a translation must keep.
 	/// </summary>
