@@ -126,13 +126,13 @@ namespace WelmeVio.VBUtils.SupportedApplications.Exchange
                 for (int i = Information.LBound((Array)oa, 1); i <= Information.UBound((Array)oa, 1); i++)
                 {
                     Interaction.CallByName(Interaction.CallByName(o, "DataSource", CallType.Get), "Open", CallType.Method, ((Array)oa).GetValue(i));
-                    foreach (object field in (System.Collections.IEnumerable)Interaction.CallByName(o, "Fields", CallType.Get))
+                    foreach (object @field in (System.Collections.IEnumerable)Interaction.CallByName(o, "Fields", CallType.Get))
                     {
                         // homeMDBBL lists the objects whose home store is this database, so it
                         // gives the store's mailbox entries.
-                        if (Operators.ConditionalCompareObjectEqual(Interaction.CallByName(field, "Name", CallType.Get), "homeMDBBL", false))
+                        if (Operators.ConditionalCompareObjectEqual(Interaction.CallByName(@field, "Name", CallType.Get), "homeMDBBL", false))
                         {
-                            object v = Interaction.CallByName(field, "Value", CallType.Get);
+                            object v = Interaction.CallByName(@field, "Value", CallType.Get);
                             foreach (object mailbox in (System.Collections.IEnumerable)v)
                             {
                                 Mailbox m = new Mailbox(mobjExchangeServer, Conversions.ToString(mailbox));
