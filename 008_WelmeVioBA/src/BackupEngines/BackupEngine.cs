@@ -357,7 +357,7 @@ namespace WelmeVio.BA.BackupEngines
             FileCatalogueBuilder.Instructions instructions = new FileCatalogueBuilder.Instructions()
             {
                 CatalogueName = string.Format("{0}.{1}", key, sequenceId),
-                CatalogueDirectory = Path.FromString(Preferences.BasicPreferences.GetInstance().CataloguesPath) / key
+                CatalogueDirectory = Path.FromString(Preferences.BasicPreferences.GetInstance().CataloguesPath) / new Path.Component(key)
             };
             return instructions.CataloguePath;
         }

@@ -2,6 +2,7 @@ namespace WelmeVio.BA.BackupJobs
 {
 	using System;
 	using System.Collections;
+	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Windows.Forms;
 	using WelmeVio.Collections;
@@ -479,6 +480,11 @@ namespace WelmeVio.BA.BackupJobs
 		private System.Collections.Hashtable cachedRegexs;
 		private ArrayList clientList;
 
+		/// <summary>
+		/// The variables the providers announced, by name, with their descriptions.
+		/// </summary>
+		private readonly Dictionary<string, ReplaceableVariable> variables = new Dictionary<string, ReplaceableVariable>();
+
 		#region Constructor(s)
 		public ExecutionDictionary()
 			: this( null )
@@ -549,6 +555,10 @@ namespace WelmeVio.BA.BackupJobs
 			// The indexer setter replaces all values for the name, then drops the cached regex for
 			// it.
 			this[args.DictionaryEntry.Variable] = args.DictionaryEntry.Value;
+			lock ( this.variables )
+			{
+				this.variables[args.DictionaryEntry.Variable] = args.DictionaryEntry;
+			}
 			InvalidateCachedRegexs( args.DictionaryEntry.Variable );
 		}
 
@@ -566,6 +576,17 @@ namespace WelmeVio.BA.BackupJobs
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// The variables the registered providers announced, in no particular order.
+		/// </summary>
+		public List<ReplaceableVariable> GetVariables()
+		{
+			lock ( this.variables )
+			{
+				return new List<ReplaceableVariable>( this.variables.Values );
+			}
+		}
 
 		#region Subscription helpers
 		public void RegisterDictionaryClient( object client )

@@ -899,7 +899,7 @@ namespace WelmeVio.BA.BackupReporting
             {
                 foreach (OpenFileCopySection section in sections)
                 {
-                    if (!section.Conditions.Any(c => c.Severity >= BackupConditionSeverity.Warning))
+                    if (!section.Conditions.Any(c => c.Severity >= BackupConditionSeverity.MinorWarning))
                         section.SetSkippedFileCondition();
                 }
             }
@@ -908,7 +908,7 @@ namespace WelmeVio.BA.BackupReporting
                 ArrayList rsections = GetSections(typeof(DataSection));
                 foreach (DataSection section in rsections)
                 {
-                    if (!section.Conditions.Any(c => c.Severity >= BackupConditionSeverity.Warning))
+                    if (!section.Conditions.Any(c => c.Severity >= BackupConditionSeverity.MinorWarning))
                         section.SetSkippedFileCondition();
                 }
             }
@@ -1307,7 +1307,7 @@ namespace WelmeVio.BA.BackupReporting
             // check.
             var conditions = Conditions
                 .Cast<BackupCondition>()
-                .Where(backupCondition => backupCondition.Severity >= BackupConditionSeverity.Warning || backupCondition.ForceShow)
+                .Where(backupCondition => backupCondition.Severity >= BackupConditionSeverity.MinorWarning || backupCondition.ForceShow)
                 .OrderByDescending(backupCondition => backupCondition.Severity);
 
             int numConditions = conditions.ToList().Count;

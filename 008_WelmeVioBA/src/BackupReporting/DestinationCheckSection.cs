@@ -58,7 +58,7 @@ namespace WelmeVio.BA.BackupReporting
                 BackupCondition _conditionToAdd = _condition;
                 
                 // mess with the severity - can't fail as embedded
-                if (_condition.Severity >= BackupConditionSeverity.Error)
+                if (_condition.Severity >= BackupConditionSeverity.Critical)
                 {
                     // A wrong external disk is the one error that keeps its severity, so it can
                     // still fail the job.
