@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using WelmeVio.Encryption;
 
 namespace WelmeVio.Chunking
 {

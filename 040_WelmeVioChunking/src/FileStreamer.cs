@@ -2,6 +2,7 @@ using WelmeVio.Encryption;
 using WelmeVio.Logging;
 using System;
 using System.Diagnostics;
+using EventLog = WelmeVio.Logging.EventLog;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;

@@ -1,6 +1,7 @@
 using WelmeVio.Functional;
 using System;
 using System.IO;
+using WelmeVio.Encryption;
 using System.Security.Cryptography;
 
 namespace WelmeVio.Chunking {

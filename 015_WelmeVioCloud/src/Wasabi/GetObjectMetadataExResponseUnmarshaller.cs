@@ -1,5 +1,6 @@
 using Amazon;
 using Amazon.Runtime;
+using Amazon.Runtime.Internal.Transform;
 using Amazon.S3.Model;
 using Amazon.S3.Model.Internal.MarshallTransformations;
 

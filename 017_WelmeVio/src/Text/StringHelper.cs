@@ -57,7 +57,7 @@ namespace WelmeVio.Text
         }
 
         /// <summary>The text cut into pieces of at most length characters.</summary>
-        public static IEnumerable<string> Substrings(string text, int length)
+        public static IEnumerable<string> Substrings(this string text, int length)
         {
             for (int start = 0; start < text.Length; start += length)
                 yield return text.Substring(start, Math.Min(length, text.Length - start));

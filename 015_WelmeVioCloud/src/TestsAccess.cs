@@ -1,0 +1,5 @@
+using System.Runtime.CompilerServices;
+
+// The S3 provider and container are internal (programs reach them through CloudFileProviderFactory);
+// the tests create them directly.
+[assembly: InternalsVisibleTo("WelmeVio.Tests")]

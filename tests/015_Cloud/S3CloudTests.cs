@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using WelmeVio.Chunking;
+using WelmeVio.Cloud;
+using WelmeVio.Cloud.Exceptions;
+using WelmeVio.Config;
+using Xunit;
+
+namespace WelmeVio.Tests.Cloud
+{
+	/// <summary>
+	/// moto's S3 server on 127.0.0.1 (the machine's python3 holds moto). Its IAM checks are off
+	/// unless asked for: with them on, every request needs a key of a user moto knows (moto can't
+	/// check the signatures of the .NET SDK, which signs its User-Agent; so the tests sign with
+	/// keys it doesn't know only).
+	/// </summary>
+	public abstract class MotoS3Server : IDisposable
+	{
+		private readonly Process m_server;
+
+		public string Url { get; }
+
+		protected MotoS3Server(bool checkCredentials)
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Url = "http://127.0.0.1:" + port;
+
+			ProcessStartInfo start = new ProcessStartInfo("python3", "-m moto.server -H 127.0.0.1 -p " + port)
+			{
+				UseShellExecute = false,
+				RedirectStandardError = true,
+				RedirectStandardOutput = true
+			};
+			if (checkCredentials)
+			{
+				start.EnvironmentVariables["INITIAL_NO_AUTH_ACTION_COUNT"] = "0";
+			}
+			m_server = Process.Start(start);
+			m_server.ErrorDataReceived += (s, e) => { };
+			m_server.OutputDataReceived += (s, e) => { };
+			m_server.BeginErrorReadLine();
+			m_server.BeginOutputReadLine();
+
+			for (int i = 0; i < 200; i++)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, port);
+						return;
+					}
+				}
+				catch (SocketException)
+				{
+					Thread.Sleep(100);
+				}
+			}
+			throw new InvalidOperationException("moto's S3 server did not start.");
+		}
+
+		public void Dispose()
+		{
+			if (!m_server.HasExited)
+			{
+				m_server.Kill();
+			}
+			m_server.WaitForExit(5000);
+			m_server.Dispose();
+		}
+	}
+
+	public sealed class MotoS3ServerOpen : MotoS3Server
+	{
+		public MotoS3ServerOpen() : base(false) { }
+	}
+
+	public sealed class MotoS3ServerCheckingCredentials : MotoS3Server
+	{
+		public MotoS3ServerCheckingCredentials() : base(true) { }
+	}
+
+	public class S3CredentialsTests : IClassFixture<MotoS3ServerCheckingCredentials>
+	{
+		private readonly MotoS3Server m_s3;
+
+		public S3CredentialsTests(MotoS3ServerCheckingCredentials s3)
+		{
+			m_s3 = s3;
+		}
+
+		[Fact]
+		public async Task WrongCredentials_FailWithForbidden_NotRetryable()
+		{
+			var provider = new AmazonCloudFileProvider("AKIAUNKNOWNKEY000000", "not-the-secret", m_s3.Url, null, false);
+			var e = await Assert.ThrowsAnyAsync<CloudException>(() => provider.ListContainersAsync(CancellationToken.None));
+			Assert.Equal(HttpStatusCode.Forbidden, e.HttpStatusCode);
+			Assert.IsNotType<RetryableCloudException>(e);
+			Assert.Equal(AWSErrorCodes.InvalidAccessKeyId, CloudException.GetAmazonS3ExceptionErrorCode(e.InnerException));
+		}
+	}
+
+	public class S3CloudTests : IClassFixture<MotoS3ServerOpen>, IDisposable
+	{
+		private readonly MotoS3Server m_s3;
+		private readonly string m_root = Path.Combine(Path.GetTempPath(), "h-cloud-" + Guid.NewGuid().ToString("N"));
+
+		public S3CloudTests(MotoS3ServerOpen s3)
+		{
+			m_s3 = s3;
+			Directory.CreateDirectory(m_root);
+			// What the installer saves: no upload or download speed limit.
+			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsUploadSpeedLimitEnabled", false);
+			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsDownloadSpeedLimitEnabled", false);
+			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsUploadSpeedLimit_BytesPerSecond", 0);
+			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsDownloadSpeedLimit_BytesPerSecond", 0);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(m_root, true);
+		}
+
+		private ICloudFileProviderAsync Provider()
+		{
+			return new AmazonCloudFileProvider("AKIATESTKEY000000000", "test-secret", m_s3.Url, null, false);
+		}
+
+		/// <summary>
+		/// Cuts the file into chunks, uploads each chunk not yet in the container (named by its
+		/// keyed hash, compressed then encrypted) and returns the file's chunk hashes in order.
+		/// </summary>
+		private static async Task<List<ChunkHash>> BackupFile(string path, FileStreamer streamer, ICloudFileContainerAsync container)
+		{
+			var hashes = new List<ChunkHash>();
+			var window = new byte[Chunker.WindowSize];
+			var minChunk = new byte[Chunker.MinChunkSize];
+			using (var file = File.OpenRead(path))
+			{
+				for (int number = 0; ; number++)
+				{
+					var next = await Chunker.GetChunk(file, number, CancellationToken.None, window, minChunk);
+					foreach (var chunk in next.Item1)
+					{
+						Assert.Equal(file.Position - chunk.ChunkInfo.ChunkSize, chunk.ChunkInfo.Offset);
+						var hash = streamer.ComputeHash(chunk.ChunkStream);
+						hashes.Add(hash);
+						var name = new CloudObjectName(hash);
+						if (await container.ObjectExistsAsync(name, true, CancellationToken.None))
+						{
+							continue;
+						}
+						var compressed = await streamer.CompressChunkAsync(hash, chunk.ChunkStream, CancellationToken.None);
+						var encrypted = await streamer.EncryptChunkAsync(hash, compressed, CancellationToken.None);
+						encrypted.Position = 0;
+						var metadata = await container.CreateObjectAsync(name.Name, new CreateObjectAsyncArgs(encrypted), CancellationToken.None);
+						Assert.Equal(encrypted.Length, metadata.Size);
+					}
+					if (next.Item2)
+					{
+						return hashes;
+					}
+				}
+			}
+		}
+
+		private static async Task RestoreFile(string path, IEnumerable<ChunkHash> hashes, FileStreamer streamer, ICloudFileContainerAsync container)
+		{
+			using (var file = File.Create(path))
+			{
+				foreach (var hash in hashes)
+				{
+					var stored = new MemoryStream();
+					await container.GetObjectAsync(new CloudObjectName(hash), stored, CancellationToken.None);
+					var compressed = await streamer.DecryptChunkAsync(hash, stored, CancellationToken.None, false);
+					var plain = await streamer.DecompressChunkAsync(hash, compressed, CancellationToken.None, false);
+					plain.Position = 0;
+					plain.CopyTo(file);
+				}
+			}
+		}
+
+		[Fact]
+		public async Task FolderBackedUpInChunksToS3_RestoresByteForByte()
+		{
+			var source = Directory.CreateDirectory(Path.Combine(m_root, "source")).FullName;
+			Directory.CreateDirectory(Path.Combine(source, "sub"));
+			var random = new Random(16);
+			var big = new byte[6 * 1024 * 1024 + 12345];
+			random.NextBytes(big);
+			File.WriteAllBytes(Path.Combine(source, "big.bin"), big);
+			File.WriteAllBytes(Path.Combine(source, "sub", "copy.bin"), big);
+			File.WriteAllText(Path.Combine(source, "small.txt"), "a small file, one chunk");
+			File.WriteAllBytes(Path.Combine(source, "sub", "empty.dat"), new byte[0]);
+
+			var streamer = new FileStreamer(KeyManager.GenerateNewKey());
+			var provider = Provider();
+			var container = await provider.CreateContainerAsync("cloudtest-backup", CancellationToken.None);
+
+			var manifest = new Dictionary<string, List<ChunkHash>>();
+			foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				manifest[file.Substring(source.Length + 1)] = await BackupFile(file, streamer, container);
+			}
+			Assert.True(manifest["big.bin"].Count > 1);
+			Assert.Empty(manifest[Path.Combine("sub", "empty.dat")]);
+
+			// The copy's chunks are stored once.
+			var stored = (await CloudHelper.ListObjectsAsync(container, "", CancellationToken.None)).ToList();
+			var distinct = manifest.Values.SelectMany(h => h).Distinct().ToList();
+			Assert.Equal(distinct.Count, stored.Count);
+			Assert.Equal(distinct.Select(h => new CloudObjectName(h).Name).OrderBy(n => n), stored.OrderBy(n => n));
+
+			var target = Directory.CreateDirectory(Path.Combine(m_root, "restored")).FullName;
+			foreach (var entry in manifest)
+			{
+				var path = Path.Combine(target, entry.Key);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				await RestoreFile(path, entry.Value, streamer, container);
+				Assert.Equal(File.ReadAllBytes(Path.Combine(source, entry.Key)), File.ReadAllBytes(path));
+			}
+
+			// A restore with another key can't read the chunks.
+			var otherStreamer = new FileStreamer(KeyManager.GenerateNewKey());
+			await Assert.ThrowsAnyAsync<Exception>(() => RestoreFile(Path.Combine(m_root, "wrong.bin"), manifest["big.bin"], otherStreamer, container));
+		}
+
+		[Fact]
+		public async Task ContainerProperties_CountTheObjects_AndDeleteContainerRemovesIt()
+		{
+			var provider = Provider();
+			var container = await provider.CreateContainerAsync("cloudtest-properties", CancellationToken.None);
+			await container.CreateObjectAsync("a", new CreateObjectAsyncArgs(new MemoryStream(new byte[10])), CancellationToken.None);
+			await container.CreateObjectAsync("b/c", new CreateObjectAsyncArgs(new MemoryStream(new byte[5])), CancellationToken.None);
+
+			var properties = new List<CloudContainerProperties>();
+			await CloudHelper.ListContainerPropertiesAsync(provider, CancellationToken.None, properties.Add);
+			var mine = properties.Single(p => p.Name == "cloudtest-properties");
+			Assert.Equal(2, mine.Count);
+			Assert.Equal(15, mine.Size);
+
+			Assert.True(await container.ObjectExistsAsync("a", true, CancellationToken.None));
+			Assert.False(await container.ObjectExistsAsync("missing", true, CancellationToken.None));
+
+			await CloudHelper.DeleteContainerAsync(container, CancellationToken.None);
+			Assert.DoesNotContain("cloudtest-properties", await provider.ListContainersAsync(CancellationToken.None));
+			Assert.Null(await provider.GetContainerAsync("cloudtest-properties", CancellationToken.None));
+		}
+
+		[Fact]
+		public void ChunkKey_OnlyTheRightPasswordOpensIt()
+		{
+			var key = KeyManager.GenerateNewKey();
+			var info = KeyManager.EncryptKey("right password", key);
+
+			var stream = new MemoryStream();
+			info.WriteToBinary(new BinaryWriter(stream));
+			stream.Position = 0;
+			var read = EncryptedKeyInfo.ReadFromBinary(new BinaryReader(stream));
+
+			Assert.False(KeyManager.DecryptKey("wrong password", read).HasValue);
+			Assert.Equal(key, KeyManager.DecryptKey("right password", read).Single());
+		}
+	}
+}
