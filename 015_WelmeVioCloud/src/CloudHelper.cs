@@ -293,7 +293,7 @@ namespace WelmeVio.Cloud
         /// Deletes specified object form the container with Object Locking if the object exists.
         /// This one calls DeleteObjectAsync(objectName) and doesn't remove metadata!
         /// </summary>
-        public static async Task DeleteObjectAsync(ICloudFileContainerAsync container, CloudObjectName objectName, CancellationToken cancellationToken)
+        public static async Task DeleteObjectAsync(this ICloudFileContainerAsync container, CloudObjectName objectName, CancellationToken cancellationToken)
         {
             // The existence check comes first, so a missing object is skipped instead of raising
             // an error.

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using WelmeVio.Async;
 using WelmeVio.Chunking;
 using WelmeVio.Cloud;
-using WelmeVio.Encryption;
 using WelmeVio.Functional;
 using WelmeVio.Traverser;
 using WelmeVio.Logging;

@@ -150,10 +150,10 @@ namespace WelmeVio.CloudDirectories
             // Allows 4 retries 5 s apart; a multiplier of 1 keeps the interval fixed.
             Retrier retrier = Retrier.GetRetrier(
                     "CCFileShadowSegmentOpenOrCreateRetrier",
-                    retriesCount: 4,
-                    initialIntervalBeforeRetry: TimeSpan.FromMilliseconds(5000),
-                    intervalMultiplier: 1,
-                    maxIntervalBeforeRetry: TimeSpan.FromMinutes(30));
+                    4,
+                    TimeSpan.FromMilliseconds(5000),
+                    1,
+                    TimeSpan.FromMinutes(30));
 
             retrier.OnRetry += (sender, args) => EventLog.LogDebug(
                 sender: $"{nameof(CloudFileShadowSegment)}",

@@ -8,7 +8,6 @@ using WelmeVio.Chunking;
 using WelmeVio.Cloud;
 using WelmeVio.Functional;
 using WelmeVio.Logging;
-using WelmeVio.Encryption;
 
 namespace WelmeVio.CloudDirectories
 {

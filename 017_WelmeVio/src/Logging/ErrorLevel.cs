@@ -20,7 +20,8 @@ namespace WelmeVio.Logging
         Low = 128,
         NonCritical = 256,
         TransientError = 512,
-        DebugVerbose = 1024
+        DebugVerbose = 1024,
+        Severe = 2048
     }
 
     /// <summary>

@@ -164,9 +164,9 @@ namespace WelmeVio.Logging
             Write(EventLevel.Debug.ToString(), category, title, description, null, null, null);
         }
 
-        public static void LogDebug(object sender, string title)
+        public static void LogDebug(object sender, string text)
         {
-            LogDebug(CategoryOf(sender), title, (string)null);
+            LogDebug(CategoryOf(sender), text, (string)null);
         }
 
         public static void LogDebug(object sender, string title, string description)
@@ -232,6 +232,11 @@ namespace WelmeVio.Logging
         public static void LogError(ErrorLevel level, string category, string errorNumber, string title, Exception exception, string description)
         {
             Write(level.ToString(), category, title, description, errorNumber, exception, null);
+        }
+
+        public static void LogError(object sender, string text, Exception ex)
+        {
+            LogError(sender, ErrorLevel.Error, "", text, ex);
         }
 
         public static void LogError(object sender, ErrorLevel level, string errorNumber, string title)
