@@ -17,6 +17,11 @@ namespace WelmeVio.Async
 	    {
 	    }
 
+	    public MaximumRetriesException(string message)
+	        : base(message)
+	    {
+	    }
+
 	    public MaximumRetriesException(IEnumerable<Exception> innerExeptions)
 	        : base("Maximum retries exceeded", innerExeptions)
 	    {

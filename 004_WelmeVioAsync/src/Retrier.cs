@@ -79,7 +79,7 @@ namespace WelmeVio.Async
         {
             // Lazy ensures the configuration read runs at most once per key even when GetOrAdd
             // races.
-            var property = _cachedProperties.GetOrAdd(name, n => new Lazy<string>(() => ConfigHelper.GetProperty("", n)));
+            var property = _cachedProperties.GetOrAdd(name, n => new Lazy<string>(() => ConfigHelper.GetProperty("", n, null)));
 
             // A blank, whitespace or missing setting falls back to the default, as does any value
             // that fails to convert.

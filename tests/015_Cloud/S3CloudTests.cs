@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using WelmeVio.Async;
 using WelmeVio.Chunking;
 using WelmeVio.Cloud;
 using WelmeVio.Cloud.Exceptions;
@@ -102,8 +103,12 @@ namespace WelmeVio.Tests.Cloud
 		[Fact]
 		public async Task WrongCredentials_FailWithForbidden_NotRetryable()
 		{
-			var provider = new AmazonCloudFileProvider("AKIAUNKNOWNKEY000000", "not-the-secret", m_s3.Url, null, false);
+			var retries = 0;
+			var retrier = Retrier<RetryableCloudException>.GetRetrier("CCFileProviderRetrier", 5, TimeSpan.FromMilliseconds(10), 1, TimeSpan.FromMinutes(1));
+			retrier.OnRetry += (sender, args) => retries++;
+			var provider = new CloudFileProviderWithRetry(new AmazonCloudFileProvider("AKIAUNKNOWNKEY000000", "not-the-secret", m_s3.Url, null, false), retrier);
 			var e = await Assert.ThrowsAnyAsync<CloudException>(() => provider.ListContainersAsync(CancellationToken.None));
+			Assert.Equal(0, retries);
 			Assert.Equal(HttpStatusCode.Forbidden, e.HttpStatusCode);
 			Assert.IsNotType<RetryableCloudException>(e);
 			Assert.Equal(AWSErrorCodes.InvalidAccessKeyId, CloudException.GetAmazonS3ExceptionErrorCode(e.InnerException));
@@ -204,7 +209,8 @@ namespace WelmeVio.Tests.Cloud
 			File.WriteAllBytes(Path.Combine(source, "sub", "empty.dat"), new byte[0]);
 
 			var streamer = new FileStreamer(KeyManager.GenerateNewKey());
-			var provider = Provider();
+			// As CloudTest wraps its provider.
+			var provider = new CloudFileProviderWithRetry(Provider(), Retrier<RetryableCloudException>.GetRetrier("CCFileProviderRetrier", 24, TimeSpan.FromSeconds(.5), Math.Sqrt(2), TimeSpan.FromMinutes(4)));
 			var container = await provider.CreateContainerAsync("cloudtest-backup", CancellationToken.None);
 
 			var manifest = new Dictionary<string, List<ChunkHash>>();
