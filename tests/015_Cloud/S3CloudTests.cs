@@ -264,6 +264,37 @@ namespace WelmeVio.Tests.Cloud
 		}
 
 		[Fact]
+		public async Task VersionedContainer_DeleteRemovesEveryVersionFirst()
+		{
+			var provider = Provider();
+			var container = await provider.CreateContainerAsync("cloudtest-versions", CancellationToken.None);
+			using (var s3 = new Amazon.S3.AmazonS3Client("AKIATESTKEY000000000", "test-secret", new Amazon.S3.AmazonS3Config { ServiceURL = m_s3.Url, ForcePathStyle = true }))
+			{
+				await s3.PutBucketVersioningAsync(new Amazon.S3.Model.PutBucketVersioningRequest
+				{
+					BucketName = "cloudtest-versions",
+					VersioningConfig = new Amazon.S3.Model.S3BucketVersioningConfig { Status = Amazon.S3.VersionStatus.Enabled }
+				});
+			}
+			container = await provider.GetContainerAsync("cloudtest-versions", CancellationToken.None);
+			Assert.Equal(ObjectVersioningStatus.Enabled, await container.GetObjectVersioningStatus(CancellationToken.None));
+
+			var first = await container.CreateObjectAsync("root", new CreateObjectAsyncArgs(new MemoryStream(new byte[] { 1 })), CancellationToken.None);
+			var second = await container.CreateObjectAsync("root", new CreateObjectAsyncArgs(new MemoryStream(new byte[] { 2, 2 })), CancellationToken.None);
+			Assert.NotEqual(first.VersionId, second.VersionId);
+
+			// The older version is still there to read.
+			var old = new MemoryStream();
+			await container.GetObjectAsync(new CloudObjectName("root", first.VersionId), old, CancellationToken.None);
+			Assert.Equal(new byte[] { 1 }, old.ToArray());
+			var versions = (await CloudHelper.ListAllObjectsAsync(container, "", CancellationToken.None, false)).ToList();
+			Assert.Equal(2, versions.Count);
+
+			await CloudHelper.DeleteContainerAsync(container, CancellationToken.None);
+			Assert.Null(await provider.GetContainerAsync("cloudtest-versions", CancellationToken.None));
+		}
+
+		[Fact]
 		public void ChunkKey_OnlyTheRightPasswordOpensIt()
 		{
 			var key = KeyManager.GenerateNewKey();
