@@ -1,0 +1,70 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace MountToolLib
+{
+  /// <summary>
+  /// The process's mount tool: the service that mounts for it (switchable, e.g. to a restore's own
+  /// embedded one) and the actor told when a mountable's data changed (the service itself).
+  /// </summary>
+  public static class MountToolConfiguration
+  {
+    private static readonly object sync = new object();
+    private static MountToolService instance = new MountToolService();
+
+    public static MountToolService Instance
+    {
+      get { lock (sync) return instance; }
+    }
+
+    /// <summary>
+    /// Makes newInstance the mount tool and hands back the one it replaces, to switch back to.
+    /// </summary>
+    public static MountToolService SwitchInstance(MountToolService newInstance)
+    {
+      lock (sync)
+      {
+        MountToolService old = instance;
+        instance = newInstance;
+        return old;
+      }
+    }
+
+    /// <summary>
+    /// Whether this system has the Windows virtual disk API (virtdisk.dll, Windows 7 and Server
+    /// 2008 R2 on), through which the mount tool attaches VHD files.
+    /// </summary>
+    public static bool IsVhdApiAvailable
+    {
+      get
+      {
+        try
+        {
+          IntPtr module = LoadLibrary("virtdisk.dll");
+          if (module == IntPtr.Zero) return false;
+          FreeLibrary(module);
+          return true;
+        }
+        catch (DllNotFoundException)
+        {
+          return false;
+        }
+        catch (EntryPointNotFoundException)
+        {
+          return false;
+        }
+      }
+    }
+
+    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    static extern IntPtr LoadLibrary(string fileName);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    static extern bool FreeLibrary(IntPtr module);
+
+    public static IDataChangedActor GetDataChangedActor()
+    {
+      return Instance;
+    }
+  }
+}
