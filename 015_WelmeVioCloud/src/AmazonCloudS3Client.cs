@@ -123,7 +123,7 @@ class AmazonCloudS3Client : AmazonS3Client, ICloudS3Client
     /// lock configuration, or a destination without this call. (NoDefault, 0) means lock enabled
     /// without a default rule.
     /// </summary>
-    public virtual async Task<(ObjectLockMode, int)> GetObjectLockConfiguration(bool forceSynchronous, string bucketName, CancellationToken cancellationToken)
+    public virtual async Task<(ObjectLockMode lockMode, int retentionDays)> GetObjectLockConfiguration(bool forceSynchronous, string bucketName, CancellationToken cancellationToken)
     {
         var bucketLockMode = ObjectLockMode.Unknown;
         var retentionDays = 0;

@@ -12,8 +12,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using static WelmeVio.Cloud.AmazonMetadataHelper;
-using static WelmeVio.Cloud.AmazonS3ObjectHelper;
 
 namespace WelmeVio.Cloud.Wasabi
 {
@@ -247,13 +245,13 @@ namespace WelmeVio.Cloud.Wasabi
                                                      useContainerNameAsFolder, cancellationToken);
         }
 
-        public override async Task<(ObjectLockMode lockMode, int lockRetentionDays)> GetObjectLockConfiguration(bool forceSynchronous,
+        public override async Task<(ObjectLockMode lockMode, int retentionDays)> GetObjectLockConfiguration(bool forceSynchronous,
                                                                                                       string bucketName, CancellationToken cancellationToken)
         {
             // Standard S3 object lock is checked first, and the provider's bucket compliance is
-            // consulted only when that reports Undefined.
+            // consulted only when that reports Unknown.
             var lockModeResult = await base.GetObjectLockConfiguration(forceSynchronous, bucketName, cancellationToken);
-            if (lockModeResult.lockMode == ObjectLockMode.Undefined)
+            if (lockModeResult.lockMode == ObjectLockMode.Unknown)
             {
                 var bucketComplianceRequest = new GetBucketComplianceRequest
                 {
@@ -261,7 +259,7 @@ namespace WelmeVio.Cloud.Wasabi
                 };
 
                 var bucketComplianceResponse = forceSynchronous ? GetBucketCompliance(bucketComplianceRequest) : await GetBucketComplianceAsync(bucketComplianceRequest, cancellationToken);
-                // A failed compliance lookup is only logged; the Undefined result from the base is
+                // A failed compliance lookup is only logged; the Unknown result from the base is
                 // then returned.
                 if (bucketComplianceResponse.HttpStatusCode != System.Net.HttpStatusCode.OK)
                     WelmeVio.Logging.EventLog.LogDebug(nameof(WasabiS3Client), string.Format("{0} StatusCode: {1} for '{2}'", "GetBucketCompliance", bucketComplianceResponse.HttpStatusCode, bucketName));
