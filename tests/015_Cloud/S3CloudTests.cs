@@ -295,6 +295,18 @@ namespace WelmeVio.Tests.Cloud
 		}
 
 		[Fact]
+		public async Task ObjectSentWithItsMD5_ComesBackWithTheSameHash()
+		{
+			var container = await Provider().CreateContainerAsync("cloudtest-md5", CancellationToken.None);
+			var data = new MemoryStream(Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray());
+			var md5 = HashMD5.Compute(data);
+
+			var created = await container.CreateObjectAsync("object", new CreateObjectAsyncArgs(data, true, md5, default(DateTime)), CancellationToken.None);
+			Assert.Equal(md5, created.HashMD5);
+			Assert.Equal(md5, (await container.GetObjectMetadataAsync("object", CancellationToken.None)).HashMD5);
+		}
+
+		[Fact]
 		public void ChunkKey_OnlyTheRightPasswordOpensIt()
 		{
 			var key = KeyManager.GenerateNewKey();
