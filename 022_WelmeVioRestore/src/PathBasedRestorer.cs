@@ -181,7 +181,7 @@ namespace WelmeVio.Restore
         /// </summary>
         protected Maybe<Traverser.Traverser> FindBackupCatalogueDirectory(Traverser.Traverser traverser)
         {
-            var catalogueName = new Path.Component(Catalogue.Name + ".bac");
+            var catalogueName = new Path.Component(Catalogue.CatalogueID.Name + ".bac");
             if (traverser.DirectoryExists() && traverser.GetFiles().ContainsKey(catalogueName))
                 return Maybe<Traverser.Traverser>.Just(traverser);
             return Maybe<Traverser.Traverser>.Nothing;
@@ -259,6 +259,14 @@ namespace WelmeVio.Restore
         #endregion
 
         #region Tasks and options
+        /// <summary>
+        /// The tasks, each a path of the backup.
+        /// </summary>
+        public new PathBasedRestoreTask[] Tasks
+        {
+            get { return base.Tasks.OfType<PathBasedRestoreTask>().ToArray(); }
+        }
+
         protected override RestoreTask[] GetTasks()
         {
             var result = new List<RestoreTask>();

@@ -161,13 +161,18 @@ namespace WelmeVio.Restore
                     var outcome = TreeReplicator.TaskOutcome.Succeeded;
                     try
                     {
+                        // A file is taken from its folder's entries, filtered down to itself.
+                        var taskPath = task.Path;
+                        var lookupPath = task.IsDirectory ? taskPath : taskPath.Parent;
                         bool found = false;
-                        foreach (var directory in backupTraverser.LookupDirectory(task.Path))
+                        foreach (var directory in backupTraverser.LookupDirectory(lookupPath))
                         {
                             found = true;
-                            zipFile.UnzipUsingCatalogue(new[] { directory }, extractInfo);
+                            var traverser = task.IsDirectory ? directory
+                                : new FilterTraverser(new FilePathFilter(p => p == taskPath), directory);
+                            zipFile.UnzipUsingCatalogue(new[] { traverser }, extractInfo);
                         }
-                        if (!found && !zipFile.Unzip(Utilities.GetPathInZip(task.Path, true), extractInfo, true))
+                        if (!found)
                         {
                             OnError(task.Path, new UnzipError(new PathNotFoundInBackupException(task.Path)));
                             outcome = TreeReplicator.TaskOutcome.Failed;
