@@ -238,6 +238,31 @@ namespace WelmeVio.BA.BackupDestinations
         }
         #endregion
 
+        /// <summary>
+        /// Lets the programs a backup or a destination check runs write to this destination's
+        /// folder while the returned accessor lives (dispose it to take the access back). What
+        /// went wrong granting it is reported as conditions of the requester's scan section.
+        /// </summary>
+        public CryptoSafeGuard.ProtectedDestinationAccessor GrantProtectorAccess(ICanRequestProtectorAccess requester, CryptoSafeGuard.ProtectorFilterHandlingPolicy policy)
+        {
+            List<string> protectedPaths = new List<string>();
+            IBackupDestinationWithDestinationPath withPath = this as IBackupDestinationWithDestinationPath;
+            if (withPath != null && !string.IsNullOrEmpty(withPath.DestinationPath))
+            {
+                protectedPaths.Add(withPath.DestinationPath);
+            }
+            CryptoSafeGuard.ProtectedDestinationAccessor accessor = new CryptoSafeGuard.ProtectedDestinationAccessor(protectedPaths, CryptoSafeGuard.ProtectorAllowedApps.BackupOrDestinationCheck, policy);
+            CryptoSafeGuard.ProtectedDestinationAccessorResult result = accessor.GrantAccess();
+            if (requester != null && requester.CryptoSafeGuardSection != null)
+            {
+                foreach (BackupConditionEnum condition in result.Conditions)
+                {
+                    requester.CryptoSafeGuardSection.AddCachedBackupCondition(new BackupCondition(BackupConditionSeverity.MinorWarning, condition));
+                }
+            }
+            return accessor;
+        }
+
         #region Variables
         [field: NonSerialized()]
         public event ExecutionDictionaryTranslateRequestedEventHandler TranslateRequested;

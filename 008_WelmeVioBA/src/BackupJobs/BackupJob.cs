@@ -270,7 +270,7 @@ namespace WelmeVio.BA.BackupJobs
 			// Can migrate very simply by copying all the file selections into volume selections
 			// in a NAS imaging job, on Windows 8
 			// Selections is FileAndVolumeSelectionsCollection
-			if ((settingsVersion < 1) && (this.Destination is BackupDestinations.Fixed.NASForImaging) && (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows_v6_2))
+			if ((settingsVersion < 1) && (this.Destination is BackupDestinations.Fixed.NASForImaging) && (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows8))
 			{
 				IFileAndVolumeSelectionsCollection fileAndVolumeSelectionsCollection = this.Selections as IFileAndVolumeSelectionsCollection;
 				if (fileAndVolumeSelectionsCollection != null)
