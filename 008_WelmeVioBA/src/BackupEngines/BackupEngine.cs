@@ -17,6 +17,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using WelmeVio.Activities;
+using Activity = WelmeVio.Activities.Activity;
 using WelmeVio.Settings;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupDestinations;

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 
 using WelmeVio.Activities;
+using Activity = WelmeVio.Activities.Activity;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;

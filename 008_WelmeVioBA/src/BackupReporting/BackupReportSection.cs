@@ -12,6 +12,7 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using IDesign.Helpers;
 using WelmeVio.Activities;
+using Activity = WelmeVio.Activities.Activity;
 using WelmeVio.BA.Notifications;
 using WelmeVio.Collections;
 using WelmeVio.Globalization;

@@ -1,4 +1,5 @@
 using WelmeVio.Activities;
+using Activity = WelmeVio.Activities.Activity;
 using WelmeVio.BA.Activities;
 using WelmeVio.Globalization;
 using System;
