@@ -15,6 +15,10 @@ namespace WelmeVio.Tape
         private const uint GetTapeMediaInformation = 0;
         private const uint TapeRewind = 0;
         private const uint TapeSpaceEndOfData = 4;
+        private const uint TapeSpaceFilemarks = 6;
+        private const int ErrorEndOfMedia = 1100;
+        private const int ErrorFilemarkDetected = 1101;
+        private const int ErrorNoDataDetected = 1104;
 
         private readonly string symbolicName;
         private SafeFileHandle handle;
@@ -92,6 +96,38 @@ namespace WelmeVio.Tape
         }
 
         /// <summary>
+        /// Moves the given number of filemarks on (back where negative).
+        /// </summary>
+        public void MoveToFilemarksRelative(long count)
+        {
+            Check(Native.SetTapePosition(handle, TapeSpaceFilemarks, 0, (uint)(count & 0xFFFFFFFF), (uint)(count >> 32), false));
+        }
+
+        /// <summary>
+        /// Reads the next block; empty where a filemark or the end of the data comes first.
+        /// </summary>
+        public byte[] ReadBlock()
+        {
+            uint blockSize = TapeBlockSize;
+            byte[] buffer = new byte[blockSize == 0 ? 64 * 1024 : blockSize];
+            uint read;
+            if (!Native.ReadFile(handle, buffer, (uint)buffer.Length, out read, IntPtr.Zero))
+            {
+                int error = Marshal.GetLastWin32Error();
+                if (error == ErrorFilemarkDetected || error == ErrorNoDataDetected || error == ErrorEndOfMedia)
+                {
+                    return new byte[0];
+                }
+                throw new Win32Exception(error, "Tape drive " + symbolicName);
+            }
+            if (read < buffer.Length)
+            {
+                Array.Resize(ref buffer, (int)read);
+            }
+            return buffer;
+        }
+
+        /// <summary>
         /// Size, room left, block size and write protection of the tape in the drive.
         /// </summary>
         public TapeParameters GetMediaParameters()
@@ -141,6 +177,9 @@ namespace WelmeVio.Tape
         {
             [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
             public static extern SafeFileHandle CreateFile(string fileName, FileAccessMode access, FileShareMode share, IntPtr securityAttributes, CreationDisposition creationDisposition, uint flags, IntPtr template);
+
+            [DllImport("kernel32.dll", SetLastError = true)]
+            public static extern bool ReadFile(SafeFileHandle file, byte[] buffer, uint bytesToRead, out uint bytesRead, IntPtr overlapped);
 
             [DllImport("kernel32.dll")]
             public static extern uint PrepareTape(SafeFileHandle device, uint operation, bool immediate);

@@ -5,6 +5,7 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Portable.Tape;
+using WelmeVio.FileCatalogue;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
@@ -18,7 +19,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 	/// </summary>
 	[Serializable]
 	[ClassSetting(ClassSectionType.Storage)]
-	public class DirectTapeDrive : PortableDestination
+	public class DirectTapeDrive : PortableDestination, IBackupDestinationForFileCatalogues
 	{
 		/// <summary>
 		/// Whether a backup is written after those already on the tape.

@@ -39,6 +39,11 @@ namespace WelmeVio.Windows.Forms
         }
 
         /// <summary>
+        /// The folder selected when the browser opens (where no start path was given).
+        /// </summary>
+        public string DefaultSelection { get; set; }
+
+        /// <summary>
         /// The folder chosen; empty where the user cancelled.
         /// </summary>
         public string Path { get; private set; }
@@ -76,10 +81,11 @@ namespace WelmeVio.Windows.Forms
                         dialog.RootFolder = Environment.SpecialFolder.NetworkShortcuts;
                         break;
                 }
-                if (!string.IsNullOrEmpty(startPath))
+                string selection = string.IsNullOrEmpty(startPath) ? DefaultSelection : startPath;
+                if (!string.IsNullOrEmpty(selection))
                 {
                     // A bare drive ("E:") starts at its root.
-                    dialog.SelectedPath = startPath.EndsWith(":") ? startPath + @"\" : startPath;
+                    dialog.SelectedPath = selection.EndsWith(":") ? selection + @"\" : selection;
                 }
                 if (dialog.ShowDialog(owner) == DialogResult.OK)
                 {
