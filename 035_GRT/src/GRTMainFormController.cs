@@ -19,7 +19,6 @@ using GRT.GRTProgress;
 using WelmeVio.IO;
 using WelmeVio.Restore.Passwords;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.Actions;
 using Path = WelmeVio.Traverser.Path;
 using VssApplicationSupport = WelmeVio.Replicator.VssFactory.VssApplicationSupport;
 

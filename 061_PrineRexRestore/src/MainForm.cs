@@ -19,9 +19,6 @@ using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Windows.Forms.Popups;
 using PrineRexRestore.Controls;
-using PrineRexRestore.Data;
-using PrineRexRestore.Properties;
-using PrineRexRestore.Settings;
 using WelmeVio.Activities;
 using WelmeVio.Traverser;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using WelmeVio.PrineRex;
-using WelmeVio.PrineRex.Reporting;
 using WelmeVio.Globalization;
 
 namespace GRT.GRTProgress

@@ -4,10 +4,10 @@ using System.Text;
 
 using WelmeVio.Activities;
 using WelmeVio.Replicator;
-using WelmeVio.Replicator.TreeReplicator;
+using static WelmeVio.Replicator.TreeReplicator;
 using WelmeVio.VSSInterop;
 using WelmeVio.Traverser;
-using WelmeVio.Replicator.RestoreManager;
+using static WelmeVio.Replicator.RestoreManager;
 using WelmeVio.Functional;
 
 using WelmeVio.BA.BackupSelections;
@@ -15,6 +15,7 @@ using WelmeVio.BA.Restore.RestoreObjects.Checks;
 using WelmeVio.BA.Restore.Reporting;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.Restore.Sources;
+using WelmeVio.BA.Restore.Progress;
 using WelmeVio.BA.BackupDestinations;
 
 using WelmeVio.FileCatalogue;
@@ -33,7 +34,7 @@ namespace GRT.GRTProgress
     {
         private FileSelections fileSelections;
         private ActivityCollection root;
-        private GRTProgress progress;
+        private RestoreProgress progress;
         private ReportSettings reportSettings;
         private StringBuilder exceptions;
         private StringBuilder logsb;
@@ -122,7 +123,7 @@ namespace GRT.GRTProgress
             get { return fileCatalogueTraverser.FileCatalogue; }
         }
 
-        public GRTProgress Progress
+        public RestoreProgress Progress
         {
             get { return progress; }
         }
@@ -178,7 +179,7 @@ namespace GRT.GRTProgress
         public void Reset()
         {
             fileSelections = new FileSelections();
-            progress = new GRTProgress();
+            progress = new RestoreProgress();
             reportSettings = new ReportSettings();
             exceptions = new StringBuilder();
             logsb = new StringBuilder();
@@ -391,10 +392,10 @@ namespace GRT.GRTProgress
             restorer.ChangeBackupMediumEvent += new ZipRestorer.ChangeMediumHandler(restorer_ChangeBackupMediumEvent);
             restorer.VssComponentRestore += new EventHandler<VssComponentVisitorArgs>(restorer_VssComponentRestore);
 
-            // GetRestoreSize reports the item count through this ref argument and returns the
+            // GetRestoreSize reports the item count through this out argument and returns the
             // total byte size.
             int dummy = 0;
-            ulong totalSize = restorer.GetRestoreSize(ref dummy);
+            ulong totalSize = restorer.GetRestoreSize(out dummy);
             progress.SetTotals((int)dummy, totalSize);
 
             {

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using System.ComponentModel;
-using WelmeVio.Replicator.TreeReplicator;
+using static WelmeVio.Replicator.TreeReplicator;
 using System.Drawing;
 
 namespace PrineRexRestore.Images

@@ -6,7 +6,6 @@ using WelmeVio;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms.Components.BannerForm;
-using WelmeVio.Windows.Forms.Components.XPBaseForm;
 
 using WelmeVio.Globalization;
 using WelmeVio.FileCatalogue;

@@ -23,7 +23,6 @@ using WelmeVio.BA.BackupDestinations.Portable;
 
 #endregion
 
-using PrineRexRestore.Controls.BackupSelection;
 
 namespace PrineRexRestore.Sources.Controls
 {
