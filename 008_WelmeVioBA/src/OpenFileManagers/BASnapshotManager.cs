@@ -164,10 +164,10 @@ namespace WelmeVio.BA.OpenFileManagers
 
             report = new SnapshotSection();
 
-            if( !BALicenseManager.GetInstance().HasCapability(BACapabilities.OpenFiles) )
+            if( !BALicenseManager.GetInstance().HasCapability(true, BACapabilities.OpenFiles) )
             {
                 BackupConditionEnum mainCondition = BackupEngine.AdjustConditionForAlternateEdition(BackupConditionEnum.LICENSE_MISSING_OPEN_FILES, BackupConditionEnum.LICENSE_NOT_AVAILABLE_OPEN_FILES, BACapabilities.OpenFiles);
-                report.Log = BackupConditionData.GetDescription(mainCondition);
+                report.Log = BackupConditionData.GetDescription(mainCondition, String.Empty);
                 report.Status = BackupReportStatus.MajorWarnings;
 
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, mainCondition,

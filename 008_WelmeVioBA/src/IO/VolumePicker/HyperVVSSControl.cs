@@ -186,7 +186,7 @@ namespace WelmeVio.BA.IO.VolumePicker
             {
                 if (checkBox1.Checked == true)
                 {
-                    selections.AddWriter(VssApplicationSupport.WriterGuids.HyperV, false, true);
+                    selections.AddWriter(VssApplicationSupport.WriterGuids.HyperV);
                 }
                 else
                 {
