@@ -32,6 +32,8 @@ using WelmeVio.Restore.RestoreDestination;
 using static WelmeVio.Restore.ZipRestorer;
 using WelmeVio.Software;
 using WelmeVio.Windows.Forms.Popups;
+using ProgressEventHandler = WelmeVio.Activities.ProgressEventHandler;
+using ProgressEventArgs = WelmeVio.Activities.ProgressEventArgs;
 using DateTime = WelmeVio.DateTimeEx;
 using Path = WelmeVio.Traverser.Path;
 

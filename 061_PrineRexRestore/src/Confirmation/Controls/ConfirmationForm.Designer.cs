@@ -847,7 +847,7 @@ namespace PrineRexRestore.Confirmation.Controls
 		private System.Windows.Forms.Panel panel3;
 		private System.Windows.Forms.LinkLabel progressStateCopyLinkLabel;
 		private System.Windows.Forms.IButtonControl oldAcceptButton;
-		private PrineRexRestore.Confirmation.Controls.ConfirmationController controller;
+		private PrineRexRestore.Confirmation.ConfirmationController controller;
 		private WelmeVio.Windows.Forms.BorderedPanels.BorderedPanel resultBorderedPanel;
 		private System.Windows.Forms.PictureBox resultPictureBox;
 		private System.Windows.Forms.Label resultValueLinkLabel;
