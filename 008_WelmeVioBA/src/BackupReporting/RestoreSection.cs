@@ -8,6 +8,7 @@ using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Threading;
 using WelmeVio.VSSInterop;
+using static WelmeVio.Replicator.VssFactory;
 using System;
 using System.Collections.Generic;
 using System.Linq;
