@@ -298,7 +298,7 @@ namespace WelmeVio.Restore
 			foreach (RestoreTask task in Tasks) {
 				OnStartTask(task);
 				OnLogMessage(string.Format(lsLOG_Restoring02, task.RestoreFromDescription, task.RestoreToDescription));
-				TreeReplicator.TaskOutcome taskOutcome = TreeReplicator.TaskOutcome.Success;
+				TreeReplicator.TaskOutcome taskOutcome = TreeReplicator.TaskOutcome.Succeeded;
 				MailboxRestoreTask currentTask = task as MailboxRestoreTask;
 				try {
 					// get restore path
@@ -342,7 +342,7 @@ namespace WelmeVio.Restore
 						mailboxesRestored++;
 					}
 				} catch (Exception ex) {
-					taskOutcome = TreeReplicator.TaskOutcome.Failure;
+					taskOutcome = TreeReplicator.TaskOutcome.Failed;
 					OnLogMessage(ex.ToString() + "\n" + ex.StackTrace);
 				} finally {
 					OnEndTask(task, taskOutcome);
@@ -373,7 +373,7 @@ namespace WelmeVio.Restore
 			foreach (MailboxRestoreTask task in Tasks) {
 				OnStartTask(task);
 				OnLogMessage(string.Format(lsLOG_Restoring02, task.RestoreFromDescription, task.RestoreToDescription));
-				TreeReplicator.TaskOutcome taskOutcome = TreeReplicator.TaskOutcome.Success;
+				TreeReplicator.TaskOutcome taskOutcome = TreeReplicator.TaskOutcome.Succeeded;
 				currentRestoreTask = task;
 				// Public folders always go to the mailbox's own server; only user mailboxes may be
 				// routed through the client access server.
@@ -543,7 +543,7 @@ namespace WelmeVio.Restore
 							OnLogMessage(lsLOG_Completed);
 						} else {
 							OnLogMessage(lsLOG_FailedToStartProcess);
-							taskOutcome = TreeReplicator.TaskOutcome.Failure;
+							taskOutcome = TreeReplicator.TaskOutcome.Failed;
 						}
 					}
 					// The counter is raised once per task, after all ini files of that task, and
@@ -557,7 +557,7 @@ namespace WelmeVio.Restore
 					taskOutcome = TreeReplicator.TaskOutcome.Failure2;
 				} catch (Exception ex) {
 					OnLogMessage(string.Format(lsLOG_Error01, ex.Message));
-					taskOutcome = TreeReplicator.TaskOutcome.Failure;
+					taskOutcome = TreeReplicator.TaskOutcome.Failed;
 				} finally {
 					OnEndTask(task, taskOutcome);
 				}
@@ -569,7 +569,7 @@ namespace WelmeVio.Restore
 			foreach (MailboxRestoreTask task in Tasks) {
 				OnStartTask(task);
 				OnLogMessage(string.Format(lsLOG_Restoring02, task.RestoreFromDescription, task.RestoreToDescription));
-				TreeReplicator.TaskOutcome taskOutcome = TreeReplicator.TaskOutcome.Success;
+				TreeReplicator.TaskOutcome taskOutcome = TreeReplicator.TaskOutcome.Succeeded;
 				currentRestoreTask = task;
 				bool isClientAccessServerNameAvailable = !string.IsNullOrEmpty(ClientAccessServerName) && !task.Mailbox.IsPublicFolders;
 				try {
@@ -634,7 +634,7 @@ namespace WelmeVio.Restore
 								logRestoreResults(getLogFilePathFromIniFilePath(iniFilePath), GetACP());
 							} else {
 								OnLogMessage(lsLOG_FailedToStartProcess);
-								taskOutcome = TreeReplicator.TaskOutcome.Failure;
+								taskOutcome = TreeReplicator.TaskOutcome.Failed;
 							}
 						} catch (NoItemsProcessedException) {
 							OnLogMessage(lsLOG_NoItemsFound);
@@ -644,10 +644,10 @@ namespace WelmeVio.Restore
 							taskOutcome = TreeReplicator.TaskOutcome.Failure2;
 						} catch (System.Reflection.TargetInvocationException ex) {
 							OnLogMessage(string.Format(lsLOG_Error01, ex.InnerException != null ? ex.InnerException.Message : ex.Message));
-							taskOutcome = TreeReplicator.TaskOutcome.Failure;
+							taskOutcome = TreeReplicator.TaskOutcome.Failed;
 						} catch (Exception ex) {
 							OnLogMessage(string.Format(lsLOG_Error01, ex.Message));
-							taskOutcome = TreeReplicator.TaskOutcome.Failure;
+							taskOutcome = TreeReplicator.TaskOutcome.Failed;
 						} finally {
 							// Unsubscribing runs even when no activity was found; the exception
 							// from a null activity is swallowed.

@@ -604,7 +604,7 @@ namespace WelmeVio.Restore
 					var outcome    = RsyncReplicator.exitCode2TaskOutcome(rmExitCode);
 
 					switch (outcome) {
-						case WelmeVio.Replicator.TreeReplicator.TaskOutcome.Success:
+						case WelmeVio.Replicator.TreeReplicator.TaskOutcome.Succeeded:
 							break;
 
 						case WelmeVio.Replicator.TreeReplicator.TaskOutcome.AlreadyExists:
@@ -618,7 +618,7 @@ namespace WelmeVio.Restore
 
 					// AlreadyExists counts as no error, yet it still marks the directory as failed
 					// for the VSS manager, because only Success is treated as complete.
-					if (outcome != WelmeVio.Replicator.TreeReplicator.TaskOutcome.Success) {
+					if (outcome != WelmeVio.Replicator.TreeReplicator.TaskOutcome.Succeeded) {
 						vssRestoreManager.SetDirectoryFailed(originalPath);
 					}
 

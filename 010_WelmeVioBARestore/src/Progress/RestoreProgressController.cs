@@ -922,20 +922,20 @@ namespace WelmeVio.BA.Restore.Progress
         }
 
         /// <summary>
-        /// FailureWarning maps to SuccessWarnings and SuccessWarning maps to Warning.
+        /// MajorWarnings maps to SuccessWarnings and MinorWarnings maps to Warning.
         /// restorer_RestoreCompleted maps them back the same way, so the two must change together.
         /// </summary>
         private static ActivityStatus taskOutcome2ActivityStatus(TreeReplicator.TaskOutcome outcome)
         {
             switch (outcome)
             {
-                case TreeReplicator.TaskOutcome.Success:
+                case TreeReplicator.TaskOutcome.Succeeded:
                     return ActivityStatus.Success;
-                case TreeReplicator.TaskOutcome.Failure:
+                case TreeReplicator.TaskOutcome.Failed:
                     return ActivityStatus.Failure;
-                case TreeReplicator.TaskOutcome.SuccessWarning:
+                case TreeReplicator.TaskOutcome.MinorWarnings:
                     return ActivityStatus.Warning;
-                case TreeReplicator.TaskOutcome.FailureWarning:
+                case TreeReplicator.TaskOutcome.MajorWarnings:
                     return ActivityStatus.SuccessWarnings;
                 case TreeReplicator.TaskOutcome.Cancelled:
                     return ActivityStatus.Cancelled;
@@ -1094,7 +1094,7 @@ namespace WelmeVio.BA.Restore.Progress
             // While a known error is being suppressed, the task's outcome is treated as Success,
             // so the restoring status is not raised for errors that were never reported.
             ActivityStatus activityStatus = taskOutcome2ActivityStatus(KnownErrorsSuppressed ?
-            TreeReplicator.TaskOutcome.Success : taskOutcome);
+            TreeReplicator.TaskOutcome.Succeeded : taskOutcome);
             if (activityStatus > restoringActivityStatus)
             {
                 restoringActivityStatus = activityStatus;
@@ -1126,7 +1126,7 @@ namespace WelmeVio.BA.Restore.Progress
                 restoringActivityStatus = ActivityStatus.Failure;
                 Activities[operationTaskActivity].End(restoringActivityStatus);
                 reportSettings.AddReportArg(new ReportEventArgs(lsError, lsNoFilesRestored,
-                TreeReplicator.TaskOutcome.Failure, new string[1]
+                TreeReplicator.TaskOutcome.Failed, new string[1]
                 {
                     category
                 }));
@@ -1149,19 +1149,19 @@ namespace WelmeVio.BA.Restore.Progress
             switch (restoringActivityStatus)
             {
                 case ActivityStatus.Success:
-                    outcome = TreeReplicator.TaskOutcome.Success;
+                    outcome = TreeReplicator.TaskOutcome.Succeeded;
                     description = lsRestoreCompleted;
                     break;
                 case ActivityStatus.Warning:
-                    outcome = TreeReplicator.TaskOutcome.SuccessWarning;
+                    outcome = TreeReplicator.TaskOutcome.MinorWarnings;
                     description = lsRestoreCompletedWithWarnings;
                     break;
                 case ActivityStatus.SuccessWarnings:
-                    outcome = TreeReplicator.TaskOutcome.FailureWarning;
+                    outcome = TreeReplicator.TaskOutcome.MajorWarnings;
                     description = lsRestoreCompletedWithWarnings;
                     break;
                 case ActivityStatus.Failure:
-                    outcome = TreeReplicator.TaskOutcome.Failure;
+                    outcome = TreeReplicator.TaskOutcome.Failed;
                     description = lsRestoreFailed;
                     break;
             }

@@ -656,7 +656,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 				// This is reached after Skip or Abort from the password prompt too, so result is
 				// overwritten with Success.
 				OnProgressUpdate(lsRestoreCompleted, true);
-				result = TreeReplicator.TaskOutcome.Success;
+				result = TreeReplicator.TaskOutcome.Succeeded;
 			}
 			catch (BootModeError e)
 			{

@@ -690,18 +690,18 @@ namespace GRT.GRTProgress
         {
             switch (outcome)
             {
-                case TaskOutcome.Complete:
+                case TaskOutcome.Succeeded:
                     return ActivityStatus.Complete;
 
                 case TaskOutcome.Failed:
                     return ActivityStatus.EndedWIthError;
 
-                case TaskOutcome.SuccessWithWarnings:
+                case TaskOutcome.MinorWarnings:
                     return ActivityStatus.EndedWithWarnings;
 
-                case TaskOutcome.SuccessWithErrors:
-                    // SuccessWithErrors maps to EndedByRestart. restorer_RestoreCompleted maps
-                    // EndedByRestart back to SuccessWithErrors, and StepDestinationCheck treats it
+                case TaskOutcome.MajorWarnings:
+                    // MajorWarnings maps to EndedByRestart. restorer_RestoreCompleted maps
+                    // EndedByRestart back to MajorWarnings, and StepDestinationCheck treats it
                     // as a state that lets the restore continue.
                     return ActivityStatus.EndedByRestart;
 
@@ -855,15 +855,15 @@ namespace GRT.GRTProgress
             switch (restoringActivityStatus)
             {
                 case ActivityStatus.Complete:
-                    taskOutcome = TaskOutcome.Complete;
+                    taskOutcome = TaskOutcome.Succeeded;
                     break;
 
                 case ActivityStatus.EndedWithWarnings:
-                    taskOutcome = TaskOutcome.SuccessWithWarnings;
+                    taskOutcome = TaskOutcome.MinorWarnings;
                     break;
 
                 case ActivityStatus.EndedByRestart:
-                    taskOutcome = TaskOutcome.SuccessWithErrors;
+                    taskOutcome = TaskOutcome.MajorWarnings;
                     break;
 
                 case ActivityStatus.EndedWIthError:
