@@ -244,7 +244,7 @@ namespace WelmeVio.Burner
 			dataDisc.SimulateBurn = false;
 			// DVD uses disc-at-once, Blu-ray its own method and any other medium session-at-once.
 			if( device.MediaIsDVD )
-				dataDisc.WriteMethod = WriteMethod.Dao;
+				dataDisc.WriteMethod = WriteMethod.DvdDao;
 			else if ( device.MediaIsBD )
 				dataDisc.WriteMethod = WriteMethod.BluRay;
 			else

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using Microsoft.VisualC;
 
 namespace SolteLin.Burner
 {

@@ -24,7 +24,7 @@ namespace SolteLin.Burner
 
 	public enum ImageType { Iso9660, Joliet, Udf }
 
-	public enum WriteMethod { Sao, Dao, BluRay }
+	// WriteMethod is the library's own enum, in 077_SolteLinBurner/src/VideoDVD.cs.
 
 	public enum DeviceError { None, NoDevice, SystemError }
 
