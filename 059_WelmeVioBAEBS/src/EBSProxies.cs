@@ -2,7 +2,6 @@ using System;
 
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Daemons;
-using WelmeVio.BA.Globalization;
 
 namespace WelmeVio.BA.EBS
 {
