@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
-using WelmeVio.BA.Events;
 using WelmeVio.Activities;
-using WelmeVio.BA.Preferences;
 using WelmeVio;
 using WelmeVio.Preferences;
 using SQLRestore;

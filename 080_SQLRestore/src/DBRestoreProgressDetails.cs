@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using WelmeVio.BA.Activities;
 using WelmeVio.Zip;
 using WelmeVio.Activities;
-using WelmeVio.PrineRex.Common;
 using SQLRestore;
 using WelmeVio.Globalization;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using WelmeVio.BA.SQL;
 using WelmeVio.DB;
 using SQLRestore.Images;
 using WelmeVio.Globalization;

@@ -1,6 +1,4 @@
 using WelmeVio;
-using WelmeVio.BA.SQL;
-using WelmeVio.PrineRex.Common;
 using WelmeVio.DB;
 
 namespace SQLRestore

@@ -10,7 +10,6 @@ using WelmeVio.Windows.Forms.Wizard;
 using WelmeVio.Globalization;
 
 using SQLRestore.Images;
-using WelmeVio.BA.Windows.Forms.UI;
 using WelmeVio.Help;
 using WelmeVio.BA.Help;
 

@@ -6,7 +6,6 @@ using WelmeVio.Globalization;
 using WelmeVio.Windows.Forms.Popups;
 using SQLRestore.Images;
 using WelmeVio.DB.MSSql;
-using WelmeVio.BA.Windows.Forms.UI;
 using WelmeVio.BA.Help;
 using WelmeVio.Help;
 
