@@ -350,7 +350,7 @@ namespace WelmeVio.Restore
         private Restorer WinImageRestorerWithEmbeddedCSVBackupFactory(RestoreSelections selections, IPasswordPrompter<CatalogueID> passwordPrompter, bool hasEmbeddedExchangeEngine)
         {
             // Check if the winimage is backup of a Hyper-V system and if we recognized a CSV backup in hyperv
-            if (!selections.Traverser.FileCatalogue.EmbeddedCSVBackupCatalogue.IsEmpty &&
+            if (selections.Traverser.FileCatalogue.EmbeddedCSVBackupCatalogue.Any() &&
                 selections.VssSelections.IsWriterSelected(WriterGuids.HyperV))
             {
                 return GetWinImageRestorerWithEmbeddedCSVBackup(selections, passwordPrompter);
@@ -358,7 +358,7 @@ namespace WelmeVio.Restore
 
             // WE MIGHT NOT HAVE SELECTED THE HYPERV VSS WRITER....
             // IN THIS CASE WE WANT TO HANDLE IT AS WE DID BEFORE...
-            if (!selections.Traverser.FileCatalogue.EmbeddedCSVBackupCatalogue.IsEmpty)
+            if (selections.Traverser.FileCatalogue.EmbeddedCSVBackupCatalogue.Any())
             {
                 // We are in a windows image backup and there are csv backups embedded.
                 // Check if the user has selected a path from this backup

@@ -49,6 +49,23 @@ namespace WelmeVio.Restore
 
         public FileCatalogueTraverser Traverser { get => traverser; set => traverser = value; }
 
+        /// <summary>
+        /// Where the backup of the selected catalogue lies.
+        /// </summary>
+        public BackupLocationInfo BackupLocationInfo { get => traverser.FileCatalogue.BackupLocationInfo; }
+
+        /// <summary>
+        /// The same selections for a backup embedded in this one (a cluster shared volume's); the
+        /// caller sets the embedded catalogue's traverser.
+        /// </summary>
+        public RestoreSelections GetSelectionsOnCSV()
+        {
+            var selectionsOnCSV = new RestoreSelections(traverser, fileTraverserSelections);
+            selectionsOnCSV.vssSelections = vssSelections;
+            selectionsOnCSV.mailboxSelections = mailboxSelections;
+            return selectionsOnCSV;
+        }
+
         public ITraverserSelections FileTraverserSelections { get => fileTraverserSelections; set => fileTraverserSelections = value; }
         public IVssBackupSelections VssSelections { get => vssSelections; set => vssSelections = value; }
         public ExchangeMailboxSelections MailboxSelections { get => mailboxSelections; set => mailboxSelections = value; }
