@@ -147,6 +147,12 @@ namespace WelmeVio.BA.BackupDestinations
         public abstract bool DeleteFile(string filename, ref string errorString);
 
         /// <summary>
+        /// Renames a single file on the server, in the backup path.
+        /// </summary>
+        /// <returns>false if there are errors, true if succeeded.</returns>
+        public abstract bool RenameFile(string filename, string newFilename, ref string errorString);
+
+        /// <summary>
         /// Lists all files that are present in the backup path.
         /// </summary>
         /// <returns>An array of information for every single file.</returns>
@@ -170,6 +176,20 @@ namespace WelmeVio.BA.BackupDestinations
 					throw new Exception(errorString);
 
 				deleteAdditionalFiles();
+            }
+
+            /// <summary>
+            /// Renames the file on the server, then removes what still names the old file.
+            /// </summary>
+            public override void Rename(WelmeVio.Traverser.Path.Component newName)
+            {
+                string errorString = "";
+
+                if (!clientInterface.RenameFile(Name, newName.ToString(), ref errorString))
+                    throw new Exception(errorString);
+
+                DeleteCatalogues();
+                deleteAdditionalFiles();
             }
 
             /// <summary>

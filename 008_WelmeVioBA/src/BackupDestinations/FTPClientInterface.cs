@@ -278,6 +278,23 @@ namespace WelmeVio.BA.BackupDestinations
 		/// <param name="filename">The filename to delete.</param>
 		/// <param name="errorString">References the string to write the error description to if the method fails.</param>
 		/// <returns>false if there are errors, true if succeeded.</returns>
+		public override bool RenameFile(string filename, string newFilename, ref string errorString)
+		{
+			bool returnValue = true;
+
+			try
+			{
+				ftpClient.RenameFile(filename, newFilename);
+			}
+			catch (Exception e)
+			{
+				errorString = createErrorString(FTPServer.lsUnableToRename, e);
+				returnValue = false;
+			}
+
+			return returnValue;
+		}
+
 		public override bool DeleteFile(string filename, ref string errorString)
 		{
 			bool returnValue = true;

@@ -156,6 +156,8 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 		internal static string lsUnableToTransfer = "Unable to transfer file";
 		[LocalizedSetting]
 		internal static string lsUnableToDelete = "Unable to delete file";
+		[LocalizedSetting]
+		internal static string lsUnableToRename = "Unable to rename file";
 		#endregion
 
         #region Constructors

@@ -206,6 +206,23 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 			return res;
 		}
 
+		public override bool RenameFile(string filename, string newFilename, ref string errorString)
+		{
+			bool res = true;
+
+			try
+			{
+				sftp.Rename(parent.NormalisedPath + filename, parent.NormalisedPath + newFilename);
+			}
+			catch (Exception e)
+			{
+				errorString = createErrorString(FTPServer.lsUnableToRename, e);
+				res = false;
+			}
+
+			return res;
+		}
+
 		public override bool DeleteFile(string filename, ref string errorString)
 		{
 			bool res = true;
