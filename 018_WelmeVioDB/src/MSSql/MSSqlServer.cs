@@ -9,6 +9,7 @@ namespace WelmeVio.DB.MSSql
     using Microsoft.Win32;
 
     using WelmeVio.Activities;
+    using Activity = WelmeVio.Activities.Activity;
     using WelmeVio.Globalization;
     using WelmeVio.Settings;
     using WelmeVio.Logging;
