@@ -129,11 +129,38 @@ namespace WelmeVio.Restore
                         if (new FilesystemTraverser(volumeInBackup).DirectoryExists())
                             translationMap.Add(new KeyValuePair<Path, Path>(volumeRoot, volumeInBackup));
                     }
-                    if (translationMap.Count == 0 && roots.Count > 0)
-                        translationMap.Add(new KeyValuePair<Path, Path>(Path.LeastUpperBound(roots), backupRoot));
+                    if (translationMap.Count == 0)
+                    {
+                        foreach (var commonRoot in CommonRootCandidates().Reverse())
+                        {
+                            if (commonRoot.GetFiles().Keys.Concat(commonRoot.GetDirectories())
+                                .Any(name => FilesystemTraverser.FileOrDirectoryExists(backupRoot / name)))
+                            {
+                                translationMap.Add(new KeyValuePair<Path, Path>(commonRoot.GetPath(), backupRoot));
+                                break;
+                            }
+                        }
+                    }
                 }
                 return translationMap;
             }
+        }
+
+        /// <summary>
+        /// The catalogue's folders from its root down while each holds just one folder and no
+        /// file: one of them is the common root a backup without full paths starts from.
+        /// </summary>
+        IEnumerable<Traverser.Traverser> CommonRootCandidates()
+        {
+            var candidates = new List<Traverser.Traverser>();
+            Traverser.Traverser current = selections.Traverser;
+            while (current != null)
+            {
+                candidates.Add(current);
+                var subdirectories = current.ToList();
+                current = subdirectories.Count == 1 && current.GetFiles().Count == 0 ? subdirectories[0] : null;
+            }
+            return candidates;
         }
 
         /// <summary>
