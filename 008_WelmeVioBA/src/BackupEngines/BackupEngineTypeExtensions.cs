@@ -18,13 +18,13 @@ namespace WelmeVio.BA.BackupEngines
         {
             switch (fcType)
             {
-                case (FBackupEngineType.CloudCity):
+                case (FBackupEngineType.Cloud):
                     return BackupEngineType.CloudCityEngine;
                 case (FBackupEngineType.FileCopy):
                     return BackupEngineType.FileCopyEngine;
-                case (FBackupEngineType.ImageByWindows):
+                case (FBackupEngineType.Imaging):
                     return BackupEngineType.WinImageEngine;
-                case (FBackupEngineType.ImageByWindowsInstant):
+                case (FBackupEngineType.Lazarus):
                     return BackupEngineType.LazarusEngine;
                 case (FBackupEngineType.Mailbox):
                     return BackupEngineType.ExmergeEngine;
@@ -34,7 +34,7 @@ namespace WelmeVio.BA.BackupEngines
                     return BackupEngineType.RsyncEngine;
                 case (FBackupEngineType.SQL):
                     return BackupEngineType.MSSQLEngine;
-                case FBackupEngineType.ZIP:
+                case FBackupEngineType.Zip:
                     return BackupEngineType.ZIPEngine;
                 default:
                     return BackupEngineType.INVALID;
@@ -43,20 +43,20 @@ namespace WelmeVio.BA.BackupEngines
 
         /// <summary>
         /// Inverse of GetBABackupEngineType; keep both switches in step so a round trip returns the
-        /// starting kind. SharePointEngine has no catalogue kind and comes back as INVALID.
+        /// starting kind. SharePointEngine has no catalogue kind and comes back as Unknown.
         /// </summary>
         public static FBackupEngineType GetFCBackupEngineType(this BackupEngineType baType)
         {
             switch (baType)
             {
                 case (BackupEngineType.CloudCityEngine):
-                    return FBackupEngineType.CloudCity;
+                    return FBackupEngineType.Cloud;
                 case (BackupEngineType.FileCopyEngine):
                     return FBackupEngineType.FileCopy;
                 case (BackupEngineType.WinImageEngine):
-                    return FBackupEngineType.ImageByWindows;
+                    return FBackupEngineType.Imaging;
                 case (BackupEngineType.LazarusEngine):
-                    return FBackupEngineType.ImageByWindowsInstant;
+                    return FBackupEngineType.Lazarus;
                 case (BackupEngineType.ExmergeEngine):
                     return FBackupEngineType.Mailbox;
                 case (BackupEngineType.NTBackupEngine):
@@ -66,9 +66,9 @@ namespace WelmeVio.BA.BackupEngines
                 case (BackupEngineType.MSSQLEngine):
                     return FBackupEngineType.SQL;
                 case BackupEngineType.ZIPEngine:
-                    return FBackupEngineType.ZIP; 
+                    return FBackupEngineType.Zip; 
                 default:
-                    return FBackupEngineType.INVALID;
+                    return FBackupEngineType.Unknown;
             }
         }
 

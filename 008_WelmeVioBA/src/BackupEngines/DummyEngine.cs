@@ -65,7 +65,7 @@ namespace WelmeVio.BA.BackupEngines
         public override void CreateActivityTree(ActivityCollection root, string key, string description)
         {
             activity = root.AddActivityCollection("DummyEngine", "DummyEngine description");
-            activity.AddActivityProgressive("1", "Step1",  WelmeVio.Activities.ProgressType.Time);
+            activity.AddActivityProgressive("1", "Step1",  WelmeVio.Activities.ProgressType.Percent);
         }
 
         public override void ExecuteWorkflow(bool skip)

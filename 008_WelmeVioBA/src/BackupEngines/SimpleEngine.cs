@@ -76,7 +76,7 @@ namespace WelmeVio.BA.BackupEngines
         public override void CreateActivityTree(ActivityCollection root, string key, string description)
         {
             this.activity = root.AddActivityCollection("SimpleEngine", "SimpleEngine description");
-            this.activity.AddActivityProgressive("1", "Step1", ProgressType.TimeBased);
+            this.activity.AddActivityProgressive("1", "Step1", ProgressType.Percent);
         }
 
         /// <summary>

@@ -225,7 +225,7 @@ namespace WelmeVio.BA.BackupJobs
                 // The maximum is the number of collections, but progress only goes up for
                 // collections with active selections. For example, with 3 collections of which 1
                 // has none active, progress ends at 2 of 3.
-                ActivityProgressive activitySelections = bn.AddActivityProgressive(lsTestSelectionsKey, lsTestSelectionsDescription, ProgressType.Unknown);
+                ActivityProgressive activitySelections = bn.AddActivityProgressive(lsTestSelectionsKey, lsTestSelectionsDescription, ProgressType.Steps);
                 activitySelections.MaxProgress = selections.Count;
             }
         }
@@ -350,7 +350,7 @@ namespace WelmeVio.BA.BackupJobs
                         if (!Directory.Exists(np.UNCPath) && !File.Exists(np.UNCPath))
                         {
                             connectResult = np.NetUse();
-                            connectErrorMessage = Security.GetErrorMessage(connectResult); // error message
+                            connectErrorMessage = GlobalSelections.Security.GetErrorMessage(connectResult); // error message
                         }
 
                         // check existence again after 'NetUse' 
@@ -600,7 +600,7 @@ namespace WelmeVio.BA.BackupJobs
                         string connectErrorMessage = string.Empty;
 
                         disconnectResult = np.NetDisconnect();
-                        connectErrorMessage = Security.GetErrorMessage(disconnectResult); // error message
+                        connectErrorMessage = GlobalSelections.Security.GetErrorMessage(disconnectResult); // error message
 
                         if (disconnectResult == 0)
                         {

@@ -10,15 +10,15 @@ namespace WelmeVio.BA.BackupJobs
 	{
 		public OpenFileManagerType OFM;
 		/// <summary>
-		/// An unset value (none) reads as copy.
+		/// An unset value (VSS_BT_UNDEFINED) reads as a copy backup (VSS_BT_COPY).
 		/// </summary>
 		public VssBackupType VssBackupType
 		{
 			get
 			{
-				if (this.vssBackupType == VssBackupType.none)
+				if (this.vssBackupType == VssBackupType.VSS_BT_UNDEFINED)
 				{
-					return VssBackupType.copy;
+					return VssBackupType.VSS_BT_COPY;
 				}
 				return this.vssBackupType;
 			}
@@ -37,7 +37,7 @@ namespace WelmeVio.BA.BackupJobs
 		/// Evaluated when an instance is created, under the temp path from preferences.
 		/// </summary>
 		public string OpenFileWorkingDirectory = Path.Combine(BasicPreferences.GetInstance().TempPath, OpenFileSettings.openFilesCopyDirectory);
-		private VssBackupType vssBackupType = VssBackupType.copy;
+		private VssBackupType vssBackupType = VssBackupType.VSS_BT_COPY;
 		private static readonly string openFilesCopyDirectory = "Open Files\\";
 	}
 }

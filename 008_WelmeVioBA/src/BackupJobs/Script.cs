@@ -123,9 +123,9 @@ namespace WelmeVio.BA.BackupJobs {
 			scriptingSection.Status = BackupReportStatus.Success;
 			try {
 				success = this.ExecuteScript(scriptToExecute, scriptFilename, out returnValue, out stdo);
-				// A SilentWarning failure adds no condition, yet its exit code and output are
+				// An Ignore failure adds no condition, yet its exit code and output are
 				// still recorded.
-				if(!(success) && (scriptErrorLevelType != ScriptErrorLevelType.SilentWarning)) {
+				if(!(success) && (scriptErrorLevelType != ScriptErrorLevelType.Ignore)) {
 					BackupConditionSeverity severity = Script.GetSeverityOfError(scriptErrorLevelType);
 					scriptingSection.AddCondition(new BackupCondition(severity, BackupConditionEnum.SCRIPTING_FAIL, null, null));
 				}
@@ -149,7 +149,7 @@ namespace WelmeVio.BA.BackupJobs {
 		[field: NonSerialized]
 		public event ExecutionDictionaryTranslateRequestedEventHandler TranslateRequested;
 
-		protected string RequestTranslate(string textToTranslate, string[] ignoreKeys) {
+		protected string RequestTranslate(string textToTranslate, params string[] ignoreKeys) {
 			ExecutionDictionaryTranslateRequestedEventArgs args = new ExecutionDictionaryTranslateRequestedEventArgs(textToTranslate, ignoreKeys);
 			EventsHelper.UnsafeFire(this.TranslateRequested, this, args);
 			return args.TranslatedText;

@@ -64,7 +64,7 @@ namespace WelmeVio.BA.Core
     {
       _kind = TransferStatsKind.Other;
       _aggregationType = TransferStatsAggregationType.Cumulative;
-      _status = (int)ProgressStatus.None;
+      _status = (int)ProgressStatus.Ok;
       _volumeRoot = string.Empty;
     }
 
@@ -196,7 +196,7 @@ namespace WelmeVio.BA.Core
 
     public TransferStats2 Clear()
     {
-      _status = (int)ProgressStatus.None;
+      _status = (int)ProgressStatus.Ok;
       _transferredChunks = 0;
       _totalChunks = 0;
       _processedSize = 0;
