@@ -992,8 +992,8 @@ namespace WelmeVio.BA.BackupJobs
 				backupJobSelectionsCollection = new BackupJobSelectionsCollection();
 			
 			//Every BackupJobSelectionsCollection needs at least one BackupJobSelection. Add it here if necessary.
-			if (backupJobSelectionsCollection.BackupJobSelections.IsEmpty())
-				backupJobSelectionsCollection.BackupJobSelections.Add(new BackupJobSelection());
+			if (backupJobSelectionsCollection.BackupJobSelections.NumSelections == 0)
+				backupJobSelectionsCollection.BackupJobSelections.AddSelection(new BackupJobSelection());
 			
 			selections = backupJobSelectionsCollection;
 		}
