@@ -2681,7 +2681,7 @@ namespace WelmeVio.BA.BackupEngines
         }
 
         #region ICanRequestProtectorAccess
-        protected CryptoSafeGuard.ProtectedDestinationAccessor GrantProtectorAccess(BackupDestination destination, CryptoSafeGuard.ProtectorFilterHandlingPolicy policy = CryptoSafeGuard.ProtectorFilterHandlingPolicy.KeepNew)
+        protected WelmeVio.BA.CryptoSafeGuard.ProtectedDestinationAccessor GrantProtectorAccess(BackupDestination destination, WelmeVio.BA.CryptoSafeGuard.ProtectorFilterHandlingPolicy policy = WelmeVio.BA.CryptoSafeGuard.ProtectorFilterHandlingPolicy.KeepNew)
         {
             if (destination == null)
             {

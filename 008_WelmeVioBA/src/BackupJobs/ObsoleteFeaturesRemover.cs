@@ -45,17 +45,17 @@ namespace WelmeVio.BA.BackupJobs
 		public void AddRemovedSystemStateJobName(string name)
 		{
 			// Puts the name in front and drops duplicates, so adding a name twice keeps one entry.
-			removedSystemStateJobNames = name.Cons(removedSystemStateJobNames).Distinct().ToArray();
+			removedSystemStateJobNames = Enumerable<string>.Cons(name, removedSystemStateJobNames).Distinct().ToArray();
 		}
 
 		public void AddRemovedSystemStateSelectionsJobName(string name)
 		{
-			removedSystemStateSelectionJobNames = name.Cons(removedSystemStateSelectionJobNames).Distinct().ToArray();
+			removedSystemStateSelectionJobNames = Enumerable<string>.Cons(name, removedSystemStateSelectionJobNames).Distinct().ToArray();
 		}
 
 		public void AddRemovedFtpJobName(string name)
 		{
-			removedFtpJobNames = name.Cons(removedFtpJobNames).Distinct().ToArray();
+			removedFtpJobNames = Enumerable<string>.Cons(name, removedFtpJobNames).Distinct().ToArray();
 		}
 
 		[Setting]

@@ -18,6 +18,7 @@ using WelmeVio.Preferences;
 using WelmeVio.Settings;
 using WelmeVio.Text;
 using WelmeVio.Traverser;
+using Path = System.IO.Path;
 using WelmeVio.Web;
 using Newtonsoft.Json;
 using IDesign.Helpers;

@@ -223,7 +223,7 @@ namespace WelmeVio.BA.BackupReporting
 			// date already past gives a negative number. The value is null when no expiry date is
 			// known.
 			daysToLockExpiry = stats.RetentionPeriodExpiresOn.HasValue
-				? (int)Math.Floor(stats.RetentionPeriodExpiresOn.Value.SafeSubtract(DateTimeEx.Now).TotalDays)
+				? (int)Math.Floor(DateTimeEx.SafeSubtract(stats.RetentionPeriodExpiresOn.Value, DateTimeEx.Now).TotalDays)
 				: null as int?;
 
 			AddLineToLog("");

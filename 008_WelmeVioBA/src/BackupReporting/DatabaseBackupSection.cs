@@ -177,7 +177,7 @@ namespace WelmeVio.BA.BackupReporting
 					conditions.AddRange(subBackup.Conditions);
 				}
 
-				return BackupReportSection.GetUniqueConditions(conditions);
+				return GetUniqueConditions(conditions);
 			}
 		}
 

@@ -76,11 +76,11 @@ namespace WelmeVio.BA.Daemons.Core
 			string key,
 			string description)
 		{
-			// This command is built with the Blocking option, unlike the other calls in this
-			// class.
+			// This command keeps its result as a reference to the server-side collection
+			// (IsRemoteReturnValue), unlike the other calls in this class.
 			SponsorableActivityCollection activities =
 				 (SponsorableActivityCollection)Invoke(
-				 ParameterizedDaemonCommandOptions.Blocking,
+				 ParameterizedDaemonCommandOptions.IsRemoteReturnValue,
 				 "CreateServerSideActivity",
 				 new CommandParameter("key", key),
 				 new CommandParameter("description", description));
