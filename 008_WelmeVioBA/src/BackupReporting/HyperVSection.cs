@@ -397,7 +397,7 @@ namespace WelmeVio.BA.BackupReporting
         /// </summary>
         public void AddUniqueCondition(BackupCondition condition)
         {
-            foreach (var c in conditions)
+            foreach (BackupCondition c in conditions)
             {
                 if (c.Code == condition.Code)
                     return;

@@ -262,7 +262,7 @@ namespace WelmeVio.BA.BackupReporting
 
         protected bool BackupContent_GetSystemProtectionBackup(BackupSummary summary)
         {
-            return summary.BackupEngineType == BackupEngineType.VSS;
+            return summary.BackupEngineType == BackupEngineType.Imaging;
         }
 
         protected bool BackupContent_GetLazarusBackup(BackupSummary summary)

@@ -551,7 +551,7 @@ namespace WelmeVio.BA.BackupReporting
                 bool NoFailures = (unsuccessfulExchangeFiles.Count == 0);
 
                 sb.Append(TextMajorHeader(lsExchangeConsistencyCheck,
-                    (NoFailures ? BackupReportStatus.Success : BackupReportStatus.Warning)));
+                    (NoFailures ? BackupReportStatus.Success : BackupReportStatus.MajorWarnings)));
 
                 if (!NoFailures)
                 {
@@ -570,7 +570,7 @@ namespace WelmeVio.BA.BackupReporting
                 bool NoFailures = (numberOfUnsuccessfulVHD == 0 && numberOfUnsuccessfulHyperVGuest == 0);
 
                 sb.Append(TextMajorHeader((hyperVGuestsCataloguing ? lsHyperVCheckWithCataloguing : lsHyperVCheck),
-                    (NoFailures ? BackupReportStatus.Success : BackupReportStatus.Warning)));
+                    (NoFailures ? BackupReportStatus.Success : BackupReportStatus.MajorWarnings)));
 
                 if (successfulHyperVGuests.Count > 0)
                 {
