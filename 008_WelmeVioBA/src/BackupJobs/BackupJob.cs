@@ -22,6 +22,7 @@ using WelmeVio.Serialization.Stores;
 using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
 using WelmeVio.SupportedApplications.SBS2003;
+using WelmeVio.SupportedApplications.SBS2008;
 using WelmeVio.Text;
 using WelmeVio.Traverser;
 using WelmeVio.UserId;

@@ -936,12 +936,12 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				switch (shutdownEvents[shutdownEvent].EventKind)
 				{
-					case EventKind.Shutdown:
+					case EventKind.Intentional:
 
 						reason = BackupConditionEnum.EXECUTOR_TERMINATED_BY_OS_EVENT;
 						break;
 
-					case EventKind.Crash:
+					case EventKind.Erroneous:
 
 						reason = BackupConditionEnum.EXECUTOR_TERMINATED_BY_OS_CRASH;
 						break;

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Marketing;
+using WelmeVio.BA.Marketing;
 using WelmeVio.BA.Notifications;
 using WelmeVio.Config;
 using WelmeVio.Globalization;
@@ -15,6 +16,7 @@ using WelmeVio.PowerManagement;
 using WelmeVio.Serialization.Stores;
 using WelmeVio.Settings;
 using WelmeVio.Software;
+using WelmeVio.SupportedApplications.SBS2008;
 
 namespace WelmeVio.BA.BackupJobs
 {
