@@ -19,7 +19,7 @@ namespace WelmeVio.BA.BackupDestinations
     /// </summary>
     [Serializable]
     [ClassSetting(ClassSectionType.BackupDestination)]
-    public abstract class BackupDestination : SettingsBase, IExecutionDictionaryConsumer, ITestConnection
+    public abstract class BackupDestination : SettingsBase, IExecutionDictionaryConsumer, ITestConnection, IBackupDestinationForFileCatalogues
     {
         /// <summary>
         /// The capabilities of the engine the destination serves; the schemes it offers are built on them.
