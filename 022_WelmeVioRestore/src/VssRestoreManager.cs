@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.Functional;
+using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
@@ -24,12 +25,21 @@ namespace WelmeVio.Restore
         public VssRestoreManager(IVssBackupSelections vssSelections, FileCatalogue.FileCatalogue catalogue)
         {
             metadata = new WriterMetadataCollection();
+            // The catalogue holds the writers' metadata of a backup with VSS components.
+            var metadataProvider = catalogue as IVssMetadataProvider;
             if (vssSelections != null && vssSelections.HasActiveSelections)
             {
-                var options = new VssFactory.GetMetadataOptions();
-                options.IncludeOnlyBackedUpComponents = true;
-                metadata = VssFactory.GetBackedUpMetadata(catalogue, options) ?? metadata;
-                vssRestore = VssFactory.CreateForRestore(catalogue, Maybe<IVssSelections>.Just(vssSelections));
+                if (metadataProvider == null)
+                {
+                    EventLog.AlternateLog("VssRestoreManager", "The catalogue holds no VSS metadata: the selected writers' components are restored as plain files");
+                }
+                else
+                {
+                    var options = new VssFactory.GetMetadataOptions();
+                    options.IncludeOnlyBackedUpComponents = true;
+                    metadata = VssFactory.GetBackedUpMetadata(metadataProvider, options) ?? metadata;
+                    vssRestore = VssFactory.CreateForRestore(metadataProvider, Maybe<IVssSelections>.Just(vssSelections));
+                }
             }
             fileManager = new VssFileManager(Maybe<IVssExpandedSelections>.Just(vssSelections as IVssExpandedSelections),
                 metadata, p => p, VssFileManager.Mode.OnlineRestore);
