@@ -6,11 +6,8 @@ namespace WelmeVio.BA.BackupEngines
   using WelmeVio.Core.CapabilitiesManagement;
 
   using WelmeVio.Lazarus;
-  using WelmeVio.Lazarus.HighPerformanceCopy;
 
-  using WelmeVio.Software.Ninject;
 
-  using WelmeVio.BA.Core.Commands.MSSQL;
 
   using WelmeVio.BA.BackupEngines.Capabilities;
   using WelmeVio.BA.BackupEngines.Exmerge;

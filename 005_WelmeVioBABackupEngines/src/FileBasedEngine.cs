@@ -5,9 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using WelmeVio;
 using WelmeVio.Activities;
-using WelmeVio.BA.Events;
-using WelmeVio.BA.Logging;
-using WelmeVio.BA.ExceptionHandling;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.OpenFileManagers;
 using WelmeVio.Collections;
@@ -21,12 +18,9 @@ using WelmeVio.FileCatalogue;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupDestinations.Portable;
-using WelmeVio.BA.BackupDestinations.BackupDestinationsEnums;
 using WelmeVio.Replicator.BackupStreams;
 using WelmeVio.Replicator.Privileges;
 using WelmeVio.SupportedApplications;
-using WelmeVio.BA.BackupEngines.Reporting;
-using WelmeVio.BA.BackupDestinations.Mounting;
 using DIRECTORY_INFORMATION = WelmeVio.Traverser.openfilereport.DIRECTORY_INFORMATION;
 using IDesign.Helpers;
 using WelmeVio.BA.CryptoSafeGuard;
@@ -105,7 +99,7 @@ namespace WelmeVio.BA.BackupEngines
 				if (DeleteOldBackups == null)
 				{
 					DeleteOldBackups = new DeleteOldBackupsSection();
-					DeleteOldBackups.Status = BackupReportStatus.Successful;
+					DeleteOldBackups.Status = BackupReportStatus.Success;
 				}
 
 				foreach (string s in c.SuccessfullyDeleted)
@@ -807,7 +801,7 @@ namespace WelmeVio.BA.BackupEngines
 		{
 			LogMethodStart();
 			string title = FileBasedEngineSteps.CheckingDestination;
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic("StepCheckDestination", title);
 				LogMethodEnd(true);
@@ -816,7 +810,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			Activity res = root["StepCheckDestination"];
 
-			if (stepCommand == StepCommand.OnDryRun)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				res.Start();
 				res.End(ActivityStatus.Skipped);
@@ -849,7 +843,7 @@ namespace WelmeVio.BA.BackupEngines
 
 						if (EnumerableEx.IsNullOrEmpty(checkTargetPath.FromMaybe(null)))
 						{
-							this.ea.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Error, eb.Destination is ISCSI ? BackupConditionEnum.ISCSI_DriveNotMountedSuccessfully : BackupConditionEnum.File_TargetPathIsEmpty, "", ""));
+							this.ea.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, eb.Destination is ISCSI ? BackupConditionEnum.ISCSI_DriveNotMountedSuccessfully : BackupConditionEnum.File_TargetPathIsEmpty, "", ""));
 							LogDebug("targetPath is empty", "Destination check - targetPath empty - aborting backup");
 							this.FinaliseActivity(res, this.ea.DestinationCheck.Status);
 							LogMethodEnd(false);
@@ -870,7 +864,7 @@ namespace WelmeVio.BA.BackupEngines
 
 				// Relies on BackupReportStatus being ordered by severity: every status below
 				// Failed, including warnings, lets the backup go on.
-				result = (ea.DestinationCheck.Status < BackupReportStatus.Failed ) ? true : false;
+				result = (ea.DestinationCheck.Status < BackupReportStatus.Errors ) ? true : false;
 
 				// A destination that is still in use by a rapidly recovered VM fails the check
 				// even when everything else passed.
@@ -900,7 +894,7 @@ namespace WelmeVio.BA.BackupEngines
 		{
 			LogMethodStart();
 			string title = FileBasedEngineSteps.PrepareForFileBackup;
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic("StepCheckFileDestination", title);
 				LogMethodEnd(true);
@@ -909,7 +903,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			Activity res = root["StepCheckFileDestination"];
 
-			if (stepCommand == StepCommand.OnDryRun)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				res.Start();
 				res.End(ActivityStatus.Skipped);
@@ -924,11 +918,11 @@ namespace WelmeVio.BA.BackupEngines
 			if (ea.DestinationCheck == null)
 			{
 				ea.DestinationCheck = new DestinationCheckSection();
-				ea.DestinationCheck.Status = BackupReportStatus.Successful;
+				ea.DestinationCheck.Status = BackupReportStatus.Success;
 			}
 
 			bool result = true;
-			ActivityStatus activityStatus = ActivityStatus.Successful;
+			ActivityStatus activityStatus = ActivityStatus.Success;
 
 			bool primarySucceeded = false;
 
@@ -998,13 +992,13 @@ namespace WelmeVio.BA.BackupEngines
 					// written directly to the copy target.
 					if ( ( !copyTargetPathSucceeded && !eb.CopyTargetIsPrimaryDestination ) || ( !primarySucceeded && eb.CopyTargetIsPrimaryDestination ) )
 					{
-						BackupCondition c2 = new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.TargetPathSwitched,
+						BackupCondition c2 = new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.TargetPathSwitched,
 							primarySucceeded ? eb.FileCopyTarget : eb.FileLocalTarget, "");
 
 						ea.DestinationCheck.AddCondition( c2 );
-						ea.DestinationCheck.Status = BackupReportStatus.Uncertain_NotCompleted;
+						ea.DestinationCheck.Status = BackupReportStatus.Unknown;
 
-						activityStatus = ActivityStatus.SuccessfulWithWarnings;
+						activityStatus = ActivityStatus.Warning;
 						// Overrides the false set above, because one location is still usable.
 						result = true;
 						bypassFileCopyStep = true;
@@ -1025,14 +1019,14 @@ namespace WelmeVio.BA.BackupEngines
 				// destination check rather than propagated.
 				ExceptionSection exceptionReport = new ExceptionSection(BackupConditionEnum.UnhandledException, e);
 
-				LogError(ErrorLevel.OperationOfEngine, BackupConditionEnum.UnhandledException, e);
+				LogError(ErrorLevel.Error, BackupConditionEnum.UnhandledException, e);
 				this.ea.DestinationCheck.AddCondition(exceptionReport.Conditions[0]);
 				result = false;
 			}
 
 			if (!result)
 			{
-				activityStatus = ActivityStatus.Failed;
+				activityStatus = ActivityStatus.Error;
 			}
 
 			res.End(activityStatus);
@@ -1113,7 +1107,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			// The cache is activated only on a real run. Init and dry runs do nothing and report
 			// success.
-			if (stepCommand == StepCommand.Do)
+			if (stepCommand == StepCommand.RunStep)
 			{
 				eb.LocalBackupCache.ActivateCache();
 			}
@@ -1158,7 +1152,7 @@ namespace WelmeVio.BA.BackupEngines
 		{
 			LogMethodStart();
 			string title = FileBasedEngineSteps.Copy;
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityProgressive("CopyFile", title, ProgressType.ByteProgress);
 
@@ -1170,7 +1164,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			// Also skipped when the destination check already switched to a single target, since
 			// source and copy target would then be the same file.
-			if (stepCommand == StepCommand.OnDryRun || bypassFileCopyStep)
+			if (stepCommand == StepCommand.SkipStep || bypassFileCopyStep)
 			{
 				res.Start();
 				res.End(ActivityStatus.Skipped);
@@ -1234,16 +1228,16 @@ namespace WelmeVio.BA.BackupEngines
 				}
 				#endregion
 
-				ea.Replication.Status = BackupReportStatus.Successful;
-				res.End(ActivityStatus.Successful);
+				ea.Replication.Status = BackupReportStatus.Success;
+				res.End(ActivityStatus.Success);
 			}
 			catch (Exception e)
 			{
 				LogUnhandledException("SFC", e);
-				BackupCondition c = new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.ReplicationFailed, e.Message, e.GetType().ToString());
+				BackupCondition c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ReplicationFailed, e.Message, e.GetType().ToString());
 				ea.Replication.AddCondition(c);
-				this.ea.Replication.Status = BackupReportStatus.Failed;
-				res.End(ActivityStatus.Failed);
+				this.ea.Replication.Status = BackupReportStatus.Errors;
+				res.End(ActivityStatus.Error);
 			}
 
 			// Runs whether the copy succeeded or failed, so the remote cache is always deactivated
@@ -1315,7 +1309,7 @@ namespace WelmeVio.BA.BackupEngines
 			LogMethodStart();
 
 			string title = FileBasedEngineSteps.NTFSAttributeSet;
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic("StepNTFSAttributeSet", title);
 				LogMethodEnd(true);
@@ -1324,7 +1318,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			Activity res = root["StepNTFSAttributeSet"];
 
-			if (stepCommand == StepCommand.OnDryRun)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				res.Start();
 				res.End(ActivityStatus.Skipped);
@@ -1341,12 +1335,12 @@ namespace WelmeVio.BA.BackupEngines
 				try
 				{
 					NTFS.EncryptionOn(this.eb.NTFSDirectory);
-					res.End(ActivityStatus.Successful);
+					res.End(ActivityStatus.Success);
 				}
 				catch (Exception e)
 				{
-					LogError(ErrorLevel.OperationOfTask, FileBackupEngineLC.NTFSUnableToSetEncryption, lsUnableToSetNTFSEncryption, e);
-					res.End(ActivityStatus.SuccessfulWithWarnings);
+					LogError(ErrorLevel.Error, FileBackupEngineLC.NTFSUnableToSetEncryption, lsUnableToSetNTFSEncryption, e);
+					res.End(ActivityStatus.Warning);
 				}
 			}
 			else if (eb.NTFSState == NTFSState.Compression)
@@ -1354,12 +1348,12 @@ namespace WelmeVio.BA.BackupEngines
 				try
 				{
 					NTFS.CompressionOn(this.eb.NTFSDirectory);
-					res.End(ActivityStatus.Successful);
+					res.End(ActivityStatus.Success);
 				}
 				catch (Exception e)
 				{
-					LogError(ErrorLevel.OperationOfTask, FileBackupEngineLC.NTFSUnableToSetCompression, lsUnableToSetNTFSCompression, e);
-					res.End(ActivityStatus.SuccessfulWithWarnings);
+					LogError(ErrorLevel.Error, FileBackupEngineLC.NTFSUnableToSetCompression, lsUnableToSetNTFSCompression, e);
+					res.End(ActivityStatus.Warning);
 				}
 			}
 			else
@@ -1385,7 +1379,7 @@ namespace WelmeVio.BA.BackupEngines
 			LogMethodStart();
 
 			string title = FileBasedEngineSteps.FTP;
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityProgressive("StepFTPFile", title, ProgressType.ByteProgress);
 				LogMethodEnd(true);
@@ -1394,7 +1388,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			ActivityProgressive res = (ActivityProgressive)root["StepFTPFile"];
 
-			if (stepCommand == StepCommand.OnDryRun)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				res.Start();
 				res.End(ActivityStatus.Skipped);
@@ -1424,15 +1418,15 @@ namespace WelmeVio.BA.BackupEngines
 			catch (Exception e)
 			{
 				LogUnhandledException("SFTPF", e);
-				BackupCondition c = new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.ReplicationFailed, e.Message, e.GetType().ToString());
+				BackupCondition c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ReplicationFailed, e.Message, e.GetType().ToString());
 				// ReplicateFile may throw before returning a section, so one is created here to
 				// hold the failure.
 				if (ea.Replication == null)
 					ea.Replication = new ReplicationSection(ReplicationType.FTPOrNetwork);
 
 				ea.Replication.AddCondition(c);
-				this.ea.Replication.Status = BackupReportStatus.Failed;
-				res.End(ActivityStatus.Failed);
+				this.ea.Replication.Status = BackupReportStatus.Errors;
+				res.End(ActivityStatus.Error);
 			}
 			if (eb.RemoteBackupCache != null)
 			{
@@ -1442,7 +1436,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			// Unlike the local copy step, any status other than Successful makes this step return
 			// false.
-			bool result2 = (this.ea.Replication.Status == BackupReportStatus.Successful);
+			bool result2 = (this.ea.Replication.Status == BackupReportStatus.Success);
 			LogMethodEnd(result2);
 			return result2;
 		}
@@ -1470,7 +1464,7 @@ namespace WelmeVio.BA.BackupEngines
 			LogMethodStart();
 
 			string title = FileBasedEngineSteps.EjectMedia;
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic("EjectMedia", title);
 				LogMethodEnd(true);
@@ -1478,7 +1472,7 @@ namespace WelmeVio.BA.BackupEngines
 			}
 
 			Activity res = root["EjectMedia"];
-			if (stepCommand == StepCommand.OnDryRun)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				res.Start();
 				res.End(ActivityStatus.Skipped);
@@ -1499,17 +1493,17 @@ namespace WelmeVio.BA.BackupEngines
 				}
 				if (result)
 				{
-					res.End(ActivityStatus.Successful);
+					res.End(ActivityStatus.Success);
 				}
 				else
 				{
-					res.End(ActivityStatus.SuccessfulWithWarnings);
+					res.End(ActivityStatus.Warning);
 				}
 			}
 			catch (Exception e)
 			{
 				LogDebug("Unable to eject: " + e.ToString());
-				res.End(ActivityStatus.SuccessfulWithWarnings);
+				res.End(ActivityStatus.Warning);
 			}
 			LogMethodEnd(true);
 			return true;
@@ -1524,7 +1518,7 @@ namespace WelmeVio.BA.BackupEngines
 			LogMethodStart();
 
 			string title = FileBasedEngineSteps.SnapshotStart;
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityCollection("StepBSMStart", title);
 				LogMethodEnd(true);
@@ -1533,7 +1527,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			ActivityCollection res = (ActivityCollection)root["StepBSMStart"];
 
-			if (stepCommand == StepCommand.OnDryRun)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				res.Start();
 				res.End(ActivityStatus.Skipped);
@@ -1548,9 +1542,9 @@ namespace WelmeVio.BA.BackupEngines
 
 			// A failed snapshot only gives warnings.
 			if (snapshotManager.TakeSnapshot(eb.DriveList))
-				res.End(ActivityStatus.Successful);
+				res.End(ActivityStatus.Success);
 			else
-				res.End(ActivityStatus.SuccessfulWithWarnings);
+				res.End(ActivityStatus.Warning);
 
 			LogMethodEnd( true );
 			return true;
@@ -1562,7 +1556,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			// Also runs on dry runs. The null check covers runs where StepBSMStart never created a
 			// manager.
-			if (stepCommand == StepCommand.Do || stepCommand == StepCommand.OnDryRun)
+			if (stepCommand == StepCommand.RunStep || stepCommand == StepCommand.SkipStep)
 			{
 				if (snapshotManager != null)
 				{
@@ -1587,7 +1581,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			// Init adds no activity for this step; cleanup runs for every other command, including
 			// dry runs.
-			if (stepCommand == StepCommand.Init)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				return true;
 			}

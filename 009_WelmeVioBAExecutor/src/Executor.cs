@@ -25,7 +25,6 @@ using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.Daemons.Core;
 
 using WelmeVio.BA.CryptoSafeGuard;
-using WelmeVio.BA.SQLiteEF.Backup;
 
 using WelmeVio.Config;
 using WelmeVio.FileCatalogue;
@@ -39,6 +38,7 @@ using WelmeVio.Text;
 using WelmeVio.Traverser;
 
 using Path = WelmeVio.Traverser.Path;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace WelmeVio.BA.Executor
 {
@@ -145,7 +145,7 @@ namespace WelmeVio.BA.Executor
 			try
 			{
 				ExceptionSection section = new ExceptionSection();
-				section.AddCondition(new BackupCondition(BackupConditionSeverity.Severe, BackupConditionEnum.Key_BAC744_CannotRunAnotherInstance,string.Empty,string.Empty));
+				section.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.Key_BAC744_CannotRunAnotherInstance,string.Empty,string.Empty));
 				// The report must exist before AddReportSection is called, because that method
 				// writes into execution.BackupReport.
 				this.execution.BackupReport = new BackupReport(this.executionKey);
@@ -154,7 +154,7 @@ namespace WelmeVio.BA.Executor
 			}
 			catch (Exception ex)
 			{
-				base.LogError(ErrorLevel.Normal, "", "HandleSystemMutexError", ex,
+				base.LogError(ErrorLevel.Error, "", "HandleSystemMutexError", ex,
 												string.Format("Failed to log system mutex error in report for job {0}", this.jobKey));
 			}
 			finally
@@ -165,7 +165,7 @@ namespace WelmeVio.BA.Executor
 				}
 				catch (Exception ex)
 				{
-					base.LogError(ErrorLevel.Normal, "", "HandleSystemMutexError", ex,
+					base.LogError(ErrorLevel.Error, "", "HandleSystemMutexError", ex,
 													string.Format("Failed to finalise execution for job {0}", this.jobKey));
 				}
 			}
@@ -337,7 +337,7 @@ namespace WelmeVio.BA.Executor
 				}
 				else
 				{
-					this.report.AddCondition(new BackupCondition(BackupConditionSeverity.Severe,
+					this.report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical,
 															BackupConditionEnum.Key_BAC001_A_generic_error_has_occurred_while_running_your_backup,
 															this.initializeException.ToString(),
 															"Initialise failure"));
@@ -447,7 +447,7 @@ namespace WelmeVio.BA.Executor
 			catch (Exception ex)
 			{
 				endDateTime = DateTimeEx.Now;
-				base.LogError(ErrorLevel.Normal, LogCategory.ErrorGeneratingReports, lsErrorGeneratingReports, ex);
+				base.LogError(ErrorLevel.Error, LogCategory.ErrorGeneratingReports, lsErrorGeneratingReports, ex);
 			}
 
 			if (Software.Software.Instance.IsKamino)
@@ -458,7 +458,7 @@ namespace WelmeVio.BA.Executor
 				}
 				catch (Exception ex)
 				{
-					base.LogError(ErrorLevel.Normal, LogCategory.ErrorAddingToDatabase, "Error adding backup execution to database", ex);
+					base.LogError(ErrorLevel.Error, LogCategory.ErrorAddingToDatabase, "Error adding backup execution to database", ex);
 				}
 			}
 
@@ -608,7 +608,7 @@ namespace WelmeVio.BA.Executor
 			}
 			catch (Exception ex)
 			{
-				base.LogError(ErrorLevel.Normal, LogCategory.ErrorGeneratingReports, lsErrorGeneratingReports, ex);
+				base.LogError(ErrorLevel.Error, LogCategory.ErrorGeneratingReports, lsErrorGeneratingReports, ex);
 			}
 			finally
 			{

@@ -3,34 +3,23 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using WelmeVio.BA.CoreLib;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupFileSystem;
 using WelmeVio.Globalization;
 using WelmeVio.BA.GlobalSelections;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupNotifications;
-using WelmeVio.BA.BackupRestore;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.CoreObjectModel.Runtime;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.CoreObjectModel.Interfaces;
-using WelmeVio.BA.License;
 using WelmeVio.Collections;
-using WelmeVio.FileCatalogue.FileSystem;
 using WelmeVio.Licensing;
 using WelmeVio.Logging;
-using WelmeVio.Traverser.Processors;
-using WelmeVio.ApplicationSettings;
 using WelmeVio.Activities;
-using WelmeVio.ParameterValidation;
 using WelmeVio.Restore.HyperV;
 using WelmeVio.Text;
 using WelmeVio.VSSInterop;
 using IDesign.Helpers;
-using IDesign.Security;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace WelmeVio.BA.Executor
 {
@@ -148,7 +137,7 @@ namespace WelmeVio.BA.Executor
         /// </summary>
         public virtual void Initialize()
         {
-            this.LogEvent(EventLevel.Default, "Executor started");
+            this.LogEvent(EventLevel.Info, "Executor started");
 
             // Initialize execution
             this.runtimeInstance.StartTime = DateTimeEx.Now;
@@ -198,7 +187,7 @@ namespace WelmeVio.BA.Executor
                 }
                 catch (Exception ex)
                 {
-                    LogError(ErrorLevel.Default, "Run", $"Error running {nameof(customCleanupAction)}", ex);
+                    LogError(ErrorLevel.Error, "Run", $"Error running {nameof(customCleanupAction)}", ex);
                 }
                 try
                 {
@@ -206,7 +195,7 @@ namespace WelmeVio.BA.Executor
                 }
                 catch (Exception ex)
                 {
-                    LogError(ErrorLevel.Default, "Run", $"Error running {nameof(ExecuteFinally)}", ex);
+                    LogError(ErrorLevel.Error, "Run", $"Error running {nameof(ExecuteFinally)}", ex);
                 }
             }
         }
@@ -383,7 +372,7 @@ namespace WelmeVio.BA.Executor
                     {
                         atLeastOneFailed = true;
                         section.AddUnsuccessful(network.UNCPath);
-                        this.LogError(ErrorLevel.Default, LogCategory.ErrorConnectingNetworkLogins, string.Format(ExecutorBase.lsError0ConnectingTo12, connectResult.ErrorCode, network, connectResult.ErrorMessage));
+                        this.LogError(ErrorLevel.Error, LogCategory.ErrorConnectingNetworkLogins, string.Format(ExecutorBase.lsError0ConnectingTo12, connectResult.ErrorCode, network, connectResult.ErrorMessage));
                     }
                     uncDone.Add(network.UNCPath);
                 }
@@ -391,16 +380,16 @@ namespace WelmeVio.BA.Executor
                 // Backup status
                 if (atLeastOneFailed)
                 {
-                    thisActivity.End(ActivityStatus.Failed, default(DateTime));
-                    section.Status = (ignoreErrors ? BackupReportStatus.Warning : BackupReportStatus.Failure);
+                    thisActivity.End(ActivityStatus.Error, default(DateTime));
+                    section.Status = (ignoreErrors ? BackupReportStatus.MinorWarnings : BackupReportStatus.Errors);
 
                     // Raise a warning if the failed login aborts the backup (the user gets a notification)
                     if (!ignoreErrors)
-                        section.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.NetworkLoginHasFailed, string.Empty, string.Empty));
+                        section.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.NetworkLoginHasFailed, string.Empty, string.Empty));
                 }
                 else
                 {
-                    thisActivity.End(ActivityStatus.Succeeded, default(DateTime));
+                    thisActivity.End(ActivityStatus.Success, default(DateTime));
                     section.Status = BackupReportStatus.Success;
                 }
 
@@ -415,7 +404,7 @@ namespace WelmeVio.BA.Executor
             catch (Exception ex)
             {
                 LogUnhandledException("ConnectNetworkLogins", ex);
-                thisActivity.End(ActivityStatus.Failed, default(DateTime));
+                thisActivity.End(ActivityStatus.Error, default(DateTime));
                 ExceptionSection errorSection = new ExceptionSection();
                 errorSection.AddException(BackupConditionEnum.BackupExceptionOccured, ex);
                 this.AddReportSection(errorSection);
@@ -480,7 +469,7 @@ namespace WelmeVio.BA.Executor
 
                 int validSelectionCount = 0;
 
-                ActivityStatus status = ActivityStatus.Succeeded;
+                ActivityStatus status = ActivityStatus.Success;
 
                 if (selections != null)
                 {
@@ -511,8 +500,8 @@ namespace WelmeVio.BA.Executor
                 // The no-selections condition is always written to the report in this case.
                 if (validSelectionCount == 0)
                 {
-                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.NoSelectionsDefinedForBackup, "", "TestRuntimeSelections"));
-                    status = ActivityStatus.Failed;
+                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.NoSelectionsDefinedForBackup, "", "TestRuntimeSelections"));
+                    status = ActivityStatus.Error;
                     includeSection = true;
 
                     // Abort backup
@@ -560,8 +549,8 @@ namespace WelmeVio.BA.Executor
 
                                 if (recoveredGuestsLeft.Count > 0)
                                 {
-                                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.RecoveredGuestsInHyperVMachineBackupSelections, this.ConvertListToString(recoveredGuestsLeft), "TestRuntimeSelections"));
-                                    status = ActivityStatus.Failed;
+                                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.RecoveredGuestsInHyperVMachineBackupSelections, this.ConvertListToString(recoveredGuestsLeft), "TestRuntimeSelections"));
+                                    status = ActivityStatus.Error;
                                     includeSection = true;
                                     // Abort backup
                                     abort = true;
@@ -580,7 +569,7 @@ namespace WelmeVio.BA.Executor
             catch (Exception ex)
             {
                 this.LogUnhandledException("TestRuntimeSelections", ex);
-                thisActivity.End(ActivityStatus.Failed, default(DateTime));
+                thisActivity.End(ActivityStatus.Error, default(DateTime));
                 ExceptionSection errorSection = new ExceptionSection();
                 errorSection.AddException(BackupConditionEnum.BackupExceptionOccured, ex);
                 this.AddReportSection(errorSection);
@@ -608,16 +597,16 @@ namespace WelmeVio.BA.Executor
                 if (BetaVersion.Instance.IsBetaExpired)
                 {
                     ExceptionSection exceptionSection = new ExceptionSection();
-                    exceptionSection.AddCondition(new BackupCondition(BackupConditionSeverity.Fatal,
+                    exceptionSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical,
                         BackupConditionEnum.DemoHasExpired, string.Empty, string.Empty));
                     this.AddReportSection(exceptionSection);
                     return false;
                 }
 
                 engine.ExecuteWorkflow(abort);
-                return this.engine.Status != (BackupReportStatus.Failure) &&
-                       this.engine.Status != (BackupReportStatus.ConnectionLost) &&
-                       this.engine.Status != BackupReportStatus.BackupRunMissed;
+                return this.engine.Status != (BackupReportStatus.Errors) &&
+                       this.engine.Status != (BackupReportStatus.Errors) &&
+                       this.engine.Status != BackupReportStatus.Skipped;
             }
             catch (Exception ex)
             {
@@ -688,19 +677,19 @@ namespace WelmeVio.BA.Executor
                 // activity outcome or the section status.
                 if (atLeastOneFailed)
                 {
-                    thisActivity.End(ActivityStatus.Succeeded, default(DateTime));
+                    thisActivity.End(ActivityStatus.Success, default(DateTime));
                     section.Status = BackupReportStatus.Success;
                 }
                 else
                 {
-                    thisActivity.End(ActivityStatus.Succeeded, default(DateTime));
+                    thisActivity.End(ActivityStatus.Success, default(DateTime));
                     section.Status = BackupReportStatus.Success;
                 }
             }
             catch (Exception ex)
             {
                 LogUnhandledException("DisconnectNetworkLogins", ex);
-                thisActivity.End(ActivityStatus.Failed, default(DateTime));
+                thisActivity.End(ActivityStatus.Error, default(DateTime));
                 ExceptionSection errorSection = new ExceptionSection();
                 errorSection.AddException(BackupConditionEnum.BackupExceptionOccured, ex);
                 this.AddReportSection(errorSection);
@@ -718,7 +707,7 @@ namespace WelmeVio.BA.Executor
                 LogUnhandledException("HandleExecuteException", e);
 
                 // Gracefully fail rest of activities
-                this.g.End(ActivityStatus.Failed, default(DateTime));
+                this.g.End(ActivityStatus.Error, default(DateTime));
             }
             catch
             {
@@ -733,7 +722,7 @@ namespace WelmeVio.BA.Executor
 
             engine.AutoSendDiagnostics();
             // Record job completion
-            this.LogEvent(EventLevel.Default, "Executor completed");
+            this.LogEvent(EventLevel.Info, "Executor completed");
 
             // Clean up execution context (may not be necessary, but do it now regardless)
             WelmeVio.Logging.EventLog.Context = null;

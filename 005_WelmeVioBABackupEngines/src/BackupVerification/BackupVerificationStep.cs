@@ -51,7 +51,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
 
             // Recording pass only registers the activity; the label depends on whether Hyper-V
             // guests are catalogued.
-            if (stepCommand == StepCommand.RecordActivity)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 root.AddActivityAtomic(backupVerificationKey, catalogueHyperVGuests
                     ? RestoreTestManager.lsTestRestoreWithGuestsCataloguing
@@ -65,7 +65,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
             var backupVerificationActivity = root[backupVerificationKey];
 
             // Status-only pass marks verification as skipped without running a restore.
-            if (stepCommand == StepCommand.DisplayStatus)
+            if (stepCommand == StepCommand.SkipStep)
             {
                 backupVerificationActivity.Start();
                 backupVerificationActivity.End(ActivityStatus.Skipped, default(DateTime));

@@ -11,7 +11,6 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.CDP;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.Licensing;
 using WelmeVio.Config;
@@ -163,7 +162,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
             // Steps get the CreateActivity command in queue order. StepLicenseCheck returns true
             // for it without doing any work.
             foreach (GenericStep step in mySteps) {
-                step.Invoke(myActivities, StepCommand.CreateActivity);
+                step.Invoke(myActivities, StepCommand.SetupActivity);
             }
 
             LogMethodEnd();
@@ -357,7 +356,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
             // Only the Normal command checks the licence. Every other command returns true, so
             // activity creation never depends on licensing.
             switch (stepCommand) {
-                case StepCommand.Normal:
+                case StepCommand.RunStep:
                     break;
 
                 default:
@@ -371,12 +370,12 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
             if (!IsLicensed(true, _destination)) {
                 // Returning false here reports that the license step failed to the workflow that
                 // runs the steps.
-                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.LICENSE_NOLICENSE_ERROR, string.Empty, string.Empty));
+                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.LICENSE_NOLICENSE_ERROR, string.Empty, string.Empty));
                 returnValue = false;
             }
             // check if warning timer is still active
             else if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.CSGSupport)) {
-                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.LICENSE_SUNSETING_WARNING, string.Empty, string.Empty));
+                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.LICENSE_SUNSETING_WARNING, string.Empty, string.Empty));
             }
 
             // BackupCare warnings are added whether or not the licence check passed.

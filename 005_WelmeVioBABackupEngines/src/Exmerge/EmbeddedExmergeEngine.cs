@@ -2,14 +2,12 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 {
 	using System;
 	using System.Linq;
-	using WelmeVio.BA.Componentisation;
 	using WelmeVio.BA.Help;
 	using WelmeVio.BA.IO.DirectoryPicker;
 	using WelmeVio.Activities;
 	using WelmeVio.Globalization;
 	using WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange;
 	using WelmeVio.BA.BackupEngines.Exmerge.Controls;
-	using WelmeVio.BA.EmbeddingInformation;
 	using WelmeVio.BA.BackupJobs;
 	using WelmeVio.BA.BackupSchemes;
 	using WelmeVio.BA.BackupSelections;
@@ -19,6 +17,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 	using WelmeVio.BA.Executor;
 	using WelmeVio.Settings;
 	using WelmeVio.BA.BackupDestinations.Fixed.Exmerge;
+	using EmbeddedExecutor = WelmeVio.BA.Executor.EmbeddedExecutor;
 
 	/// <summary>
 	/// Embedded Exmerge engine
@@ -317,7 +316,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 			// Starting and then ending the activity as Successful shows a skipped step as
 			// completed.
 			activity.Start();
-			activity.End(ActivityStatus.Successful);
+			activity.End(ActivityStatus.Success);
 			this.LogMethodEnd(true);
 		}
 		#endregion

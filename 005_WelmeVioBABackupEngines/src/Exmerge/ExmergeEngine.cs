@@ -11,7 +11,6 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed.Exmerge;
 using WelmeVio.BA.BackupEngines.Exmerge.Controls;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
@@ -735,7 +734,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                                                        BackupConditionEnum.BackupNotLicensedForceRun_Warning,
                                                        BACapabilities.MailBackup);
 
-                BackupReports.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Informational,
+                BackupReports.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information,
                                                                               unlicensedCondition,
                                                                               string.Empty,
                                                                               string.Empty));
@@ -746,8 +745,8 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
             //
             BackupConditionSeverity mailboxDeprecationSeverity =
                 BasicPreferences.GetInstance().MailboxDeprecationDoNotShowAgain
-                    ? BackupConditionSeverity.None
-                    : BackupConditionSeverity.Warning;
+                    ? BackupConditionSeverity.Information
+                    : BackupConditionSeverity.MajorWarning;
             BackupReports.InformationSection = new InformationSection();
             BackupReports.InformationSection.AddCondition(
                 new BackupCondition(
@@ -1118,9 +1117,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
             BackupReports.DestinationCheck = report;
 
             // Any status from Fail upwards, Cancel included, fails the check.
-            if (report.Status >= BackupReportStatus.Fail)
+            if (report.Status >= BackupReportStatus.Errors)
             {
-                stepCheckDestination.End(ActivityStatus.Fail);
+                stepCheckDestination.End(ActivityStatus.Error);
                 LogMethodEnd(false);
                 return false;
             }
@@ -1235,7 +1234,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 // The remaining period activities are ended as skipped, and the server is ended as
                 // failed.
                 SkipGroupingPeriods(server, myActivity);
-                myActivity.End(ActivityStatus.Fail);
+                myActivity.End(ActivityStatus.Error);
                 return false;
             }
 
@@ -1363,7 +1362,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                             report.GroupingPeriod =
                                 new GroupingPeriod(GroupingMethod.None);
                             BackupReports.AddMailboxReportForServer(server.Name, report);
-                            if (report.Status >= BackupReportStatus.Fail)
+                            if (report.Status >= BackupReportStatus.Errors)
                             {
                                 everythingIsOk = false;
                             }
@@ -1409,7 +1408,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     foreach (var report in reportArray)
                     {
                         BackupReports.AddMailboxReportForServer(server.Name, report);
-                        if (ok && report.Status >= BackupReportStatus.Fail)
+                        if (ok && report.Status >= BackupReportStatus.Errors)
                         {
                             ok = false;
                         }
@@ -1444,10 +1443,10 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 
             // The method returns false only when the overall status is Fail. Warnings still count
             // as success for the caller.
-            detail = !(activityStatus == ActivityStatus.Fail);
+            detail = !(activityStatus == ActivityStatus.Error);
             if (activityStatus == ActivityStatus.Success ||
                 activityStatus == ActivityStatus.Warning ||
-                activityStatus == ActivityStatus.Information)
+                activityStatus == ActivityStatus.Success)
             {
                 // A server that ends in success, warning or information moves its last-export date
                 // to the schedule time. This overrides the per-period dates set above.
@@ -1624,7 +1623,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     {
                         backupConditionList.Add(
                             new BackupCondition(
-                                BackupConditionSeverity.None,
+                                BackupConditionSeverity.Information,
                                 BackupConditionEnum.MailBackup_UnableToFindUser,
                                 string.Join(", ", (string[]) missingList.ToArray(typeof(string))),
                                 LogCategory.Category));
@@ -1658,7 +1657,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 
                     backupConditionList.Add(
                         new BackupCondition(
-                            BackupConditionSeverity.Warning,
+                            BackupConditionSeverity.MajorWarning,
                             BackupConditionEnum.MailBackup_InvalidConfiguration,
                             server.Name,
                             LogCategory.Category));
@@ -1667,7 +1666,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 }
             }
 
-            myActivity.End(atEveryStep ? ActivityStatus.Success : ActivityStatus.Fail);
+            myActivity.End(atEveryStep ? ActivityStatus.Success : ActivityStatus.Error);
             conditions = (BackupCondition[])backupConditionList.ToArray(typeof(BackupCondition));
 
             LogMethodEnd(atEveryStep);
@@ -1769,7 +1768,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 // User already has these rights. Will not be changing them.
                 backupConditionList.Add(
                         new BackupCondition(
-                            BackupConditionSeverity.Error,
+                            BackupConditionSeverity.Critical,
                             BackupConditionEnum.MailBackup_IgnoringProvidedUser,
                             string.Empty,
                             LogCategory.Category));
@@ -1781,7 +1780,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 {
                     backupConditionList.Add(
                             new BackupCondition(
-                                BackupConditionSeverity.Error,
+                                BackupConditionSeverity.Critical,
                                 BackupConditionEnum.MailBackup_SetMailboxRightsAllUsers2007,
                                 string.Empty,
                                 LogCategory.Category));
@@ -1790,7 +1789,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 {
                     backupConditionList.Add(
                             new BackupCondition(
-                                BackupConditionSeverity.Error,
+                                BackupConditionSeverity.Critical,
                                 BackupConditionEnum.MailBackup_SetMailboxRightsAllUsers,
                                 string.Empty,
                                 LogCategory.Category));
@@ -1801,7 +1800,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
             {
                 backupConditionList.Add(
                         new BackupCondition(
-                            BackupConditionSeverity.Informational,
+                            BackupConditionSeverity.Information,
                             BackupConditionEnum.SetMailboxRightsSpecificUsersAndPermissions,
                             names,
                             LogCategory.Category));
@@ -2068,7 +2067,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     {
                         // Only an exact Fail status counts here, unlike the checks elsewhere that
                         // use Fail or higher.
-                        if (section.Status == BackupReportStatus.Fail)
+                        if (section.Status == BackupReportStatus.Errors)
                             return true;
                     }
 
@@ -2082,7 +2081,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 {
                     foreach (BackupReportSection section in BackupReportSections)
                     {
-                        if (section.Status == BackupReportStatus.Cancel)
+                        if (section.Status == BackupReportStatus.Cancelled)
                             return true;
                     }
 

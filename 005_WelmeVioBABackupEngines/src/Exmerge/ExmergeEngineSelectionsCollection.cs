@@ -2,7 +2,6 @@ using System;
 
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.Sys;
 using WelmeVio.Settings;
 using System.Runtime.Serialization;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Runtime.Serialization;
 using WelmeVio.Settings;
 using Environment = System.Environment;
-using WelmeVio.Sys;
 using WelmeVio.IO;
 
 namespace WelmeVio.BA.BackupEngines.Exmerge

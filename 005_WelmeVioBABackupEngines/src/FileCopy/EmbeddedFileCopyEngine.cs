@@ -17,6 +17,7 @@ using WelmeVio.Logging;
 using WelmeVio.Settings;
 using WelmeVio.Traverser;
 using WelmeVio.Windows.Forms.Components;
+using EmbeddedExecutor = WelmeVio.BA.Executor.EmbeddedExecutor;
 
 namespace WelmeVio.BA.BackupEngines.FileCopy
 {
@@ -260,7 +261,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			{
 				if ( String.IsNullOrEmpty( this.destination.DestinationPath ) )
 				{
-					this.LogEvent( EventLevel.ProgrammingError, "Destination path for embedded file copy backup is not defined" );
+					this.LogEvent( EventLevel.Warning, "Destination path for embedded file copy backup is not defined" );
 				}
 				else
 				{

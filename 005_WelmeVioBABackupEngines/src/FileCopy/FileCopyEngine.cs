@@ -7,11 +7,9 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
-using Binarymission.BinarySmartButton;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines.Exmerge;
-using WelmeVio.BA.BackupEngines.Reporting;
 using WelmeVio.BA.BackupEngines.WinImage.Controls;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
@@ -19,13 +17,9 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupSelections.MailboxRestore;
 using WelmeVio.BA.Daemons.Core;
-using WelmeVio.BA.FileCopy;
 using WelmeVio.BA.Helpers;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.Licensing;
-using WelmeVio.BA.Log;
-using WelmeVio.BA.ProtectionStatus;
-using WelmeVio.BA.RapidRecovery;
 using WelmeVio.BA.SupportedApplications.Exchange;
 using WelmeVio.BA.Windows.Forms;
 using WelmeVio.Config;
@@ -33,16 +27,10 @@ using WelmeVio.Diagnostics;
 using WelmeVio.Encryption;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
-using WelmeVio.FileCatalogue.BackupManagement.HyperV;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
-using WelmeVio.IO.IO;
 using WelmeVio.Logging;
-using WelmeVio.Mount;
-using WelmeVio.Mount.HyperV;
-using WelmeVio.Networking;
-using WelmeVio.Networking.NDM;
 using WelmeVio.Preferences;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.BackupStreams;
@@ -51,45 +39,22 @@ using WelmeVio.Restore.HyperV;
 using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
 using WelmeVio.SupportedApplications.Exchange;
-using WelmeVio.SupportedApplications.FileSystem;
-using WelmeVio.SupportedApplications.HyperV.Restore;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
-using WelmeVio.Windows.Extended;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Zip;
 using Ninject;
-using WelmeVio.BA.Licensing.Modules;
-using WelmeVio.SupportedApplications.VMware.Restore;
-using WelmeVio.Replicator.FileAttributes;
 using WelmeVio.DependencyInjection;
-using WelmeVio.IO.LowLevel;
-using WelmeVio.IO.IO.VolumeShadowCopy;
 using WelmeVio.Ransomware.Common.Services;
-using WelmeVio.BA.Core.Protection;
-using WelmeVio.BA.Protection.FileBasedRecovery;
 using WelmeVio.RecoverAssist;
 using WelmeVio.Replicator.ClusterSharedVolume;
-using WelmeVio.SupportedApplications.WindowsPE.Data;
-using WelmeVio.SupportedApplications.WindowsPE.Reg;
-using WelmeVio.BA.BackupEngines.AzureVmssSupport;
 using WelmeVio.BA.BackupEngines.BackupVerification;
-using WelmeVio.BA.Backup;
-using WelmeVio.BA.SupportedApplications.FileSystem.DriveLetter;
-using WelmeVio.BA.BackupResources;
-using WelmeVio.AD;
-using WelmeVio.AD.AD.LDS;
-using WelmeVio.SupportedApplications.HyperV.Extended;
-using WelmeVio.BA.SupportedApplications.SystemStateBackupApplicationsSupport;
 using WelmeVio.BA.WinImage;
-using WelmeVio.BA.SupportedApplications.SQL;
-using WelmeVio.BA.SupportedApplications.HyperV;
-using WelmeVio.BA.BackupDestinations.HyperV;
 using WelmeVio.BA.IntegrityData;
-using MountToolLib.ClusterSharedVolume;
 using MountToolLib.Providers.VSS;
 using EventLog = WelmeVio.Logging.EventLog;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace WelmeVio.BA.BackupEngines.FileCopy
 {
@@ -444,7 +409,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
             //create the steps
             foreach (GenericStep stp in mySteps)
-                stp.Invoke(myActivities, StepCommand.Setup);
+                stp.Invoke(myActivities, StepCommand.SetupActivity);
             LogMethodEnd();
         }
         #region Low Level Work
@@ -460,7 +425,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 BackupReportSection report = CreateBackupReportSection();
                 BackupConditionEnum sourceProblem = (instructions.Destination is BackupDestinations.Fixed.ISCSI) ? BackupConditionEnum.ISC_MediumUnavailable : BackupConditionEnum.FP_TargetPathIsEmpty;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, sourceProblem));
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, sourceProblem));
                 LogError(ErrorLevel.Error, "", "targetPath is empty in DoTheBackup - aborting backup");
             }
             else
@@ -484,7 +449,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
             // The step succeeds on Success, Warning or Partial. With no FileCopySection it counts
             // as failed.
-            bool result = BackupReports.FileCopySection.Match(false, (section) => section.Status == BackupReportStatus.Success || section.Status == BackupReportStatus.Warning || section.Status == BackupReportStatus.Partial);
+            bool result = BackupReports.FileCopySection.Match(false, (section) => section.Status == BackupReportStatus.Success || section.Status == BackupReportStatus.MinorWarnings || section.Status == BackupReportStatus.MajorWarnings);
 
             LogMethodEnd(result);
             return result;
@@ -500,7 +465,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             if (instructions.SourcePaths.Count == 0)
             {
                 BackupReportSection genericReport = CreateBackupReportSection();
-                genericReport.AddCondition(new BackupCondition(BackupConditionSeverity.Fail, BackupConditionEnum.BL_NoSelections, string.Empty, LogCategory.Category));
+                genericReport.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BL_NoSelections, string.Empty, LogCategory.Category));
 
                 return;
             }
@@ -556,7 +521,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             replicator.ClusterSharedVolumeCollection = instructions.CSVCollection;
 
             // The cluster shared volume collection is logged only when it has entries.
-            if (!instructions.CSVCollection.IsEmpty) LogEvent(EventLevel.Informational, instructions.CSVCollection.ToString());
+            if (!instructions.CSVCollection.IsEmpty) LogEvent(EventLevel.Info, instructions.CSVCollection.ToString());
 
             FileCopySection report = (FileCopySection)CreateBackupReportSection();
 
@@ -590,7 +555,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 {
                     Activity exchAct = myActivities[ExchangeConsistencyKey()];
                     exchangeChecker.OnStart += exchAct.Start;
-                    exchangeChecker.OnEnd += (success) => { exchAct.End(success ? ActivityStatus.Success : ActivityStatus.Fail); };
+                    exchangeChecker.OnEnd += (success) => { exchAct.End(success ? ActivityStatus.Success : ActivityStatus.Error); };
 
                     replicator.VerifySnapshots += exchangeChecker.CheckConsistency;
                 }
@@ -715,7 +680,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 {
                     LogDebug("File Replication Engine cancelled");
                     FlexibleBADaemonProxy.Instance.Jobs.AcknowledgeCancelJobExecution(executionKey);
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.FILE_CANCELLED1, string.Empty, LogCategory.Category));
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.FILE_CANCELLED1, string.Empty, LogCategory.Category));
                 }
             };
 
@@ -836,10 +801,10 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 if (instructions.useVss && !IsVssEnabled())
                 {
                     BackupConditionEnum problem = BackupConditionEnum.FB_ERROR_USING_VSS;
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, problem));
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, problem));
                     LogError(ErrorLevel.Error, problem);
 
-                    root[VSSKey()].End(ActivityStatus.Fail);
+                    root[VSSKey()].End(ActivityStatus.Error);
                 }
                 else
                 {
@@ -864,7 +829,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
                     // The restore section is built only for a usable backup. A failure to read the
                     // catalogue is logged and does not change the backup status.
-                    if (report.Status == BackupReportStatus.Success || report.Status == BackupReportStatus.Warning)
+                    if (report.Status == BackupReportStatus.Success || report.Status == BackupReportStatus.MinorWarnings)
                     {
                         try
                         {
@@ -882,20 +847,20 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                     // Paths with invalid space or dot syntax are reported only as information.
                     if (replicator.InvalidPaths?.Count > 0)
                     {
-                        AddInvalidSpaceDotSyntaxWarningToLogSection(report, replicator.InvalidPaths, replicator.InvalidPathsTruncated, BackupConditionSeverity.Info);
+                        AddInvalidSpaceDotSyntaxWarningToLogSection(report, replicator.InvalidPaths, replicator.InvalidPathsTruncated, BackupConditionSeverity.Information);
                     }
                 }
             }
             catch (SnapshotException ex)
             {
                 BackupConditionEnum condition = vssError2BackupConditionEnum(ex.ErrorCode);
-                AddVssCondition(new BackupCondition(BackupConditionSeverity.Error, condition, ex.Message, ex.Message), report);
+                AddVssCondition(new BackupCondition(BackupConditionSeverity.Critical, condition, ex.Message, ex.Message), report);
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.TouchDestinationException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_MediumUnavailable;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, ex.Message));
                 LogError(ErrorLevel.Error, condition, ex);
             }
@@ -903,56 +868,56 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             catch (TreeReplicator.DiskFullException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_MediumFull;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.DeviceNotExistException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_MediumUnavailable;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.PrivilegeNotHeldException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_MediumAccessDenied;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (UnauthorizedAccessException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_MediumAccessDenied;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , ex.Message, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.InvalidHandleException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorInvalidHandle;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.BadNetpathException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorBadNetpath;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.NetnameDeletedException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorNetnameDeleted;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.NetworkAccessDeniedException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorNetworkAccessDenied;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
@@ -964,7 +929,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 if (replicator.InvalidatedVolumes.Count == 0)
                 {
                     BackupConditionEnum condition = BackupConditionEnum.FB_TooManyErrors;
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                         , string.Empty, String.Empty));
                     LogError(ErrorLevel.Error, condition, ex);
                     // The flag stops the finally block from also adding source or destination "had
@@ -975,27 +940,27 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             catch (TreeReplicator.CrcException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_CrcFail;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (ConcurrentCSVBackupException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_ConcurrentCSVFilePath;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , ex.Message, string.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (PrepareCSVException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_PrepareCSV;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition, ex.Message, string.Empty));
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition, ex.Message, string.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (ClusterException ex)
             {
                 BackupConditionEnum condition = BackupConditionEnum.FB_ClusterError;
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition, ex.Message, string.Empty));
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition, ex.Message, string.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             finally
@@ -1011,7 +976,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 if (replicator.InvalidatedVolumes.Count > 0)
                 {
                     string vols = string.Join(", ", replicator.InvalidatedVolumes.Select(v => v.ToString()));
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.UB_VolumeSnapshotDeletedDuringBackup,
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.UB_VolumeSnapshotDeletedDuringBackup,
                         string.Format(lsVssSnapshotDeletedDuringBackup, vols), string.Empty));
                 }
                 else
@@ -1019,7 +984,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                     TreeReplicator.CopyErrorState.Value sourceCopyErrorState = replicator.SourceCopyErrorState.State;
                     if (!maxErrorsExceeded && sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.Error)
                     {
-                        report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.FB_SourceHadErrors, string.Empty, string.Empty));
+                        report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.FB_SourceHadErrors, string.Empty, string.Empty));
                     }
                     else if (sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.Aborted)
                     {
@@ -1029,7 +994,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 TreeReplicator.CopyErrorState.Value destinationCopyErrorState = replicator.DestinationCopyErrorState.State;
                 if (!maxErrorsExceeded && destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.Error)
                 {
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.FB_DestinationHadErrors, string.Empty, string.Empty));
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.FB_DestinationHadErrors, string.Empty, string.Empty));
                 }
                 else if (destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.Aborted)
                 {
@@ -1040,7 +1005,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 // or both aborted.
                 if (innerQuit | outerQuit)
                 {
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Info, BackupConditionEnum.FB_BackupAbandoned, string.Empty, string.Empty));
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.FB_BackupAbandoned, string.Empty, string.Empty));
                 }
 
                 // The log is finalised and caches are deactivated even after a failure. Each
@@ -1064,7 +1029,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 						var problem = BackupConditionEnum.FB_CSV_HAS_VM_MISSED_BACKUP;
 						foreach (var vssApplicationSection in BackupReports.VssApplicationsSection)
 						{
-							vssApplicationSection.AddHyperVCondition(new BackupCondition(BackupConditionSeverity.Warning, problem, missedVms, "CSV Backup"));
+							vssApplicationSection.AddHyperVCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, missedVms, "CSV Backup"));
 						}
 						LogError(ErrorLevel.Warning, problem.ToString(), missedVms);
 					}
@@ -1083,7 +1048,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 					var problem = BackupConditionEnum.FB_CSV_HAS_VM_MISSED_BACKUP;
 					foreach (var vssApplicationSection in BackupReports.VssApplicationsSection)
 					{
-						vssApplicationSection.AddHyperVCondition(new BackupCondition(BackupConditionSeverity.Error, problem, e.Message, "CSV Backup"));
+						vssApplicationSection.AddHyperVCondition(new BackupCondition(BackupConditionSeverity.Critical, problem, e.Message, "CSV Backup"));
 					}
 					LogError(ErrorLevel.Warning, problem, e);
 				}
@@ -1107,7 +1072,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 	        LogMethodStart();
 			//add all VolumeActivities, to match with activities 
 			//added by the TreeReplicator latter!!
-			if (stepCommand == StepCommand.Setup)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				backupActivities = new List<Activity>();
 
@@ -1129,7 +1094,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				return true;
 			}
 
-			if (stepCommand == StepCommand.Skip)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				//skip
 				foreach (Activity backupActivity in backupActivities)
@@ -1222,13 +1187,13 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 bool isFatal = false;
                 switch (command)
                 {
-                    case StepCommand.Setup:
+                    case StepCommand.SetupActivity:
                         engine.SetupEngine(root, instructions);
                         break;
-                    case StepCommand.Skip:
+                    case StepCommand.SkipStep:
                         engine.Skip(root);
                         break;
-                    case StepCommand.Execute:
+                    case StepCommand.RunStep:
                         // A fatal embedded engine result makes the step return false. Its report
                         // sections are added to the embedded report collection only if the
                         // destination check has created one.
@@ -1250,7 +1215,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
         private bool StepCleanupEmbedded(ActivityCollection root, StepCommand stepCommand)
         {
 	        LogMethodStart();
-			if (stepCommand == StepCommand.Execute)
+			if (stepCommand == StepCommand.RunStep)
 			{
 				foreach (IEmbeddedEngine engine in EmbeddedEngines)
 				{
@@ -1271,7 +1236,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             LogMethodStart();
             string key = "StepCreateQuickRestorePoints";
             string message = FileBasedEngineSteps.CreateQuickRestorePoints;
-            if (stepCommand == StepCommand.Setup)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 root.AddActivityAtomic(key, message);
 	            LogMethodEnd(true);
@@ -1279,7 +1244,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             }
 
             Activity myActivity = root[key];
-            if (stepCommand == StepCommand.Skip)
+            if (stepCommand == StepCommand.SkipStep)
             {
                 myActivity.Start();
                 myActivity.End(ActivityStatus.Skipped);
@@ -1307,7 +1272,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 }
             }
 
-            myActivity.End(result ? ActivityStatus.Success : ActivityStatus.Fail);
+            myActivity.End(result ? ActivityStatus.Success : ActivityStatus.Error);
 
             return result;
         }
@@ -1338,7 +1303,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                         condition = BackupConditionEnum.FB_CSV_QUICK_RESTORE_POINT_UNABLE_TO_CREATE;
                         break;
                 }
-                report.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, condition, error.Value, "QuickRestorePoints"));
+                report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, condition, error.Value, "QuickRestorePoints"));
             }
         }
 
@@ -1407,14 +1372,14 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
         protected bool StepLicenseCheck(ActivityCollection root, StepCommand stepCommand)
         {
 	        LogMethodStart();
-			if(stepCommand == StepCommand.Execute)
+			if(stepCommand == StepCommand.RunStep)
 			{
 				BackupConditionEnum problem;
 				// A missing licence stops the workflow before any copy. Nearing expiry only adds a
 				// warning or information condition.
 				if (!DoLicenseCheck(instructions.Destination, BACapabilities.FileReplication, BackupConditionEnum.LIC_FileReplicationCapabilityMissing, BackupConditionEnum.LIC_FileCopyCapabilityMissing, out problem))
 				{
-					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Error, problem));
+					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, problem));
 	                LogMethodEnd(false);
 					return false;
 				}
@@ -1423,11 +1388,11 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.FileReplication))
 				{
 					problem = BackupEngine.AdjustConditionForAlternateEdition(BackupConditionEnum.LIC_FileReplicationNearingDeactivation, BackupConditionEnum.LIC_NearingDeactivation, BACapabilities.FileReplication);
-					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, problem));
+					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem));
 				}
 				else if(BALicenseManager.GetInstance().IsWarningPeriodForSubscription())
 				{
-					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Info, BackupConditionEnum.LIC_NearingSubscriptionDeactivation));
+					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.LIC_NearingSubscriptionDeactivation));
 				}
 
                 AddBackupCareLicenseWarnings(LicenseSection);
@@ -1442,7 +1407,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 	        LogMethodStart();
             string key = "StepCheckDestination";
             string message = FileBasedEngineSteps.CheckingDestination;
-            if (stepCommand == StepCommand.Setup)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 root.AddActivityAtomic(key, message);
 
@@ -1451,7 +1416,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             }
 
             Activity myActivity = root[key];
-            if (stepCommand == StepCommand.Skip)
+            if (stepCommand == StepCommand.SkipStep)
             {
                 myActivity.Start();
                 myActivity.End(ActivityStatus.Skipped);
@@ -1479,12 +1444,12 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                     if(instructions.targetPath.IsEmpty)
                     {
                         BackupConditionEnum sourceProblem = (instructions.Destination is BackupDestinations.Fixed.ISCSI) ? BackupConditionEnum.ISC_MediumUnavailable : BackupConditionEnum.FP_TargetPathIsEmpty;
-                        destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Error, sourceProblem));
+                        destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, sourceProblem));
                         LogError(ErrorLevel.Error, "", "targetPath is empty in StepDestinationCheck - aborting backup");
                     }
                 }
 
-                if (destCheck.Status != BackupReportStatus.Fail) // We can continue
+                if (destCheck.Status != BackupReportStatus.Errors) // We can continue
                 {
                     // A destination whose drive letter changed is set up again, so targetPath
                     // follows the new letter before capabilities are tested.
@@ -1500,7 +1465,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                         if (!destinationCapabilities.DestinationExists)
                         {
                             BackupConditionEnum problem = BackupConditionEnum.FB_TargetPathDoesNotExist;
-                            destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Error, problem, instructions.targetPath.LogicalPath));
+                            destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, problem, instructions.targetPath.LogicalPath));
                             LogError(ErrorLevel.Error, problem);
                         }
                         else
@@ -1512,28 +1477,28 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                             {
                                 instructions.copyNTFSAttributesEnum = CopyNTFSAttributesEnum.Never;
                                 BackupConditionEnum problem = BackupConditionEnum.FB_BackupWriteNotSupported;
-                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, problem, instructions.targetPath.LogicalPath));
+                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
                             if (instructions.singleInstanceStore && !destinationCapabilities.SupportsHardLinks)
                             {
                                 instructions.singleInstanceStore = false;
                                 BackupConditionEnum problem = BackupConditionEnum.FB_HardLinksNotSupported;
-                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, problem, instructions.targetPath.LogicalPath));
+                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
                             if (instructions.preserveHiddenAttribute && !destinationCapabilities.SupportsHiddenAttribute)
                             {
                                 instructions.preserveHiddenAttribute = false;
                                 BackupConditionEnum problem = BackupConditionEnum.FB_SetHiddenAttributesNotSupported;
-                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, problem, instructions.targetPath.LogicalPath));
+                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
                             if (instructions.preserveSystemAttribute && !destinationCapabilities.SupportsSystemAttribute)
                             {
                                 instructions.preserveSystemAttribute = false;
                                 BackupConditionEnum problem = BackupConditionEnum.FB_SetSystemAttributesNotSupported;
-                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, problem, instructions.targetPath.LogicalPath));
+                                destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
                         }
@@ -1542,13 +1507,13 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
                 // The rapid-recovery VM check runs only when the destination check has not already
                 // failed.
-                if (destCheck.Status < BackupReportStatus.Fail)
+                if (destCheck.Status < BackupReportStatus.Errors)
                 {
                     DestinationCheckerForVMRR.CheckDestinationForRapidRecoveredVM(instructions.Destination, destCheck);
                 }
 
                 BackupReports.DestinationCheck = destCheck;
-                bool result = destCheck.Status < BackupReportStatus.Fail;
+                bool result = destCheck.Status < BackupReportStatus.Errors;
 
                 FinaliseActivity(myActivity, destCheck.Status);
 	            LogMethodEnd(result);
@@ -1568,7 +1533,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 	        LogMethodStart();
 			string key = "StepCacheStartupCheck";
 			string message = FileCopyEngineSteps.CacheStartupCheck;
-			if (stepCommand == StepCommand.Setup)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic(key, message);
 
@@ -1577,7 +1542,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			}
 
 			Activity myActivity = root[key];
-			if (stepCommand == StepCommand.Skip)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				myActivity.Start();
 				myActivity.End(ActivityStatus.Skipped);
@@ -1593,7 +1558,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             instructions.Destination.Actions.Mount();
 
 			bool success = instructions.PerformCacheStartupCheck();
-			myActivity.End(success ? ActivityStatus.Success : ActivityStatus.Fail);
+			myActivity.End(success ? ActivityStatus.Success : ActivityStatus.Error);
 			LogMethodEnd(true);
 			return true;
         }
@@ -1603,7 +1568,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 	        LogMethodStart();
 			string key = "StepCompileMediaUsage";
 			string message = FileBasedEngineSteps.CompileMediaUsageReport;
-			if (stepCommand == StepCommand.Setup)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic(key, message);
 
@@ -1612,7 +1577,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			}
 
 			Activity myActivity = root[key];
-			if (stepCommand == StepCommand.Skip)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				myActivity.Start();
 				myActivity.End(ActivityStatus.Skipped);
@@ -1711,7 +1676,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 							cancelled = true;
 							if (fileCopySection != null)
 								fileCopySection.AddCondition(
-									new BackupCondition(BackupConditionSeverity.Warning,
+									new BackupCondition(BackupConditionSeverity.MajorWarning,
 														BackupConditionEnum.FILE_CANCELLED1,
 														String.Empty,
 														LogCategory.Category));
@@ -1737,7 +1702,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			if (cancelled)
 				EndActivityOnException(myActivity);
 			else
-				myActivity.End(success ? ActivityStatus.Success : ActivityStatus.Failed);
+				myActivity.End(success ? ActivityStatus.Success : ActivityStatus.Error);
 		}
 
         private void ReportDirSizeTimeout()
@@ -1745,7 +1710,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 	        var fileCopySection = BackupReports.FileCopySection.FromMaybe(default(FileCopySection));
 	        if (fileCopySection != null)
 				fileCopySection.AddCondition(
-                    new BackupCondition(BackupConditionSeverity.Info, BackupConditionEnum.FB_DirSizeTimeOut,
+                    new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.FB_DirSizeTimeOut,
                         String.Empty, LogCategory.Category));
 			
             EventLog.AlternateLog("FileCopyEngine", "DirSize calculation timed out or failed.");
@@ -1806,11 +1771,11 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 case TreeReplicator.TaskOutcome.Success: return ActivityStatus.Success;
                 case TreeReplicator.TaskOutcome.Cancelled: return ActivityStatus.Cancelled;
-                case TreeReplicator.TaskOutcome.Fail: return ActivityStatus.Fail;
-                case TreeReplicator.TaskOutcome.Interrupted: return ActivityStatus.Interrupted;
-                case TreeReplicator.TaskOutcome.Timeout: return ActivityStatus.Timeout;
+                case TreeReplicator.TaskOutcome.Fail: return ActivityStatus.Error;
+                case TreeReplicator.TaskOutcome.Interrupted: return ActivityStatus.Cancelled;
+                case TreeReplicator.TaskOutcome.Timeout: return ActivityStatus.Error;
                 // Any outcome not listed maps to Queued.
-                default: return ActivityStatus.Queued;
+                default: return ActivityStatus.NotStarted;
             }
         }
         static BackupReportStatus taskOutcome2BackupReportStatus(TreeReplicator.TaskOutcome outcome)
@@ -1819,11 +1784,11 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 case TreeReplicator.TaskOutcome.Success: return BackupReportStatus.Success;
                 case TreeReplicator.TaskOutcome.Cancelled: return BackupReportStatus.Cancelled;
-                case TreeReplicator.TaskOutcome.Fail: return BackupReportStatus.Fail;
-                case TreeReplicator.TaskOutcome.Interrupted: return BackupReportStatus.Partial;
-                case TreeReplicator.TaskOutcome.Timeout: return BackupReportStatus.Timeout;
+                case TreeReplicator.TaskOutcome.Fail: return BackupReportStatus.Errors;
+                case TreeReplicator.TaskOutcome.Interrupted: return BackupReportStatus.MajorWarnings;
+                case TreeReplicator.TaskOutcome.Timeout: return BackupReportStatus.Errors;
                 // Any outcome not listed maps to Pending.
-                default: return BackupReportStatus.Pending;
+                default: return BackupReportStatus.Unknown;
             }
         }
         #endregion
@@ -1833,7 +1798,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             LogMethodStart();
             string key = "EjectMedia";
             string message = FileBasedEngineSteps.EjectMedia;
-            if (stepCommand == StepCommand.Setup)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 root.AddActivityAtomic(key, message);
 	            LogMethodEnd(true);
@@ -1841,7 +1806,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             }
 
             Activity myActivity = root[key];
-            if (stepCommand == StepCommand.Skip)
+            if (stepCommand == StepCommand.SkipStep)
             {
                 myActivity.Start();
                 myActivity.End(ActivityStatus.Skipped);
@@ -1863,12 +1828,12 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 if (ejected)
                     myActivity.End(ActivityStatus.Success);
                 else
-                    myActivity.End(ActivityStatus.Fail);
+                    myActivity.End(ActivityStatus.Error);
             }
             catch (Exception ex)
             {
                 LogDebug("Unable to eject: " + ex.ToString());
-                myActivity.End(ActivityStatus.Fail);
+                myActivity.End(ActivityStatus.Error);
             }
             LogMethodEnd(true);
             return true;
@@ -1906,7 +1871,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 		{
 			LogMethodStart();
 			// Setup adds no activity for cleanup.
-			if (stepCommand == StepCommand.Setup)
+			if (stepCommand == StepCommand.SetupActivity)
 					return true;
 
 			instructions.Destination.Actions.CleanupDestination();
@@ -2533,7 +2498,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             public void UpdateLastSuccessful(BackupReportStatus status)
             {
                 // Only Success or Warning are recorded as a base for linking.
-                if (status == BackupReportStatus.Success || status == BackupReportStatus.Warning)
+                if (status == BackupReportStatus.Success || status == BackupReportStatus.MinorWarnings)
                     FileCopySettings.GetInstance().AddLastSuccessful(backupJobKey, RuntimeInstance.BackupPath);
             }
 
@@ -2890,7 +2855,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                     foreach (var fileCopySection in FileCopySection)
 						fileCopyCompleteSuccessOrWarning =
 							fileCopySection.Status == BackupReportStatus.Success ||
-							fileCopySection.Status == BackupReportStatus.Warning;
+							fileCopySection.Status == BackupReportStatus.MinorWarnings;
 
 					var sections = new List<BackupReportSection>();
 

@@ -2,19 +2,16 @@ using System;
 using System.Diagnostics;
 
 using WelmeVio.Activities;
-using WelmeVio.BA.Reports;
 using WelmeVio.BA.BackupEngines.FileCopy.Controls;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.Config;
 using WelmeVio.DB;
-using WelmeVio.DB.Module;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.Logging.LogConsumers;
 using WelmeVio.Replicator;
 using WelmeVio.Settings;
-using WelmeVio.ShadowCopies.Helpers;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace WelmeVio.BA.BackupEngines.FileCopy {
 	/// <summary>

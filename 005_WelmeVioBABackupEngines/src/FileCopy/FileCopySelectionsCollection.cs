@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 
-using WelmeVio.DB.Module;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.Settings;
 

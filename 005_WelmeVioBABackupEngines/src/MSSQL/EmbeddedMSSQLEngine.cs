@@ -14,12 +14,11 @@ using WelmeVio.BA.Help;
 using WelmeVio.BA.IO.SQLPicker;
 using WelmeVio.BA.Executor;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.Core.Logging;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 using IO = WelmeVio.VBUtils.IO;
-using WelmeVio.VBUtils.IO.Helpers;
+using EmbeddedExecutor = WelmeVio.BA.Executor.EmbeddedExecutor;
 
 namespace WelmeVio.BA.BackupEngines.MSSQL {
 

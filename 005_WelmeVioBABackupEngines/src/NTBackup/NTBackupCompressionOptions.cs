@@ -2,13 +2,9 @@ using System;
 using System.Runtime.Serialization;
 
 using WelmeVio.Logging;
-using WelmeVio.DataRetention;
 using WelmeVio.Globalization;
-using WelmeVio.Dependencies;
-using WelmeVio.FileUtilities;
 using WelmeVio.Settings;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.StringUtilities;
 
 namespace WelmeVio.BA.BackupEngines.NTBackup
 {

@@ -4,14 +4,11 @@ using System.Diagnostics;
 
 using WelmeVio.Security;
 using WelmeVio.Logging;
-using WelmeVio.Dependencies;
 using WelmeVio.Settings;
 using WelmeVio.BA.Core;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.Globalization;
-using WelmeVio.FileUtilities;
 using WelmeVio.VBUtils;
-using WelmeVio.StringUtilities;
 
 namespace WelmeVio.BA.BackupEngines.NTBackup
 {

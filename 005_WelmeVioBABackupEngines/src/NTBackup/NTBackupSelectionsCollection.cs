@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using WelmeVio.Settings;
 
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.SharePoint.BackupSelections;
 
 namespace WelmeVio.BA.BackupEngines.NTBackup
 {

@@ -28,6 +28,8 @@ using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
 using WelmeVio.VSSInterop;
 using Path = WelmeVio.Traverser.Path;
+using FileSelection = WelmeVio.BA.BackupSelections.FileSelection;
+using FileSelections = WelmeVio.BA.BackupSelections.FileSelections;
 
 namespace WelmeVio.BA.BackupEngines.Rsync
 {
@@ -385,7 +387,7 @@ rsync -av -P --stats ""$src"" ""$dest""
 
 			public void UpdateLastSuccessful(BackupReportStatus status)
 			{
-				if (status == BackupReportStatus.Completed || status == BackupReportStatus.Warning)
+				if (status == BackupReportStatus.Success || status == BackupReportStatus.MinorWarnings)
 				{
 					RsyncSettings settings = RsyncSettings.GetInstance();
 					settings.AddLastSuccessful(this.backupJobKey, this.RuntimeInstance.BackupPath);

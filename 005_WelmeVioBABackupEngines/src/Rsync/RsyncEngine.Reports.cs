@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WelmeVio.BA.BackupEngines.Reporting;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.Functional;
 
@@ -81,8 +80,8 @@ namespace WelmeVio.BA.BackupEngines.Rsync
 					foreach (RsyncSection section in this.RsyncSection)
 					{
 						backupWasPerformed = (
-							section.Status == BackupReportStatus.Completed
-							|| section.Status == BackupReportStatus.Warning);
+							section.Status == BackupReportStatus.Success
+							|| section.Status == BackupReportStatus.MinorWarnings);
 					}
 
 					List<BackupReportSection> result = new List<BackupReportSection>();

@@ -13,7 +13,6 @@ using WelmeVio.BA;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Controls;
 using WelmeVio.BA.BackupDestinations.Fixed;
-using WelmeVio.BA.BackupEngines.Reporting;
 using WelmeVio.BA.BackupEngines.Rsync.Controls;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
@@ -44,6 +43,7 @@ using WelmeVio.Windows.Forms.Components;
 using Ninject;
 using static WelmeVio.Replicator.TreeReplicator;
 using Path = WelmeVio.Traverser.Path;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace WelmeVio.BA.BackupEngines.Rsync {
 	[Serializable,
@@ -222,7 +222,7 @@ namespace WelmeVio.BA.BackupEngines.Rsync {
 			if ( !this.BackupReports.RsyncSection.HasValue ) {
 				RsyncSection section = new RsyncSection();
 				if ( !((IConfigHelper)ConfigHelper.RegistryOnly).GetPropertyAsBool( "", "SuppressRsyncUnsupportedWarning", false ) ) {
-					section.AddCondition( new BackupCondition( BackupConditionSeverity.Success, BackupConditionEnum.RsyncUnsupportedWarning, lsRsyncBackupDestination, "" ) );
+					section.AddCondition( new BackupCondition( BackupConditionSeverity.Information, BackupConditionEnum.RsyncUnsupportedWarning, lsRsyncBackupDestination, "" ) );
 				}
 
 				this.BackupReports.RsyncSection = section;
@@ -416,7 +416,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 				}
 			}
 			catch ( Exception ex ) {
-				WelmeVio.Logging.EventLog.LogError( ErrorLevel.Standard, "CSV", String.Empty, "Error checking CSv support", ex );
+				WelmeVio.Logging.EventLog.LogError( ErrorLevel.Error, "CSV", String.Empty, "Error checking CSv support", ex );
 			}
 
 			return ( BackupJobDependency[] )deps.ToArray( typeof( BackupJobDependency ) );
@@ -437,7 +437,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.myActivities = root;
 
 			foreach ( GenericStep step in this.mySteps ) {
-				step(this.myActivities, StepCommand.Run);
+				step(this.myActivities, StepCommand.RunStep);
 			}
 
 			this.LogMethodEnd();
@@ -449,7 +449,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		/// </summary>
 		protected override bool StepPerformBackupImpl( ActivityCollection root, StepCommand stepCommand ) {
 			this.LogMethodStart();
-			if ( stepCommand == StepCommand.Run ) {
+			if ( stepCommand == StepCommand.RunStep ) {
 				// create activities for determining link dest to be used, creating destination directories and performing the backup of each volume
 				this.backupActivities = new List<Activity>();
 				// Finding a link destination needs a named backup folder, a hard-link scheme and a
@@ -483,7 +483,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 				this.LogMethodEnd();
 				return true;
 			}
-			else if (stepCommand == StepCommand.Skip)
+			else if (stepCommand == StepCommand.SkipStep)
 			{
 				foreach (Activity act in this.backupActivities)
 				{
@@ -503,7 +503,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 				// starts, but the code after the region still runs.
 				if ( this.instructions.SourcePaths.Count == 0 ) {
 					RsyncSection badRsyncSection = ( RsyncSection )this.CreateBackupReportSection();
-					badRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, BackupConditionEnum.RsyncNoSourcesFound, string.Empty, this.LogCategory.Category ) );
+					badRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.RsyncNoSourcesFound, string.Empty, this.LogCategory.Category ) );
 					this.BackupReports.RsyncSection = badRsyncSection;
 				}
 				else {
@@ -579,7 +579,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 						
 						this.instructions.CreateEncryptionKeys(rsyncOptions, (o, args) =>
 						                                                     {
-							                                                     LogEvent( EventLevel.Detailed, "ssh-keygen", args.Data );
+							                                                     LogEvent( EventLevel.Debug, "ssh-keygen", args.Data );
 						                                                     } );
 					}
 					else {
@@ -591,7 +591,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 					replicator.ClusterSharedVolumeCollection = this.instructions.CSVCollection;
 
 					if ( !this.instructions.CSVCollection.IsEmpty ) {
-						LogEvent( EventLevel.Detailed, this.instructions.CSVCollection.ToString() );
+						LogEvent( EventLevel.Debug, this.instructions.CSVCollection.ToString() );
 					}
 					
 					this.instructions.DestinationReplicator = replicator;
@@ -608,8 +608,8 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 					// A new section is raised to Completed so that later conditions can only lower
 					// it; a status already past Completed is left as it is.
-					if ( bRsyncSection.Status < BackupReportStatus.Completed ) {
-						bRsyncSection.Status = BackupReportStatus.Completed;
+					if ( bRsyncSection.Status < BackupReportStatus.Success ) {
+						bRsyncSection.Status = BackupReportStatus.Success;
 					}
 
 					replicator.TranslatePathError += bRsyncSection.AddTranslatePathError;
@@ -664,9 +664,9 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 						if ( this.instructions.useVss && !this.IsVssEnabled() ) {
 							// no VSS writers running
 							BackupConditionEnum vssError = BackupConditionEnum.VssRequiredServiceNotRunning;
-							bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, vssError, string.Empty, string.Empty ) );
+							bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, vssError, string.Empty, string.Empty ) );
 							this.LogError( ErrorLevel.Critical, vssError );
-							root[this.VSSKey()].End( ActivityStatus.Failure );
+							root[this.VSSKey()].End( ActivityStatus.Error );
 						}
 						else {
 							// Determine --link-dest
@@ -765,7 +765,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 								}
 								// The restore section needs the local catalogue, so it is only
 								// read when the run completed, with or without warnings.
-								if ( bRsyncSection.Status == BackupReportStatus.Completed || bRsyncSection.Status == BackupReportStatus.Warning ) {
+								if ( bRsyncSection.Status == BackupReportStatus.Success || bRsyncSection.Status == BackupReportStatus.MinorWarnings ) {
 									try {
 										Maybe<BackupSummary> mSummary = BackupSummary.FromFileCatalogue( this.instructions.CatalogueDirectory.Construct( instructions.CatalogueName+".bac" ) );
 										foreach (BackupSummary summary in mSummary) {
@@ -803,50 +803,50 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 						// Snapshot error codes are mapped to report conditions before logging.
 						BackupConditionEnum cond = BackupEngine.vssError2BackupConditionEnum( e.ErrorCode );
-						AddVssCondition( new BackupCondition( BackupConditionSeverity.Fatal, cond, e.Message, e.Message ), bRsyncSection );
+						AddVssCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, cond, e.Message, e.Message ), bRsyncSection );
 
 						this.LogError( ErrorLevel.Critical, cond, e );
 					}
 					catch ( NoFreeDriveLettersException e ) {
 						
 						BackupConditionEnum cond = BackupConditionEnum.NoFreeDriveLetterAvailableForVssExecution;
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, cond, string.Empty, e.Message ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, cond, string.Empty, e.Message ) );
 						
 						this.LogError( ErrorLevel.Critical, cond, e );
 					}
 					catch ( TouchDestinationException e ) {
 						BackupConditionEnum cond = BackupConditionEnum.BackupPathInvalid;
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, cond, string.Empty, e.Message ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, cond, string.Empty, e.Message ) );
 
 						this.LogError( ErrorLevel.Critical, cond, e );
 					}
 					catch ( DiskFullException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, BackupConditionEnum.DiskFull, string.Empty, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.DiskFull, string.Empty, string.Empty ) );
 
 						this.LogError( ErrorLevel.Critical, BackupConditionEnum.DiskFull, e );
 					}
 					catch ( DeviceNotExistException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, BackupConditionEnum.DiskRemoved, string.Empty, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.DiskRemoved, string.Empty, string.Empty ) );
 
 						this.LogError( ErrorLevel.Critical, BackupConditionEnum.DiskRemoved, e );
 					}
 					catch ( UnauthorizedAccessException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, BackupConditionEnum.AccessError, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.AccessError, e.Message, string.Empty ) );
 
 						this.LogError( ErrorLevel.Critical, BackupConditionEnum.AccessError, e );
 					}
 					catch ( ConcurrentCSVBackupException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, BackupConditionEnum.HyperVConcurrentBackupAttempted, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.HyperVConcurrentBackupAttempted, e.Message, string.Empty ) );
 
 						this.LogError( ErrorLevel.Critical, BackupConditionEnum.HyperVConcurrentBackupAttempted, e );
 					}
 					catch ( PrepareCSVException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, BackupConditionEnum.VolumeNotMountedForHyperVBackup, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.VolumeNotMountedForHyperVBackup, e.Message, string.Empty ) );
 
 						this.LogError( ErrorLevel.Critical, BackupConditionEnum.VolumeNotMountedForHyperVBackup, e );
 					}
 					catch ( ClusterException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, BackupConditionEnum.ClusteringServiceError, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.ClusteringServiceError, e.Message, string.Empty ) );
 
 						this.LogError( ErrorLevel.Critical, BackupConditionEnum.ClusteringServiceError, e );
 					}
@@ -869,13 +869,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 						foreach ( VssApplicationsSection section in this.BackupReports.VssApplicationsSection ) {
 							section.AddHyperVCondition(
 							                           new BackupCondition(
-								                           BackupConditionSeverity.Failure,
+								                           BackupConditionSeverity.Critical,
 								                           BackupConditionEnum.HyperVMachineMissingFromBackup ,
 								                           vmBackupMissing,
 								                           "CSV Backup" ) );
 						}
 						
-						this.LogError( ErrorLevel.Standard, BackupConditionEnum.HyperVMachineMissingFromBackup.ToString(), vmBackupMissing );
+						this.LogError( ErrorLevel.Error, BackupConditionEnum.HyperVMachineMissingFromBackup.ToString(), vmBackupMissing );
 					}
 				}
 			}
@@ -884,13 +884,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 				foreach ( VssApplicationsSection section in this.BackupReports.VssApplicationsSection ) {
 					section.AddHyperVCondition(
 					                           new BackupCondition(
-						                           BackupConditionSeverity.Warning,
+						                           BackupConditionSeverity.MajorWarning,
 						                           cond,
 						                           ex.Message,
 						                           "CSV Backup" ) );
 				}
 				
-				this.LogError( ErrorLevel.Standard, cond, ex );
+				this.LogError( ErrorLevel.Error, cond, ex );
 			}
 
 			
@@ -923,9 +923,9 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			// A Failed status still counts as performed here, unlike the report list, which treats
 			// only Completed and Warning as performed.
 			bool backupWasPerformed = this.BackupReports.RsyncSection.Match(
-			                                                                false, section => section.Status == BackupReportStatus.Completed
-			                                                                                  || section.Status == BackupReportStatus.Warning
-			                                                                                  || section.Status == BackupReportStatus.Failed );
+			                                                                false, section => section.Status == BackupReportStatus.Success
+			                                                                                  || section.Status == BackupReportStatus.MinorWarnings
+			                                                                                  || section.Status == BackupReportStatus.Errors );
 
 			this.LogMethodEnd( backupWasPerformed );
 			return backupWasPerformed;
@@ -959,15 +959,15 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			return delegate( ActivityCollection root, StepCommand command ) {
 			               bool completed = false;
 			               switch ( command ) {
-			               case StepCommand.Run:
+			               case StepCommand.RunStep:
 				               engine.SetupEngine( root, this.instructions );
 				               break;
 
-			               case StepCommand.Skip:
+			               case StepCommand.SkipStep:
 				               engine.Skip( root );
 				               break;
 
-			               case StepCommand.Execute:
+			               case StepCommand.RunStep:
 				               BackupReportSection[] result = engine.Execute( root, out completed );
 				               this.BackupReports.EmbeddedEnginesReports.AddBackupReportSections( result );
 
@@ -980,7 +980,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 		private bool StepCleanupEmbedded( ActivityCollection root, StepCommand stepCommand ) {
 			this.LogMethodStart();
-			if ( stepCommand == StepCommand.Execute ) {
+			if ( stepCommand == StepCommand.RunStep ) {
 				foreach ( IEmbeddedEngine engine in this.EmbeddedEngines ) {
 					if ( engine.RequiresExecution ) {
 						engine.CleanupEmbedded();
@@ -1100,7 +1100,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		/// </summary>
 		private RsyncReplicator.TaskEndHandler taskEndHandler(Activity activity, RsyncEngineStatus status, RsyncSection report)
 		{
-			ActivityStatus activityStatus = ActivityStatus.Running;
+			ActivityStatus activityStatus = ActivityStatus.Executing;
 			return delegate( TaskOutcome outcome, RsyncExitCode exitCode ) {
 				ActivityStatus newActivityStatus = taskOutcome2ActivityStatus( outcome );
 				if ( newActivityStatus > activityStatus ) {
@@ -1278,7 +1278,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			case TaskOutcome.Success:
 				return ActivityStatus.Success;
 			case TaskOutcome.Cancelled:
-				return ActivityStatus.Failure;
+				return ActivityStatus.Error;
 			case TaskOutcome.Warning:
 				return ActivityStatus.Warning;
 			case TaskOutcome.Failure:
@@ -1286,24 +1286,24 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			case TaskOutcome.UserAbort:
 				return ActivityStatus.Cancelled;
 			default:
-				return ActivityStatus.Pending;
+				return ActivityStatus.NotStarted;
 			}
 		}
 
 		private static BackupReportStatus taskOutcome2BackupReportStatus( TaskOutcome outcome ) {
 			switch ( outcome ) {
 			case TaskOutcome.Success:
-				return BackupReportStatus.Completed;
+				return BackupReportStatus.Success;
 			case TaskOutcome.Cancelled:
-				return BackupReportStatus.Critical;
+				return BackupReportStatus.Errors;
 			case TaskOutcome.Warning:
-				return BackupReportStatus.Warning;
+				return BackupReportStatus.MinorWarnings;
 			case TaskOutcome.Failure:
-				return BackupReportStatus.Failed;
+				return BackupReportStatus.Errors;
 			case TaskOutcome.UserAbort:
 				return BackupReportStatus.Cancelled;
 			default:
-				return BackupReportStatus.Pending;
+				return BackupReportStatus.Unknown;
 			}
 		}
 		
@@ -1311,18 +1311,18 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		{
 			switch ( outcome ) {
 			case TaskOutcome.Success:
-				return BackupConditionSeverity.Success;
+				return BackupConditionSeverity.Information;
 			case TaskOutcome.Cancelled:
-				return BackupConditionSeverity.Fatal;
+				return BackupConditionSeverity.UltraCritical;
 			case TaskOutcome.Warning:
-				return BackupConditionSeverity.Warning;
+				return BackupConditionSeverity.MajorWarning;
 			case TaskOutcome.Failure:
-				return BackupConditionSeverity.Failure;
+				return BackupConditionSeverity.Critical;
 			case TaskOutcome.UserAbort:
-				return BackupConditionSeverity.Skipped;
+				return BackupConditionSeverity.MinorWarning;
 			default:
 				// Unknown outcomes are treated as Success for severity.
-				return BackupConditionSeverity.Success;
+				return BackupConditionSeverity.Information;
 			}
 		}
 		
@@ -1330,17 +1330,17 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		{
 			switch ( outcome ) {
 			case TaskOutcome.Success:
-				return ErrorLevel.Standard;
+				return ErrorLevel.Error;
 			case TaskOutcome.Cancelled:
 				return ErrorLevel.Critical;
 			case TaskOutcome.Warning:
-				return ErrorLevel.Standard;
+				return ErrorLevel.Error;
 			case TaskOutcome.Failure:
-				return ErrorLevel.Standard;
+				return ErrorLevel.Error;
 			case TaskOutcome.UserAbort:
-				return ErrorLevel.Standard;
+				return ErrorLevel.Error;
 			default:
-				return ErrorLevel.Standard;
+				return ErrorLevel.Error;
 			}
 		}
 		
@@ -1459,7 +1459,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.LogMethodStart();
 
 			string titleString = FileBasedEngineSteps.CheckingDestination;
-			if ( stepCommand == StepCommand.Run ) {
+			if ( stepCommand == StepCommand.RunStep ) {
 				root.AddActivityAtomic( "StepCheckDestination", titleString );
 				this.LogMethodEnd(true);
 				return true;
@@ -1467,7 +1467,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 			Activity activity = root["StepCheckDestination"];
 
-			if ( stepCommand == StepCommand.Skip ) {
+			if ( stepCommand == StepCommand.SkipStep ) {
 				activity.Start();
 				activity.End( ActivityStatus.Skipped );
 				this.LogMethodEnd(true);
@@ -1478,12 +1478,12 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			if (this.instructions.Destination.Actions.SupportsDestinationCheck) {
 				DestinationCheckSection report = this.instructions.Destination.Actions.DestinationCheck( new DestinationCheckArgs( this.instructions.Medium, this.instructions.BackupMode ) );
 				
-				if ( report.Status < BackupReportStatus.Critical ) {
+				if ( report.Status < BackupReportStatus.Errors ) {
 					DestinationCheckerForVMRR.CheckDestinationForRapidRecoveredVM( this.instructions.Destination, report );
 				}
 
 				this.BackupReports.DestinationCheck = report;
-				bool destinationCheckOkay = ( report.Status < BackupReportStatus.Critical );
+				bool destinationCheckOkay = ( report.Status < BackupReportStatus.Errors );
 				this.FinaliseActivity( activity, report.Status );
 				this.LogMethodEnd( destinationCheckOkay );
 				return destinationCheckOkay;
@@ -1503,7 +1503,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.LogMethodStart();
 
 			string titleString = RsyncEngineSteps.CacheStartupCheck;
-			if ( stepCommand == StepCommand.Run ) {
+			if ( stepCommand == StepCommand.RunStep ) {
 				root.AddActivityAtomic( "StepCacheStartupCheck", titleString );
 				this.LogMethodEnd(true);
 				return true;
@@ -1511,7 +1511,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 			Activity activity = root["StepCacheStartupCheck"];
 
-			if ( stepCommand == StepCommand.Skip ) {
+			if ( stepCommand == StepCommand.SkipStep ) {
 				activity.Start();
 				activity.End( ActivityStatus.Skipped );
 				this.LogMethodEnd(true);
@@ -1531,7 +1531,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.LogMethodStart();
 
 			string titleString = FileBasedEngineSteps.CompileMediaUsageReport;
-			if ( stepCommand == StepCommand.Run ) {
+			if ( stepCommand == StepCommand.RunStep ) {
 				root.AddActivityAtomic( "StepCompileMediaUsage", titleString );
 				this.LogMethodEnd(true);
 				return true;
@@ -1539,7 +1539,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 			Activity activity = root["StepCompileMediaUsage"];
 
-			if ( stepCommand == StepCommand.Skip ) {
+			if ( stepCommand == StepCommand.SkipStep ) {
 				activity.Start();
 				activity.End( ActivityStatus.Skipped );
 				this.LogMethodEnd(true);
@@ -1574,7 +1574,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 					umCancelled = true;
 				}
 				catch ( Exception e ) {
-					base.LogError (ErrorLevel.Standard, BackupConditionEnum.BackupProjectPostFileBasedOperationCompilingMediaUsageError, e );
+					base.LogError (ErrorLevel.Error, BackupConditionEnum.BackupProjectPostFileBasedOperationCompilingMediaUsageError, e );
 				}
 			}
 			activity.End( umCancelled ? ActivityStatus.Cancelled : ActivityStatus.Success);
@@ -1598,14 +1598,14 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		protected bool StepLicenseCheck( ActivityCollection root, StepCommand stepCommand ) {
 			this.LogMethodStart();
 
-			if ( stepCommand != StepCommand.Execute ) {
+			if ( stepCommand != StepCommand.RunStep ) {
 				return true;
 			}
 
 
 			BackupConditionEnum errorCode;
 			if ( !this.DoLicenseCheck(this.instructions.Destination, BACapabilities.Rsync, BackupConditionEnum.WrongTypeMediumforWhiteLabelEditionOfBackupProject, BackupConditionEnum.WrongTypeMediumforDomesticEditionOfBackupProject, out errorCode ) ) {
-				this.LicenseSection.AddCondition( new BackupCondition( BackupConditionSeverity.Fatal, errorCode, string.Empty, string.Empty ) );
+				this.LicenseSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, errorCode, string.Empty, string.Empty ) );
 				this.LogMethodEnd(false);
 				return false;
 			}
@@ -1614,11 +1614,11 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			// subscription warning.
 			if ( BALicenseManager.GetInstance().IsWarningPeriod( BACapabilities.Rsync ) ) {
 				errorCode = BackupEngine.AdjustConditionForAlternateEdition( BackupConditionEnum.AlmostReachedExpiryOfTrialLicenseForBackupProject, BackupConditionEnum.AlmostReachedExpiryOfFullLicenseForBackupProject, BACapabilities.Rsync);
-				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, errorCode, string.Empty, string.Empty));
+				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, errorCode, string.Empty, string.Empty));
 			}
 			
 			else if ( BALicenseManager.GetInstance().IsWarningPeriodForSubscription() ) {
-				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Failure, BackupConditionEnum.AlmostReachedExpiryOfSubscriptionForBackupProject, string.Empty, string.Empty));
+				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.AlmostReachedExpiryOfSubscriptionForBackupProject, string.Empty, string.Empty));
 			}
 
 			this.AddBackupCareLicenseWarnings( this.LicenseSection );
@@ -1629,7 +1629,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 		protected bool StepDestinationCleanup( ActivityCollection root, StepCommand stepCommand ) {
 			this.LogMethodStart();
-			if ( stepCommand == StepCommand.Run ) {
+			if ( stepCommand == StepCommand.RunStep ) {
 				return true;
 			}
 
@@ -1839,7 +1839,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			if ( cancel ) {
 				this.LogDebug( "Rsync Engine cancelled" );
 				FlexibleBADaemonProxy.Instance.Jobs.AcknowledgeCancelJobExecution( this.executionKey );
-				report.AddCondition( new BackupCondition( BackupConditionSeverity.Skipped, BackupConditionEnum.BackupUserCancelled, string.Empty, this.LogCategory.Category) );
+				report.AddCondition( new BackupCondition( BackupConditionSeverity.MinorWarning, BackupConditionEnum.BackupUserCancelled, string.Empty, this.LogCategory.Category) );
 			}
 		}
 		
@@ -1885,7 +1885,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		}
 
 	    private void sshKeygenOutputReceived(object sender, DataReceivedEventArgs args) {
-			LogEvent( EventLevel.Detailed, "ssh-keygen", args.Data );
+			LogEvent( EventLevel.Debug, "ssh-keygen", args.Data );
 		}
 	}
 }

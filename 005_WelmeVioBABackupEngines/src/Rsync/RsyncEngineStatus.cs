@@ -8,7 +8,6 @@ using WelmeVio.BA.Daemons.Core;
 using WelmeVio.Functional;
 using WelmeVio.Logging;
 using WelmeVio.Activities;
-using WelmeVio.Activities.Processes;
 using WelmeVio.Rsync;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;

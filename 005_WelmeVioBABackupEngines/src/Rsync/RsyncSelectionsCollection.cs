@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.BackupSelections.Entities;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupEngines.Rsync

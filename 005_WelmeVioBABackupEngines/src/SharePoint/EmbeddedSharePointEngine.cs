@@ -11,14 +11,9 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupDestinations.Fixed.Sharepoint;
-using WelmeVio.BA.BackupDestinations.Fixed.Sharepoint.Controls;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Fixed.SharePoint;
-using WelmeVio.BA.BackupSelections.AttributeCollections;
-using WelmeVio.BA.SharePoint.Controls;
-using WelmeVio.Filter;
 using WelmeVio.BA.Help;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.SharePoint.BackupSelections;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupEngines.SharePoint

@@ -4,12 +4,9 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
-using WelmeVio.BA.Services.Checker;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
 using System.Runtime.Serialization;
-using WelmeVio.Messaging;
-using WelmeVio.BA.VirtualDisplayEngine;
 
 namespace WelmeVio.BA.BackupEngines.Stress
 {

@@ -3,7 +3,6 @@ using System.Text;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupEngines.Stress.Controls;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.Services.Checker;
 using WelmeVio.Activities;
 using System.Drawing;
 using WelmeVio.Software;
@@ -13,12 +12,10 @@ using WelmeVio.Settings;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
-using WelmeVio.Messaging;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.Ransomware.Common.Services;
 using System.Runtime.Serialization;
 using System.Threading;
-using WelmeVio.BA.VirtualDisplayEngine;
 
 namespace WelmeVio.BA.BackupEngines.Stress
 {
@@ -85,9 +82,9 @@ namespace WelmeVio.BA.BackupEngines.Stress
                 mediaUsageSection.Capacity = 20000000;
                 mediaUsageSection.Used = 10000000;
 
-                destSection.Status = BackupReportStatus.Successful;
-                imageSection.Status = BackupReportStatus.Successful;
-                mediaUsageSection.Status = BackupReportStatus.Successful;
+                destSection.Status = BackupReportStatus.Success;
+                imageSection.Status = BackupReportStatus.Success;
+                mediaUsageSection.Status = BackupReportStatus.Success;
                 return new BackupReportSection[] {destSection , imageSection, mediaUsageSection};
             }
         }
@@ -158,7 +155,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
                     activity.CurrentProgress = j + 1;
                     Thread.Sleep(SleepTime);
                 }
-                activity.End(ActivityStatus.Successful);
+                activity.End(ActivityStatus.Success);
             }
         }
 

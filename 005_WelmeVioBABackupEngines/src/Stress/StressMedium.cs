@@ -1,7 +1,6 @@
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.RecoverAssist;
 using WelmeVio.DB;
 using WelmeVio.Settings;
 using System;

@@ -1,7 +1,6 @@
 using WelmeVio.BA.IO.RecoveryType;
 using WelmeVio.BA.WinImage;
 using WelmeVio.Globalization;
-using WelmeVio.ServiceProcessHelperApp;
 using WelmeVio.Text;
 using System;
 

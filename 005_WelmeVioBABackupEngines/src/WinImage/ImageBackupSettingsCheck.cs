@@ -1,7 +1,6 @@
 using System;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Settings;
-using WelmeVio.SupportedApplications.KnownSoftware;
 
 namespace WelmeVio.BA.BackupEngines.WinImage
 {

@@ -11,7 +11,6 @@ using WelmeVio.Config;
 using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.Privileges;
-using WelmeVio.Replicator.Security;
 using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Text;
@@ -307,19 +306,19 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
                             if (VSS_PROTECTION_LEVEL.ORIGINAL_VOLUME_ONLY == desiredSPMSetting)
                             {
-                                report.AddCondition( new BackupCondition( BackupConditionSeverity.SevWarning,
+                                report.AddCondition( new BackupCondition( BackupConditionSeverity.MajorWarning,
                                                                            BackupConditionEnum.VssProtectFailedOn, spmPath,
                                                                            LogCategory.Category ) );
                             }
                             else
                             {
-                                report.AddCondition( new BackupCondition( BackupConditionSeverity.SevWarning,
+                                report.AddCondition( new BackupCondition( BackupConditionSeverity.MajorWarning,
                                                                            BackupConditionEnum.VssProtectFailedOff, spmPath,
                                                                            LogCategory.Category ) );
                             }
-                            if (report.Status < BackupReportStatus.CompletedWithWarnings)
+                            if (report.Status < BackupReportStatus.MinorWarnings)
                             {
-                                report.Status = BackupReportStatus.CompletedWithWarnings;
+                                report.Status = BackupReportStatus.MinorWarnings;
                             }
                         }
                     }
@@ -332,12 +331,12 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             catch (SnapshotException ex)
             {
                 EventLog.AlternateLog( "LocalBackupCacheForImaging/SetupSPM", ex.ToString() );
-                report.AddCondition( new BackupCondition( BackupConditionSeverity.SevError,
+                report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
                                                            BackupConditionEnum.SPMException, ex.Message,
                                                            LogCategory.Category ) );
-                if (report.Status < BackupReportStatus.CompletedWithErrors)
+                if (report.Status < BackupReportStatus.Errors)
                 {
-                    report.Status = BackupReportStatus.CompletedWithErrors;
+                    report.Status = BackupReportStatus.Errors;
                 }
             }
         }
@@ -449,12 +448,12 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         {
                             // not being able to online during the backup phase means that changes will be lost
                             // during the snapshot phase, because we won't be shadow copying the volume!
-                            report.AddCondition( new BackupCondition( BackupConditionSeverity.SevCritical,
+                            report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
                                                                        BackupConditionEnum.VssVolumeIsOfflineForBackingUp,
                                                                        spmMessage2, LogCategory.Category ) );
-                            if (report.Status < BackupReportStatus.CriticalError)
+                            if (report.Status < BackupReportStatus.Errors)
                             {
-                                report.Status = BackupReportStatus.CriticalError;
+                                report.Status = BackupReportStatus.Errors;
                             }
                         }
                         else
@@ -478,7 +477,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     else
                     {
-                        spmBoringCondition = new BackupCondition( BackupConditionSeverity.SevInformation,
+                        spmBoringCondition = new BackupCondition( BackupConditionSeverity.Information,
                                                                    BackupConditionEnum.CacheCompactRecoveredSPM, spmMessage,
                                                                    LogCategory.Category );
                     }
@@ -499,7 +498,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                 {
                     if (spmRetryProblemMessage != null)
                     {
-                        report.AddCondition( new BackupCondition( BackupConditionSeverity.SevInformation,
+                        report.AddCondition( new BackupCondition( BackupConditionSeverity.Information,
                                                                     BackupConditionEnum.VssVolumeIsOfflineForBackingUpRecoveredOnRetry, spmRetryProblemMessage,
                                                                     LogCategory.Category ) );
                     }
@@ -509,31 +508,31 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     if (SPMProblemLevel.None != spmProblemLevel &&
                          SPMProblemLevel.Retry != spmProblemLevel)
                     {
-                        if (report.Status < BackupReportStatus.CriticalError &&
+                        if (report.Status < BackupReportStatus.Errors &&
                              SPMProblemLevel.Fixed == spmProblemLevel)
                         {
-                            report.AddCondition( new BackupCondition( BackupConditionSeverity.SevInformation,
+                            report.AddCondition( new BackupCondition( BackupConditionSeverity.Information,
                                                                        BackupConditionEnum.CacheCompactRecoveredSPM, spmProblemMessage,
                                                                        LogCategory.Category ) );
                         }
                         else
                         {
-                            report.AddCondition( new BackupCondition( BackupConditionSeverity.SevCritical,
+                            report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
                                                                        BackupConditionEnum.VssWentOfflineDuringBackup, spmProblemMessage,
                                                                        LogCategory.Category ) );
-                            if (report.Status < BackupReportStatus.CriticalError)
+                            if (report.Status < BackupReportStatus.Errors)
                             {
-                                report.Status = BackupReportStatus.CriticalError;
+                                report.Status = BackupReportStatus.Errors;
                             }
                             switch (spmProblemLevel)
                             {
                             case SPMProblemLevel.Fixed:
-                                report.AddCondition( new BackupCondition( BackupConditionSeverity.SevInformation,
+                                report.AddCondition( new BackupCondition( BackupConditionSeverity.Information,
                                                                            BackupConditionEnum.VssVolumeIsOfflineForBackingUpOnRetry, spmProblemMessage,
                                                                            LogCategory.Category ) );
                                 break;
                             case SPMProblemLevel.Failed:
-                                report.AddCondition( new BackupCondition( BackupConditionSeverity.SevCritical,
+                                report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
                                                                            BackupConditionEnum.VssVolumeIsOfflineForBackingUpOnRetryFailed, spmProblemMessage,
                                                                            LogCategory.Category ) );
                                 break;
@@ -547,12 +546,12 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                 }
                 if (SPMTiming.DuringBackup != timing && spmException != null && spmException.ErrorCode != -2147024809)
                 {
-                    report.AddCondition( new BackupCondition( BackupConditionSeverity.SevError,
+                    report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
                                                                BackupConditionEnum.SPMException, spmException.Message,
                                                                LogCategory.Category ) );
-                    if (report.Status < BackupReportStatus.CompletedWithErrors)
+                    if (report.Status < BackupReportStatus.Errors)
                     {
-                        report.Status = BackupReportStatus.CompletedWithErrors;
+                        report.Status = BackupReportStatus.Errors;
                     }
                     spmException = null;
                 }

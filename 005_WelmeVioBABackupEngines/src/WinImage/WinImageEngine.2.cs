@@ -7,44 +7,36 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupDestinations.CustomDestinations;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines.Exmerge;
 using WelmeVio.BA.BackupEngines.FileCopy;
-using WelmeVio.BA.BackupEngines.WinImage.Imaging;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupProviders;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.IO.RecoveryType;
 using WelmeVio.BA.Licensing;
-using WelmeVio.BA.Tasks;
-using WelmeVio.BA.Utilities;
 using WelmeVio.BA.WinImage;
 using WelmeVio.Config;
 using WelmeVio.Core;
-using WelmeVio.Core.Utility;
 using WelmeVio.Encryption;
 using WelmeVio.FileCatalogue;
-using WelmeVio.GuiUtils;
-using WelmeVio.Helpers;
 using WelmeVio.IO;
 using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.ClusterSharedVolume;
 using WelmeVio.Replicator.VssFactory;
 using WelmeVio.Restore;
-using WelmeVio.ServiceUtil.Globalization;
 using WelmeVio.Software;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
 using WelmeVio.VSSInterop;
 using WelmeVio.VSSWrapper;
-using WelmeVio.VSSWrapper.Events;
 using WelmeVio.Win32;
 using WelmeVio.Zip;
+using FileSelection = WelmeVio.BA.BackupSelections.FileSelection;
+using FileSelections = WelmeVio.BA.BackupSelections.FileSelections;
 
 #endregion
 
@@ -476,7 +468,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     {
                         var wmc = possiblyMissingFilesDict[component];
                         string conditionText = string.Format("{0}\n{1}\\{2} ({3})\n{4}", VssApplicationSupport.WriterGuids.GetWriterDescription(wmc.WriterId), wmc.LogicalPath ?? string.Empty, wmc.ComponentName, wmc.Caption ?? string.Empty, component);
-                        var backupCondition = new BackupCondition(BackupConditionSeverity.Fail, BackupConditionEnum._668_FileNotFound, conditionText, string.Empty);
+                        var backupCondition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum._668_FileNotFound, conditionText, string.Empty);
                         yield return backupCondition;
                     }
                 }
@@ -760,7 +752,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
                             if (embeddedEngine is EmbeddedExmergeEngine)
                             {
-                                report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Fail, BackupConditionEnum.ExmergeVolumeNotSelected, string.Empty, category));
+                                report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ExmergeVolumeNotSelected, string.Empty, category));
                                 break;
                             }
 
@@ -779,7 +771,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     {
                         if (embeddedEngine is EmbeddedFileCopyEngine && !embeddedEngine.RequiresExecution)
                         {
-                            report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.CsvFileCopyNotRequired, string.Empty, category));
+                            report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.CsvFileCopyNotRequired, string.Empty, category));
                         }
                     }
                 }
@@ -816,7 +808,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                 }
                                 else
                                 {
-                                    report.destinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Fail, BackupConditionEnum.BareMetalUpgradeNotPossible, "", category));
+                                    report.destinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BareMetalUpgradeNotPossible, "", category));
                                 }
                             }
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupEngines.Backup;
 using WelmeVio.BA.BackupEngines.FileCopy;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
@@ -22,7 +21,6 @@ using WelmeVio.SupportedApplications;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 using MountToolLib;
-using MountToolLib.Mountables;
 using System.Threading;
 using Path = WelmeVio.Traverser.Path;
 
@@ -35,14 +33,14 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             bool catalogueCreated = false;
             this.LogMethodStart();
             string createFileCatalogue = WinImageEngineSteps.CreateFileCatalogue;
-            if (stepCommand == StepCommand.Prepare)
+            if (stepCommand == StepCommand.SetupActivity)
             {
                 root.AddActivityAtomic("StepCreateFileCatalogue", createFileCatalogue);
                 this.LogMethodEnd(true);
                 return true;
             }
             Activity activity = root["StepCreateFileCatalogue"];
-            if (stepCommand == StepCommand.Skip)
+            if (stepCommand == StepCommand.SkipStep)
             {
                 activity.Start();
                 activity.End(ActivityStatus.Skipped);
@@ -52,7 +50,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             activity.Start();
             // Any command other than Prepare, Skip or Execute starts the activity and returns
             // without ending it.
-            if (stepCommand != StepCommand.Execute)
+            if (stepCommand != StepCommand.RunStep)
                 return true;
             bool started = ProtectorHelper.Started;
             string protectorState = started ? "running" : "stopped";
@@ -99,19 +97,19 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             if (snapshot == null)
                             {
                                 string message = string.Format("Failed to detect VSS snapshot '{0}' for backup version '{1}' in '{2}'", (object)lastVersion.SnapshotID, (object)lastVersion.VersionID, (object)this.instructions.targetPath);
-                                this.LogError(ErrorLevel.Normal, "", message);
+                                this.LogError(ErrorLevel.Error, "", message);
                             }
                         }
                         else
                         {
-                            this.LogEvent(EventLevel.Minor, string.Format("No VSS snapshot is associated with backup version '{0}' in destination '{1}'", (object)lastVersion.VersionID, (object)this.instructions.targetPath));
+                            this.LogEvent(EventLevel.Debug, string.Format("No VSS snapshot is associated with backup version '{0}' in destination '{1}'", (object)lastVersion.VersionID, (object)this.instructions.targetPath));
                             // With no snapshot ID on the version, the last entry in
                             // mostRecentVssSnapshot is used if there are any. An entry that is not
                             // a VssSnapshotProperties leaves snapshot null.
                             foreach (IVssSnapshotProperties snapshotProperties in this.mostRecentVssSnapshot)
                             {
                                 snapshot = snapshotProperties as VssSnapshotProperties;
-                                this.LogEvent(EventLevel.Minor, string.Format("But we found a VSS snapshot dated '{0}' with ID '{1}'", (object)snapshotProperties.CreationTimestamp, (object)snapshotProperties.SnapshotId));
+                                this.LogEvent(EventLevel.Debug, string.Format("But we found a VSS snapshot dated '{0}' with ID '{1}'", (object)snapshotProperties.CreationTimestamp, (object)snapshotProperties.SnapshotId));
                             }
                         }
                         WinImageBackupVolumes backedupVolumes = this.GetBackedupVolumes(lastVersion);
@@ -150,7 +148,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         {
                             catalogueMetadata.SnapshotProperties = snapshot;
                             snapshotId = (Maybe<Guid>)snapshot.SnapshotId;
-                            LogEvent(EventLevel.Minor, string.Format("VSS snapshot '{0}' for backup version '{1}' detected in the destination '{2}'", (object)snapshot.SnapshotId, (object)lastVersion.VersionID, (object)this.instructions.targetPath));
+                            LogEvent(EventLevel.Debug, string.Format("VSS snapshot '{0}' for backup version '{1}' detected in the destination '{2}'", (object)snapshot.SnapshotId, (object)lastVersion.VersionID, (object)this.instructions.targetPath));
                         }
                         catalogueInstructions = this.FileCatalogueBuilderInstructions();
                         catalogueInstructions.WinImageMetadata = (Maybe<WinImageCatalogueMetadata>)catalogueMetadata;
@@ -231,7 +229,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                             failureCondition = BackupConditionEnum.BackupWasNotFullyCatalogued;
                                             if (this.BackupReports.Exceptions == null)
                                                 this.BackupReports.Exceptions = new ExceptionSection();
-                                            ((BackupReportSection)this.BackupReports.Exceptions).AddCondition(new BackupCondition(BackupConditionSeverity.Normal, failureCondition, this.originalRootPath.NormalPath, string.Empty));
+                                            ((BackupReportSection)this.BackupReports.Exceptions).AddCondition(new BackupCondition(BackupConditionSeverity.Information, failureCondition, this.originalRootPath.NormalPath, string.Empty));
                                         }
                                         // Rethrowing hands the failure to the outer handler, which
                                         // builds the short catalogue for this volume. If
@@ -251,7 +249,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                         {
                                             if (this.BackupReports.Exceptions == null)
                                                 this.BackupReports.Exceptions = new ExceptionSection();
-                                            ((BackupReportSection)this.BackupReports.Exceptions).AddCondition(new BackupCondition(BackupConditionSeverity.Normal, BackupConditionEnum.CatalogueGenerationFailureLegacyParserSuccess, this.originalRootPath.NormalPath, string.Empty));
+                                            ((BackupReportSection)this.BackupReports.Exceptions).AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.CatalogueGenerationFailureLegacyParserSuccess, this.originalRootPath.NormalPath, string.Empty));
                                         }
                                         if (!filesFound)
                                             throw new ApplicationException("Legacy parser failed to find any files, treating as failure to trigger downgradeToShortCatalogue");
@@ -260,7 +258,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                     {
                                         if (this.BackupReports.BackedUpItems == null)
                                             this.BackupReports.BackedUpItems = new BackedUpItemsSection();
-                                        this.AddInvalidSpaceDotSyntaxWarningToLogSection((GenericLogSection)this.BackupReports.BackedUpItems, (IList<Path>)((FileCatalogueBuilder)catalogueBuilderForImage).InvalidPaths, catalogueBuilderForImage.InvalidPathsTruncated, BackupConditionSeverity.Normal);
+                                        this.AddInvalidSpaceDotSyntaxWarningToLogSection((GenericLogSection)this.BackupReports.BackedUpItems, (IList<Path>)((FileCatalogueBuilder)catalogueBuilderForImage).InvalidPaths, catalogueBuilderForImage.InvalidPathsTruncated, BackupConditionSeverity.Information);
                                     }
                                 }
                                 catch (Exception ex)
@@ -292,9 +290,9 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                             failureCondition = BackupConditionEnum.ErrorGeneratingCompleteCatalogue;
                                         if (this.BackupReports.Exceptions == null)
                                             this.BackupReports.Exceptions = new ExceptionSection();
-                                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(failureCondition, BackupConditionSeverity.Normal, ex);
+                                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(failureCondition, BackupConditionSeverity.Information, ex);
                                     }
-                                    this.LogEvent(EventLevel.Normal, "Failed to create a full catalogue for " + this.originalRootPath.ToString(), "Detailed error message to follow");
+                                    this.LogEvent(EventLevel.Info, "Failed to create a full catalogue for " + this.originalRootPath.ToString(), "Detailed error message to follow");
                                     this.LogError(ErrorLevel.Minor, failureCondition, ex);
                                 }
                                 finally
@@ -355,7 +353,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.OperatingSystemImageBackupVolumesQueryFailure;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, (Exception)ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
                         this.LogError(ErrorLevel.Minor, condition, (Exception)ex);
                         catalogueCreated = false;
                     }
@@ -364,7 +362,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.NoVolumesDetectedInBackup;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, (Exception)ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
                         this.LogError(ErrorLevel.Minor, condition, (Exception)ex);
                         catalogueCreated = false;
                     }
@@ -373,7 +371,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.OperatingSystemImageBackupVersionQueryFailure;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, (Exception)ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
                         this.LogError(ErrorLevel.Minor, condition, (Exception)ex);
                         catalogueCreated = false;
                     }
@@ -382,7 +380,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.VHDMountFileNotFound;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, (Exception)ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
                         this.LogError(ErrorLevel.Minor, condition, (Exception)ex);
                         catalogueCreated = false;
                     }
@@ -391,7 +389,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.VHDMountingToolAPIError;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, (Exception)ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
                         this.LogError(ErrorLevel.Minor, condition, (Exception)ex);
                         catalogueCreated = false;
                     }
@@ -400,7 +398,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.VHDMountErrorInvalidVHD;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, (Exception)ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
                         this.LogError(ErrorLevel.Minor, condition, (Exception)ex);
                         catalogueCreated = false;
                     }
@@ -409,7 +407,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.VHDMountErrorFailedToMount;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, (Exception)ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
                         this.LogError(ErrorLevel.Minor, condition, (Exception)ex);
                         catalogueCreated = false;
                     }
@@ -418,7 +416,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.ErrorGeneratingCompleteCatalogue;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, ex);
                         this.LogError(ErrorLevel.Minor, condition, ex);
                         catalogueCreated = false;
                     }
@@ -447,14 +445,14 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             BackupConditionEnum condition = BackupConditionEnum.CataloguePostProcessingFailure;
                             if (this.BackupReports.Exceptions == null)
                                 this.BackupReports.Exceptions = new ExceptionSection();
-                            ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, postProcessingException);
+                            ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, postProcessingException);
                             this.LogError(ErrorLevel.Minor, condition, postProcessingException);
                             catalogueCreated = false;
                         }
                     }
                     catch (Exception ex)
                     {
-                        this.LogEvent(EventLevel.Critical, "CloseCatalogue() : " + ex.ToString());
+                        this.LogEvent(EventLevel.Warning, "CloseCatalogue() : " + ex.ToString());
                     }
                     // On failure the builder is disposed here and old catalogues are cleaned up.
                     // The activity is ended here, and the method returns right after the outer
@@ -466,7 +464,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         this.DeleteOldCataloguesNoException();
                         // This activity is ended with PostProcessing status on the failure path,
                         // not Failed.
-                        activity.End(ActivityStatus.PostProcessing);
+                        activity.End(ActivityStatus.Executing);
                         this.LogMethodEnd(true);
                     }
                 }
@@ -489,7 +487,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupConditionEnum condition = BackupConditionEnum.CatalogueBackupFailure;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
-                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.Abort, ex);
+                        ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, ex);
                         this.LogError(ErrorLevel.Minor, condition, ex);
                         catalogueCreated = false;
                     }
@@ -519,9 +517,9 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             }
             this.createdCatalogue = catalogueCreated;
             if (!catalogueCreated || this.downgradedToShortCatalogue)
-                activity.End(ActivityStatus.Failed);
+                activity.End(ActivityStatus.Error);
             else
-                activity.End(ActivityStatus.Completed);
+                activity.End(ActivityStatus.Success);
             this.LogMethodEnd(true);
             return true;
         }
@@ -538,7 +536,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             }
             catch (Exception ex)
             {
-                this.LogEvent(EventLevel.Critical, "DeleteOldCatalogue() : " + ex.ToString());
+                this.LogEvent(EventLevel.Warning, "DeleteOldCatalogue() : " + ex.ToString());
             }
         }
 
@@ -555,7 +553,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                 string str = string.Empty;
                 foreach (string path in this.nonRecursiveIncludePaths)
                     str = str + "  " + path;
-                EventLog.LogEvent(EventLevel.Critical, "PostProcessingCatalogue", "Non-recursive VSS include paths are " + str);
+                EventLog.LogEvent(EventLevel.Warning, "PostProcessingCatalogue", "Non-recursive VSS include paths are " + str);
             }
             catch (Exception ex)
             {
@@ -643,7 +641,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             }
                             catch (Exception ex)
                             {
-                                this.LogEvent(EventLevel.Significant, "DeleteOldCatalogues: Error opening " + path.LogicalPath + " : " + ex.ToString());
+                                this.LogEvent(EventLevel.Info, "DeleteOldCatalogues: Error opening " + path.LogicalPath + " : " + ex.ToString());
                                 continue;
                             }
                         }
@@ -655,7 +653,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             }
                             catch (Exception ex)
                             {
-                                this.LogEvent(EventLevel.Significant, "Error deleting old backup catalogue " + path.LogicalPath + " : " + ex.ToString());
+                                this.LogEvent(EventLevel.Info, "Error deleting old backup catalogue " + path.LogicalPath + " : " + ex.ToString());
                             }
                             // The local copy has the same file name under CatalogueDirectory and
                             // is deleted separately, so one failed delete does not stop the other.
@@ -666,7 +664,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             }
                             catch (Exception ex)
                             {
-                                this.LogEvent(EventLevel.Significant, "Error deleting old local catalogue " + localCataloguePath.LogicalPath + " : " + ex.ToString());
+                                this.LogEvent(EventLevel.Info, "Error deleting old local catalogue " + localCataloguePath.LogicalPath + " : " + ex.ToString());
                             }
                         }
                     }

@@ -16,10 +16,8 @@ using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines.Daemons.Core;
 using WelmeVio.BA.BackupEngines.Exmerge;
-using WelmeVio.BA.BackupEngines.Reporting;
 using WelmeVio.BA.BackupEngines.WinImage.Controls;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
@@ -67,6 +65,8 @@ using Path = WelmeVio.Traverser.Path;
 using EventLog = WelmeVio.Logging.EventLog;
 using MaybeM = WelmeVio.Functional.Maybe<WelmeVio.Traverser.Path>;
 using System.Drawing;
+using Activity = WelmeVio.Activities.Activity;
+using FileSelection = WelmeVio.BA.BackupSelections.FileSelection;
 
 namespace WelmeVio.BA.BackupEngines.Zip
 {
@@ -97,7 +97,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		}
 
 		[NonSetting()]
-		ActivityStatus zipActivityCompletedStatus = ActivityStatus.Completed;
+		ActivityStatus zipActivityCompletedStatus = ActivityStatus.Success;
 		[NonSetting()]
 		List<string> listFileSelectionNotFound = new List<string>();
 		
@@ -272,7 +272,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 			foreach (GenericStep mc in mySteps)
 			{
-				mc(myActivities, StepCommand.CreateActivityTree);
+				mc(myActivities, StepCommand.SetupActivity);
 			}
 			LogMethodEnd();
 		}
@@ -388,7 +388,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					// InProgress is treated as success here, because the engine marks a good run
 					// as InProgress, not Completed.
 					if (ZipReport != null)
-						BackupWasSuccessful = ZipReport.Status == BackupReportStatus.InProgress || ZipReport.Status == BackupReportStatus.Completed;
+						BackupWasSuccessful = ZipReport.Status == BackupReportStatus.Unknown || ZipReport.Status == BackupReportStatus.Success;
 					
 					if (Exceptions != null)
 						a.Add(Exceptions);
@@ -750,7 +750,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 		private void myZip_LogCompressorException(object sender, ThreadExceptionEventArgs e)
 		{
-			LogEvent(EventLevel.Information, "Compressor exception", e.Exception + "\n\n" + e.Exception.StackTrace);
+			LogEvent(EventLevel.Info, "Compressor exception", e.Exception + "\n\n" + e.Exception.StackTrace);
 		}
 		
 		private void myZip_ReportCompressorAbortionEvent(object sender, CompressorAbortionArgs e)
@@ -827,7 +827,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			long freeDiskSpaceMB = 0;
 			try
 			{
-				DriveInfo di = new DriveInfo(System.IO.Path.GetPathRoot(BasicPreferences.GetInstance().TemporaryWorkDirectory));
+				System.IO.DriveInfo di = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(BasicPreferences.GetInstance().TemporaryWorkDirectory));
 				// Bytes are converted to whole MB by dividing by 1024 twice. Any failure reports
 				// 0.
 				freeDiskSpaceMB = di.AvailableFreeSpace / 1024 / 1024;
@@ -869,7 +869,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 									  " ; Destination path = " + tmpTarget;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Minor, code, data, methodName));
+							BackupConditionSeverity.MinorWarning, code, data, methodName));
 
 						LogError(ErrorLevel.Minor, code, ex);
 					}
@@ -888,7 +888,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						string data = "Source path = " + myZip.AuxZip.FullPath +
 									  " ; Destination path = " + tmpTarget;
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Minor, code, data, methodName));
+							BackupConditionSeverity.MinorWarning, code, data, methodName));
 
 						LogError(ErrorLevel.Minor, code, ex);
 					}
@@ -910,7 +910,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                     {
                         BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
                         BackupReports.ZipReport.AddCondition(new BackupCondition(
-                            BackupConditionSeverity.Minor, code, string.Empty, ex.Message));
+                            BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
                         LogError(ErrorLevel.Minor, code, ex);
                     }
@@ -938,15 +938,15 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			            success = ftp.Client.TransferSingleFile(myZip.AuxZip.FullPath, null, ref message);
 			            if (success)
 			            {
-                            LogEvent(EventLevel.Information, "ZipEngine: Auxiliary Zip copied via FTP.");
+                            LogEvent(EventLevel.Info, "ZipEngine: Auxiliary Zip copied via FTP.");
 			            }
 			            else
 			            {
 			            	BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
 			            	BackupReports.ZipReport.AddCondition(new BackupCondition(
-			                                                     BackupConditionSeverity.Minor, code, string.Empty, message));
+			                                                     BackupConditionSeverity.MinorWarning, code, string.Empty, message));
 
-			                LogEvent(EventLevel.Information, "ZipEngine: Auxiliary Zip copying failed :" + message);
+			                LogEvent(EventLevel.Info, "ZipEngine: Auxiliary Zip copying failed :" + message);
 			            }
 			        }
 			        if (success) success = ftp.Client.Disconnect(ref message);
@@ -976,7 +976,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					{
 						BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Minor, code, string.Empty, ex.Message)); 
+							BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message)); 
 
 						LogError(ErrorLevel.Minor, code, ex);
 					}
@@ -1024,7 +1024,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                 {
                     BackupConditionEnum code = BackupConditionEnum.GenericFailedToCopyCatalogueFile;
                     BackupReports.ZipReport.AddCondition(new BackupCondition(
-                        BackupConditionSeverity.Minor, code, string.Empty, ex.Message));
+                        BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
                     LogError(ErrorLevel.Minor, code, ex);
                 }
@@ -1050,7 +1050,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				{
 				    BackupConditionEnum code = BackupConditionEnum.GenericFailedToCopyCatalogueFile;
 				    BackupReports.ZipReport.AddCondition(new BackupCondition(
-				        BackupConditionSeverity.Minor, code, string.Empty, ex.Message));
+				        BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
 				    LogError(ErrorLevel.Minor, code, ex);
 				    // Returning on failure also skips the tape and FTP copies below.
@@ -1085,7 +1085,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				{
 					BackupConditionEnum code = BackupConditionEnum.CopyCatalogueOnTapeFailed;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
-						BackupConditionSeverity.Minor, code, string.Empty, ex.Message));
+						BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
 					LogError(ErrorLevel.Minor, code, ex);
 				}
@@ -1115,11 +1115,11 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		        ftp.Path = oldPath;
 		        if (success)
 		        {
-                    LogEvent(EventLevel.Information, "ZipEngine: backup catalogue copied via FTP.");
+                    LogEvent(EventLevel.Info, "ZipEngine: backup catalogue copied via FTP.");
 		        }
 		        else
 		        {
-		            LogEvent(EventLevel.Information, "ZipEngine: FTP Catalogue failed :" + message);
+		            LogEvent(EventLevel.Info, "ZipEngine: FTP Catalogue failed :" + message);
 		        }
 		    }
 		}
@@ -1128,7 +1128,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		{
 			LogMethodStart();
 
-			if (stepCommand != StepCommand.Run)
+			if (stepCommand != StepCommand.RunStep)
 			{
 				return true;
 			}
@@ -1140,7 +1140,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				, BackupConditionEnum.ZipLicenseExpired, BackupConditionEnum.ZipLicenseExpired2
 				, ref code))
 			{
-				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Fatal, code));
+				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, code));
 				LogMethodEnd(false);
 				return false;
 			}
@@ -1148,11 +1148,11 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		    {
 				code = AdjustConditionForAlternateEdition(BackupConditionEnum.LicenseWarningPeriod_Zip,
 				                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_Zip, BACapabilities.ZipEngine);
-				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, code));
+				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, code));
 			}
 		    else if (BALicenseManager.GetInstance().IsWarningPeriodForSubscription())
 		    {
-				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Minor, BackupConditionEnum.LicenseSubscriptionAutorenewDisabledReminder));
+				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MinorWarning, BackupConditionEnum.LicenseSubscriptionAutorenewDisabledReminder));
 			}
 
 			AddBackupCareLicenseWarnings(LicenseSection);
@@ -1163,7 +1163,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                     , BackupConditionEnum.TapeDriveLicenseExpired, BackupConditionEnum.TapeDriveLicenseExpired2
 					, ref code))
 				{
-					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Fatal, code));
+					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, code));
 					LogMethodEnd(false);
 					return false;
 				}
@@ -1171,7 +1171,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				{
 					code = AdjustConditionForAlternateEdition(BackupConditionEnum.LicenseWarningPeriod_TapeDrive,
 					                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_TapeDrive, BACapabilities.TapeDrive);
-					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, code));
+					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, code));
 				}
 			}
 			LogMethodEnd(true);
@@ -1275,14 +1275,14 @@ namespace WelmeVio.BA.BackupEngines.Zip
             // condition is recorded and the run continues to skip the remaining activities.
             if (typedDestination != null && instructions.TargetPath.FromMaybe(null).IsNullOrEmpty())
 			{
-				CreateBackupReportSection().AddCondition(new BackupCondition(BackupConditionSeverity.Major, 
+				CreateBackupReportSection().AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, 
                     destination is ISCSI ? BackupConditionEnum.ISCSIFailedToGetPartition : BackupConditionEnum.GenericFailedGetDestPath, "", ""));
 		        const string message = "targetPath is empty in DoTheBackup - aborting backup";
 		        LogError(ErrorLevel.Major, string.Empty, message);
 			}
 			else if (destination.IsEncryptionPasswordUnableToBeRead)
 		    {
-                CreateBackupReportSection().AddCondition(new BackupCondition(BackupConditionSeverity.Fatal, 
+                CreateBackupReportSection().AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, 
                     BackupConditionEnum.CommonEncryptionPasswordUnableToBeRead, string.Empty, "ZipEngine"));
                 return false;
 		    }
@@ -1325,9 +1325,9 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			BackupReportSection section = CreateBackupReportSection();
 			// The status is only raised to InProgress, never lowered. Earlier steps may have set a
 			// worse status.
-			if (section.Status < BackupReportStatus.InProgress)
+			if (section.Status < BackupReportStatus.Unknown)
 			{
-				section.Status = BackupReportStatus.InProgress;
+				section.Status = BackupReportStatus.Unknown;
 			}
 			
             try
@@ -1337,7 +1337,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             }
             catch (Exception ex)
             {
-                LogEvent(EventLevel.Information, "Error getting free memory info: " + ex);
+                LogEvent(EventLevel.Info, "Error getting free memory info: " + ex);
             }
 			LogEvent(EventLevel.Debug, "ZipEngine: free system disk space = " + GetFreeDiskSpaceMB() + " MB");
 			IDictionary<FileCatalogueErrorType, IEnumerable<Path>> fileErrorRecords;
@@ -1352,10 +1352,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				{
 					BackupConditionEnum code = BackupConditionEnum.VerifyTheNeedForElevatedBackupWhenUsingVSS;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Fatal, code, string.Empty, string.Empty));
+							BackupConditionSeverity.UltraCritical, code, string.Empty, string.Empty));
 
 					LogError(ErrorLevel.Major, code);
-					root[vssKey].End(ActivityStatus.Failed);
+					root[vssKey].End(ActivityStatus.Error);
 				}
 				else
 				{
@@ -1390,7 +1390,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 					    using (var copyManager = CopyManager.Create(vssOptions, targetVolumes, instructions.CSVCollection))
                         {
-                            LogEvent(EventLevel.Information, "ZipEngine: CopyManager set up successfully");
+                            LogEvent(EventLevel.Info, "ZipEngine: CopyManager set up successfully");
 
                             if (instructions.useVss)
                             {
@@ -1401,7 +1401,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                             		var consistencyChecker = new ExchangeConsistencyChecker();
                             		var exchAct = root[exchangeKey];
                                     consistencyChecker.OnStart += exchAct.Start;
-                            		consistencyChecker.OnEnd += (success) => exchAct.End(success ? ActivityStatus.Completed : ActivityStatus.CompletedWithErrors);
+                            		consistencyChecker.OnEnd += (success) => exchAct.End(success ? ActivityStatus.Success : ActivityStatus.Error);
                             		copyManager.VerifySnapshots(consistencyChecker.CheckConsistency);
                             		BackupReports.ExchangeCheckReport = consistencyChecker.Report;
                             	}
@@ -1418,7 +1418,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 								// Rewinding is the default. Only a successful move to the end of
 								// data, with no tape reset pending, switches the job to append.
 								bool tapeWillBeRewind = true;
-								LogEvent(EventLevel.Information, "ZipEngine: Write MTF to tape.");
+								LogEvent(EventLevel.Info, "ZipEngine: Write MTF to tape.");
 
 								DirectTapeDrive destination = (DirectTapeDrive)instructions.Destination;
 								DirectTapeDrive.CActions actions = (DirectTapeDrive.CActions)destination.Actions;
@@ -1430,7 +1430,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 								// reset after the backup, further down.
 								if (TapeAppendEnabled && destination.RewindInNextBackupIfAppend)
 								{
-									LogEvent(EventLevel.Information,
+									LogEvent(EventLevel.Info,
 												   "ZipEngine: Backup will be written from the beginning of the tape.");
 								}
 								else if (TapeAppendEnabled)
@@ -1442,7 +1442,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 									}
 									catch (Exception ex)
 									{
-										LogEvent(EventLevel.Significant,
+										LogEvent(EventLevel.Info,
 											string.Format("ZipEngine: Cannot detect end of tape: {0}", ex.Message));
 										tapeWillBeRewind = true;
 										successfullyMovedToEndOfData = false;
@@ -1450,14 +1450,14 @@ namespace WelmeVio.BA.BackupEngines.Zip
 									if (successfullyMovedToEndOfData && !destination.TapeWillBeReset)
 									{
 										tapeWillBeRewind = false;
-										LogEvent(EventLevel.Information,
+										LogEvent(EventLevel.Info,
 													   string.Format(
 														"ZipEngine: Tape will be appended. Current used space = {0:F} %",
 														tape.UsedSpacePercentage));
 									}
 									else
 									{
-										LogEvent(EventLevel.Information,
+										LogEvent(EventLevel.Info,
 													   string.Format(
 														   "ZipEngine: Tape will be rewound. Current used space = {0:F} %",
 														   tape.UsedSpacePercentage));
@@ -1483,7 +1483,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 								tapeFile.FullPath = instructions.BackupName + instructions.EngineCapabilities.BackupFileExtension;
 									
 								streamZipFile = new TapeStreamWriteAuto(tape, tapeFile);
-								LogEvent(EventLevel.Information, "ZipEngine: TapeStreamWriteAuto set up successfully");
+								LogEvent(EventLevel.Info, "ZipEngine: TapeStreamWriteAuto set up successfully");
 								tapeCapacity = tape.Capacity;
 								LogEvent(EventLevel.Debug, "ZipEngine: Tape capacity is " + tapeCapacity + " bytes.");
 							}
@@ -1551,7 +1551,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                             Filter includeFilter = copyManager.IncludeFilter;
 							Filter excludeFilter = copyManager.ExcludeFilter;
 
-							LogEvent(EventLevel.Information, "ZipEngine: File selections and exclusion set up successfully");
+							LogEvent(EventLevel.Info, "ZipEngine: File selections and exclusion set up successfully");
 
 							foreach (Path path in targetVolumes)
 							{
@@ -1573,7 +1573,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 								myZip.AddTraverser(pathTraverser);
 							}
-							LogEvent(EventLevel.Information, "ZipEngine: Traversers set up successfully");
+							LogEvent(EventLevel.Info, "ZipEngine: Traversers set up successfully");
 
 							myZip.CopyManager = copyManager;
 
@@ -1637,18 +1637,18 @@ namespace WelmeVio.BA.BackupEngines.Zip
 									MonitorThread.Start();
 									zipProgress = myZip.ZipProgress;
 
-									LogEvent(EventLevel.Information, "ZipEngine: start zipping");
+									LogEvent(EventLevel.Info, "ZipEngine: start zipping");
 									myZip.Start();
 									hasLongNTFSStore = myZip.HasLongNTFSStore;
 									longNTFSStoreFullPath = myZip.LongNTFSStoreFullPath;
-									LogEvent(EventLevel.Information, "ZipEngine: Zip completed");
+									LogEvent(EventLevel.Info, "ZipEngine: Zip completed");
 									if (myZip.BackupStreamError && myZip.CopyNTFSStreams)
 									{
 										BackupConditionEnum returnCode = BackupConditionEnum.ZipGenericNTFSStreamProblem;
 										if (!SuppressNTFSStreamsWarning)
 										{
 											BackupReports.ZipReport.AddCondition(new BackupCondition(
-												BackupConditionSeverity.Warning, returnCode, myZip.ListOfBackupStreamErrors,
+												BackupConditionSeverity.MajorWarning, returnCode, myZip.ListOfBackupStreamErrors,
 												"Server Administrator rights may be required when backing up network paths."));
 										}
 										LogError(ErrorLevel.Minor, returnCode.ToString(), myZip.TotalNumberOfBackupStreamErrors + " NTFS streams errors. The NTFS attributes and alternate data streams of these items are not backed up.");
@@ -1658,10 +1658,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 									{
 										BackupConditionEnum returnCode = BackupConditionEnum.FilesNotPresentInLastBackup;
 										BackupReports.ZipReport.AddCondition(new BackupCondition(
-											BackupConditionSeverity.Minor, returnCode,
+											BackupConditionSeverity.MinorWarning, returnCode,
 											ConvertPathListToString(colBuild.FilesNotFoundInMostRecentCatalogue), "ZipEngine"));
 										LogError(ErrorLevel.Minor, returnCode);
-										zipActivityCompletedStatus = ActivityStatus.CompletedWithErrors;
+										zipActivityCompletedStatus = ActivityStatus.Error;
 									}
 
 									if (colBuild.InvalidPaths?.Count > 0)
@@ -1675,7 +1675,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 	                                                                                                OriginalLog),
 	                                                                                     colBuild.InvalidPaths,
 	                                                                                     colBuild.InvalidPathsTruncated,
-	                                                                                     BackupConditionSeverity.Warning);
+	                                                                                     BackupConditionSeverity.MajorWarning);
 	                                    zipActivityCompletedStatus = ActivityStatus.Warning;
                                     }
 
@@ -1771,7 +1771,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 								fileErrorRecords = colBuild.CatalogueErrorRecords;
 							}
 
-							LogEvent(EventLevel.Information, "ZipEngine: copy backup catalogue.");
+							LogEvent(EventLevel.Info, "ZipEngine: copy backup catalogue.");
 
 							BackupCatalogue();
 
@@ -1800,7 +1800,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                         }
 
 
-                        LogEvent(EventLevel.Information, "ZipEngine: Closing zip archive");
+                        LogEvent(EventLevel.Info, "ZipEngine: Closing zip archive");
 
 					    if (tape != null)
                         {
@@ -1820,7 +1820,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                                 var code = BackupConditionEnum.HyperVNotAccessWhileVMBackedUp;
                                 if (BackupReports.VssApplicationsReport != null)
                                     BackupReports.VssApplicationsReport.AddHyperVCondition(new BackupCondition(
-                                        BackupConditionSeverity.Minor, code, vm, "CSV Backup")
+                                        BackupConditionSeverity.MinorWarning, code, vm, "CSV Backup")
                                     );
                                 LogError(ErrorLevel.Minor, code.ToString(), vm);
                             }
@@ -1831,7 +1831,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                         var code = BackupConditionEnum.WmiPropertyDoesNotExists;
                         if (BackupReports.VssApplicationsReport != null)
                             BackupReports.VssApplicationsReport.AddHyperVCondition(new BackupCondition(
-                                BackupConditionSeverity.Warning, code,
+                                BackupConditionSeverity.MajorWarning, code,
                                 e.Message, "CSV Backup")
                             );
                         LogError(ErrorLevel.Minor, code, e);
@@ -1850,15 +1850,15 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						switch (sel.Status)
 						{
 							case WelmeVio.Zip.ZipReport.SelectionStatus.OK:
-								backupSelection.Status = BackupReportStatus.InProgress;
+								backupSelection.Status = BackupReportStatus.Unknown;
 								break;
 							case WelmeVio.Zip.ZipReport.SelectionStatus.Warning:
 								BackupReports.ZipReport.Status =
-									backupSelection.Status = BackupReportStatus.AbortedSafe;
+									backupSelection.Status = BackupReportStatus.Cancelled;
 								break;
 							case WelmeVio.Zip.ZipReport.SelectionStatus.Failed:
 								BackupReports.ZipReport.Status =
-									backupSelection.Status = BackupReportStatus.Failed;
+									backupSelection.Status = BackupReportStatus.Errors;
 								break;
 						}
 
@@ -1908,7 +1908,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					{
 						BackupConditionEnum code = BackupConditionEnum.GenericMaxNumberSkippedFilesExceeded;
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Fatal, code, myZip.AllSkippedFiles, "Zip"));
+							BackupConditionSeverity.UltraCritical, code, myZip.AllSkippedFiles, "Zip"));
 						LogError(ErrorLevel.Major, code.ToString(), myZip.AllSkippedFiles);
 					}
 
@@ -1919,10 +1919,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupConditionEnum code = BackupConditionEnum.GenericNumberMaximumSkippedFilesExceeded;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Minor, code, errorText,
+							BackupConditionSeverity.MinorWarning, code, errorText,
 							"Zip InputStreamer"));
 						LogError(ErrorLevel.Minor, code);
-						zipActivityCompletedStatus = ActivityStatus.CompletedWithErrors;
+						zipActivityCompletedStatus = ActivityStatus.Error;
 					}
 
 					if (checkTotalSkippedFiles <= DefaultConstants.MaxSkippedFilesAllowed && myZip.NumberOfSkippedFilesInCompressor > 0)
@@ -1930,10 +1930,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupConditionEnum code = BackupConditionEnum.ZipGenericCompressorSkipped;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Minor, code, errorText,
+							BackupConditionSeverity.MinorWarning, code, errorText,
 							"Zip Compressor"));
 						LogError(ErrorLevel.Minor, code);
-						zipActivityCompletedStatus = ActivityStatus.CompletedWithErrors;
+						zipActivityCompletedStatus = ActivityStatus.Error;
 					}
 					
 					if (compressorAbortionFileList.Count > 0)
@@ -1942,10 +1942,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupConditionEnum code = BackupConditionEnum.ZipGenericCompressorAborted;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Major, code, errMsg,
+							BackupConditionSeverity.MajorWarning, code, errMsg,
 							"Zip Compressor"));
 						LogError(ErrorLevel.Minor, code);
-						zipActivityCompletedStatus = ActivityStatus.CompletedWithErrors;
+						zipActivityCompletedStatus = ActivityStatus.Error;
 					}
 					
 					if (archiveBitErrorFileList.Count > 0)
@@ -1954,10 +1954,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupConditionEnum code = BackupConditionEnum.ZipGenericArchiveBitClearError;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Warning, code, errMsg,
+							BackupConditionSeverity.MajorWarning, code, errMsg,
 							"Zip OutputStreamer"));
 						LogError(ErrorLevel.Minor, code);
-						zipActivityCompletedStatus = ActivityStatus.CompletedWithErrors;
+						zipActivityCompletedStatus = ActivityStatus.Error;
 					}
 					
 					if (listFileSelectionNotFound.Count > 0)
@@ -1966,7 +1966,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupConditionEnum code = BackupConditionEnum.FileSelectionNotFound;
 						
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Major, code, errMsg,
+							BackupConditionSeverity.MajorWarning, code, errMsg,
 							"Zip InputStreamer"));
 						LogError(ErrorLevel.Major, code);
 					}
@@ -1992,15 +1992,15 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						}
                         
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
-							BackupConditionSeverity.Warning, code, seleMsg, "ZipEngine"));
+							BackupConditionSeverity.MajorWarning, code, seleMsg, "ZipEngine"));
 						LogError(ErrorLevel.Minor, code);
-						zipActivityCompletedStatus = ActivityStatus.CompletedWithErrors;
+						zipActivityCompletedStatus = ActivityStatus.Error;
 					}
 
 					// The restore section is built only for a run that is in progress or
 					// completed. If the catalogue holds several summaries, the last one wins.
-					if (BackupReports.ZipReport.Status == BackupReportStatus.InProgress
-						|| BackupReports.ZipReport.Status == BackupReportStatus.Completed)
+					if (BackupReports.ZipReport.Status == BackupReportStatus.Unknown
+						|| BackupReports.ZipReport.Status == BackupReportStatus.Success)
 					{
 					    try
                         {
@@ -2041,7 +2041,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					}
 					
 					BackupReports.Compression.CompressionType = "ZIP-64";
-					BackupReports.Compression.Status = BackupReportStatus.InProgress;
+					BackupReports.Compression.Status = BackupReportStatus.Unknown;
 
 					BackupReports.Compression.Log = "ZIP file: " + instructions.DisplayTarget + "\n";
 				}
@@ -2050,11 +2050,11 @@ namespace WelmeVio.BA.BackupEngines.Zip
             {
                 if (instructions.useVss)
                 {
-                    root[vssKey].End(ActivityStatus.Failed);
+                    root[vssKey].End(ActivityStatus.Error);
                 }
 
                 var condition = BackupEngine.vssError2BackupConditionEnum(ex.ErrorCode);
-                AddVssCondition(new BackupCondition(BackupConditionSeverity.Fatal, condition, ex.Message, ex.Message), BackupReports.ZipReport);
+                AddVssCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, condition, ex.Message, ex.Message), BackupReports.ZipReport);
                 LogError(ErrorLevel.Major, condition, ex);
                 backupAllowed = false;
             }
@@ -2062,7 +2062,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.TapeDriveIsEmpty;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2070,7 +2070,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.TapeDriveOperationNotSupported;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2078,7 +2078,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.TapeSeemsToBeWriteProtected;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Major, code, string.Empty, ex.Message));
+					BackupConditionSeverity.MajorWarning, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2086,7 +2086,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.TapeDriveIsMissing;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2094,7 +2094,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.GenericTapeIsBroken;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2102,7 +2102,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.GenericTapeDeviceIsNotReady;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2110,7 +2110,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.TapeMediaMayHaveChanged;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2118,7 +2118,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.TapeCRCError;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2126,7 +2126,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.GenericTapeDeviceWin32Error;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2134,7 +2134,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.EndOfCentralDirectoryException;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2142,7 +2142,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.Zip64ConversionException;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2150,7 +2150,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.LocalFileHeaderRewriteException;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, string.Empty, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2158,7 +2158,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.CannotWriteMTFToTape;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, ex.InnerException.Message, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, ex.InnerException.Message, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2166,7 +2166,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.ProblemWriteError;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, ex.Message, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, ex.Message, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2174,7 +2174,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupConditionEnum code = BackupConditionEnum.EndOfCentralDirectoryReadError;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Fatal, code, ex.Message, ex.Message));
+					BackupConditionSeverity.UltraCritical, code, ex.Message, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
 				backupAllowed = false;
 			}
@@ -2182,7 +2182,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             {
                 var code = BackupConditionEnum.PrepareCSVBackupConcurrentCSVBackupException;
                 BackupReports.ZipReport.AddCondition(new BackupCondition(
-                    BackupConditionSeverity.Fatal, code, ex.Message, ""));
+                    BackupConditionSeverity.UltraCritical, code, ex.Message, ""));
                 LogError(ErrorLevel.Major, code, ex);
                 backupAllowed = false;
             }
@@ -2190,7 +2190,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             {
                 var code = BackupConditionEnum.PrepareCSVBackupPrepareCSVException;
                 BackupReports.ZipReport.AddCondition(new BackupCondition(
-                    BackupConditionSeverity.Fatal, code, ex.Message, ""));
+                    BackupConditionSeverity.UltraCritical, code, ex.Message, ""));
                 LogError(ErrorLevel.Major, code, ex);
                 backupAllowed = false;
             }
@@ -2198,7 +2198,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             {
                 var code = BackupConditionEnum.PrepareCSVBackupClusterException;
                 BackupReports.ZipReport.AddCondition(new BackupCondition(
-                    BackupConditionSeverity.Fatal, code, ex.Message, ""));
+                    BackupConditionSeverity.UltraCritical, code, ex.Message, ""));
                 LogError(ErrorLevel.Major, code, ex);
                 backupAllowed = false;
             }
@@ -2214,14 +2214,14 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				{
 					BackupConditionEnum code = BackupConditionEnum.ProblemWriteError;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
-						BackupConditionSeverity.Fatal, code, ex.Message, ex.Message));
+						BackupConditionSeverity.UltraCritical, code, ex.Message, ex.Message));
 					LogError(ErrorLevel.Major, code, ex);
 				}
 				else
 				{
 					BackupConditionEnum code = BackupConditionEnum.GenericZipEngineError;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
-						BackupConditionSeverity.Fatal, code, ex.Message + "\n  " + ex.StackTrace.ToString(), ex.Source));
+						BackupConditionSeverity.UltraCritical, code, ex.Message + "\n  " + ex.StackTrace.ToString(), ex.Source));
 					LogError(ErrorLevel.Major, code.ToString(), "ZipEngine Error", ex, ex.StackTrace);
 				}
                 backupAllowed = false;
@@ -2255,7 +2255,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             if (aVolumeChangedList != null && aVolumeChangedList.Count > 0)
             {
                 string vol = string.Join(", ", aVolumeChangedList);
-                BackupReports.ZipReport.AddCondition(new BackupCondition(BackupConditionSeverity.Major,
+                BackupReports.ZipReport.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning,
                                     BackupConditionEnum.GenericVSSOperationErrorSnapshotDeletedBeforeBackupCompleted,
                                     String.Format(lsVssSnapshotDeletedDuringBackup, vol), String.Empty));
                 backupAllowed = false;
@@ -2268,7 +2268,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 	        if (!suppressNTFSStreamsWarning && NTFSStreamsTooLong)
 			{
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
-					BackupConditionSeverity.Warning,
+					BackupConditionSeverity.MajorWarning,
 					BackupConditionEnum.ZipNTFSStreamsTooLong,
 					ntfsStreamsTooLong, string.Empty));
 			}
@@ -2302,7 +2302,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			if (!backupAllowed)
 			{
 				zipProgress.SetStatus(ZipProgressStatus.Error);
-				BackupReports.ZipReport.Status = BackupReportStatus.Failed;
+				BackupReports.ZipReport.Status = BackupReportStatus.Errors;
 			}
 		    // The activity's end status follows the zip progress status, and a failure found after
 		    // zipping has already forced it to Error above. Only Aborted, Error and Finished end
@@ -2310,10 +2310,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		    switch (zipProgress.Status)
             {
             	case ZipProgressStatus.Aborted:
-            		zipActivity.End(ActivityStatus.Aborted);
+            		zipActivity.End(ActivityStatus.Cancelled);
             		break;
 		        case ZipProgressStatus.Error:
-		            zipActivity.End(ActivityStatus.Failed);
+		            zipActivity.End(ActivityStatus.Error);
 		            break;
 		        case ZipProgressStatus.Finished:
 		            zipActivity.End(zipActivityCompletedStatus);
@@ -2327,7 +2327,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		{
 			LogMethodStart();
 			string activityCaption = ZipEngineSteps.ZIP;
-			if (stepCommand == StepCommand.CreateActivityTree)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				if (instructions.useVss)
 				{
@@ -2350,7 +2350,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			// added.
 			ActivityAtomic a = (ActivityAtomic)root[functionKey];
 			
-			if (stepCommand == StepCommand.Skip)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				SkipBackupActivities();
 				LogMethodEnd(true);
@@ -2371,7 +2371,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		{
 			LogMethodStart();
 			
-			if (stepCommand == StepCommand.Run)
+			if (stepCommand == StepCommand.RunStep)
 			{
 				foreach (IEmbeddedEngine mc in EmbeddedEngines)
 				{
@@ -2390,7 +2390,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			LogMethodStart();
 			string activityCaption = FileBasedEngineSteps.CompileMediaUsageReport;
 
-			if (stepCommand == StepCommand.CreateActivityTree)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic("StepCompileMediaUsage", activityCaption);
 				LogMethodEnd(true);
@@ -2398,7 +2398,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			
             Activity StepCompileMediaUsage = root["StepCompileMediaUsage"];
-			if (stepCommand == StepCommand.Skip)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				StepCompileMediaUsage.Start();
 				StepCompileMediaUsage.End(ActivityStatus.Skipped);
@@ -2421,7 +2421,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					LogError(ErrorLevel.Minor, BackupConditionEnum.MediaUtilizationReportingFailed, ex);
 				}
 			}
-			StepCompileMediaUsage.End(ActivityStatus.Completed);
+			StepCompileMediaUsage.End(ActivityStatus.Success);
 			LogMethodEnd(true);
 			return true;
 		}
@@ -2431,7 +2431,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			LogMethodStart();
 			string activityCaption = ZipEngineSteps.Retension;
 
-			if (stepCommand == StepCommand.CreateActivityTree)
+			if (stepCommand == StepCommand.SetupActivity)
 			{
 				root.AddActivityAtomic("StepRetensionTape", activityCaption);
 				LogMethodEnd(true);
@@ -2439,7 +2439,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			
             Activity StepRetensionTape = root["StepRetensionTape"];
-			if (stepCommand == StepCommand.Skip)
+			if (stepCommand == StepCommand.SkipStep)
 			{
 				StepRetensionTape.Start();
 				StepRetensionTape.End(ActivityStatus.Skipped);
@@ -2451,12 +2451,12 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			BackupReports.Retension = new RetensionSection();
 			if (((DirectTapeDrive.CActions)instructions.Destination.Actions).Retension())
 			{
-				BackupReports.Retension.Status = BackupReportStatus.InProgress;
-				StepRetensionTape.End(ActivityStatus.Completed);
+				BackupReports.Retension.Status = BackupReportStatus.Unknown;
+				StepRetensionTape.End(ActivityStatus.Success);
 			}
 			else
 			{
-				BackupReports.Retension.AddCondition(new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.TapeRetensionFailed, string.Empty, LogCategory.Category));
+				BackupReports.Retension.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.TapeRetensionFailed, string.Empty, LogCategory.Category));
 				StepRetensionTape.End(ActivityStatus.Warning);
 			}
 			LogMethodEnd(true);
@@ -2642,15 +2642,15 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				bool success = false;
 				switch (command)
 				{
-					case StepCommand.CreateActivityTree:
+					case StepCommand.SetupActivity:
 						engine.SetupEngine(root, instructions);
 						break;
 					
-					case StepCommand.Skip:
+					case StepCommand.SkipStep:
 						engine.Skip(root);
 						break;
 					
-					case StepCommand.Run:
+					case StepCommand.RunStep:
 						BackupReportSection[] reports = engine.Execute(root, out success);
 						foreach (EmbeddedEnginesReportSectionsCollection embeddedEngineReportSections in BackupReports.EmbeddedEnginesReports)
 						{

@@ -4,13 +4,11 @@ using System.ComponentModel;
 using System.Drawing;
 using WelmeVio.Web;
 using WelmeVio.Windows.Forms;
-using WelmeVio.CortexBackup.Backends.Restore.Exmerge;
 using WelmeVio.Globalization;
 using WelmeVio.Software;
 using WelmeVio.Windows.Forms.Components;
 using System.Windows.Forms;
 using Ninject;
-using Binarymission.BinarySmartButton;
 
 namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using WelmeVio.Activities;
 using WelmeVio.BA.Activities;
 using WelmeVio.BA.Activities.Controls;
-using WelmeVio.BA.BackupEngines.Lazarus.Resources;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.Globalization;
 using WelmeVio.Text;

@@ -4,13 +4,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Forms;
 using WelmeVio.BA.BackupDestinations;
-using WelmeVio.BA.BackupEngines.Replicator.Capabilities;
-using WelmeVio.Core.Extensions;
 using WelmeVio.Software;
 using WelmeVio.SupportedApplications;
-using WelmeVio.Templates;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.Forms.Extentions;
 
 namespace WelmeVio.BA.BackupEngines.WinImage.Controls
 {

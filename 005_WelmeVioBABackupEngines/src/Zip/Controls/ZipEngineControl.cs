@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using WelmeVio.Globalization;
-using Binarymission.Windows.Forms.Components;
 
 namespace WelmeVio.BA.BackupEngines.Zip.Controls
 {

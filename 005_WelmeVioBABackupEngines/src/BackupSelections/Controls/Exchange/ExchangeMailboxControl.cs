@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using WelmeVio.BA.Core.Collections;
 using System.Collections;
 using WelmeVio.Windows.Forms.Popups;
 using WelmeVio.Globalization;
@@ -11,13 +10,10 @@ using WelmeVio.Settings;
 using WelmeVio.Preferences;
 using Extensions = WelmeVio.Globalization.LocalizedSettings;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.Objects;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupEngines.Exmerge;
 using WelmeVio.BA.IO.ExchangePicker.Helpers;
 using WelmeVio.BA.Exmerge;
-using WelmeVio.Backup;
-using WelmeVio.Registry.RegistryHelpers;
 using WelmeVio.UserId;
 
 

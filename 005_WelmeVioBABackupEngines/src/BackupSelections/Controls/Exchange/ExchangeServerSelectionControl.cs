@@ -25,9 +25,7 @@ using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Windows.Forms.Popups;
 using WelmeVio.Settings;
 using WelmeVio.BA.BackupEngines.Exmerge;
-using WelmeVio.Windows.Forms.DataComponents;
 using WelmeVio.Software;
-using WelmeVio.BA.Backup;
 using WelmeVio.HelperApplications;
 using WelmeVio.BA.Controls.Exchange;
 using WelmeVio.BA.Help;
@@ -843,7 +841,7 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
                 {
                     RemoveServer(essc);
                     RefreshServerControls( true );
-                    WelmeVio.Logging.EventLog.LogEvent( EventLevel.Details, LogCategory.Category, String.Format( ServerRemovedText, essc.ServerNameForUI ) );
+                    WelmeVio.Logging.EventLog.LogEvent( EventLevel.Debug, LogCategory.Category, String.Format( ServerRemovedText, essc.ServerNameForUI ) );
                     this.HasChanged = true;
                 }
             }

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.Security.Credentials;
 using WelmeVio.UserId;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.BA.BackupSelections;

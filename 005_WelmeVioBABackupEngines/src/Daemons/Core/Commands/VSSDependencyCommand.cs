@@ -1,6 +1,5 @@
 using System;
 using WelmeVio.BA.Daemons.Core;
-using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupEngines.Daemons.Core.Commands
