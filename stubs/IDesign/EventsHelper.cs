@@ -25,7 +25,7 @@ namespace IDesign.Helpers
 	public static class EventsHelper
 	{
 		/// <summary>Calls every handler on this thread; the failures come back.</summary>
-		public static InvokedDelegateException[] UnsafeFire(Delegate del, params object[] args)
+		public static InvokedDelegateException[] UnsafeFire(this Delegate del, params object[] args)
 		{
 			List<InvokedDelegateException> errors = new List<InvokedDelegateException>();
 			if (del == null)
@@ -88,7 +88,7 @@ namespace IDesign.Helpers
 		}
 
 		/// <summary>Each handler runs on its own thread; returns when all of them are done.</summary>
-		public static InvokedDelegateException[] UnsafeFireInParallel(Delegate del, object[] args)
+		public static InvokedDelegateException[] UnsafeFireInParallel(this Delegate del, params object[] args)
 		{
 			return UnsafeFireInParallel(null, del, args);
 		}

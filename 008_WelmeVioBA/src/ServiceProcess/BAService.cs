@@ -164,16 +164,16 @@ namespace WelmeVio.BA.ServiceProcess
                 case WelmeVio.ServiceProcess.ServiceStartupType.Disabled:
                     sa = WelmeVio.ServiceProcess.SERVICE_ACCESS.SERVICE_DISABLED;
                     break;
-                case WelmeVio.ServiceProcess.ServiceStartupType.UserStart:
+                case WelmeVio.ServiceProcess.ServiceStartupType.Manual:
                     sa = WelmeVio.ServiceProcess.SERVICE_ACCESS.SERVICE_DEMAND_START;
                     break;
-                case WelmeVio.ServiceProcess.ServiceStartupType.AutomaticStart:
+                case WelmeVio.ServiceProcess.ServiceStartupType.Automatic:
                     sa = WelmeVio.ServiceProcess.SERVICE_ACCESS.SERVICE_AUTO_START;
                     break;
-                case WelmeVio.ServiceProcess.ServiceStartupType.BootStart:
+                case WelmeVio.ServiceProcess.ServiceStartupType.Boot:
                     sa = WelmeVio.ServiceProcess.SERVICE_ACCESS.SERVICE_BOOT_START;
                     break;
-                case WelmeVio.ServiceProcess.ServiceStartupType.SystemStart:
+                case WelmeVio.ServiceProcess.ServiceStartupType.System:
                     sa = WelmeVio.ServiceProcess.SERVICE_ACCESS.SERVICE_SYSTEM_START;
                     break;
             }

@@ -26,6 +26,7 @@ namespace WelmeVio.Activities
 		private ActivityStatus status = ActivityStatus.NotStarted;
 		private DateTime startDateTime = DateTime.MinValue;
 		private DateTime endDateTime = DateTime.MinValue;
+		private string jobKey;
 		#endregion
 
 		#region Constructors
@@ -50,6 +51,13 @@ namespace WelmeVio.Activities
 		{
 			get { return key; }
 			set { key = value; }
+		}
+
+		/// <summary>The key of the job the activity runs for; the BA sets it from the activity's execution key.</summary>
+		public string JobKey
+		{
+			get { return jobKey; }
+			set { jobKey = value; }
 		}
 
 		public virtual string Description

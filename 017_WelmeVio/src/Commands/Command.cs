@@ -11,6 +11,12 @@ namespace WelmeVio.Commands
 	[Serializable]
 	public abstract class Command : ICommand
 	{
+		/// <summary>
+		/// Identifies this process to the daemons it subscribes with (one value per process), so a
+		/// daemon keeps each client's subscriptions apart.
+		/// </summary>
+		public static readonly Guid StaticClientID = Guid.NewGuid();
+
 		private Guid guid = Guid.NewGuid();
 		private PriorityType priority = PriorityType.Medium;
 

@@ -15,7 +15,15 @@ namespace WelmeVio.ServiceProcess
     public enum SERVICE_ACCESS : uint
     {
         SC_MANAGER_CONNECT = 0x0001,
-        SERVICE_CHANGE_CONFIG = 0x0002
+        SERVICE_CHANGE_CONFIG = 0x0002,
+
+        // start types and the "leave as it is" value of ChangeServiceConfig
+        SERVICE_BOOT_START = 0x0000,
+        SERVICE_SYSTEM_START = 0x0001,
+        SERVICE_AUTO_START = 0x0002,
+        SERVICE_DEMAND_START = 0x0003,
+        SERVICE_DISABLED = 0x0004,
+        SERVICE_NO_CHANGE = 0xFFFFFFFF
     }
 
     /// <summary>
@@ -116,6 +124,77 @@ namespace WelmeVio.ServiceProcess
                 return false;
             }
         }
+
+        public static void ServiceStart(BAServiceType type, int timeoutSeconds)
+        {
+            ServiceStart(GetServiceName(type), timeoutSeconds);
+        }
+
+        public static bool ServiceStop(BAServiceType type, int timeoutSeconds)
+        {
+            return ServiceStop(GetServiceName(type), timeoutSeconds);
+        }
+
+        /// <summary>As ServiceStop, on machineName (null: this machine).</summary>
+        public static void ServiceStop(BAServiceType type, int timeoutSeconds, string machineName)
+        {
+            bool wasAlreadyStopped;
+            ServiceStop(GetServiceName(type), timeoutSeconds, machineName, out wasAlreadyStopped);
+        }
+
+        public static ServiceControllerStatus GetServiceStatus(BAServiceType type)
+        {
+            return GetServiceStatus(type, null);
+        }
+
+        /// <summary>The state of the service on machineName (null: this machine).</summary>
+        public static ServiceControllerStatus GetServiceStatus(BAServiceType type, string machineName)
+        {
+            using (var controller = OpenController(GetServiceName(type), machineName))
+                return controller.Status;
+        }
+
+        /// <summary>The service's start mode by name: Boot, System, Automatic, Manual or Disabled.</summary>
+        public static string GetStartupType(BAServiceType type)
+        {
+            using (var controller = OpenController(GetServiceName(type), null))
+                return controller.StartType.ToString();
+        }
+
+        /// <summary>
+        /// Changes the service's configuration; SERVICE_NO_CHANGE and null leave a field as it is.
+        /// A failure throws.
+        /// </summary>
+        public static void ChangeServiceConfig(BAServiceType type, SERVICE_ACCESS serviceType, SERVICE_ACCESS startType, SERVICE_ACCESS errorControl,
+            string binaryPathName, string loadOrderGroup, IntPtr tagId, string dependencies, string serviceStartName, string password, string displayName)
+        {
+            IntPtr scManager = OpenSCManager(null, null, SERVICE_ACCESS.SC_MANAGER_CONNECT);
+            if (scManager == IntPtr.Zero)
+                throw new System.ComponentModel.Win32Exception();
+            try
+            {
+                IntPtr service = OpenService(scManager, GetServiceName(type), SERVICE_ACCESS.SERVICE_CHANGE_CONFIG);
+                if (service == IntPtr.Zero)
+                    throw new System.ComponentModel.Win32Exception();
+                try
+                {
+                    if (!ChangeServiceConfig(service, serviceType, startType, errorControl, binaryPathName, loadOrderGroup, tagId, dependencies, serviceStartName, password, displayName))
+                        throw new System.ComponentModel.Win32Exception();
+                }
+                finally
+                {
+                    CloseServiceHandle(service);
+                }
+            }
+            finally
+            {
+                CloseServiceHandle(scManager);
+            }
+        }
+
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "ChangeServiceConfigW")]
+        static extern bool ChangeServiceConfig(IntPtr service, SERVICE_ACCESS serviceType, SERVICE_ACCESS startType, SERVICE_ACCESS errorControl,
+            string binaryPathName, string loadOrderGroup, IntPtr tagId, string dependencies, string serviceStartName, string password, string displayName);
 
         static ServiceController OpenController(string serviceName, string machineName)
         {
