@@ -54,18 +54,18 @@ namespace WelmeVio.BA.BackupEngines
       CapabilityRegistry<object>.RegisterCapability<BitLockerEngineCapability,        ZipEngine>();
 
       // Each lambda builds a new engine per call, so engines are not shared between backups.
-      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CryptoSafeGuardEngine>(BackupEngineType.CryptoSafeGuard,          () => new CryptoSafeGuardEngine());
-      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<ExmergeEngine>(BackupEngineType.Exmerge,                           () => new ExmergeEngine());
-      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<FileCopyEngine>(BackupEngineType.FileCopy,                         () => new FileCopyEngine());
-      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<MSSQLEngine>(BackupEngineType.MSSQL,                               () => new MSSQLEngine());
-      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<RsyncEngine>(BackupEngineType.Rsync,                               () => new RsyncEngine());
-      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<WinImageEngine>(BackupEngineType.WinImage,                         () => new WinImageEngine());
-      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<ZipEngine>(BackupEngineType.Zip,                                   () => new ZipEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CryptoSafeGuardEngine>(BackupEngineType.CryptoScannerEngine,          () => new CryptoSafeGuardEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<ExmergeEngine>(BackupEngineType.ExmergeEngine,                           () => new ExmergeEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<FileCopyEngine>(BackupEngineType.FileCopyEngine,                         () => new FileCopyEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<MSSQLEngine>(BackupEngineType.MSSQLEngine,                               () => new MSSQLEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<RsyncEngine>(BackupEngineType.RsyncEngine,                               () => new RsyncEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<WinImageEngine>(BackupEngineType.WinImageEngine,                         () => new WinImageEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<ZipEngine>(BackupEngineType.ZIPEngine,                                   () => new ZipEngine());
 
       // Verifiers are keyed by the FileCatalogue BackupEngineType, not the one used above; only
       // copy, image and archive backups get one here.
       BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.FileCopy, () => new FileCopyIntegrityVerifier());
-      BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.WinImage, () => new WinImageEngineVerifier());
+      BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.WinImageEngine, () => new WinImageEngineVerifier());
       BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Zip,      () => new ZipIntegrityVerifier());
     }
 

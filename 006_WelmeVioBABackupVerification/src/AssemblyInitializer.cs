@@ -21,7 +21,7 @@ namespace WelmeVio.BA.BackupVerification
             // The lambda is stored rather than an instance, so each verification job presumably
             // gets its own new BackupVerificationEngine.
             BackupEngineFactory.Instance
-                .RegisterBackupEngineFactoryMethod(BackupEngineType.Verification, () => new BackupVerificationEngine());
+                .RegisterBackupEngineFactoryMethod(BackupEngineType.BackupVerificationEngine, () => new BackupVerificationEngine());
         }
     }
 }

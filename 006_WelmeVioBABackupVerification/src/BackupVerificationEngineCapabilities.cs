@@ -50,13 +50,13 @@ namespace WelmeVio.BA.BackupVerification
         /// Verify is the only method and Full the only mode, so the defaults below are also the
         /// only valid choices.
         /// </summary>
-        public override BackupMethod[] BackupMethods => new[] { BackupMethod.Verify };
+        public override BackupMethod[] BackupMethods => new[] { BackupMethod.Full };
 
-        public override BackupMode[] BackupModes => new[] { BackupMode.Full };
+        public override BackupMode[] BackupModes => new[] { BackupMode.Overwrite };
 
-        public override BackupMode DefaultBackupMode => BackupMode.Full;
+        public override BackupMode DefaultBackupMode => BackupMode.Overwrite;
 
-        public override BackupMethod DefaultBackupMethod => BackupMethod.Verify;
+        public override BackupMethod DefaultBackupMethod => BackupMethod.Full;
 
         public override bool UI_SupportsEngineOptions => false;
 
@@ -69,7 +69,7 @@ namespace WelmeVio.BA.BackupVerification
         /// <summary>
         /// Only "folder inside" selections are offered for this engine.
         /// </summary>
-        private SelectionTypeEnum[] GetSupportedSelectionTypes() => new[] { SelectionTypeEnum.FolderInside };
+        private SelectionTypeEnum[] GetSupportedSelectionTypes() => new[] { SelectionTypeEnum.Files_Local };
         #endregion
     }
 }

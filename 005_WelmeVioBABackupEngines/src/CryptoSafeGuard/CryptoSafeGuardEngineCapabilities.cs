@@ -21,10 +21,10 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 		private readonly SelectionTypeEnum[] supportedSelectionTypes = new SelectionTypeEnum[]
 																		   {
 																			   SelectionTypeEnum.None,
-																			   SelectionTypeEnum.File,
-																			   SelectionTypeEnum.Volume,
-																			   SelectionTypeEnum.System,
-																			   SelectionTypeEnum.Vss
+																			   SelectionTypeEnum.Files_Local,
+																			   SelectionTypeEnum.Image_Volume,
+																			   SelectionTypeEnum.System_SystemState,
+																			   SelectionTypeEnum.VSS_Writers_Complete
 																		   };
 
 
@@ -64,7 +64,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 		{
 			get
 			{
-				return new[] {BackupMode.BACKUP_ENGINE_CONTROLLED};
+				return new[] {BackupMode.Automatic};
 			}
 		}
 

@@ -18,7 +18,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 		{
 			// The selection types are set here and again after deserialization, so a deserialized
 			// instance offers the same single mailbox selection as a new one.
-			base.SetupSelections(new SelectionTypeEnum[] { SelectionTypeEnum.ExchangeMailbox });
+			base.SetupSelections(new SelectionTypeEnum[] { SelectionTypeEnum.Exchange_Mailbox });
 		}
 
 		public ExmergeEngineCapabilities(SerializationInfo info, StreamingContext context) : base(info, context)
@@ -30,7 +30,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 			base.OnDeserialization (sender);
 			// Runs after the base has restored its state so this engine's fixed selection list
 			// replaces whatever was deserialized.
-			base.SetupSelections(new SelectionTypeEnum[] { SelectionTypeEnum.ExchangeMailbox });
+			base.SetupSelections(new SelectionTypeEnum[] { SelectionTypeEnum.Exchange_Mailbox });
 		}
 		#endregion
 
@@ -49,7 +49,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 		{
 			get
 			{
-				return BackupMethod.ExchangeMailbox;
+				return BackupMethod.Full;
 			}
 		}
 
@@ -57,7 +57,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 		{
 			get
 			{
-				return BackupMode.Full;
+				return BackupMode.Overwrite;
 			}
 		}
 		#endregion
@@ -66,7 +66,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 		{
 			get
 			{
-				return new BackupSchemes.BackupMethod[] { BackupMethod.ExchangeMailbox };
+				return new BackupSchemes.BackupMethod[] { BackupMethod.Full };
 			}
 		}
 
@@ -75,7 +75,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 			get
 			{
 				// The allowed mode list holds Normal, while DefaultBackupMode returns Full.
-				return new BackupSchemes.BackupMode[] { BackupMode.Normal };
+				return new BackupSchemes.BackupMode[] { BackupMode.Overwrite };
 			}
 		}
 

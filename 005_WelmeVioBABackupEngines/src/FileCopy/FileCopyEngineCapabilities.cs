@@ -56,7 +56,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy {
 				// A new array is built on each read, so a caller that changes the array cannot
 				// alter the engine's declared methods.
 				return new BackupMethod[] {
-					BackupMethod.FileCopy
+					BackupMethod.Full
 				};
 			}
 		}
@@ -65,7 +65,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy {
 		public override BackupMode[] BackupModes {
 			get {
 				return new BackupMode[] {
-					BackupMode.Normal
+					BackupMode.Overwrite
 				};
 			}
 		}
@@ -75,14 +75,14 @@ namespace WelmeVio.BA.BackupEngines.FileCopy {
 			get {
 				// This default must also appear in BackupModes, which lists only Normal. A UI that
 				// preselects the default would otherwise offer a mode the engine rejects.
-				return BackupMode.Normal;
+				return BackupMode.Overwrite;
 			}
 		}
 
 		/// <see cref="EngineCapabilities.DefaultBackupMethod" />
 		public override BackupMethod DefaultBackupMethod {
 			get {
-				return BackupMethod.FileCopy;
+				return BackupMethod.Full;
 			}
 		}
 

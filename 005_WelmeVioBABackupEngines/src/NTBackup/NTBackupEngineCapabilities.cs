@@ -29,13 +29,13 @@ namespace WelmeVio.BA.BackupEngines.NTBackup
 		{
 			this.SetupSelections(new SelectionTypeEnum[] 
 				{
-					SelectionTypeEnum.FileSystemFiles,
-					SelectionTypeEnum.FileSystemFolders,
-					SelectionTypeEnum.SystemDatabase,
-					SelectionTypeEnum.ExchangeInformationStore,
-					SelectionTypeEnum.ExchangeMailboxStore,
-					SelectionTypeEnum.SQLServerDatabase,
-					SelectionTypeEnum.SQLServerInstance
+					SelectionTypeEnum.Files_Local,
+					SelectionTypeEnum.Files_Local,
+					SelectionTypeEnum.SQL_Database,
+					SelectionTypeEnum.Exchange_InfoStore,
+					SelectionTypeEnum.Exchange_InfoStore_EmbeddedMailBox,
+					SelectionTypeEnum.SQL_Database,
+					SelectionTypeEnum.SQL_Database
 				}
 				);
 		}
@@ -62,7 +62,7 @@ namespace WelmeVio.BA.BackupEngines.NTBackup
 		{
 			get
 			{
-				return new BackupMethod[]{BackupMethod.Normal, BackupMethod.Copy, BackupMethod.Incremental, BackupMethod.Differential, BackupMethod.Daily};
+				return new BackupMethod[]{BackupMethod.Full, BackupMethod.Copy, BackupMethod.Incremental, BackupMethod.Differential, BackupMethod.Daily};
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace WelmeVio.BA.BackupEngines.NTBackup
 		{
 			get
 			{
-				return new BackupMode[] {BackupMode.UserBackup, BackupMode.ServiceBackup};
+				return new BackupMode[] {BackupMode.Overwrite, BackupMode.Overwrite};
 			}
 		}
 

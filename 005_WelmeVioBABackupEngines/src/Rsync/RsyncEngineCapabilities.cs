@@ -24,10 +24,10 @@ namespace WelmeVio.BA.BackupEngines.Rsync
 		/// Rsync is the only method and full backup the only mode, so the defaults below must stay
 		/// inside these arrays.
 		/// </summary>
-		public override BackupMethod[] BackupMethods { get { return new BackupMethod[] { BackupMethod.RSync }; } }
-		public override BackupMode[] BackupModes { get { return new BackupMode[] { BackupMode.FullBackup }; } }
-		public override BackupMode DefaultBackupMode { get { return BackupMode.FullBackup; } }
-		public override BackupMethod DefaultBackupMethod { get { return BackupMethod.RSync; } }
+		public override BackupMethod[] BackupMethods { get { return new BackupMethod[] { BackupMethod.Full }; } }
+		public override BackupMode[] BackupModes { get { return new BackupMode[] { BackupMode.Overwrite }; } }
+		public override BackupMode DefaultBackupMode { get { return BackupMode.Overwrite; } }
+		public override BackupMethod DefaultBackupMethod { get { return BackupMethod.Full; } }
 		public override bool UI_SupportsEngineOptions { get { return true; } }
 		/// <summary>
 		/// Empty because the copy writes plain files rather than one backup file with an extension.

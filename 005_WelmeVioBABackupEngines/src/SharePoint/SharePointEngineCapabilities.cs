@@ -15,7 +15,7 @@ namespace WelmeVio.BA.BackupEngines.SharePoint
 		{
 			this.SetupSelections(new SelectionTypeEnum[] 
 				{
-					SelectionTypeEnum.SharePointServer
+					SelectionTypeEnum.SharePointSite
 				}
 			);
 		}
@@ -33,7 +33,7 @@ namespace WelmeVio.BA.BackupEngines.SharePoint
 
 			this.SetupSelections(new SelectionTypeEnum[] 
 				{
-					SelectionTypeEnum.SharePointServer
+					SelectionTypeEnum.SharePointSite
 				}
 				);
 		}

@@ -16,7 +16,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
         /// </summary>
         public StressEngineCapabilities()
         {
-            SetupSelections(SelectionTypeEnum.FileExtension);
+            SetupSelections(SelectionTypeEnum.Files_Exclusion);
         }
 
         public StressEngineCapabilities(SerializationInfo info, StreamingContext context)
@@ -30,7 +30,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
         public override void OnDeserialization(object sender)
         {
             base.OnDeserialization(sender);
-            SetupSelections(SelectionTypeEnum.FileExtension);
+            SetupSelections(SelectionTypeEnum.Files_Exclusion);
         }
 
         public override FileExclusionSelections SystemFileExclusions
@@ -51,7 +51,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
 
         public override BackupMode[] BackupModes
         {
-            get { return new BackupMode[] { BackupMode.Standalone }; }
+            get { return new BackupMode[] { BackupMode.Overwrite }; }
         }
 
         public override bool UI_SupportsEngineOptions

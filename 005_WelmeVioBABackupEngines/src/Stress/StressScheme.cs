@@ -43,7 +43,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
                 "Stressed out",
                 "dummy",
                 BackupMethod.Full,
-                BackupMode.Normal,
+                BackupMode.Overwrite,
                 FrequencyType.Minutes,
                 false,
                 false,

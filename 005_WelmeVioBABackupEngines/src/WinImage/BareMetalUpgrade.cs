@@ -396,7 +396,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
         private bool IsImagingJobForSystemDriveWithNoBareMetal(BackupJob job)
         {
-            if (job == null || job.BackupEngine == null || job.BackupEngine.BackupEngineType != BackupEngineType.WinImage)
+            if (job == null || job.BackupEngine == null || job.BackupEngine.BackupEngineType != BackupEngineType.WinImageEngine)
                 return false;
 
             if (job.Selections == null || (job.Selections is WinImageEngineSelectionsCollection) == false)

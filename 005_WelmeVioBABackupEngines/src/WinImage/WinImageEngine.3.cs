@@ -76,7 +76,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage {
         /// <value>The default backup method</value>
         public override BackupMethod DefaultBackupMethod {
             get {
-                return BackupMethod.WinImageFullBackup;
+                return BackupMethod.Full;
             }
         }
         /// <summary>
@@ -85,7 +85,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage {
         /// <value>The default backup mode</value>
         public override BackupMode DefaultBackupMode {
             get {
-                return BackupMode.WinImage;
+                return BackupMode.Overwrite;
             }
         }
         /// <summary>
@@ -93,13 +93,13 @@ namespace WelmeVio.BA.BackupEngines.WinImage {
         /// </summary>
         public override BackupMethod[] BackupMethods {
             // Full image is the only method, which matches DefaultBackupMethod.
-            get { return new BackupMethod[] { BackupMethod.WinImageFullBackup }; }
+            get { return new BackupMethod[] { BackupMethod.Full }; }
         }
         /// <summary>
         /// Backup modes supported by this engine
         /// </summary>
         public override BackupMode[] BackupModes {
-            get { return new BackupMode[] { BackupMode.WinImage }; }
+            get { return new BackupMode[] { BackupMode.Overwrite }; }
         }
         /// <summary>
         /// Gets a value indicating whether [UI supports engine options].

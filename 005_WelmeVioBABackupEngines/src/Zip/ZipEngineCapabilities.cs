@@ -48,12 +48,12 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
       public override string BackupFileExtension { get { return ".zip"; } }
       public override bool SupportsOpenFilesOptions { get { return true; } }
-      public override BackupMethod DefaultBackupMethod { get { return BackupMethod.Zip; } }
-      public override BackupMode DefaultBackupMode { get { return BackupMode.Regular; } }
+      public override BackupMethod DefaultBackupMethod { get { return BackupMethod.Full; } }
+      public override BackupMode DefaultBackupMode { get { return BackupMode.Overwrite; } }
       /// <summary>
       /// Regular is the only mode offered, and it matches DefaultBackupMode.
       /// </summary>
-      public override BackupMode[] BackupModes { get { return new BackupMode[] { BackupMode.Regular }; } }
+      public override BackupMode[] BackupModes { get { return new BackupMode[] { BackupMode.Overwrite }; } }
       public override bool SupportsEncryption { get { return true; } }
       public override bool SupportsCompression { get { return true; } }
       public override bool UI_SupportsEngineOptions { get { return true; } }

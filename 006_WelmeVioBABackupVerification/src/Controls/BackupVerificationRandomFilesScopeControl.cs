@@ -8,7 +8,7 @@ using WelmeVio.Globalization;
 
 namespace WelmeVio.BA.BackupVerification.Controls
 {
-    public partial class BackupVerificationRandomFilesScopeControl : Windows.Forms.Components.SettingContainer
+    public partial class BackupVerificationRandomFilesScopeControl : WelmeVio.Windows.Forms.Components.SettingContainer
     {
         #region Static Constructors
         static BackupVerificationRandomFilesScopeControl()

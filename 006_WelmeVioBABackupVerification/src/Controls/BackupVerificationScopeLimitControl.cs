@@ -9,7 +9,7 @@ using WelmeVio.Windows.Forms.Components;
 
 namespace WelmeVio.BA.BackupVerification.Controls
 {
-    public partial class BackupVerificationScopeLimitControl : Windows.Forms.Components.SettingContainer
+    public partial class BackupVerificationScopeLimitControl : WelmeVio.Windows.Forms.Components.SettingContainer
     {
         [TargetedLocalizedSetting("chkScopeLimitEnabled", "Text")]
         private static string lsChkScopeLimitEnabledText = "Limit test restore job";

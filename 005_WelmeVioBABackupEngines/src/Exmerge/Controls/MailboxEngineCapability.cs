@@ -143,9 +143,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
                 resultLabel.Text = lsNotInstalled;
 
                 if (isRequested)
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Warning);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.MajorWarning);
                 else
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Unused);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Skipped);
 
                 if (automaticInstallationPossible)
                     installHelpLinkLabel.Text = lsInstallNow;
@@ -157,9 +157,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
                 resultLabel.Text = lsNotAvailable;
 
                 if (isRequested)
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Error);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Failure);
                 else
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Warning);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.MajorWarning);
 
                 installHelpLinkLabel.Text = lsHelp;
             }
@@ -196,7 +196,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
             {
                 resultLabel.Text = lsInstalled;
 
-                resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.OKay);
+                resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Success);
 
                 installHelpLinkLabel.Text = lsHelp;
             }
@@ -205,9 +205,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
                 resultLabel.Text = lsNotInstalled;
                 
                 if (isRequested)
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Warning);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.MajorWarning);
                 else
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Unused);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Skipped);
 
                 installHelpLinkLabel.Text = lsInstallHelp;
             }
@@ -216,9 +216,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
                 resultLabel.Text = lsNotAvailable;
                         
                 if (isRequested)
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Error);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Failure);
                 else
-                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Warning);
+                    resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.MajorWarning);
                 
                 installHelpLinkLabel.Text = lsHelp;
             }

@@ -139,9 +139,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
 				this.resultLabel.Text = lsNotInstalled;
 				// A missing but installable requirement is an error only when it was requested.
 				if (isRequested)
-					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Error);
+					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Failure);
 				else
-					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Warning);
+					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.MajorWarning);
 
 				this.installHelpLinkLabel.Text = lsInstallHelp;
 			}
@@ -150,9 +150,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
 				this.resultLabel.Text = lsNotAvailable;
 
 				if (isRequested)
-					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Fatal);
+					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Failure);
 				else
-					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Error);
+					this.resultPictureBox.Image = ResultImages.GetImage(ResultImagesType.Failure);
 
                 this.installHelpLinkLabel.Text = lsHelp;
 			}

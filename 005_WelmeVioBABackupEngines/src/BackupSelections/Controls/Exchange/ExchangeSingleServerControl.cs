@@ -198,7 +198,7 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
         {
             if (logon.IsEmpty)
             {
-                this.pictureAccessability.BackgroundImage = ResultImages.GetImage(ResultImagesType.error_16);
+                this.pictureAccessability.BackgroundImage = ResultImages.GetImage(ResultImagesType.Failure);
                 this.labelAccessability.Text = lsServerNotAccessible;
             }
             else
@@ -209,12 +209,12 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
                     // this kind is shown as not supported even when a logon reached it.
                     if (this.MailboxSelection.Server.Is2013or2016)
                     {
-                        this.pictureAccessability.BackgroundImage = ResultImages.GetImage(ResultImagesType.error_16);
+                        this.pictureAccessability.BackgroundImage = ResultImages.GetImage(ResultImagesType.Failure);
                         this.labelAccessability.Text = lsNotSupported;
                     }
                     else
                     {
-                        this.pictureAccessability.BackgroundImage = ResultImages.GetImage(ResultImagesType.ok_16);
+                        this.pictureAccessability.BackgroundImage = ResultImages.GetImage(ResultImagesType.Success);
                         this.labelAccessability.Text = lsServerAccessibleAsUser;
 
                         //fallback
