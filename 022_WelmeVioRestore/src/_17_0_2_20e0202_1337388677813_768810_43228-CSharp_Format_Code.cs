@@ -607,17 +607,13 @@ namespace WelmeVio.Restore
 						case WelmeVio.Replicator.TreeReplicator.TaskOutcome.Succeeded:
 							break;
 
-						case WelmeVio.Replicator.TreeReplicator.TaskOutcome.AlreadyExists:
-							break;
-
 						default:
 							OnError(originalPath, new RsyncRestoreError(rmExitCode));
 
 							break;
 					}
 
-					// AlreadyExists counts as no error, yet it still marks the directory as failed
-					// for the VSS manager, because only Success is treated as complete.
+					// Any outcome but Succeeded marks the directory as failed for the VSS manager.
 					if (outcome != WelmeVio.Replicator.TreeReplicator.TaskOutcome.Succeeded) {
 						vssRestoreManager.SetDirectoryFailed(originalPath);
 					}

@@ -772,14 +772,14 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		}
 
 		/// <summary>
-		/// Marks the restore as skipped and closes every task with Skipped. CheckType.None adds no
+		/// Marks the restore as skipped and closes every task as Cancelled. CheckType.None adds no
 		/// report line.
 		/// </summary>
 		void Skip(ResponseType response, CheckType problem)
 		{
-			result = TreeReplicator.TaskOutcome.Skipped;
+			result = TreeReplicator.TaskOutcome.Cancelled;
 			foreach (WelmeVio.Restore.RestoreTask rt in GetTasks())
-				OnEndTask(rt, TreeReplicator.TaskOutcome.Skipped);
+				OnEndTask(rt, TreeReplicator.TaskOutcome.Cancelled);
 			OnProgressUpdate(response.ToString(), false);
 			switch (problem)
 			{
@@ -1111,13 +1111,13 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 
 		/// <summary>
 		/// Sets cancelled, which the registered restorer can read through IGetCancelProperty.
-		/// Callers then call Skip too, so tasks get Skipped twice.
+		/// Callers then call Skip too, so tasks get Cancelled twice.
 		/// </summary>
 		public void Abort()
 		{
 			cancelled = true;
 			Skip(WelmeVio.BA.Restore.Sources.ResponseType.Abort, CheckType.None);
-			result = TreeReplicator.TaskOutcome.Skipped;
+			result = TreeReplicator.TaskOutcome.Cancelled;
 			OnProgressUpdate(lsRestoreAborted, false);
 			OnReportItem(new ReportEventArgs(string.Format(lsAbortedRestore, Catalogue.JobName, Catalogue.Label), string.Empty, result, category));
 
