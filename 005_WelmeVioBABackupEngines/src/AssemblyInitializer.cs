@@ -65,7 +65,7 @@ namespace WelmeVio.BA.BackupEngines
       // Verifiers are keyed by the FileCatalogue BackupEngineType, not the one used above; only
       // copy, image and archive backups get one here.
       BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.FileCopy, () => new FileCopyIntegrityVerifier());
-      BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.WinImageEngine, () => new WinImageEngineVerifier());
+      BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Imaging, () => new WinImageEngineVerifier());
       BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Zip,      () => new ZipIntegrityVerifier());
     }
 

@@ -145,7 +145,7 @@ namespace WelmeVio.BA.Executor
 			try
 			{
 				ExceptionSection section = new ExceptionSection();
-				section.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.Key_BAC744_CannotRunAnotherInstance,string.Empty,string.Empty));
+				section.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_UNABLE_TO_ACQUIRE_MUTEX,string.Empty,string.Empty));
 				// The report must exist before AddReportSection is called, because that method
 				// writes into execution.BackupReport.
 				this.execution.BackupReport = new BackupReport(this.executionKey);
@@ -338,7 +338,7 @@ namespace WelmeVio.BA.Executor
 				else
 				{
 					this.report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical,
-															BackupConditionEnum.Key_BAC001_A_generic_error_has_occurred_while_running_your_backup,
+															BackupConditionEnum.UNHANDLED_EXCEPTION_EXECUTOR,
 															this.initializeException.ToString(),
 															"Initialise failure"));
 				}
@@ -480,7 +480,7 @@ namespace WelmeVio.BA.Executor
 
 			// For S3 destinations the display path is used. For others the destination path is
 			// used. If the destination has no path, the engine's storage name is kept.
-			if (this.destination.DestinationType == DestinationType.AwsS3Drive)
+			if (this.destination.DestinationType == DestinationType.Cloud_AWS)
 			{
 				storageName = destinationWithPath?.DisplayPath ?? storageName;
 			}

@@ -385,7 +385,7 @@ namespace WelmeVio.BA.Executor
 
                     // Raise a warning if the failed login aborts the backup (the user gets a notification)
                     if (!ignoreErrors)
-                        section.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.NetworkLoginHasFailed, string.Empty, string.Empty));
+                        section.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.NETWORK_CONNECT_FAILED, string.Empty, string.Empty));
                 }
                 else
                 {
@@ -406,7 +406,7 @@ namespace WelmeVio.BA.Executor
                 LogUnhandledException("ConnectNetworkLogins", ex);
                 thisActivity.End(ActivityStatus.Error, default(DateTime));
                 ExceptionSection errorSection = new ExceptionSection();
-                errorSection.AddException(BackupConditionEnum.BackupExceptionOccured, ex);
+                errorSection.AddException(BackupConditionEnum.UNHANDLED_EXCEPTION_EXECUTOR, ex);
                 this.AddReportSection(errorSection);
                 // The same ignore setting decides whether an exception here aborts the backup.
                 return ignoreErrors;
@@ -423,9 +423,7 @@ namespace WelmeVio.BA.Executor
             // check only selections that are marked as active
             if (selection.HasActiveSelections)
             {
-                // The call asks for an exception when a selection has no backup selections. Any
-                // exception is caught by the caller, which aborts the run.
-                selection.TestRuntimeSelections(out var conditions, throwExceptionIfNoBackupSelections: true);
+                selection.TestRuntimeSelections(out var conditions);
 
                 validSelectionCount += selection.ValidRuntimeSelections.Count;
                 
@@ -500,7 +498,7 @@ namespace WelmeVio.BA.Executor
                 // The no-selections condition is always written to the report in this case.
                 if (validSelectionCount == 0)
                 {
-                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.NoSelectionsDefinedForBackup, "", "TestRuntimeSelections"));
+                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.NO_VALID_SELECTIONS_TO_BACKUP, "", "TestRuntimeSelections"));
                     status = ActivityStatus.Error;
                     includeSection = true;
 
@@ -549,7 +547,7 @@ namespace WelmeVio.BA.Executor
 
                                 if (recoveredGuestsLeft.Count > 0)
                                 {
-                                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.RecoveredGuestsInHyperVMachineBackupSelections, this.ConvertListToString(recoveredGuestsLeft), "TestRuntimeSelections"));
+                                    selectionCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.CANNOT_BACKUP_RAPIDLY_RECOVERED_GUEST, this.ConvertListToString(recoveredGuestsLeft), "TestRuntimeSelections"));
                                     status = ActivityStatus.Error;
                                     includeSection = true;
                                     // Abort backup
@@ -571,7 +569,7 @@ namespace WelmeVio.BA.Executor
                 this.LogUnhandledException("TestRuntimeSelections", ex);
                 thisActivity.End(ActivityStatus.Error, default(DateTime));
                 ExceptionSection errorSection = new ExceptionSection();
-                errorSection.AddException(BackupConditionEnum.BackupExceptionOccured, ex);
+                errorSection.AddException(BackupConditionEnum.UNHANDLED_EXCEPTION_EXECUTOR, ex);
                 this.AddReportSection(errorSection);
 
                 // abort because of an unexpected exception
@@ -598,7 +596,7 @@ namespace WelmeVio.BA.Executor
                 {
                     ExceptionSection exceptionSection = new ExceptionSection();
                     exceptionSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical,
-                        BackupConditionEnum.DemoHasExpired, string.Empty, string.Empty));
+                        BackupConditionEnum.BETA_VERSION_EXPIRED, string.Empty, string.Empty));
                     this.AddReportSection(exceptionSection);
                     return false;
                 }
@@ -612,7 +610,7 @@ namespace WelmeVio.BA.Executor
             {
                 this.LogUnhandledException("RunEngineWorkflow", ex);
                 ExceptionSection errorSection = new ExceptionSection();
-                errorSection.AddException(BackupConditionEnum.BackupExceptionOccured, ex);
+                errorSection.AddException(BackupConditionEnum.UNHANDLED_EXCEPTION_EXECUTOR, ex);
                 this.AddReportSection(errorSection);
                 return false;
             }
@@ -657,7 +655,7 @@ namespace WelmeVio.BA.Executor
                     String netResultMessage = String.Empty;
 
                     netResult = network.NetDisconnect();
-                    netResultMessage = WelmeVio.SupportedApplications.Security.GetErrorMessage(netResult);
+                    netResultMessage = GlobalSelections.Security.GetErrorMessage(netResult);
 
                     if (netResult == 0)
                     {
@@ -667,7 +665,7 @@ namespace WelmeVio.BA.Executor
                     {
                         atLeastOneFailed = true;
                         section.AddUnsuccessful(network.UNCPath);
-                        section.AddCondition(new BackupCondition(0, BackupConditionEnum.CouldNotDeleteNetworkSecurityContext, network.UNCPath, "Executor DisconnectNetworkLogins"));
+                        section.AddCondition(new BackupCondition(0, BackupConditionEnum.NETWORK_DISCONNECT_FAILED, network.UNCPath, "Executor DisconnectNetworkLogins"));
                         this.LogError(ErrorLevel.Warning, LogCategory.ErrorDisconnectingNetworkLogins, string.Format(ExecutorBase.lsError0DisconnectingFrom12, netResult, network, netResultMessage));
                     }
                     uncDone.Add(network.UNCPath);
@@ -691,7 +689,7 @@ namespace WelmeVio.BA.Executor
                 LogUnhandledException("DisconnectNetworkLogins", ex);
                 thisActivity.End(ActivityStatus.Error, default(DateTime));
                 ExceptionSection errorSection = new ExceptionSection();
-                errorSection.AddException(BackupConditionEnum.BackupExceptionOccured, ex);
+                errorSection.AddException(BackupConditionEnum.UNHANDLED_EXCEPTION_EXECUTOR, ex);
                 this.AddReportSection(errorSection);
             }
         }
