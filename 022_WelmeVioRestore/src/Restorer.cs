@@ -234,11 +234,19 @@ namespace WelmeVio.Restore
 
         #region Restore
         /// <summary>
-        /// Runs the inner restorer's hooks and this restore, then reports each VSS component's
-        /// outcome and that the restore completed.
+        /// Runs the restore between its hooks with the selected writers told before and after,
+        /// then reports each VSS component's outcome and that the restore completed. The files an
+        /// inner restorer brings back first are added to the totals.
         /// </summary>
         public void Restore()
         {
+            if (InnerRestorer != null)
+            {
+                int innerItems;
+                ulong innerBytes = InnerRestorer.GetRestoreSize(out innerItems);
+                AddToTotals?.Invoke(innerItems, innerBytes);
+            }
+
             IVssRestoreManager vssRestoreManager = CreateVssRestoreManager();
             vssRestoreManager.AttemptingServiceStart += (s, e) => AttemptingServiceStart?.Invoke(this, e);
             vssRestoreManager.AttemptingServiceStop += (s, e) => AttemptingServiceStop?.Invoke(this, e);
@@ -283,7 +291,6 @@ namespace WelmeVio.Restore
                 items++;
                 size += kvp.Value.Size;
             }
-            AddToTotals?.Invoke(items, size);
             return size;
         }
 
