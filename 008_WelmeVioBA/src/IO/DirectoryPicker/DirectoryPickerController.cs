@@ -390,7 +390,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
                 if (destinationRoot != null) {
                     // Can't choose a destination with the drive.
                     if (destinationRoot is BackupDestinations.DecoratedDestination) {
-                        destinationRoot = destinationRoot.InnerDestination;
+                        destinationRoot = destinationRoot.InnerDestination as BackupDestinations.BackupDestination;
                     }
                     else if (destinationRoot is FileCatalogue.IBackupDestinationWithDestinationPath) {
                         string destinationRootPath = ((FileCatalogue.IBackupDestinationWithDestinationPath)destinationRoot).DestinationPath;
