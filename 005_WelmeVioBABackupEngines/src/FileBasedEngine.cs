@@ -1074,7 +1074,7 @@ namespace WelmeVio.BA.BackupEngines
 				catch (UnauthorizedAccessException ae)
 				{
 					EventLog.LogUnhandledException(thisLogCategory.Category, "CF", ae);
-					condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.AccessDenied, ae.Message, ae.GetType().ToString());
+					condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_FILE_ACCESS_DENIED, ae.Message, ae.GetType().ToString());
 				}
 				catch (IOException ioe)
 				{

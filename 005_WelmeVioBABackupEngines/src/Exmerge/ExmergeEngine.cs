@@ -751,7 +751,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
             BackupReports.InformationSection.AddCondition(
                 new BackupCondition(
                     mailboxDeprecationSeverity,
-                    BackupConditionEnum.GeneralWarning,
+                    BackupConditionEnum.WINIMAGE_GENERAL_WARNING,
                     lsMailboxProtectionDeprecation,
                     "Mailbox Engine"));
 

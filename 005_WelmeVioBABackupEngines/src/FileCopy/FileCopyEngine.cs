@@ -34,7 +34,7 @@ using WelmeVio.Logging;
 using WelmeVio.Preferences;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.BackupStreams;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Restore.HyperV;
 using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
@@ -424,7 +424,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             if (instructions.Destination is IBackupDestinationWithDestinationPath && instructions.targetPath.IsEmpty)
             {
                 BackupReportSection report = CreateBackupReportSection();
-                BackupConditionEnum sourceProblem = (instructions.Destination is BackupDestinations.Fixed.ISCSI) ? BackupConditionEnum.ISC_MediumUnavailable : BackupConditionEnum.FP_TargetPathIsEmpty;
+                BackupConditionEnum sourceProblem = (instructions.Destination is BackupDestinations.Fixed.ISCSI) ? BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE : BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, sourceProblem));
                 LogError(ErrorLevel.Error, "", "targetPath is empty in DoTheBackup - aborting backup");
             }
@@ -465,7 +465,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             if (instructions.SourcePaths.Count == 0)
             {
                 BackupReportSection genericReport = CreateBackupReportSection();
-                genericReport.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BL_NoSelections, string.Empty, LogCategory.Category));
+                genericReport.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.NO_VALID_SELECTIONS_TO_BACKUP, string.Empty, LogCategory.Category));
 
                 return;
             }
@@ -790,7 +790,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             }
             catch (Exception ex)
             {
-                LogError(ErrorLevel.Warning, BackupConditionEnum.UB_Catalogue_Backup_Change_Mode, ex);
+                LogError(ErrorLevel.Warning, BackupConditionEnum.PARENT_BACKUP_CATALOGUE_ACCESS_FAILURE, ex);
             }
 
             try
@@ -800,7 +800,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 // failed and the volume activities are skipped afterwards.
                 if (instructions.useVss && !IsVssEnabled())
                 {
-                    BackupConditionEnum problem = BackupConditionEnum.FB_ERROR_USING_VSS;
+                    BackupConditionEnum problem = BackupConditionEnum.VSS_DISABLED;
                     report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, problem));
                     LogError(ErrorLevel.Error, problem);
 
@@ -859,7 +859,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             }
             catch (TreeReplicator.TouchDestinationException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_MediumUnavailable;
+                BackupConditionEnum condition = BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, ex.Message));
                 LogError(ErrorLevel.Error, condition, ex);
@@ -867,56 +867,56 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
             catch (TreeReplicator.DiskFullException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_MediumFull;
+                BackupConditionEnum condition = BackupConditionEnum.BACKUP_INSUFFICIENT_SPACE;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.DeviceNotExistException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_MediumUnavailable;
+                BackupConditionEnum condition = BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.PrivilegeNotHeldException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_MediumAccessDenied;
+                BackupConditionEnum condition = BackupConditionEnum.BACKUP_FILE_ACCESS_DENIED;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (UnauthorizedAccessException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_MediumAccessDenied;
+                BackupConditionEnum condition = BackupConditionEnum.BACKUP_FILE_ACCESS_DENIED;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , ex.Message, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.InvalidHandleException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorInvalidHandle;
+                BackupConditionEnum condition = BackupConditionEnum.INVALID_HANDLE;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.BadNetpathException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorBadNetpath;
+                BackupConditionEnum condition = BackupConditionEnum.BAD_NETPATH;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.NetnameDeletedException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorNetnameDeleted;
+                BackupConditionEnum condition = BackupConditionEnum.NETNAME_DELETED;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (TreeReplicator.NetworkAccessDeniedException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_TreeReplicatorNetworkAccessDenied;
+                BackupConditionEnum condition = BackupConditionEnum.NETWORK_ACCESS_DENIED;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
@@ -928,7 +928,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 // instead and the error count is not blamed.
                 if (replicator.InvalidatedVolumes.Count == 0)
                 {
-                    BackupConditionEnum condition = BackupConditionEnum.FB_TooManyErrors;
+                    BackupConditionEnum condition = BackupConditionEnum.TOO_MANY_ERRORS;
                     report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                         , string.Empty, String.Empty));
                     LogError(ErrorLevel.Error, condition, ex);
@@ -939,27 +939,27 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             }
             catch (TreeReplicator.CrcException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_CrcFail;
+                BackupConditionEnum condition = BackupConditionEnum.BACKUP_CRC_ERROR;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , string.Empty, String.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (ConcurrentCSVBackupException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_ConcurrentCSVFilePath;
+                BackupConditionEnum condition = BackupConditionEnum.CANNOT_RUN_CONCURRENT_CSV_BACKUP;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition
                     , ex.Message, string.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (PrepareCSVException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_PrepareCSV;
+                BackupConditionEnum condition = BackupConditionEnum.CANNOT_PREPARE_CLUSTER_SHARED_VOLUME;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition, ex.Message, string.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
             catch (ClusterException ex)
             {
-                BackupConditionEnum condition = BackupConditionEnum.FB_ClusterError;
+                BackupConditionEnum condition = BackupConditionEnum.CANNOT_PROCESS_CLUSTER_SHARED_VOLUME;
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition, ex.Message, string.Empty));
                 LogError(ErrorLevel.Error, condition, ex);
             }
@@ -976,7 +976,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 if (replicator.InvalidatedVolumes.Count > 0)
                 {
                     string vols = string.Join(", ", replicator.InvalidatedVolumes.Select(v => v.ToString()));
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.UB_VolumeSnapshotDeletedDuringBackup,
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.VSS_SNAPSHOT_DELETED_BY_VSS,
                         string.Format(lsVssSnapshotDeletedDuringBackup, vols), string.Empty));
                 }
                 else
@@ -984,7 +984,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                     TreeReplicator.CopyErrorState.Value sourceCopyErrorState = replicator.SourceCopyErrorState.State;
                     if (!maxErrorsExceeded && sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.Error)
                     {
-                        report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.FB_SourceHadErrors, string.Empty, string.Empty));
+                        report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_SOURCE_READ_ERROR, string.Empty, string.Empty));
                     }
                     else if (sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.Aborted)
                     {
@@ -994,7 +994,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 TreeReplicator.CopyErrorState.Value destinationCopyErrorState = replicator.DestinationCopyErrorState.State;
                 if (!maxErrorsExceeded && destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.Error)
                 {
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.FB_DestinationHadErrors, string.Empty, string.Empty));
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_DESTINATION_DEVICE_ERROR, string.Empty, string.Empty));
                 }
                 else if (destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.Aborted)
                 {
@@ -1005,7 +1005,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 // or both aborted.
                 if (innerQuit | outerQuit)
                 {
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.FB_BackupAbandoned, string.Empty, string.Empty));
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.USER_CANCELLED_BACKUP, string.Empty, string.Empty));
                 }
 
                 // The log is finalised and caches are deactivated even after a failure. Each
@@ -1026,7 +1026,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				{
 					foreach (string missedVms in instructions.CSVCollection.ListOfVmMissedBackupInHtml)
 					{
-						var problem = BackupConditionEnum.FB_CSV_HAS_VM_MISSED_BACKUP;
+						var problem = BackupConditionEnum.VM_MISSED_BACKUP;
 						foreach (var vssApplicationSection in BackupReports.VssApplicationsSection)
 						{
 							vssApplicationSection.AddHyperVCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, missedVms, "CSV Backup"));
@@ -1045,7 +1045,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				}
 				catch (Exception e)
 				{
-					var problem = BackupConditionEnum.FB_CSV_HAS_VM_MISSED_BACKUP;
+					var problem = BackupConditionEnum.VM_MISSED_BACKUP;
 					foreach (var vssApplicationSection in BackupReports.VssApplicationsSection)
 					{
 						vssApplicationSection.AddHyperVCondition(new BackupCondition(BackupConditionSeverity.Critical, problem, e.Message, "CSV Backup"));
@@ -1286,21 +1286,21 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 switch(error.Key)
                 {
                     case QuickRestorePointsError.ParentForDifferencingVHDxIMissing:
-                        condition = BackupConditionEnum.FB_CSV_QUICK_RESTORE_POINT_PARENT_VHD_MISSING;
+                        condition = BackupConditionEnum.CANNOT_REPARENT_DIFFERENCING_VHD_FOR_QUICK_RESTORE;
                         break;
                     case QuickRestorePointsError.ParentForDifferencingVHDxIsNotVHDx:
-                        condition = BackupConditionEnum.FB_CSV_QUICK_RESTORE_POINT_PARENT_VHD_NOT_VHDX;
+                        condition = BackupConditionEnum.VHD_API_NOT_AVAILABLE_FOR_CREATING_QUICK_RESTORE_POINTS;
                         break;
                     case QuickRestorePointsError.ParentForDifferencingVHDxIsInvalid:
-                        condition = BackupConditionEnum.FB_CSV_QUICK_RESTORE_POINT_PARENT_VHD_INVALID;
+                        condition = BackupConditionEnum.CANNOT_CREATE_DIFFERENCING_VHD_FOR_QUICK_RESTORE;
                         break;
                     // Both "missing" and "invalid" parent errors map to the invalid-parent
                     // condition.
                     case QuickRestorePointsError.ParentForDifferencingVHDxIsMissing:
-                        condition = BackupConditionEnum.FB_CSV_QUICK_RESTORE_POINT_PARENT_VHD_INVALID;
+                        condition = BackupConditionEnum.CANNOT_CREATE_DIFFERENCING_VHD_FOR_QUICK_RESTORE;
                         break;
                     default:
-                        condition = BackupConditionEnum.FB_CSV_QUICK_RESTORE_POINT_UNABLE_TO_CREATE;
+                        condition = BackupConditionEnum.CANNOT_CREATE_QUICK_RESTORE_POINTS_FOR_CSV_BACKUP;
                         break;
                 }
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, condition, error.Value, "QuickRestorePoints"));
@@ -1377,7 +1377,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				BackupConditionEnum problem;
 				// A missing licence stops the workflow before any copy. Nearing expiry only adds a
 				// warning or information condition.
-				if (!DoLicenseCheck(instructions.Destination, BACapabilities.FileReplication, BackupConditionEnum.LIC_FileReplicationCapabilityMissing, BackupConditionEnum.LIC_FileCopyCapabilityMissing, out problem))
+				if (!DoLicenseCheck(instructions.Destination, BACapabilities.FileReplication, BackupConditionEnum.LICENSE_MISSING_FILECOPY_ENGINE, BackupConditionEnum.LICENSE_NOT_AVAILABLE_FILECOPY_ENGINE, out problem))
 				{
 					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, problem));
 	                LogMethodEnd(false);
@@ -1387,12 +1387,12 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				// there is no capability warning.
 				if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.FileReplication))
 				{
-					problem = BackupEngine.AdjustConditionForAlternateEdition(BackupConditionEnum.LIC_FileReplicationNearingDeactivation, BackupConditionEnum.LIC_NearingDeactivation, BACapabilities.FileReplication);
+					problem = BackupEngine.AdjustConditionForAlternateEdition(BackupConditionEnum.LICENSE_TRIAL_FILECOPY_ENGINE, BackupConditionEnum.LICENSE_TRIAL_FILECOPY_ENGINE_DESKTOP, BACapabilities.FileReplication);
 					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem));
 				}
 				else if(BALicenseManager.GetInstance().IsWarningPeriodForSubscription())
 				{
-					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.LIC_NearingSubscriptionDeactivation));
+					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.LICENSING_WARNING_WFH_SUBSCRIPTION_EXPIRY));
 				}
 
                 AddBackupCareLicenseWarnings(LicenseSection);
@@ -1443,7 +1443,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                     instructions.SetupHardware(instructions.Destination, instructions.Medium);
                     if(instructions.targetPath.IsEmpty)
                     {
-                        BackupConditionEnum sourceProblem = (instructions.Destination is BackupDestinations.Fixed.ISCSI) ? BackupConditionEnum.ISC_MediumUnavailable : BackupConditionEnum.FP_TargetPathIsEmpty;
+                        BackupConditionEnum sourceProblem = (instructions.Destination is BackupDestinations.Fixed.ISCSI) ? BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE : BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE;
                         destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, sourceProblem));
                         LogError(ErrorLevel.Error, "", "targetPath is empty in StepDestinationCheck - aborting backup");
                     }
@@ -1464,7 +1464,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
                         if (!destinationCapabilities.DestinationExists)
                         {
-                            BackupConditionEnum problem = BackupConditionEnum.FB_TargetPathDoesNotExist;
+                            BackupConditionEnum problem = BackupConditionEnum.BACKUP_DIRECTORY_DOES_NOT_EXIST;
                             destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, problem, instructions.targetPath.LogicalPath));
                             LogError(ErrorLevel.Error, problem);
                         }
@@ -1476,28 +1476,28 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                             if (instructions.copyNTFSAttrsForThisBackup && !destinationCapabilities.BackupWriteDirectory)
                             {
                                 instructions.copyNTFSAttributesEnum = CopyNTFSAttributesEnum.Never;
-                                BackupConditionEnum problem = BackupConditionEnum.FB_BackupWriteNotSupported;
+                                BackupConditionEnum problem = BackupConditionEnum.DESTINATION_DOES_NOT_SUPPORT_COPYING_NTFS_ATTRIBUTES;
                                 destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
                             if (instructions.singleInstanceStore && !destinationCapabilities.SupportsHardLinks)
                             {
                                 instructions.singleInstanceStore = false;
-                                BackupConditionEnum problem = BackupConditionEnum.FB_HardLinksNotSupported;
+                                BackupConditionEnum problem = BackupConditionEnum.DESTINATION_DOES_NOT_SUPPORT_SINGLE_INSTANCE_STORE;
                                 destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
                             if (instructions.preserveHiddenAttribute && !destinationCapabilities.SupportsHiddenAttribute)
                             {
                                 instructions.preserveHiddenAttribute = false;
-                                BackupConditionEnum problem = BackupConditionEnum.FB_SetHiddenAttributesNotSupported;
+                                BackupConditionEnum problem = BackupConditionEnum.DESTINATION_DOES_NOT_SUPPORT_HIDDEN;
                                 destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
                             if (instructions.preserveSystemAttribute && !destinationCapabilities.SupportsSystemAttribute)
                             {
                                 instructions.preserveSystemAttribute = false;
-                                BackupConditionEnum problem = BackupConditionEnum.FB_SetSystemAttributesNotSupported;
+                                BackupConditionEnum problem = BackupConditionEnum.DESTINATION_DOES_NOT_SUPPORT_SYSTEM;
                                 destCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, problem, instructions.targetPath.LogicalPath));
                                 LogError(ErrorLevel.Warning, problem);
                             }
@@ -1642,7 +1642,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			catch (Exception ex)
 			{
 				success = false;
-				LogError(ErrorLevel.Warning, BackupConditionEnum.FPD_MediaUsage_Error, ex);
+				LogError(ErrorLevel.Warning, BackupConditionEnum.MEDIA_USAGE_CANNOT_COMPILE, ex);
 			}
 
 			if (instructions.targetPath.IsEmpty == false)
@@ -1677,7 +1677,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 							if (fileCopySection != null)
 								fileCopySection.AddCondition(
 									new BackupCondition(BackupConditionSeverity.MajorWarning,
-														BackupConditionEnum.FILE_CANCELLED1,
+														BackupConditionEnum.USER_CANCELLED_BACKUP,
 														String.Empty,
 														LogCategory.Category));
 
@@ -1710,7 +1710,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 	        var fileCopySection = BackupReports.FileCopySection.FromMaybe(default(FileCopySection));
 	        if (fileCopySection != null)
 				fileCopySection.AddCondition(
-                    new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.FB_DirSizeTimeOut,
+                    new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.MEDIA_USAGE_TIMEOUT,
                         String.Empty, LogCategory.Category));
 			
             EventLog.AlternateLog("FileCopyEngine", "DirSize calculation timed out or failed.");
@@ -1899,7 +1899,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			try
 			{
 				ExceptionSection extra = null;
-				ExecuteWorkflowSteps(skip, myActivities, q, BackupConditionEnum.BL_ExceptionOccured, ref extra);
+				ExecuteWorkflowSteps(skip, myActivities, q, BackupConditionEnum.UNHANDLED_EXCEPTION_FILE_COPY_ENGINE, ref extra);
 				if (extra != null)
 					BackupReports.Exceptions = extra;
 			}

@@ -821,9 +821,9 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 						this.LogError( ErrorLevel.Critical, cond, e );
 					}
 					catch ( DiskFullException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.DiskFull, string.Empty, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.BACKUP_INSUFFICIENT_SPACE, string.Empty, string.Empty ) );
 
-						this.LogError( ErrorLevel.Critical, BackupConditionEnum.DiskFull, e );
+						this.LogError( ErrorLevel.Critical, BackupConditionEnum.BACKUP_INSUFFICIENT_SPACE, e );
 					}
 					catch ( DeviceNotExistException e ) {
 						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.DiskRemoved, string.Empty, string.Empty ) );
@@ -1432,7 +1432,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 				return BackupConditionEnum.RsyncExitCode_9997_TreeReplicatorCreateDirectoryFailed;
 
 			case RsyncExitCode.DiskFull:
-				return BackupConditionEnum.DiskFull;
+				return BackupConditionEnum.BACKUP_INSUFFICIENT_SPACE;
 
 			case RsyncExitCode.DataTransferFailed:
 				return BackupConditionEnum.RsyncExitCode_9988_DataTransferFailed;
@@ -1839,7 +1839,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			if ( cancel ) {
 				this.LogDebug( "Rsync Engine cancelled" );
 				FlexibleBADaemonProxy.Instance.Jobs.AcknowledgeCancelJobExecution( this.executionKey );
-				report.AddCondition( new BackupCondition( BackupConditionSeverity.MinorWarning, BackupConditionEnum.BackupUserCancelled, string.Empty, this.LogCategory.Category) );
+				report.AddCondition( new BackupCondition( BackupConditionSeverity.MinorWarning, BackupConditionEnum.USER_CANCELLED_BACKUP, string.Empty, this.LogCategory.Category) );
 			}
 		}
 		

@@ -763,7 +763,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		{
 			string desc = "The NTFS streams of " + filePath +
 						  " is greater than 64 KB and not stored in the zip archive";
-			BackupConditionEnum code = BackupConditionEnum.ZipNTFSStreamsTooLong;
+			BackupConditionEnum code = BackupConditionEnum.ZIP_NTFS_STREAMS_TOO_LONG;
 
 			NTFSStreamsTooLong = true;
 			LogError(ErrorLevel.Minor, code.ToString(), desc);
@@ -2269,7 +2269,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.MajorWarning,
-					BackupConditionEnum.ZipNTFSStreamsTooLong,
+					BackupConditionEnum.ZIP_NTFS_STREAMS_TOO_LONG,
 					ntfsStreamsTooLong, string.Empty));
 			}
 
