@@ -3001,6 +3001,42 @@ namespace WelmeVio.BA.BackupReporting
 
         #endregion ----- Backup integrity validation errors (8200-8299) -----
 
+        #region ----- Optical discs and disc writing (7500-7599) -----
+        [Description("Successful")]
+        SUCCESSFUL = 0,
+
+        [Description("The optical drive cannot be found, or access to it was denied.")]
+        OPTICAL_CANNOT_FIND_DRIVE_OR_ACCESS_DENIED = 7500,
+
+        [Description("There is no disc in the optical drive.")]
+        OPTICAL_NO_DISK_IN_DRIVE = 7501,
+
+        [Description("The disc in the optical drive is not the one expected.")]
+        OPTICAL_WRONG_DISC = 7502,
+
+        [Description("The disc in the optical drive is not recognized.")]
+        OPTICAL_UNRECOGNIZED_DISC = 7503,
+
+        [Description("There is not enough space on the disc to write the backup.")]
+        REPLICATE_BURN_NOT_ENOUGH_SPACE = 7510,
+
+        [Description("No disc writer was found.")]
+        REPLICATE_BURN_NO_DRIVE = 7511,
+
+        [Description("No disc is inserted in the disc writer.")]
+        REPLICATE_BURN_NO_DISC_INSERTED = 7512,
+
+        [Description("Erasing the disc failed.")]
+        REPLICATE_BURN_ERASE_FAILED = 7513,
+
+        [Description("Writing the disc failed.")]
+        REPLICATE_BURN_BURN_FAILED = 7514,
+
+        [Description("An error occurred while writing the disc.")]
+        REPLICATE_BURN_ERROR_GENERIC = 7515,
+
+        #endregion ----- Optical discs and disc writing (7500-7599) -----
+
         #region ----- Service notifications (9000-9099) -----
         [Description("Service not contactable.")]
         SERVICE_NOT_CONTACTABLE = 9000,
