@@ -194,7 +194,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
             EnableParallelExecution = true;
             // A null value defaults to a VSS snapshot, so UseVss is true unless the caller picks
             // another open file manager.
-            _openFileSettings = openFileSettings ?? new OpenFileSettings {OFM = BackupJobs.OpenFileManagerType.VssSnapshot};
+            _openFileSettings = openFileSettings ?? new OpenFileSettings {OFM = BackupJobs.OpenFileManagerType.VSS};
             _runtimeInstance  = runtimeInstance;
             _destination      = destination;
             _medium           = medium;
@@ -411,7 +411,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
         /// true if the engine should use vss files as a subset of the selections
         /// false if use selections as they were provided into engine
         /// </summary>
-        private bool UseVss => _openFileSettings?.OFM == OpenFileManagerType.VssSnapshot;
+        private bool UseVss => _openFileSettings?.OFM == OpenFileManagerType.VSS;
 
         /// <summary>
         ///     The files from the VSS backup using Raw VSS

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using WelmeVio.Collections;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Drawing;
@@ -563,7 +564,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 // A null VssSelections counts as no system state. Line 579 does dereference
                 // VssSelections, though, and relies on it having been set.
                 bool systemStateExists = (instructions.VssSelections != null ? instructions.VssSelections.SystemStateSelected : false);
-                BackupReports.Recovery = new RecoverySection(false, false, BackupEngineType.FileCopy, RecoverySection.HardwareType.Unknown, systemStateExists, false, false, false);
+                BackupReports.Recovery = new RecoverySection(false, false, BackupEngineType.FileCopyEngine, RecoverySection.HardwareType.Unknown, systemStateExists, false, false, false);
 
                 // The VSS application report section exists only when application files are part
                 // of the backup.
@@ -1954,8 +1955,8 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			if (openFileSettings == null)
 			{
 				openFileSettings = new OpenFileSettings();
-				openFileSettings.OFM = OpenFileManagerType.Vss;
-				openFileSettings.VssBackupType = VssBackupType.Native;
+				openFileSettings.OFM = OpenFileManagerType.VSS;
+				openFileSettings.VssBackupType = VssBackupType.VSS_BT_FULL;
 			}
 
             instructions = new Instructions(backupJobKey, GetVariables());
@@ -1967,7 +1968,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             instructions.preserveHiddenAttribute = PreserveHiddenAttribute;
             instructions.preserveSystemAttribute = PreserveSystemAttribute;
 			instructions.ExecutionKey = executionKey;
-			instructions.Embedded = OperationMode == EngineOperationMode.Supplementary;
+			instructions.Embedded = OperationMode == EngineOperationMode.Embedded;
 
             bool ignoreInvalidSpaceDotSyntax = IgnoreInvalidSpaceDotSyntaxWarnings;
             // A registry value FPSkippingInvalidSpaceDotSyntax that exists and is false turns the
@@ -2035,8 +2036,8 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             if (!instructions.CSVCollection.IsEmpty && createDifferencingVHDForQuickHyperVRestore)
             {
                 // Quick restore points are made only on the two Windows versions listed here.
-                if ((WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows10) ||
-                    (WindowsInfo.Instance.WindowsVersion == WindowsVersion.ServerWindows8X))
+                if ((WindowsInfo.Instance.WindowsVersion == WindowsVersion.WindowsTen) ||
+                    (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2012))
                 {
                     mySteps.Enqueue(StepCreateQuickRestorePoints);
                 }
@@ -2100,16 +2101,16 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
         public override Image UI_GetMediumImage()
         {
-            return MenuImages.GetImage(MenuImagesType48.FileCopyEngine);
+            return MenuImages.GetImage(MenuImagesType48.FileProtection);
         }
         public static Image SmallImage
         {
-            get { return EngineImages.GetImage(EngineImagesType.FileCopyEngine); }
+            get { return EngineImages.GetImage(EngineImagesType.FileCopy); }
         }
 
         public override BackupEngineType BackupEngineType
         {
-            get { return BackupEngineType.FileCopy; }
+            get { return BackupEngineType.FileCopyEngine; }
         }
 
         public override bool IsLicensed(bool allowTrial, BackupDestination dest)
@@ -2210,7 +2211,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 get
                 {
-                    return OpenFileSettings.OFM == OpenFileManagerType.Vss;
+                    return OpenFileSettings.OFM == OpenFileManagerType.VSS;
                 }
             }
 
@@ -2687,9 +2688,9 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 get
                 {
                     if (Destination.InnerDestination is BackupDestinations.Fixed.FixedDestination)
-                        return FileCatalogue.FileCatalogue.MediumType.Fixed;
+                        return FileCatalogue.FileCatalogue.MediumType.Local;
                     else
-                        return FileCatalogue.FileCatalogue.MediumType.Removable;
+                        return FileCatalogue.FileCatalogue.MediumType.USB_HDD;
                 }
             }
 

@@ -8,7 +8,7 @@ using WelmeVio.BA.IO.HyperVGuest;
 using WelmeVio.Globalization;
 using WelmeVio.Help;
 using WelmeVio.Preferences;
-using WelmeVio.Replicator.Options;
+using static WelmeVio.Replicator.Options;
 using WelmeVio.Software;
 using WelmeVio.Windows.Forms.Components;
 
