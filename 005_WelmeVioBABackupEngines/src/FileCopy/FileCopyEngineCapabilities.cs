@@ -1,5 +1,6 @@
 using System;
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSelections;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupEngines.FileCopy {
@@ -30,6 +31,24 @@ namespace WelmeVio.BA.BackupEngines.FileCopy {
 			: base( info, context ) {
 		}
 		#endregion Constructors
+
+		/// <summary>
+		/// The selection types the engine backs up: those of FileCopySelectionsCollection (files,
+		/// exclusions, system state, Exchange, SQL Server and VSS writers).
+		/// </summary>
+		private void Init() {
+			SetupSelections( new SelectionTypeEnum[] {
+				SelectionTypeEnum.Files_Local,
+				SelectionTypeEnum.Files_Remote,
+				SelectionTypeEnum.Files_Exclusion,
+				SelectionTypeEnum.System_SystemState,
+				SelectionTypeEnum.Exchange_InfoStore,
+				SelectionTypeEnum.SQL_Database,
+				SelectionTypeEnum.VSS_HyperV,
+				SelectionTypeEnum.VSS_Writers_Complete,
+				SelectionTypeEnum.VSS_Writers_Granular
+			} );
+		}
 
 		#region Properties
 		/// <summary>

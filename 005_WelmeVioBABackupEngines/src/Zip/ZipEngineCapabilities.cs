@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSelections;
 
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
@@ -43,6 +44,23 @@ namespace WelmeVio.BA.BackupEngines.Zip
         Init();
       }
 		#endregion 
+
+      /// <summary>
+      /// The selection types the engine archives: those of ZipEngineSelectionsCollection (files,
+      /// exclusions, system state and VSS writers).
+      /// </summary>
+      private void Init()
+      {
+        SetupSelections(new SelectionTypeEnum[] {
+          SelectionTypeEnum.Files_Local,
+          SelectionTypeEnum.Files_Remote,
+          SelectionTypeEnum.Files_Exclusion,
+          SelectionTypeEnum.System_SystemState,
+          SelectionTypeEnum.VSS_HyperV,
+          SelectionTypeEnum.VSS_Writers_Complete,
+          SelectionTypeEnum.VSS_Writers_Granular
+        });
+      }
 
     #region Properties
 
