@@ -15,6 +15,12 @@ namespace WelmeVio.BA.BackupDestinations
         public bool RequiresUnmounting { get; set; }
 
         /// <summary>
+        /// True where the mount logged on to the destination (a network share it connected) and
+        /// the unmount must log off again.
+        /// </summary>
+        public bool RequiresDeauthentication { get; set; }
+
+        /// <summary>
         /// Why the mount failed, or null.
         /// </summary>
         public string ErrorMessage { get; set; }

@@ -258,7 +258,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
                     return MountResult.GetErroredResult(connect.ErrorMessage);
                 }
                 IsMounted = true;
-                return new MountResult { Success = true, RequiresUnmounting = connect.NewlyConnected };
+                return new MountResult { Success = true, RequiresUnmounting = connect.NewlyConnected, RequiresDeauthentication = connect.NewlyConnected };
             }
 
             protected override UnmountResult DoUnmount(UnmountOptions options)
