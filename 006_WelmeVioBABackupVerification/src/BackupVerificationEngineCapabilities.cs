@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
@@ -63,13 +64,18 @@ namespace WelmeVio.BA.BackupVerification
         public override string BackupFileExtension => string.Empty;
 
         public override bool SupportsAdvancedOpenFilesAddon => false;
+
+        /// <summary>
+        /// The engines whose backups a verifier is registered for (file copy, image and zip).
+        /// </summary>
+        public IEnumerable<BackupEngineType> SupportedBackupEngineTypes => new[] { BackupEngineType.FileCopyEngine, BackupEngineType.WinImageEngine, BackupEngineType.ZIPEngine };
         #endregion
 
         #region Private Methods
         /// <summary>
-        /// Only "folder inside" selections are offered for this engine.
+        /// Only backup job selections are offered for this engine: it verifies another job's backups.
         /// </summary>
-        private SelectionTypeEnum[] GetSupportedSelectionTypes() => new[] { SelectionTypeEnum.Files_Local };
+        private SelectionTypeEnum[] GetSupportedSelectionTypes() => new[] { SelectionTypeEnum.BackupJob };
         #endregion
     }
 }

@@ -20,7 +20,6 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 		/// </summary>
 		private readonly SelectionTypeEnum[] supportedSelectionTypes = new SelectionTypeEnum[]
 																		   {
-																			   SelectionTypeEnum.None,
 																			   SelectionTypeEnum.Files_Local,
 																			   SelectionTypeEnum.Image_Volume,
 																			   SelectionTypeEnum.System_SystemState,
@@ -56,7 +55,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 		{
 			get
 			{
-				return new[] {BackupMethod.UNAVAILABLE};
+				return new[] {BackupMethod.Full};
 			}
 		}
 

@@ -90,7 +90,7 @@ namespace WelmeVio.BA.BackupEngines.NTBackup
 			}
 		}
 
-		public override bool SupportsTrueCrypt
+		public bool SupportsTrueCrypt
 		{
 			get
 			{
