@@ -22,7 +22,9 @@ namespace WelmeVio {
         [Description("Net send")]
         NetSend,
         [Description("File")]
-        File
+        File,
+        [Description("Centralized monitoring")]
+        CentralizedMonitoring
       }
     }
   }
