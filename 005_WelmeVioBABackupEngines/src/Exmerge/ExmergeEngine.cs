@@ -716,7 +716,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
             // A failed licence check does not stop the method. It sets skip, so every step is
             // still reported, but as skipped.
             if (!DoLicenseCheck(instructions.Destination,
-                                BACapabilities.MailBackup, BackupConditionEnum.BackupNotLicensedScheduled,
+                                BACapabilities.ExchangeMailbox, BackupConditionEnum.BackupNotLicensedScheduled,
                                 BackupConditionEnum.BackupNotLicensedForceRun, ref unlicensedCondition))
             {
                 BackupReports.LicenseSection.AddCondition(
@@ -727,12 +727,12 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                                                          );
                 skip = true;
             }
-            else if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.MailBackup))
+            else if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.ExchangeMailbox))
             {
                 unlicensedCondition =
                     AdjustConditionForAlternateEdition(BackupConditionEnum.BackupNotLicensedScheduled_Warning,
                                                        BackupConditionEnum.BackupNotLicensedForceRun_Warning,
-                                                       BACapabilities.MailBackup);
+                                                       BACapabilities.ExchangeMailbox);
 
                 BackupReports.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information,
                                                                               unlicensedCondition,
@@ -2738,7 +2738,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
         /// </summary>
         public override bool IsLicensed(bool allowTrial, BackupDestination dest)
         {
-            return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.MailBackup);
+            return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.ExchangeMailbox);
         }
 
         #endregion

@@ -1604,7 +1604,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 
 			BackupConditionEnum errorCode;
-			if ( !this.DoLicenseCheck(this.instructions.Destination, BACapabilities.Rsync, BackupConditionEnum.WrongTypeMediumforWhiteLabelEditionOfBackupProject, BackupConditionEnum.WrongTypeMediumforDomesticEditionOfBackupProject, out errorCode ) ) {
+			if ( !this.DoLicenseCheck(this.instructions.Destination, BACapabilities.RSync, BackupConditionEnum.WrongTypeMediumforWhiteLabelEditionOfBackupProject, BackupConditionEnum.WrongTypeMediumforDomesticEditionOfBackupProject, out errorCode ) ) {
 				this.LicenseSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, errorCode, string.Empty, string.Empty ) );
 				this.LogMethodEnd(false);
 				return false;
@@ -1612,8 +1612,8 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 			// Only one expiry warning is given: the licence warning takes priority over the
 			// subscription warning.
-			if ( BALicenseManager.GetInstance().IsWarningPeriod( BACapabilities.Rsync ) ) {
-				errorCode = BackupEngine.AdjustConditionForAlternateEdition( BackupConditionEnum.AlmostReachedExpiryOfTrialLicenseForBackupProject, BackupConditionEnum.AlmostReachedExpiryOfFullLicenseForBackupProject, BACapabilities.Rsync);
+			if ( BALicenseManager.GetInstance().IsWarningPeriod( BACapabilities.RSync ) ) {
+				errorCode = BackupEngine.AdjustConditionForAlternateEdition( BackupConditionEnum.AlmostReachedExpiryOfTrialLicenseForBackupProject, BackupConditionEnum.AlmostReachedExpiryOfFullLicenseForBackupProject, BACapabilities.RSync);
 				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, errorCode, string.Empty, string.Empty));
 			}
 			
@@ -1845,7 +1845,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		
 		public override bool IsLicensed(bool allowTrial, BackupDestination dest)
 		{
-			return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.Rsync);
+			return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.RSync);
 		}
 
 		public SettingContainer UI_GetDestinationWizardControl( BackupDestination destination ) {

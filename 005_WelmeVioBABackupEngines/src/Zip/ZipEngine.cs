@@ -1136,7 +1136,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		    BackupConditionEnum code = default(BackupConditionEnum);
             // Both license failures are fatal and stop the job. Warning-period notices are added
             // without stopping it.
-            if (!DoLicenseCheck(instructions.Destination, BACapabilities.ZipEngine
+            if (!DoLicenseCheck(instructions.Destination, BACapabilities.Zip
 				, BackupConditionEnum.ZipLicenseExpired, BackupConditionEnum.ZipLicenseExpired2
 				, ref code))
 			{
@@ -1144,10 +1144,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				LogMethodEnd(false);
 				return false;
 			}
-		    if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.ZipEngine))
+		    if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.Zip))
 		    {
 				code = AdjustConditionForAlternateEdition(BackupConditionEnum.LicenseWarningPeriod_Zip,
-				                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_Zip, BACapabilities.ZipEngine);
+				                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_Zip, BACapabilities.Zip);
 				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, code));
 			}
 		    else if (BALicenseManager.GetInstance().IsWarningPeriodForSubscription())
@@ -1159,7 +1159,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
             if (instructions.Destination is DirectTapeDrive)
 			{
-                if (!DoLicenseCheck(instructions.Destination, BACapabilities.TapeDrive
+                if (!DoLicenseCheck(instructions.Destination, BACapabilities.ZipToTape
                     , BackupConditionEnum.TapeDriveLicenseExpired, BackupConditionEnum.TapeDriveLicenseExpired2
 					, ref code))
 				{
@@ -1167,10 +1167,10 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					LogMethodEnd(false);
 					return false;
 				}
-                if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.TapeDrive))
+                if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.ZipToTape))
 				{
 					code = AdjustConditionForAlternateEdition(BackupConditionEnum.LicenseWarningPeriod_TapeDrive,
-					                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_TapeDrive, BACapabilities.TapeDrive);
+					                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_TapeDrive, BACapabilities.ZipToTape);
 					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, code));
 				}
 			}
@@ -2628,11 +2628,11 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 		public override bool IsLicensed(bool allowTrial, BackupDestination dest)
 		{
-			if (dest is DirectTapeDrive && !BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.TapeDrive))
+			if (dest is DirectTapeDrive && !BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.ZipToTape))
 			{
 				return false;
 			}
-			return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.ZipEngine);
+			return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.Zip);
 		}
 
         private GenericStep GetEmbeddedEngineStep(IEmbeddedEngine engine)
