@@ -263,6 +263,21 @@ namespace WelmeVio.BA.BackupDestinations
             return accessor;
         }
 
+        /// <summary>
+        /// Raised when a property an options control shows changes under it.
+        /// </summary>
+        [field: NonSerialized()]
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void FirePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+
         #region Variables
         [field: NonSerialized()]
         public event ExecutionDictionaryTranslateRequestedEventHandler TranslateRequested;
