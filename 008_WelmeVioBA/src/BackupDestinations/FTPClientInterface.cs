@@ -72,7 +72,7 @@ namespace WelmeVio.BA.BackupDestinations
                 {
                     ftpClient.Connect(
                         parent.Host, parent.Port,
-                        AuthenticationMethod.Automatic,
+                        AuthenticationMethod.Tls,
                         VerificationFlags.None, null
                     );
                 }
@@ -83,7 +83,7 @@ namespace WelmeVio.BA.BackupDestinations
                     if (parent.ServerType == FTPServerTypeEnum.ftpsExplicit)
                     {
                         ftpClient.Authenticate(
-                            AuthenticationMethod.Automatic,
+                            AuthenticationMethod.Tls,
                             VerificationFlags.None, null,
                             DataChannelProtection.Private
                         );

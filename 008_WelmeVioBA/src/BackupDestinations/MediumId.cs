@@ -84,7 +84,7 @@ namespace WelmeVio.BA.BackupDestinations
             FileHandle fh = new FileHandle();
             // Opens the file only to test that it exists and can be read; a file that is missing
             // or locked against reading counts as absent.
-            bool ok = fh.Create(filename, EFileAccess.GenericRead, EFileShare.ShareRead, ECreationDisposition.OpenExisting, EFileAttributes.Hidden);
+            bool ok = fh.Create(filename, EFileAccess.GenericRead, EFileShare.Read, ECreationDisposition.OpenExisting, EFileAttributes.Hidden);
             if (ok)
                 fh.Close();
 
@@ -133,7 +133,7 @@ namespace WelmeVio.BA.BackupDestinations
         public static MediumId LoadFromFile(string filename)
 		{
 			FileHandle fh = new FileHandle();
-			bool ok = fh.Create(filename, EFileAccess.GenericRead, EFileShare.ShareRead, ECreationDisposition.OpenExisting, EFileAttributes.Hidden);
+			bool ok = fh.Create(filename, EFileAccess.GenericRead, EFileShare.Read, ECreationDisposition.OpenExisting, EFileAttributes.Hidden);
 			if (ok)
 			{
                 FileStream fs = fh.ToFileStream();
