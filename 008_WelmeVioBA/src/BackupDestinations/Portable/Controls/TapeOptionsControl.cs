@@ -127,9 +127,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
                     // "Not Found" means the service does not exist. On other Windows versions any
                     // WMI failure is treated as the service not being installed.
                     if( managementException.Message == "Not Found" ||
-                        ( WindowsInfo.Instance.WindowsVersion != WindowsVersion.Win2K3 &&
-                        WindowsInfo.Instance.WindowsVersion != WindowsVersion.WinXP &&
-                        WindowsInfo.Instance.WindowsVersion != WindowsVersion.Win2K ) )
+                        ( WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows2003 &&
+                        WindowsInfo.Instance.WindowsVersion != WindowsVersion.WindowsXP &&
+                        WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows2000 ) )
                     {
                         string message2 = string.Format( lsRSMNotInstalled, managementException.Message );
                         EventLog.LogError( ErrorLevel.Error, thisLogCategory.Category, "TapeOptionsControl.StartDetect", message2, managementException );
