@@ -1,6 +1,6 @@
 using WelmeVio.Config;
 using WelmeVio.Logging;
-using WelmeVio.Security.Cryptography.Rijndael;
+using static WelmeVio.Security.Cryptography.Rijndael;
 using WelmeVio.Web;
 using Newtonsoft.Json;
 using System;

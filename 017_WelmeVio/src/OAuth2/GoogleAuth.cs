@@ -1,5 +1,5 @@
 using WelmeVio.Config;
-using WelmeVio.Security.Cryptography.Rijndael;
+using static WelmeVio.Security.Cryptography.Rijndael;
 
 namespace WelmeVio.OAuth2
 {
