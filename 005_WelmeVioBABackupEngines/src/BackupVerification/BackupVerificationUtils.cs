@@ -105,7 +105,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
       // "c:\docs\a.txt". The result is lazy, so the filter runs again on each enumeration.
       return new FilterTraverser(new FilePathFilter(path => path.NormalPath.StartsWith(directoryPath.NormalPath, StringComparison.CurrentCultureIgnoreCase)), catalogueDirectoryTraverser)
         .GetAllFiles(true)
-        .Where(path => !path.FileName.ToString().EqualWithCurrentCultureIgnoringCase("~$bkint.db")); // Excludes files backup verifier cannot restore because they are in current use.
+        .Where(path => !StringHelper.EqualWithCurrentCultureIgnoringCase(path.FileName.ToString(), "~$bkint.db")); // Excludes files backup verifier cannot restore because they are in current use.
     }
 
   }

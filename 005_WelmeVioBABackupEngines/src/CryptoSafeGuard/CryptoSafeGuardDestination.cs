@@ -104,7 +104,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
         /// <summary>
         /// Returning null means there is no wizard page for this destination.
         /// </summary>
-        protected override WelmeVio.Windows.Forms.Components.SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+        protected internal override WelmeVio.Windows.Forms.Components.SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
             return null;
         }

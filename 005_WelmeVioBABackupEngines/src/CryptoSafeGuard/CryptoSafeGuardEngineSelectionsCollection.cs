@@ -107,7 +107,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 		public void SynchVolumeSelectionsToFileSelections()
 		{
 			FileSelections fileSelections = new FileSelections();
-			foreach (var volSelection in VolumeSelections.Selections)
+			foreach (VolumeSelection volSelection in VolumeSelections.Selections)
 			{
 				fileSelections.AddSelection(volSelection.AsFileSelection);
 			}

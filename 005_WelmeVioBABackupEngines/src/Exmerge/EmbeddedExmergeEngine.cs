@@ -417,6 +417,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 		/// </summary>
 		string IEmbeddedEngine.JobKey
 		{
+			get { return base.JobKey; }
 			set
 			{
 				// The interface exposes only a setter; the value is stored through the base class

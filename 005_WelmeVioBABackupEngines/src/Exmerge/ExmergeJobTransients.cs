@@ -104,7 +104,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 			}
 		}
 
-		protected override void SaveSettings ()
+		public override void SaveSettings ()
 		{
 			// Lists are rebuilt on each save so the persisted pairs mirror the hashtable exactly,
 			// including removals.

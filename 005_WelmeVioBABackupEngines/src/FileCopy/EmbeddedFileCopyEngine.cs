@@ -167,6 +167,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
 		string IEmbeddedEngine.JobKey
 		{
+			get { return base.JobKey; }
 			set
 			{
 				base.JobKey = value;
@@ -274,11 +275,11 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 					}
 					else
 					{
-						foreach ( WelmeVio.IO.DriveLetter driveLetter in destinationPath.DriveLetter )
+						foreach ( char letter in destinationPath.DriveLetter )
 						{
 							// The whole destination drive is added to the main job's selections,
 							// so the imaging job includes the replicated files.
-							fileSelections.AddSelection( new FileSelection( new PathInfo( driveLetter.Drive + "\\", String.Empty ), true, true ) );
+							fileSelections.AddSelection( new FileSelection( new PathInfo( new WelmeVio.IO.DriveLetter( letter ).Drive + "\\", String.Empty ), true, true ) );
 						}
 					}
 				}

@@ -67,7 +67,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
         /// Returns an empty array rather than null, so callers can enumerate the controls without a
         /// null check.
         /// </summary>
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             return new ExpandableSettingControl[] { };
         }
@@ -75,7 +75,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
         /// <summary>
         /// No wizard page exists for this destination; callers must accept a null container.
         /// </summary>
-        protected override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+        protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
             return null;
         }

@@ -313,9 +313,9 @@ namespace WelmeVio.BA.BackupEngines.FileCopy.Controls
             // The designer's initial 140 is always replaced here by the engine value. Per the
             // label text, 0 means no limit.
             maxHardLinkUpDown.Value = engine.MaxLinkCount;
-            // Only Warn maps to a checked box. Any other action loads as unchecked and is saved
-            // back as Nothing.
-            reparsePointCheckBox.Checked = engine.ReparsePointAction == ReparsePointActionEnum.Warn;
+            // Only SkipAndWarn maps to a checked box. Any other action loads as unchecked and is saved
+            // back as Ignore.
+            reparsePointCheckBox.Checked = engine.ReparsePointAction == ReparsePointActionEnum.SkipAndWarn;
             invalidSpaceDotSyntaxCheckBox.Checked = engine.IgnoreInvalidSpaceDotSyntaxWarnings;
             checkBoxCatalogueHyperVGuests.Checked = engine.CatalogueHyperVGuests;
             enableFileIntegrityCheckingCheckBox.Checked = engine.IncludeBackupIntegrityData;
@@ -361,7 +361,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy.Controls
             engine.MediaUsageTimeout = TimeSpan.FromMinutes((double)mediaUsageTimeoutUpDown.Value);
             engine.EnableMediaUsageReport = enableMediaUsageCheckBox.Checked;
             engine.MaxLinkCount = (int)maxHardLinkUpDown.Value;
-            engine.ReparsePointAction = reparsePointCheckBox.Checked ? ReparsePointActionEnum.Warn : ReparsePointActionEnum.Nothing;
+            engine.ReparsePointAction = reparsePointCheckBox.Checked ? ReparsePointActionEnum.SkipAndWarn : ReparsePointActionEnum.Ignore;
             engine.IgnoreInvalidSpaceDotSyntaxWarnings = invalidSpaceDotSyntaxCheckBox.Checked;
             engine.CatalogueHyperVGuests = checkBoxCatalogueHyperVGuests.Checked;
             engine.IncludeBackupIntegrityData = enableFileIntegrityCheckingCheckBox.Checked;

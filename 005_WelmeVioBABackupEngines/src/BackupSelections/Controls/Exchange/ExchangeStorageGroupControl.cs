@@ -165,7 +165,7 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
 			
 			// Old check boxes are removed first, so repeated loads do not add duplicates.
 			this.storageGroupPanel.Controls.Clear();
-			this.storageGroupPanel.Add(checkBoxes);
+			this.storageGroupPanel.Add((Control[])checkBoxes.ToArray(typeof(Control)));
 		}
 		
 		
