@@ -349,7 +349,7 @@ namespace WelmeVio.Replicator {
                     resSize = resFileRecord.FileSize;
                 }
             } catch (Exception x) {
-                EventLog.LogError(ErrorLevel.Debug, nameof(VssCatalogueHelper), "", $"Cannot get the size for '{filePath}'", x);
+                EventLog.LogError(ErrorLevel.DebugVerbose, nameof(VssCatalogueHelper), "", $"Cannot get the size for '{filePath}'", x);
             }
 
             return resSize;

@@ -21,7 +21,7 @@ namespace WelmeVio.FileCatalogue
 	/// Directory records are numbered from 1 in the order they were appended; a file record's
 	/// Index is the number of its directory.
 	/// </summary>
-	public class FileCatalogue : IDisposable
+	public class FileCatalogue : IDisposable, IVssMetadataProvider
 	{
 		public enum MediumType
 		{
@@ -178,6 +178,19 @@ namespace WelmeVio.FileCatalogue
 		/// The writer metadata the Hyper-V VSS writer gave when the backup was made, or empty.
 		/// </summary>
 		public string HyperVVssWriterMetadataXML { get { return EntryText(WriterMetadataFolder + ComponentUtil.HyperVGuid.ToString() + ".xml"); } }
+
+		/// <summary>
+		/// The VSS backup components document saved with the backup, or empty.
+		/// </summary>
+		public string BackupDocumentXml { get { return EntryText(BackupDocumentEntry); } }
+
+		/// <summary>
+		/// The metadata of each writer saved with the backup.
+		/// </summary>
+		public IEnumerable<string> WriterMetadataXml
+		{
+			get { return entries.Keys.Where(k => k.StartsWith(WriterMetadataFolder, StringComparison.OrdinalIgnoreCase)).Select(EntryText).ToList(); }
+		}
 
 		string EntryText(string entry)
 		{
