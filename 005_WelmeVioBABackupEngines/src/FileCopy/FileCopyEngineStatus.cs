@@ -143,6 +143,13 @@ namespace WelmeVio.BA.BackupEngines.FileCopy {
 		}
 		#endregion Logging
 
+		#region ILoggable Members
+		public ILogCategory LogCategory {
+			get { return new FileBackupEngineLC(); }
+		}
+		#endregion ILoggable Members
+
+
 		#region Control
 		public string ExecutionKey {
 			get { return executionKey; }

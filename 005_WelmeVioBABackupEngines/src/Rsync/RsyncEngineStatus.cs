@@ -402,6 +402,12 @@ namespace WelmeVio.BA.BackupEngines.Rsync
 			}
 		}
 
+		#region ILoggable Members
+		public ILogCategory LogCategory {
+			get { return new FileBackupEngineLC(); }
+		}
+		#endregion ILoggable Members
+
 		#region ICancelProperty Members
 
 		/// <summary>
