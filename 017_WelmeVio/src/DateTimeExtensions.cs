@@ -39,5 +39,15 @@ namespace WelmeVio
     {
       return DateTimeEx.ToISO8601UtcString(dt);
     }
+
+    /// <summary>
+    /// The UTC time and then the local time, sortable and fit for a file name, e.g.
+    /// "20261213T140500Z_20261213T150500".
+    /// </summary>
+    public static string ToSortableUtcAndLocalFileFriendlyString(this DateTime dt)
+    {
+      return dt.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'", System.Globalization.CultureInfo.InvariantCulture)
+        + "_" + dt.ToLocalTime().ToString("yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture);
+    }
   }
 }
