@@ -65,7 +65,7 @@ namespace WelmeVio.BA.Statistics
 			engineType = execution.BackupEngine.BackupEngineType;
 			// The inner destination's type is recorded, while the name and the BitLocker and
 			// container checks use the outer destination's class.
-			destinationType = execution.BackupDestination.InnerDestination.DestinationType;
+			destinationType = ((BackupDestination)execution.BackupDestination.InnerDestination).DestinationType;
 			string destType = execution.BackupDestination.GetType().ToString();
 
 			if (execution.BackupDestination is IDestinationWithName)
