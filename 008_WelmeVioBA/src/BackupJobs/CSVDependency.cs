@@ -1,6 +1,7 @@
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.Replicator.ClusterSharedVolume;
 using WelmeVio.VSSInterop;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Logging;
 using WelmeVio.Settings;
 using System;
@@ -693,7 +694,7 @@ namespace WelmeVio.BA.BackupJobs
 
         public bool FileExists
         {
-            get { return IO.FileRoutines.Exists(ExecutorMonitorSettings.GetFullPath(key)); }
+            get { return WelmeVio.IO.FileRoutines.Exists(ExecutorMonitorSettings.GetFullPath(key)); }
         }
 
         public void DeleteOldFile()

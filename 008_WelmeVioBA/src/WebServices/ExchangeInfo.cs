@@ -14,6 +14,7 @@ using WelmeVio.DB;
 using System.ServiceProcess;
 using WelmeVio.Text;
 using WelmeVio.Preferences;
+using static WelmeVio.Replicator.VssFactory;
 
 namespace WelmeVio.BA.WebServices
 {
@@ -41,7 +42,7 @@ namespace WelmeVio.BA.WebServices
 
 
             // check for active mailbox job
-            var activeJobs = JobCache.Instance.GetJobs()
+            var activeJobs = JobCache.Instance.GetJobs().ToList()
                                 .FindAll(j => !j.Suspended &&
                                             j.Destination != null &&
                                             j.Destination.BackupScheme != null &&
