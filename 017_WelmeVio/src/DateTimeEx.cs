@@ -108,6 +108,14 @@ namespace WelmeVio
 			return today.AddDays(-((7 + (int)today.DayOfWeek - (int)DayOfWeek.Monday) % 7));
 		}
 
+		/// <summary>
+		/// The local time zone's offset from UTC at this moment, in hours ("2", "-5", "5.5").
+		/// </summary>
+		public static string GetLocalZoneHoursModifier()
+		{
+			return TimeZoneInfo.Local.GetUtcOffset(Now).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		}
+
 		/// <summary>The time in UTC as "yyyy-MM-dd HH:mm:ssZ".</summary>
 		public static string ToUniversalString(DateTime dateTime)
 		{

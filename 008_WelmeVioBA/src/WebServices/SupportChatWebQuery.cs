@@ -30,7 +30,7 @@ namespace WelmeVio.BA.WebServices
                 var productManager = BAProductManager.GetInstance();
                 int trial = productManager.IsInTrial ? 1 : 0;
                 var licenseManager = BALicenseManager.GetInstance();
-                int licensed = licenseManager.HasCapability(BACapabilities.Standalone) ? 1 : 0;
+                int licensed = licenseManager.HasCapability(false, BACapabilities.Standalone) ? 1 : 0;
                 productManager.GetBackupCareExpiry(out int backupCareExpiry);
                 int backupCare = backupCareExpiry >= 0 ? 1 : 0;
                 string url = "https://www.vendor.example/services/interface/supportchat.php";
@@ -44,7 +44,7 @@ namespace WelmeVio.BA.WebServices
         /// </summary>
         public static async Task<SupportChatWebQueryResponse> GetSupportChatStatusFromWebService()
         {
-            using (var httpClient = HttpClientFactory.Create(TimeSpan.FromSeconds(10)))
+            using (var httpClient = WelmeVio.Web.HttpClientFactory.Create(TimeSpan.FromSeconds(10)))
             {
                 try
                 {

@@ -16,7 +16,7 @@ namespace WelmeVio.BA.WebServices {
 		/// The primary product key is read when the object is constructed. Set KeyPrineRex to
 		/// query a different key.
 		/// </summary>
-		private readonly string URL = WebServices.UrlBuilder.LicensingEndpointInfo.EndpointUrl;
+		private readonly string URL = UrlBuilder.LicensingEndpointInfo.EndpointUrl;
         private readonly string postParams = "requestType=getBackupcare&key={0}";
 		
 		[ObsoleteSetting]

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 
 using WelmeVio.Logging;
 using WelmeVio.BA.WebServices;
@@ -56,7 +57,7 @@ namespace WelmeVio.BA.WebServices
 				// Cleared before the scan, so a request that arrives during this pass forces
 				// another pass rather than being lost.
 				repeatAgain = false;
-				string[] completedLogs = UsageLogs.GetCompletedOnly();
+				string[] completedLogs = UsageLogs.GetCompletedOnly().ToArray();
 
 				foreach (string logFullName in completedLogs)
 				{

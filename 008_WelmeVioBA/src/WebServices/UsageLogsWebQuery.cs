@@ -34,9 +34,9 @@ namespace WelmeVio.BA.WebServices
 				// The values are inserted as they are, with no form encoding, so any "&" or "=" in
 				// the header or events becomes part of the form syntax.
 				string postData = string.Format("header={0}&events={1}", 
-					logHeader, logEvents.Join("~")); // "~" content char was chosen as it doesn't seem to conflict with any other chars we use
+					logHeader, string.Join("~", logEvents)); // "~" content char was chosen as it doesn't seem to conflict with any other chars we use
 
-				WebQuery query = new WebQuery(UrlBuilder.UsageLogsWebQuery.BaseURL, WasAbsoluteURL: true);
+				WebQuery query = new WebQuery(UrlBuilder.UsageLogsWebQuery.BaseURL);
 				string queryResultResponse = string.Empty;
 
 				// If POST returns false, response keeps its initial empty text and ContentType

@@ -166,7 +166,7 @@ namespace WelmeVio.BA.WebServices
                 else
                     henceVersion = VersionInfo.BA;
 
-                if (!henceVersion.IsNewVersionAvailable())
+                if (!henceVersion.IsNewVersionAvailable(out _))
                 {
                     return false;
                 }
