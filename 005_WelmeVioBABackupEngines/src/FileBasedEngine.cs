@@ -16,6 +16,7 @@ using WelmeVio.IO;
 using WelmeVio.Functional;
 using WelmeVio.FileCatalogue;
 using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.Replicator.BackupStreams;
@@ -317,7 +318,7 @@ namespace WelmeVio.BA.BackupEngines
                             // Get the filename that belongs to this instance - this is based on the backup scheme that was used
                             switch (ri.FrequencyType)
                             {
-                                case FrequencyType.OneTime:
+                                case FrequencyType.Specific:
                                     ri.BackupPath = tbs.BackupFilename;
                                     break;
                                 case FrequencyType.Weekly:
@@ -350,7 +351,7 @@ namespace WelmeVio.BA.BackupEngines
                             // Get the filename that belongs to this instance - this is based on the backup scheme that was used
                             switch (ri.FrequencyType)
                             {
-                                case FrequencyType.OneTime:
+                                case FrequencyType.Specific:
                                     ri.BackupPath = dirtbs.BackupDirectory;
                                     break;
                                 case FrequencyType.Weekly:
@@ -823,7 +824,7 @@ namespace WelmeVio.BA.BackupEngines
 			if (eb.Destination.Actions.SupportsDestinationCheck)
 			{
 				bool result;
-				using (ProtectedDestinationAccessor accessor = GrantProtectorAccess(eb.Destination, ProtectorFilterHandlingPolicy.DefaultAccess))
+				using (ProtectedDestinationAccessor accessor = GrantProtectorAccess(eb.Destination, ProtectorFilterHandlingPolicy.KeepNew))
 				{
 					ea.DestinationCheck = eb.Destination.Actions.DestinationCheck(new DestinationCheckArgs(eb.Medium, eb.BackupMode));
 				}
@@ -843,7 +844,7 @@ namespace WelmeVio.BA.BackupEngines
 
 						if (EnumerableEx.IsNullOrEmpty(checkTargetPath.FromMaybe(null)))
 						{
-							this.ea.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, eb.Destination is ISCSI ? BackupConditionEnum.ISCSI_DriveNotMountedSuccessfully : BackupConditionEnum.File_TargetPathIsEmpty, "", ""));
+							this.ea.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, eb.Destination is ISCSI ? BackupConditionEnum.ISCSI_CANNOT_MOUNT : BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE, "", ""));
 							LogDebug("targetPath is empty", "Destination check - targetPath empty - aborting backup");
 							this.FinaliseActivity(res, this.ea.DestinationCheck.Status);
 							LogMethodEnd(false);
@@ -932,7 +933,7 @@ namespace WelmeVio.BA.BackupEngines
 
 				if (!PathHandler.IsPathRooted(eb.FileLocalTarget))
 				{
-					c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.InvalidTargetDirectory, "No directory has been specified.", "Destination Check");
+					c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_DIRECTORY_DOES_NOT_EXIST, "No directory has been specified.", "Destination Check");
 				}
 				else
 				{
@@ -961,7 +962,7 @@ namespace WelmeVio.BA.BackupEngines
 					c = null;
 					if (!PathHandler.IsPathRooted(eb.FileCopyTarget))
 					{
-						c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.InvalidCopyTargetDirectory, "No directory has been specified.", "Destination Check");
+						c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_DIRECTORY_DOES_NOT_EXIST, "No directory has been specified.", "Destination Check");
 					}
 					else
 					{
@@ -1017,9 +1018,9 @@ namespace WelmeVio.BA.BackupEngines
 			{
 				// Any unexpected exception fails the step and is recorded as a condition on the
 				// destination check rather than propagated.
-				ExceptionSection exceptionReport = new ExceptionSection(BackupConditionEnum.UnhandledException, e);
+				ExceptionSection exceptionReport = new ExceptionSection(BackupConditionEnum.UNHANDLED_EXCEPTION_ZIP_ENGINE, e);
 
-				LogError(ErrorLevel.Error, BackupConditionEnum.UnhandledException, e);
+				LogError(ErrorLevel.Error, BackupConditionEnum.UNHANDLED_EXCEPTION_ZIP_ENGINE, e);
 				this.ea.DestinationCheck.AddCondition(exceptionReport.Conditions[0]);
 				result = false;
 			}
@@ -1060,7 +1061,7 @@ namespace WelmeVio.BA.BackupEngines
 				}
 			}
 			if (!Directory.Exists(fi.DirectoryName))
-				condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.DirectoryDoesntExist, fi.DirectoryName, string.Empty);
+				condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_DIRECTORY_DOES_NOT_EXIST, fi.DirectoryName, string.Empty);
 			else
 			{
 				try
@@ -1079,12 +1080,12 @@ namespace WelmeVio.BA.BackupEngines
 				catch (IOException ioe)
 				{
 					EventLog.LogUnhandledException(thisLogCategory.Category, "CF", ioe);
-					condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.AnIOErrorOccured, ioe.Message, ioe.GetType().ToString());
+					condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ZIP_IOEXCEPTION, ioe.Message, ioe.GetType().ToString());
 				}
 				catch ( Exception e )
 				{
 					EventLog.LogUnhandledException(thisLogCategory.Category, "CF", e);
-					condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.UnexpectedExceptionOccured, e.Message, e.GetType().ToString());
+					condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ZIP_UNSPECIFIED_ZIPENGINE_EXCEPTION, e.Message, e.GetType().ToString());
 				}
 			}
 
@@ -1154,7 +1155,7 @@ namespace WelmeVio.BA.BackupEngines
 			string title = FileBasedEngineSteps.Copy;
 			if (stepCommand == StepCommand.SetupActivity)
 			{
-				root.AddActivityProgressive("CopyFile", title, ProgressType.ByteProgress);
+				root.AddActivityProgressive("CopyFile", title, ProgressType.Bytes);
 
 				LogMethodEnd(true);
 				return true;
@@ -1174,7 +1175,7 @@ namespace WelmeVio.BA.BackupEngines
 
 			res.Start();
 
-			ea.Replication = new ReplicationSection(ReplicationType.LocalOrInternal);
+			ea.Replication = new ReplicationSection(ReplicationType.Copy);
 			ea.Replication.SourceLocation = eb.FileLocalTarget;
 			ea.Replication.TargetLocation = eb.FileCopyTarget;
 
@@ -1199,7 +1200,7 @@ namespace WelmeVio.BA.BackupEngines
 				if (WindowsInfo.Instance.Is2000)
 					opt = CopyFileOptions.None;
 				else
-					opt = CopyFileOptions.AllowDecryptEncryptedFiles;
+					opt = CopyFileOptions.AllowDecryptedDestination;
 
 				try
 				{
@@ -1234,7 +1235,7 @@ namespace WelmeVio.BA.BackupEngines
 			catch (Exception e)
 			{
 				LogUnhandledException("SFC", e);
-				BackupCondition c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ReplicationFailed, e.Message, e.GetType().ToString());
+				BackupCondition c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.REPLICATE_FILE_COPY_ERROR, e.Message, e.GetType().ToString());
 				ea.Replication.AddCondition(c);
 				this.ea.Replication.Status = BackupReportStatus.Errors;
 				res.End(ActivityStatus.Error);
@@ -1381,7 +1382,7 @@ namespace WelmeVio.BA.BackupEngines
 			string title = FileBasedEngineSteps.FTP;
 			if (stepCommand == StepCommand.SetupActivity)
 			{
-				root.AddActivityProgressive("StepFTPFile", title, ProgressType.ByteProgress);
+				root.AddActivityProgressive("StepFTPFile", title, ProgressType.Bytes);
 				LogMethodEnd(true);
 				return true;
 			}
@@ -1418,11 +1419,11 @@ namespace WelmeVio.BA.BackupEngines
 			catch (Exception e)
 			{
 				LogUnhandledException("SFTPF", e);
-				BackupCondition c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ReplicationFailed, e.Message, e.GetType().ToString());
+				BackupCondition c = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.REPLICATE_FILE_COPY_ERROR, e.Message, e.GetType().ToString());
 				// ReplicateFile may throw before returning a section, so one is created here to
 				// hold the failure.
 				if (ea.Replication == null)
-					ea.Replication = new ReplicationSection(ReplicationType.FTPOrNetwork);
+					ea.Replication = new ReplicationSection(ReplicationType.FTP);
 
 				ea.Replication.AddCondition(c);
 				this.ea.Replication.Status = BackupReportStatus.Errors;
