@@ -27,5 +27,13 @@ namespace WelmeVio.Traverser
             return path.Components.Any(c => c.IsInvalidSpaceDotSyntax());
         }
 
+		/// <summary>
+		/// Whether a file or a directory is at the path.
+		/// </summary>
+        public static bool Exists(this Path path)
+        {
+            return System.IO.File.Exists(path.LogicalPath) || System.IO.Directory.Exists(path.LogicalPath);
+        }
+
     }
 }
