@@ -22,7 +22,6 @@ using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.Replicator.BackupStreams;
 using WelmeVio.Replicator.Privileges;
 using WelmeVio.SupportedApplications;
-using DIRECTORY_INFORMATION = WelmeVio.Traverser.openfilereport.DIRECTORY_INFORMATION;
 using IDesign.Helpers;
 using WelmeVio.BA.CryptoSafeGuard;
 using WelmeVio.Restore.HyperV;
@@ -993,7 +992,7 @@ namespace WelmeVio.BA.BackupEngines
 					// written directly to the copy target.
 					if ( ( !copyTargetPathSucceeded && !eb.CopyTargetIsPrimaryDestination ) || ( !primarySucceeded && eb.CopyTargetIsPrimaryDestination ) )
 					{
-						BackupCondition c2 = new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.TargetPathSwitched,
+						BackupCondition c2 = new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE,
 							primarySucceeded ? eb.FileCopyTarget : eb.FileLocalTarget, "");
 
 						ea.DestinationCheck.AddCondition( c2 );
@@ -1412,7 +1411,7 @@ namespace WelmeVio.BA.BackupEngines
 				((FTPServerForFile)eb.Destination.InnerDestination).SetFTPBackupCache((FTPBackupCache)eb.RemoteBackupCache);
 			try
 			{
-				ea.Replication = eb.Destination.Actions.ReplicateFile(eb.FileLocalTarget, eb.Medium);
+				ea.Replication = eb.Destination.Actions.ReplicateFile(eb.FileLocalTarget, eb.Medium, eb.BackupMode);
 				ActivityStatus result = GetActivityStatusForReport(ea.Replication);
 				res.End(result);
 			}
