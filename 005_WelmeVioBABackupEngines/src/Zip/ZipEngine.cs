@@ -216,7 +216,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		{
 			get
 			{
-				return BackupEngineType.Zip;
+				return BackupEngineType.ZIPEngine;
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		{
 			get
 			{
-				return new BackupEngineType[]{BackupEngineType.Zip};
+				return new BackupEngineType[]{BackupEngineType.ZIPEngine};
 			}
 		}
 
@@ -756,7 +756,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		private void myZip_ReportCompressorAbortionEvent(object sender, CompressorAbortionArgs e)
 		{
 			compressorAbortionFileList.Add(e.Filename.LogicalPath);
-			LogError(ErrorLevel.Major, BackupConditionEnum.ZipGenericCompressorAborted.ToString(), "Compression aborted : " + e.Filename, e.Exception);
+			LogError(ErrorLevel.Major, BackupConditionEnum.ZIP_COMPRESSION_ABORTED.ToString(), "Compression aborted : " + e.Filename, e.Exception);
 		}
 		
 		private void myZip_NTFSStreamsTooLongEvent(string filePath)
@@ -864,7 +864,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					}
 					catch (Exception ex)
 					{
-						BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_ERROR_STORING_AUXZIP;
                         string data = "Source path = " + myZip.AuxZip.FullPath +
 									  " ; Destination path = " + tmpTarget;
 
@@ -884,7 +884,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					}
 					catch (Exception ex)
 					{
-						BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_ERROR_STORING_AUXZIP;
 						string data = "Source path = " + myZip.AuxZip.FullPath +
 									  " ; Destination path = " + tmpTarget;
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
@@ -908,7 +908,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                     }
                     catch (Exception ex)
                     {
-                        BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
+                        BackupConditionEnum code = BackupConditionEnum.ZIP_ERROR_STORING_AUXZIP;
                         BackupReports.ZipReport.AddCondition(new BackupCondition(
                             BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
@@ -942,7 +942,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			            }
 			            else
 			            {
-			            	BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
+			            	BackupConditionEnum code = BackupConditionEnum.ZIP_ERROR_STORING_AUXZIP;
 			            	BackupReports.ZipReport.AddCondition(new BackupCondition(
 			                                                     BackupConditionSeverity.MinorWarning, code, string.Empty, message));
 
@@ -974,7 +974,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					}
 					catch (Exception ex)
 					{
-						BackupConditionEnum code = BackupConditionEnum.ZipFailedToCopyAuxiliaryZip;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_ERROR_STORING_AUXZIP;
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message)); 
 
@@ -1022,7 +1022,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                 }
                 catch (Exception ex)
                 {
-                    BackupConditionEnum code = BackupConditionEnum.GenericFailedToCopyCatalogueFile;
+                    BackupConditionEnum code = BackupConditionEnum.ZIP_CANNOT_WRITE_CATALOGUE_TO_DESTINATION;
                     BackupReports.ZipReport.AddCondition(new BackupCondition(
                         BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
@@ -1048,7 +1048,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				}
 				catch(Exception ex)
 				{
-				    BackupConditionEnum code = BackupConditionEnum.GenericFailedToCopyCatalogueFile;
+				    BackupConditionEnum code = BackupConditionEnum.ZIP_CANNOT_WRITE_CATALOGUE_TO_DESTINATION;
 				    BackupReports.ZipReport.AddCondition(new BackupCondition(
 				        BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
@@ -1083,7 +1083,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				}
 				catch (Exception ex)
 				{
-					BackupConditionEnum code = BackupConditionEnum.CopyCatalogueOnTapeFailed;
+					BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_CANNOT_WRITE_CATALOGUE_TO_TAPE;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
 						BackupConditionSeverity.MinorWarning, code, string.Empty, ex.Message));
 
@@ -1137,7 +1137,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             // Both license failures are fatal and stop the job. Warning-period notices are added
             // without stopping it.
             if (!DoLicenseCheck(instructions.Destination, BACapabilities.Zip
-				, BackupConditionEnum.ZipLicenseExpired, BackupConditionEnum.ZipLicenseExpired2
+				, BackupConditionEnum.LICENSE_MISSING_ZIP_ENGINE, BackupConditionEnum.LICENSE_NOT_AVAILABLE_ZIP_ENGINE
 				, ref code))
 			{
 				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, code));
@@ -1146,13 +1146,13 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 		    if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.Zip))
 		    {
-				code = AdjustConditionForAlternateEdition(BackupConditionEnum.LicenseWarningPeriod_Zip,
-				                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_Zip, BACapabilities.Zip);
+				code = AdjustConditionForAlternateEdition(BackupConditionEnum.LICENSE_TRIAL_ZIP_ENGINE,
+				                                          BackupConditionEnum.LICENSE_TRIAL_ZIP_ENGINE_DESKTOP, BACapabilities.Zip);
 				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, code));
 			}
 		    else if (BALicenseManager.GetInstance().IsWarningPeriodForSubscription())
 		    {
-				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MinorWarning, BackupConditionEnum.LicenseSubscriptionAutorenewDisabledReminder));
+				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MinorWarning, BackupConditionEnum.LICENSING_WARNING_WFH_SUBSCRIPTION_EXPIRY));
 			}
 
 			AddBackupCareLicenseWarnings(LicenseSection);
@@ -1160,7 +1160,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             if (instructions.Destination is DirectTapeDrive)
 			{
                 if (!DoLicenseCheck(instructions.Destination, BACapabilities.ZipToTape
-                    , BackupConditionEnum.TapeDriveLicenseExpired, BackupConditionEnum.TapeDriveLicenseExpired2
+                    , BackupConditionEnum.LICENSE_MISSING_ZIP_TO_TAPE_DESTINATION, BackupConditionEnum.LICENSE_NOT_AVAILABLE_ZIP_TO_TAPE_DESTINATION
 					, ref code))
 				{
 					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, code));
@@ -1169,8 +1169,8 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				}
                 if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.ZipToTape))
 				{
-					code = AdjustConditionForAlternateEdition(BackupConditionEnum.LicenseWarningPeriod_TapeDrive,
-					                                          BackupConditionEnum.LicenseWarningPeriod_AlternateEdition_TapeDrive, BACapabilities.ZipToTape);
+					code = AdjustConditionForAlternateEdition(BackupConditionEnum.LICENSE_TRIAL_ZIP_TO_TAPE_DESTINATION,
+					                                          BackupConditionEnum.LICENSE_TRIAL_ZIP_TO_TAPE_DESTINATION_DESKTOP, BACapabilities.ZipToTape);
 					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, code));
 				}
 			}
@@ -1276,14 +1276,14 @@ namespace WelmeVio.BA.BackupEngines.Zip
             if (typedDestination != null && instructions.TargetPath.FromMaybe(null).IsNullOrEmpty())
 			{
 				CreateBackupReportSection().AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, 
-                    destination is ISCSI ? BackupConditionEnum.ISCSIFailedToGetPartition : BackupConditionEnum.GenericFailedGetDestPath, "", ""));
+                    destination is ISCSI ? BackupConditionEnum.ISCSIFailedToGetPartition : BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE, "", ""));
 		        const string message = "targetPath is empty in DoTheBackup - aborting backup";
 		        LogError(ErrorLevel.Major, string.Empty, message);
 			}
 			else if (destination.IsEncryptionPasswordUnableToBeRead)
 		    {
                 CreateBackupReportSection().AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, 
-                    BackupConditionEnum.CommonEncryptionPasswordUnableToBeRead, string.Empty, "ZipEngine"));
+                    BackupConditionEnum.NO_VALID_PASSWORD_CONFIGURATION_FOR_JOB, string.Empty, "ZipEngine"));
                 return false;
 		    }
 		    else
@@ -1350,7 +1350,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				// is attempted. The report sections and statistics below are skipped too.
 				if (instructions.useVss && !IsVssEnabled())
 				{
-					BackupConditionEnum code = BackupConditionEnum.VerifyTheNeedForElevatedBackupWhenUsingVSS;
+					BackupConditionEnum code = BackupConditionEnum.ZIP_BACKUPSTREAM_READ_ERROR_SERVER_ADMIN_RIGHTS_REQUIRED;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.UltraCritical, code, string.Empty, string.Empty));
 
@@ -1644,7 +1644,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 									LogEvent(EventLevel.Info, "ZipEngine: Zip completed");
 									if (myZip.BackupStreamError && myZip.CopyNTFSStreams)
 									{
-										BackupConditionEnum returnCode = BackupConditionEnum.ZipGenericNTFSStreamProblem;
+										BackupConditionEnum returnCode = BackupConditionEnum.ZIP_NTFS_STREAM_ERROR;
 										if (!SuppressNTFSStreamsWarning)
 										{
 											BackupReports.ZipReport.AddCondition(new BackupCondition(
@@ -1713,7 +1713,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 										(
 										false, // generateBootDisk
 										false, // generateRepairingDisk
-										BackupEngineType.Zip,
+										BackupEngineType.ZIPEngine,
 										RecoverySection.HardwareType.None,
 										anyDirectorySelected,
 										false,
@@ -1817,7 +1817,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                         {
                             foreach (var vm in instructions.CSVCollection.ListOfVmMissedBackupInHtml)
                             {
-                                var code = BackupConditionEnum.HyperVNotAccessWhileVMBackedUp;
+                                var code = BackupConditionEnum.HYPERV_CHECK_UNABLE_TO_ACCESS_FILES_IN_BACKUP;
                                 if (BackupReports.VssApplicationsReport != null)
                                     BackupReports.VssApplicationsReport.AddHyperVCondition(new BackupCondition(
                                         BackupConditionSeverity.MinorWarning, code, vm, "CSV Backup")
@@ -1906,7 +1906,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					// them as minor errors instead.
 					if (myZip.TotalNumberOfSkippedFiles > DefaultConstants.MaxSkippedFilesAllowed)
 					{
-						BackupConditionEnum code = BackupConditionEnum.GenericMaxNumberSkippedFilesExceeded;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_TOO_MANY_SKIPPED_FILES;
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.UltraCritical, code, myZip.AllSkippedFiles, "Zip"));
 						LogError(ErrorLevel.Major, code.ToString(), myZip.AllSkippedFiles);
@@ -1916,7 +1916,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					// Fatal case above uses the zip's own total.
 					if (checkTotalSkippedFiles <= DefaultConstants.MaxSkippedFilesAllowed && myZip.NumberOfSkippedFilesInInputStreamer > 0)
 					{
-						BackupConditionEnum code = BackupConditionEnum.GenericNumberMaximumSkippedFilesExceeded;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_TOO_MANY_SKIPPED_FILES;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.MinorWarning, code, errorText,
@@ -1927,7 +1927,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 					if (checkTotalSkippedFiles <= DefaultConstants.MaxSkippedFilesAllowed && myZip.NumberOfSkippedFilesInCompressor > 0)
 					{
-						BackupConditionEnum code = BackupConditionEnum.ZipGenericCompressorSkipped;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_FILE_SKIPPED_DUE_TO_COMPRESSOR_ERROR;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.MinorWarning, code, errorText,
@@ -1939,7 +1939,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					if (compressorAbortionFileList.Count > 0)
 					{
 						string errMsg = ConvertStringListToString(compressorAbortionFileList);
-						BackupConditionEnum code = BackupConditionEnum.ZipGenericCompressorAborted;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_COMPRESSION_ABORTED;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.MajorWarning, code, errMsg,
@@ -1951,7 +1951,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					if (archiveBitErrorFileList.Count > 0)
 					{
 						string errMsg = ConvertStringListToString(archiveBitErrorFileList);
-						BackupConditionEnum code = BackupConditionEnum.ZipGenericArchiveBitClearError;
+						BackupConditionEnum code = BackupConditionEnum.ZIP_CANNOT_CLEAR_ARCHIVE_BIT;
 
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.MajorWarning, code, errMsg,
@@ -1963,7 +1963,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					if (listFileSelectionNotFound.Count > 0)
 					{
 						string errMsg = ConvertStringListToString(listFileSelectionNotFound);
-						BackupConditionEnum code = BackupConditionEnum.FileSelectionNotFound;
+						BackupConditionEnum code = BackupConditionEnum.NTBACKUP_LOG_2000_WARNING_MESSAGE_SELECTION_FILE_S_COULD_NOT_BE_FOUND;
 						
 						BackupReports.ZipReport.AddCondition(new BackupCondition(
 							BackupConditionSeverity.MajorWarning, code, errMsg,
@@ -1977,17 +1977,17 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						var list = p.Value;
 						string seleMsg = ConvertPathListToString(list);
                         
-						BackupConditionEnum code = BackupConditionEnum.GenericSkippedFilesInCatalogue;
+						BackupConditionEnum code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 						switch(type)
 						{
 							case FileCatalogueErrorType.FilesToBackupNotAccessible:
-								code = BackupConditionEnum.GenericSkippedFilesInCatalogue;
+								code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 							break;
 							case FileCatalogueErrorType.FilesSkippedInPreviousBackup:
-								code = BackupConditionEnum.GenericSkippedFilesInPreviousCatalogue;
+								code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 							break;
 							case FileCatalogueErrorType.FilesSkippedInCurrentBackup:
-								code = BackupConditionEnum.GenericSkippedFilesInCurrentCatalogue;
+								code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 							break;
 						}
                         
@@ -2060,7 +2060,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             }
 		    catch (NoTapeInDriveException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.TapeDriveIsEmpty;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_NO_TAPE_IN_DRIVE;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2068,7 +2068,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (OperationNotSupportedException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.TapeDriveOperationNotSupported;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_OPERATION_NOT_SUPPORTED;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2076,7 +2076,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (WriteProtectedException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.TapeSeemsToBeWriteProtected;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_WRITED_PROTECTED;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.MajorWarning, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2084,7 +2084,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (NoTapeDriveException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.TapeDriveIsMissing;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_NO_TAPE_DRIVE;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2092,7 +2092,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (EndOfTapeException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.GenericTapeIsBroken;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_UNSPECIFIED_TAPE_ERROR;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2100,7 +2100,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (DeviceNotReadyException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.GenericTapeDeviceIsNotReady;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_TAPE_DRIVE_NOT_READY;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2108,7 +2108,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (MediaMayHaveChangedException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.TapeMediaMayHaveChanged;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_MEDIA_MAY_HAVE_CHANGED;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2116,7 +2116,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (TapeCRCErrorException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.TapeCRCError;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_CRC_ERROR;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2124,7 +2124,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (TapeWin32Exception ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.GenericTapeDeviceWin32Error;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_UNSPECIFIED_TAPE_ERROR;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2132,7 +2132,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (EndOfCentralDirectoryException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.EndOfCentralDirectoryException;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_END_OF_CENTRAL_DIRECTORY_IO;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2140,7 +2140,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (Zip64Exception ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.Zip64ConversionException;
+				BackupConditionEnum code = BackupConditionEnum.ZIP64_ERROR_GENERAL;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2148,7 +2148,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (LocalFileHeaderException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.LocalFileHeaderRewriteException;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_LOCAL_FILE_HEADER_IO;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, string.Empty, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2156,7 +2156,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch(CannotWriteMTFToTapeException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.CannotWriteMTFToTape;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_TAPE_CANNOT_WRITE_MTF_HEADER;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, ex.InnerException.Message, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2164,7 +2164,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			catch (IOException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.ProblemWriteError;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_IOEXCEPTION;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, ex.Message, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2172,7 +2172,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
             catch (CentralDirectoryException ex)
 			{
-				BackupConditionEnum code = BackupConditionEnum.EndOfCentralDirectoryReadError;
+				BackupConditionEnum code = BackupConditionEnum.ZIP_END_OF_CENTRAL_DIRECTORY_IO;
 				BackupReports.ZipReport.AddCondition(new BackupCondition(
 					BackupConditionSeverity.UltraCritical, code, ex.Message, ex.Message));
 				LogError(ErrorLevel.Major, code, ex);
@@ -2180,7 +2180,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
             catch (ConcurrentCSVBackupException ex)
             {
-                var code = BackupConditionEnum.PrepareCSVBackupConcurrentCSVBackupException;
+                var code = BackupConditionEnum.CANNOT_RUN_CONCURRENT_CSV_BACKUP;
                 BackupReports.ZipReport.AddCondition(new BackupCondition(
                     BackupConditionSeverity.UltraCritical, code, ex.Message, ""));
                 LogError(ErrorLevel.Major, code, ex);
@@ -2188,7 +2188,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             }
             catch (PrepareCSVException ex)
             {
-                var code = BackupConditionEnum.PrepareCSVBackupPrepareCSVException;
+                var code = BackupConditionEnum.CANNOT_PREPARE_CLUSTER_SHARED_VOLUME;
                 BackupReports.ZipReport.AddCondition(new BackupCondition(
                     BackupConditionSeverity.UltraCritical, code, ex.Message, ""));
                 LogError(ErrorLevel.Major, code, ex);
@@ -2196,7 +2196,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             }
             catch (ClusterException ex)
             {
-                var code = BackupConditionEnum.PrepareCSVBackupClusterException;
+                var code = BackupConditionEnum.CANNOT_PROCESS_CLUSTER_SHARED_VOLUME;
                 BackupReports.ZipReport.AddCondition(new BackupCondition(
                     BackupConditionSeverity.UltraCritical, code, ex.Message, ""));
                 LogError(ErrorLevel.Major, code, ex);
@@ -2208,18 +2208,18 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			    // snapshot. That condition is added to the report after the finally block.
 			    if (aVolumeChangedList != null && aVolumeChangedList.Count > 0)
 			    {
-			        LogError(ErrorLevel.Major, BackupConditionEnum.GenericVSSOperationErrorSnapshotDeletedBeforeBackupCompleted, ex);
+			        LogError(ErrorLevel.Major, BackupConditionEnum.VSS_SNAPSHOT_DELETED_BY_VSS, ex);
                 }
                 else if (ex is BackupReadException)
 				{
-					BackupConditionEnum code = BackupConditionEnum.ProblemWriteError;
+					BackupConditionEnum code = BackupConditionEnum.ZIP_IOEXCEPTION;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
 						BackupConditionSeverity.UltraCritical, code, ex.Message, ex.Message));
 					LogError(ErrorLevel.Major, code, ex);
 				}
 				else
 				{
-					BackupConditionEnum code = BackupConditionEnum.GenericZipEngineError;
+					BackupConditionEnum code = BackupConditionEnum.ZIP_UNSPECIFIED_ZIPENGINE_EXCEPTION;
 					BackupReports.ZipReport.AddCondition(new BackupCondition(
 						BackupConditionSeverity.UltraCritical, code, ex.Message + "\n  " + ex.StackTrace.ToString(), ex.Source));
 					LogError(ErrorLevel.Major, code.ToString(), "ZipEngine Error", ex, ex.StackTrace);
@@ -2256,7 +2256,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             {
                 string vol = string.Join(", ", aVolumeChangedList);
                 BackupReports.ZipReport.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning,
-                                    BackupConditionEnum.GenericVSSOperationErrorSnapshotDeletedBeforeBackupCompleted,
+                                    BackupConditionEnum.VSS_SNAPSHOT_DELETED_BY_VSS,
                                     String.Format(lsVssSnapshotDeletedDuringBackup, vol), String.Empty));
                 backupAllowed = false;
             }
@@ -2418,7 +2418,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				}
 				catch (Exception ex)
 				{
-					LogError(ErrorLevel.Minor, BackupConditionEnum.MediaUtilizationReportingFailed, ex);
+					LogError(ErrorLevel.Minor, BackupConditionEnum.MEDIA_USAGE_CANNOT_COMPILE, ex);
 				}
 			}
 			StepCompileMediaUsage.End(ActivityStatus.Success);
@@ -2456,7 +2456,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			}
 			else
 			{
-				BackupReports.Retension.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.TapeRetensionFailed, string.Empty, LogCategory.Category));
+				BackupReports.Retension.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.ZIP_TAPE_UNSPECIFIED_TAPE_ERROR, string.Empty, LogCategory.Category));
 				StepRetensionTape.End(ActivityStatus.Warning);
 			}
 			LogMethodEnd(true);
