@@ -185,13 +185,21 @@ namespace WelmeVio.HelperApplications
 
         /// <summary>
         /// The full token linked to a filtered (UAC) token; the token itself where it has none.
+        /// Windows without UAC (before Vista) refuses the linked-token query as an invalid
+        /// parameter: UACNotSupportedException.
         /// </summary>
         private static IntPtr ElevatedToken(IntPtr token)
         {
             IntPtr linked;
             int length;
-            return Native.GetTokenInformation(token, TokenLinkedToken, out linked, IntPtr.Size, out length) ? linked : token;
+            if (Native.GetTokenInformation(token, TokenLinkedToken, out linked, IntPtr.Size, out length))
+                return linked;
+            if (Marshal.GetLastWin32Error() == ERROR_INVALID_PARAMETER)
+                throw new UACNotSupportedException();
+            return token;
         }
+
+        private const int ERROR_INVALID_PARAMETER = 87;
 
         private static bool IsMember(IntPtr token, WELL_KNOWN_SID_TYPE sidType)
         {

@@ -34,6 +34,23 @@ namespace WelmeVio.HelperApplications
     } ;
 
     /// <summary>
+    /// Exception thrown when elevated rights are asked for on a Windows without UAC.
+    /// </summary>
+    [Serializable]
+    public class UACNotSupportedException : ApplicationException
+    {
+        public UACNotSupportedException()
+            : base("Elevation needs UAC, which this version of Windows does not have")
+        {
+        }
+
+        protected UACNotSupportedException(System.Runtime.Serialization.SerializationInfo info,
+                                           System.Runtime.Serialization.StreamingContext context) : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
     /// Exception thrown when the system is not able to logon a user.
     /// </summary>
     [Serializable]

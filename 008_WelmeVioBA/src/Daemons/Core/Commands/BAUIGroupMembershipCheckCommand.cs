@@ -45,7 +45,7 @@ namespace WelmeVio.BA.Daemons.Core.Commands
 			}
 			catch (Exception e)
 			{
-				base.LogError(ErrorLevel.Error, "BAUI01", "BAUIGroupMembershipCheckCommand", e);
+				EventLog.LogError(ErrorLevel.Error, "Server", "BAUI01", "BAUIGroupMembershipCheckCommand", e);
 			}
 		}
 	}
