@@ -53,7 +53,7 @@ namespace WelmeVio.DB
 		public void CreateActivityTree(ActivityCollection root, string key, string description)
 		{
 			this.root = root;
-			server.DisasterRecover(root, ActivityPhase.Create, backup.BackupFilename, ServiceStopAndStartTimeout, SingleUserModeSqlTimeout, SQLDisasterRecoveryTimeoutInSeconds);
+			server.DisasterRecover(root, ActivityPhase.Prepare, backup.BackupFilename, ServiceStopAndStartTimeout, SingleUserModeSqlTimeout, SQLDisasterRecoveryTimeoutInSeconds);
 		}
 
 		public void ExecuteWorkflow()
