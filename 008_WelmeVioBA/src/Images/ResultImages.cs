@@ -34,7 +34,54 @@ namespace WelmeVio.BA.Images {
 		[Description("Queued")]
 		Queued,
 		[Description("Running")]
-		Running
+		Running,
+		[Description("Not Defined")]
+		NotDefined,
+		[Description("Successful with Alerts")]
+		SuccessfulWithAlerts,
+		[Description("Other")]
+		CompressionOther,
+		// The names the other screens and reports use for the results above.
+		[Description("Successful")]
+		Successful = Success,
+		[Description("Successful")]
+		Succeeded = Success,
+		[Description("Successful")]
+		Check = Success,
+		[Description("Successful")]
+		Finished = Success,
+		[Description("Information")]
+		Info = Information,
+		[Description("Information")]
+		Message = Information,
+		[Description("None")]
+		Normal = None,
+		[Description("Minor Warning")]
+		Warning = MinorWarning,
+		[Description("Minor Warning")]
+		SuccessfulWithMinorWarnings = MinorWarning,
+		[Description("Major Warning")]
+		Warning2 = MajorWarning,
+		[Description("Major Warning")]
+		SuccessfulWithMajorWarnings = MajorWarning,
+		[Description("Skipped")]
+		SnapshotSkipped = Skipped,
+		[Description("Failure")]
+		Failed = Failure,
+		[Description("Failure")]
+		Error = Failure,
+		[Description("Failure")]
+		MinorError = Failure,
+		[Description("Failure")]
+		MajorError = Failure,
+		[Description("Failure")]
+		Critical = Failure,
+		[Description("Failure")]
+		SnapshotFailed = Failure,
+		[Description("Aborted")]
+		Cancelled = Aborted,
+		[Description("Running")]
+		InProgress = Running
 	}
 
 	/// <summary>
