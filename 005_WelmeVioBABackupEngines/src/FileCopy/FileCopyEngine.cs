@@ -564,7 +564,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 // A null VssSelections counts as no system state. Line 579 does dereference
                 // VssSelections, though, and relies on it having been set.
                 bool systemStateExists = (instructions.VssSelections != null ? instructions.VssSelections.SystemStateSelected : false);
-                BackupReports.Recovery = new RecoverySection(false, false, BackupEngineType.FileCopyEngine, RecoverySection.HardwareType.Unknown, systemStateExists, false, false, false);
+                BackupReports.Recovery = new RecoverySection(false, false, WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.FileCopy, RecoverySection.HardwareType.Unknown, systemStateExists, false, false, false);
 
                 // The VSS application report section exists only when application files are part
                 // of the backup.

@@ -1713,7 +1713,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 										(
 										false, // generateBootDisk
 										false, // generateRepairingDisk
-										BackupEngineType.ZIPEngine,
+										WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Zip,
 										RecoverySection.HardwareType.None,
 										anyDirectorySelected,
 										false,
