@@ -83,7 +83,8 @@ namespace WelmeVio.BA.BackupEngines
                             catch { };
                             foreach (string excl in mSTest)
                             {
-                                selections.AddSelection(excl.ToFileExclusionSelection());
+                                foreach (FileExclusionSelection exclusion in excl.ToFileExclusionSelectionsWithWildcardExpansion())
+                                    selections.AddSelection(exclusion);
                             }
                         }
                     }

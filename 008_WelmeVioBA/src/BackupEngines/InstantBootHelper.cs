@@ -91,10 +91,10 @@ namespace WelmeVio.BA.BackupEngines
 
                         if (shouldCopy)
                         {
-                            // Retries the overwrite for up to 4 seconds, for example while the
+                            // Tries the overwrite four times a second apart, for example while the
                             // destination file is briefly locked; a final failure is caught below
                             // and marks the copy unsuccessful.
-                            Retry.Do(() => { FileRoutines.UnSafeFileOverwriteWithStreams(sourceFile, destFile); }, timeout: TimeSpan.FromSeconds(4), retryInterval: 5);
+                            Retry.Do(() => { FileRoutines.UnSafeFileOverwriteWithStreams(sourceFile, destFile); }, null, TimeSpan.FromSeconds(1), 4);
                         }
                     } else
                     {
