@@ -158,7 +158,7 @@ namespace WelmeVio.BA.Notifications
             if (BasicPreferences.SupportMode)
             {
                 mailServer.FromAddress.EmailAddress = BasicPreferences.SupportEmail;
-                mailServer.ConnectionType = ConnectionType.NoSecurity;
+                mailServer.ConnectionType = ConnectionType.SMTP;
                 mailServer.ServerName = "smtp.example";
                 mailServer.ServerPort = 25;
                 mailServer.Username = "";

@@ -201,6 +201,15 @@ namespace WelmeVio.Web.Mail.Wrappers
             smtpServer.Connect(serverName, serverPort, smtpTimeoutInSeconds);
         }
 
+        /// <summary>
+        /// The Mabry SMTP client logs on with a password only: an OAuth2 logon is refused, as SSL
+        /// is.
+        /// </summary>
+        public void Connect(string serverName, WelmeVio.OAuth2.OAuth2Credentials credentials, int serverPort, int smtpTimeoutInSeconds, WelmeVio.OAuth2.BaseAuth auth)
+        {
+            throw new CannotConnectToSMTPServerException(serverName, serverPort, new ArgumentException("Invalid to use OAuth2 with the Mabry email component"));
+        }
+
         public void Disconnect()
         {
             smtpServer.Disconnect();
