@@ -11,6 +11,7 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.Daemons.Core;
 using WelmeVio.Collections;
 using WelmeVio.Licensing;
 using WelmeVio.Logging;

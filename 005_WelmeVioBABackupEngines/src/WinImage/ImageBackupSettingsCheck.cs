@@ -64,12 +64,12 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
         public bool SetIncrementalBackup()
         {
-            if (WbadminGlobalSettings.BackupType == BackupType.Normal)
+            if (WbadminGlobalSettings.BackupType == BackupType.full)
             {
-                WbadminGlobalSettings.BackupType = BackupType.Incremental;
+                WbadminGlobalSettings.BackupType = BackupType.incremental;
                 // The value is read back to confirm the global setting actually changed; false
-                // also means it was not Normal to begin with.
-                return WbadminGlobalSettings.BackupType == BackupType.Incremental;
+                // also means it was not full to begin with.
+                return WbadminGlobalSettings.BackupType == BackupType.incremental;
             }
 
             return false;
