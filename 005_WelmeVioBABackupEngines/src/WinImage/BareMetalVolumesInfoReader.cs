@@ -35,12 +35,12 @@ namespace WelmeVio.BA.BackupEngines.WinImage
         /// </summary>
         public void StartDetection(bool ignoreCheckServices)
         {
-            if (_infoContainer.BareMetalRequiredVolumes.State != BareMetalVolumesInfoObjectState.NotStarted)
+            if (_infoContainer.BareMetalRequiredVolumes.State != BareMetalVolumesInfoObjectState.None)
                 return;
 
             lock (_infoContainerLock)
             {
-                if (_infoContainer.BareMetalRequiredVolumes.State != BareMetalVolumesInfoObjectState.NotStarted)
+                if (_infoContainer.BareMetalRequiredVolumes.State != BareMetalVolumesInfoObjectState.None)
                     return;
 
                 _infoContainer.BareMetalRequiredVolumes.ChangeStateToInProgress();

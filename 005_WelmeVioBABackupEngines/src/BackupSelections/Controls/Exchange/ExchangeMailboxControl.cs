@@ -252,40 +252,40 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
 			if ((state == MailboxSelectionDisplayState.NoneSelected) ||
 					(state == MailboxSelectionDisplayState.OnlySelectedMailboxes))
 			{
-				return ExchangeMailboxSelection.MailboxSelectionType.Only;
+				return ExchangeMailboxSelection.MailboxSelectionType.OnlySelectedMailboxes;
 			}
 			else
 			{
 				if (state == MailboxSelectionDisplayState.AllMailboxes)
 				{
-					return ExchangeMailboxSelection.MailboxSelectionType.All;
+					return ExchangeMailboxSelection.MailboxSelectionType.AllMailboxes;
 				}
 				else
 				{
 					if (state == MailboxSelectionDisplayState.AllExceptSelectedMailboxes)
 					{
-						return ExchangeMailboxSelection.MailboxSelectionType.AllExcept;
+						return ExchangeMailboxSelection.MailboxSelectionType.AllExceptSelectedMailboxes;
 					}
-					return ExchangeMailboxSelection.MailboxSelectionType.Only;
+					return ExchangeMailboxSelection.MailboxSelectionType.OnlySelectedMailboxes;
 				}
 			}
 		}
 		private MailboxSelectionDisplayState GetMailboxSelectionState(
 				ExchangeMailboxSelection.MailboxSelectionType type, int numberOfSelections)
 		{
-			if (type == ExchangeMailboxSelection.MailboxSelectionType.All)
+			if (type == ExchangeMailboxSelection.MailboxSelectionType.AllMailboxes)
 			{
 				return MailboxSelectionDisplayState.AllMailboxes;
 			}
 			else
 			{
-				if (type == ExchangeMailboxSelection.MailboxSelectionType.AllExcept)
+				if (type == ExchangeMailboxSelection.MailboxSelectionType.AllExceptSelectedMailboxes)
 				{
 					return MailboxSelectionDisplayState.AllExceptSelectedMailboxes;
 				}
 				else
 				{
-					if ((type == ExchangeMailboxSelection.MailboxSelectionType.Only) && (numberOfSelections > 0))
+					if ((type == ExchangeMailboxSelection.MailboxSelectionType.OnlySelectedMailboxes) && (numberOfSelections > 0))
 					{
 						return MailboxSelectionDisplayState.OnlySelectedMailboxes;
 					}
