@@ -58,8 +58,8 @@ namespace WelmeVio.BA.BackupReporting
         [LocalizedSettingVerificationAttribute(LocalizedSettingVerificationAttribute.VerificationType.NumericParameterCheck)]
         private static string lsBytesNotCopied = "Size of files where no copy required: {0}";
         /// <summary>
-        /// This label is shown for the Linking log event, while lsLinking is used for the
-        /// DuplicatingFileLink log event and the Linking error event.
+        /// This label is shown for the Overlinking log event, while lsLinking is used for the
+        /// Linking log event and the Linking error event.
         /// </summary>
         [LocalizedSettingAttribute]
         private static string lsOverlinking = "Linking";
@@ -222,7 +222,7 @@ namespace WelmeVio.BA.BackupReporting
             {
                 sb.Append("(").Append(errorCode).Append(") ").Append((new Win32Exception(errorCode)).Message);
             }
-            if (eventType == TreeReplicator.ErrorEventType.SkippingFile)
+            if (eventType == TreeReplicator.ErrorEventType.DeletingFileReadonly)
             {
                 sb.Append(FileCopySection.lsReadonlyAttributeNotCleared);
             }
@@ -259,11 +259,11 @@ namespace WelmeVio.BA.BackupReporting
             // condition.
             if (!TreeReplicator.IsUnrecoverablError(errorCode))
             {
-                // SelectedFileDoesntExist is Information, cleanup and attribute problems are
+                // TaskSourceMissing is Information, cleanup and attribute problems are
                 // MinorWarning, and everything else, such as copy failures, is MajorWarning.
                 // SettingTimes and Linking can never reach this line because of the earlier
                 // return.
-                BackupConditionSeverity sev = (eventType == TreeReplicator.ErrorEventType.SelectedFileDoesntExist) ? BackupConditionSeverity.Information : (eventType == TreeReplicator.ErrorEventType.SkippingReparsePoint || eventType == TreeReplicator.ErrorEventType.SettingTimes || eventType == TreeReplicator.ErrorEventType.Linking || eventType == TreeReplicator.ErrorEventType.CopyingDirectoryAttributes || eventType == TreeReplicator.ErrorEventType.DeletingFile || eventType == TreeReplicator.ErrorEventType.SkippingFile || eventType == TreeReplicator.ErrorEventType.DeletingDirectory || eventType == TreeReplicator.ErrorEventType.DeletingReparsePoint) ? BackupConditionSeverity.MinorWarning : BackupConditionSeverity.MajorWarning;
+                BackupConditionSeverity sev = (eventType == TreeReplicator.ErrorEventType.TaskSourceMissing) ? BackupConditionSeverity.Information : (eventType == TreeReplicator.ErrorEventType.SkippingReparsePoint || eventType == TreeReplicator.ErrorEventType.SettingTimes || eventType == TreeReplicator.ErrorEventType.Linking || eventType == TreeReplicator.ErrorEventType.CopyingDirectoryAttributes || eventType == TreeReplicator.ErrorEventType.DeletingFile || eventType == TreeReplicator.ErrorEventType.DeletingFileReadonly || eventType == TreeReplicator.ErrorEventType.DeletingDirectory || eventType == TreeReplicator.ErrorEventType.DeletingReparsePoint) ? BackupConditionSeverity.MinorWarning : BackupConditionSeverity.MajorWarning;
                 BackupConditionEnum enumVal = errorEvent2BackupConditionEnum(eventType);
                 this.MaybeAddCondition(sev, enumVal, txt, "FileCopySection.AddErrorEntry", txt);
             }
@@ -277,7 +277,7 @@ namespace WelmeVio.BA.BackupReporting
         {            
             switch(eventType)
             {
-                case TreeReplicator.ErrorEventType.SelectedFileDoesntExist:
+                case TreeReplicator.ErrorEventType.TaskSourceMissing:
                     return BackupConditionEnum.SELECTED_FILE_DOESNT_EXIST;
 
                 case TreeReplicator.ErrorEventType.CopyingDirectoryAttributes:
@@ -299,9 +299,9 @@ namespace WelmeVio.BA.BackupReporting
                     return BackupConditionEnum.BACKUP_COPYING_DESTINATION;
 
                 case TreeReplicator.ErrorEventType.DeletingFile:
-                // SkippingFile shares the delete-file condition, which matches its "Deleting file"
+                // DeletingFileReadonly shares the delete-file condition, which matches its "Deleting file"
                 // label in ErrorEventTypeToString.
-                case TreeReplicator.ErrorEventType.SkippingFile:
+                case TreeReplicator.ErrorEventType.DeletingFileReadonly:
                     return BackupConditionEnum.BACKUP_DELETE_FILE;
 
                 case TreeReplicator.ErrorEventType.DeletingDirectory:
@@ -433,7 +433,7 @@ namespace WelmeVio.BA.BackupReporting
         {
             switch (eventType)
             {
-                case TreeReplicator.LogEventType.Linking:
+                case TreeReplicator.LogEventType.Overlinking:
                     return FileCopySection.lsOverlinking;
 
                 case TreeReplicator.LogEventType.Overwriting:
@@ -445,13 +445,13 @@ namespace WelmeVio.BA.BackupReporting
                 case TreeReplicator.LogEventType.Copying:
                     return FileCopySection.lsCopying;
 
-                case TreeReplicator.LogEventType.DuplicatingFileLink:
+                case TreeReplicator.LogEventType.Linking:
                     return FileCopySection.lsLinking;
 
                 case TreeReplicator.LogEventType.DeletingFile:
                     return FileCopySection.lsDeletingFile;
 
-                case TreeReplicator.LogEventType.KeepingFile:
+                case TreeReplicator.LogEventType.Keeping:
                     return FileCopySection.lsKeeping;
 
                 case TreeReplicator.LogEventType.CreatingDirectory:
@@ -476,7 +476,7 @@ namespace WelmeVio.BA.BackupReporting
         }
 
         /// <summary>
-        /// SkippingFile returns the "Deleting file" label. Unmatched error types return "Unknown".
+        /// DeletingFileReadonly returns the "Deleting file" label. Unmatched error types return "Unknown".
         /// </summary>
         private static string ErrorEventTypeToString(TreeReplicator.ErrorEventType eventType)
         {
@@ -497,7 +497,7 @@ namespace WelmeVio.BA.BackupReporting
                 case TreeReplicator.ErrorEventType.DeletingFile:
                     return FileCopySection.lsDeletingFile;
 
-                case TreeReplicator.ErrorEventType.SkippingFile:
+                case TreeReplicator.ErrorEventType.DeletingFileReadonly:
                     return FileCopySection.lsDeletingFile;
 
                 case TreeReplicator.ErrorEventType.CreatingDirectory:
@@ -524,7 +524,7 @@ namespace WelmeVio.BA.BackupReporting
                 case TreeReplicator.ErrorEventType.SkippingReparsePoint:
                     return FileCopySection.lsSkippingReparsePoint;
 
-                case TreeReplicator.ErrorEventType.SelectedFileDoesntExist:
+                case TreeReplicator.ErrorEventType.TaskSourceMissing:
                     return FileCopySection.lsTaskSourceMissing;
             }
             return FileCopySection.lsUnknown;
