@@ -39,6 +39,8 @@ using WelmeVio.Traverser;
 using WelmeVio.UserId;
 using WelmeVio.VBUtils.SupportedApplications.Exchange;
 using WelmeVio.Windows.Forms.Components;
+using ExchangeServer = WelmeVio.BA.IO.ExchangePicker.Helpers.ExchangeServer;
+using ExchangeMailbox = WelmeVio.BA.IO.ExchangePicker.Helpers.ExchangeMailbox;
 
 namespace WelmeVio.BA.BackupEngines.Exmerge
 {
