@@ -42,6 +42,7 @@ using WelmeVio.FileCatalogue;
 using WelmeVio.BA.CryptoSafeGuard;
 using WelmeVio.BA.ForensicData;
 using WelmeVio.BA.Helpers;
+using WelmeVio.BA.Utils;
 using WelmeVio.Ransomware.Common.FileSystem;
 using WelmeVio.Ransomware.Common.Events;
 using Path = WelmeVio.Traverser.Path;
