@@ -23,7 +23,7 @@ using WelmeVio.Preferences;
 using WelmeVio.Rsync;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.ClusterSharedVolume;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
 using WelmeVio.VSSInterop;

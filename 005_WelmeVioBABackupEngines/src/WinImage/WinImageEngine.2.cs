@@ -25,7 +25,7 @@ using WelmeVio.IO;
 using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.ClusterSharedVolume;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Restore;
 using WelmeVio.Software;
 using WelmeVio.SupportedApplications;

@@ -11,7 +11,7 @@ using WelmeVio.SupportedApplications;
 using WelmeVio.Traverser;
 using WelmeVio.FileCatalogue;
 using WelmeVio.VSSInterop;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;

@@ -44,7 +44,7 @@ using WelmeVio.Logging;
 using WelmeVio.Preferences;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.ClusterSharedVolume;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Security.Cryptography;
 using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
