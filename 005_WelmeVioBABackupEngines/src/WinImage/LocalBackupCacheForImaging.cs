@@ -212,7 +212,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     IVssSnapshotMgmt3 snapshot3 = snapshot as IVssSnapshotMgmt3;
                     info = snapshot3.GetVolumeProtectLevel( spmPath );
                     spm = string.Format( "SPM {0}/{1}/{2}/{3}",
-                               info.ProtectionLevel == VSS_PROTECTION_LEVEL.ORIGINAL_VOLUME_ONLY ? "enabled" : "disabled",
+                               info.ProtectionLevel == VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_ORIGINAL_VOLUME ? "enabled" : "disabled",
                                info.VolumeIsOfflineForProtection ? "OFFLINE" : "online",
                                info.ProtectionFault,
                                info.FailureStatus );
@@ -304,7 +304,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                 string.Format( "ERROR: Unable to change VSS_PROTECTION_LEVEL to {0} for {1}",
                                     desiredSPMSetting, spmPath ) );
 
-                            if (VSS_PROTECTION_LEVEL.ORIGINAL_VOLUME_ONLY == desiredSPMSetting)
+                            if (VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_ORIGINAL_VOLUME == desiredSPMSetting)
                             {
                                 report.AddCondition( new BackupCondition( BackupConditionSeverity.MajorWarning,
                                                                            BackupConditionEnum.VssProtectFailedOn, spmPath,
@@ -322,7 +322,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             }
                         }
                     }
-                    if (info.ProtectionLevel == VSS_PROTECTION_LEVEL.ORIGINAL_VOLUME_ONLY)
+                    if (info.ProtectionLevel == VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_ORIGINAL_VOLUME)
                     {
                         CheckAndClearSPM( SPMTiming.BeforeBackup, report );
                     }
@@ -373,7 +373,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
         public bool IsSPMEnabled()
         {
-            return ( info.ProtectionLevel == VSS_PROTECTION_LEVEL.ORIGINAL_VOLUME_ONLY );
+            return ( info.ProtectionLevel == VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_ORIGINAL_VOLUME );
         }
 
         public void CheckAndClearSPM( SPMTiming timing, BackupReportSection report )
@@ -384,7 +384,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             {
                 IVssSnapshotMgmt3 snapshot3 = snapshot as IVssSnapshotMgmt3;
                 info = snapshot3.GetVolumeProtectLevel( spmPath );
-                if (VSS_PROTECTION_FAULT.NONE == info.ProtectionFault)
+                if (VSS_PROTECTION_FAULT.VSS_PROTECTION_FAULT_NONE == info.ProtectionFault)
                 {
                     LogSPMClear();
                     return;
@@ -431,7 +431,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     Thread.Sleep(5000);
                     EventLog.AlternateLog( "LocalBackupCacheForImaging/CheckAndClearSPM",
                                            "Turning SPM back on" );
-                    snapshot3.SetVolumeProtectLevel( spmPath, VSS_PROTECTION_LEVEL.ORIGINAL_VOLUME_ONLY );
+                    snapshot3.SetVolumeProtectLevel( spmPath, VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_ORIGINAL_VOLUME );
                     info = snapshot3.GetVolumeProtectLevel( spmPath );
                     LogSPMInfo("LocalBackupCacheForImaging/CheckAndClearSPM");
                     if (info.VolumeIsOfflineForProtection)
@@ -465,10 +465,10 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     {
                         EventLog.AlternateLog( "LocalBackupCacheForImaging/CheckAndClearSPM",
                                                string.Format( "Successfully onlined: {0} on {1}{2}", spmMessage, spmPath,
-                                                   info.ProtectionFault != VSS_PROTECTION_FAULT.NONE ? " (" + info.ProtectionFault.ToString() + " remains)" : "" ) );
+                                                   info.ProtectionFault != VSS_PROTECTION_FAULT.VSS_PROTECTION_FAULT_NONE ? " (" + info.ProtectionFault.ToString() + " remains)" : "" ) );
                     }
                 }
-                if (VSS_PROTECTION_FAULT.NONE == info.ProtectionFault ||
+                if (VSS_PROTECTION_FAULT.VSS_PROTECTION_FAULT_NONE == info.ProtectionFault ||
                      (wasOffline && !info.VolumeIsOfflineForProtection))
                 {
                     if (SPMTiming.DuringBackup != timing && wasOffline)
@@ -590,7 +590,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             if (!wasOffline)
             {
                 // non offline problem left uncleared
-                if (info.ProtectionFault == VSS_PROTECTION_FAULT.NONE)
+                if (info.ProtectionFault == VSS_PROTECTION_FAULT.VSS_PROTECTION_FAULT_NONE)
                 {
                     msg = string.Format( "Successfully cleared fault: {0} on {1}",
                                         spmMessage, spmPath );
@@ -605,7 +605,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             {
                 msg = string.Format( "Successfully onlined: {0} on {1}{2}",
                                      spmMessage, spmPath,
-                                     fault != VSS_PROTECTION_FAULT.NONE ? " (" + fault.ToString() + " remains)" : "" );
+                                     fault != VSS_PROTECTION_FAULT.VSS_PROTECTION_FAULT_NONE ? " (" + fault.ToString() + " remains)" : "" );
             }
             else
             {
