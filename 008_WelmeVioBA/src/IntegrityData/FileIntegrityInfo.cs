@@ -53,7 +53,7 @@ namespace WelmeVio.BA.IntegrityData
             Hash result = Hash.Empty;
             if (this.HashBytes != null && this.HashBytes.Length > 0)
             {
-                result = new Hash(hashSize: this.HashBytes.Length, hash: this.HashBytes);
+                result = new Hash(this.HashBytes.Length, this.HashBytes);
             }
 
             return result;
