@@ -19,5 +19,23 @@ namespace WelmeVio
 				throw new ArgumentException("The expression does not read a member", "memberAccess");
 			return body.Member.Name;
 		}
+
+		/// <summary>
+		/// The value converted to T (a WMI result or out argument): null or a value that does not
+		/// convert gives defaultValue.
+		/// </summary>
+		public static T As<T>(this object value, T defaultValue = default(T))
+		{
+			if (value is T)
+				return (T)value;
+			try
+			{
+				return value == null ? defaultValue : (T)Convert.ChangeType(value, typeof(T));
+			}
+			catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
+			{
+				return defaultValue;
+			}
+		}
 	}
 }

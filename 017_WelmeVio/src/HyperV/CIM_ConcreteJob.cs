@@ -143,6 +143,14 @@ namespace WelmeVio.HyperV
         }
 
         /// <summary>
+        /// Waits for this job: with no timeout until it completes.
+        /// </summary>
+        public bool Wait(int millisecondsTimeout = -1)
+        {
+            return Wait(this, millisecondsTimeout);
+        }
+
+        /// <summary>
         /// A negative timeout waits until the job completes; a null job counts as completed.
         /// Returns false on timeout while the job is still Starting or Running.
         /// </summary>

@@ -58,7 +58,7 @@ namespace WelmeVio.HyperV
 
 			// CreateSnapshot exists only in the v2 namespace, so any other scope is rejected
 			// before the call is made.
-			if (Msvm_VirtualSystemSnapshotService.WMIScope != @"root\virtualization\v2")
+			if (Msvm_VirtualSystemSnapshotService.WMIClassScope != @"root\virtualization\v2")
 				throw new ArgumentException(@"Method only valid for V2 scope - use Msvm_VirtualSystemManagementService.CreateVirtualSystemSnapshot()");
 
 			dynamic invocationResult = _this.WMI_CreateSnapshot

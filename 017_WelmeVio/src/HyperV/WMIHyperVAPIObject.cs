@@ -11,6 +11,17 @@ namespace WelmeVio.HyperV
 	public class WMIHyperVAPIObject<T> : WelmeVio.WMI.WMIDynamicObject<T>
 		where T : WelmeVio.WMI.WMIDynamicObject<T>, new()
 	{
+		// Return values of the virtualization methods.
+		protected const uint WMI_OK = 0;
+		protected const uint WMI_ERROR_ASYNC_JOB_STARTED = 4096;
+		protected const uint WMI_FAILED = 32768;
+		protected const uint WMI_ERROR_TIMEOUT = 32772;
+		protected const uint WMI_ERROR_UNKNOWN = 32771;
+
+		// The namespaces of the two API versions, the newer first.
+		protected const string Msvm_VirtualSystemManagementService_Scope_Max = @"root\virtualization\v2";
+		protected const string Msvm_VirtualSystemManagementService_Scope_Min = @"root\virtualization";
+
 		static WMIHyperVAPIObject()
 		{
 			// The scope is set again in each constructor as well as here, so every new instance

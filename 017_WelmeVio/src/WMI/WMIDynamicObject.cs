@@ -931,7 +931,7 @@ namespace WelmeVio.WMI
         }
 
         #region Dynamic Accessor
-        protected object _this;
+        protected dynamic _this;
         /// <summary>
         /// iconvertible to a strongly typed dynamic object
         /// </summary>
