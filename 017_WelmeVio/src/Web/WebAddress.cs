@@ -61,5 +61,24 @@ namespace WelmeVio.Web
         {
             return new WebAddress(address).ShowInBrowser(showFailureForm, owner);
         }
+
+        /// <summary>
+        /// The address with its path percent-escaped for ColdFusion servers, which mis-read
+        /// unescaped characters in a path: FileName escapes the last path segment (the file
+        /// name), All every segment, None leaves the address as it is.
+        /// </summary>
+        public static Uri FixForColdFusion(ColdFusionFixLevel level, Uri address)
+        {
+            if (level == ColdFusionFixLevel.None)
+                return address;
+            string[] segments = address.AbsolutePath.Split('/');
+            for (int i = level == ColdFusionFixLevel.All ? 0 : segments.Length - 1; i < segments.Length; i++)
+            {
+                segments[i] = Uri.EscapeDataString(Uri.UnescapeDataString(segments[i]));
+            }
+            var builder = new UriBuilder(address);
+            builder.Path = string.Join("/", segments);
+            return builder.Uri;
+        }
     }
 }
