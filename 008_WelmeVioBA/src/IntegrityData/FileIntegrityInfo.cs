@@ -2,6 +2,7 @@ namespace WelmeVio.BA.IntegrityData
 {
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel.DataAnnotations.Schema;
+    using SQLite.CodeFirst;
     using WelmeVio.Encryption;
 
     [Table("Files")]
