@@ -329,7 +329,7 @@ namespace WelmeVio.BA.BackupReporting
         {
             // We log stream-level errors as warnings that are nonfatal
             string txt = "(" + source.LogicalPath + ", " + destination.LogicalPath + ") (" + exception.Win32Exception.ErrorCode + ") " + exception.Win32Exception.Message;
-            MaybeAddCondition(BackupConditionSeverity.MinorWarning, streamType2BackupConditionEnum(exception.Header.StreamType), txt, "FileCopySection.AddStreamError", "");
+            MaybeAddCondition(BackupConditionSeverity.MinorWarning, streamType2BackupConditionEnum(exception.StreamType), txt, "FileCopySection.AddStreamError", "");
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace WelmeVio.Replicator.BackupStreams
 {
@@ -16,5 +17,14 @@ namespace WelmeVio.Replicator.BackupStreams
         }
 
         public StreamType StreamType { get; private set; }
+
+        /// <summary>
+        /// The Windows error the stream's copy failed with (its own message where the cause was
+        /// no Windows error).
+        /// </summary>
+        public Win32Exception Win32Exception
+        {
+            get { return InnerException as Win32Exception ?? new Win32Exception(0, Message); }
+        }
     }
 }
