@@ -92,5 +92,46 @@ namespace WelmeVio
 				// it ended meanwhile
 			}
 		}
+
+		/// <summary>
+		/// Starts the program under the identity (an account logged on to this machine) through the
+		/// Windows task scheduler: a one-off task is created, run and removed again, and the process
+		/// it started is handed back for the caller to wait on. A scheduler failure throws.
+		/// </summary>
+		public static Process LaunchUsingTaskScheduler(string filePath, string arguments, string identity)
+		{
+			string taskName = "WelmeVio-" + Guid.NewGuid().ToString("N");
+			string taskCommand = ("\"" + filePath + "\" " + arguments).Replace("\"", "\\\"");
+			DateTime launched = DateTime.Now;
+			RunTaskScheduler(string.Format("/Create /F /TN \"{0}\" /SC ONCE /ST 00:00 /IT /RU \"{1}\" /TR \"{2}\"", taskName, identity, taskCommand));
+			try
+			{
+				RunTaskScheduler(string.Format("/Run /TN \"{0}\"", taskName));
+				string processName = System.IO.Path.GetFileNameWithoutExtension(filePath);
+				// The scheduler starts the program on its own: it is looked for for up to 10 seconds.
+				for (int attempt = 0; attempt < 100; attempt++)
+				{
+					foreach (Process candidate in Process.GetProcessesByName(processName))
+					{
+						if (candidate.StartTime >= launched)
+							return candidate;
+					}
+					Thread.Sleep(100);
+				}
+				throw new InvalidOperationException(string.Format("The task scheduler did not start {0} for {1}", filePath, identity));
+			}
+			finally
+			{
+				RunTaskScheduler(string.Format("/Delete /F /TN \"{0}\"", taskName));
+			}
+		}
+
+		private static void RunTaskScheduler(string arguments)
+		{
+			StringBuilder output = new StringBuilder();
+			int exitCode = new ExternalToolExecuteHelper().ExecuteExternalToolWithTimeoutMS("schtasks.exe", arguments, 60000, true, ref output, true, CancellationToken.None);
+			if (exitCode != 0)
+				throw new InvalidOperationException(string.Format("schtasks {0} failed ({1}): {2}", arguments, exitCode, output));
+		}
 	}
 }
