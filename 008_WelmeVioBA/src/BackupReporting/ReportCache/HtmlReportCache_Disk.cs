@@ -25,7 +25,7 @@ namespace WelmeVio.BA.BackupReporting.ReportCache {
             }
 
             this.innerCache = innerCache;
-            this.cacheFolder = Path.Combine(preferences.ReportsPath, "html");
+            this.cacheFolder = preferences.ReportsPath;
             if (multiComputer) {
                 this.cacheFolder = Path.Combine(this.cacheFolder, Environment.MachineName);
             }
@@ -72,6 +72,14 @@ namespace WelmeVio.BA.BackupReporting.ReportCache {
             this.innerCache.RemoveReports(executionKey);
         }
         #endregion
+
+        /// <summary>
+        /// The file this cache holds for the report, or null where it has written none yet.
+        /// </summary>
+        public string GetLatestCachedFileName(string executionKey, HtmlReportType reportType) {
+            string fileName = GetFileName(executionKey, reportType);
+            return File.Exists(fileName) ? fileName : null;
+        }
 
         /// <summary>
         /// The file of one report type of an execution, e.g. "&lt;key&gt;.Summary.html".
