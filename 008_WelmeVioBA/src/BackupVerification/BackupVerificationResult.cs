@@ -66,21 +66,25 @@ namespace WelmeVio.BA.BackupVerification
         /// </summary>
         public void AddFailedItem(string mainPath, string fileName, BackupConditionEnum errorCode, bool counted = true)
         {
-            string path = string.IsNullOrEmpty(fileName) ? mainPath : System.IO.Path.Combine(mainPath ?? string.Empty, fileName);
-            AddFailure(path, errorCode, null, Hash.Empty, counted);
+            AddFailure(GetItemPath(mainPath, fileName), errorCode, null, Hash.Empty, counted);
         }
 
         /// <summary>
-        /// Records a file whose backed-up data does not match its integrity data.
+        /// Records a file in mainPath whose backed-up data does not match its integrity data.
         /// </summary>
-        public void AddFailedItem(string path, FileIntegrityInfo fileIntegrityInfo, Hash actualHash, BackupConditionEnum errorCode)
+        public void AddFailedItem(string mainPath, FileIntegrityInfo fileIntegrityInfo, Hash actualHash, BackupConditionEnum errorCode)
         {
-            AddFailure(path, errorCode, fileIntegrityInfo, actualHash ?? Hash.Empty, true);
+            AddFailure(GetItemPath(mainPath, fileIntegrityInfo.FileName), errorCode, fileIntegrityInfo, actualHash ?? Hash.Empty, true);
         }
 
         public int GetFailedItemsCountForErrorCode(BackupConditionEnum errorCode)
         {
             lock (_lock) { return _failedItems.Values.Count(info => info.ErrorCode == errorCode); }
+        }
+
+        private static string GetItemPath(string mainPath, string fileName)
+        {
+            return string.IsNullOrEmpty(fileName) ? mainPath : System.IO.Path.Combine(mainPath ?? string.Empty, fileName);
         }
 
         private void AddFailure(string path, BackupConditionEnum errorCode, FileIntegrityInfo fileIntegrityInfo, Hash actualHash, bool counted)
