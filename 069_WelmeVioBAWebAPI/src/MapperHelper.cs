@@ -17,7 +17,6 @@ using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.BA.Poller;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.WebAPI.Models.BackupSchemes;
-using WelmeVio.BA.WebAPI.Models.Cloud;
 using WelmeVio.BA.BackupDestinations;
 
 using EventLog = WelmeVio.Logging.EventLog;

@@ -9,12 +9,10 @@ using System.Security.Cryptography;
 using System.Web.Http;
 using Microsoft.Owin.Hosting;
 
-using WelmeVio.ExceptionHandling;
 using WelmeVio.Logging;
 using WelmeVio.Config;
 
 using WelmeVio.BA.Restore.Reporting;
-using WelmeVio.BA.Schedule;
 using WelmeVio.BA.Poller;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.WebAPI.Models;
@@ -24,7 +22,6 @@ using WelmeVio.BA.CloudCity;
 using WelmeVio.BA.BackupEngines.WinImage;
 
 using WelmeVio.BA.IO;
-using WelmeVio.BA.Poller.Ransomware;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Preferences;
 using WelmeVio.Traverser;

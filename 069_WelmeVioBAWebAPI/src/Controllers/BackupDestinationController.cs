@@ -9,7 +9,6 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.Notifications;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.BA.WebAPI.Models.Destinations;
-using WelmeVio.BA.WebAPI.Models.RestorableSession;
 using WelmeVio.BA.WebAPI.SignalR;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;

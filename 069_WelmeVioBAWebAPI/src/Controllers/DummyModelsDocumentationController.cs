@@ -2,15 +2,10 @@
 using System.ComponentModel;
 using System.Net.Http;
 using System.Web.Http;
-using WelmeVio.BA.Idempotent;
-using WelmeVio.BA.Idempotent.MediaAbstraction;
 using WelmeVio.BA.Restore;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.BA.WebAPI.Models.Destinations;
 using WelmeVio.BA.WebAPI.Models.MOP;
-using WelmeVio.BA.WebAPI.Models.Recovery;
-using WelmeVio.BA.WebAPI.Models.RestorableSession;
-using WelmeVio.BA.WebAPI.Models.Validations;
 
 
 

@@ -2,7 +2,6 @@ using System.Net;
 using System.Web.Http;
 using System.Web.Http.Description;
 using WelmeVio.BA.Marketing;
-using WelmeVio.BA.WebAPI.Attributes;
 using WelmeVio.BA.WebAPI.Helpers;
 using WelmeVio.BA.WebAPI.Models;
 using Swashbuckle.Swagger.Annotations;

@@ -13,7 +13,6 @@ using WelmeVio.Logging;
 using WelmeVio.BA.WebAPI.SignalR;
 using System.Web.Http.Description;
 using WelmeVio.BA.Restore.Reporting;
-using WelmeVio.BA.Restore.Reporting.AbstractImplementations;
 
 
 

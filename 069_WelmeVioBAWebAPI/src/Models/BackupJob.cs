@@ -3,7 +3,6 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
 using System;
 using System.Collections.Generic;
-using WelmeVio.BA.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

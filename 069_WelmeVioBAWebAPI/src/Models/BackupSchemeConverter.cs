@@ -1,7 +1,6 @@
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.CloudCity;
-using WelmeVio.BA.Migrations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

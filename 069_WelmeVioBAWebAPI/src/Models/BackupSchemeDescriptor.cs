@@ -1,7 +1,6 @@
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.Core;
 using WelmeVio.BA.IO;
-using WelmeVio.BA.Security;
 using WelmeVio.Core;
 using WelmeVio.Diagnostics;
 using WelmeVio.Licensing;

@@ -1,4 +1,3 @@
-using WelmeVio.Messaging;
 
 namespace WelmeVio.BA.WebAPI.Models
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WelmeVio.BA.Core.Traverser;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using WelmeVio.BA.Core.Traverser;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

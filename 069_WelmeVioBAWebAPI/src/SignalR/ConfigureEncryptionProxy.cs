@@ -1,7 +1,6 @@
 using System;
 using WelmeVio.BA.WebAPI.ConfigureEncryption;
 using WelmeVio.BA.WebAPI.Models;
-using WelmeVio.Notifications;
 using WelmeVio.Diagnostics;
 
 namespace WelmeVio.BA.WebAPI.SignalR

@@ -1,6 +1,5 @@
 using System;
 using WelmeVio.BA.WebAPI.Models;
-using WelmeVio.Notifications;
 using WelmeVio.Diagnostics;
 
 namespace WelmeVio.BA.WebAPI.SignalR

@@ -1,4 +1,3 @@
-using WelmeVio.Notifications;
 
 namespace WelmeVio.BA.WebAPI.SignalR
 {

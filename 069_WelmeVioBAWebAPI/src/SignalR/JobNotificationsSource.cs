@@ -1,6 +1,5 @@
 using System.Web;
 using WelmeVio.BA.CloudCity;
-using WelmeVio.BA.Core.Notifications;
 
 namespace WelmeVio.BA.WebAPI.SignalR
 {

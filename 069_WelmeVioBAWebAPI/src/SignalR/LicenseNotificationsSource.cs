@@ -1,7 +1,5 @@
 using System.Web;
 using WelmeVio.BA.CloudCity;
-using WelmeVio.BA.Core.Licensing;
-using WelmeVio.BA.Core.Notifications;
 
 namespace WelmeVio.BA.WebAPI.SignalR
 {

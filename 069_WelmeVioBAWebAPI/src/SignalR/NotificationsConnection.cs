@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Web.Http;
 using System.Web.Http.Description;
 using WelmeVio.BA.CloudCity;
-using WelmeVio.BA.Core.Notifications;
 using WelmeVio.BA.WebAPI.Models;
 using Microsoft.AspNet.SignalR;
 

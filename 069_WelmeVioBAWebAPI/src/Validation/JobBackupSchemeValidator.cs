@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 
 using WelmeVio.Logging;
-using WelmeVio.ExceptionHandling;
 using WelmeVio.Config;
 using WelmeVio.Globalization;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupJobs.Workers;
 using AutoMapper;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;

@@ -3,10 +3,7 @@ using AutoMapper;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
-using WelmeVio.BA.Core.Helpers;
 
-using WelmeVio.BA.WebAPI.Configuration.AutoMapper.Resolver;
-using WelmeVio.BA.WebAPI.Configuration.AutoMapper.Profiles;
 
 namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 {

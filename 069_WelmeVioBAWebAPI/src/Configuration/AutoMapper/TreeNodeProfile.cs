@@ -6,8 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Web.Http.Routing;
 using AutoMapper;
-using WelmeVio.BA.WebAPI.Common;
-using WelmeVio.BA.WebAPI.HttpManagement;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.Functional;
 using WelmeVio.IO;

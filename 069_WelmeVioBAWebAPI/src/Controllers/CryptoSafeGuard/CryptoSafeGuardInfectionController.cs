@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;
 using Swashbuckle.Swagger.Annotations;
-using WelmeVio.Core.Configuration;
 using WelmeVio.BA.WebAPI.Configuration.AutoMapper;
 using WelmeVio.BA.WebAPI.Helpers.CryptoSafeGuard;
 using WelmeVio.BA.WebAPI.Models;

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;
 using Swashbuckle.Swagger.Annotations;
-using WelmeVio.Core.Configuration;
 using WelmeVio.BA.BackupEngines.CryptoSafeGuard;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.WebAPI.Models;

@@ -1,4 +1,3 @@
-using WelmeVio.BA.Core.Traverser;
 
 namespace WelmeVio.BA.WebAPI.Models.CryptoSafeGuard
 {
