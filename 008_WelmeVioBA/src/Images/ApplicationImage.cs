@@ -85,7 +85,15 @@ namespace WelmeVio.BA.Images
         ZIP,
         SQL,
         Lazarus,
-        CloudCity
+        CloudCity,
+        StressSmall,
+        RansomewareEngine,
+        // The names the engines use for the images above.
+        Zip = ZIP,
+        Rsync = RSync,
+        Sharepoint = SharePoint,
+        Mailbox = Exchange,
+        BackupEngine_CloudCity = CloudCity
     }
 
     public enum GeneralImagesType

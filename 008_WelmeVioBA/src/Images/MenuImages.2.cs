@@ -90,6 +90,12 @@ namespace WelmeVio.BA.Images {
 		LazarusSelected,
 		LazarusDisabled,
 		CloudBackup,
-		CryptoSafeGuard
+		CryptoSafeGuard,
+		// The names the engines use for the images above.
+		Zip = ZipArchiving,
+		AddRsync = RSync,
+		MailboxProtection = ExchangeProtection,
+		RansomewareEngine = CryptoSafeGuard,
+		CloudCity = CloudBackup
 	}
 }
