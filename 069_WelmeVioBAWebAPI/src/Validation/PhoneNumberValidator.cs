@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
+using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.BA.WebAPI.Models.CryptoSafeGuard;
 using WelmeVio.Globalization;
 using WelmeVio.Windows.Forms.Validation.Validators;
@@ -9,14 +10,14 @@ using WelmeVio.Windows.Forms.Validation.Validators;
 namespace WelmeVio.BA.WebAPI.Validation
 {
     /// <summary>
-    /// Needs an injected ISmsNumberValidator, so the factory resolves this type through Ninject.
+    /// Needs an injected SmsNumberValidator, so the factory resolves this type through Ninject.
     /// </summary>
     public class PhoneNumberValidator : ModelValidator
     {
-        private readonly ISmsNumberValidator smsNumberValidator;
+        private readonly SmsNumberValidator smsNumberValidator;
         [LocalizedSetting] private static string lsSmsNumber = "SMS Number";
 
-        public PhoneNumberValidator(ISmsNumberValidator smsNumberValidator)
+        public PhoneNumberValidator(SmsNumberValidator smsNumberValidator)
         {
             this.smsNumberValidator = smsNumberValidator;
         }
