@@ -16,6 +16,7 @@ using System.Net;
 using System.Web.Http;
 using System.Web.Http.Description;
 using Activity = WelmeVio.BA.WebAPI.Models.Activity;
+using BackupJob = WelmeVio.BA.BackupJobs.BackupJob;
 
 namespace WelmeVio.BA.WebAPI.Controllers
 {

@@ -8,6 +8,7 @@ using WelmeVio.Custom;
 using WelmeVio.Diagnostics;
 using WelmeVio.Globalization;
 using Swashbuckle.Swagger.Annotations;
+using ContactSupportProgress = WelmeVio.BA.WebAPI.Models.ContactSupportProgress;
 
 namespace WelmeVio.BA.WebAPI.Controllers
 {

@@ -39,6 +39,7 @@ using System.Web.Http;
 using System.Web.Http.Description;
 using System.Web.Http.Routing;
 using Swashbuckle.Swagger.Annotations;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace WelmeVio.BA.WebAPI.Controllers
 {

@@ -19,6 +19,7 @@ using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Preferences;
 using Swashbuckle.Swagger.Annotations;
+using EventLog = WelmeVio.Logging.EventLog;
 
 namespace WelmeVio.BA.WebAPI.Controllers
 {

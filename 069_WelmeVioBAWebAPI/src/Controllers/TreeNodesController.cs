@@ -17,7 +17,7 @@ using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
 using WelmeVio.Logging;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Text;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;

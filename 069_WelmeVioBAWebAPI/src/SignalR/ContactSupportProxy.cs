@@ -1,6 +1,7 @@
 using System;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.Diagnostics;
+using ContactSupportProgress = WelmeVio.BA.WebAPI.Models.ContactSupportProgress;
 
 namespace WelmeVio.BA.WebAPI.SignalR
 {

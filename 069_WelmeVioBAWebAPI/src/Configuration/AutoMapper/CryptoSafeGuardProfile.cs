@@ -13,6 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http.Routing;
+using CryptoSafeGuardSettings = WelmeVio.BA.WebAPI.Models.CryptoSafeGuard.CryptoSafeGuardSettings;
 using BACondition = WelmeVio.BA.BackupReporting.BackupConditionEnum;
 
 namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper

@@ -18,7 +18,7 @@ using WelmeVio.BA.WebAPI.Configuration.AutoMapper.Resolver;
 
 using WelmeVio.BA.Core.Factory;
 
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 
 namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 {

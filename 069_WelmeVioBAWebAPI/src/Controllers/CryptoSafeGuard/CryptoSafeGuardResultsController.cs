@@ -17,6 +17,7 @@ using System.Net;
 using System.Threading;
 using System.Web.Http;
 using System.Web.Http.Description;
+using BackupJob = WelmeVio.BA.BackupJobs.BackupJob;
 
 namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
 {
