@@ -540,7 +540,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 replicator.VssEnd += outcome =>
                 {
                     vssActivity.End(taskOutcome2ActivityStatus(outcome));
-                    if (outcome == TreeReplicator.TaskOutcome.Success)
+                    if (outcome == TreeReplicator.TaskOutcome.Succeeded)
                     {
                         instructions.Destination.Actions.Mount(BackupReports.DestinationCheck.As<BackupReportSection>());
                         replicator.TouchDestination(destinationRoot);
@@ -983,21 +983,21 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 else
                 {
                     TreeReplicator.CopyErrorState.Value sourceCopyErrorState = replicator.SourceCopyErrorState.State;
-                    if (!maxErrorsExceeded && sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.Error)
+                    if (!maxErrorsExceeded && sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.ErrorRecovered)
                     {
                         report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_SOURCE_READ_ERROR, string.Empty, string.Empty));
                     }
-                    else if (sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.Aborted)
+                    else if (sourceCopyErrorState == TreeReplicator.CopyErrorState.Value.ErrorFound)
                     {
                         innerQuit = true;
                     }
                 }
                 TreeReplicator.CopyErrorState.Value destinationCopyErrorState = replicator.DestinationCopyErrorState.State;
-                if (!maxErrorsExceeded && destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.Error)
+                if (!maxErrorsExceeded && destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.ErrorRecovered)
                 {
                     report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BACKUP_DESTINATION_DEVICE_ERROR, string.Empty, string.Empty));
                 }
-                else if (destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.Aborted)
+                else if (destinationCopyErrorState == TreeReplicator.CopyErrorState.Value.ErrorFound)
                 {
                     outerQuit = true;
                 }
@@ -1770,11 +1770,9 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
         {
             switch (outcome)
             {
-                case TreeReplicator.TaskOutcome.Success: return ActivityStatus.Success;
+                case TreeReplicator.TaskOutcome.Succeeded: return ActivityStatus.Success;
                 case TreeReplicator.TaskOutcome.Cancelled: return ActivityStatus.Cancelled;
-                case TreeReplicator.TaskOutcome.Fail: return ActivityStatus.Error;
-                case TreeReplicator.TaskOutcome.Interrupted: return ActivityStatus.Cancelled;
-                case TreeReplicator.TaskOutcome.Timeout: return ActivityStatus.Error;
+                case TreeReplicator.TaskOutcome.Failed: return ActivityStatus.Error;
                 // Any outcome not listed maps to Queued.
                 default: return ActivityStatus.NotStarted;
             }
@@ -1783,11 +1781,10 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
         {
             switch (outcome)
             {
-                case TreeReplicator.TaskOutcome.Success: return BackupReportStatus.Success;
+                case TreeReplicator.TaskOutcome.Succeeded: return BackupReportStatus.Success;
                 case TreeReplicator.TaskOutcome.Cancelled: return BackupReportStatus.Cancelled;
-                case TreeReplicator.TaskOutcome.Fail: return BackupReportStatus.Errors;
-                case TreeReplicator.TaskOutcome.Interrupted: return BackupReportStatus.MajorWarnings;
-                case TreeReplicator.TaskOutcome.Timeout: return BackupReportStatus.Errors;
+                case TreeReplicator.TaskOutcome.Failed: return BackupReportStatus.Errors;
+                case TreeReplicator.TaskOutcome.MajorWarnings: return BackupReportStatus.MajorWarnings;
                 // Any outcome not listed maps to Pending.
                 default: return BackupReportStatus.Unknown;
             }

@@ -437,7 +437,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.myActivities = root;
 
 			foreach ( GenericStep step in this.mySteps ) {
-				step(this.myActivities, StepCommand.RunStep);
+				step(this.myActivities, StepCommand.SetupActivity);
 			}
 
 			this.LogMethodEnd();
@@ -449,7 +449,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		/// </summary>
 		protected override bool StepPerformBackupImpl( ActivityCollection root, StepCommand stepCommand ) {
 			this.LogMethodStart();
-			if ( stepCommand == StepCommand.RunStep ) {
+			if ( stepCommand == StepCommand.SetupActivity ) {
 				// create activities for determining link dest to be used, creating destination directories and performing the backup of each volume
 				this.backupActivities = new List<Activity>();
 				// Finding a link destination needs a named backup folder, a hard-link scheme and a
@@ -959,7 +959,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			return delegate( ActivityCollection root, StepCommand command ) {
 			               bool completed = false;
 			               switch ( command ) {
-			               case StepCommand.RunStep:
+			               case StepCommand.SetupActivity:
 				               engine.SetupEngine( root, this.instructions );
 				               break;
 
@@ -1082,7 +1082,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		/// </summary>
 		private void updateReport(RsyncSection report, TaskOutcome outcome, RsyncExitCode exitCode)
 		{
-			if ( outcome == TaskOutcome.Success || outcome == TaskOutcome.UserAbort ) {
+			if ( outcome == TaskOutcome.Succeeded || outcome == TaskOutcome.Cancelled ) {
 				return;
 			}
 			BackupConditionEnum bacCond = rsyncExitCode2BackupConditionEnum( exitCode );
@@ -1109,7 +1109,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 				updateReport( report, outcome, exitCode );
 
-				if ( outcome == TaskOutcome.UserAbort ) {
+				if ( outcome == TaskOutcome.Cancelled ) {
 					status.Cancel( activity );
 				}
 				else {
@@ -1208,13 +1208,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			logEvents(string.Format("SIS outcome: {0}", outcome.ToString()));
 
 			// A listing error is not treated as failure; only a user abort stops the backup.
-			if ( outcome != TaskOutcome.UserAbort ) {
-				outcome = TaskOutcome.Success;
+			if ( outcome != TaskOutcome.Cancelled ) {
+				outcome = TaskOutcome.Succeeded;
 			}
 
 			this.updateReport( report, outcome, exitCode );
 
-			if ( outcome == TaskOutcome.UserAbort ) {
+			if ( outcome == TaskOutcome.Cancelled ) {
 				status.Cancel( activity );
 			}
 			else {
@@ -1222,7 +1222,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			}
 			activity.End(taskOutcome2ActivityStatus(outcome));
 
-			return ( outcome != TaskOutcome.UserAbort );
+			return ( outcome != TaskOutcome.Cancelled );
 		}
 
 		/// <summary>
@@ -1245,7 +1245,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 			RsyncWrapper.OutputTextHandler outputHandler = this.RsyncOutputHandler( activity, status, report );
 			RsyncExitCode exitCode = RsyncExitCode.Success;
-			TaskOutcome outcome = TaskOutcome.Success;
+			TaskOutcome outcome = TaskOutcome.Succeeded;
 			if ( !this.instructions.BackupAlreadyExists ) {
 				outcome = replicator.CreateDestinationSubdirectories( remotePath, subDirs, outputHandler, out exitCode );
 			}
@@ -1255,7 +1255,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 			this.updateReport( report, outcome, exitCode );
 
-			if ( outcome == TaskOutcome.UserAbort ) {
+			if ( outcome == TaskOutcome.Cancelled ) {
 				status.Cancel( activity );
 			}
 			else {
@@ -1265,9 +1265,9 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 			// A plain failure lets the backup go on; only user abort or an unmapped outcome stops
 			// it.
-			return ( outcome == TaskOutcome.Success
-			         || outcome == TaskOutcome.Warning
-			         || outcome == TaskOutcome.Failure );
+			return ( outcome == TaskOutcome.Succeeded
+			         || outcome == TaskOutcome.MinorWarnings
+			         || outcome == TaskOutcome.Failed );
 		}
 
 		/// <summary>
@@ -1275,15 +1275,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		/// </summary>
 		private static ActivityStatus taskOutcome2ActivityStatus( TaskOutcome outcome ) {
 			switch ( outcome ) {
-			case TaskOutcome.Success:
+			case TaskOutcome.Succeeded:
 				return ActivityStatus.Success;
-			case TaskOutcome.Cancelled:
-				return ActivityStatus.Error;
-			case TaskOutcome.Warning:
+			case TaskOutcome.MinorWarnings:
 				return ActivityStatus.Warning;
-			case TaskOutcome.Failure:
+			case TaskOutcome.Failed:
 				return ActivityStatus.Error;
-			case TaskOutcome.UserAbort:
+			case TaskOutcome.Cancelled:
 				return ActivityStatus.Cancelled;
 			default:
 				return ActivityStatus.NotStarted;
@@ -1292,15 +1290,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 		private static BackupReportStatus taskOutcome2BackupReportStatus( TaskOutcome outcome ) {
 			switch ( outcome ) {
-			case TaskOutcome.Success:
+			case TaskOutcome.Succeeded:
 				return BackupReportStatus.Success;
-			case TaskOutcome.Cancelled:
-				return BackupReportStatus.Errors;
-			case TaskOutcome.Warning:
+			case TaskOutcome.MinorWarnings:
 				return BackupReportStatus.MinorWarnings;
-			case TaskOutcome.Failure:
+			case TaskOutcome.Failed:
 				return BackupReportStatus.Errors;
-			case TaskOutcome.UserAbort:
+			case TaskOutcome.Cancelled:
 				return BackupReportStatus.Cancelled;
 			default:
 				return BackupReportStatus.Unknown;
@@ -1310,15 +1306,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		private static BackupConditionSeverity taskOutcome2BackupConditionSeverity ( TaskOutcome outcome )
 		{
 			switch ( outcome ) {
-			case TaskOutcome.Success:
+			case TaskOutcome.Succeeded:
 				return BackupConditionSeverity.Information;
-			case TaskOutcome.Cancelled:
-				return BackupConditionSeverity.UltraCritical;
-			case TaskOutcome.Warning:
+			case TaskOutcome.MinorWarnings:
 				return BackupConditionSeverity.MajorWarning;
-			case TaskOutcome.Failure:
+			case TaskOutcome.Failed:
 				return BackupConditionSeverity.Critical;
-			case TaskOutcome.UserAbort:
+			case TaskOutcome.Cancelled:
 				return BackupConditionSeverity.MinorWarning;
 			default:
 				// Unknown outcomes are treated as Success for severity.
@@ -1329,15 +1323,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		private static ErrorLevel taskOutcome2ErrorLevel ( TaskOutcome outcome )
 		{
 			switch ( outcome ) {
-			case TaskOutcome.Success:
+			case TaskOutcome.Succeeded:
+				return ErrorLevel.Error;
+			case TaskOutcome.MinorWarnings:
+				return ErrorLevel.Error;
+			case TaskOutcome.Failed:
 				return ErrorLevel.Error;
 			case TaskOutcome.Cancelled:
-				return ErrorLevel.Critical;
-			case TaskOutcome.Warning:
-				return ErrorLevel.Error;
-			case TaskOutcome.Failure:
-				return ErrorLevel.Error;
-			case TaskOutcome.UserAbort:
 				return ErrorLevel.Error;
 			default:
 				return ErrorLevel.Error;
@@ -1459,7 +1451,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.LogMethodStart();
 
 			string titleString = FileBasedEngineSteps.CheckingDestination;
-			if ( stepCommand == StepCommand.RunStep ) {
+			if ( stepCommand == StepCommand.SetupActivity ) {
 				root.AddActivityAtomic( "StepCheckDestination", titleString );
 				this.LogMethodEnd(true);
 				return true;
@@ -1503,7 +1495,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.LogMethodStart();
 
 			string titleString = RsyncEngineSteps.CacheStartupCheck;
-			if ( stepCommand == StepCommand.RunStep ) {
+			if ( stepCommand == StepCommand.SetupActivity ) {
 				root.AddActivityAtomic( "StepCacheStartupCheck", titleString );
 				this.LogMethodEnd(true);
 				return true;
@@ -1531,7 +1523,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			this.LogMethodStart();
 
 			string titleString = FileBasedEngineSteps.CompileMediaUsageReport;
-			if ( stepCommand == StepCommand.RunStep ) {
+			if ( stepCommand == StepCommand.SetupActivity ) {
 				root.AddActivityAtomic( "StepCompileMediaUsage", titleString );
 				this.LogMethodEnd(true);
 				return true;
@@ -1629,7 +1621,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 		protected bool StepDestinationCleanup( ActivityCollection root, StepCommand stepCommand ) {
 			this.LogMethodStart();
-			if ( stepCommand == StepCommand.RunStep ) {
+			if ( stepCommand == StepCommand.SetupActivity ) {
 				return true;
 			}
 
