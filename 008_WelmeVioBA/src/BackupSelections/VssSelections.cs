@@ -20,6 +20,15 @@ namespace WelmeVio.BA.BackupSelections
     {
         public VssSelections() {}
 
+        /// <summary>
+        /// A copy with the same writer and component selections, which the engine's run can
+        /// change without touching the job's own.
+        /// </summary>
+        public VssSelections(VssSelections other)
+        {
+            selections.AddRange(other.selections);
+        }
+
         public VssSelections(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
         private IEnumerable<VssWriterSelection> WriterSelections
