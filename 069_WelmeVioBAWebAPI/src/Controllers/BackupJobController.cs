@@ -659,7 +659,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
             }
             if (hasFailures)
             {
-                result = Content(httpStatus, new OperationResult(OperationResultType.Error, -1, message: lsSaveJobFailed, exceptions: backupJobErrors));
+                result = Content(httpStatus, new OperationResult(OperationResultType.Error, -1, null, lsSaveJobFailed, backupJobErrors));
             }
             else
             {

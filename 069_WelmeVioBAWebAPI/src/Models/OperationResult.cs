@@ -111,9 +111,9 @@ namespace WelmeVio.BA.WebAPI.Models
             get { return new OperationResult(OperationResultType.Success, OK); }
         }
 
-        public static OperationResult SuccessWithValue(object resultValue)
+        public static OperationResult SuccessWithValue(object result)
         {
-            return new OperationResult(OperationResultType.Success, OK, resultValue);
+            return new OperationResult(OperationResultType.Success, OK, result);
         }
 
         public static OperationResult Warning(int code, string message = "", string details = "")
@@ -129,9 +129,9 @@ namespace WelmeVio.BA.WebAPI.Models
             return Warning((int) backupCondition, LocalizedEnums.ToString(backupCondition));
         }
 
-        public static OperationResult Error(int code, string message = "", string details = "")
+        public static OperationResult Error(int errorCode, string message = "", string details = "")
         {
-            return new OperationResult(OperationResultType.Error, code, message: message, details: details);
+            return new OperationResult(OperationResultType.Error, errorCode, message: message, details: details);
         }
 
         public static OperationResult Error(BackupConditionEnum backupCondition)
