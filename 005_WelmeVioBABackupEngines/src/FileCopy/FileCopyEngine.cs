@@ -51,6 +51,7 @@ using WelmeVio.Ransomware.Common.Services;
 using WelmeVio.RecoverAssist;
 using WelmeVio.Replicator.ClusterSharedVolume;
 using WelmeVio.BA.BackupEngines.BackupVerification;
+using WelmeVio.BA.CryptoSafeGuard;
 using WelmeVio.BA.WinImage;
 using WelmeVio.BA.IntegrityData;
 using MountToolLib.Providers.VSS;
@@ -439,7 +440,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 finally
                 {
                     _backupPerformanceCounter.Stop();
-                    LogDebug((object)this, _backupPerformanceCounter.ToString());
+                    EventLog.LogDebug((object)this, _backupPerformanceCounter.ToString());
                 }
             }
 
@@ -606,15 +607,15 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             replicator.ErrorEntry += report.AddErrorEntry;
             replicator.StreamError += report.AddStreamError;
 
-            replicator.DiskSpaceRequester += instructions.RequestMoreDiskSpace;
+            replicator.DiskSpaceRequester = instructions.RequestMoreDiskSpace;
             replicator.TranslatePathError += report.AddTranslatePathError;
 
             // Both integrity flags can be changed in the registry, with the current field values
             // as defaults. They are read again every run.
             _asyncUpdateFileIntegrityInfo = ConfigHelper.RegistryOnly.GetPropertyAsBool(String.Empty, "FPAsyncUpdateFileIntegrityInfo", _asyncUpdateFileIntegrityInfo);
-            LogDebug((object)this, string.Format("FPAsyncUpdateFileIntegrityInfo: {0}", _asyncUpdateFileIntegrityInfo));
+            EventLog.LogDebug((object)this, string.Format("FPAsyncUpdateFileIntegrityInfo: {0}", _asyncUpdateFileIntegrityInfo));
             _updateFileIntegrityInfo = ConfigHelper.RegistryOnly.GetPropertyAsBool(String.Empty, "FPUpdateFileIntegrityInfo", _updateFileIntegrityInfo);
-            LogDebug((object)this, string.Format("FPUpdateFileIntegrityInfo: {0}", _updateFileIntegrityInfo));
+            EventLog.LogDebug((object)this, string.Format("FPUpdateFileIntegrityInfo: {0}", _updateFileIntegrityInfo));
 
             int retries = 0;
             Path retryPath = Path.Empty;
@@ -635,7 +636,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                         // help there, so the denial is left for the replicator to handle.
                         if (!args.AccessDeniedPath.IsSubPathOrEqual(dest)) //This is probably an authentication failure on source. Possibly due to nfs authentication while browsing.
                         {
-                            LogDebug(this, $"Error on source. Dest: {dest}. Path: {args.AccessDeniedPath}");
+                            EventLog.LogDebug(this, $"Error on source. Dest: {dest}. Path: {args.AccessDeniedPath}");
                             return;
                         }
 
@@ -656,7 +657,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                         // the text is not repeated.
                         if (retries++ >= maxRetries)
                         {
-                            LogDebug(this, $"Too many retries. Path: {args.AccessDeniedPath}. Error: {args.ErrorCode}");
+                            EventLog.LogDebug(this, $"Too many retries. Path: {args.AccessDeniedPath}. Error: {args.ErrorCode}");
                             args.SetAuthenticationResult(false, retries == maxRetries + 1 ? "Too many authentication retries" : null);
                             return;
                         }
@@ -666,7 +667,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
                         args.SetAuthenticationResult(result, message);
 
-                        LogDebug(this, $"Retry: {retries}. Result: {result}. Path: {args.AccessDeniedPath}. Error: {args.ErrorCode}. Message: {message}");
+                        EventLog.LogDebug(this, $"Retry: {retries}. Result: {result}. Path: {args.AccessDeniedPath}. Error: {args.ErrorCode}. Message: {message}");
                     };
                 }
             }
@@ -681,7 +682,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 {
                     LogDebug("File Replication Engine cancelled");
                     FlexibleBADaemonProxy.Instance.Jobs.AcknowledgeCancelJobExecution(executionKey);
-                    report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.FILE_CANCELLED1, string.Empty, LogCategory.Category));
+                    report.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.USER_CANCELLED_BACKUP, string.Empty, LogCategory.Category));
                 }
             };
 
@@ -1134,12 +1135,12 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
         void FileCopied(object sender, FileEventArgs args)
         {
-            LogVerbose(this, () => string.Format("DestinationPath: '{0}', Size: {1}", args.DestinationPath.NormalPath, args.Size));
+            LoggingHelper.LogVerbose(this, () => string.Format("DestinationPath: '{0}', Size: {1}", args.DestinationPath.NormalPath, args.Size));
             UpdateFileIntegrityInfo(args.DestinationPath, null, args.Hash);
         }
         void FileNotCopied(object sender, FileNotCopiedEventArgs args)
         {
-            LogVerbose(this, () => string.Format("DestinationPath: '{0}', ActualPath: '{1}', ActualPathIsHardLink: '{2}', Size: {3}", args.DestinationPath.NormalPath, args.ActualPath
+            LoggingHelper.LogVerbose(this, () => string.Format("DestinationPath: '{0}', ActualPath: '{1}', ActualPathIsHardLink: '{2}', Size: {3}", args.DestinationPath.NormalPath, args.ActualPath
                                     ?.NormalPath ?? string.Empty, args.ActualPathIsHardLink, args.Size));
 
             // Outside a recreate run, only files whose existing copy is a hard link to a known
@@ -1326,7 +1327,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 BackupReports.FileCopySection = new FileCopySection();
             // The section is always created before this call, so the fallback default is never
             // used.
-            return BackupReports.FileCopySection.FromMaybe(() => default(FileCopySection));
+            return BackupReports.FileCopySection.FromMaybe(default(FileCopySection));
         }
 
         public override CryptoSafeGuardSection CryptoSafeGuardSection
@@ -1335,7 +1336,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 if (!BackupReports.CryptoSafeGuardSection.HasValue)
                     BackupReports.CryptoSafeGuardSection = new CryptoSafeGuardSection();
-                return BackupReports.CryptoSafeGuardSection.FromMaybe(() => default(CryptoSafeGuardSection));
+                return BackupReports.CryptoSafeGuardSection.FromMaybe(default(CryptoSafeGuardSection));
             }
         }
 
@@ -1345,7 +1346,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 if (!BackupReports.ForensicSection.HasValue)
                     BackupReports.ForensicSection = new ForensicSection();
-                return BackupReports.ForensicSection.FromMaybe(() => default(ForensicSection));
+                return BackupReports.ForensicSection.FromMaybe(default(ForensicSection));
             }
         }
         
@@ -1366,7 +1367,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 if (!BackupReports.LicenseSection.HasValue)
                     BackupReports.LicenseSection = new LicenseSection();
-                return BackupReports.LicenseSection.FromMaybe(() => default(LicenseSection));
+                return BackupReports.LicenseSection.FromMaybe(default(LicenseSection));
             }
         }
         
@@ -1885,7 +1886,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 if (BackupReports.Exceptions.IsEmpty)
                     BackupReports.Exceptions = new ExceptionSection();
-                return BackupReports.Exceptions.FromMaybe(() => default(ExceptionSection));
+                return BackupReports.Exceptions.FromMaybe(default(ExceptionSection));
             }
         }
 
