@@ -2726,5 +2726,8 @@ namespace WelmeVio.BA.BackupEngines
         protected string logCategory;
 
         public string Category { get { return logCategory; } }
+
+        /// <summary>The engine's log category (the engine itself), as its subclasses read it.</summary>
+        public ILogCategory LogCategory { get { return this; } }
     }
 }
