@@ -27,6 +27,11 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
         [LocalizedSetting]
         static string lsNameFormat = "[VHDX_FILE] in [HYPERV_GUEST]";
 
+        public VhdNode(DirectoryPickerController controller, VhdAllPartitionsTraverser vhd)
+            : base(controller, vhd, lsNameFormat.Replace("[VHDX_FILE]", vhd.VhdFile.FileName.Name).Replace("[HYPERV_GUEST]", vhd.GuestName))
+        {
+        }
+
         public bool VhdIsDynamicDrive { get; set; }
 
         public override NodeType GetNodeType()
