@@ -894,7 +894,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 fileCatalogueBuilderInstructions.DestinationContainer =
                     new DestinationContainer(instructions.Destination, GetVariables());
                 fileCatalogueBuilderInstructions.DriveInfoProvider =
-                    RootFilesystemTraverser.ForLogicalDrives(GlobalSelections.GlobalSelections.Instance);
+                    RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)GlobalSelections.GlobalSelections.Instance);
 
                 fileCatalogueBuilderInstructions.JobId = instructions.JobKey;
                 fileCatalogueBuilderInstructions.Label = instructions.RuntimeInstance.UI_CustomizedBackupLabel;

@@ -2379,7 +2379,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 // Mirror jobs have no backup path and write to the target root itself.
                 var destPath = String.IsNullOrEmpty(RuntimeInstance.BackupPath) ? targetPath :
-                    targetPath / RuntimeInstance.BackupPath;
+                    targetPath / (Path.Component)RuntimeInstance.BackupPath;
                 return destPath;
             }
 
@@ -2407,7 +2407,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                     .MPlus(getNewestDirectory(targetPath))       // Fallback to finding latest directory in destination if no successful from settings
                     ;
 
-                return lastBackupDir.Map(dir => targetPath.Construct(dir));
+                return lastBackupDir.Map(dir => targetPath.Construct((Path.Component)dir));
             }
 
             public Maybe<Path> GetLinkDestRoot()
@@ -2659,7 +2659,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 get
                 {
-                    return targetPath.Construct(".catalogues");
+                    return targetPath.Construct((Path.Component)".catalogues");
                 }
             }
 
@@ -2700,12 +2700,12 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             {
                 // Catalogue locations in search order: the local catalogue, the copy on the
                 // destination, then the secondary local one.
-                Path.Component catName = backupDir.Name + ".bac";
+                Path.Component catName = (Path.Component)(backupDir.Name + ".bac");
 
                 yield return CatalogueDirectory.Construct(catName);
                 yield return BackupCatalogueDirectory.Construct(catName);
 
-                Path.Component secondaryCatName = backupDir.Name + ".bac.destination";
+                Path.Component secondaryCatName = (Path.Component)(backupDir.Name + ".bac.destination");
                 yield return CatalogueDirectory.Construct(secondaryCatName);
             }
 
@@ -2730,7 +2730,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 bi.BackupCatalogueDirectory = BackupCatalogueDirectory;
                 bi.IsDestinationCatalogueIgnored = true;
                 bi.DestinationContainer = new DestinationContainer(Destination, variables);
-                bi.DriveInfoProvider = RootFilesystemTraverser.ForLogicalDrives(GlobalSelections.GlobalSelections.Instance);
+                bi.DriveInfoProvider = RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)GlobalSelections.GlobalSelections.Instance);
                 bi.JobId = backupJobKey;
                 bi.Label = RuntimeInstance.UI_CustomizedBackupLabel;
                 bi.JobName = JobName;

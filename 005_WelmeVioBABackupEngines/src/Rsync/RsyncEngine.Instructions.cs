@@ -558,7 +558,7 @@ rsync -av -P --stats ""$src"" ""$dest""
 				instructions.DestinationContainer = new Maybe<DestinationContainer>(new DestinationContainer(this.Destination, variables));
 				instructions.BackupCatalogueDirectory = BackupCatalogueDirectory;
 				instructions.IsDestinationCatalogueIgnored = true;
-				instructions.DriveInfoProvider = RootFilesystemTraverser.ForLogicalDrives(GlobalSelections.GlobalSelections.Instance);
+				instructions.DriveInfoProvider = RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)GlobalSelections.GlobalSelections.Instance);
 				instructions.JobId = this.backupJobKey;
 				instructions.Label = this.RuntimeInstance.UI_CustomizedBackupLabel;
 				instructions.JobName = this.JobName;

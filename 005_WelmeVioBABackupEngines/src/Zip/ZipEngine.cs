@@ -3061,7 +3061,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                 x.IsDestinationCatalogueIgnored = true;
                 x.DestinationContainer = new DestinationContainer(Destination, variables);
                 var w = GlobalSelections.GlobalSelections.Instance;
-                x.DriveInfoProvider = Traverser.RootFilesystemTraverser.ForLogicalDrives(w);
+                x.DriveInfoProvider = Traverser.RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)w);
                 x.JobId = this.backupJobKey;
                 x.Label = RuntimeInstance.UI_CustomizedBackupLabel;
                 x.JobName = this.JobName;
