@@ -261,7 +261,7 @@ namespace WelmeVio.BA.WebAPI
         private MapperConfiguration GetMapperConfiguration()
         {
             var mapperConfiguration = new MapperConfiguration(cfg => {
-                cfg.AddProfiles(_profileAssemblies.Keys);
+                cfg.AddMaps(_profileAssemblies.Keys);
             });
 
             return mapperConfiguration;

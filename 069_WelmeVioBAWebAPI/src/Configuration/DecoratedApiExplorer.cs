@@ -92,8 +92,7 @@ namespace WelmeVio.BA.WebAPI.Configuration
                                          Documentation = GetApiDocumentation(actionDescriptor) + "<br><b>Returns:</b><br>" +
                                                             GetApiResponseDocumentation(actionDescriptor),
                                          HttpMethod = HttpMethod.Get,
-                                         RelativePath = GetMethodRelativeRoutePath(controllerDescriptor, methodInfo)
-                                           .RemoveLeadingDirectorySeparator(),
+                                         RelativePath = PathHandler.RemoveLeadingDirectorySeparator(GetMethodRelativeRoutePath(controllerDescriptor, methodInfo)),
                                          ActionDescriptor = actionDescriptor
                                      };
 
@@ -102,7 +101,7 @@ namespace WelmeVio.BA.WebAPI.Configuration
 
             // ResponseDescription has no public setter, so it is assigned through reflection.
             var responseDescriptor = CreateResponseDescription(actionDescriptor);
-            (apiDescription.GetMember(ad => ad.ResponseDescription) as PropertyInfo).SetValue(apiDescription, responseDescriptor);
+            (WelmeVio.Ralledex.ReflectionExtensions.GetMember(apiDescription, ad => ad.ResponseDescription) as PropertyInfo).SetValue(apiDescription, responseDescriptor);
 
             apiDescriptions.Add(apiDescription);
         }
@@ -222,7 +221,7 @@ namespace WelmeVio.BA.WebAPI.Configuration
                                             {
                                                 Documentation = WebApiConfig.DocumentationProvider?.GetDocumentation(model),
                                                 HttpMethod = HttpMethod.Get,
-                                                RelativePath = $"{GetControllerRoutePrefix(controllerDescriptor).RemoveLeadingDirectorySeparator()}/{model.Name}",
+                                                RelativePath = $"{PathHandler.RemoveLeadingDirectorySeparator(GetControllerRoutePrefix(controllerDescriptor))}/{model.Name}",
                                                 ActionDescriptor = actionDescriptor
                                             };
 
@@ -235,14 +234,14 @@ namespace WelmeVio.BA.WebAPI.Configuration
                 }
                 catch (Exception ex)
                 {
-                    EventLog.LogError(ErrorLevel.Application, typeof(DecoratedApiExplorer).Name, "", "AddModelsDocumentation", ex);
+                    EventLog.LogError(ErrorLevel.Error, typeof(DecoratedApiExplorer).Name, "", "AddModelsDocumentation", ex);
                 }
             }
         }
 
         private void SetResponseDescriptor(ApiDescription apiDescription, ResponseDescription responseDescriptor)
         {
-            (apiDescription.GetMember(ad => ad.ResponseDescription) as PropertyInfo).SetValue(apiDescription, responseDescriptor);
+            (WelmeVio.Ralledex.ReflectionExtensions.GetMember(apiDescription, ad => ad.ResponseDescription) as PropertyInfo).SetValue(apiDescription, responseDescriptor);
         }
     }
 }

@@ -2,6 +2,7 @@ using WelmeVio.BA.WebAPI.SignalR;
 using Microsoft.AspNet.SignalR;
 using Microsoft.Owin.Cors;
 using Owin;
+using System.Web.Http;
 
 namespace WelmeVio.BA.WebAPI.Configuration
 {

@@ -25,7 +25,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                         EventLog.LogDebug(logEvent.Category, logEvent.Message);
                         break;
                     case LoggingLevel.Info:
-                        EventLog.LogEvent(EventLevel.EventInformation, logEvent.Category, logEvent.Message);
+                        EventLog.LogEvent(EventLevel.Info, logEvent.Category, logEvent.Message);
                         break;
                     case LoggingLevel.Warning:
                         EventLog.LogError(ErrorLevel.Warning, logEvent.Category, "", logEvent.Message);

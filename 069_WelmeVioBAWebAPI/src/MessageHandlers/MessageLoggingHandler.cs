@@ -62,7 +62,7 @@ namespace WelmeVio.BA.WebAPI.MessageHandlers
 				return;
 			}
 
-			string timestamp = DateTimeEx.Now.ToUniversalString();
+			string timestamp = DateTimeEx.ToUniversalString(DateTimeEx.Now);
 			LoggingHelper.LogVerbose(this,
 				() => $"{timestamp} {request.Method} {request.RequestUri}",
 				"WebAPI");
@@ -90,7 +90,7 @@ namespace WelmeVio.BA.WebAPI.MessageHandlers
 				return;
 			}
 
-			string timestamp = DateTimeEx.Now.ToUniversalString();
+			string timestamp = DateTimeEx.ToUniversalString(DateTimeEx.Now);
 			LoggingHelper.LogVerbose(this,
 				() =>
 					$"{timestamp} {request.Method} {request.RequestUri} -> {{{elapsedMilliseconds} ms}} {(int) response.StatusCode} ({response.StatusCode})",

@@ -59,7 +59,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
       CreateMap<BackupSelection, VolumeSelections>()
         .IncludeBase<BackupSelection, BackupSelectionsBase>()
         .ForMember<ICollection>(dest => dest.Selections,
-          opt => opt.ResolveUsing<CustomVolumeSelectionsResolver>());
+          opt => opt.MapFrom<CustomVolumeSelectionsResolver>());
 
       CreateMap<BackupSelection, SystemSelections>()
         .IncludeBase<BackupSelection, BackupSelectionsBase>();
@@ -67,12 +67,12 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
       CreateMap<BackupSelection, FileSelections>()
         .IncludeBase<BackupSelection, BackupSelectionsBase>()
         .ForMember<ICollection>(dest => dest.Selections, 
-          opt => opt.ResolveUsing<CustomFileSelectionsResolver>());
+          opt => opt.MapFrom<CustomFileSelectionsResolver>());
 
       CreateMap<BackupSelection, VssSelections>()
         .IncludeBase<BackupSelection, BackupSelectionsBase>()
         .ForMember<ICollection>(dest => dest.Selections,
-          opt => opt.ResolveUsing<CustomVssSelectionsResolver>());
+          opt => opt.MapFrom<CustomVssSelectionsResolver>());
     }
 
     /// <summary>

@@ -46,7 +46,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 
             CreateMap<RecoverySelection, VssSelections>()
                 .IncludeBase<RecoverySelection, BackupSelectionsBase>()
-                .ForMember(dest => dest.Selections, opt => opt.ResolveUsing<CustomVssSelectionsResolver>());
+                .ForMember(dest => dest.Selections, opt => opt.MapFrom<CustomVssSelectionsResolver>());
 
         }
 
