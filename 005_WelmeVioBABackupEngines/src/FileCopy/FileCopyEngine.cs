@@ -1843,14 +1843,14 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 		/// </summary>
 		protected bool StepRestoreTest(ActivityCollection root, StepCommand stepCommand)
 		{
-			var restoreTestSection = new BackupVerificationStep(LogMethodStart, LogMethodEnd, RestoreTestOptions, deleteVerificationLocation: false, backupJobKey: executionKey)
+			var restoreTestSection = new BackupVerificationStep(LogMethodStart, LogMethodEnd, RestoreTestOptions, extractionRequired: false, executionKey: executionKey)
 				.Run(root: root, 
 					stepCommand: stepCommand, 
 					cataloguePath: CataloguePath,
 					destination: instructions.Destination, 
-					verificationLocation: instructions.targetPath, 
-					hasExchange: instructions.HasExchange, 
-					hasHyperV: instructions.HasHyperV, 
+					destinationPath: instructions.targetPath, 
+					isExchangeSelected: instructions.HasExchange, 
+					isHyperVSelected: instructions.HasHyperV, 
 					catalogueHyperVGuests: CatalogueHyperVGuests);
 
 			// A null section means the verification step produced no result, which is treated as
@@ -1858,7 +1858,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			if (restoreTestSection == null)
 				return true;
 			
-			VerificationHelper.GatherStatistics(JobKey, instructions.Destination, restoreTestSection, BackupReports.FileCopySection.First(),
+			VerificationHelper.GatherStatistics(JobKey, instructions.Destination, restoreTestSection, BackupReports.FileCopySection.First(), BackupReportSections,
 		                                                         BackupEngineType);
             BackupReports.RestoreTest = restoreTestSection;
 

@@ -767,7 +767,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 								// read when the run completed, with or without warnings.
 								if ( bRsyncSection.Status == BackupReportStatus.Success || bRsyncSection.Status == BackupReportStatus.MinorWarnings ) {
 									try {
-										Maybe<BackupSummary> mSummary = BackupSummary.FromFileCatalogue( this.instructions.CatalogueDirectory.Construct( instructions.CatalogueName+".bac" ) );
+										Maybe<BackupSummary> mSummary = BackupSummary.FromFileCatalogue( this.instructions.CatalogueDirectory.Construct( (Path.Component)(instructions.CatalogueName+".bac") ) );
 										foreach (BackupSummary summary in mSummary) {
 											this.BackupReports.Restore = new RestoreSection( summary );
 										}

@@ -91,7 +91,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             // creation date, so we can match these two sides up together 
             try
             {
-                Path sviBase = targetPath.Construct("System Volume Information");
+                Path sviBase = targetPath.Construct((Path.Component)"System Volume Information");
                 using (var tokenpriv = new Privilege("SeTakeOwnershipPrivilege"))
                 {
                     using (var backuppriv = new Privilege("SeBackupPrivilege"))
