@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using WelmeVio.Config;
 using WelmeVio.Logging;
 using WelmeVio.Activities;
-using WelmeVio.ExceptionHandling;
 using WelmeVio.BA.WebAPI.Models;
 
 namespace WelmeVio.BA.WebAPI

@@ -107,7 +107,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                     OperationResult.Error(-1, lsFailToCancel));
             }
 
-            return Ok(diagnosticsSender.Progress.Map<ContactSupportProgress>());
+            return Ok(MapperHelper.Map<ContactSupportProgress>(diagnosticsSender.Progress));
         }
     }
 }
