@@ -1639,7 +1639,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				instructions.Destination.Actions.DiskUsageCacheManager = instructions.diskUsageAccumulator;
 				instructions.Medium.DestinationUsage = instructions.diskUsageAccumulator.DestUsage;
 
-				BackupReports.MediaUsage = instructions.Destination.Actions.MediaUsage(instructions.Medium);
+				BackupReports.MediaUsage = instructions.Destination.Actions.MediaUsage(instructions.Medium, 0);
 			}
 			catch (Exception ex)
 			{
