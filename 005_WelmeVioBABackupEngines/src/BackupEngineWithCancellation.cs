@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.Threading;
+using WelmeVio.BA.BackupReporting;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupEngines
@@ -9,6 +10,8 @@ namespace WelmeVio.BA.BackupEngines
 	/// A backup engine that can be cancelled while it runs: InitCancellationTokens starts a
 	/// BackupJobCancellationMonitor on the execution, which cancels the user cancellation token
 	/// once the daemon reports the job execution cancelled; FinalizeCancellationMonitoring stops it.
+	/// Unless the engine reports the cancellation itself (MonitorHandlesCancellationReporting
+	/// false), the cancellation is also noted in the engine's exception section.
 	/// </summary>
 	[Serializable]
 	public abstract class BackupEngineWithCancellation : BackupEngine
@@ -35,6 +38,19 @@ namespace WelmeVio.BA.BackupEngines
 		{
 			get { return this.userCancellationTokenSource == null ? CancellationToken.None : this.userCancellationTokenSource.Token; }
 		}
+
+		/// <summary>
+		/// True when the cancellation is to be noted in BackupReportExceptionSection on detection.
+		/// </summary>
+		protected virtual bool MonitorHandlesCancellationReporting
+		{
+			get { return true; }
+		}
+
+		/// <summary>
+		/// The section of the engine's report that takes the cancellation.
+		/// </summary>
+		protected abstract ExceptionSection BackupReportExceptionSection { get; }
 
 		protected override CancellationToken JobCancellationToken
 		{
@@ -64,6 +80,10 @@ namespace WelmeVio.BA.BackupEngines
 		private void OnJobCancellationRequested(object sender, CancellationMonitorEventArgs e)
 		{
 			this.userCancellationTokenSource.Cancel();
+			if (this.MonitorHandlesCancellationReporting)
+			{
+				this.BackupReportExceptionSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.USER_CANCELLED_BACKUP, string.Empty, string.Empty));
+			}
 			e.AcknowledgeCancellation = true;
 		}
 	}

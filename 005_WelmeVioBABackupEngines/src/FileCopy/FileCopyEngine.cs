@@ -54,7 +54,6 @@ using WelmeVio.BA.BackupEngines.BackupVerification;
 using WelmeVio.BA.CryptoSafeGuard;
 using WelmeVio.BA.WinImage;
 using WelmeVio.BA.IntegrityData;
-using MountToolLib.Providers.VSS;
 using EventLog = WelmeVio.Logging.EventLog;
 using Activity = WelmeVio.Activities.Activity;
 
