@@ -4,6 +4,7 @@ using System.Linq;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.Notifications;

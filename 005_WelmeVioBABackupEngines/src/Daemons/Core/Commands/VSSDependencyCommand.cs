@@ -1,5 +1,6 @@
 using System;
 using WelmeVio.BA.Daemons.Core;
+using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupEngines.Daemons.Core.Commands
