@@ -140,7 +140,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
 				// without attempting a read.
 				if (actualPath == null)
 				{
-					_verificationResult.AddFailedItem(requestedPath.Parent.NormalPath, requestedPath.FileName.ToString(), BackupConditionEnum.REPORT_DATATOBACKUP_NOTFOUND, true);
+					_verificationResult.AddFailedItem(requestedPath.Parent.NormalPath, requestedPath.FileName.ToString(), BackupConditionEnum.BIV_FILE_NOT_FOUND_IN_BACKUP, true);
 				}
 				else
 				{
@@ -185,13 +185,13 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
 				// A path that exists but is not a file is still reported as missing data.
 				if (!filePath.IsFile())
 				{
-					_verificationResult.AddFailedItem(mainPath, fileName, BackupConditionEnum.REPORT_DATATOBACKUP_NOTFOUND, true);
+					_verificationResult.AddFailedItem(mainPath, fileName, BackupConditionEnum.BIV_FILE_NOT_FOUND_IN_BACKUP, true);
 
 					// If the parent directory is missing as well, record that too
 					if (!filePath.IsDirectory() &&
 						!filePath.Parent.IsDirectory())
 					{
-						_verificationResult.AddFailedItem(mainPath, "", BackupConditionEnum.REPORT_DIRNAMETOBACKUP_NOTFOUND, false);
+						_verificationResult.AddFailedItem(mainPath, "", BackupConditionEnum.BIV_DIRECTORY_NOT_FOUND_IN_BACKUP, false);
 					}
 					return;
 				}
@@ -246,7 +246,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
 
 			if (mappedDirectoryPath == null || !mappedDirectoryPath.IsDirectory())
 			{
-				_verificationResult.AddFailedItem(directoryPath.NormalPath, "", BackupConditionEnum.REPORT_DIRNAMETOBACKUP_NOTFOUND, true);
+				_verificationResult.AddFailedItem(directoryPath.NormalPath, "", BackupConditionEnum.BIV_DIRECTORY_NOT_FOUND_IN_BACKUP, true);
 				LoggingHelper.LogDebug(this, String.Format("'{0}' -> '{1}' not found in backup.",
 					directoryPath.NormalPath, mappedDirectoryPath != null ? mappedDirectoryPath.NormalPath : "<null>"));
 			}
