@@ -1,7 +1,7 @@
 // Stands in for the ASP.NET SignalR server (Microsoft.AspNet.SignalR.Core and its OWIN extension; no
 // package registry serves it here): persistent connections mapped on the OWIN pipeline, answering the
-// SignalR 2 protocol's negotiate, connect, reconnect, start and abort requests with the server-sent
-// events transport, and the connection manager whose contexts broadcast to every connected client.
+// SignalR 2 protocol's negotiate, connect, reconnect, poll, start and abort requests with the
+// server-sent events and long polling transports, and the connection manager whose contexts broadcast to every connected client.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -79,20 +79,46 @@ namespace Microsoft.AspNet.SignalR.Infrastructure
             var json = JsonConvert.SerializeObject(value);
             foreach (var client in clients.Where(c => !excludeConnectionIds.Contains(c.Key)))
             {
-                var cursor = Interlocked.Increment(ref messageId).ToString();
-                client.Value.TryAdd("{\"C\":\"" + cursor + "\",\"M\":[" + json + "]}");
+                client.Value.TryAdd(json);
             }
             return Task.FromResult(0);
         }
 
-        public BlockingCollection<string> Register(string connectionId)
+        /// <summary>A message frame (cursor and messages) of the SignalR protocol; initialized marks the first answer of a long poll.</summary>
+        public string Frame(IEnumerable<string> messages, bool initialized = false)
         {
-            return clients.GetOrAdd(connectionId, id => new BlockingCollection<string>());
+            var cursor = Interlocked.Increment(ref messageId).ToString();
+            return "{\"C\":\"" + cursor + "\"," + (initialized ? "\"S\":1," : "") + "\"M\":[" + string.Join(",", messages) + "]}";
         }
 
-        public void Remove(string connectionId)
+        /// <summary>The client's queue; a new transport (fresh) gets a new one and ends the one before, whose messages it takes over.</summary>
+        public BlockingCollection<string> Register(string connectionId, bool fresh)
         {
-            if (clients.TryRemove(connectionId, out var queue)) queue.CompleteAdding();
+            if (!fresh)
+            {
+                return clients.GetOrAdd(connectionId, id => new BlockingCollection<string>());
+            }
+            var queue = new BlockingCollection<string>();
+            BlockingCollection<string> previous = null;
+            clients.AddOrUpdate(connectionId, queue, (id, old) => { previous = old; return queue; });
+            if (previous != null)
+            {
+                previous.CompleteAdding();
+                string message;
+                while (previous.TryTake(out message))
+                {
+                    queue.Add(message);
+                }
+            }
+            return queue;
+        }
+
+        public void Remove(string connectionId, BlockingCollection<string> queue = null)
+        {
+            if (queue == null ? clients.TryRemove(connectionId, out queue) : ((ICollection<KeyValuePair<string, BlockingCollection<string>>>)clients).Remove(new KeyValuePair<string, BlockingCollection<string>>(connectionId, queue)))
+            {
+                queue.CompleteAdding();
+            }
         }
     }
 }
@@ -138,12 +164,23 @@ namespace Owin
                         return;
                     case "/connect":
                     case "/reconnect":
-                        if (connectionToken == null || query["transport"] != "serverSentEvents")
+                    case "/poll":
+                        if (connectionToken == null)
                         {
                             context.Response.StatusCode = 400;
                             return;
                         }
-                        await Stream(context, clients, connectionToken, configuration);
+                        if (query["transport"] == "serverSentEvents")
+                        {
+                            await Stream(context, clients, connectionToken, configuration);
+                            return;
+                        }
+                        if (query["transport"] == "longPolling")
+                        {
+                            await Poll(context, clients, connectionToken, configuration, context.Request.Path.Value.TrimEnd('/') == "/connect");
+                            return;
+                        }
+                        context.Response.StatusCode = 400;
                         return;
                     case "/ping":
                         await WriteJson(context, new Dictionary<string, object> { ["Response"] = "pong" });
@@ -155,7 +192,7 @@ namespace Owin
 
         private static async Task Stream(IOwinContext context, ConnectionClients clients, string connectionId, ConnectionConfiguration configuration)
         {
-            var queue = clients.Register(connectionId);
+            var queue = clients.Register(connectionId, true);
             context.Response.StatusCode = 200;
             context.Response.ContentType = "text/event-stream";
             context.Request.ListenerContext.Response.SendChunked = true;
@@ -166,7 +203,7 @@ namespace Owin
                 {
                     // No message within the keep-alive time: an empty one tells the client the connection lives.
                     string message;
-                    await Send(context, queue.TryTake(out message, configuration.KeepAlive) ? message : "{}");
+                    await Send(context, queue.TryTake(out message, configuration.KeepAlive) ? clients.Frame(new[] { message }) : "{}");
                 }
             }
             catch (Exception e) when (e is System.IO.IOException || e is System.Net.HttpListenerException || e is ObjectDisposedException)
@@ -175,8 +212,27 @@ namespace Owin
             }
             finally
             {
-                clients.Remove(connectionId);
+                clients.Remove(connectionId, queue);
             }
+        }
+
+        /// <summary>A long poll: the connect answers at once; a poll waits for messages up to the keep-alive time and takes all that are there.</summary>
+        private static Task Poll(IOwinContext context, ConnectionClients clients, string connectionId, ConnectionConfiguration configuration, bool connect)
+        {
+            var queue = clients.Register(connectionId, connect);
+            var messages = new List<string>();
+            string message;
+            if (!connect && queue.TryTake(out message, configuration.KeepAlive))
+            {
+                messages.Add(message);
+                while (queue.TryTake(out message))
+                {
+                    messages.Add(message);
+                }
+            }
+            context.Response.StatusCode = 200;
+            context.Response.ContentType = "application/json; charset=UTF-8";
+            return context.Response.WriteAsync(Utf8.GetBytes(clients.Frame(messages, connect)));
         }
 
         private static async Task Send(IOwinContext context, string data)
