@@ -11,6 +11,7 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed.Exmerge;
 using WelmeVio.BA.BackupEngines.Exmerge.Controls;
 using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;

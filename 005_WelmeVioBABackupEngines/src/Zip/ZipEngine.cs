@@ -18,6 +18,7 @@ using WelmeVio.BA.BackupEngines.Daemons.Core;
 using WelmeVio.BA.BackupEngines.Exmerge;
 using WelmeVio.BA.BackupEngines.WinImage.Controls;
 using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupJobs.Dependencies;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
