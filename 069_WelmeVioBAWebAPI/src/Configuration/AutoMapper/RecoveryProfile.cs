@@ -13,12 +13,11 @@ using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Text;
 
-using WelmeVio.BA.WebAPI.AppExceptions;
-using WelmeVio.BA.WebAPI.Configuration.AutoMapper.Resolver;
 
 using WelmeVio.BA.Core.Factory;
 
 using static WelmeVio.Replicator.VssFactory;
+using BackupDestination = WelmeVio.BA.BackupDestinations.BackupDestination;
 
 namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 {
