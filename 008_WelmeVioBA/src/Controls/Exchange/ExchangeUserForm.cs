@@ -92,7 +92,11 @@ namespace WelmeVio.BA.Controls.Exchange
 		public enum Style : uint
 		{
 			ShowCurrentUser_HideBUI = 0x0,
-			ShowBUI_HideCurrentUser = 0x1
+			ShowBUI_HideCurrentUser = 0x1,
+			// A remote server's logon (restore): current user or another account.
+			Remote = ShowCurrentUser_HideBUI,
+			// The Client Access Server logon: opens on the Backup User Identity.
+			CASWithDefaultButton = ShowBUI_HideCurrentUser
 		}//Style
 		#endregion //constants and enums
 
