@@ -371,6 +371,12 @@ namespace WelmeVio.BA.BackupSelections
             AllMailboxes = 0,
             OnlySelectedMailboxes = 1,
             AllExceptSelectedMailboxes = 2,
+            // The names the mailbox engine and the mailbox restorer use; None filters nothing.
+            None = AllMailboxes,
+            IncludeAll = AllMailboxes,
+            IncludeFromList = OnlySelectedMailboxes,
+            ExcludeFromList = AllExceptSelectedMailboxes,
+            ExcludeSelected = AllExceptSelectedMailboxes,
         }
     }
 }
