@@ -24,6 +24,8 @@ namespace WelmeVio.Traverser
 		{
 			private readonly string name;
 
+			public static readonly Component Empty = new Component(string.Empty);
+
 			public Component(string name)
 			{
 				this.name = name ?? string.Empty;

@@ -4,6 +4,7 @@ using System.Text;
 using WelmeVio.Traverser;
 using Path = WelmeVio.Traverser.Path;
 using Result = WelmeVio.Traverser.DiskUsage.Result;
+using FileInfo = System.IO.FileInfo;
 
 namespace WelmeVio.BA.BackupDestinations
 {
