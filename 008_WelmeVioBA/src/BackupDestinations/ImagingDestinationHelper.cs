@@ -94,8 +94,8 @@ namespace WelmeVio.BA.BackupDestinations
             WinImageMediaUsageSection retval = new WinImageMediaUsageSection();
             retval.MediaUsageWarningThreshold = mediaUsageWarningThreshold;
             retval.Header = reportHeader;
-            retval.Capacity = IO.Drive.GetDiskTotalSpace(destinationPath);
-            retval.Used = IO.Drive.GetDiskUsedSpace(destinationPath);
+            retval.Capacity = WelmeVio.IO.Drive.GetDiskTotalSpace(destinationPath);
+            retval.Used = WelmeVio.IO.Drive.GetDiskUsedSpace(destinationPath);
             retval.HasCompression = false;
 
             retval.ThisBackupSizeOnMedium = funcGetBackupSize(destinationPath);

@@ -1,0 +1,119 @@
+using System;
+using System.Runtime.Serialization;
+using WelmeVio.Settings;
+using WelmeVio.Globalization;
+using WelmeVio.IO;
+using WelmeVio.ServiceProcess;
+using WelmeVio.FileCatalogue;
+
+namespace WelmeVio.BA.BackupDestinations.Fixed
+{
+    /// <summary>
+    /// A disk on an iSCSI target, reached through the Microsoft iSCSI initiator and mounted on this
+    /// machine; the backup goes to the path the target is mounted on. The file, directory and
+    /// imaging destinations derive from it.
+    /// </summary>
+    [Serializable()]
+    [ClassSetting(ClassSectionType.BackupDestination)]
+    public abstract class ISCSI : FixedDestination, IBackupDestinationWithDestinationPath, WelmeVio.FileCatalogue.IBackupDestinationForFileCatalogues
+    {
+        /// <summary>
+        /// The service name of the Microsoft iSCSI initiator.
+        /// </summary>
+        private const string InitiatorServiceName = "MSiSCSI";
+
+        [LocalizedSetting]
+        private static string lsName = "iSCSI target";
+
+        [LocalizedSetting]
+        private static string lsDescriptionLong = "Disk on an iSCSI target";
+
+        [LocalizedSetting]
+        private static string lsDescriptionShort = "iSCSI target";
+
+        /// <summary>
+        /// The path the target's volume is mounted on.
+        /// </summary>
+        [Setting]
+        protected string path;
+
+        [Setting]
+        public ISCSIMountOptions MountOption = ISCSIMountOptions.MountInTempFolder;
+
+        static ISCSI()
+        {
+            LocalizedSettings.Load(typeof(ISCSI));
+        }
+
+        public ISCSI(BackupEngines.EngineCapabilities engineCapabilities, BackupEngines.IHowExecuteOptions howToTestOptions) : base(engineCapabilities)
+        {
+            HowToTestOptions = howToTestOptions;
+            if (HowToTestOptions == null)
+                throw new ArgumentNullException("howToTestOptions");
+        }
+
+        public ISCSI(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        /// <summary>
+        /// Whether the iSCSI initiator service is installed on this machine.
+        /// </summary>
+        public static bool IsServiceInstalled()
+        {
+            return ServiceEx.IsServiceInstalled(InitiatorServiceName);
+        }
+
+        public virtual string DestinationPath
+        {
+            get { return PathHandler.SanitizePath(RequestTranslate(path)); }
+            set { path = value; }
+        }
+
+        public string DisplayPath
+        {
+            get { return this.DestinationPath; }
+        }
+
+        public override bool IsMountInTempFolder
+        {
+            get { return MountOption == ISCSIMountOptions.MountInTempFolder; }
+        }
+
+        public sealed override DestinationType DestinationType
+        {
+            get { return BA.BackupDestinations.DestinationType.ISCSI; }
+        }
+
+        public override string UI_Name
+        {
+            get { return lsName; }
+        }
+
+        public override string UI_DescriptionLong
+        {
+            get { return lsDescriptionLong; }
+        }
+
+        public override string UI_DescriptionShort
+        {
+            get { return lsDescriptionShort; }
+        }
+
+        public override GenericMedium CreateTestGenericMedium()
+        {
+            ISCSILocation result = new ISCSILocation();
+            result.SetCache(new BackupCache());
+            result.Cache.Type = BackupCacheType.MaxCacheSize;
+            result.Cache.SizeOfCache = 200000000;
+            return result;
+        }
+
+        #region CActions class
+        [Serializable()]
+        protected class CActions : DestinationActions
+        {
+            private ISCSI dest;
+            internal CActions(ISCSI dest) : base(dest) { this.dest = dest; }
+        }
+        #endregion
+    }
+}
