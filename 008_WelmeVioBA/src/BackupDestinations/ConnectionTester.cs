@@ -190,7 +190,8 @@ namespace WelmeVio.BA.BackupDestinations
             string details = string.Empty;
 
             // TestConnection fills details by reference; they are stored even when the test fails.
-            this.TestSucceeded = this.Test.TestConnection(ref details);
+            BackupReporting.DestinationCheckSection report = this.Test.TestConnection(ref details, null, null, null);
+            this.TestSucceeded = report != null && report.Status >= BackupReporting.BackupReportStatus.Success && report.Status < BackupReporting.BackupReportStatus.Errors;
             this.TestCompleted = true;
 
             this.TestDetails = details;

@@ -316,8 +316,8 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         {
             return new ExpandableSettingControl[]
             {
-                new FTPServerOptionsControl(this).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(BA.Help.HelpDictionary.Main.DestinationDefinition)),
-                new LocalBackupCacheControl(this, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(BA.Help.HelpDictionary.Main.DestinationDefinition))
+                new FTPServerOptionsControl(this).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.remoteHost)),
+                new LocalBackupCacheControl(this, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.remoteHost))
             };
         }
         #endregion

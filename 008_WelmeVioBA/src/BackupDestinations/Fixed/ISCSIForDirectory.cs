@@ -51,7 +51,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         {
             Controls.ISCSIOptionsControl options1 = new Controls.ISCSIOptionsControl(this);
             options1.AutoSize = true;
-            ExpandableSettingControl control1 = options1.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination.Shared));
+            ExpandableSettingControl control1 = options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination));
             return new ExpandableSettingControl[] { control1 };
         }
 

@@ -76,10 +76,10 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
             List<ExpandableSettingControl> result = new List<ExpandableSettingControl>();
             Controls.ISCSIOptionsControl options1 = new Controls.ISCSIOptionsControl(this);
             options1.AutoSize = true;
-            result.Add(options1.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination.File)));
+            result.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)));
 
             if (options.DestinationUIContextKind == BackupDestinationUIContextKind.Manage) //NOTE not for the wizard
-                result.Add(new LocalBackupCacheControl(this, Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination.File)));
+                result.Add(new LocalBackupCacheControl(this, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)));
             
             return result.ToArray();
         }

@@ -46,7 +46,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
                 GetDestinationControlsOptions options) {
             return new ExpandableSettingControl[] {
                 new LocalDirectoryOptionsControl(this, options.ConnectionTesterInfo).ToExpandableControl(
-                    HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.DestinationRight))
+                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localFileProtection))
             };
         }
 

@@ -59,9 +59,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
                 GetDestinationControlsOptions options) {
             return new ExpandableSettingControl[] {
                 new LocalDirectoryOptionsControl(this, options.ConnectionTesterInfo).ToExpandableControl(
-                    HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.DestinationLeft)),
+                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localFileArchiving)),
                 new LocalBackupCacheControl(this,
-                    HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.DestinationMiddle))
+                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localFileArchiving))
             };
         }
 

@@ -68,7 +68,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
 		{
             LocalDriveOptionsControl optionsControl = new LocalDriveOptionsControl(this, options.ConnectionTesterInfo);
-            return new ExpandableSettingControl[]{ optionsControl.ToExpandableControl(HelpFactory.GetHelpDictionary().Get(HelpKeys.Manage.Destination.LocalDrive)) };
+            return new ExpandableSettingControl[]{ optionsControl.ToExpandableControl(HelpFactory.GetHelpDictionary().Get(HelpKeys.Manage.Destination.localSystemProtection)) };
 		}
 
 		public override string DestinationPath

@@ -67,7 +67,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
             return new ExpandableSettingControl[] {
                 new NASOptionsControl(this, options.ConnectionTesterInfo, 
                         options.optionalDecorator as INeedFixupForSecurity).ToExpandableControl(
-                        HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.DestinationRight))
+                        HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork))
             };
         }
 

@@ -87,11 +87,11 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
             lReturn.Add(new WelmeVio.BA.BackupDestinations.Fixed.Controls.NASOptionsControl(this, 
                 options.ConnectionTesterInfo, 
                 options.optionalDecorator as INeedFixupForSecurity).ToExpandableControl(
-                    HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.DestinationLeft)));
+                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
 
             if (options.DestinationUIContextKind == DestinationUIContext.Edit) {
                 lReturn.Add(new WelmeVio.BA.BackupDestinations.Controls.LocalBackupCacheControl(this, 
-                    HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.DestinationMiddle)));
+                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
             }
 
             return lReturn.ToArray();

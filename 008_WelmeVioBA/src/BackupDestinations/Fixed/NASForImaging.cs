@@ -57,7 +57,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
                         new WelmeVio.BA.BackupDestinations.Controls.DeleteOldBackupsOptionsControl(
                         this).ToExpandableControl(
                             HelpFactory.GetHelpDictionary().Get(
-                                WelmeVio.BA.Help.Keys.Manage.Destination.DestinationMiddle)));
+                                WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
                 }
             }
 
@@ -65,7 +65,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
             // The NAS options are always added after the optional delete panel.
             lReturn.Add(new NASOptionsControl(this, options.ConnectionTesterInfo, 
                 options.optionalDecorator as INeedFixupForSecurity).ToExpandableControl(
-                HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.DestinationMiddle)));
+                HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
             return lReturn.ToArray();
         }
 

@@ -438,7 +438,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 		{
 			BackupDestinations.Fixed.Controls.RsyncServerOptionsControl _control = new WelmeVio.BA.BackupDestinations.Fixed.Controls.RsyncServerOptionsControl(this);
 			_control.EnableSeedingButton = true;
-			ExpandableSettingControl _expandable = _control.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.DefaultDestination));
+			ExpandableSettingControl _expandable = _control.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.remoteHost));
 			_expandable.AutoSize = true;
 			return new ExpandableSettingControl[] { _expandable };
 		}

@@ -147,7 +147,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             Controls.S3RsyncServerOptionsControl options1 = new Controls.S3RsyncServerOptionsControl(this);
-            ExpandableSettingControl control1 = options1.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination.SyncS3));
+            ExpandableSettingControl control1 = options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.remoteHost));
             control1.AutoSize = true;
             return new ExpandableSettingControl[] { control1 };
         }

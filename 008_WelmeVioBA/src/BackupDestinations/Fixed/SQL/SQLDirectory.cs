@@ -118,7 +118,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.SQL
 
 		protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
 		{
-			return new ExpandableSettingControl[] { new WelmeVio.BA.BackupDestinations.Fixed.SQL.Controls.SQLDirectoryOptionsControl(this).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.SQLDestination)) };
+			return new ExpandableSettingControl[] { new WelmeVio.BA.BackupDestinations.Fixed.SQL.Controls.SQLDirectoryOptionsControl(this).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.sqlDirectory)) };
 		}
 
 		protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
