@@ -3,9 +3,9 @@ namespace WelmeVio.BA.BackupDestinations
 	/// <summary>
 	/// Read and write side together, for the control that edits the value.
 	/// </summary>
-	public interface IDeleteOldBackupsProperty
+	public interface IDeleteOldBackupsProperty : IDeleteOldBackupsGetProperty, IDeleteOldBackupsSetProperty
 	{
-		bool DeleteOldBackups
+		new bool DeleteOldBackups
 		{
 			get;
 			set;

@@ -59,7 +59,7 @@ namespace WelmeVio.BA.BackupDestinations.Controls {
         public CopyToBackupCacheControl(ICopyToBackupCache setting) {
             this.InitializeComponent();
             LocalizedSettings.LocalizeControl(this, typeof(CopyToBackupCacheControl));
-            this.HelpLink = HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination);
+            this.HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination);
             this.setting = setting;
             // Dereferences setting, so the parameterless constructor, which passes null, throws
             // here.

@@ -178,7 +178,8 @@ namespace WelmeVio.BA.BackupDestinations.Controls
             DestinationAnalyser destinationAnalyser = DestinationAnalyser.CreateFromSettings();
                 if (destinationAnalyser.Report != null)
                 {
-                    this.Report = destinationAnalyser.Report;
+                    this.Report = new BackupReporting.BackupReport(string.Empty);
+                    this.Report.Add(destinationAnalyser.Report);
                 }
             destinationAnalyser.DeleteFile();
 

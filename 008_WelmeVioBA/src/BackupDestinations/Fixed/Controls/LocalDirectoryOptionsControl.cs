@@ -322,7 +322,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
             // validation may be saving.
             connectionTesterControl1.Enabled = false; // Since the validation may save to the profile
             // Validate without disabling bypass, which is already handled.
-            valid = ValidateMe(false);
+            valid = ValidateMe();
 
             connectionTesterControl1.Enabled = true;
 

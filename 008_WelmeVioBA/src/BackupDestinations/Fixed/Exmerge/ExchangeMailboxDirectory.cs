@@ -31,7 +31,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Exmerge
                 // and then sanitizes the result.
                 string s = path;
                 s = RequestTranslate(s);
-                s = IO.PathHandler.SanitizePath(s);
+                s = WelmeVio.IO.PathHandler.SanitizePath(s);
                 return s;
             }
             set { path = value; }
