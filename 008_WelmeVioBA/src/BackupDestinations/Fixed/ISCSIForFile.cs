@@ -78,7 +78,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
             options1.AutoSize = true;
             result.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)));
 
-            if (options.DestinationUIContextKind == BackupDestinationUIContextKind.Manage) //NOTE not for the wizard
+            if (options.DestinationUIContextKind == DestinationUIContextKind.Backup) //NOTE not for the wizard
                 result.Add(new LocalBackupCacheControl(this, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)));
             
             return result.ToArray();

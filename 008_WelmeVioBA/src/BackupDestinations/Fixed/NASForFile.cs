@@ -89,7 +89,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
                 options.optionalDecorator as INeedFixupForSecurity).ToExpandableControl(
                     HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
 
-            if (options.DestinationUIContextKind == DestinationUIContext.Edit) {
+            if (options.DestinationUIContextKind == DestinationUIContextKind.Backup) {
                 lReturn.Add(new WelmeVio.BA.BackupDestinations.Controls.LocalBackupCacheControl(this, 
                     HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
             }

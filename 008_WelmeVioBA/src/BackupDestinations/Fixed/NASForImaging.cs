@@ -45,7 +45,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
             List<ExpandableSettingControl> lReturn = new List<ExpandableSettingControl>();
             // The delete-old-backups panel appears only when editing. It is also hidden when a
             // decorator is supplied that cannot read that property.
-            if (options.DestinationUIContextKind == DestinationUIContext.Edit) {
+            if (options.DestinationUIContextKind == DestinationUIContextKind.Backup) {
                 bool supports = true;
                 if (options.optionalDecorator != null && 
                          !(options.optionalDecorator is IDeleteOldBackupsGetProperty)) {
