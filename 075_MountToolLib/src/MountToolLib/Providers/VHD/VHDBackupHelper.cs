@@ -1,0 +1,20 @@
+using System;
+
+namespace MountToolLib.Providers.VHD
+{
+    /// <summary>
+    /// Helpers for the virtual disk files (VHD and VHDX) that backups hold or Hyper-V guests use.
+    /// </summary>
+    public static class VHDBackupHelper
+    {
+        /// <summary>
+        /// Whether a file name or file specification (as a VSS writer lists it) names a VHD or
+        /// VHDX disk file, whatever its letter case.
+        /// </summary>
+        public static bool IsVhdOrVhdx(string fileSpec)
+        {
+            return fileSpec.EndsWith(".vhd", StringComparison.OrdinalIgnoreCase)
+                || fileSpec.EndsWith(".vhdx", StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}
