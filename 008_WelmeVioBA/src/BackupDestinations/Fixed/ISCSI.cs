@@ -62,10 +62,48 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
             return ServiceEx.IsServiceInstalled(InitiatorServiceName);
         }
 
+        /// <summary>
+        /// The target's volume must carry NTFS or ReFS (an image backup needs it).
+        /// </summary>
+        public virtual bool IsServerFileSystemRequired => false;
+
+        /// <summary>
+        /// Whether a folder on the target's volume may be given; where not, the backup goes to
+        /// the volume's root.
+        /// </summary>
+        public virtual bool IsPathPermitted => true;
+
         public virtual string DestinationPath
         {
             get { return PathHandler.SanitizePath(RequestTranslate(path)); }
-            set { path = value; }
+            set { path = IsPathPermitted || string.IsNullOrEmpty(value) ? value : Traverser.Path.FromString(value).VolumeRoot.LogicalPath; }
+        }
+
+        /// <summary>
+        /// The volume of the target's disk, the one mounted where the destination path lies.
+        /// </summary>
+        public class DiskVolume
+        {
+            public DiskVolume(string volumeID)
+            {
+                VolumeID = volumeID;
+            }
+
+            /// <summary>
+            /// The mount point of the volume (e.g. "E:\\"), which the disk space calls take.
+            /// </summary>
+            public string VolumeID { get; private set; }
+        }
+
+        /// <summary>
+        /// Throws an IOException where the target's volume is not mounted on the destination path.
+        /// </summary>
+        public DiskVolume GetDiskVolume()
+        {
+            string destinationPath = DestinationPath;
+            if (string.IsNullOrEmpty(destinationPath) || !System.IO.Directory.Exists(destinationPath))
+                throw new System.IO.DirectoryNotFoundException(destinationPath);
+            return new DiskVolume(Volume.GetVolumePathName(destinationPath));
         }
 
         public string DisplayPath
@@ -113,6 +151,33 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         {
             private ISCSI dest;
             internal CActions(ISCSI dest) : base(dest) { this.dest = dest; }
+
+            public override bool SupportsDestinationCheck
+            {
+                get { return true; }
+            }
+
+            /// <summary>
+            /// The target is usable where its volume is mounted on the destination path (and, where
+            /// required, carries a server file system).
+            /// </summary>
+            public override BackupReporting.DestinationCheckSection DestinationCheck(DestinationCheckArgs checkArgs)
+            {
+                if (checkArgs == null)
+                    throw new ArgumentNullException("checkArgs");
+
+                var result = new BackupReporting.DestinationCheckSection();
+                result.Status = BackupReporting.BackupReportStatus.Success;
+                string destinationPath = dest.DestinationPath;
+                if (string.IsNullOrWhiteSpace(destinationPath) || !System.IO.Directory.Exists(destinationPath))
+                {
+                    result.AddCondition(new BackupReporting.BackupCondition(BackupReporting.BackupConditionSeverity.Critical, BackupReporting.BackupConditionEnum.ISCSI_CANNOT_MOUNT, destinationPath, Category));
+                    result.AddUnsuccessful(destinationPath);
+                    return result;
+                }
+                result.AddSuccessful(destinationPath);
+                return dest.IsServerFileSystemRequired ? Helper_DestinationFileSystemCheck(destinationPath, result) : result;
+            }
         }
         #endregion
     }

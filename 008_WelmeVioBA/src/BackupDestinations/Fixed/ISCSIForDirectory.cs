@@ -76,8 +76,8 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
                     new MediaUsageSection();
                 result.MediaUsageWarningThreshold = dest.MediaUsageWarningThreshold;
                 string volumeID = dest.GetDiskVolume().VolumeID;
-                ulong capacity = IO.Drive.GetDiskTotalSpace(volumeID);
-                ulong usage = IO.Drive.GetDiskUsedSpace(volumeID);
+                ulong capacity = WelmeVio.IO.Drive.GetDiskTotalSpace(volumeID);
+                ulong usage = WelmeVio.IO.Drive.GetDiskUsedSpace(volumeID);
 
                 result.Header = string.Format(MediaUsageSection.lsDefaultHeaderFormat, dest.DisplayPath);
                 Helper_AddMediaUsageContentForDirectory(result, 

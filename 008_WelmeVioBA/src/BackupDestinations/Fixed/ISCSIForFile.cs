@@ -114,8 +114,8 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
                 MediaUsageSection result = new MediaUsageSection();
                 result.MediaUsageWarningThreshold = dest.MediaUsageWarningThreshold;
                 string volumeID = dest.GetDiskVolume().VolumeID; 
-                result.Capacity = IO.Drive.GetDiskTotalSpace(volumeID);
-                result.Used = IO.Drive.GetDiskUsedSpace(volumeID);
+                result.Capacity = WelmeVio.IO.Drive.GetDiskTotalSpace(volumeID);
+                result.Used = WelmeVio.IO.Drive.GetDiskUsedSpace(volumeID);
                 result.Header = string.Format(MediaUsageSection.lsDefaultHeaderFormat, dest.DisplayPath);
                 Helper_AddMediaUsageContent(result, dest.DestinationPath, dest.engineCapabilities.BackupFileExtension);
                 result.Status = BackupReportStatus.Success;
