@@ -90,7 +90,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
             }
 
             /// <summary>
-            /// The mount point of the volume (e.g. "E:\\"), which the disk space calls take.
+            /// The mount point of the volume (e.g. "E:\"), which the disk space calls take.
             /// </summary>
             public string VolumeID { get; private set; }
         }

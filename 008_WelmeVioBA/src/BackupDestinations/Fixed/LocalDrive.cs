@@ -99,16 +99,14 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 
                 DestinationCheckSection result = base.DestinationCheck(checkArgs);
 
-                var baseStatus = (StatusReportBase.StatusType)result.Status;
+                var baseStatus = result.Status;
 
-                if (baseStatus >= StatusReportBase.StatusType.ErrorContinueRemainingPossible)
+                if (baseStatus >= BackupReportStatus.Errors)
                 {
                     return result;
                 }
 
-                BootableBackupHelper.BootableCheck(checkArgs.CheckMode, dest.DestinationPath, result, null);
-
-                bool scheduledOnly = ((int)checkArgs.CheckMode & (int)DestinationCheckFlags.ScheduledOnly) > 0;
+                bool scheduledOnly = ((int)checkArgs.CheckMode & (int)DestinationCheckMode.SkipNTFSCheck) > 0;
 
                 if (scheduledOnly)
                 {
