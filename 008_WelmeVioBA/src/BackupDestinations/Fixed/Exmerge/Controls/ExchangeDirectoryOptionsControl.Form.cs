@@ -42,10 +42,10 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Exmerge.Controls
 		private void PopulateGroupingComboBox()
 		{
 			groupingComboBox.Items.Clear();
-			groupingComboBox.Items.Insert(0, Globalization.LocalizedEnums.ToString(BackupJobs.GroupingMethod.None));
-			groupingComboBox.Items.Insert(1, Globalization.LocalizedEnums.ToString(BackupJobs.GroupingMethod.Monthly));
-			groupingComboBox.Items.Insert(2, Globalization.LocalizedEnums.ToString(BackupJobs.GroupingMethod.Quarterly));
-			groupingComboBox.Items.Insert(3, Globalization.LocalizedEnums.ToString(BackupJobs.GroupingMethod.Yearly));
+			groupingComboBox.Items.Insert(0, Globalization.LocalizedEnums.ToString(GroupingMethod.None));
+			groupingComboBox.Items.Insert(1, Globalization.LocalizedEnums.ToString(GroupingMethod.Monthly));
+			groupingComboBox.Items.Insert(2, Globalization.LocalizedEnums.ToString(GroupingMethod.Quarterly));
+			groupingComboBox.Items.Insert(3, Globalization.LocalizedEnums.ToString(GroupingMethod.Yearly));
 			// The change handler is already wired by InitializeComponent, so this also sets
 			// HasChanged.
 			groupingComboBox.SelectedIndex = 0;
@@ -76,7 +76,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Exmerge.Controls
 		/// </summary>
 		public void SaveSettings(ExchangeMailboxDirectory setting)
 		{
-			setting.GroupingMethod = (BackupJobs.GroupingMethod)this.groupingComboBox.SelectedIndex;
+			setting.GroupingMethod = (GroupingMethod)this.groupingComboBox.SelectedIndex;
 			setting.DestinationPath = this.txtPath.Text;
 		}
 
