@@ -5,6 +5,7 @@ namespace WelmeVio.BA.BackupDestinations.Controls
     using System.Windows.Forms;
     using WelmeVio.Globalization;
     using WelmeVio.Settings;
+    using WelmeVio.BA.BackupEngines.Zip.Controls;
 
     /// <summary>
     /// Adds an on/off checkbox; the inherited password fields are enabled and validated only while
