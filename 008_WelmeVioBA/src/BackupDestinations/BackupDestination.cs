@@ -148,6 +148,23 @@ namespace WelmeVio.BA.BackupDestinations
             set { backupScheme = value; }
         }
 
+        [Setting]
+        private Guid destinationId;
+
+        /// <summary>
+        /// Names this destination in the backup database; made the first time it is asked for
+        /// and kept with the destination's settings from then on.
+        /// </summary>
+        public Guid DestinationId
+        {
+            get
+            {
+                if (destinationId == Guid.Empty)
+                    destinationId = Guid.NewGuid();
+                return destinationId;
+            }
+        }
+
         public abstract DestinationType DestinationType { get; }
 
         public virtual string UI_Name
@@ -156,6 +173,15 @@ namespace WelmeVio.BA.BackupDestinations
         }
 
         public abstract string UI_DescriptionLong { get; }
+
+        /// <summary>
+        /// The detail a backup report shows for the destination: where it holds a path, the path
+        /// as shown to the user; else none.
+        /// </summary>
+        public virtual string UI_Detail
+        {
+            get { return (this as IBackupDestinationWithDestinationPath)?.DisplayPath ?? string.Empty; }
+        }
 
         public abstract string UI_DescriptionShort { get; }
 
