@@ -21,16 +21,21 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
     /// </summary>
     [Serializable]
     [ClassSetting(ClassSectionType.Normal)]
-    public class LocalDirectoryForFile : LocalDirectory, ILocalBackupCache {
+    public class LocalDirectoryForFile : LocalDirectory, ILocalBackupCache, ICopyToBackupCache {
         [SettingAttribute()]
         private bool hasLocalCache;
         [SettingAttribute()]
         private BackupCache localCache;
+        [SettingAttribute()]
+        private bool hasCopyToCache;
+        [SettingAttribute()]
+        private BackupCache copyToCache;
 
         public LocalDirectoryForFile(EngineCapabilities engineCapabilities, IHowExecuteOptions howToTestOptions) :
                 base(engineCapabilities, howToTestOptions) {
             this.localCache = new BackupCache();
             this.hasLocalCache = false;
+            this.copyToCache = new BackupCache();
         }
 
         static LocalDirectoryForFile() {
@@ -51,6 +56,19 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
             set { localCache = value; }
         }
 
+        /// <summary>
+        /// Whether each backup is also copied to a second folder, kept as the copy cache says.
+        /// </summary>
+        public bool HasCopyToCache {
+            get { return hasCopyToCache; }
+            set { hasCopyToCache = value; }
+        }
+
+        public BackupCache CopyToCache {
+            get { return copyToCache ?? (copyToCache = new BackupCache()); }
+            set { copyToCache = value; }
+        }
+
         public bool MustHaveLocalCache {
             get { return false; }
         }
@@ -61,7 +79,8 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
                 new LocalDirectoryOptionsControl(this, options.ConnectionTesterInfo).ToExpandableControl(
                     HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localFileArchiving)),
                 new LocalBackupCacheControl(this,
-                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localFileArchiving))
+                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localFileArchiving)),
+                new CopyToBackupCacheControl(this)
             };
         }
 
