@@ -351,6 +351,16 @@ namespace WelmeVio.BA.BackupDestinations
         /// <summary>
         /// The destination that holds the files: this one, unless it decorates another.
         /// </summary>
+        /// <summary>
+        /// Whether a capability is registered for this destination or for the one it wraps.
+        /// </summary>
+        public bool ThisOrInnerSupportsCapability<TCapability>() where TCapability : WelmeVio.Core.CapabilitiesManagement.CapabilityBase
+        {
+            object inner = InnerDestination;
+            return WelmeVio.Core.CapabilitiesManagement.CapabilityExtensions.SupportsCapability<TCapability>(this)
+                || (inner != null && !ReferenceEquals(inner, this) && WelmeVio.Core.CapabilitiesManagement.CapabilityExtensions.SupportsCapability<TCapability>(inner));
+        }
+
         public virtual IBackupDestinationForFileCatalogues InnerDestination
         {
             get { return this; }

@@ -80,6 +80,18 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         }
 
         /// <summary>
+        /// Whether the target's volume is mounted where the destination path lies.
+        /// </summary>
+        public bool IsMounted
+        {
+            get
+            {
+                string destinationPath = DestinationPath;
+                return !string.IsNullOrEmpty(destinationPath) && System.IO.Directory.Exists(destinationPath);
+            }
+        }
+
+        /// <summary>
         /// The volume of the target's disk, the one mounted where the destination path lies.
         /// </summary>
         public class DiskVolume
@@ -100,10 +112,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         /// </summary>
         public DiskVolume GetDiskVolume()
         {
-            string destinationPath = DestinationPath;
-            if (string.IsNullOrEmpty(destinationPath) || !System.IO.Directory.Exists(destinationPath))
-                throw new System.IO.DirectoryNotFoundException(destinationPath);
-            return new DiskVolume(Volume.GetVolumePathName(destinationPath));
+            if (!IsMounted)
+                throw new System.IO.DirectoryNotFoundException(DestinationPath);
+            return new DiskVolume(Volume.GetVolumePathName(DestinationPath));
         }
 
         public string DisplayPath
