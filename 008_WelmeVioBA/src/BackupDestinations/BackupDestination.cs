@@ -148,6 +148,12 @@ namespace WelmeVio.BA.BackupDestinations
             set { backupScheme = value; }
         }
 
+        /// <summary>
+        /// The folder under a destination's path that image backups (and the instant boot tool
+        /// beside them) are kept in.
+        /// </summary>
+        public const string BackupSubFolder = "PrineRexBackups";
+
         [Setting]
         private Guid destinationId;
 
