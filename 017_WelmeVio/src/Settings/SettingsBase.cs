@@ -31,6 +31,17 @@ namespace WelmeVio.Settings
 		[Setting]
 		protected int settingsVersion;
 
+		/// <summary>
+		/// When the settings were last saved; MinValue for settings never saved.
+		/// </summary>
+		[Setting]
+		private DateTime settingsValidityDate = DateTime.MinValue;
+
+		public DateTime SettingsValidityDate
+		{
+			get { return settingsValidityDate; }
+		}
+
 		protected SettingsBase()
 		{
 			settingsVersion = CurrentSettingsVersion;
@@ -211,6 +222,7 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public void SaveSettings(bool direct)
 		{
+			settingsValidityDate = DateTimeEx.Now;
 			SaveSections(this, FieldSetType.Normal, direct);
 		}
 
