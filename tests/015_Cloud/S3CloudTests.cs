@@ -24,59 +24,25 @@ namespace WelmeVio.Tests.Cloud
 	/// </summary>
 	public abstract class MotoS3Server : IDisposable
 	{
-		private readonly Process m_server;
+		private readonly LocalServerProcess m_server;
 
 		public string Url { get; }
 
 		protected MotoS3Server(bool checkCredentials)
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = LocalServerProcess.FreePort();
 			Url = "http://127.0.0.1:" + port;
 
-			ProcessStartInfo start = new ProcessStartInfo("python3", "-m moto.server -H 127.0.0.1 -p " + port)
-			{
-				UseShellExecute = false,
-				RedirectStandardError = true,
-				RedirectStandardOutput = true
-			};
+			ProcessStartInfo start = new ProcessStartInfo("python3", "-m moto.server -H 127.0.0.1 -p " + port);
 			if (checkCredentials)
 			{
 				start.EnvironmentVariables["INITIAL_NO_AUTH_ACTION_COUNT"] = "0";
 			}
-			m_server = Process.Start(start);
-			m_server.ErrorDataReceived += (s, e) => { };
-			m_server.OutputDataReceived += (s, e) => { };
-			m_server.BeginErrorReadLine();
-			m_server.BeginOutputReadLine();
-
-			for (int i = 0; i < 200; i++)
-			{
-				try
-				{
-					using (TcpClient client = new TcpClient())
-					{
-						client.Connect(IPAddress.Loopback, port);
-						return;
-					}
-				}
-				catch (SocketException)
-				{
-					Thread.Sleep(100);
-				}
-			}
-			throw new InvalidOperationException("moto's S3 server did not start.");
+			m_server = new LocalServerProcess(start, port, "moto's S3 server", 200);
 		}
 
 		public void Dispose()
 		{
-			if (!m_server.HasExited)
-			{
-				m_server.Kill();
-			}
-			m_server.WaitForExit(5000);
 			m_server.Dispose();
 		}
 	}

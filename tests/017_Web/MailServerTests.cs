@@ -18,55 +18,19 @@ namespace WelmeVio.Tests.WebTests
 	public class MailServerTests : IDisposable
 	{
 		private readonly StringBuilder m_received = new StringBuilder();
-		private readonly Process m_server;
-		private readonly int m_port = FreePort();
+		private readonly LocalServerProcess m_server;
+		private readonly int m_port = LocalServerProcess.FreePort();
 
 		public MailServerTests()
 		{
-			m_server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-				string.Format("-W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:{0}", m_port))
-			{
-				UseShellExecute = false,
-				RedirectStandardError = true,
-				RedirectStandardOutput = true
-			});
-			m_server.OutputDataReceived += (s, e) => { lock (m_received) m_received.AppendLine(e.Data); };
-			m_server.ErrorDataReceived += (s, e) => { };
-			m_server.BeginOutputReadLine();
-			m_server.BeginErrorReadLine();
-
-			for (int i = 0; i < 100; i++)
-			{
-				try
-				{
-					using (TcpClient client = new TcpClient())
-					{
-						client.Connect(IPAddress.Loopback, m_port);
-						return;
-					}
-				}
-				catch (SocketException)
-				{
-					Thread.Sleep(100);
-				}
-			}
-			throw new InvalidOperationException("The SMTP server did not start.");
+			m_server = new LocalServerProcess(new ProcessStartInfo("/usr/bin/python3",
+				string.Format("-W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:{0}", m_port)),
+				m_port, "The SMTP server", 100, (s, e) => { lock (m_received) m_received.AppendLine(e.Data); });
 		}
 
 		public void Dispose()
 		{
-			if (!m_server.HasExited)
-				m_server.Kill();
-			m_server.WaitForExit(5000);
-		}
-
-		private static int FreePort()
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
+			m_server.Dispose();
 		}
 
 		private static MailServer Server(int port)
@@ -140,7 +104,7 @@ namespace WelmeVio.Tests.WebTests
 		[Fact]
 		public void NothingListeningFailsTheConnect()
 		{
-			int closedPort = FreePort();
+			int closedPort = LocalServerProcess.FreePort();
 			MailServer server = Server(closedPort);
 
 			CannotConnectToSMTPServerException e = Assert.Throws<CannotConnectToSMTPServerException>(() => server.Connect());

@@ -20,7 +20,7 @@ namespace WelmeVio.Tests.Data
 		private const string Password = "s3cret";
 
 		private readonly string m_root = Path.Combine(Path.GetTempPath(), "h-data-ftp-" + Guid.NewGuid().ToString("N"));
-		private readonly Process m_server;
+		private readonly LocalServerProcess m_server;
 		private readonly int m_port;
 
 		public FtpClientTests()
@@ -28,49 +28,18 @@ namespace WelmeVio.Tests.Data
 			Directory.CreateDirectory(Path.Combine(m_root, "served"));
 			Directory.CreateDirectory(Path.Combine(m_root, "local"));
 
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			m_port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			m_port = LocalServerProcess.FreePort();
 
-			m_server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-				string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d \"{1}\" -u {2} -P {3}", m_port, Path.Combine(m_root, "served"), User, Password))
-			{
-				UseShellExecute = false,
-				RedirectStandardError = true,
-				RedirectStandardOutput = true
-			});
-			m_server.ErrorDataReceived += (s, e) => { };
-			m_server.BeginErrorReadLine();
-			m_server.BeginOutputReadLine();
-
-			for (int i = 0; i < 100; i++)
-			{
-				try
-				{
-					using (TcpClient client = new TcpClient())
-					{
-						client.Connect(IPAddress.Loopback, m_port);
-						return;
-					}
-				}
-				catch (SocketException)
-				{
-					Thread.Sleep(100);
-				}
-			}
-
-			throw new InvalidOperationException("The FTP server did not start.");
+			m_server = new LocalServerProcess(new ProcessStartInfo("/usr/bin/python3",
+				string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d \"{1}\" -u {2} -P {3}", m_port, Path.Combine(m_root, "served"), User, Password)),
+				m_port, "The FTP server", 100);
 		}
 
 		public void Dispose()
 		{
 			try
 			{
-				if (!m_server.HasExited)
-					m_server.Kill();
-
-				m_server.WaitForExit(5000);
+				m_server.Dispose();
 			}
 			finally
 			{
