@@ -110,49 +110,54 @@ namespace ServiceStack.ServiceInterface
 		}
 	}
 
-	/// <summary>Refuses (403) a request whose session lacks any of the roles.</summary>
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = true)]
-	public class RequiredRoleAttribute : RequestFilterAttribute
+	/// <summary>
+	/// Refuses (403) a request whose session does not carry the roles as the attribute asks.
+	/// </summary>
+	public abstract class RoleAttributeBase : RequestFilterAttribute
 	{
-		public RequiredRoleAttribute(params string[] roles) : this(ApplyTo.All, roles) { }
-		public RequiredRoleAttribute(ApplyTo applyTo, params string[] roles) : base(applyTo)
+		protected RoleAttributeBase(ApplyTo applyTo, string[] roles) : base(applyTo)
 		{
 			RequiredRoles = roles.ToList();
 			Priority = -99;
 		}
 		public List<string> RequiredRoles { get; set; }
 
+		protected abstract bool HasRoles(IAuthSession session);
+
 		public override void Execute(IHttpRequest req, IHttpResponse res, object requestDto)
 		{
 			AuthenticateAttribute.AuthenticateIfBasicAuth(req, res);
 			var session = req.GetSession();
-			if (session != null && RequiredRoles.All(session.HasRole)) return;
+			if (session != null && HasRoles(session)) return;
 			res.StatusCode = 403;
 			res.StatusDescription = "Invalid Role";
 			res.EndServiceStackRequest();
 		}
 	}
 
+	/// <summary>Refuses (403) a request whose session lacks any of the roles.</summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = true)]
+	public class RequiredRoleAttribute : RoleAttributeBase
+	{
+		public RequiredRoleAttribute(params string[] roles) : this(ApplyTo.All, roles) { }
+		public RequiredRoleAttribute(ApplyTo applyTo, params string[] roles) : base(applyTo, roles) { }
+
+		protected override bool HasRoles(IAuthSession session)
+		{
+			return RequiredRoles.All(session.HasRole);
+		}
+	}
+
 	/// <summary>Refuses (403) a request whose session has none of the roles.</summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = true)]
-	public class RequiresAnyRoleAttribute : RequestFilterAttribute
+	public class RequiresAnyRoleAttribute : RoleAttributeBase
 	{
 		public RequiresAnyRoleAttribute(params string[] roles) : this(ApplyTo.All, roles) { }
-		public RequiresAnyRoleAttribute(ApplyTo applyTo, params string[] roles) : base(applyTo)
-		{
-			RequiredRoles = roles.ToList();
-			Priority = -99;
-		}
-		public List<string> RequiredRoles { get; set; }
+		public RequiresAnyRoleAttribute(ApplyTo applyTo, params string[] roles) : base(applyTo, roles) { }
 
-		public override void Execute(IHttpRequest req, IHttpResponse res, object requestDto)
+		protected override bool HasRoles(IAuthSession session)
 		{
-			AuthenticateAttribute.AuthenticateIfBasicAuth(req, res);
-			var session = req.GetSession();
-			if (session != null && RequiredRoles.Any(session.HasRole)) return;
-			res.StatusCode = 403;
-			res.StatusDescription = "Invalid Role";
-			res.EndServiceStackRequest();
+			return RequiredRoles.Any(session.HasRole);
 		}
 	}
 
