@@ -71,6 +71,14 @@ namespace MountToolLib
       DataChangedAction();
     }
 
+    /// <summary>
+    /// A drive for one virtual disk file, not yet mounted: Mount it here or through Mount above.
+    /// </summary>
+    public virtual IMountableDrive GetMountableForSingleVHD(string vhdPath)
+    {
+      return new Mountables.MountableDrive(vhdPath);
+    }
+
     public void RequestExposeMountable(ExposeMountableEventArgs args)
     {
       EventHandler<ExposeMountableEventArgs> handler = ExposeMountableRequested;

@@ -20,6 +20,11 @@ namespace MountToolLib.Providers.VSS
     {
     }
 
+    public List<List<string>> DetectVirtualDisksWhichAreUsed(string guestId, string vssMetadataXMLForHyperV)
+    {
+      return DetectVirtualDisksWhichAreUsed(guestId, null, vssMetadataXMLForHyperV);
+    }
+
     public List<List<string>> DetectVirtualDisksWhichAreUsed(string guestXmlFullPath, IEnumerable<string> knownXmlFilesFullPath, string backupDocumentXml)
     {
       List<List<string>> vdChains = null;
