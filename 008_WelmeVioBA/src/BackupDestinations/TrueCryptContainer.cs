@@ -141,7 +141,7 @@ namespace WelmeVio.BA.BackupDestinations
         {
             get
             {
-                return EncryptionPassword;
+                return ((ISupportsEncryption)this).EncryptionPassword;
             }
         }
 
@@ -165,7 +165,7 @@ namespace WelmeVio.BA.BackupDestinations
 
         bool ISupportsEncryption.IsEncryptionPasswordEmpty 
         {
-            get { return String.IsNullOrEmpty(EncryptionPassword); }
+            get { return String.IsNullOrEmpty(((ISupportsEncryption)this).EncryptionPassword); }
         }
 
         bool ISupportsEncryption.IsEncryptionPasswordUnableToBeRead 
@@ -392,7 +392,7 @@ namespace WelmeVio.BA.BackupDestinations
             List<ExpandableSettingControl> retval = new List<ExpandableSettingControl>();
             retval.Add(
                 new BackupDestinations.Controls.TrueCryptContainerOptionsControl(this).ToExpandableControl(
-                    HelpFactory.GetHelpDictionary().Get(HelpDictionary.Main.Options)
+                    HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)
                 )
             );
             retval.AddRange(base.UIGetDestinationControls(options));
@@ -510,7 +510,7 @@ namespace WelmeVio.BA.BackupDestinations
 
                     // The missing-tool case reports the format executable path, so the user can
                     // see which install was looked for.
-                    if (codeFromCreate == ErrorCode.TrueCryptInformationCannotBeObtainedFromTrueCryptExecutable) 
+                    if (codeFromCreate == ErrorCode.NOT_INSTALLED) 
                     {
                         String details = WelmeVio.Globalization.LocalizedEnums.ToString(codeFromCreate) + ": " + options.TrueCryptFormatPath.LogicalPath;
                         retval.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.TRUECRYPT_NOT_INSTALLED, details));
@@ -518,7 +518,7 @@ namespace WelmeVio.BA.BackupDestinations
                         return retval;
                     }
 
-                    if (codeFromCreate == ErrorCode.TrueCryptInstalledIsMsi)
+                    if (codeFromCreate == ErrorCode.CONFLICTING_INSTALL)
                     {
                         String details = WelmeVio.Globalization.LocalizedEnums.ToString(codeFromCreate);
                         retval.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.TRUECRYPT_CONFLICTING_INSTALL, details));
@@ -526,7 +526,7 @@ namespace WelmeVio.BA.BackupDestinations
                         return retval;
                     }
 
-                    if (codeFromCreate != ErrorCode.Success)
+                    if (codeFromCreate != ErrorCode.SUCCESS)
                     {
                         String details = WelmeVio.Globalization.LocalizedEnums.ToString(codeFromCreate) + ": " + dest.TrueCryptPath;
                         retval.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.TRUECRYPT_COULD_NOT_CREATE, details));
@@ -550,7 +550,7 @@ namespace WelmeVio.BA.BackupDestinations
 
                 // This relies on the BackupReportStatus ordering putting Success and Warnings
                 // below Errors.
-                if (retval.Status <= BackupReportStatus.Warnings)
+                if (retval.Status <= BackupReportStatus.MajorWarnings)
                 {
                     retval.AddSuccessful(thisPath);
                 }
@@ -579,7 +579,7 @@ namespace WelmeVio.BA.BackupDestinations
                 for (int i = 0; i < 5; i++)
                 {
                     ErrorCode code = UnmountTrueCryptVolume();
-                    if (code == ErrorCode.Success)
+                    if (code == ErrorCode.SUCCESS)
                     {
                         break;
                     }
@@ -621,14 +621,14 @@ namespace WelmeVio.BA.BackupDestinations
                 {
                     // A successful mount whose root is still unreachable is not changed to an
                     // error if no retry is made.
-                    if (code != ErrorCode.Success || !traverser.DirectoryExists())
+                    if (code != ErrorCode.SUCCESS || !traverser.DirectoryExists())
                     {
                         wrapper.DismountAll();
                         code = wrapper.Mount(Path.FromString(dest.TrueCryptPath), dest.TrueCryptPassword, driveLetter);
 
-                        if (code == ErrorCode.Success && !(new FilesystemTraverser(dest.MountPoint)).DirectoryExists())
+                        if (code == ErrorCode.SUCCESS && !(new FilesystemTraverser(dest.MountPoint)).DirectoryExists())
                         {
-                            code = ErrorCode.TrueCryptVolumeMountedAtPathNotAccessible;
+                            code = ErrorCode.VOL_MOUNT_FAILED;
                         }
                     }
                 }
@@ -660,19 +660,19 @@ namespace WelmeVio.BA.BackupDestinations
 
                 var code = MountTrueCryptVolume();
 
-                bool success = (code == ErrorCode.Success);
+                bool success = (code == ErrorCode.SUCCESS);
 
                 string errorMessage = null;
                 // The condition is added to every report passed in; errorMessage keeps the last
                 // one written.
                 foreach (var report in options.Report)
                 {
-                    if (code == ErrorCode.TrueCryptInformationCannotBeObtainedFromTrueCryptExecutable)
+                    if (code == ErrorCode.NOT_INSTALLED)
                     {
                         errorMessage = WelmeVio.Globalization.LocalizedEnums.ToString(code) + ": " + this.options.TrueCryptExePath.LogicalPath;
                         report.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.TRUECRYPT_NOT_INSTALLED, errorMessage));
                     }
-                    else if (code != ErrorCode.Success)
+                    else if (code != ErrorCode.SUCCESS)
                     {
                         errorMessage = WelmeVio.Globalization.LocalizedEnums.ToString(code) + ": " + dest.TrueCryptPath;
                         report.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.TRUECRYPT_COULD_NOT_MOUNT, errorMessage));
@@ -698,7 +698,7 @@ namespace WelmeVio.BA.BackupDestinations
                 bool success = true;
                 if (IsMounted)
                 {
-                    success = UnmountTrueCryptVolume() == ErrorCode.Success;
+                    success = UnmountTrueCryptVolume() == ErrorCode.SUCCESS;
                 }
                 // Stays marked mounted when the dismount fails, so a later unmount call tries
                 // again.
@@ -737,7 +737,7 @@ namespace WelmeVio.BA.BackupDestinations
                 replicatorOptions.UseBackupStreams = false;
                 TreeReplicator rep = new TreeReplicator(replicatorOptions, sourcePath, destinationPath);
 
-                IHyperVGuestInfoCollector ghvgi = GuestInfoCollectorFactory.NewGuestInfoCollector();
+                IHyperVGuestInfoCollector ghvgi = MountToolLib.Providers.VSS.GuestInfoCollectorFactory.NewGuestInfoCollector();
                 rep.Replicate(ghvgi, true);
             }
 

@@ -29,7 +29,7 @@ namespace WelmeVio.BA.BackupDestinations.Controls
             this.SetEncryptionEnabled(this.encryptionCheckBox.Checked);
         }
 
-        public EncryptionOptionWithPassword(ISupportsEncryption setting) : base(setting, false)
+        public EncryptionOptionWithPassword(BackupEncryption.Destination.ISupportsBackupEncryption setting) : base(setting)
         {
             this.InitializeComponent();
             LocalizedSettings.LocalizeControl(this, typeof(EncryptionOptionWithPassword));
@@ -65,9 +65,8 @@ namespace WelmeVio.BA.BackupDestinations.Controls
             this.lblPasswordWarning.Enabled = value;
         }
 
-        protected override void SetLayoutForExpandableSettingControl()
+        protected void SetLayoutForExpandableSettingControl()
         {
-            base.SetLayoutForExpandableSettingControl();
 
             var pixelHint = this.encryptionCheckBox.Margin;
             // In expandable layout the checkbox lines up with the title, with no indent.
