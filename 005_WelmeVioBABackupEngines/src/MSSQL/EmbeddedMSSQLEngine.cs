@@ -17,7 +17,6 @@ using WelmeVio.BA.BackupReporting;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using IO = WelmeVio.VBUtils.IO;
 using EmbeddedExecutor = WelmeVio.BA.Executor.EmbeddedExecutor;
 
 namespace WelmeVio.BA.BackupEngines.MSSQL {
@@ -97,7 +96,7 @@ namespace WelmeVio.BA.BackupEngines.MSSQL {
         public SettingContainer[] GetEmbeddedControls() {
             return new SettingContainer[] {
                     new SQLServerSelectionControl( selections.SQLSelections ),
-                    new SQLDirectoryOptionsControl( destination ).ToExpandableControl( HelpLinks.SQLDirectoryOptions ),
+                    new SQLDirectoryOptionsControl( destination ).ToExpandableControl( WelmeVio.Help.HelpFactory.GetHelpDictionary().Get( WelmeVio.BA.Help.Keys.Manage.Destination.sqlDirectory ) ),
                     new BackupStorageControl(scheme.Cache, true )
             };
         }
@@ -200,9 +199,9 @@ namespace WelmeVio.BA.BackupEngines.MSSQL {
         }
 
         /// <summary>
-        /// Explicit setter for the interface; it forwards to the inherited JobKey.
+        /// Explicit accessors for the interface; they forward to the inherited JobKey.
         /// </summary>
-        string IEmbeddedEngine.JobKey { set { JobKey = value; } }
+        string IEmbeddedEngine.JobKey { get { return JobKey; } set { JobKey = value; } }
 
         #endregion
 

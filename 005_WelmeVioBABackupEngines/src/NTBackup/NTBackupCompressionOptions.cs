@@ -5,6 +5,7 @@ using WelmeVio.Logging;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupEngines.FileCopy;
 
 namespace WelmeVio.BA.BackupEngines.NTBackup
 {
