@@ -18,7 +18,7 @@ namespace MountToolLib.Mountables
   public class MountableDrive : BaseMountable, IMountableDrive
   {
     [Setting]
-    protected IVHDMountable vhd;
+    protected IVHDMountableInfo vhd;
 
     [Setting]
     protected IMountablePartition partition;
@@ -77,7 +77,7 @@ namespace MountToolLib.Mountables
     {
       this.mountedReadOnly = readOnly;
       this.vhd.WorkingDirectory = this.WorkingDirectory;
-      this.vhd.Mount(readOnly, allowNoPartitions);
+      this.vhd.Mount(readOnly);
       try
       {
         IMountablePartition[] volumes = this.vhd.GetMountableVolumes();

@@ -17,6 +17,13 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
       this.DeviceAttributes = deviceAttributes;
     }
 
+    /// <summary>
+    /// The disk with this number, its device id not known.
+    /// </summary>
+    public DeviceInfo(uint deviceNumber)
+      : this(null, deviceNumber)
+    { }
+
     public string DriveDeviceID { get; private set; }
     public uint DeviceNumber { get; private set; }
     public Volume.DISK_ATTRIBUTE DeviceAttributes { get; private set; }

@@ -492,6 +492,11 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
             }
         }
 
+        protected override void MountVHD(bool readOnly)
+        {
+            Mount(readOnly, this.mountedAllowingNoPartitions);
+        }
+
         public override void Mount(bool readOnly, bool allowNoPartitions)
         {
             if (!WelmeVio.Traverser.FilesystemTraverser.FileExists(WelmeVio.Traverser.Path.FromString(vhd)))

@@ -2,7 +2,6 @@ using System;
 using WelmeVio.IO;
 using WelmeVio.HelperApplications;
 using WelmeVio.Logging;
-using MountToolLib.Interfaces;
 
 namespace MountToolLib.Providers.Mountable.VHDMountable.MSAPI
 {
