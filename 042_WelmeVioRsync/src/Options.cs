@@ -462,24 +462,24 @@ namespace WelmeVio.Rsync
 				this.keepPartial = value;
 				if (value)
 				{
-					this.inPlace = false;
+					base.InPlace = false;
 				}
 			}
 		}
 
 		/// <summary>
-		/// Writes the inherited inPlace field directly, so the exclusion rule holds whichever
+		/// Writes the inherited InPlace directly, so the exclusion rule holds whichever
 		/// property is set last.
 		/// </summary>
 		public override bool InPlace
 		{
 			get
 			{
-				return this.inPlace;
+				return base.InPlace;
 			}
 			set
 			{
-				this.inPlace = value;
+				base.InPlace = value;
 				if (value)
 				{
 					this.keepPartial = false;
@@ -659,6 +659,12 @@ namespace WelmeVio.Rsync
 				this.timeout = value;
 			}
 		}
+
+		/// <summary>
+		/// How far apart two modification times may be and still count as equal (rsync's
+		/// --modify-window); zero compares them exactly.
+		/// </summary>
+		public TimeSpan DateTimeWindow { get; set; }
 
 		/// <summary>
 		/// A positive retry count turns on KeepPartial unless InPlace is set, so a retried transfer

@@ -10,7 +10,7 @@ using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Replicator.ClusterSharedVolume;
 using WelmeVio.Replicator.Privileges;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
 using WelmeVio.VSSInterop;
@@ -80,7 +80,7 @@ namespace WelmeVio.Rsync
            {
                foreach (var file in VssApplicationSupport.GetFilesToAlwaysBackup(vssSelection))
                {
-                   fileReplicator.SetDestinationTimes(file, null, now);
+                   fileReplicator.SetDestinationTimes(file, System.IO.File.GetCreationTimeUtc(file.NormalPath), now);
                }
            }
 		}
@@ -112,7 +112,7 @@ namespace WelmeVio.Rsync
 		            copyManager.TranslatePathError += onTranslatePathError;
 		            // Reaching this point means the snapshot exists; a SnapshotException from
 		            // Create instead reports Failure in the outer catch.
-		            OnVssEnd(TreeReplicator.TaskOutcome.Success);
+		            OnVssEnd(TreeReplicator.TaskOutcome.Succeeded);
 
 		            copyManager.VerifySnapshots(OnVerifySnapshots);
 		            // Selections and exclusions name live volume paths and must be mapped onto the
@@ -142,7 +142,7 @@ namespace WelmeVio.Rsync
 		                                task.mFileCatalogueBuilder = maybeFileCatalogueBuilder;
 		                                // Any outcome other than Success, warnings included, marks
 		                                // that shadow directory as failed.
-		                                if (doTask(task) != TreeReplicator.TaskOutcome.Success)
+		                                if (doTask(task) != TreeReplicator.TaskOutcome.Succeeded)
 		                                    copyManager.SetDirectoryFailed(task.ShadowRoot);
 		                            }
 
@@ -192,7 +192,7 @@ namespace WelmeVio.Rsync
 		    }
 		    catch (SnapshotException)
 		    {
-		        OnVssEnd(TreeReplicator.TaskOutcome.Failure);
+		        OnVssEnd(TreeReplicator.TaskOutcome.Failed);
 		        throw;
 		    }
 		}
@@ -250,7 +250,7 @@ namespace WelmeVio.Rsync
 		        catch (Exception e)
 		        {
 		            LoggingHelper.LogError(this, string.Format("Cannot delete catalogue '{0}'", tmpFile.FullPath), e,
-		                location: "backupFileCatalogue");
+		                category: "backupFileCatalogue");
 		        }
 		    }
 		}
@@ -418,7 +418,7 @@ namespace WelmeVio.Rsync
                         localDirectoryPath /= subdir;
 		            treeReplicator.TouchDestination(localDirectoryPath);
 		            exitCode = RsyncExitCode.Success;
-                    return TreeReplicator.TaskOutcome.Success;
+                    return TreeReplicator.TaskOutcome.Succeeded;
                 }
                 if (destPath is IRemotePath)
                 {
@@ -462,12 +462,12 @@ namespace WelmeVio.Rsync
                 
                 // A path that is neither local nor remote is treated as already existing.
                 exitCode = RsyncExitCode.Success;
-                return TreeReplicator.TaskOutcome.Success;
+                return TreeReplicator.TaskOutcome.Succeeded;
             }
             catch (TreeReplicator.TouchDestinationException)
             {
                 exitCode = RsyncExitCode.FileIOError;
-                return TreeReplicator.TaskOutcome.Failure;
+                return TreeReplicator.TaskOutcome.Failed;
             }
         }
 
@@ -513,7 +513,7 @@ namespace WelmeVio.Rsync
             catch (TreeReplicator.TouchDestinationException)
             {
                 exitCode = RsyncExitCode.FileIOError;
-                return TreeReplicator.TaskOutcome.Failure;
+                return TreeReplicator.TaskOutcome.Failed;
             }
         }
 
@@ -652,19 +652,19 @@ namespace WelmeVio.Rsync
             switch (exitCode)
             {
                 case RsyncExitCode.Success:
-                    return TreeReplicator.TaskOutcome.Success;
+                    return TreeReplicator.TaskOutcome.Succeeded;
                 case RsyncExitCode.UnableToAppendToLogFile:
                 case RsyncExitCode.ProgramDiagnosticsError:
                 case RsyncExitCode.PartialTransferDueToError:
                 case RsyncExitCode.PartialTransferDueToVanishedSourceFiles:
                 case RsyncExitCode.MaxDeleteLimitStoppedDeletions:
-                    return TreeReplicator.TaskOutcome.Warning;
+                    return TreeReplicator.TaskOutcome.MinorWarnings;
                 case RsyncExitCode.ReceivedSiguser1:
                 case RsyncExitCode.ReceivedSigint:
                 case RsyncExitCode.Killed:
                     return TreeReplicator.TaskOutcome.Cancelled;
                 default:
-                    return TreeReplicator.TaskOutcome.Failure;
+                    return TreeReplicator.TaskOutcome.Failed;
             }
         }
 
@@ -703,17 +703,13 @@ namespace WelmeVio.Rsync
         {
             options.MaybeSelections = options.MaybeSelections.Map(selections =>
             {
-                foreach (var mseParent in selections.MseParents)
+                var translated = new List<IPathSelection>();
+                foreach (var selection in selections)
                 {
-                    mseParent.Path = copyManager.TranslatePath(mseParent.Path);
-
-                    foreach (var mse in mseParent.MseChildren)
-                    {
-                        mse.Path = copyManager.TranslatePath(mse.Path);
-                    }
+                    translated.Add(new PathSelection(selection.IsInclude, selection.IsDirectory, copyManager.TranslatePath(selection.Path)));
                 }
 
-                return selections;
+                return (IPathSelections)new PathSelections(translated);
             });
             options.Exclusions = translateWildcardSelections(options.Exclusions, copyManager);
             options.Inclusions = translateWildcardSelections(options.Inclusions, copyManager);
@@ -757,7 +753,7 @@ namespace WelmeVio.Rsync
 		        if (FoundSourceFile != null)
 		            FoundSourceFile(eventType, origSourcePath, fileSize, bytesTransferred, message);
 
-                if (eventType == RsyncWrapper.LogEventType.Transfer)
+                if (eventType == RsyncWrapper.LogEventType.Send || eventType == RsyncWrapper.LogEventType.Receive)
                     AddToFileCatalogue(path, origSourcePath, destPath);
 		    }
 

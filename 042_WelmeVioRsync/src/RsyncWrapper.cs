@@ -1,6 +1,5 @@
 using WelmeVio.Activities;
 using WelmeVio.Config;
-using WelmeVio.Encodings;
 using WelmeVio.Functional;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
@@ -177,7 +176,7 @@ namespace WelmeVio.Rsync
                 {
                     if ((retriesRemaining < options.MaxRetries) && waitForRetry(retriesRemaining))
                         return RsyncExitCode.Killed;
-                    string[] args = getArgs(source, destination.ToMaybe(), compareDest, filterFilePath.ToMaybe(), isFile).ToArray();
+                    string[] args = getArgs(source, Maybe.Create(destination), compareDest, Maybe.Create(filterFilePath), isFile).ToArray();
 
                     var pathForSshOpts = destination is Path ? source : destination;
                     code = runRsyncProcess(pathForSshOpts, cmd, args);
@@ -321,7 +320,7 @@ namespace WelmeVio.Rsync
 
         void OnProgressEvent(string message)
         {
-            OnLogEvent(LogEventType.FileProgress, Path.Empty, 0UL, 0UL, message.ToMaybe());
+            OnLogEvent(LogEventType.FileProgress, Path.Empty, 0UL, 0UL, Maybe.Create(message));
         }
 
         void OnStartFileEvent(Path filePath)
@@ -493,11 +492,11 @@ namespace WelmeVio.Rsync
             switch (compareDestType)
             {
             case CompareDestType.Compare:
-                return rsyncArgs[RsyncArgsNames.CompareDest].ToMaybe();
+                return Maybe.Create(rsyncArgs[RsyncArgsNames.CompareDest]);
             case CompareDestType.Copy:
-                return rsyncArgs[RsyncArgsNames.CopyDest].ToMaybe();
+                return Maybe.Create(rsyncArgs[RsyncArgsNames.CopyDest]);
             case CompareDestType.Link:
-                return rsyncArgs[RsyncArgsNames.LinkDest].ToMaybe();
+                return Maybe.Create(rsyncArgs[RsyncArgsNames.LinkDest]);
             default:
                 return Maybe<string>.Nothing;
             }
@@ -742,7 +741,7 @@ namespace WelmeVio.Rsync
             {
                 var volumeComponent = origSourcePath.DriveLetter.Match(
                     () => origSourcePath.VolumeGuid.Match("fscache", guid => guid.ToString()),
-                    driveLetter => driveLetter.Letter.ToString());
+                    driveLetter => driveLetter.ToString());
                 var fscachePath = encryptionOptions.FileSizeCacheDirectory.Construct((Path.Component)volumeComponent);
                 args.Add("--file-size-cache=" + quote(fscachePath.CygwinPath));
             }
@@ -980,7 +979,7 @@ namespace WelmeVio.Rsync
                 subrule = rule.Substring(n);
             }
             var reps = from _ in subrule select makeCaseInsensitiveChar(_);
-            var crosses = reps.CrossProduct().Take(100);
+            var crosses = Enumerable<string>.CrossProduct(reps).Take(100);
             foreach (var liststr in crosses)
             {
                 var sb = new StringBuilder();
@@ -1369,7 +1368,7 @@ namespace WelmeVio.Rsync
                 if (rxNoSpaceLeft.IsMatch(s))
                     this.supplementaryExitCode = RsyncExitCode.NoSpaceLeftOnDevice;
                 else if (s.Contains("timed out") || s.Contains("unexpectedly closed") || s.Contains("reset by peer"))
-                    this.supplementaryExitCode = transferStarted ? RsyncExitCode.PartialTransferDueToTimeout : RsyncExitCode.ErrorDuringFileListTransfer;
+                    this.supplementaryExitCode = transferStarted ? RsyncExitCode.LostConnection : RsyncExitCode.CouldNotEstablishConnection;
                 else if (rxHostname.IsMatch(s))
                     this.supplementaryExitCode = RsyncExitCode.HostnameResolutionFailed;
                 else if (rxMkdir.IsMatch(s))

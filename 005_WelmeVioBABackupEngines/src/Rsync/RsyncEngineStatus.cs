@@ -240,18 +240,18 @@ namespace WelmeVio.BA.BackupEngines.Rsync
 		{
 			// A read error only switches the status to waiting; totals and file are left as they
 			// were.
-			if ( eventType == RsyncWrapper.LogEventType.ReadError ) // it tried a file that it couldnt open, restart
+			if ( eventType == RsyncWrapper.LogEventType.Retrying ) // it tried a file that it couldnt open, restart
 			{
 				currentStatus = retryText;
 				
 			}
-			else if( eventType == RsyncWrapper.LogEventType.BackingUpFile )
+			else if( eventType == RsyncWrapper.LogEventType.StartingNewFile )
 			{
 				currentFile = path;
 				currentStatus = inProgressText;
 				progressPercent = 0;
 			}
-			else if( eventType == RsyncWrapper.LogEventType.ProgressMessage )
+			else if( eventType == RsyncWrapper.LogEventType.FileProgress )
 			{
 				// Maybe yields zero or one value, so an absent message leaves the previous text
 				// and percent unchanged.
