@@ -1,10 +1,6 @@
 using WelmeVio.Core;
-using WelmeVio.Database;
-using WelmeVio.Exceptions;
 using WelmeVio.Zip;
 using WelmeVio.Traverser;
-using WelmeVio.FileCatalogue.Enums;
-using WelmeVio.FileCatalogue.BusinessLogic;
 namespace WelmeVio.Zip
 {
     public enum ZipBackupMethod

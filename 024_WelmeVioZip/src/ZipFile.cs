@@ -16,7 +16,6 @@ using System.Linq;
 using WelmeVio.Replicator;
 using System.IO;
 using WelmeVio.Replicator.Privileges;
-using WelmeVio.Replicator.Snapshot;
 using WelmeVio.Restore;
 using WelmeVio.Activities;
 using WelmeVio.FileCatalogue;
@@ -106,15 +105,15 @@ namespace WelmeVio.Zip
         }
 
         private bool zipping = true;  // or unzip
-        private IO.Stream innerStream;
+        private Stream innerStream;
 
-        public IO.Stream InnerStream
+        public Stream InnerStream
         {
             get { return this.innerStream; }
         }
 
 
-        IO.Stream memStreamCentralFile = new MemoryStream();
+        Stream memStreamCentralFile = new MemoryStream();
 
         private bool isEncrypted;
 
@@ -576,7 +575,7 @@ namespace WelmeVio.Zip
             // later points here.
             itemInfo.OffsetLocalFileHeader = (ulong)this.innerStream.Position;
 
-            if (compressionLevel != ZLibCompressionLevel.NONE)
+            if (compressionLevel != ZLibCompressionLevel.Z_NO_COMPRESSION)
                 ZLibWin32.InitDeflateState(threadNum, (int)compressionLevel);
 
             // Zip64 is checked twice: before the data, from the uncompressed size, and again
@@ -627,7 +626,7 @@ namespace WelmeVio.Zip
                 // for it.
                 lastBlock = (readCount < this.ZLibBlockSize);
 
-                if (compressionLevel == ZLibCompressionLevel.NONE)
+                if (compressionLevel == ZLibCompressionLevel.Z_NO_COMPRESSION)
                 {
                     writeCount = readCount;
 
@@ -695,7 +694,7 @@ namespace WelmeVio.Zip
 
             // end of compression routine
 
-            if (compressionLevel != ZLibCompressionLevel.NONE)
+            if (compressionLevel != ZLibCompressionLevel.Z_NO_COMPRESSION)
             {
                 ZLibWin32.DeflateEnd(threadNum);
             }
@@ -885,7 +884,7 @@ namespace WelmeVio.Zip
                 // length from it.
                 if (localHeaderItemInfo.HasLongNTFSStream && extractInfo.RestoreNTFSStreams && !this.DryRun && this.HasAuxZip)
                 {
-                    using (IO.Stream auxStream = new FileStream(
+                    using (Stream auxStream = new FileStream(
                         this.AuxZip.GetFullpathOfItem(AuxiliaryZipItem.ItemTypeEnum.LongNTFSStore),
                         FileMode.Open, FileAccess.Read))
                     {
@@ -931,7 +930,7 @@ namespace WelmeVio.Zip
 
                             
                             if (extractInfo.TakeOwnership)
-                                Security.TakeOwnership(restorePath, false);
+                                WelmeVio.Replicator.Security.TakeOwnership(restorePath, false);
                         }
                     }
                 }
@@ -1210,7 +1209,7 @@ namespace WelmeVio.Zip
                                 catch { }
 
                                 if (extractInfo.TakeOwnership)
-                                    Security.TakeOwnership(restorePath, false);
+                                    WelmeVio.Replicator.Security.TakeOwnership(restorePath, false);
                         }
 
                         // The data descriptor is read to move the stream past it; its values are

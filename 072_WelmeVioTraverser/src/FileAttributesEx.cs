@@ -9,5 +9,7 @@ namespace WelmeVio.Traverser {
 		None        = 0x00000000u,
 		UserContent = 0x00000001u,
 		IsDirectory = 0x00000002u,
+		CanRead     = 0x00000004u,
+		NTFS2KOnly  = 0x00000008u,
 	}
 }

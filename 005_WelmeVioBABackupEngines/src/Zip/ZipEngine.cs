@@ -494,7 +494,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		private bool preserveSystemAttribute = true;
 
 		[Setting()]
-		private ZLibCompressionLevel compressionLevel = ZLibCompressionLevel.DefaultCompression;
+		private ZLibCompressionLevel compressionLevel = ZLibCompressionLevel.Z_DEFAULT_COMPRESSION;
 		
 		[Setting()]
 		private bool encryptionRequired = false;
@@ -1682,7 +1682,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
                                     foreach (WelmeVio.Zip.ZipReport.Selection sel in myZip.ZipReport.Selections)
 									{
-										if (sel.Status != WelmeVio.Zip.ZipReport.SelectionStatus.OK)
+										if (sel.Status != WelmeVio.Zip.ZipReport.SelectionStatus.Normal)
 										{
 											// A single selection that is not OK marks the whole
 											// copy and the whole catalogue as failed.
@@ -1850,14 +1850,14 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupSelectionSection backupSelection = new BackupSelectionSection();
 						switch (sel.Status)
 						{
-							case WelmeVio.Zip.ZipReport.SelectionStatus.OK:
+							case WelmeVio.Zip.ZipReport.SelectionStatus.Normal:
 								backupSelection.Status = BackupReportStatus.Unknown;
 								break;
-							case WelmeVio.Zip.ZipReport.SelectionStatus.Warning:
+							case WelmeVio.Zip.ZipReport.SelectionStatus.Cancelled:
 								BackupReports.ZipReport.Status =
 									backupSelection.Status = BackupReportStatus.Cancelled;
 								break;
-							case WelmeVio.Zip.ZipReport.SelectionStatus.Failed:
+							case WelmeVio.Zip.ZipReport.SelectionStatus.Error:
 								BackupReports.ZipReport.Status =
 									backupSelection.Status = BackupReportStatus.Errors;
 								break;
@@ -2302,7 +2302,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		    if (tapeFull) backupAllowed = false;
 			if (!backupAllowed)
 			{
-				zipProgress.SetStatus(ZipProgressStatus.Error);
+				zipProgress.SetStatus(ZipProgressStatus.failed);
 				BackupReports.ZipReport.Status = BackupReportStatus.Errors;
 			}
 		    // The activity's end status follows the zip progress status, and a failure found after
@@ -2310,13 +2310,13 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		    // the activity; any other progress status leaves it open here.
 		    switch (zipProgress.Status)
             {
-            	case ZipProgressStatus.Aborted:
+            	case ZipProgressStatus.cancelled:
             		zipActivity.End(ActivityStatus.Cancelled);
             		break;
-		        case ZipProgressStatus.Error:
+		        case ZipProgressStatus.failed:
 		            zipActivity.End(ActivityStatus.Error);
 		            break;
-		        case ZipProgressStatus.Finished:
+		        case ZipProgressStatus.completed:
 		            zipActivity.End(zipActivityCompletedStatus);
 		            break;
 		    }
@@ -2499,7 +2499,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 			// With no compression and no encryption there is no work to share between threads, so
 			// only one compressor thread is used.
-			if (instructions.CompressionLevel == ZLibCompressionLevel.NoCompression && !instructions.Destination.IsEncryptionEnabled)
+			if (instructions.CompressionLevel == ZLibCompressionLevel.Z_NO_COMPRESSION && !instructions.Destination.IsEncryptionEnabled())
 			{
 				instructions.ActualNumberOfCompressorThreads = 1;
 			}
@@ -2724,7 +2724,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			public bool copyNTFSAttrs;
 			public bool preserveHiddenAttribute;
 			public bool preserveSystemAttribute;
-			public ZLibCompressionLevel CompressionLevel = ZLibCompressionLevel.DefaultCompression;
+			public ZLibCompressionLevel CompressionLevel = ZLibCompressionLevel.Z_DEFAULT_COMPRESSION;
 			public bool Rewind = true;
 			public EngineCapabilities EngineCapabilities;
 			public string ExecutionKey;

@@ -10,7 +10,7 @@ namespace WelmeVio.Tape
     /// loading, unloading, retensioning, rewinding, moving to the end of the data, and the size and
     /// block size of the tape in it. A failed call throws a Win32Exception with the drive's error.
     /// </summary>
-    public class Tape : IDisposable
+    public partial class Tape : IDisposable
     {
         private const uint GetTapeMediaInformation = 0;
         private const uint TapeRewind = 0;

@@ -1,0 +1,18 @@
+using System.Text;
+
+namespace WelmeVio.Zip.Crypto
+{
+    public static class Util
+    {
+        /// <summary>
+        /// Bytes as hex pairs, for log messages.
+        /// </summary>
+        public static string FormatByteArray(byte[] bytes)
+        {
+            var text = new StringBuilder(bytes.Length * 2);
+            foreach (byte b in bytes)
+                text.Append(b.ToString("X2"));
+            return text.ToString();
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace WelmeVio.Tape
+{
+    using System;
+    using System.ComponentModel;
+    using System.Runtime.InteropServices;
+    using Microsoft.Win32.SafeHandles;
+
+    /// <summary>
+    /// Writing to the tape drive: whole blocks and filemarks (the zip engine's tape streams).
+    /// </summary>
+    public partial class Tape
+    {
+        private const uint TapeFilemarks = 1;
+
+        /// <summary>
+        /// Writes count bytes of buffer as the next block(s).
+        /// </summary>
+        public void WriteBlock(byte[] buffer, int count)
+        {
+            uint written;
+            if (!WriteNative.WriteFile(handle, buffer, (uint)count, out written, IntPtr.Zero) || written != count)
+            {
+                throw new Win32Exception(Marshal.GetLastWin32Error(), "Tape drive " + symbolicName);
+            }
+        }
+
+        /// <summary>
+        /// Ends the file written with a filemark.
+        /// </summary>
+        public void WriteFilemark()
+        {
+            Check(WriteNative.WriteTapemark(handle, TapeFilemarks, 1, false));
+        }
+
+        private static class WriteNative
+        {
+            [DllImport("kernel32.dll", SetLastError = true)]
+            public static extern bool WriteFile(SafeFileHandle file, byte[] buffer, uint bytesToWrite, out uint bytesWritten, IntPtr overlapped);
+
+            [DllImport("kernel32.dll", SetLastError = true)]
+            public static extern uint WriteTapemark(SafeFileHandle device, uint tapemarkType, uint tapemarkCount, bool immediate);
+        }
+    }
+}
