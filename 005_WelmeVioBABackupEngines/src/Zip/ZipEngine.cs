@@ -1139,7 +1139,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             // without stopping it.
             if (!DoLicenseCheck(instructions.Destination, BACapabilities.Zip
 				, BackupConditionEnum.LICENSE_MISSING_ZIP_ENGINE, BackupConditionEnum.LICENSE_NOT_AVAILABLE_ZIP_ENGINE
-				, ref code))
+				, out code))
 			{
 				LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, code));
 				LogMethodEnd(false);
@@ -1162,7 +1162,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
                 if (!DoLicenseCheck(instructions.Destination, BACapabilities.ZipToTape
                     , BackupConditionEnum.LICENSE_MISSING_ZIP_TO_TAPE_DESTINATION, BackupConditionEnum.LICENSE_NOT_AVAILABLE_ZIP_TO_TAPE_DESTINATION
-					, ref code))
+					, out code))
 				{
 					LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, code));
 					LogMethodEnd(false);
@@ -1367,7 +1367,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                     try
                     {
                     	List<Path> targetVolumes = instructions.Volumes;
-                        VssOptions vssOptions = new VssOptions {UseVSS = instructions.useVss};
+                        WelmeVio.Replicator.Options vssOptions = new WelmeVio.Replicator.Options {UseVSS = instructions.useVss};
                     	if (vssOptions.UseVSS)
 					    {
                     		foreach (IVssSnapshotOptions opts in vssOptions.SnapshotOptions)
@@ -1378,7 +1378,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 					        if (!instructions.VssSelections.IsEmpty)
 					        {
-					            vssOptions.VssSelections = instructions.VssSelections;
+					            vssOptions.VssSelections = Maybe<IVssSelections>.Just(instructions.VssSelections);
 					        }
 
 					        root[vssKey].Start();
@@ -1743,7 +1743,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
                                         // This call sits in a finally, so it runs even if building
                                         // the recovery or VSS sections throws. It always receives
                                         // a non-null VSS report section.
-                                        copyManager.BackupComplete(Maybe<IVssMetadataSaver>.Just(colBuild), BackupReports.VssApplicationsReport);
+                                        copyManager.BackupComplete(Maybe<IVssMetadataSaver>.Just(colBuild), Maybe<VssApplicationsSection>.Just(BackupReports.VssApplicationsReport));
                                     }
                                     if (instructions.HasHyperV)
                                     {
@@ -2469,13 +2469,13 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			LogMethodStart(instance, destination, medium, selectionsCollection, openFileSettings, backupJobKey, backupJobName, backupJobSeqNumber);
 			executionKey = new BackupJobs.ExecutionKey(backupJobKey, backupJobSeqNumber).Key;
 			instructions = new ZipInstructions(backupJobKey, GetVariables());
-			fileBasedInstructions = instructions;
+			eb = instructions;
 			instructions.EngineCapabilities = EngineCapabilities;
 			instructions.OpenFileSettings = openFileSettings;
 			instructions.CompressionLevel = CompressionLevel;
 			instructions.ExecutionKey = executionKey;
 			instructions.Embedded = OperationMode == EngineOperationMode.Embedded;
-			fileBasedReports = BackupReports;
+			ea = BackupReports;
 			mySteps = new Queue();
 			// The old RSA-encrypted password is handed to the destination before it is attached to
 			// the instructions.
@@ -2716,7 +2716,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 			private List<ReplaceableVariable> variables;
 
-			public BackupSelections.FileSelections FileSelections;
+			public WelmeVio.BA.BackupSelections.FileSelections FileSelections;
 			public FileExclusionSelections FileExclusionSelections;
 			public IVssBackupSelections VssSelections;
 			string backupJobKey;
@@ -2800,7 +2800,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				this.embeddedEngines = embeddedEngines;
 
 				FileSelections = origSelections.FileSelections;
-				var newSelections = new BackupSelections.FileSelections();
+				var newSelections = new WelmeVio.BA.BackupSelections.FileSelections();
 
 				foreach (IEmbeddedEngine engine in embeddedEngines)
 				{
@@ -2851,7 +2851,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 				}
 				else
 				{
-					VssSelections = new BackupSelections.VssSelections();
+					VssSelections = new WelmeVio.BA.BackupSelections.VssSelections();
 				}
 			}
 			
@@ -3157,7 +3157,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			      get
 			      {
 			          var result = new List<Path>();
-			          foreach (BackupSelections.FileSelection selection in FileSelections.Selections)
+			          foreach (WelmeVio.BA.BackupSelections.FileSelection selection in FileSelections.Selections)
 			          {
 			              var path = Path.FromString(selection.Path).VolumeRoot;
 			              if (!result.Contains(path))

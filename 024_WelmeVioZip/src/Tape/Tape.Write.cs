@@ -1,7 +1,6 @@
 namespace WelmeVio.Tape
 {
     using System;
-    using System.ComponentModel;
     using System.Runtime.InteropServices;
     using Microsoft.Win32.SafeHandles;
 
@@ -20,7 +19,7 @@ namespace WelmeVio.Tape
             uint written;
             if (!WriteNative.WriteFile(handle, buffer, (uint)count, out written, IntPtr.Zero) || written != count)
             {
-                throw new Win32Exception(Marshal.GetLastWin32Error(), "Tape drive " + symbolicName);
+                throw TapeWin32Exception.FromError(Marshal.GetLastWin32Error(), "Tape drive " + symbolicName);
             }
         }
 
@@ -29,7 +28,11 @@ namespace WelmeVio.Tape
         /// </summary>
         public void WriteFilemark()
         {
-            Check(WriteNative.WriteTapemark(handle, TapeFilemarks, 1, false));
+            uint result = WriteNative.WriteTapemark(handle, TapeFilemarks, 1, false);
+            if (result != 0)
+            {
+                throw TapeWin32Exception.FromError((int)result, "Tape drive " + symbolicName);
+            }
         }
 
         private static class WriteNative
