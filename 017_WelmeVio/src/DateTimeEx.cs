@@ -12,6 +12,9 @@ namespace WelmeVio
 		/// <summary>The start of Unix time (1970-01-01 UTC).</summary>
 		public static readonly DateTime MIN_UNIX_TIME_UTC = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
+		/// <summary>The earliest time a Windows file time holds (1601-01-01 UTC, file time 0).</summary>
+		public static readonly DateTime UtcMinFileTime = new DateTime(1601, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
 		public static DateTime Now
 		{
 			get { return DateTime.Now; }

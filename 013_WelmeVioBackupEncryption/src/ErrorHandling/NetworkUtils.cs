@@ -24,11 +24,11 @@ namespace WelmeVio.BackupEncryption.ErrorHandling
 					// A failed refresh is only logged; the error still counts as a network error.
 					try
 					{
-						Security.IsConnected(uncRootDirectory);
+						WelmeVio.BA.GlobalSelections.Security.IsConnected(uncRootDirectory);
 					}
 					catch (Exception e)
 					{
-						EventLog.LogError(ErrorLevel.kError, "NetworkUtils", string.Empty, string.Format("SupportedApplications.Security.IsConnected failed for {0}", path), e);
+						EventLog.LogError(ErrorLevel.Error, "NetworkUtils", string.Empty, string.Format("SupportedApplications.Security.IsConnected failed for {0}", path), e);
 					}
 				}
 				else

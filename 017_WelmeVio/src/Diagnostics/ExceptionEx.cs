@@ -45,5 +45,19 @@ namespace WelmeVio.Diagnostics
             }
             return trace ?? string.Empty;
         }
+
+        /// <summary>
+        /// Writes the exception, with its inner exceptions, to the debug log under the name of the
+        /// method that threw it; for exceptions that are caught and passed over.
+        /// </summary>
+        public static void Trace(this Exception exception)
+        {
+            if (exception == null)
+                return;
+            string category = exception.TargetSite != null && exception.TargetSite.DeclaringType != null
+                ? exception.TargetSite.DeclaringType.Name + "." + exception.TargetSite.Name
+                : exception.GetType().Name;
+            WelmeVio.Logging.EventLog.LogDebug(category, exception.Message, exception.ToStringEx());
+        }
     }
 }

@@ -99,7 +99,7 @@ namespace WelmeVio.HelperApplications
 
             // The logged copy carries the password encrypted and Base64 encoded, so the debug log
             // never holds it as plain text.
-            string debugComLine = DQ + safeUserName + DQ + " " + DQ + safeUserDomainName + DQ + " " + DQ + Rijndael.EncryptAndBase64Encode(safePassword) + DQ + " " + DQ + safeExePath + " " + safeExeParams + DQ;
+            string debugComLine = DQ + safeUserName + DQ + " " + DQ + safeUserDomainName + DQ + " " + DQ + Rijndael.K1.EncryptAndBase64Encode(safePassword) + DQ + " " + DQ + safeExePath + " " + safeExeParams + DQ;
 
             WelmeVio.Logging.EventLog.LogDebug(thisLogCategory.Category, "DesktopRights", debugComLine);
 

@@ -1,7 +1,4 @@
-using WelmeVio.Account;
-using WelmeVio.ExceptionHandling;
 using WelmeVio.Statistics;
-using WelmeVio.HostedBackup;
 
 namespace WelmeVio.Logging
 {

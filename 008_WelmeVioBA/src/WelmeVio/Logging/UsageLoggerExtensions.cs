@@ -8,6 +8,7 @@ using WelmeVio.Preferences;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static WelmeVio.Replicator.VssFactory;
 
 namespace WelmeVio.Logging
 {

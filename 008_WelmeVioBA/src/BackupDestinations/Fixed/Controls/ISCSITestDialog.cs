@@ -462,9 +462,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
         void ISCSITestDialog_OnButtonClicked(object sender, ref BannerFormEventArgs e)
         {
-            // Button2 is Cancel. It only asks the worker to stop; Test checks this between steps,
+            // Cancel only asks the worker to stop; Test checks this between steps,
             // and the current step finishes first.
-            if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Button2)
+            if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Cancel)
             {
                 this.bw.CancelAsync();
             }

@@ -142,7 +142,7 @@ namespace WelmeVio.PrineRex.Updates
             // 
             // UpdateAvailableForm
             // 
-            this.ButtonSelection = WelmeVio.Windows.Forms.Components.BannerFormType.Close;
+            this.ButtonSelection = WelmeVio.Windows.Forms.Components.BannerFormType.Ok;
             this.ClientSize = new System.Drawing.Size(424, 290);
             this.Controls.Add(this.noUpdatesAvailablePanel);
             this.Controls.Add(this.newVersionAvailablePanel);
