@@ -153,7 +153,7 @@ namespace MountToolLib.Providers.Mountable
     #region VSS
     public static bool IsClientAccessibleVSS(IVssSnapshotProperties props)
     {
-      return (((int)props.SnapshotAttributes) & ((int)VssSnapshotAttributes.VSS_VOLSNAP_ATTR_CLIENT_ACCESSIBLE)) == ((int)VssSnapshotAttributes.VSS_VOLSNAP_ATTR_CLIENT_ACCESSIBLE);
+      return (((int)props.SnapshotAttributes) & ((int)VSS_VOLUME_SNAPSHOT_ATTRIBUTES.VSS_VOLSNAP_ATTR_CLIENT_ACCESSIBLE)) == ((int)VSS_VOLUME_SNAPSHOT_ATTRIBUTES.VSS_VOLSNAP_ATTR_CLIENT_ACCESSIBLE);
     }
 
     public string GetClientAccessiblePath()
@@ -202,7 +202,7 @@ namespace MountToolLib.Providers.Mountable
         Path requiredPath = Path.FromString(this.ExposedPath);
         if (currentPath != requiredPath)
         {
-          this.exposedPath = query.ExposeSnapshot(this.snapshotGuid, ExposureType.LocalVolumeDirectory, this.ExposedPath);
+          this.exposedPath = query.ExposeSnapshot(this.snapshotGuid, ExposureType.MountPoint, this.ExposedPath);
           // If VSS exposed the snapshot somewhere other than the temp folder, the now-unused temp
           // folder is removed.
           if (!string.IsNullOrEmpty(this.exposedPath) && !string.IsNullOrEmpty(this.tempExposedPath) &&

@@ -16,5 +16,13 @@ namespace MountToolLib.Providers.VHD
             return fileSpec.EndsWith(".vhd", StringComparison.OrdinalIgnoreCase)
                 || fileSpec.EndsWith(".vhdx", StringComparison.OrdinalIgnoreCase);
         }
+
+        /// <summary>
+        /// Whether the folder exists; no path names none.
+        /// </summary>
+        public static bool DirectoryExists(string path)
+        {
+            return !string.IsNullOrEmpty(path) && System.IO.Directory.Exists(path);
+        }
     }
 }

@@ -7,9 +7,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
     using WelmeVio;
     using WelmeVio.HelperApplications;
     using WelmeVio.IO;
-    using WelmeVio.KSharp;
     using WelmeVio.Logging;
-    using WelmeVio.Providers;
     using WelmeVio.Settings;
     using WelmeVio.SupportedApplications;
     using WelmeVio.Traverser;
@@ -435,7 +433,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
                     Monitor.Enter(lockMe, ref lockTaken);
                     // Active only when "now" is strictly after the start and less than the
                     // duration past it; with the initial zero duration it is never active.
-                    TimeSpan span = DateTimeEx.SafeSubtractFromNow(avoidMsapiFrom);
+                    TimeSpan span = DateTimeEx.SafeSubtract(DateTimeEx.Now, avoidMsapiFrom);
                     result = span > TimeSpan.Zero && span < avoidMsapiForHowLong;
                 } finally
                 {

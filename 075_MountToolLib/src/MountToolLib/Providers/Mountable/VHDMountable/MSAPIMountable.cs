@@ -12,8 +12,6 @@ using WelmeVio.IO;
 using WelmeVio.Replicator;
 using WelmeVio.Settings;
 using WelmeVio.HelperApplications;
-using WelmeVio.SDK;
-using WelmeVio.PropertyPlusValueControl;
 using WelmeVio.SupportedApplications;
 using MountToolLib.Providers.Mountable;
 using WelmeVio.VSSInterop;
@@ -426,6 +424,31 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
                 return APIs.Exists(api => api.IsVhdApiAvailable);
             }
         }
+
+        /// <summary>
+        /// Whether the Windows virtual disk API (Windows 7 on) may be used; it may unless the
+        /// mount tool's configuration value AllowWin7 turns it off.
+        /// </summary>
+        public static bool AllowWin7
+        {
+            get { return MountableUtils.CheckRegistryForAllowedAPI("AllowWin7"); }
+        }
+
+        /// <summary>
+        /// Whether Hyper-V's image management service may be used (value AllowMSAPIHyperV).
+        /// </summary>
+        public static bool AllowMSAPIHyperV
+        {
+            get { return MountableUtils.CheckRegistryForAllowedAPI("AllowMSAPIHyperV"); }
+        }
+
+        /// <summary>
+        /// Whether the API in use is the virtual disk API rather than Hyper-V's.
+        /// </summary>
+        public bool IsWin7API
+        {
+            get { return APIs.Exists(api => api is VirtualDiskAPI); }
+        }
         public bool KeepDifferencing
         {
             get
@@ -673,6 +696,24 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
         {
             var api = GetAPI(filePath);
             api.APICreateDynamicVHD(filePath, vhdSize);
+        }
+
+        /// <summary>
+        /// Attaches the new disk, makes one NTFS partition on it with DiskPart and detaches it.
+        /// </summary>
+        public void CreateSinglePartition(string vhdFilePath)
+        {
+            uint deviceNumber = MountSpecificVHD(vhdFilePath, false);
+            try
+            {
+                var timeout = WelmeVio.Config.ConfigHelper.GetPropertyAsInt("", "VHDPartitionFormatTimeoutSeconds", 300);
+                DiskPart.DiskPartExecute(string.Format(Properties.Resources.CreateSinglePartitionWithinMountedVHDDiskPartScript, deviceNumber), timeout);
+                DiskPart.DiskPartExecute(string.Format(Properties.Resources.FormatSinglePartitionWithinMountedVHDDisk, deviceNumber), timeout);
+            }
+            finally
+            {
+                UnmountSpecificVHD(vhdFilePath, true);
+            }
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
     using WelmeVio.HelperApplications;
     using WelmeVio.IO;
     using WelmeVio.Logging;
-    using WelmeVio.Providers;
     using WelmeVio.Settings;
     using WelmeVio.SupportedApplications;
     using WelmeVio.Traverser;
@@ -313,7 +312,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
                 RealimgTinyMountedDisk mountedDisk = default(RealimgTinyMountedDisk);
 
                 mountedDisk.WindowsDriveNumber = 0;
-                var fileInfo = new FileInfo(vhdFilePath);
+                var fileInfo = new System.IO.FileInfo(vhdFilePath);
                 // Whole gigabytes, truncated: a 1.9 GB file gives 1, and anything under 1 GB gives
                 // 0.
                 int valuePerGB = (int)(fileInfo.Length / 1024 / 1024 / 1024);
