@@ -131,14 +131,14 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         {
             if (IsDestinationLocal) return path;
 
-            RemotePath rPath = RemotePath.S3(UserName, HostName, Port, path, s3Info);
+            WelmeVio.Rsync.RemotePath rPath = WelmeVio.Rsync.RemotePath.S3(UserName, HostName, Port, path, s3Info);
             if (!UseSshTunnel)
                 return rPath;
             else //routed over SSH tunnel             
                 return new TunnelPath(rPath, TunnelLocalPort, TunnelHostName, TunnelSshPort, TunnelSshUserName);
         }
 
-        public override void SetDestinationSpecificOptions(Options options)
+        public override void SetDestinationSpecificOptions(WelmeVio.Rsync.Options options)
         {
             options.SshStrictHostKeyChecking = false;
             options.SshPrivateKeyPath = Path.FromString(SshPrivateKeyPath);
@@ -154,7 +154,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 
         protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
-            Controls.S3RsyncServerOptionsControl control = new S3RsyncServerOptionsControl(this);
+            Controls.S3RsyncServerOptionsControl control = new Controls.S3RsyncServerOptionsControl(this);
             return control;
         }
 

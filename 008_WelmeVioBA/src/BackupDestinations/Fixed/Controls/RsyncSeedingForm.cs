@@ -161,15 +161,15 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
         private void RsyncSeedingForm_OnButtonClicked(object sender, ref BannerFormEventArgs e)
         {
-            // Cancel (Button2) clears Path, so callers can treat an empty Path as no selection.
-            if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Button2)
+            // Cancel clears Path, so callers can treat an empty Path as no selection.
+            if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Cancel)
             {
                 this.path = string.Empty;
             }
 
-            // Begin (Button1) copies the text box as typed. Nothing checks here that the folder
+            // Begin (OK) copies the text box as typed. Nothing checks here that the folder
             // exists or that the text is not empty.
-            if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Button1)
+            if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Ok)
             {
                 this.path = this.textBoxWithBrowse1.Text;
             }

@@ -284,7 +284,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
         /// </summary>
         private void RsyncServerTestDialog_OnButtonClicked(object sender, ref BannerFormEventArgs e)
         {            
-            if(e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Custom1)
+            if(e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.Custom)
             {
                 this.Cancelled = true;
             }
