@@ -104,6 +104,11 @@ namespace WelmeVio.BA.BackupVerification
             a.Detail = this;
         }
 
+        public ILogCategory LogCategory
+        {
+            get { return new BackupVerificationLC(); }
+        }
+
         public void Refresh(Activity a)
         {
             a.Detail = this;

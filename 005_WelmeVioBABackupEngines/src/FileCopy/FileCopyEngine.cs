@@ -56,6 +56,8 @@ using WelmeVio.BA.WinImage;
 using WelmeVio.BA.IntegrityData;
 using EventLog = WelmeVio.Logging.EventLog;
 using Activity = WelmeVio.Activities.Activity;
+using VssApplicationSupport = WelmeVio.Replicator.VssFactory.VssApplicationSupport;
+using MountToolLib.Providers.VSS;
 
 namespace WelmeVio.BA.BackupEngines.FileCopy
 {
@@ -1704,6 +1706,14 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 				EndActivityOnException(myActivity);
 			else
 				myActivity.End(success ? ActivityStatus.Success : ActivityStatus.Error);
+		}
+
+		/// <summary>
+		/// Ends an activity that a cancelled run left unfinished: as cancelled, not failed.
+		/// </summary>
+		private void EndActivityOnException(Activity activity)
+		{
+			activity.End(ActivityStatus.Cancelled);
 		}
 
         private void ReportDirSizeTimeout()

@@ -148,7 +148,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy.Controls
             invalidSpaceDotSyntaxLabel.Text = CommonLocalizedSettings.lsInvalidSpaceDotSyntaxLabel;
             invalidSpaceDotSyntaxCheckBox.Text = CommonLocalizedSettings.lsInvalidSpaceDotSyntaxCheckBox;
 
-            HelpLink = HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Main.EnginesFilereplicationoptionsEngine);
+            HelpLink = HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Main.replicationOptions);
 
             // This throws InvalidCastException for any engine that is not a FileCopyEngine. LoadMe
             // and SaveMe use only this typed field.

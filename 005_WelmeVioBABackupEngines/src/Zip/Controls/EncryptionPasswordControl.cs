@@ -102,7 +102,7 @@ namespace WelmeVio.BA.BackupEngines.Zip.Controls
         /// <returns>A customized banner form.</returns>
         protected BannerForm GetForm()
         {
-            BannerForm form = new BannerForm(this, DialogButtons);
+            BannerForm form = new BannerForm(this, DialogButtons, "", "");
             CustomizeBannerForm(form);
             return form;
         }

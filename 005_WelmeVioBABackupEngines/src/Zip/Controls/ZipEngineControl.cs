@@ -96,7 +96,7 @@ namespace WelmeVio.BA.BackupEngines.Zip.Controls
 			// The upper bound of the thread count is the engine's default count. The lower bound
 			// stays at the designer's 1.
 			this.nUpDnNumberOfThreads.Maximum = new decimal(new int[] { WelmeVio.BA.BackupEngines.Zip.ZipEngine.GetDefaultNumberOfCompressorThreads(), 0, 0, 0 });
-			this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.File_ArchiveCompression);
+			this.HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.zipOptions);
 		}
 
 		/// <summary>

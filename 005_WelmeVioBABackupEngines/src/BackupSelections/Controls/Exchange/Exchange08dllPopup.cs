@@ -34,7 +34,7 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
 		/// The help link is looked up once when the form is built and opened when the instructions
 		/// link is clicked.
 		/// </summary>
-		private string dllCopyHelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.ExchangeDllFailedPopup);
+		private string dllCopyHelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.exchangeBackups);
 
 		public Exchange08dllPopup() : base()
 		{

@@ -118,7 +118,7 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
         [LocalizedSetting]
         static string urlEGRHelp = "https://www.docs.example/education/v9/guide/exchange-protection-guide.html";
 
-        static string urlExchangeHelp = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.ExchangePatchPanel);
+        static string urlExchangeHelp = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.exchangeBackups);
 
         static ExchangeServerSelectionControl()
         {
@@ -265,7 +265,7 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
             InitializeComponent();
             LocalizedSettings.LocalizeControl( this, typeof( ExchangeServerSelectionControl ) );
 
-            HelpLink = HelpFactory.GetHelpDictionary().Get(HelpDictionary.Main.BasicsModifyJobsExchangeBasicsModifyAdding);
+            HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.exchangeBackups);
 
             bool swapConnectRemote;
             // Translations can set this string to "True" to put the remote user link before the

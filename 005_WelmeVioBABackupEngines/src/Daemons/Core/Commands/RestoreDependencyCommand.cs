@@ -36,7 +36,7 @@ namespace WelmeVio.BA.BackupEngines.Daemons.Core.Commands
         {
             if (string.IsNullOrWhiteSpace(this.RestoreKey))
             {
-                this.LogDebug("RestoreDepedencyCommand", "Job execution key is null or empty");
+                WelmeVio.Logging.EventLog.LogDebug("RestoreDepedencyCommand", "Job execution key is null or empty");
                 return;
             }
 
