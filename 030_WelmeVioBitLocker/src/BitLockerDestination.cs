@@ -10,7 +10,8 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.Cryptography;
+using WelmeVio.Core;
+using WelmeVio.Security.Cryptography;
 using WelmeVio.Encryption;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Functional;
@@ -24,8 +25,6 @@ using WelmeVio.Threading;
 using WelmeVio.Traverser;
 using WelmeVio.Win32;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.Forms.Components.SettingControlInterfaces;
-using WelmeVio.Windows.Forms.Dialogs;
 using BackupDestinations = WelmeVio.BA.BackupDestinations;
 
 namespace WelmeVio.BitLocker
@@ -44,7 +43,7 @@ namespace WelmeVio.BitLocker
 			{
 				dest = destination;
 
-				PortableMediumReadyCheckSeverity = BackupConditionSeverity.None;
+				PortableMediumReadyCheckSeverity = BackupConditionSeverity.Information;
 				PortableMediumReadyCheckAdditionalInfo = string.Empty;
 			}
 
@@ -108,7 +107,7 @@ namespace WelmeVio.BitLocker
 				// key folder there.
 				if (System.IO.Directory.Exists(dest.ExternalKeyFolderFullPath.VolumeRoot.LogicalPath) == false)
 				{
-					throw new Exception(LocalizedEnums.ToString(BackupConditionEnum.ExternalKeyDriveMissing)); //Fall back for PAN mode
+					throw new Exception(LocalizedEnums.ToString(BackupConditionEnum.BITLOCKER_USB_KEY_NOT_FOUND)); //Fall back for PAN mode
 				}
 
 				var volume = new BitLockerVolume(Path.FromString(dest.DestinationPath));
@@ -135,7 +134,7 @@ namespace WelmeVio.BitLocker
 				{
 					if (!base.Prepare(medium))
 					{
-						EventLog.LogError(ErrorLevel.Required, "BitLockerDestination",
+						EventLog.LogError(ErrorLevel.Error, "BitLockerDestination",
 						                  "P03",
 						                  string.Format("Error preparing wrapped destination labelled '{0}'",
 						                                medium is PortableMedium ? ((PortableMedium) medium).Label : ""));
@@ -157,7 +156,7 @@ namespace WelmeVio.BitLocker
 				// Checked again because this stage can also be called on its own.
 				if (System.IO.Directory.Exists(dest.ExternalKeyFolderFullPath.VolumeRoot.LogicalPath) == false)
 				{
-					throw new Exception(LocalizedEnums.ToString(BackupConditionEnum.ExternalKeyDriveMissing)); //Fall back for PAN mode
+					throw new Exception(LocalizedEnums.ToString(BackupConditionEnum.BITLOCKER_USB_KEY_NOT_FOUND)); //Fall back for PAN mode
 				}
 
 				var volume = new BitLockerVolume(Path.FromString(dest.DestinationPath));
@@ -185,7 +184,7 @@ namespace WelmeVio.BitLocker
 				}
 				else
 				{
-					EventLog.LogError(ErrorLevel.Required, "BitLockerDestination",
+					EventLog.LogError(ErrorLevel.Error, "BitLockerDestination",
 					                  "P03",
 					                  string.Format("Error preparing wrapped destination labelled '{0}'. MediumId doesn't match",
 					                                medium is PortableMedium ? ((PortableMedium) medium).Label : ""));
@@ -214,8 +213,8 @@ namespace WelmeVio.BitLocker
 				isMediumCorrect = false;
 				isMediumPrepared = false;
 				insertedMediumId = new MediumId("");
-				PortableMediumReadyCheckSeverity = BackupConditionSeverity.None;
-				PortableMediumReadyCheckCondition = BackupConditionEnum.OK;
+				PortableMediumReadyCheckSeverity = BackupConditionSeverity.Information;
+				PortableMediumReadyCheckCondition = BackupConditionEnum.SUCCESSFUL;
 				// Defaults to the key drive path so an error set later while unlocking reports
 				// which key drive was involved.
 				PortableMediumReadyCheckAdditionalInfo = dest.ExternalUSBKeyDrivePath.LogicalPath;
@@ -235,16 +234,16 @@ namespace WelmeVio.BitLocker
 				catch (BitLockerDriveNotFoundException)
 				{
 					destinationExists = false;
-					PortableMediumReadyCheckSeverity = BackupConditionSeverity.Error;
-					PortableMediumReadyCheckCondition = BackupConditionEnum.DestinationNotFound;
+					PortableMediumReadyCheckSeverity = BackupConditionSeverity.Critical;
+					PortableMediumReadyCheckCondition = BackupConditionEnum.BITLOCKER_COULD_NOT_ACCESS_OR_UNLOCK;
 					PortableMediumReadyCheckAdditionalInfo = dest.DestinationPath;
 					return false;
 				}
 				catch(Exception ex)
 				{
 					destinationExists = false;
-					PortableMediumReadyCheckSeverity = BackupConditionSeverity.Error;
-					PortableMediumReadyCheckCondition = BackupConditionEnum.BitLockerDriveInaccessible;
+					PortableMediumReadyCheckSeverity = BackupConditionSeverity.Critical;
+					PortableMediumReadyCheckCondition = BackupConditionEnum.BITLOCKER_COULD_NOT_ACCESS_OR_UNLOCK;
 					PortableMediumReadyCheckAdditionalInfo = string.Format("Drive {0} - {1}", dest.DestinationPath, ex.Message);
 					return false;
 				}
@@ -310,13 +309,13 @@ namespace WelmeVio.BitLocker
 
 					if (TryToQuickEncrypt(checkArgs.Medium))
 					{
-						retVal.AddCondition(new BackupCondition(BackupConditionSeverity.None, BackupConditionEnum.BitLockerEncryptionOccuredWithDestinationCheck, dest.DestinationPath, ""));
+						retVal.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.BITLOCKER_QUICK_ENCRYPTION_SUCCESS, dest.DestinationPath, ""));
 					}
 
 					// Keeping the key on the medium it unlocks is fatal in every check mode.
 					if (dest.IsExternalKeyStoredOnBackupDestination)
 					{
-						retVal.AddCondition(new BackupCondition(BackupConditionSeverity.Fatal, BackupConditionEnum.BitLockerExternalKeyStoredOnDestinationMedium, dest.ExternalUSBKeyDrivePath.LogicalPath, ""));
+						retVal.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.BITLOCKER_CANNOT_STORE_KEY_ON_SAME_DESTINATION_AS_BACKUP, dest.ExternalUSBKeyDrivePath.LogicalPath, ""));
 					}
 
 					UpdateProgressForPAN(100, lsCompleted, checkArgs.CheckMode);
@@ -333,7 +332,7 @@ namespace WelmeVio.BitLocker
 
 				// Any unlock failure is reported alone, since the protection and mount checks
 				// below need an accessible volume.
-				if (PortableMediumReadyCheckCondition != BackupConditionEnum.OK)
+				if (PortableMediumReadyCheckCondition != BackupConditionEnum.SUCCESSFUL)
 				{
 					retVal.AddCondition(new BackupCondition(PortableMediumReadyCheckSeverity, PortableMediumReadyCheckCondition, PortableMediumReadyCheckAdditionalInfo));
 					return retVal;
@@ -344,17 +343,17 @@ namespace WelmeVio.BitLocker
 
 				if (vol.ProtectionStatus != ProtectionStatus.ProtectionOn)
 				{
-					retVal.AddCondition(new BackupCondition(BackupConditionSeverity.Fatal, BackupConditionEnum.BitLockerVolumeNotProtected, destinationPath.LogicalPath, ""));
+					retVal.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.BITLOCKER_NOT_FULLY_ENCRYPTED, destinationPath.LogicalPath, ""));
 				}
 
 				if (dest.IsExternalKeyStoredOnBackupDestination)
 				{
-					retVal.AddCondition(new BackupCondition(BackupConditionSeverity.Fatal, BackupConditionEnum.BitLockerExternalKeyStoredOnDestinationMedium, dest.ExternalUSBKeyDrivePath.LogicalPath, ""));
+					retVal.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.BITLOCKER_CANNOT_STORE_KEY_ON_SAME_DESTINATION_AS_BACKUP, dest.ExternalUSBKeyDrivePath.LogicalPath, ""));
 				}
 
 				// A fatal condition above stops the check before the wrapped destination is
 				// checked or mounted.
-				if (retVal.Status >= BackupReportStatus.Incomplete)
+				if (retVal.Status >= BackupReportStatus.Errors)
 				{
 					UpdateProgressForPAN(100, lsCompleted, checkArgs.CheckMode);
 					return retVal;
@@ -364,7 +363,7 @@ namespace WelmeVio.BitLocker
 				if (base.SupportsDestinationCheck)
 				{
 					retVal = base.DestinationCheck(checkArgs);
-					if (retVal.Status == BackupReportStatus.Incomplete)
+					if (retVal.Status == BackupReportStatus.Errors)
 					{
 						UpdateProgressForPAN(100, lsCompleted, checkArgs.CheckMode);
 						return retVal;
@@ -372,10 +371,10 @@ namespace WelmeVio.BitLocker
 				}
 				else
 				{
-					retVal.Status = BackupReportStatus.Pending;
+					retVal.Status = BackupReportStatus.None;
 				}
 
-				if (retVal.Status < BackupReportStatus.Incomplete)
+				if (retVal.Status < BackupReportStatus.Errors)
 				{
 					// Mounting for write confirms the unlocked volume is usable; mount failures
 					// are added to this report.
@@ -402,7 +401,7 @@ namespace WelmeVio.BitLocker
 				// The volume must be unlocked before the wrapped destination can mount its path.
 				if (EnsureBitLockerVolumeIsAccessible("") == false)
 				{
-					EventLog.LogError(ErrorLevel.Required, "BitLockerDestination.DoMount", "D01", "Fail to ensure BitLocker drive is accessible.");
+					EventLog.LogError(ErrorLevel.Error, "BitLockerDestination.DoMount", "D01", "Fail to ensure BitLocker drive is accessible.");
 					return MountResult.GetErroredResult("Fail to ensure BitLocker drive is accessible.");
 				}
 
@@ -411,7 +410,7 @@ namespace WelmeVio.BitLocker
 				{
 					foreach (var report in options.Report)
 					{
-						report.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.BitLockerDrivePathNotAvailable, dest.DestinationPath, ""));
+						report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BITLOCKER_COULD_NOT_MOUNT, dest.DestinationPath, ""));
 					}
 				}
 
@@ -568,9 +567,9 @@ namespace WelmeVio.BitLocker
 
 			void SetPasswordUnableToBeReadError()
 			{
-				EventLog.LogError(ErrorLevel.Required, "BitLockerDestination", "E04", EncryptedDestinationExtensions.lsUnableToReadThePassword);
-				PortableMediumReadyCheckSeverity = BackupConditionSeverity.Fatal;
-				PortableMediumReadyCheckCondition = BackupConditionEnum.UnableToReadThePassword;
+				EventLog.LogError(ErrorLevel.Error, "BitLockerDestination", "E04", LocalizedEnums.ToString(BackupConditionEnum.NO_VALID_PASSWORD_CONFIGURATION_FOR_JOB));
+				PortableMediumReadyCheckSeverity = BackupConditionSeverity.UltraCritical;
+				PortableMediumReadyCheckCondition = BackupConditionEnum.NO_VALID_PASSWORD_CONFIGURATION_FOR_JOB;
 				PortableMediumReadyCheckAdditionalInfo = string.Empty;
 			}
 
@@ -593,8 +592,7 @@ namespace WelmeVio.BitLocker
 					}	
 					catch (Exception ex)
 					{
-						ex.LogEventHandledException();
-						EventLog.LogError(ErrorLevel.Required, "BitLockerDestination", "E00", "Failure to unlock volume '{0}' with BitLocker passphrase.".FormatWith(dest.ExternalUSBKeyDrivePath.LogicalPath));
+						EventLog.LogError(ErrorLevel.Error, "BitLockerDestination", "E00", "Failure to unlock volume '{0}' with BitLocker passphrase.".FormatWith(dest.ExternalUSBKeyDrivePath.LogicalPath), ex);
 					}
 				}
 
@@ -604,7 +602,7 @@ namespace WelmeVio.BitLocker
 				{
 					if (System.IO.Directory.Exists(dest.ExternalUSBKeyDrivePath.LogicalPath) == false)
 					{
-						EventLog.LogError(ErrorLevel.Required, "BitLockerDestination", "E01", "BitLocker key drive not found - " + dest.ExternalUSBKeyDrivePath.LogicalPath);
+						EventLog.LogError(ErrorLevel.Error, "BitLockerDestination", "E01", "BitLocker key drive not found - " + dest.ExternalUSBKeyDrivePath.LogicalPath);
 					
 						if (isEncryptionPasswordUnableToBeRead)
 						{
@@ -612,15 +610,15 @@ namespace WelmeVio.BitLocker
 							return false;
 						}
 					
-						PortableMediumReadyCheckSeverity = BackupConditionSeverity.Fatal;
-						PortableMediumReadyCheckCondition = BackupConditionEnum.ExternalKeyDriveMissing;
+						PortableMediumReadyCheckSeverity = BackupConditionSeverity.UltraCritical;
+						PortableMediumReadyCheckCondition = BackupConditionEnum.BITLOCKER_USB_KEY_NOT_FOUND;
 						PortableMediumReadyCheckAdditionalInfo = dest.ExternalUSBKeyDrivePath.LogicalPath;
 						return false;
 					}
 
 					if (System.IO.Directory.Exists(dest.ExternalKeyFolderFullPath.LogicalPath) == false)
 					{
-						EventLog.LogError(ErrorLevel.Required, "BitLockerDestination", "E02", "BitLocker key folder not found - " + dest.ExternalKeyFolderFullPath.LogicalPath);
+						EventLog.LogError(ErrorLevel.Error, "BitLockerDestination", "E02", "BitLocker key folder not found - " + dest.ExternalKeyFolderFullPath.LogicalPath);
 					
 						if (isEncryptionPasswordUnableToBeRead)
 						{
@@ -628,8 +626,8 @@ namespace WelmeVio.BitLocker
 							return false;
 						}
 					
-						PortableMediumReadyCheckSeverity = BackupConditionSeverity.Fatal;
-						PortableMediumReadyCheckCondition = BackupConditionEnum.ExternalKeyFolderMissing;
+						PortableMediumReadyCheckSeverity = BackupConditionSeverity.UltraCritical;
+						PortableMediumReadyCheckCondition = BackupConditionEnum.BITLOCKER_USB_KEY_FOLDER_NOT_FOUND;
 						PortableMediumReadyCheckAdditionalInfo = dest.ExternalUSBKeyDrivePath.LogicalPath;
 						return false;
 					}
@@ -644,7 +642,7 @@ namespace WelmeVio.BitLocker
 					}
 					catch (Exception ex)
 					{
-						EventLog.LogError(ErrorLevel.Required, "BitLockerDestination", "E03", "Error unlocking BitLocker drive", ex);
+						EventLog.LogError(ErrorLevel.Error, "BitLockerDestination", "E03", "Error unlocking BitLocker drive", ex);
 					
 						if (isEncryptionPasswordUnableToBeRead)
 						{
@@ -652,15 +650,15 @@ namespace WelmeVio.BitLocker
 							return false;
 						}
 
-						PortableMediumReadyCheckSeverity = BackupConditionSeverity.Fatal;
-						PortableMediumReadyCheckCondition = BackupConditionEnum.BitLockerDriveExceptionOnMount;
+						PortableMediumReadyCheckSeverity = BackupConditionSeverity.UltraCritical;
+						PortableMediumReadyCheckCondition = BackupConditionEnum.BITLOCKER_UNLOCK_ERROR;
 						PortableMediumReadyCheckAdditionalInfo = ex.Message;
 						return false;
 					}
 
 					if (externalKeyPath.IsEmpty)
 					{
-						EventLog.LogError(ErrorLevel.Required, "BitLockerDestination",
+						EventLog.LogError(ErrorLevel.Error, "BitLockerDestination",
 						                  "P02",
 						                  string.Format("Unable to locate any external key to unlock medium labelled '{0}'",
 						                                string.IsNullOrWhiteSpace(label) ? "Not available" : label));
@@ -671,8 +669,8 @@ namespace WelmeVio.BitLocker
 						}
 						
 
-						PortableMediumReadyCheckSeverity = BackupConditionSeverity.Fatal;
-						PortableMediumReadyCheckCondition = BackupConditionEnum.BitLockerKeyFileNotFound;
+						PortableMediumReadyCheckSeverity = BackupConditionSeverity.UltraCritical;
+						PortableMediumReadyCheckCondition = BackupConditionEnum.BITLOCKER_KEY_NOT_FOUND;
 						PortableMediumReadyCheckAdditionalInfo = dest.ExternalUSBKeyDrivePath.LogicalPath;
 						return false;
 					}
@@ -720,7 +718,7 @@ namespace WelmeVio.BitLocker
 				// means no key file was found at all.
 				if (possibleException != null)
 				{
-					EventLog.LogError(ErrorLevel.Required, "BitLockerDestination", "L02", "Error unlocking BitLocker volume - " + possibleException.Message);
+					EventLog.LogError(ErrorLevel.Error, "BitLockerDestination", "L02", "Error unlocking BitLocker volume - " + possibleException.Message);
 					throw possibleException;
 				}
 
@@ -838,7 +836,7 @@ namespace WelmeVio.BitLocker
 				report.Capacity = Drive.GetDiskTotalSpace(dest.DestinationPath);
 				report.Used = Drive.GetDiskUsedSpace(dest.DestinationPath);
 
-				report.Status = BackupReportStatus.Pending;
+				report.Status = BackupReportStatus.None;
 			}
 
 			public string[] BackupVersions
@@ -894,6 +892,64 @@ namespace WelmeVio.BitLocker
 		[ObsoleteSetting] private byte[] passwordHash;
 		[ObsoleteSetting] private byte[] hashSalt;
 
+		/// <summary>
+		/// The key container whose RSA key encrypts the stored password.
+		/// </summary>
+		[Setting] string _rsaKeyContainerName = RSACryptoServiceHelper.GetNewContainerName();
+		[EncryptedHiddenSetting] string _encryptedPassword = string.Empty;
+		[NonSetting] [NonSerialized] System.Security.Cryptography.RSACryptoServiceProvider _rsaKeyContainer;
+
+		System.Security.Cryptography.RSACryptoServiceProvider RsaKeyContainer
+		{
+			get { return _rsaKeyContainer ?? (_rsaKeyContainer = RSACryptoServiceHelper.CreateServiceProvider(_rsaKeyContainerName)); }
+		}
+
+		#region ISupportsEncryption Members
+
+		/// <summary>
+		/// The BitLocker passphrase, held only as RSA-encrypted text.
+		/// </summary>
+		public string EncryptionPassword
+		{
+			get { return IsEncryptionPasswordEmpty ? string.Empty : RSACryptoServiceHelper.Decrypt(RsaKeyContainer, _encryptedPassword); }
+		}
+
+		public string EncryptionPasswordOrEmpty
+		{
+			get { return IsEncryptionPasswordUnableToBeRead ? string.Empty : EncryptionPassword; }
+		}
+
+		public void SetEncryptionPassword(string password)
+		{
+			_encryptedPassword = string.IsNullOrEmpty(password) ? string.Empty : RSACryptoServiceHelper.Encrypt(RsaKeyContainer, password);
+		}
+
+		public bool IsEncryptionPasswordEmpty
+		{
+			get { return string.IsNullOrEmpty(_encryptedPassword); }
+		}
+
+		/// <summary>
+		/// A stored password this machine's key cannot decrypt (the settings came from elsewhere).
+		/// </summary>
+		public bool IsEncryptionPasswordUnableToBeRead
+		{
+			get { return !IsEncryptionPasswordEmpty && RSACryptoServiceHelper.IsTextUnableToBeDecrypted(RsaKeyContainer, _encryptedPassword); }
+		}
+
+		string IBackupDestinationWithPassword.Password
+		{
+			get { return EncryptionPassword; }
+			set { SetEncryptionPassword(value); }
+		}
+
+		public void Assign(ISupportsEncryption other)
+		{
+			SetEncryptionPassword(other.EncryptionPassword);
+		}
+
+		#endregion ISupportsEncryption Members
+
 		protected override void InitializeWrapped(bool deserializing)
 		{
 			// The old password settings are cleared on load, and an old RSA container name carries
@@ -914,7 +970,7 @@ namespace WelmeVio.BitLocker
 		}
 
 
-		protected override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+		protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
 		{
 			var frame = base.UIGetWizardControl(options);
 			var hiddenFrame = new BitLockerOptionsControl(this, false);
@@ -935,7 +991,7 @@ namespace WelmeVio.BitLocker
 			}
 		}
 
-		protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+		protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
 		{
 			var controls = new List<ExpandableSettingControl>();
 
@@ -952,7 +1008,7 @@ namespace WelmeVio.BitLocker
 			return controls.ToArray();
 		}
 
-		public override BackupDestinations.IBootableDestination BootableDestination
+		public BackupDestinations.IBootableDestination BootableDestination
 		{
 			get { return null; }
 		}
@@ -1029,7 +1085,7 @@ namespace WelmeVio.BitLocker
 			get { return wrappedDestination.ConcurrencyPath; }
 		}
 
-		public override bool IsEncryptionEnabled
+		public bool IsEncryptionEnabled
 		{
 			get { return true; }
 		}

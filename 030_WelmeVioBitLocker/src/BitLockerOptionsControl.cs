@@ -190,9 +190,9 @@ namespace WelmeVio.BitLocker
 
         void IRunInDestinationUIContext.SetDestinationUIContextKind(DestinationUIContextKind destinationUIContextKind)
         {
-            // The confirmation box is shown and checked only for Job and DefaultDestination
-            // contexts.
-            confirmPassword = destinationUIContextKind == DestinationUIContextKind.Job || destinationUIContextKind == DestinationUIContextKind.DefaultDestination;
+            // The confirmation box is shown and checked only where a backup job's destination is
+            // set up (the full and the simplified backup contexts).
+            confirmPassword = destinationUIContextKind == DestinationUIContextKind.Backup || destinationUIContextKind == DestinationUIContextKind.BackupSimplified;
             labelConfirm.Visible =
                 txtBitLockerPasswordConfirm.Visible =
                 txtBitLockerPasswordConfirm.Enabled = confirmPassword;
