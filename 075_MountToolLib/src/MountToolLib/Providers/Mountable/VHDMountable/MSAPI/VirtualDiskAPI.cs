@@ -68,6 +68,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable.MSAPI
         struct CREATE_VIRTUAL_DISK_PARAMETERS
         {
             public int Version;
+            public int AlignUnionTo8;
             public Guid UniqueId;
             public ulong MaximumSize;
             public uint BlockSizeInBytes;
@@ -85,6 +86,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable.MSAPI
         struct CREATE_VIRTUAL_DISK_PARAMETERS_V1
         {
             public int Version;
+            public int AlignUnionTo8;
             public Guid UniqueId;
             public ulong MaximumSize;
             public uint BlockSizeInBytes;
@@ -260,9 +262,9 @@ namespace MountToolLib.Providers.Mountable.VHDMountable.MSAPI
             IntPtr info = GetInformation(childPath, GET_VIRTUAL_DISK_INFO_PARENT_LOCATION, 64 * 1024);
             try
             {
-                // PARENT_LOCATION: Version, ParentResolved, then the location (the first of a list
-                // of candidates when not resolved).
-                string parent = Marshal.PtrToStringUni(IntPtr.Add(info, 8));
+                // PARENT_LOCATION: Version (padded to 8), ParentResolved, then the location (the
+                // first of a list of candidates when not resolved).
+                string parent = Marshal.PtrToStringUni(IntPtr.Add(info, 12));
                 return string.IsNullOrEmpty(parent) ? null : parent;
             }
             finally
