@@ -39,14 +39,21 @@ namespace WelmeVio.Rsync
 		}
 
 		/// <summary>
-		/// A traverser of the same folder that lists it afresh, for counting what the folders on
-		/// the medium hold now.
+		/// This traverser, made to list its folder afresh, for counting what the folders on the
+		/// medium hold now.
 		/// </summary>
 		public RsyncTraverser GetMediaUsageTraverser()
 		{
-			var traverser = new RsyncTraverser(path, wrapper);
-			traverser.OutputEvent += (text, detailed) => onOutput(text, detailed);
-			return traverser;
+			listing = null;
+			return this;
+		}
+
+		/// <summary>
+		/// How rsync ended the listing of this folder (listing it first when it has not been).
+		/// </summary>
+		public RsyncExitCode ExitCode
+		{
+			get { return list().ExitCode; }
 		}
 
 		class Listing

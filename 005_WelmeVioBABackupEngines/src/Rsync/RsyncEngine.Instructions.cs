@@ -326,9 +326,9 @@ rsync -av -P --stats ""$src"" ""$dest""
 			}
 			private Path driveLetterToRelativePath(Path path)
 			{
-				foreach (DriveLetter driveLetter in path.DriveLetter)
+				foreach (char driveLetter in path.DriveLetter)
 				{
-					char letter = driveLetter.Letter;
+					char letter = driveLetter;
 					return Path.FromRelativePath(letter.ToString()).ApplyRelative(path.PathWithoutVolumeRoot);
 				}
 
@@ -670,7 +670,7 @@ rsync -av -P --stats ""$src"" ""$dest""
 			{
 				if (encryptionRequired)
 				{
-					encryptionOptions.Mode = EncryptionOptions.ModeType.Auto;
+					encryptionOptions.Mode = EncryptionOptions.ModeType.Encrypt;
 					encryptionOptions.FileKeyPath = this.RsyncryptoFileKeyPath;
 					encryptionOptions.PrivateKeyPath = this.RsyncryptoPrivateKeyPath;
 					encryptionOptions.ObfuscationFilePath = this.ObfuscationFile;

@@ -22,6 +22,7 @@ using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.Licensing;
 using WelmeVio.BA.SupportedApplications.Exchange;
+using WelmeVio.BackupEncryption.Destination;
 using WelmeVio.Config;
 using WelmeVio.DependencyInjection;
 using WelmeVio.FileCatalogue.BackupManagement;
@@ -48,7 +49,7 @@ using Activity = WelmeVio.Activities.Activity;
 namespace WelmeVio.BA.BackupEngines.Rsync {
 	[Serializable,
 	ClassSetting(ClassSectionType.Regular)]
-	public partial class RsyncEngine : BackupEngine, IEngineHasWizardDestinationControls, ISupportsEncryption, IAssignable<ISupportsEncryption> {
+	public partial class RsyncEngine : BackupEngine, IEngineHasWizardDestinationControls, ISupportsEncryption, global::WelmeVio.Core.IAssignable<ISupportsEncryption>, ISupportsBackupEncryption {
 		/// <summary>
 		/// Defaults for a newly created engine; full paths and NT stream backup start enabled, and
 		/// zero bandwidth and transfer limits are passed through unchanged to the rsync options.
@@ -503,7 +504,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 				// starts, but the code after the region still runs.
 				if ( this.instructions.SourcePaths.Count == 0 ) {
 					RsyncSection badRsyncSection = ( RsyncSection )this.CreateBackupReportSection();
-					badRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.RsyncNoSourcesFound, string.Empty, this.LogCategory.Category ) );
+					badRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.NO_VALID_SELECTIONS_TO_BACKUP, string.Empty, this.LogCategory.Category ) );
 					this.BackupReports.RsyncSection = badRsyncSection;
 				}
 				else {
@@ -524,7 +525,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 					rsyncOptions.UserMaxLinkDestArgCount = this.MaxLinkDestArgCount;
 					rsyncOptions.DetailedLogs = this.DetailedLogs;
 					rsyncOptions.DeleteFiles = !this.KeepDeletedFiles;
-					rsyncOptions.CompareDestType = CompareDestType.SameContentAndPermissions;
+					rsyncOptions.CompareDestType = CompareDestType.Link;
 					rsyncOptions.PreserveHardLinks = this.PreserveHardLinks;
 					rsyncOptions.IncrementalRecursion = this.IncrementalRecursion;
 					rsyncOptions.InPlace = this.inPlace;
@@ -547,7 +548,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 					rsyncOptions.UseVSS = this.instructions.useVss;
 					if (rsyncOptions.UseVSS)
 					{
-						Maybe<IVssSnapshotOptions> mOptions = rsyncOptions.SnapshotOptions;
+						IEnumerable<IVssSnapshotOptions> mOptions = rsyncOptions.SnapshotOptions;
 						foreach (IVssSnapshotOptions option in mOptions)
 						{
 							option.BackupType = this.openFileSettings.VssBackupType;
@@ -641,7 +642,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 						// The recovery section marks VSS firmware only when system state is among
 						// the VSS selections.
 						bool umVssFirmware = this.instructions.VssSelections != null && this.instructions.VssSelections.SystemStateSelected;
-						this.BackupReports.Recovery = new RecoverySection(false, false, BackupEngineType.Rsync, RecoverySection.HardwareType.Unknown, umVssFirmware, false, false, false);
+						this.BackupReports.Recovery = new RecoverySection(false, false, WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Rsync, RecoverySection.HardwareType.Unknown, umVssFirmware, false, false, false);
 					
 						if ( this.instructions.VssSelections.HasActiveSelections && this.instructions.VssSelections.IncludeFiles ) {
 							VssApplicationsSection umVssAppSec = new VssApplicationsSection(this.instructions.VssSelections.SystemStateSelected, true);
@@ -663,7 +664,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 						// no replication is attempted.
 						if ( this.instructions.useVss && !this.IsVssEnabled() ) {
 							// no VSS writers running
-							BackupConditionEnum vssError = BackupConditionEnum.VssRequiredServiceNotRunning;
+							BackupConditionEnum vssError = BackupConditionEnum.VSS_DISABLED;
 							bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, vssError, string.Empty, string.Empty ) );
 							this.LogError( ErrorLevel.Critical, vssError );
 							root[this.VSSKey()].End( ActivityStatus.Error );
@@ -687,7 +688,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 								List<Path> notifiedVolumes = new List<Path>();
 								foreach ( KeyValuePair<Path, Path> pair in this.instructions.GetVolumeStartPaths() ) {
 									string logicalPath = pair.Key.LogicalPath;
-									ActivityAtomic actvivity = this.myActivities[this.BackupKey( logicalPath )];
+									ActivityAtomic actvivity = (ActivityAtomic)this.myActivities[this.BackupKey( logicalPath )];
 
 									TaskStartHandler taskStartHandler = this.taskStartHandler( actvivity, status, logicalPath );
 									RsyncWrapper.LogEventHandler logEventHandler = this.progressCounterHandler( actvivity, status, bRsyncSection );
@@ -809,13 +810,13 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 					}
 					catch ( NoFreeDriveLettersException e ) {
 						
-						BackupConditionEnum cond = BackupConditionEnum.NoFreeDriveLetterAvailableForVssExecution;
+						BackupConditionEnum cond = BackupConditionEnum.VSS_NO_FREE_DRIVE_LETTERS;
 						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, cond, string.Empty, e.Message ) );
 						
 						this.LogError( ErrorLevel.Critical, cond, e );
 					}
 					catch ( TouchDestinationException e ) {
-						BackupConditionEnum cond = BackupConditionEnum.BackupPathInvalid;
+						BackupConditionEnum cond = BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE;
 						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, cond, string.Empty, e.Message ) );
 
 						this.LogError( ErrorLevel.Critical, cond, e );
@@ -826,29 +827,29 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 						this.LogError( ErrorLevel.Critical, BackupConditionEnum.BACKUP_INSUFFICIENT_SPACE, e );
 					}
 					catch ( DeviceNotExistException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.DiskRemoved, string.Empty, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE, string.Empty, string.Empty ) );
 
-						this.LogError( ErrorLevel.Critical, BackupConditionEnum.DiskRemoved, e );
+						this.LogError( ErrorLevel.Critical, BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE, e );
 					}
 					catch ( UnauthorizedAccessException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.AccessError, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.BACKUP_FILE_ACCESS_DENIED, e.Message, string.Empty ) );
 
-						this.LogError( ErrorLevel.Critical, BackupConditionEnum.AccessError, e );
+						this.LogError( ErrorLevel.Critical, BackupConditionEnum.BACKUP_FILE_ACCESS_DENIED, e );
 					}
 					catch ( ConcurrentCSVBackupException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.HyperVConcurrentBackupAttempted, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.CANNOT_RUN_CONCURRENT_CSV_BACKUP, e.Message, string.Empty ) );
 
-						this.LogError( ErrorLevel.Critical, BackupConditionEnum.HyperVConcurrentBackupAttempted, e );
+						this.LogError( ErrorLevel.Critical, BackupConditionEnum.CANNOT_RUN_CONCURRENT_CSV_BACKUP, e );
 					}
 					catch ( PrepareCSVException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.VolumeNotMountedForHyperVBackup, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.CANNOT_PREPARE_CLUSTER_SHARED_VOLUME, e.Message, string.Empty ) );
 
-						this.LogError( ErrorLevel.Critical, BackupConditionEnum.VolumeNotMountedForHyperVBackup, e );
+						this.LogError( ErrorLevel.Critical, BackupConditionEnum.CANNOT_PREPARE_CLUSTER_SHARED_VOLUME, e );
 					}
 					catch ( ClusterException e ) {
-						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.ClusteringServiceError, e.Message, string.Empty ) );
+						bRsyncSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, BackupConditionEnum.CANNOT_PROCESS_CLUSTER_SHARED_VOLUME, e.Message, string.Empty ) );
 
-						this.LogError( ErrorLevel.Critical, BackupConditionEnum.ClusteringServiceError, e );
+						this.LogError( ErrorLevel.Critical, BackupConditionEnum.CANNOT_PROCESS_CLUSTER_SHARED_VOLUME, e );
 					}
 					finally {
 						// Runs on every exit from the try, including exceptions that are not
@@ -870,17 +871,17 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 							section.AddHyperVCondition(
 							                           new BackupCondition(
 								                           BackupConditionSeverity.Critical,
-								                           BackupConditionEnum.HyperVMachineMissingFromBackup ,
+								                           BackupConditionEnum.VM_MISSED_BACKUP ,
 								                           vmBackupMissing,
 								                           "CSV Backup" ) );
 						}
 						
-						this.LogError( ErrorLevel.Error, BackupConditionEnum.HyperVMachineMissingFromBackup.ToString(), vmBackupMissing );
+						this.LogError( ErrorLevel.Error, BackupConditionEnum.VM_MISSED_BACKUP.ToString(), vmBackupMissing );
 					}
 				}
 			}
 			catch ( Exception ex ) {
-				BackupConditionEnum cond = BackupConditionEnum.HyperVMissingVMValidationFailed;
+				BackupConditionEnum cond = BackupConditionEnum.VM_MISSED_BACKUP;
 				foreach ( VssApplicationsSection section in this.BackupReports.VssApplicationsSection ) {
 					section.AddHyperVCondition(
 					                           new BackupCondition(
@@ -1337,100 +1338,93 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		}
 		
 		/// <summary>
-		/// Codes from 9988 to 9997 are raised by the replicator and not by rsync itself; any code
-		/// not listed becomes BackupFailed.
+		/// Codes from 9988 to 9999 are raised by the wrapper and not by rsync itself; any code
+		/// not listed becomes RSYNC_UNKNOWN_ERROR.
 		/// </summary>
 		private static BackupConditionEnum rsyncExitCode2BackupConditionEnum( RsyncExitCode exitCode )
 		{
 			switch ( exitCode ) {
-			case RsyncExitCode.SyntaxOrUsageError:
-				return BackupConditionEnum.RsyncExitCode_1_SyntaxOrUsageError;
+			case RsyncExitCode.SyntaxError:
+				return BackupConditionEnum.RSYNC_SYNTAX_ERROR;
 			case RsyncExitCode.ProtocolIncompatibility:
-				return BackupConditionEnum.RsyncExitCode_2_ProtocolIncompatibility;
-			case RsyncExitCode.ErrorsSelectingInputOutputFiles:
-				return BackupConditionEnum.RsyncExitCode_3_ErrorsSelectingInputOutputFiles;
-			case RsyncExitCode.RequestedActionNotSupported:
-				return BackupConditionEnum.RsyncExitCode_4_RequestedActionNotSupported;
-			case RsyncExitCode.StartingClientServerProtocol:
-				return BackupConditionEnum.RsyncExitCode_5_StartingClientServerProtocol;
-			case RsyncExitCode.DaemonUnableToAppendToLog:
-				return BackupConditionEnum.RsyncExitCode_6_DaemonUnableToAppendToLog;
-			case RsyncExitCode.SocketIO:
-				return BackupConditionEnum.RsyncExitCode_10_SocketIO;
-			case RsyncExitCode.FileIO:
-				return BackupConditionEnum.RsyncExitCode_11_FileIO;
-			case RsyncExitCode.StreamIO:
-				return BackupConditionEnum.RsyncExitCode_12_StreamIO;
-			case RsyncExitCode.MessageIO:
-				return BackupConditionEnum.RsyncExitCode_13_MessageIO;
-			case RsyncExitCode.SIGUSR1:
-				return BackupConditionEnum.RsyncExitCode_14_Sigusr1;
-			case RsyncExitCode.SIGINT:
-				return BackupConditionEnum.RsyncExitCode_15_Sigint;
+				return BackupConditionEnum.RSYNC_PROTOCOL_INCOMPATIBILITY;
+			case RsyncExitCode.FileSelectionError:
+				return BackupConditionEnum.RSYNC_FILE_SELECTION_ERROR;
+			case RsyncExitCode.ActionNotSupported:
+				return BackupConditionEnum.RSYNC_ACTION_NOT_SUPPORTED;
+			case RsyncExitCode.ErrorStartingClientServerProtocol:
+				return BackupConditionEnum.RSYNC_ERROR_STARTING_CLIENT_SERVER_PROTOCOL;
+			case RsyncExitCode.UnableToAppendToLogFile:
+				return BackupConditionEnum.RSYNC_UNABLE_TO_APPEND_TO_LOG_FILE;
+			case RsyncExitCode.SocketIOError:
+				return BackupConditionEnum.RSYNC_SOCKET_IO_ERROR;
+			case RsyncExitCode.FileIOError:
+				return BackupConditionEnum.RSYNC_FILE_IO_ERROR;
+			case RsyncExitCode.RsyncProtocolDataStreamError:
+				return BackupConditionEnum.RSYNC_PROTOCOL_DATA_STREAM_ERROR;
+			case RsyncExitCode.ProgramDiagnosticsError:
+				return BackupConditionEnum.RSYNC_PROGRAM_DIAGNOSTICS_ERROR;
+			case RsyncExitCode.IPCError:
+				return BackupConditionEnum.RSYNC_IPC_ERROR;
+			case RsyncExitCode.SiblingCrashed:
+				return BackupConditionEnum.RSYNC_SIBLING_CRASHED;
+			case RsyncExitCode.SiblingTerminated:
+				return BackupConditionEnum.RSYNC_SIBLING_TERMINATED_ABNORMALLY;
+			case RsyncExitCode.ReceivedSiguser1:
+				return BackupConditionEnum.RSYNC_RECEIVED_SIGUSR1;
+			case RsyncExitCode.ReceivedSigint:
+				return BackupConditionEnum.RSYNC_RECEIVED_SIGINT;
 			case RsyncExitCode.WaitpidError:
-				return BackupConditionEnum.RsyncExitCode_16_WaitpidError;
-			case RsyncExitCode.AllocateInputOutputBuffers:
-				return BackupConditionEnum.RsyncExitCode_19_AllocateInputOutputBuffers;
-			case RsyncExitCode.FileSelectionPartiallySuccessful:
-				return BackupConditionEnum.RsyncExitCode_20_FileSelectionPartiallySuccessful;
-			case RsyncExitCode.DataTransferPartiallySuccessful:
-				return BackupConditionEnum.RsyncExitCode_21_DataTransferPartiallySuccessful;
-			case RsyncExitCode.FileSelectionVanished:
-				return BackupConditionEnum.RsyncExitCode_22_FileSelectionVanished;
-			case RsyncExitCode.IgnoredFiles:
-				return BackupConditionEnum.RsyncExitCode_23_IgnoredFiles;
-			case RsyncExitCode.FileVanished:
-				return BackupConditionEnum.RsyncExitCode_24_FileVanished;
-			case RsyncExitCode.SkippedOverMaxSize:
-				return BackupConditionEnum.RsyncExitCode_25_SkippedOverMaxSize;
-			case RsyncExitCode.RememberingIncoming:
-				return BackupConditionEnum.RsyncExitCode_30_RememberingIncoming;
-			case RsyncExitCode.TimedOut:
-				return BackupConditionEnum.RsyncExitCode_35_TimedOut;
-			case RsyncExitCode.ShellCommandError:
-				return BackupConditionEnum.RsyncExitCode_124_ShellCommandError;
-			case RsyncExitCode.ShellCommandKilled:
-				return BackupConditionEnum.RsyncExitCode_125_ShellCommandKilled;
-			case RsyncExitCode.CommandCannotBeRun:
-				return BackupConditionEnum.RsyncExitCode_126_CommandCannotBeRun;
-			case RsyncExitCode.CommandNotFound:
-				return BackupConditionEnum.RsyncExitCode_127_CommandNotFound;
-			case RsyncExitCode.ExitedByControlC:
-				return BackupConditionEnum.RsyncExitCode_255;
-			case RsyncExitCode.Cancelled:
-				return BackupConditionEnum.RsyncExitCode_9990_Cancelled;
-			case RsyncExitCode.FailsWorkAround:
-				return BackupConditionEnum.RsyncExitCode_9991_FailsWorkAround;
-			case RsyncExitCode.Unknown:
-				return BackupConditionEnum.RsyncExitCode_9999_Unknown;
-			
-			// mimic rsync codes
-			case RsyncExitCode.RsyncUnableToCreateDirectory:
-				return BackupConditionEnum.RsyncExitCode_9992_RsyncUnableToCreateDirectory;
-			
-			case RsyncExitCode.RsyncUnableToClearDirectory:
-				return BackupConditionEnum.RsyncExitCode_9993_RsyncUnableToClearDirectory;
-			
-			case RsyncExitCode.MediaUsageDestinationDoesNotExist:
-				return BackupConditionEnum.RsyncExitCode_9994_DestinationDirectoryDoesNotExist;
-			
-			case RsyncExitCode.MediaUsageDestinationNotDirectory:
-				return BackupConditionEnum.RsyncExitCode_9995_DestinationIsNotDirectory;
-				
-			case RsyncExitCode.TreeReplicatorTouchFileFailed:
-				return BackupConditionEnum.RsyncExitCode_9996_TreeReplicatorTouchFileFailed;
-			
-			case RsyncExitCode.TreeReplicatorCreateDirectoryFailed:
-				return BackupConditionEnum.RsyncExitCode_9997_TreeReplicatorCreateDirectoryFailed;
-
-			case RsyncExitCode.DiskFull:
+				return BackupConditionEnum.RSYNC_WAITPID_ERROR;
+			case RsyncExitCode.ErrorAllocatingCoreMemoryBuffers:
+				return BackupConditionEnum.RSYNC_ERROR_ALLOCATING_CORE_MEMORY_BUFFERS;
+			case RsyncExitCode.PartialTransferDueToError:
+				return BackupConditionEnum.RSYNC_PARTIAL_TRANSFER_DUE_TO_ERROR;
+			case RsyncExitCode.PartialTransferDueToVanishedSourceFiles:
+				return BackupConditionEnum.RSYNC_PARTIAL_TRANSFER_DUE_TO_VANISHED_SOURCE_FILES;
+			case RsyncExitCode.MaxDeleteLimitStoppedDeletions:
+				return BackupConditionEnum.RSYNC_MAX_DELETE_LIMIT_STOPPED_DELETIONS;
+			case RsyncExitCode.TimeoutInDataSendReceive:
+				return BackupConditionEnum.RSYNC_TIMEOUT_IN_DATA_SEND_RECEIVE;
+			case RsyncExitCode.TimeoutWaitingForDaemonConnection:
+				return BackupConditionEnum.RSYNC_TIMEOUT_WAITING_FOR_DAEMON_CONNECTION;
+			case RsyncExitCode.RemoteCommandFailed:
+				return BackupConditionEnum.RSYNC_REMOTE_COMMAND_FAILED;
+			case RsyncExitCode.RemoteCommandKilled:
+				return BackupConditionEnum.RSYNC_REMOTE_COMMAND_WAS_KILLED;
+			case RsyncExitCode.RemoteCommandCouldNotRun:
+				return BackupConditionEnum.RSYNC_REMOTE_COMMAND_COULD_NOT_BE_RUN;
+			case RsyncExitCode.RemoteCommandNotFound:
+				return BackupConditionEnum.RSYNC_REMOTE_COMMAND_NOT_FOUND;
+			case RsyncExitCode.SshError:
+				return BackupConditionEnum.RSYNC_SSH_ERROR;
+			case RsyncExitCode.TpNumCBufsTooSmall:
+				return BackupConditionEnum.RSYNC_TP_NUM_C_BUFS_TOO_SMALL;
+			case RsyncExitCode.NoSpaceLeftOnDevice:
 				return BackupConditionEnum.BACKUP_INSUFFICIENT_SPACE;
-
-			case RsyncExitCode.DataTransferFailed:
-				return BackupConditionEnum.RsyncExitCode_9988_DataTransferFailed;
+			case RsyncExitCode.CouldNotEstablishConnection:
+				return BackupConditionEnum.RSYNC_COULD_NOT_ESTABLISH_CONNECTION;
+			case RsyncExitCode.LostConnection:
+				return BackupConditionEnum.RSYNC_CONNECTION_LOST;
+			case RsyncExitCode.MkdirFailed:
+				return BackupConditionEnum.RSYNC_MKDIR_FAILED;
+			case RsyncExitCode.HostnameResolutionFailed:
+				return BackupConditionEnum.RSYNC_HOSTNAME_RESOLUTION_FAILED;
+			case RsyncExitCode.HostKeyVerificationFailed:
+				return BackupConditionEnum.RSYNC_HOST_KEY_VERIFICATION_FAILED;
+			case RsyncExitCode.SshAuthFailed:
+				return BackupConditionEnum.RSYNC_SSH_AUTH_FAILED;
+			case RsyncExitCode.UnknownModule:
+				return BackupConditionEnum.RSYNC_UNKNOWN_MODULE;
+			case RsyncExitCode.MaxDataTransferExceeded:
+				return BackupConditionEnum.RSYNC_MAX_DATA_TRANSFER_EXCEEDED;
+			case RsyncExitCode.Killed:
+				return BackupConditionEnum.USER_CANCELLED_BACKUP;
+			case RsyncExitCode.CouldNotStartProgram:
+				return BackupConditionEnum.RSYNC_COULD_NOT_START;
 
 			default:
-				return BackupConditionEnum.BackupFailed;
+				return BackupConditionEnum.RSYNC_UNKNOWN_ERROR;
 			}
 		}
 
@@ -1566,7 +1560,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 					umCancelled = true;
 				}
 				catch ( Exception e ) {
-					base.LogError (ErrorLevel.Error, BackupConditionEnum.BackupProjectPostFileBasedOperationCompilingMediaUsageError, e );
+					base.LogError (ErrorLevel.Error, BackupConditionEnum.MEDIA_USAGE_CANNOT_COMPILE, e );
 				}
 			}
 			activity.End( umCancelled ? ActivityStatus.Cancelled : ActivityStatus.Success);
@@ -1596,7 +1590,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 
 
 			BackupConditionEnum errorCode;
-			if ( !this.DoLicenseCheck(this.instructions.Destination, BACapabilities.RSync, BackupConditionEnum.WrongTypeMediumforWhiteLabelEditionOfBackupProject, BackupConditionEnum.WrongTypeMediumforDomesticEditionOfBackupProject, out errorCode ) ) {
+			if ( !this.DoLicenseCheck(this.instructions.Destination, BACapabilities.RSync, BackupConditionEnum.LICENSE_MISSING_RSYNC_ENGINE, BackupConditionEnum.LICENSE_NOT_AVAILABLE_RSYNC_ENGINE, out errorCode ) ) {
 				this.LicenseSection.AddCondition( new BackupCondition( BackupConditionSeverity.UltraCritical, errorCode, string.Empty, string.Empty ) );
 				this.LogMethodEnd(false);
 				return false;
@@ -1605,12 +1599,12 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			// Only one expiry warning is given: the licence warning takes priority over the
 			// subscription warning.
 			if ( BALicenseManager.GetInstance().IsWarningPeriod( BACapabilities.RSync ) ) {
-				errorCode = BackupEngine.AdjustConditionForAlternateEdition( BackupConditionEnum.AlmostReachedExpiryOfTrialLicenseForBackupProject, BackupConditionEnum.AlmostReachedExpiryOfFullLicenseForBackupProject, BACapabilities.RSync);
+				errorCode = BackupEngine.AdjustConditionForAlternateEdition( BackupConditionEnum.LICENSE_TRIAL_RSYNC_ENGINE, BackupConditionEnum.LICENSE_TRIAL_RSYNC_ENGINE_DESKTOP, BACapabilities.RSync);
 				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, errorCode, string.Empty, string.Empty));
 			}
 			
 			else if ( BALicenseManager.GetInstance().IsWarningPeriodForSubscription() ) {
-				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.AlmostReachedExpiryOfSubscriptionForBackupProject, string.Empty, string.Empty));
+				this.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.LICENSING_WARNING_WFH_SUBSCRIPTION_EXPIRY, string.Empty, string.Empty));
 			}
 
 			this.AddBackupCareLicenseWarnings( this.LicenseSection );
@@ -1636,7 +1630,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 			// stays intact.
 			Queue skipSteps = new Queue( this.mySteps );
 			ExceptionSection exception = null;
-			base.ExecuteWorkflowSteps( skip, this.myActivities, skipSteps, BackupConditionEnum.BackupProjectUnexpectedError, out exception );
+			base.ExecuteWorkflowSteps( skip, this.myActivities, skipSteps, BackupConditionEnum.UNHANDLED_EXCEPTION_RSYNC_ENGINE, ref exception );
 
 			if ( exception != null ) {
 				this.BackupReports.Exceptions = exception;
@@ -1820,7 +1814,7 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		}
 		#endregion
 
-		public override BackupEngineType BackupEngineType => BackupEngineType.Rsync;
+		public override BackupEngineType BackupEngineType => BackupEngineType.RsyncEngine;
 
 		/// <summary>
 		/// Acknowledges the cancellation to the daemon and adds a user-cancelled condition every
@@ -1841,10 +1835,10 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		}
 
 		public SettingContainer UI_GetDestinationWizardControl( BackupDestination destination ) {
-			EncryptionPasswordControl control = null;
+			Zip.Controls.EncryptionPasswordControl control = null;
 			if ( this.EncryptionRequired ) {
-				control = new EncryptionPasswordControl((ISupportsEncryption)this, false);
-				control.Title = EncryptionPasswordControl.lsRsyncEncryptionTitle;
+				control = new Zip.Controls.EncryptionPasswordControl((ISupportsBackupEncryption)this);
+				control.Title = Zip.Controls.EncryptionPasswordControl.lsRsyncEncryptionTitle;
 			}
 
 			return control;
@@ -1874,6 +1868,27 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 		public void Assign(ISupportsEncryption other)
 		{
 		    this.SetEncryptionPassword(other.EncryptionPassword);
+		}
+
+		// The encryption panel edits the engine through ISupportsBackupEncryption: encryption is
+		// on while a password is stored, and the file catalogue is encrypted with the files.
+		string ISupportsBackupEncryption.EncryptionPassword {
+			get { return this.EncryptionPassword; }
+			set { this.SetEncryptionPassword(value); }
+		}
+
+		bool ISupportsBackupEncryption.IsEncryptionEnabled {
+			get { return this.IsEncryptionEnabled; }
+			set { if ( !value ) this.SetEncryptionPassword(string.Empty); }
+		}
+
+		bool ISupportsBackupEncryption.IsNonEmptyEncryptionPasswordRequired { get { return this.EncryptionRequired; } }
+
+		bool ISupportsBackupEncryption.EncryptCatalogueAtDestination { get { return this.IsEncryptionEnabled; } }
+
+		void global::WelmeVio.Core.IAssignable<ISupportsBackupEncryption>.Assign(ISupportsBackupEncryption other)
+		{
+			this.SetEncryptionPassword(other.EncryptionPassword);
 		}
 
 	    private void sshKeygenOutputReceived(object sender, DataReceivedEventArgs args) {

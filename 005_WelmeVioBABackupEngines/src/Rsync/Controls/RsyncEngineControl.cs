@@ -29,7 +29,7 @@ namespace WelmeVio.BA.BackupEngines.Rsync.Controls
             // The encryption control reads and writes its settings on this same engine object, so
             // the two controls share state.
             encryptionControl1.Setting = this.engine;
-            encryptionControl1.Title = EncryptionPasswordControl.lsRsyncEncryptionTitle;
+            encryptionControl1.Title = Zip.Controls.EncryptionPasswordControl.lsRsyncEncryptionTitle;
 
             // The text used here is the one carrying [U]...[/U] markers. SetupLinkArea uses them
             // to decide which part of the label acts as the link, and the verification attribute
