@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Threading;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
@@ -15,6 +16,7 @@ using WelmeVio.BA.Core;
 using WelmeVio.BA.Licensing;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Functional;
+using WelmeVio.Diagnostics;
 using WelmeVio.Globalization;
 using WelmeVio.Preferences;
 using WelmeVio.Settings;
@@ -226,8 +228,14 @@ namespace WelmeVio.BA.BackupVerification
 			BackupVerificationEngineStatus status = CreateStatus(executionKey);
 			status.CancelButtonEnabled = true;
 			status.Start(activity);
+			// A verifier that stops making progress for the heartbeat timeout is cancelled by the
+			// watchdog, as the job's own cancel would.
+			CancellationTokenSource cancellation = CancellationTokenSource.CreateLinkedTokenSource(JobCancellationToken);
+			_watchdog = new OperationWatchdog(executionKey, hang => LogDebug("Verification watchdog", hang), reason => cancellation.Cancel(), HeartbeatTimeoutSecondsDefault);
+			_watchdog.Start();
 			EventHandler progressHandler = (sender, e) =>
 			{
+				_watchdog.Heartbeat("Verify");
 				IProgressInfo2 progress = verifier.Progress;
 				IEnumerable<string> currentFiles = progress == null ? Enumerable.Empty<string>() : progress.FileStats.Select(stats => stats.Path.LogicalPath);
 				status.Progress(activity, currentFiles, ExtractProgressStats(progress));
@@ -241,7 +249,7 @@ namespace WelmeVio.BA.BackupVerification
 					VerificationScope = GetBackupVerificationScope(),
 				};
 				timeLimitingScope.StartTimer();
-				BackupVerificationResult result = verifier.Verify(catalogue, new NullPasswordPrompter<CatalogueID>(), verificationSelections, JobCancellationToken);
+				BackupVerificationResult result = verifier.Verify(catalogue, new NullPasswordPrompter<CatalogueID>(), verificationSelections, cancellation.Token);
 				section.ReportBackupVerificationResult(catalogue, result);
 				section.SetTotalBytesProcessed(result.BytesProcessed);
 				ReportResult(section, result);
@@ -254,6 +262,10 @@ namespace WelmeVio.BA.BackupVerification
 			finally
 			{
 				verifier.ProgressAvailable -= progressHandler;
+				_watchdog.Stop();
+				_watchdog.Dispose();
+				_watchdog = null;
+				cancellation.Dispose();
 				status.Finish(activity);
 			}
 		}
