@@ -22,7 +22,7 @@ namespace WelmeVio.BA.BackupEngines.Rsync.Controls
             this.engine = engine as RsyncEngine;
             InitializeComponent();
             LocalizedSettings.LocalizeControl(this, typeof(RsyncEngineControl));
-            HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.Rsync);
+            HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.rsyncOptions);
 
             cygwinVersionComboBox.DisplayMember = "Description";
 

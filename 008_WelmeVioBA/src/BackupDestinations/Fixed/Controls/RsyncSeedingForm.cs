@@ -156,7 +156,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
         private void helpLink1_Click(object sender, EventArgs e)
         {
-            HelpFile.DisplayTopic(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.RsyncSeeding));
+            HelpFile.DisplayTopic(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.remoteHost));
         }
 
         private void RsyncSeedingForm_OnButtonClicked(object sender, ref BannerFormEventArgs e)

@@ -142,7 +142,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
             this.sshUsernameTextBox.Validator.Validators.RequireContent = true;
 
-            var validator = new WelmeVio.Windows.Forms.Validation.Validators.IPv4Validator(true);
+            var validator = new WelmeVio.Windows.Forms.Validation.Validators.HostnameOrIPv4Validator();
 
             if (!validator.Validate(this.serverTextBox.Text, this.serverTextBox.Validator.FieldDescription, errorStringList))
             {
