@@ -18,8 +18,7 @@ namespace WelmeVio.BA.WinImage
 	public abstract class AbstractParser
 	{
 		
-		protected CStyleExOptions options = CStyleExOptions.WildcardMatching |
-		                                    CStyleExOptions.IgnoreWhitespace |
+		protected CStyleExOptions options = CStyleExOptions.FormatMessageStyle |
 		                                    CStyleExOptions.IgnoreCase;
 
 		
@@ -121,7 +120,7 @@ namespace WelmeVio.BA.WinImage
 					{
 						System.Console.Out.WriteLine("Found matching language: " + lang + "\n\n");
 						WelmeVio.Logging.EventLog.LogEvent(
-							WelmeVio.Logging.EventLevel.Information,
+							WelmeVio.Logging.EventLevel.Info,
 							"WindowsImageBackup",
 							"Language detected as " + lang + " (" + os + ")");
 						AbstractParser.strings = strings;

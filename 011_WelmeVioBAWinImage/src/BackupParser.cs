@@ -230,11 +230,11 @@ namespace WelmeVio.BA.WinImage
 			ArrayList errorsFound = new ArrayList();
 			if (isMissingLanguageFile)
 			{
-				image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_MissingLanguageFile, String.Empty, String.Empty));
+				image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_NO_WBADMIN_LANGUAGE_FILES, String.Empty, String.Empty));
 			}
 			if (isUserCancelled)
 			{
-				image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_UserCancelledBackup, String.Empty, String.Empty));
+				image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.USER_CANCELLED_BACKUP, String.Empty, String.Empty));
 			}
 			// If the strings were never identified, US English strings are used so the known
 			// patterns can still be searched.
@@ -244,13 +244,13 @@ namespace WelmeVio.BA.WinImage
 			}
 			// Each known error message maps to consecutive condition values from
 			// ErrorMessageFound1, so the order of knownErrorMessages must match that enum's order.
-			BackupConditionEnum condition = BackupConditionEnum.WinImage_ErrorMessageFound1;
+			BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_UNABLE_BACKUP_TO_4KB_SECTOR_DISK;
 			foreach (String s in strings.knownErrorMessages)
 			{
-				CStyleMatch matched = new CStyleEx(TrimPattern(s), CStyleExOptions.CaseInsensitive | CStyleExOptions.Multiline | CStyleExOptions.Singleline | CStyleExOptions.ExpandWhileMatching).Match(image.Log);
+				CStyleMatch matched = new CStyleEx(TrimPattern(s), CStyleExOptions.IgnoreCase | CStyleExOptions.StringCanIncludeNewlines | CStyleExOptions.FormatMessageStyle).Match(image.Log);
 				if (matched != null)
 				{
-					image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition, matched.Value, String.Empty));
+					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition, matched.Value, String.Empty));
 				}
 				condition++;
 			}
@@ -260,37 +260,37 @@ namespace WelmeVio.BA.WinImage
 			{
 				if (errorVolumeLargerThan)
 				{
-					image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_ErrorVolumeLargerThan, String.Empty, String.Empty));
+					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_VOLUME_TOO_BIG, String.Empty, String.Empty));
 				}
 				else if (errorSpecifiedLocationFormatted)
 				{
-					image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_ErrorSpecifiedLocationFormatted, String.Empty, String.Empty));
+					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_BACKUP_LOCATION_FAT, String.Empty, String.Empty));
 				}
 				else if (errorVolumeInaccessible)
 				{
-					image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_ErrorVolumeInaccessible, String.Empty, String.Empty));
+					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_VOLUME_INACCESSIBLE, String.Empty, String.Empty));
 				}
 				else if (errorFailureInPreparing)
 				{
-					image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_ErrorFailureInPreparing, String.Empty, String.Empty));
+					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_FAILURE_IN_PREPARING, String.Empty, String.Empty));
 				}
                 else if (errorCannotFindSector)
                 {
-                    image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_CannotFindSector, String.Empty, String.Empty));
+                    image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_CANNOT_FIND_SECTOR, String.Empty, String.Empty));
                 }
                 else if (notEnoughSpace)
 				{
-					image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_NotEnoughSpace, String.Empty, String.Empty));
+					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_NOT_ENOUGH_SPACE, String.Empty, String.Empty));
 				}
 				else if (errorMessageBackingUpVolume != null)
 				{
 					if (errorMessageBackingUpVolume.StartsWith("The version does not support this version of the file format") || this.errorSparseFiles)
 					{
-						image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_CannotUseIncrementalWithSparseFiles, errorMessageBackingUpVolume, String.Empty));
+						image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_BACKUP_VOLUME_TO_SPARSE_FS, errorMessageBackingUpVolume, String.Empty));
 					}
 					else
 					{
-						image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_DiskBackupFailed, errorMessageBackingUpVolume, String.Empty));
+						image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_BACKUP_VOLUME, errorMessageBackingUpVolume, String.Empty));
 					}
 				}
 				else if (this.backupStoppedBeforeCompletion || returnValue != 0 || previousState == StateEnum.notStarted)
@@ -298,28 +298,28 @@ namespace WelmeVio.BA.WinImage
 					switch (previousState)
 					{
 						case StateEnum.notStarted:
-							image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_ProgramFailedToStart, String.Empty, String.Empty));
+							image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_START_BACKUP, String.Empty, String.Empty));
 							break;
 						case StateEnum.obtainVolumeInformation:
-							image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_VolumeInformationFailure, String.Empty, String.Empty));
+							image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_VOLUME_INFORMATION, String.Empty, String.Empty));
 							break;
 						case StateEnum.backupPrestarting:
-							image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_BackupPrestartingFailure, String.Empty, String.Empty));
+							image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_START_BACKUP, String.Empty, String.Empty));
 							break;
 						case StateEnum.backupStarting:
-							image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_BackupPrestartingFailure, String.Empty, String.Empty));
+							image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_START_BACKUP, String.Empty, String.Empty));
 							break;
                         case StateEnum.vss:
-                            image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_VSSFailure, String.Empty, String.Empty));
+                            image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_VSS, String.Empty, String.Empty));
                             break;
                         case StateEnum.appConsistencyCheck:
-                            image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_ConsistencyCheckFailure, String.Empty, String.Empty));
+                            image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_APP_CONSISTENCY_CHECK, String.Empty, String.Empty));
                             break;
                         case StateEnum.formattingMedia:
-                            image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_FormattingMediaFailure, String.Empty, String.Empty));
+                            image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_FORMAT_MEDIA, String.Empty, String.Empty));
                             break;
                         case StateEnum.mediaCannotBeFormattedPartOfSet:
-							image.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_BackupFailure, String.Empty, String.Empty));
+							image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_GENERAL_FAILURE, String.Empty, String.Empty));
 							break;
 					}
 				}
@@ -335,7 +335,7 @@ namespace WelmeVio.BA.WinImage
             {
                 foreach (String s in patterns)
                 {
-                    CStyleMatch matched = new CStyleEx(TrimPattern(s), CStyleExOptions.CaseInsensitive | CStyleExOptions.Multiline | CStyleExOptions.Singleline | CStyleExOptions.ExpandWhileMatching).Match(image.Log);
+                    CStyleMatch matched = new CStyleEx(TrimPattern(s), CStyleExOptions.IgnoreCase | CStyleExOptions.StringCanIncludeNewlines | CStyleExOptions.FormatMessageStyle).Match(image.Log);
                     if (matched != null)
                     {
                         errorsFound.Add(matched.Value);
@@ -361,12 +361,12 @@ namespace WelmeVio.BA.WinImage
                 }
             }
 
-            BackupConditionSeverity severityOfErrorIfDetected = BackupConditionSeverity.Error;
+            BackupConditionSeverity severityOfErrorIfDetected = BackupConditionSeverity.Critical;
             // Status values below Failure are treated as not failed, so detected VSS errors are
             // only warnings.
-            if(this.backupCompleted && image.Status < BackupReportStatus.Failure)
+            if(this.backupCompleted && image.Status < BackupReportStatus.Errors)
             {
-                severityOfErrorIfDetected = BackupConditionSeverity.Warning;
+                severityOfErrorIfDetected = BackupConditionSeverity.MajorWarning;
             }
             DetectVssErrors(image, severityOfErrorIfDetected);
 
@@ -376,8 +376,8 @@ namespace WelmeVio.BA.WinImage
             {
                 image.AddCondition(
                     !this.backupCompleted ? 
-                      new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_Exit160, String.Empty, String.Empty) :
-                      new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.WinImage_Exit1, String.Empty, String.Empty)
+                      new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_GENERAL_FAILURE, String.Empty, String.Empty) :
+                      new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.WINIMAGE_GENERAL_WARNING, String.Empty, String.Empty)
                 );
             }
         }
@@ -1007,12 +1007,12 @@ namespace WelmeVio.BA.WinImage
 		}
 
         /// <summary>
-        /// Searches the summary case-insensitively for the code's hex form as produced by
-        /// StringHelper.ToHexString.
+        /// Searches the summary case-insensitively for the code's hex form,
+        /// "0x" and eight hex digits.
         /// </summary>
         private bool SummaryContainsErrorCode(int code)
         {
-            return summary.IndexOf(StringHelper.ToHexString(code), StringComparison.InvariantCultureIgnoreCase) >= 0; 
+            return summary.IndexOf("0x" + code.ToString("x8"), StringComparison.InvariantCultureIgnoreCase) >= 0; 
         }
 
         private void DetectVssErrors(ImageSection report, BackupConditionSeverity severityOfErrorIfDetected)
@@ -1026,31 +1026,31 @@ namespace WelmeVio.BA.WinImage
 
             if (SummaryContainsErrorCode(-2147212513))
             {
-                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_Failure0X80042319, String.Empty, String.Empty));
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042319, String.Empty, String.Empty));
             }
             if (SummaryContainsErrorCode(-2147212284))
             {
-                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_Failure0X800423FC, String.Empty, String.Empty));
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.WINIMAGE_UNABLE_VSS, String.Empty, String.Empty));
             }
             if (SummaryContainsErrorCode(-2147212543))
             {
-                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_Failure0X80042301, String.Empty, String.Empty));
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042301, String.Empty, String.Empty));
             }
             if (SummaryContainsErrorCode(-2147212538))
             {
-                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_Failure0X80042306, String.Empty, String.Empty));
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042306, String.Empty, String.Empty));
             }
             if (SummaryContainsErrorCode(-2147212522))
             {
-                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_Failure0X80042315, String.Empty, String.Empty));
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042315, String.Empty, String.Empty));
             }
             if (SummaryContainsErrorCode(-2147212300))
             {
-                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_Failure0X80042404, String.Empty, String.Empty));
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042404L, String.Empty, String.Empty));
             }
             if (SummaryContainsErrorCode(-2147212490))
             {
-                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_Failure0X80042336, String.Empty, String.Empty));
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042336L, String.Empty, String.Empty));
             }
         }
         #endregion

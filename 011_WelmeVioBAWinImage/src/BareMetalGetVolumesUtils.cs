@@ -7,8 +7,7 @@ using System.Text;
 using WelmeVio.BA.IO.RecoveryType;
 using WelmeVio.IO;
 using WelmeVio.Logging;
-using WelmeVio.Logging.SpecialisedOutputLogs;
-using WelmeVio.Replicator.VssFactory;
+using static WelmeVio.Replicator.VssFactory;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 using EventLog = WelmeVio.Logging.EventLog;
@@ -79,8 +78,8 @@ namespace WelmeVio.BA.WinImage
                 {
                     // The critical-volume list is read only after the metadata cache has been
                     // waited on.
-                    VssApplicationSupport.WaitForMetadataCache();
-                    result = new BareMetalRequiredVolumes(VssApplicationSupport.CriticalVolumes);
+                    WelmeVio.Replicator.VssFactory.VssApplicationSupport.WaitForMetadataCache();
+                    result = new BareMetalRequiredVolumes(WelmeVio.Replicator.VssFactory.VssApplicationSupport.CriticalVolumes);
                 }
                 catch (Exception ex)
                 {

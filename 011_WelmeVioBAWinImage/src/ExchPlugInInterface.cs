@@ -7,34 +7,17 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 using Microsoft.Win32;
 
-using WelmeVio.Global;
 using WelmeVio.Data;
-using WelmeVio.Running;
-using WelmeVio.MultiLingual;
 using WelmeVio.IO;
 using WelmeVio.Preferences;
 using WelmeVio.Logging;
-using WelmeVio.Text.Expressions;
-using WelmeVio.DotNetMeters;
-using WelmeVio.ProcessManagement;
-using WelmeVio.Replicator.VssFactory.Replication;
-using WelmeVio.DataTransfer.NetShare;
-using WelmeVio.DataTransfer.OffsiteBackup;
-using WelmeVio.DataTransfer.LocalDisk;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.IO;
-using WelmeVio.BA.Security;
-using WelmeVio.BA.Networking;
 using WelmeVio.BA.ServiceProcess;
-using WelmeVio.BA.ConnectivityChecker;
-using WelmeVio.BA.SupportedApplications.SqlServer;
-using WelmeVio.BA.Client;
-using WelmeVio.BA.ApplicationSupport.Extensions;
 using WelmeVio.BA.SupportedApplications.Exchange;
 using WelmeVio.BA.IO.RecoveryType;
 using WelmeVio.RecoverAssist;
 using WelmeVio.Software;
-using WelmeVio.BA.SupportedApplications.HyperV;
 
 namespace WelmeVio.BA.WinImage
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using WelmeVio.Text.CStyleExpressions;
 using WelmeVio.BA.IO;
-using WelmeVio.Ipc.TCPConnection;
-using WelmeVio.Ipc.TCPBroadcast;
 using WelmeVio.BA.WinImage;
 using WelmeVio.Logging;
 using WelmeVio.IO;
@@ -30,12 +28,12 @@ namespace WelmeVio.BA.WinImage
 
 		public GetItemsParser(OperatingSystem os) : base(os)
 		{
-			this.options = CStyleExOptions.IgnorePatternWhiteSpace | CStyleExOptions.IgnoreNextLine;			
+			this.options = CStyleExOptions.FormatMessageStyle;			
 		}
 
 		public GetItemsParser(OperatingSystem os, string culture) : base (os, culture)
 		{
-			this.options = CStyleExOptions.IgnorePatternWhiteSpace | CStyleExOptions.IgnoreNextLine;
+			this.options = CStyleExOptions.FormatMessageStyle;
 		}
 
         public WinImageBackupVolumes ParseLogForCatalogue(string log)
@@ -77,7 +75,7 @@ namespace WelmeVio.BA.WinImage
                     // If the GUID fails to parse, Guid.Empty is kept and only a warning is logged.
                     if (!System.Guid.TryParse(cm.Parameters[0], out id))
                     {
-                        EventLog.LogError(ErrorLevel.WARNING, "GetItemsParser", "", string.Format("Error retrieving volume guid of {0} - {1} from {2}", dl.Drive, cm.Parameters[2], cm.Parameters[0]));
+                        EventLog.LogError(ErrorLevel.Warning, "GetItemsParser", "", string.Format("Error retrieving volume guid of {0} - {1} from {2}", dl.Drive, cm.Parameters[2], cm.Parameters[0]));
                     }
                     WinImageBackupVolumeInfo v = new WinImageBackupVolumeInfo(id, cm.Parameters[2], dl);
                     // The variant patterns can match the same line, so duplicates are skipped.

@@ -2,13 +2,8 @@ using System;
 using System.IO;
 using System.Threading;
 
-using WelmeVio.Running;
 using WelmeVio.Logging;
 using WelmeVio.Data;
-using WelmeVio.Text.Expressions;
-using WelmeVio.DataTransfer.NetShare;
-using WelmeVio.Ipc.TCPConnection;
-using WelmeVio.Ipc.TCPBroadcast;
 using WelmeVio.BA.IO;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.Diagnostics;

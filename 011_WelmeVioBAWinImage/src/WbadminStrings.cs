@@ -23,7 +23,7 @@ namespace WelmeVio.BA.WinImage
         static WbadminStrings()
         {
             // in development the files aren't copied to bin so we do it from the parent folder
-            IO.FileRoutines.CopyFileFromParentIfDoesntExist("wbadmin.dat");
+            WelmeVio.IO.FileRoutines.CopyFileFromParentIfDoesntExist("wbadmin.dat");
         }
 
 		/// <summary>
@@ -612,35 +612,35 @@ namespace WelmeVio.BA.WinImage
 			{
 				case WindowsVersion.WindowsVista:
 					return OperatingSystem.Vista;
-				case WindowsVersion.WindowsServer2008:
+				case WindowsVersion.Windows2008:
 					return OperatingSystem.Server2008;
-				case WindowsVersion.WindowsSeven:
+				case WindowsVersion.Windows7:
 					return OperatingSystem.Windows7;
-				case WindowsVersion.WindowsServer2008r2:
+				case WindowsVersion.Windows2008r2:
 					return OperatingSystem.Server2008r2;
-				case WindowsVersion.WindowsEight:
+				case WindowsVersion.Windows8:
 					return OperatingSystem.Windows8;
-				case WindowsVersion.WindowsServer2012:
+				case WindowsVersion.Windows2012:
 					return OperatingSystem.Server2012;
-				case WindowsVersion.WindowsEightPointOne:
+				case WindowsVersion.Windows8Point1:
 					return OperatingSystem.Windows8Point1;
-				case WindowsVersion.WindowsServer2012r2:
+				case WindowsVersion.Windows2012r2:
 					return OperatingSystem.Server2012r2;
 				case WindowsVersion.WindowsTen:
-                case WindowsVersion.WindowsTenPointOne:
-                case WindowsVersion.WindowsTenPointTwo:
-                case WindowsVersion.WindowsTenPointThree:
-                case WindowsVersion.WindowsEleven:
+                case WindowsVersion.Windows2016:
+                case WindowsVersion.Windows2019:
+                case WindowsVersion.Windows2022:
+                case WindowsVersion.Windows11:
                     {
                         // Without a ReleaseId the coarse enum value decides. Plain Windows 10, 11
                         // and any other value here fall through to the newest set.
                         if (string.IsNullOrWhiteSpace(WindowsInfo.Instance.ReleaseId))
                         {
-                            if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.WindowsTenPointOne)
+                            if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2016)
                                 return OperatingSystem.Windows1607;
-                            if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.WindowsTenPointTwo)
+                            if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2019)
                                 return OperatingSystem.Windows1809;
-                            if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.WindowsTenPointThree)
+                            if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2022)
                                 return OperatingSystem.Windows2004;
 
                             return OperatingSystem.Windows2004;
@@ -679,7 +679,7 @@ namespace WelmeVio.BA.WinImage
         /// </summary>
         static OperatingSystem GetRealOS(OperatingSystem os)
         {
-            if (os == OperatingSystem.AutoDetect)
+            if (os == OperatingSystem.Autodetect)
                 os = AutodetectOS();
 
             return os == OperatingSystem.Vista ? OperatingSystem.Server2008 : os;
@@ -767,7 +767,7 @@ namespace WelmeVio.BA.WinImage
 			
 			var zipFile = new ZipArchive(new DiskFile(ZipFilename));
 			zipFile.DefaultCompressionLevel = CompressionLevel.Highest;
-			zipFile.DefaultEncryptionMethod = EncryptionMethod.Aes256;
+			zipFile.DefaultEncryptionMethod = EncryptionMethod.WinZipAes;
 			zipFile.DefaultEncryptionPassword = "<INNER_ARCHIVE_PASSWORD>";
 
 			// The entry is created and written between BeginUpdate and EndUpdate. The writer and

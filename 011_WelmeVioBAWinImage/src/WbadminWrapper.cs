@@ -8,7 +8,6 @@ using System.Threading;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Daemons.Core;
-using WelmeVio.BA.DbManager;
 using WelmeVio.BA.Helpers;
 using WelmeVio.Core;
 using WelmeVio.Globalization;
@@ -101,7 +100,7 @@ namespace WelmeVio.BA.WinImage
             if (!isInstalled)
             {
                 EventLog.LogEvent(
-                  EventLevel.Critical,
+                  EventLevel.Warning,
                   "wbadmin",
                   "wbadmin is not installed");
             }
@@ -111,25 +110,23 @@ namespace WelmeVio.BA.WinImage
         public static bool InstallPossible()
         {
             return WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows8 || 
-                        WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows7_SP1 || 
                         WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows7 || 
-                        WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2008R2_SP1 || 
-                        WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2008R2 ||
+                        WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2008r2 ||
                         WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2012 || 
-                        WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows81;
+                        WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows8Point1;
         }
 
         public static void Install()
         {
             if (IsInstalled())
             {
-                EventLog.LogEvent(EventLevel.Information, "wbadmin", "wbadmin is already installed");
+                EventLog.LogEvent(EventLevel.Info, "wbadmin", "wbadmin is already installed");
                 return;
             }
 
             if (!InstallPossible())
             {
-                EventLog.LogEvent(EventLevel.Error, "wbadmin", "wbamin cannot be installed on this O/S");
+                EventLog.LogEvent(EventLevel.Warning, "wbadmin", "wbamin cannot be installed on this O/S");
                 return;
             }
 
@@ -157,7 +154,7 @@ namespace WelmeVio.BA.WinImage
                     while (!p.HasExited)
                         Thread.Sleep(1000);
                 }
-                EventLog.LogEvent(EventLevel.Information, "wbadmin", "wbadmin installation complete");            
+                EventLog.LogEvent(EventLevel.Info, "wbadmin", "wbadmin installation complete");            
             }
             catch (Exception e)
             {
@@ -546,7 +543,7 @@ namespace WelmeVio.BA.WinImage
                             // The reason is recorded before the kill, so once the pump loop ends
                             // the caller can tell a stall (1) from a cancel (2).
                             Interlocked.Exchange(ref killedByWatchdog, reason);
-                            EventLog.LogEvent(EventLevel.Critical, "wbadmin", "", message);
+                            EventLog.LogEvent(EventLevel.Warning, "wbadmin", "", message);
 
                             try
                             {
@@ -776,7 +773,7 @@ namespace WelmeVio.BA.WinImage
                     // wbadmin is hung (e.g. a VSS writer it queried has become unresponsive) - kill it so
                     // the caller isn't blocked forever
                     EventLog.LogEvent(
-                        EventLevel.Critical,
+                        EventLevel.Warning,
                         "wbadmin",
                         "",
                         string.Format("{0} did not complete within {1} s - killing process", logContext, timeoutMs / 1000));
@@ -817,7 +814,7 @@ namespace WelmeVio.BA.WinImage
 				if (exitCode != 0)
 				{
 					EventLog.LogEvent(
-						EventLevel.Error,
+						EventLevel.Warning,
 						"wbadmin",
 						"",
 						string.Format("wbadmin exit code = {0}", exitCode));
@@ -836,7 +833,7 @@ namespace WelmeVio.BA.WinImage
 			Traverser.Filter wbadminBackupsFilter = new WbadminBackupDirectoryFilter() & new IsDirectoryFilter();
             // Ascending order by name puts the oldest "Backup yyyy-mm-dd hhmmss" directory first,
             // because the timestamp in the name sorts chronologically.
-            rootExistingBackupTraverser = new SortTraverser((comp1, comp2) => comp1.CompareTo(comp2), rootExistingBackupTraverser);
+            rootExistingBackupTraverser = new SortTraverser((comp1, comp2) => comp1.Key.CompareTo(comp2.Key), rootExistingBackupTraverser);
 
 			foreach (Traverser.Traverser existingBackupsTraverser in rootExistingBackupTraverser)
 			{
@@ -997,10 +994,10 @@ namespace WelmeVio.BA.WinImage
                         parser.FillReport(checkSection);
                         BackupReportStatus status = checkSection.Status;
                         // This relies on enum ordering: any status at or above
-                        // PrineRexNotFinished, except Cancelled, counts as incomplete. The
+                        // MajorWarnings, except Cancelled, counts as incomplete. The
                         // event subscriber decides whether to retry, and this happens at most
                         // once.
-                        if (numTimesRetryAttemptedDueBackupComplete < 1 && status >= BackupReportStatus.PrineRexNotFinished && status != BackupReportStatus.Cancelled)
+                        if (numTimesRetryAttemptedDueBackupComplete < 1 && status >= BackupReportStatus.MajorWarnings && status != BackupReportStatus.Cancelled)
                         {
                             BackupCompleteCheckRetryArgs args = new BackupCompleteCheckRetryArgs();
                             EventsHelper.UnsafeFire(BackupCompleteCheckRetry, this, args);
@@ -1033,7 +1030,7 @@ namespace WelmeVio.BA.WinImage
             // The condition is added only when at least one snapshot was deleted to make room.
             if (!string.IsNullOrWhiteSpace(deletedBackups))
             {
-                imageSection.AddCondition(new WelmeVio.BA.BackupReporting.BackupCondition(WelmeVio.BA.BackupReporting.BackupConditionSeverity.Information, WelmeVio.BA.BackupReporting.BackupConditionEnum.WinImageRetryDueNotEnoughSpace, deletedBackups, ""));
+                imageSection.AddCondition(new WelmeVio.BA.BackupReporting.BackupCondition(WelmeVio.BA.BackupReporting.BackupConditionSeverity.Information, WelmeVio.BA.BackupReporting.BackupConditionEnum.WINIMAGE_DELETE_OLDEST_BACKUP_AND_RETRY_BACKUP, deletedBackups, ""));
             }
         }
 

@@ -49,6 +49,14 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
         private static bool debug;
 
+        /// <summary>
+        /// The source named in the conditions this cache reports.
+        /// </summary>
+        private ILogCategory LogCategory
+        {
+            get { return new FileBackupEngineLC(); }
+        }
+
         static LocalBackupCacheForImaging()
         {
             debug = ConfigHelper.Default.IsDebug;
@@ -186,7 +194,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
             if (preventDeletesForSomeTime.HasValue)
             {
-                if (DateTimeEx.SafeSubtractFromNow( preventDeletesForSomeTime.Value )
+                if (DateTimeEx.SafeSubtract( DateTimeEx.Now, preventDeletesForSomeTime.Value )
                         > TimeSpan.FromMinutes( 1 ))
                 {
                     preventDeletesForSomeTime = null;
@@ -307,13 +315,13 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             if (VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_ORIGINAL_VOLUME == desiredSPMSetting)
                             {
                                 report.AddCondition( new BackupCondition( BackupConditionSeverity.MajorWarning,
-                                                                           BackupConditionEnum.VssProtectFailedOn, spmPath,
+                                                                           BackupConditionEnum.SPM_NOT_ENABLED, spmPath,
                                                                            LogCategory.Category ) );
                             }
                             else
                             {
                                 report.AddCondition( new BackupCondition( BackupConditionSeverity.MajorWarning,
-                                                                           BackupConditionEnum.VssProtectFailedOff, spmPath,
+                                                                           BackupConditionEnum.SPM_NOT_DISABLED, spmPath,
                                                                            LogCategory.Category ) );
                             }
                             if (report.Status < BackupReportStatus.MinorWarnings)
@@ -332,7 +340,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             {
                 EventLog.AlternateLog( "LocalBackupCacheForImaging/SetupSPM", ex.ToString() );
                 report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
-                                                           BackupConditionEnum.SPMException, ex.Message,
+                                                           BackupConditionEnum.SPM_UNEXPECTED_EXCEPTION, ex.Message,
                                                            LogCategory.Category ) );
                 if (report.Status < BackupReportStatus.Errors)
                 {
@@ -425,7 +433,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                 {
                     EventLog.AlternateLog( "LocalBackupCacheForImaging/CheckAndClearSPM",
                                            "Turning SPM off for 5" );
-                    snapshot3.SetVolumeProtectLevel( spmPath, VSS_PROTECTION_LEVEL.DISABLED );
+                    snapshot3.SetVolumeProtectLevel( spmPath, VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_SNAPSHOT );
                     info = snapshot3.GetVolumeProtectLevel( spmPath );
                     LogSPMInfo("LocalBackupCacheForImaging/CheckAndClearSPM");
                     Thread.Sleep(5000);
@@ -441,7 +449,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         Thread.Sleep( 5000 );
                         EventLog.AlternateLog( "LocalBackupCacheForImaging/CheckAndClearSPM",
                                                "Disabling SPM" );
-                        snapshot3.SetVolumeProtectLevel( spmPath, VSS_PROTECTION_LEVEL.DISABLED );
+                        snapshot3.SetVolumeProtectLevel( spmPath, VSS_PROTECTION_LEVEL.VSS_PROTECTION_LEVEL_SNAPSHOT );
                         info = snapshot3.GetVolumeProtectLevel( spmPath );
                         LogSPMInfo("LocalBackupCacheForImaging/CheckAndClearSPM");
                         if (SPMTiming.DuringBackup == timing)
@@ -449,7 +457,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             // not being able to online during the backup phase means that changes will be lost
                             // during the snapshot phase, because we won't be shadow copying the volume!
                             report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
-                                                                       BackupConditionEnum.VssVolumeIsOfflineForBackingUp,
+                                                                       BackupConditionEnum.SPM_PROTECTION_FAILED,
                                                                        spmMessage2, LogCategory.Category ) );
                             if (report.Status < BackupReportStatus.Errors)
                             {
@@ -478,7 +486,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     else
                     {
                         spmBoringCondition = new BackupCondition( BackupConditionSeverity.Information,
-                                                                   BackupConditionEnum.CacheCompactRecoveredSPM, spmMessage,
+                                                                   BackupConditionEnum.SPM_FAULT_CLEARED, spmMessage,
                                                                    LogCategory.Category );
                     }
                 }
@@ -499,7 +507,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     if (spmRetryProblemMessage != null)
                     {
                         report.AddCondition( new BackupCondition( BackupConditionSeverity.Information,
-                                                                    BackupConditionEnum.VssVolumeIsOfflineForBackingUpRecoveredOnRetry, spmRetryProblemMessage,
+                                                                    BackupConditionEnum.SPM_FAULT_CAUSED_RETRY, spmRetryProblemMessage,
                                                                     LogCategory.Category ) );
                     }
                     // some SPM logging needs outputting after the media usage has been meausred, so we don't
@@ -512,13 +520,13 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                              SPMProblemLevel.Fixed == spmProblemLevel)
                         {
                             report.AddCondition( new BackupCondition( BackupConditionSeverity.Information,
-                                                                       BackupConditionEnum.CacheCompactRecoveredSPM, spmProblemMessage,
+                                                                       BackupConditionEnum.SPM_FAULT_CLEARED, spmProblemMessage,
                                                                        LogCategory.Category ) );
                         }
                         else
                         {
                             report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
-                                                                       BackupConditionEnum.VssWentOfflineDuringBackup, spmProblemMessage,
+                                                                       BackupConditionEnum.SPM_CRITICAL_FAULT_AFTER_BACKUP, spmProblemMessage,
                                                                        LogCategory.Category ) );
                             if (report.Status < BackupReportStatus.Errors)
                             {
@@ -528,12 +536,12 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             {
                             case SPMProblemLevel.Fixed:
                                 report.AddCondition( new BackupCondition( BackupConditionSeverity.Information,
-                                                                           BackupConditionEnum.VssVolumeIsOfflineForBackingUpOnRetry, spmProblemMessage,
+                                                                           BackupConditionEnum.SPM_FAULT_CLEARED_AFTER_BACKUP, spmProblemMessage,
                                                                            LogCategory.Category ) );
                                 break;
                             case SPMProblemLevel.Failed:
                                 report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
-                                                                           BackupConditionEnum.VssVolumeIsOfflineForBackingUpOnRetryFailed, spmProblemMessage,
+                                                                           BackupConditionEnum.SPM_PROTECTION_FAILED_AFTER_BACKUP, spmProblemMessage,
                                                                            LogCategory.Category ) );
                                 break;
                             }
@@ -547,7 +555,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                 if (SPMTiming.DuringBackup != timing && spmException != null && spmException.ErrorCode != -2147024809)
                 {
                     report.AddCondition( new BackupCondition( BackupConditionSeverity.Critical,
-                                                               BackupConditionEnum.SPMException, spmException.Message,
+                                                               BackupConditionEnum.SPM_UNEXPECTED_EXCEPTION, spmException.Message,
                                                                LogCategory.Category ) );
                     if (report.Status < BackupReportStatus.Errors)
                     {
@@ -687,6 +695,14 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
         public Guid Guid { get { return prop.SnapshotId; } }
 
+        /// <summary>
+        /// A shadow copy is known by its id alone; VSS gives it no name that could change.
+        /// </summary>
+        public override void Rename(Path.Component newName)
+        {
+            throw new NotSupportedException( string.Format( "{0} cannot be renamed to {1}: a shadow copy has no name", FullName, newName ) );
+        }
+
         public void SetVssFileDetails( Path vssFile, long size, DateTime vssFileCreationTime )
         {
             this.vssFile = vssFile;
@@ -728,7 +744,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     Security.TemporarilyAllowRightsToPerformAction( vssFile.Parent, FileSystemRights.ReadAndExecute, delegate( Path f ) {
                     DateTime start = DateTimeEx.Now;
                     int retries    = 0;
-                    while (DateTimeEx.SafeSubtractFromNow( start ) < TimeSpan.FromMinutes( 5 ) && retries < 5)
+                    while (DateTimeEx.SafeSubtract( DateTimeEx.Now, start ) < TimeSpan.FromMinutes( 5 ) && retries < 5)
                     {
                         try
                         {

@@ -37,6 +37,7 @@ using WelmeVio.Win32;
 using WelmeVio.Zip;
 using FileSelection = WelmeVio.BA.BackupSelections.FileSelection;
 using FileSelections = WelmeVio.BA.BackupSelections.FileSelections;
+using VssApplicationSupport = WelmeVio.Replicator.VssFactory.VssApplicationSupport;
 
 #endregion
 
@@ -111,7 +112,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     ICollection<string> selectedVolumes = new List<string>();
                     try
                     {
-                        IEnumerable<VolumeSelection> validRuntimeSelections = this.VolumeSelections.ValidRuntimeSelections;
+                        IEnumerable<VolumeSelection> validRuntimeSelections = this.VolumeSelections.ValidRuntimeSelections.Cast<VolumeSelection>();
                         foreach (VolumeSelection selection in validRuntimeSelections)
                         {
                             selectedVolumes.Add(selection.VolumeName);
@@ -120,7 +121,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     catch
                     {
                         //fallback in-case of invalid volume selections (due to configs/replication from other OSes (e.g. linux, mac))
-                        IEnumerable<VolumeSelection> selections = this.VolumeSelections.Selections;
+                        IEnumerable<VolumeSelection> selections = this.VolumeSelections.Selections.Cast<VolumeSelection>();
                         foreach (VolumeSelection selection in selections)
                         {
                             selectedVolumes.Add(selection.VolumeName);
@@ -223,7 +224,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                                 //Hyper-V Generation 1 - non-running machine - need to add -BackupSnapshot.xml if present to compensate for the change in behaviour in Windows 8/Server 2012
                                                 if (!isCreatedDuringBackup)
                                                 {
-                                                    if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows8OrWindowsServer2012)
+                                                    if (WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows8 || WindowsInfo.Instance.WindowsVersion == WindowsVersion.Windows2012)
                                                     {
                                                         if (component.WriterId == ComponentUtil.HyperVGuid)
                                                         {
@@ -468,7 +469,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     {
                         var wmc = possiblyMissingFilesDict[component];
                         string conditionText = string.Format("{0}\n{1}\\{2} ({3})\n{4}", VssApplicationSupport.WriterGuids.GetWriterDescription(wmc.WriterId), wmc.LogicalPath ?? string.Empty, wmc.ComponentName, wmc.Caption ?? string.Empty, component);
-                        var backupCondition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum._668_FileNotFound, conditionText, string.Empty);
+                        var backupCondition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.SELECTED_VSS_COMPONENT_MISSING_FILE, conditionText, string.Empty);
                         yield return backupCondition;
                     }
                 }
@@ -752,7 +753,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
                             if (embeddedEngine is EmbeddedExmergeEngine)
                             {
-                                report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.ExmergeVolumeNotSelected, string.Empty, category));
+                                report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_EMBEDDED_EXMERGE_DESTINATION_NOT_INCLUDED_IN_VOLUMES, string.Empty, category));
                                 break;
                             }
 
@@ -771,7 +772,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     {
                         if (embeddedEngine is EmbeddedFileCopyEngine && !embeddedEngine.RequiresExecution)
                         {
-                            report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.CsvFileCopyNotRequired, string.Empty, category));
+                            report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.CSV_STAGING_DISK_NOT_SET_UP, string.Empty, category));
                         }
                     }
                 }
@@ -808,7 +809,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                 }
                                 else
                                 {
-                                    report.destinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.BareMetalUpgradeNotPossible, "", category));
+                                    report.DestinationCheck.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_BARE_METAL_UPGRADE_RECOMMENDED, "", category));
                                 }
                             }
 

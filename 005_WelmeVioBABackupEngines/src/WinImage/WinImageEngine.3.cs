@@ -291,9 +291,9 @@ namespace WelmeVio.BA.BackupEngines.WinImage {
 
                 bool supported = false;
                 this.openFileSettings = new OpenFileSettings();
-                this.openFileSettings.OFM = OpenFileManagerType.vss;
+                this.openFileSettings.OFM = OpenFileManagerType.VSS;
                 // A full VSS backup is used only when asked for. Otherwise a copy backup is used.
-                this.openFileSettings.VssBackupType = useVssFull ? VssBackupType.Full : VssBackupType.Copy;
+                this.openFileSettings.VssBackupType = useVssFull ? VssBackupType.VSS_BT_FULL : VssBackupType.VSS_BT_COPY;
 
                 this.Destination = destination;
                 this.Medium = medium;
@@ -327,7 +327,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage {
                     // The iSCSI target is forced to mount as a drive. The target path is only set
                     // when the target is already mounted; otherwise targetPath is left unchanged,
                     // yet the destination still counts as supported.
-                    d.MountOption = ISCSIMountOptions.Drive;
+                    d.MountOption = ISCSIMountOptions.MountToDriveLetter;
                     this.EjectAfterBackup_Destination = false;
                     if (d.IsMounted) {
                         this.targetPath = d.DestinationPath;

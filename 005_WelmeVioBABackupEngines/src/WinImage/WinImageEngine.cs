@@ -21,6 +21,7 @@ using WelmeVio.SupportedApplications;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 using MountToolLib;
+using MountToolLib.Mountables;
 using System.Threading;
 using Path = WelmeVio.Traverser.Path;
 
@@ -196,8 +197,8 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                 this.originalRootPath = Path.FromVolumeGuid(imageBackupVolumeInfo.VolumeGUID);
                             if (fullCatalogueCreation)
                             {
-                                Path vhdOrVhdxFile = MountToolLib.Traverser.VhdTraverser.LocateVhdOrVhdxFile(this.vhdDirectory, imageBackupVolumeInfo.VolumeGUID.ToString());
-                                BackupConditionEnum failureCondition = BackupConditionEnum.None;
+                                Path vhdOrVhdxFile = MountToolLib.Traverser.WinImageBackupTraverser.LocateVhdOrVhdxFile(this.vhdDirectory, imageBackupVolumeInfo.VolumeGUID.ToString());
+                                BackupConditionEnum failureCondition = BackupConditionEnum.SUCCESSFUL;
                                 MountableDrive mountableDrive = (MountableDrive)null;
                                 try
                                 {
@@ -226,7 +227,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                         LoggingHelper.LogError(ex, string.Format("Unable to create a full catalogue for: {0} ({1}, useMFT: {2}, volumeIsReallyNTFS: {3})", (object)this.originalRootPath, (object)mountableDrive.VolumePath, (object)enableMFTParsing, (object)volumeIsReallyNTFS));
                                         if (enableMFTParsing && volumeIsReallyNTFS)
                                         {
-                                            failureCondition = BackupConditionEnum.BackupWasNotFullyCatalogued;
+                                            failureCondition = BackupConditionEnum.WINIMAGE_UNABLE_TO_COMPLETE_CATALOGUE_CREATION_WITH_MFT_PARSER;
                                             if (this.BackupReports.Exceptions == null)
                                                 this.BackupReports.Exceptions = new ExceptionSection();
                                             ((BackupReportSection)this.BackupReports.Exceptions).AddCondition(new BackupCondition(BackupConditionSeverity.Information, failureCondition, this.originalRootPath.NormalPath, string.Empty));
@@ -249,7 +250,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                         {
                                             if (this.BackupReports.Exceptions == null)
                                                 this.BackupReports.Exceptions = new ExceptionSection();
-                                            ((BackupReportSection)this.BackupReports.Exceptions).AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.CatalogueGenerationFailureLegacyParserSuccess, this.originalRootPath.NormalPath, string.Empty));
+                                            ((BackupReportSection)this.BackupReports.Exceptions).AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.WINIMAGE_UNABLE_TO_CREATE_CATALOGUE_WITH_MFT_PARSER, this.originalRootPath.NormalPath, string.Empty));
                                         }
                                         if (!filesFound)
                                             throw new ApplicationException("Legacy parser failed to find any files, treating as failure to trigger downgradeToShortCatalogue");
@@ -278,16 +279,16 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                     // failureCondition is already set only when the inner catch
                                     // recorded the NTFS/MFT failure. That keeps each volume to one
                                     // report entry.
-                                    if (failureCondition == BackupConditionEnum.None)
+                                    if (failureCondition == BackupConditionEnum.SUCCESSFUL)
                                     {
                                         if (ex is FileCatalogue.VHDMountToolAPINotAvailableException)
-                                            failureCondition = BackupConditionEnum.VHDMountingToolAPIError;
+                                            failureCondition = BackupConditionEnum.WINIMAGE_VHD_MOUNT_API_NOT_AVAILABLE;
                                         else if (ex is InvalidVHDException)
-                                            failureCondition = BackupConditionEnum.VHDMountErrorInvalidVHD;
+                                            failureCondition = BackupConditionEnum.WINIMAGE_CATALOGUE_VHD_MOUNT_ERROR;
                                         else if (ex is VHDMountingException)
-                                            failureCondition = BackupConditionEnum.VHDMountErrorFailedToMount;
+                                            failureCondition = BackupConditionEnum.WINIMAGE_CATALOGUE_VHD_MOUNT_ERROR;
                                         else
-                                            failureCondition = BackupConditionEnum.ErrorGeneratingCompleteCatalogue;
+                                            failureCondition = BackupConditionEnum.WINIMAGE_CATALOGUE_UNSPECIFIED_ERROR;
                                         if (this.BackupReports.Exceptions == null)
                                             this.BackupReports.Exceptions = new ExceptionSection();
                                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(failureCondition, BackupConditionSeverity.Information, ex);
@@ -350,7 +351,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (WbadminGetBackupVolumesException ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.OperatingSystemImageBackupVolumesQueryFailure;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_UNABLE_TO_GET_BACKEDUP_VOLUMES;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
@@ -359,7 +360,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (WbadminNoBackedUpVolumeDetected ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.NoVolumesDetectedInBackup;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_NO_BACKEDUP_VOLUMES_DETECTED;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
@@ -368,7 +369,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (WbadminGetLastVersionException ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.OperatingSystemImageBackupVersionQueryFailure;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_UNABLE_TO_DETECT_LATEST_VERSION;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
@@ -377,7 +378,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (UnableToLocateVHDException ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.VHDMountFileNotFound;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_UNABLE_TO_LOCATE_VHD_FILE;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
@@ -386,7 +387,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (FileCatalogue.VHDMountToolAPINotAvailableException ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.VHDMountingToolAPIError;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_VHD_MOUNT_API_NOT_AVAILABLE;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
@@ -395,7 +396,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (InvalidVHDException ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.VHDMountErrorInvalidVHD;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_VHD_MOUNT_ERROR;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
@@ -404,7 +405,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (VHDMountingException ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.VHDMountErrorFailedToMount;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_VHD_MOUNT_ERROR;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, (Exception)ex);
@@ -413,7 +414,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (Exception ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.ErrorGeneratingCompleteCatalogue;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_UNSPECIFIED_ERROR;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, ex);
@@ -442,7 +443,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         Exception postProcessingException = catalogueInstructions?.PostProcessor?.Exception;
                         if (postProcessingException != null)
                         {
-                            BackupConditionEnum condition = BackupConditionEnum.CataloguePostProcessingFailure;
+                            BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_POST_PROCESSING_ERROR;
                             if (this.BackupReports.Exceptions == null)
                                 this.BackupReports.Exceptions = new ExceptionSection();
                             ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, postProcessingException);
@@ -484,7 +485,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     }
                     catch (Exception ex)
                     {
-                        BackupConditionEnum condition = BackupConditionEnum.CatalogueBackupFailure;
+                        BackupConditionEnum condition = BackupConditionEnum.WINIMAGE_CATALOGUE_UNABLE_TO_BACKUP_CATALOGUE;
                         if (this.BackupReports.Exceptions == null)
                             this.BackupReports.Exceptions = new ExceptionSection();
                         ((BackupReportSection)this.BackupReports.Exceptions).AddException(condition, BackupConditionSeverity.UltraCritical, ex);
@@ -548,7 +549,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
         {
             try
             {
-                if (WindowsInfo.Instance.WindowsVersion != WindowsVersion.Win7 || !this.instructions.HasHyperVVss || this.nonRecursiveIncludePaths == null)
+                if (WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows7 || !this.instructions.HasHyperVVss || this.nonRecursiveIncludePaths == null)
                     return;
                 string str = string.Empty;
                 foreach (string path in this.nonRecursiveIncludePaths)

@@ -99,7 +99,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage.Controls
 
             WelmeVio.Globalization.LocalizedSettings.LocalizeControl(this, typeof(ImagingStorageControl));
             // Help for this panel points to the imaging history topic.
-            this.HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Manage.Destination.imaging_history);
+            this.HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Manage.Main.imagingOptions);
         }
 
         /// <summary>
