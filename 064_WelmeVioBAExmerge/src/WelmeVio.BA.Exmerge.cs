@@ -21,7 +21,7 @@ namespace WelmeVio.BA.Exmerge
 		MailboxExportSection[] Reports {get; }
 		MailboxJobRestoreInfo	RestoreInfo {get;set;}
 	}
-	public enum WriteMode { Update, Overwrite, Write }
+	public enum WriteMode { Update, Overwrite, Write, DirectToDestination }
 	public interface IMailboxExportStartInformation
 	{
 		WelmeVio.BA.BackupJobs.ExecutionKey ExecutionKey{get;set;}

@@ -384,7 +384,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 			{
 				// The export folder is given as a PathInfo with an empty second argument; the two
 				// true flags are passed to FileSelection as they stand.
-				fileSelections.AddSelection(new FileSelection(new DPTreeView.PathInfo(this.destination.DestinationPath, string.Empty), true, true));
+				fileSelections.AddSelection(new FileSelection(new WelmeVio.BA.IO.DirectoryPicker.DPTreeView.PathInfo(this.destination.DestinationPath, string.Empty), true, true));
 			}
 
 			BackupCondition[] conditions;

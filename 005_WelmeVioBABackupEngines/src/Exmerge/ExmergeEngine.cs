@@ -565,7 +565,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
         {
             // Defaults are applied only while no implementation is set. After that, user choices
             // for the PST format and public folders are kept.
-            if (WrapperImplementation != WrapperImplementation.None)
+            if (WrapperImplementation != WrapperImplementation.NotSet)
             {
                 return;
             }
@@ -886,7 +886,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 
                 fileCatalogueBuilderInstructions.CatalogueName = CatalogueName;
                 fileCatalogueBuilderInstructions.CatalogueDirectory = CatalogueDirectory;
-                fileCatalogueBuilderInstructions.Medium = FileCatalogue.FileCatalogue.MediumType.Mailbox;
+                fileCatalogueBuilderInstructions.Medium = FileCatalogue.FileCatalogue.MediumType.Exmerge;
                 fileCatalogueBuilderInstructions.BackupFileName = new Path.Component(CatalogueName);
                 fileCatalogueBuilderInstructions.BackupPath = backupPath;
                 // Catalogue copies are also written to a ".catalogues" folder under the export
@@ -907,7 +907,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 fileCatalogueBuilderInstructions.AutoBackupCatalogue = true;
                 fileCatalogueBuilderInstructions.HasSystemStateBackup = false;
                 fileCatalogueBuilderInstructions.ExecutionKey = instructions.ExecutionKey;
-                fileCatalogueBuilderInstructions.Embedded = OperationMode == EngineOperationMode.EmbeddedRunning;
+                fileCatalogueBuilderInstructions.Embedded = OperationMode == EngineOperationMode.Embedded;
 
                 return fileCatalogueBuilderInstructions;
             }
@@ -1251,10 +1251,10 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 string dc;
 
                 // The server's directory server is used only when the setting is Always, or when
-                // it is Local and the server is Exchange 2007. Otherwise an explicit name or an
+                // it is Automatic and the server is Exchange 2007. Otherwise an explicit name or an
                 // empty string is used.
                 if (DomainControllerSetting == DomainControllerSettingEnum.Always ||
-                    (DomainControllerSetting == DomainControllerSettingEnum.Local && server.Is2007))
+                    (DomainControllerSetting == DomainControllerSettingEnum.Automatic && server.Is2007))
                 {
                     dc = server.ServerInfo.DirectoryServer;
                 }
@@ -2590,7 +2590,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
         {
             get
             {
-                return BackupEngineType.EMAIL;
+                return BackupEngineType.ExmergeEngine;
             }
         }
 
@@ -2743,6 +2743,33 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
         {
             return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.ExchangeMailbox);
         }
+
+        /// <summary>
+        /// The mailboxes are read from the Exchange server, not from files: nothing for a
+        /// ransomware scan or VSS, and no forensics. The report section is the first export
+        /// section, or the exceptions when no mailbox was exported.
+        /// </summary>
+        protected override BackupReportSection CreateBackupReportSection()
+        {
+            foreach (BackupReportSection section in BackupReports.BackupReportSections)
+            {
+                if (section is MailboxExportSection)
+                    return section;
+            }
+            if (BackupReports.Exceptions == null)
+                BackupReports.Exceptions = new ExceptionSection();
+            return BackupReports.Exceptions;
+        }
+
+        protected override WelmeVio.Ransomware.Common.Services.IDetectorService DetectorService => null;
+
+        protected override WelmeVio.VSSInterop.IVssBackupSelections VssSelections => null;
+
+        protected override string ExecutionKey => executionKey;
+
+        protected override int SequenceNumber => executionKey == null ? 0 : new ExecutionKey(executionKey).JobSequence;
+
+        protected override string ForensicsPathDestination => null;
 
         #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using WelmeVio.BA.Exmerge;
 
 namespace WelmeVio.BA.BackupEngines.Exmerge
 {

@@ -82,7 +82,7 @@ namespace WelmeVio.BA.BackupEngines.SharePoint
 		{
 			get
 			{
-				return EngineOperationMode.EmbeddedOnly;
+				return EngineOperationMode.Embedded;
 			}
 		}
 

@@ -399,7 +399,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 			}
 
 			bool ignoreLogLine = false;
-			CStyleExpressions.CStyleMatch match;
+			WelmeVio.Text.CStyleExpressions.CStyleMatch match;
 
 			// FINDINGS: set tag to 'W' to be treated as warning with everything going (also in sanitized-log)
 			if ((match = MyExbackupSection.ExbackupErrorParser.tableIsTooLarge.Match(message)) != null

@@ -1,4 +1,5 @@
 using System;
+using WelmeVio.BA.Exmerge;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
