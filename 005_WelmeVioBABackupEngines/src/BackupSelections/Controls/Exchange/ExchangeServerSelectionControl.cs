@@ -854,7 +854,7 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
             {
                 if( exchangeServerFinder.ShowDialog( this ) == DialogResult.OK )
                 {
-                    List<ExchangeServer> exchangeServers = exchangeServerFinder.Result;
+                    ExchangeServer[] exchangeServers = exchangeServerFinder.Result;
 
                     foreach( ExchangeServer exchangeServer in exchangeServers )
                     {

@@ -37,9 +37,9 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
 			exportStatusControl.Enabled = active;
 
 			if (active)
-				exportStatusControl.Expand(true, false);
+				exportStatusControl.Expand(true);
 			else
-				exportStatusControl.Collapse(true, false);
+				exportStatusControl.Collapse(true);
 		}
 
 		public override void LoadMe()
