@@ -704,7 +704,7 @@ namespace WelmeVio.Rsync
             if (!(cygPath is Path))
                 return false;
             var path = (Path)cygPath;
-            var caps = DestinationCapabilities.GetCapabilities(path, false);
+            var caps = WelmeVio.BA.BackupEngines.FileCopy.DestinationCapabilities.GetCapabilities(path, false);
             return testWrite ? caps.BackupWriteDirectory : caps.BackupRead;
         }
 

@@ -542,7 +542,7 @@ rsync -av -P --stats ""$src"" ""$dest""
 
 			private FileCatalogue.FileCatalogue.MediumType CatalogueMedium
 			{
-				get { return FileCatalogue.FileCatalogue.MediumType.Network; }
+				get { return FileCatalogue.FileCatalogue.MediumType.RSync; }
 			}
 
 			public bool Embedded { get; set; }

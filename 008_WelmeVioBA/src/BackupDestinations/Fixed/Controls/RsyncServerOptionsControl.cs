@@ -114,7 +114,6 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
         public override void LoadMe()
         {
             Enabled = true;
-            base.LoadMe();
             serverTypes = setting.GetSupportedServerTypes(allowLocalDirectory);
             cmbServerType.Items.Clear();
             foreach (RsyncServerType serverType in serverTypes)
@@ -133,9 +132,10 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
             }
             tunnelControl = new RsyncServerSshTunnelingOptionsControl(setting);
             tunnelControl.Location = new Point(0, 216);
-            Controls.Add(tunnelControl);
             tunnelControl.LoadMe();
             showFieldsForServerType();
+            // Last: each entry filled above marks the panel changed, and the base clears that.
+            base.LoadMe();
         }
 
         public override void SaveMe()
@@ -166,7 +166,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
         /// <summary>
         /// A local folder needs only the path; the password is for the daemon only; the tunnel's
-        /// options show only for the tunnel.
+        /// options are on the panel, and so checked, only for the tunnel.
         /// </summary>
         private void showFieldsForServerType()
         {
@@ -178,7 +178,13 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
             txtHost.Validator.Validators.RequireContent = remote;
             txtPort.Validator.Validators.RequireContent = remote;
             if (tunnelControl != null)
-                tunnelControl.Visible = type == RsyncServerTypeEnum.daemonTunnel;
+            {
+                bool tunnel = type == RsyncServerTypeEnum.daemonTunnel;
+                if (tunnel && !Controls.Contains(tunnelControl))
+                    Controls.Add(tunnelControl);
+                else if (!tunnel && Controls.Contains(tunnelControl))
+                    Controls.Remove(tunnelControl);
+            }
         }
 
         protected override void Dispose(bool disposing)

@@ -76,13 +76,14 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
         public override void LoadMe()
         {
             Enabled = true;
-            base.LoadMe();
             txtUsername.Text = setting.UserName;
             txtKeyPath.Text = setting.SshPrivateKeyPath;
             txtBucket.Text = setting.S3Bucket;
             txtId.Text = setting.S3Id;
             txtKey.Text = setting.S3Key;
             txtPath.Text = setting.ConfiguredPath;
+            // Last: each entry filled above marks the panel changed, and the base clears that.
+            base.LoadMe();
         }
 
         public override void SaveMe()
