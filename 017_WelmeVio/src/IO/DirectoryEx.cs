@@ -36,6 +36,14 @@ namespace WelmeVio.IO
         }
 
         /// <summary>
+        /// Creates the directory with every missing parent (as CreateDirectoryWithRetry does).
+        /// </summary>
+        public static void CreateEntireDirectory(string path)
+        {
+            CreateDirectoryWithRetry(path);
+        }
+
+        /// <summary>
         /// Creates the directory and its parents; false when it could not be made.
         /// </summary>
         public static bool CreateDirectoryWithRetryNoException(string path)

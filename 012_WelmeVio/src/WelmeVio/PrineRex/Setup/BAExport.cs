@@ -12,14 +12,10 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Fixed.Exmerge;
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.BackupSettingsConfigurator;
-using WelmeVio.BA.BackupSettingsConfigurator.BackupEngines;
 using WelmeVio.BA.GlobalSelections;
 using WelmeVio.BA.GlobalSelections.Email;
 using WelmeVio.BA.GlobalSelections.Printer;
 using WelmeVio.BA.ServiceProcess;
-using WelmeVio.BA.ServiceProcess.Properties;
-using WelmeVio.BA.WebServices.Properties;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.Core;
 using WelmeVio.Daemons.Settings;
@@ -408,7 +404,7 @@ namespace WelmeVio.PrineRex.Setup
 		if (engine != null)
 		{
 		    ExmergeJobTransients transients = new ExmergeJobTransients(job.Key);
-		    if (transients.Sep09RecoveryAction != MailboxRecoveryAction.None)
+		    if (transients.Sep09RecoveryAction != MailboxRecoveryAction.NoneRequired)
 		    {
 			transientLookup.Add(job, transients);
 			recoveryList.Add(job, engine);
@@ -420,24 +416,24 @@ namespace WelmeVio.PrineRex.Setup
 	public MailboxRecovery PerformStageTwoSetupForAutomaticRecovery_ExchangeANSI()
 	{
 	    // True when any engine in the list uses ANSI PST format.
-	    bool containsAnsiPST = !(new List<ExmergeEngine>(recoveryList.Values)).TrueForAll(delegate(ExmergeEngine engine) { return engine.PSTFormat != PSTFormat.ANSIFormat; });
+	    bool containsAnsiPST = !(new List<ExmergeEngine>(recoveryList.Values)).TrueForAll(delegate(ExmergeEngine engine) { return engine.PSTFormat != TargetPSTFormat.ExchangeANSI; });
 
 	    // Iterates over a copy of the keys because entries are removed inside the loop.
 	    foreach (BackupJob job in new List<BackupJob>(recoveryList.Keys))
 	    {
 		ExmergeJobTransients transients = transientLookup[job];
 
-		// Jobs already marked PerformAndCompletedRecovery are kept. When an ANSI PST is present,
-		// only suspended jobs have their action cleared. Without one, every job not yet completed
-		// is cleared.
-		if (transients.Sep09RecoveryAction != MailboxRecoveryAction.PerformAndCompletedRecovery)
+		// Jobs marked PerformRecovery are kept (the engine clears the mark once it has recovered).
+		// When an ANSI PST is present, only suspended jobs have their action cleared. Without one,
+		// every other job is cleared.
+		if (transients.Sep09RecoveryAction != MailboxRecoveryAction.PerformRecovery)
 		{
 		    if (containsAnsiPST && !job.Suspended)
 		    {
 			continue;
 		    }
 
-		    transients.Sep09RecoveryAction = MailboxRecoveryAction.None;
+		    transients.Sep09RecoveryAction = MailboxRecoveryAction.NoneRequired;
 		    transients.Save();
 		    recoveryList.Remove(job);
 		    transientLookup.Remove(job);
@@ -458,9 +454,9 @@ namespace WelmeVio.PrineRex.Setup
 	    {
 		ExmergeJobTransients transients = transientLookup[job];
 
-		if (transients.Sep09RecoveryAction != MailboxRecoveryAction.None)
+		if (transients.Sep09RecoveryAction != MailboxRecoveryAction.NoneRequired)
 		{
-		    transients.Sep09RecoveryAction = MailboxRecoveryAction.None;
+		    transients.Sep09RecoveryAction = MailboxRecoveryAction.NoneRequired;
 		    transients.Save();
 		    recoveryList.Remove(job);
 		    transientLookup.Remove(job);
@@ -469,7 +465,7 @@ namespace WelmeVio.PrineRex.Setup
 	}
 
 	/// <summary>
-	/// Only PerformRecoveryNow jobs are marked completed. With runNow set, each one is queued with
+	/// Only PerformRecovery jobs are saved again. With runNow set, each one is queued with
 	/// a 6-hour run-now configuration. expectedExecutionKey keeps the first key returned.
 	/// </summary>
 	public void PerformRecovery(bool runNow, out string expectedExecutionKey)
@@ -479,9 +475,9 @@ namespace WelmeVio.PrineRex.Setup
 	    foreach (BackupJob job in new List<BackupJob>(recoveryList.Keys))
 	    {
 		ExmergeJobTransients transients = transientLookup[job];
-		if (transients.Sep09RecoveryAction == MailboxRecoveryAction.PerformRecoveryNow)
+		if (transients.Sep09RecoveryAction == MailboxRecoveryAction.PerformRecovery)
 		{
-		    transients.Sep09RecoveryAction = MailboxRecoveryAction.PerformAndCompletedRecovery;
+		    transients.Sep09RecoveryAction = MailboxRecoveryAction.PerformRecovery;
 		    transients.Save();
 
 		    if (runNow)
@@ -490,7 +486,7 @@ namespace WelmeVio.PrineRex.Setup
 			destination.ExportCurrentPeriod = true;
 
 	            RunNowConfiguration configuration =  ExmergeSchemeHelpers.ConfigureRunNow(TimeSpan.FromHours(6), destination);
-	            FlexibleBADaemonProxy.Instance.Jobs.UpdateJobForRunNowForConfiguration(job.Key, configuration, ref executionKey);
+	            FlexibleBADaemonProxy.Instance.Jobs.UpdateJobForRunNowForConfiguration(job.Key, configuration, out executionKey);
 	            expectedExecutionKey = expectedExecutionKey ?? executionKey;
 		    }
 		}
@@ -590,7 +586,7 @@ namespace WelmeVio.PrineRex.Setup
 
 	public static void UpgradeCatalogueRepository(Traverser.Path destDir)
 	{
-	    Filter filter = new FilePathFilterWildcard("*.bac", RegexOptions.IgnoreCase);
+	    Traverser.Filter filter = new FilePathFilterWildcard("*.bac", RegexOptions.IgnoreCase);
 	    Traverser.Traverser directoryTraverser = new FilesystemTraverser(destDir); 
 	    directoryTraverser = new FilterTraverser(filter, directoryTraverser);
 
