@@ -1728,11 +1728,11 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                         new MailboxRights().SetPermissions(mailbox.ADSPath, WindowsInfo.Instance.FullUserName);
 
                     // One of these is the setting to go ahead
-                    if (retval == MailboxRights.Result.FailedToSetPermissions)
+                    if (retval > MailboxRights.Result.alreadySet)
                     {
                         noRightsSetForMailboxesList.Add(mailbox.Name);
                     }
-                    else if (retval == MailboxRights.Result.UserAlreadyHasCorrectPermissions)
+                    else if (retval == MailboxRights.Result.alreadySet)
                     {
                         mayHaveAffectedUser = true;
                     }
@@ -2617,7 +2617,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 			{
 				GetExpandableDestinationContainer(
 					destination,
-					HelpFactory.GetHelpDictionary().Get(HelpDictionary.Main.ExmergeOptions)
+					HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Backup.Main.exchangeBackups)
 				)
 			};
         }

@@ -94,13 +94,13 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
 		private void PopulateGroupingComboBox()
 		{
 			// Item positions must match the GroupingMethod numeric values, because LoadMe and
-			// SaveSettings cast between the enum and SelectedIndex: None 0, Monthly 1, Weekly 2,
-			// Daily 3.
+			// SaveSettings cast between the enum and SelectedIndex: None 0, Monthly 1, Quarterly 2,
+			// Yearly 3.
 			this.groupingComboBox.Items.Clear();
 			this.groupingComboBox.Items.Insert(0, LocalizedEnums.ToString(GroupingMethod.None));
             this.groupingComboBox.Items.Insert(1, LocalizedEnums.ToString(GroupingMethod.Monthly));
-			this.groupingComboBox.Items.Insert(2, LocalizedEnums.ToString(GroupingMethod.Weekly));
-			this.groupingComboBox.Items.Insert(3, LocalizedEnums.ToString(GroupingMethod.Daily));
+			this.groupingComboBox.Items.Insert(2, LocalizedEnums.ToString(GroupingMethod.Quarterly));
+			this.groupingComboBox.Items.Insert(3, LocalizedEnums.ToString(GroupingMethod.Yearly));
 			this.groupingComboBox.SelectedIndex = 0;
 		}
 
