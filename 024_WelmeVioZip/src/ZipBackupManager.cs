@@ -23,5 +23,10 @@ namespace WelmeVio.Zip
         BIV_FILE_NOT_FOUND_IN_BACKUP = 8201,
         BIV_DIRECTORY_NOT_FOUND_IN_BACKUP = 8205,
         BIV_ONE_OR_MORE_ITEMS_FAILED_VERIFICATION = 8207,
+        // Damage found in an entry's data: the data itself, its data descriptor, or a
+        // descriptor missing where a damaged entry ends.
+        ZipDataError = 8210,
+        ZipDataDescriptorError = 8211,
+        DataDescriptorNotFoundAtEndOfCorruptedFile = 8212,
     }
 }

@@ -347,9 +347,9 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
 
 		private static bool IsReportSectionOK(BackupReportSection reportSection)
 		{
-			// Relies on Status ordering: any status up to and including WARNING_NONFATAL counts as
+			// Relies on Status ordering: any status up to and including MajorWarnings counts as
 			// OK.
-			return reportSection.Status <= Status.WARNING_NONFATAL;
+			return reportSection.Status <= BackupReportStatus.MajorWarnings;
 		}
 
 		private static bool IsOverallSuccess(IEnumerable<BackupReportSection> sections)
