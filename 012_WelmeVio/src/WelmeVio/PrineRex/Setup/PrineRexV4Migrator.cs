@@ -5,9 +5,6 @@ using System.IO;
 using Microsoft.Win32;
 using System.Diagnostics;
 using System.Threading;
-using PrineRex;
-using PrineRex.Setup;
-using PrineRex.UI;
 using System.Windows.Forms;
 using WelmeVio.Preferences;
 using WelmeVio.Licensing;
@@ -172,7 +169,7 @@ namespace WelmeVio.PrineRex.Setup
         private void Replicate(Path sourceDataDir,
                                Path destDataDir,
                                Replicator.Options options,
-                               params Path.Component[] subdirs)
+                               params string[] subdirs)
         {
             Replicator.TreeReplicator replicator = new Replicator.TreeReplicator(options);
 
@@ -180,9 +177,9 @@ namespace WelmeVio.PrineRex.Setup
             replicator.FileCopied += replicator_FileCopied;
             replicator.FileNotCopied += replicator_FileNotCopied;
 
-            foreach (Path.Component subdir in subdirs)
+            foreach (string subdir in subdirs)
             {
-                replicator.Add(sourceDataDir / subdir, destDataDir / subdir);
+                replicator.Add(sourceDataDir / (Path.Component)subdir, destDataDir / (Path.Component)subdir);
             }
 
             // This catch also receives the TimeoutException thrown from the replicator handlers,
@@ -195,7 +192,7 @@ namespace WelmeVio.PrineRex.Setup
             }
             catch (Exception ex)
             {
-                EventLog.AlternateLog(nameof(PrineRexV4ToV5Migrator),
+                EventLog.AlternateLog(nameof(PrineRexV4Migrator),
                                       $"Replicator failed: {ex.Message}");
             }
         }
@@ -630,9 +627,9 @@ namespace WelmeVio.PrineRex.Setup
         {
             // Failed files are skipped so that one unreadable file does not stop the TrueCrypt
             // copy.
-            e.Action = ItemExceptionAction.Skip;
+            e.Action = ItemExceptionAction.Ignore;
 
-            EventLog.AlternateLog(nameof(PrineRexV4ToV5Migrator),
+            EventLog.AlternateLog(nameof(PrineRexV4Migrator),
                                   $"An error occurred while migrating file '{((e.CurrentItem == null) ? ("NO FILE") : (e.CurrentItem.FullName))}': {((e.Exception == null) ? ("NO EXCEPTION") : (e.Exception.ToString()))}");
 
             checkForTimeout();
@@ -654,7 +651,7 @@ namespace WelmeVio.PrineRex.Setup
         
         private void replicator_ErrorEntryText(string message)
         {
-            EventLog.AlternateLog(nameof(PrineRexV4ToV5Migrator),
+            EventLog.AlternateLog(nameof(PrineRexV4Migrator),
                                   $"Replicator error: {message}");
 
             checkForTimeout();
