@@ -719,8 +719,8 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
             // A failed licence check does not stop the method. It sets skip, so every step is
             // still reported, but as skipped.
             if (!DoLicenseCheck(instructions.Destination,
-                                BACapabilities.ExchangeMailbox, BackupConditionEnum.BackupNotLicensedScheduled,
-                                BackupConditionEnum.BackupNotLicensedForceRun, ref unlicensedCondition))
+                                BACapabilities.ExchangeMailbox, BackupConditionEnum.LICENSE_MISSING_EXMERGE_ENGINE,
+                                BackupConditionEnum.LICENSE_NOT_AVAILABLE_EXMERGE_ENGINE, out unlicensedCondition))
             {
                 BackupReports.LicenseSection.AddCondition(
                                                           new BackupCondition(BackupConditionSeverity.Critical,
@@ -733,8 +733,8 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
             else if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.ExchangeMailbox))
             {
                 unlicensedCondition =
-                    AdjustConditionForAlternateEdition(BackupConditionEnum.BackupNotLicensedScheduled_Warning,
-                                                       BackupConditionEnum.BackupNotLicensedForceRun_Warning,
+                    AdjustConditionForAlternateEdition(BackupConditionEnum.LICENSE_TRIAL_EXMERGE_ENGINE,
+                                                       BackupConditionEnum.LICENSE_TRIAL_EXMERGE_ENGINE_DESKTOP,
                                                        BACapabilities.ExchangeMailbox);
 
                 BackupReports.LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information,
@@ -767,7 +767,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 BackupReports.Exceptions.AddCondition(
                     new BackupCondition(
                         BackupConditionSeverity.Critical,
-                        BackupConditionEnum.ConfigureBackupUser,
+                        BackupConditionEnum.MAILBOX_BACKUP_CANNOT_RUN_AS_SYSTEM,
                         "Please configure the PrineRex Backup User Identity with an account that has the relevant privileges to " +
                         "your Exchange Server(s)",
                         "Mailbox Engine"));
@@ -790,7 +790,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 BackupReports.Exceptions.AddCondition(
                     new BackupCondition(
                         BackupConditionSeverity.Critical,
-                        BackupConditionEnum.MailEngine_ExchangeDependencies_Missing,
+                        BackupConditionEnum.MAILBOX_BACKUP_MISSING_DEPENDENCIES,
                         dependencyManager.WhyNotReadyToGoDescription,
                         "Mailbox Engine"));
                 skip = true;
@@ -1543,7 +1543,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     backupConditionList.Add(
                         new BackupCondition(
                             BackupConditionSeverity.Critical,
-                            BackupConditionEnum.BackupUser_ExchangeVersion_2013_NotSupported_OnThisVersion,
+                            BackupConditionEnum.EXCHANGE_2013_NOT_SUPPORTED,
                             server.Name,
                             LogCategory.Category));
 
@@ -1562,7 +1562,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 backupConditionList.Add(
                     new BackupCondition(
                         BackupConditionSeverity.Critical,
-                        BackupConditionEnum.NoMailboxChoices,
+                        BackupConditionEnum.EXMERGE_EXMERGE_NO_MAILBOXES,
                         server.Name,
                         LogCategory.Category));
 
@@ -1596,7 +1596,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                         backupConditionList.Add(
                             new BackupCondition(
                                 BackupConditionSeverity.Critical,
-                                BackupConditionEnum.MailBackup_UnableToRetrieveMailboxList,
+                                BackupConditionEnum.EXMERGE_CANNOT_GET_MAILBOX_LIST,
                                 "No mailbox list returned.",
                                 LogCategory.Category)
                         );
@@ -1607,7 +1607,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 {
                     backupConditionList.Add(new BackupCondition(
                         BackupConditionSeverity.Critical,
-                        BackupConditionEnum.MailBackup_UnableToRetrieveMailboxList,
+                        BackupConditionEnum.EXMERGE_CANNOT_GET_MAILBOX_LIST,
                         ex.Message,
                         LogCategory.Category)
                     );
@@ -1627,7 +1627,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                         backupConditionList.Add(
                             new BackupCondition(
                                 BackupConditionSeverity.Information,
-                                BackupConditionEnum.MailBackup_UnableToFindUser,
+                                BackupConditionEnum.EXMERGE_SELECTED_MAILBOX_DOES_NOT_EXIST,
                                 string.Join(", ", (string[]) missingList.ToArray(typeof(string))),
                                 LogCategory.Category));
                     }
@@ -1661,7 +1661,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     backupConditionList.Add(
                         new BackupCondition(
                             BackupConditionSeverity.MajorWarning,
-                            BackupConditionEnum.MailBackup_InvalidConfiguration,
+                            BackupConditionEnum.EXMERGE_EXMERGE_NO_MAILBOXES,
                             server.Name,
                             LogCategory.Category));
 
@@ -1772,7 +1772,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 backupConditionList.Add(
                         new BackupCondition(
                             BackupConditionSeverity.Critical,
-                            BackupConditionEnum.MailBackup_IgnoringProvidedUser,
+                            BackupConditionEnum.EXMERGE_MAILBOX_RIGHTS,
                             string.Empty,
                             LogCategory.Category));
             }
@@ -1784,7 +1784,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     backupConditionList.Add(
                             new BackupCondition(
                                 BackupConditionSeverity.Critical,
-                                BackupConditionEnum.MailBackup_SetMailboxRightsAllUsers2007,
+                                BackupConditionEnum.EXMERGE_CANNOT_SET_MAILBOX_RIGHTS_2007,
                                 string.Empty,
                                 LogCategory.Category));
                 }
@@ -1793,7 +1793,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     backupConditionList.Add(
                             new BackupCondition(
                                 BackupConditionSeverity.Critical,
-                                BackupConditionEnum.MailBackup_SetMailboxRightsAllUsers,
+                                BackupConditionEnum.EXMERGE_CANNOT_SET_MAILBOX_RIGHTS,
                                 string.Empty,
                                 LogCategory.Category));
                 }
@@ -1804,7 +1804,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 backupConditionList.Add(
                         new BackupCondition(
                             BackupConditionSeverity.Information,
-                            BackupConditionEnum.SetMailboxRightsSpecificUsersAndPermissions,
+                            BackupConditionEnum.EXMERGE_CANNOT_SET_MAILBOX_RIGHTS,
                             names,
                             LogCategory.Category));
             }
@@ -2727,7 +2727,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     error.ToString());
 
                 // Any exception blocks the backup and is reported in place of the normal section.
-                preventionSection = new ExceptionSection(BackupConditionEnum.GeneralException, error);
+                preventionSection = new ExceptionSection(BackupConditionEnum.EXBACKUP_UNHANDLED_EXCEPTION, error);
                 preventBackup = true;
             }
         }

@@ -145,7 +145,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 			}
 			catch (Exception ex)
 			{
-				section.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.EXMERGE_CANNOT_WRITE_TO_BACKUP_DIRECTORY, probe + " - " + ex.Message, "ExbackupWrapper"));
+				section.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.EXBACKUP_COULD_NOT_WRITE_TO_MESSAGING_TEMP_DIR, probe + " - " + ex.Message, "ExbackupWrapper"));
 				return false;
 			}
 		}

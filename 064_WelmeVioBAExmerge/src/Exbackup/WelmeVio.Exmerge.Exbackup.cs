@@ -78,13 +78,13 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 				if ((match = pstOutputTypeConflict1.Match(error)) != null ||
 					(match = pstOutputTypeConflict2.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupPstOutputTypeConflict;
+					conditionEnum = BackupConditionEnum.EXBACKUP_PST_OUTPUT_TYPE_CONFLICT;
 					return true;
 				}
 				else if ((match = corruptPST1.Match(error)) != null ||
 					(match = corruptPST2.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupCorruptPst;
+					conditionEnum = BackupConditionEnum.EXBACKUP_PST_CORRUPT;
 					return true;
 				}
 				else if ((match = inaccessiblePST1.Match(error)) != null ||
@@ -94,49 +94,49 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 					(match = inaccessiblePST6.Match(error)) != null ||
 					(match = inaccessiblePST7.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupInaccessiblePst;
+					conditionEnum = BackupConditionEnum.EXBACKUP_PST_INACCESSIBLE;
 					return true;
 				}
 				else if ((match = insufficientPrivileges1.Match(error)) != null ||
 					(match = insufficientPrivileges2.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupInsufficientPrivileges;
+					conditionEnum = BackupConditionEnum.EXBACKUP_INSUFFICIENT_EXCHANGE_PRIVILEGES;
 					return true;
 				}
 				else if ((match = msemsFailure2.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupMSEMSWinsockFailure;
+					conditionEnum = BackupConditionEnum.EXBACKUP_FAILURE_CONFIGURING_EXCHANGE_MAPI_WINSOCK;
 					return true;
 				}
 				else if ((match = msemsFailure3.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupMSEMSNetworkFailure;
+					conditionEnum = BackupConditionEnum.EXBACKUP_FAILURE_CONFIGURING_EXCHANGE_MAPI_NETWORK;
 					return true;
 				}
 				else if ((match = msemsFailure4.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupMSEMSAmbiguousAliasFailure;
+					conditionEnum = BackupConditionEnum.EXBACKUP_FAILURE_CONFIGURING_EXCHANGE_MAPI_AMBIGUOUS_USER;
 					return true;
 				}
 				else if ((match = msemsFailure5.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupMSEMSOutlookCorruptedFailure;
+					conditionEnum = BackupConditionEnum.EXBACKUP_FAILURE_CONFIGURING_EXCHANGE_MAPI_OUTLOOK;
 					return true;
 				}
 				else if ((match = tempDirWriteFailure.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupTemporaryProfileDirectoryWriteFailure;
+					conditionEnum = BackupConditionEnum.EXBACKUP_COULD_NOT_WRITE_TO_MESSAGING_TEMP_DIR;
 					return true;
 				}
 				else if ((match = mapiInfFixAccessDeniedFailure2.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupMapiWritePrivateProfileKeyAccessDenied;
+					conditionEnum = BackupConditionEnum.EXBACKUP_FAILURE_CONFIGURING_EXCHANGE_MAPI_SVC_INF;
 					return true;
 				}
 				else if ((match = inaccessibleFolder1.Match(error)) != null ||
 					(match = inaccessibleFolder2.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupInsufficientFolderAccessPrivileges;
+					conditionEnum = BackupConditionEnum.EXBACKUP_FOLDER_INACCESSIBLE;
 					return true;
 				}
 				// Patterns from here on are the general ones. Hits get reported, but the caller
@@ -147,12 +147,12 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 					(match = mapiFailure3.Match(error)) != null ||
 					(match = mapiFailure4.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupMapiFailure;
+					conditionEnum = BackupConditionEnum.EXBACKUP_MAPI_FAILURE;
 					return true;
 				}
 				else if ((match = msemsFailure1.Match(error)) != null)
 				{
-					conditionEnum = BackupConditionEnum.ExbackupMSEMSFailure;
+					conditionEnum = BackupConditionEnum.EXBACKUP_FAILURE_CONFIGURING_EXCHANGE_MAPI;
 					return true;
 				}
 				return false;
@@ -236,15 +236,15 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 			// Severity goes from worst to mildest: nothing processed means the run did not start;
 			// mailboxes but no folders or items means it failed. A non-zero exit code, handled
 			// below, overrides both.
-			if (this.numMailboxesProcessed == 0) backupConditionSeverity = BackupConditionSeverity.BackupProcessDidNotStart;
-			else if ((this.numFolders + this.numItemsWritten) == 0) backupConditionSeverity = BackupConditionSeverity.BackupFailed;
-			else if (overallFailure) backupConditionSeverity = BackupConditionSeverity.BackupCompletedWithErrors;
+			if (this.numMailboxesProcessed == 0) backupConditionSeverity = BackupConditionSeverity.UltraCritical;
+			else if ((this.numFolders + this.numItemsWritten) == 0) backupConditionSeverity = BackupConditionSeverity.Critical;
+			else if (overallFailure) backupConditionSeverity = BackupConditionSeverity.MajorWarning;
 
 			bool overallError = completion.ExitCode != 0;
 			// An exit with 0xC0000005 is not counted as an error when the dummy session is
 			// incomplete.
 			if (overallError && statistics.IsDummySessionIncomplete && completion.ExitCode == unchecked((int)0xC0000005)) overallError = false;
-			if (overallError) backupConditionSeverity = BackupConditionSeverity.BackupProcessDidNotStart;
+			if (overallError) backupConditionSeverity = BackupConditionSeverity.UltraCritical;
 
 			// issues 4462  use bcSeverity != 0 so that MSEMS error doesn't show that an error occured when we are carrying on as normal.
 			if (backupConditionSeverity != BackupConditionSeverity.Information || overallError)
@@ -257,11 +257,11 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 				
 				if (using2003Outlook && OutlookDetector.IsOutlook2003OrEarlier())
 				{
-					errorBackupCondition = new BackupCondition(backupConditionSeverity, BackupConditionEnum.ExbackupUserportModeCompatibilityFailure, string.Format("Exchange Server {0}", exchangeServerInfo.Version) , "ExbackupWrapper");
+					errorBackupCondition = new BackupCondition(backupConditionSeverity, BackupConditionEnum.EXBACKUP_CANNOT_BACKUP_EXCHANGE2010_USING_OUTLOO2003, string.Format("Exchange Server {0}", exchangeServerInfo.Version) , "ExbackupWrapper");
 				}
 				else
 				{
-					BackupConditionEnum backupConditionEnum = BackupConditionEnum.ExbackupProcessCompletedWithErrors;
+					BackupConditionEnum backupConditionEnum = BackupConditionEnum.EXBACKUP_GENERAL_SETUP_ERROR;
 					this.exitCode = completion.ExitCode;
 					if (completion.ExitCode != 0)
 					{
@@ -277,8 +277,8 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 						{
 							// These two codes are the same values as 0xC0000005 and 0xC0000374.
 							// They are too large to be offset, so they are named explicitly.
-							if (completion.ExitCode == -1073741819) backupConditionEnum = BackupConditionEnum.ExbackupOccurredExitCodeAccessViolation;
-							else if (completion.ExitCode == -1073740940) backupConditionEnum = BackupConditionEnum.ExbackupOccurredExitCodeHeapCorruption;
+							if (completion.ExitCode == -1073741819) backupConditionEnum = BackupConditionEnum.EXBACKUP_FATAL_ERROR;
+							else if (completion.ExitCode == -1073740940) backupConditionEnum = BackupConditionEnum.EXBACKUP_FATAL_ERROR;
 							else
 								backupConditionEnum = (BackupConditionEnum)Enum.ToObject(typeof(BackupConditionEnum), enumValue);
 						}
@@ -303,7 +303,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 					bool stopping = ExbackupErrorParser.ParseErrorStringForCondition(fe, out backupConditionEnum, out stopLooking);
 					if (!stopping) continue;
 					if (backupConditionEnum == null) continue;
-					base.AddCondition(new BackupCondition(BackupConditionSeverity.BackupFailed, backupConditionEnum.Value, overallFailureMessage, "Exbackup"));
+					base.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, backupConditionEnum.Value, overallFailureMessage, "Exbackup"));
 					if (completion.ExitCode == 0 && errorBackupCondition != null) errorBackupCondition = null;
 					if (stopLooking) break;
 				}
@@ -333,7 +333,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 				string concatenatedMailboxErrorMessages = "* " + string.Join("\n* ", emr.ErrorMessages);
 				Boolean thisMailboxFailure = concatenatedMailboxErrorMessages.Contains("(E)");
 
-				BackupConditionEnum conditionEnum = BackupConditionEnum.ExbackupMailboxCompletedWithErrors;
+				BackupConditionEnum conditionEnum = BackupConditionEnum.EXBACKUP_GENERAL_MAILBOX_ERROR;
 				// If a call gives no code for a mailbox, the code stored from an earlier call is
 				// used. A non-empty code replaces the stored one.
 				string completionCode = completion[iems.MailboxLegacyDSN];
@@ -370,9 +370,9 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 				if ((compCodeInt > 0 && (compCodeInt != 21 || emr.ErrorMessages.Length != 0)) || thisMailboxFailure)
 				{
 					backupConditionSeverity = BackupConditionSeverity.Information;
-					if (compCodeInt > 0) backupConditionSeverity = BackupConditionSeverity.BackupFailed;
-					else if (emr.Folders == 0 || emr.ItemsWritten == 0) backupConditionSeverity = BackupConditionSeverity.BackupCompletedWithErrors;
-					else backupConditionSeverity = BackupConditionSeverity.BackupCompletedWithWarnings;
+					if (compCodeInt > 0) backupConditionSeverity = BackupConditionSeverity.Critical;
+					else if (emr.Folders == 0 || emr.ItemsWritten == 0) backupConditionSeverity = BackupConditionSeverity.MajorWarning;
+					else backupConditionSeverity = BackupConditionSeverity.MinorWarning;
 
 					string singleMailboxFailureMessage = concatenatedMailboxErrorMessages.Trim(new char[] { '*', ' ' });
 					if (compCodeInt > 0)
@@ -391,7 +391,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 							bool stopping = ExbackupErrorParser.ParseErrorStringForCondition(me, out backupConditionEnum, out stopLooking);
 							if (!stopping) continue;
 							if (backupConditionEnum == null) continue;
-							base.AddCondition(new BackupCondition(BackupConditionSeverity.BackupFailed, backupConditionEnum.Value, singleMailboxFailureMessage, "Exbackup"));
+							base.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, backupConditionEnum.Value, singleMailboxFailureMessage, "Exbackup"));
 							showBackupError = true;
 							mailboxError = true;
 							// When a specific condition was found and there is no completion code,
@@ -441,7 +441,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 			}
 			if (numFoldersWithErrors > 0)
 			{
-				base.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.ExchangeMailboxOverflowedIntoMultiplePstFiles, string.Format("{0} mailbox(es) overflowed into multiple files due to pst format limits", numFoldersWithErrors), "exbackup"));
+				base.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.MAILBOX_PST_SIZE_LIMIT_EXCEEDED, string.Format("{0} mailbox(es) overflowed into multiple files due to pst format limits", numFoldersWithErrors), "exbackup"));
 			}
 		}
     }
