@@ -297,7 +297,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
 
             // The dialog is disposed when ShowDialog returns; the install handlers close over the
             // form and must only fire while it is open.
-            using (BannerForm form = new BannerForm(detailsContainer, BannerFormType.Warning, this.capability.LongName, this.capability.ShortProblemDescription))
+            using (BannerForm form = new BannerForm(detailsContainer, BannerFormType.Ok, this.capability.LongName, this.capability.ShortProblemDescription))
             {
                 form.FormBorderStyle = FormBorderStyle.SizableToolWindow;
                 form.Text = form.Title;

@@ -143,7 +143,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
             bool oldAutoscroll = AutoScroll;
             AutoScroll = true;
             try {
-                using (WelmeVio.Windows.Forms.Components.BannerForm.BannerForm bfd = new WelmeVio.Windows.Forms.Components.BannerForm.BannerForm(this, BannerFormType.InfoOKCancel, lsMailboxDependenciesFormTitle, lsCheckingMailboxDependenciesFormText)) {
+                using (WelmeVio.Windows.Forms.Components.BannerForm.BannerForm bfd = new WelmeVio.Windows.Forms.Components.BannerForm.BannerForm(this, BannerFormType.OKCancel, lsMailboxDependenciesFormTitle, lsCheckingMailboxDependenciesFormText)) {
                     bfd.FormBorderStyle = FormBorderStyle.FixedDialog;
                     bfd.ShowInTaskbar = false;
                     bfd.StartPosition = FormStartPosition.CenterParent;
