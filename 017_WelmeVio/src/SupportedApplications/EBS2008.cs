@@ -88,9 +88,9 @@ namespace WelmeVio.SupportedApplications
     /// </summary>
     public string GetManagementServerName()
     {
-      WelmeVio.Preferences.BasicPreferences preferences = WelmeVio.Preferences.BasicPreferences.GetInstance();
-      // Uses the domain credentials held in the shared preferences instance for the lookup.
-      return WindowsInfo.Instance.GetManagementServerName(preferences.UserDomain, preferences.UserName, preferences.UserPassword);
+      // The management server answers the add-in's detection request (this machine, else the
+      // domain's PDC).
+      return new WelmeVio.BA.EBS.ManagementServerDetector.Client().GetManagementServerName();
     }
     #endregion
     
