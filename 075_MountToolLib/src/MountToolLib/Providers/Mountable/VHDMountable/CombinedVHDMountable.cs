@@ -51,7 +51,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
                 }
                 catch (Exception e)
                 {
-                    LogError(ErrorLevel.Exception, "", string.Format("Failed unmounting '{0}'.", SourcePath), e);
+                    LogError(ErrorLevel.Error, "", string.Format("Failed unmounting '{0}'.", SourcePath), e);
                 }
             }
         }

@@ -333,7 +333,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
                     {
                         if (i == retries)
                         {
-                            EventLog.LogError(ErrorLevel.Exception, "RealSCSIMountable", "RSM01", "VHD mounting attempt failed.", e);
+                            EventLog.LogError(ErrorLevel.Error, "RealSCSIMountable", "RSM01", "VHD mounting attempt failed.", e);
                             throw;
                         }
                         EventLog.LogError(ErrorLevel.Warning, "RealSCSIMountable", "RSM01", string.Format("VHD mounting attempt failed. Trying again in {0} ms.", sleepValue), e);
