@@ -741,7 +741,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     se.Enable();
                     sb.Enable();
                     rs.Enable();
-                    Security.TemporarilyAllowRightsToPerformAction( vssFile.Parent, FileSystemRights.ReadAndExecute, delegate( Path f ) {
+                    WelmeVio.Replicator.Security.TemporarilyAllowRightsToPerformAction( vssFile.Parent, FileSystemRights.ReadAndExecute, delegate( Path f ) {
                     DateTime start = DateTimeEx.Now;
                     int retries    = 0;
                     while (DateTimeEx.SafeSubtract( DateTimeEx.Now, start ) < TimeSpan.FromMinutes( 5 ) && retries < 5)

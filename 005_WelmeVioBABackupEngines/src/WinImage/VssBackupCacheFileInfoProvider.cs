@@ -109,7 +109,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                 restorepriv.Enable();
                                 // System Volume Information is not readable by default, so read
                                 // access is granted only for the duration of this delegate.
-                                Security.TemporarilyAllowRightsToPerformAction(sviBase, FileSystemRights.ReadAndExecute, delegate (Path svi)
+                                WelmeVio.Replicator.Security.TemporarilyAllowRightsToPerformAction(sviBase, FileSystemRights.ReadAndExecute, delegate (Path svi)
                                 {
                                     string uVSSBackupKeyfile = "{3808876b-c176-4e48-b7ae-04046e6cc752}";
                                     Traverser.Traverser sviTraverser = new FilesystemTraverser(sviBase);
@@ -200,7 +200,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             {
                 // Ownership is needed to delete files owned by the system. The deletion is still
                 // attempted if taking ownership fails.
-                Security.TakeOwnership(vssFileToDelete, false);
+                WelmeVio.Replicator.Security.TakeOwnership(vssFileToDelete, false);
             }
             catch(Exception e)
             {

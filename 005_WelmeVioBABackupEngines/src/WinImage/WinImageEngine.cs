@@ -197,7 +197,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                 this.originalRootPath = Path.FromVolumeGuid(imageBackupVolumeInfo.VolumeGUID);
                             if (fullCatalogueCreation)
                             {
-                                Path vhdOrVhdxFile = MountToolLib.Traverser.WinImageBackupTraverser.LocateVhdOrVhdxFile(this.vhdDirectory, imageBackupVolumeInfo.VolumeGUID.ToString());
+                                Path vhdOrVhdxFile = MountToolLib.Traverser.VhdTraverser.LocateVhdOrVhdxFile(this.vhdDirectory, imageBackupVolumeInfo.VolumeGUID.ToString());
                                 BackupConditionEnum failureCondition = BackupConditionEnum.SUCCESSFUL;
                                 MountableDrive mountableDrive = (MountableDrive)null;
                                 try
