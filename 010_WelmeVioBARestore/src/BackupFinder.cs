@@ -430,7 +430,7 @@ namespace WelmeVio.BA.Restore
             }
             if (dest is NAS)
             {
-                NAS newDest = new NAS(execEngine.EngineCapabilities, execEngine);
+                NAS newDest = (NAS)Activator.CreateInstance(dest.GetType(), execEngine.EngineCapabilities, execEngine);
                 newDest.DestinationPath = newDestinationPath;
                 return newDest;
             }

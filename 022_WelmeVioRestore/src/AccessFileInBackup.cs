@@ -8,6 +8,7 @@ using WelmeVio.Restore.RestoreDestination;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
 using Path = WelmeVio.Traverser.Path;
+using EventLog = WelmeVio.Logging.EventLog;
 
 namespace WelmeVio.Restore
 {

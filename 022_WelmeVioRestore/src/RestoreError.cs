@@ -36,7 +36,7 @@ namespace WelmeVio.Restore
 		{
 			get
 			{
-				return BackupConditionSeverity.Error;
+				return BackupConditionSeverity.Critical;
 			}
 		}
 	}

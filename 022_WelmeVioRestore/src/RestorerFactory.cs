@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.WinImage;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Preferences;
 using static WelmeVio.Replicator.VssFactory.VssApplicationSupport;
@@ -205,33 +206,33 @@ namespace WelmeVio.Restore
                 var rootPathAsPath = rootPath as Path;
                 if (rootPathAsPath != null)
                 {
-                    if (backupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.Disc)
+                    if (backupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.ZIP)
                     {
-                        return BackupEngineType.Zip;
+                        return BackupEngineType.ZIPEngine;
                     }
                     if (backupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.WinImage)
                     {
-                        return BackupEngineType.WinImage;
+                        return BackupEngineType.WinImageEngine;
                     }
-                    return BackupEngineType.Replicate;
+                    return BackupEngineType.FileCopyEngine;
                 }
-                return BackupEngineType.Rsync;
+                return BackupEngineType.RsyncEngine;
             }
 
             // An empty path list is classified by medium or destination instead.
             if (backupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.Tape)
             {
-                return BackupEngineType.Zip;
+                return BackupEngineType.ZIPEngine;
             }
             if (backupLocationInfo.BackupDestination is FTPServerForFile)
             {
-                return BackupEngineType.Zip;
+                return BackupEngineType.ZIPEngine;
             }
-            if (backupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.Mobile)
+            if (backupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.Exmerge)
             {
-                return BackupEngineType.Mobile;
+                return BackupEngineType.ExmergeEngine;
             }
-            return BackupEngineType.Unknown;
+            return BackupEngineType.INVALID;
         }
 
         private void InitializeFactoryMethods()
@@ -275,7 +276,7 @@ namespace WelmeVio.Restore
                 // Rsync method below.
                 if (!selections.BackupLocationInfo.Path.IsEmpty
                    && selections.BackupLocationInfo.Path.FromMaybe(null) is Path
-                   && selections.BackupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.Disc)
+                   && selections.BackupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.ZIP)
                 {
                     return new ZipFileRestorer(selections, passwordPrompter, selections.BackupLocationInfo.Path.FromMaybe(null) as Path);
                 }
@@ -319,9 +320,9 @@ namespace WelmeVio.Restore
             // MailboxRestorer
             _restorerFactoryMethods.Add((selections, passwordPrompter, hasEmbeddedExchangeEngine) =>
             {
-                // The Mobile medium is split in two by whether mailbox items are selected. This
+                // The Exmerge (mailbox) medium is split in two by whether mailbox items are selected. This
                 // method takes the case with selections, and the next one takes the case without.
-                if (selections.BackupLocationInfo.MediumType != FileCatalogue.FileCatalogue.MediumType.Mobile)
+                if (selections.BackupLocationInfo.MediumType != FileCatalogue.FileCatalogue.MediumType.Exmerge)
                 {
                     return null;
                 }
@@ -335,7 +336,7 @@ namespace WelmeVio.Restore
             // FileReplicationRestorer
             _restorerFactoryMethods.Add((selections, passwordPrompter, hasEmbeddedExchangeEngine) =>
             {
-                if (selections.BackupLocationInfo.MediumType != FileCatalogue.FileCatalogue.MediumType.Mobile)
+                if (selections.BackupLocationInfo.MediumType != FileCatalogue.FileCatalogue.MediumType.Exmerge)
                 {
                     return null;
                 }

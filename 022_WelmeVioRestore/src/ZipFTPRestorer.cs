@@ -7,6 +7,7 @@ using WelmeVio.FileCatalogue;
 using WelmeVio.Traverser;
 using WelmeVio.Zip;
 using System.Linq;
+using Path = System.IO.Path;
 
 namespace WelmeVio.Restore
 {

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.BA.BackupDestinations.Portable;
 using Path = System.IO.Path;
+using FileInfo = System.IO.FileInfo;
 
 namespace WelmeVio.Restore
 {
@@ -104,7 +105,7 @@ namespace WelmeVio.Restore
             {
                 // Any append mode above None means the archive may not be at the fixed position,
                 // so it is searched for by name and serial first.
-                if (destination1.AppendMode > DirectTapeDrive.TapeAppendModes.None)
+                if (destination1.AppendMode > DirectTapeDrive.TapeAppendMode.NoAppendToTape)
                 {
                     appendEnabled = true;
                 }

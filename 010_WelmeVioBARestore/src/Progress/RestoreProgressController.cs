@@ -8,6 +8,8 @@ using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.Images;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
 using WelmeVio.BA.Restore.Reporting;
+using WelmeVio.BA.Restore.RestoreObjects;
+using ReportEventArgs = WelmeVio.BA.Restore.Reporting.ReportEventArgs;
 using WelmeVio.Cloud;
 using WelmeVio.Core;
 using WelmeVio.Diagnostics;
@@ -135,9 +137,9 @@ namespace WelmeVio.BA.Restore.Progress
 
         private uint warningCount;
 
-        private WelmeVio.Activities.ActivityStatus overallActivityStatus = WelmeVio.Activities.ActivityStatus.Pending;
+        private WelmeVio.Activities.ActivityStatus overallActivityStatus = WelmeVio.Activities.ActivityStatus.NotStarted;
 
-        private WelmeVio.Activities.ActivityStatus restoringActivityStatus = WelmeVio.Activities.ActivityStatus.Pending;
+        private WelmeVio.Activities.ActivityStatus restoringActivityStatus = WelmeVio.Activities.ActivityStatus.NotStarted;
 
         private WelmeVio.Restore.Restorer restorer;
 
@@ -345,11 +347,11 @@ namespace WelmeVio.BA.Restore.Progress
 
         private bool StepBackupCheck(Activity activity)
         {
-            ActivityStatus activityStatus = ActivityStatus.Pending;
+            ActivityStatus activityStatus = ActivityStatus.NotStarted;
             activity.Start();
             // With no window and no earlier exception, the check has no parent to prompt under.
-            activityStatus = (CheckBackupLocation(null, null) ? ActivityStatus.Success : ActivityStatus.Failure);
-            if (activityStatus == ActivityStatus.Failure)
+            activityStatus = (CheckBackupLocation(null, null) ? ActivityStatus.Success : ActivityStatus.Error);
+            if (activityStatus == ActivityStatus.Error)
             {
                 reportSettings.AddReportArg(new ReportEventArgs(lsBackupCheckActivity, string.Empty, new Result(ResultImagesType.Critical), new string[2]
                 {
@@ -371,7 +373,7 @@ namespace WelmeVio.BA.Restore.Progress
 
         private bool StepDestinationCheck(Activity activity)
         {
-            ActivityStatus activityStatus = ActivityStatus.Pending;
+            ActivityStatus activityStatus = ActivityStatus.NotStarted;
             activity.Start();
             try
             {
@@ -384,7 +386,7 @@ namespace WelmeVio.BA.Restore.Progress
             catch (Exception exception)
             {
                 LogException(lsDestinationCheckActivity, exception);
-                activityStatus = ActivityStatus.Failure;
+                activityStatus = ActivityStatus.Error;
                 reportSettings.AddReportArg(new ReportEventArgs(lsDestinationCheckActivity, exception.Message, new Result(ResultImagesType.Critical), new string[2]
                 {
                     category,
@@ -396,7 +398,7 @@ namespace WelmeVio.BA.Restore.Progress
             // Success.
             if (!Directory.Exists(restoreOptions.SpecificRestoreDestinationPath.LogicalPath))
             {
-                activityStatus = ActivityStatus.Failure;
+                activityStatus = ActivityStatus.Error;
             }
             else
             {
@@ -407,9 +409,8 @@ namespace WelmeVio.BA.Restore.Progress
             {
                 overallActivityStatus = activityStatus;
             }
-            // Warning counts as passing here, and so do Success and SuccessWarnings. Failure stops
-            // the run.
-            if (activityStatus != ActivityStatus.Success && activityStatus != ActivityStatus.SuccessWarnings)
+            // Warning counts as passing here, and so does Success. Error stops the run.
+            if (activityStatus != ActivityStatus.Success && activityStatus != ActivityStatus.Warning)
             {
                 return activityStatus == ActivityStatus.Warning;
             }
@@ -452,7 +453,7 @@ namespace WelmeVio.BA.Restore.Progress
         {
             exceptions.Clear();
             logsb.Clear();
-            overallActivityStatus = ActivityStatus.Pending;
+            overallActivityStatus = ActivityStatus.NotStarted;
             Activities.Start();
             // The destination check only runs for a specific location, and the backup check is
             // skipped for Hyper-V guest granular recovery. These match the activities added in
@@ -463,8 +464,8 @@ namespace WelmeVio.BA.Restore.Progress
             // so every run leaves a report.
             if (!flag || !flag2)
             {
-                Activities[operationTaskActivity].Skip();
-                Activities.End(ActivityStatus.Failure);
+                Activities[operationTaskActivity].End(ActivityStatus.Skipped);
+                Activities.End(ActivityStatus.Error);
                 CreateReportAndFinaliseUI();
                 Activities.Detail = Progress;
                 return;
@@ -486,7 +487,7 @@ namespace WelmeVio.BA.Restore.Progress
                     category,
                     ReportCategoryType.ErrorsWarnings
                 }));
-                Activities[operationTaskActivity].Skip();
+                Activities[operationTaskActivity].End(ActivityStatus.Skipped);
                 Activities.End(ActivityStatus.Cancelled);
                 CreateReportAndFinaliseUI();
                 Activities.Detail = Progress;
@@ -538,8 +539,8 @@ namespace WelmeVio.BA.Restore.Progress
             exceptions = new StringBuilder();
             logsb = new StringBuilder();
             root = null;
-            overallActivityStatus = ActivityStatus.Pending;
-            restoringActivityStatus = ActivityStatus.Pending;
+            overallActivityStatus = ActivityStatus.NotStarted;
+            restoringActivityStatus = ActivityStatus.NotStarted;
             errorCount = 0u;
             warningCount = 0u;
             (restorer as IDisposable)?.Dispose();
@@ -577,7 +578,7 @@ namespace WelmeVio.BA.Restore.Progress
             }
             catch (Exception ex)
             {
-                LoggingHelper.LogError(ex, "", ErrorLevel.Information);
+                LoggingHelper.LogError(ex, "", ErrorLevel.Low);
             }
             return result;
         }
@@ -614,7 +615,7 @@ namespace WelmeVio.BA.Restore.Progress
 
         private void SetupRestore()
         {
-            restoringActivityStatus = ActivityStatus.Pending;
+            restoringActivityStatus = ActivityStatus.NotStarted;
             // CopyFileList leaves this null after each run, so a run that follows without Reset
             // needs a new list.
             if (restoreFileList == null)
@@ -627,7 +628,7 @@ namespace WelmeVio.BA.Restore.Progress
             ulong bytesToRestore = restorer.GetRestoreSize(out numFilesToRestore);
             progress.SetTotals(numFilesToRestore, bytesToRestore);
             SetRestorerOptions();
-            restoringActivityStatus = ActivityStatus.Running;
+            restoringActivityStatus = ActivityStatus.Executing;
             currentActivity = Activities[operationTaskActivity];
             currentActivity.Start();
             progress.Start(currentActivity);
@@ -651,7 +652,7 @@ namespace WelmeVio.BA.Restore.Progress
                 {
                     OnIrrecoverableError(ex, "");
                     progress.Fail(currentActivity);
-                    restoringActivityStatus = ActivityStatus.Failure;
+                    restoringActivityStatus = ActivityStatus.Error;
                 }
                 restorer_RestoreCompleted();
             }
@@ -724,20 +725,20 @@ namespace WelmeVio.BA.Restore.Progress
         private void restorer_VssComponentRestore(object sender, VssComponentVisitorArgs e)
         {
             ResultImagesType imageType = ResultImagesType.Normal;
-            if (e.Status == VssSuccessStatus.Succeeded)
+            if (e.Status == VssSuccessStatus.All)
             {
                 imageType = ResultImagesType.Success;
             }
-            if (e.Status == VssSuccessStatus.Failed)
+            if (e.Status == VssSuccessStatus.None)
             {
                 imageType = ResultImagesType.Critical;
             }
-            if (e.Status == VssSuccessStatus.PartialSuccess)
+            if (e.Status == VssSuccessStatus.Some)
             {
                 imageType = ResultImagesType.Critical;
             }
             string objectName = null;
-            reportSettings.AddReportArg(new ReportEventArgs(RestoreObject.lsComponentRestored, e.ComponentInfo.GetComponentName(out objectName), new Result(imageType), new string[1]
+            reportSettings.AddReportArg(new ReportEventArgs(RestoreObject.lsComponentRestored, ComponentUtil.GetComponentName(e.ComponentInfo, out objectName), new Result(imageType), new string[1]
             {
                 e.WriterMetadata.DisplayWriterName
             }));
@@ -921,8 +922,8 @@ namespace WelmeVio.BA.Restore.Progress
             return flag;
         }
 
-        /// <summary>
-        /// MajorWarnings maps to SuccessWarnings and MinorWarnings maps to Warning.
+        /// MajorWarnings and MinorWarnings both map to Warning (ActivityStatus has one warning value);
+        /// restorer_RestoreCompleted maps Warning back to MinorWarnings, so the two must change together.
         /// restorer_RestoreCompleted maps them back the same way, so the two must change together.
         /// </summary>
         private static ActivityStatus taskOutcome2ActivityStatus(TreeReplicator.TaskOutcome outcome)
@@ -932,15 +933,15 @@ namespace WelmeVio.BA.Restore.Progress
                 case TreeReplicator.TaskOutcome.Succeeded:
                     return ActivityStatus.Success;
                 case TreeReplicator.TaskOutcome.Failed:
-                    return ActivityStatus.Failure;
+                    return ActivityStatus.Error;
                 case TreeReplicator.TaskOutcome.MinorWarnings:
                     return ActivityStatus.Warning;
                 case TreeReplicator.TaskOutcome.MajorWarnings:
-                    return ActivityStatus.SuccessWarnings;
+                    return ActivityStatus.Warning;
                 case TreeReplicator.TaskOutcome.Cancelled:
                     return ActivityStatus.Cancelled;
                 default:
-                    return ActivityStatus.NotRun;
+                    return ActivityStatus.Unknown;
             }
         }
 
@@ -1123,7 +1124,7 @@ namespace WelmeVio.BA.Restore.Progress
             if (Progress.ItemsRestored == 0 && Progress.ItemsTotal > 0 && restoringActivityStatus <
             ActivityStatus.Warning && !isCloudDestination())
             {
-                restoringActivityStatus = ActivityStatus.Failure;
+                restoringActivityStatus = ActivityStatus.Error;
                 Activities[operationTaskActivity].End(restoringActivityStatus);
                 reportSettings.AddReportArg(new ReportEventArgs(lsError, lsNoFilesRestored,
                 TreeReplicator.TaskOutcome.Failed, new string[1]
@@ -1156,11 +1157,7 @@ namespace WelmeVio.BA.Restore.Progress
                     outcome = TreeReplicator.TaskOutcome.MinorWarnings;
                     description = lsRestoreCompletedWithWarnings;
                     break;
-                case ActivityStatus.SuccessWarnings:
-                    outcome = TreeReplicator.TaskOutcome.MajorWarnings;
-                    description = lsRestoreCompletedWithWarnings;
-                    break;
-                case ActivityStatus.Failure:
+                case ActivityStatus.Error:
                     outcome = TreeReplicator.TaskOutcome.Failed;
                     description = lsRestoreFailed;
                     break;
@@ -1176,9 +1173,9 @@ namespace WelmeVio.BA.Restore.Progress
             }
             // Any counted error, whether an exception or a failure or critical item error, makes
             // the overall run at least a Failure, even if the task status was lower.
-            if (errorCount > 0 && overallActivityStatus < ActivityStatus.Failure)
+            if (errorCount > 0 && overallActivityStatus < ActivityStatus.Error)
             {
-                overallActivityStatus = ActivityStatus.Failure;
+                overallActivityStatus = ActivityStatus.Error;
             }
         }
 
@@ -1217,10 +1214,9 @@ namespace WelmeVio.BA.Restore.Progress
 
         private void LogErrorMessage(Path path, RestoreError error)
         {
-            // Only Failure and Critical raise ErrorCount, while every logged message still goes to
-            // the log.
-            if (error.Severity == BackupConditionSeverity.Failure || error.Severity ==
-            BackupConditionSeverity.Critical)
+            // Only UltraCritical (a failure) raises ErrorCount; an ordinary item error is Critical and
+            // does not. Every logged message still goes to the log.
+            if (error.Severity == BackupConditionSeverity.UltraCritical)
             {
                 ErrorCount++;
             }

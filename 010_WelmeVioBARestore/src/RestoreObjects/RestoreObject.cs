@@ -147,7 +147,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		bool copyTimeStamps = true;
 		bool copyAttributes = true;
 		bool dryRun = false;
-		ReparsePointActionEnum reparsePointAction = ReparsePointActionEnum.Copy;
+		ReparsePointActionEnum reparsePointAction = ReparsePointActionEnum.Duplicate;
 
 		bool cancelled = false;
 		bool cancelEnabled = true;
@@ -266,7 +266,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 			// whichever location now wins.
 			set
 			{
-				AlternateBackupLocation = SourceHelper.GetDestinationFromPath(value, WelmeVio.FileCatalogue.FileCatalogue.MediumType.Filesystem, originalBackupLocation);
+				AlternateBackupLocation = SourceHelper.GetDestinationFromPath(value, WelmeVio.FileCatalogue.FileCatalogue.MediumType.Local, originalBackupLocation);
 				Catalogue.SetBackupDestination(GetBackupLocation());
 			}
 		}
@@ -878,17 +878,15 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		}
 
 		/// <summary>
-		/// Both Unsuccessful statuses show as a warning; any status other than the three checked
-		/// shows as an error.
+		/// Some (a partial success) shows as a warning; None, or any status other than the two
+		/// checked, shows as an error.
 		/// </summary>
 		void result_VssComponentRestore(object sender, VssComponentVisitorArgs e)
 		{
 			ResultImagesType resultAction = ResultImagesType.Error;
-			if (e.Status == VssSuccessStatus.Successful)
+			if (e.Status == VssSuccessStatus.All)
 				resultAction = ResultImagesType.Check;
-			if (e.Status == VssSuccessStatus.UnsuccessfulNotRequired)
-				resultAction = ResultImagesType.Warning2;
-			if (e.Status == VssSuccessStatus.UnsuccessfulRequired)
+			if (e.Status == VssSuccessStatus.Some)
 				resultAction = ResultImagesType.Warning2;
 
 			string componentName;

@@ -106,7 +106,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
             {
                 // The alternate path is resolved against the first child's original backup
                 // location and then also handed to each child as a raw path.
-                AlternateBackupLocation = Sources.SourceHelper.GetDestinationFromPath(value, FileCatalogue.FileCatalogue.MediumType.File, OriginalBackupLocation);
+                AlternateBackupLocation = Sources.SourceHelper.GetDestinationFromPath(value, FileCatalogue.FileCatalogue.MediumType.Local, OriginalBackupLocation);
                 foreach (var obj in restoreObjects) obj.AlternateBackupPath = value;
             }
         }

@@ -44,7 +44,7 @@ namespace WelmeVio.Restore.Exchange
         /// <summary>
         /// Each call returns a new tracker whose reports go to UpdateProgress(IFileProgressInfo).
         /// </summary>
-        public IProgress<IFileProgressInfo> CreateProgressTracker()
+        public System.IProgress<IFileProgressInfo> CreateProgressTracker()
         {
             return new Progress<IFileProgressInfo>(UpdateProgress);
         }
@@ -154,7 +154,7 @@ namespace WelmeVio.Restore.Exchange
         /// </summary>
         public void UpdateProgress(IFileProgressInfo info)
         {
-            var sFileName = info.Path?.FileName?.ToString();
+            var sFileName = info.Path?.FileName.ToString();
             if (!StringHelper.IsNullOrWhiteSpace(sFileName))
             {
                 lock (syncRoot)

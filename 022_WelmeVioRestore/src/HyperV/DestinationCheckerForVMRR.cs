@@ -44,7 +44,7 @@ namespace WelmeVio.Restore.HyperV
                         string th = StringHelper.FormatWith(lsErrorMessageDetails, p1.LogicalPath, rrgi.NewGuestName);
 
                         BackupCondition backupCondition = new BackupCondition(
-                            BackupConditionSeverity.Error,
+                            BackupConditionSeverity.Critical,
                             BackupConditionEnum.DestinationCheckFailed,
                             th,
                             typeof(DestinationCheckerForVMRR).Name);

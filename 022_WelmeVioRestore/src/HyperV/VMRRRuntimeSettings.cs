@@ -34,7 +34,7 @@ namespace WelmeVio.Restore.HyperV
             get
             {
                 return new Functional.Maybe<GuestRuntimeInfo>(_recoveredGuestsRuntimeInfo.FirstOrDefault
-                    (gri => gri.GuestId.EqualWithInvariantCultureIgnoringCase(id)));
+                    (gri => StringHelper.EqualWithInvariantCultureIgnoringCase(gri.GuestId, id)));
             }
         }
 

@@ -46,7 +46,7 @@ namespace WelmeVio.Restore.Passwords
             using (
                 GetPasswordControl dialog = new GetPasswordControl( currentPassword,
                                                                     PasswordType.Catalogue,
-                                                                    BannerFormType.Regular ) )
+                                                                    BannerFormType.OkCancel ) )
             {
                 System.Windows.Forms.DialogResult result = dialog.ShowDialog( DialogOwner );
 

@@ -90,7 +90,7 @@ namespace WelmeVio.Restore.RestoreErrors
 		{
 			get
 			{
-				return BackupConditionSeverity.Error;
+				return BackupConditionSeverity.Critical;
 			}
 		}
 	}

@@ -63,7 +63,7 @@ namespace WelmeVio.Restore.RestoreErrors
 		{
 			get
 			{
-				return BackupConditionSeverity.Warning;
+				return BackupConditionSeverity.MajorWarning;
 			}
 		}
 	}

@@ -188,7 +188,7 @@ namespace WelmeVio.Restore.Search
                 if (PendingCancel)
                     throw new OperationCanceledException();
 
-                bool searchSizeEmpty = (query.SizeOption == SearchQuery.SizeEnum.None);
+                bool searchSizeEmpty = (query.SizeOption == SearchQuery.SizeEnum.anySize);
 
                 #region getting list of dirs
 

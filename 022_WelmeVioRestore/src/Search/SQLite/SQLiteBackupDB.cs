@@ -110,14 +110,14 @@ namespace WelmeVio.Restore.Search.SQLite {
                         reader["Computer_Name"].ToString(),
                         reader["Job_Name"].ToString(),
                         (DateTime)reader["Started"],
-                        WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.XmlBlobAgent,
+                        WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Unknown,
                         reader["Execution_Key"].ToString(),
                         reader["Catalogue_FullPath"].ToString());
 
                     // A row matches only when the execution key is equal exactly, the job name is
                     // equal ignoring case, and the start time is equal. The first matching row is
                     // returned, and null is returned when no row matches.
-                    if (first.Execution_Key == executionKey && first.Job_Name.EqualWithInvariantCultureIgnoringCase(jobName) && first.Started == startTimeWithoutKind) {
+                    if (first.Execution_Key == executionKey && StringHelper.EqualWithInvariantCultureIgnoringCase(first.Job_Name, jobName) && first.Started == startTimeWithoutKind) {
                         return first;
                     }
                 }
@@ -142,7 +142,7 @@ namespace WelmeVio.Restore.Search.SQLite {
 
         public static void InsertBackup(System.Data.SQLite.SQLiteConnection dbConnection, WelmeVio.FileCatalogue.FileCatalogue fc) {
             var backup = new WelmeVio.FileCatalogue.Searchable.Backup(fc.ComputerName, fc.JobName, fc.JobRunTime,
-                WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.XmlBlobAgent,
+                WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Unknown,
                 fc.ExecutionKey, fc.CatalogueFullPath.LogicalPath);
 
             var bulk = new SQLiteBulkInsert(dbConnection, table_Backup);
@@ -304,21 +304,21 @@ namespace WelmeVio.Restore.Search.SQLite {
             using (var cmd = dbConnection.CreateCommand()) {
                 var size_condition = "";
                 switch (query.SizeOption) {
-                    case SearchQuery.SizeEnum.EqualTo:
+                    case SearchQuery.SizeEnum.equal:
                         size_condition = $" AND Size = {query.SizeEqual} ";
                         break;
-                    case SearchQuery.SizeEnum.LessThan:
+                    case SearchQuery.SizeEnum.lessThan:
                         size_condition = $" AND Size < {query.SizeLessThan} ";
                         break;
-                    case SearchQuery.SizeEnum.BiggerThan:
+                    case SearchQuery.SizeEnum.biggerThan:
                         size_condition = $" AND Size > {query.SizeBiggerThan} ";
                         break;
-                    case SearchQuery.SizeEnum.Between:
+                    case SearchQuery.SizeEnum.between:
                         // Between is inclusive. SizeBiggerThan is the lower bound and SizeLessThan
                         // the upper bound.
                         size_condition = $" AND Size BETWEEN {query.SizeBiggerThan} AND {query.SizeLessThan} ";
                         break;
-                    case SearchQuery.SizeEnum.Any:
+                    case SearchQuery.SizeEnum.anySize:
                         break;
                 }
 
@@ -479,19 +479,19 @@ namespace WelmeVio.Restore.Search.SQLite {
             var modified_condition = "";
             switch (option) {
                 
-                case SearchQuery.DateEnum.EqualTo:
+                case SearchQuery.DateEnum.equal:
                     modified_condition = $" AND DATE({column}) = '{equal.ToString("yyyy-MM-dd")}' ";
                     break;
-                case SearchQuery.DateEnum.Before:
+                case SearchQuery.DateEnum.before:
                     modified_condition = $" AND DATE({column}) < '{before.ToString("yyyy-MM-dd")}' ";
                     break;
-                case SearchQuery.DateEnum.After:
+                case SearchQuery.DateEnum.after:
                     modified_condition = $" AND DATE({column}) > '{after.ToString("yyyy-MM-dd")}' ";
                     break;
-                case SearchQuery.DateEnum.Between:
+                case SearchQuery.DateEnum.between:
                     modified_condition = $" AND DATE({column}) BETWEEN '{after.ToString("yyyy-MM-dd")}' AND '{before.ToString("yyyy-MM-dd")}' ";
                     break;
-                case SearchQuery.DateEnum.Any:
+                case SearchQuery.DateEnum.anyDate:
                     break;
                 default:
                     break;
