@@ -276,7 +276,7 @@ namespace WelmeVio.BA.WinImage
             {
                 //case 2
                 allVolumes = new Dictionary<Path, string>();
-                foreach (string hdVolumePath in Volume.GetAllHarddiskVolumes())
+                foreach (string hdVolumePath in Volume.GetVolumes())
                 {
                     string volumeLabel = string.Empty;
                     try

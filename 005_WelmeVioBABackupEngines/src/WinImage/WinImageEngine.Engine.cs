@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
+using WelmeVio.BA.BackupEngines.FileCopy;
 using WelmeVio.BA.BackupEngines.WinImage.Controls;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
@@ -64,6 +65,11 @@ namespace WelmeVio.BA.BackupEngines.WinImage
         private int numberOfBackupsToKeep = 10;
         [Setting]
         private bool createFullCatalogue = true;
+        /// <summary>
+        /// Copies the virtual machines on cluster shared volumes, which the image can't hold.
+        /// </summary>
+        [Setting]
+        private EmbeddedFileCopyEngine csvFileCopyEngine = new EmbeddedFileCopyEngine();
 
         [NonSetting]
         private string executionKey;
@@ -230,7 +236,12 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
         public override IEmbeddedEngine[] EmbeddedEngines
         {
-            get { return new IEmbeddedEngine[0]; }
+            get
+            {
+                if (this.csvFileCopyEngine == null)
+                    this.csvFileCopyEngine = new EmbeddedFileCopyEngine();
+                return new IEmbeddedEngine[] { this.csvFileCopyEngine };
+            }
         }
 
         /// <summary>
@@ -346,10 +357,21 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                 this.mySteps.Enqueue(this.StepRansomwareScan);
             if (this.instructions.Destination.Actions.SupportsDestinationCheck)
                 this.mySteps.Enqueue(this.StepDestinationCheck);
+            bool embeddedToRun = false;
+            foreach (IEmbeddedEngine embeddedEngine in this.EmbeddedEngines)
+            {
+                if (embeddedEngine.RequiresExecution)
+                {
+                    this.mySteps.Enqueue(this.GetEmbeddedEngineStep(embeddedEngine));
+                    embeddedToRun = true;
+                }
+            }
             this.mySteps.Enqueue(this.StepPerformBackup);
             if (this.KeepBackupsEnabled)
                 this.mySteps.Enqueue(this.StepDeleteOldBackups);
             this.mySteps.Enqueue(this.StepCreateFileCatalogue);
+            if (embeddedToRun)
+                this.mySteps.Enqueue(this.StepCleanupEmbedded);
             if (this.IsForensicDataCollectionEnabled)
                 this.mySteps.Enqueue(this.StepCopyForensicsToDestination);
 
@@ -379,6 +401,47 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             base.ExecuteWorkflowSteps(skip, this.myActivities, skipSteps, BackupConditionEnum.UNHANDLED_EXCEPTION_WINIMAGE_ENGINE, ref exception);
             if (exception != null)
                 this.BackupReports.Exceptions = exception;
+        }
+
+        /// <summary>
+        /// The returned step reports false once the embedded engine has completed, and true
+        /// otherwise.
+        /// </summary>
+        private GenericStep GetEmbeddedEngineStep(IEmbeddedEngine engine)
+        {
+            return delegate(ActivityCollection root, StepCommand command)
+            {
+                bool completed = false;
+                switch (command)
+                {
+                    case StepCommand.SetupActivity:
+                        engine.SetupEngine(root, this.instructions);
+                        break;
+                    case StepCommand.SkipStep:
+                        engine.Skip(root);
+                        break;
+                    case StepCommand.RunStep:
+                        BackupReportSection[] result = engine.Execute(root, out completed);
+                        this.BackupReports.EmbeddedEnginesReports.AddBackupReportSections(result);
+                        break;
+                }
+                return !completed;
+            };
+        }
+
+        private bool StepCleanupEmbedded(ActivityCollection root, StepCommand stepCommand)
+        {
+            this.LogMethodStart();
+            if (stepCommand == StepCommand.RunStep)
+            {
+                foreach (IEmbeddedEngine engine in this.EmbeddedEngines)
+                {
+                    if (engine.RequiresExecution)
+                        engine.CleanupEmbedded();
+                }
+            }
+            this.LogMethodEnd(true);
+            return true;
         }
 
         protected bool StepLicenseCheck(ActivityCollection root, StepCommand stepCommand)
