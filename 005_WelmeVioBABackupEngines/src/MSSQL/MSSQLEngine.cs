@@ -321,13 +321,13 @@ namespace WelmeVio.BA.BackupEngines.MSSQL
 			}
 			catch (MasterTransactionalBackupsNotSupportedException ex)
 			{
-				sub.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.SQL_MASTER_TRANSACTIONAL_BACKUP_ATTEMPT, database + " - " + ex.Message, "MSSQLEngine"));
+				sub.AddCondition(new MSSQLErrorMapper().GetConditionForError(ex));
 				sub.Status = BackupReportStatus.MajorWarnings;
 			}
 			catch (Exception ex)
 			{
 				LogError(WelmeVio.Logging.ErrorLevel.Major, "BackupDatabase", database, ex);
-				sub.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.SQL_UNHANDLED_EXCEPTION, database + " - " + ex.Message, "MSSQLEngine"));
+				sub.AddCondition(new MSSQLErrorMapper().GetConditionForError(ex));
 				sub.Status = BackupReportStatus.Errors;
 			}
 			sub.FinishTime = DateTime.Now;
