@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 using WelmeVio.Settings;
 
+using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSelections;
 
 namespace WelmeVio.BA.BackupEngines.MSSQL
@@ -28,6 +29,27 @@ namespace WelmeVio.BA.BackupEngines.MSSQL
 			base.OnDeserialization(sender);
 
 			this.SetupSelections(new SelectionTypeEnum[] { SelectionTypeEnum.SQL_Database });
+		}
+
+		/// <summary>
+		/// Full database backups, and transaction log backups between them (the SQL schemes).
+		/// </summary>
+		public override BackupMethod[] BackupMethods
+		{
+			get { return new BackupMethod[] { BackupMethod.Full, BackupMethod.TLog }; }
+		}
+
+		public override BackupMode[] BackupModes
+		{
+			get { return new BackupMode[] { BackupMode.Automatic, BackupMode.Overwrite }; }
+		}
+
+		/// <summary>
+		/// The server writes each database backup to a .bak file.
+		/// </summary>
+		public override string BackupFileExtension
+		{
+			get { return ".bak"; }
 		}
 	}
 }
