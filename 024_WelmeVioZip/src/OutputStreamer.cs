@@ -96,13 +96,13 @@ namespace WelmeVio.Zip
 
 					globSync.zipProgress.IncrementFile();
 					globSync.zipProgress.IncrementBytes(itemInfo.UncompressedSize);
+					globSync.zipReport.AddFile(path, itemInfo.UncompressedSize);
 				}
 				finally
 				{
 					pipeManager.ReleasePipe(pipe);
 				}
 			}
-			globSync.zipReport.AddFile(path, input.FileInfo.Size);
 			foreach (FileCatalogueBuilderForZip builder in CatalogueBuilder)
 				builder.AddItem(input.Serial, input.Path, input.FileInfo, offset, input.IncludeInBackup);
 		}
