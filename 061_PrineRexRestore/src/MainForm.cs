@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using Binarymission.WinFormControls.BinarySmartButtonSuite;
 using WelmeVio.BA.Help;
 using WelmeVio.BA.Restore;
 using WelmeVio.PrineRex.Diagnostics.UI;

@@ -30,7 +30,7 @@ namespace SQLRestore
 			this.databaseLabel.Text = database.Name;
 			this.statusLabel.Text = database.Status.Description;
 			// Only IsOperational picks the icon; the status description never affects it.
-			this.isOperationalPictureBox.Image = ResultImages.GetImage(database.Status.IsOperational ? ResultType.Ok : ResultType.Error);
+			this.isOperationalPictureBox.Image = ResultImages.GetImage(database.Status.IsOperational ? ResultType.Success : ResultType.Failure);
 		}
 
 		///<summary>Clean up any resources being used.</summary>

@@ -184,7 +184,7 @@ namespace SQLRestore
             {
                 // General exceptions log without setting a condition, so ResultMessage then
                 // returns "Successful" even though the result is Failure.
-                condition = new BackupCondition(BackupConditionSeverity.Failure, BackupConditionEnum.SQLErr57_DatabaseInUse, exUsed.Message,
+                condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.SQL_DATABASE_IN_USE, exUsed.Message,
                     "SQLRestore");
 
                 EventLog.AlternateLog("SQLRestorePair/Restore", exUsed.ToString());

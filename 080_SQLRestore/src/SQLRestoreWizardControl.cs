@@ -42,7 +42,7 @@ namespace SQLRestore
 			Ready();
 
 			HeaderImage = Images.ResultImages.GetImage( Images.ResultType.SQLRestore );
-			currentStep.HelpLink = HelpFactory.GetHelpDictionary().Get( HelpKeys.Restore.Main.SqlRestore );
+			currentStep.HelpLink = HelpFactory.GetHelpDictionary().Get( HelpKeys.Restore.Main.sqlPointInTime );
 
 			// If the control has no parent form yet, Escape is not bound to Close.
 			Form parentForm = FoundParentForm;

@@ -35,7 +35,7 @@ namespace SQLRestore
         [LocalizedSetting]
         private static string lsWizardTitle = "PrineRex - SQL restore";
         [IgnoreLocalizedSetting]
-        private static string lsRequireRunningServerHelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Restore.Main);
+        private static string lsRequireRunningServerHelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
 
         [LocalizedSetting]
         private static string lsValidationMessageRequireRunningServer = "PrineRex requires a running server to be selected before data can be restored";
@@ -53,7 +53,7 @@ namespace SQLRestore
             this.serverSelectionContainer = serverSelectionContainer;
             InitializeComponent();
             WelmeVio.Globalization.LocalizedSettings.LocalizeControl(this, typeof(SQLStep1SelectServer));
-            this.HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Restore.Main);
+            this.HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
 
             // Both server controls share the container's SqlDb, so they list and test servers
             // through the same connection helper the later steps use.

@@ -39,7 +39,7 @@ namespace SQLRestore
         [LocalizedSetting]
         private static string lsValidationMessagePleaseSelectARestoreType = "Select one or both of the restore options to continue.";
         [NonSetting]
-        private static string lsValidationHelpPleaseSelectARestoreType = HelpFactory.GetHelpDictionary().Get(Keys.Restore.Main);
+        private static string lsValidationHelpPleaseSelectARestoreType = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
 
         private ServerSelectionContainer serverSelectionContainer;
         private System.Windows.Forms.Label masterRestoreDescriptionLabel;
@@ -93,7 +93,7 @@ namespace SQLRestore
         {
             InitializeComponent();
             WelmeVio.Globalization.LocalizedSettings.LocalizeControl(this, typeof(SQLStep2SelectBackupType));
-            this.HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Restore.Main);
+            this.HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
 
         }
         /// <summary>

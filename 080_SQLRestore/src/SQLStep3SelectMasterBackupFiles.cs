@@ -11,7 +11,6 @@ namespace SQLRestore
 	using WelmeVio.Globalization;
 	using WelmeVio.Windows.Forms;
 	using WelmeVio.Windows.Forms.Wizard;
-    using Binarymission.WinFormControls.BinarySmartButtonSuite;
 
     /// <summary>
     /// Wizard step for selecting the master database backup to restore.
@@ -92,7 +91,7 @@ namespace SQLRestore
 			InitializeComponent();
 			LocalizedSettings.LocalizeControl(this, typeof(SQLStep3SelectMasterBackupFiles));
 
-            HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main);
+            HelpLink = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
         }
 
         /// <summary>

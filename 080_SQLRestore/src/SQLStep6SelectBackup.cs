@@ -77,7 +77,7 @@ namespace SQLRestore
 			// designer defaults.
 			LocalizedSettings.LocalizeControl(this, typeof(SQLStep6SelectBackup));
 
-			HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Restore.Main.SQL);
+			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
 
 			this.serverSelectionContainer = serverSelectionContainer;
 

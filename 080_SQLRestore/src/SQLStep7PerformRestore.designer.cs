@@ -1,5 +1,4 @@
 using System;
-using Binarymission.WinFormControls.BinarySmartButtonSuite;
 using WelmeVio.Activities;
 using WelmeVio.BA.Activities.Controls;
 using WelmeVio.BA.Help;
@@ -79,7 +78,7 @@ namespace SQLRestore
 			LocalizedSettings.LocalizeControl(this, typeof(SQLStep7PerformRestore));
 			
 			//Update the Help.  This is not done in the designer, to ensure Dynamic Settings can update it.
-			HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Restore.Main.SQL);
+			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
 
             this.serverSelectionContainer = serverSelectionContainer;
 		}

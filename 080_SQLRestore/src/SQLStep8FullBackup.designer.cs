@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Binarymission.WinFormControls.BinarySmartButtonSuite;
 using WelmeVio.BA.Help;
 using WelmeVio.Globalization;
 using WelmeVio.Help;
@@ -80,7 +79,7 @@ namespace SQLRestore
 			LocalizedSettings.LocalizeControl(this, typeof(SQLStep8FullBackup));
 			
 			//Update the Help.  This is not done in the designer, to ensure Dynamic Settings can update it.
-			HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Restore.Main.SQL);
+			HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.sqlPointInTime);
             
             this.serverSelectionContainer = serverSelectionContainer;
 		}

@@ -20,6 +20,7 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupEngines.MSSQL;
 using WelmeVio.Globalization;
 using WelmeVio.DB.MSSql;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace SQLRestore
 {
@@ -72,7 +73,7 @@ namespace SQLRestore
 
 		private ActivityCollection root;
 
-		private ActivityStatus overallActivityStatus = ActivityStatus.Pending;
+		private ActivityStatus overallActivityStatus = ActivityStatus.NotStarted;
 
 		private DBRestoreProgress progress = new DBRestoreProgress();
 
@@ -516,7 +517,7 @@ namespace SQLRestore
 			SQLDirectory sQLDirectory = new SQLDirectory(this.capabilities);
 			sQLDirectory.DestinationPath = directory;
 			sQLDirectory.SetupRemoteBackups("Restore", this.GetRandomInt());
-			sQLDirectory.Actions.DestinationCheck(new DestinationCheckArgs(this.directoryLocation, BackupMode.Mirror));
+			sQLDirectory.Actions.DestinationCheck(new DestinationCheckArgs(this.directoryLocation, BackupMode.Overwrite));
 			this.maps.Add(directory, sQLDirectory);
 			return sQLDirectory.RuntimeDirectory;
 		}
@@ -600,7 +601,7 @@ namespace SQLRestore
 					{
 						if (!(item.Key != text))
 						{
-							item.End(skipped ? ActivityStatus.Skipped : (restored ? ActivityStatus.Success : ActivityStatus.Failure));
+							item.End(skipped ? ActivityStatus.Skipped : (restored ? ActivityStatus.Success : ActivityStatus.Error));
 							break;
 						}
 					}
@@ -659,7 +660,7 @@ namespace SQLRestore
 				this.AppendLog(database.Condition.AdditionalInfo);
 				this.AppendLog("********************************************");
 			}
-			ActivityStatus activityStatus = e.Success ? ActivityStatus.Success : (e.InUse ? ActivityStatus.InUse : ActivityStatus.Failure);
+			ActivityStatus activityStatus = e.Success ? ActivityStatus.Success : (e.InUse ? ActivityStatus.Warning : ActivityStatus.Error);
 			string key = database.InstanceName + database.DatabaseName;
 			lock (useActivityLock)
 			{
@@ -772,7 +773,7 @@ namespace SQLRestore
 			{
 				this.AppendLog(string.Format(lsBackupForRevertingChangesCreated01, fileName));
 			}
-			this.OnBackupForRevertingChanges(sQLRestorePair, flag ? ActivityStatus.Success : ActivityStatus.Failure);
+			this.OnBackupForRevertingChanges(sQLRestorePair, flag ? ActivityStatus.Success : ActivityStatus.Error);
 			RestoreResult restoreResult = sQLRestorePair.Restore(this.auth);
 			string message = sQLRestorePair.ResultMessage;
 			// A revert is tried only when the restore failed and a safety backup exists. On any
@@ -780,7 +781,7 @@ namespace SQLRestore
 			if (restoreResult == RestoreResult.Failure && flag)
 			{
 				bool flag2 = sQLRestorePair.RevertChanges(this.auth, fileName);
-				this.OnRevertChanges(sQLRestorePair, flag2 ? ActivityStatus.Success : ActivityStatus.Failure);
+				this.OnRevertChanges(sQLRestorePair, flag2 ? ActivityStatus.Success : ActivityStatus.Error);
 				// The safety backup file is deleted only after a successful revert. If the revert
 				// fails, the file is kept so the database can still be recovered by hand.
 				if (flag2)

@@ -29,7 +29,7 @@ namespace SQLRestore
 		/// Unless PreferredRestorePoint is set before SetRestoreOptionsNavigator runs, the search
 		/// targets the time this control was created.
 		/// </summary>
-		DateTime							preferredRestorePoint = DateTimeEx.Now;
+		DateTime							preferredRestorePoint = WelmeVio.DateTimeEx.Now;
 		bool								selected;
 
 		ServerSelectionContainer			container;
