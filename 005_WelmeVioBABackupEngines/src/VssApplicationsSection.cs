@@ -71,14 +71,28 @@ namespace WelmeVio.BA.BackupReporting
 			lock (guests)
 			{
 				components = components.Concat(new[] { String.Format(lsWriterLine, componentInfo.Caption ?? componentInfo.ComponentName, success) }).ToArray();
-				if (componentInfo.WriterId == WelmeVio.Replicator.VssFactory.WriterGuids.HyperV)
-					guests.Add(new HyperVSection.GuestInfo
-					{
-						GuestName = componentInfo.Caption ?? componentInfo.ComponentName,
-						GuestStatus = success == VssSuccessStatus.All ? GuestStatus.Succeeded : success == VssSuccessStatus.Some ? GuestStatus.Warnings : GuestStatus.Failed,
-						GranularRestoreAvailable = destinationSupportsGranularRestore,
-					});
+				if (componentInfo.WriterId == WelmeVio.Replicator.VssFactory.VssApplicationSupport.WriterGuids.HyperV)
+					guests.Add(new HyperVSection.GuestInfo(
+						componentInfo.Caption ?? componentInfo.ComponentName,
+						success == VssSuccessStatus.All ? GuestStatus.Succeeded : success == VssSuccessStatus.Some ? GuestStatus.Warnings : GuestStatus.Failed,
+						GuestSize(componentInfo),
+						destinationSupportsGranularRestore, false, false, false));
 			}
+		}
+
+		/// <summary>
+		/// The size of a guest: its files (disks, configuration) as the writer lists them.
+		/// </summary>
+		private static ulong GuestSize(IComponentInfo componentInfo)
+		{
+			ulong size = 0;
+			foreach (WriterMetadata.FileDesc file in componentInfo.Files)
+			{
+				string path = System.IO.Path.Combine(file.Path, file.FileSpec);
+				if (System.IO.File.Exists(path))
+					size += (ulong)new System.IO.FileInfo(path).Length;
+			}
+			return size;
 		}
 
 		public bool IsEmpty
