@@ -29,5 +29,13 @@ namespace WelmeVio.BA.BackupDestinations
                 new DirectoryMediaUsageInfo(path, result).Save();
             }
         }
+
+        /// <summary>
+        /// Keeps the usage of a directory whose backup is complete, the one just written included.
+        /// </summary>
+        public void Save(Path path, Result result)
+        {
+            new DirectoryMediaUsageInfo(path, result).Save();
+        }
     }
 }

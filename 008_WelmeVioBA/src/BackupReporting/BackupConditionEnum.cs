@@ -964,6 +964,9 @@ namespace WelmeVio.BA.BackupReporting
         [Description("The VSS timeout is currently set to a low value. Increasing the timeout could help to avoid some VSS issues. Click the Solution link for help on changing the setting.")]
         VSS_TIMEOUT_IS_LESS_THAN_RECOMMENDED = 965,
 
+        [Description("A WMI property needed for the Hyper-V backup does not exist")]
+        WmiPropertyDoesNotExists = 966,
+
         #endregion ----- VSS High-level Errors  0x80042000-0x800423FF -----
 
         #region ----- Legacy NTBACKUP possible converted error codes  1000-1299 -----
@@ -2049,6 +2052,9 @@ namespace WelmeVio.BA.BackupReporting
         /// </summary>
         [Description("Unknown rsync error")]
         RSYNC_UNKNOWN_ERROR = 3399,
+
+        [Description("The Rsync engine is not supported")]
+        RsyncUnsupportedWarning = 3398,
         #endregion ----- RSYNC ERRORS AND WARNINGS -----
 
         #region ----- ZIP ERROR DETAILS  4000-4019 -----
@@ -2133,6 +2139,18 @@ namespace WelmeVio.BA.BackupReporting
 
         [Description("Duplicate serial numbers found in the catalogue repository. Please remove the offending catalogue(s).")]
         ZIP_CATALOGUE_DUPLICATE_SERIAL = 4026,
+        [Description("The data descriptor at the end of a damaged file in the zip backup was not found")]
+        ZipRootDescriptor = 4027,
+
+        [Description("A data descriptor in the zip backup is damaged")]
+        ZipDataDescriptor = 4028,
+
+        [Description("The data of a file in the zip backup is damaged")]
+        ZipDataError = 4029,
+
+        [Description("One or more files of the most recent backup catalogue were not found; they are not in this backup")]
+        FilesNotPresentInLastBackup = 4030,
+
         #endregion ----- ZIP ERROR DETAILS  4000-4019 -----
 
         #region ----- TAPE DRIVE ERROR DETAILS  4100 - 4112  -----
@@ -2270,6 +2288,8 @@ namespace WelmeVio.BA.BackupReporting
 
         [Description("Cannot mount your iSCSI Target")]
         ISCSI_CANNOT_MOUNT = 4600,
+        [Description("The partition of the iSCSI target could not be found")]
+        ISCSIFailedToGetPartition = 4601,
         #endregion ----- ISCSI  4600-4699 -----
 
         #region ----- CLUSTER SHARED VOLUMES 4700-4799 -----

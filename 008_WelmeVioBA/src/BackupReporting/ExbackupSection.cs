@@ -374,6 +374,17 @@ namespace WelmeVio.BA.BackupReporting
 		public string CompletionCode;
 		public int ShowImageAgainstMailbox;
 
+		/// <summary>
+		/// The image the report shows against a mailbox (ShowImageAgainstMailbox): none, the
+		/// export tool's user/port failure, or a backup error.
+		/// </summary>
+		public static class BackupSelectionResultImage
+		{
+			public const int None = 0;
+			public const int UserportFailureError = 1;
+			public const int BackupError = 2;
+		}
+
 		public ExbackupMailboxResult()
 		{
 			this.Name = String.Empty;

@@ -390,5 +390,110 @@ namespace WelmeVio.IO
                 return drive != null && drive.IsReady ? drive.DriveFormat : string.Empty;
             }
         }
+
+        /// <summary>
+        /// Whether Windows mounts new volumes by itself (the mount manager's NoAutoMount is not
+        /// set); true where the value is absent.
+        /// </summary>
+        public static bool GetAutoMount()
+        {
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\mountmgr"))
+            {
+                object value = key == null ? null : key.GetValue("NoAutoMount");
+                return value == null || Convert.ToInt32(value) == 0;
+            }
+        }
+
+        /// <summary>
+        /// Reads a disk's attributes: whether it is online, and whether it is online and writable.
+        /// </summary>
+        public static void ParseDiskAttributes(DISK_ATTRIBUTE attributes, out bool online, out bool onlineAndWritable)
+        {
+            online = (attributes & DISK_ATTRIBUTE.Offline) == 0;
+            onlineAndWritable = online && (attributes & DISK_ATTRIBUTE.ReadOnly) == 0;
+        }
+
+        /// <summary>
+        /// The number of partitions WMI reports on the disk of the device ID (\\.\PHYSICALDRIVE2);
+        /// 0 where WMI knows no such disk, or, unless throwOnError, cannot be asked.
+        /// </summary>
+        public static uint GetNumberOfPartitions(string driveDeviceID, bool throwOnError)
+        {
+            try
+            {
+                using (var searcher = new System.Management.ManagementObjectSearcher("SELECT DeviceID, Partitions FROM Win32_DiskDrive"))
+                {
+                    foreach (System.Management.ManagementObject disk in searcher.Get())
+                    {
+                        using (disk)
+                        {
+                            if (string.Equals((string)disk["DeviceID"], driveDeviceID, StringComparison.OrdinalIgnoreCase))
+                                return Convert.ToUInt32(disk["Partitions"]);
+                        }
+                    }
+                }
+                return 0;
+            }
+            catch (Exception) when (!throwOnError)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Whether Windows data deduplication is enabled on the volume (given by its root, e.g.
+        /// "E:\"); false where the deduplication feature is not installed.
+        /// </summary>
+        public static bool IsVolumeDeduplicated(string volumeRoot)
+        {
+            string volume = volumeRoot.TrimEnd('\\');
+            try
+            {
+                var scope = new System.Management.ManagementScope(@"root\Microsoft\Windows\Deduplication");
+                using (var searcher = new System.Management.ManagementObjectSearcher(scope, new System.Management.ObjectQuery("SELECT Volume, Enabled FROM MSFT_DedupVolume")))
+                {
+                    foreach (System.Management.ManagementObject dedupVolume in searcher.Get())
+                    {
+                        using (dedupVolume)
+                        {
+                            string name = ((string)dedupVolume["Volume"] ?? string.Empty).TrimEnd('\\');
+                            if (string.Equals(name, volume, StringComparison.OrdinalIgnoreCase))
+                                return (bool)dedupVolume["Enabled"];
+                        }
+                    }
+                }
+                return false;
+            }
+            catch (System.Management.ManagementException e) when (e.ErrorCode == System.Management.ManagementStatus.InvalidNamespace || e.ErrorCode == System.Management.ManagementStatus.InvalidClass)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Mounts the volume at the mount point (e.g. "X:\") also in a new empty folder under the
+        /// temporary folder, and returns that folder.
+        /// </summary>
+        public static string AssignToTempDir(string mountPoint)
+        {
+            string volumeName = GetVolumeNameFromMountPoint(mountPoint);
+            string tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vol" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(tempDir);
+            if (string.IsNullOrEmpty(volumeName) || !Assign(volumeName, tempDir))
+            {
+                Directory.Delete(tempDir);
+                throw new IOException("The volume at " + mountPoint + " could not be mounted in " + tempDir, Marshal.GetHRForLastWin32Error());
+            }
+            return tempDir;
+        }
+
+        /// <summary>
+        /// Undoes AssignToTempDir: removes the volume's mount point in the folder and the folder.
+        /// </summary>
+        public static void UnassignTempDir(string mountPoint, string tempDir)
+        {
+            Unassign(GetVolumeNameFromMountPoint(mountPoint), tempDir);
+            Directory.Delete(tempDir);
+        }
     }
 }

@@ -73,6 +73,29 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 		[Setting]
 		public bool RewindInNextBackupIfAppend = true;
 
+		/// <summary> The tape is retensioned (wound to its end and back) before the backup </summary>
+		[Setting]
+		public bool Retension = false;
+
+		/// <summary>
+		/// Writes the drive's device name and what it reports of the tape in it (size, room left,
+		/// block size, partitions, write protection), for the support files.
+		/// </summary>
+		public void ReportDriveCapabilities(System.IO.TextWriter writer)
+		{
+			writer.WriteLine("Drive: {0} ({1})", DriveName, SymbolicName);
+			using (global::WelmeVio.Tape.Tape tape = new global::WelmeVio.Tape.Tape(SymbolicName))
+			{
+				tape.Open();
+				global::WelmeVio.Tape.TapeParameters parameters = tape.GetMediaParameters();
+				writer.WriteLine("Capacity: {0}", parameters.Capacity);
+				writer.WriteLine("Remaining: {0}", parameters.Remaining);
+				writer.WriteLine("Block size: {0}", parameters.BlockSize);
+				writer.WriteLine("Partitions: {0}", parameters.PartitionCount);
+				writer.WriteLine("Write protected: {0}", parameters.WriteProtected != 0);
+			}
+		}
+
 		public DirectTapeDrive(EngineCapabilities engineCapabilities, IHowExecuteOptions howToTestOptions)
 			: base(engineCapabilities, howToTestOptions)
 		{

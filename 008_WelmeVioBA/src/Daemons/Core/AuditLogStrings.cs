@@ -16,6 +16,9 @@ namespace WelmeVio.BA.Daemons.Core
 		[LocalizedSetting, LocalizedSettingVerification(LocalizedSettingVerificationType.NumberOfArguments)]
 		public static string lsDeleteJob = "Job '{0}' with key '{1}' deleted";
 
+		[LocalizedSetting, LocalizedSettingVerification(LocalizedSettingVerificationType.NumberOfArguments)]
+		public static string lsBackupJobStarted = "Job '{0}' with key '{1}' started (run {2})";
+
 		static AuditLogStrings()
 		{
 			LocalizedSettings.Load(typeof(AuditLogStrings));
