@@ -106,7 +106,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
                                    , System.Runtime.Serialization.StreamingContext  context) : base(info, context) { }
 
         public override BackupEngineType BackupEngineType {
-            get { return BackupEngineType.CryptoSafeGuard; }
+            get { return BackupEngineType.CryptoScannerEngine; }
         }
 
         public override SystemDrawing.Image
@@ -175,7 +175,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
         public override void ExecuteWorkflow(bool skip) {
             // Reading BackupReports here creates the lazily built reports object if no step has
             // touched it yet.
-            ExecuteWorkflowSteps(skip, myActivities, mySteps, BackupReporting.BackupConditionEnum.BackupRansomwareScanTotalSummary, ref BackupReports.Exceptions);
+            ExecuteWorkflowSteps(skip, myActivities, mySteps, BackupReporting.BackupConditionEnum.RANSOMWARE_DETECTION_UNEXPECTED_ERROR, ref BackupReports.Exceptions);
         }
 
         public override void SetupEngine(BackupSchemes.RuntimeInstance         runtimeInstance
@@ -370,12 +370,12 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
             if (!IsLicensed(true, _destination)) {
                 // Returning false here reports that the license step failed to the workflow that
                 // runs the steps.
-                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.LICENSE_NOLICENSE_ERROR, string.Empty, string.Empty));
+                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.RANSOMWARE_UNLICENSED, string.Empty, string.Empty));
                 returnValue = false;
             }
             // check if warning timer is still active
             else if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.CSGSupport)) {
-                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.LICENSE_SUNSETING_WARNING, string.Empty, string.Empty));
+                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.RANSOMWARE_EXPIRY_WARNING, string.Empty, string.Empty));
             }
 
             // BackupCare warnings are added whether or not the licence check passed.
