@@ -280,7 +280,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 	    public override void ExecuteWorkflow(bool skip)
 		{
-			ExecuteWorkflowSteps(skip, myActivities, mySteps, BackupConditionEnum.ZipStepCompleted, ref BackupReports.Exceptions);
+			ExecuteWorkflowSteps(skip, myActivities, mySteps, BackupConditionEnum.UNHANDLED_EXCEPTION_ZIP_ENGINE, ref BackupReports.Exceptions);
 		}
 
 		public override SelectionsCollection CreateSelections()
@@ -1880,7 +1880,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						backupSelection.Log = sel.Summary;
 						selSec.BackupSelection = backupSelection;
 
-						selSec.SelectionDataType = sel.Key.StartsWith(@"\\") ? DataType.Network : DataType.LocalHardDisk;
+						selSec.SelectionDataType = sel.Key.StartsWith(@"\\") ? DataType.NetworkFiles : DataType.LocalFiles;
 						
 						BackupReports.ZipReport.Add(selSec);
 
@@ -2672,7 +2672,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
             Filter filterPartsApplicableToDirectoriesAtTopLevel = Filter.False;
             foreach (FileExclusionSelection exclSel in exclusions.Exclusions)
             {
-                ITraverserSelection selection = new WildcardSelection(exclSel).TranslatePath(copyManager.TranslatePath);
+                WildcardSelection selection = new WildcardSelection(exclSel).TranslatePath(copyManager.TranslatePath);
                 Filter exclFilter = selection.Filter;
                 if (exclSel.IsApplicableToFilesAndFolders)
                     filterPartsApplicableToDirectoriesAtTopLevel |= exclFilter;
@@ -3044,7 +3044,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					}
 					else
 					{
-                        return FileCatalogue.FileCatalogue.MediumType.Hd;
+                        return FileCatalogue.FileCatalogue.MediumType.Local;
 					}
 				}
 			}
