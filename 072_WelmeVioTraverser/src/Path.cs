@@ -106,6 +106,8 @@ namespace WelmeVio.Traverser
 		public const char NO_DRIVE_LETTER = '\0';
 
 		const string LongPrefix = @"\\?\";
+		/// <summary>The prefix (\\?\) that makes Windows take the rest of a path literally.</summary>
+		public const string ParsingDisablingPrefix = LongPrefix;
 		const string LongUncPrefix = @"\\?\UNC\";
 		const string CygdrivePrefix = "/cygdrive/";
 

@@ -26,6 +26,30 @@ namespace WelmeVio.Replicator
         /// With clearAcl the old access rules go too, and the new owner gets full control. Any
         /// failure throws a SecurityException.
         /// </summary>
+        /// <summary>
+        /// Grants the account this process runs as the rights on the directory (and what it holds)
+        /// while the action runs on it, then takes that grant away again; rights held before stay.
+        /// </summary>
+        public static void TemporarilyAllowRightsToPerformAction(Path directory, FileSystemRights rights, Action<Path> action)
+        {
+            DirectoryInfo info = new DirectoryInfo(directory.LogicalPath);
+            FileSystemAccessRule rule = new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, rights,
+                InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow);
+            DirectorySecurity security = info.GetAccessControl();
+            security.AddAccessRule(rule);
+            info.SetAccessControl(security);
+            try
+            {
+                action(directory);
+            }
+            finally
+            {
+                security = info.GetAccessControl();
+                security.RemoveAccessRuleSpecific(rule);
+                info.SetAccessControl(security);
+            }
+        }
+
         public static void TakeOwnership(Path path, bool clearAcl, string newOwnerName = null)
         {
             try
