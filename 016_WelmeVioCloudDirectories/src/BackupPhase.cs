@@ -7,6 +7,7 @@ namespace WelmeVio.CloudDirectories
     internal enum BackupPhase : int
     {
         RetrySkippedFilesInBatch = 0,
-        ReportSkippedFiles = 1
+        ReportSkippedFiles = 1,
+        BackupProtectedRootFoldersContents = 2
     }
 }

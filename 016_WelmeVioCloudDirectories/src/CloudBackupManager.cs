@@ -45,7 +45,7 @@ namespace WelmeVio.CloudDirectories
             var originalRootPath = originalRoot.GetPath();
             var originalVolumePath = pathReverseTranslator(originalRootPath);
             var backupVolumeRelativePath = BackupVolumeRelativePath(originalVolumePath);
-            EventLog.LogDebugVerbose("BackupTraverserItems", $"Traverser path: {traverserPath} , Original volume: {originalVolumePath}, shadow volume: {originalRootPath} , backupVolumeRelativePath: {backupVolumeRelativePath}");
+            Logging.EventLog.LogDebugVerbose("BackupTraverserItems", $"Traverser path: {traverserPath} , Original volume: {originalVolumePath}, shadow volume: {originalRootPath} , backupVolumeRelativePath: {backupVolumeRelativePath}");
 
             // For each earlier backup, takes the subdirectory at the same volume-relative path as
             // the baseline for matching. Duplicates by DirectoryHash are dropped so identical
@@ -103,12 +103,12 @@ namespace WelmeVio.CloudDirectories
         /// </summary>
         async Task DownloadDeletedItems(CancellationToken cancellationToken, BackupIdentifier backupId, IEnumerable<DownloadTask> downloadTasks, Path tempFolderPath = null)
         {
-            EventLog.AlternateLog("CloudBackupManager.Options", $"UseBackupStreams: {Options.UseBackupStreams}");
-            EventLog.AlternateLog("CloudBackupManager.Options", $"TakeOwnership:    {Options.TakeOwnership}");
-            EventLog.AlternateLog("CloudBackupManager.Options", $"OverWrite:        {Options.OverWrite}");
-            EventLog.AlternateLog("CloudBackupManager.Options", $"UpdateOnly:       {Options.UpdateOnly}");
-            EventLog.AlternateLog("CloudBackupManager.Options", $"CopyAttributes:   {Options.CopyAttributes}");
-            EventLog.AlternateLog("CloudBackupManager.Options", $"UseBackupWrite:   {Options.UseBackupWrite}");
+            Logging.EventLog.AlternateLog("CloudBackupManager.Options", $"UseBackupStreams: {Options.UseBackupStreams}");
+            Logging.EventLog.AlternateLog("CloudBackupManager.Options", $"TakeOwnership:    {Options.TakeOwnership}");
+            Logging.EventLog.AlternateLog("CloudBackupManager.Options", $"OverWrite:        {Options.OverWrite}");
+            Logging.EventLog.AlternateLog("CloudBackupManager.Options", $"UpdateOnly:       {Options.UpdateOnly}");
+            Logging.EventLog.AlternateLog("CloudBackupManager.Options", $"CopyAttributes:   {Options.CopyAttributes}");
+            Logging.EventLog.AlternateLog("CloudBackupManager.Options", $"UseBackupWrite:   {Options.UseBackupWrite}");
 
             // The retain-until dates are fetched only while the field is null, so repeated calls
             // reuse the first result until the reset after a successful root-object check.
@@ -117,7 +117,7 @@ namespace WelmeVio.CloudDirectories
                 _prevRetainUntilDates = (await GetRetainUntilDateArrayForBackup(backupId, cancellationToken, false)).Item1;
                 if (_prevRetainUntilDates?.Length > 0)
                 {
-                    EventLog.LogDebug("CloudBackupManager", $"RetainUntilDates: {string.Join("; ", _prevRetainUntilDates)}");
+                    Logging.EventLog.LogDebug("CloudBackupManager", $"RetainUntilDates: {string.Join("; ", _prevRetainUntilDates)}");
                 }
             }
 

@@ -118,7 +118,7 @@ namespace WelmeVio.CloudDirectories
       if (eki == null)
       {
         eventLog.OnNext("The key is invalid");
-        return Maybe.Nothing<Key>();
+        return Maybe<Key>.Nothing;
       }
 
       // Sync and the object-lock check only run when key creation is allowed; any failure here
@@ -136,7 +136,7 @@ namespace WelmeVio.CloudDirectories
           LoggingHelper.LogError(ex);
           eventLog.OnNext($"Error occurred while synchronizing key: {ex.Message}");
 
-          return Maybe.Nothing<Key>();
+          return Maybe<Key>.Nothing;
         }        
       }
 
@@ -156,7 +156,7 @@ namespace WelmeVio.CloudDirectories
         LoggingHelper.LogError(ex);
         eventLog.OnNext($"Error occurred while decrypting key: {ex.Message}");
 
-        return Maybe.Nothing<Key>();
+        return Maybe<Key>.Nothing;
       }
     }
 
@@ -220,7 +220,7 @@ namespace WelmeVio.CloudDirectories
       if (!generateKeyIfNotThere)
       {
         eventLog.OnNext("No key found and not required to generate one");
-        return Maybe.Nothing<Key>();
+        return Maybe<Key>.Nothing;
       }
 
       eventLog.OnNext("No key found: generating new key");

@@ -147,7 +147,7 @@ namespace WelmeVio.CloudDirectories
         {
             factoryInvoked = false;
             if (_cache == null) throw new InvalidOperationException(string.Format("{0} is null", nameof(_cache)));
-            if (metadata.ObjectExists() == false) throw new InvalidOperationException("UNEXPECTED METADATA");
+            if (CloudHelper.ObjectExists(metadata) == false) throw new InvalidOperationException("UNEXPECTED METADATA");
             if ((metadata.IsNotOrphan ?? false) == false) throw new InvalidOperationException("UNEXPECTED IsNotOrphan");
             var defaultT = GetDefault();
             T newT;
@@ -282,7 +282,7 @@ namespace WelmeVio.CloudDirectories
                     cancellationToken.ThrowIfCancellationRequested();
                     if (_coordinator.Container.IsListObjectsAsyncSupported)
                     {
-                        await _coordinator.ListChunkHashes(cancellationToken, listVersionsIfPresent ? ListObjectsAsyncKind.ListObjectVersion : ListObjectsAsyncKind.ListObject, true, (h, metadata) =>
+                        await _coordinator.ListChunkHashes(cancellationToken, listVersionsIfPresent ? ListObjectsAsyncKind.ListVersionsIfPresent : ListObjectsAsyncKind.Default, true, (h, metadata) =>
                         {
                             cancellationToken.ThrowIfCancellationRequested();
                             // Default hashes are skipped but still counted for progress.
@@ -307,7 +307,7 @@ namespace WelmeVio.CloudDirectories
                             if (metadata.Size < 0)
                             {
                                 invalidChunksCount++;
-                                LoggingHelper.LogDebug(this, string.Format("INVALID CHUNK (LIST): {0}:{1}:{2}", invalidChunksCount, h, metadata.VersionId.VersionIdToString()));
+                                LoggingHelper.LogDebug(this, string.Format("INVALID CHUNK (LIST): {0}:{1}:{2}", invalidChunksCount, h, CloudProperties.VersionIdToString(metadata.VersionId)));
                                 metadata = metadata.WithSize(0);
                             }
 
@@ -325,7 +325,7 @@ namespace WelmeVio.CloudDirectories
                                 if (metadata.Size == 0)
                                 {
                                     zeroChunksCount++;
-                                    LoggingHelper.LogDebug(this, string.Format("ZERO CHUNK (LIST): {0}:{1}:{2}", zeroChunksCount, h, metadata.VersionId.VersionIdToString()));
+                                    LoggingHelper.LogDebug(this, string.Format("ZERO CHUNK (LIST): {0}:{1}:{2}", zeroChunksCount, h, CloudProperties.VersionIdToString(metadata.VersionId)));
                                 }
                                 // Low priority keeps any entry another caller has already added.
                                 Add(h, metadata, ChunkHashesCacheAddPriority.Low);

@@ -82,7 +82,7 @@ namespace WelmeVio.CloudDirectories
 
                 if (version >= LatestVersion)
                 {
-                    chunkIdAndInfo.ChunkId.WriteToBinary(bw, writeHash: false);
+                    chunkIdAndInfo.ChunkId.WriteToBinary(bw, allContent: false);
                 }
             }
         }
@@ -135,7 +135,7 @@ namespace WelmeVio.CloudDirectories
                 }
                 else
                 {
-                    chunkId = ChunkIdentifier.ReadFromBinary(br, readHash: false);
+                    chunkId = ChunkIdentifier.ReadFromBinary(br, allContent: false);
                 }
 
                 // The chunk index comes from the read order, so entries must stay in the order

@@ -144,7 +144,7 @@ namespace WelmeVio.CloudDirectories
             bw.Write(FileInfo.ActualSize);
             if (version >= 7)
             {
-                ChunkId.WriteToBinary(bw, writeHash: false);
+                ChunkId.WriteToBinary(bw, allContent: false);
             }
         }
 
@@ -234,7 +234,7 @@ namespace WelmeVio.CloudDirectories
 
             if (version >= 7)
             {
-                chunkId = ChunkIdentifier.ReadFromBinary(br, readHash: false);
+                chunkId = ChunkIdentifier.ReadFromBinary(br, allContent: false);
 
                 // Versions 8 to 10 hold one extra 64-bit field that is skipped.
                 if (version > 7 && version <= 10)
@@ -243,10 +243,8 @@ namespace WelmeVio.CloudDirectories
                 }
             }
 
-            // FileAttributesEx.Encrypted is passed on every record regardless of the stored
-            // attributes.
             return new CloudFileRecord(fn, new FileInfo(size, actualSize, mtime, ctime, fileAttributes, reparsePointTag,
-                                                        null, FileAttributesEx.Encrypted),
+                                                        FileAttributesEx.None),
                                        isCompact, numberOfHardLinks, fid, chunkId, fileUpdateId, ignoreSizeIfLesss);
         }
 

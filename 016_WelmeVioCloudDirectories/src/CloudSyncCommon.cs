@@ -97,9 +97,9 @@ namespace WelmeVio.CloudDirectories
 
         public Func<ChunkHash> GetHashFunc(ChunkAndInfo chunkAndInfo)
         {
-            // The hash is taken from the chunk stream with leaveIdentical set, so the stream is
+            // The hash is taken from the whole chunk stream (the hasher rewinds it), so the stream is
             // meant to stay usable for upload.
-            return () => _coordinator.FileStreamer.ComputeHash(chunkAndInfo.ChunkStream, leaveIdentical: true);
+            return () => _coordinator.FileStreamer.ComputeHash(chunkAndInfo.ChunkStream);
         }
 
         public Func<ChunkHash, CancellationToken, Task<ChunkIdentifier>> GetSyncChunkFunc(ChunkAndInfo chunkAndInfo, TransferStats2 fileStats)

@@ -545,7 +545,7 @@ namespace WelmeVio.CloudDirectories
         /// </summary> 
         private CloudTraverser AddSubdirectory(Path.Component dirName, FileIdentifier fileId, ChunkIdentifier chunkId, CancellationToken cancellationToken)
         {
-            return DeleteSubdirectory(dirName).ModifySubdirectories(ts => ts.StartWith(new CloudTraverser(GetPath() / dirName, FileInfo.DirectoryAt(DateTimeEx.UtcNow), fileId, chunkId, _coordinator, cancellationToken)));
+            return DeleteSubdirectory(dirName).ModifySubdirectories(ts => ts.Prepend(new CloudTraverser(GetPath() / dirName, FileInfo.DirectoryAt(DateTimeEx.UtcNow), fileId, chunkId, _coordinator, cancellationToken)));
         }
 
         /// <summary>
@@ -567,7 +567,7 @@ namespace WelmeVio.CloudDirectories
         /// </summary> 
         private CloudTraverser AddFile(Path.Component fileName, FileInfo fileInfo, bool isCompact, ChunkIdentifier chunkId)
         {
-            return DeleteFile(fileName).ModifyFiles(fs => fs.StartWith(new CloudFileRecord(fileName, fileInfo, isCompact, FileIdentifier.Default, chunkId)));
+            return DeleteFile(fileName).ModifyFiles(fs => fs.Prepend(new CloudFileRecord(fileName, fileInfo, isCompact, FileIdentifier.Default, chunkId)));
         }
 
         /// <summary>
@@ -667,7 +667,7 @@ namespace WelmeVio.CloudDirectories
             {
                 return ts.Any((t) => t.GetName() == dirName) ?
                     cTime.HasValue ? ts.Select((t) => t.GetName() == dirName ? t.WithTimes(DateTimeEx.UtcNow, cTime.Value) : t) : ts
-                    : ts.StartWith(new CloudTraverser(GetPath() / dirName, cTime.HasValue ? FileInfo.DirectoryAt(DateTimeEx.UtcNow, cTime.Value) : FileInfo.DirectoryAt(DateTimeEx.UtcNow), _coordinator));
+                    : ts.Prepend(new CloudTraverser(GetPath() / dirName, cTime.HasValue ? FileInfo.DirectoryAt(DateTimeEx.UtcNow, cTime.Value) : FileInfo.DirectoryAt(DateTimeEx.UtcNow), _coordinator));
             });
         }
 
@@ -687,7 +687,7 @@ namespace WelmeVio.CloudDirectories
         public CloudTraverser EnsureDirectoryExistsAtPath(Path path, DateTime? cTime = default(DateTime?))
         {
             var t = this;
-            foreach (var a in path.AncestorsFromRoot)
+            foreach (var a in Enumerable.Range(1, Math.Max(0, path.Components.Count - 1)).Select(n => Path.RelativeFromComponents(path.Components.Take(n))))
             {
                 t = t.AddDirectoryAtPathIfNotThere(a);
             }
@@ -727,10 +727,10 @@ namespace WelmeVio.CloudDirectories
             else
             {                
                 var dirTask = ((await CloudDirectoryRecord).Synchronise(_fileId, cancellationToken, stats));
-                // The record's own task is placed first with StartWith, so r[0] (taken by
+                // The record's own task is placed first with Prepend, so r[0] (taken by
                 // FirstOrDefault) is this directory's identifier. The remaining results only make
                 // sure the subdirectories have been uploaded.
-                var subTasks = (await GetCloudDirectories()).Select((t) => t.Synchronise(cancellationToken, stats)).StartWith(dirTask);
+                var subTasks = (await GetCloudDirectories()).Select((t) => t.Synchronise(cancellationToken, stats)).Prepend(dirTask);
                 var r = await Task.WhenAll(subTasks);
                 chunkId = r.FirstOrDefault();
                 

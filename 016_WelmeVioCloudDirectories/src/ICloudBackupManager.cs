@@ -244,7 +244,7 @@ namespace WelmeVio.CloudDirectories
         /// <summary>
         /// Settable, so changes take effect for operations started after the assignment.
         /// </summary>
-        Options Options { get; set; }
+        Replicator.Options Options { get; set; }
 
         Task<bool> CatalogueExistsInContainer(BackupIdentifier id, CancellationToken cancellationToken);
 
