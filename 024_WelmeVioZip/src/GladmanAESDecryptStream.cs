@@ -21,14 +21,14 @@ namespace WelmeVio.Zip
         {
             // The engine is started by whoever decrypts (ZipFile starts it once); reading
             // without it is an error of the caller.
-            GladmanWrapper.Engine(0);
+            Aes engine = GladmanWrapper.Engine(0);
             WinZipAesCrypto crypto = WinZipAesCrypto.FromSalt(password, salt);
             if (crypto.GeneratedPV[0] != passwordVerifier[0] || crypto.GeneratedPV[1] != passwordVerifier[1])
                 throw new BadPasswordException("The password does not match the encrypted file.");
             this.innerStream = innerStream;
             this.remaining = length;
             mac = new HMACSHA1(crypto.MacKey);
-            ctr = new WinZipAesCtr(crypto.CipherKey);
+            ctr = new WinZipAesCtr(engine, crypto.CipherKey);
         }
 
         public override int Read(byte[] buffer, int offset, int count)

@@ -24,6 +24,14 @@ namespace WelmeVio.Zip.Crypto
             }
         }
 
+        /// <summary>
+        /// Counter mode on an AES context already set up for ECB without padding.
+        /// </summary>
+        public WinZipAesCtr(SymmetricAlgorithm engine, byte[] key)
+        {
+            aes = engine.CreateEncryptor(key, null);
+        }
+
         public void Transform(byte[] buffer, int offset, int count)
         {
             for (int i = 0; i < count; i++)
