@@ -37,6 +37,7 @@ using WelmeVio.UserId;
 using DateTime = WelmeVio.DateTimeEx;
 using Path = WelmeVio.Traverser.Path;
 using EventLog = WelmeVio.Logging.EventLog;
+using Activity = WelmeVio.Activities.Activity;
 
 namespace WelmeVio.Restore
 {
@@ -97,7 +98,7 @@ namespace WelmeVio.Restore
 		public static readonly string PublicFolderRestoreDirectoryName = @"PublicFolders";
 		private static TimeSpan ssActivityUpdateInterval = TimeSpan.FromSeconds(2);
 		public MailboxRestorer(RestoreSelections selections)
-			: base(selections, selections.Traverser)
+			: base(selections)
 		{
 			mailboxJobRestoreInfo = MailboxJobRestoreInfo.LoadFromSerializedData(selections.Traverser.FileCatalogue.ExchangeMetadataXML);
 			RestoreDestination = new OriginalRestoreDestination();
@@ -126,7 +127,7 @@ namespace WelmeVio.Restore
 		/// Archives are staged in a local temp directory only when no inner restorer has already
 		/// extracted them; otherwise the inner restorer's restored paths are used directly.
 		/// </summary>
-		private bool CopyPstToTempDirBeforeImport { get { return innerRestorer == null; } }
+		private bool CopyPstToTempDirBeforeImport { get { return InnerRestorer == null; } }
 
 		private ExbackupWrapper ExbackupWrapper {
 			get {
@@ -197,12 +198,12 @@ namespace WelmeVio.Restore
 		/// them.
 		/// </summary>
 		protected override void PreRestoreHook() {
-			if (innerRestorer == null) return;
-			innerRestorer.Restore();
+			if (InnerRestorer == null) return;
+			InnerRestorer.Restore();
 		}
 
 		protected override void PostRestoreHook() {
-			if (innerRestorer == null) return;
+			if (InnerRestorer == null) return;
 			try {
 				// Failure to delete the temp directory is ignored so cleanup never changes the
 				// restore outcome.
@@ -220,7 +221,7 @@ namespace WelmeVio.Restore
 					foreach (RestoreTask task in Tasks) {
 						MailboxRestoreTask mrt = task as MailboxRestoreTask;
 						foreach (var pst in mrt.MatchingOutputs) {
-							var f = new FileInfo(pst.PstPath);
+							var f = new System.IO.FileInfo(pst.PstPath);
 							size += (ulong)f.Length;
 							items += 1;
 						}
@@ -551,10 +552,10 @@ namespace WelmeVio.Restore
 					OnItemRestored(Path.Empty, (ulong)++mailboxesRestored);
 				} catch (NoItemsProcessedException) {
 					OnLogMessage(lsLOG_NoItemsFound);
-					taskOutcome = TreeReplicator.TaskOutcome.NotRequired;
+					taskOutcome = TreeReplicator.TaskOutcome.MinorWarnings;
 				} catch (ItemsFailedToRestoreException) {
 					OnLogMessage(lsLOG_SomeItemsRestored);
-					taskOutcome = TreeReplicator.TaskOutcome.Failure2;
+					taskOutcome = TreeReplicator.TaskOutcome.MajorWarnings;
 				} catch (Exception ex) {
 					OnLogMessage(string.Format(lsLOG_Error01, ex.Message));
 					taskOutcome = TreeReplicator.TaskOutcome.Failed;
@@ -638,10 +639,10 @@ namespace WelmeVio.Restore
 							}
 						} catch (NoItemsProcessedException) {
 							OnLogMessage(lsLOG_NoItemsFound);
-							taskOutcome = TreeReplicator.TaskOutcome.NotRequired;
+							taskOutcome = TreeReplicator.TaskOutcome.MinorWarnings;
 						} catch (ItemsFailedToRestoreException) {
 							OnLogMessage(lsLOG_SomeItemsRestored);
-							taskOutcome = TreeReplicator.TaskOutcome.Failure2;
+							taskOutcome = TreeReplicator.TaskOutcome.MajorWarnings;
 						} catch (System.Reflection.TargetInvocationException ex) {
 							OnLogMessage(string.Format(lsLOG_Error01, ex.InnerException != null ? ex.InnerException.Message : ex.Message));
 							taskOutcome = TreeReplicator.TaskOutcome.Failed;
@@ -760,13 +761,13 @@ namespace WelmeVio.Restore
 						si.LogMemoryUsage = false;
 						si.StartDate = mailboxSel.MinDateTime;
 						si.EndDate = mailboxSel.MaxDateTime;
-						// The archive format chosen for the job picks the MAPI loading mode;
-						// unknown formats fall back to 64-bit.
+						// The archive format chosen for the job picks the MAPI the import loads:
+						// Exchange MAPI writes the Exchange ANSI archives, Outlook MAPI the others.
 						switch (mailboxJobRestoreInfo.PSTFormat) {
-							case TargetPSTFormat.Exchange2000PST: si.MapiType = MAPILoadingType.MapiLoading32Bit; break;
-							case TargetPSTFormat.Exchange2010PST: si.MapiType = MAPILoadingType.MapiLoading64Bit; break;
-							case TargetPSTFormat.Exchange2007PST: si.MapiType = MAPILoadingType.MapiLoading32BitUnicode; break;
-							default: si.MapiType = MAPILoadingType.MapiLoading64Bit; break;
+							case TargetPSTFormat.ExchangeANSI: si.MapiType = MAPILoadingType.Exchange; break;
+							case TargetPSTFormat.OutlookUnicode: si.MapiType = MAPILoadingType.Outlook; break;
+							case TargetPSTFormat.OutlookANSI: si.MapiType = MAPILoadingType.Outlook; break;
+							default: si.MapiType = MAPILoadingType.Exchange_Outlook; break;
 						}
 						si.WriteMode = WriteMode.Overwrite;
 						si.DeleteOriginalFromServer = false;

@@ -163,7 +163,7 @@ namespace WelmeVio.Restore.HyperV
 
             if (guestId.IsNullOrWhiteSpace())
             {
-                LogError(ErrorLevel.Permanent, "", "guestId is empty!");
+                LogError(ErrorLevel.Error, "", "guestId is empty!");
                 LogMethodEnd(false);
                 return false;
             }
@@ -415,7 +415,7 @@ namespace WelmeVio.Restore.HyperV
                         }
                         catch (Exception ex)
                         {
-                            EventLog.LogError(ErrorLevel.Permanent, "VMRRManager", "", "Recover", ex);
+                            EventLog.LogError(ErrorLevel.Error, "VMRRManager", "", "Recover", ex);
                             if (ex is ApplicationException) throw;
                             throw new ApplicationException(lsCannotCreateGuest, ex);
                         }
@@ -423,7 +423,7 @@ namespace WelmeVio.Restore.HyperV
                         {
                             if (!didSucceed)
                             {
-                                LogError(ErrorLevel.Permanent, "", "VMRR preparation failed - cleaning up");
+                                LogError(ErrorLevel.Error, "", "VMRR preparation failed - cleaning up");
                                 // On failure, cleanup waits 30 seconds before ending backup
                                 // access.
                                 System.Threading.Thread.Sleep(30000);
@@ -439,7 +439,7 @@ namespace WelmeVio.Restore.HyperV
                                     }
                                     catch (Exception ex)
                                     {
-                                        LogError(ErrorLevel.Permanent, "", "Recover:FailureDuringEndAccess", ex);
+                                        LogError(ErrorLevel.Error, "", "Recover:FailureDuringEndAccess", ex);
                                     }
 
                                     if (!rootDir.IsNullOrWhiteSpace() && System.IO.Directory.Exists(rootDir))
@@ -450,7 +450,7 @@ namespace WelmeVio.Restore.HyperV
                                         }
                                         catch (Exception ex)
                                         {
-                                            LogError(ErrorLevel.Permanent, "", "Failed deleting folder '{0}'".FormatWith(rootDir), ex);
+                                            LogError(ErrorLevel.Error, "", "Failed deleting folder '{0}'".FormatWith(rootDir), ex);
                                         }
                                     }
 
@@ -458,7 +458,7 @@ namespace WelmeVio.Restore.HyperV
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogError(ErrorLevel.Permanent, "", "Recover:FailureDuringCleanup", ex);
+                                    LogError(ErrorLevel.Error, "", "Recover:FailureDuringCleanup", ex);
                                 }
                             }
                         }
@@ -501,7 +501,7 @@ namespace WelmeVio.Restore.HyperV
             catch (Exception ex)
             {
                 newGuestName = string.Empty;
-                LogError(ErrorLevel.Permanent, "", "", ex);
+                LogError(ErrorLevel.Error, "", "", ex);
                 if (ex is ApplicationException)
                     throw;
             }
@@ -645,7 +645,7 @@ namespace WelmeVio.Restore.HyperV
                             }
                             else
                             {
-                                LogError(ErrorLevel.Permanent, "1", "Hyper-V VM start request for '{0}' has failed with code {1}.".FormatWith(guestInfo.NewGuestName, result));
+                                LogError(ErrorLevel.Error, "1", "Hyper-V VM start request for '{0}' has failed with code {1}.".FormatWith(guestInfo.NewGuestName, result));
                             }
                         }
                         else
@@ -753,7 +753,7 @@ namespace WelmeVio.Restore.HyperV
             foreach (VSSInterop.WriterMetadata.Component component in writerMetadataCollection.Components)
             {
                 if (component.WriterId == Replicator.VssFactory.VssApplicationSupport.WriterGuids.HyperV
-                    && component.ComponentName.EqualWithInvariantCultureIgnoringCase(guestId))
+                    && StringHelper.EqualWithInvariantCultureIgnoringCase(component.ComponentName, guestId))
                 {
                     component.AllFiles.Where(fd => !VSSInterop.WriterMetadata.FileDesc.FilterOutFilesCreatedDuringBackup || !fd.IsCreatedDuringBackup)
                         .ForAll(fd => result.Add(System.IO.Path.Combine(fd.Path, fd.FileSpec)));
@@ -1088,7 +1088,7 @@ namespace WelmeVio.Restore.HyperV
                     }
                     catch (Exception ex)
                     {
-                        LogError(ErrorLevel.Permanent, "", "Failed to unmount '{0}'".FormatWith(mountable.OriginalSourceString), ex);
+                        LogError(ErrorLevel.Error, "", "Failed to unmount '{0}'".FormatWith(mountable.OriginalSourceString), ex);
                         exceptions.Add(ex);
                     }
                 }
@@ -1170,7 +1170,7 @@ namespace WelmeVio.Restore.HyperV
                     }
 
                     vssRestore.PreRestore();
-                    vssRestore.SetFileRestoreStatus(component, VSSInterop.VssSuccessStatus.ok);
+                    vssRestore.SetFileRestoreStatus(component, VSSInterop.VssSuccessStatus.All);
                     vssRestore.PostRestore();
                 }
             }
@@ -1317,7 +1317,7 @@ namespace WelmeVio.Restore.HyperV
                 }
                 catch (IOException ex)
                 {
-                    LogError(ErrorLevel.Permanent, "", "Failed deleting file '{0}'".FormatWith(guestFile), ex);
+                    LogError(ErrorLevel.Error, "", "Failed deleting file '{0}'".FormatWith(guestFile), ex);
                 }
             }
 
@@ -1329,7 +1329,7 @@ namespace WelmeVio.Restore.HyperV
                 }
                 catch (IOException ex)
                 {
-                    LogError(ErrorLevel.Permanent, "", "Failed deleting directory '{0}'".FormatWith(guestInfo.ConfigurationDirectory), ex);
+                    LogError(ErrorLevel.Error, "", "Failed deleting directory '{0}'".FormatWith(guestInfo.ConfigurationDirectory), ex);
                 }
             }
 
@@ -1344,7 +1344,7 @@ namespace WelmeVio.Restore.HyperV
             }
             catch (Exception ex)
             {
-                LogError(ErrorLevel.Permanent, "", "Failed to locate '{0}' using '{1}'".FormatWith("HyperVRoot", guestInfo.ConfigurationDirectory), ex);
+                LogError(ErrorLevel.Error, "", "Failed to locate '{0}' using '{1}'".FormatWith("HyperVRoot", guestInfo.ConfigurationDirectory), ex);
             }
         }
 
@@ -1369,7 +1369,7 @@ namespace WelmeVio.Restore.HyperV
                 }
                 catch (IOException ex)
                 {
-                    LogError(ErrorLevel.Permanent, "", "Failed deleting empty directory '{0}'".FormatWith(vmrrRootToCheckAndDelete), ex);
+                    LogError(ErrorLevel.Error, "", "Failed deleting empty directory '{0}'".FormatWith(vmrrRootToCheckAndDelete), ex);
                 }
             }
             else
@@ -1396,7 +1396,7 @@ namespace WelmeVio.Restore.HyperV
                     // including ".xml". It is compared against a name whose extension has already
                     // been removed.
                     string newGuestName = string.Format(@"{0}-BackupSnapshot.xml", guestId);
-                    if (oldGuestName.EqualWithInvariantCultureIgnoringCase(newGuestName))
+                    if (StringHelper.EqualWithInvariantCultureIgnoringCase(oldGuestName, newGuestName))
                     {
                         // The id is read from inside the file, because the file name does not
                         // carry it.
@@ -1441,7 +1441,7 @@ namespace WelmeVio.Restore.HyperV
             catch (Exception ex)
             {
                 EventLog.AlternateLog("VMRRManager", "Failed taking ownership of '{0}' : '{1}'".FormatWith(logicalPath, ex.Message));
-                EventLog.LogError(ErrorLevel.Permanent, "VMRRManager", "TakeOwnership", "", ex);
+                EventLog.LogError(ErrorLevel.Error, "VMRRManager", "TakeOwnership", "", ex);
                 result = false;
             }
             return result;
@@ -1475,7 +1475,7 @@ namespace WelmeVio.Restore.HyperV
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.Permanent, "VMRRManager", "", "Cannot get name for SID {0}.".FormatWith(wellKnownSIDStringForVirtMachinesGroup), ex);
+                EventLog.LogError(ErrorLevel.Error, "VMRRManager", "", "Cannot get name for SID {0}.".FormatWith(wellKnownSIDStringForVirtMachinesGroup), ex);
             }
         }
 
@@ -1639,8 +1639,8 @@ namespace WelmeVio.Restore.HyperV
                 if (!HyperVHelper.ValidatePlannedSystem(plannedSystem, out validationErrors,
                     rapidRecoverySettings.GuestFilesMap, rapidRecoverySettings.GuestFilesCreatedDuringBackupMap))
                 {
-                    EventLog.LogError(ErrorLevel.Permanent, "ImportGuestInPlace", "", string.Format("Imported guest has {0} validation errors.", validationErrors.Count()));
-                    EnumerableEx.ForAll<string>(validationErrors, error => EventLog.LogError(ErrorLevel.Permanent, "ImportGuestInPlace", "", error));
+                    EventLog.LogError(ErrorLevel.Error, "ImportGuestInPlace", "", string.Format("Imported guest has {0} validation errors.", validationErrors.Count()));
+                    EnumerableEx.ForAll<string>(validationErrors, error => EventLog.LogError(ErrorLevel.Error, "ImportGuestInPlace", "", error));
                 }
 
                 restoredVM = HyperVHelper.RealizePlannedSystem(plannedSystem);
@@ -1664,7 +1664,7 @@ namespace WelmeVio.Restore.HyperV
                 }
                 catch (Exception exDestroy)
                 {
-                    EventLog.LogError(ErrorLevel.Permanent, "ImportGuestInPlace", "", "Failed to destroy planned system", exDestroy);
+                    EventLog.LogError(ErrorLevel.Error, "ImportGuestInPlace", "", "Failed to destroy planned system", exDestroy);
                 }
                 if (ex is ApplicationException) throw;
                 throw new ApplicationException(lsCannotCreateGuest, ex);
@@ -1984,7 +1984,7 @@ namespace WelmeVio.Restore.HyperV
                     }
                     catch (IOException ex)
                     {
-                        LogError(ErrorLevel.Permanent, "SE1", "Symlink", ex);
+                        LogError(ErrorLevel.Error, "SE1", "Symlink", ex);
                     }
                 }
 
@@ -2011,7 +2011,7 @@ namespace WelmeVio.Restore.HyperV
                 }
                 catch (IOException ex)
                 {
-                    LogError(ErrorLevel.Permanent, "SE1", "Symlink", ex);
+                    LogError(ErrorLevel.Error, "SE1", "Symlink", ex);
                     throw;
                 }
             }
