@@ -8,13 +8,11 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.CloudCity.Destinations;
-using WelmeVio.BA.CloudCity.ControlPanels;
 using WelmeVio.BA.Core;
 using WelmeVio.BA.Properties;
 using WelmeVio.Config;
 using WelmeVio.Custom;
 using WelmeVio.Settings;
-using WelmeVio.Settings.ModuleSettings;
 using FC = WelmeVio.FileCatalogue.Controls.Tree;
 using FR = WelmeVio.FolderRestore;
 

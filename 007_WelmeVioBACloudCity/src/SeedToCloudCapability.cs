@@ -1,5 +1,4 @@
 using WelmeVio.Core.CapabilitiesManagement;
-using WelmeVio.Core.Checklist;
 
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.CloudCity.Destinations;

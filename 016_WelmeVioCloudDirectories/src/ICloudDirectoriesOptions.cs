@@ -21,7 +21,8 @@ namespace WelmeVio.CloudDirectories
         /// </summary>
         Default = 0,
         Backup = 1,
-        Restore = 2
+        Restore = 2,
+        Destination = 3
     }
 
     public interface IGeneralOptions

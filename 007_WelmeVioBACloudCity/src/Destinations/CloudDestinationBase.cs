@@ -20,12 +20,9 @@ using WelmeVio.CloudDirectories;
 using WelmeVio.BackupEncryption.Destination;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Diagnostics;
-using WelmeVio.BA.CommonUI;
 using WelmeVio.Config;
-using WelmeVio.BA.ControlPanelXmlRPC;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BackupEncryption.ErrorHandling;
-using WelmeVio.BA.CloudCity.ErrorHandling;
 using WelmeVio.BA.CloudCity.Schemes;
 using WelmeVio.BA.Licensing;
 using WelmeVio.Cloud.Exceptions;
@@ -887,7 +884,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 // For some reasons container reads state of backup container Azure immutability (retention) policy. 
                 // If State is unlocked - it reports, that Immutability (ObjectLock) is NOT supported by backup destination, but in fact it actually configured
                 // Because immutability policy (retention policy) can be activated but not locked - https://docs.microsoft.com/en-us/rest/api/storageservices/set-blob-immutability-policy#Request_Body
-                var status = await container.CheckObjectLockConfiguration(cancellationToken, checkIfObjectLockSupported: true);
+                var status = await container.CheckObjectLockConfiguration(cancellationToken, null, readOnly: true);
 
                 // Any status other than not configured turns immutability on, including lock
                 // states that are not locked.
@@ -1116,7 +1113,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 {
                     try
                     {
-                        checkStatus = await container.CheckObjectLockConfiguration(cancellationToken, dest?.ImmutabilityRetentionDays, checkIfObjectLockSupported: true);
+                        checkStatus = await container.CheckObjectLockConfiguration(cancellationToken, dest?.ImmutabilityRetentionDays, readOnly: true);
                         if(checkStatus == ObjectLockCheckStatus.InconsistentState)
                         {
                             report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LOCKED_WITHOUT_RETENTION, category: Category ));
@@ -1211,7 +1208,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 {
                     try
                     {
-                        chunksFolderFound = !await CloudHelper.IsFolderEmptyAsync(CloudProperties.ChunksPrefix, container, cancellationToken, ICanGetCloudImmutabilitySettingsExtensions.IsImmutabilityEnabled(dest) ? ListObjectsAsyncKind.HierarchyAndDeleted : ListObjectsAsyncKind.Hierarchy);
+                        chunksFolderFound = !await CloudHelper.IsFolderEmptyAsync(CloudProperties.ChunksPrefix, container, cancellationToken, ICanGetCloudImmutabilitySettingsExtensions.IsImmutabilityEnabled(dest) ? ListObjectsAsyncKind.ListVersionsIfPresent : ListObjectsAsyncKind.Default);
                     }
                     catch(Exception e)
                     {

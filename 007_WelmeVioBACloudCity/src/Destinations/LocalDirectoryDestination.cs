@@ -6,39 +6,19 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.Settings;
 using WelmeVio.Traverser;
 using WelmeVio.Async;
-using WelmeVio.Progress;
-using WelmeVio.BA.BackupReports;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.BackupFilesData;
-using WelmeVio.Core.Exceptions;
 using WelmeVio.Custom;
-using WelmeVio.Tools;
-using WelmeVio.Progress.Common;
 using WelmeVio.BA.Core;
-using WelmeVio.BA.Shared;
-using WelmeVio.Incomplete;
-using WelmeVio.FileSystem.Fat;
 using WelmeVio.Replicator;
-using WelmeVio.FileSystem;
-using WelmeVio.FileSystem.Inspection;
-using WelmeVio.FileSystem.Alliance;
-using WelmeVio.Ftp;
 using WelmeVio.Functional;
 using WelmeVio.IO;
 using WelmeVio.BA.BackupDestinations.Fixed.Controls;
-using WelmeVio.FileSystem.Protection;
-using WelmeVio.WindowsFileSecurityControl;
 using WelmeVio.Windows.Forms;
-using WelmeVio.Wizard;
-using WelmeVio.BA.BackupMedia;
 using WelmeVio.FileCatalogue;
-using WelmeVio.Html;
-using WelmeVio.Windows.Forms.Api;
 
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.CloudCity.Destinations;
 using WelmeVio.Cloud;
-using WelmeVio.Linq;
 
 namespace WelmeVio.BA.CloudCity.Destinations
 {
