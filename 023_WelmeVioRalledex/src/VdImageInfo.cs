@@ -42,7 +42,7 @@ namespace WelmeVio.Ralledex
             try 
 	        {	        
 		        WmiWin32Volume wmiVol = new WmiWin32Volume(this.VolumeId);
-                wmiVol.GetDiskNumber(ref diskIndex, ref partIndex);
+                wmiVol.GetDiskNumber(out diskIndex, out partIndex);
 	        }
 	        catch 
 	        {

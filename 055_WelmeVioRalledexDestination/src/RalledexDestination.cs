@@ -661,7 +661,7 @@ namespace WelmeVio.RalledexDestination {
 
                 RalledexDestinationCapability ralledexCapability;
                 var defaultVirtualSizeGB = ConfigHelper.GetPropertyAsULong("Ralledex", "DefaultVirtualSizeGB", 100 );
-                VirtualSize = StorageSizeUnitConverter.ToBytesFrom( defaultVirtualSizeGB, StorageSizeUnit.Gigabyte );
+                VirtualSize = StorageSizeUnitConverter.ToBytesFrom( defaultVirtualSizeGB, StorageSizeUnit.GB );
                 if (CapabilityRegistry<object>.GetCapability(this.InnerDestination, out ralledexCapability)) {
                     FingerprintingMode = RalledexDestinationHelper.Default.GetConfiguredDefaultValue("DefaultFingerprintingMode", ralledexCapability.DefaultFingerprintingMode);
                     Compression = RalledexDestinationHelper.Default.GetConfiguredDefaultValue("DefaultCompressionType", ralledexCapability.DefaultCompression);
@@ -809,9 +809,9 @@ namespace WelmeVio.RalledexDestination {
             }
             // The multiplication happens in ulong and wraps silently on overflow, because the code
             // is not in a checked context.
-            ulong maxVirtalDriveSizeGB = StorageSizeUnitConverter.Convert(3 * virtualSpaceSize, StorageSizeUnit.Byte, StorageSizeUnit.Gigabyte,true);
+            ulong maxVirtalDriveSizeGB = StorageSizeUnitConverter.Convert(3 * virtualSpaceSize, StorageSizeUnit.Byte, StorageSizeUnit.GB,true);
 
-            return StorageSizeUnitConverter.ToBytesFrom(ConfigHelper.GetPropertyAsULong("Ralledex", "MaxVirtualSizeGB", maxVirtalDriveSizeGB), StorageSizeUnit.Gigabyte);
+            return StorageSizeUnitConverter.ToBytesFrom(ConfigHelper.GetPropertyAsULong("Ralledex", "MaxVirtualSizeGB", maxVirtalDriveSizeGB), StorageSizeUnit.GB);
         }
 
         /// <summary>
@@ -825,15 +825,15 @@ namespace WelmeVio.RalledexDestination {
           attributes.Password = Password;
           // Convert.ToUInt32 throws OverflowException if the gigabyte count does not fit in 32
           // bits.
-          attributes.LogicalQuota = Convert.ToUInt32(StorageSizeUnitConverter.BytesToXInt(VirtualSize, StorageSizeUnit.Gigabyte, true));
+          attributes.LogicalQuota = Convert.ToUInt32(StorageSizeUnitConverter.BytesToXInt(VirtualSize, StorageSizeUnit.GB, true));
           attributes.FingerpringMode = ConfigHelper.GetPropertyAsEnum("Ralledex","FingerprintingMode",FingerprintingMode);
           attributes.Compression = ConfigHelper.GetPropertyAsEnum("Ralledex", "Compression", Compression);
           attributes.Encryption = ConfigHelper.GetPropertyAsEnum("Ralledex", "Encryption", Encryption);
           if (ConfigHelper.HasProperty("Ralledex", "LowMemoryMode")) {
               bool lowMemoryMode = ConfigHelper.GetPropertyAsBool("Ralledex", "LowMemoryMode");
               attributes.LowMemoryMode = lowMemoryMode ?
-                                          LowMemoryMode.Allow :
-                                          LowMemoryMode.Ignore;
+                                          LowMemoryMode.Enabled :
+                                          LowMemoryMode.Disabled;
           }
 
             return attributes;
@@ -933,19 +933,19 @@ namespace WelmeVio.RalledexDestination {
                 
                 if (base.SupportsDestinationCheck) {
                     report = base.DestinationCheck(medium, mode, destinationCheckMode);                    
-                    if (report.Status == BackupReporting.BackupReportStatus.Failed) {
+                    if (report.Status == BackupReporting.BackupReportStatus.Errors) {
                         return report;
                     }
                 }
                 else {
                     report = new BackupReporting.DestinationCheckSection();
-                    report.Status = BackupReporting.BackupReportStatus.Ok;
+                    report.Status = BackupReporting.BackupReportStatus.Success;
                 }
 
                 // The condition code argument is not used. Every failure is recorded as
                 // DataContainerNotAccessible.
                 Action<BackupReporting.BackupConditionEnum, Exception> autoFailAction = (errroCode, e) => {
-                    report.Status = BackupReporting.BackupReportStatus.Failed;
+                    report.Status = BackupReporting.BackupReportStatus.Errors;
                     report.AddUnsuccessful(_dest.FileSystemPath);
                     report.AddException(BackupReporting.BackupConditionEnum.DataContainerNotAccessible, e);
                 };
@@ -966,12 +966,12 @@ namespace WelmeVio.RalledexDestination {
                     // system marks the report failed.
                     if (!fsExists) {
                         report.AddUnsuccessful( _dest.FileSystemWorkingPath);
-                        report.Status = BackupReporting.BackupReportStatus.Failed;
+                        report.Status = BackupReporting.BackupReportStatus.Errors;
                     }
                 }
                 
                 // This relies on Failed being ordered above every passing status.
-                if (report.Status < BackupReporting.BackupReportStatus.Failed) { // only if PASSED
+                if (report.Status < BackupReporting.BackupReportStatus.Errors) { // only if PASSED
                     DoMount(true,report);
                 }
                 return report;
@@ -994,7 +994,7 @@ namespace WelmeVio.RalledexDestination {
                         EventLog.LogUnhandledException(_dest._loggingCategory, "1", e);
                         foreach (BackupReporting.BackupReportSection section in mReport) {
                             string headline = LocalizedEnums.ToString(BackupReporting.BackupConditionEnum.BackupDestinationNotAccessible) + " : " + _dest.FileSystemPath;
-                            section.AddCondition(new BackupReporting.BackupCondition(BackupReporting.BackupConditionSeverity.Error, BackupReporting.BackupConditionEnum.BackupDestinationNotAccessible, headline, e.Message));
+                            section.AddCondition(new BackupReporting.BackupCondition(BackupReporting.BackupConditionSeverity.Critical, BackupReporting.BackupConditionEnum.BackupDestinationNotAccessible, headline, e.Message));
                         }
                     }
                 }
@@ -1109,7 +1109,7 @@ namespace WelmeVio.RalledexDestination {
 
                     base.Helper_WinImage_AddMediaAlmostFullConditionIfRequired(result);
 
-                    result.Status = BackupReporting.BackupReportStatus.Ok;
+                    result.Status = BackupReporting.BackupReportStatus.Success;
                 }
                 catch (Exception e)
                 {
@@ -1165,7 +1165,7 @@ namespace WelmeVio.RalledexDestination {
                     // reduced-to is the physical size.
                     result.LocalizedStrings["lsBackupLocation"] = ("</strong>" + string.Format(lsBackupDataDetailsTotal, "<strong>" + SimpleByteSizeFormatter.FormatSize(result.Used) + "</strong>", "<strong>" + SimpleByteSizeFormatter.FormatSize(fsInfo.PhysicalSize) + "</strong>" ).Replace("\n", "<br/>") + "<strong>");
 
-                    result.Status = BackupReporting.BackupReportStatus.Ok;                    
+                    result.Status = BackupReporting.BackupReportStatus.Success;                    
                 }
                 catch (Exception e)
                 {

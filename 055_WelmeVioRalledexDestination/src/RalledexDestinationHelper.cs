@@ -136,9 +136,9 @@ namespace WelmeVio.RalledexDestination
 
             slResult = sm.GetFileSystemInfo(fsId, out fsInfo);
             Default.LogSLResultIFError(slResult, "Failed getting details for file system '{0}'.", path);
-            if (slResult.Successfull && fsInfo.HealthState != HealthState.OK)
+            if (slResult.Successfull && fsInfo.HealthState != HealthState.Healthy)
             {
-                if (fsInfo.HealthState == HealthState.NeedsCheck)
+                if (fsInfo.HealthState == HealthState.NeedsRepair)
                 {
                     Default.LogError(ErrorLevel.Critical, "", "File system needs repair", string.Format("File system '{0}' needs repair.", fsId.ToString()));
                     // Starts the check with both flags set. The call returns before the check
@@ -175,7 +175,7 @@ namespace WelmeVio.RalledexDestination
                             if (!slResult.Successfull)
                                 break;
 
-                            synchronousOperationInProgress = fsInfo.HealthState == HealthState.CheckScanning || fsInfo.HealthState == HealthState.CheckRepairing;
+                            synchronousOperationInProgress = fsInfo.HealthState == HealthState.CheckingIntegrity || fsInfo.HealthState == HealthState.BeingRepaired;
                             if (synchronousOperationInProgress)
                                 Default.LogDebug(string.Format("File system check/repair status: \"{0}\" ({1}), Stage {2} of {3}, Progress: {4}{5}",
                                                 fsInfo.OperationProgressInfo.OperationDescription,
@@ -500,7 +500,7 @@ namespace WelmeVio.RalledexDestination
             IVdAttributes vdAttributes = new VdAttributes(RalledexDestination.RalledexVirtualDiskImageName);
             vdAttributes.VDiskSize = RalledexLimits.MinVirtualDiskImageSizeBytes;
             vdAttributes.Removable = GetPropertyAsEnumOrNull<VdRemovable>("Ralledex", "VDRemovable");
-            vdAttributes.SectorSize = GetPropertyAsEnum<VdSectorSize>("Ralledex", "VDSectorSize", VdSectorSize._512Byte);
+            vdAttributes.SectorSize = GetPropertyAsEnum<VdSectorSize>("Ralledex", "VDSectorSize", VdSectorSize.Sector512B);
 
             return vdAttributes;
         }

@@ -127,7 +127,7 @@ namespace WelmeVio.RalledexDestination
             txtPassword.Text = _dest.Password;
             txtConfirmPassword.Text = _dest.Password;
             txtPath.Text = _dest.RelativePath;
-            VirtualSizeUpDown.Value = StorageSizeUnitConverter.BytesToXInt(_dest.VirtualSize, StorageSizeUnit.Gigabytes, true);
+            VirtualSizeUpDown.Value = StorageSizeUnitConverter.BytesToXInt(_dest.VirtualSize, StorageSizeUnit.GB, true);
             // The setters above raise change events that set HasChanged. It is reset here so that
             // a freshly loaded panel does not count as edited.
             HasChanged = false;
@@ -184,7 +184,7 @@ namespace WelmeVio.RalledexDestination
             if (txtPath.Visible)
                 _dest.RelativePath = txtPath.Text;
             if (VirtualSizeUpDown.Visible)
-                _dest.VirtualSize = StorageSizeUnitConverter.ToBytesFrom(Convert.ToUInt64(VirtualSizeUpDown.Value), StorageSizeUnit.Gigabytes);
+                _dest.VirtualSize = StorageSizeUnitConverter.ToBytesFrom(Convert.ToUInt64(VirtualSizeUpDown.Value), StorageSizeUnit.GB);
 
             base.SaveMe();
         }

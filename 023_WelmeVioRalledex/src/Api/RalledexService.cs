@@ -63,7 +63,7 @@ namespace WelmeVio.Ralledex.Api
             }
             catch (Exception e)
             {
-                EventLog.LogError(ErrorLevel.Normal, "Ralledex", "", "Exception", e);
+                EventLog.LogError(ErrorLevel.Medium, "Ralledex", "", "Exception", e);
                 this.Successfull = false;
             }
 

@@ -12,13 +12,13 @@ namespace WelmeVio.Ransomware.Facades.Logging
 
         public void Log(string message)
         {
-            EventLog.LogEvent(EventLevel.Important, Category, message);
+            EventLog.LogEvent(EventLevel.Info, Category, message);
         }
 
         public void LogError(string message, Exception exception = null)
         {
-            // Errors are written at alert level with an empty third argument.
-            EventLog.LogError(ErrorLevel.Alert, Category, string.Empty, message, exception);
+            // Errors are written at critical level with an empty third argument.
+            EventLog.LogError(ErrorLevel.Critical, Category, string.Empty, message, exception);
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using Rijndael = WelmeVio.Security.Cryptography.Rijndael;
 
 namespace WelmeVio.ConfigTransfer.Management
 {

@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using HttpClientFactory = WelmeVio.Web.HttpClientFactory;
 
 namespace WelmeVio.ConfigTransfer.Web
 {
