@@ -507,7 +507,7 @@ namespace WelmeVio.BA.Restore
 
                     if (bitLocker.LockStatus == LockStatus.Locked)
                     {
-                        var result = bitLocker.UnlockWithPassphrase(passwordDest.EncryptionPassword);
+                        bitLocker.UnlockWithPassphrase(passwordDest.EncryptionPassword);
                     }
                 }
                 catch (Exception ex)

@@ -90,7 +90,7 @@ namespace WelmeVio.Restore
                 {
                     const int ERROR_PATH_NOT_FOUND = 3;
                     OnStartTask(task);
-                    OnError(task.Path, new FileReplicationRestoreError(TreeReplicator.ErrorEventType.TaskSourceMissing, ERROR_PATH_NOT_FOUND));
+                    OnError(task.Path, new RestoreErrors.FileReplicationRestoreError(TreeReplicator.ErrorEventType.TaskSourceMissing, ERROR_PATH_NOT_FOUND));
                     OnEndTask(task, TreeReplicator.TaskOutcome.Failed);
                     continue;
                 }

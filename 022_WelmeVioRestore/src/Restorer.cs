@@ -443,7 +443,7 @@ namespace WelmeVio.Restore
         /// </summary>
         protected void HandleErrorEntry(TreeReplicator.ErrorEventType eventType, Path path1, Maybe<Path> mPath2, int errorCode)
         {
-            OnError(path1, new FileReplicationRestoreError(eventType, errorCode));
+            OnError(path1, new RestoreErrors.FileReplicationRestoreError(eventType, errorCode));
         }
         #endregion
     }

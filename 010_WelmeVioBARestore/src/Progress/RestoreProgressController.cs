@@ -977,8 +977,8 @@ namespace WelmeVio.BA.Restore.Progress
             // failed file. An empty path is never treated as a repeat.
             if (path.IsEmpty || !(text == lastFailedItemPath))
             {
-                FileReplicationRestoreError fileReplicationRestoreError = restoreError as
-                FileReplicationRestoreError;
+                WelmeVio.Restore.RestoreErrors.FileReplicationRestoreError fileReplicationRestoreError = restoreError as
+                WelmeVio.Restore.RestoreErrors.FileReplicationRestoreError;
                 if (restoreOptions.OverwriteFileType == OverwriteFileType.overwriteExisting ||
                 restoreOptions.OverwriteFileType == OverwriteFileType.overwriteNewer)
                 {

@@ -166,7 +166,7 @@ namespace PrineRexRestore.Sources.Controls
             // PleaseInsertNasForm
             // 
             this.BackColor = System.Drawing.Color.White;
-            this.ButtonSelection = WelmeVio.Windows.Forms.Components.BannerFormType.BufferSkip;
+            this.ButtonSelection = WelmeVio.Windows.Forms.Components.BannerFormType.BtnOkCancelCustom;
             this.CancelButtonText = lsCancelButtonText;
             this.ClientSize = new System.Drawing.Size(500, 334);
             this.Controls.Add(this.nasOptionsControl1);
@@ -207,11 +207,11 @@ namespace PrineRexRestore.Sources.Controls
                 }
             }
 
-            // The custom button is labelled "Abort restore", so it maps to Cancel, which aborts
+            // The custom button is labelled "Abort restore", so it maps to Abort, which aborts
             // the whole restore.
             if (e.buttonClicked == BannerFormType.Custom)
             {
-                resultResponse = ResponseType.Cancel;
+                resultResponse = ResponseType.Abort;
             }
 
             // The cancel button is labelled "Skip" and skips only this backup.

@@ -190,17 +190,17 @@ namespace PrineRexRestore.Sources.Controls
 		{
 			if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.BtnCustom)
 			{
-				resultResponse = ResponseType.SearchCancelled;
+				resultResponse = ResponseType.Abort;
 			}
 
 			if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.BtnOk)
 			{
-				resultResponse = ResponseType.UserInformed;
+				resultResponse = ResponseType.Retry;
 			}
 
 			if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.BtnCancel)
 			{
-				resultResponse = ResponseType.UserSkipped;
+				resultResponse = ResponseType.Skip;
 			}
 		}
 
