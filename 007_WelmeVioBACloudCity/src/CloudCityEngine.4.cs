@@ -61,7 +61,7 @@ namespace WelmeVio.BA.CloudCity
 
             // A status of Skipped or worse is already final before anything runs. Returning here
             // leaves the report as it is and touches no cloud storage.
-            if (reportSection.Status >= BackupStatus.Skipped)
+            if (reportSection.Status >= BackupReportStatus.Skipped)
             {
                 return;
             }
@@ -247,7 +247,7 @@ namespace WelmeVio.BA.CloudCity
                             // A max skipped cancel must already have marked the report Skipped or
                             // worse. If it has not, the job would carry on as if the copy had
                             // succeeded, so this is raised as an internal error instead.
-                            if (reportSection.Status < BackupStatus.Skipped)
+                            if (reportSection.Status < BackupReportStatus.Skipped)
                             {
                                 throw new InvalidOperationException("maxSkipped related error not found");
                             }
@@ -276,7 +276,7 @@ namespace WelmeVio.BA.CloudCity
                     }
 
                     // create the recovery section if applicable
-                    if (!cancellationToken.IsCancellationRequested && reportSection.Status < BackupStatus.Skipped)
+                    if (!cancellationToken.IsCancellationRequested && reportSection.Status < BackupReportStatus.Skipped)
                     {
                         ConfigureRecoverSection();
 
@@ -322,14 +322,14 @@ namespace WelmeVio.BA.CloudCity
                 }
 
                 // cleanup old backups before we return
-                if (!cancellationToken.IsCancellationRequested && reportSection.Status < BackupStatus.Skipped && !skipCleanupForIncompleteTopLevelSync)
+                if (!cancellationToken.IsCancellationRequested && reportSection.Status < BackupReportStatus.Skipped && !skipCleanupForIncompleteTopLevelSync)
                 {
                     await PerformCleanup(cbm, cancellationToken, reportSection, swBackupTotalTimer.Elapsed);
                 }
 
                 // A cancelled or skipped job that got here without an exception still has to mark
                 // every copy as failed.
-                if (cancellationToken.IsCancellationRequested || reportSection.Status >= BackupStatus.Skipped)
+                if (cancellationToken.IsCancellationRequested || reportSection.Status >= BackupReportStatus.Skipped)
                 {
                     _copyManager.Value.SetAllFailed();
                 }
@@ -409,7 +409,7 @@ namespace WelmeVio.BA.CloudCity
             CloudCitySection reportSection,
             CancellationToken cancellationToken)
         {
-            if (reportSection.Status >= BackupStatus.Skipped)
+            if (reportSection.Status >= BackupReportStatus.Skipped)
             {
                 return;
             }
@@ -419,7 +419,7 @@ namespace WelmeVio.BA.CloudCity
             Activity act = _myActivities[BackupMetadataKey];
             if (cancellationToken.IsCancellationRequested)
             {
-                act.End(ActivityStatus.Canceled);
+                act.End(ActivityStatus.Cancelled);
                 return;
             }
 
@@ -432,7 +432,7 @@ namespace WelmeVio.BA.CloudCity
 
                 cancellationToken.ThrowIfCancellationRequested();
                 UpdateBackupProgress(cbm.Progress);
-                act.End(ActivityStatus.Completed);
+                act.End(ActivityStatus.Success);
             }
             catch (Exception ex)
             {
@@ -605,13 +605,13 @@ namespace WelmeVio.BA.CloudCity
 
             if (result)
             {
-                act.End(ActivityStatus.Completed);
+                act.End(ActivityStatus.Success);
             }
             else
             {
                 if (IsJobDependent && !cancellationToken.IsCancellationRequested)
                 {
-                    act.End(ActivityStatus.Failed);
+                    act.End(ActivityStatus.Error);
                 }
                 else
                 {
@@ -657,9 +657,9 @@ namespace WelmeVio.BA.CloudCity
             try
             {
                 Activity generateCatalogueActivity = _myActivities[GenerateCatalogueKey];
-                if (cancellationToken.IsCancellationRequested || reportSection.Status >= BackupStatus.Skipped)
+                if (cancellationToken.IsCancellationRequested || reportSection.Status >= BackupReportStatus.Skipped)
                 {
-                    generateCatalogueActivity.End(ActivityStatus.NotRun);
+                    generateCatalogueActivity.End(ActivityStatus.Skipped);
                     return;
                 }
 
@@ -704,7 +704,7 @@ namespace WelmeVio.BA.CloudCity
                         this.AddInvalidSpaceDotSyntaxWarningToLogSection(BackupReportSection, fileCatalogueBuilder.InvalidPaths, fileCatalogueBuilder.InvalidPathsTruncated, BackupConditionSeverity.LogOnly);
                     }
 
-                    generateCatalogueActivity.End(ActivityStatus.Completed);
+                    generateCatalogueActivity.End(ActivityStatus.Success);
                 }
                 catch (Exception ex)
                 {

@@ -315,11 +315,11 @@ namespace WelmeVio.BA.CloudCity
                     // A cancelled run is not marked Failed. The activity was already ended by
                     // EndActivityOnException, or it is left for the cancellation path to handle.
                     if( !cancellationToken.IsCancellationRequested )
-                        activity.End( ActivityStatus.Failed, default( DateTime ) );
+                        activity.End( ActivityStatus.Error, default( DateTime ) );
                 }
                 else
                 {
-                    activity.End( ActivityStatus.Completed, default( DateTime ) );
+                    activity.End( ActivityStatus.Success, default( DateTime ) );
                 }
             }
         }
