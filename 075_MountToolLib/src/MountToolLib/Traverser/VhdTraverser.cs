@@ -7,7 +7,7 @@ namespace MountToolLib.Traverser
     /// The disk image files of an image backup: one per backed-up volume, named after the
     /// volume's GUID.
     /// </summary>
-    public static class VhdTraverser
+    public class VhdTraverser
     {
         /// <summary>
         /// The volume's ".vhd" file in the folder when it exists, else its ".vhdx" file.
