@@ -1,5 +1,9 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupReporting;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.BackupVerification
@@ -20,6 +24,12 @@ namespace WelmeVio.BA.BackupVerification
 
 		[Setting]
 		private bool isVerificationTurnedOnByDefault = true;
+
+		/// <summary>
+		/// One entry a job, in the order the jobs were first verified.
+		/// </summary>
+		[Setting]
+		private VerificationStats[] verificationStats = new VerificationStats[0];
 
 		private BackupVerificationHistory()
 		{
@@ -48,6 +58,45 @@ namespace WelmeVio.BA.BackupVerification
 		public bool IsVerificationTurnedOnByDefault
 		{
 			get { return isVerificationTurnedOnByDefault; }
+		}
+
+		public VerificationStats[] AllVerificationStats
+		{
+			get
+			{
+				lock (staticLock)
+				{
+					return (VerificationStats[])(verificationStats ?? new VerificationStats[0]).Clone();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Counts a verification of the job: whether the whole session and the restore test section
+		/// passed, how many files the restore test took, and the engine and destination kind.
+		/// </summary>
+		public void AnalyzeVerificationReport(string jobKey, bool sessionSucceeded, bool reportSectionOk, RestoreTestSection restoreTestSection,
+			BackupEngineType backupEngineType, DestinationType destinationType, bool isContainer, bool isBitLocker)
+		{
+			lock (staticLock)
+			{
+				VerificationStats stats = (verificationStats ?? new VerificationStats[0]).FirstOrDefault(s => s.JobKey == jobKey);
+				if (stats == null)
+				{
+					stats = new VerificationStats(jobKey);
+					verificationStats = (verificationStats ?? new VerificationStats[0]).Concat(new[] { stats }).ToArray();
+				}
+				stats.Add(sessionSucceeded, reportSectionOk, restoreTestSection == null ? 0 : restoreTestSection.NumberOfFilesSelected,
+					backupEngineType, destinationType, isContainer, isBitLocker);
+			}
+		}
+
+		public void Save()
+		{
+			lock (staticLock)
+			{
+				SaveSettings();
+			}
 		}
 	}
 }

@@ -9,6 +9,8 @@ namespace WelmeVio.PrineRex.ConsoleLock
 		[Description("Password is lost.")]
 		ConsoleLockPasswordLost = 1,
 		[Description("The lock is damaged (registry settings or encryption key was either removed or tampered with).")]
-		ConsoleLockDamaged = 2
+		ConsoleLockDamaged = 2,
+		[Description("The scheduler service is not running.")]
+		SchedulerDown = 3
 	}
 }
