@@ -52,7 +52,7 @@ namespace SQLRestore
 			// clear the list
 			Clear();
 
-			Add("  Loading...");
+			Add(new System.Windows.Forms.Label() { Text = "  Loading...", AutoSize = true });
 			// Lets the placeholder paint before the blocking database query starts.
 			System.Windows.Forms.Application.DoEvents();
 

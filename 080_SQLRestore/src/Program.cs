@@ -16,7 +16,7 @@ namespace SQLRestore
 		static string lsTitle = "PrineRex - SQL restore";
 
 		[STAThread]
-		static void Main()
+		static void Main(string[] args)
 		{
 			Application.EnableVisualStyles();
 			new Program().Main();

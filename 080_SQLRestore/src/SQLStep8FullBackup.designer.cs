@@ -107,7 +107,7 @@ namespace SQLRestore
                 resultsPanels.Add(backupResultControl);
             }
 
-            this.contentPanel.Add(resultsPanels);
+            this.contentPanel.Add((System.Windows.Forms.Control[])resultsPanels.ToArray(typeof(System.Windows.Forms.Control)));
             
             base.WizardInitialize();
         }
