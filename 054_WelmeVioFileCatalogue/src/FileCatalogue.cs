@@ -48,6 +48,12 @@ namespace WelmeVio.FileCatalogue
 		const string CSVPathsEntry = "csvpaths.txt";
 		const string RsyncryptoKeysFolder = "RsyncryptoKeys/";
 		const string RsyncObfuscationEntry = "rsyncobfuscation.txt";
+
+		/// <summary>The catalogue name of a mirror backup, which has no backup folder name of its own.</summary>
+		public const string Mirror_Name = "Mirror";
+
+		/// <summary>The start of the catalogue name of a mailbox backup (followed by the job key).</summary>
+		public const string Mailbox_Name = "Mailbox";
 		// the catalogue format written here: version 2 on hold the machine name (CatalogueMetadata.Load)
 		const int CatalogueVersion = 2;
 		// index entry: name offset, creation time, modification time, index (BaseRecord.Save)
@@ -168,6 +174,18 @@ namespace WelmeVio.FileCatalogue
 		}
 
 		public bool HasWinImageMetadata { get { return entries.ContainsKey(WinImageCatalogueMetadata.XMLFilename); } }
+
+		/// <summary>
+		/// The image backup's metadata, opening the catalogue first where it is not open yet (the
+		/// prompter gives the password of an encrypted one); null where it holds none or does not
+		/// open.
+		/// </summary>
+		public WinImageCatalogueMetadata QuickGetWinImageMetadata(IPasswordPrompter<CatalogueID> passwordPrompter)
+		{
+			if (!isOpen && !Open(passwordPrompter))
+				return null;
+			return WinImageMetadata;
+		}
 
 		/// <summary>
 		/// The mailbox job's restore information copied in when the backup was made, or empty.
