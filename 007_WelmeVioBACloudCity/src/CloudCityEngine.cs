@@ -28,7 +28,7 @@ using WelmeVio.Globalization;
 using WelmeVio.Preferences;
 using WelmeVio.Ransomware.Common.Services;
 using WelmeVio.Replicator;
-using WelmeVio.Replicator.Options;
+using static WelmeVio.Replicator.Options;
 using WelmeVio.Restore;
 using WelmeVio.Settings;
 using WelmeVio.Traverser;

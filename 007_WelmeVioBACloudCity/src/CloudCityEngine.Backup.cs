@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using WelmeVio.Activities;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.Cloud;
+using WelmeVio.CloudDirectories;
+using WelmeVio.Logging;
+using WelmeVio.Replicator;
+using WelmeVio.Traverser;
+using WelmeVio.Traverser.BackupSelections;
+
+namespace WelmeVio.BA.CloudCity
+{
+    /// <summary>
+    /// The engine's steps around the upload itself: the snapshot, the traversers over the
+    /// selected volumes, the backup into the container, and which stored backups go.
+    /// </summary>
+    public partial class CloudCityEngine
+    {
+        /// <summary>
+        /// The files that are always copied, whatever their dates (the copy manager's choice).
+        /// </summary>
+        private Filter CreateFilter()
+        {
+            return _copyManager.Value.AlwaysCopyFilter;
+        }
+
+        /// <summary>
+        /// Takes the snapshot (when the job uses VSS) by making the copy manager. A failure is
+        /// reported and ends the job.
+        /// </summary>
+        private bool RunVssStep(CloudCitySection reportSection, CancellationToken cancellationToken)
+        {
+            _watchdog.Heartbeat();
+            Activity activity = UseVss ? _myActivities["VSSSNAPSHOT"] : null;
+            try
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                if (activity != null)
+                {
+                    StartActivity(activity);
+                }
+                var copyManager = _copyManager.Value;
+                foreach (var volume in copyManager.GetInvalidVolumes())
+                {
+                    LoggingHelper.LogDebug(this, $"Volume not supported for the snapshot: {volume}", "RunVssStep");
+                }
+                activity?.End(ActivityStatus.Success);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                EndActivityOnException(activity);
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return false;
+                }
+                LoggingHelper.LogError(ex, "Snapshot failed");
+                reportSection.AddCachedBackupException(ex,
+                    new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.CloudGenericCondition, ex.Message, string.Empty));
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// One traverser per selected volume, reading the snapshot (or the live volume), limited
+        /// to the job's selections and the copy manager's include and exclude filters.
+        /// </summary>
+        private IEnumerable<Traverser.Traverser> GetTraversers(CopyManager copyManager, Dictionary<string, IFileUpdateIdProvider> fileUpdateIdProviders)
+        {
+            var selectionInfo = SelectionInfo.FromSelections(new PathSelections(FileSelections));
+            foreach (var volume in SelectedVolumes)
+            {
+                var path = Path.FromString(volume);
+                Traverser.Traverser traverser = new FilesystemTraverser(copyManager.TranslatePath(path));
+                if (!traverser.DirectoryExists())
+                {
+                    LoggingHelper.LogDebug(this, $"Volume not found: {path}", "GetTraversers");
+                    continue;
+                }
+                yield return new FilterTraverser(
+                    (new SelectionFilter(selectionInfo.LookupDirectory(path)) | copyManager.IncludeFilter) & copyManager.ExcludeFilter,
+                    traverser);
+            }
+        }
+
+        /// <summary>
+        /// Uploads the volumes as this run's backup. The volume activities run while it goes.
+        /// </summary>
+        private async Task RunBackupStep(ICloudBackupManager cbm, List<Traverser.Traverser> traversers, Dictionary<string, IFileUpdateIdProvider> fileUpdateIdProviders,
+            CloudCitySection reportSection, CancellationToken cancellationToken)
+        {
+            _watchdog.Heartbeat();
+            var volumeActivities = SelectedVolumes
+                .Select(v => _myActivities[BACKUP_KEY_PREFIX_CLOUD + v])
+                .Where(a => a != null)
+                .ToList();
+            foreach (var activity in volumeActivities)
+            {
+                StartActivity(activity);
+            }
+            EventHandler<EventArgs> progressChanged = (sender, e) => UpdateBackupProgress(cbm.Progress);
+            cbm.Progress.Changed += progressChanged;
+            try
+            {
+                var copyManager = _copyManager.Value;
+                var properties = new Dictionary<string, string>
+                {
+                    { CloudProperties.BackupLabelKey, _runtimeInstance.BackupLabel ?? string.Empty },
+                };
+                await cbm.CreateBackup(BackupIdentifier, traversers, fileUpdateIdProviders,
+                    copyManager.TranslatePath, copyManager.ReverseTranslatePath, properties, cancellationToken);
+                UpdateBackupProgress(cbm.Progress);
+                foreach (var activity in volumeActivities)
+                {
+                    activity.End(ActivityStatus.Success);
+                }
+            }
+            catch
+            {
+                foreach (var activity in volumeActivities)
+                {
+                    EndActivityOnException(activity);
+                }
+                throw;
+            }
+            finally
+            {
+                cbm.Progress.Changed -= progressChanged;
+            }
+        }
+
+        /// <summary>
+        /// Files the backup manager could not read are marked failed in the copy manager, so the
+        /// snapshot's writers hear of them.
+        /// </summary>
+        private void AcknowledgeSkippedFiles(CopyManager copyManager, WarningException warningException)
+        {
+            if (warningException is SkippedFileWarningException skippedFile)
+            {
+                copyManager.SetFileFailed(skippedFile.Path);
+            }
+            else if (warningException is SkippedDirectoryWarningException skippedDirectory)
+            {
+                copyManager.SetDirectoryFailed(skippedDirectory.Path);
+            }
+        }
+
+        /// <summary>
+        /// Each warning of the backup manager becomes a line of the report.
+        /// </summary>
+        private void HandleWarningException(CloudCitySection reportSection, WarningException warningException)
+        {
+            LoggingHelper.LogDebug(this, warningException.Message, "HandleWarningException");
+            var code = warningException is SkippedFileWarningException || warningException is SkippedDirectoryWarningException
+                ? BackupConditionEnum.BACKUP_SKIPPED_FILES
+                : BackupConditionEnum.CloudGenericCondition;
+            reportSection.AddCachedBackupCondition(new BackupCondition(BackupConditionSeverity.MinorWarning, code,
+                (warningException as PathWarningException)?.Path?.ToString() ?? string.Empty, warningException.Message));
+        }
+
+        private async Task LogBackupList(ICloudBackupManager cbm, CancellationToken cancellationToken, List<BackupIdentifier> backupList)
+        {
+            foreach (var backupId in backupList)
+            {
+                var label = await cbm.GetBackupLabelAsync(backupId, cancellationToken);
+                LoggingHelper.LogDebug(this, $"Backup in container: {backupId} {backupId.StartTime:u} '{label}'", "LogBackupList");
+            }
+        }
+
+        /// <summary>
+        /// Backups of this job whose stored tree is missing or broken.
+        /// </summary>
+        private async Task<List<BackupIdentifier>> GetInvalidBackupsToDelete(ICloudBackupManager cbm, CancellationToken cancellationToken, List<BackupIdentifier> backupList)
+        {
+            var result = await cbm.ValidateTopLevelChunks(backupList.Where(IsThisJobsBackup), cancellationToken);
+            foreach (var backupId in result.IndeterminateBackups)
+            {
+                LoggingHelper.LogDebug(this, $"Backup could not be checked: {backupId}", "GetInvalidBackupsToDelete");
+            }
+            return result.InvalidBackups.ToList();
+        }
+
+        private bool IsThisJobsBackup(BackupIdentifier backupId)
+        {
+            var current = BackupIdentifier;
+            return backupId.ComputerName == current.ComputerName && backupId.JobId == current.JobId;
+        }
+
+        /// <summary>
+        /// The backups of this job the destination's retention policy no longer keeps.
+        /// </summary>
+        private async Task<List<BackupIdentifier>> GetBackupsToDelete(ICloudBackupManager cbm, CancellationToken cancellationToken, List<BackupIdentifier> backupList)
+        {
+            var ownBackups = backupList.Where(IsThisJobsBackup).ToList();
+            var scheme = _destination.BackupScheme;
+            if (scheme is IBasicBackupRetentionPolicy basicPolicy)
+            {
+                return await CloudCityBackupRetentionPolicyHandler.Instance.GetBackupsToDelete(cbm, cancellationToken, basicPolicy, ownBackups);
+            }
+            if (scheme is IUniqueLabelBackupRetentionPolicy labelPolicy)
+            {
+                return await CloudCityBackupRetentionPolicyHandler.Instance.GetBackupsToDelete(cbm, cancellationToken, labelPolicy, BackupIdentifier.BackupLabel, ownBackups);
+            }
+            return new List<BackupIdentifier>();
+        }
+    }
+}
