@@ -1981,13 +1981,13 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupConditionEnum code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 						switch(type)
 						{
-							case FileCatalogueErrorType.FilesToBackupNotAccessible:
+							case FileCatalogueErrorType.DuplicateSerial:
 								code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 							break;
-							case FileCatalogueErrorType.FilesSkippedInPreviousBackup:
+							case FileCatalogueErrorType.Corrupted:
 								code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 							break;
-							case FileCatalogueErrorType.FilesSkippedInCurrentBackup:
+							case FileCatalogueErrorType.DuplicateItem:
 								code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 							break;
 						}
