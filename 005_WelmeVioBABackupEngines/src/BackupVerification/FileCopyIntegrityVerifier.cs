@@ -58,7 +58,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
         // An empty hash is treated as a read failure, before any integrity lookup.
         if (fileInfo.CopiedDataHash == Hash.Empty)
         {
-          _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.FileBackupError);
+          _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.BIV_FAILED_TO_CALCULATE_HASH);
           return false;
         }
 
@@ -86,10 +86,10 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
         }
         var integrityDbHash = info?.Hash;
         // A missing context, a missing record and a null stored hash all report
-        // FileNotFoundAsIntegrity.
+        // BIV_INTEGRITY_DATA_FOR_FILE_NOT_PRESENT.
         if (integrityDbHash == null)
         {
-          _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.FileNotFoundAsIntegrity);
+          _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.BIV_INTEGRITY_DATA_FOR_FILE_NOT_PRESENT);
           return false;
         }
 
@@ -100,16 +100,16 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
         }
 
         // A mismatch records both the stored info and the computed hash.
-        _verificationResult.AddFailedItem(path, info, fileInfo.CopiedDataHash, BackupConditionEnum.FileIntegrityUnequaled);
+        _verificationResult.AddFailedItem(path, info, fileInfo.CopiedDataHash, BackupConditionEnum.BIV_FAILED_HASH_MISMATCH);
       }
       catch (PathTooLongException)
       {
-        _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.FileNotFoundAsIntegrity);
+        _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.BIV_INTEGRITY_DATA_FOR_FILE_NOT_PRESENT);
       }
       catch (Exception e)
       {
         verified = false;
-        _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.FileBackupError);
+        _verificationResult.AddFailedItem(path, fileName, BackupConditionEnum.BIV_FAILED_TO_CALCULATE_HASH);
         LoggingHelper.LogError(e, $"Error verifying integrity of '{filePath.NormalPath}'.", ErrorLevel.Error, "VerifyFileIntegrity");
       }
       finally

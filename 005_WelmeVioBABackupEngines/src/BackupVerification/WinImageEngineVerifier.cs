@@ -37,7 +37,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
 				success = false;
 				// Any exception while reading is reported as a header read failure for this one
 				// file, and verification goes on with the next file.
-				_verificationResult.AddFailedItem(filePath.Parent.NormalPath, filePath.FileName.ToString(), BackupConditionEnum.ReadFileHeaderFailed, true);
+				_verificationResult.AddFailedItem(filePath.Parent.NormalPath, filePath.FileName.ToString(), BackupConditionEnum.BIV_FAILED_TO_READ_BACKUP, true);
                 LoggingHelper.LogError(ex, string.Format("Error verifying integrity of '{0}'.", filePath.NormalPath));
 			}
 
