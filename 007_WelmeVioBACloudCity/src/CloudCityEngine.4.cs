@@ -19,7 +19,7 @@ using WelmeVio.Restore;
 using WelmeVio.Settings;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
-using WelmeVio.VSSInterop.WriterMetadata;
+using static WelmeVio.VSSInterop.WriterMetadata;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -106,7 +106,7 @@ namespace WelmeVio.BA.CloudCity
                 _statusProgressSampleRateTicks = TimeSpan.FromMilliseconds(pollBackupProgressMs).Ticks;
                 LoggingHelper.LogDebug(this, $"Polling volume progress at {pollWriteTimeMs}ms, status progress at {pollBackupProgressMs}ms", "RunBackupAsync");
 
-                Tuple<ICloudFileContainerAsync, ICloudBackupManager, List<BackupIdentifier>> prepareDestKeyResult = await RunPrepareDestKeyStep(fac, reportSection, cancellationToken);
+                Tuple<ICloudFileContainerAsync, ICloudBackupManager, List<BackupIdentifier>> prepareDestKeyResult = await RunPrepareDestKeyStep(cancellationToken, reportSection, fac);
                 if (prepareDestKeyResult == null)
                 {
                     return;

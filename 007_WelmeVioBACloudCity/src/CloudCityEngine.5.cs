@@ -162,7 +162,7 @@ namespace WelmeVio.BA.CloudCity
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    Options options = new Options( OptionsContext.ALL,
+                    Options options = new Options( OptionsContext.Backup,
                         ReduceThreadingForSlowerComputers,
                         ReduceThreadingForSlowerDestinations );
 
@@ -214,7 +214,7 @@ namespace WelmeVio.BA.CloudCity
                         await backupManager.ValidateTopLevelObject( BackupIdentifier, cancellationToken );
                         await backupManager.SyncRootIdWithCloud(
                             cancellationToken: cancellationToken,
-                            force: false, reportBadROOTSyncStatus: false );
+                            extendLock: false, topLevelSync: false );
 
                         #region Build list of existing backup ids, sorted by creation time, newer first
 

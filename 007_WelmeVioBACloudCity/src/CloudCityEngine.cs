@@ -371,7 +371,7 @@ namespace WelmeVio.BA.CloudCity
 			// place.
 			if (exceptionSection != null)
 			{
-				BackupReports.Exceptions = Maybe.Just(exceptionSection);
+				BackupReports.Exceptions = Maybe.Create(exceptionSection);
 			}
 		}
 
@@ -698,7 +698,7 @@ namespace WelmeVio.BA.CloudCity
 				// back, never null.
 				if (BackupReports.Exceptions.IsEmpty)
 				{
-					BackupReports.Exceptions = Maybe.Just(new WelmeVio.BA.BackupReporting.ExceptionSection());
+					BackupReports.Exceptions = Maybe.Create(new WelmeVio.BA.BackupReporting.ExceptionSection());
 				}
 
 				return BackupReports.Exceptions.FromMaybe(null);

@@ -155,13 +155,13 @@ namespace WelmeVio.BA.CloudCity.Destinations
             return schemes.ToArray();
         }
 
-        string ICloudDestinationBase.ContainerName
+        public string ContainerName
         {
             get { return _containerName; }
             set { _containerName = value; }
         }
 
-        WelmeVio.CloudDirectories.OptionsContext ICloudDestinationBase.Context
+        public WelmeVio.CloudDirectories.OptionsContext Context
         {
             get { return _context; }
             // Setting the context reloads the retry settings, so providers made afterwards use the
@@ -298,10 +298,44 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
         #region IEncryptionDestination implementation
 
-        public override bool IsEncryptionEnabled
+        public bool IsEncryptionEnabled
         {
             // Always true; cloud destinations are always encrypted.
             get { return true; }
+        }
+
+        /// <summary>
+        /// The password of the container's key, kept encrypted in the destination's settings.
+        /// </summary>
+        [EncryptedHiddenSetting]
+        private string _encryptionPassword = string.Empty;
+
+        public string EncryptionPassword
+        {
+            get { return _encryptionPassword; }
+        }
+
+        public string EncryptionPasswordOrEmpty
+        {
+            get { return _encryptionPassword ?? string.Empty; }
+        }
+
+        public void SetEncryptionPassword(string password)
+        {
+            _encryptionPassword = password;
+        }
+
+        public bool IsEncryptionPasswordEmpty
+        {
+            get { return string.IsNullOrEmpty(_encryptionPassword); }
+        }
+
+        /// <summary>
+        /// A stored password that could not be decrypted on load is left null.
+        /// </summary>
+        public bool IsEncryptionPasswordUnableToBeRead
+        {
+            get { return _encryptionPassword == null; }
         }
 
         public bool TestEncryptionPassword(string passwordToTest, IMachineNameJobKey machineNameJobKey)
