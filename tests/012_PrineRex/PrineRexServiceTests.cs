@@ -139,7 +139,8 @@ namespace WelmeVio.Tests.PrineRex
 				AppDomain.Unload(clientDomain);
 				if (lateClientDomain != null)
 					AppDomain.Unload(lateClientDomain);
-				AppDomain.Unload(serviceDomain);
+				// the service domain stays loaded: the BA daemon's notification service leaves a domain of
+				// its own behind (its SafeInstance), and Mono waits for ever to unload the service's domain then
 			}
 		}
 
@@ -164,7 +165,6 @@ namespace WelmeVio.Tests.PrineRex
 			finally
 			{
 				host.Kill();
-				AppDomain.Unload(serviceDomain);
 			}
 		}
 	}
