@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
+using WelmeVio.Core;
 using WelmeVio.Logging;
 using WelmeVio.Preferences;
 
@@ -19,11 +20,14 @@ namespace WelmeVio
         public static bool IsBAService;
 
         /// <summary>
-        /// What every program does before its own set-up: the threads it starts show texts in the
-        /// language of the basic preferences.
+        /// What every program does before its own set-up: the parts built into the program's
+        /// assemblies register what they offer (their AssemblyInitializers), and the threads it
+        /// starts show texts in the language of the basic preferences.
         /// </summary>
         public static void DefaultPreInitialize()
         {
+            DynamicInitializer.Initialize();
+
             string languageCode = BasicPreferences.GetInstance().LanguageCode;
             if (string.IsNullOrEmpty(languageCode))
                 return;

@@ -9,7 +9,7 @@ namespace WelmeVio.Core
     /// Specifies the fully qualified type name of the assembly class that should be used to carry
     /// out initialization of an assembly once loaded.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = false)]
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public class DynamicInitializationAttribute : Attribute
     {
         private Type _assemblyInitializer;
@@ -146,17 +146,16 @@ namespace WelmeVio.Core
         /// <returns>Did the passed in assembly support dynamic loading.</returns>
         private static bool TryInitializeAssembly(Assembly assembly)
         {
-            // Only the first attribute is used; the initializer type needs a public parameterless
-            // constructor and must implement IDynamicInitializer, otherwise the failure is logged
-            // and false is returned.
+            // Every attribute is used (the parts built into one assembly each name their own
+            // initializer); the initializer type needs a public parameterless constructor and must
+            // implement IDynamicInitializer, otherwise the failure is logged and false is returned.
             bool assemblyCanBeInitialized = false;
 
             try
             {
                 object[] o = assembly.GetCustomAttributes(typeof(DynamicInitializationAttribute), false);
-                if (o != null && o.Length > 0)
+                foreach (DynamicInitializationAttribute da in o)
                 {
-                    DynamicInitializationAttribute da = o[0] as DynamicInitializationAttribute;
                     if (da != null)
                     {
                         Type initializerType = da.AssemblyInitializer;

@@ -1,0 +1,3 @@
+using WelmeVio.Core;
+
+[assembly: DynamicInitialization(typeof(WelmeVio.BitLocker.AssemblyInitializer))]
