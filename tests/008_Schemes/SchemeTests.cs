@@ -1,0 +1,148 @@
+using System;
+using System.Linq;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupDestinations.Fixed;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
+using WelmeVio.Scheduling;
+using Xunit;
+
+namespace WelmeVio.Tests.BA.Schemes
+{
+	/// <summary>
+	/// A job's scheme as the wizard sets it: picked from the schemes its destination offers, its
+	/// schedule set, its default schedule made.
+	/// </summary>
+	public class SchemeTests
+	{
+		// Monday 1 January 2024.
+		private static readonly DateTime Monday = new DateTime(2024, 1, 1);
+
+		private static readonly bool[] MondayWednesdayFriday = { false, true, false, true, false, true, false };
+
+		private static T SchemeOffered<T>(out LocalDirectoryForFile destination) where T : BackupScheme
+		{
+			destination = new LocalDirectoryForFile(new TestEngineCapabilities(), new SimpleEngine());
+			T scheme = destination.GetBackupSchemes().OfType<T>().Single();
+			destination.BackupScheme = scheme;
+			return scheme;
+		}
+
+		[Fact]
+		public void ADailySchemeRunsOnItsDaysEachDayToItsOwnFile()
+		{
+			LocalDirectoryForFile destination;
+			LocalDirBasic scheme = SchemeOffered<LocalDirBasic>(out destination);
+			scheme.Schedule.BackupDays = MondayWednesdayFriday;
+			scheme.Schedule.BackupTime = new TimeSpan(22, 0, 0);
+			scheme.CreateDefaultSchedule();
+
+			DateTime next = scheme.GetNextRunDateTime(Monday.AddDays(1).AddHours(9), 7);
+			Assert.Equal(Monday.AddDays(2).AddHours(22), next);
+			RuntimeInstance wednesday = scheme.GetRuntimeInstanceForDateTime(next, false);
+			Assert.Equal("Wednesday", wednesday.BackupLabel);
+			Assert.Equal("Wednesday.bkf", wednesday.BackupPath);
+			Assert.IsType<LocalDirectoryLocation>(scheme.GetGenericMediumForRuntimeInstance(wednesday));
+
+			// Over the weekend the next run is Monday's, to Monday's file.
+			DateTime afterFriday = scheme.GetNextRunDateTime(Monday.AddDays(4).AddHours(23), 7);
+			Assert.Equal(Monday.AddDays(7).AddHours(22), afterFriday);
+			Assert.Equal("Monday.bkf", scheme.GetRuntimeInstanceForDateTime(afterFriday, false).BackupPath);
+		}
+
+		[Fact]
+		public void ACustomSchemeGivesItsWeeklyDayToTheWeeklyFileAndItsCacheToEveryMedium()
+		{
+			LocalDirectoryForFile destination;
+			LocalDirFileBasedCustomDailyScheme scheme = SchemeOffered<LocalDirFileBasedCustomDailyScheme>(out destination);
+			scheme.Schedule.BackupDays = new[] { false, true, true, true, true, true, false };
+			scheme.WeeklySchedule.Weekdays = new[] { false, false, false, false, false, true, false };
+			scheme.WeeklyBackupName = "Weekly.bkf";
+			scheme.CreateDefaultSchedule();
+
+			DateTime thursday = scheme.GetNextRunDateTime(Monday.AddDays(3), 7);
+			Assert.Equal(Monday.AddDays(3).AddHours(22), thursday);
+			RuntimeInstance daily = scheme.GetRuntimeInstanceForDateTime(thursday, false);
+			Assert.Equal(FrequencyType.Daily, daily.FrequencyType);
+			Assert.Equal("Thursday", daily.BackupLabel);
+
+			DateTime friday = scheme.GetNextRunDateTime(thursday.AddMinutes(1), 7);
+			Assert.Equal(Monday.AddDays(4).AddHours(22), friday);
+			RuntimeInstance weekly = scheme.GetRuntimeInstanceForDateTime(friday, false);
+			Assert.Equal(FrequencyType.Weekly, weekly.FrequencyType);
+			Assert.Equal("Weekly.bkf", weekly.BackupPath);
+			// Friday runs once: the weekly run takes the day from the daily one.
+			Assert.Single(scheme.GetRuntimeInstancesForDay(Monday.AddDays(4), false));
+
+			GenericMedium medium = scheme.GetGenericMediumForRuntimeInstance(weekly);
+			Assert.IsType<LocalDirectoryLocation>(medium);
+			Assert.Same(scheme.GetBackupCache(), medium.Cache);
+		}
+
+		[Fact]
+		public void ADailyAndWeeklySchemeRotatesItsWeeklyDayThroughItsWeeklyFiles()
+		{
+			LocalDirectoryForFile destination;
+			LocalDirDailyNWeekly scheme = SchemeOffered<LocalDirDailyNWeekly>(out destination);
+			scheme.Schedule.BackupDays = new[] { false, true, true, true, true, true, false };
+			scheme.WeeklyParameters.NumWeeks = 3;
+			scheme.WeeklyParameters.WeeklyDay = DayOfWeek.Friday;
+			scheme.WeeklyParameters.StartDateTime = Monday;
+			scheme.CreateDefaultSchedule();
+
+			Assert.Equal(Monday.AddDays(4).AddHours(22), scheme.GetNextRunDateTime(Monday.AddDays(3).AddHours(23), 7));
+			string[] paths = new[] { 3, 4, 11, 18, 25 }.Select(day => scheme.GetRuntimeInstanceForDateTime(Monday.AddDays(day).AddHours(22), false).BackupPath).ToArray();
+
+			Assert.Equal(new[] { "Thursday", DateTimeWords.WeekN(1), DateTimeWords.WeekN(2), DateTimeWords.WeekN(3), DateTimeWords.WeekN(1) }.Select(name => name + ".bkf"), paths);
+		}
+
+		[Fact]
+		public void RunNowOnAJobWithNothingScheduledRunsTheManualTemplateAtOnceAndADailySchemeWithNoDaysRefuses()
+		{
+			LocalDirectoryForFile destination;
+			LocalDirManualScheme manual = SchemeOffered<LocalDirManualScheme>(out destination);
+			manual.CreateDefaultSchedule();
+			BackupJob job = new BackupJob();
+			job.Destination = destination;
+			Assert.Equal(DateTime.MinValue, job.Destination.BackupScheme.GetNextRunDateTime(DateTime.Now, BackupJob.NextRunFutureDaysSearch));
+
+			RunNowConfiguration runNow;
+			Assert.True(job.Destination.BackupScheme.RunNow(false, out runNow, true, false));
+
+			DateTime next = manual.GetNextRunDateTime(runNow.RunNowTime, 1);
+			Assert.Equal(runNow.RunNowTime, next);
+			RuntimeInstance run = manual.GetRuntimeInstanceForDateTime(next, true);
+			Assert.True(run.IsManualRun);
+			Assert.Equal(manual.TemplateInstance.BackupLabel, run.BackupLabel);
+			Assert.IsType<LocalDirectoryLocation>(manual.GetGenericMediumForRuntimeInstance(run));
+
+			LocalDirBasic daily = SchemeOffered<LocalDirBasic>(out destination);
+			daily.Schedule.BackupDays = new bool[7];
+			daily.CreateDefaultSchedule();
+			Assert.False(daily.RunNow(false, out runNow, true, false));
+			Assert.Empty(daily.ManualOverrideCollection);
+		}
+
+		[Fact]
+		public void RunNowOnADailySchemeRunsTheNextScheduledBackupNowAndSkipsItAtItsTime()
+		{
+			LocalDirectoryForFile destination;
+			LocalDirBasic scheme = SchemeOffered<LocalDirBasic>(out destination);
+			scheme.Schedule.BackupDays = new[] { true, true, true, true, true, true, true };
+			scheme.CreateDefaultSchedule();
+			DateTime scheduled = scheme.GetNextRunDateTime(DateTime.Now, 2);
+			string label = scheme.GetRuntimeInstanceForDateTime(scheduled, false).BackupLabel;
+
+			RunNowConfiguration runNow;
+			Assert.True(scheme.RunNow(false, out runNow, true, false));
+
+			RuntimeInstance now = scheme.GetRuntimeInstancesForDay(runNow.RunNowTime, true).First();
+			Assert.True(now.IsManualRun);
+			Assert.Equal(label, now.BackupLabel);
+			Assert.Equal(scheduled, now.ScheduleTime);
+			Assert.Null(scheme.GetRuntimeInstanceForDateTime(scheduled, false));
+		}
+	}
+}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupSelections;
+using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
+using WelmeVio.Replicator;
+using WelmeVio.Settings;
+using WelmeVio.Traverser;
+using PathSelections = WelmeVio.Traverser.BackupSelections.PathSelections;
+using Xunit;
+using Path = WelmeVio.Traverser.Path;
+
+namespace WelmeVio.Tests.BA.Selections
+{
+	[Collection("Settings directory")]
+	public class SelectionTests : IDisposable
+	{
+		private readonly string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sel-" + Guid.NewGuid().ToString("N"));
+
+		public SelectionTests()
+		{
+			foreach (string file in new[] { "docs/report.doc", "docs/notes.log", "docs/cache/x.doc", "docs/old/y.doc", "docs/old/keep.doc", "photos/p.jpg", "photos/best.jpg" })
+			{
+				string full = Under(file);
+				Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
+				File.WriteAllText(full, file);
+			}
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(root, true);
+		}
+
+		private string Under(string relative)
+		{
+			return Path.FromString(root).ApplyRelative(Path.FromRelativePath(relative)).LogicalPath;
+		}
+
+		[Fact]
+		public void ASelectionSavedWithAJobLoadsBackAndTheTraverserWalksOnlyWhatItIncludes()
+		{
+			BackupJob job = new BackupJob();
+			job.Name = "Selections " + Guid.NewGuid();
+			job.BackupEngine = new SimpleEngine();
+			FileSelections files = job.Selections.GetSelection<FileSelections>();
+			files.AddSelection(new FileSelection(new PathInfo(Under("docs")), true, true));
+			files.AddSelection(new FileSelection(new PathInfo(Under("docs/old")), false, true));
+			files.AddSelection(new FileSelection(new PathInfo(Under("docs/old/keep.doc")), true, false));
+			files.AddSelection(new FileSelection(new PathInfo(Under("photos/best.jpg")), true, false));
+			// Including again what is already included adds nothing.
+			files.AddSelection(new FileSelection(new PathInfo(Under("docs/report.doc")), true, false));
+			FileExclusionSelections exclusions = job.Selections.GetSelection<FileExclusionSelections>();
+			exclusions.AddSelection(new FileExclusionSelection("*.log", root, true, Applicability.Files));
+			exclusions.AddSelection(new FileExclusionSelection("cache", root, true, Applicability.Folders));
+			string key = JobService.Instance.AddJob(job);
+
+			KeysAndRawSectionData saved = KeySettingAttribute.GetAllKeysAndDataForSavedSections(typeof(BackupJob));
+			Assert.Contains(key, saved.Keys);
+			BackupJob loaded = new BackupJob(key, saved.RawSectionData);
+			Assert.Equal(job.Name, loaded.Name);
+			FileSelections loadedFiles = loaded.Selections.GetSelection<FileSelections>();
+			Assert.Equal(4, loadedFiles.NumSelections);
+			Assert.True(loadedFiles.IsChecked(Under("docs/old/keep.doc")));
+			Assert.False(loadedFiles.IsChecked(Under("docs/old/y.doc")));
+			Assert.True(loadedFiles.IsChecked(Under("docs/report.doc")));
+			Assert.False(loadedFiles.IsChecked(Under("photos/p.jpg")));
+			FileExclusionSelection[] loadedExclusions = loaded.Selections.GetSelection<FileExclusionSelections>().Exclusions.ToArray();
+			Assert.Equal(new[] { "Files", "Folders" }, loadedExclusions.Select(e => e.ApplicableTo.ToString()));
+
+			// As the engine joins them: the selection, then each exclusion for what it applies to.
+			SelectionInfo info = SelectionInfo.FromSelections(new PathSelections(loadedFiles));
+			Path rootPath = Path.FromString(root);
+			Filter filter = new SelectionFilter(info.LookupDirectory(rootPath))
+				& (new IsDirectoryFilter() | !new WildcardSelection(loadedExclusions[0]).Filter)
+				& (!new IsDirectoryFilter() | !new WildcardSelection(loadedExclusions[1]).Filter);
+			FilterTraverser walked = new FilterTraverser(filter, new FilesystemTraverser(rootPath));
+
+			Assert.Equal(
+				new[] { "docs/old/keep.doc", "docs/report.doc", "photos/best.jpg" }.Select(Under),
+				walked.GetAllFiles().Select(p => p.LogicalPath).OrderBy(p => p, StringComparer.Ordinal));
+		}
+	}
+}
