@@ -7,6 +7,7 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
 using WelmeVio.Scheduling;
+using WelmeVio.Settings;
 using Xunit;
 
 namespace WelmeVio.Tests.BA.Schemes
@@ -15,6 +16,7 @@ namespace WelmeVio.Tests.BA.Schemes
 	/// A job's scheme as the wizard sets it: picked from the schemes its destination offers, its
 	/// schedule set, its default schedule made.
 	/// </summary>
+	[Collection("Settings directory")]
 	public class SchemeTests
 	{
 		// Monday 1 January 2024.
@@ -53,13 +55,16 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
-		public void ACustomSchemeGivesItsWeeklyDayToTheWeeklyFileAndItsCacheToEveryMedium()
+		public void ACustomSchemeGivesItsWeeklyAndMonthlyDaysToTheirOwnFilesAndItsCacheToEveryMedium()
 		{
 			LocalDirectoryForFile destination;
 			LocalDirFileBasedCustomDailyScheme scheme = SchemeOffered<LocalDirFileBasedCustomDailyScheme>(out destination);
 			scheme.Schedule.BackupDays = new[] { false, true, true, true, true, true, false };
 			scheme.WeeklySchedule.Weekdays = new[] { false, false, false, false, false, true, false };
 			scheme.WeeklyBackupName = "Weekly.bkf";
+			scheme.MonthlySchedule.Options = SchOptMonthlySchedule.ScheduledOptions.OnLastSpecifiedWeekday;
+			scheme.MonthlySchedule.SpecifiedWeekday = DayOfWeek.Friday;
+			scheme.MonthlyBackupName = "Monthly.bkf";
 			scheme.CreateDefaultSchedule();
 
 			DateTime thursday = scheme.GetNextRunDateTime(Monday.AddDays(3), 7);
@@ -75,6 +80,12 @@ namespace WelmeVio.Tests.BA.Schemes
 			Assert.Equal("Weekly.bkf", weekly.BackupPath);
 			// Friday runs once: the weekly run takes the day from the daily one.
 			Assert.Single(scheme.GetRuntimeInstancesForDay(Monday.AddDays(4), false));
+
+			// The month's last Friday goes to the monthly file instead.
+			RuntimeInstance monthly = scheme.GetRuntimeInstanceForDateTime(Monday.AddDays(25).AddHours(22), false);
+			Assert.Equal(FrequencyType.Monthly, monthly.FrequencyType);
+			Assert.Equal("Monthly.bkf", monthly.BackupPath);
+			Assert.Equal(FrequencyType.Weekly, scheme.GetRuntimeInstanceForDateTime(Monday.AddDays(18).AddHours(22), false).FrequencyType);
 
 			GenericMedium medium = scheme.GetGenericMediumForRuntimeInstance(weekly);
 			Assert.IsType<LocalDirectoryLocation>(medium);
@@ -96,6 +107,35 @@ namespace WelmeVio.Tests.BA.Schemes
 			string[] paths = new[] { 3, 4, 11, 18, 25 }.Select(day => scheme.GetRuntimeInstanceForDateTime(Monday.AddDays(day).AddHours(22), false).BackupPath).ToArray();
 
 			Assert.Equal(new[] { "Thursday", DateTimeWords.WeekN(1), DateTimeWords.WeekN(2), DateTimeWords.WeekN(3), DateTimeWords.WeekN(1) }.Select(name => name + ".bkf"), paths);
+		}
+
+		[Fact]
+		public void AJobsSchemeAndItsRunNowSavedInTheJobStoreLoadBackWithTheirRunsAndMedia()
+		{
+			LocalDirectoryForFile destination;
+			LocalDirFileBasedCustomDailyScheme scheme = SchemeOffered<LocalDirFileBasedCustomDailyScheme>(out destination);
+			scheme.WeeklySchedule.Weekdays = new[] { false, false, false, false, false, true, false };
+			scheme.WeeklyBackupName = "Weekly.bkf";
+			scheme.GetBackupCache().Type = BackupCacheType.KeepNumberOfBackups;
+			scheme.CreateDefaultSchedule();
+			BackupJob job = new BackupJob();
+			job.Name = "Scheme " + Guid.NewGuid();
+			job.BackupEngine = new SimpleEngine();
+			job.Destination = destination;
+			RunNowConfiguration runNow;
+			Assert.True(job.Destination.BackupScheme.RunNow(false, out runNow, true, false));
+			string key = JobService.Instance.AddJob(job);
+
+			BackupJob loaded = new BackupJob(key, KeySettingAttribute.GetAllKeysAndDataForSavedSections(typeof(BackupJob)).RawSectionData);
+			LocalDirFileBasedCustomDailyScheme loadedScheme = Assert.IsType<LocalDirFileBasedCustomDailyScheme>(loaded.Destination.BackupScheme);
+			DateTime friday = loadedScheme.GetNextRunDateTime(Monday.AddDays(3).AddHours(23), 7);
+			Assert.Equal(Monday.AddDays(4).AddHours(22), friday);
+			RuntimeInstance weekly = loadedScheme.GetRuntimeInstanceForDateTime(friday, false);
+			Assert.Equal("Weekly.bkf", weekly.BackupPath);
+			GenericMedium medium = loadedScheme.GetGenericMediumForRuntimeInstance(weekly);
+			Assert.IsType<LocalDirectoryLocation>(medium);
+			Assert.Equal(BackupCacheType.KeepNumberOfBackups, medium.Cache.Type);
+			Assert.True(loadedScheme.GetRuntimeInstancesForDay(runNow.RunNowTime, true).Single().IsManualRun);
 		}
 
 		[Fact]
@@ -126,7 +166,7 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
-		public void RunNowOnADailySchemeRunsTheNextScheduledBackupNowAndSkipsItAtItsTime()
+		public void RunNowOnADailySchemeRunsTheNextScheduledBackupNowAndSkipsItAtItsTimeOrRunsThePastOneAgain()
 		{
 			LocalDirectoryForFile destination;
 			LocalDirBasic scheme = SchemeOffered<LocalDirBasic>(out destination);
@@ -143,6 +183,11 @@ namespace WelmeVio.Tests.BA.Schemes
 			Assert.Equal(label, now.BackupLabel);
 			Assert.Equal(scheduled, now.ScheduleTime);
 			Assert.Null(scheme.GetRuntimeInstanceForDateTime(scheduled, false));
+
+			// Asked for the past backup, it runs the last one again and skips nothing.
+			DateTime past = scheme.GetLastScheduledBackupTime();
+			Assert.True(scheme.RunNow(false, out runNow, true, true));
+			Assert.Equal(past, runNow.OverridesToAdd.Cast<ScheduleOverride>().Single().RuntimeInstanceDateTime);
 		}
 	}
 }
