@@ -136,6 +136,7 @@ namespace WelmeVio.Tests.BA.Schemes
 			Assert.IsType<LocalDirectoryLocation>(medium);
 			Assert.Equal(BackupCacheType.KeepNumberOfBackups, medium.Cache.Type);
 			Assert.True(loadedScheme.GetRuntimeInstancesForDay(runNow.RunNowTime, true).Single().IsManualRun);
+			JobService.Instance.RemoveJob(loaded);
 		}
 
 		[Fact]

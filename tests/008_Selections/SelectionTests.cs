@@ -81,6 +81,7 @@ namespace WelmeVio.Tests.BA.Selections
 			Assert.Equal(
 				new[] { "docs/old/keep.doc", "docs/report.doc", "photos/best.jpg" }.Select(Under),
 				walked.GetAllFiles().Select(p => p.LogicalPath).OrderBy(p => p, StringComparer.Ordinal));
+			JobService.Instance.RemoveJob(loaded);
 		}
 	}
 }
