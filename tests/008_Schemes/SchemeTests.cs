@@ -136,6 +136,10 @@ namespace WelmeVio.Tests.BA.Schemes
 			Assert.IsType<LocalDirectoryLocation>(medium);
 			Assert.Equal(BackupCacheType.KeepNumberOfBackups, medium.Cache.Type);
 			Assert.True(loadedScheme.GetRuntimeInstancesForDay(runNow.RunNowTime, true).Single().IsManualRun);
+			// The job names as its next run the first regular run after the one the run now skips.
+			DateTime skipped = runNow.OverridesToAdd.OfType<ScheduleOverride>().Single().RuntimeInstanceDateTime;
+			Assert.Null(loadedScheme.GetRuntimeInstanceForDateTime(skipped, false));
+			Assert.Equal(loadedScheme.GetNextRunDateTime(skipped.AddMinutes(1), 7), loaded.NextRunDateTime);
 			JobService.Instance.RemoveJob(loaded);
 		}
 
