@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupDestinations.Fixed;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.BackupReporting.ReportCache;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.Tests.SettingsTests;
+using Xunit;
+
+namespace WelmeVio.Tests.Reports
+{
+	/// <summary>
+	/// A run whose destination could not be reached: its report is filled as the executor fills
+	/// it, finalised and ended, then written as plain text and, through the report cache the
+	/// runtime state uses when a run ends, as HTML.
+	/// </summary>
+	[Collection("Settings directory")]
+	public class JobReportTests : IDisposable
+	{
+		private readonly string m_root = Path.Combine(Path.GetTempPath(), "welmevio-report-" + Guid.NewGuid().ToString("N"));
+
+		public JobReportTests(SettingsDirectory directory)
+		{
+			Directory.CreateDirectory(m_root);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(m_root, true);
+		}
+
+		internal static BackupJobExecution FailedRun(string root)
+		{
+			string file = Path.Combine(root, "file");
+			File.WriteAllText(file, "x");
+			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = Path.Combine(file, "backups");
+
+			BackupJobExecution execution = new BackupJobExecution(new Random().Next(1000, 1000000).ToString(), 1, "Nightly", "Documents to the NAS", null, null, null, destination, destination.CreateTestGenericMedium(), null, null, null, null);
+			BackupReport report = new BackupReport(execution.Key);
+			execution.PopulateSkeletonReport(report);
+			report.Start();
+			report.Add(destination.Actions.DestinationCheck(new DestinationCheckArgs(destination.CreateTestGenericMedium(), default(BackupMode))));
+			report.FinaliseReport();
+			report.End();
+			execution.BackupReport = report;
+			return execution;
+		}
+
+		[Fact]
+		public void AFailedRunsReportIsWrittenAsTextAndHtml()
+		{
+			BackupReport report = FailedRun(m_root).BackupReport;
+
+			Assert.Equal(BackupReportStatus.Errors, report.Status);
+			string text = report.ToPlainText();
+			Assert.Contains("Nightly", text);
+			Assert.Contains("Unable to find the directory", text);
+			Assert.Contains("Nightly", report.ToSmallSummary());
+
+			HtmlReportCache cache = new HtmlReportCache(new SingleReportProvider(report));
+			cache.GenerateHtmlReports(report.Key);
+			string html = File.ReadAllText(cache.GetHtmlFile(report.Key, HtmlReportType.Safe));
+			Assert.Contains("Nightly", html);
+			Assert.Contains("Unable to find the directory", html);
+			Assert.Contains("The drive or local directory does not exist", html);
+		}
+	}
+}
