@@ -56,11 +56,14 @@ namespace WelmeVio.Tests.Reports
 			Directory.Delete(m_root, true);
 		}
 
-		private static BackupJob JobMailingTo(BAMailAddress recipient)
+		private static BackupJob JobMailingTo(params BAMailAddress[] addresses)
 		{
-			GlobalEmailList.Instance.Add(recipient);
 			EmailAddressKeysList recipients = new EmailAddressKeysList();
-			recipients.Add(recipient.Key);
+			foreach (BAMailAddress address in addresses)
+			{
+				GlobalEmailList.Instance.Add(address);
+				recipients.Add(address.Key);
+			}
 			BackupJob job = new BackupJob();
 			job.Name = "Nightly";
 			job.Notifications = new NotificationCollection();
@@ -68,10 +71,10 @@ namespace WelmeVio.Tests.Reports
 			return job;
 		}
 
-		private string WaitForMessage()
+		private string WaitForMessages(int count)
 		{
 			string received = string.Empty;
-			for (int i = 0; i < 100 && !received.Contains("END MESSAGE"); i++)
+			for (int i = 0; i < 100 && Regex.Matches(received, "END MESSAGE").Count < count; i++)
 			{
 				Thread.Sleep(100);
 				lock (m_received) received = m_received.ToString();
@@ -83,13 +86,17 @@ namespace WelmeVio.Tests.Reports
 		[Fact]
 		public void TheReportOfAFailedRunIsMailedToTheJobsRecipients()
 		{
-			BackupJob job = JobMailingTo(new BAMailAddress("ops@example.com", "Ops", MailContentType.PlainText));
+			BackupJob job = JobMailingTo(new BAMailAddress("ops@example.com", "Ops", MailContentType.PlainText),
+				new BAMailAddress("boss@example.com", "Boss", MailContentType.HTML));
 			BackupJobExecution execution = JobReportTests.FailedRun(m_root);
 
 			job.SendReport(execution);
 
-			string received = WaitForMessage();
-			Assert.Contains("END MESSAGE", received);
+			// One message for each format the recipients asked for.
+			string received = WaitForMessages(2);
+			Assert.Equal(2, Regex.Matches(received, "END MESSAGE").Count);
+			Assert.Matches(@"(?m)^To: .*boss@example\.com", received);
+			Assert.Contains("Content-Type: text/html", received);
 			Assert.Matches(@"(?m)^To: .*ops@example\.com", received);
 			Assert.Matches(@"(?m)^From: .*backup@example\.com", received);
 			Assert.Contains("Nightly", received);
