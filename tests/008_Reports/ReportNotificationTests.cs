@@ -8,6 +8,7 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.GlobalSelections.Email;
+using WelmeVio.BA.GlobalSelections.File;
 using WelmeVio.BA.Notifications;
 using WelmeVio.Daemons;
 using WelmeVio.Tests.SettingsTests;
@@ -103,6 +104,34 @@ namespace WelmeVio.Tests.Reports
 			Assert.Contains("Subject: =?utf-8?Q?Nightly=20Errors=20occurred?=", received);
 			Assert.Contains("Job Name: Nightly", received);
 			Assert.Contains("[Ultra critical error LOCAL_DIR_DOES_NOT_EXIST]", received);
+		}
+
+		/// <summary>
+		/// A file notification: the report saved under its subject as HTML and as plain text in
+		/// the folders the job names.
+		/// </summary>
+		[Fact]
+		public void TheReportIsSavedAsHtmlAndTextWhereTheJobsFileNotificationSays()
+		{
+			string folder = Path.Combine(m_root, "reports");
+			Directory.CreateDirectory(folder);
+			FileNotificationDestinationsList files = new FileNotificationDestinationsList();
+			files.Add(new FileNotificationDestination(folder, FileNotificationType.HTML));
+			files.Add(new FileNotificationDestination(folder, FileNotificationType.Text));
+			BackupJob job = new BackupJob();
+			job.Name = "Nightly";
+			job.Notifications = new NotificationCollection();
+			job.Notifications.AddNotification(new ReportNotificationSettings { Recipients = files });
+
+			job.SendReport(JobReportTests.FailedRun(m_root));
+
+			string html = Path.Combine(folder, "Nightly Errors occurred.htm");
+			string text = Path.Combine(folder, "Nightly Errors occurred.txt");
+			for (int i = 0; i < 100 && !(File.Exists(text) && new FileInfo(text).Length > 0); i++)
+				Thread.Sleep(100);
+			Assert.Contains("<html>", File.ReadAllText(html));
+			Assert.Contains("The drive or local directory does not exist", File.ReadAllText(html));
+			Assert.Contains("Job Name: Nightly", File.ReadAllText(text));
 		}
 
 		/// <summary>
