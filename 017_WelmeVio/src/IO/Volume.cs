@@ -374,7 +374,7 @@ namespace WelmeVio.IO
             return IsServerFileSystem(GetVolumeFileSystem(volumePath));
         }
 
-        private static string GetVolumeFileSystem(string volumePath)
+        public static string GetVolumeFileSystem(string volumePath)
         {
             try
             {
