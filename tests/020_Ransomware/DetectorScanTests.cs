@@ -13,6 +13,8 @@ using WelmeVio.Ransomware.Cryptography;
 using WelmeVio.Ransomware.Detectors;
 using WelmeVio.Ransomware.Enums;
 using WelmeVio.Ransomware.Reflection;
+using WelmeVio.Ransomware.Whitelists;
+using WelmeVio.Preferences;
 using Xunit;
 
 namespace WelmeVio.Tests.Ransomware
@@ -90,6 +92,7 @@ namespace WelmeVio.Tests.Ransomware
 
 		public void Dispose()
 		{
+			BasicPreferences.DiagnosticsPath = null;
 			Directory.Delete(root, true);
 		}
 
@@ -113,6 +116,29 @@ namespace WelmeVio.Tests.Ransomware
 			XElement saved = XDocument.Load(xmlFile).Root;
 			Assert.Equal(result.OverallThreatRating.ToString(), saved.Element("OverallThreatRating").Value);
 			Assert.Contains(saved.Descendants("ScannerPath"), e => e.Value == encrypted);
+		}
+
+		[Fact]
+		public void UserWhitelistSavedForTheScanKeepsItsFilesOut()
+		{
+			BasicPreferences.DiagnosticsPath = Path.Combine(root, "data");
+			string folder = Path.Combine(root, "share");
+			Directory.CreateDirectory(Path.Combine(folder, "keys"));
+			var bytes = new byte[16 * 1024];
+			new Random(46).NextBytes(bytes);
+			string encrypted = Path.Combine(folder, "budget.xlsx.crypt");
+			foreach (string file in new[] { encrypted, Path.Combine(folder, "keys", "server.pfx"), Path.Combine(folder, "random.seed") })
+			{
+				File.WriteAllBytes(file, bytes);
+			}
+			var whitelist = new Whitelist();
+			whitelist.Directories.Add(Path.Combine(folder, "keys"));
+			whitelist.FileNames.Add("random.seed");
+			NinjectKernel.Instance.Get<IWhitelistSaver>().SaveWhitelist(whitelist);
+
+			var result = detector.DetectRansomware(new RansomwareDetectorOptions("Default", new[] { folder }.ToList(), false, null, null, null, null));
+
+			Assert.Equal(new[] { encrypted }, result.SuspiciousFiles.SelectMany(f => f.Value).Select(f => f.FullName));
 		}
 
 		[Fact]
