@@ -146,7 +146,7 @@ namespace WelmeVio.BA.CloudCity
                                 : BackupConditionEnum.CC_FILED_TO_CONNECT_TO_CONTAINER;
                         }
 
-                        var error = CloudDestinationBase.GetExceptionError( ex, _destination.ContainerName );
+                        var error = CloudDestinationBase.GetExceptionError( ex, ((ICloudDestinationBase)_destination).ContainerName );
                         reportSection.AddCachedBackupException(
                             ex,
                             new BackupCondition(

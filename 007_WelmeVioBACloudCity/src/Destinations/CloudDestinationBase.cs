@@ -155,7 +155,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
             return schemes.ToArray();
         }
 
-        public string ContainerName
+        string ICloudDestinationBase.ContainerName
         {
             get { return _containerName; }
             set { _containerName = value; }
