@@ -15,6 +15,11 @@ namespace WelmeVio.Cloud
 		[NonSetting]
 		private static readonly CloudConfiguration Instance;
 
+		/// <summary>
+		/// The configuration group of the cloud settings, where the request limiter's values are read.
+		/// </summary>
+		public const string Config_URI_CloudLimiterConfig = nameof(CloudConfiguration);
+
 		[Setting]
 		bool garbageCollectionEnabled;
 

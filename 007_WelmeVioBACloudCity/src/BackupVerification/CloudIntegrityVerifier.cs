@@ -15,6 +15,7 @@ using WelmeVio.Restore;
 using WelmeVio.BA.CloudCity.Restore;
 using WelmeVio.CloudDirectories;
 using WelmeVio.BA.Core;
+using RestoreTask = WelmeVio.Restore.RestoreTask;
 
 namespace WelmeVio.BA.CloudCity.BackupVerification
 {

@@ -215,14 +215,14 @@ namespace WelmeVio.BA.CloudCity.Destinations
             return CloudFileProviderFactory.CreateAmazonProviderAsync(this.Id, this.ApiKey, ThisCloudDestinationBase.Region);
         }
 
-        protected override ExpandableSettingControl[] UIGetDestinationControls(WelmeVio.BA.BackupDestinations.GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(WelmeVio.BA.BackupDestinations.GetDestinationControlsOptions options)
         {
             CloudDestinationControl amazonS3DestinationControl = new CloudDestinationControl(this, options.ConnectionTesterInfo);
 
             return new ExpandableSettingControl[] { amazonS3DestinationControl.ToExpandableControl(string.Empty) };
         }
 
-        protected override SettingContainer UIGetWizardControl(WelmeVio.BA.BackupDestinations.GetWizardControlOptions options)
+        protected internal override SettingContainer UIGetWizardControl(WelmeVio.BA.BackupDestinations.GetWizardControlOptions options)
         {
             CloudDestinationControl wizardControl = new CloudDestinationControl(this, options.ConnectionTesterInfo);
 

@@ -208,7 +208,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
 
             return CloudFileProviderFactory.CreateAzureProviderAsync(ConnectionString);
         }
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             var control = new CloudDestinationControl(this, options.ConnectionTesterInfo);
             return new ExpandableSettingControl[]
@@ -216,7 +216,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
             control.ToExpandableControl(String.Empty)
           };
         }
-        protected override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+        protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
             var control = new CloudDestinationControl(this, options.ConnectionTesterInfo);
             return control;

@@ -86,7 +86,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
             {
                 // The region name is shown only when the code matches a known region; an unknown
                 // or empty code shows the container name alone.
-                string regionCode = Region;
+                string regionCode = ThisCloudDestinationBase.Region;
                 if (!StringHelper.IsNullOrEmpty(regionCode))
                 {
                     var regionData = GetRegions().FirstOrDefault(r => r.Code == regionCode);

@@ -1087,7 +1087,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             report.AddCondition(new BackupCondition(
                                 BackupConditionSeverity.Critical,
                                 BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_TRIAL_BACKUP_LIMIT_EXCEED,
-                                category: Category));
+                                string.Empty, Category));
                             ok = false;
                         }
                     }
@@ -1150,11 +1150,11 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         checkStatus = await container.CheckObjectLockConfiguration(cancellationToken, dest?.ImmutabilityRetentionDays, readOnly: true);
                         if(checkStatus == ObjectLockCheckStatus.InconsistentState)
                         {
-                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LOCKED_WITHOUT_RETENTION, category: Category ));
+                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LOCKED_WITHOUT_RETENTION, string.Empty, Category ));
                         }
                         else if(checkStatus == ObjectLockCheckStatus.NotSupported)
                         {
-                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_NOT_SUPPORTED, category: Category ));
+                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_NOT_SUPPORTED, string.Empty, Category ));
                         }
 
                         // Any condition added so far at Warning level or above stops the later
@@ -1189,7 +1189,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             report.AddCondition(new BackupCondition(
                                 BackupConditionSeverity.Pass, 
                                 BackupConditionEnum.CLOUD_CITY_LIFECYCLE_CONFIGURATION_NOT_APPLIED, 
-                                category: Category));
+                                string.Empty, Category));
                     }
                     catch(Exception e)
                     {
@@ -1319,7 +1319,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                                 checkStatus == ObjectLockCheckStatus.UpgradeRequired
                                     ? BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_STORAGE_ACCOUNT_UPGRADE_REQUIRED
                                     : BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_NOT_CONFIGURED,
-                                category: Category));
+                                string.Empty, Category));
                         }
                     }
                     else
@@ -1333,7 +1333,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                                     report.AddCondition(new BackupCondition(
                                         BackupConditionSeverity.Critical,
                                         BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_BACKUP_CONTAINER_INCOMPATIBLE,
-                                        category: Category));
+                                        string.Empty, Category));
 
                                 }
                             }
@@ -1346,7 +1346,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                                     report.AddCondition(new BackupCondition(
                                         BackupConditionSeverity.Critical,
                                         BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONTAINER_MISCONFIGURED,
-                                        category: Category));
+                                        string.Empty, Category));
                                 }
                             }
                         }
@@ -1360,14 +1360,14 @@ namespace WelmeVio.BA.CloudCity.Destinations
                                 report.AddCondition(new BackupCondition(
                                     BackupConditionSeverity.Warning,
                                     BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LEGACY_DETECTED,
-                                    category: Category));
+                                    string.Empty, Category));
                             }
                             else
                             {
                                 report.AddCondition(new BackupCondition(
                                     BackupConditionSeverity.Critical,
                                     BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONTAINER_IMMUTABLE,
-                                    category: Category));
+                                    string.Empty, Category));
                             }
                         }
                     }
@@ -1385,14 +1385,14 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         report.AddCondition(new BackupCondition(
                             BackupConditionSeverity.Critical,
                             BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LEGACY_CONTAINER,
-                            category: Category));
+                            string.Empty, Category));
                     }
                     else if(checkStatus == ObjectLockCheckStatus.Disabled)
                     {
                         report.AddCondition(new BackupCondition(
                             BackupConditionSeverity.Critical,
                             BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_ACCOUNT_NOT_CONFIGURED,
-                            category: Category));
+                            string.Empty, Category));
                     }
 
                     ok = report.Status < BackupReporting.BackupReportStatus.Warnings;

@@ -46,6 +46,13 @@ namespace WelmeVio.BA.CloudCity.Destinations
         internal static string lsLocalDirectory_UI_DescriptionShort = "Local directory";
         [LocalizedSetting]
         internal static string lsLocalDirectory_UI_DescriptionLong = "Local directory container";
+
+        [LocalizedSetting]
+        internal static string lsRackspaceCloudFiles_UI_Name = "Rackspace Cloud Files container";
+        [LocalizedSetting]
+        internal static string lsRackspaceCloudFiles_UI_DescriptionShort = "Rackspace Cloud Files";
+        [LocalizedSetting]
+        internal static string lsRackspaceCloudFiles_UI_DescriptionLong = "Rackspace Cloud Files container";
         
         /// <summary>
         /// Runs once, before the first access to any string here, so callers never see the defaults

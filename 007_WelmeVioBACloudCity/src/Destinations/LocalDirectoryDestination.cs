@@ -61,7 +61,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
         }
 
         /// <summary>
-        /// Concurrency control keys on the folder actually written to, so in Basic mode two jobs
+        /// Concurrency control keys on the folder actually written to, so in UseSubfolders mode two jobs
         /// with different containers under one folder do not block each other.
         /// </summary>
         public override String ConcurrencyPath
@@ -133,9 +133,9 @@ namespace WelmeVio.BA.CloudCity.Destinations
         public LocalDirectoryDestination(EngineCapabilities capabilities)
             : base(capabilities)
         {
-            // New destinations start in Basic mode, which places the container in a subfolder of
+            // New destinations start in UseSubfolders mode, which places the container in a subfolder of
             // DestinationPath (see GetContainerPath). Deserialized ones keep their stored mode.
-            this.BackupMode = WelmeVio.Cloud.LocalDirectoryBackupMode.Basic;
+            this.BackupMode = WelmeVio.Cloud.LocalDirectoryBackupMode.UseSubfolders;
         }
 
         public LocalDirectoryDestination(SerializationInfo info, StreamingContext context)
@@ -160,14 +160,14 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 ));
         }
 
-        protected override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls(WelmeVio.BA.BackupDestinations.GetDestinationControlsOptions options)
+        protected internal override WelmeVio.Windows.Forms.Components.ExpandableSettingControl[] UIGetDestinationControls(WelmeVio.BA.BackupDestinations.GetDestinationControlsOptions options)
         {
             LocalDirectoryOptionsControl ethernetDrivePathControl = new LocalDirectoryOptionsControl(this, options.ConnectionTesterInfo);
 
             return new WelmeVio.Windows.Forms.Components.ExpandableSettingControl[]{ethernetDrivePathControl.ToExpandableControl("/content/html/basics/modifyjobs/destination/localfolder/basics_modify_nt_dest_localfolder_1localopt.html")};
         }
 
-        protected override WelmeVio.Windows.Forms.Components.SettingContainer UIGetWizardControl(WelmeVio.BA.BackupDestinations.GetWizardControlOptions options)
+        protected internal override WelmeVio.Windows.Forms.Components.SettingContainer UIGetWizardControl(WelmeVio.BA.BackupDestinations.GetWizardControlOptions options)
         {
             LocalDirectoryOptionsControl ftpWizardControl = new LocalDirectoryOptionsControl(this, options.ConnectionTesterInfo);
             return ftpWizardControl;
@@ -188,12 +188,12 @@ namespace WelmeVio.BA.CloudCity.Destinations
         }
 
         /// <summary>
-        /// In Basic mode the container is a subfolder, e.g. "D:\Backups" with container "Job1"
+        /// In UseSubfolders mode the container is a subfolder, e.g. "D:\Backups" with container "Job1"
         /// gives "D:\Backups\Job1"; any other mode writes straight into DestinationPath.
         /// </summary>
         protected string GetContainerPath()
         {
-            if (LocalDirectoryBackupMode.Basic == this.BackupMode)
+            if (LocalDirectoryBackupMode.UseSubfolders == this.BackupMode)
             {
                 return System.IO.Path.Combine(this.DestinationPath, this.ContainerName);
             }            

@@ -63,7 +63,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
         /// </summary>
         protected override ICloudFileProviderAsync GetCloudProvider() => CloudFileProviderFactory.CreateRackspaceProviderAsync(Id, ApiKey);
 
-        protected override ExpandableSettingControl[] UIGetDestinationControls(
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(
           GetDestinationControlsOptions options)
         {
             CloudDestinationControl destinationControl = new CloudDestinationControl(this, options.ProtectorAccess);
@@ -74,7 +74,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
             };
         }
 
-        protected override SettingContainer UIGetWizardControl(
+        protected internal override SettingContainer UIGetWizardControl(
           GetWizardControlOptions options)
         {
             return new CloudDestinationControl(this, options.ProtectorAccess);

@@ -21,6 +21,24 @@ namespace WelmeVio.BA.CloudCity.Destinations {
 /// </summary>
     public SeedingProgress() {}
 
+    public Guid Id {
+      get { return guid; }
+      set { guid = value; }
+    }
+
+    public SeedingStage Stage {
+      get { return stage; }
+      set { stage = value; }
+    }
+
+    /// <summary>
+    /// The drive the seed is written to before it is shipped.
+    /// </summary>
+    public String Drive {
+      get { return drive; }
+      set { drive = value; }
+    }
+
     /// <summary>
     /// ctor for deserialization support
     /// </summary>

@@ -255,7 +255,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         // provider created.
         return CloudFileProviderFactory.CreateWebDAVProviderAsync(new WebDAVCloudProviderConfig(_url, _user, UserPassword, _ignoreSSLWarnings));
     }
-    protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+    protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
     {
       var control = new WebDAVDestinationControl(this, options.ConnectionTesterInfo);
       return new ExpandableSettingControl[]
@@ -263,7 +263,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
               control.ToExpandableControl(String.Empty)
           };
     }
-    protected override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+    protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
     {
         var control = new WebDAVDestinationControl(this, options.ConnectionTesterInfo);
         return control;

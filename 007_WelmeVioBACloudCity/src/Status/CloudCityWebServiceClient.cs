@@ -11,6 +11,7 @@ using WelmeVio.Preferences;
 using WelmeVio.Web;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using HttpClientFactory = WelmeVio.Web.HttpClientFactory;
 
 namespace WelmeVio.BA.CloudCity.Status {
 
