@@ -69,6 +69,11 @@ namespace WelmeVio
 			public static string CMCUrl { get { return GenerateUrl("CMC.CMCUrl", BaseUrl, "/cmc"); } }
 		}
 
+		public class SupportRequest
+		{
+			public static string Url { get { return GenerateUrl("SupportRequest.Url", BaseUrl, "/services/support_request.php"); } }
+		}
+
 		public class SettingsWebServiceClient
 		{
 			public static string RequestUrl { get { return GenerateUrl("SettingsWebServiceClient.RequestUrl", BaseUrl, "/services/settings.php"); } }

@@ -8,7 +8,6 @@ using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Windows.Forms.Validation.Validators;
 using WelmeVio.Data;
-using WelmeVio.Restore.UI;
 using WelmeVio.PrineRex;
 using WelmeVio.Globalization;
 using WelmeVio.BA.WebServices;

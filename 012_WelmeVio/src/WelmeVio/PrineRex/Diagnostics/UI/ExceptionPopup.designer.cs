@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Globalization;
-using WelmeVio.Soap;
 using WelmeVio.Windows.Forms.Popups;
 using WelmeVio.Settings;
 using WelmeVio.Software;
