@@ -1,6 +1,7 @@
 using WelmeVio.Logging;
 using WelmeVio.Restore;
 using WelmeVio.Traverser;
+using WelmeVio.Restore.RestoreDestination;
 
 namespace WelmeVio.BA.CloudCity.Restore {
 	public class CloudCityRestoreTask : PathBasedRestoreTask {
@@ -13,7 +14,7 @@ namespace WelmeVio.BA.CloudCity.Restore {
 			// For a reconstruction, the description shows the alternate restore path when one
 			// exists; with none it falls back to the base description.
 			if (recon != null && recon.IsReconstruction) {
-				var reconPath = recon.AlternateRestorePath.FromMaybe( null );
+				var reconPath = (recon.RestoreDestination as SpecificPathRestoreDestination)?.AlternatePath;
 				if (reconPath == null) {
 					base.UpdateOriginalToDescription( restorer );
 					return;
