@@ -1,18 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using WelmeVio.FileCatalogue.BackupManagement;
+using WelmeVio.Functional;
+using WelmeVio.Preferences;
 
 namespace WelmeVio.BA.DiscoverBackup
 {
 	/// <summary>
-	/// How the backups already known show what they hold.
+	/// The backups already known, as the summaries their catalogues hold: this machine's own
+	/// catalogues (the catalogue folder), and with them those discovered on destinations and
+	/// added by the user (its sub-folders). A catalogue without a readable summary is passed over.
 	/// </summary>
-	public static class KnownBackups
+	public class KnownBackups
 	{
+		private readonly List<BackupSummary> backups;
+
+		private KnownBackups(IEnumerable<BackupSummary> backups)
+		{
+			this.backups = backups.ToList();
+		}
+
+		public IEnumerable<BackupSummary> Backups
+		{
+			get { return backups; }
+		}
+
+		/// <summary>
+		/// The backups of this machine's own catalogues.
+		/// </summary>
+		public static KnownBackups LoadOnlyLocal()
+		{
+			return Load(SearchOption.TopDirectoryOnly);
+		}
+
+		/// <summary>
+		/// The backups of every catalogue known here, the discovered and added ones included.
+		/// </summary>
+		public static KnownBackups LoadAll()
+		{
+			return Load(SearchOption.AllDirectories);
+		}
+
+		/// <summary>
+		/// The backups holding components of the VSS application with the given writer.
+		/// </summary>
+		public IEnumerable<BackupSummary> GetVSSApplicationBackups(Guid writerId)
+		{
+			return backups.Where(backup => backup.VSSApplications.Any(application => application.WriterId == writerId));
+		}
+
 		/// <summary>
 		/// A backed-up volume by its drive letter where it has one, else by its path.
 		/// </summary>
 		public static string GetVolumeName(VolumeBackedUp volume)
 		{
 			return volume.DriveLetter.Match(() => volume.FullPath.ToString(), driveLetter => driveLetter.ToString());
+		}
+
+		private static KnownBackups Load(SearchOption searchOption)
+		{
+			string cataloguesPath = BasicPreferences.GetInstance().CataloguesPath;
+			List<BackupSummary> summaries = new List<BackupSummary>();
+			if (Directory.Exists(cataloguesPath))
+			{
+				foreach (string catalogue in Directory.GetFiles(cataloguesPath, "*.bac", searchOption))
+				{
+					foreach (BackupSummary summary in BackupSummary.FromFileCatalogue(WelmeVio.Traverser.Path.FromString(catalogue)))
+						summaries.Add(summary);
+				}
+			}
+			return new KnownBackups(summaries);
 		}
 	}
 }

@@ -8,6 +8,7 @@ using WelmeVio.BA.Poller;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.DiscoverBackup;
 using WelmeVio.FileCatalogue.BackupManagement;
 using System.Diagnostics;
 using WelmeVio.DB;
@@ -48,16 +49,16 @@ namespace WelmeVio.BA.WebServices
                                             j.Destination.BackupScheme != null &&
                                             j.Destination.BackupScheme.GetNextRunDateTime(DateTimeEx.Now, 367) > DateTimeEx.Now);
             hasActiveMailboxJob = activeJobs
-                .Exists(j => j.BackupEngine.BackupEngineType == BackupEngineType.ExmergeEngine);
+                .Exists(j => j.BackupEngine.BackupEngineType == BackupEngines.BackupEngineType.ExmergeEngine);
 
             // Exchange counts here only when the Exchange VSS writer is selected in the job's VSS
             // selections.
             hasActiveVSSJob = activeJobs.Exists(j =>
-                j.Selections.GetSelections(typeof(VssSelections)).ConvertAll(bs => (VssSelections)bs).Exists(
+                j.Selections.GetSelections(typeof(VssSelections)).Cast<VssSelections>().Any(
                     vs => vs.IsWriterSelected(VssApplicationSupport.WriterGuids.Exchange)));
 
             hasActiveHVJob = activeJobs.Exists(j =>
-                j.Selections.GetSelections(typeof(VssSelections)).ConvertAll(bs => (VssSelections)bs).Exists(
+                j.Selections.GetSelections(typeof(VssSelections)).Cast<VssSelections>().Any(
                     vs => vs.IsWriterSelected(VssApplicationSupport.WriterGuids.HyperV)));
             // get backup summaries related to these jobs
             if (hasActiveMailboxJob || hasActiveVSSJob || hasActiveHVJob)
