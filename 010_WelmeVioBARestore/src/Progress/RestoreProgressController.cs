@@ -560,7 +560,7 @@ namespace WelmeVio.BA.Restore.Progress
         {
             FileSelections selection = selectionsCollection.GetSelection<FileSelections>();
             PathInfo pathInfo2 = new PathInfo((Path.FromVolumeGuid(Volume.CloudBackupRootVirtualVolumeGuid) / (Path.Component)"Forensics.zip").NormalPath);
-            FileSelection item = new FileSelection(pathInfo2, isADirectory: true);
+            FileSelection item = new FileSelection(pathInfo2, true, isDirectory: true);
             selection.AddSelection(item);
         }
 

@@ -21,7 +21,7 @@ namespace WelmeVio.Restore.RestoreErrors
 		/// Code 0 means no system error; Message then shows the plain text.
 		/// </summary>
 		public SkipReparsePointError(int errorCode)
-			: base(ErrorEventType.CannotRestoreReparsePoint, errorCode)
+			: base(ErrorEventType.SkippingReparsePoint, errorCode)
 		{
 		}
 

@@ -31,8 +31,8 @@ namespace WelmeVio.Ransomware.Facades.Job
         {
             try
             {
-                // Outside the service the cache is queried with argument 1.
-                var jobs = IsRunningInService ? JobService.ListJobs() : JobCache.GetJobs(1);
+                // Outside the service the jobs come from the job cache.
+                var jobs = IsRunningInService ? JobService.ListJobs() : JobCache.GetJobs();
                 // Job keys must parse as integers; a non-numeric key throws and the whole list
                 // becomes empty.
                 return jobs.Select(j => Convert.ToInt32(j.Key)).OrderBy(j => j);
