@@ -193,12 +193,12 @@ namespace WelmeVio.Lazarus {
                 // receives no bits for them. Clearing Undefined makes those stored types visible
                 // again.
                 if (!IsVolumeUndefined) {
-                    if (IsVolumeData) flags |= VolumeFlags.Data;
-                    if (IsVolumeOS) flags |= VolumeFlags.Bootable;
-                    if (IsVolumeSystem) flags |= VolumeFlags.System;
-                    if (IsVolumeRecovery) flags |= VolumeFlags.Recovery;
-                    if (IsVolumeEmpty) flags |= VolumeFlags.Empty;
-                    if (IsVolumeOEM) flags |= VolumeFlags.OEM;
+                    if (IsVolumeData) flags |= VolumeFlags.VolumeData;
+                    if (IsVolumeOS) flags |= VolumeFlags.VolumeOS;
+                    if (IsVolumeSystem) flags |= VolumeFlags.VolumeSystem;
+                    if (IsVolumeRecovery) flags |= VolumeFlags.VolumeRecovery;
+                    if (IsVolumeEmpty) flags |= VolumeFlags.VolumeEmpty;
+                    if (IsVolumeOEM) flags |= VolumeFlags.VolumeOEM;
                 }
 
                 return flags;
@@ -213,12 +213,12 @@ namespace WelmeVio.Lazarus {
                 // Undefined. Any non-zero value clears Undefined and keeps each type whose flag is
                 // present. For example, Data combined with Bootable sets IsVolumeData and
                 // IsVolumeOS, and the getter then returns that same combination.
-                IsVolumeData = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.Data) > 0;
-                IsVolumeOS = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.Bootable) > 0;
-                IsVolumeSystem = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.System) > 0;
-                IsVolumeRecovery = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.Recovery) > 0;
-                IsVolumeEmpty = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.Empty) > 0;
-                IsVolumeOEM = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.OEM) > 0;
+                IsVolumeData = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.VolumeData) > 0;
+                IsVolumeOS = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.VolumeOS) > 0;
+                IsVolumeSystem = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.VolumeSystem) > 0;
+                IsVolumeRecovery = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.VolumeRecovery) > 0;
+                IsVolumeEmpty = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.VolumeEmpty) > 0;
+                IsVolumeOEM = !IsVolumeUndefined && ((int)value & (int)VolumeFlags.VolumeOEM) > 0;
             }
         }
     }

@@ -175,7 +175,7 @@ namespace WelmeVio.Lazarus
     {
       // The error is recorded before the progress event is raised. BackupVolumes returns the last
       // such code, so a later failure overwrites an earlier one.
-      if (ret != LazarusReturnType.Ret_OK) {
+      if (ret != LazarusReturnType.LBK_OK) {
         LastLazarusError = ret;
         LazarusErrorCode errRet = new LazarusErrorCode();
         errRet.Code = ret;
@@ -207,11 +207,11 @@ namespace WelmeVio.Lazarus
     {
       bool alreadySet = pauseBackupIfWeAreRemovingOldBackupsNow.IsSet;
       if (!alreadySet) {
-        LogVerbose(this, () => string.Format("About to lock on pauseBackupIfWeAreRemovingOldBackupsNow..."));
+        this.LogVerbose(() => string.Format("About to lock on pauseBackupIfWeAreRemovingOldBackupsNow..."));
       }
       pauseBackupIfWeAreRemovingOldBackupsNow.Wait();
       if (!alreadySet) {
-        LogVerbose(this, () => string.Format("Lock on pauseBackupIfWeAreRemovingOldBackupsNow passed."));
+        this.LogVerbose(() => string.Format("Lock on pauseBackupIfWeAreRemovingOldBackupsNow passed."));
       }
     }
 
@@ -222,7 +222,7 @@ namespace WelmeVio.Lazarus
 
     void lazarus_BackupSessionProgress(BackupSessionStage stage, int totalVolumes, int currentVolume, string currentVolumeName, LazarusReturnType ret)
     {
-      if (ret != LazarusReturnType.Ret_OK) {
+      if (ret != LazarusReturnType.LBK_OK) {
         LastLazarusError = ret;
         LazarusErrorCode errRet = new LazarusErrorCode();
         errRet.Code = ret;
@@ -241,7 +241,7 @@ namespace WelmeVio.Lazarus
       WaitWhilePausedForOldBackupRemoval();
       // Only the Completed stage releases the thread blocked in BackupVolumes. Error codes alone
       // do not release it.
-      if (stage == BackupSessionStage.BackupSessionStage_Completed) {
+      if (stage == BackupSessionStage.Done) {
         _operationCompleted.Set();
       }
     }
@@ -297,7 +297,7 @@ namespace WelmeVio.Lazarus
       }
 
       // Counts as success only when the engine returns OK and the name is non-empty.
-      return lazarus.GetVSSName(out vssName, volIdx)== LazarusReturnType.Ret_OK && vssName!=string.Empty;
+      return lazarus.GetVSSName(out vssName, volIdx)== LazarusReturnType.LBK_OK && vssName!=string.Empty;
     }
 
     /// <summary>
@@ -314,7 +314,7 @@ namespace WelmeVio.Lazarus
       }
       // False signals both an engine error and an empty name, so callers cannot tell the end of
       // the list from a failure.
-      return lazarus.GetNextFile(out filename, volIdx) == LazarusReturnType.Ret_OK && filename != string.Empty;
+      return lazarus.GetNextFile(out filename, volIdx) == LazarusReturnType.LBK_OK && filename != string.Empty;
     }
 
     public LazarusReturnType BackupVolume(string volume, string vhd, string parent, string vssOverride, DiffType diffType,
@@ -342,7 +342,7 @@ namespace WelmeVio.Lazarus
       }
 
       LazarusReturnType ret = lazarus.InitialiseBackup();
-      if (ret != LazarusReturnType.Ret_OK) {
+      if (ret != LazarusReturnType.LBK_OK) {
         return ret;
       }
 
@@ -354,7 +354,7 @@ namespace WelmeVio.Lazarus
         // and the backup is never started.
         ret = lazarus.AddVolume(volume.Volume, volume.VirtualVHD, volume.VirtualParent, volume.VSSOverride, volume.DiffType, volume.Options.VolumeFlags, volume.Options.BackupFlags, volume.VirtualReverseChild);
 
-        if (ret != LazarusReturnType.Ret_OK) {
+        if (ret != LazarusReturnType.LBK_OK) {
           return ret;
         }
       }
@@ -362,9 +362,9 @@ namespace WelmeVio.Lazarus
       // previous operation would let WaitOne return at once. Clearing LastLazarusError here means
       // a failure from an earlier run is not reported again.
       _operationCompleted.Reset();
-      LastLazarusError = LazarusReturnType.Ret_OK;
+      LastLazarusError = LazarusReturnType.LBK_OK;
       ret = lazarus.StartBackup();
-      if (ret != LazarusReturnType.Ret_OK) {
+      if (ret != LazarusReturnType.LBK_OK) {
         return ret;
       }
       // Blocks the caller until the session callback reports BackupSessionStage_Completed. If the
@@ -446,7 +446,7 @@ namespace WelmeVio.Lazarus
           bool parentDeleted = false;
           String parentVhdxPath;
           LazarusReturnType ret = lazarus.GetParentPath(volume.VirtualParent, out parentVhdxPath, true);
-          if (ret == LazarusReturnType.Ret_OK) {
+          if (ret == LazarusReturnType.LBK_OK) {
             // A case-insensitive comparison: the parent's recorded child must be this volume's
             // VHDX before merging. This guards against merging into an unrelated image.
             if (String.Compare(volume.VirtualVHD, parentVhdxPath, true) != 0) {
@@ -460,7 +460,7 @@ namespace WelmeVio.Lazarus
             // Merges the child into VirtualParent. The merged result is then moved over the parent
             // path, so VirtualVHD no longer exists after a successful revert.
             ret = lazarus.MergeVhdxToParent(volume.VirtualParent);
-            if (ret != LazarusReturnType.Ret_OK) {
+            if (ret != LazarusReturnType.LBK_OK) {
               EventLog.LogDebug("LazarusHelper", "RevertIncrementals", String.Format("Error merging child VHDX '{0}' to parent: {1}", volume.VirtualParent, ret));
               return ret;
             }
@@ -488,13 +488,13 @@ namespace WelmeVio.Lazarus
             // this volume, except for -998589, which still proceeds to the reconnect.
             if (!parentDeleted) {
               ret = lazarus.GetParentPath(volume.VirtualReverseChild, out parentVhdxPath, true);
-              if (ret != LazarusReturnType.Ret_OK) {
+              if (ret != LazarusReturnType.LBK_OK) {
                 EventLog.LogDebug("LazarusHelper", "RevertIncrementals", String.Format("GetParentPath for reverse child '{0}' failed with error {1}", volume.VirtualReverseChild, ret));
                 if ((int)ret != -998589) continue; //-998589: Could not find the parent on reverse child
               }
             }
             ret = lazarus.ReconnectParent(volume.VirtualReverseChild, volume.VirtualParent);
-            if (ret != LazarusReturnType.Ret_OK) {
+            if (ret != LazarusReturnType.LBK_OK) {
               EventLog.LogDebug("LazarusHelper", "RevertIncrementals", String.Format("Error reconnecting '{0}' to parent '{1}': {2}", volume.VirtualReverseChild, volume.VirtualParent,
                 ret));
               // A reconnect failure aborts only after the parent was replaced. Otherwise it is
@@ -506,7 +506,7 @@ namespace WelmeVio.Lazarus
           }
         }
       }
-      return LazarusReturnType.Ret_OK;
+      return LazarusReturnType.LBK_OK;
     }
 
     public void SetRootPath(string rootPath)
@@ -797,14 +797,14 @@ namespace WelmeVio.Lazarus
       }
 
       LazarusReturnType ret = lazarus.InitialiseRestore();
-      if (ret != LazarusReturnType.Ret_OK)
+      if (ret != LazarusReturnType.LBK_OK)
       {
         return ret;
       }
       foreach (VolumeRestoreInfo volume in volumes)
       {
         ret = lazarus.AddVolume(volume.Volume, volume.VHD);
-        if (ret != LazarusReturnType.Ret_OK)
+        if (ret != LazarusReturnType.LBK_OK)
         {
           return ret;
         }
@@ -814,7 +814,7 @@ namespace WelmeVio.Lazarus
       _operationCompleted.Reset();
       LastLazarusError = 0;
       ret = lazarus.StartRestore(restoreFlags);
-      if (ret != LazarusReturnType.Ret_OK)
+      if (ret != LazarusReturnType.LBK_OK)
       {
         return ret;
       }
@@ -826,7 +826,7 @@ namespace WelmeVio.Lazarus
 
     void lazarus_RestoreProgress(RestoreStage stage, int totalVolumes, int currentVolume, string volumeName, long total, long completed, LazarusReturnType ret)
     {
-      if (ret != LazarusReturnType.Ret_OK) {
+      if (ret != LazarusReturnType.LBK_OK) {
         LastLazarusError = ret;
         LazarusErrorCode errRet = new LazarusErrorCode();
         errRet.Code = ret;
@@ -845,7 +845,7 @@ namespace WelmeVio.Lazarus
       OnRestoreProgress(args);
       // Restore callbacks never wait on the removal pause. Only backups are held up by
       // PauseBackupWhileRemovingOldBackups.
-      if (stage == RestoreStage.RestoreStage_Completed) {
+      if (stage == RestoreStage.Done) {
         _operationCompleted.Set();
       }
     }
@@ -866,13 +866,13 @@ namespace WelmeVio.Lazarus
       // Returns after the relations are added. The relation pairs go to the engine in order, and
       // the first failure stops the loop with the others unadded.
       LazarusReturnType ret = lazarus.InitialiseTestRestore();
-      if (ret != LazarusReturnType.Ret_OK) {
+      if (ret != LazarusReturnType.LBK_OK) {
         return ret;
       }
 
       foreach (Tuple<string, string> vhdMount in vhdMountPointItems) {
         ret = lazarus.AddTestRestoreRelation(vhdMount.Item1, vhdMount.Item2);
-        if (ret != LazarusReturnType.Ret_OK) {
+        if (ret != LazarusReturnType.LBK_OK) {
           return ret;
         }
       }
@@ -975,8 +975,8 @@ namespace WelmeVio.Lazarus
     /// </summary>
     public void PauseBackupWhileRemovingOldBackups(bool pause)
     {
-      LogVerbose(this, () => $"Lock: {pause}");
-      LogDebug(this, $"Lock: {pause}");
+      this.LogVerbose(() => $"Lock: {pause}");
+      this.LogDebug($"Lock: {pause}");
 
       if (pause) {
         pauseBackupIfWeAreRemovingOldBackupsNow.Reset();
