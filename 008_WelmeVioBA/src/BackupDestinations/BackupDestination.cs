@@ -367,6 +367,19 @@ namespace WelmeVio.BA.BackupDestinations
                 || (inner != null && !ReferenceEquals(inner, this) && WelmeVio.Core.CapabilitiesManagement.CapabilityExtensions.SupportsCapability<TCapability>(inner));
         }
 
+        /// <summary>
+        /// Whether the destination is encrypted with a password that can no longer be read here
+        /// (false for a destination without encryption).
+        /// </summary>
+        public bool IsEncryptionPasswordUnableToBeRead
+        {
+            get
+            {
+                ISupportsEncryption encryption = this as ISupportsEncryption;
+                return encryption != null && encryption.IsEncryptionPasswordUnableToBeRead;
+            }
+        }
+
         public virtual IBackupDestinationForFileCatalogues InnerDestination
         {
             get { return this; }

@@ -224,6 +224,13 @@ namespace WelmeVio.BA.BackupJobs
 		[Setting()]
 		private bool autoBackupVolumesForSelectedApplications = true;
 		#endregion
+
+		#region Key: UserSaveDate
+		// when the job was last saved on a user's request (UTC), so the consoles can tell
+		// that it changed
+		[Setting()]
+		private DateTime userSaveDate = DateTime.MinValue;
+		#endregion
 		
 		#endregion
 
@@ -407,6 +414,12 @@ namespace WelmeVio.BA.BackupJobs
 		}
 
 		public DateTime NextRunDateTime { get { return nextRunDateTime; } }
+
+		public DateTime UserSaveDate
+		{
+			get { return userSaveDate; }
+			set { userSaveDate = value; }
+		}
 		#region Constructors
 		static BackupJob()
 		{
