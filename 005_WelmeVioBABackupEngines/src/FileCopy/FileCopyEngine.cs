@@ -1110,9 +1110,9 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 			}
 
 
-	        // Protector access is held for the whole copy. Encrypted destinations are filtered
-	        // according to the policy.
-	        using (GrantProtectorAccess(instructions.Destination, ProtectorFilterHandlingPolicy.FilterIfEncrypted))
+	        // Protector access is held for the whole copy. Filters added meanwhile are kept
+	        // as protection.
+	        using (GrantProtectorAccess(instructions.Destination, ProtectorFilterHandlingPolicy.KeepNew))
 			{
 				return DoTheBackup(root, stepCommand);
 	        }
@@ -1434,7 +1434,7 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
             if (instructions.Destination.Actions.SupportsDestinationCheck)
             {
                 DestinationCheckSection destCheck;
-				using (GrantProtectorAccess(instructions.Destination, ProtectorFilterHandlingPolicy.FilterIfEncrypted))
+				using (GrantProtectorAccess(instructions.Destination, ProtectorFilterHandlingPolicy.KeepNew))
                 {
 					destCheck = instructions.Destination.Actions.DestinationCheck(new DestinationCheckArgs(instructions.Medium, instructions.BackupMode));
 				}

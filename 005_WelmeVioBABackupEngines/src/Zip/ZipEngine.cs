@@ -2362,7 +2362,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			zipRootActivity = root;
 			// Protector access is held only while the backup runs, and is given back when the
 			// using block ends.
-			using (GrantProtectorAccess(instructions.Destination, ProtectorFilterHandlingPolicy.IncludeFilteredItemsIfAllowed))
+			using (GrantProtectorAccess(instructions.Destination, ProtectorFilterHandlingPolicy.KeepNew))
 			{
 				return DoTheBackup(root, stepCommand);
 			}
