@@ -495,5 +495,85 @@ namespace WelmeVio.IO
             Unassign(GetVolumeNameFromMountPoint(mountPoint), tempDir);
             Directory.Delete(tempDir);
         }
+
+        /// <summary>
+        /// Where a partition lies on its disk and its number (the leading fields of the Windows
+        /// PARTITION_INFORMATION_EX, in its full size).
+        /// </summary>
+        [StructLayout(LayoutKind.Explicit, Size = 144)]
+        public struct PARTITION_INFORMATION_EX
+        {
+            [FieldOffset(0)] public int PartitionStyle;
+            [FieldOffset(8)] public long StartingOffset;
+            [FieldOffset(16)] public long PartitionLength;
+            [FieldOffset(24)] public uint PartitionNumber;
+        }
+
+        private static class PartitionNative
+        {
+            public const uint IOCTL_DISK_GET_PARTITION_INFO_EX = 0x00070048;
+            public const int ERROR_INVALID_FUNCTION = 1;
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            public static extern Microsoft.Win32.SafeHandles.SafeFileHandle CreateFile(string fileName, uint access, uint share, IntPtr securityAttributes, uint creationDisposition, uint flags, IntPtr template);
+
+            [DllImport("kernel32.dll", SetLastError = true)]
+            public static extern bool DeviceIoControl(Microsoft.Win32.SafeHandles.SafeFileHandle device, uint controlCode, IntPtr inBuffer, int inBufferSize, out PARTITION_INFORMATION_EX outBuffer, int outBufferSize, out int bytesReturned, IntPtr overlapped);
+
+            [DllImport("kernel32.dll", SetLastError = true)]
+            public static extern bool GetFirmwareType(out int firmwareType);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+            public static extern uint GetFirmwareEnvironmentVariable(string name, string guid, IntPtr buffer, uint size);
+        }
+
+        /// <summary>
+        /// The system partition (the EFI system partition, or on a BIOS machine the active one):
+        /// whether the machine starts through UEFI, the partition's volume GUID path (empty where
+        /// none is found), whether it is also the volume Windows runs from, and where it lies.
+        /// </summary>
+        public static void GetSystemPartitionDetails(out bool isEFI, out string volume, out bool isBoot, ref PARTITION_INFORMATION_EX details)
+        {
+            isEFI = IsEfiFirmware();
+            volume = string.Empty;
+            isBoot = false;
+            using (var searcher = new System.Management.ManagementObjectSearcher("SELECT DeviceID, BootVolume FROM Win32_Volume WHERE SystemVolume = TRUE"))
+            {
+                foreach (System.Management.ManagementObject systemVolume in searcher.Get())
+                {
+                    using (systemVolume)
+                    {
+                        volume = (string)systemVolume["DeviceID"] ?? string.Empty;
+                        isBoot = systemVolume["BootVolume"] is bool && (bool)systemVolume["BootVolume"];
+                    }
+                    break;
+                }
+            }
+            if (volume.Length == 0)
+                return;
+            using (var handle = PartitionNative.CreateFile(volume.TrimEnd('\\'), 0, 3, IntPtr.Zero, 3, 0, IntPtr.Zero))
+            {
+                int returned;
+                if (!handle.IsInvalid)
+                    PartitionNative.DeviceIoControl(handle, PartitionNative.IOCTL_DISK_GET_PARTITION_INFO_EX, IntPtr.Zero, 0, out details, Marshal.SizeOf(typeof(PARTITION_INFORMATION_EX)), out returned, IntPtr.Zero);
+            }
+        }
+
+        private static bool IsEfiFirmware()
+        {
+            try
+            {
+                int firmwareType;
+                if (PartitionNative.GetFirmwareType(out firmwareType))
+                    return firmwareType == 2;
+            }
+            catch (EntryPointNotFoundException)
+            {
+            }
+            // Before Windows 8: reading any firmware variable fails with ERROR_INVALID_FUNCTION
+            // on a BIOS machine only.
+            PartitionNative.GetFirmwareEnvironmentVariable(string.Empty, "{00000000-0000-0000-0000-000000000000}", IntPtr.Zero, 0);
+            return Marshal.GetLastWin32Error() != PartitionNative.ERROR_INVALID_FUNCTION;
+        }
     }
 }
