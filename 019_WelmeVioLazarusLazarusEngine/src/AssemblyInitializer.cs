@@ -29,7 +29,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
             RestorerFactory.Instance.RegisterRestorerFactoryMethod(LazarusFileRestorerFactory.Instance.Create);
 
             // register the engine and verifier
-            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod(BackupEngineType.Lazarus, () => { return new LazarusEngine(); });
+            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod(BackupEngineType.LazarusEngine, () => { return new LazarusEngine(); });
             // The verifier is keyed by the catalogue's own BackupEngineType enum, not the BA one
             // used for the engine above.
             BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(FileCatalogue.BackupManagement.BackupEngineType.Lazarus,

@@ -408,7 +408,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 
         public CancellationToken GetStorageFailureCancellationToken()
         {
-            var storageFailureToken = (Catalogue.BackupDestination.InnerDestination as ICanAccessBackupEncryption)?.CbfsHandler?.StorageFailureToken;
+            var storageFailureToken = (Catalogue.BackupDestination.InnerDestination as ICanAccessBackupEncryptionWithPath)?.CbfsHandler?.StorageFailureToken;
             // Falls back to a token that never cancels when the destination has no encrypted
             // storage handler.
             return storageFailureToken ?? CancellationToken.None;

@@ -84,7 +84,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 		public static void DoUnmount(
 			bool requiresDeauthentication,
 			Func<UnmountOptions, UnmountResult> baseFunction,
-			ICanAccessBackupEncryption dest)
+			ICanAccessBackupEncryptionWithPath dest)
 		{
 			// A failed result is only logged; exceptions are logged and rethrown.
 			try	//Error handling mechanism for BA methods
@@ -114,7 +114,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 		public static UnmountResult DoUnmount(
 			UnmountOptions options,
 			Func<UnmountOptions, UnmountResult> baseFunction,
-			ICanAccessBackupEncryption dest)
+			ICanAccessBackupEncryptionWithPath dest)
 		{
 			//Validate mandatory parameters
 			if ((dest == null) || (baseFunction == null))
