@@ -1,7 +1,6 @@
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines.WinImage;
-using WelmeVio.BA.Core.CapabilitiesManagement.BackupDestinationCapabilities;
 using WelmeVio.Config;
 using WelmeVio.Core;
 using WelmeVio.Core.CapabilitiesManagement;

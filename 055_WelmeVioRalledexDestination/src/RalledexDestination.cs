@@ -236,7 +236,7 @@ namespace WelmeVio.RalledexDestination {
         public override string UI_Name {
             get {
                 if (!Enabled) {
-                    return InnerDestination.UI_Name;
+                    return wrappedDestination.UI_Name;
                 }
                 else {
                     return DecorateString(lsName, base.UI_Name);
@@ -247,7 +247,7 @@ namespace WelmeVio.RalledexDestination {
         public override string UI_DescriptionLong {
             get {
                 if (!Enabled) {
-                    return InnerDestination.UI_DescriptionLong;
+                    return wrappedDestination.UI_DescriptionLong;
                 }
                 else {
                     return DecorateString(lsDescriptionLong, base.UI_DescriptionLong);
@@ -258,7 +258,7 @@ namespace WelmeVio.RalledexDestination {
         public override string UI_DescriptionShort {
             get {
                 if (!Enabled) {
-                    return InnerDestination.UI_DescriptionShort;
+                    return wrappedDestination.UI_DescriptionShort;
                 }
                 else {
                     return DecorateString(lsDescriptionShort, base.UI_DescriptionShort);
@@ -270,7 +270,7 @@ namespace WelmeVio.RalledexDestination {
         /// When the base container is not a flow container, both it and the options are wrapped in
         /// a new flow container, which is returned in its place.
         /// </summary>
-        protected override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+        protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
             SettingContainer settingContainer;
             RalledexDestinationOptionsControl ralledexDestinationOptions = null;
@@ -291,7 +291,7 @@ namespace WelmeVio.RalledexDestination {
             return settingContainer;
         }
 
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options) {
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options) {
             List<ExpandableSettingControl> result = new List<ExpandableSettingControl>();
 
             result.AddRange(base.UIGetDestinationControls(options));
@@ -699,7 +699,7 @@ namespace WelmeVio.RalledexDestination {
                     myActions = new CActions(this);
                 }
             } else {
-                myActions = InnerDestination.Actions;
+                myActions = wrappedDestination.Actions;
             }        
 
             if (prevEnabled != _enabled) {
@@ -928,11 +928,11 @@ namespace WelmeVio.RalledexDestination {
             /// checked and left detached, and the container is mounted only if the report has not
             /// failed.
             /// </summary>
-            public override WelmeVio.BA.BackupReporting.DestinationCheckSection DestinationCheck(GenericMedium medium, BackupSchemes.BackupMode mode, DestinationCheckMode destinationCheckMode) {
+            public override WelmeVio.BA.BackupReporting.DestinationCheckSection DestinationCheck(DestinationCheckArgs checkArgs) {
                 BackupReporting.DestinationCheckSection report;
                 
                 if (base.SupportsDestinationCheck) {
-                    report = base.DestinationCheck(medium, mode, destinationCheckMode);                    
+                    report = base.DestinationCheck(checkArgs);                    
                     if (report.Status == BackupReporting.BackupReportStatus.Errors) {
                         return report;
                     }
@@ -972,7 +972,7 @@ namespace WelmeVio.RalledexDestination {
                 
                 // This relies on Failed being ordered above every passing status.
                 if (report.Status < BackupReporting.BackupReportStatus.Errors) { // only if PASSED
-                    DoMount(true,report);
+                    DoMount(new MountOptions { WriteRequired = true, Report = WelmeVio.Functional.Maybe<BackupReporting.BackupReportSection>.Just(report) });
                 }
                 return report;
             }
@@ -981,11 +981,13 @@ namespace WelmeVio.RalledexDestination {
             /// The inner destination must mount first because the container folder lives on it. A
             /// container mount error becomes a report condition instead of an exception.
             /// </summary>
-            protected override bool DoMount(bool writeRequired, WelmeVio.Functional.Maybe<BackupReporting.BackupReportSection> mReport) {
+            protected override MountResult DoMount(MountOptions options) {
                 if (IsMounted) {
-                    return true;
+                    return MountResult.GetSuccessfulResult();
                 }
-                bool mountedPrev = base.DoMount(writeRequired, mReport);
+                var mReport = options.Report;
+                MountResult baseResult = base.DoMount(options);
+                bool mountedPrev = baseResult.Success;
                 if (mountedPrev) {
                     try {
                         _dest.Mount();
@@ -999,16 +1001,16 @@ namespace WelmeVio.RalledexDestination {
                     }
                 }
                 IsMounted = mountedPrev;
-                return mountedPrev;
+                return mountedPrev ? MountResult.GetSuccessfulResult() : baseResult;
             }
 
             /// <summary>
             /// With onlyIfNotVssFriendly set, the container is kept mounted. The inner destination
             /// is unmounted only after the container is gone.
             /// </summary>
-            protected override bool DoUnmount(bool onlyIfNotVssFriendly) {
-                if (onlyIfNotVssFriendly) {
-                    return true;
+            protected override UnmountResult DoUnmount(UnmountOptions options) {
+                if (options.OnlyIfNotVssFriendly) {
+                    return UnmountResult.SuccessfulResult;
                 }
                 if (IsMounted || _dest.IsMounted) {
                     try {
@@ -1019,7 +1021,7 @@ namespace WelmeVio.RalledexDestination {
                     }
                 }
                 IsMounted = _dest.IsMounted;
-                return IsMounted==false ? base.DoUnmount(onlyIfNotVssFriendly) : false;
+                return IsMounted==false ? base.DoUnmount(options) : UnmountResult.ErroredResult;
             }
 
             /// <summary>
@@ -1028,7 +1030,7 @@ namespace WelmeVio.RalledexDestination {
             /// </summary>
             public override void CleanupDestination()
             {
-                DoUnmount(false);
+                DoUnmount(new UnmountOptions());
                 if (base.SupportsCleanup) {
                     base.CleanupDestination();
                 }
@@ -1080,12 +1082,12 @@ namespace WelmeVio.RalledexDestination {
                 {
                     // The inner report is given no backup versions, so the versions are listed
                     // only once, in the container section.
-                    if (_dest.InnerDestination.Actions is IWinImageDestinationActions)
+                    if (_dest.wrappedDestination.Actions is IWinImageDestinationActions)
                     {
-                        ((IWinImageDestinationActions)_dest.InnerDestination.Actions).BackupVersions = new string[0];
+                        ((IWinImageDestinationActions)_dest.wrappedDestination.Actions).BackupVersions = new string[0];
                     }
 
-                    var innerMediaUsageSection = _dest.InnerDestination.Actions.MediaUsage(medium, bytesReportedByEngine) as BackupReporting.WinImageMediaUsageSection;
+                    var innerMediaUsageSection = _dest.wrappedDestination.Actions.MediaUsage(medium, bytesReportedByEngine) as BackupReporting.WinImageMediaUsageSection;
 
                     string hostPath = _dest._wrappedDestinationWithDestinationPath.DestinationPath;
                     string dataPath = _dest.DestinationPath;
@@ -1134,7 +1136,7 @@ namespace WelmeVio.RalledexDestination {
                 {                    
                     IRalledexFS ralledexfs = new RalledexFS();
                     var fsPath = _dest.FileSystemWorkingPath;
-                    var fsId = new FsId(fsPath);
+                    IFsId fsId = new FsId(fsPath);
                     RalledexFileSystemInfo fsInfo;
                     ralledexfs.GetFileSystemInfo(fsId, out fsInfo);
                     fsId = fsInfo.FsId;
@@ -1144,7 +1146,7 @@ namespace WelmeVio.RalledexDestination {
                     var buImage = vdImages.FirstOrDefault();
 
                     result.Capacity = 0; // Set to '0' because the Volume does not display 'N/A Free Space'
-                    result.ThisBackupSizeOnMedium = base.Helper_WinImage_GetBackupSizeOnMedium( _dest.DestinationPath , Environment.MachineName);
+                    result.ThisBackupSizeOnMedium = Helper_WinImage_GetBackupSizeOnMedium( _dest.DestinationPath , Environment.MachineName);
                     result.VolumesBackedUpSize = result.ThisBackupSizeOnMedium;
                     result.HasCompression = false;
                     result.ShowFreeSpaceSize = false;
@@ -1155,7 +1157,7 @@ namespace WelmeVio.RalledexDestination {
                     // Used is kept at 1 or more, even when nothing is recorded.
                     result.Used = result.ThisBackupSizeOnMedium + result.OldBackupsSizeOnMedium + 1;
 
-                base.Helper_AddMediaUsageContentForImaging(result, _backupVersions);  
+                Helper_AddMediaUsageContentForImaging(result, _backupVersions);  
 
                     result.Header = ""; // Set to empty string so that 'GetLocalizedUsageStats()' wont do double reporting
                     result.LocalizedStrings["lsShortName"] = lsRalledexMediaUsageSectionTitle;

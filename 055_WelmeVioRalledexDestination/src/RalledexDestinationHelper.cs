@@ -313,7 +313,7 @@ namespace WelmeVio.RalledexDestination
                                     WmiWin32Volume vol = new WmiWin32Volume(imgInfo.VolumeId);
                                     // A new image has no usable volume. It is formatted as NTFS
                                     // with 512-byte clusters and the default volume name.
-                                    vol.Format(Win32VolumeFileSystem.NTFS, true, clusterSize: 512u, name: RalledexDestination.DefaultVolumeName);
+                                    vol.Format(Win32VolumeFileSystem.NTFS, true, clusterSize: 512u, label: RalledexDestination.DefaultVolumeName);
                                     Thread.Sleep(2000); //give it some time - Windows disk partitioning is asynchronous
                                     diskIndex = imgInfo.WindowsDiskNumber;
                                     volume = vol;
