@@ -442,7 +442,7 @@ namespace WelmeVio.IO
 
         /// <summary>
         /// Whether Windows data deduplication is enabled on the volume (given by its root, e.g.
-        /// "E:\"); false where the deduplication feature is not installed.
+        /// "E:\"); false where the deduplication feature is not installed, or WMI is not there.
         /// </summary>
         public static bool IsVolumeDeduplicated(string volumeRoot)
         {
@@ -466,6 +466,11 @@ namespace WelmeVio.IO
             }
             catch (System.Management.ManagementException e) when (e.ErrorCode == System.Management.ManagementStatus.InvalidNamespace || e.ErrorCode == System.Management.ManagementStatus.InvalidClass)
             {
+                return false;
+            }
+            catch (Exception e) when (e is NotImplementedException || e is PlatformNotSupportedException)
+            {
+                // No WMI (not Windows): no Windows deduplication either.
                 return false;
             }
         }
