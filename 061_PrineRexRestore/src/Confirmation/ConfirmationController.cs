@@ -259,7 +259,7 @@ namespace PrineRexRestore.Confirmation
         /// </summary>
         private void GetSource(CheckFailedEventArgs sourceUnavailableArgs)
         {
-            ISourceRetrieverForm getSourceForm;
+            PrineRexRestore.Sources.Controls.ISourceRetrieverForm getSourceForm;
 
             if (sourceUnavailableArgs.Info.Location is IBackupDestinationWithDestinationPath)
             {
@@ -346,8 +346,8 @@ namespace PrineRexRestore.Confirmation
                 }
             }
 
-            // Catalogues with a serial table never prompt the user here. They continue with
-            // ContinueButBreakAllLinks.
+            // Catalogues with a serial table never prompt the user here. They continue, the
+            // failed check ignored.
             if (!sourceUnavailableArgs.Info.Catalogue.HasCatalogueSerialTable)
             {
                 if (getSourceForm == null)
@@ -367,7 +367,7 @@ namespace PrineRexRestore.Confirmation
             }
             else
             {
-                sourceUnavailableArgs.Response = ResponseType.ContinueButBreakAllLinks;
+                sourceUnavailableArgs.Response = ResponseType.IgnoreError;
             }
         }
 

@@ -286,7 +286,7 @@ namespace PrineRexRestore.Confirmation.Controls
 
 					// The location is applied only when the rsync dialog is confirmed. The box
 					// shows the Cygwin form of the remote path.
-					if (form.ResultResponse == ResponseType.Confirmed)
+					if (form.ResultResponse == ResponseType.Retry)
 					{
 						RsyncServer path = form.GetDestination();
 						SetAlternateBackupLocation(path);

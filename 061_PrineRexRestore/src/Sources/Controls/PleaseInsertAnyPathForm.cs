@@ -180,7 +180,7 @@ namespace PrineRexRestore.Sources.Controls
 						// whether the dialog closes.
 						fileBrowserTextBox.Text = path;
 
-						resultResponse = ResponseType.UserInformed;
+						resultResponse = ResponseType.Retry;
 					}
 					else if (tapeRadioButton.Checked)
 					{
@@ -190,7 +190,7 @@ namespace PrineRexRestore.Sources.Controls
 						if (!String.IsNullOrEmpty(tapeDriveSelector.SymbolicName))
 						{
 							e.OkToClose = true;
-							resultResponse = ResponseType.UserInformed;
+							resultResponse = ResponseType.Retry;
 						}
 						else
 						{
@@ -210,13 +210,13 @@ namespace PrineRexRestore.Sources.Controls
 
 			if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.BtnCustom)
 			{
-				resultResponse = ResponseType.SearchCancelled;
+				resultResponse = ResponseType.Abort;
 			}
 
 			if (e.buttonClicked == WelmeVio.Windows.Forms.Components.BannerFormType.BtnCancel)
 			{
 
-				resultResponse = ResponseType.UserSkipped;
+				resultResponse = ResponseType.Skip;
 			}
 		}
 
