@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.Core;
+using WelmeVio.Config;
 using WelmeVio.Cloud;
 using WelmeVio.CloudDirectories;
 using WelmeVio.Logging;
@@ -21,6 +23,99 @@ namespace WelmeVio.BA.CloudCity
     /// </summary>
     public partial class CloudCityEngine
     {
+        /// <summary>
+        /// The transfer figures of the running backup manager, shown by UpdateCloudProgress.
+        /// </summary>
+        [NonSerialized, WelmeVio.Settings.NonSetting]
+        private IProgressInfo2 _cloudProgress;
+
+        /// <summary>
+        /// Shows the latest transfer figures (none before the upload starts) on the cloud status.
+        /// </summary>
+        private void UpdateCloudProgress()
+        {
+            if (_cloudEngineStatus == null || _myActivities == null)
+            {
+                return;
+            }
+            var progress = _cloudProgress;
+            var currentFiles = progress == null ? new string[0] : progress.FileStats.Select(f => f.Path?.LogicalPath).Where(p => p != null).ToArray();
+            _cloudEngineStatus.Progress(_myActivities, currentFiles, progress?.Stats ?? new TransferStats2(), progress?.RequestsStatsFunc?.Invoke());
+        }
+
+        /// <summary>
+        /// Removes the backups the retention policy let go (or found broken) and records when this
+        /// backup ended. A failure is reported; the backup itself stays in the container.
+        /// </summary>
+        private async Task FinalizeBackup(ICloudBackupManager cbm, CancellationToken cancellationToken, CloudCitySection reportSection,
+            ICloudFileContainerAsync container, List<BackupIdentifier> backupsToDelete)
+        {
+            _watchdog.Heartbeat();
+            Activity activity = _myActivities[FinalizeKey];
+            try
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                StartActivity(activity);
+                UpdateCloudProgress();
+                foreach (var backupId in backupsToDelete)
+                {
+                    LoggingHelper.LogDebug(this, $"Deleting backup {backupId}", "FinalizeBackup");
+                    await cbm.DeleteBackup(backupId, cancellationToken);
+                    _watchdog.Heartbeat();
+                }
+                await cbm.FinalizeBackupEndTimeAsync(BackupIdentifier, DateTimeEx.UtcNow, cancellationToken);
+                container.LogStatistics();
+                activity.End(ActivityStatus.Success);
+            }
+            catch (Exception ex)
+            {
+                EndActivityOnException(activity);
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
+                LoggingHelper.LogError(ex, "Finalizing the backup failed");
+                reportSection.AddCachedBackupException(ex,
+                    new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.CLOUD_CITY_ERROR_FINALIZING_BACKUP, ex.Message, string.Empty));
+            }
+        }
+
+        /// <summary>
+        /// Removes the chunks no backup uses any more, within what is left of the job's time for
+        /// it (CCGarbageCollectionMaxMinutes, counted from the start of the backup). Skipped when
+        /// garbage collection is off.
+        /// </summary>
+        private async Task PerformCleanup(ICloudBackupManager cbm, CancellationToken cancellationToken, CloudCitySection reportSection, TimeSpan elapsed)
+        {
+            _watchdog.Heartbeat();
+            Activity activity = _myActivities[PerformCleanupKey];
+            if (!CloudHelper.IsGCEnabled)
+            {
+                activity.End(ActivityStatus.Skipped);
+                return;
+            }
+            try
+            {
+                StartActivity(activity);
+                UpdateCloudProgress();
+                var limit = TimeSpan.FromMinutes(ConfigHelper.GetPropertyAsInt("", "CCGarbageCollectionMaxMinutes", 240));
+                var timeout = limit > elapsed ? limit - elapsed : TimeSpan.FromMinutes(1);
+                await cbm.GarbageCollect(cancellationToken, timeout, (total, unused, seconds, deleted) =>
+                    reportSection.AddLineToLog($"Cleanup: {total} chunks, {unused} unused, {deleted} deleted in {seconds:F0} s"));
+                activity.End(ActivityStatus.Success);
+            }
+            catch (Exception ex)
+            {
+                EndActivityOnException(activity);
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
+                LoggingHelper.LogError(ex, "Cleanup failed");
+                reportSection.AddCachedBackupException(ex,
+                    new BackupCondition(BackupConditionSeverity.MinorWarning, BackupConditionEnum.CLOUD_CITY_GARBAGE_COLLECTOR_ERROR, ex.Message, string.Empty));
+            }
+        }
         /// <summary>
         /// The files that are always copied, whatever their dates (the copy manager's choice).
         /// </summary>
@@ -103,7 +198,12 @@ namespace WelmeVio.BA.CloudCity
             {
                 StartActivity(activity);
             }
-            EventHandler<EventArgs> progressChanged = (sender, e) => UpdateBackupProgress(cbm.Progress);
+            _cloudProgress = cbm.Progress;
+            EventHandler<EventArgs> progressChanged = (sender, e) =>
+            {
+                UpdateBackupProgress(cbm.Progress);
+                UpdateCloudProgress();
+            };
             cbm.Progress.Changed += progressChanged;
             try
             {
