@@ -11,6 +11,13 @@ namespace WelmeVio.Restore.Passwords
         BitLocker,
         Truecrypt,
         Rsync,
-        Catalogue
+        Catalogue,
+        /// <summary>
+        /// The password of the backup location (source) or of the restore destination, asked
+        /// for when a check of either fails; the prompt reads as the generic one.
+        /// </summary>
+        Source,
+        Destination,
+        EncryptedCloudBackup
     }
 }

@@ -327,13 +327,13 @@ namespace PrineRexRestore.Confirmation
                 {
                     switch (sourceUnavailableArgs.Info.Medium)
                     {
-                        case FileCatalogue.MediumType.RemovableHardDrive:
+                        case FileCatalogue.MediumType.USB_HDD:
                             if (!sourceUnavailableArgs.Info.Catalogue.HasCatalogueSerialTable && sourceUnavailableArgs.Info.Location.InnerDestination is HardDrivePool)
                             {
                                 getSourceForm = new PleaseInsertHardDiskForm();
                             }
                             break;
-                        case FileCatalogue.MediumType.RsyncServer:
+                        case FileCatalogue.MediumType.RSync:
                         {
                             getSourceForm = new PleaseInsertRsyncServerForm();
                             break;

@@ -103,7 +103,7 @@ namespace PrineRexRestore.Sources.Controls
 			{
 				// The original destination goes in as well, so the path-based destination can be
 				// built from it rather than from the typed path alone.
-				info.Location = SourceHelper.GetDestinationFromPath(fileBrowserTextBox.Text, FileCatalogue.MediumType.FixedDisk, originalDestination);
+				info.Location = SourceHelper.GetDestinationFromPath(fileBrowserTextBox.Text, FileCatalogue.MediumType.Local, originalDestination);
 			}
 
 			if (tapeRadioButton.Checked)
