@@ -91,9 +91,11 @@ namespace WelmeVio.CloudDirectories
             var uploadedHere = false;
             var entry = _knownChunks.GetOrAdd(hash, h => new Lazy<Task<ChunkIdentifier>>(async () =>
             {
-                var existing = await Container.GetObjectMetadataAsync(new CloudObjectName(h), cancellationToken);
-                if (existing != null && CloudHelper.ObjectExistsStrong(existing))
+                // Some containers throw for the metadata of a missing object, so existence is
+                // asked first.
+                if (await Container.ObjectExistsAsync(new CloudObjectName(h), true, cancellationToken))
                 {
+                    var existing = await Container.GetObjectMetadataAsync(new CloudObjectName(h), cancellationToken);
                     return new ChunkIdentifier(h, originalSize, (int)existing.Size, existing.HashMD5, existing.VersionId);
                 }
                 uploadedHere = true;
@@ -336,7 +338,9 @@ namespace WelmeVio.CloudDirectories
                 return true;
             }
             string problem = null;
-            var metadata = await Container.GetObjectMetadataAsync(chunkId, cancellationToken);
+            var metadata = await Container.ObjectExistsAsync(chunkId, true, cancellationToken)
+                ? await Container.GetObjectMetadataAsync(chunkId, cancellationToken)
+                : null;
             if (metadata == null || !CloudHelper.ObjectExistsStrong(metadata))
             {
                 problem = "object missing";
