@@ -319,6 +319,40 @@ namespace WelmeVio.FileCatalogue
 			SetEncryptionPasswordHash(password);
 		}
 
+		/// <summary>
+		/// The file of a job's rsync obfuscation (file name) map, in the job's obfuscation folder.
+		/// </summary>
+		public static Path ConstructRsyncObfuscationFilePath(Path obfuscationDirectory)
+		{
+			return obfuscationDirectory / new Path.Component(RsyncObfuscationEntry);
+		}
+
+		/// <summary>
+		/// Writes an encrypted copy of the catalogue file to destination, for a destination that
+		/// must not read the backup's file names: a random salt and IV, then the file encrypted
+		/// with AES-256 (CBC) under a key derived from the password (PBKDF2, 10000 rounds).
+		/// </summary>
+		public static void CreateEncryptedCatalogue(Path cataloguePath, string password, Path destination)
+		{
+			byte[] salt = new byte[16];
+			using (var random = System.Security.Cryptography.RandomNumberGenerator.Create())
+				random.GetBytes(salt);
+			using (var keyDerivation = new System.Security.Cryptography.Rfc2898DeriveBytes(password ?? string.Empty, salt, 10000))
+			using (var aes = System.Security.Cryptography.Aes.Create())
+			{
+				aes.Key = keyDerivation.GetBytes(32);
+				aes.GenerateIV();
+				using (var output = new FileStream(destination.LogicalPath, FileMode.Create, FileAccess.Write))
+				{
+					output.Write(salt, 0, salt.Length);
+					output.Write(aes.IV, 0, aes.IV.Length);
+					using (var input = new FileStream(cataloguePath.LogicalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+					using (var crypto = new System.Security.Cryptography.CryptoStream(output, aes.CreateEncryptor(), System.Security.Cryptography.CryptoStreamMode.Write))
+						input.CopyTo(crypto);
+				}
+			}
+		}
+
 		public void SetRsyncObfuscationFileDirectory(Path directory)
 		{
 			entries[RsyncObfuscationEntry] = System.Text.Encoding.UTF8.GetBytes(directory.LogicalPath);
