@@ -14,7 +14,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
     /// A restore the console runs and watches: one backup job's restore (RestoreObject) or several
     /// run in turn (RestoreObjects).
     /// </summary>
-    public interface IRestoreObject
+    public interface IRestoreObject : IProvideRestoreDestinationControls, IProvideRestoreOptionsControl
     {
         event EventHandler<RestorerChangedEventArgs> RestorerChanged;
         event WelmeVio.Activities.ProgressEventHandler progressUpdate;

@@ -487,7 +487,7 @@ namespace PrineRexRestore.Confirmation
             // otherwise.
             foreach (var fileList in FileList)
             {
-                fileList.AddUnsuccessfulFile(arg1);
+                fileList.AddUnsuccessfulFile(arg1, arg2);
             }
         }
 
