@@ -43,7 +43,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 			List<BackupReportSection> sections = new List<BackupReportSection>();
 
             // Warning still counts as a usable image, so restore sections are shown for it too.
-            bool imageCompletedSuccesfully = Image != null && (Image.Status == BackupReportStatus.Passed || Image.Status == BackupReportStatus.Warning);
+            bool imageCompletedSuccesfully = Image != null && (Image.Status == BackupReportStatus.Success || Image.Status == BackupReportStatus.MinorWarnings || Image.Status == BackupReportStatus.MajorWarnings);
 
 			// This order is the order the report shows; exceptions and destination problems come
 			// first.

@@ -49,7 +49,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                 EventLog.LogError(ErrorLevel.Error, $"{nameof(LazarusDestinationHelper)}.{nameof(DoMount)}", "D013", lsFailedToAccess);
                 foreach (var sec in options.Report)
                 {
-                    sec.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.WinImage_BackupFolder_AccessFailed, lsFailedToAccess));
+                    sec.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WinImage_BackupFolder_AccessFailed, lsFailedToAccess));
                 }
                 return MountResult.GetErroredResult(lsFailedToAccess);
             }
@@ -100,7 +100,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                 if (options == null) throw new ArgumentNullException($"{nameof(options)}");
                 foreach (var sec in options.Report)
                 {
-                    sec.AddCondition(new BackupCondition(BackupConditionSeverity.Error, condition, ex.Message));
+                    sec.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, condition, ex.Message));
                 }
                 return MountResult.GetErroredResult(ex.Message);
             }

@@ -91,7 +91,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
             // Each VHD is passed as a pair of its key path and value path. A result other than
             // Success aborts the whole verification.
             var result = LazarusHelper.Instance.InitializeTestRestore(vhdPaths.Select(v => Tuple.Create(v.Key.FullPath, v.Value.FullPath)));
-            if (result != LazarusReturnType.Success)
+            if (result != LazarusReturnType.LBK_OK)
             {
                 throw new InvalidOperationException(string.Format("InitializeTestRestore failed with error: {0}; ({1})", LocalizedEnums.ToString(result), result));
             }
@@ -137,7 +137,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
             try
             {
                 var result = LazarusHelper.Instance.VerifyTestRestoreFile(filePath.FullPath, readMainDataStreamOnly, out isValid, out verifiedBytes);
-                if (result != LazarusReturnType.Success)
+                if (result != LazarusReturnType.LBK_OK)
                 {
                     throw new InvalidOperationException(string.Format("VerifyTestRestoreFile failed with error: {0}; ({1})", LocalizedEnums.ToString(result), result));
                 }
