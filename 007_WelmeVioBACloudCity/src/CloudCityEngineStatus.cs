@@ -28,6 +28,11 @@ namespace WelmeVio.BA.CloudCity
 		/// </summary>
 		public CloudCityEngineStatus(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
+		public Logging.ILogCategory LogCategory
+		{
+			get { return new CloudCityLC(); }
+		}
+
 		[Setting]
 		private readonly string executionKey;
 		[Setting]
