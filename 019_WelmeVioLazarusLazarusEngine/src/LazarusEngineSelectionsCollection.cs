@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.Settings;
-using WelmeVio.Traverser.BackupSelections;
+using ITraverserSelection = WelmeVio.Traverser.BackupSelections.ITraverserSelection;
 
 namespace WelmeVio.Lazarus.LazarusEngine
 {
@@ -17,7 +17,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 	public class LazarusEngineSelectionsCollection : SelectionsCollection, IFileAndVolumeSelectionsCollection
 	{
 		public LazarusEngineSelectionsCollection()
-			: base(new VolumeSelections(), new SystemSelections(), new VssSelections())
+			: base(new BackupSelectionsBase[] { new VolumeSelections(), new SystemSelections(), new VssSelections() })
 		{
 		}
 

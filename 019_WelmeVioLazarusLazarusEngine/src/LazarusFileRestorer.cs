@@ -9,7 +9,6 @@ using WelmeVio.Logging;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Restore;
 using WelmeVio.Traverser;
-using WelmeVio.VSS;
 using WelmeVio.Text;
 using MountToolLib;
 using WelmeVio.IO;
@@ -18,7 +17,6 @@ using WelmeVio.BA.ResourceManagement;
 using WelmeVio.BA.Core;
 using WelmeVio.BA.BackupEngines.Lazarus;
 
-using LazarusBackupConfig = Lazarus.LazarusBackupConfig;
 using Path = WelmeVio.Traverser.Path;
 using WelmeVio.BackupEncryption.Destination;
 using WelmeVio.Globalization;

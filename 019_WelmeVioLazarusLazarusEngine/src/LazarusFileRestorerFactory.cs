@@ -1,5 +1,3 @@
-using WelmeVio.BA.Core.RestoreEngineFactory;
-using WelmeVio.Ransomware.Common.RestoreEngine;
 using WelmeVio.Restore;
 using WelmeVio.FileCatalogue;
 

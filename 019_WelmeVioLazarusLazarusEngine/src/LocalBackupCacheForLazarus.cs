@@ -7,7 +7,6 @@ using System.IO;
 
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.Core;
-using WelmeVio.Common;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Lazarus.LazarusEngine.BackupSchemes;

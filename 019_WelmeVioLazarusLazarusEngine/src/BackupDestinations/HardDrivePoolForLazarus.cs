@@ -87,7 +87,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
         /// The destination page is always shown; the media check page is added only in the default
         /// UI context, so every other context gets a single page.
         /// </summary>
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> pages = new List<ExpandableSettingControl>();
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 
-using WelmeVio.IO.CIFS;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupDestinations;
@@ -16,7 +15,6 @@ using WelmeVio.IO;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Windows.Forms;
-using WelmeVio.Windows.IO;
 using WelmeVio.Windows.Forms.Components;
 using WelmeVio.Win32;
 using WelmeVio.BA.BackupReporting;
@@ -103,7 +101,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
         };
         }
 
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> pages = new List<ExpandableSettingControl>();
 

@@ -8,10 +8,8 @@ using WelmeVio.Config;
 using WelmeVio.Settings;
 using WelmeVio.Text;
 using WelmeVio.Globalization;
-using WelmeVio.Archive.Zip;
 
 using WelmeVio.Traverser;
-using WelmeVio.Traverser.Logical;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Logging;
 using WelmeVio.BA.BackupDestinations;
@@ -19,7 +17,6 @@ using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupEngines.Lazarus;
-using WelmeVio.BA.BackupEngines.Lazarus.BackupSchemes;
 
 
 using WelmeVio.BA.BackupDestinations.Portable;
@@ -27,12 +24,10 @@ using WelmeVio.BA.BackupDestinations.Portable.Controls;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupDestinations.Fixed.Controls;
 using WelmeVio.BackupEncryption;
-using WelmeVio.BA.BackupEncryption;
 using WelmeVio.BackupEncryption.CBFS;
 using WelmeVio.BackupEncryption.Destination;
 using Ninject;
 using WelmeVio.DependencyInjection;
-using WelmeVio.Lazarus.LazarusEngine.BackupEncryption;
 using WelmeVio.Lazarus.LazarusEngine.BackupSchemes;
 
 
@@ -194,7 +189,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
       }
 
 
-      protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+      protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
       {
 		    List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
 
@@ -352,7 +347,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
             return new BackupScheme[] { new NASBasicForLazarus(this.engineCapabilities) };
         }
 
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
             
@@ -633,7 +628,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 		return new BackupScheme[] { new DailyRotatingFullForLazarus(this.engineCapabilities), new DailyWeeklyRotatingFullForLazarus(this.engineCapabilities), new DailyWeeklyMonthlyRotatingFullForLazarus(this.engineCapabilities), new DailyBackupWeeklyRotatingForLazarus(this.engineCapabilities), new MonthBasedArchiveForLazarus(this.engineCapabilities) };
       }
 
-      protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+      protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
       {
 		    List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
 

@@ -4,14 +4,9 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes.Portable.Disk;
-using WelmeVio.BA.BackupStatistics;
-using WelmeVio.BA.Operation;
-using WelmeVio.BA.Operations;
 using WelmeVio.Globalization;
-using WelmeVio.Tasks;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Lazarus.LazarusEngine.BackupEngine;
 using WelmeVio.BA.IO;
 
 namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes

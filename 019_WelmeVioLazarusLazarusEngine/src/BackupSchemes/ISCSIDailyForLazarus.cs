@@ -5,11 +5,9 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Fixed.ISCSI;
 using WelmeVio.BA.Help;
-using WelmeVio.BA.Recovery.Imaging.RootFS;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.ReleaseCoordinator;
 using System.Windows.Forms;
 using WelmeVio.BA.BackupSchemes.Controls;
 

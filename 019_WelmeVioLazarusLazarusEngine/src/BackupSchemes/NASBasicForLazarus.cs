@@ -7,11 +7,9 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Fixed.NAS;
 using WelmeVio.BA.Help;
-using WelmeVio.BA.Recovery.Imaging.RootFS;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Windows.Forms.Components;
-using WelmeVio.Windows.ReleaseCoordinator;
 
 namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
 {

@@ -6,15 +6,11 @@ using System.Threading;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupEngines.BackupVerification;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.BackupSchemes.Portable.Storage;
-using WelmeVio.BA.Verification;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Restore;
-using WelmeVio.WindowsExtensions;
 using Path = WelmeVio.Traverser.Path;
 using LazarusWrapper = Lazarus.LazarusWrapper;
-using WelmeVio.Lazarus.LazarusEngine.BackupAccess;
 using LazarusReturnType = Lazarus.LazarusWrapper.LazarusReturnType;
 using WelmeVio.BA.BackupEngines.Lazarus;
 
