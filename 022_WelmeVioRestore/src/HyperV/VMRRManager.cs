@@ -568,7 +568,7 @@ namespace WelmeVio.Restore.HyperV
                 {
                     foreach (var mountable in recoveredVM.MountService.CurrentMountList)
                     {
-                        mountable.ActionOnMountStatusMismatch = ActionOnMountStatusMismatch.Remount;
+                        mountable.ActionOnMountStatusMismatch = ActionOnMountStatusMismatch.Mount;
                     }
 
                     recoveredVM.MountService.EnsureStatusReflectsReality();
@@ -616,12 +616,12 @@ namespace WelmeVio.Restore.HyperV
 
                         // start logic is here...
                         var vm = WMIDynamicObject<Msvm_ComputerSystem>.Instances.FirstOrDefault(g => String.Equals(g.Name, guestInfo.NewGuestId, StringComparison.InvariantCultureIgnoreCase));
-                        if (vm != null && vm.EnabledState != WmiComputerSystemEnabledState.Enabled) // just to be safe... 
+                        if (vm != null && vm.EnabledState != Msvm_ComputerSystem.EnabledState_Enabled) // just to be safe... 
                         {
                             LogDebug("  requesting Start...");
 
                             Msvm_ConcreteJob job = null;
-                            int result = vm.RequestStateChange(WmiComputerSystemRequestedState.Running, ref job, TimeSpan.FromSeconds(60));
+                            int result = vm.RequestStateChange(WmiComputerSystemRequestedState.Enabled, out job, TimeSpan.FromSeconds(60));
                             if (result == 0 || result == 4096) // job started or completed
                             {
                                 // A null job means the request completed synchronously.
@@ -974,7 +974,7 @@ namespace WelmeVio.Restore.HyperV
                 string guestConfigurationSymlinkFile = HyperVHelper.HyperVGuestConfigRegistrationFolder + @"\"
                     + System.IO.Path.GetFileName(guestConfigurationFile);
 
-                Kernel32API.CreateSymbolicLink(guestConfigurationSymlinkFile, guestConfigurationFile, SYMBOLIC_LINK_FLAG.FILE);
+                Kernel32API.CreateSymbolicLink(guestConfigurationSymlinkFile, guestConfigurationFile, SYMBOLIC_LINK_FLAG.File);
 
                 HyperVHelper.GrantFullControl(guestConfigurationFile, serviceSID);
                 // This is the configuration's companion folder, which has the same name as the XML
@@ -1156,7 +1156,7 @@ namespace WelmeVio.Restore.HyperV
         private void VssInPlaceRestore(VSSInterop.IVssMetadataProvider metadataProvider, Guid guestGuid, Func<string, string> pathRenamer)
         {
             var driverGuid = WelmeVio.Replicator.VssFactory.VssApplicationSupport.WriterGuids.HyperV;
-            using (VSSInterop.IVssRestore vssRestore = WelmeVio.Replicator.VssFactory.CreateForRestore(metadataProvider, (VSSInterop.IVssSelections)null))
+            using (VSSInterop.IVssRestore vssRestore = WelmeVio.Replicator.VssFactory.CreateForRestore(metadataProvider, Maybe<VSSInterop.IVssSelections>.Nothing))
             {
                 var writerMetadata = vssRestore.GetWriterMetadata();
 
@@ -1977,7 +1977,7 @@ namespace WelmeVio.Restore.HyperV
                             System.IO.File.Delete(snapshotSymlinkFile);
                         }
 
-                        Kernel32API.CreateSymbolicLink(snapshotSymlinkFile, configFile, SYMBOLIC_LINK_FLAG.FILE);
+                        Kernel32API.CreateSymbolicLink(snapshotSymlinkFile, configFile, SYMBOLIC_LINK_FLAG.File);
 
                         HyperVHelper.GrantFullControl(snapshotSymlinkFile, frSession.ServiceSID);
                         HyperVHelper.GrantFullControl(snapshotSymlinkFile, lsNTVirtualMachinesGroupName);
@@ -2004,7 +2004,7 @@ namespace WelmeVio.Restore.HyperV
                         System.IO.File.Delete(configSymlinkFile);
                     }
 
-                    Kernel32API.CreateSymbolicLink(configSymlinkFile, frSession.NewGuestConfigurationFile, SYMBOLIC_LINK_FLAG.FILE);
+                    Kernel32API.CreateSymbolicLink(configSymlinkFile, frSession.NewGuestConfigurationFile, SYMBOLIC_LINK_FLAG.File);
 
                     HyperVHelper.GrantFullControl(configSymlinkFile, frSession.ServiceSID);
                     HyperVHelper.GrantFullControl(configSymlinkFile, lsNTVirtualMachinesGroupName);
