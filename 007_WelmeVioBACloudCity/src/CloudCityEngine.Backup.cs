@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.CloudCity.Destinations;
 using WelmeVio.BA.Core;
 using WelmeVio.Config;
 using WelmeVio.Cloud;
@@ -23,6 +24,59 @@ namespace WelmeVio.BA.CloudCity
     /// </summary>
     public partial class CloudCityEngine
     {
+        [NonSerialized, WelmeVio.Settings.NonSetting]
+        private string _protectionTypeName;
+
+        [NonSerialized, WelmeVio.Settings.NonSetting]
+        private System.Drawing.Image _titleImage;
+
+        /// <summary>
+        /// The job's storage is its container.
+        /// </summary>
+        public string StorageName
+        {
+            get { return _destination == null ? null : ((ICloudDestinationBase)_destination).ContainerName; }
+        }
+
+        /// <summary>
+        /// The engine's name unless the job names its protection otherwise.
+        /// </summary>
+        public string ProtectionTypeName
+        {
+            get { return _protectionTypeName ?? UI_GetName(); }
+            set { _protectionTypeName = value; }
+        }
+
+        public System.Drawing.Image TitleImage
+        {
+            get { return _titleImage ?? UI_GetMediumImage(); }
+            set { _titleImage = value; }
+        }
+
+        /// <summary>
+        /// The cloud destinations this engine writes to.
+        /// </summary>
+        public ICollection<Type> SupportedDestinationTypes
+        {
+            get
+            {
+                return new[]
+                {
+                    typeof(AmazonS3Destination), typeof(AmazonS3CompatibleDestination), typeof(CustomizedS3CompatibleDestination),
+                    typeof(AzureBlobStorageDestination), typeof(WebDAVDestination), typeof(RackspaceCloudFilesDestination), typeof(LocalDirectoryDestination),
+                };
+            }
+        }
+
+        /// <summary>
+        /// The job is over: the watchdog stops and the cancellation monitor is let go.
+        /// </summary>
+        public void OnFinalizingExecution()
+        {
+            _watchdog?.Stop();
+            FinalizeCancellationMonitoring();
+        }
+
         /// <summary>
         /// The transfer figures of the running backup manager, shown by UpdateCloudProgress.
         /// </summary>
