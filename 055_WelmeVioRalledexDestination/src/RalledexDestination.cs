@@ -1094,7 +1094,7 @@ namespace WelmeVio.RalledexDestination {
 
                     IRalledexFS ralledexfs = new RalledexFS();
                     var fsPath = _dest.FileSystemWorkingPath;
-                    var fsId = new FsId(fsPath);
+                    IFsId fsId = new FsId(fsPath);
                     RalledexFileSystemInfo fsInfo;
                     ralledexfs.GetFileSystemInfo(fsId, out fsInfo);
                     fsId = fsInfo.FsId;
