@@ -539,7 +539,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                // Adds an error condition on top of the base findings whenever the destination path
                // is on a sparse filesystem.
                if (SparseFilesystem.Instance.IsSparseFilesystem(this.dest.DestinationPath, false))
-                  destinationCheckSection.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.NAS_DestinationIsSparseFilesystem, dest.DestinationPath, string.Empty));
+                  destinationCheckSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.NAS_DestinationIsSparseFilesystem, dest.DestinationPath, string.Empty));
 
                return destinationCheckSection;
             }
