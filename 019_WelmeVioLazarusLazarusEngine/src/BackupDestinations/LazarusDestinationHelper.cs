@@ -136,7 +136,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
             return success;
         }
 
-        public static MediaUsageSection GetMediaUsage(BackupDestination dest, string mediaUsageHeader)
+        public static MediaUsageSection GetMediaUsage(this BackupDestination dest, string mediaUsageHeader)
         {
             var destWithPath = dest as IBackupDestinationWithDestinationPath;
             // Only destinations that have a destination path can report usage; any other

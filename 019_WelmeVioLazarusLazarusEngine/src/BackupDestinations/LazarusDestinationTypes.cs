@@ -126,7 +126,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
          // The test runs against the parent of the job's backup base directory; unlike the network
          // storage version, no connection is made first.
          var path = GetDestinationWithBackupSubFolder(this).GetBackupBaseDirectory(machineNameJobKey).Parent.LogicalPath;
-         return path.TestPasswordAtBackupLocation(machineNameJobKey, passwordToTest);
+         return EncryptionAesJobEncryptionKeyHelper.TestPasswordAtBackupLocation(path, machineNameJobKey, passwordToTest);
       }
 
       /// <summary>
@@ -409,7 +409,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
             // The test runs against the parent of the job's backup base directory.
             var path = GetDestinationWithBackupSubFolder(this).GetBackupBaseDirectory(machineNameJobKey).Parent.LogicalPath;
-            return path.TestPasswordAtBackupLocation(machineNameJobKey, passwordToTest);
+            return EncryptionAesJobEncryptionKeyHelper.TestPasswordAtBackupLocation(path, machineNameJobKey, passwordToTest);
          }
         }
 
@@ -715,7 +715,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
       public bool TestEncryptionPassword(string passwordToTest, IMachineNameJobKey machineNameJobKey)
       {
          var path = GetDestinationWithBackupSubFolder(this).GetBackupBaseDirectory(machineNameJobKey).Parent.LogicalPath;         
-         return path.TestPasswordAtBackupLocation(machineNameJobKey, passwordToTest);
+         return EncryptionAesJobEncryptionKeyHelper.TestPasswordAtBackupLocation(path, machineNameJobKey, passwordToTest);
       }
 
       /// <summary>
