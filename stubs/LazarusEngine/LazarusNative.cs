@@ -78,7 +78,9 @@ public static unsafe class Module1
 		public readonly List<string[]> Volumes = new List<string[]>();
 		public readonly Dictionary<string, string> Relations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		public void* Param;
-		public IntPtr SessionCallback, VolumeCallback, RestoreCallback;
+		public SessionCallback SessionCallback;
+		public VolumeCallback VolumeCallback;
+		public RestoreCallback RestoreCallback;
 		public int TotalVolumes, CurrentVolume;
 		public string VolumeName = string.Empty;
 		public tagLBKRET LastError;
@@ -89,7 +91,7 @@ public static unsafe class Module1
 	static bool retryIfPathNotFound, retryIfCopyFileFails, retryIfReverseIncrFails;
 	static int[] simulatedReverseIncrSteps = new int[4];
 	static _LBK_SIMULATE_ERROR_FLAGS simulatedErrors;
-	static IntPtr logCallback;
+	static LogCallback logCallback;
 	static string rootPath = string.Empty, tempPath = Path.GetTempPath();
 
 	public static void LBK_SetAutoSaveIntervalMB(int mb) { autoSaveIntervalMB = mb; }
@@ -106,13 +108,13 @@ public static unsafe class Module1
 	public static void LBK_SimulateErrorsConfig(_LBK_SIMULATE_ERROR_FLAGS flags) { simulatedErrors = flags; }
 	public static void LBK_SetRootPath(string path) { rootPath = path ?? string.Empty; }
 	public static void LBK_SetTempPath(string path) { tempPath = path ?? string.Empty; }
-	public static void LBK_SetLogCallback(IntPtr callback) { logCallback = callback; }
+	public static void LBK_SetLogCallback(LogCallback callback) { logCallback = callback; }
 
 	public static void* LBK_CreateSession() { return GCHandle.ToIntPtr(GCHandle.Alloc(new Session())).ToPointer(); }
 	public static Session LBK_GetSession(void* handle) { return handle == null ? null : (Session)GCHandle.FromIntPtr(new IntPtr(handle)).Target; }
 	public static void LBK_DestroySession(void* handle) { if (handle != null) GCHandle.FromIntPtr(new IntPtr(handle)).Free(); }
 
-	public static void LBK_SetCallbacks(void* handle, void* param, IntPtr session, IntPtr volume, IntPtr restore)
+	public static void LBK_SetCallbacks(void* handle, void* param, SessionCallback session, VolumeCallback volume, RestoreCallback restore)
 	{
 		Session s = LBK_GetSession(handle);
 		s.Param = param; s.SessionCallback = session; s.VolumeCallback = volume; s.RestoreCallback = restore;
@@ -160,7 +162,7 @@ public static unsafe class Module1
 			Log(LIB_LOG_LEVEL.LIB_LOG_ERROR, (restore ? "Restore" : "Backup") + " of volume " + s.VolumeName + " failed: the volume can't be opened (" + s.LastError + ")");
 			if (!restore) {
 				fixed (char* info = s.LastError.ToString(), name = s.VolumeName) {
-					bool go = Marshal.GetDelegateForFunctionPointer<VolumeCallback>(s.VolumeCallback)(s.Param, LBK_BKP_STAGE.LBK_BKP_DONE, 0, 0, s.LastError, info, name);
+					bool go = s.VolumeCallback(s.Param, LBK_BKP_STAGE.LBK_BKP_DONE, 0, 0, s.LastError, info, name);
 					if (!go) break;
 				}
 			}
@@ -173,17 +175,17 @@ public static unsafe class Module1
 	{
 		if (restore) {
 			LBK_RST_STAGE stage = step == 0 ? LBK_RST_STAGE.LBK_RST_PROCESSING_VOLUMES : step == 1 ? LBK_RST_STAGE.LBK_RST_VOLUME_DONE : LBK_RST_STAGE.LBK_RST_DONE;
-			return Marshal.GetDelegateForFunctionPointer<RestoreCallback>(s.RestoreCallback)(s.Param, stage);
+			return s.RestoreCallback(s.Param, stage);
 		}
 		LBK_BKP_SESSION_STAGE sessionStage = step == 0 ? LBK_BKP_SESSION_STAGE.LBK_BKP_SESSION_PROCESSING_VOLUMES : step == 1 ? LBK_BKP_SESSION_STAGE.LBK_BKP_SESSION_NEXT_VOLUME : LBK_BKP_SESSION_STAGE.LBK_BKP_SESSION_DONE;
-		return Marshal.GetDelegateForFunctionPointer<SessionCallback>(s.SessionCallback)(s.Param, sessionStage);
+		return s.SessionCallback(s.Param, sessionStage);
 	}
 
 	static void Log(LIB_LOG_LEVEL level, string message)
 	{
-		if (logCallback == IntPtr.Zero) return;
+		if (logCallback == null) return;
 		fixed (char* text = message) {
-			Marshal.GetDelegateForFunctionPointer<LogCallback>(logCallback)(level, text);
+			logCallback(level, text);
 		}
 	}
 

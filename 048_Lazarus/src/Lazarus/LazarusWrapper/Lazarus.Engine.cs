@@ -22,7 +22,7 @@ namespace Lazarus.LazarusWrapper
 			gchCallbackBackupDiffFiles = GCHandle.Alloc(delegateCallbackBackupDiffFiles);
 			gchCallbackRestore = GCHandle.Alloc(delegateCallbackRestore);
 			gchCallbackLog = GCHandle.Alloc(delegateCallbackLogging);
-			Module1.LBK_SetLogCallback(Marshal.GetFunctionPointerForDelegate(delegateCallbackLogging));
+			Module1.LBK_SetLogCallback(new Module1.LogCallback(delegateCallbackLogging.Invoke));
 		}
 
 		~Lazarus()
@@ -69,7 +69,7 @@ namespace Lazarus.LazarusWrapper
 		{
 			FreeSession(ref handle);
 			handle = Module1.LBK_CreateSession();
-			Module1.LBK_SetCallbacks(handle, null, Marshal.GetFunctionPointerForDelegate(delegateCallbackBackupSession), Marshal.GetFunctionPointerForDelegate(delegateCallbackBackupVolume), Marshal.GetFunctionPointerForDelegate(delegateCallbackRestore));
+			Module1.LBK_SetCallbacks(handle, null, new Module1.SessionCallback(delegateCallbackBackupSession.Invoke), new Module1.VolumeCallback(delegateCallbackBackupVolume.Invoke), new Module1.RestoreCallback(delegateCallbackRestore.Invoke));
 			return handle;
 		}
 
