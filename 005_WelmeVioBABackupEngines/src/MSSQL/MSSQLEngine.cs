@@ -185,6 +185,8 @@ namespace WelmeVio.BA.BackupEngines.MSSQL
 					int done = 0;
 					foreach (SQLServerSelection selection in this.SQLSelections.Selections)
 					{
+						if (this.JobCancellationToken.IsCancellationRequested)
+							break;
 						if (selection.IsActive)
 						{
 							this.reports.Backups.Add(this.BackupServer(selection, type));
@@ -285,7 +287,13 @@ namespace WelmeVio.BA.BackupEngines.MSSQL
 			string toPath = this.destination.RuntimeDirectory;
 			foreach (string database in databases)
 			{
-				this.JobCancellationToken.ThrowIfCancellationRequested();
+				// A cancelled job stops between databases; the section says so (the embedded
+				// engine reads Cancelled from it).
+				if (this.JobCancellationToken.IsCancellationRequested)
+				{
+					section.Status = BackupReportStatus.Cancelled;
+					break;
+				}
 				section.AddDatabase(this.BackupDatabase(selection, database, toPath, type));
 			}
 
