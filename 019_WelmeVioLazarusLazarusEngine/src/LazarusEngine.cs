@@ -22,6 +22,7 @@ using WelmeVio.FileCatalogue;
 using WelmeVio.BA.Images;
 using WelmeVio.Globalization;
 using WelmeVio.Lazarus.LazarusEngine.BackupDestinations;
+using WelmeVio.Lazarus.LazarusEngine.BackupSchemes;
 using WelmeVio.Lazarus.LazarusEngine.Controls;
 using WelmeVio.Ransomware.Common.Services;
 using WelmeVio.Settings;
@@ -31,8 +32,8 @@ namespace WelmeVio.Lazarus.LazarusEngine
 {
 	/// <summary>
 	/// Image backup through the Lazarus imaging engine: each selected volume is imaged into a VHDX
-	/// file in the job's folder at the destination, the first one full and the later ones as
-	/// children of the one before.
+	/// file in the job's folder at the destination, in backup chains: a chain's first image full,
+	/// the later ones children of the one before.
 	/// </summary>
 	[Serializable]
 	[ClassSetting(ClassSectionType.BackupEngine)]
@@ -67,6 +68,8 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		[NonSetting] private Queue<GenericStep> mySteps;
 		[NonSetting] private ActivityCollection myActivities;
 		[NonSetting] private LazarusEngineReports reports;
+		[NonSetting] private BackupChainManager chainManager;
+		[NonSetting] private BackupChainInfo chain;
 
 		public LazarusEngine()
 		{
@@ -306,6 +309,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, ToCondition(ret), ret.ToString()));
 				if (ret == LazarusReturnType.LBK_OK)
 				{
+					RecordBackupInChain(volumes[0].BaseDirectory);
 					// The one-time index flags are spent by a backup that went through.
 					ReCreateIndexQuickOneTime = false;
 					ReCreateIndexOneTime = false;
@@ -325,8 +329,9 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		}
 
 		/// <summary>
-		/// One image a selected volume, named after the volume, in &lt;destination&gt;\&lt;machine&gt;\&lt;job&gt;;
-		/// an earlier image of the volume becomes the parent and is kept under the sequence number.
+		/// One image a selected volume in the job's folder (&lt;destination&gt;\&lt;machine&gt;\&lt;job&gt;), in
+		/// the folder of its backup chain: the chain's first backup is full, each later one a child
+		/// of the backup before; a chain as long as the scheme allows starts a new one.
 		/// </summary>
 		private List<VolumeBackupInfo> GetVolumesToBackUp()
 		{
@@ -336,16 +341,31 @@ namespace WelmeVio.Lazarus.LazarusEngine
 				return volumes;
 			string baseDirectory = dest.GetBackupBaseDirectory(this).LogicalPath;
 			System.IO.Directory.CreateDirectory(baseDirectory);
+
+			chainManager = new BackupChainManager(JobKey);
+			IList<BackupChainInfo> chains = chainManager.GetBackupChains(baseDirectory);
+			ISchemeWithBackupChains scheme = destination.BackupScheme as ISchemeWithBackupChains;
+			int maxChainLength = scheme == null ? int.MaxValue : scheme.MaxChainLength;
+			chain = chains.LastOrDefault();
+			int? parentRevision = null;
+			if (chain == null || chain.BackupRevisions.Count >= maxChainLength)
+			{
+				chain = chainManager.NewBackupChainInfo();
+				chain.FirstBackupStartTime = DateTime.Now;
+			}
+			else
+			{
+				parentRevision = chain.BackupRevisions.Last();
+			}
+			string chainDirectory = System.IO.Path.Combine(baseDirectory, chain.Id);
+			System.IO.Directory.CreateDirectory(chainDirectory);
+
 			foreach (VolumeSelection volume in selections.VolumeSelections.Selections)
 			{
 				string name = new string(volume.VolumeName.Where(char.IsLetterOrDigit).ToArray());
-				string vhd = System.IO.Path.Combine(baseDirectory, name + ".vhdx");
-				string parent = null;
-				if (System.IO.File.Exists(vhd))
-				{
-					parent = System.IO.Path.Combine(baseDirectory, string.Format("{0}_{1}.vhdx", name, sequenceNumber));
-					System.IO.File.Move(vhd, parent);
-				}
+				string parent = parentRevision == null ? null : System.IO.Path.Combine(chainDirectory, string.Format("{0}_{1}.vhdx", name, parentRevision));
+				if (parent != null && !System.IO.File.Exists(parent))
+					parent = null;
 				BackupFlags flags = BackupFlags.Verify;
 				if (ReCreateIndexQuickOneTime || ReCreateIndexOneTime)
 					flags |= BackupFlags.IgnoreParentIndex;
@@ -353,13 +373,23 @@ namespace WelmeVio.Lazarus.LazarusEngine
 				{
 					Volume = volume.VolumeName,
 					BaseDirectory = baseDirectory,
-					VHD = vhd,
+					VHD = System.IO.Path.Combine(chainDirectory, string.Format("{0}_{1}.vhdx", name, sequenceNumber)),
 					Parent = parent,
 					DiffType = parent == null ? DiffType.None : DisableNTFSOptimization ? DiffType.PlainCmp : DiffType.OptimCmp,
 					Options = new BackupOptions { BackupFlags = flags, VolumeFlags = VolumeFlags.VolumeData }
 				});
 			}
 			return volumes;
+		}
+
+		/// <summary>
+		/// Adds the backup to its chain and saves the chain beside the images.
+		/// </summary>
+		private void RecordBackupInChain(string baseDirectory)
+		{
+			chain.BackupRevisions.Add(sequenceNumber);
+			chain.LastBackupStartTime = DateTime.Now;
+			chainManager.SaveBackupChainInfo(chain, baseDirectory);
 		}
 
 		/// <summary>
