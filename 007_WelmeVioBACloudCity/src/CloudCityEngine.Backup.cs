@@ -11,6 +11,7 @@ using WelmeVio.BA.Core;
 using WelmeVio.Config;
 using WelmeVio.Cloud;
 using WelmeVio.CloudDirectories;
+using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Traverser;
@@ -170,6 +171,28 @@ namespace WelmeVio.BA.CloudCity
                     new BackupCondition(BackupConditionSeverity.MinorWarning, BackupConditionEnum.CLOUD_CITY_GARBAGE_COLLECTOR_ERROR, ex.Message, string.Empty));
             }
         }
+        [LocalizedSetting, LocalizedSettingVerification(1)]
+        private static string lsBackupVolume = "Back up {0}";
+
+        /// <summary>
+        /// The selected volumes, as volume root paths.
+        /// </summary>
+        private List<string> GetSelectedVolumes()
+        {
+            return SelectedVolumes.ToList();
+        }
+
+        /// <summary>
+        /// One activity per volume, keyed by the prefix and the volume root; RunBackupStep runs them.
+        /// </summary>
+        private void AddVisibleVolumesActivities(IEnumerable<string> volumes, ActivityCollection root, string keyPrefix, ProgressType progressType)
+        {
+            foreach (var volume in volumes)
+            {
+                AddBackupActivity(root.AddActivityProgressive(keyPrefix + volume, string.Format(lsBackupVolume, volume), progressType));
+            }
+        }
+
         /// <summary>
         /// The files that are always copied, whatever their dates (the copy manager's choice).
         /// </summary>
