@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using WelmeVio.FileCatalogue;
@@ -20,6 +23,38 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		public static Path GetBackupBaseDirectory(this IBackupDestinationWithDestinationPath destination, IMachineNameJobKey machineNameJobKey)
 		{
 			return Path.FromString(System.IO.Path.Combine(destination.DestinationPath, machineNameJobKey.MachineName, machineNameJobKey.JobKey));
+		}
+
+		/// <summary>
+		/// Denies, or allows again, writing to a folder of images, for everyone: the images are kept
+		/// from writes between backups, and opened for a change such as a new encryption password.
+		/// False when the folder's access rules can't be changed.
+		/// </summary>
+		public static bool AdjustFolderWritePermission(string folder, bool denyWrite)
+		{
+			try
+			{
+				DirectoryInfo directory = new DirectoryInfo(folder);
+				DirectorySecurity security = directory.GetAccessControl();
+				FileSystemAccessRule rule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.Write | FileSystemRights.Delete | FileSystemRights.DeleteSubdirectoriesAndFiles,
+					InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Deny);
+				if (denyWrite)
+					security.AddAccessRule(rule);
+				else
+					security.RemoveAccessRuleAll(rule);
+				directory.SetAccessControl(security);
+				return true;
+			}
+			catch (PlatformNotSupportedException)
+			{
+				// No access rules on this system's folders: nothing to adjust.
+				return true;
+			}
+			catch (Exception ex)
+			{
+				EventLog.LogError(ErrorLevel.Error, "Lazarus", string.Empty, string.Format("Unable to adjust the write permission of {0}", folder), ex);
+				return false;
+			}
 		}
 
 		/// <summary>
