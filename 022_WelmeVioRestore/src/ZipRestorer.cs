@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupVerification;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Globalization;
 using WelmeVio.Replicator;
@@ -191,6 +193,29 @@ namespace WelmeVio.Restore
                 }
             }
             currentVssRestoreManager = null;
+        }
+
+        /// <summary>
+        /// A test restore (dry run): each entry of the selected paths is read out of the archive
+        /// and checked, nothing is written. Without a verification selection, every path the
+        /// restorer was given.
+        /// </summary>
+        public void Verify(VerificationSelections verificationSelections)
+        {
+            DryRun = true;
+            var selected = verificationSelections?.FileSelections?.Where(s => s.IsInclude).ToList();
+            if (selected != null && selected.Count > 0)
+            {
+                var verifyTasks = new List<RestoreTask>();
+                foreach (var selection in selected)
+                {
+                    var task = new PathBasedRestoreTask(Path.FromString(selection.Path), selection.IsDirectory, this);
+                    task.UpdateOriginalToDescription(this);
+                    verifyTasks.Add(task);
+                }
+                tasks = verifyTasks.ToArray();
+            }
+            Restore();
         }
 
         public override bool TestConnection(out IEnumerable<string> errorDetails)
