@@ -9,8 +9,10 @@ using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.CloudCity.Destinations;
 using WelmeVio.BA.Core;
 using WelmeVio.Config;
+using WelmeVio.BA.BackupSelections;
 using WelmeVio.Cloud;
 using WelmeVio.CloudDirectories;
+using WelmeVio.FileCatalogue;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Replicator;
@@ -190,6 +192,76 @@ namespace WelmeVio.BA.CloudCity
             foreach (var volume in volumes)
             {
                 AddBackupActivity(root.AddActivityProgressive(keyPrefix + volume, string.Format(lsBackupVolume, volume), progressType));
+            }
+        }
+
+        /// <summary>
+        /// What the file catalogue of this run records: the job, the machine, the run's time and
+        /// execution key, the selected paths; the catalogue is kept in the job's local catalogue
+        /// folder and describes a cloud backup.
+        /// </summary>
+        private FileCatalogueBuilder.Instructions GetFileCatalogueBuilderInstructions()
+        {
+            var instructions = new FileCatalogueBuilder.Instructions();
+            instructions.CatalogueName = CatalogueName;
+            instructions.CatalogueDirectory = CatalogueDirectory;
+            instructions.Medium = FileCatalogue.FileCatalogue.MediumType.CloudCity;
+            instructions.IsDestinationCatalogueIgnored = true;
+            instructions.JobId = JobKey;
+            instructions.Label = _runtimeInstance.BackupLabel;
+            instructions.JobName = JobName;
+            instructions.ComputerName = Helpers.MachineNameHelper.GetComputerName(MachineName);
+            instructions.MachineName = MachineName;
+            instructions.JobRunTime = _runtimeInstance.StartTime;
+            instructions.JobScheduleTime = _runtimeInstance.ScheduleTime;
+            instructions.BackupIsEncrypted = true;
+            instructions.HasSystemStateBackup = VssSelections != null && VssSelections.SystemStateSelected;
+            instructions.HasNtfsStreams = CopyNTFSAttrs;
+            instructions.SelectedPaths = Functional.Maybe<IEnumerable<Path>>.Just(FileSelections.CurrentSelections
+                .Cast<WelmeVio.BA.BackupSelections.FileSelection>()
+                .Select(s => Path.FromString(s.Path.EndsWith(":") ? s.Path + "\\" : s.Path))
+                .ToList());
+            instructions.ExecutionKey = ExecutionKey;
+            instructions.IsBareMetalBackup = IsVSSAndBMRSelected;
+            return instructions;
+        }
+
+        /// <summary>
+        /// Uploads the run's file catalogue next to the backup (and the forensic data, when it was
+        /// collected), so a restore on another machine finds them in the container.
+        /// </summary>
+        private async Task UploadMetadataFiles(ICloudBackupManager cbm, CancellationToken cancellationToken)
+        {
+            Activity catalogueActivity = _myActivities[BackupCatalogueKey];
+            foreach (var cataloguePath in _cataloguePath)
+            {
+                StartActivity(catalogueActivity);
+                try
+                {
+                    await cbm.UploadFile(cataloguePath, cancellationToken, CloudBackupManagerFactory.CataloguePath(BackupIdentifier));
+                    catalogueActivity.End(ActivityStatus.Success);
+                }
+                catch
+                {
+                    EndActivityOnException(catalogueActivity);
+                    throw;
+                }
+            }
+            var forensicsZip = ForensicsZipFilePath;
+            if (IsForensicDataCollectionEnabled && !string.IsNullOrEmpty(forensicsZip) && System.IO.File.Exists(forensicsZip))
+            {
+                await cbm.UploadFile(Path.FromString(forensicsZip), cancellationToken, ForensicsZipFileVirtualPath);
+            }
+        }
+
+        /// <summary>
+        /// Lets go of the snapshots once the backup no longer reads them.
+        /// </summary>
+        private void FinalizeVolumeSnapshots()
+        {
+            if (_copyManager != null && _copyManager.IsValueCreated)
+            {
+                _copyManager.Value.Dispose();
             }
         }
 
