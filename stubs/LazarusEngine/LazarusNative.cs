@@ -84,6 +84,7 @@ public static unsafe class Module1
 		public int TotalVolumes, CurrentVolume;
 		public string VolumeName = string.Empty;
 		public tagLBKRET LastError;
+		public uint SectorSize;
 		public ulong SectorsWritten, SectorsFromParent, SectorsFromSource;
 	}
 

@@ -126,7 +126,7 @@ namespace Lazarus.LazarusWrapper
 		public unsafe void GetBackupStatistics(out uint sectorSize, out ulong numSectorsWritten, out ulong numSectorsReadFromParent, out ulong numSectorsReadFromSource)
 		{
 			Module1.Session session = Module1.LBK_GetSession(hBackup);
-			sectorSize = 512;
+			sectorSize = session == null ? 0 : session.SectorSize;
 			numSectorsWritten = session == null ? 0 : session.SectorsWritten;
 			numSectorsReadFromParent = session == null ? 0 : session.SectorsFromParent;
 			numSectorsReadFromSource = session == null ? 0 : session.SectorsFromSource;
