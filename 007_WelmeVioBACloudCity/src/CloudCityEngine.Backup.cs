@@ -255,6 +255,18 @@ namespace WelmeVio.BA.CloudCity
         }
 
         /// <summary>
+        /// Closes the parent job's backup if this run opened it; its extracted files go with it.
+        /// </summary>
+        private void EndAccessParentJobBackup()
+        {
+            if (_parentJobBackupAccessor != null)
+            {
+                _parentJobBackupAccessor.EndAccess(false);
+                _parentJobBackupAccessor = null;
+            }
+        }
+
+        /// <summary>
         /// Lets go of the snapshots once the backup no longer reads them.
         /// </summary>
         private void FinalizeVolumeSnapshots()
