@@ -29,7 +29,6 @@ namespace WelmeVio.CloudDirectories
     /// </summary>
     partial class CloudBackupManager
     {
-        internal const int ContainerVersion = 1;
         private static readonly Path.Component backupsSubdirectory = (Path.Component)"Backups";
         private static readonly Path.Component volumesSubdirectory = (Path.Component)"Volumes";
         private static readonly Path.Component vmdSubdirectory = (Path.Component)"VMD";
@@ -370,7 +369,7 @@ namespace WelmeVio.CloudDirectories
                             startTime = ParseTime(properties.GetProperty(StartTimeKey, string.Empty), startTime);
                             endTime = ParseTime(properties.GetProperty(EndTimeKey, string.Empty), endTime);
                         }
-                        var id = BackupIdentifierFactory.Create(ContainerVersion, computer.GetName().Name, job.GetName().Name, startTime, endTime, backup.GetName().Name);
+                        var id = BackupIdentifierFactory.Create(CloudProperties.ContainerVersion, computer.GetName().Name, job.GetName().Name, startTime, endTime, backup.GetName().Name);
                         if (!disableLog)
                         {
                             _verboseEventLog.OnNext($"Backup {id}: {startTime:u} - {endTime:u}");
