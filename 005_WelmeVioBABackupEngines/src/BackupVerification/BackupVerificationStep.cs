@@ -81,7 +81,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
                 // Destinations without a password interface get an empty password.
                 var password = destinationWithPassword == null
                     ? string.Empty
-                    : destinationWithPassword.EncryptionPassword;
+                    : destinationWithPassword.Password;
 
                 RestoreTestManager restoreTestManager = new RestoreTestManager(catalogue, RestoreTestOptions, password, ExecutionKey, destinationPath);
 

@@ -340,7 +340,7 @@ namespace WelmeVio.BA.BackupEngines.BackupVerification
 			isDataContainer = !isBitLocker && dest is DecoratedDestination;
 			if (isBitLocker || isDataContainer)
 			{
-				return dest.InnerDestination.DestinationType;
+				return ((BackupDestination)dest.InnerDestination).DestinationType;
 			}
 			return dest.DestinationType;
 		}
