@@ -45,16 +45,16 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		private SelectionTypeEnum[] GetSupportedSelectionTypes()
 		{
 			List<SelectionTypeEnum> supportedTypes = new List<SelectionTypeEnum>();
-			supportedTypes.Add(SelectionTypeEnum.VolumeSelections);
-			supportedTypes.Add(SelectionTypeEnum.FileSelections);
-			supportedTypes.Add(SelectionTypeEnum.VssSelections);
-			supportedTypes.Add(SelectionTypeEnum.LiveOnlineExchange);
-			supportedTypes.Add(SelectionTypeEnum.LiveOnlineActiveDirectory);
-			supportedTypes.Add(SelectionTypeEnum.CrossplatformFileSelections);
+			supportedTypes.Add(SelectionTypeEnum.Image_Volume);
+			supportedTypes.Add(SelectionTypeEnum.Files_Local);
+			supportedTypes.Add(SelectionTypeEnum.VSS_Writers_Complete);
+			supportedTypes.Add(SelectionTypeEnum.Exchange_InfoStore);
+			supportedTypes.Add(SelectionTypeEnum.VSS_Writers_Granular);
+			supportedTypes.Add(SelectionTypeEnum.Files_Remote);
 			// System state is offered unless config turns it off; the check is made each time Init
 			// runs, so a config change shows after reload.
 			if (ConfigHelper.GetPropertyAsBool("", "BackupSystemStateEnabled", true))
-				supportedTypes.Add(SelectionTypeEnum.SystemStateSelections);
+				supportedTypes.Add(SelectionTypeEnum.System_SystemState);
 			return supportedTypes.ToArray();
 		}
 
@@ -72,13 +72,13 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		/// <summary>
 		/// Reverse incremental is the only mode, so the default below must stay in this list.
 		/// </summary>
-		public override BackupMode[] BackupModes => new BackupMode[] { BackupMode.Reverse_Incremental };
+		public override BackupMode[] BackupModes => new BackupMode[] { BackupMode.Automatic };
 
 		public override BackupMode DefaultBackupMode
 		{
 			get
 			{
-				return BackupMode.Reverse_Incremental;
+				return BackupMode.Automatic;
 			}
 		}
 

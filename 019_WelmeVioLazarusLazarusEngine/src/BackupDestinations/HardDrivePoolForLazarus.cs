@@ -93,14 +93,14 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
             //HardDrivePoolOptionsControl
             HardDrivePoolOptionsControl hardDrivePoolOptionsControl = new HardDrivePoolOptionsControl(this);
-            pages.Add(hardDrivePoolOptionsControl.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination)));
+            pages.Add(hardDrivePoolOptionsControl.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(BA.Help.Keys.Manage.Destination.removableSystemProtection)));
 
             //should be default option is selected or advanced
-            if (options.DestinationUIContextKind == DestinationUIContextKind.Default)
+            if (options.DestinationUIContextKind == DestinationUIContextKind.Backup)
             {
                 // Media check options.
                 MediaCheckOptionsControlNew ctrlCheckOptions = new MediaCheckOptionsControlNew(MediaCheckOptions);
-                pages.Add(ctrlCheckOptions.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination)));
+                pages.Add(ctrlCheckOptions.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(BA.Help.Keys.Manage.Destination.removableSystemProtection)));
             }
             return pages.ToArray();
         }

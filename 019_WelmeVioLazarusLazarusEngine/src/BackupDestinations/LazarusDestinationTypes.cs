@@ -194,7 +194,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 		    List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
 
           LocalDriveOptionsControl options1 = new LocalDriveOptionsControl(this, options.ConnectionTesterInfo);
-			 uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.Lazarus)));
+			 uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localSystemProtection)));
 
 			return uiControlList.ToArray();		
       }
@@ -634,10 +634,10 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
          // Media check options are added only in a job context; other contexts show the drive
          // options alone.
-         uiControlList.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, PositionPriority.Middle, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.QuikStor)));
+         uiControlList.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, PositionPriority.Middle, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableSystemProtection)));
 
-         if (options.DestinationUIContextKind == DestinationUIContextKind.Job)
-                    uiControlList.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.QuikStor)));
+         if (options.DestinationUIContextKind == DestinationUIContextKind.Backup)
+                    uiControlList.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableSystemProtection)));
 
 			return uiControlList.ToArray();		
       }

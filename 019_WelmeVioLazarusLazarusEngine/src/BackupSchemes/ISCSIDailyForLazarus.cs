@@ -115,7 +115,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
 			// The base customises first, then its method is overwritten, so whatever method the
 			// base picked never takes effect.
 			base.CustomiseScheduleInstance(si, mediumLabel);
-			si.Method = BackupMethod.FullDifferential;
+			si.Method = BackupMethod.Automatic;
 		}
 
 		public override Control UI_GetViewControl()

@@ -119,7 +119,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
 		{
 			base.CustomiseScheduleInstance(si, mediumLabel);
 			// Overrides whatever method the base set; every scheduled run uses full-differential.
-			si.Method = BackupMethod.FullDifferential;
+			si.Method = BackupMethod.Automatic;
 		}
 
 		public override Control UI_GetViewControl()

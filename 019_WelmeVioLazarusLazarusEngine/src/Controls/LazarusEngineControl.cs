@@ -57,7 +57,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.Controls
             invalidSpaceDotSyntaxHeaderLabel.Text = CommonLocalizedSettings.lsInvalidSpaceDotSyntaxHeaderLabel;
             invalidSpaceDotSyntaxLabel.Text = CommonLocalizedSettings.lsInvalidSpaceDotSyntaxLabel;
             invalidSpaceDotSyntaxCheckBox.Text = CommonLocalizedSettings.lsInvalidSpaceDotSyntaxCheckBox;
-            HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.ImagingOptions);
+            HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.imagingOptions);
         }
 
         /// <summary>
