@@ -34,7 +34,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
 {
     [Serializable]
     [WelmeVio.Settings.ClassSetting(WelmeVio.Settings.ClassSectionType.Backup)]
-    public abstract class CloudDestinationBase : WelmeVio.BA.BackupDestinations.Fixed.FixedDestination, ICloudDestinationBase, WelmeVio.BA.BackupDestinations.IamInTheCloud, WelmeVio.Cloud.ICanGetCloudImmutabilitySettings, WelmeVio.FileCatalogue.IBackupDestinationForFileCatalogues, WelmeVio.Cloud.ICloudThrottleSettings, ISupportsEncryption, WelmeVio.BackupEncryption.Destination.ICanChangeBackupEncryptionPassword, WelmeVio.BackupEncryption.Destination.ICanTestBackupEncryptionPassword, WelmeVio.Logging.ILogCategory, WelmeVio.FileCatalogue.ICanValidateBackupPresence, WelmeVio.Cloud.ICloudImmutabilitySettings, WelmeVio.BackupEncryption.Destination.ICatalogueEncryptionDisabled
+    public abstract class CloudDestinationBase : WelmeVio.BA.BackupDestinations.Fixed.FixedDestination, ICloudDestinationBase, WelmeVio.BA.BackupDestinations.IamInTheCloud, WelmeVio.Cloud.ICanGetCloudImmutabilitySettings, WelmeVio.FileCatalogue.IBackupDestinationForFileCatalogues, WelmeVio.Cloud.ICloudThrottleSettings, ISupportsEncryption, WelmeVio.BackupEncryption.Destination.ICanChangeBackupEncryptionPassword, WelmeVio.BackupEncryption.Destination.ICanTestBackupEncryptionPassword, WelmeVio.Logging.ILogCategory, WelmeVio.FileCatalogue.ICanValidateBackupPresence, WelmeVio.Cloud.ICloudImmutabilitySettings, WelmeVio.BackupEncryption.Destination.ICatalogueEncryptionDisabled, INotifyUIControlChanged
     {
         [WelmeVio.Globalization.LocalizedSetting]
         static string lsContainerEntityName = "container";
@@ -295,6 +295,27 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
             return GetCloudProvider(enableRetry, limiterSettings).GetContainerAsync(ContainerName, cancellationToken);
         }
+
+        #region INotifyUIControlChanged implementation
+
+        [NonSerialized, NonSetting]
+        private UIControlChangedEventHandler _uiControlChanged;
+
+        /// <summary>
+        /// Raised when one settings control changes a value another control on the page shows.
+        /// </summary>
+        public event UIControlChangedEventHandler UIControlChanged
+        {
+            add { _uiControlChanged += value; }
+            remove { _uiControlChanged -= value; }
+        }
+
+        public void FireUIControlChanged(string propertyName, object propertyValue)
+        {
+            _uiControlChanged?.Invoke(this, new UIControlChangedEventArgs(propertyName, propertyValue));
+        }
+
+        #endregion
 
         #region IEncryptionDestination implementation
 

@@ -78,10 +78,10 @@ namespace WelmeVio.BA.CloudCity.Schemes
 
 		/// <override></override>
 		public override ExpandableSettingControl[] UI_GetDestinationControls( BackupDestination backupDestination ) {
-			return new[] { new CloudBackupRetentionPolicyControl( this, backupDestination ).ToExpandableControl() };  }
+			return new[] { new CloudBackupRetentionPolicyControl( this, (INotifyUIControlChanged)backupDestination ).ToExpandableControl() };  }
 
 		public override SettingContainer UI_GetWizardControl( BackupDestination backupDestination ) {
-			return new CloudBackupRetentionPolicyControl( this, backupDestination );
+			return new CloudBackupRetentionPolicyControl( this, (INotifyUIControlChanged)backupDestination );
 		}
 
 		public override void OnDeserialization( object sender ) {
