@@ -2,6 +2,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
   using System;
   using System.Runtime.Serialization;
   using WelmeVio.BA.BackupDestinations;
+  using WelmeVio.BA.BackupEngines;
   using WelmeVio.BA.BackupReporting;
   using WelmeVio.BA.CloudCity.Destinations.Controls;
   using WelmeVio.BA.Help.Keys;
