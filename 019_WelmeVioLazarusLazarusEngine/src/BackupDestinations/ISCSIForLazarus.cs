@@ -184,7 +184,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
             // connection error, instead of surfacing as an error from the encryption driver.
             string sError = String.Empty;
             // if we don't have connection to the iscsi don't call the CBFSConnect 
-            if (!base.TestConnection(false, ref sError))
+            if (base.TestConnection(ref sError, null, null, null).Status >= BackupReportStatus.Errors)
             {
                 throw new ApplicationException(sError);
             }

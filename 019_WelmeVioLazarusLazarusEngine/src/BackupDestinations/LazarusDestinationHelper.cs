@@ -49,7 +49,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                 EventLog.LogError(ErrorLevel.Error, $"{nameof(LazarusDestinationHelper)}.{nameof(DoMount)}", "D013", lsFailedToAccess);
                 foreach (var sec in options.Report)
                 {
-                    sec.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WinImage_BackupFolder_AccessFailed, lsFailedToAccess));
+                    sec.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.LAZARUS_ENGINE_IO_DESTINATION_ERROR, lsFailedToAccess));
                 }
                 return MountResult.GetErroredResult(lsFailedToAccess);
             }
@@ -85,16 +85,16 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
             catch (Exception ex)
             {
                 EventLog.LogError(ErrorLevel.Error, nameof(LazarusEngine), "", "Unexpected application exception while initializing the CBFSConnect", ex);
-                BackupConditionEnum condition = BackupConditionEnum.WinImage_BackupFolder_EncryptionFailed;
+                BackupConditionEnum condition = BackupConditionEnum.CBFS_CONNECT_INITIALIZATION_ERROR;
                 // A network error is reported ahead of a missing driver, and both are reported
                 // ahead of the general encryption failure.
                 if (SystemErrorCodes.IsNetworkError(ex))
                 {
-                    condition = BackupConditionEnum.WinImage_BackupFolder_NetworkError;
+                    condition = BackupConditionEnum.NETWORK_CONNECT_FAILED;
                 }
                 else if (!NinjectKernel.Instance.Get<ICBFSConnectManager>().IsInstalled())
                 {
-                    condition = BackupConditionEnum.WinImage_BackupFolder_DriverNotInstalled;
+                    condition = BackupConditionEnum.CBFS_CONNECT_NOT_INSTALLED_ERROR;
                 }
 
                 if (options == null) throw new ArgumentNullException($"{nameof(options)}");

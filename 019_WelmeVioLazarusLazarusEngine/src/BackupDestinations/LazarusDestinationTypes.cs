@@ -254,7 +254,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
     [Serializable]
     [ClassSetting(ClassSectionType.Data)]
-    public class NASForLazarus : NAS, ILazarusBackupDestination
+    public class NASForLazarus : NAS, ILazarusBackupDestination, INeedFixupForSecurity
     {
         [LocalizedSetting, LocalizedSettingVerification(2, new string[] { })]
         static string lsFailToAccess2 = "Error connecting to {0}. Details: {1}";
@@ -352,7 +352,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
             List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
             
             NASOptionsControl options1 = new NASOptionsControl(this, options.ConnectionTesterInfo, this);
-            uiControlList.Add(options1.ToExpandableControl());
+            uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
 
             return uiControlList.ToArray();
         }
@@ -370,10 +370,10 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
         public void ChangeEncryptionPassword(IProgress<int> progress, string backupBaseDir, string oldPassword, string newPassword)
         {
-            string message;
+            string message = string.Empty;
             // The share must be reachable before the password change starts, so an unreachable
             // location fails early with the connection message.
-            if (!TestConnection(false, out message))
+            if (TestConnection(ref message, null, null, null).Status >= BackupReportStatus.Errors)
             {
                 throw new ApplicationException(message);
             }
@@ -539,7 +539,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                // Adds an error condition on top of the base findings whenever the destination path
                // is on a sparse filesystem.
                if (SparseFilesystem.Instance.IsSparseFilesystem(this.dest.DestinationPath, false))
-                  destinationCheckSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.NAS_DestinationIsSparseFilesystem, dest.DestinationPath, string.Empty));
+                  destinationCheckSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_BACKUP_VOLUME_TO_SPARSE_FS, dest.DestinationPath, string.Empty));
 
                return destinationCheckSection;
             }

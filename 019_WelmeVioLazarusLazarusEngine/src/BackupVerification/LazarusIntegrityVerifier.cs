@@ -142,7 +142,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
                 {
                     // The first mismatch in a job with a key asks for a quick index re-create;
                     // later mismatches only add failed items.
-                    _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.LazarusTestRestoreFileHashMismatch, true);
+                    _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.BIV_FAILED_HASH_MISMATCH, true);
 
                     //Checks For ReCreate Index Quick
                     if (!string.IsNullOrEmpty(_jobKey) && !IsOneTimeFlagForReCreateIndexQuickInitialized)
@@ -158,7 +158,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
                 // error rather than a mismatch.
                 isValid = false;
 
-                _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.LazarusTestRestoreFileError, true);
+                _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.BIV_FAILED_TO_READ_BACKUP, true);
                 LoggingHelper.LogError(ex, $"Error verifying integrity of '{filePath.NormalPath}' ({GetOriginalPath(filePath)}).");
             }
 
