@@ -74,7 +74,7 @@ namespace WelmeVio.CloudDirectories
                 throw;
             }
 
-            // Without an abort, the stats are removed. After an abort they are marked as Error
+            // Without an abort, the stats are removed. After an abort they are marked VolumeErrors
             // first, except in BackupProtectedRootFoldersContents, where they stay registered
             // unchanged.
             if (!interlockedOneWayFlag.Value)
@@ -83,7 +83,7 @@ namespace WelmeVio.CloudDirectories
             }
             else if (backupPhase != BackupPhase.BackupProtectedRootFoldersContents)
             {
-                volumeStats.Status = ProgressStatus.Error;
+                volumeStats.Status = ProgressStatus.VolumeErrors;
                 backupProgress.RemoveVolumeStats(volumeStats);
             }
 
