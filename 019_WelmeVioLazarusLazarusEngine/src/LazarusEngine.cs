@@ -329,7 +329,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		}
 
 		/// <summary>
-		/// One image a selected volume in the job's folder (&lt;destination&gt;\&lt;machine&gt;\&lt;job&gt;), in
+		/// One image a selected volume in the job's folder (&lt;destination&gt;\PrineRexBackups\&lt;machine&gt;\&lt;job&gt;), in
 		/// the folder of its backup chain: the chain's first backup is full, each later one a child
 		/// of the backup before; a chain as long as the scheme allows starts a new one.
 		/// </summary>
@@ -339,7 +339,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 			IBackupDestinationWithDestinationPath dest = destination as IBackupDestinationWithDestinationPath;
 			if (dest == null || selections == null)
 				return volumes;
-			string baseDirectory = dest.GetBackupBaseDirectory(this).LogicalPath;
+			string baseDirectory = System.IO.Path.Combine(dest.DestinationPath, BackupDestination.BackupSubFolder, MachineName, JobKey);
 			System.IO.Directory.CreateDirectory(baseDirectory);
 
 			chainManager = new BackupChainManager(JobKey);
