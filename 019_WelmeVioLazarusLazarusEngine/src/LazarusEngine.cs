@@ -293,7 +293,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 
 			LazarusEngineStatus status = new LazarusEngineStatus(executionKey);
 			EventHandler<WelmeVio.Lazarus.BackupVolumeProgress> onProgress = (sender, progress) => status.Update(activity, (LazarusOperation)progress.Stage, progress.VolumeName);
-			EventHandler<LazarusErrorCode> onError = (sender, error) => image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, ToCondition(error.Code), error.VolumeName, error.CodeInfo ?? string.Empty));
+			EventHandler<LazarusErrorCode> onError = (sender, error) => image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, ToCondition(error.Code), LocalizedEnums.ToString(error.Code), error.VolumeName ?? string.Empty));
 			LazarusHelper helper = LazarusHelper.Instance;
 			helper.BackupVolumeProgressEvent += onProgress;
 			helper.BackupErrorEvent += onError;
@@ -306,7 +306,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 				helper.SetRetryIfReverseIncrFails(EnableRetryOnReverseIncrFail);
 				LazarusReturnType ret = helper.BackupVolumes(volumes);
 				if (ret != LazarusReturnType.LBK_OK && image.Status < BackupReportStatus.Errors)
-					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, ToCondition(ret), ret.ToString()));
+					image.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, ToCondition(ret), LocalizedEnums.ToString(ret)));
 				if (ret == LazarusReturnType.LBK_OK)
 				{
 					RecordBackupInChain(volumes[0].BaseDirectory);
@@ -393,7 +393,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		}
 
 		/// <summary>
-		/// The report condition of an engine result: its error group (the thousands below zero).
+		/// The report condition of an engine result; the engine's own text of the result goes with it.
 		/// </summary>
 		private static BackupConditionEnum ToCondition(LazarusReturnType ret)
 		{
