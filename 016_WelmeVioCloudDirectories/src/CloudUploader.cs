@@ -63,7 +63,7 @@ namespace WelmeVio.CloudDirectories
                 var previousFiles = new Dictionary<Path.Component, CloudFileRecord>();
                 foreach (var previous in previousTraversers)
                 {
-                    foreach (var record in await previous.GetCloudFiles())
+                    foreach (var record in await ReadPreviousFiles(previous))
                     {
                         if (!previousFiles.ContainsKey(record.FileName))
                         {
@@ -86,8 +86,7 @@ namespace WelmeVio.CloudDirectories
                 foreach (var subdirectory in directory)
                 {
                     var name = subdirectory.GetName();
-                    var previousSubdirectories = Task.WhenAll(previousTraversers.Select(p => p.GetSubdirectory(name, true)))
-                        .ContinueWith(t => t.Result.Where(m => m.HasValue).Select(m => m.Single()), TaskContinuationOptions.OnlyOnRanToCompletion);
+                    var previousSubdirectories = PreviousSubdirectories(previousTraversers, name);
                     await levelSemaphore.WaitAsync(cancellationToken);
                     directoryTasks.Add(UploadSubdirectory(backupPhase, subdirectory, previousSubdirectories, semaphores.Tail, cancellationToken,
                         pathReverseTranslator, backupProgress, taskSemaphore, abortFlag, copyNtfsAttributes, levelSemaphore));
@@ -104,6 +103,47 @@ namespace WelmeVio.CloudDirectories
             {
                 backupProgress.RemoveFolderStats(folderStats);
             }
+        }
+
+        /// <summary>
+        /// An earlier backup whose record can't be read is no baseline: its files are left out
+        /// and this directory is read in full.
+        /// </summary>
+        private static async Task<IEnumerable<CloudFileRecord>> ReadPreviousFiles(CloudTraverser previous)
+        {
+            try
+            {
+                return await previous.GetCloudFiles();
+            }
+            catch (Exception e) when (!(e is OperationCanceledException))
+            {
+                LoggingHelper.LogError(e, $"Earlier backup of '{previous.GetPath()}' not readable; not used as baseline");
+                return Enumerable.Empty<CloudFileRecord>();
+            }
+        }
+
+        /// <summary>
+        /// The same-named subdirectory in each earlier backup that has one and can be read.
+        /// </summary>
+        private static async Task<IEnumerable<CloudTraverser>> PreviousSubdirectories(IEnumerable<CloudTraverser> previousTraversers, Path.Component name)
+        {
+            var result = new List<CloudTraverser>();
+            foreach (var previous in previousTraversers)
+            {
+                try
+                {
+                    var subdirectory = (await previous.GetSubdirectory(name, true)).FromMaybe(null);
+                    if (subdirectory != null)
+                    {
+                        result.Add(subdirectory);
+                    }
+                }
+                catch (Exception e) when (!(e is OperationCanceledException))
+                {
+                    LoggingHelper.LogError(e, $"Earlier backup of '{previous.GetPath() / name}' not readable; not used as baseline");
+                }
+            }
+            return result;
         }
 
         private async Task<CloudFileRecord> UploadSubdirectory(BackupPhase backupPhase, Traverser.Traverser subdirectory, Task<IEnumerable<CloudTraverser>> previous,
