@@ -3,7 +3,7 @@ namespace WelmeVio.Globalization
 	// The checks a LocalizedSettingVerification attribute can name instead of a count of format
 	// values; the translation check reads them from LocalizedSettingVerificationAttribute.Check.
 
-	public enum LocalizedSettingVerificationType { NumberOfArguments, FormatString, Format, AllowBlank }
+	public enum LocalizedSettingVerificationType { NumberOfArguments, FormatString, Format, AllowBlank, NamedFormatItemsCountEqualTo }
 
 	public enum LocalizedSettingVerificationMethod { Uncounted }
 

@@ -49,5 +49,18 @@ namespace WelmeVio.IO
                     throw new Win32Exception(Marshal.GetLastWin32Error(), "Cannot compress " + directory);
             }
         }
+
+        /// <summary>
+        /// A directory not yet compressed is compressed with every file and directory in it, so
+        /// what it already holds is compressed as well as what comes later.
+        /// </summary>
+        public static void RecurseCompressionOnIfDirNotCompressed(string directory)
+        {
+            if ((File.GetAttributes(directory) & FileAttributes.Compressed) != 0)
+                return;
+            CompressionOn(directory);
+            foreach (string entry in Directory.EnumerateFileSystemEntries(directory, "*", SearchOption.AllDirectories))
+                CompressionOn(entry);
+        }
     }
 }

@@ -13,6 +13,12 @@ namespace WelmeVio.IO
     public static class Volume
     {
         /// <summary>
+        /// The volume a cloud backup's own root files (the forensic data) stand under in its
+        /// catalogue: no disk has it.
+        /// </summary>
+        public static readonly Guid CloudBackupRootVirtualVolumeGuid = new Guid("e432c361-893c-4b49-8f24-cc1478dfc420");
+
+        /// <summary>
         /// A disk's attributes, with the values of the Windows DISK_ATTRIBUTE_* flags.
         /// </summary>
         [Flags]
@@ -374,7 +380,7 @@ namespace WelmeVio.IO
             return IsServerFileSystem(GetVolumeFileSystem(volumePath));
         }
 
-        private static string GetVolumeFileSystem(string volumePath)
+        public static string GetVolumeFileSystem(string volumePath)
         {
             try
             {

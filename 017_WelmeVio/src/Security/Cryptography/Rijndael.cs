@@ -17,11 +17,44 @@ namespace WelmeVio.Security.Cryptography
         public static readonly Rijndael K2 = new Rijndael("K2");
 
         private readonly byte[] key;
+        private readonly byte[] iv;
 
         internal Rijndael(string keyName)
         {
             using (SHA256 sha = SHA256.Create())
                 key = sha.ComputeHash(Encoding.UTF8.GetBytes(typeof(Rijndael).FullName + "." + keyName));
+        }
+
+        /// <summary>
+        /// A given key and IV, for EncryptData and DecryptData.
+        /// </summary>
+        public Rijndael(byte[] key, byte[] iv)
+        {
+            this.key = key;
+            this.iv = iv;
+        }
+
+        /// <summary>
+        /// Writes the input, encrypted under the key and IV given, to the output (left open).
+        /// </summary>
+        public void EncryptData(Stream input, Stream output)
+        {
+            using (Aes aes = Aes.Create())
+            {
+                CryptoStream crypto = new CryptoStream(output, aes.CreateEncryptor(key, iv), CryptoStreamMode.Write);
+                input.CopyTo(crypto);
+                crypto.FlushFinalBlock();
+            }
+        }
+
+        /// <summary>
+        /// Writes the input, decrypted under the key and IV given, to the output; input not
+        /// encrypted under them throws CryptographicException.
+        /// </summary>
+        public void DecryptData(Stream input, Stream output)
+        {
+            using (Aes aes = Aes.Create())
+                new CryptoStream(input, aes.CreateDecryptor(key, iv), CryptoStreamMode.Read).CopyTo(output);
         }
 
         public string EncryptAndBase64Encode(string text)

@@ -203,19 +203,19 @@ namespace WelmeVio.Web.Mail
 		}
 
 		/// <summary>
-		/// Plain SMTP (also after a POP logon) sends with no SMTP logon.
+		/// Plain SMTP (also after a POP logon) sends with no SMTP logon; so does Auto without a logon.
 		/// </summary>
 		public static bool IsAnonymousSMTPConnect(ConnectionType connectionType, bool hasAuthentication)
 		{
-			return connectionType == ConnectionType.SMTP || connectionType == ConnectionType.PopBeforeSMTP || connectionType == ConnectionType.None;
+			return connectionType == ConnectionType.SMTP || connectionType == ConnectionType.PopBeforeSMTP || connectionType == ConnectionType.None || (connectionType == ConnectionType.Auto && !hasAuthentication);
 		}
 
 		/// <summary>
-		/// ESMTP (also after a POP logon) and TLS log on to the SMTP server with the user name.
+		/// ESMTP (also after a POP logon), TLS and Auto log on to the SMTP server with the user name.
 		/// </summary>
 		public static bool IsAuthenticatedSMTPConnect(ConnectionType connectionType, bool hasAuthentication)
 		{
-			return hasAuthentication && (connectionType == ConnectionType.ESMTP || connectionType == ConnectionType.PopBeforeESMTP || connectionType == ConnectionType.TLS);
+			return hasAuthentication && (connectionType == ConnectionType.ESMTP || connectionType == ConnectionType.PopBeforeESMTP || connectionType == ConnectionType.TLS || connectionType == ConnectionType.Auto);
 		}
 
 		/// <summary>

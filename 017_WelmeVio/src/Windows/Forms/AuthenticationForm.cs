@@ -17,6 +17,7 @@ namespace WelmeVio.Windows.Forms
 		private readonly TextBox passwordBox = new TextBox { Width = 250, UseSystemPasswordChar = true };
 		private readonly TextBox domainBox = new TextBox { Width = 250 };
 		private readonly Label domainLabel = new Label { Text = "Domain:", AutoSize = true };
+		private readonly CheckBox checkBox = new CheckBox { AutoSize = true, Visible = false };
 		private bool isDomainVisible;
 
 		public AuthenticationForm(string caption, string message, string title, string description, LogonUPD logon)
@@ -40,6 +41,8 @@ namespace WelmeVio.Windows.Forms
 
 			if (!string.IsNullOrEmpty(message))
 				panel.Controls.Add(new Label { Text = message, AutoSize = true, MaximumSize = new Size(450, 0) });
+			panel.Controls.Add(checkBox);
+			checkBox.CheckedChanged += (s, e) => userNameBox.Enabled = passwordBox.Enabled = domainBox.Enabled = !checkBox.Checked;
 			panel.Controls.Add(new Label { Text = "User name:", AutoSize = true });
 			panel.Controls.Add(userNameBox);
 			panel.Controls.Add(new Label { Text = "Password:", AutoSize = true });
@@ -60,11 +63,21 @@ namespace WelmeVio.Windows.Forms
 		}
 
 		/// <summary>
+		/// The text of a check box above the fields that, when checked, asks for the backup user's
+		/// own identity instead of the logon entered; the check box shows once it has a text.
+		/// </summary>
+		public string CheckBoxText
+		{
+			get { return checkBox.Text; }
+			set { checkBox.Text = value; checkBox.Visible = !string.IsNullOrEmpty(value); }
+		}
+
+		/// <summary>
 		/// The logon entered; with the domain hidden, no domain.
 		/// </summary>
 		public LogonUPD Logon
 		{
-			get { return new LogonUPD(userNameBox.Text, passwordBox.Text, IsDomainVisible ? domainBox.Text : string.Empty); }
+			get { return new LogonUPD(userNameBox.Text, passwordBox.Text, IsDomainVisible ? domainBox.Text : string.Empty, checkBox.Visible && checkBox.Checked); }
 		}
 	}
 }

@@ -77,6 +77,13 @@ namespace WelmeVio.Windows.Forms.BorderedPanels
 			}
 		}
 
+		[DefaultValue(ContentAlignment.MiddleCenter)]
+		public ContentAlignment TextAlign
+		{
+			get { return label.TextAlign; }
+			set { label.TextAlign = value; }
+		}
+
 		public Font FontLabel
 		{
 			get { return label.Font; }

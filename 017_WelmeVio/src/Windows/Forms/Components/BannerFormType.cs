@@ -31,5 +31,6 @@ namespace WelmeVio.Windows.Forms.Components
 		BtnOkCancelCustom = Ok | Cancel | Custom,
 		OKCancelWithCustomButton = BtnOkCancelCustom,
 		OKCancelHelp = Ok | Cancel | Help,
+		Restore = OkCancel,
 	}
 }

@@ -49,6 +49,11 @@ namespace WelmeVio.Windows.Forms.Wizard
 		public event MoveNextHandler MoveNext;
 		public event MoveBackHandler MoveBack;
 
+		/// <summary>
+		/// Raised before a button's enabled state changes; a handler may cancel the change.
+		/// </summary>
+		public event EventHandler<WizardButtonChangingEnabledStateEventArgs> WizardButtonChangingEnabledState;
+
 		public WizardControl()
 		{
 			this.sideBarPanel = new Panel();
@@ -197,9 +202,9 @@ namespace WelmeVio.Windows.Forms.Wizard
 		protected virtual void SetupControls(WizardAction action)
 		{
 			bool isLast = NextShownStep(currentStepNumber, 1) < 0;
-			btnBack.Enabled = NextShownStep(currentStepNumber, -1) >= 0;
-			btnNext.Enabled = !isLast;
-			btnFinish.Enabled = isLast;
+			SetButtonEnabled(btnBack, WizardAction.Back, NextShownStep(currentStepNumber, -1) >= 0);
+			SetButtonEnabled(btnNext, WizardAction.Next, !isLast);
+			SetButtonEnabled(btnFinish, WizardAction.Finish, isLast);
 			if (isLast)
 				FoundParentFormAccept(btnFinish);
 			else
@@ -362,16 +367,31 @@ namespace WelmeVio.Windows.Forms.Wizard
 				switch (action)
 				{
 					case WizardAction.Back:
-						btnBack.Enabled = enable;
+						SetButtonEnabled(btnBack, action, enable);
 						break;
 					case WizardAction.Next:
-						btnNext.Enabled = enable;
+						SetButtonEnabled(btnNext, action, enable);
 						break;
 					case WizardAction.Finish:
-						btnFinish.Enabled = enable;
+						SetButtonEnabled(btnFinish, action, enable);
 						break;
 				}
 			}
+		}
+
+		private void SetButtonEnabled(CortexButton button, WizardAction action, bool enable)
+		{
+			if (button.Enabled == enable)
+				return;
+			var handler = WizardButtonChangingEnabledState;
+			if (handler != null)
+			{
+				var args = new WizardButtonChangingEnabledStateEventArgs(action, enable);
+				handler(this, args);
+				if (args.Cancel)
+					return;
+			}
+			button.Enabled = enable;
 		}
 
 		private void step_RequestLabelRefresh(object sender, EventArgs e)
