@@ -267,6 +267,20 @@ namespace WelmeVio.BA.CloudCity
         }
 
         /// <summary>
+        /// Writes the process's threads (id, state, processor time) to the log when the job is
+        /// taken as hung.
+        /// </summary>
+        private void LogThreadsInfo()
+        {
+            var process = System.Diagnostics.Process.GetCurrentProcess();
+            LoggingHelper.AlternateLog(this, $"Job {ExecutionKey}: {process.Threads.Count} threads");
+            foreach (System.Diagnostics.ProcessThread thread in process.Threads)
+            {
+                LoggingHelper.AlternateLog(this, $"Thread {thread.Id}: {thread.ThreadState}, processor time {thread.TotalProcessorTime}");
+            }
+        }
+
+        /// <summary>
         /// Lets go of the snapshots once the backup no longer reads them.
         /// </summary>
         private void FinalizeVolumeSnapshots()
