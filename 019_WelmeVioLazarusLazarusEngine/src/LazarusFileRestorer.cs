@@ -445,7 +445,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
                     newEntry.OriginalVolumeRoot = Path.FromStringPath(volume.MountingPoints.FirstOrDefault());
                     // Separators are normalised so Combine joins the paths instead of taking a
                     // rooted relative path as the result.
-                    newEntry.VolumeBackupFilePath = System.IO.Path.Combine(ibdwdp.DestinationPath.AddTrailingDirectorySeparator(), volume.RelativePath.RemoveLeadingDirectorySeparator());
+                    newEntry.VolumeBackupFilePath = System.IO.Path.Combine(PathHandler.AddTrailingDirectorySeparator(ibdwdp.DestinationPath), PathHandler.RemoveLeadingDirectorySeparator(volume.RelativePath));
                     this._volumeDetails.Add(newEntry);
                 }
             }

@@ -16,12 +16,12 @@ namespace WelmeVio.Lazarus.LazarusEngine
         }
 
         /// <summary>
-        /// Returns null for any medium type other than LazarusStorage, so the caller can try other
+        /// Returns null for any medium type other than Lazarus, so the caller can try other
         /// factories; the prompter and Exchange flag are unused.
         /// </summary>
         public LazarusFileRestorer Create(RestoreSelections selections, IPasswordPrompter<CatalogueID> passwordPrompter, bool hasEmbeddedExchangeEngine)
         {
-            if (selections.BackupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.LazarusStorage)
+            if (selections.BackupLocationInfo.MediumType == FileCatalogue.FileCatalogue.MediumType.Lazarus)
             {
                 return new LazarusFileRestorer(selections);
             }
