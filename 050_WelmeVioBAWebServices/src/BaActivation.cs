@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
-using WelmeVio.A_X.Licensing;
 using WelmeVio.BA.Licensing;
 using WelmeVio.Licensing;
 using WelmeVio.Security.Cryptography;

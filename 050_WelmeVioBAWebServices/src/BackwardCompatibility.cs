@@ -1,6 +1,3 @@
-using WelmeVio.BA.WebServices.Api.Operations.Notification;
-using WelmeVio.Notifications;
-using ServiceStack.DataAnnotations;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
 using System;

@@ -12,18 +12,13 @@ using System.Web.Script.Serialization;
 using WelmeVio.Functional;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.WebServices.Api;
-using WelmeVio.BA.Keys;
-using WelmeVio.BA.ShowJobMonitor;
 using WelmeVio.Settings;
 using WelmeVio.Preferences;
 using WelmeVio.Web.Mail;
 using WelmeVio.WebServices;
 using ServiceStack.Common.Web;
-using ServiceStack.ServiceClient.Web;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.DataStructures;
-using WelmeVio.BA.WebServices.Agents;
 using WelmeVio.Functional.Async;
 
 #endregion

@@ -10,8 +10,6 @@ using WelmeVio.Serialization;
 using WelmeVio.Settings;
 using WelmeVio.Threading;
 using WelmeVio.Globalization;
-using WelmeVio.Globalization.FormatterSpecifier;
-using WelmeVio.Core.Threading.ThreadScheduling;
 
 namespace WelmeVio.BA.WebServices
 {

@@ -7,7 +7,6 @@ using WelmeVio.Functional;
 using WelmeVio.BA.WebServices.Api;
 using WelmeVio.Logging;
 using WelmeVio.WebServices;
-using WelmeVio.Module.Control;
 using ServiceStack.Text;
 using ServiceStack.WebHost.Endpoints.Extensions;
 

@@ -11,20 +11,17 @@ using WelmeVio.Serialization.Stores;
 using WelmeVio.Security;
 using WelmeVio.Settings;
 using WelmeVio.WebServices;
-using WelmeVio.SimpleStorage;
 using WelmeVio.IO;
 using WelmeVio.Logging;
 using ServiceStack.WebHost.Endpoints;
 using ServiceStack.Api.Swagger;
 using ServiceStack.Logging;
-using ServiceStack.Configuration;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.Auth;
 using ServiceStack.Text;
 using ServiceStack.ServiceHost;
 using WelmeVio.Globalization;
 using WelmeVio.Functional;
-using WelmeVio.IO.Compression;
 
 namespace WelmeVio.BA.WebServices
 {

@@ -92,6 +92,25 @@ namespace ServiceStack.Common
 	}
 }
 
+namespace ServiceStack.Common.Web
+{
+	/// <summary>Names of the HTTP headers the services read.</summary>
+	public static class HttpHeaders
+	{
+		public const string Host = "Host";
+	}
+
+	public static class ResponseStatusExtensions
+	{
+		/// <summary>True where the response carries an error the host or service set (an error code with its message).</summary>
+		public static bool IsErrorResponse(this ServiceStack.ServiceInterface.ServiceModel.IHasResponseStatus response)
+		{
+			var status = response == null ? null : response.ResponseStatus;
+			return status != null && status.ErrorCode != null && status.Message != null;
+		}
+	}
+}
+
 namespace ServiceStack.Text
 {
 	public static class StringExtensions
@@ -111,6 +130,20 @@ namespace ServiceStack.Text
 		public static string SerializeToString<T>(T value)
 		{
 			return Newtonsoft.Json.JsonConvert.SerializeObject(value);
+		}
+
+		public static T DeserializeFromString<T>(string value)
+		{
+			return string.IsNullOrEmpty(value) ? default(T) : Newtonsoft.Json.JsonConvert.DeserializeObject<T>(value);
+		}
+
+		public static object DeserializeFromStream(Type type, Stream stream)
+		{
+			using (var reader = new StreamReader(stream))
+			{
+				var text = reader.ReadToEnd();
+				return string.IsNullOrEmpty(text) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject(text, type);
+			}
 		}
 	}
 }

@@ -487,9 +487,114 @@ namespace ServiceStack.WebHost.Endpoints
 		public IHttpResponse HttpResponse { get; private set; }
 		public string ResponseContentType { get { return HttpRequest.ResponseContentType; } }
 
+		public EndpointAttributes EndpointAttributes
+		{
+			get
+			{
+				var type = ResponseContentType ?? string.Empty;
+				return type.StartsWith("text/html", StringComparison.OrdinalIgnoreCase) ? EndpointAttributes.Html : EndpointAttributes.None;
+			}
+		}
+
+		private IHttpFile[] files;
+
+		/// <summary>The files of a multipart/form-data body (read once, on first use).</summary>
+		public IHttpFile[] Files
+		{
+			get
+			{
+				if (files == null)
+				{
+					files = MultipartFile.Read(HttpRequest.ContentType, HttpRequest.InputStream);
+				}
+				return files;
+			}
+		}
+
 		public string GetHeader(string headerName)
 		{
 			return HttpRequest.Headers[headerName];
+		}
+	}
+}
+
+namespace ServiceStack.WebHost.Endpoints
+{
+	/// <summary>One part of a multipart/form-data body that carries a file name.</summary>
+	public class MultipartFile : IHttpFile
+	{
+		private byte[] content;
+
+		public string FileName { get; private set; }
+		public string ContentType { get; private set; }
+		public long ContentLength { get { return content.Length; } }
+		public Stream InputStream { get { return new MemoryStream(content, false); } }
+
+		public void SaveTo(string path)
+		{
+			File.WriteAllBytes(path, content);
+		}
+
+		public static IHttpFile[] Read(string contentType, Stream body)
+		{
+			var result = new List<IHttpFile>();
+			var marker = "boundary=";
+			var at = contentType == null ? -1 : contentType.IndexOf(marker, StringComparison.OrdinalIgnoreCase);
+			if (at < 0 || body == null)
+			{
+				return result.ToArray();
+			}
+			var boundary = contentType.Substring(at + marker.Length).Split(';')[0].Trim().Trim('"');
+			byte[] data;
+			using (var copy = new MemoryStream())
+			{
+				body.CopyTo(copy);
+				data = copy.ToArray();
+			}
+			// Latin-1 keeps one char per byte, so offsets in the text are offsets in the data.
+			var text = Encoding.GetEncoding(28591).GetString(data);
+			var delimiter = "--" + boundary;
+			var pos = text.IndexOf(delimiter, StringComparison.Ordinal);
+			while (pos >= 0)
+			{
+				var partStart = pos + delimiter.Length;
+				if (text.Length >= partStart + 2 && text.Substring(partStart, 2) == "--")
+				{
+					break;
+				}
+				var next = text.IndexOf("\r\n" + delimiter, partStart, StringComparison.Ordinal);
+				if (next < 0)
+				{
+					break;
+				}
+				var headerEnd = text.IndexOf("\r\n\r\n", partStart, StringComparison.Ordinal);
+				if (headerEnd > 0 && headerEnd < next)
+				{
+					var headers = text.Substring(partStart, headerEnd - partStart);
+					var fileName = HeaderValue(headers, "filename=");
+					if (fileName != null)
+					{
+						var bodyStart = headerEnd + 4;
+						var part = new byte[next - bodyStart];
+						Array.Copy(data, bodyStart, part, 0, part.Length);
+						result.Add(new MultipartFile { FileName = Path.GetFileName(fileName), ContentType = HeaderValue(headers, "Content-Type:"), content = part });
+					}
+				}
+				pos = next + 2;
+			}
+			return result.ToArray();
+		}
+
+		private static string HeaderValue(string headers, string name)
+		{
+			var at = headers.IndexOf(name, StringComparison.OrdinalIgnoreCase);
+			if (at < 0)
+			{
+				return null;
+			}
+			var rest = headers.Substring(at + name.Length);
+			var end = rest.IndexOfAny(new[] { ';', '\r', '\n' });
+			return (end < 0 ? rest : rest.Substring(0, end)).Trim().Trim('"');
 		}
 	}
 }

@@ -126,8 +126,28 @@ namespace ServiceStack.ServiceHost
 		void Close();
 	}
 
+	/// <summary>What the endpoint of a request is (as far as the services ask: an HTML page request).</summary>
+	[Flags]
+	public enum EndpointAttributes
+	{
+		None = 0,
+		Html = 1 << 0,
+	}
+
+	/// <summary>A file uploaded with a multipart/form-data request.</summary>
+	public interface IHttpFile
+	{
+		string FileName { get; }
+		string ContentType { get; }
+		long ContentLength { get; }
+		Stream InputStream { get; }
+		void SaveTo(string path);
+	}
+
 	public interface IRequestContext
 	{
+		EndpointAttributes EndpointAttributes { get; }
+		IHttpFile[] Files { get; }
 		string ResponseContentType { get; }
 		string GetHeader(string headerName);
 		IHttpRequest HttpRequest { get; }
@@ -248,9 +268,13 @@ namespace ServiceStack.ServiceHost
 	public static class HttpResponseExtensions
 	{
 		/// <summary>Ends the request here: what the response holds so far is sent and nothing more runs.</summary>
-		public static void EndServiceStackRequest(this IHttpResponse res)
+		/// <param name="skipResponse">True leaves the response open for the host to close after its own writing.</param>
+		public static void EndServiceStackRequest(this IHttpResponse res, bool skipResponse = false)
 		{
-			res.Close();
+			if (!skipResponse)
+			{
+				res.Close();
+			}
 		}
 	}
 }

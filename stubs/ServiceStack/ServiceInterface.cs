@@ -23,6 +23,15 @@ namespace ServiceStack.ServiceInterface.ServiceModel
 		public string ErrorCode { get; set; }
 		public string Message { get; set; }
 		public string StackTrace { get; set; }
+		public List<ResponseError> Errors { get; set; }
+	}
+
+	/// <summary>One field's error within a ResponseStatus.</summary>
+	public class ResponseError
+	{
+		public string ErrorCode { get; set; }
+		public string FieldName { get; set; }
+		public string Message { get; set; }
 	}
 
 	public interface IHasResponseStatus
@@ -41,6 +50,11 @@ namespace ServiceStack.ServiceInterface
 		public IRequestContext RequestContext { get; set; }
 		public IHttpRequest Request { get { return RequestContext == null ? null : RequestContext.HttpRequest; } }
 		public IHttpResponse Response { get { return RequestContext == null ? null : RequestContext.HttpResponse; } }
+
+		public ServiceStack.ServiceInterface.Auth.IAuthSession GetSession(bool reload = false)
+		{
+			return Request.GetSession(reload);
+		}
 
 		public virtual T TryResolve<T>()
 		{

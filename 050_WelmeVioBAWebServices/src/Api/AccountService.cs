@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ServiceStack.DesignPatterns.Model;
 using ServiceStack.Logging;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
@@ -10,7 +9,6 @@ using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.Common.Web;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.BA.Data;
 using WelmeVio.Text;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;

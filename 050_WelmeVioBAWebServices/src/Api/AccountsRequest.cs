@@ -1,4 +1,3 @@
-using ServiceStack.DesignPatterns.Model;
 using ServiceStack.Logging;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ServiceStack.DesignPatterns.Model;
 using ServiceStack.Logging;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
@@ -9,7 +8,6 @@ using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.Common.Web;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.BA.Data;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
 

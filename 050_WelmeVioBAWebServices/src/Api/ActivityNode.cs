@@ -4,7 +4,6 @@ using System.ComponentModel;
 using ServiceStack.Api.Swagger;
 using WelmeVio.BA.Poller;
 using WelmeVio.Activities;
-using WelmeVio.BA.Data;
 using WelmeVio.WebServices.Api;
 
 namespace WelmeVio.BA.WebServices.Api

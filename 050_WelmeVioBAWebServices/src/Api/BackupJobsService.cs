@@ -2,12 +2,12 @@
 
 using System.Collections.Generic;
 using System.ComponentModel;
-using WelmeVio.BA.WebServices.RouteHelpers;
 using WelmeVio.Functional;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
+using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.Api.Swagger;
 using BA=WelmeVio.BA;
 #endregion

@@ -13,7 +13,6 @@ using WelmeVio.WebServices.Api;
 using WelmeVio.Logging;
 using WelmeVio.Functional;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupReports;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.Poller;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.Collections;
 using WelmeVio.WebServices;
-using WelmeVio.BA.Licensing.WebServices;
 using WelmeVio.WebServices.Api;
 using ServiceStack.ServiceHost;
 using System.ComponentModel;
@@ -70,9 +69,9 @@ namespace WelmeVio.BA.WebServices.Api
 
         protected sealed override KeyInfoResponse ProcessGet(KeyInfo request)
         {
-            var query = new WelmeVio.BA.Licensing.WebServices.KeyInfoQuery(request.ProductKey);
+            var query = new WelmeVio.BA.WebServices.KeyInfoQuery(request.ProductKey);
             var qr = query.DoQuery();
-            if (qr.ContentType == WelmeVio.BA.Licensing.WebServices.KeyInfoQuery.QueryResponse.ContentTypeEnum.ProductKeyList
+            if (qr.ContentType == WelmeVio.BA.WebServices.KeyInfoQuery.QueryResponse.ContentTypeEnum.ProductKeyList
                 && qr.Value != null)
             {
                 var keyList = qr.Value;

@@ -65,16 +65,16 @@ namespace WelmeVio.BA.WebServices.Api
             }
         }
 
-        private void OnQueryFinished(object sender, WelmeVio.BA.Licensing.WebServices.UpgradeProtectionQuery.ResponseEventArgs args)
+        private void OnQueryFinished(object sender, WelmeVio.BA.WebServices.UpgradeProtectionQuery.ResponseEventArgs args)
         {
             var qr = args.Response;
 
-            if (qr.ContentType == WelmeVio.BA.Licensing.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Success)
+            if (qr.ContentType == WelmeVio.BA.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Success)
             {
                 ProductManager.GetInstance().UpgradeProtectionExpiry = qr.Date;
             }
             else
-            if (qr.ContentType == WelmeVio.BA.Licensing.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Failure)
+            if (qr.ContentType == WelmeVio.BA.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Failure)
             {
                 ProductManager.GetInstance().UpgradeProtectionExpiry = DateTime.MinValue;
             }
@@ -89,8 +89,8 @@ namespace WelmeVio.BA.WebServices.Api
             }
             else
             {
-                var query = new WelmeVio.BA.Licensing.WebServices.UpgradeProtectionQuery();
-                query.Finished += new EventHandler<WelmeVio.BA.Licensing.WebServices.UpgradeProtectionQuery.ResponseEventArgs>(OnQueryFinished);
+                var query = new WelmeVio.BA.WebServices.UpgradeProtectionQuery();
+                query.Finished += new EventHandler<WelmeVio.BA.WebServices.UpgradeProtectionQuery.ResponseEventArgs>(OnQueryFinished);
                 query.DoQueryAsync();
             }
             return new LicenseCheckResponse();

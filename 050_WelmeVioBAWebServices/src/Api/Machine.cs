@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Collections.Generic;
 using System.Linq;
-using WelmeVio.BA.WebServices.Support;
 using WelmeVio.Functional;
 using WelmeVio.Functional.Async;
 using WelmeVio.WebServices;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using WelmeVio.Globalization;
-using WelmeVio.Software.WindowsUpdates;
 using WelmeVio.WebServices.Api;
 using WelmeVio.BA.Licensing;
 using ServiceStack.Api.Swagger;

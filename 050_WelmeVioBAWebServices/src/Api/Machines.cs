@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using WelmeVio.BA.WebServices.Support;
 using WelmeVio.Functional;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;

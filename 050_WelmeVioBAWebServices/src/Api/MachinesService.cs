@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using WelmeVio.BA.WebServices.Validator;
 using WelmeVio.Functional;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using WelmeVio.BA;
-using WelmeVio.BA.Configuration;
 using WelmeVio.BA.Licensing;
 using WelmeVio.Functional;
 using WelmeVio.Licensing;

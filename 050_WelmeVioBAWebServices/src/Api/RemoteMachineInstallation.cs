@@ -8,14 +8,10 @@ using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.Logging;
 using System.ComponentModel;
 using ServiceStack.Api.Swagger;
-using ServiceStack.ServiceClient.Web;
 using System.IO;
 using ServiceStack.Common;
 
-using WelmeVio.BA.Api.Actions;
-using WelmeVio.BA.Shared.InformationStore;
 using WelmeVio.BA.WebServices.Api;
-using WelmeVio.MSPProxy.Session;
 
 
 namespace WelmeVio.BA.WebServices.Api {

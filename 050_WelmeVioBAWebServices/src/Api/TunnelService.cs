@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ServiceStack.ServiceModel;
 using ServiceStack.ServiceHost;
 using ServiceStack.Common.Web;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
-using ServiceStack.ServiceModel;
 using ServiceStack.ServiceHost;
 using System.Data;
 using WelmeVio.Data;

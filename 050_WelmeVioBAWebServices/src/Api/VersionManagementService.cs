@@ -13,7 +13,6 @@ using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.ServiceHost;
 using ServiceStack.WebHost.Endpoints.Extensions;
-using ServiceStack.ServiceModel;
 using ServiceStack.Common;
 using WelmeVio.BA.Core;
 using WelmeVio.BA.Helpers;
@@ -23,7 +22,6 @@ using WelmeVio.Diagnostics;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
 using WelmeVio.Functional.Async;
-using WelmeVio.Diagnostic.Logging;
 
 namespace WelmeVio.BA.WebServices.Api
 {

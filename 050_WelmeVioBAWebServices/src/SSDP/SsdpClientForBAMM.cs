@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using WelmeVio.Core.Net.SSDP;
 using WelmeVio.Logging;
 using WelmeVio.Text;
 

@@ -1,7 +1,4 @@
 using WelmeVio.BA.BackupSelections;
-using WelmeVio.BA.Core.PluginHost;
-using WelmeVio.BA.SQLiteEF;
-using WelmeVio.BA.SQLiteEF.Models;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.Config;
 using WelmeVio.Functional;
@@ -9,7 +6,6 @@ using System;
 using System.Linq;
 using System.Web.Http;
 using System.Linq.Expressions;
-using WelmeVio.BA.RestoreSelections;
 using WelmeVio.BA.WebAPI.Helpers;
 
 namespace WelmeVio.BA.WebAPI.Controllers

@@ -10,8 +10,6 @@ namespace WelmeVio.BA.WebAPI.Controllers {
   using WelmeVio.BA.BackupEngines;
   using WelmeVio.BA.BackupReporting;
   using WelmeVio.BA.DiscoverBackup;
-  using WelmeVio.BA.SQLiteEF;
-  using WelmeVio.BA.SQLiteEF.Backup;
   using WelmeVio.BA.WebAPI.Models;
   using WelmeVio.BA.WebAPI.Models.Stats;
   using WelmeVio.Logging;

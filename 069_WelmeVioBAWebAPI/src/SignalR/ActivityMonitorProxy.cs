@@ -3,12 +3,10 @@ using System.Collections.Concurrent;
 
 using WelmeVio.Activities;
 using WelmeVio.BA.Core;
-using WelmeVio.BA.Invokers.Restore;
 using WelmeVio.BA.Poller;
 using WelmeVio.BA.WebAPI.Controllers;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.Config;
-using WelmeVio.Notifications;
 using WelmeVio.Logging;
 using System.Runtime.CompilerServices;
 using Activity = WelmeVio.Activities.Activity;

@@ -7,14 +7,12 @@ using WelmeVio.BackupEncryption.Destination;
 using WelmeVio.BA.CloudCity;
 using WelmeVio.BA.CloudCity.Destinations;
 using WelmeVio.BA.Restore.Reporting;
-using WelmeVio.BA.Restore.Reporting.Persistence;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Text;
 
 
-using WelmeVio.BA.Core.Factory;
 
 using static WelmeVio.Replicator.VssFactory;
 using BackupDestination = WelmeVio.BA.BackupDestinations.BackupDestination;

@@ -1,7 +1,6 @@
 using System;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.WebServices;
-using WelmeVio.BA.WebServices.Core;
 using WelmeVio.Settings;
 
 namespace WelmeVio.BA.WebServices.Daemons.Core.Commands
