@@ -386,6 +386,63 @@ namespace WelmeVio.BA.BackupDestinations
         }
 
         /// <summary>
+        /// True while a restore reaches the backup through this destination: what it changes to
+        /// get there (a path, a password) is not saved to the job's settings.
+        /// </summary>
+        [NonSetting]
+        [NonSerialized]
+        private bool doNotSaveSettings;
+
+        public bool DoNotSaveSettings
+        {
+            get { return doNotSaveSettings; }
+            set { doNotSaveSettings = value; }
+        }
+
+        public override void SaveSettings()
+        {
+            if (!doNotSaveSettings)
+                base.SaveSettings();
+        }
+
+        /// <summary>
+        /// Sets the password of a destination that encrypts with one; others have none.
+        /// </summary>
+        public void SetEncryptionPassword(string password)
+        {
+            ISupportsEncryption encryption = this as ISupportsEncryption;
+            if (encryption != null)
+                encryption.SetEncryptionPassword(password);
+        }
+
+        /// <summary>
+        /// A destination whose backups are encrypted takes the password a restore was given and,
+        /// where its encrypted files lie in a directory of their own, the backup's directory (read
+        /// only then).
+        /// </summary>
+        public void UpdateEncryptionPasswordAndBackupDirectory(string password, Func<string> backupDirectory)
+        {
+            WelmeVio.BackupEncryption.Destination.ISupportsBackupEncryption encrypted = this as WelmeVio.BackupEncryption.Destination.ISupportsBackupEncryption;
+            if (encrypted == null || !encrypted.IsEncryptionEnabled)
+                return;
+            encrypted.EncryptionPassword = password;
+            WelmeVio.BackupEncryption.Destination.ICanAccessBackupEncryption withDirectory = this as WelmeVio.BackupEncryption.Destination.ICanAccessBackupEncryption;
+            if (withDirectory != null)
+                withDirectory.UpdateEncryptionBackupDirectory(backupDirectory());
+        }
+
+        /// <summary>
+        /// Before the job is exported to another machine: a password kept under this machine's
+        /// key, which no other machine can read, is dropped.
+        /// </summary>
+        public virtual void PreExportCleanup()
+        {
+            ISupportsEncryption encryption = this as ISupportsEncryption;
+            if (encryption != null && !encryption.IsEncryptionPasswordEmpty)
+                encryption.SetEncryptionPassword(string.Empty);
+        }
+
+        /// <summary>
         /// A plain destination is replaced whole by the inner destination given.
         /// </summary>
         public virtual IBackupDestinationForFileCatalogues WithInnerDestination(IBackupDestinationForFileCatalogues innerDestination)
