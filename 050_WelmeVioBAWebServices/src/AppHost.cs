@@ -68,7 +68,7 @@ namespace WelmeVio.BA.WebServices
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.CRITICAL, "AppHost", "A2", $"Error adding user authentication for {username} - {ex.Message}");
+                EventLog.LogError(ErrorLevel.Critical, "AppHost", "A2", $"Error adding user authentication for {username} - {ex.Message}");
             }
             return false;
         }

@@ -15,6 +15,8 @@ using WelmeVio.BA.WebServices.Api;
 using WelmeVio.Settings;
 using WelmeVio.Preferences;
 using WelmeVio.Web.Mail;
+using MailServer = WelmeVio.Web.Mail.MailServer;
+using BackupCondition = WelmeVio.BA.WebServices.Api.BackupCondition;
 using WelmeVio.WebServices;
 using ServiceStack.Common.Web;
 using WelmeVio.Globalization;
@@ -489,7 +491,7 @@ namespace WelmeVio.BA.WebServices
 		/// </summary>
 		private Task<HttpResponse<BackupJobsResponse>>[] GetMultiSiteReportBackupJobTasks(WebService service, IEnumerable<MachineId> contactableIDs)
 		{
-			EventLog.LogEvent(EventLevel.Debug_Verbose, "GetMultiSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
+			EventLog.LogEvent(EventLevel.DebugVerbose, "GetMultiSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
 			try 
 			{
 				return
@@ -1174,7 +1176,7 @@ namespace WelmeVio.BA.WebServices
 		/// </summary>
 		private Task<HttpResponse<BackupJobsResponse>>[] GetSiteReportBackupJobTasks(WebService service)
 		{
-			EventLog.LogEvent(EventLevel.Debug_Verbose, "GetSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
+			EventLog.LogEvent(EventLevel.DebugVerbose, "GetSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
 			try {
 				return
 					(from machineInfo

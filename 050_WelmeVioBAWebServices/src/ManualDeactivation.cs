@@ -77,7 +77,7 @@ namespace WelmeVio.BA.WebServices
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.MethodCall, "ManualDeactivation", "", "Failed to create deactivation file", ex);
+                EventLog.LogError(ErrorLevel.DebugVerbose, "ManualDeactivation", "", "Failed to create deactivation file", ex);
             }
 
             return string.Empty;

@@ -118,7 +118,7 @@ namespace WelmeVio.BA.WebServices
                     if (remoteSite.IsEmpty)
                     {
                         channel.Close();
-                        EventLog.LogError(this, ErrorLevel.Information, string.Empty, "StartPortRedirection", string.Format("Unknown machine ID: {0}", machineId));
+                        EventLog.LogError(this, ErrorLevel.Low, string.Empty, "StartPortRedirection", string.Format("Unknown machine ID: {0}", machineId));
                         return;
                     }
 
@@ -140,7 +140,7 @@ namespace WelmeVio.BA.WebServices
                 if (retries <= 0)
                 {
                     channel.Close();
-                    EventLog.LogError(this, ErrorLevel.Information, string.Empty, "StartPortRedirection", string.Format("No tunnel connection for site {0}", siteId));
+                    EventLog.LogError(this, ErrorLevel.Low, string.Empty, "StartPortRedirection", string.Format("No tunnel connection for site {0}", siteId));
                     return;
                 }
                 else

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using WelmeVio.BA.WebServices.Security;
 using WelmeVio.Logging;
+using EventLog = WelmeVio.Logging.EventLog;
 using WelmeVio.Preferences;
 using WelmeVio.Serialization;
 using WelmeVio.Settings;
@@ -238,7 +239,7 @@ namespace WelmeVio.BA.WebServices
             }
             catch (System.Exception ex)
             {
-                EventLog.LogError(ErrorLevel.MethodCall, "RemoteConsoleInfo", "", "Read RDP template error ", ex);
+                EventLog.LogError(ErrorLevel.DebugVerbose, "RemoteConsoleInfo", "", "Read RDP template error ", ex);
             }
 
             return string.Empty;
@@ -273,7 +274,7 @@ namespace WelmeVio.BA.WebServices
             }
             catch (System.Exception ex)
             {
-                EventLog.LogError(ErrorLevel.MethodCall, "RemoteConsoleInfo", "", "GetProcessById error", ex);
+                EventLog.LogError(ErrorLevel.DebugVerbose, "RemoteConsoleInfo", "", "GetProcessById error", ex);
                 return false;
             }
 
@@ -288,7 +289,7 @@ namespace WelmeVio.BA.WebServices
             }
             catch (System.Exception ex)
             {
-                EventLog.LogError(ErrorLevel.MethodCall, "RemoteConsoleInfo", "", "Close/Kill process error", ex);
+                EventLog.LogError(ErrorLevel.DebugVerbose, "RemoteConsoleInfo", "", "Close/Kill process error", ex);
                 return false;
             }
 

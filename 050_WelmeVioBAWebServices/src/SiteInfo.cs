@@ -5,8 +5,6 @@ using System.Runtime.Serialization;
 using WelmeVio.Functional;
 using WelmeVio.Settings;
 using ServiceStack.Text;
-using IsDefault = WelmeVio.Settings.IsDefaultAttribute;
-using NonSetting = WelmeVio.Settings.NonSettingAttribute;
 using WelmeVio.WebServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;

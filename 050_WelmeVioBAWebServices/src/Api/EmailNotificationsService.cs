@@ -91,7 +91,7 @@ namespace WelmeVio.BA.WebServices.Api
             return new EmailNotifications().GetLink();
         }
 
-        static public EmailNotifications MkEmailNotifications(EmailNotificationSettings settings, MailServer mailServer)
+        static public EmailNotifications MkEmailNotifications(EmailNotificationSettings settings, WelmeVio.Web.Mail.MailServer mailServer)
         {
             return new EmailNotifications
             {
@@ -110,7 +110,7 @@ namespace WelmeVio.BA.WebServices.Api
         {
             return new EmailNotificationsResponse
             {
-                EmailNotifications = MkEmailNotifications(WebService.Instance.GetEmailNotificationSettings(request), MailServer.CreateInstanceUsingSavedSettings())
+                EmailNotifications = MkEmailNotifications(WebService.Instance.GetEmailNotificationSettings(request), WelmeVio.Web.Mail.MailServer.CreateInstanceUsingSavedSettings())
             };
         }
 
@@ -121,7 +121,7 @@ namespace WelmeVio.BA.WebServices.Api
             // server.
             if (request.MailServer != null)
             {
-                MailServerService.UpdateMailServerSettings(request.MailServer, MailServer.CreateInstanceUsingSavedSettings());
+                MailServerService.UpdateMailServerSettings(request.MailServer, WelmeVio.Web.Mail.MailServer.CreateInstanceUsingSavedSettings());
             }
             // Reading back through ProcessGet returns the stored values, so the response shows
             // what was actually saved.
@@ -130,16 +130,16 @@ namespace WelmeVio.BA.WebServices.Api
 
         protected override EmailNotificationsResponse ProcessPost(EmailNotifications request)
         {
-            MailServer mailServer;
+            WelmeVio.Web.Mail.MailServer mailServer;
             if (request.MailServer != null)
             {
                 // A manual-setup instance keeps the test from changing the saved server settings.
-                mailServer = MailServer.CreateInstanceForManualSetup();
+                mailServer = WelmeVio.Web.Mail.MailServer.CreateInstanceForManualSetup();
                 MailServerService.UpdateMailServerSettings(request.MailServer, mailServer);
             }
             else
             {
-                mailServer = MailServer.CreateInstanceUsingSavedSettings();
+                mailServer = WelmeVio.Web.Mail.MailServer.CreateInstanceUsingSavedSettings();
             }
             var settings = new EmailNotificationSettings(request);
 
@@ -175,7 +175,7 @@ namespace WelmeVio.BA.WebServices.Api
                 // settings or the mail server makes cached copies stale.
                 return DateTimeEx.Max(
                     WebService.Instance.GetEmailNotificationSettings(request).LastModified,
-                    MailServer.CreateInstanceUsingSavedSettings().LastModified);
+                    WelmeVio.Web.Mail.MailServer.CreateInstanceUsingSavedSettings().LastModified);
             }
         }
     }

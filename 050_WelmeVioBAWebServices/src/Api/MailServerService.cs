@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 using System.Linq;
 using WelmeVio.Globalization;
 using WelmeVio.Web.Mail;

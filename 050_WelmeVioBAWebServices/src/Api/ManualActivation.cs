@@ -89,7 +89,7 @@ namespace WelmeVio.BA.WebServices.Api
             }
             catch (Exception e)
             {
-                EventLog.LogError(ErrorLevel.MajorError, "ManualActivation", "",
+                EventLog.LogError(ErrorLevel.Major, "ManualActivation", "",
                     "Failed to create activation file", e);
             }
 
