@@ -88,13 +88,13 @@ namespace WelmeVio.BA.WebServices
             if (CanServeResultFromCache) {
                 TResponse cr = cacheClient.Get<TResponse>(cacheKey);
                 if (cr != null) {
-                    return Async.ToTask(HttpResponse.Ok<TResponse>(cr));
+                    return WelmeVio.Functional.Async.Async.ToTask(HttpResponse.Ok<TResponse>(cr));
                 }
             }
             
             // Filtering runs before the response is cached, so the cached copy is already filtered
             // for routing and licensing.
-            var t = Async.Select(callClient(request, httpMethod, client), httpResp => {
+            var t = WelmeVio.Functional.Async.Async.Select(callClient(request, httpMethod, client), httpResp => {
                 httpResp.Response = httpResp.Response.Select(FilterRoutedResponse);
 
                 // if it's a standalone central server only return licensed client data

@@ -163,6 +163,12 @@ namespace WelmeVio.BA.WebServices
 				}
 			}
 
+		/// <summary>The tunnel's RSA public key as the XML the site sent.</summary>
+		public string TunnelPublicKey
+			{
+			get { return tunnelPublicKey; }
+			}
+
 		public Maybe<RSA> TunnelRsaPublicKey
 			{
 			get

@@ -10,6 +10,7 @@ using WelmeVio.Serialization;
 using WelmeVio.Serialization.Stores;
 using WelmeVio.Security;
 using WelmeVio.Settings;
+using SettingAttribute = WelmeVio.Settings.SettingAttribute;
 using WelmeVio.WebServices;
 using WelmeVio.IO;
 using WelmeVio.Logging;

@@ -27,14 +27,15 @@ namespace WelmeVio.BA.WebServices {
     using WelmeVio.Logging;
     using WelmeVio.MSPProxy;
     using WelmeVio.Preferences;
-    using WelmeVio.Security.Cryptography.Rijndael;
+    using static WelmeVio.Security.Cryptography.Rijndael;
     using WelmeVio.Settings;
     using WelmeVio.Software;
     using WelmeVio.SupportedApplications.RemoteInstall;
     using WelmeVio.Text;
     using WelmeVio.WebServices;
     using WelmeVio.WebServices.Api;
-    using WelmeVio.WebServices.Lang;
+    using static WelmeVio.WebServices.Lang;
+    using WelmeVio.Serialization.Stores;
     using WelmeVio.WMI;
     using ServiceStack.Common.Web;
     using ServiceStack.ServiceInterface;
@@ -333,7 +334,7 @@ namespace WelmeVio.BA.WebServices {
                 UserAccounts.Modify(dict => dict.ModifyValue(accountInfo.Id, ai => {
                                                                                 ai = ai.RequestPasswordResetId();
                                                                                 SaveAsync(true);
-                                                                                EventLog.LogEvent(EventLevel.Information, "WebService", string.Format("Password reset request acknowledged for {0}",emailAddress));
+                                                                                EventLog.LogEvent(EventLevel.Info, "WebService", string.Format("Password reset request acknowledged for {0}",emailAddress));
                                                                                 return ai;
                                                                             }));
                 return UserAccounts.Value.Lookup(accountInfo.Id);
@@ -356,12 +357,12 @@ namespace WelmeVio.BA.WebServices {
                                                                         if (appHost != null) {
                                                                             appHost.UpdateAuth(ai.Username, newPassword);
                                                                         }
-                                                                        EventLog.LogEvent(EventLevel.Information, "WebService", string.Format("Password changed for {0}",ai.Email));
+                                                                        EventLog.LogEvent(EventLevel.Info, "WebService", string.Format("Password changed for {0}",ai.Email));
                                                                     }
 
                                                                     ai = ai.RemovePasswordResetRequest();
                                                                     SaveAsync(true);
-                                                                    EventLog.LogEvent(EventLevel.Information, "WebService", string.Format("Password reset request removed for {0}", ai.Email));
+                                                                    EventLog.LogEvent(EventLevel.Info, "WebService", string.Format("Password reset request removed for {0}", ai.Email));
                                                                     return ai;
                                                                 }));
                 return UserAccounts.Value.Lookup(accountInfo.Id);

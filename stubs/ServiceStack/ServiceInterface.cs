@@ -15,6 +15,7 @@ namespace ServiceStack.ServiceInterface.ServiceModel
 	public class ResponseStatus
 	{
 		public ResponseStatus() { }
+		public ResponseStatus(string errorCode) : this(errorCode, errorCode) { }
 		public ResponseStatus(string errorCode, string message)
 		{
 			ErrorCode = errorCode;

@@ -6,6 +6,7 @@ using WelmeVio.BA.Poller;
 using WelmeVio.Functional;
 using WelmeVio.WebServices.Api;
 using ServiceStack.ServiceHost;
+using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using WelmeVio.WebServices;
 

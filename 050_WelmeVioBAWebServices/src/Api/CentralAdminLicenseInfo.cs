@@ -3,6 +3,7 @@ using WelmeVio.BA.Licensing;
 using WelmeVio.Licensing;
 using WelmeVio.WebServices;
 using ServiceStack.ServiceHost;
+using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 
 namespace WelmeVio.BA.WebServices.Api

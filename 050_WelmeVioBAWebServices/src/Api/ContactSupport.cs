@@ -7,6 +7,7 @@ using WelmeVio.Functional.Async;
 using WelmeVio.WebServices.Api;
 using ServiceStack.Api.Swagger;
 using ServiceStack.ServiceHost;
+using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 using WelmeVio.WebServices;
 
@@ -151,7 +152,7 @@ namespace WelmeVio.BA.WebServices.Api
 			using (var proceed = new MVar<bool>())
 			{
 				// Start the request
-				Async.IgnoreExceptions(Task.Factory.StartNew(() =>
+				WelmeVio.Functional.Async.Async.IgnoreExceptions(Task.Factory.StartNew(() =>
 				{
 					// Exceptions from the background send are ignored; they never reach this
 					// request.

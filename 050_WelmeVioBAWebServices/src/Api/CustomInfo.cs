@@ -2,6 +2,7 @@ using System.ComponentModel;
 using WelmeVio.Custom;
 using WelmeVio.WebServices;
 using ServiceStack.ServiceHost;
+using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 
 namespace WelmeVio.BA.WebServices.Api

@@ -2,6 +2,7 @@ using WelmeVio.BA.Licensing;
 using WelmeVio.IO;
 using WelmeVio.WebServices;
 using ServiceStack.ServiceHost;
+using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceInterface.ServiceModel;
 
 namespace WelmeVio.BA.WebServices.Api

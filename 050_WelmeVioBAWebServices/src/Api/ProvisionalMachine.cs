@@ -118,7 +118,7 @@ namespace WelmeVio.BA.WebServices.Api
 
 		public static Link NewProvisionalMachineLink()
 		{
-			return new ProvisionalMachine().GetLink(verb: "POST");
+			return new ProvisionalMachine().GetLink("POST");
 		}
 
 		#endregion

@@ -40,7 +40,7 @@ namespace WelmeVio.BA.WebServices.Api
 				throw new HttpError(HttpStatusCode.BadRequest, "Connection to non-MultiSite Manager not allowed");
 			}
 			var sgmdr = new MachineInfo(request);
-			var sgsettings = new EmailNotificationSettings(NotificationScope.site, AccountTypeCode.unknown, SiteId.FromSite(request));
+			var sgsettings = new EmailNotificationSettings(NotificationScope.site, 0, SiteId.FromSite(request));
 			var siteinfo = new SiteInfo(request.SiteName, sgmdr, request.Gateway, sgsettings, request.TunnelPublicKey);
 			var response = service.AddProvisionalSite(siteinfo);
 			switch (response)
@@ -94,7 +94,7 @@ namespace WelmeVio.BA.WebServices.Api
 
 		#region service functions
 
-		public static Link NewSiteLink() { return new ProvisionalSite().GetLink(verb: "POST"); }
+		public static Link NewSiteLink() { return new ProvisionalSite().GetLink("POST"); }
 
 		#endregion
 	}

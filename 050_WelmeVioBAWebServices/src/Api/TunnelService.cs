@@ -311,7 +311,7 @@ namespace WelmeVio.BA.WebServices.Api
 				foreach (var ti in service.LookupTunnelFromEndPoint(h))
 				{
 					
-					Async.IgnoreExceptions(Async.TaskDelay(TimeSpan.FromSeconds(5))
+					WelmeVio.Functional.Async.Async.IgnoreExceptions(WelmeVio.Functional.Async.Async.TaskDelay(TimeSpan.FromSeconds(5))
 					                       .Then (() => service.RemoveTunnel (ti)));
 					
 					return new TunnelResponse {};

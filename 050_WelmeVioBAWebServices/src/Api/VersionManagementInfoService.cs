@@ -5,7 +5,6 @@ using System.Net;
 using System.ComponentModel;
 using WelmeVio.BA.WebServices;
 using WelmeVio.WebServices;
-using WebResponse = WelmeVio.WebServices.Api.WebResponse;
 using ServiceStack.ServiceInterface;
 using ServiceStack.ServiceHost;
 using WelmeVio.Preferences;

@@ -11,7 +11,6 @@ using WelmeVio.Web;
 using WelmeVio.BA.Core;
 using System.Collections.Generic;
 using WelmeVio.Logging;
-using WebResponse = WelmeVio.WebServices.Api.WebResponse;
 using WelmeVio.Functional;
 using System.Net;
 
