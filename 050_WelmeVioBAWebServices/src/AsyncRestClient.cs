@@ -98,6 +98,53 @@ namespace WelmeVio.BA.WebServices
 		}
 
 		/// <summary>
+		/// POSTs a file as multipart/form-data, the request DTO's set properties going along as form
+		/// fields.
+		/// </summary>
+		public Task<HttpResponse<T>> PostFileWithRequest<T>(string uri, FileInfo file, string mimeType, object request)
+		{
+			var boundary = "----" + Guid.NewGuid().ToString("N");
+			return Send<T>("POST", uri, new MultipartBody(boundary, file, mimeType, request), Maybe<DateTime>.Nothing);
+		}
+
+		private class MultipartBody
+		{
+			public MultipartBody(string boundary, FileInfo file, string mimeType, object request)
+			{
+				Boundary = boundary;
+				File = file;
+				MimeType = mimeType;
+				Request = request;
+			}
+
+			public string Boundary { get; private set; }
+			public FileInfo File { get; private set; }
+			public string MimeType { get; private set; }
+			public object Request { get; private set; }
+
+			public void WriteTo(Stream stream)
+			{
+				var text = new StringBuilder();
+				if (Request != null)
+				{
+					foreach (var p in JObject.FromObject(Request).Properties().Where(p => p.Value.Type != JTokenType.Null && p.Value.Type != JTokenType.Object && p.Value.Type != JTokenType.Array))
+					{
+						text.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\r\n", Boundary, p.Name, Convert.ToString(((JValue)p.Value).Value, System.Globalization.CultureInfo.InvariantCulture));
+					}
+				}
+				text.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"file\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n", Boundary, File.Name, MimeType);
+				var head = Encoding.UTF8.GetBytes(text.ToString());
+				stream.Write(head, 0, head.Length);
+				using (var content = File.OpenRead())
+				{
+					content.CopyTo(stream);
+				}
+				var tail = Encoding.UTF8.GetBytes("\r\n--" + Boundary + "--\r\n");
+				stream.Write(tail, 0, tail.Length);
+			}
+		}
+
+		/// <summary>
 		/// Pings the machine; its details changed since lastModified when the answer is the new
 		/// modification time (Nothing when they did not, or when the machine did not answer).
 		/// </summary>
@@ -159,7 +206,18 @@ namespace WelmeVio.BA.WebServices
 			HttpResponse<T> result;
 			try
 			{
-				if (body != null)
+				var multipart = body as MultipartBody;
+				if (multipart != null)
+				{
+					request.ContentType = "multipart/form-data; boundary=" + multipart.Boundary;
+					request.AllowWriteStreamBuffering = false;
+					request.SendChunked = true;
+					using (var stream = request.GetRequestStream())
+					{
+						multipart.WriteTo(stream);
+					}
+				}
+				else if (body != null)
 				{
 					request.ContentType = "application/json";
 					var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body));

@@ -35,7 +35,7 @@ namespace WelmeVio.BA.WebServices
             else if (s.StartsWith(Prefix)) {
                 // The text after the prefix goes through the throwing parse, so "S-" followed by a
                 // malformed id throws rather than returning Nothing.
-                return (SiteId?)FromMachineId(WelmeVio.BA.WebServices.MachineId.UnsafeFromString(s.Substring(Prefix.Length)));
+                return (Maybe<SiteId>)FromMachineId(WelmeVio.BA.WebServices.MachineId.UnsafeFromString(s.Substring(Prefix.Length)));
             }
             return Maybe<SiteId>.Nothing;
         }

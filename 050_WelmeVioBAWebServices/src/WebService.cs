@@ -94,7 +94,7 @@ namespace WelmeVio.BA.WebServices {
                 BackupCareLicenseType blt = default(BackupCareLicenseType);
 
                 int remaining = 0;
-                BAProductManager.GetInstance().GetBackupCareExpiry(ref remaining, ref blt);
+                BAProductManager.GetInstance().GetBackupCareExpiry(out remaining, out blt);
 
                 var mspInfo = MSPHelper.GetInfo();
 

@@ -94,6 +94,16 @@ namespace ServiceStack.Common
 
 namespace ServiceStack.Common.Web
 {
+	public static class MimeTypes
+	{
+		/// <summary>The content type of a file by its name's extension (application/octet-stream when unknown).</summary>
+		public static string GetMimeType(string fileNameOrExt)
+		{
+			var name = fileNameOrExt.StartsWith(".") ? "file" + fileNameOrExt : fileNameOrExt;
+			return System.Web.MimeMapping.GetMimeMapping(name);
+		}
+	}
+
 	/// <summary>Names of the HTTP headers the services read.</summary>
 	public static class HttpHeaders
 	{

@@ -31,7 +31,7 @@ namespace WelmeVio.BA.WebServices.Api
 				provisionalMachines.AddRange(service.ListProvisionalMachines()
 									.OrderBy(minfo => minfo.MachineName.Get)
 									.Select(minfo => MachineService.MkMachine(minfo, service.SiteId)));
-				foreach (var siteInfo in service.ListSites(myHostSiteExists: false))
+				foreach (var siteInfo in service.ListSites(false))
 				{
 					var siteMachines = siteInfo.OrderBy(minfo => minfo.MachineName.Get)
 						.Select(minfo => MachineService.MkMachine(minfo, siteInfo.SiteId));

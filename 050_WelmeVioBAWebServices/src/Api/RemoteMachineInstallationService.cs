@@ -410,7 +410,7 @@ namespace WelmeVio.BA.WebServices.Api
                     var file = new FileInfo(filePath);
                     var fileRequest = new MachineInstallation { Filename = filePath };
                     var postFileWithRequestTask = client.PostFileWithRequest<MachineInstallationResponse>
-                        (uri, file, MimeTypes.GetMimeType(filePath), fileRequest);
+                        (uri, file, ServiceStack.Common.Web.MimeTypes.GetMimeType(filePath), fileRequest);
                     try
                     {
                         postFileWithRequestTask.Wait();
