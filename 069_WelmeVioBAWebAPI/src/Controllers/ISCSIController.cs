@@ -15,7 +15,9 @@ namespace WelmeVio.BA.WebAPI.Controllers
         {
             // The key is used as the server name to query, so callers pass a host here.
             var lHost = key;
-            var lIscsi = new ISCSI(new EngineCapabilities());
+            // A destination of the file engine, as that engine makes its own iSCSI destinations.
+            var lEngine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.FileCopyEngine);
+            var lIscsi = new ISCSIForDirectory(lEngine.EngineCapabilities, lEngine);
             lIscsi.ServerName = lHost;
             var lOpt = new ISCSIOptionsControl(lIscsi);
             return lOpt.FetchTargets(lIscsi);
