@@ -11,6 +11,11 @@ namespace WelmeVio.Replicator
         /// <summary>
         /// Files and folders, in compressed-file (zip) backups only.
         /// </summary>
-        CompressedFilesBackup = 3
+        CompressedFilesBackup = 3,
+        /// <summary>
+        /// Files and folders on the target a restore writes to (an rsync rule that the transfer
+        /// applies to both sides).
+        /// </summary>
+        Target = 4
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using WelmeVio.Functional;
+using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 
 namespace WelmeVio.Replicator
@@ -33,6 +35,24 @@ namespace WelmeVio.Replicator
             }
 
             public string ErrorMessage { get; private set; }
+        }
+
+        /// <summary>
+        /// The files of the VSS components selected for restore, as the restore's VSS file
+        /// manager includes them: the components backed up in the catalogue, expanded from the
+        /// selections.
+        /// </summary>
+        public static Filter GetVssIncludeFilter(FileCatalogue.FileCatalogue catalogue, IVssBackupSelections vssSelections)
+        {
+            var metadata = new WriterMetadataCollection();
+            if (catalogue != null && vssSelections != null && vssSelections.HasActiveSelections)
+            {
+                var options = new VssFactory.GetMetadataOptions();
+                options.IncludeOnlyBackedUpComponents = true;
+                metadata = VssFactory.GetBackedUpMetadata(catalogue, options) ?? metadata;
+            }
+            return new VssFileManager(Maybe<IVssExpandedSelections>.Just(vssSelections as IVssExpandedSelections),
+                metadata, p => p, VssFileManager.Mode.OnlineRestore).IncludeFilter;
         }
     }
 }

@@ -11,6 +11,17 @@ namespace WelmeVio.FileCatalogue
     /// </summary>
     public static class EncryptedDestinationExtensions
     {
+        /// <summary>
+        /// Said where a destination's password is kept but can't be read on this computer.
+        /// </summary>
+        [Globalization.LocalizedSetting]
+        public static string lsUnableToReadThePassword = "The backup's encryption password cannot be read on this computer. Please enter the password.";
+
+        static EncryptedDestinationExtensions()
+        {
+            Globalization.LocalizedSettings.Load(typeof(EncryptedDestinationExtensions));
+        }
+
         public static bool IsEncryptionEnabled(this IBackupDestinationForFileCatalogues destination)
             => destination is ISupportsBackupEncryption encrtypedDest && encrtypedDest.IsEncryptionEnabled; //true when the destination is encrypted
         /// <summary>

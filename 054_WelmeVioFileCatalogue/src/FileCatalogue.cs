@@ -102,6 +102,13 @@ namespace WelmeVio.FileCatalogue
 
 		public CatalogueID CatalogueID { get { return catalogueID; } }
 
+		public string Name { get { return catalogueID.Name; } }
+
+		/// <summary>
+		/// The folder of the catalogue while it is open; null otherwise.
+		/// </summary>
+		public string OpenedCatalogueDirectory { get { return isOpen ? CatalogueDirectory.LogicalPath : null; } }
+
 		public Path CatalogueDirectory { get { return catalogueID.Directory; } }
 
 		public Path BACFilePath { get { return catalogueID.Directory / new Path.Component(catalogueID.Name + ".bac"); } }
@@ -156,6 +163,16 @@ namespace WelmeVio.FileCatalogue
 		public void SetEncryptionPasswordHash(string password)
 		{
 			catalogueMetadata.EncryptionPasswordHash = catalogueMetadata.ComputePasswordHash(password);
+		}
+
+		/// <summary>
+		/// Whether the catalogue keeps the hash of the backup's password to test one against.
+		/// </summary>
+		public bool CanTestEncryptionPassword { get { return catalogueMetadata.BackupIsEncrypted && catalogueMetadata.EncryptionPasswordHash.Length > 0; } }
+
+		public bool TestEncryptionPassword(string password)
+		{
+			return catalogueMetadata.ComputePasswordHash(password ?? string.Empty).SequenceEqual(catalogueMetadata.EncryptionPasswordHash);
 		}
 
 		public bool BackupFailed { get; set; }
@@ -351,6 +368,54 @@ namespace WelmeVio.FileCatalogue
 						input.CopyTo(crypto);
 				}
 			}
+		}
+
+		public bool HasRsyncryptoKeys { get { return entries.Keys.Any(k => k.StartsWith(RsyncryptoKeysFolder, StringComparison.OrdinalIgnoreCase)); } }
+
+		/// <summary>
+		/// Writes the rsync encryption keys kept in the catalogue into the folder, where the
+		/// password is the backup's; false (nothing written) where it isn't.
+		/// </summary>
+		public bool ExtractRyncryptoKeysDirectory(string password, Path keysDirectory)
+		{
+			if (CanTestEncryptionPassword && !TestEncryptionPassword(password))
+				return false;
+			Directory.CreateDirectory(keysDirectory.LogicalPath);
+			foreach (var entry in entries.Where(e => e.Key.StartsWith(RsyncryptoKeysFolder, StringComparison.OrdinalIgnoreCase)))
+				File.WriteAllBytes(System.IO.Path.Combine(keysDirectory.LogicalPath, entry.Key.Substring(RsyncryptoKeysFolder.Length)), entry.Value);
+			return true;
+		}
+
+		public bool HasRsyncObfuscationFile { get { return entries.ContainsKey(RsyncObfuscationEntry); } }
+
+		/// <summary>
+		/// The job's rsync obfuscation map file, in the folder the catalogue names.
+		/// </summary>
+		public Path RsyncObfuscationTmpFilePath
+		{
+			get { return ConstructRsyncObfuscationFilePath(Path.FromString(System.Text.Encoding.UTF8.GetString(entries[RsyncObfuscationEntry]))); }
+		}
+
+		/// <summary>
+		/// The cluster shared volume backed up with this one that the path lies on; Path.Empty
+		/// for a path on none.
+		/// </summary>
+		public Path GetCSVBasePath(Path path)
+		{
+			return (CSVPaths ?? Enumerable.Empty<Path>()).FirstOrDefault(csv => path.IsSubPathOrEqual(csv)) ?? Path.Empty;
+		}
+
+		/// <summary>
+		/// The search index of a computer (a Hyper-V guest by its id) backed up in the catalogue,
+		/// where it has been extracted for this backup.
+		/// </summary>
+		public static Maybe<Searchable.ComputerCatalogue> GetSubcatalogue(string catalogueFullPath, DateTime jobRunTime, string computerId)
+		{
+			var computerCatalogue = new Searchable.ComputerCatalogue(catalogueFullPath, jobRunTime, string.Empty, computerId);
+			if (computerCatalogue.IsMatchingBackup())
+				return Maybe.Create(computerCatalogue);
+			computerCatalogue.Dispose();
+			return Maybe<Searchable.ComputerCatalogue>.Nothing;
 		}
 
 		public void SetRsyncObfuscationFileDirectory(Path directory)

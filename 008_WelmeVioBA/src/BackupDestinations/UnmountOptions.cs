@@ -10,5 +10,11 @@ namespace WelmeVio.BA.BackupDestinations
     {
         public UnmountOptions() { }
         public bool RequiresDeauthentication { get; set; }
+
+        /// <summary>
+        /// Unmount only a destination that would get in the way of a volume shadow copy; one that
+        /// doesn't stays mounted.
+        /// </summary>
+        public bool OnlyIfNotVssFriendly { get; set; }
     }
 }

@@ -470,6 +470,12 @@ namespace WelmeVio.BA.BackupReporting
 
         [Description("The destination check result is unexpected. Please contact PrineRex Support.")]
         DESTINATION_CHECK_RESULT_IS_UNEXPECTED = 396,
+
+        [Description("The destination check failed")]
+        DestinationCheckFailed = 397,
+
+        [Description("Cannot access the backup destination")]
+        BackupDestinationNotAccessible = 398,
         #endregion ----- SPECIFIC INFRASTRUCTURE ERRORS AND WARNINGS -----
 
         #region ----- FILE REPLICATION ERROR DETAIL MESSAGES -----
@@ -2365,6 +2371,9 @@ namespace WelmeVio.BA.BackupReporting
 
         [Description("Bare metal recovery could fail with a BSOD. Change Data Container to VHDX to avoid the problem")]
         VHDCONTAINER_BMR_RESTORE_COULD_FAIL = 4810,
+
+        [Description("Cannot access the Data Container")]
+        DataContainerNotAccessible = 4811,
 
         #endregion ----- DataContainer  4800-4899 -----
 

@@ -65,6 +65,31 @@ namespace WelmeVio.Tape
             }
         }
 
+        /// <summary>
+        /// Reads over the tape's files in turn, writing nothing, until one named fileName of the
+        /// catalogue with the given serial comes: its place from where the search began (1 for the
+        /// first file) and its data length; 0 where the data ends first.
+        /// </summary>
+        public static long FindSpecificFile(string fileName, uint serial, Tape tape, out ulong length)
+        {
+            length = 0;
+            for (long position = 1; ; position++)
+            {
+                byte[] last = tape.ReadBlock();
+                if (last.Length == 0)
+                    return 0;
+                byte[] block;
+                while ((block = tape.ReadBlock()).Length > 0)
+                    last = block;
+                Descriptor descriptor = Parse(last, tape.SymbolicName);
+                if (descriptor.Serial == serial && string.Equals(Path.GetFileName(descriptor.FullPath), fileName, StringComparison.OrdinalIgnoreCase))
+                {
+                    length = descriptor.Length;
+                    return position;
+                }
+            }
+        }
+
         private class Descriptor
         {
             public string FullPath;

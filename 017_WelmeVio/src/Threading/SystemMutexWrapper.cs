@@ -24,6 +24,14 @@ namespace WelmeVio.Threading
 
         private Mutex _mutex;
 
+        /// <summary>
+        /// The lock named config; waits for it without limit unless a timeout is given.
+        /// </summary>
+        public SystemMutexWrapper(string config, int timeout = Timeout.Infinite)
+            : this(timeout, config)
+        {
+        }
+
         public SystemMutexWrapper(int timeOutMs, string mutexId = null)
         {
             string mutextIdKey;
