@@ -434,7 +434,7 @@ namespace WelmeVio.BA.WebServices
                 if (IsMSP) return true;
                 // On a beta build a remaining count of -1, the field's default, still passes.
                 if (IsBetaVersion) return BackupCareRemaining >= -1;
-                return BackupCareLicenseType != BackupCareLicenseType.None && BackupCareRemaining >= 0;
+                return BackupCareLicenseType != WelmeVio.BA.Licensing.BackupCareLicenseType.None && BackupCareRemaining >= 0;
             }
         }
 
@@ -446,7 +446,7 @@ namespace WelmeVio.BA.WebServices
                 if (IsBetaVersion) return BackupCareRemaining >= -1;
                 // A perpetual licence passes here whatever the remaining count; the other check
                 // also wants a non-negative count.
-                return BackupCareLicenseType == BackupCareLicenseType.Perpetual || (BackupCareLicenseType != BackupCareLicenseType.None && BackupCareRemaining >= 0);
+                return BackupCareLicenseType == WelmeVio.BA.Licensing.BackupCareLicenseType.Perpetual || (BackupCareLicenseType != WelmeVio.BA.Licensing.BackupCareLicenseType.None && BackupCareRemaining >= 0);
             }
         }
        

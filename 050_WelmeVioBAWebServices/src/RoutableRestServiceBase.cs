@@ -81,7 +81,7 @@ namespace WelmeVio.BA.WebServices
             if (httpMethod != "GET")
             {
                 // always remove on something else but get
-                var toremove = cacheKey.Cons(helper.KeysToRemoveOnCacheReset(request));
+                var toremove = Enumerable<string>.Cons(cacheKey, helper.KeysToRemoveOnCacheReset(request));
                 cacheClient.RemoveAll(toremove);
             }
 

@@ -12,7 +12,7 @@ namespace WelmeVio.BA.WebServices
 {
     public static class Util
     {
-        public static T Clone<T>(T dto)
+        public static T Clone<T>(this T dto)
         {
             return JsonSerializer.DeserializeFromString<T>(JsonSerializer.SerializeToString(dto));
         }

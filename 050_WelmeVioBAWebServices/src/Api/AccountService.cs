@@ -160,7 +160,7 @@ namespace WelmeVio.BA.WebServices.Api
 			{
 				return false;
 			}
-			return WebService.Instance.ListAllAccounts().Any(ai => email.EqualWithCurrentCultureIgnoringCase(ai.Email));
+			return WebService.Instance.ListAllAccounts().Any(ai => WelmeVio.Text.StringHelper.EqualWithCurrentCultureIgnoringCase(email, ai.Email));
 		}
 
 		private bool IsEmailMatched(string username, string newEmail)
@@ -171,7 +171,7 @@ namespace WelmeVio.BA.WebServices.Api
 			}
 			foreach(var ai in WebService.Instance.LookupAccount(username))
 			{
-				return newEmail.EqualWithCurrentCultureIgnoringCase(ai.Email);
+				return WelmeVio.Text.StringHelper.EqualWithCurrentCultureIgnoringCase(newEmail, ai.Email);
 			}
 			return false;
 		}

@@ -50,7 +50,7 @@ namespace WelmeVio.BA.WebServices.Api
                 {
                     return HttpResponse<IndexResponse>.NotModified;
                 }
-                var httpResponse = HttpResponse.Create(response, indexHtml);
+                var httpResponse = HttpResponse.Create(response, indexHtml, false);
                 httpResponse.LastModified = lastModified;
                 return httpResponse;
             }

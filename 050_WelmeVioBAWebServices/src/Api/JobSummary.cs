@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.WebServices.Api.BackupReport;
+using static WelmeVio.BA.WebServices.Api.BackupReport;
 using WelmeVio.Functional;
 using WelmeVio.WebServices.Api;
 using ServiceStack.Api.Swagger;

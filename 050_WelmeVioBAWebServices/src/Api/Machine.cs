@@ -98,7 +98,7 @@ namespace WelmeVio.BA.WebServices.Api
                 CSGEnabled = machineInfo.CSGEnabled,
                 SoftwareEdition = machineInfo.SoftwareEdition,
                 LastContacted = machineInfo.LastContacted,
-                MachineOffset = machineInfo.MachineOffset.Get.TotalMilliseconds,
+                MachineOffset = machineInfo.MachineOffset.TotalMilliseconds,
                 RemoteConsoleEnabled = machineInfo.RemoteConsoleEnabled,
                 NumEnabledJobs = machineInfo.NumEnabledJobs,
                 JobsStatusSummary = (machineInfo.JobsStatusSummary.Get.MapKeys(k => k.ToString())).ToDictionary(),

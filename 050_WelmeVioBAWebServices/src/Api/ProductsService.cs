@@ -10,6 +10,7 @@ using WelmeVio.MSPProxy;
 using WelmeVio.Preferences;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Software;
+using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
 using IDesign.Helpers;
 using ServiceStack.ServiceInterface;

@@ -16,6 +16,13 @@ namespace WelmeVio.BA.WebServices.SSDP {
 
 		private static MessageReceiverDelegate msgReceiver = null;
 
+		private static readonly SimpleSSDPClient instance = new SimpleSSDPClient();
+
+		/// <summary>The one client the program's SSDP users share.</summary>
+		public static SimpleSSDPClient Instance {
+			get { return instance; }
+		}
+
 		/// <summary>
 		/// All fields are static, so every instance shares the same settings, sockets and receiver.
 		/// </summary>

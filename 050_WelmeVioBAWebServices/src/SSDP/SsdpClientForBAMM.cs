@@ -191,11 +191,11 @@ namespace WelmeVio.BA.WebServices.SSDP
 			}
 			string s;
 			if (this.ExtractValueAfterMarker (message, "REGSTATS: ", ' ', out s)) {
-				if (s.EqualWithInvariantCultureIgnoringCase(BAMMRegisrtationStatus.Provisional.ToString()))
+				if (WelmeVio.Text.StringHelper.EqualWithInvariantCultureIgnoringCase(s, BAMMRegisrtationStatus.Provisional.ToString()))
 				{
 					regStat = BAMMRegisrtationStatus.Provisional;
 				}
-				else if (s.EqualWithInvariantCultureIgnoringCase(BAMMRegisrtationStatus.Registered.ToString()))
+				else if (WelmeVio.Text.StringHelper.EqualWithInvariantCultureIgnoringCase(s, BAMMRegisrtationStatus.Registered.ToString()))
 				{
 					regStat = BAMMRegisrtationStatus.Registered;
 				}
@@ -238,7 +238,7 @@ namespace WelmeVio.BA.WebServices.SSDP
 					value = s;
 					break;
 				} else {
-					if (s.EqualWithInvariantCultureIgnoringCase (marker)) {
+					if (WelmeVio.Text.StringHelper.EqualWithInvariantCultureIgnoringCase(s, marker)) {
 						found = true;
 					}
 				}
@@ -361,7 +361,7 @@ namespace WelmeVio.BA.WebServices.SSDP
 				messageToSend = this.ComposeResponseToBA_IamSiteControllerMessage(alive, siteControllerURL, siteControllerId, baMachineRegistrationStatus);
 			}
 			var ip = ConvertStringToIPAddress(toIP);
-			this.ssdp.SendTo(ip, messageToSend); // unicast
+			this.ssdp.SendTo(ip.ToString(), messageToSend); // unicast
 		}
 
 		string ComposeResponseToBA_IamSiteControllerMessage(bool alive, string siteControllerURL, string siteControllerId, string baMachineRegistrationStatus)
