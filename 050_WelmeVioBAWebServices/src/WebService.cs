@@ -1558,7 +1558,7 @@ namespace WelmeVio.BA.WebServices {
 
         public Maybe<IJobService> JobsService {
             get {
-                return Proxy.Select(p => p.Jobs);
+                return Proxy.Select(p => (IJobService)p.Jobs);
             }
         }
 
@@ -1647,14 +1647,14 @@ namespace WelmeVio.BA.WebServices {
 
         public DateTime ThisSiteLastModified {
             get {
-                return DateTimeEx.Max(new[] { PingInfoLastModified, Machines.Value.LastModified, ProvisionalMachines.Value.LastModified });
+                return System.Linq.Enumerable.Max(new[] { PingInfoLastModified, Machines.Value.LastModified, ProvisionalMachines.Value.LastModified });
             }
         }
 
         public DateTime AllSitesLastModified {
             get {
                 return
-                    DateTimeEx.Max(
+                    System.Linq.Enumerable.Max(
                         new[] {
                             ThisSiteLastModified,
                             Sites.Value.LastModified,

@@ -156,7 +156,7 @@ namespace WelmeVio.BA.WebServices.Api
 			var children=new List<ActivityNode>();
 			foreach(var collection in activity.SafeCast<ActivityCollection>())
 			{
-				foreach(var childActivity in collection)
+				foreach(WelmeVio.Activities.Activity childActivity in collection)
 				{
 					children.Add(MkActivityNode(childActivity));
 				}

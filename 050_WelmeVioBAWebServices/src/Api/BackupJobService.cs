@@ -338,7 +338,7 @@ namespace WelmeVio.BA.WebServices.Api
                 PrineRexVersion = BasicPreferences.GetInstance().VersionNumber,
                 PrineRexInternalVersion = BasicPreferences.GetInstance().InternalVersion,
 
-								JobSummariesLink = JobSummariesService.Link(j.Key, machineId, pageIndex: 0),
+								JobSummariesLink = JobSummariesService.Link(j.Key, machineId, 0, null),
 								JobExecutionsLink = JobExecutionsService.Link(j.Key, machineId),
 								LatestExecutionLink = string.IsNullOrWhiteSpace(currentExecutionKey) ? null : JobExecutionService.Link(currentExecutionKey, j.Key, machineId),
                 LatestSummaryLink = string.IsNullOrWhiteSpace(currentExecutionKey) ? null : JobSummaryService.Link(currentExecutionKey, machineId),
@@ -542,7 +542,7 @@ namespace WelmeVio.BA.WebServices.Api
 
                 // Changes are made on a local clone, so the fetched job stays untouched if
                 // UpdateJob throws.
-                requestedJob = requestedJob.CloneLocal();
+                requestedJob = SettingsBase.CloneLocal(requestedJob);
                 // Suspended is always overwritten, so a PUT that omits it resumes the job because
                 // the bool defaults to false.
                 requestedJob.Suspended = request.Suspended;
@@ -559,7 +559,7 @@ namespace WelmeVio.BA.WebServices.Api
                     jobsService.UpdateJob(requestedJob);
                     // The jobs cache is refreshed after the update so later GETs and this response
                     // see the change.
-                    WebService.Instance.JobsCache.IfValid().RefreshJobsContent();
+                    WebService.Instance.JobsCache.IfValid().RefreshJobsContent(RefreshOptions.WaitForCurrentRefreshToCompleteOrStartNew);
                     return new BackupJobResponse { BackupJob = BackupJobService.MkBackupJob(requestedJob, request.GetMachineId()) };
                 }
                 catch (Exception e)

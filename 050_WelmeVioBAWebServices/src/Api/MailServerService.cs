@@ -133,7 +133,7 @@ namespace WelmeVio.BA.WebServices.Api
         public static void UpdateMailServerSettings(MailServer request, Web.Mail.MailServer mailServer)
         {
             mailServer.Enabled = request.Enabled;
-            var connectionType = Web.Mail.ConnectionType.Unknown;
+            var connectionType = Web.Mail.ConnectionType.None;
             Enum.TryParse(request.ConnectionType, true, out connectionType);
             mailServer.ConnectionType = connectionType;
             mailServer.FromAddress = new MailAddress(request.FromName ?? string.Empty, request.FromAddress ?? string.Empty);
