@@ -9,6 +9,7 @@ namespace MountToolLib
   /// that are mounted, mends their recorded status, passes expose and unexpose requests to whoever
   /// handles them and tells its listeners when the list or a mountable changed.
   /// </summary>
+  [Serializable]
   public class MountToolService : IDataChangedActor
   {
     private readonly List<IMountable> currentMountList = new List<IMountable>();
@@ -27,8 +28,11 @@ namespace MountToolLib
       }
     }
 
+    [field: NonSerialized]
     public event EventHandler<ExposeMountableEventArgs> ExposeMountableRequested;
+    [field: NonSerialized]
     public event EventHandler<UnexposeMountableEventArgs> UnexposeMountableRequested;
+    [field: NonSerialized]
     public event EventHandler DataChanged;
 
     public virtual void Mount(IMountable mountable, bool readOnly, bool allowNoPartitions)
