@@ -226,7 +226,7 @@ namespace WelmeVio.BA.WebAPI.Helpers
 			// The check uses size on disk, not file length, and reports a full disk as
 			// ERROR_DISK_FULL.
 			if (freeSpaceOnTargetDisk < fileSizeOnDisk)
-				throw new Win32ExceptionEx(Win32Constants.ERROR_DISK_FULL);
+				throw new Win32ExceptionEx(SystemErrorCodes.ERROR_DISK_FULL);
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace WelmeVio.BA.WebAPI.Validation
             {
                 // Same single-level unwrap of a decorated destination as in
                 // JobSourceAndDestinationValidator.
-                IBackupDestination backupDestination = job.Destination is DecoratedDestination ? job.Destination.InnerDestination : job.Destination;
+                IBackupDestinationForFileCatalogues backupDestination = job.Destination is DecoratedDestination ? job.Destination.InnerDestination : job.Destination;
                 IBackupDestinationWithDestinationPath backupDestinationWithPath = backupDestination as IBackupDestinationWithDestinationPath;
                 var destinationPath = backupDestinationWithPath?.DestinationPath;
                 // Destinations that do not expose a path are rejected as missing too.

@@ -38,7 +38,7 @@ namespace WelmeVio.BA.WebAPI.Validation
             {
                 // A decorated destination is unwrapped one level to reach the destination that
                 // holds the path.
-                IBackupDestination backupDestination = job.Destination is DecoratedDestination ? job.Destination.InnerDestination : job.Destination;
+                IBackupDestinationForFileCatalogues backupDestination = job.Destination is DecoratedDestination ? job.Destination.InnerDestination : job.Destination;
                 string destinationPath = (backupDestination as IBackupDestinationWithDestinationPath)?.DestinationPath;
                 // Destinations without a path have nothing to exclude and are accepted.
                 if (string.IsNullOrWhiteSpace(destinationPath))

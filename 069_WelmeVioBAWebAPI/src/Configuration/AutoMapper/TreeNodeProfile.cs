@@ -28,7 +28,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 
         private void CreateMapForDriveInfo()
         {
-            CreateMap<Models.DriveType, IO.DriveType>();
+            CreateMap<Models.DriveType, WelmeVio.IO.DriveType>();
             CreateMap<IDriveInfo, Models.DriveInfo>();
         }
 
