@@ -48,7 +48,7 @@ namespace WelmeVio.BA.WebServices.Api
             var _confirmationFileContent = request.ConfirmationFileContent;
             // The posted text is written to a temporary file because CompleteActivate takes a file
             // path, not the content.
-            var stTempConfirmationFile = IO.PathHandler.GetTempFileName("MAC01");
+            var stTempConfirmationFile = WelmeVio.IO.PathHandler.GetTempFileName("MAC01");
 
             using (var streamWriter = new StreamWriter(stTempConfirmationFile))
             {

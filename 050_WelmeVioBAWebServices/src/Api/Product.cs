@@ -229,7 +229,7 @@ namespace WelmeVio.BA.WebServices.Api
             {
                 bool licenseKeyNew, licenseKeySBS;
                 MSPHelper.CheckLicenseKeyFormat(new[] { request.ProductKey }, out licenseKeyNew, out licenseKeySBS);
-                var licenseValidator = new Windows.Forms.Validation.Validators.LicenceKeyValidator(licenseKeySBS, licenseKeyNew);
+                var licenseValidator = new WelmeVio.Windows.Forms.Validation.Validators.LicenceKeyValidator(licenseKeySBS, licenseKeyNew);
 
                 var validationErrors = new List<string>();
                 if (!licenseValidator.Validate(request.ProductKey, "", validationErrors))

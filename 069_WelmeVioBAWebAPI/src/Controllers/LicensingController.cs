@@ -152,7 +152,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
 			// does not need a second request.
 			var result = _mopService.SendMopRequest<MopAddClientResponse>(() => _mopManager.AddClient(parameters.Company), response => new AddClientResponse
 			{
-				Id = response.Id,
+				Id = response.Id.ToString(),
 				Clients = response.Clients
 			}); ;
 			return Ok(result);

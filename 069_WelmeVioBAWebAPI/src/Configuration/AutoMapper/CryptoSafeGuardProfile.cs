@@ -65,7 +65,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 
             CreateMap<ICryptoSafeGuardStatusFacade, CryptoSafeGuardJobStatusInfo>();
             CreateMap<ICryptoSafeGuardStatusFacade, CryptoSafeGuardRunStatusInfo>()
-                .ConstructUsing(GetCryptoSafeGuardRunStatusInfo);
+                .ConstructUsing(src => GetCryptoSafeGuardRunStatusInfo(src));
             CreateMap<CryptoSafeGuardJobStatusChangedEventArgs, CryptoSafeGuardJobStatusInfo>()
                 .ForMember(dest => dest.JobStatus, m => m.MapFrom(src => src.NewJobStatus));
             CreateMap<ICryptoSafeGuardResourceProvider, CryptoSafeGuardResources>();
