@@ -42,8 +42,8 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
     /// between calls.
     /// </summary>
     public class ActivityStatusConverter :
-        ITypeConverter<Activities.ActivityStatus, OperationStatus>,
-        ITypeConverter<Activities.ActivityStatus, OperationResultStatus>
+        ITypeConverter<WelmeVio.Activities.ActivityStatus, OperationStatus>,
+        ITypeConverter<WelmeVio.Activities.ActivityStatus, OperationResultStatus>
     {
         private static ActivityStatusConverter _instance;
 
@@ -58,45 +58,45 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         /// Any value outside the listed cases, including one added to the enum later, falls back to
         /// None.
         /// </summary>
-        public OperationStatus Convert(Activities.ActivityStatus source, OperationStatus destination, ResolutionContext context)
+        public OperationStatus Convert(WelmeVio.Activities.ActivityStatus source, OperationStatus destination, ResolutionContext context)
         {
             switch (source)
             {
-                case Activities.ActivityStatus.None:
+                case WelmeVio.Activities.ActivityStatus.None:
                     destination = OperationStatus.None;
                     break;
 
-                case Activities.ActivityStatus.Pending:
+                case WelmeVio.Activities.ActivityStatus.Pending:
                     destination = OperationStatus.Pending;
                     break;
 
-                case Activities.ActivityStatus.InProgress:
+                case WelmeVio.Activities.ActivityStatus.InProgress:
                     destination = OperationStatus.Running;
                     break;
 
-                case Activities.ActivityStatus.Cancelled:
+                case WelmeVio.Activities.ActivityStatus.Cancelled:
                     destination = OperationStatus.Cancelled;
                     break;
 
-                case Activities.ActivityStatus.Skipped:
+                case WelmeVio.Activities.ActivityStatus.Skipped:
                     destination = OperationStatus.Skipped;
                     break;
 
-                case Activities.ActivityStatus.Failed:
+                case WelmeVio.Activities.ActivityStatus.Failed:
                     destination = OperationStatus.Completed;
                     break;
 
-                case Activities.ActivityStatus.SuccessImperfect:
+                case WelmeVio.Activities.ActivityStatus.SuccessImperfect:
                     destination = OperationStatus.Completed;
                     break;
 
-                case Activities.ActivityStatus.Success:
+                case WelmeVio.Activities.ActivityStatus.Success:
                     destination = OperationStatus.Completed;
                     break;
 
                 // Failed, SuccessImperfect, Success and Non all count as finished. Their
                 // difference shows only in the result status.
-                case Activities.ActivityStatus.Non:
+                case WelmeVio.Activities.ActivityStatus.Non:
                     destination = OperationStatus.Completed;
                     break;
 
@@ -112,25 +112,25 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         /// Only finished activities get a result. Pending, InProgress, Cancelled, Skipped and None
         /// all give None.
         /// </summary>
-        public OperationResultStatus Convert(Activities.ActivityStatus source, OperationResultStatus destination, ResolutionContext context)
+        public OperationResultStatus Convert(WelmeVio.Activities.ActivityStatus source, OperationResultStatus destination, ResolutionContext context)
         {
             switch (source)
             {
-                case Activities.ActivityStatus.Success:
+                case WelmeVio.Activities.ActivityStatus.Success:
                     destination = OperationResultStatus.Success;
                     break;
 
-                case Activities.ActivityStatus.SuccessImperfect:
+                case WelmeVio.Activities.ActivityStatus.SuccessImperfect:
                     destination = OperationResultStatus.MinorWarnings;
                     break;
 
-                case Activities.ActivityStatus.Failed:
+                case WelmeVio.Activities.ActivityStatus.Failed:
                     destination = OperationResultStatus.MajorWarnings;
                     break;
 
                 // Non is the only activity status reported as Errors, while Failed is reported as
                 // MajorWarnings. Changing either shifts how failed activities look to clients.
-                case Activities.ActivityStatus.Non:
+                case WelmeVio.Activities.ActivityStatus.Non:
                     destination = OperationResultStatus.Errors;
                     break;
 
