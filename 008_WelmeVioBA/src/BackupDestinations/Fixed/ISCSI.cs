@@ -515,6 +515,38 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
             }
 
             /// <summary>
+            /// A backup logs in to the target where its volume is not there yet; the session is
+            /// then logged out again at the unmount.
+            /// </summary>
+            protected override MountResult DoMount(MountOptions options)
+            {
+                bool loggedIn = false;
+                if (!dest.IsMounted)
+                {
+                    try
+                    {
+                        dest.Login();
+                        loggedIn = true;
+                    }
+                    catch (Exception e)
+                    {
+                        return MountResult.GetErroredResult(e.Message);
+                    }
+                }
+                MountResult result = base.DoMount(options);
+                result.RequiresDeauthentication = loggedIn;
+                return result;
+            }
+
+            protected override UnmountResult DoUnmount(UnmountOptions options)
+            {
+                string message = null;
+                if (options.RequiresDeauthentication && !dest.Deauthenticate(ref message))
+                    WelmeVio.Logging.EventLog.LogError(WelmeVio.Logging.ErrorLevel.Warning, Category, string.Empty, message);
+                return base.DoUnmount(options);
+            }
+
+            /// <summary>
             /// The target is usable where its volume is mounted on the destination path (and, where
             /// required, carries a server file system).
             /// </summary>
