@@ -194,7 +194,7 @@ namespace WelmeVio.BA.WebServices.Api
             var currentExecutionKey = (String)null;
             // Defaults used when the cache lookup fails: Idle, no times, empty condition lists and
             // the default report status.
-            BackupJobOverallStatus overallStatus = BackupJobOverallStatus.Idle;
+            BackupJobOverallStatus overallStatus = BackupJobOverallStatus.NotRunning;
             DateTime? startDateTime = default(DateTime?);
             TimeSpan? duration = default(TimeSpan?);
             List<BackupCondition> conditions = new List<BackupCondition>();
@@ -248,7 +248,7 @@ namespace WelmeVio.BA.WebServices.Api
                 overallStatus = currentExecutionStatus.CurrentOverallStatus;
                 // When idle, the last run is the last finished run, so both sets of fields hold
                 // the same values.
-                if (overallStatus == BackupJobOverallStatus.Idle)
+                if (overallStatus == BackupJobOverallStatus.NotRunning)
                 {
                     duration = durationAsLastFinished;
                     startDateTime = startDateTimeAsLastFinished;
