@@ -56,7 +56,7 @@ namespace WelmeVio.BA.WebAPI.Controllers {
           backups = dbContext.Backups.ToList();
         }
 
-        var grouped = backups.Where(backup => backup.EngineType != BackupEngineType.Lazarus).GroupBy(backup => backup.StartDateTime.Date);
+        var grouped = backups.Where(backup => backup.EngineType != BackupEngineType.LazarusEngine).GroupBy(backup => backup.StartDateTime.Date);
 
         DateTime now = DateTime.Today;
         DateTime nDatesAgo = DateTime.Today.AddDays(-numberOfDays);

@@ -75,7 +75,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .IncludeBase<WebAPI.Models.BackupDestination, BackupDestination>()
                 .ConstructUsing((LocalDirectory fromObj, ResolutionContext resolutionContext) =>
                 {
-                    return CreateBackupDestination<LocalDriveForLazarus>(fromObj.DestinationType, BackupEngineType.LazarusForWindows, resolutionContext);
+                    return CreateBackupDestination<LocalDriveForLazarus>(fromObj.DestinationType, BackupEngineType.LazarusEngine, resolutionContext);
                 })
                 .ForMember(dest => dest.EncryptionPassword, mcfg => mcfg.ResolveUsing((src, dest, member, resolutionContext) =>
                 {
@@ -97,7 +97,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .IncludeBase<WebAPI.Models.BackupDestination, BackupDestination>()
                 .ConstructUsing((NAS fromObj, ResolutionContext resolutionContext) =>
                 {
-                    return CreateBackupDestination<NASForLazarus>(fromObj.DestinationType, BackupEngineType.LazarusForWindows, resolutionContext);
+                    return CreateBackupDestination<NASForLazarus>(fromObj.DestinationType, BackupEngineType.LazarusEngine, resolutionContext);
                 })
                 .ForMember(dest => dest.Password, mcfg => mcfg.ResolveUsing((src, dest, member, resolutionContext) => 
                 {
@@ -148,7 +148,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .IncludeBase<WebAPI.Models.BackupDestination, BackupDestination>()
                 .ConstructUsing((LocalDirectory fromObj, ResolutionContext resolutionContext) =>
                 {
-                    return CreateBackupDestination<LocalDirectoryDestination>(fromObj.DestinationType, BackupEngineType.CloudCity, resolutionContext);
+                    return CreateBackupDestination<LocalDirectoryDestination>(fromObj.DestinationType, BackupEngineType.CloudCityEngine, resolutionContext);
                 })
                 .ForMember(dest => dest.EncryptionPassword, mcfg => mcfg.ResolveUsing((src, dest, member, resolutionContext) =>
                 {
@@ -159,7 +159,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .IncludeBase<WebAPI.Models.BackupDestination, BackupDestination>()
                 .ConstructUsing((WebAPI.Models.Destinations.AmazonS3Destination fromObj, ResolutionContext resolutionContext) =>
                 {
-                    return CreateBackupDestination<CloudCity.Destinations.AmazonS3Destination>(fromObj.DestinationType, BackupEngineType.CloudCity, resolutionContext);
+                    return CreateBackupDestination<CloudCity.Destinations.AmazonS3Destination>(fromObj.DestinationType, BackupEngineType.CloudCityEngine, resolutionContext);
                 })
                 .ForMember(dest => dest.EncryptionPassword, mcfg => mcfg.ResolveUsing((src, dest, member, resolutionContext) =>
                 {
@@ -175,7 +175,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .IncludeBase<WebAPI.Models.BackupDestination, BackupDestination>()
                 .ConstructUsing((WebAPI.Models.Destinations.AzureBlobStorageDestination fromObj, ResolutionContext resolutionContext) =>
                 {
-                    return CreateBackupDestination<CloudCity.Destinations.AzureBlobStorageDestination>(fromObj.DestinationType, BackupEngineType.CloudCity, resolutionContext);
+                    return CreateBackupDestination<CloudCity.Destinations.AzureBlobStorageDestination>(fromObj.DestinationType, BackupEngineType.CloudCityEngine, resolutionContext);
                 })
                 .ForMember(dest => dest.EncryptionPassword, mcfg => mcfg.ResolveUsing((src, dest, member, resolutionContext) =>
                 {
@@ -190,7 +190,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .IncludeBase<WebAPI.Models.BackupDestination, BackupDestination>()
                 .ConstructUsing((WebAPI.Models.Destinations.WebDAVDestination fromObj, ResolutionContext resolutionContext) =>
                 {
-                    return CreateBackupDestination<CloudCity.Destinations.WebDAVDestination>(fromObj.DestinationType, BackupEngineType.CloudCity, resolutionContext);
+                    return CreateBackupDestination<CloudCity.Destinations.WebDAVDestination>(fromObj.DestinationType, BackupEngineType.CloudCityEngine, resolutionContext);
                 })
                 .ForMember(dest => dest.EncryptionPassword, mcfg => mcfg.ResolveUsing((src, dest, member, resolutionContext) =>
                 {
@@ -214,7 +214,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .IncludeBase<WebAPI.Models.BackupDestination, BackupDestination>()
                 .ConstructUsing((LocalDirectory fromObj, ResolutionContext resolutionContext) =>
                 {
-                    return CreateBackupDestination<CryptoSafeGuardDestination>(fromObj.DestinationType, BackupEngineType.CryptoSafeGuard, resolutionContext);
+                    return CreateBackupDestination<CryptoSafeGuardDestination>(fromObj.DestinationType, BackupEngineType.CryptoScannerEngine, resolutionContext);
                 });
         }
         
@@ -230,10 +230,10 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         private static LocalDriveForLazarus LocalDriveForLazarusDestinationFactory(BackupDestinationConstructionContext context)
         {
             // Ensure that the correct Type of Engine has been specified
-            if (context.BackupEngineType != BackupEngineType.LazarusForWindows)
+            if (context.BackupEngineType != BackupEngineType.LazarusEngine)
                 return null;
 
-            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.LazarusForWindows);
+            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.LazarusEngine);
             // The engine is handed in as IHowExecuteOptions as well as for its capabilities; the
             // cast throws if the Lazarus engine stops implementing that interface.
             return new LocalDriveForLazarus(engine.EngineCapabilities, (IHowExecuteOptions)engine);
@@ -242,10 +242,10 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         private static NASForLazarus NASForLazarusDestinationFactory(BackupDestinationConstructionContext context)
         {
             // Ensure that the correct Type of Engine has been specified
-            if (context.BackupEngineType != BackupEngineType.LazarusForWindows)
+            if (context.BackupEngineType != BackupEngineType.LazarusEngine)
                 return null;
 
-            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.LazarusForWindows);
+            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.LazarusEngine);
             return new NASForLazarus(engine.EngineCapabilities, (IHowExecuteOptions)engine);
         }
 
@@ -266,10 +266,10 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
             where T : CloudDestinationBase
         {
             // Ensure that the correct Type of Engine has been specified
-            if (context.BackupEngineType != BackupEngineType.CloudCity)
+            if (context.BackupEngineType != BackupEngineType.CloudCityEngine)
                 return null;
 
-            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCity);
+            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCityEngine);
             return destinationConstructor(engine.EngineCapabilities);
         }
 
@@ -301,10 +301,10 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         private static CryptoSafeGuardDestination LocalDirectoryForCryptoSafeGuardDestinationFactory(BackupDestinationConstructionContext context)
         {
             // Ensure that the correct Type of Engine has been specified
-            if (context.BackupEngineType != BackupEngineType.CryptoSafeGuard)
+            if (context.BackupEngineType != BackupEngineType.CryptoScannerEngine)
                 return null;
 
-            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CryptoSafeGuard);
+            var engine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CryptoScannerEngine);
             return new CryptoSafeGuardDestination(engine.EngineCapabilities, (IHowExecuteOptions)engine);
         } 
 

@@ -136,7 +136,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     // This cast assumes the Lazarus engine supplies a
                     // LazarusEngineSelectionsCollection. It must run after SelectionsFromDto so
                     // the file selections reflect the DTO's volume selections.
-                    if (baJob?.BackupEngine?.BackupEngineType == BackupEngineType.Lazarus && baJob.Selections != null)
+                    if (baJob?.BackupEngine?.BackupEngineType == BackupEngineType.LazarusEngine && baJob.Selections != null)
                     {
                         ((WelmeVio.Lazarus.LazarusEngine.LazarusEngineSelectionsCollection)baJob.Selections).SynchVolumeSelectionsToFileSelections();
                     }
@@ -169,7 +169,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     (mappingDestinationType == typeof(AzureBlobStorageDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.AzureBlobStorageDestination) ||
                     (mappingDestinationType == typeof(WebDAVDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.GenericWebDav));
             }
-            else if (context.BackupEngineType == BackupEngineType.Lazarus)
+            else if (context.BackupEngineType == BackupEngineType.LazarusEngine)
             {
                 // For this engine a local destination maps only to LocalDriveForLazarus and a UNC
                 // path only to NASForLazarus. Other destination types give no match.
@@ -179,7 +179,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     (sourceObject.DestinationType == DestinationType.UncPath) && (mappingDestinationType == typeof(Lazarus.LazarusEngine.BackupDestinations.NASForLazarus))
                     );
             }
-            else if (context.BackupEngineType == BackupEngineType.CryptoSafeGuard)
+            else if (context.BackupEngineType == BackupEngineType.CryptoScannerEngine)
             {
                 filterMatch = (
                     (sourceObject.DestinationType == DestinationType.LocalDestination) && (mappingDestinationType == typeof(WelmeVio.BA.BackupEngines.CryptoSafeGuard.CryptoSafeGuardDestination))

@@ -88,7 +88,7 @@ namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
             {
                 // The first job whose engine is CryptoSafeGuard is taken; if several such jobs
                 // exist, the rest are ignored. ListJobs is read in full on every call.
-                CoreBackupJob = jobService.ListJobs().FirstOrDefault(x => x.BackupEngine.BackupEngineType == BackupEngines.BackupEngineType.CryptoSafeGuard);
+                CoreBackupJob = jobService.ListJobs().FirstOrDefault(x => x.BackupEngine.BackupEngineType == BackupEngines.BackupEngineType.CryptoScannerEngine);
 
                 // A new job is created only when no CryptoSafeGuard job is registered. Every later
                 // call returns the already registered job.
