@@ -173,6 +173,14 @@ namespace WelmeVio.BA.BackupDestinations
 
         public abstract DestinationType DestinationType { get; }
 
+        /// <summary>
+        /// What the UI tells the destination's kind by: its type, unless a kind of it says more.
+        /// </summary>
+        public virtual string GetUIId()
+        {
+            return DestinationType.ToString();
+        }
+
         public virtual string UI_Name
         {
             get { return UI_DescriptionShort; }

@@ -570,6 +570,14 @@ namespace WelmeVio.IO
             }
         }
 
+        /// <summary>
+        /// Whether this machine starts from UEFI firmware (else from a PC BIOS).
+        /// </summary>
+        public static bool IsUEFI
+        {
+            get { return IsEfiFirmware(); }
+        }
+
         private static bool IsEfiFirmware()
         {
             try

@@ -507,6 +507,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         protected class CActions : DestinationActions
         {
             private ISCSI dest;
+            private bool loggedInHere;
             internal CActions(ISCSI dest) : base(dest) { this.dest = dest; }
 
             public override bool SupportsDestinationCheck
@@ -520,13 +521,12 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
             /// </summary>
             protected override MountResult DoMount(MountOptions options)
             {
-                bool loggedIn = false;
                 if (!dest.IsMounted)
                 {
                     try
                     {
                         dest.Login();
-                        loggedIn = true;
+                        loggedInHere = true;
                     }
                     catch (Exception e)
                     {
@@ -534,15 +534,19 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
                     }
                 }
                 MountResult result = base.DoMount(options);
-                result.RequiresDeauthentication = loggedIn;
+                result.RequiresUnmounting = result.RequiresDeauthentication = loggedInHere;
                 return result;
             }
 
             protected override UnmountResult DoUnmount(UnmountOptions options)
             {
                 string message = null;
-                if (options.RequiresDeauthentication && !dest.Deauthenticate(ref message))
-                    WelmeVio.Logging.EventLog.LogError(WelmeVio.Logging.ErrorLevel.Warning, Category, string.Empty, message);
+                if (loggedInHere && options.RequiresDeauthentication)
+                {
+                    loggedInHere = false;
+                    if (!dest.Deauthenticate(ref message))
+                        WelmeVio.Logging.EventLog.LogError(WelmeVio.Logging.ErrorLevel.Warning, Category, string.Empty, message);
+                }
                 return base.DoUnmount(options);
             }
 

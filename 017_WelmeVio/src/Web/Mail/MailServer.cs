@@ -43,6 +43,8 @@ namespace WelmeVio.Web.Mail
 		private MailAddress fromAddress;
 		[NonSerialized]
 		private IMailComponent mailComponent;
+		[NonSerialized]
+		private string communicationLog = string.Empty;
 
 		protected MailServer()
 		{
@@ -190,8 +192,17 @@ namespace WelmeVio.Web.Mail
 			if (mailComponent != null)
 			{
 				mailComponent.Disconnect();
+				communicationLog = mailComponent.CommunicationLog;
 				mailComponent = null;
 			}
+		}
+
+		/// <summary>
+		/// What was said with the mail server on the connection open now, else on the last one.
+		/// </summary>
+		public string CommunicationLog
+		{
+			get { return mailComponent != null ? mailComponent.CommunicationLog : communicationLog ?? string.Empty; }
 		}
 
 		/// <summary>

@@ -32,5 +32,7 @@ namespace WelmeVio.Windows.Forms.Components
 		OKCancelWithCustomButton = BtnOkCancelCustom,
 		OKCancelHelp = Ok | Cancel | Help,
 		Restore = OkCancel,
+		Error = OkCancel,
+		Cloud = OkCancel,
 	}
 }
