@@ -440,6 +440,20 @@ namespace WelmeVio.BA.BackupDestinations
         }
 
         /// <summary>
+        /// Takes from the other destination what this one's kinds take over from another (each
+        /// IAssignable&lt;T&gt; it implements, where the other is a T: its password, say).
+        /// </summary>
+        public void Assign(BackupDestination other)
+        {
+            foreach (Type assignable in GetType().GetInterfaces())
+            {
+                if (assignable.IsGenericType && assignable.GetGenericTypeDefinition() == typeof(WelmeVio.Core.IAssignable<>)
+                    && assignable.GetGenericArguments()[0].IsInstanceOfType(other))
+                    assignable.GetMethod("Assign").Invoke(this, new object[] { other });
+            }
+        }
+
+        /// <summary>
         /// Before the job is exported to another machine: a password kept under this machine's
         /// key, which no other machine can read, is dropped.
         /// </summary>
