@@ -82,7 +82,7 @@ namespace WelmeVio.BA.WebServices.Api
 
             var jobs = 
                 string.IsNullOrEmpty(jobKey) 
-                ? (IEnumerable<BackupJob>)jobsCache.GetJobs() 
+                ? (IEnumerable<WelmeVio.BA.BackupJobs.BackupJob>)jobsCache.GetJobs() 
                 : jobsCache.GetJobByKey(jobKey).ToSafeMaybe();
 
             foreach (var job in jobs)

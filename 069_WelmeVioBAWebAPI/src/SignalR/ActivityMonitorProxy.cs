@@ -92,7 +92,7 @@ namespace WelmeVio.BA.WebAPI.SignalR
             LogDebug($"ActivityStatusChanged: {modelActivity}");
             // Any status at or past Completed counts as finished, so the history cache is
             // refreshed before clients hear of the change.
-            if (modelActivity.Status >= ActivityStatusCode.Completed)
+            if (modelActivity.Status >= OperationStatus.Completed)
             {
                 HistoryCache.Instance.RefreshMe( RefreshOptions.RefreshAllJobsCache);
             }
