@@ -454,6 +454,26 @@ namespace WelmeVio.BA.BackupDestinations
         }
 
         /// <summary>
+        /// A destination that keeps the backup's encryption password itself, and has none yet,
+        /// takes the one a zip engine of an earlier version kept (under the engine's RSA key
+        /// container), where this machine can read it.
+        /// </summary>
+        public void SetOldEncryptedPasswordIfRequired(BackupEngine engine)
+        {
+            var zipEngine = engine as WelmeVio.BA.BackupEngines.Zip.ZipEngine;
+            var encrypted = this as WelmeVio.BackupEncryption.Destination.ISupportsBackupEncryption;
+            if (zipEngine == null || encrypted == null || string.IsNullOrEmpty(zipEngine.OldEncryptedPassword) || !string.IsNullOrEmpty(encrypted.EncryptionPassword))
+                return;
+            using (var container = WelmeVio.Security.Cryptography.RSACryptoServiceHelper.CreateServiceProvider(zipEngine.OldRsaPasswordContainerName))
+            {
+                if (WelmeVio.Security.Cryptography.RSACryptoServiceHelper.IsTextUnableToBeDecrypted(container, zipEngine.OldEncryptedPassword))
+                    return;
+                encrypted.EncryptionPassword = WelmeVio.Security.Cryptography.RSACryptoServiceHelper.Decrypt(container, zipEngine.OldEncryptedPassword);
+                encrypted.IsEncryptionEnabled = true;
+            }
+        }
+
+        /// <summary>
         /// Before the job is exported to another machine: a password kept under this machine's
         /// key, which no other machine can read, is dropped.
         /// </summary>
