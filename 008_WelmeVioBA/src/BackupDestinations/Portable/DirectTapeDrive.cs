@@ -248,6 +248,45 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 				return Run(tape => tape.Retension());
 			}
 
+			/// <summary>
+			/// The name a tape gets when a backup starts it afresh: the drive's name and the time.
+			/// </summary>
+			public string NewTapeName
+			{
+				get { return string.Format("{0} {1:yyyy-MM-dd HH.mm}", dest.DriveName, DateTimeEx.Now); }
+			}
+
+			/// <summary>
+			/// Writes the backup's header (tape name, description, drive) as a tape file of its own,
+			/// the way the zip engine writes its files and TapeUtil reads them back (data blocks,
+			/// descriptor block, filemark): from the start of the tape where rewind is set, else
+			/// after the data on it where moveToEndOfData is set, else where the tape stands. A
+			/// failure is thrown where throwOnError is set, else logged and false returned.
+			/// </summary>
+			public bool WriteMTFHeader(bool rewind, bool moveToEndOfData, bool throwOnError, string tapeName, string description)
+			{
+				try
+				{
+					using (global::WelmeVio.Tape.Tape tape = new global::WelmeVio.Tape.Tape(dest.SymbolicName))
+					{
+						tape.Open();
+						if (rewind)
+							tape.Rewind();
+						else if (moveToEndOfData)
+							tape.MoveToTheEndOfDataset();
+						byte[] header = System.Text.Encoding.UTF8.GetBytes(string.Format("Tape: {0}\r\nDescription: {1}\r\nDrive: {2} ({3})\r\n", tapeName, description, dest.DriveName, dest.SymbolicName));
+						using (global::WelmeVio.Tape.TapeStreamWriteAuto stream = new global::WelmeVio.Tape.TapeStreamWriteAuto(tape, new global::WelmeVio.Tape.DBlockTapeFile { FullPath = "MTFHeader.txt" }))
+							stream.Write(header, 0, header.Length);
+					}
+					return true;
+				}
+				catch (Exception e) when (!throwOnError)
+				{
+					LogEvent(WelmeVio.Logging.EventLevel.Warning, string.Format("Tape drive {0}: cannot write the tape header: {1}", dest.SymbolicName, e.Message));
+					return false;
+				}
+			}
+
 			public override bool SupportsDestinationCheck
 			{
 				get { return true; }
