@@ -39,6 +39,8 @@ namespace WelmeVio.BA.BackupReporting
 		[NonSetting] private readonly bool destinationSupportsGranularRestore = true;
 		[NonSetting] private readonly List<HyperVSection.GuestInfo> guests = new List<HyperVSection.GuestInfo>();
 		[NonSetting] private readonly List<BackupCondition> hyperVConditions = new List<BackupCondition>();
+		[NonSetting] private readonly List<Tuple<Guid, string, bool>> writerNames = new List<Tuple<Guid, string, bool>>();
+		[NonSetting] private readonly List<IComponentWithCaption> componentsTaken = new List<IComponentWithCaption>();
 
 		static VssApplicationsSection()
 		{
@@ -58,18 +60,46 @@ namespace WelmeVio.BA.BackupReporting
 		{
 		}
 
+		/// <summary>
+		/// Every writer is kept for GetAllWriterNames; a system state writer is listed in the
+		/// report only where the system state was selected.
+		/// </summary>
 		public void AddWriter(Guid writerId, string writerName, bool isSystemStateWriter)
 		{
-			if (isSystemStateWriter && !systemStateSelected)
-				return;
 			lock (guests)
+			{
+				writerNames.Add(Tuple.Create(writerId, writerName, isSystemStateWriter));
+				if (isSystemStateWriter && !systemStateSelected)
+					return;
 				writers = writers.Concat(new[] { writerName }).ToArray();
+			}
+		}
+
+		/// <summary>
+		/// The writers the snapshot took in, in the order they came: id, name and whether it is a
+		/// system state writer (for the backup's catalogue; empty once the section was read back).
+		/// </summary>
+		public IEnumerable<Tuple<Guid, string, bool>> GetAllWriterNames()
+		{
+			lock (guests)
+				return writerNames.ToArray();
+		}
+
+		/// <summary>
+		/// The components the snapshot took in, in the order they came (for the backup's
+		/// catalogue; empty once the section was read back).
+		/// </summary>
+		public IEnumerable<IComponentWithCaption> GetAllComponents()
+		{
+			lock (guests)
+				return componentsTaken.ToArray();
 		}
 
 		public void AddComponent(IComponentInfo componentInfo, VssSuccessStatus success)
 		{
 			lock (guests)
 			{
+				componentsTaken.Add(componentInfo);
 				components = components.Concat(new[] { String.Format(lsWriterLine, componentInfo.Caption ?? componentInfo.ComponentName, success) }).ToArray();
 				if (componentInfo.WriterId == WelmeVio.Replicator.VssFactory.VssApplicationSupport.WriterGuids.HyperV)
 					guests.Add(new HyperVSection.GuestInfo(

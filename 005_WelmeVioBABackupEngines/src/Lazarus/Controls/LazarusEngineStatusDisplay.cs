@@ -7,6 +7,7 @@ using WelmeVio.BA.Activities;
 using WelmeVio.BA.Activities.Controls;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.Globalization;
+using WelmeVio.Lazarus.LazarusEngine;
 using WelmeVio.Text;
 
 namespace WelmeVio.BA.BackupEngines.Lazarus.Controls
@@ -107,12 +108,11 @@ namespace WelmeVio.BA.BackupEngines.Lazarus.Controls
 		#region Private methods
 		private void Update( LazarusEngineStatus status )
 		{
-			this.operationBox.Text = status.Operation;
+			this.operationBox.Text = LazarusOperations.GetDescription( status.Operation );
 			this.volumeBox.Text = status.Volume;
 			this.cancelButton.Enabled = status.CancelButtonEnabled;
-			// Feeds the executor's elapsed time to the tracker, which drives the running-time box
-			// through the callback passed in the constructor.
-			this.runningTimeTracker.RecordExecutorRunningTime( status.TimeElapsed );
+			// The engine's status carries no elapsed time, so the running-time box is driven by
+			// the tracker's own ticker from the bound activity (BindActivity).
 		}
 
 		private void cancelButton_Click( object sender, EventArgs e )
