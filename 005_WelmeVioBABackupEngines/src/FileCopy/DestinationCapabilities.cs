@@ -8,7 +8,8 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 	/// What the file system under a file copy target can store, found by looking at the target
 	/// directory: whether it exists, whether it is an NTFS/ReFS volume (backup-semantics writes of
 	/// directories with their NTFS attributes, hard links for the single instance store), and
-	/// whether a file written there keeps the hidden and system attributes.
+	/// whether a file written there keeps the hidden and system attributes (found by writing a probe
+	/// file, unless the caller only reads there).
 	/// </summary>
 	public class DestinationCapabilities
 	{
@@ -20,6 +21,8 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
 		public bool BackupWriteDirectory { get; private set; }
 
+		public bool BackupRead { get; private set; }
+
 		public bool SupportsHardLinks { get; private set; }
 
 		public bool SupportsHiddenAttribute { get; private set; }
@@ -27,6 +30,11 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 		public bool SupportsSystemAttribute { get; private set; }
 
 		public static DestinationCapabilities GetCapabilities(Path targetPath)
+		{
+			return GetCapabilities(targetPath, true);
+		}
+
+		public static DestinationCapabilities GetCapabilities(Path targetPath, bool testWrite)
 		{
 			DestinationCapabilities result = new DestinationCapabilities();
 			string directory = targetPath.NormalPath;
@@ -39,7 +47,12 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
 			bool ntfsLike = IsNtfsLike(directory);
 			result.BackupWriteDirectory = ntfsLike;
+			result.BackupRead = ntfsLike;
 			result.SupportsHardLinks = ntfsLike;
+			if (!testWrite)
+			{
+				return result;
+			}
 
 			string probe = System.IO.Path.Combine(directory, "~capabilities" + Guid.NewGuid().ToString("N") + ".tmp");
 			try
