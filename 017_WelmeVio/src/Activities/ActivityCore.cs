@@ -146,6 +146,13 @@ namespace WelmeVio.Activities
 			this.status = status;
 			OnActivityStatusChanged(this);
 		}
+
+		/// <summary>A step that is not done this time: started and ended at once as skipped.</summary>
+		public void Skip()
+		{
+			Start();
+			End(ActivityStatus.Skipped);
+		}
 		#endregion
 
 		#region Clone
