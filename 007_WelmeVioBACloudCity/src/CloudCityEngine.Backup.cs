@@ -6,8 +6,14 @@ using System.Threading.Tasks;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.CloudCity.Destinations;
+using WelmeVio.BA.Core;
+using WelmeVio.Config;
+using WelmeVio.BA.BackupSelections;
 using WelmeVio.Cloud;
 using WelmeVio.CloudDirectories;
+using WelmeVio.FileCatalogue;
+using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Traverser;
@@ -21,6 +27,270 @@ namespace WelmeVio.BA.CloudCity
     /// </summary>
     public partial class CloudCityEngine
     {
+        [NonSerialized, WelmeVio.Settings.NonSetting]
+        private string _protectionTypeName;
+
+        [NonSerialized, WelmeVio.Settings.NonSetting]
+        private System.Drawing.Image _titleImage;
+
+        /// <summary>
+        /// The job's storage is its container.
+        /// </summary>
+        public string StorageName
+        {
+            get { return _destination == null ? null : ((ICloudDestinationBase)_destination).ContainerName; }
+        }
+
+        /// <summary>
+        /// The engine's name unless the job names its protection otherwise.
+        /// </summary>
+        public string ProtectionTypeName
+        {
+            get { return _protectionTypeName ?? UI_GetName(); }
+            set { _protectionTypeName = value; }
+        }
+
+        public System.Drawing.Image TitleImage
+        {
+            get { return _titleImage ?? UI_GetMediumImage(); }
+            set { _titleImage = value; }
+        }
+
+        /// <summary>
+        /// The cloud destinations this engine writes to.
+        /// </summary>
+        public ICollection<Type> SupportedDestinationTypes
+        {
+            get
+            {
+                return new[]
+                {
+                    typeof(AmazonS3Destination), typeof(AmazonS3CompatibleDestination), typeof(CustomizedS3CompatibleDestination),
+                    typeof(AzureBlobStorageDestination), typeof(WebDAVDestination), typeof(RackspaceCloudFilesDestination), typeof(LocalDirectoryDestination),
+                };
+            }
+        }
+
+        /// <summary>
+        /// The job is over: the watchdog stops and the cancellation monitor is let go.
+        /// </summary>
+        public void OnFinalizingExecution()
+        {
+            _watchdog?.Stop();
+            FinalizeCancellationMonitoring();
+        }
+
+        /// <summary>
+        /// The transfer figures of the running backup manager, shown by UpdateCloudProgress.
+        /// </summary>
+        [NonSerialized, WelmeVio.Settings.NonSetting]
+        private IProgressInfo2 _cloudProgress;
+
+        /// <summary>
+        /// Shows the latest transfer figures (none before the upload starts) on the cloud status.
+        /// </summary>
+        private void UpdateCloudProgress()
+        {
+            if (_cloudEngineStatus == null || _myActivities == null)
+            {
+                return;
+            }
+            var progress = _cloudProgress;
+            var currentFiles = progress == null ? new string[0] : progress.FileStats.Select(f => f.Path?.LogicalPath).Where(p => p != null).ToArray();
+            _cloudEngineStatus.Progress(_myActivities, currentFiles, progress?.Stats ?? new TransferStats2(), progress?.RequestsStatsFunc?.Invoke());
+        }
+
+        /// <summary>
+        /// Removes the backups the retention policy let go (or found broken) and records when this
+        /// backup ended. A failure is reported; the backup itself stays in the container.
+        /// </summary>
+        private async Task FinalizeBackup(ICloudBackupManager cbm, CancellationToken cancellationToken, CloudCitySection reportSection,
+            ICloudFileContainerAsync container, List<BackupIdentifier> backupsToDelete)
+        {
+            _watchdog.Heartbeat();
+            Activity activity = _myActivities[FinalizeKey];
+            try
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                StartActivity(activity);
+                UpdateCloudProgress();
+                foreach (var backupId in backupsToDelete)
+                {
+                    LoggingHelper.LogDebug(this, $"Deleting backup {backupId}", "FinalizeBackup");
+                    await cbm.DeleteBackup(backupId, cancellationToken);
+                    _watchdog.Heartbeat();
+                }
+                await cbm.FinalizeBackupEndTimeAsync(BackupIdentifier, DateTimeEx.UtcNow, cancellationToken);
+                container.LogStatistics();
+                activity.End(ActivityStatus.Success);
+            }
+            catch (Exception ex)
+            {
+                EndActivityOnException(activity);
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
+                LoggingHelper.LogError(ex, "Finalizing the backup failed");
+                reportSection.AddCachedBackupException(ex,
+                    new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.CLOUD_CITY_ERROR_FINALIZING_BACKUP, ex.Message, string.Empty));
+            }
+        }
+
+        /// <summary>
+        /// Removes the chunks no backup uses any more, within what is left of the job's time for
+        /// it (CCGarbageCollectionMaxMinutes, counted from the start of the backup). Skipped when
+        /// garbage collection is off.
+        /// </summary>
+        private async Task PerformCleanup(ICloudBackupManager cbm, CancellationToken cancellationToken, CloudCitySection reportSection, TimeSpan elapsed)
+        {
+            _watchdog.Heartbeat();
+            Activity activity = _myActivities[PerformCleanupKey];
+            if (!CloudHelper.IsGCEnabled)
+            {
+                activity.End(ActivityStatus.Skipped);
+                return;
+            }
+            try
+            {
+                StartActivity(activity);
+                UpdateCloudProgress();
+                var limit = TimeSpan.FromMinutes(ConfigHelper.GetPropertyAsInt("", "CCGarbageCollectionMaxMinutes", 240));
+                var timeout = limit > elapsed ? limit - elapsed : TimeSpan.FromMinutes(1);
+                await cbm.GarbageCollect(cancellationToken, timeout, (total, unused, seconds, deleted) =>
+                    reportSection.AddLineToLog($"Cleanup: {total} chunks, {unused} unused, {deleted} deleted in {seconds:F0} s"));
+                activity.End(ActivityStatus.Success);
+            }
+            catch (Exception ex)
+            {
+                EndActivityOnException(activity);
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
+                LoggingHelper.LogError(ex, "Cleanup failed");
+                reportSection.AddCachedBackupException(ex,
+                    new BackupCondition(BackupConditionSeverity.MinorWarning, BackupConditionEnum.CLOUD_CITY_GARBAGE_COLLECTOR_ERROR, ex.Message, string.Empty));
+            }
+        }
+        [LocalizedSetting, LocalizedSettingVerification(1)]
+        private static string lsBackupVolume = "Back up {0}";
+
+        /// <summary>
+        /// The selected volumes, as volume root paths.
+        /// </summary>
+        private List<string> GetSelectedVolumes()
+        {
+            return SelectedVolumes.ToList();
+        }
+
+        /// <summary>
+        /// One activity per volume, keyed by the prefix and the volume root; RunBackupStep runs them.
+        /// </summary>
+        private void AddVisibleVolumesActivities(IEnumerable<string> volumes, ActivityCollection root, string keyPrefix, ProgressType progressType)
+        {
+            foreach (var volume in volumes)
+            {
+                AddBackupActivity(root.AddActivityProgressive(keyPrefix + volume, string.Format(lsBackupVolume, volume), progressType));
+            }
+        }
+
+        /// <summary>
+        /// What the file catalogue of this run records: the job, the machine, the run's time and
+        /// execution key, the selected paths; the catalogue is kept in the job's local catalogue
+        /// folder and describes a cloud backup.
+        /// </summary>
+        private FileCatalogueBuilder.Instructions GetFileCatalogueBuilderInstructions()
+        {
+            var instructions = new FileCatalogueBuilder.Instructions();
+            instructions.CatalogueName = CatalogueName;
+            instructions.CatalogueDirectory = CatalogueDirectory;
+            instructions.Medium = FileCatalogue.FileCatalogue.MediumType.CloudCity;
+            instructions.IsDestinationCatalogueIgnored = true;
+            instructions.JobId = JobKey;
+            instructions.Label = _runtimeInstance.BackupLabel;
+            instructions.JobName = JobName;
+            instructions.ComputerName = Helpers.MachineNameHelper.GetComputerName(MachineName);
+            instructions.MachineName = MachineName;
+            instructions.JobRunTime = _runtimeInstance.StartTime;
+            instructions.JobScheduleTime = _runtimeInstance.ScheduleTime;
+            instructions.BackupIsEncrypted = true;
+            instructions.HasSystemStateBackup = VssSelections != null && VssSelections.SystemStateSelected;
+            instructions.HasNtfsStreams = CopyNTFSAttrs;
+            instructions.SelectedPaths = Functional.Maybe<IEnumerable<Path>>.Just(FileSelections.CurrentSelections
+                .Cast<WelmeVio.BA.BackupSelections.FileSelection>()
+                .Select(s => Path.FromString(s.Path.EndsWith(":") ? s.Path + "\\" : s.Path))
+                .ToList());
+            instructions.ExecutionKey = ExecutionKey;
+            instructions.IsBareMetalBackup = IsVSSAndBMRSelected;
+            return instructions;
+        }
+
+        /// <summary>
+        /// Uploads the run's file catalogue next to the backup (and the forensic data, when it was
+        /// collected), so a restore on another machine finds them in the container.
+        /// </summary>
+        private async Task UploadMetadataFiles(ICloudBackupManager cbm, CancellationToken cancellationToken)
+        {
+            Activity catalogueActivity = _myActivities[BackupCatalogueKey];
+            foreach (var cataloguePath in _cataloguePath)
+            {
+                StartActivity(catalogueActivity);
+                try
+                {
+                    await cbm.UploadFile(cataloguePath, cancellationToken, CloudBackupManagerFactory.CataloguePath(BackupIdentifier));
+                    catalogueActivity.End(ActivityStatus.Success);
+                }
+                catch
+                {
+                    EndActivityOnException(catalogueActivity);
+                    throw;
+                }
+            }
+            var forensicsZip = ForensicsZipFilePath;
+            if (IsForensicDataCollectionEnabled && !string.IsNullOrEmpty(forensicsZip) && System.IO.File.Exists(forensicsZip))
+            {
+                await cbm.UploadFile(Path.FromString(forensicsZip), cancellationToken, ForensicsZipFileVirtualPath);
+            }
+        }
+
+        /// <summary>
+        /// Closes the parent job's backup if this run opened it; its extracted files go with it.
+        /// </summary>
+        private void EndAccessParentJobBackup()
+        {
+            if (_parentJobBackupAccessor != null)
+            {
+                _parentJobBackupAccessor.EndAccess(false);
+                _parentJobBackupAccessor = null;
+            }
+        }
+
+        /// <summary>
+        /// Writes the process's threads (id, state, processor time) to the log when the job is
+        /// taken as hung.
+        /// </summary>
+        private void LogThreadsInfo()
+        {
+            var process = System.Diagnostics.Process.GetCurrentProcess();
+            LoggingHelper.AlternateLog(this, $"Job {ExecutionKey}: {process.Threads.Count} threads");
+            foreach (System.Diagnostics.ProcessThread thread in process.Threads)
+            {
+                LoggingHelper.AlternateLog(this, $"Thread {thread.Id}: {thread.ThreadState}, processor time {thread.TotalProcessorTime}");
+            }
+        }
+
+        /// <summary>
+        /// Lets go of the snapshots once the backup no longer reads them.
+        /// </summary>
+        private void FinalizeVolumeSnapshots()
+        {
+            if (_copyManager != null && _copyManager.IsValueCreated)
+            {
+                _copyManager.Value.Dispose();
+            }
+        }
+
         /// <summary>
         /// The files that are always copied, whatever their dates (the copy manager's choice).
         /// </summary>
@@ -103,7 +373,12 @@ namespace WelmeVio.BA.CloudCity
             {
                 StartActivity(activity);
             }
-            EventHandler<EventArgs> progressChanged = (sender, e) => UpdateBackupProgress(cbm.Progress);
+            _cloudProgress = cbm.Progress;
+            EventHandler<EventArgs> progressChanged = (sender, e) =>
+            {
+                UpdateBackupProgress(cbm.Progress);
+                UpdateCloudProgress();
+            };
             cbm.Progress.Changed += progressChanged;
             try
             {

@@ -9,7 +9,6 @@ using WelmeVio.Logging;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Restore;
 using WelmeVio.Traverser;
-using WelmeVio.VSS;
 using WelmeVio.Text;
 using MountToolLib;
 using WelmeVio.IO;
@@ -18,7 +17,6 @@ using WelmeVio.BA.ResourceManagement;
 using WelmeVio.BA.Core;
 using WelmeVio.BA.BackupEngines.Lazarus;
 
-using LazarusBackupConfig = Lazarus.LazarusBackupConfig;
 using Path = WelmeVio.Traverser.Path;
 using WelmeVio.BackupEncryption.Destination;
 using WelmeVio.Globalization;
@@ -408,7 +406,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 
         public CancellationToken GetStorageFailureCancellationToken()
         {
-            var storageFailureToken = (Catalogue.BackupDestination.InnerDestination as ICanAccessBackupEncryption)?.CbfsHandler?.StorageFailureToken;
+            var storageFailureToken = (Catalogue.BackupDestination.InnerDestination as ICanAccessBackupEncryptionWithPath)?.CbfsHandler?.StorageFailureToken;
             // Falls back to a token that never cancels when the destination has no encrypted
             // storage handler.
             return storageFailureToken ?? CancellationToken.None;
@@ -447,7 +445,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
                     newEntry.OriginalVolumeRoot = Path.FromStringPath(volume.MountingPoints.FirstOrDefault());
                     // Separators are normalised so Combine joins the paths instead of taking a
                     // rooted relative path as the result.
-                    newEntry.VolumeBackupFilePath = System.IO.Path.Combine(ibdwdp.DestinationPath.AddTrailingDirectorySeparator(), volume.RelativePath.RemoveLeadingDirectorySeparator());
+                    newEntry.VolumeBackupFilePath = System.IO.Path.Combine(PathHandler.AddTrailingDirectorySeparator(ibdwdp.DestinationPath), PathHandler.RemoveLeadingDirectorySeparator(volume.RelativePath));
                     this._volumeDetails.Add(newEntry);
                 }
             }

@@ -12,18 +12,15 @@ using System.Web.Script.Serialization;
 using WelmeVio.Functional;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.WebServices.Api;
-using WelmeVio.BA.Keys;
-using WelmeVio.BA.ShowJobMonitor;
 using WelmeVio.Settings;
 using WelmeVio.Preferences;
 using WelmeVio.Web.Mail;
+using MailServer = WelmeVio.Web.Mail.MailServer;
+using BackupCondition = WelmeVio.BA.WebServices.Api.BackupCondition;
 using WelmeVio.WebServices;
 using ServiceStack.Common.Web;
-using ServiceStack.ServiceClient.Web;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.DataStructures;
-using WelmeVio.BA.WebServices.Agents;
 using WelmeVio.Functional.Async;
 
 #endregion
@@ -494,7 +491,7 @@ namespace WelmeVio.BA.WebServices
 		/// </summary>
 		private Task<HttpResponse<BackupJobsResponse>>[] GetMultiSiteReportBackupJobTasks(WebService service, IEnumerable<MachineId> contactableIDs)
 		{
-			EventLog.LogEvent(EventLevel.Debug_Verbose, "GetMultiSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
+			EventLog.LogEvent(EventLevel.DebugVerbose, "GetMultiSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
 			try 
 			{
 				return
@@ -1179,7 +1176,7 @@ namespace WelmeVio.BA.WebServices
 		/// </summary>
 		private Task<HttpResponse<BackupJobsResponse>>[] GetSiteReportBackupJobTasks(WebService service)
 		{
-			EventLog.LogEvent(EventLevel.Debug_Verbose, "GetSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
+			EventLog.LogEvent(EventLevel.DebugVerbose, "GetSiteReportBackupJobTasks", "Invoking Method", "Entering method call");
 			try {
 				return
 					(from machineInfo

@@ -5,8 +5,6 @@ using System.Runtime.Serialization;
 using WelmeVio.Functional;
 using WelmeVio.Settings;
 using ServiceStack.Text;
-using IsDefault = WelmeVio.Settings.IsDefaultAttribute;
-using NonSetting = WelmeVio.Settings.NonSettingAttribute;
 using WelmeVio.WebServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -163,6 +161,12 @@ namespace WelmeVio.BA.WebServices
 					(e, v) => e.emailNotificationSettings = v
 					);
 				}
+			}
+
+		/// <summary>The tunnel's RSA public key as the XML the site sent.</summary>
+		public string TunnelPublicKey
+			{
+			get { return tunnelPublicKey; }
 			}
 
 		public Maybe<RSA> TunnelRsaPublicKey

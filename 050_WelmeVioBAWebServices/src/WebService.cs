@@ -11,29 +11,15 @@ namespace WelmeVio.BA.WebServices {
     using System.Security.Cryptography.X509Certificates;
     using System.Threading.Tasks;
     using System.Timers;
-    using WelmeVio.Application;
-    using WelmeVio.BA.Backup2Go;
-    using WelmeVio.BA.BackupHistory;
     using WelmeVio.BA.BackupJobs;
     using WelmeVio.BA.BackupReporting;
-    using WelmeVio.BA.BAWebServicesHelper;
-    using WelmeVio.BA.ConfiguratorService;
     using WelmeVio.BA.Daemons.Core;
-    using WelmeVio.BA.DiscoverService;
-    using WelmeVio.BA.DPDs;
     using WelmeVio.BA.Helpers;
-    using WelmeVio.BA.IssueTracking;
     using WelmeVio.BA.Licensing;
     using WelmeVio.BA.Poller;
-    using WelmeVio.BA.SpaceMonitor;
-    using WelmeVio.BA.StatusService;
-    using WelmeVio.BA.SupportService;
-    using WelmeVio.BA.Volume_Drive;
     using WelmeVio.BA.WebServices.Api;
     using WelmeVio.BA.WebServices.SSDP;
-    using WelmeVio.BA.WinServices;
     using WelmeVio.Config;
-    using WelmeVio.Cryptography;
     using WelmeVio.Daemons.Commands;
     using WelmeVio.Functional;
     using WelmeVio.Functional.Async;
@@ -41,14 +27,15 @@ namespace WelmeVio.BA.WebServices {
     using WelmeVio.Logging;
     using WelmeVio.MSPProxy;
     using WelmeVio.Preferences;
-    using WelmeVio.Security.Cryptography.Rijndael;
+    using static WelmeVio.Security.Cryptography.Rijndael;
     using WelmeVio.Settings;
     using WelmeVio.Software;
     using WelmeVio.SupportedApplications.RemoteInstall;
     using WelmeVio.Text;
     using WelmeVio.WebServices;
     using WelmeVio.WebServices.Api;
-    using WelmeVio.WebServices.Lang;
+    using static WelmeVio.WebServices.Lang;
+    using WelmeVio.Serialization.Stores;
     using WelmeVio.WMI;
     using ServiceStack.Common.Web;
     using ServiceStack.ServiceInterface;
@@ -107,7 +94,7 @@ namespace WelmeVio.BA.WebServices {
                 BackupCareLicenseType blt = default(BackupCareLicenseType);
 
                 int remaining = 0;
-                BAProductManager.GetInstance().GetBackupCareExpiry(ref remaining, ref blt);
+                BAProductManager.GetInstance().GetBackupCareExpiry(out remaining, out blt);
 
                 var mspInfo = MSPHelper.GetInfo();
 
@@ -347,7 +334,7 @@ namespace WelmeVio.BA.WebServices {
                 UserAccounts.Modify(dict => dict.ModifyValue(accountInfo.Id, ai => {
                                                                                 ai = ai.RequestPasswordResetId();
                                                                                 SaveAsync(true);
-                                                                                EventLog.LogEvent(EventLevel.Information, "WebService", string.Format("Password reset request acknowledged for {0}",emailAddress));
+                                                                                EventLog.LogEvent(EventLevel.Info, "WebService", string.Format("Password reset request acknowledged for {0}",emailAddress));
                                                                                 return ai;
                                                                             }));
                 return UserAccounts.Value.Lookup(accountInfo.Id);
@@ -370,12 +357,12 @@ namespace WelmeVio.BA.WebServices {
                                                                         if (appHost != null) {
                                                                             appHost.UpdateAuth(ai.Username, newPassword);
                                                                         }
-                                                                        EventLog.LogEvent(EventLevel.Information, "WebService", string.Format("Password changed for {0}",ai.Email));
+                                                                        EventLog.LogEvent(EventLevel.Info, "WebService", string.Format("Password changed for {0}",ai.Email));
                                                                     }
 
                                                                     ai = ai.RemovePasswordResetRequest();
                                                                     SaveAsync(true);
-                                                                    EventLog.LogEvent(EventLevel.Information, "WebService", string.Format("Password reset request removed for {0}", ai.Email));
+                                                                    EventLog.LogEvent(EventLevel.Info, "WebService", string.Format("Password reset request removed for {0}", ai.Email));
                                                                     return ai;
                                                                 }));
                 return UserAccounts.Value.Lookup(accountInfo.Id);
@@ -1571,7 +1558,7 @@ namespace WelmeVio.BA.WebServices {
 
         public Maybe<IJobService> JobsService {
             get {
-                return Proxy.Select(p => p.Jobs);
+                return Proxy.Select(p => (IJobService)p.Jobs);
             }
         }
 
@@ -1660,14 +1647,14 @@ namespace WelmeVio.BA.WebServices {
 
         public DateTime ThisSiteLastModified {
             get {
-                return DateTimeEx.Max(new[] { PingInfoLastModified, Machines.Value.LastModified, ProvisionalMachines.Value.LastModified });
+                return System.Linq.Enumerable.Max(new[] { PingInfoLastModified, Machines.Value.LastModified, ProvisionalMachines.Value.LastModified });
             }
         }
 
         public DateTime AllSitesLastModified {
             get {
                 return
-                    DateTimeEx.Max(
+                    System.Linq.Enumerable.Max(
                         new[] {
                             ThisSiteLastModified,
                             Sites.Value.LastModified,

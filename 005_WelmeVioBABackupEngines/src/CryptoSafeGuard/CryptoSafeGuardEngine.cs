@@ -278,8 +278,9 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
         /// <param name="dest">the destination we want an engine for</param>
         /// <returns>true, if the engine is licensed</returns>
         public override bool IsLicensed(bool allowTrial, BackupDestination dest) {
-            // The result depends only on the CSGSupport capability and allowTrial.
-            return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.CSGSupport);
+            // CryptoSafeGuard comes with the subscription (as the engines' own CryptoSafeGuard
+            // check has it); allowTrial has no part in it.
+            return BAProductManager.GetInstance().HasValidSubscription(true);
         }
 
         public override bool SupportsFilesAndFoldersForDestination(BackupDestinations.BackupDestination destination) {
@@ -374,7 +375,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard {
                 returnValue = false;
             }
             // check if warning timer is still active
-            else if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.CSGSupport)) {
+            else if (BALicenseManager.GetInstance().IsWarningPeriodForSubscription()) {
                 LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.RANSOMWARE_EXPIRY_WARNING, string.Empty, string.Empty));
             }
 

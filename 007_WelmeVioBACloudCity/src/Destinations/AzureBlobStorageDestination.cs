@@ -2,6 +2,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
   using System;
   using System.Runtime.Serialization;
   using WelmeVio.BA.BackupDestinations;
+  using WelmeVio.BA.BackupEngines;
   using WelmeVio.BA.BackupReporting;
   using WelmeVio.BA.CloudCity.Destinations.Controls;
   using WelmeVio.BA.Help.Keys;
@@ -208,7 +209,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
 
             return CloudFileProviderFactory.CreateAzureProviderAsync(ConnectionString);
         }
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             var control = new CloudDestinationControl(this, options.ConnectionTesterInfo);
             return new ExpandableSettingControl[]
@@ -216,7 +217,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
             control.ToExpandableControl(String.Empty)
           };
         }
-        protected override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+        protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
             var control = new CloudDestinationControl(this, options.ConnectionTesterInfo);
             return control;

@@ -2,6 +2,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
   using System;
   using System.Runtime.Serialization;
   using WelmeVio.BA.BackupDestinations;
+  using WelmeVio.BA.BackupEngines;
   using WelmeVio.BA.BackupReporting;
   using WelmeVio.BA.CloudCity.Destinations.Controls;
   using WelmeVio.BA.Help.Keys;
@@ -255,7 +256,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         // provider created.
         return CloudFileProviderFactory.CreateWebDAVProviderAsync(new WebDAVCloudProviderConfig(_url, _user, UserPassword, _ignoreSSLWarnings));
     }
-    protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+    protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
     {
       var control = new WebDAVDestinationControl(this, options.ConnectionTesterInfo);
       return new ExpandableSettingControl[]
@@ -263,7 +264,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
               control.ToExpandableControl(String.Empty)
           };
     }
-    protected override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
+    protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
     {
         var control = new WebDAVDestinationControl(this, options.ConnectionTesterInfo);
         return control;

@@ -173,6 +173,14 @@ namespace WelmeVio.BA.BackupDestinations
 
         public abstract DestinationType DestinationType { get; }
 
+        /// <summary>
+        /// What the UI tells the destination's kind by: its type, unless a kind of it says more.
+        /// </summary>
+        public virtual string GetUIId()
+        {
+            return DestinationType.ToString();
+        }
+
         public virtual string UI_Name
         {
             get { return UI_DescriptionShort; }
@@ -367,9 +375,93 @@ namespace WelmeVio.BA.BackupDestinations
                 || (inner != null && !ReferenceEquals(inner, this) && WelmeVio.Core.CapabilitiesManagement.CapabilityExtensions.SupportsCapability<TCapability>(inner));
         }
 
+        /// <summary>
+        /// Whether the destination is encrypted with a password that can no longer be read here
+        /// (false for a destination without encryption).
+        /// </summary>
+        public bool IsEncryptionPasswordUnableToBeRead
+        {
+            get
+            {
+                ISupportsEncryption encryption = this as ISupportsEncryption;
+                return encryption != null && encryption.IsEncryptionPasswordUnableToBeRead;
+            }
+        }
+
         public virtual IBackupDestinationForFileCatalogues InnerDestination
         {
             get { return this; }
+        }
+
+        /// <summary>
+        /// True while a restore reaches the backup through this destination: what it changes to
+        /// get there (a path, a password) is not saved to the job's settings.
+        /// </summary>
+        [NonSetting]
+        [NonSerialized]
+        private bool doNotSaveSettings;
+
+        public bool DoNotSaveSettings
+        {
+            get { return doNotSaveSettings; }
+            set { doNotSaveSettings = value; }
+        }
+
+        public override void SaveSettings()
+        {
+            if (!doNotSaveSettings)
+                base.SaveSettings();
+        }
+
+        /// <summary>
+        /// Sets the password of a destination that encrypts with one; others have none.
+        /// </summary>
+        public void SetEncryptionPassword(string password)
+        {
+            ISupportsEncryption encryption = this as ISupportsEncryption;
+            if (encryption != null)
+                encryption.SetEncryptionPassword(password);
+        }
+
+        /// <summary>
+        /// A destination whose backups are encrypted takes the password a restore was given and,
+        /// where its encrypted files lie in a directory of their own, the backup's directory (read
+        /// only then).
+        /// </summary>
+        public void UpdateEncryptionPasswordAndBackupDirectory(string password, Func<string> backupDirectory)
+        {
+            WelmeVio.BackupEncryption.Destination.ISupportsBackupEncryption encrypted = this as WelmeVio.BackupEncryption.Destination.ISupportsBackupEncryption;
+            if (encrypted == null || !encrypted.IsEncryptionEnabled)
+                return;
+            encrypted.EncryptionPassword = password;
+            WelmeVio.BackupEncryption.Destination.ICanAccessBackupEncryption withDirectory = this as WelmeVio.BackupEncryption.Destination.ICanAccessBackupEncryption;
+            if (withDirectory != null)
+                withDirectory.UpdateEncryptionBackupDirectory(backupDirectory());
+        }
+
+        /// <summary>
+        /// Takes from the other destination what this one's kinds take over from another (each
+        /// IAssignable&lt;T&gt; it implements, where the other is a T: its password, say).
+        /// </summary>
+        public void Assign(BackupDestination other)
+        {
+            foreach (Type assignable in GetType().GetInterfaces())
+            {
+                if (assignable.IsGenericType && assignable.GetGenericTypeDefinition() == typeof(WelmeVio.Core.IAssignable<>)
+                    && assignable.GetGenericArguments()[0].IsInstanceOfType(other))
+                    assignable.GetMethod("Assign").Invoke(this, new object[] { other });
+            }
+        }
+
+        /// <summary>
+        /// Before the job is exported to another machine: a password kept under this machine's
+        /// key, which no other machine can read, is dropped.
+        /// </summary>
+        public virtual void PreExportCleanup()
+        {
+            ISupportsEncryption encryption = this as ISupportsEncryption;
+            if (encryption != null && !encryption.IsEncryptionPasswordEmpty)
+                encryption.SetEncryptionPassword(string.Empty);
         }
 
         /// <summary>

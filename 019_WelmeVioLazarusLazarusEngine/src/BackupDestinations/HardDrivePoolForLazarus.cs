@@ -87,20 +87,20 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
         /// The destination page is always shown; the media check page is added only in the default
         /// UI context, so every other context gets a single page.
         /// </summary>
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> pages = new List<ExpandableSettingControl>();
 
             //HardDrivePoolOptionsControl
             HardDrivePoolOptionsControl hardDrivePoolOptionsControl = new HardDrivePoolOptionsControl(this);
-            pages.Add(hardDrivePoolOptionsControl.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination)));
+            pages.Add(hardDrivePoolOptionsControl.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(BA.Help.Keys.Manage.Destination.removableSystemProtection)));
 
             //should be default option is selected or advanced
-            if (options.DestinationUIContextKind == DestinationUIContextKind.Default)
+            if (options.DestinationUIContextKind == DestinationUIContextKind.Backup)
             {
                 // Media check options.
                 MediaCheckOptionsControlNew ctrlCheckOptions = new MediaCheckOptionsControlNew(MediaCheckOptions);
-                pages.Add(ctrlCheckOptions.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(Help.Keys.Manage.Destination)));
+                pages.Add(ctrlCheckOptions.ToExpandableControl(Help.HelpFactory.GetHelpDictionary().Get(BA.Help.Keys.Manage.Destination.removableSystemProtection)));
             }
             return pages.ToArray();
         }

@@ -8,10 +8,8 @@ using WelmeVio.Config;
 using WelmeVio.Settings;
 using WelmeVio.Text;
 using WelmeVio.Globalization;
-using WelmeVio.Archive.Zip;
 
 using WelmeVio.Traverser;
-using WelmeVio.Traverser.Logical;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Logging;
 using WelmeVio.BA.BackupDestinations;
@@ -19,7 +17,6 @@ using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupEngines.Lazarus;
-using WelmeVio.BA.BackupEngines.Lazarus.BackupSchemes;
 
 
 using WelmeVio.BA.BackupDestinations.Portable;
@@ -27,12 +24,10 @@ using WelmeVio.BA.BackupDestinations.Portable.Controls;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupDestinations.Fixed.Controls;
 using WelmeVio.BackupEncryption;
-using WelmeVio.BA.BackupEncryption;
 using WelmeVio.BackupEncryption.CBFS;
 using WelmeVio.BackupEncryption.Destination;
 using Ninject;
 using WelmeVio.DependencyInjection;
-using WelmeVio.Lazarus.LazarusEngine.BackupEncryption;
 using WelmeVio.Lazarus.LazarusEngine.BackupSchemes;
 
 
@@ -131,7 +126,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
          // The test runs against the parent of the job's backup base directory; unlike the network
          // storage version, no connection is made first.
          var path = GetDestinationWithBackupSubFolder(this).GetBackupBaseDirectory(machineNameJobKey).Parent.LogicalPath;
-         return path.TestPasswordAtBackupLocation(machineNameJobKey, passwordToTest);
+         return EncryptionAesJobEncryptionKeyHelper.TestPasswordAtBackupLocation(path, machineNameJobKey, passwordToTest);
       }
 
       /// <summary>
@@ -194,12 +189,12 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
       }
 
 
-      protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+      protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
       {
 		    List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
 
           LocalDriveOptionsControl options1 = new LocalDriveOptionsControl(this, options.ConnectionTesterInfo);
-			 uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.Lazarus)));
+			 uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localSystemProtection)));
 
 			return uiControlList.ToArray();		
       }
@@ -259,7 +254,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
     [Serializable]
     [ClassSetting(ClassSectionType.Data)]
-    public class NASForLazarus : NAS, ILazarusBackupDestination
+    public class NASForLazarus : NAS, ILazarusBackupDestination, INeedFixupForSecurity
     {
         [LocalizedSetting, LocalizedSettingVerification(2, new string[] { })]
         static string lsFailToAccess2 = "Error connecting to {0}. Details: {1}";
@@ -352,12 +347,12 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
             return new BackupScheme[] { new NASBasicForLazarus(this.engineCapabilities) };
         }
 
-        protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+        protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
             
             NASOptionsControl options1 = new NASOptionsControl(this, options.ConnectionTesterInfo, this);
-            uiControlList.Add(options1.ToExpandableControl());
+            uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
 
             return uiControlList.ToArray();
         }
@@ -375,10 +370,10 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
         public void ChangeEncryptionPassword(IProgress<int> progress, string backupBaseDir, string oldPassword, string newPassword)
         {
-            string message;
+            string message = string.Empty;
             // The share must be reachable before the password change starts, so an unreachable
             // location fails early with the connection message.
-            if (!TestConnection(false, out message))
+            if (TestConnection(ref message, null, null, null).Status >= BackupReportStatus.Errors)
             {
                 throw new ApplicationException(message);
             }
@@ -414,7 +409,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
             // The test runs against the parent of the job's backup base directory.
             var path = GetDestinationWithBackupSubFolder(this).GetBackupBaseDirectory(machineNameJobKey).Parent.LogicalPath;
-            return path.TestPasswordAtBackupLocation(machineNameJobKey, passwordToTest);
+            return EncryptionAesJobEncryptionKeyHelper.TestPasswordAtBackupLocation(path, machineNameJobKey, passwordToTest);
          }
         }
 
@@ -544,7 +539,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                // Adds an error condition on top of the base findings whenever the destination path
                // is on a sparse filesystem.
                if (SparseFilesystem.Instance.IsSparseFilesystem(this.dest.DestinationPath, false))
-                  destinationCheckSection.AddCondition(new BackupCondition(BackupConditionSeverity.Error, BackupConditionEnum.NAS_DestinationIsSparseFilesystem, dest.DestinationPath, string.Empty));
+                  destinationCheckSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.WINIMAGE_UNABLE_BACKUP_VOLUME_TO_SPARSE_FS, dest.DestinationPath, string.Empty));
 
                return destinationCheckSection;
             }
@@ -633,16 +628,16 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 		return new BackupScheme[] { new DailyRotatingFullForLazarus(this.engineCapabilities), new DailyWeeklyRotatingFullForLazarus(this.engineCapabilities), new DailyWeeklyMonthlyRotatingFullForLazarus(this.engineCapabilities), new DailyBackupWeeklyRotatingForLazarus(this.engineCapabilities), new MonthBasedArchiveForLazarus(this.engineCapabilities) };
       }
 
-      protected override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
+      protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
       {
 		    List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
 
          // Media check options are added only in a job context; other contexts show the drive
          // options alone.
-         uiControlList.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, PositionPriority.Middle, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.QuikStor)));
+         uiControlList.Add(ExpandableSettingControl.Create(new RemovableDiskDriveOptionsControl(this), lsOptionsTitle, true, PositionPriority.Middle, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableSystemProtection)));
 
-         if (options.DestinationUIContextKind == DestinationUIContextKind.Job)
-                    uiControlList.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.QuikStor)));
+         if (options.DestinationUIContextKind == DestinationUIContextKind.Backup)
+                    uiControlList.Add(new MediaCheckOptionsControlNew(MediaCheckOptions).ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.removableSystemProtection)));
 
 			return uiControlList.ToArray();		
       }
@@ -720,7 +715,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
       public bool TestEncryptionPassword(string passwordToTest, IMachineNameJobKey machineNameJobKey)
       {
          var path = GetDestinationWithBackupSubFolder(this).GetBackupBaseDirectory(machineNameJobKey).Parent.LogicalPath;         
-         return path.TestPasswordAtBackupLocation(machineNameJobKey, passwordToTest);
+         return EncryptionAesJobEncryptionKeyHelper.TestPasswordAtBackupLocation(path, machineNameJobKey, passwordToTest);
       }
 
       /// <summary>

@@ -6,15 +6,11 @@ using System.Threading;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupEngines.BackupVerification;
 using WelmeVio.BA.BackupReporting;
-using WelmeVio.BA.BackupSchemes.Portable.Storage;
-using WelmeVio.BA.Verification;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Restore;
-using WelmeVio.WindowsExtensions;
 using Path = WelmeVio.Traverser.Path;
 using LazarusWrapper = Lazarus.LazarusWrapper;
-using WelmeVio.Lazarus.LazarusEngine.BackupAccess;
 using LazarusReturnType = Lazarus.LazarusWrapper.LazarusReturnType;
 using WelmeVio.BA.BackupEngines.Lazarus;
 
@@ -91,7 +87,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
             // Each VHD is passed as a pair of its key path and value path. A result other than
             // Success aborts the whole verification.
             var result = LazarusHelper.Instance.InitializeTestRestore(vhdPaths.Select(v => Tuple.Create(v.Key.FullPath, v.Value.FullPath)));
-            if (result != LazarusReturnType.Success)
+            if (result != LazarusReturnType.LBK_OK)
             {
                 throw new InvalidOperationException(string.Format("InitializeTestRestore failed with error: {0}; ({1})", LocalizedEnums.ToString(result), result));
             }
@@ -137,7 +133,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
             try
             {
                 var result = LazarusHelper.Instance.VerifyTestRestoreFile(filePath.FullPath, readMainDataStreamOnly, out isValid, out verifiedBytes);
-                if (result != LazarusReturnType.Success)
+                if (result != LazarusReturnType.LBK_OK)
                 {
                     throw new InvalidOperationException(string.Format("VerifyTestRestoreFile failed with error: {0}; ({1})", LocalizedEnums.ToString(result), result));
                 }
@@ -146,7 +142,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
                 {
                     // The first mismatch in a job with a key asks for a quick index re-create;
                     // later mismatches only add failed items.
-                    _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.LazarusTestRestoreFileHashMismatch, true);
+                    _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.BIV_FAILED_HASH_MISMATCH, true);
 
                     //Checks For ReCreate Index Quick
                     if (!string.IsNullOrEmpty(_jobKey) && !IsOneTimeFlagForReCreateIndexQuickInitialized)
@@ -162,7 +158,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupVerification
                 // error rather than a mismatch.
                 isValid = false;
 
-                _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.LazarusTestRestoreFileError, true);
+                _verificationResult.AddFailedItem(originalParentPath, fileName, BackupConditionEnum.BIV_FAILED_TO_READ_BACKUP, true);
                 LoggingHelper.LogError(ex, $"Error verifying integrity of '{filePath.NormalPath}' ({GetOriginalPath(filePath)}).");
             }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ServiceStack.DesignPatterns.Model;
 using ServiceStack.Logging;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
@@ -10,7 +9,6 @@ using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.Common.Web;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
-using WelmeVio.BA.Data;
 using WelmeVio.Text;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
@@ -162,7 +160,7 @@ namespace WelmeVio.BA.WebServices.Api
 			{
 				return false;
 			}
-			return WebService.Instance.ListAllAccounts().Any(ai => email.EqualWithCurrentCultureIgnoringCase(ai.Email));
+			return WebService.Instance.ListAllAccounts().Any(ai => WelmeVio.Text.StringHelper.EqualWithCurrentCultureIgnoringCase(email, ai.Email));
 		}
 
 		private bool IsEmailMatched(string username, string newEmail)
@@ -173,7 +171,7 @@ namespace WelmeVio.BA.WebServices.Api
 			}
 			foreach(var ai in WebService.Instance.LookupAccount(username))
 			{
-				return newEmail.EqualWithCurrentCultureIgnoringCase(ai.Email);
+				return WelmeVio.Text.StringHelper.EqualWithCurrentCultureIgnoringCase(newEmail, ai.Email);
 			}
 			return false;
 		}

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Net;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
-using ServiceStack.DesignPatterns.Model;
 using ServiceStack.Logging;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
@@ -13,7 +12,6 @@ using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.Common.Web;
 using WelmeVio.BA.Poller;
 using WelmeVio.Activities;
-using WelmeVio.BA.Data;
 using WelmeVio.Functional;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
@@ -158,7 +156,7 @@ namespace WelmeVio.BA.WebServices.Api
 			var children=new List<ActivityNode>();
 			foreach(var collection in activity.SafeCast<ActivityCollection>())
 			{
-				foreach(var childActivity in collection)
+				foreach(WelmeVio.Activities.Activity childActivity in collection)
 				{
 					children.Add(MkActivityNode(childActivity));
 				}

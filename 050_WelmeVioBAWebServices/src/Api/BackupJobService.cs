@@ -7,22 +7,19 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using WelmeVio;
-using WelmeVio.BA.WebServices.RouteHelpers;
 using WelmeVio.Config;
-using WelmeVio.Core.System;
 using WelmeVio.Functional;
 using WelmeVio.Text;
 using WelmeVio.Preferences;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.Core.Types;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.Poller;
-using WelmeVio.Daemons.Core.AbstractTypes;
 using WelmeVio.Settings;
 using ServiceStack.ServiceHost;
 using ServiceStack.ServiceInterface;
+using ServiceStack.ServiceInterface.ServiceModel;
 using ServiceStack.WebHost.Endpoints.Extensions;
 using ServiceStack.Api.Swagger;
 using BA=WelmeVio.BA;
@@ -197,7 +194,7 @@ namespace WelmeVio.BA.WebServices.Api
             var currentExecutionKey = (String)null;
             // Defaults used when the cache lookup fails: Idle, no times, empty condition lists and
             // the default report status.
-            BackupJobOverallStatus overallStatus = BackupJobOverallStatus.Idle;
+            BackupJobOverallStatus overallStatus = BackupJobOverallStatus.NotRunning;
             DateTime? startDateTime = default(DateTime?);
             TimeSpan? duration = default(TimeSpan?);
             List<BackupCondition> conditions = new List<BackupCondition>();
@@ -251,7 +248,7 @@ namespace WelmeVio.BA.WebServices.Api
                 overallStatus = currentExecutionStatus.CurrentOverallStatus;
                 // When idle, the last run is the last finished run, so both sets of fields hold
                 // the same values.
-                if (overallStatus == BackupJobOverallStatus.Idle)
+                if (overallStatus == BackupJobOverallStatus.NotRunning)
                 {
                     duration = durationAsLastFinished;
                     startDateTime = startDateTimeAsLastFinished;
@@ -341,7 +338,7 @@ namespace WelmeVio.BA.WebServices.Api
                 PrineRexVersion = BasicPreferences.GetInstance().VersionNumber,
                 PrineRexInternalVersion = BasicPreferences.GetInstance().InternalVersion,
 
-								JobSummariesLink = JobSummariesService.Link(j.Key, machineId, pageIndex: 0),
+								JobSummariesLink = JobSummariesService.Link(j.Key, machineId, 0, null),
 								JobExecutionsLink = JobExecutionsService.Link(j.Key, machineId),
 								LatestExecutionLink = string.IsNullOrWhiteSpace(currentExecutionKey) ? null : JobExecutionService.Link(currentExecutionKey, j.Key, machineId),
                 LatestSummaryLink = string.IsNullOrWhiteSpace(currentExecutionKey) ? null : JobSummaryService.Link(currentExecutionKey, machineId),
@@ -545,7 +542,7 @@ namespace WelmeVio.BA.WebServices.Api
 
                 // Changes are made on a local clone, so the fetched job stays untouched if
                 // UpdateJob throws.
-                requestedJob = requestedJob.CloneLocal();
+                requestedJob = SettingsBase.CloneLocal(requestedJob);
                 // Suspended is always overwritten, so a PUT that omits it resumes the job because
                 // the bool defaults to false.
                 requestedJob.Suspended = request.Suspended;
@@ -562,7 +559,7 @@ namespace WelmeVio.BA.WebServices.Api
                     jobsService.UpdateJob(requestedJob);
                     // The jobs cache is refreshed after the update so later GETs and this response
                     // see the change.
-                    WebService.Instance.JobsCache.IfValid().RefreshJobsContent();
+                    WebService.Instance.JobsCache.IfValid().RefreshJobsContent(RefreshOptions.WaitForCurrentRefreshToCompleteOrStartNew);
                     return new BackupJobResponse { BackupJob = BackupJobService.MkBackupJob(requestedJob, request.GetMachineId()) };
                 }
                 catch (Exception e)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using WelmeVio.BA.WebServices.Validator;
 using WelmeVio.Functional;
 using WelmeVio.WebServices;
 using WelmeVio.WebServices.Api;
@@ -32,7 +31,7 @@ namespace WelmeVio.BA.WebServices.Api
 				provisionalMachines.AddRange(service.ListProvisionalMachines()
 									.OrderBy(minfo => minfo.MachineName.Get)
 									.Select(minfo => MachineService.MkMachine(minfo, service.SiteId)));
-				foreach (var siteInfo in service.ListSites(myHostSiteExists: false))
+				foreach (var siteInfo in service.ListSites(false))
 				{
 					var siteMachines = siteInfo.OrderBy(minfo => minfo.MachineName.Get)
 						.Select(minfo => MachineService.MkMachine(minfo, siteInfo.SiteId));

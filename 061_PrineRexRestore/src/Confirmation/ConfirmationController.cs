@@ -259,7 +259,7 @@ namespace PrineRexRestore.Confirmation
         /// </summary>
         private void GetSource(CheckFailedEventArgs sourceUnavailableArgs)
         {
-            ISourceRetrieverForm getSourceForm;
+            PrineRexRestore.Sources.Controls.ISourceRetrieverForm getSourceForm;
 
             if (sourceUnavailableArgs.Info.Location is IBackupDestinationWithDestinationPath)
             {
@@ -327,13 +327,13 @@ namespace PrineRexRestore.Confirmation
                 {
                     switch (sourceUnavailableArgs.Info.Medium)
                     {
-                        case FileCatalogue.MediumType.RemovableHardDrive:
+                        case FileCatalogue.MediumType.USB_HDD:
                             if (!sourceUnavailableArgs.Info.Catalogue.HasCatalogueSerialTable && sourceUnavailableArgs.Info.Location.InnerDestination is HardDrivePool)
                             {
                                 getSourceForm = new PleaseInsertHardDiskForm();
                             }
                             break;
-                        case FileCatalogue.MediumType.RsyncServer:
+                        case FileCatalogue.MediumType.RSync:
                         {
                             getSourceForm = new PleaseInsertRsyncServerForm();
                             break;
@@ -346,8 +346,8 @@ namespace PrineRexRestore.Confirmation
                 }
             }
 
-            // Catalogues with a serial table never prompt the user here. They continue with
-            // ContinueButBreakAllLinks.
+            // Catalogues with a serial table never prompt the user here. They continue, the
+            // failed check ignored.
             if (!sourceUnavailableArgs.Info.Catalogue.HasCatalogueSerialTable)
             {
                 if (getSourceForm == null)
@@ -367,7 +367,7 @@ namespace PrineRexRestore.Confirmation
             }
             else
             {
-                sourceUnavailableArgs.Response = ResponseType.ContinueButBreakAllLinks;
+                sourceUnavailableArgs.Response = ResponseType.IgnoreError;
             }
         }
 
@@ -487,7 +487,7 @@ namespace PrineRexRestore.Confirmation
             // otherwise.
             foreach (var fileList in FileList)
             {
-                fileList.AddUnsuccessfulFile(arg1);
+                fileList.AddUnsuccessfulFile(arg1, arg2);
             }
         }
 

@@ -10,8 +10,6 @@ namespace WelmeVio.BA.WebAPI.Controllers {
   using WelmeVio.BA.BackupEngines;
   using WelmeVio.BA.BackupReporting;
   using WelmeVio.BA.DiscoverBackup;
-  using WelmeVio.BA.SQLiteEF;
-  using WelmeVio.BA.SQLiteEF.Backup;
   using WelmeVio.BA.WebAPI.Models;
   using WelmeVio.BA.WebAPI.Models.Stats;
   using WelmeVio.Logging;
@@ -58,7 +56,7 @@ namespace WelmeVio.BA.WebAPI.Controllers {
           backups = dbContext.Backups.ToList();
         }
 
-        var grouped = backups.Where(backup => backup.EngineType != BackupEngineType.Lazarus).GroupBy(backup => backup.StartDateTime.Date);
+        var grouped = backups.Where(backup => backup.EngineType != BackupEngineType.LazarusEngine).GroupBy(backup => backup.StartDateTime.Date);
 
         DateTime now = DateTime.Today;
         DateTime nDatesAgo = DateTime.Today.AddDays(-numberOfDays);

@@ -3,12 +3,10 @@ using System.Collections.Concurrent;
 
 using WelmeVio.Activities;
 using WelmeVio.BA.Core;
-using WelmeVio.BA.Invokers.Restore;
 using WelmeVio.BA.Poller;
 using WelmeVio.BA.WebAPI.Controllers;
 using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.Config;
-using WelmeVio.Notifications;
 using WelmeVio.Logging;
 using System.Runtime.CompilerServices;
 using Activity = WelmeVio.Activities.Activity;
@@ -94,7 +92,7 @@ namespace WelmeVio.BA.WebAPI.SignalR
             LogDebug($"ActivityStatusChanged: {modelActivity}");
             // Any status at or past Completed counts as finished, so the history cache is
             // refreshed before clients hear of the change.
-            if (modelActivity.Status >= ActivityStatusCode.Completed)
+            if (modelActivity.Status >= OperationStatus.Completed)
             {
                 HistoryCache.Instance.RefreshMe( RefreshOptions.RefreshAllJobsCache);
             }

@@ -13,6 +13,7 @@ using PrineRex.UI.ContentPanels.GlobalSettings.EmailServerSettings;
 using WelmeVio.PrineRex.Setup;
 using System.IO;
 using WelmeVio.Data.Zip;
+using WelmeVio.BA.BackupEngines.Zip;
 using System.Threading;
 using WelmeVio.Globalization;
 using SettingsMigrator;

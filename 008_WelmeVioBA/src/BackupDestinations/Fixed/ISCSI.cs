@@ -507,11 +507,47 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         protected class CActions : DestinationActions
         {
             private ISCSI dest;
+            private bool loggedInHere;
             internal CActions(ISCSI dest) : base(dest) { this.dest = dest; }
 
             public override bool SupportsDestinationCheck
             {
                 get { return true; }
+            }
+
+            /// <summary>
+            /// A backup logs in to the target where its volume is not there yet; the session is
+            /// then logged out again at the unmount.
+            /// </summary>
+            protected override MountResult DoMount(MountOptions options)
+            {
+                if (!dest.IsMounted)
+                {
+                    try
+                    {
+                        dest.Login();
+                        loggedInHere = true;
+                    }
+                    catch (Exception e)
+                    {
+                        return MountResult.GetErroredResult(e.Message);
+                    }
+                }
+                MountResult result = base.DoMount(options);
+                result.RequiresUnmounting = result.RequiresDeauthentication = loggedInHere;
+                return result;
+            }
+
+            protected override UnmountResult DoUnmount(UnmountOptions options)
+            {
+                string message = null;
+                if (loggedInHere && options.RequiresDeauthentication)
+                {
+                    loggedInHere = false;
+                    if (!dest.Deauthenticate(ref message))
+                        WelmeVio.Logging.EventLog.LogError(WelmeVio.Logging.ErrorLevel.Warning, Category, string.Empty, message);
+                }
+                return base.DoUnmount(options);
             }
 
             /// <summary>

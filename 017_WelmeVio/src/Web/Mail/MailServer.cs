@@ -43,6 +43,8 @@ namespace WelmeVio.Web.Mail
 		private MailAddress fromAddress;
 		[NonSerialized]
 		private IMailComponent mailComponent;
+		[NonSerialized]
+		private string communicationLog = string.Empty;
 
 		protected MailServer()
 		{
@@ -190,8 +192,17 @@ namespace WelmeVio.Web.Mail
 			if (mailComponent != null)
 			{
 				mailComponent.Disconnect();
+				communicationLog = mailComponent.CommunicationLog;
 				mailComponent = null;
 			}
+		}
+
+		/// <summary>
+		/// What was said with the mail server on the connection open now, else on the last one.
+		/// </summary>
+		public string CommunicationLog
+		{
+			get { return mailComponent != null ? mailComponent.CommunicationLog : communicationLog ?? string.Empty; }
 		}
 
 		/// <summary>
@@ -203,19 +214,19 @@ namespace WelmeVio.Web.Mail
 		}
 
 		/// <summary>
-		/// Plain SMTP (also after a POP logon) sends with no SMTP logon.
+		/// Plain SMTP (also after a POP logon) sends with no SMTP logon; so does Auto without a logon.
 		/// </summary>
 		public static bool IsAnonymousSMTPConnect(ConnectionType connectionType, bool hasAuthentication)
 		{
-			return connectionType == ConnectionType.SMTP || connectionType == ConnectionType.PopBeforeSMTP || connectionType == ConnectionType.None;
+			return connectionType == ConnectionType.SMTP || connectionType == ConnectionType.PopBeforeSMTP || connectionType == ConnectionType.None || (connectionType == ConnectionType.Auto && !hasAuthentication);
 		}
 
 		/// <summary>
-		/// ESMTP (also after a POP logon) and TLS log on to the SMTP server with the user name.
+		/// ESMTP (also after a POP logon), TLS and Auto log on to the SMTP server with the user name.
 		/// </summary>
 		public static bool IsAuthenticatedSMTPConnect(ConnectionType connectionType, bool hasAuthentication)
 		{
-			return hasAuthentication && (connectionType == ConnectionType.ESMTP || connectionType == ConnectionType.PopBeforeESMTP || connectionType == ConnectionType.TLS);
+			return hasAuthentication && (connectionType == ConnectionType.ESMTP || connectionType == ConnectionType.PopBeforeESMTP || connectionType == ConnectionType.TLS || connectionType == ConnectionType.Auto);
 		}
 
 		/// <summary>

@@ -31,5 +31,8 @@ namespace WelmeVio.Windows.Forms.Components
 		BtnOkCancelCustom = Ok | Cancel | Custom,
 		OKCancelWithCustomButton = BtnOkCancelCustom,
 		OKCancelHelp = Ok | Cancel | Help,
+		Restore = OkCancel,
+		Error = OkCancel,
+		Cloud = OkCancel,
 	}
 }
