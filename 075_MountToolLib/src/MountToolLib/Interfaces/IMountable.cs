@@ -9,6 +9,8 @@ namespace MountToolLib
   {
     bool IsMounted { get; }
     string SourcePath { get; }
+    /// <summary>What it was mounted from, as the user names it (its SourcePath).</summary>
+    string OriginalSourceString { get; }
     string ExposedPath { get; set; }
     string WorkingDirectory { get; set; }
     ActionOnMountStatusMismatch ActionOnMountStatusMismatch { get; set; }

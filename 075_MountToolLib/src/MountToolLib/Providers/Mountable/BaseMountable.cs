@@ -47,6 +47,14 @@ namespace MountToolLib.Providers.Mountable
     [Setting]
     protected ActionOnMountStatusMismatch actionOnMountStatusMismatch;
 
+    /// <summary>
+    /// The source of the IMountable this is (every subclass is one).
+    /// </summary>
+    public virtual string OriginalSourceString
+    {
+      get { return ((IMountable)this).SourcePath; }
+    }
+
     public ActionOnMountStatusMismatch ActionOnMountStatusMismatch
     {
       get { return this.actionOnMountStatusMismatch; }

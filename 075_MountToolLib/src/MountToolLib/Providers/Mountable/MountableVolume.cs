@@ -21,6 +21,11 @@ namespace MountToolLib.Providers.Mountable
       get { return this.VolumeID; }
     }
 
+    public string OriginalSourceString
+    {
+      get { return this.SourcePath; }
+    }
+
     private string exposedPath;
     public string ExposedPath
     {

@@ -120,6 +120,11 @@ namespace MountToolLib.Providers.Mountable
       get { return inner.SourcePath; }
     }
 
+    public string OriginalSourceString
+    {
+      get { return inner.OriginalSourceString; }
+    }
+
     public string ExposedPath
     {
       get
