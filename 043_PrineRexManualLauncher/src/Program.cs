@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using WelmeVio.Add_ins;
 using WelmeVio.PrineRex;
 using WelmeVio.Commands.Remoting;
 using WelmeVio.BA.Daemons;

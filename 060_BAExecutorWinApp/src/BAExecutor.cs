@@ -7,16 +7,11 @@ using WelmeVio;
 using WelmeVio.Globalization;
 using WelmeVio.Logging;
 using WelmeVio.Threading;
-using WelmeVio.BA.AppSettings;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.BackupPolicies;
-using WelmeVio.BA.BackupEngine;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.Daemons.Core;
-using WelmeVio.BA.Daemons.Monitoring;
 using WelmeVio.BA.WebServices;
-using WelmeVio.BA.WebApp.Scheduler;
 using WelmeVio.BA.WebAPI.Helpers;
 using WelmeVio.BA.WebAPI.Models;
 
@@ -32,7 +27,6 @@ using WelmeVio.Software;
 using WelmeVio.BackupEncryption.Destination;
 using WelmeVio.BA.BackupEngines.Lazarus;
 using WelmeVio.BA.Helpers;
-using WelmeVio.BA.WebAPI.Models.IssueDetection;
 using WelmeVio.IO;
 using WelmeVio.Preferences;
 using WelmeVio.Settings;
@@ -40,7 +34,6 @@ using WelmeVio.Text;
 using WelmeVio.Traverser;
 using System.Threading.Tasks;
 using WelmeVio.BA.Executor;
-using WelmeVio.BA.WebAPI.Utilities;
 using EventLog = WelmeVio.Logging.EventLog;
 
 namespace BAExecutorWinApp
@@ -227,7 +220,7 @@ namespace BAExecutorWinApp
 
                 this.Close();
             }
-            else if (Program.ExecutionAction.Backup == this.Action)
+            else if (Program.ExecutionAction.RunJob == this.Action)
             {
                 EventLog.LogEvent(EventLevel.Debug, "BAExecutor_env",
                     $"System Temp='{System.IO.Path.GetTempPath()}', " +

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using WelmeVio.PrineRex;
 using WelmeVio.BA.BackupJobs;
-using WelmeVio.BA.Executors.FileCatalogue;
 using WelmeVio.BA.BackupEngines.Daemons.Core;
 using WelmeVio.BA.Daemons;
 using WelmeVio.BA.Daemons.Core;
@@ -25,14 +24,11 @@ using WelmeVio.Runtime.Remoting;
 using WelmeVio.Settings;
 using WelmeVio.Globalization;
 using WelmeVio.VSSInterop;
-using WelmeVio.XmlConfigurationFile.Utility;
 using WelmeVio.Text;
 using System.IO.IsolatedStorage;
-using WelmeVio.BA.WebAPI.Daemons;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Alphaleonis.Win32.Filesystem;
-using WelmeVio.Traverser.Traverse;
 
 namespace BAExecutorWinApp
 {

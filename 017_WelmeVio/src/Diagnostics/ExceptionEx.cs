@@ -47,6 +47,26 @@ namespace WelmeVio.Diagnostics
         }
 
         /// <summary>
+        /// The messages of the exception and of its inner exceptions (each of an aggregate), outermost
+        /// first, one a line; for error texts shown to the user, where the inner cause is the useful part.
+        /// </summary>
+        public static string GetAllMessages(this Exception exception)
+        {
+            if (exception == null)
+                return string.Empty;
+            StringBuilder text = new StringBuilder(exception.Message);
+            AggregateException aggregate = exception as AggregateException;
+            foreach (Exception inner in aggregate != null ? aggregate.InnerExceptions : (System.Collections.Generic.IEnumerable<Exception>)new[] { exception.InnerException })
+            {
+                if (inner == null)
+                    continue;
+                text.AppendLine();
+                text.Append(inner.GetAllMessages());
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
         /// Writes the exception, with its inner exceptions, to the debug log under the name of the
         /// method that threw it; for exceptions that are caught and passed over.
         /// </summary>
