@@ -353,6 +353,10 @@ namespace WelmeVio.Runtime.Remoting
             Hashtable ipcProperties = new Hashtable();
             string reallyFriendlyName = AppDomainEx.GetReallyFriendlyName(AppDomain.CurrentDomain);
             ipcProperties.Add("name", channelName + "_" + reallyFriendlyName + "_" + Guid.NewGuid().ToString("N"));
+            // A port of its own, so objects this client hands to the server (call-backs) carry an
+            // ipc:// address the server can reach; Mono's channel otherwise listens on an unnamed
+            // port whose address the server cannot parse.
+            ipcProperties.Add("portName", channelName + "_" + Guid.NewGuid().ToString("N"));
             ipcProperties.Add("numthreads", threadCount.ToString());
 
             // Setup the ipc channel with the name value and the two channel helpers
