@@ -12,7 +12,9 @@ namespace WelmeVio.SupportedApplications.SBS2008
     /// </summary>
     public class SBS08ConsoleIntegration
     {
-        private readonly ProviderMetadata provider;
+        // kept as object: a field of ProviderMetadata's type would keep the class from loading where
+        // the event log reader isn't (Mono), and the SBS checks below from answering
+        private readonly object provider;
 
         public SBS08ConsoleIntegration()
         {
@@ -20,7 +22,7 @@ namespace WelmeVio.SupportedApplications.SBS2008
             {
                 try
                 {
-                    provider = new ProviderMetadata(WindowsBackupEventsLogger.ProviderName);
+                    provider = CreateProvider();
                 }
                 catch (Exception)
                 {
@@ -28,6 +30,11 @@ namespace WelmeVio.SupportedApplications.SBS2008
                     provider = null;
                 }
             }
+        }
+
+        private static object CreateProvider()
+        {
+            return new ProviderMetadata(WindowsBackupEventsLogger.ProviderName);
         }
 
         public static bool IsSBS2008
@@ -53,7 +60,7 @@ namespace WelmeVio.SupportedApplications.SBS2008
         /// </summary>
         public byte FigureOutTemplateVersionForEvent(int eventId)
         {
-            var versions = provider.Events.Where(e => e.Id == eventId).Select(e => e.Version).ToList();
+            var versions = ((ProviderMetadata)provider).Events.Where(e => e.Id == eventId).Select(e => e.Version).ToList();
             return versions.Count == 0 ? (byte)0 : versions.Max();
         }
 
@@ -74,16 +81,16 @@ namespace WelmeVio.SupportedApplications.SBS2008
 
         private void WriteEvent(int eventId, byte templateVersion, params object[] values)
         {
-            EventMetadata metadata = provider.Events.FirstOrDefault(e => e.Id == eventId && e.Version == templateVersion);
+            EventMetadata metadata = ((ProviderMetadata)provider).Events.FirstOrDefault(e => e.Id == eventId && e.Version == templateVersion);
             if (metadata == null)
                 throw new InvalidOperationException(string.Format("{0} registers no event {1} version {2}", WindowsBackupEventsLogger.ProviderName, eventId, templateVersion));
 
             // The manifest compiler numbers a provider's channels from 16 in the order it lists them.
-            int channelIndex = metadata.LogLink == null ? -1 : provider.LogLinks.ToList().FindIndex(l => l.LogName == metadata.LogLink.LogName);
+            int channelIndex = metadata.LogLink == null ? -1 : ((ProviderMetadata)provider).LogLinks.ToList().FindIndex(l => l.LogName == metadata.LogLink.LogName);
             byte channel = channelIndex < 0 ? (byte)0 : (byte)(16 + channelIndex);
 
             var descriptor = new EventDescriptor(eventId, templateVersion, channel, (byte)metadata.Level.Value, (byte)metadata.Opcode.Value, metadata.Task.Value, metadata.Keywords.Aggregate(0L, (all, k) => all | k.Value));
-            using (var eventProvider = new EventProvider(provider.Id))
+            using (var eventProvider = new EventProvider(((ProviderMetadata)provider).Id))
             {
                 if (!eventProvider.WriteEvent(ref descriptor, values))
                     throw new InvalidOperationException(string.Format("Writing event {0} of {1} failed: {2}", eventId, WindowsBackupEventsLogger.ProviderName, EventProvider.GetLastWriteEventError()));
