@@ -218,6 +218,7 @@ namespace WelmeVio.Tests.BA.Jobs
 		}
 	}
 
+	[Collection("Settings directory")]
 	public class JobServiceOverIpcTests
 	{
 		[Fact]

@@ -85,10 +85,11 @@ namespace WelmeVio.Tests.PrineRex
 		public string[] LogTitles(string title)
 		{
 			log.AddEvent(ErrorLevel.Warning.ToString(), "ServiceTest", title, "", "", null, null, "");
-			return log.GetCurrentEntries(20).Cast<StandardLogEntry>().Select(e => e.EventTitle).ToArray();
+			return log.GetCurrentEntries(200).Cast<StandardLogEntry>().Select(e => e.EventTitle).ToArray();
 		}
 	}
 
+	[Collection("Settings directory")]
 	public class PrineRexServiceTests
 	{
 		private static T CreateIn<T>(AppDomain domain)

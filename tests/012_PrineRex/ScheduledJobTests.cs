@@ -4,6 +4,7 @@ using Xunit;
 
 namespace WelmeVio.Tests.PrineRex
 {
+	[Collection("Settings directory")]
 	public class ScheduledJobTests
 	{
 		[Fact]

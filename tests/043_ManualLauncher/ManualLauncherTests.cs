@@ -51,6 +51,7 @@ namespace WelmeVio.Tests.ManualLauncher
 		}
 	}
 
+	[Collection("Settings directory")]
 	public class ManualLauncherTests
 	{
 		private static string LauncherPath()
