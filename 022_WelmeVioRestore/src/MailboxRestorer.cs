@@ -593,11 +593,11 @@ namespace WelmeVio.Restore
 
 							var creds = Logon;
 
-							int pid = FlexibleMailboxDaemonProxy.Instance.Exbackup.RunExbackupRestore(
-								creds.Domain,
+							int pid = StartProcess.CreateProcessAsUser(ExbackupWrapper.ExePath,
+								"\"" + iniFilePath.LogicalPath + "\"",
 								creds.Username,
 								creds.Password,
-								iniFilePath.LogicalPath);
+								creds.Domain, false, true, new StartProcess.WELL_KNOWN_SID_TYPE[] { });
 
 							if (pid > 0) {
 								Process p = Process.GetProcessById(pid);
@@ -773,7 +773,7 @@ namespace WelmeVio.Restore
 						si.DeleteOriginalFromServer = false;
 						si.LogEachItem = true;
 						si.ExecutionPhase = "Restore";
-						si.ExecutionKey = new ExecutionKey(Catalogue.JobID, (int)KeeperProduct.Mailbox);
+						si.ExecutionKey = new ExecutionKey(Catalogue.JobID, (int)WelmeVio.BA.Licensing.BAProductType.ExchangeMailbox);
 						mailboxToRestore.StartInfo = si;
 					}
 					tasksList.Add(mailboxToRestore);
@@ -806,7 +806,7 @@ namespace WelmeVio.Restore
 		/// </summary>
 		private ExbackupProgress ParseExbackupRestoreLog(string logFilePath, int codePage) {
 			Encoding encoding = Encoding.GetEncoding(codePage);
-			var executionKey = new ExecutionKey("2", (int)KeeperProduct.Mailbox);
+			var executionKey = new ExecutionKey("2", (int)WelmeVio.BA.Licensing.BAProductType.ExchangeMailbox);
 			ExbackupProgress progress = new ExbackupProgress(executionKey, "DUMMY", "Quaterly");
 			ExbackupParser exbackupParser = new ExbackupParser();
 			string line = null;

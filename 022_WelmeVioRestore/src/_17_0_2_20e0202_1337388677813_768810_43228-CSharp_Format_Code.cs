@@ -470,7 +470,7 @@ namespace WelmeVio.Restore
 
 			replicator.TouchDestination(rsyncryptoTmpDir);
 
-			options.EncryptionOptions.Mode			= WelmeVio.Rsync.EncryptionOptions.ModeType.Rsyncrypto;
+			options.EncryptionOptions.Mode			= WelmeVio.Rsync.EncryptionOptions.ModeType.Decrypt;
 			options.EncryptionOptions.TimesOnly		= true;
 			options.EncryptionOptions.PrivateKeyPath	= rsyncryptoTmpDir.Construct(new global::WelmeVio.Traverser.Path.Component("id_rsa"    ));
 			options.EncryptionOptions.FileKeyPath	= rsyncryptoTmpDir.Construct(new global::WelmeVio.Traverser.Path.Component("file.key"));
@@ -585,7 +585,7 @@ namespace WelmeVio.Restore
 					// Each translated selection replaces the previous one, so only the last one
 					// stays in the options.
 					foreach (var ts in TranslatedSelections) {
-						options.PathSelections = new TranslatedSelections(p => p.RelativeTo(backupPath), ts);
+						options.MaybeSelections = Maybe.Create<IPathSelections>(new TranslatedSelections(p => p.RelativeTo(backupPath), ts));
 					}
 
 					// A directory is synchronised into restorePath itself, while a single file
@@ -629,7 +629,7 @@ namespace WelmeVio.Restore
 
 		RsyncWrapper.LogEventHandler HandleFoundSourceFile(Path backupPath, Path restorePath, UInt64 sizeOfFile) {
 			return (eventType, path, fileSize, bytesTransferred, message) => {
-				if (eventType == RsyncWrapper.LogEventType.Transferred) {
+				if (eventType == RsyncWrapper.LogEventType.Send || eventType == RsyncWrapper.LogEventType.Receive) {
 					// Transfer events with an empty path carry no file and are ignored.
 					if (path.IsEmpty) {
 						return;
