@@ -90,7 +90,7 @@ namespace WelmeVio.BA.Restore
                     // The directory is passed as a lambda, so the traverser path is only read if
                     // the destination asks for it.
                     backupAccessInfo.Destination.UpdateEncryptionPasswordAndBackupDirectory(
-                        _backupAccessInfo.Restorer.Password,
+                        _backupAccessInfo.Restorer.Password.FromMaybe(string.Empty),
                         () => _backupAccessInfo.Restorer.BackupLocationTraverser.GetPath().NormalPath);
                 }
 
@@ -450,7 +450,7 @@ namespace WelmeVio.BA.Restore
                 // Set before the handler runs, so changes made while editing settings are not
                 // persisted.
                 _backupAccessInfo.Destination.DoNotSaveSettings = true;
-                var ui = new BackupDestinaionSettingsUpdateEventArgs(new ConnectionTesterInfoImpl(_backupAccessInfo.Catalogue), _backupAccessInfo.Destination, this._backupAccessInfo.UIParent);
+                var ui = new BackupDestinaionSettingsUpdateEventArgs(new ConnectionTesterInfoImpl(new MachineNameJobKeyImpl(_backupAccessInfo.Catalogue.MachineName, _backupAccessInfo.Catalogue.JobID)), _backupAccessInfo.Destination, this._backupAccessInfo.UIParent);
                 InvokedDelegateException[] errors = EventsHelper.Fire(this._backupAccessInfo.BackupDestinationSettingsUpdate, this, ui);
                 // If any handler throws, the whole update counts as not done, whatever Updated
                 // says, and each exception is logged.
@@ -507,7 +507,7 @@ namespace WelmeVio.BA.Restore
 
                     if (bitLocker.LockStatus == LockStatus.Locked)
                     {
-                        bitLocker.UnlockWithPassphrase(passwordDest.EncryptionPassword);
+                        bitLocker.UnlockWithPassphrase(passwordDest.Password);
                     }
                 }
                 catch (Exception ex)

@@ -28,11 +28,12 @@ namespace WelmeVio.BA.Restore.RestoreObjects.Checks
 			foreach (KeyValuePair<Path, FileInfo> kvp in restorer.SelectedFilesAndFileInfos)
 			{
 				BackupDestination backupDestination = restorer.DestinationContext as BackupDestination;
-				// Destinations without metadata are not tested and pass with the default result.
-				if (backupDestination != null && !(backupDestination.Metadata is null))
+				// A context that is no backup destination is not tested and passes with the default result.
+				if (backupDestination != null)
 				{
-					string message;
-					bool isConnected = backupDestination.IsConnected(out message);
+					string message = string.Empty;
+					bool isConnected = backupDestination.TestConnection(ref message, null, null, null).Status < BackupReporting.BackupReportStatus.Errors;
+					if (isConnected) message = string.Empty;
 					resultMessage = message ?? string.Empty;
 					EventLog.AlternateLog("BackupConnectionCheck", string.IsNullOrWhiteSpace(message)
 						? "Backup destination is connected"
