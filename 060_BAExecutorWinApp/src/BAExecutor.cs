@@ -35,6 +35,7 @@ using WelmeVio.Traverser;
 using System.Threading.Tasks;
 using WelmeVio.BA.Executor;
 using EventLog = WelmeVio.Logging.EventLog;
+using Executor = WelmeVio.BA.Executor.Executor;
 
 namespace BAExecutorWinApp
 {
