@@ -26,6 +26,7 @@ using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Software;
 using WelmeVio.BackupEncryption.Destination;
 using WelmeVio.BA.BackupEngines.Lazarus;
+using WelmeVio.Lazarus.LazarusEngine;
 using WelmeVio.BA.Helpers;
 using WelmeVio.IO;
 using WelmeVio.Preferences;
@@ -36,6 +37,7 @@ using System.Threading.Tasks;
 using WelmeVio.BA.Executor;
 using EventLog = WelmeVio.Logging.EventLog;
 using Executor = WelmeVio.BA.Executor.Executor;
+using BackupJob = WelmeVio.BA.BackupJobs.BackupJob;
 
 namespace BAExecutorWinApp
 {
@@ -165,7 +167,7 @@ namespace BAExecutorWinApp
                 }
                 catch (Exception ex)
                 {
-                    EventLog.LogError(ErrorLevel.Exception, "BAExecutorWinApp", "Error - Failed to serialize user culture info.", ex.Message);
+                    EventLog.LogError(ErrorLevel.Error, "BAExecutorWinApp", "Error - Failed to serialize user culture info.", ex.Message);
                     Environment.ExitCode = 1;
                 }
                 this.Close();
@@ -199,7 +201,7 @@ namespace BAExecutorWinApp
                         // Any failure, including one from creating the analyser, ends the loop
                         // after a single sleep; no retry is attempted.
                         loopOnError = false;
-                        EventLog.LogError(ErrorLevel.Exception, "BAExecutorWinApp", "DestinationAnalyzer", ex.Message);
+                        EventLog.LogError(ErrorLevel.Error, "BAExecutorWinApp", "DestinationAnalyzer", ex.Message);
                     }
 
                     checkAttempt++;
@@ -216,7 +218,7 @@ namespace BAExecutorWinApp
                 }
                 catch (Exception ex)
                 {
-                    EventLog.LogError(ErrorLevel.Exception, "BAExecutor", Program.ExecutionAction.ConfigureEncryption.ToString(), ex.Message);
+                    EventLog.LogError(ErrorLevel.Error, "BAExecutor", Program.ExecutionAction.ConfigureEncryption.ToString(), ex.Message);
                 }
 
                 this.Close();
@@ -247,7 +249,7 @@ namespace BAExecutorWinApp
                 // run. Any other non-Pending status is only logged and the backup still proceeds.
                 if (myExecution.CurrentStatus == BackupExecutionStatus.New)
                 {
-                    EventLog.LogError(BAEventLog.Entry.LevelWarning, "BAExecutorWinApp", "BAE002",
+                    EventLog.LogError(ErrorLevel.Warning, "BAExecutorWinApp", "BAE002",
                             "Error - the backup execution failed to load. Execution key: " +
                             this.ExecutionOrDestinationCheckKey);
 
@@ -256,7 +258,7 @@ namespace BAExecutorWinApp
                 }
                 else if (myExecution.CurrentStatus != BackupExecutionStatus.Pending)
                 {
-                    EventLog.LogError(BAEventLog.Entry.LevelWarning, "BAExecutorWinApp", "BAE001",
+                    EventLog.LogError(ErrorLevel.Warning, "BAExecutorWinApp", "BAE001",
                         "Warning - the backup execution status is not 'pending' as expected. The status is " +
                         myExecution.CurrentStatus.ToString() + " for execution " +
                         this.ExecutionOrDestinationCheckKey);
@@ -372,7 +374,7 @@ namespace BAExecutorWinApp
                 }
 
                 IBackupDestinationWithDestinationPath destDir = job.Destination as IBackupDestinationWithDestinationPath;
-                ISupportsEncryption encrDestDir = job.Destination;
+                ISupportsEncryption encrDestDir = job.Destination as ISupportsEncryption;
                 ICanChangeBackupEncryptionPassword changeablePasswordDest = job.Destination as ICanChangeBackupEncryptionPassword;
                 if (encrDestDir == null || changeablePasswordDest == null)
                 {
@@ -472,7 +474,7 @@ namespace BAExecutorWinApp
             }
             catch (Exception e)
             {
-                EventLog.LogError(BAEventLog.Entry.LevelError, "BAExecutor", "",
+                EventLog.LogError(ErrorLevel.Error, "BAExecutor", "",
                     $"Failed to configure encryption in job {jobKey}", e);
 
                 writer.CompletedWithError(e.GetAllMessages());
@@ -555,7 +557,7 @@ namespace BAExecutorWinApp
             }
             catch (Exception copyExc)
             {
-                EventLog.LogError(BAEventLog.Entry.LevelError, "BackupFileIfExists", "",
+                EventLog.LogError(ErrorLevel.Error, "BackupFileIfExists", "",
                     $"Failed to create a backup copy of '{fileToBackup}'", copyExc);
 
                 // With failOnError false the path is returned even though no copy was made.
