@@ -111,7 +111,7 @@ namespace WelmeVio.CloudDirectories
                                                     // Task.WhenAll then sees the faulted task and
                                                     // rethrows its error after the read loop ends.
                                                     leaveTaskReady = false;
-                                                    EventLog.LogError(ErrorLevel.Normal, "SyncNonCompactFile"
+                                                    EventLog.LogError(ErrorLevel.Medium, "SyncNonCompactFile"
                                                         , "", $"Cancelling the sync for file '{filePath}' because of Cloud error - {exception}");
                                                     // Cancelling ctsSync trips the linked token. This
                                                     // stops the read loop and any chunk tasks that check
@@ -205,7 +205,7 @@ namespace WelmeVio.CloudDirectories
                         {
                             // No logging necessary if task is cancelled from the outside
                             // We cancel the source so we don't read it fully.
-                            EventLog.LogError(ErrorLevel.Normal, "SyncNonCompactFile"
+                            EventLog.LogError(ErrorLevel.Medium, "SyncNonCompactFile"
                                 , "", $"Cancelling the sync for file '{filePath}' because of Source error");
                             ctsSync.Cancel();
                         }
@@ -321,13 +321,13 @@ namespace WelmeVio.CloudDirectories
                 }
                 else
                 {
-                    EventLog.LogError(ErrorLevel.Normal, $"{"RemoveFromNonCompactFileTasks"}"
+                    EventLog.LogError(ErrorLevel.Medium, $"{"RemoveFromNonCompactFileTasks"}"
                         , "", $"Error removing completed task '{taskChunkKey}' for file '{filePath}'");
                 }
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.Normal, $"{"RemoveFromNonCompactFileTasks"}"
+                EventLog.LogError(ErrorLevel.Medium, $"{"RemoveFromNonCompactFileTasks"}"
                     , "", $"Error removing completed task '{taskChunkKey}' for file '{filePath}'", ex);
             }
         }

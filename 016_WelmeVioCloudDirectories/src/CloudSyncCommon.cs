@@ -78,7 +78,7 @@ namespace WelmeVio.CloudDirectories
             }
             catch (BackupReadException backupReadException)
             {
-                backupReadException.LogError(ErrorLevel.UnrecoverableFromSourceIO);
+                backupReadException.LogError(errorLevel: ErrorLevel.Error);
                 // Source read failures are logged as unrecoverable, then rethrown as retryable so
                 // the cloud step can try again.
                 throw new Cloud.Exceptions.RetryableCloudException(backupReadException.Message, backupReadException);

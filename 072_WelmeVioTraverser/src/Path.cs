@@ -300,6 +300,14 @@ namespace WelmeVio.Traverser
 		}
 
 		/// <summary>
+		/// The folder where jobs keep their working files (the preferences' TemporaryWorkDirectory).
+		/// </summary>
+		public static Path TemporaryWorkDirectory
+		{
+			get { return FromStringPath(WelmeVio.Preferences.BasicPreferences.GetInstance().TemporaryWorkDirectory); }
+		}
+
+		/// <summary>
 		/// A new name in the temporary folder, nothing created there; the prefix starts the name.
 		/// </summary>
 		public static Path GetRandomTempFilePath(string prefix = "")

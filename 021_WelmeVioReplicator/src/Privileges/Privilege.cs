@@ -53,6 +53,16 @@ namespace WelmeVio.Replicator.Privileges
             this.privilegeName = privilegeName;
         }
 
+        /// <summary>
+        /// Enables the named privilege of this process until the returned object is disposed.
+        /// </summary>
+        public static Privilege EnablePrivilegeForProcess(string privilegeName)
+        {
+            Privilege privilege = new Privilege(privilegeName);
+            privilege.Enable();
+            return privilege;
+        }
+
         public void Enable()
         {
             try
