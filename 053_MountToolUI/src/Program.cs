@@ -44,7 +44,7 @@ namespace MountToolUI
 			{
 				// Logging is wrapped so that a failure while logging cannot stop the rest of the
 				// handling.
-				WelmeVio.Logging.EventLog.LogError(ErrorLevel.Important, "exceptions", "401", "possible exception being handled", exception);
+				WelmeVio.Logging.EventLog.LogError(ErrorLevel.High, "exceptions", "401", "possible exception being handled", exception);
 			}
 			catch { }
 
@@ -107,7 +107,7 @@ namespace MountToolUI
 		{
 			// The licence is checked before system compatibility, so an unlicensed run never
 			// reaches IncompatibleForm.
-			if(!LicenseEnsurerFactory.Create().EnsureLicensedWithUI(BACapabilities.MountToolUi, null))
+			if(!LicenseEnsurerFactory.Create().EnsureLicensedWithUI(BACapabilities.ImagingNtbackup, null))
 			{
 				return (Form)null;
 			}
