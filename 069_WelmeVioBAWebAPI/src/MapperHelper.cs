@@ -76,7 +76,7 @@ namespace WelmeVio.BA.WebAPI
 
             // The history cache must be filled before the sample summaries below are taken from
             // it.
-            HistoryCache.Instance.RefreshMe(WelmeVio.BA.Poller.RefreshOptions.OnlyRefreshIfActive);
+            HistoryCache.Instance.RefreshMe(WelmeVio.BA.Poller.RefreshOptions.WaitForRefreshToComplete);
 
             var initializeAutomapperEarly = ConfigHelper.GetPropertyAsBool("", "InitializeAutomapperEarly", true);
 

@@ -70,7 +70,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 // The history cache is refreshed on every call, wiping its poll memory, so the
                 // summaries reflect the latest completed runs at the cost of extra work per
                 // request.
-                HistoryCache.Instance.RefreshMe(RefreshOptions.WipePollMemoryCache);
+                HistoryCache.Instance.RefreshMe(RefreshOptions.WaitForRefreshToComplete);
                 var summaries = HistoryCache.Instance.GetSummaries()
                                             .ToList()
                                             .OrderByDescending(backupExecutionSummary => backupExecutionSummary.StartDateTime)

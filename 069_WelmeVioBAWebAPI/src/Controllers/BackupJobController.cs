@@ -339,7 +339,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
 
                 // The execution state is refreshed so the run-now flags set just above are visible
                 // to cache readers.
-                jobCache.RefreshJobsExecutionContent(RefreshOptions.RefreshJobs);
+                jobCache.RefreshJobsExecutionContent(RefreshOptions.WaitForRefreshToComplete);
 
                 return Ok(new BackupJobRun() { ExecutionKey = executionKey });
             }
@@ -531,7 +531,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                                     //
 
                                     // Load jobs from the database. JobCache is not updated when a job is created.
-                                    JobCache.Instance.RefreshJobsContent(RefreshOptions.RefreshJobs);
+                                    JobCache.Instance.RefreshJobsContent(RefreshOptions.WaitForRefreshToComplete);
 
                                     // Clone to get a new instance. We must not return back a job object that is cached.
                                     WelmeVio.BA.BackupJobs.BackupJob cachedJob = JobCache.Instance.GetJobByKey(job.Key);

@@ -18,7 +18,7 @@ namespace WelmeVio.BA.WebAPI.Filters
             // response leave the cache untouched.
             if (statusCode.HasValue && (statusCode.Value == HttpStatusCode.Created || statusCode.Value == HttpStatusCode.OK))
             {
-                JobCache.Instance.RefreshJobsContent( RefreshOptions.RefreshAllJobsCache);
+                JobCache.Instance.RefreshJobsContent( RefreshOptions.WaitForRefreshToComplete);
             }
         }
 

@@ -94,7 +94,7 @@ namespace WelmeVio.BA.WebAPI.SignalR
             // refreshed before clients hear of the change.
             if (modelActivity.Status >= OperationStatus.Completed)
             {
-                HistoryCache.Instance.RefreshMe( RefreshOptions.RefreshAllJobsCache);
+                HistoryCache.Instance.RefreshMe( RefreshOptions.WaitForRefreshToComplete);
             }
             NotifyClients(ActivityNotificationTypes.StatusChanged, modelActivity);
         }

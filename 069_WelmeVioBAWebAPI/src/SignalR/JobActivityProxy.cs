@@ -126,7 +126,7 @@ namespace WelmeVio.BA.WebAPI.SignalR
 					EventLog.LogDebug("JobActivityProxy.OnJobContentUpdated", "Refreshing history cache");
 					// The refresh is asynchronous, so the re-read just after may still return the
 					// old summaries.
-					HistoryCache.Instance.RefreshMe(RefreshOptions.Async);
+					HistoryCache.Instance.RefreshMe(RefreshOptions.NoWait);
 
 					backupExecutionActivities = HistoryCache.Instance.GetSummaries().ToList();
 

@@ -53,13 +53,13 @@ namespace WelmeVio.BA.WebAPI.SignalR
 			// Change types other than these three send nothing.
 			switch (listChangedEventArgs.ChangeType)
 			{
-				case DataListChangeType.AddedItem:
+				case DataListChangeType.ItemAdded:
 					NotifyClients(JobNotificationTypes.JobCreated, jobs);
 					break;
-				case DataListChangeType.ChangedItem:
+				case DataListChangeType.ItemChanged:
 					NotifyClients(JobNotificationTypes.JobModified, jobs);
 					break;
-				case DataListChangeType.DeletedItem:
+				case DataListChangeType.ItemDeleted:
 					NotifyClients(JobNotificationTypes.JobDeleted, jobs);
 					break;
 			}
