@@ -159,10 +159,8 @@ namespace WelmeVio.BA.BackupEngines.MSSQL
 			{
 				if (skip)
 				{
-					check.Start();
-					check.End(ActivityStatus.Skipped);
-					backup.Start();
-					backup.End(ActivityStatus.Skipped);
+					check.Skip();
+					backup.Skip();
 					return;
 				}
 

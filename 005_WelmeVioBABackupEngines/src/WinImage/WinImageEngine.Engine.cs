@@ -479,8 +479,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             Activity activity = root["StepCheckDestination"];
             if (stepCommand == StepCommand.SkipStep)
             {
-                activity.Start();
-                activity.End(ActivityStatus.Skipped);
+                activity.Skip();
                 this.LogMethodEnd(true);
                 return true;
             }
@@ -514,8 +513,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             Activity activity = root["StepPerformBackup"];
             if (stepCommand == StepCommand.SkipStep)
             {
-                activity.Start();
-                activity.End(ActivityStatus.Skipped);
+                activity.Skip();
                 this.LogMethodEnd(true);
                 return true;
             }
