@@ -237,7 +237,7 @@ namespace WelmeVio.FileCatalogue
 
 		public IEnumerable<Path> CSVPaths { get; set; }
 
-		public BackupSummary BackupSummary { get { return backupSummary; } }
+		public BackupSummary BackupSummary { get { return backupSummary; } set { backupSummary = value; } }
 
 		public IBackupDestinationForFileCatalogues BackupDestination { get { return backupDestination; } }
 

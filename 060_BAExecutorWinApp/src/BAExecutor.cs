@@ -38,6 +38,7 @@ using WelmeVio.BA.Executor;
 using EventLog = WelmeVio.Logging.EventLog;
 using Executor = WelmeVio.BA.Executor.Executor;
 using BackupJob = WelmeVio.BA.BackupJobs.BackupJob;
+using BackupDestination = WelmeVio.BA.BackupDestinations.BackupDestination;
 
 namespace BAExecutorWinApp
 {

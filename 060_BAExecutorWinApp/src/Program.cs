@@ -60,7 +60,14 @@ namespace BAExecutorWinApp
         [STAThread]
         static void Main(string[] args)
         {
-            ComSecurity.InitializeSecurity();
+            try
+            {
+                ComSecurity.InitializeSecurity();
+            }
+            catch (DllNotFoundException)
+            {
+                // COM (ole32) exists only on Windows; elsewhere the executor runs without it.
+            }
 
             ExecutorArgs executorArgs = null;
             try
@@ -68,7 +75,7 @@ namespace BAExecutorWinApp
                 // Attaching to the parent console lets the usage text and errors from this Windows
                 // Forms process reach the shell that started it; FreeConsole in the finally block
                 // detaches on every exit path.
-                WelmeVio.IO.Kernel32Native.AttachConsole(UInt32.MaxValue); // Attaches to the parent process's console
+                try { WelmeVio.IO.Kernel32Native.AttachConsole(UInt32.MaxValue); } catch (EntryPointNotFoundException) { } // Attaches to the parent process's console (Windows only; elsewhere the output reaches it already)
 
                 if (args.Length == 0)
                     throw new ArgumentException("Not enough arguments.");
@@ -176,7 +183,7 @@ namespace BAExecutorWinApp
             }
             finally
             {
-                WelmeVio.IO.Kernel32Native.FreeConsole();
+                try { WelmeVio.IO.Kernel32Native.FreeConsole(); } catch (EntryPointNotFoundException) { }
             }
         }
 

@@ -93,7 +93,7 @@ namespace WelmeVio.BA.WebAPI.Helpers
 				// summary's stored destination, so summaries do not share one destination object.
 				var backupDestination = SettingsBase.CloneLocal((BackupDestination) backupsLocation);
 				backupDestination.Assign((BackupDestination) backupSummary.BackupDestination);
-				backupSummary.BackupDestination = backupDestination;
+				backupSummary.SetBackupDestination(backupDestination);
 				if (backupSummary.IsCatalogueEncrypted)
 				{
 					// Encrypted catalogues get a prompter that always returns null, so no password
@@ -152,6 +152,16 @@ namespace WelmeVio.BA.WebAPI.Helpers
 			{
 				throw new Exception(lsLocateBackupErrorInvalidCredentials.FormatWith(destinationPath), ex);
 			}
+		}
+
+		/// <summary>
+		/// Registers the discovered folder's cache and reads the summaries there, so that
+		/// DiscoveredBackupSummariesCache (and the all-catalogues cache) find them in a process that
+		/// did not discover them itself.
+		/// </summary>
+		public void PopulateDiscoveredBackupSummariesCache()
+		{
+			BackupSummaryCache.GetCacheForDirectory(DiscoveredCataloguesDirectory, true).Refresh();
 		}
 
 		public IBackupSummaryCache DiscoveredBackupSummariesCache

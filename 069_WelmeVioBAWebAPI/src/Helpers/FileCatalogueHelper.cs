@@ -96,7 +96,7 @@ namespace WelmeVio.BA.WebAPI.Helpers
 			if (backupSummary != null && catalogue != null)
 			{
 				catalogue.BackupSummary = backupSummary;
-				catalogue.BackupDestination = backupSummary.BackupDestination;
+				catalogue.SetBackupDestination(backupSummary.BackupDestination);
 			}
 
 			// Populate VSS meta-data
@@ -106,7 +106,7 @@ namespace WelmeVio.BA.WebAPI.Helpers
 			{
 				VssFactory.GetMetadataOptions getMetadataOptions = new VssFactory.GetMetadataOptions();
 				writerMetadataCollection = VssFactory.GetBackedUpMetadata(catalogue, getMetadataOptions);
-				FileCatalogueCache.Instance.AddOrUpdateVssMetadata(catalogueId, writerMetadataCollection);
+				FileCatalogueCache.Instance.AddOrUpdateVssMetadata(catalogueId, writerMetadataCollection, catalogue);
 			}
 
 			if (traverser == null)
