@@ -279,7 +279,9 @@ namespace WelmeVio.Serialization
 			}
 			if (typeof(IList).IsAssignableFrom(type))
 			{
-				IList list = (IList)Activator.CreateInstance(type, true);
+				// A wrapper such as ArrayList.Synchronized's has no constructor of its own: the declared list type is made.
+				bool constructible = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+				IList list = (IList)Activator.CreateInstance(constructible ? type : declaredType, true);
 				Type[] argTypes = GetGenericArguments(type, typeof(IList<>));
 				foreach (XmlElement item in ChildElements(element))
 					list.Add(ReadValue(item, argTypes == null ? typeof(object) : argTypes[0], null, false));

@@ -53,10 +53,20 @@ namespace WelmeVio.ServiceProcess
             return LocalizedEnums.ToString(type);
         }
 
-        /// <summary>Whether a service of that name is installed on this machine.</summary>
+        /// <summary>
+        /// Whether a service of that name is installed on this machine; where there is no service
+        /// control manager to list them (Mono off Windows), none is.
+        /// </summary>
         public static bool IsServiceInstalled(string serviceName)
         {
-            return ServiceController.GetServices().Any(s => string.Equals(s.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase));
+            try
+            {
+                return ServiceController.GetServices().Any(s => string.Equals(s.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase));
+            }
+            catch (NotImplementedException)
+            {
+                return false;
+            }
         }
 
         public static bool IsServiceDisabled(string serviceName)
