@@ -85,11 +85,14 @@ namespace WelmeVio.Restore
         /// </summary>
         protected Path makeRelativePath(Path originalPath)
         {
-            string relativePath = originalPath.LogicalPath
+            // The volume's own name (C: gives C, a root of / none), then the path below the volume.
+            string volume = originalPath.VolumeRoot.LogicalPath
                 .Replace(System.IO.Path.VolumeSeparatorChar.ToString(), string.Empty)
                 .Replace(@"?\", string.Empty)
-                .Replace(@"\\", string.Empty);
-            return Path.FromRelativePath(relativePath.TrimStart('\\'));
+                .Replace(@"\\", string.Empty)
+                .Trim('\\');
+            Path relativePath = originalPath.PathWithoutVolumeRoot;
+            return volume.Length == 0 ? relativePath : Path.FromRelativePath(volume).ApplyRelative(relativePath);
         }
 
         /// <summary>

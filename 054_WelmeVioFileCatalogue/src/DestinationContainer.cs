@@ -83,7 +83,8 @@ namespace WelmeVio.FileCatalogue
 		{
 			get
 			{
-				return Path.Combine( BasicPreferences.GetInstance().TempPath, fileName + ".config" );
+				// The file the settings store keeps this section in (in the temp folder).
+				return GetFileName( GetType(), FieldSetType.Normal, fileName );
 			}
 		}
 

@@ -48,6 +48,7 @@ namespace WelmeVio.FileCatalogue
 		const string CSVPathsEntry = "csvpaths.txt";
 		const string RsyncryptoKeysFolder = "RsyncryptoKeys/";
 		const string RsyncObfuscationEntry = "rsyncobfuscation.txt";
+		const string DestinationContainerEntry = "JobDestinationForCatalogue.config";
 
 		/// <summary>The catalogue name of a mirror backup, which has no backup folder name of its own.</summary>
 		public const string Mirror_Name = "Mirror";
@@ -250,7 +251,7 @@ namespace WelmeVio.FileCatalogue
 		{
 			backupDestination = container.Destination;
 			container.SaveToFile();
-			CopyFileToCatalogue(Path.FromString(container.FilePath));
+			CopyFileToCatalogue(Path.FromString(container.FilePath), Path.FromRelativePath(container.FileName));
 		}
 
 		public BackupLocationInfo BackupLocationInfo
@@ -557,6 +558,16 @@ namespace WelmeVio.FileCatalogue
 			VolumeMountPointTable = Maybe<VolumeMountPointTable>.Nothing;
 			isOpen = true;
 			Reset();
+			// The backup's destination, as SetDestinationContainer stored it (unless one was set).
+			byte[] destinationEntry;
+			if (backupDestination == null && entries.TryGetValue(DestinationContainerEntry, out destinationEntry))
+			{
+				string folder = System.IO.Path.Combine(BasicPreferences.GetInstance().TempPath, Guid.NewGuid().ToString());
+				Directory.CreateDirectory(folder);
+				File.WriteAllBytes(System.IO.Path.Combine(folder, DestinationContainerEntry), destinationEntry);
+				backupDestination = new DestinationContainer(folder).Destination;
+				Directory.Delete(folder, true);
+			}
 			backupSummary = BackupSummary.FromFileCatalogue(this).FromMaybe(null);
 			return true;
 		}

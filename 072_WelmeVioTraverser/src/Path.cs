@@ -186,7 +186,8 @@ namespace WelmeVio.Traverser
 				return FromUnc(path.Substring(2));
 			if (IsDriveSpec(path))
 				return Rooted(RootKind.Drive, char.ToUpperInvariant(path[0]) + ":", path.Substring(2));
-			if (path[0] == '/' || path[0] == System.IO.Path.DirectorySeparatorChar)
+			// where / is the separator, a path written with Windows separators (\tmp\x) is rooted there too
+			if (path[0] == '/' || path[0] == System.IO.Path.DirectorySeparatorChar || (path[0] == '\\' && System.IO.Path.DirectorySeparatorChar == '/'))
 				return Rooted(RootKind.Unix, "/", path);
 			return new Path(RootKind.None, string.Empty, true, ToComponents(Split(path)));
 		}

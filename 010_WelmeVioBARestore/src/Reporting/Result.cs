@@ -13,7 +13,8 @@ namespace WelmeVio.BA.Restore.Reporting
     [Serializable]
     public class Result
     {
-        ResultImagesType resultType = ResultImagesType.None;
+        // A new result is a pass (a check that finds nothing wrong returns it as it is).
+        ResultImagesType resultType = ResultImagesType.Check;
 
         public Result()
         {

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using WelmeVio.BA.BackupDestinations.Fixed;
+using WelmeVio.Collections;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.Restore.RestoreObjects;
+using WelmeVio.FileCatalogue;
+using WelmeVio.FileCatalogue.BackupManagement;
+using WelmeVio.FileCatalogue.Searchable;
+using WelmeVio.Functional;
+using WelmeVio.Preferences;
+using WelmeVio.Replicator;
+using WelmeVio.Restore;
+using WelmeVio.Restore.RestoreDestination;
+using WelmeVio.Restore.Search;
+using WelmeVio.Tests.SettingsTests;
+using WelmeVio.Traverser;
+using WelmeVio.Traverser.BackupSelections;
+using Xunit;
+using Path = WelmeVio.Traverser.Path;
+using File = System.IO.File;
+
+namespace WelmeVio.Tests.Restore
+{
+	/// <summary>
+	/// A restore as the restore console runs it: a backup of the file copy engine is searched,
+	/// the files found are picked into a restore object (RestoreSelections over the backup's
+	/// catalogue), and the restorer the factory picks puts them back in place or in another folder.
+	/// </summary>
+	[Collection("Settings directory")]
+	public class RestoreTests : IDisposable
+	{
+		private readonly string m_root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "welmevio-restore-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_source;
+		private readonly string m_target;
+		private const string JobKey = "restorejob";
+		private const string BackupName = "Backup 1";
+
+		public RestoreTests(SettingsDirectory directory)
+		{
+			// As the console starts: every part registers what it offers (the restorer factories too).
+			ExceptionCatchingProgram.DefaultPreInitialize();
+			m_source = System.IO.Path.Combine(m_root, "data");
+			m_target = System.IO.Path.Combine(m_root, "backups");
+			foreach (var file in new[] { "report.txt", "notes.txt", "sub/plan.txt" })
+			{
+				string full = System.IO.Path.Combine(m_source, file);
+				Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
+				File.WriteAllText(full, "contents of " + file);
+			}
+			Directory.CreateDirectory(m_target);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(m_root, true);
+		}
+
+		/// <summary>
+		/// Backs the source folder up as the file copy engine does (FileCopyEngine.Instructions):
+		/// the replicator copies the volume under its full path into the backup folder and builds
+		/// the catalogue the instructions describe; returns the catalogue's path.
+		/// </summary>
+		private Path BackUp(LocalDirectoryForDirectory destination)
+		{
+			Path source = Path.FromString(m_source);
+			Path backupRoot = Path.FromString(m_target) / (Path.Component)BackupName;
+			var bi = new FileCatalogueBuilder.Instructions();
+			bi.CatalogueName = BackupName;
+			bi.CatalogueDirectory = Path.FromString(BasicPreferences.GetInstance().CataloguesPath) / (Path.Component)JobKey;
+			bi.Medium = WelmeVio.FileCatalogue.FileCatalogue.MediumType.Local;
+			bi.BackupFileName = new Path.Component(BackupName);
+			bi.BackupPath = Maybe<ICygwinPath>.Just(backupRoot);
+			bi.BackupCatalogueDirectory = Maybe<ICygwinPath>.Just(Path.FromString(m_target) / (Path.Component)".catalogues");
+			bi.IsDestinationCatalogueIgnored = Maybe<bool>.Just(true);
+			bi.DestinationContainer = Maybe<DestinationContainer>.Just(new DestinationContainer(destination, new List<ReplaceableVariable>()));
+			bi.JobId = Maybe<string>.Just(JobKey);
+			bi.Label = Maybe<string>.Just(BackupName);
+			bi.JobName = Maybe<string>.Just("Documents");
+			bi.ComputerName = Maybe<string>.Just(Environment.MachineName);
+			bi.MachineName = Maybe<string>.Just(Environment.MachineName);
+			bi.JobRunTime = Maybe<DateTime>.Just(DateTime.UtcNow);
+			bi.SelectedPaths = Maybe<IEnumerable<Path>>.Just(new[] { source });
+			bi.ExecutionKey = "restoreexecution";
+
+			// The job's selections filter the walk of the source volume, copied under its full path.
+			var selections = new FileSelections();
+			selections.AddSelection(new FileSelection(m_source, true, true));
+			var options = new Options();
+			options.Selections = selections;
+			options.UseVSS = false;
+			var replicator = new TreeReplicator(options);
+			replicator.FileCatalogueBuilderInstructions = bi;
+			Path volume = source.VolumeRoot;
+			string relative = volume.LogicalPath.Replace(System.IO.Path.VolumeSeparatorChar.ToString(), string.Empty).Replace(@"?\", string.Empty).Replace(@"\\", string.Empty);
+			replicator.Add(volume, backupRoot.ApplyRelative(Path.FromRelativePath(relative)));
+			replicator.Replicate(false);
+			return bi.CataloguePath;
+		}
+
+		/// <summary>
+		/// Searches the backup's catalogue for the name as the console's search does (an index
+		/// built beside the catalogue) and gives the path of each file found.
+		/// </summary>
+		private static Path[] Search(Path cataloguePath, string name)
+		{
+			BackupSummary summary = BackupSummary.FromFileCatalogue(cataloguePath).FromMaybe(null);
+			Assert.NotNull(summary);
+			var searcher = new SearchInBackupsViaIndexes(new SearchQuery(new List<BackupSummary> { summary }, name, 100));
+			searcher.Run();
+			for (int i = 0; i < 300 && !searcher.Completed; i++)
+				Thread.Sleep(100);
+			Assert.True(searcher.Completed);
+			Assert.Null(searcher.Exception);
+			var found = searcher.Results.Single();
+			Assert.Null(found.Exception);
+			return found.FoundObjects.Select(o => Path.FromString(o.Path) / (Path.Component)o.Name).ToArray();
+		}
+
+		[Fact]
+		public void FilesFoundInAFileCopyBackupArePickedAndRestoredToAnotherFolderAndInPlace()
+		{
+			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = m_target;
+			Path cataloguePath = BackUp(destination);
+
+			Path[] found = Search(cataloguePath, "report*");
+			Assert.Equal(new[] { System.IO.Path.Combine(m_source, "report.txt") }, found.Select(p => p.LogicalPath));
+
+			// To another folder: only the picked file, under its volume's folder and full path.
+			string alternate = System.IO.Path.Combine(m_root, "elsewhere");
+			RestoreObject restore = Pick(cataloguePath, found);
+			restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(alternate));
+			var restored = new List<string>();
+			restore.fileRestored += (path, size) => restored.Add(path.LogicalPath);
+			restore.Restore();
+			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
+			string copy = System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt");
+			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
+			Assert.Equal("contents of report.txt", File.ReadAllText(copy));
+			Assert.Equal(new[] { copy }, restored);
+
+			// In place: the changed file gets the backed-up contents back, the others stay as they are.
+			string original = System.IO.Path.Combine(m_source, "report.txt");
+			File.WriteAllText(original, "changed");
+			File.WriteAllText(System.IO.Path.Combine(m_source, "notes.txt"), "changed too");
+			restore = Pick(cataloguePath, found);
+			restore.Restore();
+			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
+			Assert.Equal("contents of report.txt", File.ReadAllText(original));
+			Assert.Equal("changed too", File.ReadAllText(System.IO.Path.Combine(m_source, "notes.txt")));
+		}
+
+		[Fact]
+		public void ARestoreIntoAFolderThatCannotBeMadeFails()
+		{
+			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = m_target;
+			Path cataloguePath = BackUp(destination);
+
+			// Under a plain file no folder can be made (the tests run as root, who may write anywhere).
+			string file = System.IO.Path.Combine(m_root, "file");
+			File.WriteAllText(file, "x");
+			RestoreObject restore = Pick(cataloguePath, Path.FromString(System.IO.Path.Combine(m_source, "sub", "plan.txt")));
+			restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(System.IO.Path.Combine(file, "restored")));
+			var failed = new List<string>();
+			var report = new List<string>();
+			restore.fileRestoreFailed += (path, error) => failed.Add(path.LogicalPath);
+			restore.reportItem += (sender, e) => report.Add(e.String1);
+			restore.Restore();
+
+			// The replicator can't make the folder: the path is reported as failed and the
+			// restore ends as failed with the exception in its report.
+			Assert.Equal(TreeReplicator.TaskOutcome.Failed, restore.Result);
+			Assert.Equal(new[] { file }, failed);
+			Assert.Contains(report, line => line.StartsWith("Restore failed with exception"));
+			Assert.Equal("x", File.ReadAllText(file));
+		}
+
+		private static RestoreObject Pick(Path cataloguePath, params Path[] paths)
+		{
+			var prompter = new CachingPasswordPrompter<CatalogueID>(new WelmeVio.Restore.Passwords.CataloguePasswordPrompter());
+			var traverser = new FileCatalogueTraverser(cataloguePath.FileName.Name.Replace(".bac", string.Empty), cataloguePath.Parent, prompter);
+			var selections = new FileSelections();
+			foreach (Path path in paths)
+				selections.AddSelection(new FileSelection(path.LogicalPath, true, false));
+			return new RestoreObject(new RestoreSelections(traverser, selections), prompter);
+		}
+	}
+}
