@@ -21,6 +21,7 @@ namespace WelmeVio.Windows.Forms.Wizard
 	public class WizardControl : UserControl
 	{
 		protected List<WizardStep> stepList = new List<WizardStep>();
+		readonly HashSet<WizardStep> initializedSteps = new HashSet<WizardStep>();
 		protected WizardStep currentStep;
 		protected int currentStepNumber = -1;
 
@@ -183,13 +184,10 @@ namespace WelmeVio.Windows.Forms.Wizard
 		}
 
 		/// <summary>
-		/// Called once all steps are added: lets each step set itself up and shows the first
-		/// step that is not skipped.
+		/// Called once all steps are added: shows the first step that is not skipped.
 		/// </summary>
 		public void Ready()
 		{
-			foreach (WizardStep step in stepList)
-				step.WizardInitialize();
 			int first = NextShownStep(-1, 1);
 			if (first < 0)
 				return;
@@ -252,6 +250,9 @@ namespace WelmeVio.Windows.Forms.Wizard
 			}
 			currentStepNumber = stepNumber;
 			currentStep = stepList[stepNumber];
+			// a step sets itself up when it is first shown, from what the steps before it chose
+			if (initializedSteps.Add(currentStep))
+				currentStep.WizardInitialize();
 			currentStep.Visible = true;
 			SetupControls(action);
 			currentStep.WizardGotFocus(action);
