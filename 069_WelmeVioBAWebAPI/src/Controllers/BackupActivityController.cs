@@ -302,7 +302,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
             var reportsProvider = BackupHistory.GetInstance();
             var htmlReportCache = new HtmlReportCache_Disk(new HtmlReportCache(reportsProvider), BasicPreferences.GetInstance());
             // returns path to the Long Report.
-            string resultPath = htmlReportCache.GetLatestCachedFileName(reportKey, HtmlReportType.LongReport);
+            string resultPath = htmlReportCache.GetLatestCachedFileName(reportKey, HtmlReportType.Unsafe);
             // A cached name can point at a file that has since been removed, so the file's
             // existence is checked as well; either failure falls through to building the report.
             if (StringHelper.IsNullOrWhiteSpace(resultPath) || !File.Exists(resultPath))
@@ -323,7 +323,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                     htmlReportCache1.GenerateHtmlReports(reportKey); // <= this is not a async method...
 
                     // returns path to the Long Report.
-                    resultPath = htmlReportCache.GetLatestCachedFileName(reportKey, HtmlReportType.LongReport);
+                    resultPath = htmlReportCache.GetLatestCachedFileName(reportKey, HtmlReportType.Unsafe);
                 }
                 if (StringHelper.IsNullOrWhiteSpace(resultPath) || !File.Exists(resultPath))
                 {

@@ -327,8 +327,8 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 IJobService jobService = JobService.Instance;
                 var ignoreRunNow = !runAsNextBackup;
                 RunNowConfiguration configuration;
-                if (!baBackupJob.Destination.BackupScheme.ConfigureRunNow(isContinuous: false,
-                    configuration: out configuration, skipScheduled: skipScheduledBackup, onlyScheduled: ignoreRunNow))
+                if (!baBackupJob.Destination.BackupScheme.ConfigureRunNow(showUI: false,
+                    runNowConfiguration: out configuration, allowSkipScheduledBackup: skipScheduledBackup, runPastBackupIfNoShowUI: ignoreRunNow))
                 {
                     return Content(HttpStatusCode.InternalServerError, OperationResult.Error(errorCode: -1, message: IsRunJobNowFailed.FormatWith(baBackupJob.Name)));
                 }
@@ -599,7 +599,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                                             // Update the dependent job's schedule.
                                             //
                                             SchOptDailySchedule parentJobSchedule = jobService.GetJobSchedule(parentBackupJob);
-                                            jobService.UpdateDependentJobSchedule(parentJobSchedule, job);
+                                            jobService.UpdateDependentJobSchedule(parentJobSchedule, parentJobSchedule, job);
                                         }
                                     }
                                 }
@@ -975,10 +975,10 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 }
                 else
                 {
-                    // backupAppId is passed as an empty string.
-                    updatedJobEncryptedDestinationWithPasswordChange.ChangeEncryptionPassword(progress: progress, backupAppId: "",
-                        currentEncryptionPassword: originalJobEncryptedDestination.EncryptionPassword,
-                        newEncryptionPassword2: updatedJobEncryptedDestination.EncryptionPassword);
+                    // The backup base directory is passed as an empty string.
+                    updatedJobEncryptedDestinationWithPasswordChange.ChangeEncryptionPassword(progress: progress, backupBaseDir: "",
+                        oldPassword: originalJobEncryptedDestination.EncryptionPassword,
+                        newPassword: updatedJobEncryptedDestination.EncryptionPassword);
                     return true;
 
                 }

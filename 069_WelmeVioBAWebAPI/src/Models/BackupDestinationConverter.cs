@@ -31,13 +31,13 @@ namespace WelmeVio.BA.WebAPI.Models
 					case DestinationType.LocalDirectory:
 						destination = new Destinations.LocalDirectory();
 						break;
-					case DestinationType.AmazonS3:
+					case DestinationType.Cloud_AWS:
 						destination = new Destinations.AmazonS3Destination();
 						break;
-					case DestinationType.AzureBlobStorage:
+					case DestinationType.Cloud_Azure:
 						destination = new Destinations.AzureBlobStorageDestination();
 						break;
-					case DestinationType.WebDAV:
+					case DestinationType.Cloud_WebDAV:
 						destination = new Destinations.WebDAVDestination();
 						break;
 				}

@@ -158,31 +158,31 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         {
             bool filterMatch = false;
             // Allow LocalDestination, AmazonS3Destination, AzureBlobStorageDestination, and WebDAVDestination.
-            if (context.BackupEngineType == BackupEngineType.Duplicati2)
+            if (context.BackupEngineType == BackupEngineType.CloudCityEngine)
             {
                 // Both the DTO's DestinationType and the candidate mapped type must agree. A DTO
                 // marked LocalDestination therefore resolves only to LocalDirectoryDestination for
                 // this engine.
                 filterMatch = (
-                    (mappingDestinationType == typeof(LocalDirectoryDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.LocalDestination) ||
-                    (mappingDestinationType == typeof(AmazonS3Destination) && sourceObject.DestinationType == BackupDestinations.DestinationType.AwsS3Destination) ||
-                    (mappingDestinationType == typeof(AzureBlobStorageDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.AzureBlobStorageDestination) ||
-                    (mappingDestinationType == typeof(WebDAVDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.GenericWebDav));
+                    (mappingDestinationType == typeof(LocalDirectoryDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.LocalDirectory) ||
+                    (mappingDestinationType == typeof(AmazonS3Destination) && sourceObject.DestinationType == BackupDestinations.DestinationType.Cloud_AWS) ||
+                    (mappingDestinationType == typeof(AzureBlobStorageDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.Cloud_Azure) ||
+                    (mappingDestinationType == typeof(WebDAVDestination) && sourceObject.DestinationType == BackupDestinations.DestinationType.Cloud_WebDAV));
             }
             else if (context.BackupEngineType == BackupEngineType.LazarusEngine)
             {
                 // For this engine a local destination maps only to LocalDriveForLazarus and a UNC
                 // path only to NASForLazarus. Other destination types give no match.
                 filterMatch = (
-                    (sourceObject.DestinationType == DestinationType.LocalDestination) && (mappingDestinationType == typeof(Lazarus.LazarusEngine.BackupDestinations.LocalDriveForLazarus))
+                    (sourceObject.DestinationType == DestinationType.LocalDirectory) && (mappingDestinationType == typeof(Lazarus.LazarusEngine.BackupDestinations.LocalDriveForLazarus))
                     ||
-                    (sourceObject.DestinationType == DestinationType.UncPath) && (mappingDestinationType == typeof(Lazarus.LazarusEngine.BackupDestinations.NASForLazarus))
+                    (sourceObject.DestinationType == DestinationType.NAS) && (mappingDestinationType == typeof(Lazarus.LazarusEngine.BackupDestinations.NASForLazarus))
                     );
             }
             else if (context.BackupEngineType == BackupEngineType.CryptoScannerEngine)
             {
                 filterMatch = (
-                    (sourceObject.DestinationType == DestinationType.LocalDestination) && (mappingDestinationType == typeof(WelmeVio.BA.BackupEngines.CryptoSafeGuard.CryptoSafeGuardDestination))
+                    (sourceObject.DestinationType == DestinationType.LocalDirectory) && (mappingDestinationType == typeof(WelmeVio.BA.BackupEngines.CryptoSafeGuard.CryptoSafeGuardDestination))
                     );
             }
             return filterMatch;

@@ -82,10 +82,10 @@ namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
         /// </summary>
         private static readonly System.Collections.Generic.Dictionary<SmsErrorCode, HttpStatusCode> ErrorToStatusDict = new System.Collections.Generic.Dictionary<SmsErrorCode, HttpStatusCode>()
         {
-            { SmsErrorCode.WrongCredentials, HttpStatusCode.Unauthorized },
-            { SmsErrorCode.WrongPhoneNumber, HttpStatusCode.BadRequest },
-            { SmsErrorCode.NoCredit, HttpStatusCode.Forbidden },
-            { SmsErrorCode.TooFast, HttpStatusCodeTooManyRequests },
+            { SmsErrorCode.ApiUnauthorised, HttpStatusCode.Unauthorized },
+            { SmsErrorCode.SmsInvalidNumber, HttpStatusCode.BadRequest },
+            { SmsErrorCode.SmsNoCredit, HttpStatusCode.Forbidden },
+            { SmsErrorCode.ApiLimitExceeded, HttpStatusCodeTooManyRequests },
         };
     }
 }
