@@ -21,6 +21,9 @@ public class CloudFileProviderWithRetry : DecoratedProvider
 		_retrier = retrier;
 	}
 
+	/// <summary>Each retry the retrier makes, as CloudTest logs them.</summary>
+	public IObservable<RetryEventArgs> RetryObservable => _retrier.RetryObservable;
+
 	public CloudFileProviderWithRetry(ICloudFileProviderAsync provider, int numTries, TimeSpan initialRetryInterval, double retryBackoffMultiplier, TimeSpan retryTimeout)
 		: this(provider, new Retrier<RetryableCloudException>(numTries, initialRetryInterval, retryBackoffMultiplier, retryTimeout))
 	{

@@ -30,6 +30,7 @@ using System.Collections.Concurrent;
 using System.Xml.Linq;
 using System.Reflection;
 using Path = WelmeVio.Traverser.Path;
+using Options = WelmeVio.CloudDirectories.Options;
 
 namespace CloudTest
 {
@@ -459,10 +460,8 @@ namespace CloudTest
                     Console.WriteLine("Starting directory {0}", e.TransferStats.Path);
                 };
                 manager.Progress.FolderStatsRemoved += (sender, e) => Console.WriteLine("Finished directory {0}", e.TransferStats.Path);
-                // An empty handler: VSS writer failures are ignored for this command.
-                manager.VssWriterFailureHandler = vssWriterFailure => {
-                };
-                await manager.CreateNewFullBackup(getBackupIdentifier(backupName), sourceDir, cancellationToken);
+                await manager.CreateBackup(getBackupIdentifier(backupName), new[] { new FilesystemTraverser(sourceDir) }, new Dictionary<string, IFileUpdateIdProvider>(),
+                    p => p, p => p, new Dictionary<string, string>(), cancellationToken);
                 var stats = manager.Progress.Stats;
                 Console.WriteLine("Total files: {0}", stats.TotalFiles);
                 Console.WriteLine("Total chunks: {0}", stats.TotalChunks);
@@ -515,8 +514,8 @@ namespace CloudTest
                 // Deleting a backup is followed by syncing the root id and a garbage collection,
                 // so chunks no longer referenced are removed in the same command.
                 await manager.DeleteBackup(getBackupIdentifier(backupName), cancellationToken);
-                await manager.SyncRootIdWithCloud(cancellationToken, force: false, useCloudSyncPolicy: false);
-                await manager.GarbageCollect(cancellationToken);
+                await manager.SyncRootIdWithCloud(cancellationToken);
+                await manager.GarbageCollect(cancellationToken, TimeSpan.Zero);
             }
         }
 
@@ -735,7 +734,7 @@ namespace CloudTest
         {
             using (var manager = await getCloudBackupManager(provider, containerName, password, cancellationToken))
             {
-                await manager.GarbageCollect(cancellationToken);
+                await manager.GarbageCollect(cancellationToken, TimeSpan.Zero);
             }
         }
 
@@ -776,7 +775,7 @@ namespace CloudTest
             var provider = getRetryProvider(providerName) as ICloudFileProviderAsync;
             // A negative count means the provider could not report one, and it is printed as
             // "Unknown".
-            await provider.ListContainerPropertiesAsync(cancellationToken, p => Console.WriteLine("{0}\t{1}\t{2}", p.Count >= 0 ? p.Count.ToString() : "Unknown", SimpleByteSizeFormatter.FormatSize(p.Size), p.Name));
+            await CloudHelper.ListContainerPropertiesAsync(provider, cancellationToken, p => Console.WriteLine("{0}\t{1}\t{2}", p.Count >= 0 ? p.Count.ToString() : "Unknown", SimpleByteSizeFormatter.FormatSize(p.Size), p.Name));
         }
 
         private async Task ListBackupProperties(string provider, string containerName, string backupName, string password, CancellationToken cancellationToken)
@@ -1007,8 +1006,8 @@ namespace CloudTest
             var container = await cloudFileProviderAsync.CreateContainerAsync(containerName, cancellationToken);
             var options = new Options(
                 OptionsContext.Backup,
-                allowMultipleBackupNames: false,
-                verifyBackup: false);
+                false,
+                false);
 
             var factory = new CloudBackupManagerFactory();
             var o = Observer.Create<string>(s => Console.WriteLine(DateTimeEx.UtcNow + "\t" + s));
