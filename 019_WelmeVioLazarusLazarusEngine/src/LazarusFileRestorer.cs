@@ -108,7 +108,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
         {
             get
             {
-                return LazarusEngineHelper.GetBackupBaseDirectory(((IBackupDestinationWithDestinationPath)Catalogue.BackupDestination.InnerDestination).GetDestinationWithBackupSubFolder(), Catalogue);
+                return LazarusEngineHelper.GetBackupBaseDirectory(BackupDestination.GetDestinationWithBackupSubFolder((IBackupDestinationWithDestinationPath)Catalogue.BackupDestination.InnerDestination), new MachineNameJobKeyImpl(Catalogue.MachineName, Catalogue.JobID));
             }
         }
 
@@ -194,7 +194,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 
             // BitLocker is unlocked first, or the existence checks below would fail on a locked
             // destination.
-            TryUnlockBitlockerDestination();
+            UnlockBitLockerVolume(BackupRoot.VolumeRoot);
 
             if (this.BackupArtefacts != null)
             {

@@ -24,6 +24,8 @@ namespace WelmeVio.FileCatalogue
 
         public static bool IsEncryptionEnabled(this IBackupDestinationForFileCatalogues destination)
             => destination is ISupportsBackupEncryption encrtypedDest && encrtypedDest.IsEncryptionEnabled; //true when the destination is encrypted
+        public static bool IsEncryptionPasswordUnableToBeRead(this IBackupDestinationForFileCatalogues destination)
+            => destination is WelmeVio.BA.BackupDestinations.BackupDestination dest && dest.IsEncryptionPasswordUnableToBeRead;
         /// <summary>
         /// Returns false with an empty password when encryption is off or no password is set yet;
         /// callers cannot tell these two cases apart.

@@ -154,6 +154,17 @@ namespace WelmeVio.BA.BackupDestinations
         /// </summary>
         public const string BackupSubFolder = "PrineRexBackups";
 
+        /// <summary>
+        /// A copy of the destination whose path is its BackupSubFolder, where image backups keep
+        /// their machine and job folders; the destination itself is left as it is.
+        /// </summary>
+        public static IBackupDestinationWithDestinationPath GetDestinationWithBackupSubFolder(IBackupDestinationWithDestinationPath destination)
+        {
+            IBackupDestinationWithDestinationPath withSubFolder = CloneLocal(destination);
+            withSubFolder.DestinationPath = System.IO.Path.Combine(destination.DestinationPath, BackupSubFolder);
+            return withSubFolder;
+        }
+
         [Setting]
         private Guid destinationId;
 

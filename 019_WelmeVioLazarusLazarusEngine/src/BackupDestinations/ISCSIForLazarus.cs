@@ -189,9 +189,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                 throw new ApplicationException(sError);
             }
 
-            // Unlike the other calls, this one resolves the concrete CBFSManager type and not
-            // IBackupEncryptionManager, so the binding for that type must exist.
-            CBFSManager cbfsManager = NinjectKernel.Instance.Get<CBFSManager>();
+            IBackupEncryptionManager cbfsManager = NinjectKernel.Instance.Get<IBackupEncryptionManager>();
             cbfsManager.ChangeEncryptionPassword(progress, backupBaseDir, oldPassword, newPassword);
         }
 
@@ -228,7 +226,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
                 {
                     // Reports the destination path and the authentication message; if there is no
                     // authentication result, the details are left empty.
-                    throw new ApplicationException(lsFailToAccess2.FormatWith(DestinationPath, result.AuthenticationResult?.ErrorMessage ?? string.Empty));
+                    throw new ApplicationException(lsFailToAccess2.FormatWith(DestinationPath, result.ErrorMessage ?? string.Empty));
                 }
 
                 var destination = GetDestinationWithBackupSubFolder(this);

@@ -339,7 +339,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
         /// <returns></returns>
         public WelmeVio.Traverser.Path GetPathToFixupSecurity()
         {
-            return GetDestinationWithBackupSubFolder(this);
+            return WelmeVio.Traverser.Path.FromString(GetDestinationWithBackupSubFolder(this).DestinationPath);
         }
 
         public override BackupScheme[] GetBackupSchemes()
@@ -405,7 +405,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
          {
             var mountResult = connector.Connect();
             if (!mountResult.Success)
-               throw new ApplicationException(StringHelper.FormatWith(lsFailToAccess2 , DestinationPath, mountResult.AuthenticationResult?.ErrorMessage ?? string.Empty));
+               throw new ApplicationException(StringHelper.FormatWith(lsFailToAccess2 , DestinationPath, mountResult.ErrorMessage ?? string.Empty));
 
             // The test runs against the parent of the job's backup base directory.
             var path = GetDestinationWithBackupSubFolder(this).GetBackupBaseDirectory(machineNameJobKey).Parent.LogicalPath;

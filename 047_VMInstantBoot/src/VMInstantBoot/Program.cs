@@ -30,7 +30,14 @@ namespace VMInstantBoot
 
         internal static void Main(string[] args)
         {
-            ComSecurity.InitializeSecurity();
+            try
+            {
+                ComSecurity.InitializeSecurity();
+            }
+            catch (DllNotFoundException)
+            {
+                // COM (ole32) exists only on Windows; elsewhere the program runs without it.
+            }
             _args = args;
 
             var thread = new Thread(ThreadMain);
@@ -60,11 +67,9 @@ namespace VMInstantBoot
         static void Run(EncryptionHelper encryptionHelper)
         {
             var instantBooter = new InstantBooter(
-                encryptionHelper: encryptionHelper, options: Options,
-                previousBackupsCategoryItem: null, keepAllMachinesVisible: false,
-                respectConnectToServiceAtStartup: false);
+                encryptionHelper: encryptionHelper, options: Options);
 
-            var result = instantBooter.Run(CancellationToken.None, optionsFor: null);
+            var result = instantBooter.Run(CancellationToken.None, extraLogger: null);
 
             // A failed run prints nothing here. A run marked NotHandled prompts for a key unless
             // KeepRunning already keeps the window open.
@@ -184,7 +189,7 @@ namespace VMInstantBoot
 
                 if (enable)
                 {
-                    config.AppSettings.Settings["ConsoleLog.EventLevel"].Value = EventLevelView.VerboseOrWarningOrError.ToString();
+                    config.AppSettings.Settings["ConsoleLog.EventLevel"].Value = (EventLevelView.DebugVerbose | EventLevelView.Warning).ToString();
                     config.AppSettings.Settings["ConsoleLog.ErrorLevel"].Value = ErrorLevelView.All.ToString();
                 }
 

@@ -5,7 +5,7 @@ namespace WelmeVio.FileCatalogue.BackupManagement {
     /// <summary>
     /// Lookups by id or path return null when nothing matches.
     /// </summary>
-    public interface IBackupSummaryCache {
+    public interface IBackupSummaryCache : System.IDisposable {
         IEnumerable<BackupSummary> BackupSummaries { get; }
         bool CacheUniqueCataloguesOnly { get; set; }
         IEnumerable<string> CachedCatalogues { get; }

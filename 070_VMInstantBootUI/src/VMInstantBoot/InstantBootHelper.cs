@@ -9,7 +9,6 @@ using WelmeVio.Preferences;
 using WelmeVio.Runtime.Remoting;
 using WelmeVio.Settings;
 using WelmeVio.Text;
-using WelmeVio.Traverser;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -216,7 +215,7 @@ namespace VMInstantBoot
             // These flags are set after either branch, so settings and event logging always go
             // through the proxies configured above.
             SettingsBase.UseServer = true;
-            StandardEventLogEngine.UseServer = true;
+            StandardLoggingDaemonProxy.UseServer = true;
         }
 
         private static void FinalizeDaemons()

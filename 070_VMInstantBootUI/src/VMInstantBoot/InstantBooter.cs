@@ -453,7 +453,7 @@ namespace VMInstantBoot
 		                                                                                              CreateBootableImagesCallback);
 		        // A folder this method derived itself is deleted on failure. A folder named by the
 		        // user is left in place.
-		        if (result != LazarusReturnType.NoError)
+		        if (result != LazarusReturnType.LBK_OK)
 		        {
 		            if (string.IsNullOrEmpty(Options.InstantBoot))
 		            {
@@ -528,19 +528,19 @@ namespace VMInstantBoot
 			    string parentPath = string.Empty;
 			    // The false flag differs from ReparentVHDs, which passes true for the same call.
 			    LazarusReturnType result = LazarusHelper.Instance.GetParentPath(
-                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning), ref parentPath, false);
+                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning), out parentPath, false);
 				// A parent that cannot be connected is reported as a warning with its recorded
 				// path. The listing goes on.
-				if (result == LazarusReturnType.VhdErrorCouldNotConnectToParent)
+				if (result == LazarusReturnType.LBK_VHD_PARENT_IS_NOT_RESOLVED_WARNING)
 				{
                     InstantBootLogger.LogWarning(string.Format("{0}: {1}; {2}: {3}", lsFile, vhdFile, lsUnresolved, GetBackingPathForMultiString(_encryptionHelper, parentPath)));
 				}
-				else if (result == LazarusReturnType.TimeChangeBackUpNotFound)
+				else if (result == LazarusReturnType.LBK_VHD_NO_PARENT)
 				{
 					// No parent, parent path is empty
 					InstantBootLogger.LogWarning(lsNoParentFor.FormatWith(vhdFile));
 				}
-				else if (result == LazarusReturnType.NoError)
+				else if (result == LazarusReturnType.LBK_OK)
 				{
                     InstantBootLogger.Log(string.Format("{0}: {1}; {2}: {3}", lsFile, vhdFile, lsParent, GetBackingPathForMultiString(_encryptionHelper, parentPath)));
 				}
@@ -600,15 +600,15 @@ namespace VMInstantBoot
 
                 string parentPath = string.Empty;
                 LazarusReturnType lResult = LazarusHelper.Instance.GetParentPath(
-                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning), ref parentPath, true);
+                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning), out parentPath, true);
                 // Both results count as a recorded parent. Only the name of that parent is used
                 // below to find a replacement.
-                if (lResult == LazarusReturnType.VhdErrorCouldNotConnectToParent
-                    || lResult == LazarusReturnType.NoError)
+                if (lResult == LazarusReturnType.LBK_VHD_PARENT_IS_NOT_RESOLVED_WARNING
+                    || lResult == LazarusReturnType.LBK_OK)
                 {
                     InstantBootLogger.LogWarning(lsParentFoundFor.FormatWith(fileName, parentPath));
                 }
-                else if (lResult == LazarusReturnType.TimeChangeBackUpNotFound)
+                else if (lResult == LazarusReturnType.LBK_VHD_NO_PARENT)
                 {
                     InstantBootLogger.LogWarning(lsNoParentFor.FormatWith(fileName));
                     continue;
@@ -633,7 +633,7 @@ namespace VMInstantBoot
 				lResult = LazarusHelper.Instance.ReconnectParent(
                     _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, false, keepRunning), 
                     _encryptionHelper.GetPath(Options.Password, jobFolder, enb, true, keepRunning));
-				if (lResult != LazarusReturnType.NoError)
+				if (lResult != LazarusReturnType.LBK_OK)
 				{
                     return new CommandResult { ErrorMsg = lsReconnectParentFailed.FormatWith(lResult, vhdFile, enb) };
 				}
@@ -776,7 +776,7 @@ namespace VMInstantBoot
 			}
 			if (validateExeFolder)
 			{
-				string expectedExeFolder = string.Format(@"{0}\{1}", BackupsFolder, "InstantBoot");
+				string expectedExeFolder = Path.Combine(BackupsFolder, "InstantBoot");
 				if (!exeFolder.EndsWith(expectedExeFolder, ignoreCase: true, culture: null))
 				{
 					// the InstantBooter must be in an Instant Boot folder beneath the Backups folder
@@ -789,7 +789,7 @@ namespace VMInstantBoot
 
 		private bool IsSupportedEngineType(BackupEngineType type)
 		{
-			return (type == BackupEngineType.BvssStreaming) || (type == BackupEngineType.BvssStreamingNix);
+			return type == BackupEngineType.Lazarus;
 		}
 
 		private CommandResult GetBackupArtefactsForSummary(BackupSummary summary, out LazarusBackupConfig.BackupArtefacts backupArtefacts)
@@ -1007,68 +1007,68 @@ namespace VMInstantBoot
 
 			switch (info.Stage)
 			{
-				case CreateBootableImagesStage.EnsureAdminStage:
+				case CreateBootableImagesStage.CheckInputArgs:
                     string msg = lsCheckingInputArgs;
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.StartingImageProcessingStage:
+				case CreateBootableImagesStage.Processing:
                     msg = lsStartProcessingVolumes.FormatWith(info.StageInfo);
                     InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.ProcessingImageStage:
+				case CreateBootableImagesStage.ProcessImage:
 					msg = lsProcessingImage.FormatWith(info.StageInfo);
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.ProcessingImageDoneStage:
+				case CreateBootableImagesStage.ProcessingDone:
 					msg = lsProcessingImagesDone;
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.StartRegistryChangesStage:
+				case CreateBootableImagesStage.RegistryChanges:
 					msg = lsStartRegistryChanges;
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
 				// This stage reuses the "Processing image" message.
-				case CreateBootableImagesStage.ProcessingRegistryChangesStage:
+				case CreateBootableImagesStage.RegistryChangesForImage:
                     msg = lsProcessingImage.FormatWith(info.StageInfo);
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.ProcessingRegistryChangesDoneStage:
+				case CreateBootableImagesStage.RegistryChangesDone:
 					msg = lsRegistryChangesDone;
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.StartingPatchOsDiskLayoutStage:
+				case CreateBootableImagesStage.PatchOSDiskLayouts:
 					msg = lsPatchOSDiskLayouts;
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.ProcessingPatchOsDiskLayoutStage:
+				case CreateBootableImagesStage.PatchOSDiskLayout:
 					msg = lsPatchOSDiskLayout.FormatWith(info.StageInfo);
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.ProcessingPatchOsDiskLayoutDoneStage:
+				case CreateBootableImagesStage.PatchOSDiskLayoutsDone:
 					msg = lsPatchOSDiskLayoutsDone;
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);
 					break;
 
-				case CreateBootableImagesStage.DoneStage:
+				case CreateBootableImagesStage.Done:
 					msg = lsDone;
 					InstantBootLogger.Log(msg);
                     LogExtraLogger(msg);

@@ -53,6 +53,11 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 		public override string UI_DescriptionLong { get { return lsDescriptionLong; } }
 		public override string UI_DescriptionShort { get { return lsDescriptionShort; } }
 
+		// A QuikStor drive keeps no encryption settings of its own (the imaging variant strips older ones).
+		public virtual bool IsEncryptionEnabled => false;
+		public virtual bool IsEncryptionPasswordEmpty => true;
+		protected bool RemoveEncryptionSettings() => !IsEncryptionEnabled;
+
 		public override GenericMedium CreateTestGenericMedium()
 		{
 			return new QuikStorCartridge("TEST");

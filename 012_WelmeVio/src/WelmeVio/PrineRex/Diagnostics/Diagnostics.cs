@@ -34,6 +34,9 @@ namespace WelmeVio.PrineRex.Diagnostics
 			LocalizedSettings.Load(typeof(Diagnostics));
 		}
 
+		/// <summary>The volumes seen at a point of interest (the reason), to the event log for a later diagnostics file.</summary>
+		public static void CollectStorageInfo(string reason) => WelmeVio.Logging.EventLog.LogDebug("Diagnostics", reason, string.Join("; ", DriveInfo.GetDrives().Where(d => d.IsReady).Select(d => string.Format("{0} {1} {2}/{3}", d.Name, d.DriveType, d.AvailableFreeSpace, d.TotalSize))));
+
 		/// <summary>
 		/// Whether the last request compiled a diagnostics file (at DiagnosticFilePath).
 		/// </summary>
