@@ -4,7 +4,11 @@ using System.Linq;
 using System.Threading;
 using VMInstantBoot;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.Activities;
 using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSelections;
 using WelmeVio.Lazarus.LazarusEngine;
 using WelmeVio.Lazarus.LazarusEngine.BackupDestinations;
 using WelmeVio.Settings;
@@ -93,6 +97,51 @@ namespace WelmeVio.Tests.Lazarus
 
 			Assert.False(result.Success);
 			Assert.Equal("Backup is not found. ID: {0F8FAD5B-D9CB-469F-A165-70867728950E}.", result.ErrorMsg);
+		}
+
+		[Fact]
+		public void ABackupRunStopsAtTheLicenceCheckWithoutALicenceForImageBackups()
+		{
+			LazarusEngine engine = (LazarusEngine)BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.LazarusEngine);
+			LocalDriveForLazarus destination = engine.GetDestinations().OfType<LocalDriveForLazarus>().Single();
+			destination.DestinationPath = Path.GetDirectoryName(m_backups);
+			destination.BackupScheme = destination.GetBackupSchemes()[0];
+			LazarusEngineSelectionsCollection selections = (LazarusEngineSelectionsCollection)engine.CreateSelections();
+			selections.VolumeSelections.AddVolumeSelection(new VolumeSelection(@"C:\"));
+
+			// As the executor runs a job's engine: set up, its activities made, its steps run.
+			engine.SetupEngine(RuntimeInstance.CreateTestInstance(), destination, null, selections, null, "7", "Images", 1);
+			ActivityCollection root = new ActivityCollection("Root", "Images");
+			engine.CreateActivityTree(root, "7", "Images");
+			engine.ExecuteWorkflow(false);
+
+			// The licence check stays in force: no licence or trial covers image backups here.
+			BackupReportSection[] sections = engine.BackupReportSections.Where(s => s != null).ToArray();
+			LicenseSection licence = sections.OfType<LicenseSection>().Single();
+			Assert.Contains(licence.Conditions.Cast<BackupCondition>(), c => c.Code == BackupConditionEnum.LICENSE_MISSING_NEWIMAGING_ENGINE && c.Severity == BackupConditionSeverity.UltraCritical);
+			Assert.Empty(sections.OfType<ImageSection>());
+			Assert.False(Directory.Exists(Path.Combine(m_backups, engine.MachineName)));
+		}
+
+		[Fact]
+		public void TheImagingEngineReportsAVolumeItCannotOpen()
+		{
+			WelmeVio.Lazarus.LazarusHelper helper = WelmeVio.Lazarus.LazarusHelper.Instance;
+			System.Collections.Generic.List<WelmeVio.Lazarus.LazarusErrorCode> errors = new System.Collections.Generic.List<WelmeVio.Lazarus.LazarusErrorCode>();
+			EventHandler<WelmeVio.Lazarus.LazarusErrorCode> onError = (sender, error) => errors.Add(error);
+			helper.BackupErrorEvent += onError;
+			try
+			{
+				// What the engine's backup step hands the imaging engine for one selected volume.
+				global::Lazarus.LazarusWrapper.LazarusReturnType ret = helper.BackupVolumes(new[] { new WelmeVio.Lazarus.VolumeBackupInfo { Volume = @"C:\", BaseDirectory = m_backups, VHD = Path.Combine(m_backups, "C_1.vhdx"), Options = new WelmeVio.Lazarus.BackupOptions() } });
+
+				Assert.NotEqual(global::Lazarus.LazarusWrapper.LazarusReturnType.LBK_OK, ret);
+				Assert.Contains(errors, e => e.VolumeName == @"C:\");
+			}
+			finally
+			{
+				helper.BackupErrorEvent -= onError;
+			}
 		}
 	}
 }
