@@ -7,6 +7,7 @@ using WelmeVio.Traverser;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Windows.Forms.Popups;
+using WelmeVio.PrineRex.UI.Popups;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
