@@ -31,7 +31,6 @@ using WelmeVio.Runtime.Remoting;
 using WelmeVio.Settings;
 using WelmeVio.SupportedApplications;
 using WelmeVio.Threading;
-using WelmeVio.Threading.Tasks;
 using WelmeVio.Traverser;
 using WelmeVio.WebServices;
 using Path = WelmeVio.Traverser.Path;

@@ -16,6 +16,7 @@ using System.IO;
 using System.Text;
 using Path = WelmeVio.Traverser.Path;
 using FileInfo = WelmeVio.Traverser.FileInfo;
+using FileSelections = WelmeVio.BA.BackupSelections.FileSelections;
 
 namespace CopyAssist.CopyAssistProgress
 {
@@ -85,7 +86,7 @@ namespace CopyAssist.CopyAssistProgress
         private ActivityCollection root;
         private CopyAssistInstructions instructions;
         private CopyAssistProgress progress = new CopyAssistProgress();
-        private ActivityStatus overallActivityStatus = ActivityStatus.Pending;
+        private ActivityStatus overallActivityStatus = ActivityStatus.NotStarted;
         private StringBuilder exceptions = new StringBuilder();
         private StringBuilder logsb = new StringBuilder();
 
@@ -186,7 +187,7 @@ namespace CopyAssist.CopyAssistProgress
 
         private bool StepDestinationCheck(Activity activity)
         {
-            ActivityStatus state = ActivityStatus.Pending;
+            ActivityStatus state = ActivityStatus.NotStarted;
 
             activity.Start();
 
@@ -201,7 +202,7 @@ namespace CopyAssist.CopyAssistProgress
             catch (Exception e)
             {
                 LogException(ErrorLevel.Error, BackupConditionEnum.WND_TAPE_SET_PHYSICAL_PARAMETERS_FAILURE_CONDITION, e, lsDestinationCheck);
-                state = ActivityStatus.Failure;
+                state = ActivityStatus.Error;
             }
 
             // The outcome is decided by whether the folder exists afterwards, not by the try
@@ -209,7 +210,7 @@ namespace CopyAssist.CopyAssistProgress
             // now. A folder that was already there also counts as success.
             if (!Directory.Exists(destinationFolder.LogicalPath))
             {
-                state = ActivityStatus.Failure;
+                state = ActivityStatus.Error;
             }
             else
             {
@@ -272,7 +273,7 @@ namespace CopyAssist.CopyAssistProgress
 
         public void DoActivities()
         {
-            this.overallActivityStatus = ActivityStatus.Pending;
+            this.overallActivityStatus = ActivityStatus.NotStarted;
             this.Activities.Start();
 
             // The name skipCopy is the reverse of its meaning: it is true when the destination
@@ -347,7 +348,7 @@ namespace CopyAssist.CopyAssistProgress
                     foreach (var kv in instructions.SourcePaths)
                     {
                         var volume = kv.Key;
-                        var activityStatus = ActivityStatus.Pending;
+                        var activityStatus = ActivityStatus.NotStarted;
 
                         activityText = string.Format(lsCopyDrive, volume.LogicalPath);
 
@@ -528,13 +529,13 @@ namespace CopyAssist.CopyAssistProgress
                 case TreeReplicator.TaskOutcome.Success:
                     return ActivityStatus.Success;
                 case TreeReplicator.TaskOutcome.Failure:
-                    return ActivityStatus.Failure;
+                    return ActivityStatus.Error;
                 case TreeReplicator.TaskOutcome.SuccessWithWarnings:
-                    return ActivityStatus.SuccessPlus;
+                    return ActivityStatus.Warning;
                 case TreeReplicator.TaskOutcome.SuccessWithWarningsAndWriteProtect:
-                    return ActivityStatus.SuccessPlus;
+                    return ActivityStatus.Warning;
                 case TreeReplicator.TaskOutcome.SuccessWithWarningsAndVSS:
-                    return ActivityStatus.SuccessPlusPlus;
+                    return ActivityStatus.Warning;
                 default:
                     // Unknown outcomes map to the enum's zero value, which does not raise the
                     // status.

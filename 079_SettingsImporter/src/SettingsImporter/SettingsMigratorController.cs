@@ -208,7 +208,7 @@ namespace SettingsImporter
             catch (Exception ex)
             {
                 EventLog.AlternateLog("SettingsMigrator", "CheckSettingsVersion: " + ex);
-                activity.End(Activities.ActivityStatus.Failed);
+                activity.End(Activities.ActivityStatus.Error);
 
                 success = false;
                 skipActivitiesFromNowOn = true;
@@ -237,7 +237,7 @@ namespace SettingsImporter
                 catch (Exception ex)
                 {
                     EventLog.AlternateLog("SettingsMigrator", "ServicesStopV4: " + ex);
-                    activity.End(Activities.ActivityStatus.Failed);
+                    activity.End(Activities.ActivityStatus.Error);
 
                     success = false;
                 }
@@ -257,7 +257,7 @@ namespace SettingsImporter
                 try
                 {
                     // Only starts the service if its settings daemon does not already answer.
-                    if (!new WelmeVio.Daemons.Settings.SettingsDaemonProxy(new WelmeVio.Daemons.Settings.SettingsDaemonCommandInvoker(new IpcConnectionSpecification()), false).IsServerAvailable())
+                    if (!new WelmeVio.Daemons.Settings.SettingsDaemonProxy(new WelmeVio.Daemons.Settings.SettingsDaemonCommandInvoker(new IpcConnectionSpecification()), false).CheckIsAlive())
                     {
                         ServiceProcess.BAService.StartPrineRexService();
                         Thread.Sleep(10000);
@@ -285,7 +285,7 @@ namespace SettingsImporter
                 catch (Exception ex)
                 {
                     EventLog.AlternateLog("SettingsMigrator", "ServicesStartV4: " + ex);
-                    activity.End(Activities.ActivityStatus.Failed);
+                    activity.End(Activities.ActivityStatus.Error);
 
                     success = false;
                 }
@@ -313,7 +313,7 @@ namespace SettingsImporter
                 catch (Exception ex)
                 {
                     EventLog.AlternateLog("SettingsMigrator", "CopyFiles: " + ex);
-                    activity.End(Activities.ActivityStatus.Failed);
+                    activity.End(Activities.ActivityStatus.Error);
 
                     success = false;
                 }
@@ -420,7 +420,7 @@ namespace SettingsImporter
                 catch (Exception ex)
                 {
                     EventLog.AlternateLog("SettingsMigrator", "ValidateBackupJobs: " + ex);
-                    activity.End(Activities.ActivityStatus.Failed);
+                    activity.End(Activities.ActivityStatus.Error);
 
                     success = false;
                 }
@@ -457,7 +457,7 @@ namespace SettingsImporter
 
                     if (validationEventArgs.Cancel)
                     {
-                        activity.End(Activities.ActivityStatus.Canceled);
+                        activity.End(Activities.ActivityStatus.Cancelled);
                         success = false;
                     }
                     else
@@ -466,7 +466,7 @@ namespace SettingsImporter
                             activity.End(Activities.ActivityStatus.Success);
                         else
                         {
-                            activity.End(Activities.ActivityStatus.Failed);
+                            activity.End(Activities.ActivityStatus.Error);
                             success = false;
                         }
                     }
@@ -516,7 +516,7 @@ namespace SettingsImporter
 
                     if (validationEventArgs.Cancel)
                     {
-                        activity.End(Activities.ActivityStatus.Canceled);
+                        activity.End(Activities.ActivityStatus.Cancelled);
                         success = false;
                     }
                     else
@@ -527,7 +527,7 @@ namespace SettingsImporter
                             activity.End(Activities.ActivityStatus.Success);
                         else
                         {
-                            activity.End(Activities.ActivityStatus.Failed);
+                            activity.End(Activities.ActivityStatus.Error);
                             success = false;
                         }
                     }

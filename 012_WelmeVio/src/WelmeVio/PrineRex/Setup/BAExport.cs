@@ -39,6 +39,7 @@ using WelmeVio.Functional;
 using WelmeVio.Daemons.StandardLogging;
 using WelmeVio.Daemons;
 using WelmeVio.BA.BackupEngines.Exmerge;
+using WelmeVio.BA.Exmerge;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.BA.BackupDestinations.Fixed.Exmerge;
 using WelmeVio.BA.BackupSelections.MailboxRestore;
