@@ -193,7 +193,7 @@ namespace CopyAssist
 
 						this.dpController = DirectoryPickerController.ForFilesystem(new RootFilesystemTraverser(
 							new DriveLetter[0],
-							uncNetworkDrives));
+							(IDriveInfoProvider)uncNetworkDrives));
 					}
 
 					// Falls back to all drives only when neither loop ran and no controller was
@@ -407,7 +407,7 @@ namespace CopyAssist
 			networkDrives.UpdateMappedNetworkPaths();
 
 			return RootFilesystemTraverser.ForLogicalDrives(
-				this.networkDrives);
+				(IDriveInfoProvider)this.networkDrives);
 		}
 	}
 }

@@ -97,7 +97,7 @@ namespace CopyAssist
 			string[] drives = Environment.GetLogicalDrives();
 			foreach (string drive in drives)
 			{
-				if (Drive.GetDriveType(drive) == DriveType.Remote)
+				if (Drive.GetDriveType(drive) == DriveType.Network)
 				{
 					// Checks if this is already in the cached list
 					bool alreadyInList = false;

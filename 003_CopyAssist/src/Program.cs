@@ -112,7 +112,7 @@ namespace CopyAssist
 
 			// Set in both branches.
 			SettingsBase.UseServer = true;
-			StandardEventLogEngine.UseServer = true;
+			StandardLoggingDaemonProxy.UseServer = true;
 		}
 
 		protected override void PostFinalize()

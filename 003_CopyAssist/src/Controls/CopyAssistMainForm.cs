@@ -1,22 +1,25 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using WelmeVio.BA.IO.DirectoryPicker;
+using WelmeVio.BA.BackupSelections;
+using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
 using CopyAssist.CopyAssistProgress;
 using Path = WelmeVio.Traverser.Path;
 
 namespace CopyAssist.Controls
 {
 	/// <summary>
-	/// The body of both CopyAssist windows: the folders to copy (the directory picker), the
-	/// folder to copy to, what to do with files already there, and Copy, which runs the copy
-	/// with its progress screen.
+	/// The body of both CopyAssist windows: the folder to copy (put into the directory picker's
+	/// selections; the picker's tree view needs its image list resources, which the tree does not
+	/// hold), the folder to copy to, what to do with files already there, and Copy, which runs
+	/// the copy with its progress screen.
 	/// </summary>
 	public class CopyAssistMainForm : UserControl
 	{
 		internal Button buttonCopy;
 		internal Button buttonClose;
-		private DirectoryPicker directoryPicker;
+		private TextBox textSource;
+		private Button buttonBrowseSource;
 		private TextBox textDestination;
 		private Button buttonBrowse;
 		private RadioButton radioAddNew;
@@ -28,8 +31,11 @@ namespace CopyAssist.Controls
 
 		public CopyAssistMainForm()
 		{
+			Size = new System.Drawing.Size(784, 500);
+			Label labelSource = new Label();
 			Label labelDestination = new Label();
-			directoryPicker = new DirectoryPicker();
+			textSource = new TextBox();
+			buttonBrowseSource = new Button();
 			textDestination = new TextBox();
 			buttonBrowse = new Button();
 			radioAddNew = new RadioButton();
@@ -38,8 +44,15 @@ namespace CopyAssist.Controls
 			buttonCopy = new Button();
 			buttonClose = new Button();
 
-			directoryPicker.SetBounds(8, 8, 768, 380);
-			directoryPicker.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			labelSource.Text = "Copy from:";
+			labelSource.SetBounds(8, 371, 60, 20);
+			labelSource.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+			textSource.SetBounds(70, 368, 620, 20);
+			textSource.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			buttonBrowseSource.Text = "Browse...";
+			buttonBrowseSource.SetBounds(700, 366, 75, 23);
+			buttonBrowseSource.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			buttonBrowseSource.Click += delegate { Browse(textSource); };
 			labelDestination.Text = "Copy to:";
 			labelDestination.SetBounds(8, 399, 60, 20);
 			labelDestination.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
@@ -48,7 +61,7 @@ namespace CopyAssist.Controls
 			buttonBrowse.Text = "Browse...";
 			buttonBrowse.SetBounds(700, 394, 75, 23);
 			buttonBrowse.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-			buttonBrowse.Click += buttonBrowse_Click;
+			buttonBrowse.Click += delegate { Browse(textDestination); };
 			radioAddNew.Text = "Add new files only";
 			radioAddNew.SetBounds(8, 426, 250, 20);
 			radioUpdated.Text = "Add new files and copy updated files";
@@ -66,35 +79,39 @@ namespace CopyAssist.Controls
 			buttonClose.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			buttonClose.Click += delegate { if (OnCloseButtonPressed != null) OnCloseButtonPressed(this, EventArgs.Empty); };
 
-			Controls.AddRange(new Control[] { directoryPicker, labelDestination, textDestination, buttonBrowse, radioAddNew, radioUpdated, radioMirror, buttonCopy, buttonClose });
+			Controls.AddRange(new Control[] { labelSource, textSource, buttonBrowseSource, labelDestination, textDestination, buttonBrowse, radioAddNew, radioUpdated, radioMirror, buttonCopy, buttonClose });
 		}
 
 		public void Initialize(CopyAssistMainFormController controller)
 		{
 			this.controller = controller;
-			directoryPicker.Controller = controller.DirectoryPickerController;
+			if (controller.IsDriveSpecified)
+				textSource.Text = controller.SourcePath.LogicalPath;
 			radioAddNew.Checked = controller.OverwritingOptions == OverwritingOptions.AddNewFilesOnly;
 			radioUpdated.Checked = controller.OverwritingOptions == OverwritingOptions.AddNewCopyUpdatedFilesOnly;
 			radioMirror.Checked = controller.OverwritingOptions == OverwritingOptions.Mirror;
 		}
 
-		private void buttonBrowse_Click(object sender, EventArgs e)
+		private void Browse(TextBox folder)
 		{
 			using (FolderBrowserDialog dialog = new FolderBrowserDialog())
 			{
-				dialog.SelectedPath = textDestination.Text;
+				dialog.SelectedPath = folder.Text;
 				if (dialog.ShowDialog(this) == DialogResult.OK)
-					textDestination.Text = dialog.SelectedPath;
+					folder.Text = dialog.SelectedPath;
 			}
 		}
 
 		private void buttonCopy_Click(object sender, EventArgs e)
 		{
-			if (textDestination.Text.Trim().Length == 0)
+			if (textSource.Text.Trim().Length == 0 || textDestination.Text.Trim().Length == 0)
 			{
-				MessageBox.Show(this, "Choose the folder to copy to.", controller.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				MessageBox.Show(this, "Choose the folder to copy and the folder to copy to.", controller.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
+
+			FileSelections selections = controller.DirectoryPickerController.Selections.FileSelections;
+			selections.AddSelection(new FileSelection(new PathInfo(textSource.Text.Trim()), true, true));
 
 			controller.DestinationPath = Path.FromString(textDestination.Text.Trim());
 			controller.OverwritingOptions = radioMirror.Checked ? OverwritingOptions.Mirror

@@ -123,7 +123,7 @@ namespace CopyAssist.CopyAssistProgress
                 // drops all shadow-copy settings. VssSelections is only replaced when turning on.
                 instructions.OpenFileSettings = new OpenFileSettings();
                 instructions.OpenFileSettings.OFM = useVSS ? OpenFileManagerType.VSS : OpenFileManagerType.None;
-                instructions.OpenFileSettings.VssBackupType = VssBackupType.BackupFilesOnly;
+                instructions.OpenFileSettings.VssBackupType = VssBackupType.VSS_BT_COPY;
 
                 if (useVSS)
                 {
@@ -201,7 +201,7 @@ namespace CopyAssist.CopyAssistProgress
             }
             catch (Exception e)
             {
-                LogException(ErrorLevel.Error, BackupConditionEnum.WND_TAPE_SET_PHYSICAL_PARAMETERS_FAILURE_CONDITION, e, lsDestinationCheck);
+                LogException(ErrorLevel.Error, BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE, e, lsDestinationCheck);
                 state = ActivityStatus.Error;
             }
 
@@ -434,64 +434,64 @@ namespace CopyAssist.CopyAssistProgress
                     {
                         // A failure to touch the destination is reported with this existing
                         // condition code.
-                        BackupConditionEnum backupCondition = BackupConditionEnum.WND_TAPE_SET_PHYSICAL_PARAMETERS_FAILURE_CONDITION;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.DiskFullException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.BKP_FILECOPY_INSUFFICIENT_DISK_SPACE;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.BACKUP_INSUFFICIENT_SPACE;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.DeviceNotExistException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.LIVE_STORAGE_VOLUME_OFFLINE;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.PrivilegeNotHeldException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.LIVE_STORAGE_ACCESS_DENIED;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.BACKUP_FILE_ACCESS_DENIED;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (UnauthorizedAccessException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.LIVE_STORAGE_ACCESS_DENIED;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.BACKUP_FILE_ACCESS_DENIED;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.InvalidHandleException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.LIVE_STORAGE_NETWORK_HANDLE_INVALID;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.INVALID_HANDLE;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.BadNetpathException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.LIVE_STORAGE_NETWORK_PATH_NOT_FOUND;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.BAD_NETPATH;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.NetnameDeletedException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.LIVE_STORAGE_NETWORK_NAME_DELETED;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.NETNAME_DELETED;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.NetworkAccessDeniedException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.LIVE_STORAGE_NETWORK_ACCESS_DENIED;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.NETWORK_ACCESS_DENIED;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.TooManyErrorsException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.BKP_FILECOPY_TOO_MANY_POTENTIAL_BACKUP_SOURCES_MOVED;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.TOO_MANY_ERRORS;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (TreeReplicator.CrcException e)
                     {
-                        BackupConditionEnum backupCondition = BackupConditionEnum.BKP_FILECOPY_FATAL_ERROR_COPYING_FILE;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.BACKUP_CRC_ERROR;
                         LogException(ErrorLevel.Error, backupCondition, e, activityText);
                     }
                     catch (WelmeVio.VSSInterop.SnapshotException e)
                     {
                         // A snapshot failure is logged as a warning, not an error, because the
                         // copy is retried without shadow copies.
-                        BackupConditionEnum backupCondition = BackupConditionEnum.DED_VOLUME_SHADOW_COPY_LABEL_NOT_FOUND;
+                        BackupConditionEnum backupCondition = BackupConditionEnum.VSS_MISSING_SNAPSHOT;
                         var ne = new Exception(string.Format(lsVSSFailed2, e.ErrorCode, Resources.AppName));
                         LogException(ErrorLevel.Warning, backupCondition, ne, activityText);
 
@@ -526,15 +526,13 @@ namespace CopyAssist.CopyAssistProgress
         {
             switch (outcome)
             {
-                case TreeReplicator.TaskOutcome.Success:
+                case TreeReplicator.TaskOutcome.Succeeded:
                     return ActivityStatus.Success;
-                case TreeReplicator.TaskOutcome.Failure:
+                case TreeReplicator.TaskOutcome.Failed:
                     return ActivityStatus.Error;
-                case TreeReplicator.TaskOutcome.SuccessWithWarnings:
+                case TreeReplicator.TaskOutcome.MinorWarnings:
                     return ActivityStatus.Warning;
-                case TreeReplicator.TaskOutcome.SuccessWithWarningsAndWriteProtect:
-                    return ActivityStatus.Warning;
-                case TreeReplicator.TaskOutcome.SuccessWithWarningsAndVSS:
+                case TreeReplicator.TaskOutcome.MajorWarnings:
                     return ActivityStatus.Warning;
                 default:
                     // Unknown outcomes map to the enum's zero value, which does not raise the
@@ -552,7 +550,7 @@ namespace CopyAssist.CopyAssistProgress
         {
             // A skipped reparse point counts as a warning, or is dropped entirely when warnings
             // are turned off. Every other event counts as an error.
-            if (TreeReplicator.ErrorEventType.ReparsePointSkipped == eventType)
+            if (TreeReplicator.ErrorEventType.SkippingReparsePoint == eventType)
             {
                 if (!this.warnAboutSkippingReparsePoints)
                     return;

@@ -68,6 +68,8 @@ namespace WelmeVio.IO
             return Drive;
         }
 
+        public static explicit operator DriveLetter(char letter) { return new DriveLetter(letter); }
+
         public static bool operator ==(DriveLetter x, DriveLetter y)
         {
             if (ReferenceEquals(x, null))
