@@ -110,7 +110,7 @@ namespace PrineRexEBSAddIn
 
         protected override HelpTopicInfo CreateHelpTopicInfo()
         {
-            return new HelpTopicInfo(HelpFile.HelpFilePath, @"/content/html/home/home_index.html");
+            return new HelpTopicInfo(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.HelpDictionary.Main.home), @"/content/html/home/home_index.html");
         }
 
 		/// <summary>
@@ -160,11 +160,11 @@ namespace PrineRexEBSAddIn
 			// Every other job shows its own EnabledIcon.
 			if (job is EBSBackupJobError)
 			{
-                icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.ResultImages.GetImage(WelmeVio.BA.BackupReporting.BackupReportStatus.Error));
+                icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.ResultImages.GetImage(WelmeVio.BA.BackupReporting.BackupReportStatus.Errors));
 			}
 			else if (job is EBSBackupJobSummary)
             {
-                icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType16.Schedule));
+                icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType16.Scheduling));
 			}
 			else
 			{
@@ -265,7 +265,7 @@ namespace PrineRexEBSAddIn
 			AsyncUiTask adjustConfig = new AsyncUiTask(
 														lsEditAddinConfiguration 
 													, new AsyncAction(this.EditConfigurationUI));
-			adjustConfig.Icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType16.Lock));
+			adjustConfig.Icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType16.EditJob));
             adjustConfig.Description = lsHideOrShowRegisteredPrineRexInstancesAndOpti;
 			tasks.Add(adjustConfig);
 
@@ -317,7 +317,7 @@ namespace PrineRexEBSAddIn
                                                                                 lsMonitorRunningJob,
 													    this.MonitorJobNow);
 			monitor.ConditionProvider = this.ConvertToMonitorNowTaskCondition;
-			monitor.Icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType16.ZoomIn));
+			monitor.Icon = WelmeVio.BA.EBS.IconEx.GetIconFromImage(WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType16.Monitor));
 			monitor.UiActivation = UiActivation.Modal;
 			// Monitor tasks compare by MonitorExecutionKey, so each execution counts as its own
 			// argument.

@@ -373,7 +373,7 @@ namespace WelmeVio.BA.EBS
 			if( job == null )
 				return null;
 			
-			return IconEx.GetIconFromImage( WelmeVio.BA.Images.MenuImages.GetImage( job.Suspended ? WelmeVio.BA.Images.MenuImagesType16.NotReadyOK : WelmeVio.BA.Images.MenuImagesType16.Ready ) );
+			return IconEx.GetIconFromImage( WelmeVio.BA.Images.MenuImages.GetImage( job.Suspended ? WelmeVio.BA.Images.MenuImagesType16.Suspend : WelmeVio.BA.Images.MenuImagesType16.Activate ) );
 		}
 		
 		public static System.Drawing.Icon GetEngineIcon( BackupJob job )
@@ -389,7 +389,7 @@ namespace WelmeVio.BA.EBS
 			if( ( job == null ) || ( job.Destination == null ) )
 				return null;
 			
-			return IconEx.GetIconFromImage( job.Destination.UI_GetImage( 16 ) );
+			return IconEx.GetIconFromImage( WelmeVio.BA.Images.MenuImages.GetImage( WelmeVio.BA.Images.MenuImagesType16.Destination ) );
 		}
 		
 		public static System.Drawing.Icon GetOverallStatusIcon( BackupJobCurrentExecutionStatus currentExecutionStatus )
@@ -397,7 +397,9 @@ namespace WelmeVio.BA.EBS
 			if( currentExecutionStatus == null )
 				return null;
 			
-			return IconEx.GetIconFromImage( WelmeVio.BA.Images.ResultImages.GetImage( currentExecutionStatus.CurrentOverallStatus ) );
+			BackupJobOverallStatus status = currentExecutionStatus.CurrentOverallStatus;
+			return IconEx.GetIconFromImage( WelmeVio.BA.Images.ResultImages.GetImage( status == BackupJobOverallStatus.Running ? WelmeVio.BA.Images.ResultImagesType.Running
+				: status == BackupJobOverallStatus.Queued ? WelmeVio.BA.Images.ResultImagesType.Queued : WelmeVio.BA.Images.ResultImagesType.None ) );
 		}
 		
 		public static System.Drawing.Icon GetResultIcon( BackupReportStatus lastStatus )

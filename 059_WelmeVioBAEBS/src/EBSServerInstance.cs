@@ -195,12 +195,12 @@ namespace WelmeVio.BA.EBS
             expectedExecutionKey = null;
 
             RunNowConfiguration config;
-            // A false result from ConfigureRunNow counts as cancelled: this returns Error, and
+            // A false result from ConfigureRunNow counts as cancelled: this returns NotRunning, and
             // expectedExecutionKey stays null.
-            if (!proxy.Jobs.FetchJob(key).Destination.BackupScheme.ConfigureRunNow(true, out config))
+            if (!proxy.Jobs.FetchJob(key).Destination.BackupScheme.ConfigureRunNow(true, out config, true))
             {
                 //cancelled
-                return BackupJobOverallStatus.Error;
+                return BackupJobOverallStatus.NotRunning;
             }
             return proxy.Jobs.UpdateJobForRunNowForConfiguration(key, config, out expectedExecutionKey);
         }
