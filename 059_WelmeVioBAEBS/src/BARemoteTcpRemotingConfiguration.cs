@@ -30,9 +30,13 @@ namespace WelmeVio.BA.Daemons
             }
         }
 
+        /// <summary>
+        /// Hands the remote side the subscription choice; the next set-up subscribes again.
+        /// </summary>
         protected override void PrepareRemoteInstance(RemoteTcpRemotingClass remoteInstance)
         {
             ((BARemoteTcpRemotingClass)remoteInstance).SubscribeToActivityService = subscribeToActivityService;
+            subscribeToActivityService = true;
         }
 
         /// <summary>

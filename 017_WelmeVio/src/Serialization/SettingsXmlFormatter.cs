@@ -100,6 +100,9 @@ namespace WelmeVio.Serialization
 			// A Type value is a runtime-internal subclass of Type; it is written as a Type.
 			Type type = value is Type ? typeof(Type) : value.GetType();
 			Type declared = Nullable.GetUnderlyingType(declaredType) ?? declaredType;
+			// A runtime-internal wrapper (SortedList.Synchronized's...) is written as the collection it wraps.
+			while (!type.IsVisible && type.Assembly == typeof(object).Assembly)
+				type = type.BaseType;
 			if (type != declared)
 				element.SetAttribute(TypeAttribute, GetTypeName(type));
 
