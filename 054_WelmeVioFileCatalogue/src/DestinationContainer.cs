@@ -54,6 +54,7 @@ namespace WelmeVio.FileCatalogue
 		{
 			try
 			{
+				Directory.CreateDirectory( Path.GetDirectoryName( FilePath ) );
 				File.Copy( Path.Combine( directoryPath, FileName ), FilePath, true );
 				LoadSettingsDirectFromFile();
 				File.Delete( FilePath );

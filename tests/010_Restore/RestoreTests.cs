@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations.Fixed;
-using WelmeVio.Collections;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.Restore.Progress;
 using WelmeVio.BA.Restore.RestoreObjects;
+using WelmeVio.Collections;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.FileCatalogue.Searchable;
@@ -20,15 +22,19 @@ using WelmeVio.Tests.SettingsTests;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
 using Xunit;
-using Path = WelmeVio.Traverser.Path;
+using BackupSelectionsBase = WelmeVio.BA.BackupSelections.BackupSelectionsBase;
 using File = System.IO.File;
+using Path = WelmeVio.Traverser.Path;
+using SelectionsCollection = WelmeVio.BA.BackupSelections.SelectionsCollection;
+using SelectionsCollectionFactory = WelmeVio.BA.BackupSelections.SelectionsCollectionFactory;
 
 namespace WelmeVio.Tests.Restore
 {
 	/// <summary>
 	/// A restore as the restore console runs it: a backup of the file copy engine is searched,
 	/// the files found are picked into a restore object (RestoreSelections over the backup's
-	/// catalogue), and the restorer the factory picks puts them back in place or in another folder.
+	/// catalogue), and the restorer the factory picks puts them back in place or in another folder;
+	/// and a recovery as the web API runs it, through RestoreProgressController.
 	/// </summary>
 	[Collection("Settings directory")]
 	public class RestoreTests : IDisposable
@@ -177,6 +183,64 @@ namespace WelmeVio.Tests.Restore
 			Assert.Equal(TreeReplicator.TaskOutcome.Failed, restore.Result);
 			Assert.Equal(new[] { file }, failed);
 			Assert.Contains(report, line => line.StartsWith("Restore failed with exception"));
+			Assert.Equal("x", File.ReadAllText(file));
+		}
+
+		/// <summary>
+		/// A recovery as the web API starts it in the service (RecoveryController.StartRecovery and
+		/// DoRecovery): a RestoreProgressController without a window, set up with the picked
+		/// paths, run through its destination check, backup check and copy.
+		/// </summary>
+		private static RestoreProgressController Recover(Path cataloguePath, Path alternate, params Path[] files)
+		{
+			bool wasService = ExceptionCatchingProgram.IsBAService;
+			ExceptionCatchingProgram.IsBAService = true;
+			try
+			{
+				var prompter = new ConstantPasswordPrompter<CatalogueID>(string.Empty);
+				var traverser = new FileCatalogueTraverser(cataloguePath.FileName.Name.Replace(".bac", string.Empty), cataloguePath.Parent, prompter);
+				var fileSelections = SelectionsCollectionFactory.Instance.CreateFileSelectionsFromPaths(files, new Path[0]);
+				var controller = new RestoreProgressController(true, false);
+				controller.Password = string.Empty;
+				var options = new WelmeVio.Restore.RestoreOptions
+				{
+					RestoreToOriginalLocation = false,
+					SpecificRestoreDestinationPath = alternate,
+					OverwriteFileType = OverwriteFileType.overwriteExisting,
+				};
+				controller.SetupParameters(new SelectionsCollection(new BackupSelectionsBase[] { fileSelections }), options, traverser, prompter, new EmptyTraverser());
+				controller.DoActivities(true);
+				controller.Unmount();
+				return controller;
+			}
+			finally
+			{
+				ExceptionCatchingProgram.IsBAService = wasService;
+			}
+		}
+
+		[Fact]
+		public void ARecoveryTheWebApiStartsChecksTheFolderThenCopiesThePickedFiles()
+		{
+			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = m_target;
+			Path cataloguePath = BackUp(destination);
+			string plan = System.IO.Path.Combine(m_source, "sub", "plan.txt");
+
+			string alternate = System.IO.Path.Combine(m_root, "recovered");
+			RestoreProgressController done = Recover(cataloguePath, Path.FromString(alternate), Path.FromString(plan));
+			Assert.Equal(ActivityStatus.Success, done.Activities.Status);
+			string copy = System.IO.Path.Combine(alternate, plan.TrimStart('/'));
+			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
+			Assert.Equal(0u, done.ErrorCount);
+
+			// A folder that can't be made fails the destination check, and nothing is copied.
+			string file = System.IO.Path.Combine(m_root, "file");
+			File.WriteAllText(file, "x");
+			done = Recover(cataloguePath, Path.FromString(System.IO.Path.Combine(file, "recovered")), Path.FromString(plan));
+			Assert.Equal(ActivityStatus.Error, done.Activities.Status);
+			Assert.Equal(ActivityStatus.Error, done.Activities[0].Status);
+			Assert.Equal(ActivityStatus.Skipped, done.Activities[2].Status);
 			Assert.Equal("x", File.ReadAllText(file));
 		}
 
