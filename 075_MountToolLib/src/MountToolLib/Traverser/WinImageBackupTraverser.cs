@@ -53,14 +53,14 @@ namespace MountToolLib.Traverser
         }
         public static Path LocateVhdOrVhdxFile(Path directory, string GUID)
         {
-            var path = directory.Construct(GUID + ".vhd");
+            var path = directory.Construct((Path.Component)(GUID + ".vhd"));
 
             Traverser fst = new FilesystemTraverser(path);
             // A ".vhd" file is preferred; when it is missing the ".vhdx" path is returned without
             // checking, so a later open can fail if neither exists.
             if (!fst.FileExists())
             {
-                path = directory.Construct(GUID + ".vhdx");
+                path = directory.Construct((Path.Component)(GUID + ".vhdx"));
             }
             return path;
         }
