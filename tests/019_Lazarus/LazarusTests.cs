@@ -143,5 +143,28 @@ namespace WelmeVio.Tests.Lazarus
 				helper.BackupErrorEvent -= onError;
 			}
 		}
+
+		[Fact]
+		public void InstantBootFoldersOfABackupAreTheFoldersNamedAfterItsPrefix()
+		{
+			string job = Path.Combine(m_backups, "PC1", "7");
+			string prefix = Path.Combine(job, "InstantBoot-Images-2024-01-02 03-04-05");
+			Directory.CreateDirectory(prefix);
+			Directory.CreateDirectory(prefix + " (1)");
+			Directory.CreateDirectory(Path.Combine(job, "InstantBoot-Other-2024-01-02 03-04-05"));
+			File.WriteAllBytes(Path.Combine(prefix, "1-bootable.vhdx"), new byte[2048]);
+			ListBackupsItem item = new ListBackupsItem { InstantBootDataFolderPrefix = prefix, IsEncrypted = true };
+			item.InstantBootDataFolders = new System.Collections.Generic.List<InstantBootDataFolder> { new InstantBootDataFolder { Name = prefix.ToUpperInvariant(), MountedName = "/mnt/ib" } };
+
+			VMInstantBoot.InstantBootHelper.RefreshInstantBootDataFolders(item);
+
+			Assert.Equal(new[] { prefix, prefix + " (1)" }, item.InstantBootDataFolders.Select(f => f.Name).OrderBy(n => n).ToArray());
+			InstantBootDataFolder booted = item.InstantBootDataFolders.Single(f => f.Name == prefix);
+			Assert.Equal("/mnt/ib", booted.MountedName);
+			Assert.Equal(VMInstantBoot.InstantBootHelper.GetFolderUsageDesc(prefix), booted.Usage);
+			Assert.False(booted.InUse);
+			Assert.True(InstantBooter.IsBackupsFolderValid(m_backups));
+			Assert.False(InstantBooter.IsBackupsFolderValid(job));
+		}
 	}
 }

@@ -32,7 +32,9 @@ namespace VMInstantBoot
         /// <summary>
         /// The path to use for a path under the job folder: the path itself for a backup that
         /// isn't encrypted (no password), else the path under the job folder's mount (read only
-        /// where asked). ignoreCounter: the use isn't counted, so one release frees the mount.
+        /// where asked). keepRunning: the caller keeps the mount past its command (it releases it
+        /// itself, or the helper's Dispose does). ignoreCounter: the use isn't counted, so one
+        /// release frees the mount.
         /// </summary>
         public string GetPath(string password, string jobFolder, string path, bool readOnly, bool keepRunning, bool ignoreCounter = false)
         {
