@@ -24,20 +24,20 @@ namespace WelmeVio.BA.CloudCity
 
 
             // Register the Cloud City Backup Engine
-            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CloudCityEngine>(BackupEngineType.CloudCityBackup, () => new CloudCityEngine());
+            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CloudCityEngine>(BackupEngineType.CloudCityEngine, () => new CloudCityEngine());
             // The safeguard engine is a separate engine type with its own factory method; each
             // BackupEngineType gets one registration, so adding a new cloud engine means adding
             // another line here.
-            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CryptoSafeGuardEngine>(BackupEngineType.CryptoSafeGuardBackup, () => new CryptoSafeGuardEngine());
+            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CryptoSafeGuardEngine>(BackupEngineType.CryptoScannerEngine, () => new CryptoSafeGuardEngine());
 
             //Register the cloud integrity verification engine
-            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CloudBackupVerificationEngine>(BackupEngineType.CloudIntegrityVerification, () => new CloudBackupVerificationEngine());
+            BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<CloudBackupVerificationEngine>(BackupEngineType.CloudBackupVerificationEngine, () => new CloudBackupVerificationEngine());
 
             // Register the Backup destinations
             BackupDestinationFactories.RegisterBackupDestinationFactories();
 
             //Register the Cloud City Backup Verifier
-            BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(FileCatalogue.BackupManagement.BackupEngineType.CloudCityBackup, () => new CloudIntegrityVerifier());
+            BackupVerifierFactory.Instance.RegisterBackupVerifierFactoryMethod(FileCatalogue.BackupManagement.BackupEngineType.Cloud, () => new CloudIntegrityVerifier());
         }
 
         #endregion

@@ -75,7 +75,7 @@ namespace WelmeVio.BA.CloudCity
 
 			// Plus one counts the backup now being made, which is not in the list.
 			int backupsCount = prevBackupsNewerFirst.Count + 1;
-			if (retentionPolicy.RetentionPolicyKind == BackupRetentionPolicyKind.KeepMaximumNumberOfBackups)
+			if (retentionPolicy.RetentionPolicyKind == BackupRetentionPolicyKind.PolicyBackups)
 			{
 				// Example: keep 3, with 4 earlier backups gives a count of 5, so the 2 oldest are
 				// deleted.
@@ -118,7 +118,7 @@ namespace WelmeVio.BA.CloudCity
 					}
 
 					// The retain-until date is compared in local time against UtcNow.
-					TimeSpan timeDistance = dateTimeNow.SafeSubtract(maxWithoutValue.ToLocalTime());
+					TimeSpan timeDistance = dateTimeNow - maxWithoutValue.ToLocalTime();
 
 					// Any positive gap, even under a minute, marks the backup as expired.
 					if (timeDistance.TotalMinutes > 0)

@@ -61,8 +61,8 @@ namespace WelmeVio.BA.CloudCity
                     if (_parentJob.BackupEngine?.BackupEngineType != BackupEngineType.VSSBackupEngine)
                         //BAKUP-709
                         BackupReportSection.AddCondition(new BackupCondition(
-                            BackupConditionSeverity.Error,
-                            BackupConditionEnum.CloudCityParentJobDoesNotDoBackup,
+                            BackupConditionSeverity.Critical,
+                            BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
                             StringHelper.FormatWith(lsWrongParentJobEngine, job.ParentJobKey ?? string.Empty)));
                     else
                     {
@@ -211,7 +211,7 @@ namespace WelmeVio.BA.CloudCity
             LogMethodStart();
             // Only Perform does any work. Every other command returns true so the workflow goes
             // on.
-            if (stepCommand != StepCommand.Perform) return true;
+            if (stepCommand != StepCommand.RunStep) return true;
             StartOrContinueCloudEngineStatus();
             // The watchdog is started here and stopped in the finally block of
             // StepPerformBackupImpl.
@@ -219,15 +219,15 @@ namespace WelmeVio.BA.CloudCity
             _watchdog.Heartbeat(nameof(StepLicenseCheck));
             var unlicensedFeature = BackupConditionEnum.Invalid;
 
-            if (!DoLicenseCheck(_destination, BACapabilities.CloudJobs,
-                    BackupConditionEnum.CloudCityLicenseExpired,
-                    BackupConditionEnum.CloudCityLicenseNotFound,
+            if (!DoLicenseCheck(_destination, BACapabilities.Cloud,
+                    BackupConditionEnum.LICENSE_NOT_AVAILABLE_CLOUD_ENGINE,
+                    BackupConditionEnum.LICENSE_MISSING_CLOUD_ENGINE,
                     out unlicensedFeature))
             {
                 // unlicensedFeature is the condition DoLicenseCheck picked, for example expired or
                 // not found.
                 LicenseSection.AddCondition(
-                    new BackupCondition(BackupConditionSeverity.Error, unlicensedFeature, string.Empty,
+                    new BackupCondition(BackupConditionSeverity.Critical, unlicensedFeature, string.Empty,
                         string.Empty));
                 LogMethodEnd(false);
                 return false;
@@ -235,16 +235,16 @@ namespace WelmeVio.BA.CloudCity
 
             // The subscription warning is added only when the capability itself is not in its
             // warning period, so at most one of the two appears.
-            if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.CloudJobs))
+            if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.Cloud))
             {
-                unlicensedFeature = AdjustConditionForAlternateEdition(BackupConditionEnum.CloudCityWillExpire,
-                    BackupConditionEnum.CloudCityFeatureOnlyInSpecialReseasons, BACapabilities.CloudJobs);
+                unlicensedFeature = AdjustConditionForAlternateEdition(BackupConditionEnum.LICENSE_TRIAL_CLOUD_ENGINE,
+                    BackupConditionEnum.CloudCityFeatureOnlyInSpecialReseasons, BACapabilities.Cloud);
                 LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information, unlicensedFeature,
                         string.Empty,
                         string.Empty));
             }
             else if (BALicenseManager.GetInstance().IsWarningPeriodForSubscription())
-                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Warning,
+                LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning,
                         BackupConditionEnum.BackupCareSubscriptionWillExpire, string.Empty,
                         string.Empty));
 
@@ -282,15 +282,15 @@ namespace WelmeVio.BA.CloudCity
                 {
                     if (expiryInDays < 0)
                     {
-                        licenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Error,
-                                BackupConditionEnum.BackupCareExpiredImmutability,
+                        licenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Critical,
+                                BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_UNLICENSED,
                                 string.Empty, string.Empty));
                     }
                     else if (expiryInDays < 30)
                     {
                         licenseSection.AddCondition(new BackupCondition(
-                                expiryInDays < 7 ? BackupConditionSeverity.Warning : BackupConditionSeverity.Information,
-                                BackupConditionEnum.BackupCareWillExpireImmutability,
+                                expiryInDays < 7 ? BackupConditionSeverity.MajorWarning : BackupConditionSeverity.Information,
+                                BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_EXPIRY_WARNING,
                                 string.Empty, string.Empty));
                     }
 
@@ -311,14 +311,14 @@ namespace WelmeVio.BA.CloudCity
             switch (stepCommand)
             {
                 // Setup only registers the activity. Perform runs the check.
-                case StepCommand.Setup:
+                case StepCommand.SetupActivity:
                     _myActivities.AddActivityAtomic(CheckDestinationKey,
                         CloudCityEngineSteps.CheckDestination);
                     break;
-                case StepCommand.RestoreForSkip:
+                case StepCommand.SkipStep:
                     _myActivities[CheckDestinationKey].Skip();
                     break;
-                case StepCommand.Perform:
+                case StepCommand.RunStep:
                     _watchdog.Heartbeat(nameof(StepDestinationCheck));
                     var destCheckActivity = _myActivities[CheckDestinationKey];
                     try
@@ -375,11 +375,11 @@ namespace WelmeVio.BA.CloudCity
                     var ccs = new BackupReporting.CloudCitySection();
                     // The WebDAV note is added only once, because the section is created once and
                     // then reused.
-                    if (_destination.DestinationType == DestinationType.WebDAV)
+                    if (_destination.DestinationType == DestinationType.Cloud_WebDAV)
                     {
                         ccs.AddCondition(new BackupCondition(
-                            BackupConditionSeverity.None,
-                            BackupConditionEnum.GenericCloudCityInformational,
+                            BackupConditionSeverity.Information,
+                            BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
                             lsWebDAVBackupDestination,
                             string.Empty));
                     }
@@ -422,7 +422,7 @@ namespace WelmeVio.BA.CloudCity
                 // Activities run in the order they are added here. The parent-backup check and
                 // destination preparation come before snapshots and volumes, and the catalogue and
                 // cleanup steps come last.
-                case StepCommand.Setup:
+                case StepCommand.SetupActivity:
                     EarlyCheckVssServices();
                     if (IsJobDependent)
                     {
@@ -472,7 +472,7 @@ namespace WelmeVio.BA.CloudCity
 
                     LogMethodEnd();
                     return true;
-                case StepCommand.RestoreForSkip:
+                case StepCommand.SkipStep:
                     SkipBackupActivities();
                     // Access to the parent job's backup is released even when the backup is
                     // skipped.

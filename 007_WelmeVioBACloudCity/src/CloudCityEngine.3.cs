@@ -489,7 +489,7 @@ namespace WelmeVio.BA.CloudCity
 
                 void AddContainerReuseCondition()
                 {
-                    reportSection.AddCachedBackupCondition(new BackupCondition(BackupConditionSeverity.Stop, BackupConditionEnum.ERR_CC_CONTAINER_REUSE_IS_DISABLED, string.Empty, string.Empty));
+                    reportSection.AddCachedBackupCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.CLOUD_CITY_CAN_NOT_REUSE_CONTAINER, string.Empty, string.Empty));
                 }
 
                 // -1 is below every real sequence number, so it stays -1 only when no backup with
@@ -534,8 +534,8 @@ namespace WelmeVio.BA.CloudCity
                     $"maxSequenceNumber({maxSequenceNumber}) >= SequenceNumber({SequenceNumber})");
 
                 var conserveInfoCondition = new BackupCondition(
-                    BackupConditionSeverity.Warning,
-                    BackupConditionEnum.BACKUP_CORRECT_NEXT_SEQ_NUMBER,
+                    BackupConditionSeverity.MajorWarning,
+                    BackupConditionEnum.CLOUD_CITY_ERROR_VALIDATING_BACKUP,
                     string.Empty,
                     string.Empty);
 
@@ -553,8 +553,8 @@ namespace WelmeVio.BA.CloudCity
                 LoggingHelper.LogError(ex, "Unexpected error during container validation");
 
                 var condition = new BackupCondition(
-                    BackupConditionSeverity.Error, 
-                    BackupConditionEnum.ERR_CC_FAILED_CONTAINER_VALIDATION,
+                    BackupConditionSeverity.Critical, 
+                    BackupConditionEnum.CLOUD_CITY_ERROR_VALIDATING_BACKUP,
                     ex.Message, 
                     ex.Source);
 

@@ -96,8 +96,8 @@ namespace WelmeVio.BA.CloudCity
                 _skippedVssFilesAndDirectories = new ConcurrentBag<Path>();
 
                 // UI log events.
-                subscriptions.Add(fac.EventLog.Subscribe(message => LogEvent(EventLevel.Information, "Cloud City", message)));
-                subscriptions.Add(fac.VerboseEventLog.Subscribe(message => LogEvent(EventLevel.Verbose, "Cloud City", message)));
+                subscriptions.Add(fac.EventLog.Subscribe(message => LogEvent(EventLevel.Info, "Cloud City", message)));
+                subscriptions.Add(fac.VerboseEventLog.Subscribe(message => LogEvent(EventLevel.DebugVerbose, "Cloud City", message)));
 
                 int pollWriteTimeMs = ConfigHelper.GetPropertyAsInt("", "UploadVolumeProgressPollMilliseconds", 1000);
                 int pollBackupProgressMs = ConfigHelper.GetPropertyAsInt("", "UploadStatusProgressPollMilliseconds", 1000);
@@ -207,7 +207,7 @@ namespace WelmeVio.BA.CloudCity
                                 }
                                 catch (Exception e)
                                 {
-                                    LoggingHelper.LogError(e, $"Failed deleting '{BackupTargetPath}'", ErrorLevel.MustBeFixed);
+                                    LoggingHelper.LogError(e, $"Failed deleting '{BackupTargetPath}'", ErrorLevel.Error);
                                 }
                             }
                         }
@@ -223,7 +223,7 @@ namespace WelmeVio.BA.CloudCity
                         reportSection.AddCachedBackupCondition(
                             new BackupCondition(
                             BackupConditionSeverity.Critical,
-                            BackupConditionEnum.DataSetEmpty,
+                            BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
                             string.Empty,
                             string.Empty));
                         return;
@@ -272,7 +272,7 @@ namespace WelmeVio.BA.CloudCity
                     }
                     catch (Exception e)
                     {
-                        LoggingHelper.LogError(e, "", ErrorLevel.MustBeFixed);
+                        LoggingHelper.LogError(e, "", ErrorLevel.Error);
                     }
 
                     // create the recovery section if applicable
@@ -360,7 +360,7 @@ namespace WelmeVio.BA.CloudCity
                     reportSection.AddCachedBackupException(ex,
                                                            new BackupCondition(
                                                                BackupConditionSeverity.Critical,
-                                                               _destination.ExtractCloudError(ex) ?? BackupConditionEnum.CloudGenericCondition,
+                                                               _destination.ExtractCloudError(ex) ?? BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
                                                                ex.Message,
                                                                ex.Source));
                 }
@@ -440,11 +440,11 @@ namespace WelmeVio.BA.CloudCity
                 // A metadata upload failure marks every copy as failed but is reported only as an
                 // Error, not Critical. The job keeps going to finalize.
                 _copyManager.Value.SetAllFailed();
-                LoggingHelper.LogError(ex, "", ErrorLevel.Normal);
+                LoggingHelper.LogError(ex, "", ErrorLevel.NonCritical);
                 reportSection.AddCachedBackupException(ex,
                                               new BackupCondition(
-                                                  BackupConditionSeverity.Error,
-                                                  _destination.ExtractCloudError(ex) ?? BackupConditionEnum.CloudGenericCondition,
+                                                  BackupConditionSeverity.Critical,
+                                                  _destination.ExtractCloudError(ex) ?? BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
                                                   ex.Message,
                                                   ex.Source));
             }
@@ -540,7 +540,7 @@ namespace WelmeVio.BA.CloudCity
                 string ID911Message = string.Format(lsSELECTED_VSS_COMPONENT_SKIPPED_DETAILS2, appName, token);
 
                 cloudSection.AddCondition(
-                    new BackupCondition(BackupConditionSeverity.Warning, BackupConditionEnum.CbuSkippedFiles2, ID911Message, string.Empty));
+                    new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION, ID911Message, string.Empty));
             }
         }
 
@@ -596,8 +596,8 @@ namespace WelmeVio.BA.CloudCity
                 {
                     LoggingHelper.LogError(e, $"Failed uploading one or more VMD files.");
                     reportSection.AddCachedBackupCondition(
-                        new BackupCondition(IsJobDependent ? BackupConditionSeverity.Warning : BackupConditionSeverity.Error ,
-                                            BackupConditionEnum.JobSwitchFailure,
+                        new BackupCondition(IsJobDependent ? BackupConditionSeverity.MajorWarning : BackupConditionSeverity.Critical ,
+                                            BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
                                             string.Empty,
                                             string.Empty));
                 }
@@ -637,7 +637,7 @@ namespace WelmeVio.BA.CloudCity
             {
                 BackupReports.RecoverSection = new RecoverySection(includeBootFiles: true,
                                                                    createOptical: true,
-                                                                   BackupEngineType.CloudCity,
+                                                                   BackupEngineType.CloudCityEngine,
                                                                    hardwareType,
                                                                    replaceWithCompatible: false,
                                                                    replaceWithSDIDrivers: false,
@@ -701,7 +701,7 @@ namespace WelmeVio.BA.CloudCity
 
                     if (fileCatalogueBuilder.InvalidPaths?.Count > 0)
                     {
-                        this.AddInvalidSpaceDotSyntaxWarningToLogSection(BackupReportSection, fileCatalogueBuilder.InvalidPaths, fileCatalogueBuilder.InvalidPathsTruncated, BackupConditionSeverity.LogOnly);
+                        this.AddInvalidSpaceDotSyntaxWarningToLogSection(BackupReportSection, fileCatalogueBuilder.InvalidPaths, fileCatalogueBuilder.InvalidPathsTruncated, BackupConditionSeverity.Information);
                     }
 
                     generateCatalogueActivity.End(ActivityStatus.Success);
@@ -719,8 +719,8 @@ namespace WelmeVio.BA.CloudCity
                     LoggingHelper.LogError(ex, "Error generating catalogue");
                     reportSection.AddCachedBackupException(ex,
                                                            new BackupCondition(
-                                                               BackupConditionSeverity.Error,
-                                                               BackupConditionEnum.CloudSnapshotCatalogueFailed,
+                                                               BackupConditionSeverity.Critical,
+                                                               BackupConditionEnum.CLOUD_CITY_COULD_NOT_BACKUP_CATALOGUE,
                                                                ex.Message,
                                                                ex.Source));
                 }

@@ -85,8 +85,8 @@ namespace WelmeVio.BA.CloudCity
                     if( container == null )
                     {
                         reportSection.AddCachedBackupCondition( new BackupCondition(
-                            BackupConditionSeverity.ERROR,
-                            BackupConditionEnum.CC_FAILED_TO_CREATE_CONTAINER,
+                            BackupConditionSeverity.Critical,
+                            BackupConditionEnum.CLOUD_CITY_COULD_NOT_CREATE_CONTAINER,
                             String.Empty,
                             String.Empty ) );
                         return null;
@@ -97,19 +97,19 @@ namespace WelmeVio.BA.CloudCity
                         var immutabilityResult = await container
                             .CheckObjectLockConfiguration( cancellationToken, _destination?.ImmutabilityRetentionDays, false );
 
-                        if( immutabilityResult == ObjectLockCheckStatus.RequiresUpgrade )
+                        if( immutabilityResult == ObjectLockCheckStatus.NotConfiguredAccessDenied )
                         {
                             reportSection.AddCachedBackupCondition( new BackupCondition(
-                                BackupConditionSeverity.WARNING,
-                                BackupConditionEnum.CC_BUCKET_IMMUTABILITY_NEEDS_UPGRADE,
+                                BackupConditionSeverity.MajorWarning,
+                                BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_OLD_FORMAT_UPGRADE_NOT_SUPPORTED,
                                 "",
                                 Category ) );
                         }
-                        else if( immutabilityResult == ObjectLockCheckStatus.NotDetected )
+                        else if( immutabilityResult == ObjectLockCheckStatus.NotConfigured )
                         {
                             reportSection.AddCachedBackupCondition( new BackupCondition(
-                                BackupConditionSeverity.INFORMATION,
-                                BackupConditionEnum.CC_BUCKET_IMMUTABILITY_NOT_DETECTED,
+                                BackupConditionSeverity.Information,
+                                BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONFIGURATIONS_MISMATCH_CLOUD,
                                 "",
                                 Category ) );
                         }
@@ -142,15 +142,15 @@ namespace WelmeVio.BA.CloudCity
                         if( conditionEnum == null )
                         {
                             conditionEnum = _destination.IsImmutabilityEnabled
-                                ? BackupConditionEnum.CC_FAILED_TO_CREATE_CONTAINER
-                                : BackupConditionEnum.CC_FILED_TO_CONNECT_TO_CONTAINER;
+                                ? BackupConditionEnum.CLOUD_CITY_COULD_NOT_CREATE_CONTAINER
+                                : BackupConditionEnum.CLOUD_CITY_DESTINATION_UNREACHABLE;
                         }
 
                         var error = CloudDestinationBase.GetExceptionError( ex, ((ICloudDestinationBase)_destination).ContainerName );
                         reportSection.AddCachedBackupException(
                             ex,
                             new BackupCondition(
-                                BackupConditionSeverity.FATAL,
+                                BackupConditionSeverity.UltraCritical,
                                 conditionEnum.Value,
                                 error, ex.Source ) );
                     }
@@ -197,8 +197,8 @@ namespace WelmeVio.BA.CloudCity
                     if( backupManager == null )
                     {
                         reportSection.AddCachedBackupCondition( new BackupCondition(
-                            BackupConditionSeverity.FATAL,
-                            BackupConditionEnum.BACKUP_SET_NOT_FOUND,
+                            BackupConditionSeverity.UltraCritical,
+                            BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
                             string.Empty,
                             string.Empty ) );
                         return null;

@@ -331,7 +331,7 @@ namespace WelmeVio.BA.CloudCity
                 }
                 LoggingHelper.LogError(ex, "Snapshot failed");
                 reportSection.AddCachedBackupException(ex,
-                    new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.CloudGenericCondition, ex.Message, string.Empty));
+                    new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION, ex.Message, string.Empty));
                 return false;
             }
         }
@@ -433,7 +433,7 @@ namespace WelmeVio.BA.CloudCity
             LoggingHelper.LogDebug(this, warningException.Message, "HandleWarningException");
             var code = warningException is SkippedFileWarningException || warningException is SkippedDirectoryWarningException
                 ? BackupConditionEnum.BACKUP_SKIPPED_FILES
-                : BackupConditionEnum.CloudGenericCondition;
+                : BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION;
             reportSection.AddCachedBackupCondition(new BackupCondition(BackupConditionSeverity.MinorWarning, code,
                 (warningException as PathWarningException)?.Path?.ToString() ?? string.Empty, warningException.Message));
         }

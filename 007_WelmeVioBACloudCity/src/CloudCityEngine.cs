@@ -278,7 +278,7 @@ namespace WelmeVio.BA.CloudCity
 
 		public override BackupEngineType BackupEngineType
 		{
-			get { return BackupEngineType.BackupEngineType_CloudCity; }
+			get { return BackupEngineType.CloudCityEngine; }
 		}
 
 		public override BackupReportSection[] BackupReportSections
@@ -343,7 +343,7 @@ namespace WelmeVio.BA.CloudCity
 
 			foreach (GenericStep stp in _mySteps)
 			{
-				stp(this._myActivities, StepCommand.Create);
+				stp(this._myActivities, StepCommand.SetupActivity);
 			}
 
 			LogMethodEnd();
@@ -363,7 +363,7 @@ namespace WelmeVio.BA.CloudCity
 
 			ExceptionSection exceptionSection = null;
 
-			base.ExecuteWorkflowSteps(skip, this._myActivities, q, BackupConditionEnum.MachineIdle,
+			base.ExecuteWorkflowSteps(skip, this._myActivities, q, BackupConditionEnum.UNHANDLED_EXCEPTION_CLOUD_CITY_ENGINE,
 				ref exceptionSection);
 
 			// The report's exception section is replaced only when the workflow produced one.
@@ -408,7 +408,7 @@ namespace WelmeVio.BA.CloudCity
 
 		public override bool IsLicensed(bool allowTrial, BackupDestination dest)
 		{
-            return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.CloudCity);
+            return BALicenseManager.GetInstance().HasCapability(allowTrial, BACapabilities.Cloud);
         }
 
 		public override void SetupEngine(RuntimeInstance instance, BackupDestination destination, GenericMedium medium,

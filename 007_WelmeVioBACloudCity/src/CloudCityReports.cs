@@ -1,7 +1,6 @@
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Core;
 using WelmeVio.Functional;
-using TimeInfo = WelmeVio.BA.BackupReporting.TimeInfo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

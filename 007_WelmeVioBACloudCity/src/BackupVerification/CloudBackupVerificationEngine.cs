@@ -34,7 +34,7 @@ namespace WelmeVio.BA.CloudCity.BackupVerification
         {
             get
             {
-                return BackupEngineType.CloudBackupVerification;
+                return BackupEngineType.CloudBackupVerificationEngine;
             }
         }
 

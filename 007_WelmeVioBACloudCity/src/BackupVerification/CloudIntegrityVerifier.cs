@@ -149,23 +149,23 @@ namespace WelmeVio.BA.CloudCity.BackupVerification
         {
             // Stays a generic file error unless a replication error wraps corrupt data or a cloud
             // read failure.
-            BackupConditionEnum errorCode = BackupConditionEnum.VerificationFileError;
+            BackupConditionEnum errorCode = BackupConditionEnum.BACKUP_VERIFY_FILE_FAILED;
 
             if ( error is WelmeVio.Restore.RestoreErrors.FileReplicationRestoreError )
             {
                 if ( error.InnerException is System.IO.InvalidDataException )
                 {
-                    errorCode = BackupConditionEnum.VerificationFileCorrupt;
+                    errorCode = BackupConditionEnum.BACKUP_VERIFY_FILE_FAILED;
                 }
                 else if ( error.InnerException is CloudPathReadError )
                 {
                     if ( ( error.InnerException as CloudPathReadError ).IsDirectory )
                     {
-                        errorCode = BackupConditionEnum.VerificationCloudDirectoryReadError;
+                        errorCode = BackupConditionEnum.BACKUP_VERIFICATION_GENERAL_ERROR;
                     }
                     else
                     {
-                        errorCode = BackupConditionEnum.VerificationCloudFileReadError;
+                        errorCode = BackupConditionEnum.BACKUP_VERIFICATION_GENERAL_ERROR;
                     }
                 }
             }

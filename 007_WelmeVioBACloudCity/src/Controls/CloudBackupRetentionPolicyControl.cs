@@ -37,7 +37,7 @@ namespace WelmeVio.BA.CloudCity.Controls
                                 if (e?.PropertyName == "IsImmutabilityEnabled")
                                 {
                                         var isImmutableEnabled = (bool)e.PropertyValue;
-                                        _scheme.RetentionPolicyKind = isImmutableEnabled ? BackupRetentionPolicyKind.Days : BackupRetentionPolicyKind.Backups;
+                                        _scheme.RetentionPolicyKind = isImmutableEnabled ? BackupRetentionPolicyKind.PolicyDays : BackupRetentionPolicyKind.PolicyBackups;
                                         ReloadProperties();
                                 }
                         };
@@ -88,7 +88,7 @@ namespace WelmeVio.BA.CloudCity.Controls
                         {
                                 // Only the field for the current policy kind is written; the other
                                 // one keeps its stored value.
-                                if (_scheme.RetentionPolicyKind == BackupRetentionPolicyKind.Backups)
+                                if (_scheme.RetentionPolicyKind == BackupRetentionPolicyKind.PolicyBackups)
                                 {
                                         _scheme.MaximumNumberOfBackupsToKeep = Convert.ToUInt32(numToKeep.Value);
                                 }
@@ -112,7 +112,7 @@ namespace WelmeVio.BA.CloudCity.Controls
                         {
                                 // Reports the number as retention days only under the days policy;
                                 // under the backups policy it reports null.
-                                _notifier.FireUIControlChanged("ImmutabilityRetentionDays", _scheme.RetentionPolicyKind != BackupRetentionPolicyKind.Backups ? (uint?) numToKeep.Value : null);
+                                _notifier.FireUIControlChanged("ImmutabilityRetentionDays", _scheme.RetentionPolicyKind != BackupRetentionPolicyKind.PolicyBackups ? (uint?) numToKeep.Value : null);
                         }
                         
                         HasChanged = true;
@@ -140,10 +140,10 @@ namespace WelmeVio.BA.CloudCity.Controls
                         }
                         else if (_scheme!=null)
                         {
-                                lblToKeep.Text = _scheme.RetentionPolicyKind == BackupRetentionPolicyKind.Backups
+                                lblToKeep.Text = _scheme.RetentionPolicyKind == BackupRetentionPolicyKind.PolicyBackups
                                         ? lsLblBackupsToKeepText
                                         : lsLblDaysToKeepText;
-                                var numToKeepValue = _scheme.RetentionPolicyKind == BackupRetentionPolicyKind.Backups
+                                var numToKeepValue = _scheme.RetentionPolicyKind == BackupRetentionPolicyKind.PolicyBackups
                                         ? _scheme.MaximumNumberOfBackupsToKeep
                                         : _scheme.MaximumNumberOfDaysToKeep;
                                 // Stored values above the field's Maximum would make

@@ -28,7 +28,7 @@ namespace WelmeVio.BA.CloudCity.Controls
                         lblServer.Text = destinationName.Replace("\n", " ");
                         // Azure storage uses containers; every other cloud type is labelled as a
                         // bucket.
-                        if (destinationType == DestinationType.AzureStorageHot || destinationType == DestinationType.AzureStorageCool)
+                        if (destinationType == DestinationType.Cloud_Azure)
                         {
                                 lblBackupDirectory.Text = lsContainer;
                         }

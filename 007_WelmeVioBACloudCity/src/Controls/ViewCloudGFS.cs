@@ -26,7 +26,7 @@ namespace WelmeVio.BA.CloudCity.Controls
                         // Line breaks are replaced with spaces to keep the server label on a
                         // single line.
                         lblServer.Text = destinationName.Replace("\n", " ");
-                        if (destinationType == DestinationType.AzureStorageHot || destinationType == DestinationType.AzureStorageCool)
+                        if (destinationType == DestinationType.Cloud_Azure)
                         {
                                 lblBackupDirectory.Text = ViewCloudBasic.lsContainer;
                         }

@@ -55,7 +55,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
         public override DestinationType DestinationType
         {
-            get { return DestinationType.AmazonS3Compatible; }
+            get { return DestinationType.Cloud_AmazonS3Compatible; }
         }
 
         protected override ICloudFileProviderAsync GetCloudProvider()

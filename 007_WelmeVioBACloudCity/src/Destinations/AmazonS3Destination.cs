@@ -66,7 +66,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
         {
             get
             {
-                return DestinationType.AmazonS3;
+                return DestinationType.Cloud_AWS;
             }
         }
 
@@ -94,11 +94,11 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 return String.Format("{0} | {1} | {2}", this.GetUIId(), ContainerName, ThisCloudDestinationBase.Region);
             }
         }
-        public override string SetupHelpLink
+        public virtual string SetupHelpLink
         {
             get
             {
-                return HelpFactory.GetHelpDictionary().Get(Help.Keys.References.Main.RefDestinationCloud);
+                return HelpFactory.GetHelpDictionary().Get(Help.Keys.References.Main.setUpCloudDestination);
             }
         }
 
@@ -167,12 +167,12 @@ namespace WelmeVio.BA.CloudCity.Destinations
                     // Both a wrong key id and a wrong secret are reported as a signature mismatch.
                     case "InvalidAccessKeyId":
                     case "SignatureDoesNotMatch":
-                        return BackupConditionEnum.ConnectionSignatureDoesNotMatch;
+                        return BackupConditionEnum.CLOUD_CITY_INVALID_CREDENTIALS;
                     // A redirect usually means the bucket is in a different region from the one
                     // selected.
                     case "MovedPermanently":
                     case "PermanentRedirect":
-                        return BackupConditionEnum.ConnectionPermanentRedirect;
+                        return BackupConditionEnum.CLOUD_CITY_INCORRECT_REGION_SELECTED;
                 }
             }
             else
@@ -184,7 +184,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                     {
                         // Only DNS failures are mapped; other WebException statuses give null.
                         case WebExceptionStatus.NameResolutionFailure:
-                            return BackupConditionEnum.ConnectionNameUnresolvable;
+                            return BackupConditionEnum.CLOUD_CITY_DESTINATION_UNREACHABLE;
                     }
 
                 }
@@ -192,7 +192,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 {
                     // Reached only for KeyFileProtectionException, the remaining case that ends
                     // the loop.
-                    return BackupConditionEnum.BackupRemoteKeyFileProtectionError;
+                    return BackupConditionEnum.CLOUD_CITY_WRONG_PASSWORD;
                 }
             }
             return null;

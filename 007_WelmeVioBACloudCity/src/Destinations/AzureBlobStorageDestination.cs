@@ -58,7 +58,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         #region BackupDestination Members
         public sealed override DestinationType DestinationType
         {
-            get { return DestinationType.AzureBlobStorage; }
+            get { return DestinationType.Cloud_Azure; }
         }
         /// <summary>
         /// <see cref="BackupDestinations.ConcurrencyPath"/>
@@ -85,9 +85,9 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         /// <summary>
         /// <see cref="BackupDestinations.SetupHelpLink"/>
         /// </summary>
-        public override string SetupHelpLink
+        public string SetupHelpLink
         {
-            get { return HelpFactory.GetHelpDictionary().Get( References.Main.Setup_Cloud ); }
+            get { return HelpFactory.GetHelpDictionary().Get( References.Main.setUpCloudDestination ); }
         }
         /// <summary>
         /// <see cref="BackupDestinations.UI_DescriptionLong"/>
@@ -149,7 +149,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
             // reported as bad credentials.
             if (e is FormatException)
             {
-                return BackupConditionEnum.Cloud_BadCredentials;
+                return BackupConditionEnum.CLOUD_CITY_INVALID_CREDENTIALS;
             }
 
             if (e is System.Net.WebException)
@@ -159,7 +159,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
                 if (((System.Net.WebException) e).Status == System.Net.WebExceptionStatus.NameResolutionFailure ||
                     ((System.Net.WebException) e).Status == System.Net.WebExceptionStatus.ProtocolError)
                 {
-                    return BackupConditionEnum.Cloud_BadCredentials;
+                    return BackupConditionEnum.CLOUD_CITY_INVALID_CREDENTIALS;
                 }
             }
 

@@ -10,47 +10,47 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         #region Extra registrations
         public static void RegisterBackupDestinationFactories() {
 			BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<LocalDirectoryDestination, BackupDestinationConstructionContext>(
-				destinationType: DestinationType.LocalDirectoryMirroring,
-				creationMethod: LocalDirectoryForCloudCityDestinationFactory);
+				backupDestinationType: DestinationType.LocalDirectory,
+				backupDestinationFactory: LocalDirectoryForCloudCityDestinationFactory);
 
 			BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<AzureBlobStorageDestination, BackupDestinationConstructionContext>(
-				destinationType: DestinationType.AzureBlobStorage,
-				creationMethod: CloudCityDestinationFactory<AzureBlobStorageDestination>);
+				backupDestinationType: DestinationType.Cloud_Azure,
+				backupDestinationFactory: CloudCityDestinationFactory<AzureBlobStorageDestination>);
 
 			BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<AmazonS3Destination, BackupDestinationConstructionContext>(
-				destinationType: DestinationType.AmazonDestinationRegional,
-				creationMethod: CloudCityDestinationFactory<AmazonS3Destination>);
+				backupDestinationType: DestinationType.Cloud_AWS,
+				backupDestinationFactory: CloudCityDestinationFactory<AmazonS3Destination>);
 
 			BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<AmazonS3CompatibleDestination, BackupDestinationConstructionContext>(
-				destinationType: DestinationType.AmazonDestinationS3Compatible,
-				creationMethod: CloudCityDestinationFactory<AmazonS3CompatibleDestination>);
+				backupDestinationType: DestinationType.Cloud_AmazonS3Compatible,
+				backupDestinationFactory: CloudCityDestinationFactory<AmazonS3CompatibleDestination>);
 
 			BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CustomizedS3CompatibleDestination, BackupDestinationConstructionContext>(
-				destinationType: DestinationType.CustomizedS3Compatible,
-				creationMethod: CustomizedS3CompatibleDestinationFactory);
+				backupDestinationType: DestinationType.Cloud_CustomizedS3Compatible,
+				backupDestinationFactory: CustomizedS3CompatibleDestinationFactory);
 		}
 
         private static LocalDirectoryDestination LocalDirectoryForCloudCityDestinationFactory(BackupDestinationConstructionContext context)
         {
             // Returning null lets other engines' registrations handle the type; only CloudCity
             // contexts are served here.
-            if(context.BackupEngineType != BackupEngineType.CloudCity)
+            if(context.BackupEngineType != BackupEngineType.CloudCityEngine)
             {
                 return null;
             }
 
-            var backupEngine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCity);
+            var backupEngine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCityEngine);
             return new LocalDirectoryDestination(backupEngine.EngineCapabilities);
         }
 
         private static T CloudCityDestinationFactory<T>(BackupDestinationConstructionContext context) where T : CloudDestination
         {
-            if(context.BackupEngineType != BackupEngineType.CloudCity)
+            if(context.BackupEngineType != BackupEngineType.CloudCityEngine)
             {
                 return null;
             }
 
-            var backupEngine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCity);
+            var backupEngine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCityEngine);
             // T must have a public constructor taking EngineCapabilities, or
             // Activator.CreateInstance throws.
             var backupDestinationInstance = Activator.CreateInstance(typeof(T), backupEngine.EngineCapabilities) as T;
@@ -59,12 +59,12 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         }
         private static CustomizedS3CompatibleDestination CustomizedS3CompatibleDestinationFactory(BackupDestinationConstructionContext context)
         {
-			if (context.BackupEngineType != BackupEngineType.CloudCity)
+			if (context.BackupEngineType != BackupEngineType.CloudCityEngine)
 			{
 				return null;
 			}
 
-            var backupEngine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCity);
+            var backupEngine = BackupEngineFactory.Instance.CreateBackupEngine(BackupEngineType.CloudCityEngine);
             
             // The preset is found by UI id, which is DestinationType plus the customization id,
             // matched against the mapping source UUId.

@@ -47,12 +47,10 @@ namespace WelmeVio.BA.CloudCity.Destinations
         {
             get
             {
-                // Only these four destination types get default request-rate limits; every other
-                // type keeps an empty CloudLimiterSettings.
-                return DestinationType == DestinationType.WasabiV2 ||
-                       DestinationType == DestinationType.BackblazeB2 ||
-                       DestinationType == DestinationType.GoogleCloudStorage ||
-                       DestinationType == DestinationType.AmazonS3BackupXChange;
+                // Default request-rate limits belong to the Wasabi, Backblaze B2, Google Cloud
+                // Storage and BackupXChange destinations, which this version's DestinationType
+                // does not have; every destination here keeps an empty CloudLimiterSettings.
+                return false;
             }
         }
 

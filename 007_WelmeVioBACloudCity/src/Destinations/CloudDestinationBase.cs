@@ -509,10 +509,14 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
         #region BackupDestination overrides
 
-        public override void AssignDestination(BackupDestination anotherDestination)
+        /// <summary>The destination's picture at the size asked for (up to 32, or larger).</summary>
+        public virtual System.Drawing.Image UI_GetImage(int size)
         {
-            base.AssignDestination(anotherDestination);
+            return size <= 32 ? WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType32.CloudSettings) : WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType48.CloudCity);
+        }
 
+        public virtual void AssignDestination(BackupDestination anotherDestination)
+        {
             // The as-casts can give null; Assign for immutability returns early on null. The
             // throttle Assign passes null straight on to CloudThrottleSettings.Assign.
             Assign(anotherDestination as ICanGetCloudThrottleSettings);
@@ -543,7 +547,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 var container = await GetContainer(enableRetry: true, cancellationToken: CancellationToken.None);
                 if(container == null)
                 {
-                    result = BackupPresenceCheckResult.WithCode(BackupPresenceCheckCode.ContainerNotFound);
+                    result = BackupPresenceCheckResult.WithCode(BackupPresenceCheckCode.LocationNotPresentOrInaccessible);
                 }
                 else
                 {
@@ -567,7 +571,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                                 machineEx.JobSequence);
                             if(backupIdentifiers.Any(bi => requiredBi.Equals(bi)))
                             {
-                                result = BackupPresenceCheckResult.WithCode(BackupPresenceCheckCode.BackupFoundEquality);
+                                result = BackupPresenceCheckResult.WithCode(BackupPresenceCheckCode.OK);
                             }
                             else
                             {
@@ -579,7 +583,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             var msg = GetExceptionError(e, ContainerName);
 
                             LoggingHelper.LogError(e, msg);
-                            result = new BackupPresenceCheckResult(BackupPresenceCheckCode.ContainerNotFound, msg);
+                            result = new BackupPresenceCheckResult(BackupPresenceCheckCode.LocationNotPresentOrInaccessible, msg);
                         }
                     }
                 }
@@ -588,7 +592,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
             {
                 var msg = GetExceptionError(e, ContainerName);
                 LoggingHelper.LogError(e, msg);
-                result = new BackupPresenceCheckResult(BackupPresenceCheckCode.ContainerNotFound, msg);
+                result = new BackupPresenceCheckResult(BackupPresenceCheckCode.LocationNotPresentOrInaccessible, msg);
             }
 
             LogDebug( $"{result.Code} : '{result.ErrorMessage}'" );
@@ -982,9 +986,9 @@ namespace WelmeVio.BA.CloudCity.Destinations
         /// SSL-warning support all match. URL and region come from the virtual getters, so
         /// subclasses decide what is compared.
         /// </summary>
-        public override bool DestinationEquals(object obj)
+        public virtual bool DestinationEquals(object obj)
         {
-            if(!base.DestinationEquals(obj))
+            if(obj == null || obj.GetType() != GetType())
                 return false;
             if(!(obj is CloudDestinationBase other))
                 return false;
@@ -1073,7 +1077,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 var msg = GetExceptionError(e, dest.ContainerName);
                 AddUltraCriticalBackupCondition(report, cloudCondition != null 
                     ? cloudCondition.Value 
-                    : BackupConditionEnum.CLOUD_CONTAINER_VALIDATION_ERROR, msg);
+                    : BackupConditionEnum.CLOUD_CITY_UNEXPECTED_CONTAINER_VALIDATION_EXCEPTION, msg);
             }
 
             async Task<DestinationCheckSection> DestinationCheckAsync(DestinationCheckArgs checkArgs, CancellationToken cancellationToken)
@@ -1085,14 +1089,14 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
                 var report = new DestinationCheckSection()
                 {
-                    Status = BackupReporting.BackupReportStatus.FatalError
+                    Status = BackupReporting.BackupReportStatus.Errors
                 };
 
                 // A password that cannot be read fails the whole check at once; every later step
                 // is guarded by ok.
                 var ok = !dest.IsEncryptionPasswordUnableToBeRead;
                 if(!ok)
-                    AddUltraCriticalBackupCondition(report, BackupConditionEnum.BACKUP_DEST_PASSWORD_NOT_READABLE);
+                    AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_WRONG_PASSWORD);
 
                 #region Immutability
 
@@ -1107,7 +1111,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         {
                             report.AddCondition(new BackupCondition(
                                 BackupConditionSeverity.Critical,
-                                BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_TRIAL_BACKUP_LIMIT_EXCEED,
+                                BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_UNLICENSED,
                                 string.Empty, Category));
                             ok = false;
                         }
@@ -1134,7 +1138,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             if (container == null)
                             {
                                 ok = false;
-                                AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONTAINER_NOT_FOUND);
+                                AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_COULD_NOT_GET_IMMUTABLE_CONTAINER);
                             }
                         }
                         else
@@ -1161,7 +1165,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 //          Azure returns NOT_CONFIGURED. It means that blob is NOT configurered for immutable store or doesn't contain immutable blob yet
                 //          GCP re-uses this method for bucket retentionPeriod analysis, not more.
 
-                var checkStatus = ObjectLockCheckStatus.NotConfirmed;
+                var checkStatus = ObjectLockCheckStatus.NotConfigured;
                 // This runs only when a container was obtained; when ok is false here, container
                 // may still be null and checkStatus stays NotConfirmed.
                 if(ok)
@@ -1169,19 +1173,19 @@ namespace WelmeVio.BA.CloudCity.Destinations
                     try
                     {
                         checkStatus = await container.CheckObjectLockConfiguration(cancellationToken, dest?.ImmutabilityRetentionDays, readOnly: true);
-                        if(checkStatus == ObjectLockCheckStatus.InconsistentState)
+                        if(checkStatus == ObjectLockCheckStatus.ConfiguredWithoutRetention)
                         {
-                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LOCKED_WITHOUT_RETENTION, string.Empty, Category ));
+                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_IS_CONFIGURED_WITHOUT_RETENTION_DAYS, string.Empty, Category ));
                         }
-                        else if(checkStatus == ObjectLockCheckStatus.NotSupported)
+                        else if(checkStatus == ObjectLockCheckStatus.ConfiguredContainerLevel)
                         {
-                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_NOT_SUPPORTED, string.Empty, Category ));
+                            report.AddCondition(new BackupCondition( BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONFIGURATION_CANT_BE_DETERMINED, string.Empty, Category ));
                         }
 
                         // Any condition added so far at Warning level or above stops the later
                         // steps; the report starts as FatalError, so this relies on AddCondition
                         // recomputing Status from the conditions.
-                        ok = report.Status < BackupReporting.BackupReportStatus.Warnings;
+                        ok = report.Status < BackupReporting.BackupReportStatus.MajorWarnings;
                     }
                     catch(Exception e)
                     {
@@ -1208,8 +1212,8 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         var isApplied = await container.CheckLifecycleConfiguration(cancellationToken);
                         if(isApplied == false)
                             report.AddCondition(new BackupCondition(
-                                BackupConditionSeverity.Pass, 
-                                BackupConditionEnum.CLOUD_CITY_LIFECYCLE_CONFIGURATION_NOT_APPLIED, 
+                                BackupConditionSeverity.Information, 
+                                BackupConditionEnum.CLOUD_CITY_INCOMPATIBLE_CONTAINER_LIFECYCLE_CONFIGURATION, 
                                 string.Empty, Category));
                     }
                     catch(Exception e)
@@ -1295,7 +1299,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         if(!rootWithoutChunks && !ConfigHelper.RegistryOnly.GetPropertyAsBool("", "CCAllowContainersWithInvalidState", false))
                         {
                             ok = false;
-                            AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_INVALID_CONTAINER_STATE);
+                            AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_CONTAINER_IS_IN_INVALID_STATE);
                         }
                     }
                 }
@@ -1311,7 +1315,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         if(rootNewFormat && !dest.IsImmutabilityEnabled)
                         {
                             ok = false;
-                            AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_REQUIRED_BY_CONTAINER);
+                            AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONFIGURATIONS_MISMATCH_LOCAL);
                         }
                     }
                     catch(Exception e)
@@ -1337,9 +1341,9 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         {
                             report.AddCondition(new BackupCondition(
                                 BackupConditionSeverity.Critical,
-                                checkStatus == ObjectLockCheckStatus.UpgradeRequired
-                                    ? BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_STORAGE_ACCOUNT_UPGRADE_REQUIRED
-                                    : BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_NOT_CONFIGURED,
+                                checkStatus == ObjectLockCheckStatus.NotConfiguredAccessDenied
+                                    ? BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_OLD_FORMAT_UPGRADE_NOT_SUPPORTED
+                                    : BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONFIGURATIONS_MISMATCH_CLOUD,
                                 string.Empty, Category));
                         }
                     }
@@ -1353,7 +1357,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                                 {
                                     report.AddCondition(new BackupCondition(
                                         BackupConditionSeverity.Critical,
-                                        BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_BACKUP_CONTAINER_INCOMPATIBLE,
+                                        BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_OLD_FORMAT_UPGRADE_NOT_SUPPORTED,
                                         string.Empty, Category));
 
                                 }
@@ -1362,11 +1366,11 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             {
                                 // With immutability on, a legacy container or compliance lock mode
                                 // on a container with no root yet counts as misconfigured.
-                                if(checkStatus == ObjectLockCheckStatus.LegacyContainer || container.GetObjectLockMode() == ObjectLockMode.Compliance)
+                                if(checkStatus == ObjectLockCheckStatus.ConfiguredWithDefault || container.GetObjectLockMode() == ObjectLockMode.Compliance)
                                 {
                                     report.AddCondition(new BackupCondition(
                                         BackupConditionSeverity.Critical,
-                                        BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONTAINER_MISCONFIGURED,
+                                        BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONFIGURATION_MISMATCH,
                                         string.Empty, Category));
                                 }
                             }
@@ -1379,15 +1383,15 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             if(rootFound && !rootNewFormat)
                             {
                                 report.AddCondition(new BackupCondition(
-                                    BackupConditionSeverity.Warning,
-                                    BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LEGACY_DETECTED,
+                                    BackupConditionSeverity.MajorWarning,
+                                    BackupConditionEnum.CLOUD_CITY_CONTAINER_IS_NOT_FULLY_PROTECTED,
                                     string.Empty, Category));
                             }
                             else
                             {
                                 report.AddCondition(new BackupCondition(
                                     BackupConditionSeverity.Critical,
-                                    BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONTAINER_IMMUTABLE,
+                                    BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONFIGURATIONS_MISMATCH_LOCAL,
                                     string.Empty, Category));
                             }
                         }
@@ -1395,28 +1399,28 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
                     // Immutability conditions at Critical or Warning level stop the following
                     // steps, since the status reaches Warnings or worse.
-                    ok = report.Status < BackupReporting.BackupReportStatus.Warnings;
+                    ok = report.Status < BackupReporting.BackupReportStatus.MajorWarnings;
                 }
 
 
                 if(ok)
                 {
-                    if(checkStatus == ObjectLockCheckStatus.LegacyContainer)
+                    if(checkStatus == ObjectLockCheckStatus.ConfiguredWithDefault)
                     {
                         report.AddCondition(new BackupCondition(
                             BackupConditionSeverity.Critical,
-                            BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_LEGACY_CONTAINER,
+                            BackupConditionEnum.CLOUD_CITY_CONTAINER_IS_NOT_FULLY_PROTECTED,
                             string.Empty, Category));
                     }
-                    else if(checkStatus == ObjectLockCheckStatus.Disabled)
+                    else if(checkStatus == ObjectLockCheckStatus.NotConfigured)
                     {
                         report.AddCondition(new BackupCondition(
                             BackupConditionSeverity.Critical,
-                            BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_ACCOUNT_NOT_CONFIGURED,
+                            BackupConditionEnum.CLOUD_CITY_IMMUTABILITY_CONFIGURATIONS_MISMATCH_CLOUD,
                             string.Empty, Category));
                     }
 
-                    ok = report.Status < BackupReporting.BackupReportStatus.Warnings;
+                    ok = report.Status < BackupReporting.BackupReportStatus.MajorWarnings;
                 }
                 #endregion
 
@@ -1433,13 +1437,13 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             ok = await new CloudBackupManagerFactory().TestPassword(cloudArgs, dest.EncryptionPassword);
                             if(!ok)
                             {
-                                AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_INVALID_CONTAINER_PASSWORD);
+                                AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_WRONG_PASSWORD);
                             }
                         }
                         catch(Exception e)
                         {
                             ok = false;
-                            AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_INVALID_CONTAINER_PASSWORD, e.GetAllMessages());
+                            AddUltraCriticalBackupCondition(report, BackupConditionEnum.CLOUD_CITY_WRONG_PASSWORD, e.GetAllMessages());
                         }
                     }
 
@@ -1507,7 +1511,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                 {
                     if(backupIdentifier.JobId != jobKey)
                     {
-                        report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CONTAINER_USED_BY_DIFF_JOB, string.Empty, this.Category));
+                        report.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.CLOUD_CITY_CAN_NOT_REUSE_CONTAINER, string.Empty, this.Category));
                         return false;
                     }
                 }

@@ -81,8 +81,8 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
       // 16x16 button images
       buttonSeedingOngoing.Image = MenuImages.GetImage(MenuImagesType16.CloudOne);
-      buttonSeedingCompleted.Image = ResultImages.GetImage(BackupReporting.BackupReportStatus.SucceededWithWarning);
-      buttonSeedingFailed.Image = ResultImages.GetImage(BackupReporting.BackupReportStatus.Failed);
+      buttonSeedingCompleted.Image = ResultImages.GetImage(BackupReporting.BackupReportStatus.MinorWarnings);
+      buttonSeedingFailed.Image = ResultImages.GetImage(BackupReporting.BackupReportStatus.Errors);
 
       this.Text = WelmeVio.Software.Software.Instance.ProductName;
 

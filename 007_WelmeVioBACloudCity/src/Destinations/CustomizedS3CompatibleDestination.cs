@@ -200,7 +200,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         /// <summary>
         /// <see cref="CloudDestination.DestinationType"/>
         /// </summary>
-        public override DestinationType DestinationType => DestinationType.CustomizedS3Compatible;
+        public override DestinationType DestinationType => DestinationType.Cloud_CustomizedS3Compatible;
         /// <summary>
         /// <see cref="BackupDestinations.UI_DestinationName"/>
         /// </summary>

@@ -33,7 +33,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
         {
         }
 
-        public sealed override BackupDestinations.DestinationType DestinationType => BackupDestinations.DestinationType.RackspaceCloudFilesDestination;
+        public sealed override BackupDestinations.DestinationType DestinationType => BackupDestinations.DestinationType.Cloud_Rackspace;
 
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
         /// Every exception maps to the same server-not-reached condition; the exception itself is
         /// never inspected, so auth or quota failures are reported this way too.
         /// </summary>
-        public override BackupConditionEnum? ExtractCloudError(Exception e) => new BackupConditionEnum?(BackupConditionEnum.CC_ErrorRackSpaceServerNotReached);
+        public override BackupConditionEnum? ExtractCloudError(Exception e) => new BackupConditionEnum?(BackupConditionEnum.CLOUD_CITY_DESTINATION_UNREACHABLE);
 
         /// <summary>
         /// Id serves as the account id, paired with ApiKey.

@@ -134,7 +134,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
 #region BackupDestination Members
     public sealed override DestinationType DestinationType
     {
-        get { return DestinationType.WebDAV; }
+        get { return DestinationType.Cloud_WebDAV; }
     }
     /// <summary>
     /// <see cref="BackupDestinations.ConcurrencyPath"/>
@@ -162,9 +162,9 @@ namespace WelmeVio.BA.CloudCity.Destinations {
     /// <summary>
     /// <see cref="BackupDestinations.SetupHelpLink"/>
     /// </summary>
-    public override string SetupHelpLink
+    public string SetupHelpLink
     {
-      get { return HelpFactory.GetHelpDictionary().Get( References.Main.Setup_Cloud ); }
+      get { return HelpFactory.GetHelpDictionary().Get( References.Main.setUpCloudDestination ); }
     }
     /// <summary>
     /// <see cref="BackupDestinations.UI_DescriptionLong"/>
@@ -226,7 +226,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         // below would skip past them.
         if (e is WebDavSslException)
         {
-            return BackupConditionEnum.Cloud_SSLHandshakeProblem;
+            return BackupConditionEnum.CLOUD_CITY_WEBDAV_SSL_CERTIFICATE_ERROR;
         }
 
         // Walks inner exceptions until a WebException is found; a chain without one yields null,
@@ -244,7 +244,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         if(e is System.Net.WebException webException &&
             webException.Status == WebExceptionStatus.NameResolutionFailure)
         {
-            return BackupConditionEnum.Cloud_HostNotFound;
+            return BackupConditionEnum.CLOUD_CITY_DESTINATION_UNREACHABLE;
         }
         return null;
     }

@@ -76,7 +76,7 @@ namespace WelmeVio.BA.CloudCity.Schemes
 		/// policies can change it.
 		/// </summary>
 		public virtual BackupRetentionPolicyKind RetentionPolicyKind { 
-			get { return BackupRetentionPolicyKind.ByBackupNumber; } 
+			get { return BackupRetentionPolicyKind.PolicyBackups; } 
 			set { throw new NotSupportedException(); }
 		}
 		public uint MaximumNumberOfBackupsToKeep {

@@ -21,7 +21,7 @@ namespace WelmeVio.BA.CloudCity.Schemes
 	public class CloudDaily : CloudBasic
 	{
 		[Setting]
-		private BackupRetentionPolicyKind _backupRetentionPolicyKind; // uninitialised setting => 0 => BackupRetentionPolicyKind.ByBackupNumber
+		private BackupRetentionPolicyKind _backupRetentionPolicyKind; // uninitialised setting => 0 => BackupRetentionPolicyKind.PolicyBackups
 		[Setting]
 		private uint _maximumNumberOfDaysToKeep;
 		[LocalizedSetting]
@@ -37,7 +37,7 @@ namespace WelmeVio.BA.CloudCity.Schemes
 
 		public CloudDaily( EngineCapabilities capabilities, Image destinationImage, DestinationType destinationType, string destinationName, string additionalNoteText )
 			: base( capabilities, destinationImage, destinationType, destinationName, additionalNoteText ) {
-				_backupRetentionPolicyKind = BackupRetentionPolicyKind.ByBackupNumber;
+				_backupRetentionPolicyKind = BackupRetentionPolicyKind.PolicyBackups;
 				// Defaults to keeping 90 days, though the policy starts as by backup number, so
 				// the day limit only applies once the user switches policy.
 				MaximumNumberOfDaysToKeep = 90;

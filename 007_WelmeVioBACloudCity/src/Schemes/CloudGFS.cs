@@ -85,7 +85,7 @@ namespace WelmeVio.BA.CloudCity.Schemes {
 			// is set to false; the default is true.
 			if( si.FrequencyType == FrequencyType.Yearly && 
 				ConfigHelper.GetPropertyAsBool(String.Empty,"CCUseNumberedYearInGFS",true)){
-				si.MajorId = ScheduleInstanceMajorType.NumberedWeeklyBackup;
+				si.MajorId = ScheduleInstanceMajorType.WeekNumbered;
 			}
 		}
 

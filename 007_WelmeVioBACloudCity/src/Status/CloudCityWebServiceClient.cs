@@ -29,7 +29,7 @@ namespace WelmeVio.BA.CloudCity.Status {
 					// and there is no hop limit.
 					if ( response.StatusCode == System.Net.HttpStatusCode.MovedPermanently || response.StatusCode == System.Net.HttpStatusCode.Found) {
 						var location = response.Headers.Location.ToString();
-						EventLog.LogDebug( EventLevel.Information, nameof( CloudCityWebServiceClient ), $"Redirecting to {location}"  );
+						EventLog.LogDebug( EventLevel.Info, nameof( CloudCityWebServiceClient ), $"Redirecting to {location}"  );
 						return await SendRequestAndProcessResponse( location);
 					} else if ( response.StatusCode != System.Net.HttpStatusCode.OK ) {
 						return new CloudCityWebServiceResponse( response );

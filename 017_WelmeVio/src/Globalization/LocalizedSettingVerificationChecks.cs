@@ -5,7 +5,7 @@ namespace WelmeVio.Globalization
 
 	public enum LocalizedSettingVerificationType { NumberOfArguments, FormatString, Format, AllowBlank, NamedFormatItemsCountEqualTo }
 
-	public enum LocalizedSettingVerificationMethod { Uncounted }
+	public enum LocalizedSettingVerificationMethod { Uncounted, ConstantString_OneParameter }
 
 	public enum LocalizedSettingVerificationFlags { Format }
 
