@@ -163,7 +163,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                     return Ok(new List<BackupForRecovery>());
                 }
 
-                using (var connector = new BackupDestinations.BackupDestinationConnector(destPath))
+                using (var connector = new BackupDestinations.BackupDestinationConnector(destPath, false))
                 {
                     var connectorResult = connector.Connect();
                     if (!connectorResult.Success)
@@ -213,7 +213,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                     // destination. This only happens after presence has been confirmed at the new
                     // location.
                     clone.Assign((BackupDestinations.BackupDestination)backupSummary.BackupDestination);
-                    backupSummary.BackupDestination = clone;
+                    backupSummary.SetBackupDestination(clone);
                 }
             }
             else
@@ -389,7 +389,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 var defaultSelection = new RecoverySelections
                 {
                     RecoverToOriginalLocation = false,
-                    OverwriteOption = OverwriteFileType.Overwrite,
+                    OverwriteOption = OverwriteFileType.overwriteExisting,
                     RestoreSecurityAttributes = true,
                     TakeOwnerShip = false,
                     CurrentUser = currentUser,

@@ -163,7 +163,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .ForMember(dest => dest.CurrentProgress, mcfg => mcfg.ResolveUsing(src => src.Progress.Progress))
                 .ForMember(dest => dest.CreateDateTime, mcfg => mcfg.ResolveUsing(src => src.Started))
                 .ForMember(dest => dest.EndDateTime, mcfg => mcfg.Ignore())
-                .ForMember(dest => dest.ProgressType, mcfg => mcfg.UseValue(ProgressType.Percentage))
+                .ForMember(dest => dest.ProgressType, mcfg => mcfg.UseValue(ProgressType.Percent))
                 .ForMember(dest => dest.Detail, mcfg => mcfg.Ignore())
                 .ForMember(dest => dest.ReportUri, mcfg => mcfg.ResolveUsing((src, dest, member, resolutionContext) => src.Completed ? ActivityProfile.GetDestinationCheckReportUrl(src.Key, resolutionContext.GetContextObject<UrlHelper>()) : ""));
         }

@@ -35,18 +35,18 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         static readonly Dictionary<BACondition, CryptoSafeGuardConditionCode> conditionDict =
             new Dictionary<BACondition, CryptoSafeGuardConditionCode>
             {
-                { BACondition.RansomwareUnlicensed, CryptoSafeGuardConditionCode.RansomwareUnlicensed },
-                { BACondition.RansomwareGuarded, CryptoSafeGuardConditionCode.BlockedBecauseOfRansomware },
-                { BACondition.RansomwareDetected, CryptoSafeGuardConditionCode.RansomwareDetection },
-                { BACondition.RansomwarePossiblyDetected, CryptoSafeGuardConditionCode.RansomwarePossibleDetection },
-                { BACondition.RansomwareUnlikelyDetected, CryptoSafeGuardConditionCode.RansomwareUnlikelyDetection },
-                { BACondition.RansomwareSkippedScan, CryptoSafeGuardConditionCode.SkippedRansomwareDetection },
-                { BACondition.RansomwareSkippedMultipleInstances, CryptoSafeGuardConditionCode.RansomwareSkippedBecauseMultipleInstances },
-                { BACondition.RansomwareScanUnexpectedException, CryptoSafeGuardConditionCode.RansomwareDetectionUnexpectedError },
-                { BACondition.RansomwareProtectionUnexpectedException, CryptoSafeGuardConditionCode.RansomwareProtectionUnexpectedError },
-                { BACondition.RansomwareExpiryWarning, CryptoSafeGuardConditionCode.RansomwareExpiryWarning },
-                { BACondition.RansomwareHypervCheckpointNotDeleted, CryptoSafeGuardConditionCode.RansomwareGuestCheckpointNotDeleted },
-                { BACondition.RansomwareHypervCheckpointsTimeout, CryptoSafeGuardConditionCode.RansomwareGuestCheckpointTimeout },
+                { BACondition.RANSOMWARE_UNLICENSED, CryptoSafeGuardConditionCode.RansomwareUnlicensed },
+                { BACondition.BLOCKED_BECAUSE_OF_RANSOMWARE, CryptoSafeGuardConditionCode.BlockedBecauseOfRansomware },
+                { BACondition.RANSOMWARE_DETECTION, CryptoSafeGuardConditionCode.RansomwareDetection },
+                { BACondition.RANSOMWARE_POSSIBLE_DETECTION, CryptoSafeGuardConditionCode.RansomwarePossibleDetection },
+                { BACondition.RANSOMWARE_UNLIKELY_DETECTION, CryptoSafeGuardConditionCode.RansomwareUnlikelyDetection },
+                { BACondition.SKIPPED_RANSOMWARE_DETECTION, CryptoSafeGuardConditionCode.SkippedRansomwareDetection },
+                { BACondition.RANSOMWARE_SKIPPED_BECAUSE_MULTIPLE_INSTANCES, CryptoSafeGuardConditionCode.RansomwareSkippedBecauseMultipleInstances },
+                { BACondition.RANSOMWARE_DETECTION_UNEXPECTED_ERROR, CryptoSafeGuardConditionCode.RansomwareDetectionUnexpectedError },
+                { BACondition.RANSOMWARE_PROTECTION_UNEXPECTED_ERROR, CryptoSafeGuardConditionCode.RansomwareProtectionUnexpectedError },
+                { BACondition.RANSOMWARE_EXPIRY_WARNING, CryptoSafeGuardConditionCode.RansomwareExpiryWarning },
+                { BACondition.RANSOMWARE_GUEST_CHECKPOINT_NOT_DELETED, CryptoSafeGuardConditionCode.RansomwareGuestCheckpointNotDeleted },
+                { BACondition.RANSOMWARE_GUEST_CHECKPOINT_TIMEOUT, CryptoSafeGuardConditionCode.RansomwareGuestCheckpointTimeout },
             };
 
         public CryptoSafeGuardProfile()

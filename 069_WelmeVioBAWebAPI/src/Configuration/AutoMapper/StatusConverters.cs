@@ -62,15 +62,15 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         {
             switch (source)
             {
-                case WelmeVio.Activities.ActivityStatus.None:
+                case WelmeVio.Activities.ActivityStatus.Unknown:
                     destination = OperationStatus.None;
                     break;
 
-                case WelmeVio.Activities.ActivityStatus.Pending:
+                case WelmeVio.Activities.ActivityStatus.NotStarted:
                     destination = OperationStatus.Pending;
                     break;
 
-                case WelmeVio.Activities.ActivityStatus.InProgress:
+                case WelmeVio.Activities.ActivityStatus.Executing:
                     destination = OperationStatus.Running;
                     break;
 
@@ -82,11 +82,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     destination = OperationStatus.Skipped;
                     break;
 
-                case WelmeVio.Activities.ActivityStatus.Failed:
-                    destination = OperationStatus.Completed;
-                    break;
-
-                case WelmeVio.Activities.ActivityStatus.SuccessImperfect:
+                case WelmeVio.Activities.ActivityStatus.Warning:
                     destination = OperationStatus.Completed;
                     break;
 
@@ -94,9 +90,9 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     destination = OperationStatus.Completed;
                     break;
 
-                // Failed, SuccessImperfect, Success and Non all count as finished. Their
+                // Warning, Success and Error all count as finished. Their
                 // difference shows only in the result status.
-                case WelmeVio.Activities.ActivityStatus.Non:
+                case WelmeVio.Activities.ActivityStatus.Error:
                     destination = OperationStatus.Completed;
                     break;
 
@@ -120,17 +116,12 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     destination = OperationResultStatus.Success;
                     break;
 
-                case WelmeVio.Activities.ActivityStatus.SuccessImperfect:
+                case WelmeVio.Activities.ActivityStatus.Warning:
                     destination = OperationResultStatus.MinorWarnings;
                     break;
 
-                case WelmeVio.Activities.ActivityStatus.Failed:
-                    destination = OperationResultStatus.MajorWarnings;
-                    break;
-
-                // Non is the only activity status reported as Errors, while Failed is reported as
-                // MajorWarnings. Changing either shifts how failed activities look to clients.
-                case WelmeVio.Activities.ActivityStatus.Non:
+                // Error is the only activity status reported as Errors.
+                case WelmeVio.Activities.ActivityStatus.Error:
                     destination = OperationResultStatus.Errors;
                     break;
 
@@ -234,9 +225,8 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
             {
 
                 case BackupReportStatus.None:
-                // A report still InProgress gives None rather than Running, so clients see no
-                // progress state for a report that is under way.
-                case BackupReportStatus.InProgress:
+                // A report of Unknown status gives None, as a report of none.
+                case BackupReportStatus.Unknown:
                     destination = OperationStatus.None;
                     break;
 
@@ -251,9 +241,9 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 // All four outcomes that ended count as Completed; the second converter tells them
                 // apart.
                 case BackupReportStatus.Success:
-                case BackupReportStatus.SuccessWithMinorWarnings:
-                case BackupReportStatus.SuccessWithMajorWarnings:
-                case BackupReportStatus.Error:
+                case BackupReportStatus.MinorWarnings:
+                case BackupReportStatus.MajorWarnings:
+                case BackupReportStatus.Errors:
                     destination = OperationStatus.Completed;
                     break;
 
@@ -278,13 +268,13 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 case BackupReportStatus.Success:
                     destination = OperationResultStatus.Success;
                     break;
-                case BackupReportStatus.SuccessWithMinorWarnings:
+                case BackupReportStatus.MinorWarnings:
                     destination = OperationResultStatus.MinorWarnings;
                     break;
-                case BackupReportStatus.SuccessWithMajorWarnings:
+                case BackupReportStatus.MajorWarnings:
                     destination = OperationResultStatus.MajorWarnings;
                     break;
-                case BackupReportStatus.Error:
+                case BackupReportStatus.Errors:
                     destination = OperationResultStatus.Errors;
                     break;
                 default:
@@ -406,7 +396,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         public static BackupJobDisplayStateConverter Instance => _instance;
 
         /// <summary>
-        /// Idle and Idle_2 defer to the last run's status through MapperHelper, so their answer
+        /// NotRunning and Completed defer to the last run's status through MapperHelper, so their answer
         /// depends on how LastRunStatus's type is mapped elsewhere. Any display status not listed
         /// stays None from the first assignment.
         /// </summary>
@@ -420,24 +410,19 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     destination = OperationStatus.Cancelled;
                     break;
 
-                case BackupJobDisplayStatus.CloudSync:
-                    destination = OperationStatus.Completed;
-
-                    break;
-
-                case BackupJobDisplayStatus.Idle:
-                case BackupJobDisplayStatus.Idle_2:
+                case BackupJobDisplayStatus.NotRunning:
+                case BackupJobDisplayStatus.Completed:
                     destination = MapperHelper.Map<OperationStatus>(source.LastRunStatus);
                     break;
 
-                case BackupJobDisplayStatus.Pending:
+                case BackupJobDisplayStatus.Queued:
                     destination = OperationStatus.Queued;
                     break;
 
                 case BackupJobDisplayStatus.Running:
-                // CloudSyncPending counts as running here and as no result below, so the two
+                // Started counts as running here and as no result below, so the two
                 // outputs agree on an unfinished job.
-                case BackupJobDisplayStatus.CloudSyncPending:
+                case BackupJobDisplayStatus.Started:
                     destination = OperationStatus.Running;
                     break;
             }
@@ -446,7 +431,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         }
 
         /// <summary>
-        /// Cancelled reads as Errors. Idle, Idle_2 and CloudSync take the result of the last run.
+        /// Cancelled reads as Errors. NotRunning and Completed take the result of the last run.
         /// Anything still in flight, or any status not listed, gives None.
         /// </summary>
         public OperationResultStatus Convert(BackupJobDisplayState source, OperationResultStatus destination, ResolutionContext context)
@@ -459,20 +444,14 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                     destination = OperationResultStatus.Errors;
                     break;
 
-                case BackupJobDisplayStatus.CloudSync:
-                    // CloudSync reports Completed as its operation status, but its result comes
-                    // from the last run, so a sync after a failed run still shows that failure.
+                case BackupJobDisplayStatus.NotRunning:
+                case BackupJobDisplayStatus.Completed:
                     destination = MapperHelper.Map<OperationResultStatus>(source.LastRunStatus);
                     break;
 
-                case BackupJobDisplayStatus.Idle:
-                case BackupJobDisplayStatus.Idle_2:
-                    destination = MapperHelper.Map<OperationResultStatus>(source.LastRunStatus);
-                    break;
-
-                case BackupJobDisplayStatus.Pending:
+                case BackupJobDisplayStatus.Queued:
                 case BackupJobDisplayStatus.Running:
-                case BackupJobDisplayStatus.CloudSyncPending:
+                case BackupJobDisplayStatus.Started:
                     destination = OperationResultStatus.None;
                     break;
             }

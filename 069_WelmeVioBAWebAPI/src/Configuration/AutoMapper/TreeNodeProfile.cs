@@ -161,7 +161,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                         string friendlyName = "";
                         // Only the formatted name is kept; the friendly name from the out
                         // parameter is discarded.
-                        return c.GetComponentNameFormatted(out friendlyName);
+                        return ComponentUtil.GetComponentNameFormatted(c, out friendlyName);
                     });
                 });
         }
