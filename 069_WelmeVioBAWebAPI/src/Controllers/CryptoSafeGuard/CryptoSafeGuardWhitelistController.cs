@@ -37,9 +37,9 @@ namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
         [SwaggerResponse(HttpStatusCode.InternalServerError, WebApiConstants.OperationResultFailure, typeof(OperationResult))]
         public IHttpActionResult Get(WhitelistCategory category)
         {
-            // Only entries created on this system are loaded; legacy entries are left out, so
-            // entries that still exist may be missing from this list.
-            IWhitelist whitelist = whitelistService.LoadWhitelist(WhitelistSource.CreatedOnSystemWithoutLegacyEntries);
+            // Only the entries created on this system (the user's) are loaded, not the system
+            // whitelist.
+            IWhitelist whitelist = whitelistService.LoadWhitelist(WhitelistSource.User);
             List<string> entries = whitelist[category];
             return Ok(entries);
         }
