@@ -19,6 +19,7 @@ using WelmeVio.Commands.Remoting;
 using WelmeVio.Daemons;
 using WelmeVio.Daemons.Settings;
 using WelmeVio.Daemons.StandardLogging;
+using WelmeVio.Preferences;
 using WelmeVio.Tests.BA.Jobs;
 using Xunit;
 
@@ -31,8 +32,10 @@ namespace WelmeVio.Tests.BA.Engines
 	/// </summary>
 	public class ExecutorProcess : MarshalByRefObject
 	{
-		public void Connect()
+		/// <summary>The executor's own data (its logs and reports) go to dataPath.</summary>
+		public void Connect(string dataPath)
 		{
+			BasicPreferences.DiagnosticsPath = dataPath;
 			ExceptionCatchingProgram.DefaultPreInitialize();
 			WelmeVioDaemonRemotingConfiguration.SetupRemotingAsClientWithChannels();
 			BADaemonRemotingConfiguration.SetupRemotingAsClientWithChannels();
@@ -132,11 +135,13 @@ namespace WelmeVio.Tests.BA.Engines
 			Directory.Delete(root, true);
 		}
 
-		private static ExecutorProcess StartExecutor(BAServiceWithClient service)
+		private ExecutorProcess StartExecutor(out AppDomain domain)
 		{
-			AppDomain domain = AppDomain.CreateDomain("BAExecutorWinApp", null, AppDomain.CurrentDomain.SetupInformation);
+			domain = AppDomain.CreateDomain("BAExecutorWinApp", null, AppDomain.CurrentDomain.SetupInformation);
 			ExecutorProcess executor = (ExecutorProcess)domain.CreateInstanceAndUnwrap(typeof(ExecutorProcess).Assembly.FullName, typeof(ExecutorProcess).FullName);
-			executor.Connect();
+			// The executor's data directory, with the logs folder an installation has (the service makes it).
+			Directory.CreateDirectory(Path.Combine(root, "executor", "logs"));
+			executor.Connect(Path.Combine(root, "executor"));
 			return executor;
 		}
 
@@ -152,14 +157,25 @@ namespace WelmeVio.Tests.BA.Engines
 		{
 			using (BAServiceWithClient service = new BAServiceWithClient())
 			{
-				ExecutorProcess executor = StartExecutor(service);
-				string executionKey = executor.SaveJobAndExecution(engine, source, target);
-				string[] result = executor.Run(executionKey);
+				AppDomain domain;
+				ExecutorProcess executor = StartExecutor(out domain);
+				try
+				{
+					string executionKey = executor.SaveJobAndExecution(engine, source, target);
+					string[] result = executor.Run(executionKey);
 
-				Assert.Equal("Completed", result[0]);
-				Assert.Equal("Errors", result[1]);
-				Assert.Contains(condition, result.Skip(3));
-				Assert.Empty(Directory.GetFiles(target, "*", SearchOption.AllDirectories));
+					Assert.Equal("Completed", result[0]);
+					Assert.Equal("Errors", result[1]);
+					Assert.Contains(condition, result.Skip(3));
+					Assert.Empty(Directory.GetFiles(target, "*", SearchOption.AllDirectories));
+					// The executor's run log has the run's line.
+					string runLog = Directory.GetFiles(Path.Combine(root, "executor"), "Job_*.csv", SearchOption.AllDirectories).Single();
+					Assert.EndsWith(",Errors", File.ReadAllLines(runLog).Single());
+				}
+				finally
+				{
+					AppDomain.Unload(domain);
+				}
 			}
 		}
 	}
