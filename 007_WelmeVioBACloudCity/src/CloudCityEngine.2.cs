@@ -220,8 +220,8 @@ namespace WelmeVio.BA.CloudCity
             var unlicensedFeature = BackupConditionEnum.Invalid;
 
             if (!DoLicenseCheck(_destination, BACapabilities.Cloud,
-                    BackupConditionEnum.LICENSE_NOT_AVAILABLE_CLOUD_ENGINE,
                     BackupConditionEnum.LICENSE_MISSING_CLOUD_ENGINE,
+                    BackupConditionEnum.LICENSE_NOT_AVAILABLE_CLOUD_ENGINE,
                     out unlicensedFeature))
             {
                 // unlicensedFeature is the condition DoLicenseCheck picked, for example expired or

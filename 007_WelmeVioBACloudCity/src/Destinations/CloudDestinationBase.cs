@@ -1167,7 +1167,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
                 var checkStatus = ObjectLockCheckStatus.NotConfigured;
                 // This runs only when a container was obtained; when ok is false here, container
-                // may still be null and checkStatus stays NotConfirmed.
+                // may still be null and checkStatus stays NotConfigured.
                 if(ok)
                 {
                     try
@@ -1183,7 +1183,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         }
 
                         // Any condition added so far at Warning level or above stops the later
-                        // steps; the report starts as FatalError, so this relies on AddCondition
+                        // steps; the report starts as Errors, so this relies on AddCondition
                         // recomputing Status from the conditions.
                         ok = report.Status < BackupReporting.BackupReportStatus.MajorWarnings;
                     }
@@ -1192,7 +1192,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         LoggingHelper.LogError(e, "CLOUD_CITY_IMMUTABILITY_CONFIGURATION_CANT_BE_DETERMINED");
                         // By default a failed object-lock query fails the check; the
                         // CCIgnoreCheckObjectLockConfigurationError registry value lets the check
-                        // go on with checkStatus still NotConfirmed.
+                        // go on with checkStatus still NotConfigured.
                         if(!ConfigHelper.RegistryOnly.GetPropertyAsBool("", "CCIgnoreCheckObjectLockConfigurationError", false))
                         {
                             ok = false;
@@ -1398,7 +1398,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                     }
 
                     // Immutability conditions at Critical or Warning level stop the following
-                    // steps, since the status reaches Warnings or worse.
+                    // steps, since the status reaches MajorWarnings or worse.
                     ok = report.Status < BackupReporting.BackupReportStatus.MajorWarnings;
                 }
 
