@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using CopyAssist;
-using CopyAssist.CopyAssistProgress;
+using System.Reflection;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
@@ -10,6 +9,39 @@ using Path = WelmeVio.Traverser.Path;
 
 namespace WelmeVio.Tests.CopyAssistTests
 {
+	/// <summary>
+	/// CopyAssist in an AppDomain of its own, driven through its own controllers as its window
+	/// drives them.
+	/// </summary>
+	public class CopyAssistRunner : MarshalByRefObject
+	{
+		private dynamic controller;
+
+		public bool Start(string programPath, string[] args)
+		{
+			Assembly program = Assembly.LoadFrom(programPath);
+			controller = Activator.CreateInstance(program.GetType("CopyAssist.CopyAssistMainFormController"), new object[] { args });
+			return controller.PrineRexMode;
+		}
+
+		/// <summary>
+		/// Copies the folder as the Copy button does; answers the files the progress screen
+		/// counted, the errors and the destination check's status.
+		/// </summary>
+		public string Copy(string programPath, string source, string destination)
+		{
+			FileSelections selections = controller.DirectoryPickerController.Selections.FileSelections;
+			selections.AddSelection(new FileSelection(new PathInfo(source), true, true));
+			controller.DestinationPath = Path.FromString(destination);
+
+			dynamic progress = Activator.CreateInstance(Assembly.LoadFrom(programPath).GetType("CopyAssist.CopyAssistProgress.CopyAssistProgressFormController"));
+			controller.SetupProgressController(progress);
+			progress.DoActivities();
+			ActivityCollection activities = progress.Activities;
+			return String.Format("{0} copied, {1} errors, destination check {2}", progress.Progress.FilesCopied, progress.ErrorCount, activities["-1"].Status);
+		}
+	}
+
 	public class CopyAssistTests : IDisposable
 	{
 		private readonly string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "welmevio-copyassist-" + Guid.NewGuid().ToString("N"));
@@ -28,6 +60,11 @@ namespace WelmeVio.Tests.CopyAssistTests
 			return file;
 		}
 
+		private static string ProgramPath()
+		{
+			return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(CopyAssistTests).Assembly.Location), "..", "..", "..", "..", "003_CopyAssist", "bin", "Debug", "net48", "CopyAssist.exe"));
+		}
+
 		/// <summary>
 		/// Started from PrineRex (-ba), CopyAssist copies the chosen folder into the destination,
 		/// which its destination check creates, and its progress screen counts the files; a second
@@ -41,31 +78,29 @@ namespace WelmeVio.Tests.CopyAssistTests
 			string source = System.IO.Path.Combine(root, "source", "docs");
 			string destination = System.IO.Path.Combine(root, "copy");
 
-			CopyAssistMainFormController controller = new CopyAssistMainFormController(new[] { "CopyAssist", "-ba" });
-			Assert.True(controller.PrineRexMode);
-			controller.DirectoryPickerController.Selections.FileSelections.AddSelection(new FileSelection(new PathInfo(source), true, true));
-			controller.DestinationPath = Path.FromString(destination);
+			AppDomain domain = AppDomain.CreateDomain("CopyAssist", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				CopyAssistRunner copyAssist = (CopyAssistRunner)domain.CreateInstanceAndUnwrap(typeof(CopyAssistRunner).Assembly.FullName, typeof(CopyAssistRunner).FullName);
+				Assert.True(copyAssist.Start(ProgramPath(), new[] { "CopyAssist", "-ba" }));
+				Assert.Equal("2 copied, 0 errors, destination check Success", copyAssist.Copy(ProgramPath(), source, destination));
 
-			CopyAssistProgressFormController progress = new CopyAssistProgressFormController();
-			controller.SetupProgressController(progress);
-			progress.DoActivities();
+				string[] copied = Directory.GetFiles(destination, "*.txt", SearchOption.AllDirectories);
+				Assert.Equal(2, copied.Length);
+				string copiedA = Array.Find(copied, f => f.EndsWith("a.txt"));
+				Assert.Equal("first", File.ReadAllText(copiedA));
 
-			string[] copied = Directory.GetFiles(destination, "*.txt", SearchOption.AllDirectories);
-			Assert.Equal(2, copied.Length);
-			string copiedA = Array.Find(copied, f => f.EndsWith("a.txt"));
-			Assert.Equal("first", File.ReadAllText(copiedA));
-			Assert.Equal(2, progress.Progress.FilesCopied);
-			Assert.Equal(ActivityStatus.Success, progress.Activities["-1"].Status);
-			Assert.Equal(0u, progress.ErrorCount);
+				File.WriteAllText(copiedA, "changed at the destination");
+				Write("source/docs/c.txt", "third");
+				Assert.Equal("1 copied, 0 errors, destination check Success", copyAssist.Copy(ProgramPath(), source, destination));
 
-			File.WriteAllText(copiedA, "changed at the destination");
-			Write("source/docs/c.txt", "third");
-			CopyAssistProgressFormController again = new CopyAssistProgressFormController();
-			controller.SetupProgressController(again);
-			again.DoActivities();
-
-			Assert.Equal("changed at the destination", File.ReadAllText(copiedA));
-			Assert.Equal(3, Directory.GetFiles(destination, "*.txt", SearchOption.AllDirectories).Length);
+				Assert.Equal("changed at the destination", File.ReadAllText(copiedA));
+				Assert.Equal(3, Directory.GetFiles(destination, "*.txt", SearchOption.AllDirectories).Length);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
 		}
 	}
 }
