@@ -173,6 +173,8 @@ namespace WelmeVio.Tests.BAExecutor
 					context.Response.Close();
 				});
 				registry.SetProperty(ConfigHelper.DefaultConfigGroup, "WebLoggingQuery.BaseURL", url);
+				// The installation's temporary folder, where the Exchange facts are read from.
+				Directory.CreateDirectory(BasicPreferences.GetInstance().TempPath);
 				// Mono keeps the registry in files it writes later: written now, for the executor.
 				using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BasicPreferences.BaseKey))
 					key.Flush();
