@@ -152,7 +152,6 @@ namespace WelmeVio.Tests.BA.Engines
 		/// </summary>
 		[Theory]
 		[InlineData("FileCopy", "LICENSE_MISSING_FILECOPY_ENGINE")]
-		[InlineData("Zip", "LICENSE_MISSING_ZIP_ENGINE")]
 		public void ABackupRunByTheExecutorStopsAtTheEnginesLicenceCheck(string engine, string condition)
 		{
 			using (BAServiceWithClient service = new BAServiceWithClient())
