@@ -335,10 +335,10 @@ namespace WelmeVio.BA.BackupEngines
         {
             // The diagnostics type is found by reflection from a name string. Renaming that type
             // or its method breaks this at run time.
-            Type diagType = Type.GetType("WelmeVio.PrineRex.Diagnostics.Diagnostics, WelmeVio.PrineRex.Core");
+            Type diagType = Type.GetType("WelmeVio.PrineRex.Diagnostics.Diagnostics, WelmeVio");
             if (diagType == null)
             {
-                throw new Exception("MISMATCHED WelmeVio.PrineRex.Core DLL/NAMESPACE");
+                throw new Exception("MISMATCHED WelmeVio DLL/NAMESPACE");
             }
 
             MethodInfo m = diagType.GetMethod("AutoSubmitDiagnostics", BindingFlags.Public | BindingFlags.Static);

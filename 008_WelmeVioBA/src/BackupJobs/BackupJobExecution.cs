@@ -859,7 +859,7 @@ namespace WelmeVio.BA.BackupJobs
 					try 
 					{
 						serviceLaunchedJobProcess = Process.GetProcessById(ExecutorProcessId);
-						return true;
+						return !serviceLaunchedJobProcess.HasExited;
 					}
 					catch {}
 				}
@@ -869,7 +869,7 @@ namespace WelmeVio.BA.BackupJobs
 					try 
 					{
 						serviceLaunchedJobProcess = Process.GetProcessById(ServiceLaunchedProcessId);
-						return true;
+						return !serviceLaunchedJobProcess.HasExited;
 					}
 					catch {}
 				}

@@ -90,6 +90,16 @@ namespace WelmeVio.PrineRex.Diagnostics
 			return posted;
 		}
 
+		/// <summary>
+		/// Run at the end of each backup (BackupEngine.AutoSendDiagnostics): the diagnostics go
+		/// with a support request only in an edition that submits them of itself.
+		/// </summary>
+		public static void AutoSubmitDiagnostics()
+		{
+			if (WelmeVio.Software.Software.Instance.AutoSubmitDiagnostics)
+				CompileAndSendDiagnostics(new SendInfoArguments("Automatic diagnostics", string.Empty, string.Empty, SendInfoFeedbackCategory.NoCategoryFeedback, true));
+		}
+
 		private static string Compile()
 		{
 			BasicPreferences preferences = BasicPreferences.GetInstance();

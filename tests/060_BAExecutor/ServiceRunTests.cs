@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.BackupDestinations.Fixed;
+using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
+using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupReporting;
+using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.Daemons.Core;
+using WelmeVio.Config;
+using WelmeVio.Preferences;
+using WelmeVio.Tests.BA.Jobs;
+using Xunit;
+
+namespace WelmeVio.Tests.BAExecutor
+{
+	/// <summary>
+	/// The console's side: a job run now and a destination checked through the service, which
+	/// hands both to BAExecutorWinApp; their results read back.
+	/// </summary>
+	public class RunNowClient : ExecutorJobClient
+	{
+		/// <summary>A manual job of the dummy engine to the folder, run now as the ManualLauncher asks; the execution's key.</summary>
+		public string RunNow(string target)
+		{
+			DummyEngine engine = new DummyEngine();
+			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), engine);
+			destination.DestinationPath = target;
+			destination.BackupScheme = new LocalDirManualScheme(new EngineCapabilities());
+			BackupJob job = new BackupJob();
+			job.Name = "Dummy " + Guid.NewGuid().ToString("N");
+			job.BackupEngine = engine;
+			job.Destination = destination;
+			string key = FlexibleBADaemonProxy.Instance.Jobs.AddJob(job);
+
+			job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(key);
+			RunNowConfiguration runNow;
+			string executionKey;
+			Assert.True(job.Destination.BackupScheme.RunNow(false, out runNow, true, false));
+			Assert.Equal(BackupJobOverallStatus.Running, FlexibleBADaemonProxy.Instance.Jobs.UpdateJobForRunNow(job, runNow.RunNowTime, out executionKey));
+			return executionKey;
+		}
+
+		/// <summary>
+		/// A check of a local folder as the destination pages start it: the analyser handed to the
+		/// service, which starts "BAExecutorWinApp.exe dc KEY", waited for as they wait; its result.
+		/// </summary>
+		public string[] CheckDestination(string path)
+		{
+			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = path;
+			DestinationAnalyser analyser = new DestinationAnalyser(destination);
+			Assert.True(FlexibleBADaemonProxy.Instance.Jobs.DestinationAnalysis_Start(analyser));
+			string error;
+			DateTime until = DateTime.Now.AddSeconds(120);
+			while (FlexibleBADaemonProxy.Instance.Jobs.DestinationAnalysis_IsRunning(out error) && DateTime.Now < until)
+				Thread.Sleep(500);
+			DestinationAnalyser done = DestinationAnalyser.CreateFromSettings(analyser.Key);
+			return new[] { done.Completed.ToString(), done.Succeeded.ToString(), done.Details };
+		}
+
+		/// <summary>The execution's status, its report's status and conditions.</summary>
+		public string[] Execution(string executionKey)
+		{
+			BackupJobExecution execution = FlexibleBADaemonProxy.Instance.History.FetchExecution(executionKey);
+			BackupReport report = execution.BackupReport;
+			return new[] { execution.CurrentStatus.ToString(), report == null ? "" : report.Status.ToString() }
+				.Concat(report == null ? new string[0] : report.Conditions.Select(c => c.Code.ToString())).ToArray();
+		}
+	}
+
+	[Collection("Settings directory")]
+	public class ServiceRunTests : IDisposable
+	{
+		private readonly string root = Path.Combine(Path.GetTempPath(), "welmevio-executor-" + Guid.NewGuid().ToString("N"));
+
+		public ServiceRunTests()
+		{
+			Directory.CreateDirectory(Path.Combine(root, "backups"));
+			Directory.CreateDirectory(Path.Combine(root, "data", "logs"));
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(root, true);
+		}
+
+		private static string ExecutorFolder()
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ServiceRunTests).Assembly.Location), "..", "..", "..", "..", "060_BAExecutorWinApp", "bin", "Debug", "net48"));
+		}
+
+		/// <summary>
+		/// The service with its data where the executors it starts find theirs (the DataPath
+		/// setting), started in the executor's folder, and a console beside it.
+		/// </summary>
+		private void WithService(Action<RunNowClient> test)
+		{
+			string data = Path.Combine(root, "data");
+			IWritableRegistryConfigHelper registry = ConfigHelper.RegistryOnly;
+			registry.SetProperty(ConfigHelper.DefaultConfigGroup, "DataPath", data);
+			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BasicPreferences.BaseKey))
+				key.Flush();
+			string folder = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = ExecutorFolder();
+			AppDomain serviceDomain = AppDomain.CreateDomain("PrineRexService", null, AppDomain.CurrentDomain.SetupInformation);
+			AppDomain consoleDomain = AppDomain.CreateDomain("Console", null, AppDomain.CurrentDomain.SetupInformation);
+			BAServiceHost host = (BAServiceHost)serviceDomain.CreateInstanceAndUnwrap(typeof(BAServiceHost).Assembly.FullName, typeof(BAServiceHost).FullName);
+			try
+			{
+				host.UseDataPath(data);
+				host.Start();
+				Assert.True(host.WaitForBADaemon(30));
+				RunNowClient client = (RunNowClient)consoleDomain.CreateInstanceAndUnwrap(typeof(RunNowClient).Assembly.FullName, typeof(RunNowClient).FullName);
+				client.Connect();
+				test(client);
+			}
+			finally
+			{
+				host.Kill();
+				AppDomain.Unload(consoleDomain);
+				Environment.CurrentDirectory = folder;
+				registry.DeleteProperty(ConfigHelper.DefaultConfigGroup, "DataPath");
+			}
+		}
+
+		/// <summary>
+		/// "dc KEY" started by the service loads the analyser it saved, waits for the process id
+		/// the service saves after starting it, checks the folder and saves the result.
+		/// </summary>
+		[Fact]
+		public void ADestinationCheckTheServiceStartsReportsItsResult()
+		{
+			string folder = Path.Combine(root, "backups", "nightly");
+			WithService(client =>
+			{
+				string[] result = client.CheckDestination(folder);
+				Assert.Equal("True", result[0]);
+				Assert.True(result[1] == "True", result[2]);
+				Assert.True(Directory.Exists(folder));
+			});
+		}
+
+		/// <summary>
+		/// Run now of a job the service lets run (the dummy engine needs no licence): the service
+		/// starts "BAExecutorWinApp.exe KEY.SEQ", the executor runs it and exits, and the service
+		/// sees it gone and takes the completed execution in (the job has nothing selected).
+		/// </summary>
+		[Fact]
+		public void ARunTheServiceHandsOverEndsCompleted()
+		{
+			WithService(client =>
+			{
+				string executionKey = client.RunNow(Path.Combine(root, "backups"));
+				string[] execution = client.Execution(executionKey);
+				DateTime until = DateTime.Now.AddMinutes(2);
+				while (execution[0] != "Completed" && DateTime.Now < until)
+				{
+					Thread.Sleep(1000);
+					execution = client.Execution(executionKey);
+				}
+				Assert.Equal("Completed", execution[0]);
+				Assert.Equal("MajorWarnings", execution[1]);
+				Assert.Contains("NO_VALID_SELECTIONS_TO_BACKUP", execution.Skip(2));
+			});
+		}
+	}
+}
