@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
@@ -23,8 +25,8 @@ namespace WelmeVio.Tests.BAExecutor
 	/// </summary>
 	public class RunNowClient : ExecutorJobClient
 	{
-		/// <summary>A manual job of the dummy engine to the folder, run now as the ManualLauncher asks; the execution's key.</summary>
-		public string RunNow(string target)
+		/// <summary>A manual job of the dummy engine to the folder, kept in the service; its key.</summary>
+		public string AddJob(string target)
 		{
 			DummyEngine engine = new DummyEngine();
 			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), engine);
@@ -34,9 +36,13 @@ namespace WelmeVio.Tests.BAExecutor
 			job.Name = "Dummy " + Guid.NewGuid().ToString("N");
 			job.BackupEngine = engine;
 			job.Destination = destination;
-			string key = FlexibleBADaemonProxy.Instance.Jobs.AddJob(job);
+			return FlexibleBADaemonProxy.Instance.Jobs.AddJob(job);
+		}
 
-			job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(key);
+		/// <summary>The job run now as the ManualLauncher asks; the execution's key.</summary>
+		public string RunNow(string target)
+		{
+			BackupJob job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(AddJob(target));
 			RunNowConfiguration runNow;
 			string executionKey;
 			Assert.True(job.Destination.BackupScheme.RunNow(false, out runNow, true, false));
@@ -60,6 +66,13 @@ namespace WelmeVio.Tests.BAExecutor
 				Thread.Sleep(500);
 			DestinationAnalyser done = DestinationAnalyser.CreateFromSettings(analyser.Key);
 			return new[] { done.Completed.ToString(), done.Succeeded.ToString(), done.Details };
+		}
+
+		/// <summary>What an executor told the monitor of the key: completed, succeeded, details.</summary>
+		public string[] Monitor(string key)
+		{
+			ExecutorMonitorSettings monitor = new ExecutorMonitorReader(key).LoadFile();
+			return new[] { monitor.Completed.ToString(), monitor.Succeeded.ToString(), monitor.Details };
 		}
 
 		/// <summary>The execution's status, its report's status and conditions.</summary>
@@ -141,6 +154,27 @@ namespace WelmeVio.Tests.BAExecutor
 				Assert.Equal("True", result[0]);
 				Assert.True(result[1] == "True", result[2]);
 				Assert.True(Directory.Exists(folder));
+			});
+		}
+
+		/// <summary>
+		/// "ce JOBKEY PASSWORD", as the Web API starts it, for a job whose destination keeps no
+		/// encryption: the executor refuses the change and tells the monitor the Web API waits on.
+		/// </summary>
+		[Fact]
+		public void ConfiguringEncryptionOfAJobWhoseDestinationKeepsNoneEndsWithItsError()
+		{
+			WithService(client =>
+			{
+				string jobKey = client.AddJob(Path.Combine(root, "backups"));
+				ProcessStartInfo start = new ProcessStartInfo("mono", "BAExecutorWinApp.exe ce " + jobKey + " " + Convert.ToBase64String(Encoding.UTF8.GetBytes("new secret"))) { UseShellExecute = false };
+				using (Process executor = Process.Start(start))
+					Assert.True(executor.WaitForExit(120000));
+
+				string[] monitor = client.Monitor(jobKey);
+				Assert.Equal("True", monitor[0]);
+				Assert.Equal("False", monitor[1]);
+				Assert.Contains("doesn't support encryption configuration", monitor[2]);
 			});
 		}
 
