@@ -78,9 +78,17 @@ namespace CopyAssist.CopyAssistProgress
 			get { return cancelled; }
 		}
 
+		/// <summary>
+		/// Set by the replicator once it has taken the cancel: there is nothing left to cancel until
+		/// the end makes the button Close.
+		/// </summary>
 		public bool CancelAcknowledged
 		{
-			set { }
+			set
+			{
+				if (value)
+					Show(delegate { buttonCancel.Enabled = false; });
+			}
 		}
 
 		public int FilesCopied
