@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using WelmeVio.BA.WebServices.Incidents;
 using WelmeVio.Licensing;
 using WelmeVio.Logging;
-using WelmeVio.Text;
 
 namespace WelmeVio.BA.WebServices
 {
@@ -77,7 +76,7 @@ namespace WelmeVio.BA.WebServices
 			public enum ContentTypeEnum
 			{
 				/// <summary>
-				/// Must remain the default (zero) value, for null or whitespace text.
+				/// Null or whitespace text.
 				/// </summary>
 				Empty,
 				Success,
@@ -97,23 +96,12 @@ namespace WelmeVio.BA.WebServices
 			public QueryResponse(string response)
 			{
 				this.Text = response;
-
-				if (!Text.IsNullOrWhiteSpace())
+				// The answer is told apart as the usage log upload's is (by its prefix), under the
+				// same names.
+				ContentType = (ContentTypeEnum)Enum.Parse(typeof(ContentTypeEnum), new UsageLogsWebQuery.QueryResponse(response).ContentType.ToString());
+				if (ContentType == ContentTypeEnum.Success)
 				{
-					if (this.Text.StartsWith("ERR"))
-					{
-						ContentType = ContentTypeEnum.Error;
-						return;
-					}
-
-					if (this.Text.StartsWith("SUCCESS"))
-					{
-						ContentType = ContentTypeEnum.Success;
-						ReturnedID = this.Text.Substring("SUCCESS".Length).Trim(' ', ':', '=', '\r', '\n');
-						return;
-					}
-
-					ContentType = ContentTypeEnum.Unidentified;
+					ReturnedID = this.Text.Substring("SUCCESS".Length).Trim(' ', ':', '=', '\r', '\n');
 				}
 			}
 		}
