@@ -61,6 +61,17 @@ namespace WelmeVio
 			return first >= second ? first : second;
 		}
 
+		/// <summary>The latest of the times; DateTime.MinValue when there are none.</summary>
+		public static DateTime Max(System.Collections.Generic.IEnumerable<DateTime> dateTimes)
+		{
+			DateTime max = DateTime.MinValue;
+			foreach (DateTime dateTime in dateTimes)
+			{
+				max = Max(max, dateTime);
+			}
+			return max;
+		}
+
 		public static DateTime Min(DateTime first, DateTime second)
 		{
 			return first <= second ? first : second;

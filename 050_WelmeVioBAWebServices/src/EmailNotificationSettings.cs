@@ -221,8 +221,8 @@ namespace WelmeVio.BA.WebServices
         /// </summary>
         private IHtml FormatStatusSummary(IDictionary<BackupReportStatus, int> dict, ReportRowType reportRowType)
         {
-            var success = dict.Lookup(BackupReportStatus.NotStarted)   .FromMaybe(0);
-            var err     = dict.Lookup(BackupReportStatus.BackupFailed) .FromMaybe(0);
+            var success = dict.Lookup(BackupReportStatus.None)   .FromMaybe(0);
+            var err     = dict.Lookup(BackupReportStatus.Errors) .FromMaybe(0);
             var major   = dict.Lookup(BackupReportStatus.MajorWarnings).FromMaybe(0);
             var minor   = dict.Lookup(BackupReportStatus.MinorWarnings).FromMaybe(0);
 
@@ -392,7 +392,7 @@ namespace WelmeVio.BA.WebServices
 				IHtml<TableRow> result1 = Html.group<TableRow>(
 
 					from job in jobs
-					where (!job.Suspended) && ((job.LastFinishedRunStatus == BackupReportStatus.BackupFailed) || (job.LastFinishedRunStatus == BackupReportStatus.MajorWarnings))
+					where (!job.Suspended) && ((job.LastFinishedRunStatus == BackupReportStatus.Errors) || (job.LastFinishedRunStatus == BackupReportStatus.MajorWarnings))
 					from tuple in service.LookupMachineForAnywhere(MachineId.UnsafeFromString(job.MachineId))
 					select GenerateAlertRowWithSite(job, tuple.Item2));
 
@@ -645,7 +645,7 @@ namespace WelmeVio.BA.WebServices
 		{
 			switch (severity)
 			{
-				case BackupConditionSeverity.Error:
+				case BackupConditionSeverity.Critical:
 					return ImageError();
 
 				case BackupConditionSeverity.Information:
@@ -657,7 +657,7 @@ namespace WelmeVio.BA.WebServices
 				case BackupConditionSeverity.MinorWarning:
 					return ImageMinorWarning();
 
-				case BackupConditionSeverity.Verbose:
+				case BackupConditionSeverity.UltraCritical:
 					return ImageError();
 			}
 			// Severities with no case get an empty span, so the cell keeps its structure.
@@ -670,7 +670,7 @@ namespace WelmeVio.BA.WebServices
 				case BackupReportStatus.Cancelled:
 					return ImageCancel();
 
-				case BackupReportStatus.BackupFailed:
+				case BackupReportStatus.Errors:
 					return ImageError();
 
 				case BackupReportStatus.MajorWarnings:
@@ -679,7 +679,7 @@ namespace WelmeVio.BA.WebServices
 				case BackupReportStatus.MinorWarnings:
 					return ImageMinorWarning();
 
-				case BackupReportStatus.Successful:
+				case BackupReportStatus.Success:
 					return ImageSuccess();
 			}
 			return Html.span(Html.text(""));
@@ -876,15 +876,14 @@ namespace WelmeVio.BA.WebServices
 
 		/// <summary>
 		/// For a stalled job, a TaskInProgressSignificantly condition is appended to the job's own
-		/// condition list, so the list is changed in place. The condition has Verbose severity,
-		/// which passes the &gt;= MajorWarning filter below only if Verbose is ordered at or above
-		/// MajorWarning in the enum.
+		/// condition list, so the list is changed in place. The condition has UltraCritical severity,
+		/// so it passes the &gt;= MajorWarning filter below.
 		/// </summary>
 		private IElement<TableRow> GenerateAlertRow(BackupJob backupJob)
 		{
             if (backupJob.Stalled)
             {
-                backupJob.LastFinishedRunConditions.Add(new BackupCondition { Code = (int)WelmeVio.BA.BackupReporting.BackupConditionEnum.TaskInProgressSignificantly, Description = WelmeVio.BA.BackupReporting.BackupConditionData.ToErrorTitle(WelmeVio.BA.BackupReporting.BackupConditionEnum.TaskInProgressSignificantly),Severity=BackupReporting.BackupConditionSeverity.Verbose });
+                backupJob.LastFinishedRunConditions.Add(new BackupCondition { Code = (int)WelmeVio.BA.BackupReporting.BackupConditionEnum.TaskInProgressSignificantly, Description = WelmeVio.BA.BackupReporting.BackupConditionData.ToErrorTitle(WelmeVio.BA.BackupReporting.BackupConditionEnum.TaskInProgressSignificantly),Severity=BackupReporting.BackupConditionSeverity.UltraCritical });
             }
 
 			IHtml conditions = 
@@ -1014,7 +1013,7 @@ namespace WelmeVio.BA.WebServices
 						Image(job.LastRunStatus),
 						Html.text(LocalizedEnums.ToString(job.LastRunStatus)))
 				).Class("box")
-				, Html.td(Html.text(job.LastRunStatus == BackupReportStatus.NotStarted ? "" : lastRunTime)).Class("box")
+				, Html.td(Html.text(job.LastRunStatus == BackupReportStatus.None ? "" : lastRunTime)).Class("box")
 				, Html.td(Html.text(job.LastRunDuration.ToString())).Class("box")
 				, Html.td(Html.text(nextRunTime)).Class("box")
 				, Html.td(Html.text(currentlyRunning)).Class("box")
@@ -1119,7 +1118,7 @@ namespace WelmeVio.BA.WebServices
 				)
 				where (!job.Suspended) && 
 				(
-					(job.LastFinishedRunStatus == BackupReportStatus.BackupFailed) || 
+					(job.LastFinishedRunStatus == BackupReportStatus.Errors) || 
 					(job.LastFinishedRunStatus == BackupReportStatus.MajorWarnings) ||
 					job.LastFinishedRunConditions.Any(c => c.Severity >= BackupConditionSeverity.MajorWarning || job.Stalled)
 				)
@@ -1323,7 +1322,7 @@ namespace WelmeVio.BA.WebServices
 		{
 
 			int err;
-			if (statusDict.TryGetValue(BackupReportStatus.BackupFailed, out err) && err > 0)
+			if (statusDict.TryGetValue(BackupReportStatus.Errors, out err) && err > 0)
 			{
 				withErrors = withErrors + 1;
 				return;

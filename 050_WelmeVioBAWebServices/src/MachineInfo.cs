@@ -409,16 +409,17 @@ namespace WelmeVio.BA.WebServices
                     // Unknown; any other version counts as Successful.
                     if (string.IsNullOrEmpty(prineRexVersion) || prineRexVersion.StartsWith("7."))
                         return BackupReportStatus.Unknown;
-                    return BackupReportStatus.Successful;
+                    return BackupReportStatus.Success;
                 }
 
                 // The checks run from worst to best, so one missing job outranks any number of
                 // failed, warning or successful ones.
                 if (statuses[BackupReportStatus.Missing] > 0) return BackupReportStatus.Missing;
-                if (statuses[BackupReportStatus.Failed] > 0) return BackupReportStatus.Failed;
-                if (statuses[BackupReportStatus.Warning] > 0) return BackupReportStatus.Warning;
-                if (statuses[BackupReportStatus.Successful] > 0) return BackupReportStatus.Successful;
-                return BackupReportStatus.NotRun;
+                if (statuses[BackupReportStatus.Errors] > 0) return BackupReportStatus.Errors;
+                if (statuses[BackupReportStatus.MajorWarnings] > 0) return BackupReportStatus.MajorWarnings;
+                if (statuses[BackupReportStatus.MinorWarnings] > 0) return BackupReportStatus.MinorWarnings;
+                if (statuses[BackupReportStatus.Success] > 0) return BackupReportStatus.Success;
+                return BackupReportStatus.None;
             }
         }
 
@@ -446,7 +447,7 @@ namespace WelmeVio.BA.WebServices
                 if (IsBetaVersion) return BackupCareRemaining >= -1;
                 // A perpetual licence passes here whatever the remaining count; the other check
                 // also wants a non-negative count.
-                return BackupCareLicenseType == WelmeVio.BA.Licensing.BackupCareLicenseType.Perpetual || (BackupCareLicenseType != WelmeVio.BA.Licensing.BackupCareLicenseType.None && BackupCareRemaining >= 0);
+                return BackupCareLicenseType == WelmeVio.BA.Licensing.BackupCareLicenseType.BackupCare || (BackupCareLicenseType != WelmeVio.BA.Licensing.BackupCareLicenseType.None && BackupCareRemaining >= 0);
             }
         }
        

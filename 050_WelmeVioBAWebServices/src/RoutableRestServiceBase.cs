@@ -108,7 +108,7 @@ namespace WelmeVio.BA.WebServices
                         // BackupCare is negative, unless it is a Cloud4Edition licence while the
                         // product is in trial.
                         if (!minfo.IsMSP &&
-                            (minfo.BackupCareRemaining < 0 && (minfo.BackupCareLicenseType.Get != BackupCareLicenseType.Cloud4Edition ||
+                            (minfo.BackupCareRemaining < 0 && (minfo.BackupCareLicenseType.Get != BackupCareLicenseType.Subscription ||
                             !(BAProductManager.GetInstance().IsInTrial))))
                         {
                             // This runs once per matching site entry, so FilterUnlicensed may be

@@ -34,7 +34,7 @@ namespace WelmeVio.BA.WebServices
             else if (headerLine.StartsWith (TunnelManager.BacaMachineIdHeaderName))
             {
                 var machineId = MachineId.UnsafeFromString (headerLine.Substring (TunnelManager.BacaMachineIdHeaderName.Length));
-                return new TunnelConnector((client, stream, channel, procotolVersion) => connectMachineTunnel(new TcpClientManager(client, stream), channel, procotolVersion, machineId));
+                return new TunnelConnector((client, stream, channel, procotolVersion) => connectMachineTunnel(new TcpClientManager(client, stream, null), channel, procotolVersion, machineId));
             } else
             {
                 return (TunnelConnector)null;
@@ -87,7 +87,7 @@ namespace WelmeVio.BA.WebServices
             TcpTunnelListener.WriteConnectHandshakeResponse (channel, protocolVersion, new string[] { });
             EventLog.LogDebug (this, "Tunnel Setup", string.Format ("Protocol version: {0}, Remote SiteId: {1}", protocolVersion, siteId));
 
-            TcpTunnelSenderReceiver newTunnel = TcpTunnelSenderReceiver.CreateAsSender (new TcpClientManager (client, stream), new TunnelOptions (protocolVersion));
+            TcpTunnelSenderReceiver newTunnel = TcpTunnelSenderReceiver.CreateAsSender (new TcpClientManager (client, stream, null), new TunnelOptions (protocolVersion));
 
             newTunnel.OnClose += () => service.UpdateSiteTunnel (siteId, null);
             service.UpdateSiteTunnel (siteId, newTunnel);

@@ -1606,7 +1606,7 @@ namespace WelmeVio.BA.WebServices {
         }
 
         public bool IsLicensedOrTrial {
-            get { return BALicenseManager.GetInstance().HasCapability(true, BACapabilities.CanRunStandalone); }
+            get { return BALicenseManager.GetInstance().HasCapability(true, BACapabilities.Standalone); }
         }
 
         public int GetNumEnabledJobs() {

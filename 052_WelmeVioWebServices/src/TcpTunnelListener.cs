@@ -29,6 +29,46 @@ namespace WelmeVio.WebServices
     /// </summary>
     public class TcpTunnelListener : IDisposable
     {
+        /// <summary>
+        /// The challenge line sent to a tunnel's opener: this header, then the base64 SHA-256 hash to sign.
+        /// </summary>
+        public const string TunnelAuthRequest = "X-TunnelAuthRequest: ";
+
+        /// <summary>
+        /// The opener's answer: this header, then the base64 signature of the hash with the tunnel's RSA key.
+        /// </summary>
+        public const string TunnelAuthResponseHeader = "X-TunnelAuthSignedHash: ";
+
+        /// <summary>
+        /// Sent when the signature does not verify; the connection then ends.
+        /// </summary>
+        public const string TunnelAuthError = "HTTP/1.1 403 Forbidden\r\nContent-Length: 0\r\n\r\n";
+
+        /// <summary>
+        /// Sent when no tunnel connector takes the opener (an unknown site or machine).
+        /// </summary>
+        public const string TunnelNotFound = "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n";
+
+        public const string RsaHashAlgorithm = "SHA256";
+
+        public const string TunnelProtocolVersionHeader = "X-TunnelProtocolVersion: ";
+
+        /// <summary>
+        /// Tells a tunnel's opener that the tunnel is set up, in the protocol version given, with
+        /// any further header lines.
+        /// </summary>
+        public static void WriteConnectHandshakeResponse(TcpChannel channel, int protocolVersion, string[] headers)
+        {
+            var response = new StringBuilder("HTTP/1.1 200 Connection established\r\n");
+            response.Append(TunnelProtocolVersionHeader).Append(protocolVersion).Append("\r\n");
+            foreach (var header in headers)
+            {
+                response.Append(header).Append("\r\n");
+            }
+
+            channel.WriteUtf8String(response.Append("\r\n").ToString());
+        }
+
         private readonly WebServiceBase service;
         private readonly IProcessTunnelHeader headerProcessor;
         private readonly ITcpListenerPlugin plugin;
@@ -105,7 +145,17 @@ namespace WelmeVio.WebServices
                     var connector = this.headerProcessor.ProcessHeaderLine(line);
                     foreach (var connect in connector.Where(c => c != null))
                     {
-                        connect(client, stream, new TcpChannel(client, stream), TcpTunnelImpl.LatestProtocolVersion);
+                        var channel = new TcpChannel(client, stream);
+                        try
+                        {
+                            connect(client, stream, channel, TcpTunnelImpl.LatestProtocolVersion);
+                        }
+                        catch
+                        {
+                            channel.WriteUtf8String(TunnelNotFound);
+                            throw;
+                        }
+
                         return;
                     }
                 }
@@ -134,7 +184,7 @@ namespace WelmeVio.WebServices
         /// <summary>
         /// Reads the request line and headers, up to and including the blank line.
         /// </summary>
-        private static string ReadHead(Stream stream)
+        internal static string ReadHead(Stream stream)
         {
             var head = new StringBuilder();
             var one = new byte[1];

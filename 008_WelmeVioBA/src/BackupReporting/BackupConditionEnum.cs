@@ -3073,6 +3073,9 @@ namespace WelmeVio.BA.BackupReporting
         [Description("Please be aware that this backup configuration is unsupported due to the use of some features (see details)")]
         UNSUPPORTED_FEATURE_USED = 9001,
 
+        [Description("The backup has been in progress significantly longer than expected.")]
+        TaskInProgressSignificantly = 9002,
+
         #endregion ----- Service notifications (9000-9099) -----
     }
 }

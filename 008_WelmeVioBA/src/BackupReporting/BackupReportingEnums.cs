@@ -40,6 +40,12 @@ namespace WelmeVio.BA.BackupReporting
         Errors = 6,
         [Description("Cancelled")]
         Cancelled = 7,
+        [Description("In progress")]
+        InProgress = 8,
+        [Description("Missing")]
+        Missing = 9,
+        [Description("Checking schedule")]
+        CheckingSchedule = 10,
     }
 
     [Serializable]

@@ -4,6 +4,7 @@ using System.Threading;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Daemons.Core;
+using WelmeVio.Functional;
 using WelmeVio.Logging;
 
 namespace WelmeVio.BA.Poller
@@ -29,6 +30,14 @@ namespace WelmeVio.BA.Poller
 		public static HistoryCache Instance
 		{
 			get { return instance.Value; }
+		}
+
+		/// <summary>
+		/// When the daemon's history last changed, as of the last fetch.
+		/// </summary>
+		public DateTime TimeStamp
+		{
+			get { lock (sync) { return updatedTime; } }
 		}
 
 		public event EventHandler SummaryContentUpdated;
@@ -158,6 +167,18 @@ namespace WelmeVio.BA.Poller
 			{
 				return summaries;
 			}
+		}
+
+		/// <summary>
+		/// The job's latest summary that ended successfully (or, with allowWarnings, with warnings only).
+		/// </summary>
+		public Maybe<BackupJobExecutionSummary> GetLastSuccessfulSummaryForJob(string jobKey, bool allowWarnings)
+		{
+			return GetSummaries()
+				.Where(summary => summary.JobKey == jobKey && (summary.Status == BackupReportStatus.Success
+					|| allowWarnings && (summary.Status == BackupReportStatus.MinorWarnings || summary.Status == BackupReportStatus.MajorWarnings)))
+				.OrderByDescending(summary => summary.StartDateTime)
+				.FirstOrNothing();
 		}
 
 		public BackupJobExecutionSummary[] GetSummariesForJob(string jobKey, int max)

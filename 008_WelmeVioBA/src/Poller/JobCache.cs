@@ -29,6 +29,14 @@ namespace WelmeVio.BA.Poller
 			get { return instance.Value; }
 		}
 
+		/// <summary>
+		/// When the daemon's jobs or run statuses last changed, as of the last fetch.
+		/// </summary>
+		public DateTime TimeStamp
+		{
+			get { lock (sync) { return jobsUpdatedTime > statusesUpdatedTime ? jobsUpdatedTime : statusesUpdatedTime; } }
+		}
+
 		public event EventHandler JobContentUpdated;
 		public event EventHandler JobExecutionContentUpdated;
 

@@ -26,6 +26,7 @@ namespace WelmeVio.Activities
 		private ActivityStatus status = ActivityStatus.NotStarted;
 		private DateTime startDateTime = DateTime.MinValue;
 		private DateTime endDateTime = DateTime.MinValue;
+		private DateTime createDateTime = DateTimeEx.Now;
 		private string jobKey;
 		#endregion
 
@@ -84,6 +85,12 @@ namespace WelmeVio.Activities
 		public virtual ActivityStatus Status
 		{
 			get { return status; }
+		}
+
+		/// <summary>When the activity was made.</summary>
+		public DateTime CreateDateTime
+		{
+			get { return createDateTime; }
 		}
 
 		/// <summary>DateTime.MinValue until the activity starts.</summary>

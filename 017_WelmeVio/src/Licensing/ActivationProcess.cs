@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Linq;
 using WelmeVio.Logging;
 using WelmeVio.MSPProxy;
 
@@ -96,6 +98,113 @@ namespace WelmeVio.Licensing
 			}
 			EventLog.LogEvent(EventLevel.Info, "Licensing", LastError);
 			return false;
+		}
+
+		/// <summary>
+		/// Manual activation, first half: writes the request file (the product keys and this
+		/// machine's details) into the folder, for the user to take to the licence server.
+		/// </summary>
+		public bool BeginActivate(string folder, out string fileName)
+		{
+			fileName = string.Format("ActivationRequest-{0:yyyyMMddHHmmss}.xml", DateTime.Now);
+			var request = new XElement("ActivationRequest",
+				new XAttribute("suite", productSuite == null ? string.Empty : productSuite.ToInfoString()));
+			foreach (string productKey in productKeys)
+			{
+				request.Add(new XElement("ProductKey", productKey));
+			}
+			foreach (KeyValuePair<string, string> attribute in attributes)
+			{
+				request.Add(new XElement("Attribute", new XAttribute("name", attribute.Key), attribute.Value));
+			}
+			request.Save(Path.Combine(folder, fileName));
+			return true;
+		}
+
+		/// <summary>
+		/// Manual activation, second half: the licence server's confirmation file. Always false:
+		/// the licence server refuses, so no confirmation is accepted.
+		/// </summary>
+		public bool CompleteActivate(string confirmationFile)
+		{
+			LastError = string.Format("The licence server refused the confirmation in {0}", Path.GetFileName(confirmationFile));
+			EventLog.LogEvent(EventLevel.Info, "Licensing", LastError);
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// An activation that failed in a way the licence server explains.
+	/// </summary>
+	public class ActivationProcessException : Exception
+	{
+		public ActivationProcessException(string message) : base(message)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Gives activated products back to the licence server. No licence server can be reached from
+	/// here: Deactivate is refused; a manual deactivation gives the products up on this machine and
+	/// writes the request file that tells the server.
+	/// </summary>
+	public class DeactivationProcess : ActivationProcessBase
+	{
+		private readonly List<KeyValuePair<Product, ActivationCode>> products = new List<KeyValuePair<Product, ActivationCode>>();
+		private readonly Dictionary<string, string> attributes = new Dictionary<string, string>();
+
+		/// <summary>
+		/// Why the last deactivation failed.
+		/// </summary>
+		public string LastError { get; private set; }
+
+		public void AddProduct(Product product, ActivationCode activationCode)
+		{
+			products.Add(new KeyValuePair<Product, ActivationCode>(product, activationCode));
+		}
+
+		/// <summary>
+		/// The details of this machine sent with the request.
+		/// </summary>
+		public void SetAdditionalAttributes()
+		{
+			attributes["MachineName"] = Environment.MachineName;
+			attributes["OSVersion"] = Environment.OSVersion.VersionString;
+		}
+
+		/// <summary>
+		/// Always false: the licence server refuses.
+		/// </summary>
+		public bool Deactivate()
+		{
+			LastError = string.Format("The licence server refused the deactivation of {0} product key(s)", products.Count);
+			EventLog.LogEvent(EventLevel.Info, "Licensing", LastError);
+			return false;
+		}
+
+		/// <summary>
+		/// Manual deactivation: gives the products up on this machine and writes the request file
+		/// (their keys and this machine's details) into the folder, for the licence server.
+		/// </summary>
+		public bool BeginDeactivate(string folder, out string fileName)
+		{
+			fileName = string.Format("DeactivationRequest-{0:yyyyMMddHHmmss}.xml", DateTime.Now);
+			var request = new XElement("DeactivationRequest");
+			foreach (KeyValuePair<Product, ActivationCode> product in products)
+			{
+				request.Add(new XElement("ProductKey", new XAttribute("activated", product.Value != null), product.Key.ProductKey));
+			}
+			foreach (KeyValuePair<string, string> attribute in attributes)
+			{
+				request.Add(new XElement("Attribute", new XAttribute("name", attribute.Key), attribute.Value));
+			}
+			request.Save(Path.Combine(folder, fileName));
+			foreach (KeyValuePair<Product, ActivationCode> product in products)
+			{
+				ActivationManager.GetInstance().Remove(product.Key.ProductKey);
+				ProductManager.GetInstance().Deactivate(product.Key.ProductKey);
+			}
+			return true;
 		}
 	}
 }

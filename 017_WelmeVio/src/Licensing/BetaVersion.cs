@@ -67,6 +67,18 @@ namespace WelmeVio.Licensing
 			get { return IsBetaAvailable ? (betaExpiry - DateTime.Today).Days : 0; }
 		}
 
+		/// <summary>The beta's last week.</summary>
+		public bool IsInBetaMajorWarningPeriod
+		{
+			get { return IsBetaAvailable && BetaDaysLeft <= 7; }
+		}
+
+		/// <summary>The week before the beta's last week.</summary>
+		public bool IsInBetaMinorWarningPeriod
+		{
+			get { return IsBetaAvailable && BetaDaysLeft > 7 && BetaDaysLeft <= 14; }
+		}
+
 		/// <summary>Where beta feedback goes: the build's support address.</summary>
 		public string SupportEmailAddress
 		{

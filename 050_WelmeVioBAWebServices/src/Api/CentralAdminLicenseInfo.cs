@@ -93,12 +93,12 @@ namespace WelmeVio.BA.WebServices.Api
                 switch(cat)
                 {
                     // Pro and Care licences both count as a full licence.
-                    case BackupCareLicenseType.BackupProLicense:
-                    case BackupCareLicenseType.BackupCareLicense:
+                    case BackupCareLicenseType.Subscription:
+                    case BackupCareLicenseType.BackupCare:
                         licenseKind=BAMMLicenseKind.License;
                         expiryDays=daysRemaining;
                         break;
-                    case BackupCareLicenseType.BackupProTrial:
+                    case BackupCareLicenseType.Trial:
                         licenseKind=BAMMLicenseKind.Trial;
                         expiryDays=daysRemaining;
                         break;

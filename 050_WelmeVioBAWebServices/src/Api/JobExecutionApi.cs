@@ -167,7 +167,7 @@ namespace WelmeVio.BA.WebServices.Api
                 throw new HttpError(HttpStatusCode.InternalServerError, "run now not configured");
             string executionKey;
             jobService.UpdateJobForRunNowForConfiguration(request.JobKey, config, out executionKey);
-            jobsCache.RefreshJobsExecutionContent(RefreshOptions.Execution);
+            jobsCache.RefreshJobsExecutionContent(RefreshOptions.WaitForRefreshToComplete);
             return new JobExecutionResponse { JobExecution = GetJobExecution(request.GetMachineId(), request.JobKey, executionKey) };
         }
         public static JobExecution GetJobExecution(MachineId machineId, string jobKey, string executionKey)
@@ -216,7 +216,7 @@ namespace WelmeVio.BA.WebServices.Api
                     throw new HttpError(HttpStatusCode.BadRequest, "could not cancel job");
                 }
             }
-            WebService.Instance.JobsCache.IfValid().RefreshJobsExecutionContent(RefreshOptions.Execution);
+            WebService.Instance.JobsCache.IfValid().RefreshJobsExecutionContent(RefreshOptions.WaitForRefreshToComplete);
             return ProcessGet(request);
         }
 

@@ -124,7 +124,7 @@ namespace WelmeVio.BA.WebServices.Api
                     WebService.Instance.JobsService.IfValid().CancelJobExecution(je.ExecutionKey);
                 }
             }
-            WebService.Instance.JobsCache.IfValid().RefreshJobsExecutionContent(RefreshOptions.Execution);
+            WebService.Instance.JobsCache.IfValid().RefreshJobsExecutionContent(RefreshOptions.WaitForRefreshToComplete);
             return ProcessGet(request);
         }
 

@@ -71,7 +71,7 @@ namespace WelmeVio.BA.WebServices.Api
         {
             var query = new WelmeVio.BA.WebServices.KeyInfoQuery(request.ProductKey);
             var qr = query.DoQuery();
-            if (qr.ContentType == WelmeVio.BA.WebServices.KeyInfoQuery.QueryResponse.ContentTypeEnum.ProductKeyList
+            if (qr.ContentType == WelmeVio.BA.WebServices.KeyInfoQuery.QueryResponse.ContentTypeEnum.Text
                 && qr.Value != null)
             {
                 var keyList = qr.Value;

@@ -69,12 +69,12 @@ namespace WelmeVio.BA.WebServices.Api
         {
             var qr = args.Response;
 
-            if (qr.ContentType == WelmeVio.BA.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Success)
+            if (qr.ContentType == WelmeVio.BA.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Date)
             {
                 ProductManager.GetInstance().UpgradeProtectionExpiry = qr.Date;
             }
             else
-            if (qr.ContentType == WelmeVio.BA.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Failure)
+            if (qr.ContentType == WelmeVio.BA.WebServices.UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Error)
             {
                 ProductManager.GetInstance().UpgradeProtectionExpiry = DateTime.MinValue;
             }

@@ -107,8 +107,8 @@ namespace WelmeVio.BA.WebServices.Api
                 var status = beta.IsBetaExpired
                     ? ProductStatus.Expired
                     : (beta.IsInBetaMajorWarningPeriod || beta.IsInBetaMinorWarningPeriod)
-                        ? ProductStatus.Warning
-                        : ProductStatus.Ready;
+                        ? ProductStatus.InWarningPeriod
+                        : ProductStatus.NoWarning;
 
                 return new Product
                 {
@@ -257,7 +257,7 @@ namespace WelmeVio.BA.WebServices.Api
 
             activationProcess.SetAdditionalAttributes();
 
-            activationProcess.MSPProxy = new MSPProxyImpl(false);
+            activationProcess.MSPProxy = WelmeVio.BA.Licensing.MSPManager.GetInstance();
             activationProcess.MBCProxy = Licensing.MOP.MopManager.RemotableInstance;
 
             activationProcess.AddProduct(request.ProductKey);

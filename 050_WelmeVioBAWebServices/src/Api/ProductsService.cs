@@ -72,9 +72,8 @@ namespace WelmeVio.BA.WebServices.Api
 		private IEnumerable<KeyValuePair<BACapabilities, WelmeVio.Licensing.Product>> getFeatureProducts(
 			LicenceControlController controller)
 		{
-			// BA2000 is reported only when the host is Windows 2000; every other capability passes
-			// through.
-			return controller.FeatureProducts.Where(p => p.Key != BACapabilities.BA2000 || WindowsInfo.Instance.Is2000);
+			// Every capability passes through (this version has no Windows 2000 capability).
+			return controller.FeatureProducts;
 		}
 
 		private static KeyValuePair<BACapabilities, WelmeVio.Licensing.Product> TransferProductKey(
@@ -99,10 +98,10 @@ namespace WelmeVio.BA.WebServices.Api
 			// product key should be non-trial if valid (at the time asb only supported one aim product).
 			// Since data de-duplication expired we should have only one set of these capabilities in the following
 			// two dictionaries, but to be safe we check everything.
-			var individualAiMCapIdx = featureProducts.FindIndex(x => x.Key == BACapabilities.BAImage);
+			var individualAiMCapIdx = featureProducts.FindIndex(x => x.Key == BACapabilities.ImagingNtbackup);
 			// FindIndex returns -1 when a capability is absent, so the swap below runs only when
 			// both imaging entries exist.
-			var multipleAiMCapIdx = featureProducts.FindIndex(x => x.Key == BACapabilities.BAImage2);
+			var multipleAiMCapIdx = featureProducts.FindIndex(x => x.Key == BACapabilities.ERImagingClassic);
 			if (individualAiMCapIdx >= 0 && multipleAiMCapIdx >= 0)
 			{
 				// p1 is the BAImage2 entry, which is the primary imaging slot; p2 is the BAImage

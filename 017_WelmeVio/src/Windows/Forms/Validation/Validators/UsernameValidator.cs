@@ -2,6 +2,7 @@ namespace WelmeVio.Windows.Forms.Validation.Validators
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Text.RegularExpressions;
 
 	using WelmeVio.Globalization;
 
@@ -12,6 +13,11 @@ namespace WelmeVio.Windows.Forms.Validation.Validators
 	public class UsernameValidator : IValidator
 	{
 		private static readonly char[] InvalidUserChars = new char[] { '"', '/', '\\', '[', ']', ':', ';', '|', '=', ',', '+', '*', '?', '<', '>' };
+
+		/// <summary>
+		/// A user name alone (no domain): not blank, none of the invalid characters.
+		/// </summary>
+		public static readonly Regex ValidUserNameRegEx = new Regex("^(?=.*\\S)[^" + Regex.Escape(new string(InvalidUserChars)).Replace("]", "\\]") + "]+$");
 
 		/// <summary>
 		/// Description of the error; {0} is the field description.
