@@ -33,6 +33,21 @@ namespace PrineRexMultisiteManagerService
             ServiceName = MultisiteManagerServiceName;
         }
 
+        /// <summary>
+        /// Asks the service control manager for more time; a host with no such manager (Mono's
+        /// mono-service) does not implement the request and waits anyway.
+        /// </summary>
+        private new void RequestAdditionalTime(int milliseconds)
+        {
+            try
+            {
+                base.RequestAdditionalTime(milliseconds);
+            }
+            catch (NotImplementedException)
+            {
+            }
+        }
+
         protected override void OnStart(string[] args)
         {
             try

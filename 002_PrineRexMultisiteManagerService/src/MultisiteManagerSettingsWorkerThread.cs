@@ -268,7 +268,7 @@ namespace PrineRexMultisiteManagerService
             upgradeProtectionChecker.Start();
             checkUpgradeProtection();
 
-            EventLog.LogEvent(EventLevel.Information, "MultisiteManager Server", "Run started");
+            EventLog.LogEvent(EventLevel.Info, "MultisiteManager Server", "Run started");
             return true;
         }
 
@@ -287,7 +287,7 @@ namespace PrineRexMultisiteManagerService
         {
             var response = args.Response;
 
-            if (response.ContentType == UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.SuccessfulContactWithUpgradeProtectionService)
+            if (response.ContentType == UpgradeProtectionQuery.QueryResponse.ContentTypeEnum.Date)
             {
                 // Only a successful reply overwrites the expiry; failed or error replies leave the
                 // old date in place.
@@ -364,9 +364,9 @@ namespace PrineRexMultisiteManagerService
             basicPrefs.LoadSettings();
             // The version is stamped before activation so the activation request carries the
             // current version.
-            if (basicPrefs.VersionNumber != WelmeVio.PrineRex.PrineRex.VERSION_NUMBER)
+            if (basicPrefs.VersionNumber != GlobalVersion.VERSION_NUMBER)
             {
-                basicPrefs.VersionNumber = WelmeVio.PrineRex.PrineRex.VERSION_NUMBER;
+                basicPrefs.VersionNumber = GlobalVersion.VERSION_NUMBER;
                 basicPrefs.SaveSettings(); // Caution: not synced with setting-daemons
             }
         }
@@ -470,11 +470,11 @@ namespace PrineRexMultisiteManagerService
                 basicPrefs.SaveSettings(); // Caution: not synced with setting-daemons
             }
 
-            var eventCopyToPath = basicPrefs.EventsPath_RootForAllLanguages;
+            var eventCopyToPath = System.IO.Path.Combine(basicPrefs.DataPath, "Events");
             var eventDistributionPath = System.IO.Path.Combine(basicPrefs.InstallationPath, "Events");
             try
             {
-                DirectoryCopier.CopyDirectory(eventDistributionPath, eventCopyToPath);
+                new DiskFolder(eventDistributionPath).CopyTo(new DiskFolder(basicPrefs.DataPath), true);
             }
             catch (Exception e)
             {
@@ -595,7 +595,7 @@ namespace PrineRexMultisiteManagerService
 
         protected override void OnEnd()
         {
-            EventLog.LogEvent(EventLevel.Information, "PrineRex Server", "Run completed");
+            EventLog.LogEvent(EventLevel.Info, "PrineRex Server", "Run completed");
 
             // Shuts down in reverse dependency order: the web service first, because it may still
             // call the daemons, then logging, then settings.
@@ -654,7 +654,7 @@ namespace PrineRexMultisiteManagerService
                 {
                 }
 
-                LogEvent(EventLevel.Information, "Status of daemons", lastCommandInStatus1);
+                LogEvent(EventLevel.Info, "Status of daemons", lastCommandInStatus1);
 
                 // then one of the daemons died
                 LogError(ErrorLevel.Critical

@@ -84,7 +84,7 @@ namespace WelmeVio.BA.WebServices {
         }
 
         // Is this a multisite manager or single BAMM
-        public override bool IsStandalone { get { return Software.Instance.IsMultiSite; } }
+        public override bool IsStandalone { get { return RuntimeInfo.IsMultiSite || Software.Instance.IsMultiSite; } }
         public Maybe<MachineInfo> MachineInfo {
             get {
                 if (IsStandalone)

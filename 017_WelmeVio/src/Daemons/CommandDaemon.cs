@@ -12,9 +12,30 @@ namespace WelmeVio.Daemons
     [Serializable]
     public abstract class CommandDaemon : BaseWorkerThread
     {
+        private DateTime lastActionTime = DateTimeEx.Now;
+        private string lastCommandChecked = string.Empty;
+
         protected CommandDaemon(string name)
             : base(name)
         {
+        }
+
+        /// <summary>When the daemon last went round its loop or took up a command; a daemon stuck in a command stops moving it.</summary>
+        public DateTime LastActionTime
+        {
+            get { return lastActionTime; }
+        }
+
+        /// <summary>The command the daemon took up last.</summary>
+        public string LastCommandChecked
+        {
+            get { return lastCommandChecked; }
+        }
+
+        /// <summary>The daemon's state in words, for the log.</summary>
+        public string GetStatus()
+        {
+            return String.Format("{0}: {1}, last action {2:u}, last command '{3}'", Name, EndLoop ? "ending" : "running", lastActionTime, lastCommandChecked);
         }
 
         /// <summary>
@@ -48,6 +69,7 @@ namespace WelmeVio.Daemons
 
         protected override void OnProcessLoop(out bool exitNow)
         {
+            lastActionTime = DateTimeEx.Now;
             ProcessQueue(out exitNow);
         }
 
@@ -65,6 +87,9 @@ namespace WelmeVio.Daemons
             ICommand command = request as ICommand;
             if (command == null)
                 return;
+            CallbackCommand callback = command as CallbackCommand;
+            lastCommandChecked = callback != null ? callback.CommandDesc : command.GetType().Name;
+            lastActionTime = DateTimeEx.Now;
             try
             {
                 command.Invoke();

@@ -29,6 +29,11 @@ namespace WelmeVio.PrineRex.Diagnostics
 		/// </summary>
 		public static readonly ProgressState progressState = new ProgressState();
 
+		/// <summary>
+		/// What the web services send their support requests with (through this class).
+		/// </summary>
+		public static readonly WelmeVio.BA.WebServices.IContactSupportSender ContactSupportSender = new WelmeVio.BA.WebServices.DiagnosticsContactSupportSender();
+
 		static Diagnostics()
 		{
 			LocalizedSettings.Load(typeof(Diagnostics));
