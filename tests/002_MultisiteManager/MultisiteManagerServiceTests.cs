@@ -9,7 +9,9 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using WelmeVio.BA.WebServices;
+using WelmeVio.BA.WebServices.Api;
 using WelmeVio.Preferences;
+using WelmeVio.WebServices;
 using Xunit;
 
 namespace WelmeVio.Tests.MultisiteManager
@@ -25,9 +27,9 @@ namespace WelmeVio.Tests.MultisiteManager
 
 		/// <summary>
 		/// Keeps the web service's ports in its settings (the internal one, on 127.0.0.1, and the
-		/// public one), starts the service and waits for its web service; answers the internal port.
+		/// public one), starts the service and waits for its web service; answers both ports.
 		/// </summary>
-		public int Start(string servicePath, string dataPath)
+		public int[] Start(string servicePath, string dataPath)
 		{
 			BasicPreferences.DiagnosticsPath = dataPath;
 			RuntimeInfo.IsMultiSite = true;
@@ -49,7 +51,7 @@ namespace WelmeVio.Tests.MultisiteManager
 				if (webService != null && webService.IsStarted())
 				{
 					webService.WaitForInitialisation();
-					return webService.InternalHttpPort;
+					return new[] { webService.InternalHttpPort, webService.Port };
 				}
 				Thread.Sleep(100);
 			}
@@ -71,26 +73,68 @@ namespace WelmeVio.Tests.MultisiteManager
 		}
 	}
 
-	[Collection("Settings directory")]
-	public class MultisiteManagerServiceTests
+	/// <summary>
+	/// The service running in its domain, its data in a folder of the test's.
+	/// </summary>
+	public class MultisiteManagerFixture : IDisposable
 	{
-		private static string ServicePath()
+		readonly string dataPath = Path.Combine(Path.GetTempPath(), "welmevio-bamm-" + Guid.NewGuid().ToString("N"));
+		readonly AppDomain domain;
+		readonly MultisiteManagerHost host;
+		public readonly int InternalPort, PublicPort;
+
+		public MultisiteManagerFixture()
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MultisiteManagerServiceTests).Assembly.Location), "..", "..", "..", "..", "002_PrineRexMultisiteManagerService", "bin", "Debug", "net48", "PrineRexMultisiteManagerService.exe"));
+			string servicePath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MultisiteManagerFixture).Assembly.Location), "..", "..", "..", "..", "002_PrineRexMultisiteManagerService", "bin", "Debug", "net48", "PrineRexMultisiteManagerService.exe"));
+			domain = AppDomain.CreateDomain("MultisiteManager", null, AppDomain.CurrentDomain.SetupInformation);
+			host = (MultisiteManagerHost)domain.CreateInstanceAndUnwrap(typeof(MultisiteManagerHost).Assembly.FullName, typeof(MultisiteManagerHost).FullName);
+			int[] ports = host.Start(servicePath, dataPath);
+			InternalPort = ports[0];
+			PublicPort = ports[1];
 		}
 
-		private static HttpResponseMessage Get(int port, string path, string user)
+		public HttpResponseMessage Send(HttpMethod method, string path, string user, string json = null)
 		{
 			using (var client = new HttpClient())
 			{
-				var request = new HttpRequestMessage(HttpMethod.Get, string.Format("http://127.0.0.1:{0}{1}", port, path));
+				var request = new HttpRequestMessage(method, string.Format("http://127.0.0.1:{0}{1}", InternalPort, path));
 				request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 				if (user != null)
 				{
 					request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + user)));
 				}
+				if (json != null)
+				{
+					request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+				}
 				return client.SendAsync(request).Result;
 			}
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				host.Stop();
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				if (Directory.Exists(dataPath))
+					Directory.Delete(dataPath, true);
+			}
+		}
+	}
+
+	[Collection("Settings directory")]
+	public class MultisiteManagerServiceTests : IClassFixture<MultisiteManagerFixture>
+	{
+		const string Superuser = "DEFAULT_CREDENTIAL_PLACEHOLDER";
+		readonly MultisiteManagerFixture manager;
+
+		public MultisiteManagerServiceTests(MultisiteManagerFixture manager)
+		{
+			this.manager = manager;
 		}
 
 		/// <summary>
@@ -101,35 +145,89 @@ namespace WelmeVio.Tests.MultisiteManager
 		[Fact]
 		public void ServiceServesTheMultisiteWebServicesOnItsInternalPort()
 		{
-			string dataPath = Path.Combine(Path.GetTempPath(), "welmevio-bamm-" + Guid.NewGuid().ToString("N"));
-			AppDomain domain = AppDomain.CreateDomain("MultisiteManager", null, AppDomain.CurrentDomain.SetupInformation);
+			var index = manager.Send(HttpMethod.Get, "/index", null);
+			Assert.Equal(HttpStatusCode.OK, index.StatusCode);
+			Assert.Equal("/machines", (string)JObject.Parse(index.Content.ReadAsStringAsync().Result)["Index"]["MachinesLink"]["Uri"]);
+
+			Assert.Equal(HttpStatusCode.Unauthorized, manager.Send(HttpMethod.Get, "/sites", null).StatusCode);
+
+			var sites = manager.Send(HttpMethod.Get, "/sites", Superuser);
+			Assert.Equal(HttpStatusCode.OK, sites.StatusCode);
+			Assert.NotNull(JObject.Parse(sites.Content.ReadAsStringAsync().Result)["Sites"]);
+		}
+
+		/// <summary>
+		/// A site's server (here a listener of the test's) as it joins the manager: its details and
+		/// the tunnel's public key posted to /sites, then a tunnel to the manager's public port
+		/// (TcpTunnelClient) that names the site and signs the manager's challenge. The manager then
+		/// pings the site through the tunnel, which arrives at the site's own port. A tunnel whose
+		/// key does not match the site's is refused, and one for a site the manager does not know
+		/// is given up for good.
+		/// </summary>
+		[Fact]
+		public void SiteJoinsTheManagerThroughItsTunnel()
+		{
+			string machineId = Guid.NewGuid().ToString();
+			var tunnel = new TunnelInfo(new Tunnel { Hostname = "127.0.0.1", Port = manager.PublicPort });
+			var site = new JObject
+			{
+				["SiteId"] = "S-" + machineId, ["SiteName"] = "Branch", ["MachineId"] = machineId, ["MachineName"] = "branch",
+				["Hostname"] = "branch", ["Port"] = 8464, ["UserName"] = "branch", ["Password"] = "branch",
+				["TunnelPublicKey"] = tunnel.RsaKey.ToXmlString(false),
+			};
+			Assert.Equal(HttpStatusCode.OK, manager.Send(HttpMethod.Post, "/sites", Superuser, site.ToString()).StatusCode);
+
+			var sitePort = new HttpListener();
+			int port = FreePort();
+			sitePort.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+			sitePort.Start();
+			var asked = sitePort.GetContextAsync();
 			try
 			{
-				var host = (MultisiteManagerHost)domain.CreateInstanceAndUnwrap(typeof(MultisiteManagerHost).Assembly.FullName, typeof(MultisiteManagerHost).FullName);
-				int port = host.Start(ServicePath(), dataPath);
-				try
+				var options = new TcpTunnelClientOptions { KeepConnected = false };
+				using (var client = new TcpTunnelClient(tunnel, port, new TunnelIdHeader(TunnelManager.BacaSiteIdHeaderName, "S-" + machineId), options))
 				{
-					var index = Get(port, "/index", null);
-					Assert.Equal(HttpStatusCode.OK, index.StatusCode);
-					Assert.Equal("/machines", (string)JObject.Parse(index.Content.ReadAsStringAsync().Result)["Index"]["MachinesLink"]["Uri"]);
-
-					Assert.Equal(HttpStatusCode.Unauthorized, Get(port, "/sites", null).StatusCode);
-
-					var sites = Get(port, "/sites", "DEFAULT_CREDENTIAL_PLACEHOLDER");
-					Assert.Equal(HttpStatusCode.OK, sites.StatusCode);
-					Assert.Empty((JArray)JObject.Parse(sites.Content.ReadAsStringAsync().Result)["Sites"]);
+					Assert.True(asked.Wait(TimeSpan.FromSeconds(20)), "the manager did not ask the site through the tunnel");
+					Assert.Equal("/machines/" + machineId + "/ping", asked.Result.Request.Url.AbsolutePath);
+					asked.Result.Response.StatusCode = 404;
+					asked.Result.Response.Close();
+					Assert.True(client.IsAlive);
 				}
-				finally
+
+				var otherKey = new TunnelInfo(new Tunnel { Hostname = "localhost", Port = manager.PublicPort });
+				using (var client = new TcpTunnelClient(otherKey, port, new TunnelIdHeader(TunnelManager.BacaSiteIdHeaderName, "S-" + machineId), options))
 				{
-					host.Stop();
+					Assert.True(WaitForEnd(client));
+					Assert.False(client.DiedBecauseOfSiteNotFoundException);
+				}
+
+				options.KeepConnected = true;
+				using (var client = new TcpTunnelClient(tunnel, port, new TunnelIdHeader(TunnelManager.BacaSiteIdHeaderName, "S-" + Guid.NewGuid()), options))
+				{
+					Assert.True(WaitForEnd(client));
+					Assert.True(client.DiedBecauseOfSiteNotFoundException);
 				}
 			}
 			finally
 			{
-				AppDomain.Unload(domain);
-				if (Directory.Exists(dataPath))
-					Directory.Delete(dataPath, true);
+				sitePort.Close();
 			}
+		}
+
+		static bool WaitForEnd(TcpTunnelClient client)
+		{
+			for (int i = 0; i < 200 && client.IsAlive; i++)
+				Thread.Sleep(100);
+			return !client.IsAlive;
+		}
+
+		static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 	}
 }
