@@ -16,7 +16,7 @@ namespace eswrapper.xmlparser
         protected ItemTypesEnum m_parserType { get; set; }
         protected string m_parserTag { get; set; }
         protected string m_classType { get; set; }
-        protected XmlDocument m_XmlDoc = null;
+        protected static XmlDocument m_XmlDoc = null;
         protected XmlNode m_node { get; set; }
         /// <summary>
         /// Static, so every parser instance sees the mailbox last assigned by any of them.

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Diagnostics;
-using ESWFactory.Abstract;
 using eswrapper.ExchangeWebServices;
 
 namespace eswrapper.xmlparser

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Diagnostics;
 using System.Xml;
 using eswrapper.ExchangeWebServices;
-using eswrapper.mailboxservice;
 using eswrapper.LZFU;
 
 namespace eswrapper.xmlparser
