@@ -141,6 +141,8 @@ namespace eswrapper.ExchangeWebServices
 
 	public class ItemType
 	{
+		public string DisplayCc;
+		public bool HasAttachments;
 		public ItemIdType ItemId;
 		public string ItemClass;
 		public string Subject;
@@ -169,6 +171,7 @@ namespace eswrapper.ExchangeWebServices
 
 	public class MessageType : ItemType
 	{
+		public string ConversationTopic;
 		public SingleRecipientType Sender;
 		public SingleRecipientType From;
 		public EmailAddressType[] ToRecipients;
@@ -181,6 +184,18 @@ namespace eswrapper.ExchangeWebServices
 
 	public class CalendarItemType : ItemType
 	{
+		public DateTime Start;
+		public DateTime End;
+		public string Duration;
+		public bool IsAllDayEvent;
+		public bool IsRecurring;
+		public LegacyFreeBusyType LegacyFreeBusyStatus;
+		public string Location;
+		public string TimeZone;
+		public int ConferenceType;
+		public AttendeeType[] RequiredAttendees;
+		public AttendeeType[] OptionalAttendees;
+		public AttendeeType[] Resources;
 		public RecurrenceType Recurrence;
 		public TimeZoneDefinitionType StartTimeZone;
 		public TimeZoneDefinitionType EndTimeZone;
@@ -188,10 +203,45 @@ namespace eswrapper.ExchangeWebServices
 
 	public class ContactItemType : ItemType
 	{
+		public string DisplayName;
+		public string GivenName;
+		public string MiddleName;
+		public string Surname;
+		public string Nickname;
+		public string Initials;
+		public string Generation;
+		public string CompanyName;
+		public string Department;
+		public string JobTitle;
+		public string Manager;
+		public string OfficeLocation;
+		public string Mileage;
+		public EmailAddressDictionaryEntryType[] EmailAddresses;
+		public DateTime Birthday;
+		public bool BirthdaySpecified;
+		public DateTime WeddingAnniversary;
+		public bool WeddingAnniversarySpecified;
 	}
 
 	public class TaskType : ItemType
 	{
+		public string Owner;
+		public TaskStatusType Status;
+		public double PercentComplete;
+		public bool IsComplete;
+		public bool IsRecurring;
+		public bool IsTeamTask;
+		public int TotalWork;
+		public string Mileage;
+		public string[] Companies;
+		public string[] Contacts;
+		public DateTime StartDate;
+		public bool StartDateSpecified;
+		public DateTime DueDate;
+		public bool DueDateSpecified;
+		public DateTime CompleteDate;
+		public DateTime AssignedTime;
+		public bool AssignedTimeSpecified;
 		public TaskRecurrenceType Recurrence;
 	}
 
@@ -267,10 +317,12 @@ namespace eswrapper.ExchangeWebServices
 
 	public class AttendeeType
 	{
+		public EmailAddressType Mailbox;
 	}
 
 	public class EmailAddressDictionaryEntryType
 	{
+		public string Value;
 	}
 
 	public class BodyType
@@ -322,6 +374,10 @@ namespace eswrapper.ExchangeWebServices
 
 	public abstract class BaseFolderType
 	{
+		public int TotalCount;
+		public bool TotalCountSpecified;
+		public int ChildFolderCount;
+		public bool ChildFolderCountSpecified;
 		public FolderIdType FolderId;
 		public string DisplayName;
 		public string FolderClass;
@@ -773,6 +829,24 @@ namespace eswrapper.ExchangeWebServices
 	public class NumberedRecurrenceRangeType : RecurrenceRangeBaseType
 	{
 		public int NumberOfOccurrences;
+	}
+
+	public enum LegacyFreeBusyType
+	{
+		Free,
+		Tentative,
+		Busy,
+		OOF,
+		NoData
+	}
+
+	public enum TaskStatusType
+	{
+		NotStarted,
+		InProgress,
+		Completed,
+		WaitingOnOthers,
+		Deferred
 	}
 
 	public enum MapiPropertyTypeType
