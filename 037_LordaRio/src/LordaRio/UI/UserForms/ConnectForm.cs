@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
-using LordaRio.UI.Controls;
 using LordaRio.Resources;
 
 namespace LordaRio.UI.UserForms
@@ -430,7 +429,7 @@ namespace LordaRio.UI.UserForms
 			{
 				Log(LogType.Error, "ConnectToES error: " + e.Message + "  " + e.StackTrace);
 				mi1 = mi1 ??
-					  (() =>
+					  (MethodInvoker)(() =>
 					  {
 						  // Runs on the UI thread. It restores the controls and cursor that
 						  // btConnect_Click disabled, so the user can try again.

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using AsyncClient.DataTypes.Full;
+using eswrapper;
+using eswrapper.ExchangeWebServices;
+using LordaRio.ServiceClasses;
+using LordaRio.UI;
+using LordaRio.UI.Common;
+using LordaRio.UI.UserControls;
+using LordaRio.UI.UserForms;
+using Xunit;
+
+namespace WelmeVio.Tests.LordaRioTests
+{
+	/// <summary>
+	/// LordaRio's connect form attaches the browser's destination to an Exchange mailbox through
+	/// eswrapper; the Exchange server is the stand-in, answered by the test.
+	/// </summary>
+	[Collection("Exchange stand-in")]
+	public class ConnectFormTests : IDisposable
+	{
+		// A message folder root id whose bytes from the fifth on hold the mailbox key.
+		private static readonly string RootId = Convert.ToBase64String(new byte[4].Concat(Encoding.ASCII.GetBytes("0f6a2c1e-1111-2222-3333-444455556666")).ToArray());
+
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "lordario-" + Guid.NewGuid().ToString("N"));
+		private readonly List<string> notified = new List<string>();
+		private readonly List<object> requests = new List<object>();
+
+		private class Destination : IContainer
+		{
+			private readonly ConnectFormTests test;
+
+			public Destination(ConnectFormTests test)
+			{
+				this.test = test;
+			}
+
+			public void Notification(UGCommand command, object obj, string toElement = "")
+			{
+				test.notified.Add(command + (obj is ConnectInfo ? ":" + ((ConnectInfo)obj).MenuItemText : ""));
+			}
+
+			public object Request(UGCommand command, object obj, string toElement = "")
+			{
+				return command == UGCommand.GetTreeRootIdList && toElement == ControlOwned.Destination.ToString() ? new List<ulong>() : null;
+			}
+		}
+
+		public ConnectFormTests()
+		{
+			Directory.CreateDirectory(dir);
+			ProductManager.ResourceFile = Path.Combine(dir, "Product.xml");
+			File.WriteAllText(ProductManager.ResourceFile,
+				"<Product><App><Strings><ConnectForm><Host>Host:</Host><UserName>User name:</UserName><Password>Password:</Password>"
+				+ "<UseCurrentUser>Use current user</UseCurrentUser><UseImpersonation>Use impersonation</UseImpersonation><Mailbox>Mailbox:</Mailbox>"
+				+ "<Connect>Connect</Connect><Cancel>Cancel</Cancel><Caption>Connect to Exchange Server</Caption><ExchangeImpersonationLink>http://127.0.0.1/</ExchangeImpersonationLink>"
+				+ "<Link>Exchange impersonation</Link><Info>{0} lets you open another mailbox.</Info><SavePassword>Save password</SavePassword></ConnectForm>"
+				+ "<ESDiagnostics><Ping433Error>The server does not answer on port 443.</Ping433Error></ESDiagnostics></Strings></App></Product>");
+			LordaRio.ServiceClasses.Logger.LogFolder = dir;
+			eswrapper.Logger.SetPath(dir);
+		}
+
+		public void Dispose()
+		{
+			ExchangeServiceBinding.Server = null;
+			Directory.Delete(dir, true);
+		}
+
+		private static T Answer<T>(ResponseMessageType message) where T : BaseResponseMessageType, new()
+		{
+			return new T { ResponseMessages = new ArrayOfResponseMessagesType { Items = new[] { message } } };
+		}
+
+		private static FolderType Folder(string id, string name, string folderClass)
+		{
+			return new FolderType { FolderId = new FolderIdType { Id = id }, DisplayName = name, FolderClass = folderClass, TotalCount = 3, TotalCountSpecified = true };
+		}
+
+		private BaseResponseMessageType Exchange(ExchangeServiceBinding binding, object request)
+		{
+			requests.Add(request);
+			binding.ServerVersionInfoValue = new ServerVersionInfo { MajorVersion = 15, MinorVersion = 0, MajorBuildNumber = 1497, Version = "V2017_07_11" };
+			GetFolderType getFolder = request as GetFolderType;
+			if (getFolder != null)
+			{
+				if (((DistinguishedFolderIdType)getFolder.FolderIds[0]).Id != DistinguishedFolderIdNameType.msgfolderroot)
+				{
+					return Answer<GetFolderResponseType>(new FolderInfoResponseMessageType { ResponseClass = ResponseClassType.Error, MessageText = "no public folders" });
+				}
+				return Answer<GetFolderResponseType>(new FolderInfoResponseMessageType { ResponseClass = ResponseClassType.Success, Folders = new BaseFolderType[] { Folder(RootId, "Top of Information Store", "IPF.Note") } });
+			}
+			if (request is ResolveNamesType)
+			{
+				ResolutionType resolution = new ResolutionType { Mailbox = new EmailAddressType { Name = "backup", EmailAddress = "backup@example.test" } };
+				return Answer<ResolveNamesResponseType>(new ResolveNamesResponseMessageType { ResponseClass = ResponseClassType.Success, ResolutionSet = new ArrayOfResolutionType { Resolution = new[] { resolution } } });
+			}
+			FindFolderType find = (FindFolderType)request;
+			if (((FolderIdType)find.ParentFolderIds[0]).Id == RootId)
+			{
+				BaseFolderType[] folders = { Folder("inbox", "Inbox", "IPF.Note"), Folder("sync", "Sync Issues", "IPF.Configuration"), Folder("calendar", "Calendar", "IPF.Appointment") };
+				return Answer<FindFolderResponseType>(new FindFolderResponseMessageType { ResponseClass = ResponseClassType.Success, RootFolder = new FindFolderParentType { Folders = folders } });
+			}
+			FindFolderResponseType counts = new FindFolderResponseType { ResponseMessages = new ArrayOfResponseMessagesType() };
+			counts.ResponseMessages.Items = find.ParentFolderIds.Select(p => (ResponseMessageType)new FindFolderResponseMessageType { ResponseClass = ResponseClassType.Success, RootFolder = new FindFolderParentType { Folders = new BaseFolderType[0] } }).ToArray();
+			return counts;
+		}
+
+		[Fact]
+		public void ConnectingAttachesTheMailboxAndItsFoldersToTheDestination()
+		{
+			ExchangeServiceBinding.Server = Exchange;
+			UGController controller = new UGController(new ESWrapper());
+			controller.Register(new Destination(this));
+			List<string> nodes = new List<string>();
+			controller.ServerNodeGot = (node, to) => nodes.Add(to + " server " + node.Name);
+			controller.MailboxNodeGot = (node, to) => nodes.Add(to + " mailbox " + node.Name);
+			controller.NodesGot = (list, to) => nodes.AddRange(list.Select(n => to + " folder " + n.Name));
+
+			using (ConnectForm form = new ConnectForm(controller, null, null, "127.0.0.1"))
+			{
+				form.UseCurUserCheckBox.Checked = false;
+				ConnectInfo ci = new ConnectInfo { Host = "127.0.0.1", Username = "backup", Password = "secret" };
+
+				form.ConnectToEs(ci);
+
+				Assert.Equal(new[] { "EnableDestinationTab", "EsConnected:backup@example.test" }, notified);
+				Assert.Equal(new[] { "Destination server 127.0.0.1", "Destination mailbox backup@example.test", "Destination folder Inbox", "Destination folder Calendar" }, nodes);
+				Assert.Same(form, ci.ConnectForm);
+			}
+			Assert.IsType<GetFolderType>(requests[0]);
+			Assert.IsType<ResolveNamesType>(requests[1]);
+		}
+
+		[Fact]
+		public void AFailedConnectionShowsTheDiagnosisAndLetsTheUserRetry()
+		{
+			UGController controller = new UGController(new ESWrapper());
+			controller.Register(new Destination(this));
+
+			using (ConnectForm form = new ConnectForm(controller, null, null, "127.0.0.1"))
+			{
+				form.UseCurUserCheckBox.Checked = false;
+
+				form.ConnectToEs(new ConnectInfo { Host = "127.0.0.1", Username = "backup", Password = "secret" });
+
+				Assert.Empty(notified);
+				Assert.Equal("The server does not answer on port 443.", form.Controls.Find("Error", true).Single().Text);
+				Assert.True(form.HostText.Enabled);
+			}
+		}
+	}
+}
