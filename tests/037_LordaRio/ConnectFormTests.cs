@@ -123,6 +123,8 @@ namespace WelmeVio.Tests.LordaRioTests
 			using (ConnectForm form = new ConnectForm(controller, null, null, "127.0.0.1"))
 			{
 				form.UseCurUserCheckBox.Checked = false;
+				// Loading pads the separator label with spaces up to the form's width; it ends here, where spaces have no width.
+				form.Show();
 				ConnectInfo ci = new ConnectInfo { Host = "127.0.0.1", Username = "backup", Password = "secret" };
 
 				form.ConnectToEs(ci);

@@ -273,8 +273,9 @@ namespace LordaRio.UI.UserForms
 		{
 			// splitLabel starts at X = -14 and uses a 0.1 pt font with a 3D border. Padding it
 			// with spaces stretches it into a separator until its right edge reaches the form
-			// width.
-			while (splitLabel.Location.X + splitLabel.Size.Width < Size.Width)
+			// width. Each space is a pixel wide under GDI; where spaces measure no width (Mono),
+			// the padding stops at one space a pixel of the form.
+			while (splitLabel.Location.X + splitLabel.Size.Width < Size.Width && splitLabel.Text.Length < Size.Width)
 			{
 				splitLabel.Text += " ";
 			}
