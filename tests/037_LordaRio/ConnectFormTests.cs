@@ -12,6 +12,7 @@ using LordaRio.UI;
 using LordaRio.UI.Common;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
+using WelmeVio.Tests.EswrapperTests;
 using Xunit;
 
 namespace WelmeVio.Tests.LordaRioTests
@@ -23,12 +24,9 @@ namespace WelmeVio.Tests.LordaRioTests
 	[Collection("Exchange stand-in")]
 	public class ConnectFormTests : IDisposable
 	{
-		// A message folder root id whose bytes from the fifth on hold the mailbox key.
-		private static readonly string RootId = Convert.ToBase64String(new byte[4].Concat(Encoding.ASCII.GetBytes("0f6a2c1e-1111-2222-3333-444455556666")).ToArray());
-
 		private readonly string dir = Path.Combine(Path.GetTempPath(), "lordario-" + Guid.NewGuid().ToString("N"));
 		private readonly List<string> notified = new List<string>();
-		private readonly List<object> requests = new List<object>();
+		private readonly StandInExchange exchange = new StandInExchange();
 
 		private class Destination : IContainer
 		{
@@ -70,49 +68,13 @@ namespace WelmeVio.Tests.LordaRioTests
 			Directory.Delete(dir, true);
 		}
 
-		private static T Answer<T>(ResponseMessageType message) where T : BaseResponseMessageType, new()
-		{
-			return new T { ResponseMessages = new ArrayOfResponseMessagesType { Items = new[] { message } } };
-		}
-
-		private static FolderType Folder(string id, string name, string folderClass)
-		{
-			return new FolderType { FolderId = new FolderIdType { Id = id }, DisplayName = name, FolderClass = folderClass, TotalCount = 3, TotalCountSpecified = true };
-		}
-
-		private BaseResponseMessageType Exchange(ExchangeServiceBinding binding, object request)
-		{
-			requests.Add(request);
-			binding.ServerVersionInfoValue = new ServerVersionInfo { MajorVersion = 15, MinorVersion = 0, MajorBuildNumber = 1497, Version = "V2017_07_11" };
-			GetFolderType getFolder = request as GetFolderType;
-			if (getFolder != null)
-			{
-				if (((DistinguishedFolderIdType)getFolder.FolderIds[0]).Id != DistinguishedFolderIdNameType.msgfolderroot)
-				{
-					return Answer<GetFolderResponseType>(new FolderInfoResponseMessageType { ResponseClass = ResponseClassType.Error, MessageText = "no public folders" });
-				}
-				return Answer<GetFolderResponseType>(new FolderInfoResponseMessageType { ResponseClass = ResponseClassType.Success, Folders = new BaseFolderType[] { Folder(RootId, "Top of Information Store", "IPF.Note") } });
-			}
-			if (request is ResolveNamesType)
-			{
-				ResolutionType resolution = new ResolutionType { Mailbox = new EmailAddressType { Name = "backup", EmailAddress = "backup@example.test" } };
-				return Answer<ResolveNamesResponseType>(new ResolveNamesResponseMessageType { ResponseClass = ResponseClassType.Success, ResolutionSet = new ArrayOfResolutionType { Resolution = new[] { resolution } } });
-			}
-			FindFolderType find = (FindFolderType)request;
-			if (((FolderIdType)find.ParentFolderIds[0]).Id == RootId)
-			{
-				BaseFolderType[] folders = { Folder("inbox", "Inbox", "IPF.Note"), Folder("sync", "Sync Issues", "IPF.Configuration"), Folder("calendar", "Calendar", "IPF.Appointment") };
-				return Answer<FindFolderResponseType>(new FindFolderResponseMessageType { ResponseClass = ResponseClassType.Success, RootFolder = new FindFolderParentType { Folders = folders } });
-			}
-			FindFolderResponseType counts = new FindFolderResponseType { ResponseMessages = new ArrayOfResponseMessagesType() };
-			counts.ResponseMessages.Items = find.ParentFolderIds.Select(p => (ResponseMessageType)new FindFolderResponseMessageType { ResponseClass = ResponseClassType.Success, RootFolder = new FindFolderParentType { Folders = new BaseFolderType[0] } }).ToArray();
-			return counts;
-		}
-
 		[Fact]
 		public void ConnectingAttachesTheMailboxAndItsFoldersToTheDestination()
 		{
-			ExchangeServiceBinding.Server = Exchange;
+			exchange.Folders.Add(StandInExchange.Folder("inbox", "Inbox", "IPF.Note"));
+			exchange.Folders.Add(StandInExchange.Folder("sync", "Sync Issues", "IPF.Configuration"));
+			exchange.Folders.Add(StandInExchange.Folder("calendar", "Calendar", "IPF.Appointment"));
+			ExchangeServiceBinding.Server = exchange.Answer;
 			UGController controller = new UGController(new ESWrapper());
 			controller.Register(new Destination(this));
 			List<string> nodes = new List<string>();
@@ -133,8 +95,8 @@ namespace WelmeVio.Tests.LordaRioTests
 				Assert.Equal(new[] { "Destination server 127.0.0.1", "Destination mailbox backup@example.test", "Destination folder Inbox", "Destination folder Calendar" }, nodes);
 				Assert.Same(form, ci.ConnectForm);
 			}
-			Assert.IsType<GetFolderType>(requests[0]);
-			Assert.IsType<ResolveNamesType>(requests[1]);
+			Assert.IsType<GetFolderType>(exchange.Requests[0]);
+			Assert.IsType<ResolveNamesType>(exchange.Requests[1]);
 		}
 
 		[Fact]
