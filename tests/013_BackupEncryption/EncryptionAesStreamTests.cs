@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using Ninject;
+using WelmeVio.BackupEncryption.CBFS;
 using WelmeVio.BackupEncryption.Configuration;
 using WelmeVio.BackupEncryption.ErrorHandling;
 using WelmeVio.BackupEncryption.StreamManagement;
+using WelmeVio.DependencyInjection;
 using Xunit;
 
 namespace WelmeVio.Tests.BackupEncryption
@@ -11,7 +14,7 @@ namespace WelmeVio.Tests.BackupEncryption
 	public class EncryptionAesStreamTests : IDisposable
 	{
 		readonly string directory = Path.Combine(Path.GetTempPath(), "enc-" + Guid.NewGuid().ToString("N"));
-		readonly IBackupEncryptionStreamFactory factory = new EncryptionAesStreamFactory(new EncryptionAesConfigurationProvider());
+		readonly IBackupEncryptionStreamFactory factory = NinjectKernel.Instance.Get<IBackupEncryptionStreamFactory>();
 
 		public EncryptionAesStreamTests()
 		{
@@ -48,6 +51,39 @@ namespace WelmeVio.Tests.BackupEncryption
 			}
 
 			Assert.Throws<EncryptionAesInvalidPasswordException>(() => factory.CreateEncryptionStream(file, "wrong key", FileMode.Open, FileAccess.Read));
+		}
+
+		/// <summary>
+		/// A destination's encrypted backup folder as the engines open it: written through the
+		/// mount, kept encrypted, shown again only with its password, and re-keyed by a password
+		/// change.
+		/// </summary>
+		[Fact]
+		public void EncryptedBackupFolderOpensWithItsPasswordOnly()
+		{
+			var manager = NinjectKernel.Instance.Get<IBackupEncryptionManager>();
+			NinjectKernel.Instance.Get<IEncryptionAesConfigurationProvider>().EncryptionKind = EncryptionKind.EncryptedWithCBFS;
+			string folder = Path.Combine(directory, "job");
+			byte[] data = Enumerable.Range(0, 5000).Select(i => (byte)(i % 251)).ToArray();
+
+			ICBFSConnectHandler handler = manager.AcquireHandler(folder, "right key", false, true, false);
+			Directory.CreateDirectory(Path.Combine(handler.VirtualDirectory, "vol"));
+			File.WriteAllBytes(Path.Combine(handler.VirtualDirectory, "vol", "image.vhdx"), data);
+			manager.ReleaseHandler(handler);
+
+			string stored = Path.Combine(folder, "vol", "image.vhdx");
+			Assert.False(File.ReadAllBytes(stored).Take(data.Length).SequenceEqual(data));
+			Assert.Throws<EncryptionAesInvalidPasswordException>(() => manager.AcquireHandler(folder, "wrong key", true, false, false));
+			Assert.Throws<EncryptionAesInvalidPasswordException>(() => manager.ChangeEncryptionPassword(null, folder, "wrong key", "new key"));
+
+			manager.ChangeEncryptionPassword(null, folder, "right key", "new key");
+			Assert.Throws<EncryptionAesInvalidPasswordException>(() => manager.AcquireHandler(folder, "right key", true, false, false));
+			manager.CleanUpAfterEncryptionPasswordChanged(folder);
+			Assert.False(Directory.Exists(folder + ".oldmeta"));
+
+			handler = manager.AcquireHandler(folder, "new key", true, false, false);
+			Assert.Equal(data, File.ReadAllBytes(Path.Combine(handler.VirtualDirectory, "vol", "image.vhdx")));
+			manager.ReleaseHandler(handler);
 		}
 	}
 }
