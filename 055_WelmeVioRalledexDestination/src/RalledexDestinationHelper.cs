@@ -607,7 +607,7 @@ namespace WelmeVio.RalledexDestination
         public IEnumerable<TEnum> GetSupportedValues<TEnum>(IEnumerable<TEnum> defaultValues, string configParameterName) where TEnum : struct
         {
             List<TEnum> encryptions = new List<TEnum>();
-            string configParamStringValue = GetProperty("Ralledex", configParameterName);
+            string configParamStringValue = GetProperty("Ralledex", configParameterName, string.Empty);
             if (configParamStringValue.IsNullOrEmpty())
             {
                 encryptions.AddRange(defaultValues);
@@ -632,7 +632,7 @@ namespace WelmeVio.RalledexDestination
         public TEnum GetConfiguredDefaultValue<TEnum>(string configParameterName, TEnum defaultValue) where TEnum : struct
         {
             TEnum v;
-            if (!RalledexHelper.RalledexStringToEnum<TEnum>(GetProperty("Ralledex", configParameterName), out v))
+            if (!RalledexHelper.RalledexStringToEnum<TEnum>(GetProperty("Ralledex", configParameterName, string.Empty), out v))
             {
                 v = defaultValue;
             }

@@ -6,7 +6,6 @@ using WelmeVio.Core;
 using WelmeVio.Core.CapabilitiesManagement;
 using WelmeVio.Config;
 using WelmeVio.Globalization;
-using WelmeVio.BA.BackupEngines.Local;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;

@@ -43,7 +43,13 @@ namespace WelmeVio.Ralledex.Api
         Lzfx = 2,
 
         [Description("snappy")]
-        Snappy = 3
+        Snappy = 3,
+
+        [Description("lzma")]
+        LZMA = 4,
+
+        [Description("standard")]
+        Standard = 5
     }
 
 
