@@ -11,6 +11,7 @@ using Xunit;
 
 namespace WelmeVio.Tests.BackupEncryption
 {
+	[Collection("Settings directory")]
 	public class EncryptionAesStreamTests : IDisposable
 	{
 		readonly string directory = Path.Combine(Path.GetTempPath(), "enc-" + Guid.NewGuid().ToString("N"));
