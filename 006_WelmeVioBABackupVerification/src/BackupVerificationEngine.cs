@@ -206,23 +206,33 @@ namespace WelmeVio.BA.BackupVerification
 
 			foreach (Path path in cataloguePath)
 			{
-				using (WelmeVio.FileCatalogue.FileCatalogue catalogue = new WelmeVio.FileCatalogue.FileCatalogue(CatalogueRepository.GetCatalogueID(path)))
-				{
-					// The verifier is the one registered for the kind of backup the catalogue holds.
-					IBackupVerifier verifier = BackupVerifierFactory.Instance.CreateBackupVerifier(catalogue.BackupSummary.BackupEngineType);
-					if (verifier == null)
-					{
-						section.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.BACKUP_VERIFICATION_GENERAL_ERROR, string.Format(lsNoVerifier, parentJob.Name), lsVerifyStep));
-						break;
-					}
-					Verify(verifier, catalogue, activity, section);
-				}
+				VerifyBackup(path, parentJob.Name, activity, section);
 			}
 			FinaliseActivity(activity, section.Status);
 			return section.Status != BackupReportStatus.Errors;
 		}
 
-		private void Verify(IBackupVerifier verifier, WelmeVio.FileCatalogue.FileCatalogue catalogue, Activity activity, BackupVerificationSection section)
+		/// <summary>
+		/// Checks every file of the backup the catalogue describes with the verifier registered for
+		/// the kind of backup it holds, and reports the result in the section.
+		/// </summary>
+		internal void VerifyBackup(Path cataloguePath, string jobName, Activity activity, BackupVerificationSection section)
+		{
+			NullPasswordPrompter<CatalogueID> passwordPrompter = new NullPasswordPrompter<CatalogueID>();
+			using (WelmeVio.FileCatalogue.FileCatalogue catalogue = new WelmeVio.FileCatalogue.FileCatalogue(CatalogueRepository.GetCatalogueID(cataloguePath)))
+			{
+				catalogue.Open(passwordPrompter);
+				IBackupVerifier verifier = BackupVerifierFactory.Instance.CreateBackupVerifier(catalogue.BackupSummary.BackupEngineType);
+				if (verifier == null)
+				{
+					section.AddCondition(new BackupCondition(BackupConditionSeverity.UltraCritical, BackupConditionEnum.BACKUP_VERIFICATION_GENERAL_ERROR, string.Format(lsNoVerifier, jobName), lsVerifyStep));
+					return;
+				}
+				Verify(verifier, catalogue, passwordPrompter, activity, section);
+			}
+		}
+
+		private void Verify(IBackupVerifier verifier, WelmeVio.FileCatalogue.FileCatalogue catalogue, IPasswordPrompter<CatalogueID> passwordPrompter, Activity activity, BackupVerificationSection section)
 		{
 			ConfigureVerifier(verifier);
 			BackupVerificationEngineStatus status = CreateStatus(executionKey);
@@ -243,13 +253,16 @@ namespace WelmeVio.BA.BackupVerification
 			verifier.ProgressAvailable += progressHandler;
 			try
 			{
+				// Every folder the catalogue holds is selected: the whole backup, within the scopes.
+				WelmeVio.Traverser.BackupSelections.FileSelections fileSelections = new WelmeVio.Traverser.BackupSelections.FileSelections();
+				WelmeVio.BA.BackupEngines.BackupVerification.BackupVerificationUtils.PopulateFileSelections(catalogue, passwordPrompter, fileSelections);
 				VerificationSelections verificationSelections = new VerificationSelections
 				{
-					FileSelections = Enumerable.Empty<ITraverserSelection>(),
+					FileSelections = fileSelections,
 					VerificationScope = GetBackupVerificationScope(),
 				};
 				timeLimitingScope.StartTimer();
-				BackupVerificationResult result = verifier.Verify(catalogue, new NullPasswordPrompter<CatalogueID>(), verificationSelections, cancellation.Token);
+				BackupVerificationResult result = verifier.Verify(catalogue, passwordPrompter, verificationSelections, cancellation.Token);
 				section.ReportBackupVerificationResult(catalogue, result);
 				section.SetTotalBytesProcessed(result.BytesProcessed);
 				ReportResult(section, result);
