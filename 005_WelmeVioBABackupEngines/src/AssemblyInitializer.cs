@@ -14,6 +14,7 @@ namespace WelmeVio.BA.BackupEngines
   using WelmeVio.BA.BackupEngines.FileCopy;
   using WelmeVio.BA.BackupEngines.MSSQL;
   using WelmeVio.BA.BackupEngines.Rsync;
+  using WelmeVio.BA.BackupEngines.Stress;
   using WelmeVio.BA.BackupEngines.WinImage;
   using WelmeVio.BA.BackupEngines.Zip;
   using WelmeVio.BA.BackupEngines.CryptoSafeGuard;
@@ -61,6 +62,7 @@ namespace WelmeVio.BA.BackupEngines
       BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<RsyncEngine>(BackupEngineType.RsyncEngine,                               () => new RsyncEngine());
       BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<WinImageEngine>(BackupEngineType.WinImageEngine,                         () => new WinImageEngine());
       BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<ZipEngine>(BackupEngineType.ZIPEngine,                                   () => new ZipEngine());
+      BackupEngineFactory.Instance.RegisterBackupEngineFactoryMethod<StressEngine>(BackupEngineType.Stress,                                   () => new StressEngine());
 
       // Verifiers are keyed by the FileCatalogue BackupEngineType, not the one used above; only
       // copy, image and archive backups get one here.

@@ -519,7 +519,7 @@ namespace WelmeVio.Traverser
 
 		/// <summary>
 		/// "/cygdrive/c/a" for C:\a; "//server/share/a" for a share; names joined by "/"
-		/// otherwise.
+		/// otherwise ("." for a relative path without names).
 		/// </summary>
 		public string CygwinPath
 		{
@@ -531,6 +531,9 @@ namespace WelmeVio.Traverser
 						return CygdrivePrefix + char.ToLowerInvariant(root[0]) + string.Concat(components.Select(c => "/" + c.Name));
 					case RootKind.Unix:
 					case RootKind.None:
+						// A relative path with no names is the folder itself.
+						if (isRelative && components.Length == 0)
+							return ".";
 						return LogicalPath.Replace('\\', '/');
 					default:
 						return Join(root, '\\', true).Replace('\\', '/');
@@ -538,7 +541,11 @@ namespace WelmeVio.Traverser
 			}
 		}
 
-		public string CygwinDirPath { get { return Parent.CygwinPath; } }
+		/// <summary>
+		/// The folder's contents in rsync's form: the Cygwin path with a trailing "/", so a copy
+		/// doesn't add the folder's own name at the other end.
+		/// </summary>
+		public string CygwinDirPath { get { return CygwinPath.EndsWith("/") ? CygwinPath : CygwinPath + "/"; } }
 
 		public Path LocalPath { get { return this; } }
 

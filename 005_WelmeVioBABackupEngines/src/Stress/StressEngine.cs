@@ -38,6 +38,15 @@ namespace WelmeVio.BA.BackupEngines.Stress
         [NonSetting]
         private ActivityCollection root;
 
+        [NonSetting]
+        private BackupDestination destination;
+
+        [NonSetting]
+        private string executionKey;
+
+        [NonSetting]
+        private int sequenceNumber;
+
         /// <summary>
         /// Defaults for a new engine; deserialized instances take their values from stored settings
         /// instead.
@@ -113,7 +122,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
             {
                 // The step key is the plain index ("0", "1", ...), which is the key
                 // ExecuteWorkflow relies on.
-                ActivityProgressive step = root.AddActivityProgressive(i.ToString(), "Step " + i.ToString(), ProgressType.Normal);
+                ActivityProgressive step = root.AddActivityProgressive(i.ToString(), "Step " + i.ToString(), ProgressType.Steps);
                 step.MaxProgress = ProgressUpdatesPerStep;
             }
         }
@@ -177,6 +186,43 @@ namespace WelmeVio.BA.BackupEngines.Stress
         public override void SetupEngine(RuntimeInstance instance, BackupDestination destination, GenericMedium medium, SelectionsCollection selectionsCollection, OpenFileSettings openFileSettings, string backupJobKey, string backupJobName, int backupJobSeqNumber)
         {
             this.runtimeInstance = instance;
+            this.destination = destination;
+            this.sequenceNumber = backupJobSeqNumber;
+            this.executionKey = new ExecutionKey(backupJobKey, backupJobSeqNumber).Key;
+        }
+
+        /// <summary>
+        /// The section the base engine reports unhandled errors in: the image section, as in the
+        /// report the engine gives.
+        /// </summary>
+        protected override BackupReportSection CreateBackupReportSection()
+        {
+            return new ImageSection();
+        }
+
+        protected override IDetectorService DetectorService
+        {
+            get { return null; }
+        }
+
+        protected override IVssBackupSelections VssSelections
+        {
+            get { return null; }
+        }
+
+        protected override string ExecutionKey
+        {
+            get { return executionKey; }
+        }
+
+        protected override int SequenceNumber
+        {
+            get { return sequenceNumber; }
+        }
+
+        protected override string ForensicsPathDestination
+        {
+            get { return GetForensicsPathDestination(destination); }
         }
 
         public override string UI_GetShortDescription()

@@ -49,7 +49,7 @@ namespace WelmeVio.BA.BackupEngines.Stress
                 false,
                 new EveryNMinutesOccurrence(N),
                 false,
-                ReportAction.Send);
+                ReportAction.SendStandaloneReport);
             schedules.Add(instance);
             // The list holds a single custom full backup that repeats every N minutes and sends a
             // report.

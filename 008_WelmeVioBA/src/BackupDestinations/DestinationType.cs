@@ -60,6 +60,8 @@ namespace WelmeVio.BA.BackupDestinations
 
 		Cloud_Rackspace,
 
-		Cloud_WebDAV
+		Cloud_WebDAV,
+
+		Virtual
 	}
 }

@@ -19,5 +19,6 @@ namespace WelmeVio.BA.BackupEngines
     CryptoScannerEngine,
     BackupVerificationEngine,
     CloudBackupVerificationEngine,
+    Stress,
   }
 }

@@ -72,6 +72,8 @@ namespace WelmeVio.BA.BackupSchemes
         DailySet = 10,
         [Description("Weekly set")]
         WeeklySet = 11,
+        [Description("Minutes")]
+        Minutes = 12,
     }
 
     // Use flags so we can perform a bitwise operation to test for a specifc kind of sequence.
@@ -126,7 +128,8 @@ namespace WelmeVio.BA.BackupSchemes
         YearNumbered,
         NCDP_Differential,
         NCDP_Incremental,
-        DayOfWeekNumberedIncremental
+        DayOfWeekNumberedIncremental,
+        Custom
     }
 
     public enum BackupExecutionType

@@ -16,6 +16,7 @@ namespace WelmeVio.BA.IntegrityData
     /// The integrity database of one backed-up folder (a "~$bkint.db" SQLite file in it), holding
     /// each file's checksum in the Files table. Added and updated rows are written by SaveChanges.
     /// </summary>
+    [DbConfigurationType(typeof(BackupIntegrityDbConfiguration))]
     public class BackupIntegrityDbContext : DbContext, IBackupIntegrityDbContext
     {
         private static int _openedCount;
@@ -216,5 +217,14 @@ namespace WelmeVio.BA.IntegrityData
                 this.Database.Connection.Open();
             }
         }
+    }
+
+    /// <summary>
+    /// Entity Framework's configuration for the integrity databases, named on the context so EF
+    /// doesn't search the whole assembly's types for one (a search that fails on the types whose
+    /// Windows-only field types can't be loaded).
+    /// </summary>
+    public class BackupIntegrityDbConfiguration : DbConfiguration
+    {
     }
 }
