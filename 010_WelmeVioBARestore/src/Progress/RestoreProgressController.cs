@@ -277,6 +277,12 @@ namespace WelmeVio.BA.Restore.Progress
 
         public event ZipRestorer.ChangeMediumHandler ChangeOfMediumRequired;
 
+        /// <summary>Without a UI: answers a failed backup location check (Abort when nobody does).</summary>
+        public event EventHandler<BackupLocationCheckEventArgs> BackupLocationCheckFailed;
+
+        /// <summary>Without a UI: asked when no password was given; a Yes with a password sets it.</summary>
+        public event EventHandler<PasswordRequestEventArgs> PasswordRequest;
+
         public event Action<Path, ulong> FileRestored;
 
         public event Action<Path, RestoreError> FileRestoreFailed;
@@ -871,6 +877,15 @@ namespace WelmeVio.BA.Restore.Progress
             {
                 cloudLimiterSettingsAware.SetMaxGetRequestsPerSecond(options.CloudMaxGetRequestsPerSecond);
             }
+            if (noUi && Password.IsEmpty && PasswordRequest != null)
+            {
+                var args = new PasswordRequestEventArgs(null, Sources.ResponseType.None);
+                PasswordRequest(this, args);
+                if (args.Response == Sources.ResponseType.Yes && args.Password != null)
+                {
+                    Password = Maybe<string>.Just(args.Password);
+                }
+            }
             foreach (string password in Password)
             {
                 restorer.Password = password;
@@ -902,6 +917,7 @@ namespace WelmeVio.BA.Restore.Progress
                 backupAccessInfo.BackupLocationCheckFailed += delegate (object sender, BackupLocationCheckEventArgs args)
                 {
                     args.Response = Sources.ResponseType.Abort;
+                    BackupLocationCheckFailed?.Invoke(sender, args);
                 };
             }
             else

@@ -9,6 +9,8 @@ namespace WelmeVio.BA.Restore.Sources
         Abort,
         Skip,
         Retry,
-        IgnoreError
+        IgnoreError,
+        /// <summary>Goes on as asked (a missing location is taken as moved; a given password is used).</summary>
+        Yes
     }
 }

@@ -143,8 +143,8 @@ namespace WelmeVio.BA.WebAPI.Controllers
             var cloudDest = destBA as CloudDestinationBase;
             if (cloudDest != null)
             {
-                var cbm = await cloudDest.GetCloudBackupManager();
-                var allBackupIds = await cbm.ListBackups();
+                var cbm = await cloudDest.GetCloudBackupManagerForDiscovery();
+                var allBackupIds = await cbm.ListBackups(CancellationToken.None);
 
                 // Cloud catalogues are first copied to the local discovery directory, and
                 // discovery then runs on that copy rather than on the remote store.
@@ -262,7 +262,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
             var validator = destination.InnerDestination as ICanValidateBackupPresence;
             if (validator != null)
             {
-                if (validator.ValidateBackupPresence(path.DisplayPath, backupSummary.ComputerName, backupSummary.ExecutionKey, credentials?.Username, credentials?.Password))
+                if (validator.ValidateBackupPresence(backupSummary).Result.Code == BackupPresenceCheckCode.OK)
                 {
                     httpActionResult = Ok(OperationResult.Success);
                     found = true;
@@ -314,7 +314,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
             }
 
             // A wrong password maps to Forbidden. Every other problem here maps to BadRequest.
-            if (!testPasswordInterface.TestEncryptionPassword(credentials.EncryptionPassword, catalogueKey))
+            if (!testPasswordInterface.TestEncryptionPassword(credentials.EncryptionPassword, catalogueSummary))
             {
                 return Content(HttpStatusCode.Forbidden, OperationResult.Error(-1, new EncryptionAesInvalidPasswordException().Message));
             }
@@ -679,47 +679,15 @@ namespace WelmeVio.BA.WebAPI.Controllers
 
         private bool StartRecovery(RecoverySelections selections)
         {
-            var selectionsCollection = FormSelectionsCollection(selections.Selections);
-
-            HttpStatusCode httpStatusCode;
-            FileCatalogueTraverser fileCatalogueTraverser;
-            WriterMetadataCollection vssWriterMetadata;
-
-            string syncErrorMessage;
-
-            httpStatusCode = FileCatalogueHelper.GetRootCatalogueTraverser(selections.CatalogueId, out fileCatalogueTraverser, out vssWriterMetadata, out syncErrorMessage);
-
-            if (httpStatusCode != HttpStatusCode.OK)
-            {
-                EventLog.LogError(ErrorLevel.Warning, "RecoveryController", "", $"Failed to load FileCatalogue {selections.CatalogueId}. statusCode: {httpStatusCode}, errorMessage: {syncErrorMessage}");
-                return false;
-            }
-
             // Each run replaces RestoreController. After a run ends, CurrentOrLastActivity and the
             // Progress used by CancelRecovery still refer to the last run until the next one
             // starts.
-            RestoreController = new RestoreProgressController(true, selections.IsReconstruction);
-            RestoreController.Password = selections.Password ?? string.Empty;
-
-            var passwordPrompter = new ConstantPasswordPrompter<CatalogueID>(selections.Password ?? string.Empty);
-            RestoreOptions restoreOptions = new RestoreOptions
+            var restoreController = RecoveryHelper.SetUpRestore(selections, "RecoveryController");
+            if (restoreController == null)
             {
-                RestoreToOriginalLocation = selections.RecoverToOriginalLocation,
-                DryRun = false,
-                EnableVSS = false,
-                OverwriteFileType = selections.OverwriteOption,
-                RestoreNTFSStreams = selections.RestoreSecurityAttributes,
-                SpecificRestoreDestinationPath = Path.FromString(selections.AlternateLocation ?? string.Empty),
-                TakeOwnership = selections.TakeOwnerShip,
-                VerboseOutput = false,
-                WarnAboutSkippingReparsePoints = false,
-                IsReconstruction = selections.IsReconstruction || ProductConfig.ForceReconstructionRecovery,
-                IsCloudRestoreLimitEnabled = selections.DownloadSpeedLimitEnabled,
-                DownloadSpeedLimitBytesPerSecond = selections.DownloadSpeedLimit_BytesPerSecond,
-                NewOwnerName = selections.CurrentUser
-            };
-
-            RestoreController.SetupParameters(selectionsCollection, restoreOptions, fileCatalogueTraverser, passwordPrompter, new Traverser.EmptyTraverser());
+                return false;
+            }
+            RestoreController = restoreController;
             // Running must be set before the background task starts. Otherwise the lock is
             // released and a second request could pass the check before the first recovery is
             // flagged.
@@ -816,24 +784,6 @@ namespace WelmeVio.BA.WebAPI.Controllers
                     RestoreReportsProxy.Instance.RefreshAndWaitUntilTimeout();
                 }
             }
-        }
-
-        private BA.BackupSelections.SelectionsCollection FormSelectionsCollection(IEnumerable<RecoverySelection> recoverySelections)
-        {
-            List<BA.BackupSelections.BackupSelectionsBase> selectionsCollection = new List<BA.BackupSelections.BackupSelectionsBase>();
-
-            // Folder and file inclusions are collected separately and combined into one file
-            // selection. Each VSS selection is mapped to its own entry.
-            var foldersSelections = recoverySelections.Where(x => x.SelectionType == RecoverySelectionType.Folders).SelectMany(x => x.Inclusions.Select(Path.FromString));
-            var filesSelections = recoverySelections.Where(x => x.SelectionType == RecoverySelectionType.Files).SelectMany(x => x.Inclusions.Select(Path.FromString));
-
-            var fileSelections = BA.BackupSelections.SelectionsCollectionFactory.Instance.CreateFileSelectionsFromPaths(filesSelections, foldersSelections);
-            selectionsCollection.Add(fileSelections);
-
-            var vssWriterSelections = recoverySelections.Where(x => x.SelectionType == RecoverySelectionType.VSS).Select(x => MapperHelper.Instance.Map<BA.BackupSelections.VssSelections>(x));
-            selectionsCollection.AddRange(vssWriterSelections);
-            
-            return new BA.BackupSelections.SelectionsCollection(selectionsCollection.ToArray());
         }
 
         private List<BackupForRecovery> MapAndSortKnownBackups(IEnumerable<BackupSummary> backupSummaries)

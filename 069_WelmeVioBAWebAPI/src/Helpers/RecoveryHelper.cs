@@ -55,43 +55,12 @@ namespace WelmeVio.BA.WebAPI.Helpers
 		{
 			try
 			{
-				var selectionsCollection = FormSelectionsCollection(selections.Selections ?? Enumerable.Empty<RecoverySelection>());
-
-				FileCatalogueTraverser fileCatalogueTraverser;
-				WriterMetadataCollection vssWriterMetadata;
-				string syncErrorMessage;
-
-				HttpStatusCode httpStatusCode = FileCatalogueHelper.GetRootCatalogueTraverser(selections.CatalogueId, out fileCatalogueTraverser, out vssWriterMetadata, out syncErrorMessage);
-
-				if (httpStatusCode != HttpStatusCode.OK)
+				RestoreController = SetUpRestore(selections, "RecoveryHelper", $"Recovery {recoveryId}: ");
+				if (RestoreController == null)
 				{
-					EventLog.LogError(ErrorLevel.Warning, "RecoveryHelper", "", $"Recovery {recoveryId}: failed to load FileCatalogue {selections.CatalogueId}. statusCode: {httpStatusCode}, errorMessage: {syncErrorMessage}");
 					OnRecoveryCompleted();
 					return false;
 				}
-
-				RestoreController = new RestoreProgressController(true, selections.IsReconstruction);
-				RestoreController.Password = selections.Password ?? string.Empty;
-
-				var passwordPrompter = new ConstantPasswordPrompter<CatalogueID>(selections.Password ?? string.Empty);
-				RestoreOptions restoreOptions = new RestoreOptions
-				{
-					RestoreToOriginalLocation = selections.RecoverToOriginalLocation,
-					DryRun = false,
-					EnableVSS = false,
-					OverwriteFileType = selections.OverwriteOption,
-					RestoreNTFSStreams = selections.RestoreSecurityAttributes,
-					SpecificRestoreDestinationPath = Path.FromString(selections.AlternateLocation ?? string.Empty),
-					TakeOwnership = selections.TakeOwnerShip,
-					VerboseOutput = false,
-					WarnAboutSkippingReparsePoints = false,
-					IsReconstruction = selections.IsReconstruction || ProductConfig.ForceReconstructionRecovery,
-					IsCloudRestoreLimitEnabled = selections.DownloadSpeedLimitEnabled,
-					DownloadSpeedLimitBytesPerSecond = selections.DownloadSpeedLimit_BytesPerSecond,
-					NewOwnerName = selections.CurrentUser
-				};
-
-				RestoreController.SetupParameters(selectionsCollection, restoreOptions, fileCatalogueTraverser, passwordPrompter, new EmptyTraverser());
 			}
 			catch (Exception)
 			{
@@ -109,6 +78,53 @@ namespace WelmeVio.BA.WebAPI.Helpers
 			}
 
 			return true;
+		}
+
+		/// <summary>
+		/// The restore controller set up for the selections, as the Recovery controller and the
+		/// executor start a recovery; null (logged under the category) when the catalogue could
+		/// not be loaded.
+		/// </summary>
+		public static RestoreProgressController SetUpRestore(RecoverySelections selections, string category, string logPrefix = "")
+		{
+			var selectionsCollection = FormSelectionsCollection(selections.Selections ?? Enumerable.Empty<RecoverySelection>());
+
+			FileCatalogueTraverser fileCatalogueTraverser;
+			WriterMetadataCollection vssWriterMetadata;
+			string syncErrorMessage;
+
+			HttpStatusCode httpStatusCode = FileCatalogueHelper.GetRootCatalogueTraverser(selections.CatalogueId, out fileCatalogueTraverser, out vssWriterMetadata, out syncErrorMessage);
+
+			if (httpStatusCode != HttpStatusCode.OK)
+			{
+				EventLog.LogError(ErrorLevel.Warning, category, "", $"{logPrefix}Failed to load FileCatalogue {selections.CatalogueId}. statusCode: {httpStatusCode}, errorMessage: {syncErrorMessage}");
+				return null;
+			}
+
+			var restoreController = new RestoreProgressController(true, selections.IsReconstruction);
+			restoreController.Password = selections.Password ?? string.Empty;
+
+			var passwordPrompter = new ConstantPasswordPrompter<CatalogueID>(selections.Password ?? string.Empty);
+			RestoreOptions restoreOptions = new RestoreOptions
+			{
+				RestoreToOriginalLocation = selections.RecoverToOriginalLocation,
+				DryRun = false,
+				EnableVSS = false,
+				OverwriteFileType = selections.OverwriteOption,
+				RestoreNTFSStreams = selections.RestoreSecurityAttributes,
+				SpecificRestoreDestinationPath = Path.FromString(selections.AlternateLocation ?? string.Empty),
+				TakeOwnership = selections.TakeOwnerShip,
+				VerboseOutput = false,
+				WarnAboutSkippingReparsePoints = false,
+				IsReconstruction = selections.IsReconstruction || ProductConfig.ForceReconstructionRecovery,
+				IsCloudRestoreLimitEnabled = selections.DownloadSpeedLimitEnabled,
+				DownloadSpeedLimitBytesPerSecond = selections.DownloadSpeedLimit_BytesPerSecond,
+				NewOwnerName = selections.CurrentUser
+			};
+
+			restoreController.SetupParameters(selectionsCollection, restoreOptions, fileCatalogueTraverser, passwordPrompter, new EmptyTraverser());
+
+			return restoreController;
 		}
 
 		private void DoRecovery(RecoverySelections selections, string recoveryId)
@@ -171,7 +187,7 @@ namespace WelmeVio.BA.WebAPI.Helpers
 			RecoveryCompleted?.Invoke(this, EventArgs.Empty);
 		}
 
-		private BA.BackupSelections.SelectionsCollection FormSelectionsCollection(IEnumerable<RecoverySelection> recoverySelections)
+		private static BA.BackupSelections.SelectionsCollection FormSelectionsCollection(IEnumerable<RecoverySelection> recoverySelections)
 		{
 			List<BA.BackupSelections.BackupSelectionsBase> selectionsCollection = new List<BA.BackupSelections.BackupSelectionsBase>();
 
