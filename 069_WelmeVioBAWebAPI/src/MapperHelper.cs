@@ -261,10 +261,27 @@ namespace WelmeVio.BA.WebAPI
         private MapperConfiguration GetMapperConfiguration()
         {
             var mapperConfiguration = new MapperConfiguration(cfg => {
-                cfg.AddMaps(_profileAssemblies.Keys);
+                // The profiles among the types that load: where a type's field is a class the
+                // runtime lacks (Mono has no event log reader), the assembly lists the others.
+                foreach (var profileType in _profileAssemblies.Keys.SelectMany(LoadableTypes).Where(t => typeof(Profile).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters))
+                {
+                    cfg.AddProfile(profileType);
+                }
             });
 
             return mapperConfiguration;
+        }
+
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         private void CheckExecutionPlan(Type sourceType, Type destinationType)

@@ -2,7 +2,8 @@
 // .StaticFiles, .FileSystems, .Security.OAuth; no package registry serves them here): the app builder
 // and the pipeline of middleware the Web API's startup builds, a request context over HttpListener, and
 // WebApp.Start, which listens with HttpListener on the start options' URLs and runs each request through
-// the pipeline (404 when nothing in it answers).
+// the pipeline (404 when nothing in it answers). The request's user is the Windows principal that the
+// sign-in stand-in (stubs/AccountManagement) gives for the credentials the listener received.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -201,7 +202,26 @@ namespace Microsoft.Owin
                 ListenerContext = context;
                 Path = new PathString(context.Request.Url.AbsolutePath);
                 Headers = new NameValueHeaders(context.Request.Headers);
-                User = context.User;
+                // The Windows sign-in the listener can't do here: credentials it received go to the
+                // sign-in stand-in, which answers with a Windows principal for an account it knows.
+                // (read from the header: the listener's own reading drops a "DOMAIN\" before the name).
+                var authorization = context.Request.Headers["Authorization"];
+                User = authorization != null && authorization.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase) ? SignIn(authorization.Substring(6).Trim()) : context.User;
+            }
+
+            private static IPrincipal SignIn(string credentials)
+            {
+                string nameAndPassword;
+                try
+                {
+                    nameAndPassword = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(credentials));
+                }
+                catch (FormatException)
+                {
+                    return null;
+                }
+                var separator = nameAndPassword.IndexOf(':');
+                return separator < 0 ? null : System.DirectoryServices.AccountManagement.AccountDirectory.LogOn(nameAndPassword.Substring(0, separator), nameAndPassword.Substring(separator + 1));
             }
 
             public HttpListenerContext ListenerContext { get; }

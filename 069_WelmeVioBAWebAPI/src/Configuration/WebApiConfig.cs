@@ -6,6 +6,8 @@ using WelmeVio.BA.WebAPI.Middleware;
 using WelmeVio.BA.WebAPI.ErrorHandling;
 using System;
 using System.Reflection;
+using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
 
 
 namespace WelmeVio.BA.WebAPI.Configuration {
@@ -55,6 +57,10 @@ namespace WelmeVio.BA.WebAPI.Configuration {
             config.Formatters.JsonFormatter.SupportedMediaTypes.Add(new MediaTypeHeaderValue("text/html"));
             config.Filters.Add(new AuthorizationFilter());            
 
+            // Controllers are looked for among the types that load: where a library type's field is
+            // a class the runtime lacks (Mono has no event log reader), that type is passed over.
+            config.Services.Replace(typeof(IHttpControllerTypeResolver), new DefaultHttpControllerTypeResolver(IsControllerType));
+
             config.MapHttpAttributeRoutes();
 
             config.Routes.MapHttpRoute(
@@ -73,6 +79,19 @@ namespace WelmeVio.BA.WebAPI.Configuration {
             }
 
             return config;
+        }
+
+        private static bool IsControllerType(Type type)
+        {
+            try
+            {
+                return type != null && type.IsClass && type.IsVisible && !type.IsAbstract && typeof(IHttpController).IsAssignableFrom(type)
+                    && type.Name.EndsWith(DefaultHttpControllerSelector.ControllerSuffix, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
   }
 }

@@ -215,7 +215,17 @@ namespace WelmeVio.BA.WebAPI.Middleware
 
             LoggingHelper.LogVerbose(this, () => string.Format("'{0}' found in machine accounts : {1}", accountName, isLocalAccount));
 
-            var localAdmins = GetLocalAdministratorsMembersInfo();
+            IList<DirectoryEntryInfo> localAdmins;
+            try
+            {
+                localAdmins = GetLocalAdministratorsMembersInfo();
+            }
+            catch (Exception ex)
+            {
+                // Where the WinNT directory can't be read, no member of the list matches.
+                LoggingHelper.LogError(this, string.Format("Error listing the members of the local Administrators group for '{0}'.", accountName), ex);
+                localAdmins = new List<DirectoryEntryInfo>();
+            }
             
             string accountObjectPath = GetAccountObjectPath(accountName);
 

@@ -76,6 +76,8 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
             // conditions and report link.
             CreateMap<CryptoSafeGuardResultContainer, CryptoSafeGuardScanResultWithJobInfo>()
                 .ConstructUsing(GetCryptoSafeGuardScanResult<CryptoSafeGuardScanResultWithJobInfo>);
+            // The base map the one below includes.
+            CreateMap<CryptoSafeGuardResultFileInfo, CryptoSafeGuardScanResult>();
             CreateMap<CryptoSafeGuardResultFileInfo, CryptoSafeGuardScanResultWithJobInfo>()
                 .IncludeBase<CryptoSafeGuardResultFileInfo, CryptoSafeGuardScanResult>();
 

@@ -43,7 +43,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                   .ForMember(dest => dest.BackupDate, m => m.MapFrom(s => s.BackupDateTime))
                    .ForMember(dest => dest.Status, m => m.MapFrom(s => s.Result.ResultType))
                    .ForMember(dest => dest.ResultStatus, m => m.MapFrom(s => s.Result.ResultType))
-                   .ForMember(dest => dest.Duration, m => m.MapFrom(s => (s.EndDateTime - s.StartDateTime).FormatTimeSpanLong()))
+                   .ForMember(dest => dest.Duration, m => m.MapFrom(s => TimeSpanFormatter.FormatTimeSpanLong(s.EndDateTime - s.StartDateTime)))
                    .ForMember(dest => dest.ReportUri, m => m.ResolveUsing((src, dest, member, resolutionContext) =>
                        StringHelper.IsNullOrWhiteSpace(src.Key) ? "" : ActivityProfile.GetRestoreReportUrl(src.Key, resolutionContext.GetContextObject<System.Web.Http.Routing.UrlHelper>())
                    ));

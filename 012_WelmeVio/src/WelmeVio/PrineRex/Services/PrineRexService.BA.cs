@@ -1,6 +1,7 @@
 using System;
 
 using WelmeVio.BA.Daemons.Core;
+using WelmeVio.BA.WebAPI;
 using WelmeVio.Daemons;
 using WelmeVio.Runtime.Remoting;
 
@@ -8,7 +9,7 @@ namespace WelmeVio.PrineRex.Services
 {
     /// <summary>
     /// The BA daemon in the service: the job service with its scheduler, the activities,
-    /// notifications and history, offered on the BA service's IPC channel.
+    /// notifications and history, offered on the BA service's IPC channel and through the Web API.
     /// </summary>
     public partial class PrineRexService
     {
@@ -27,10 +28,14 @@ namespace WelmeVio.PrineRex.Services
 
             baCommandDaemon = BACommandDaemon.CreateInstanceAndStart();
             FlexibleBADaemonProxy.SetInstance(new SpecificDaemonCommandInvoker(baCommandDaemon), false);
+
+            // The Web API (on the WebApiPort setting) answers over the daemon's jobs and activities.
+            WebAPIService.Instance.Start();
         }
 
         partial void EndBADaemon()
         {
+            WebAPIService.Instance.Stop();
             if (baCommandDaemon != null)
             {
                 baCommandDaemon.Kill();
