@@ -8,8 +8,7 @@ namespace WelmeVio.Tests.WebAPI
 {
 	/// <summary>
 	/// How the Web API shows the state and result of an activity and of a job's finished run: the
-	/// converters OperationStatusProfile hands to the mapper. (The mapper itself cannot be built
-	/// on Mono: its scan of the library stops at System.DirectoryServices.AccountManagement.)
+	/// converters OperationStatusProfile hands to the mapper.
 	/// </summary>
 	public class OperationStatusMappingTests
 	{
