@@ -111,17 +111,11 @@ namespace WelmeVio.BA.Poller
 		}
 
 		/// <summary>
-		/// The jobs, fetched first when the copy has none yet.
+		/// The jobs, fetched again first when the daemon's list changed since the last fetch (a
+		/// process that no poller refreshes, such as the service's web hosts, sees new jobs too).
 		/// </summary>
 		public BackupJob[] GetJobs()
 		{
-			lock (sync)
-			{
-				if (jobsFetched)
-				{
-					return jobs;
-				}
-			}
 			RefreshJobsContent(RefreshOptions.WaitForRefreshToComplete);
 			lock (sync)
 			{
