@@ -3,12 +3,16 @@ using System.Drawing;
 using System.Windows.Forms;
 using WelmeVio.Globalization;
 using MountToolLib;
+using MountToolUI.MountedDrive;
+using MountToolUI.MountVHDFile;
+using MountToolUI.MountVHDFile.Controls;
 
 namespace MountToolUI
 {
 	/// <summary>
 	/// The mount tool's window: what the mount tool has mounted (source and where it is exposed),
-	/// kept up to date as mounts change, with the selected one unmounted on request.
+	/// kept up to date as mounts change, with the selected one unmounted on request; above it the
+	/// page of its mount type (a VHD file to mount for SingleVHD).
 	/// </summary>
 	public class MainForm : Form
 	{
@@ -32,6 +36,7 @@ namespace MountToolUI
 		readonly MountToolService mountTool = MountToolConfiguration.Instance;
 		readonly ListView mountList = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false };
 		readonly Button unmountButton = new Button { Dock = DockStyle.Bottom, Enabled = false };
+		readonly MainFormController controller;
 
 		public MainForm(MountType mountType, string[] args)
 		{
@@ -44,10 +49,18 @@ namespace MountToolUI
 			Controls.Add(mountList);
 			Controls.Add(unmountButton);
 
+			controller = new MainFormController(mountType);
+			if (mountType == MountType.SingleVHD)
+			{
+				MountVHDFileControl mountVHDFileControl = new MountVHDFileControl { Dock = DockStyle.Top };
+				mountVHDFileControl.SetMountVHDFileController(new MountVHDFileController(controller));
+				Controls.Add(mountVHDFileControl);
+			}
+
 			mountList.SelectedIndexChanged += delegate { unmountButton.Enabled = mountList.SelectedItems.Count == 1; };
 			unmountButton.Click += delegate { Unmount((IMountable)mountList.SelectedItems[0].Tag); };
 			mountTool.DataChanged += mountTool_DataChanged;
-			FormClosed += delegate { mountTool.DataChanged -= mountTool_DataChanged; };
+			FormClosed += delegate { mountTool.DataChanged -= mountTool_DataChanged; controller.Detach(); };
 			FillMountList();
 		}
 

@@ -6,10 +6,10 @@ namespace WelmeVio.BA.Licensing
     {
         public static ILicenseEnsurer Create()
         {
-            // The type is resolved by name from the PrineRex assembly at run time, so renaming
+            // The type is resolved by name from the library (WelmeVio) at run time, so renaming
             // or moving that class breaks this only when Create is called.
             return (ILicenseEnsurer) Activator.CreateInstance(
-                Type.GetType("PrineRex.UI.ContentPanels.GlobalSettings.Activation.LicenseEnsurer,PrineRex")
+                Type.GetType("PrineRex.UI.ContentPanels.GlobalSettings.Activation.LicenseEnsurer,WelmeVio")
             );
         }
     }

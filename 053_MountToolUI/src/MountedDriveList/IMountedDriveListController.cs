@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using MountToolUI.SelectSinglePartition;
 
-using BackupMountLib;
 using WelmeVio.Restore;
 using MountToolLib;
 
