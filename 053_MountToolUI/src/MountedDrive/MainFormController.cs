@@ -8,6 +8,7 @@ using WelmeVio.Logging;
 using WelmeVio.Windows.Forms.Popups;
 using MountToolLib;
 using MountToolLib.Mountables;
+using MountToolUI.SelectSinglePartition;
 
 namespace MountToolUI.MountedDrive
 {
@@ -53,13 +54,22 @@ namespace MountToolUI.MountedDrive
 		}
 
 		/// <summary>
-		/// Mounts the VHD file at path on driveLetter; a failure is logged and shown over owner, and
-		/// gives false.
+		/// Mounts the VHD file at path on driveLetter (the user picks the volume of a disk that holds
+		/// several); a failure is logged and shown over owner, and gives false.
 		/// </summary>
 		public bool MountDrive(string path, DriveLetter driveLetter, IWin32Window owner)
 		{
 			MountableDrive drive = (MountableDrive)this.mountTool.GetMountableForSingleVHD(path);
 			drive.MountedDriveLetter = driveLetter;
+			drive.HandleMultipleVolumes += delegate(object sender, MultipleVolumesEventArgs e)
+			{
+				using (SelectSinglePartitionForm selectPartition = new SelectSinglePartitionForm())
+				{
+					selectPartition.Init(e.IVHDMountable, driveLetter);
+					selectPartition.ShowDialog(owner);
+					e.SelectedPartition = selectPartition.SinglePartitionImpl.SelectedPartition;
+				}
+			};
 			try
 			{
 				this.mountTool.Mount(drive, false, false);

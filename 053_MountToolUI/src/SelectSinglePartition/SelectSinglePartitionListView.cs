@@ -9,9 +9,7 @@ using WelmeVio.Text;
 using WelmeVio.Windows.Forms.Helpers;
 
 using MountToolLib;
-using MountToolLib.Mounting;
 
-using MountToolUI.Mounting;
 using MountToolUI.Properties;
 
 

@@ -6,5 +6,7 @@ namespace MountToolLib
   public interface IVHDMountable : IMountable
   {
     IMountablePartition[] GetMountableVolumes();
+    /// <summary>How many partitions the disk holds (its volumes may still be appearing).</summary>
+    uint VHDPartitions { get; }
   }
 }

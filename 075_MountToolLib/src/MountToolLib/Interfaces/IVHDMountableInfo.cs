@@ -10,7 +10,6 @@ namespace MountToolLib
     bool IsAssignRequired { get; }
     string MountedVhd { get; }
     bool MountViaDifferencingVhd { get; set; }
-    uint VHDPartitions { get; }
     string DriveDeviceID { get; }
     uint DeviceNumber { get; }
 
