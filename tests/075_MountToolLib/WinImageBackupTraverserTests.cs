@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MountToolLib.Providers.VHD;
 using MountToolLib.Traverser;
 using Xunit;
 using TPath = WelmeVio.Traverser.Path;
@@ -38,6 +39,19 @@ namespace WelmeVio.Tests.MountToolLib
 
 			File.WriteAllBytes(Path.Combine(root, volume + ".vhd"), new byte[512]);
 			Assert.EndsWith(volume + ".vhd", WinImageBackupTraverser.LocateVhdOrVhdxFile(backup, volume).LogicalPath);
+		}
+
+		/// <summary>
+		/// A path inside a Windows image backup names the location the user chose: the folder
+		/// before WindowsImageBackup, whatever its case; a path outside one stays as it is.
+		/// </summary>
+		[Fact]
+		public void ABackupsLocationIsThePathBeforeItsWindowsImageBackupFolder()
+		{
+			Assert.Equal(@"E:\Backups", VHDBackupHelper.TrimWindowsImageBackupFolderFromPath(@"E:\Backups\WindowsImageBackup\PC1"));
+			Assert.Equal(@"E:\", VHDBackupHelper.TrimWindowsImageBackupFolderFromPath(@"E:\windowsimagebackup"));
+			Assert.Equal(@"\\nas\share", VHDBackupHelper.TrimWindowsImageBackupFolderFromPath(@"\\nas\share\WindowsImageBackup\PC1\Backup 2020-03-04 090500"));
+			Assert.Equal(@"E:\Images", VHDBackupHelper.TrimWindowsImageBackupFolderFromPath(@"E:\Images"));
 		}
 	}
 }

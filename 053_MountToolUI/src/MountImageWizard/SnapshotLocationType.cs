@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using WelmeVio.Core;
 
 using MountToolUI.MountImageWizard;
-using WelmeVio.PrineRex.Functional;
 
 namespace MountToolUI.MountImageWizard {
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using WelmeVio.PrineRex.Core;
 using System.Linq;
 
 namespace MountToolUI.MountImageWizard.Controls.WizardSteps.ChooseSnapshotStep

@@ -1,5 +1,5 @@
 using System;
-using WelmeVio.Windows.Forms.Validation.Convertors;
+using WelmeVio.Windows.Forms.Validation.Converters;
 using MountToolLib.Providers.VHD;
 
 namespace MountToolUI.MountImageWizard.Controls.WizardSteps.ChooseSnapshotStep

@@ -4,9 +4,7 @@ using System.Windows.Forms;
 using WelmeVio.Core;
 using WelmeVio.Traverser;
 using WelmeVio.Globalization;
-using BackupMountLib;
 using MountToolLib;
-using MountToolLib.Database;
 using MountToolUI.Helpers;
 
 namespace MountToolUI.MountImageWizard.Controls.WizardSteps.MountDriveStep {
