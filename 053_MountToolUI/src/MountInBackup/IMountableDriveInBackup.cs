@@ -2,24 +2,18 @@ using System.Windows.Forms;
 
 using MountToolLib;
 using MountToolLib.Mountables;
-using MountToolLib.Providers.FileSystem;
 using MountToolLib.Providers.VHD;
 
-using WelmeVio.Exceptions;
 using WelmeVio.Globalization;
 using WelmeVio.Settings;
 using WelmeVio.Security;
-using WelmeVio.ShellHook;
 using WelmeVio.FileCatalogue;
 using WelmeVio.Restore;
 using WelmeVio.Traverser;
 using WelmeVio.Activities;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Threading;
-using WelmeVio.Threading.Conditions;
 
-using WelmeVio.PrineRex.DataObjects;
-using WelmeVio.PrineRex.Core;
 
 namespace MountToolUI.MountInBackup
 {
