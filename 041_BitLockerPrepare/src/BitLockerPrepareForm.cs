@@ -74,7 +74,7 @@ namespace BitLockerPrepare
             // controller and items stay null.
             if( this.job.Destination.BackupScheme is ManualBackupScheme )
             {
-                contentFlowPanel.Add( PrepareMediaContent.lsManualScheme );
+                contentFlowPanel.Add( new System.Windows.Forms.Label { Text = PrepareMediaContent.lsManualScheme, AutoSize = true, Padding = new System.Windows.Forms.Padding( 3 ) } );
             }
             else
             {
@@ -104,7 +104,7 @@ namespace BitLockerPrepare
                 }
 
                 controller = new DelayedPrepareMediaController( this.job.Destination, items, job.BackupEngine );
-                contentFlowPanel.Add( false, items );
+                contentFlowPanel.Add( items );
 
                 foreach( var item in items )
                 {

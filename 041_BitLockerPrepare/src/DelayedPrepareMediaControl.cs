@@ -237,7 +237,7 @@ namespace BitLockerPrepare
                         }
                     case (PrepareBitlockerMediaStatus.Error):
                         {
-                            img = ResultImages.GetImage(BackupReportStatus.Error);
+                            img = ResultImages.GetImage(BackupReportStatus.Errors);
                             // The error state shows the stored message in place of the enum text.
                             statusText = errorMessage.Trim();
                             progressState = Windows7ProgressBar.ProgressBarState.Error;
@@ -645,18 +645,18 @@ namespace BitLockerPrepare
 				Destination.Actions.PortableMediumReadyCheck(instance.LinkedGenericMedium, out DestinationAvailable, out MediumAvailable, out MediumNeedsPreparation, out DestinationHasChangeableDriveLetter, out CurrentID, out AdditionalInfo);
 				if ( !DestinationAvailable )
 				{
-					this.Result = BackupReportStatus.Error;
+					this.Result = BackupReportStatus.Errors;
 					this.errorMessage = PrepareMediaItem.destinationMissingErrorString;
 				}
 				else if ( !MediumAvailable )
 				{
-					this.Result = BackupReportStatus.Error;
+					this.Result = BackupReportStatus.Errors;
 					this.errorMessage = PrepareMediaItem.noMediaErrorString;
 				}
 			}
 			catch ( Exception ex )
 			{
-				this.Result = BackupReportStatus.Error;
+				this.Result = BackupReportStatus.Errors;
 				this.errorMessage = ex.Message;
 			}
 
@@ -664,9 +664,9 @@ namespace BitLockerPrepare
 			// A custom condition replaces the message from the check above with a more specific
 			// one and marks the result as an error.
 			var condition = Destination.Actions as IHasCustomPortableMediumReadyCheckResult;
-			if (condition != null && condition.PortableMediumReadyCheckCondition != BackupConditionEnum.Success)
+			if (condition != null && condition.PortableMediumReadyCheckCondition != BackupConditionEnum.SUCCESSFUL)
 			{
-				Result = BackupReportStatus.Error;
+				Result = BackupReportStatus.Errors;
 				errorMessage = string.Format("{0} - {1}", LocalizedEnums.ToString(condition.PortableMediumReadyCheckCondition), condition.PortableMediumReadyCheckAdditionalInfo);
 			}
 
@@ -818,7 +818,7 @@ namespace BitLockerPrepare
 		    }
             // We are doing this separate because we want to show a more specific error on the UI if it applies
 		    var condition = dpmc.Destination.Actions as IHasCustomPortableMediumReadyCheckResult;
-		    if (condition != null && condition.PortableMediumReadyCheckCondition != BackupConditionEnum.Success)
+		    if (condition != null && condition.PortableMediumReadyCheckCondition != BackupConditionEnum.SUCCESSFUL)
 		    {
                 dpmc.errorMessage = string.Format("{0} - {1}", LocalizedEnums.ToString(condition.PortableMediumReadyCheckCondition), condition.PortableMediumReadyCheckAdditionalInfo);
 		        progress.Progress = 100;
@@ -864,7 +864,7 @@ namespace BitLockerPrepare
 				}
 				else
 				{
-					dpmc.Result = BackupReportStatus.Error;
+					dpmc.Result = BackupReportStatus.Errors;
 					// An error message that was already set is kept. The generic text only fills a
 					// blank one.
 					if ( string.IsNullOrWhiteSpace( dpmc.errorMessage ) )
@@ -875,7 +875,7 @@ namespace BitLockerPrepare
 			}
 			catch ( Exception ex )
 			{
-				dpmc.Result = BackupReportStatus.Error;
+				dpmc.Result = BackupReportStatus.Errors;
 				string errorMessage = ex.Message;
 				// Some exceptions carry an empty message. The type name keeps the Error status
 				// text from being blank.
@@ -953,7 +953,7 @@ namespace BitLockerPrepare
 									this.Status = PrepareBitlockerMediaStatus.Paused;
 									break;
 								}
-							case BackupReportStatus.Error:
+							case BackupReportStatus.Errors:
 								{
 									// Falls back to the last progress message when the worker left
 									// no error text.

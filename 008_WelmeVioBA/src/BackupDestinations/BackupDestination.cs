@@ -405,6 +405,22 @@ namespace WelmeVio.BA.BackupDestinations
         }
 
         /// <summary>
+        /// The picture of the destination's medium (its scheme's), size pixels high.
+        /// </summary>
+        public System.Drawing.Image UI_GetImage(int size)
+        {
+            return WelmeVio.BA.Images.MediaImages.GetImage(BackupScheme.UI_MediaIconEnum, size);
+        }
+
+        /// <summary>
+        /// Whether the medium can be given another drive letter while it is prepared.
+        /// </summary>
+        public bool HasChangeableDriveLetter()
+        {
+            return InnerDestination is IHaveChangeableDriveLetter;
+        }
+
+        /// <summary>
         /// True while a restore reaches the backup through this destination: what it changes to
         /// get there (a path, a password) is not saved to the job's settings.
         /// </summary>

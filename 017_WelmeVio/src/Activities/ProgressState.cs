@@ -19,6 +19,10 @@ namespace WelmeVio.Activities
 		private volatile bool cancelEnabled;
 		private volatile bool progressEnabled;
 
+		/// <summary>Raised each time the work sets Progress.</summary>
+		[field: NonSerialized]
+		public event ProgressEventHandler ProgressUpdated;
+
 		/// <summary>Never more than MaxProgress.</summary>
 		public int Progress
 		{
@@ -27,7 +31,21 @@ namespace WelmeVio.Activities
 			{
 				progress = value > maxProgress ? maxProgress : value;
 				progressEnabled = true;
+				ProgressEventHandler handler = ProgressUpdated;
+				if (handler != null)
+					handler(this, new ProgressEventArgs(progress, message));
 			}
+		}
+
+		/// <summary>
+		/// Back to the start for another run: no progress, message or cancel.
+		/// </summary>
+		public void Reset()
+		{
+			progress = 0;
+			message = null;
+			cancelled = false;
+			cancelAcknowledged = false;
 		}
 
 		public int MaxProgress
