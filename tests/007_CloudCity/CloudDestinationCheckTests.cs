@@ -24,6 +24,8 @@ namespace WelmeVio.Tests.CloudCity
 		{
 			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsUploadSpeedLimitEnabled", false);
 			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsDownloadSpeedLimitEnabled", false);
+			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsUploadSpeedLimit_BytesPerSecond", 0);
+			ConfigHelper.RegistryOnly.SetProperty("", "CloudSettingsDownloadSpeedLimit_BytesPerSecond", 0);
 			var destination = new AmazonS3CompatibleDestination(null) { Id = id, ApiKey = key, URL = url };
 			((ICloudDestinationBase)destination).ContainerName = container;
 			destination.SetEncryptionPassword("container secret");

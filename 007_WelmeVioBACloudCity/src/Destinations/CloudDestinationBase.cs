@@ -510,7 +510,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
         #region BackupDestination overrides
 
         /// <summary>The destination's picture at the size asked for (up to 32, or larger).</summary>
-        public virtual System.Drawing.Image UI_GetImage(int size)
+        public override System.Drawing.Image UI_GetImage(int size)
         {
             return size <= 32 ? WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType32.CloudSettings) : WelmeVio.BA.Images.MenuImages.GetImage(WelmeVio.BA.Images.MenuImagesType48.CloudCity);
         }

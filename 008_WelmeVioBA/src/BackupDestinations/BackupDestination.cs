@@ -407,7 +407,7 @@ namespace WelmeVio.BA.BackupDestinations
         /// <summary>
         /// The picture of the destination's medium (its scheme's), size pixels high.
         /// </summary>
-        public System.Drawing.Image UI_GetImage(int size)
+        public virtual System.Drawing.Image UI_GetImage(int size)
         {
             return WelmeVio.BA.Images.MediaImages.GetImage(BackupScheme.UI_MediaIconEnum, size);
         }
