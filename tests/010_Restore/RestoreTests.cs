@@ -160,6 +160,73 @@ namespace WelmeVio.Tests.Restore
 			Assert.Equal("changed too", File.ReadAllText(System.IO.Path.Combine(m_source, "notes.txt")));
 		}
 
+		/// <summary>
+		/// Backs the source folder up as the zip engine does (ZipEngine's StepPerformBackup): the zip
+		/// library's pipeline over a traverser of the folder writes the backup file into the
+		/// destination folder while a FileCatalogueBuilderForZip records each file of it in the
+		/// catalogue its instructions describe (the engine's ZipInstructions); returns the catalogue's path.
+		/// </summary>
+		private Path ZipBackUp(LocalDirectoryForFile destination)
+		{
+			const string backupFile = BackupName + ".zip";
+			var info = new FileCatalogueBuilder.Instructions();
+			info.CatalogueName = BackupName;
+			info.CatalogueDirectory = Path.FromString(BasicPreferences.GetInstance().CataloguesPath) / (Path.Component)JobKey;
+			info.Medium = WelmeVio.FileCatalogue.FileCatalogue.MediumType.ZIP;
+			info.BackupFileName = new Path.Component(backupFile);
+			info.IsDestinationCatalogueIgnored = Maybe<bool>.Just(true);
+			info.DestinationContainer = Maybe<DestinationContainer>.Just(new DestinationContainer(destination, new List<ReplaceableVariable>()));
+			info.JobId = Maybe<string>.Just(JobKey);
+			info.Label = Maybe<string>.Just(BackupName);
+			info.JobName = Maybe<string>.Just("Documents");
+			info.ComputerName = Maybe<string>.Just(Environment.MachineName);
+			info.MachineName = Maybe<string>.Just(Environment.MachineName);
+			info.JobRunTime = Maybe<DateTime>.Just(DateTime.UtcNow);
+			info.HasNtfsStreams = true;
+			info.SelectedPaths = Maybe<IEnumerable<Path>>.Just(new[] { Path.FromString(m_source) });
+			info.ExecutionKey = "restoreexecution";
+
+			var zip = new WelmeVio.Zip.Zip(2, BackupName);
+			using (var stream = new FileStream(System.IO.Path.Combine(m_target, backupFile), FileMode.Create, FileAccess.Write))
+			using (var catalogue = new FileCatalogueBuilderForZip(info))
+			{
+				zip.DestStream = stream;
+				zip.DefaultCompressionLevel = WelmeVio.Zip.ZLibCompressionLevel.Z_DEFAULT_COMPRESSION;
+				zip.PrefixDriveLetterToPath = true;
+				zip.UpdateLocalFileHeaderAfterCompression = true;
+				// The job's selections filter the walk of the source's volume, as the engine walks each volume.
+				var selections = new FileSelections();
+				selections.AddSelection(new FileSelection(m_source, true, true));
+				Path volume = Path.FromString(m_source).VolumeRoot;
+				SelectionInfo selectionInfo = SelectionInfo.FromSelections(new PathSelections(selections));
+				zip.AddTraverser(new FilterTraverser(new SelectionFilter(selectionInfo.LookupDirectory(volume)) & new IgnoreReparsePointsFilter(), new FilesystemTraverser(volume)));
+				zip.CatalogueBuilder = catalogue;
+				zip.Start();
+			}
+			return info.CataloguePath;
+		}
+
+		[Fact]
+		public void FilesPickedInAZipBackupAreUnzippedToAnotherFolder()
+		{
+			var destination = new LocalDirectoryForFile(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = m_target;
+			Path cataloguePath = ZipBackUp(destination);
+
+			Path[] found = Search(cataloguePath, "*plan*");
+			Assert.Equal(new[] { System.IO.Path.Combine(m_source, "sub", "plan.txt") }, found.Select(p => p.LogicalPath));
+
+			string alternate = System.IO.Path.Combine(m_root, "elsewhere");
+			RestoreObject restore = Pick(cataloguePath, found.Concat(new[] { Path.FromString(System.IO.Path.Combine(m_source, "report.txt")) }).ToArray());
+			restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(alternate));
+			restore.Restore();
+			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
+			string[] copies = { System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt"), System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "sub", "plan.txt") };
+			Assert.Equal(copies, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories).OrderBy(f => f));
+			Assert.Equal("contents of report.txt", File.ReadAllText(copies[0]));
+			Assert.Equal("contents of sub/plan.txt", File.ReadAllText(copies[1]));
+		}
+
 		[Fact]
 		public void ARestoreIntoAFolderThatCannotBeMadeFails()
 		{

@@ -3044,7 +3044,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					}
 					else
 					{
-                        return FileCatalogue.FileCatalogue.MediumType.Local;
+                        return FileCatalogue.FileCatalogue.MediumType.ZIP;
 					}
 				}
 			}
