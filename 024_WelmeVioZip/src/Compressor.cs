@@ -55,7 +55,9 @@ namespace WelmeVio.Zip
 				while (queueInputStreamInfo.Dequeue(exitThreadEvent, out input))
 				{
 					OutputStreamInfo output = new OutputStreamInfo { Input = input, Entry = Maybe<Pipe.Pipe>.Nothing };
-					if (input.IncludeInBackup && !input.FileInfo.IsDirectory)
+					if (input.IncludeInBackup && input.FileInfo.IsDirectory)
+						AddDirectory(output);
+					else if (input.IncludeInBackup)
 						Compress(output);
 					if (!queueOutputStreamInfo.Enqueue(output, exitThreadEvent))
 						break;
@@ -114,6 +116,32 @@ namespace WelmeVio.Zip
 				if (CompressionAbortionEvent != null)
 					CompressionAbortionEvent(this, new CompressorAbortionArgs(e, input.Path));
 			}
+		}
+
+		/// <summary>
+		/// A folder is an entry of its own, its name ending in "/", with no data: the catalogue
+		/// records its offset, through which a restore finds the folder's files.
+		/// </summary>
+		private void AddDirectory(OutputStreamInfo output)
+		{
+			InputStreamInfo input = output.Input;
+			Pipe.Pipe pipe = pipeManager.GetPipe(1024);
+			if (pipe == null)
+			{
+				output.Skipped = true;
+				return;
+			}
+			ZipItemInfo itemInfo = new ZipItemInfo();
+			itemInfo.file_name = (protectZipFileList ? ProtectName(input.PathInZip) : input.PathInZip).TrimEnd('/') + DefaultConstants.ZipDirectorySeparator;
+			itemInfo.IsDirectory = true;
+			itemInfo.compression_method = 0;
+			Utilities.SysDateTimeToMSDOSDate(input.FileInfo.ModificationTime, ref itemInfo.last_mod_file_time, ref itemInfo.last_mod_file_date);
+			itemInfo.OriginalPath = input.Path;
+			itemInfo.FileInfo = input.FileInfo;
+			itemInfo.Serial = input.Serial;
+			itemInfo.WriteLocalFileHeader(new Pipe.PipeStream(pipe));
+			output.ItemInfo = itemInfo;
+			output.Entry = Maybe<Pipe.Pipe>.Just(pipe);
 		}
 
 		/// <summary>

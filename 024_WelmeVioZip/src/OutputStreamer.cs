@@ -65,13 +65,6 @@ namespace WelmeVio.Zip
 					builder.SkipItem(input.Serial);
 				return;
 			}
-			if (input.FileInfo.IsDirectory)
-			{
-				globSync.zipReport.AddDirectory(path);
-				foreach (FileCatalogueBuilderForZip builder in CatalogueBuilder)
-					builder.AddItem(input.Serial, input.Path, input.FileInfo, 0, true);
-				return;
-			}
 
 			ulong offset = 0;
 			foreach (Pipe.Pipe pipe in output.Entry)
@@ -94,9 +87,14 @@ namespace WelmeVio.Zip
 					zipFile.totalNumberOfEntriesInCentralDirectory++;
 					zipFile.totalNumberOfEntriesInCentralDirectoryOnThisDisk++;
 
-					globSync.zipProgress.IncrementFile();
-					globSync.zipProgress.IncrementBytes(itemInfo.UncompressedSize);
-					globSync.zipReport.AddFile(path, itemInfo.UncompressedSize);
+					if (itemInfo.IsDirectory)
+						globSync.zipReport.AddDirectory(path);
+					else
+					{
+						globSync.zipProgress.IncrementFile();
+						globSync.zipProgress.IncrementBytes(itemInfo.UncompressedSize);
+						globSync.zipReport.AddFile(path, itemInfo.UncompressedSize);
+					}
 				}
 				finally
 				{

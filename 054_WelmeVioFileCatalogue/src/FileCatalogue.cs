@@ -36,7 +36,8 @@ namespace WelmeVio.FileCatalogue
 			CloudCity
 		}
 
-		const string MetadataEntry = "metadata.bin";
+		// The catalogue repository counts a .bac complete when it holds a *.ba3128 entry.
+		const string MetadataEntry = "metadata.ba3128";
 		const string DirectoryNamesEntry = "dirnames.bin";
 		const string DirectoryIndexEntry = "dirindex.bin";
 		const string FileNamesEntry = "filenames.bin";

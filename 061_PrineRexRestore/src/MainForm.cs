@@ -18,6 +18,7 @@ using WelmeVio.Windows.Forms;
 using WelmeVio.Windows.Forms.Components.BannerForm;
 using WelmeVio.Windows.Forms.Popups;
 using PrineRexRestore.Controls;
+using PrineRexRestore.Data;
 using WelmeVio.Activities;
 using WelmeVio.Traverser;
 
@@ -1016,7 +1017,7 @@ namespace PrineRexRestore
 
         private void helpToolStripButton_Click(object sender, EventArgs e)
         {
-            var troubleShootingForm = new TroubleShootingForm { HelpUrl = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.RestoreConsole) };
+            var troubleShootingForm = new TroubleShootingForm { HelpUrl = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Restore.Main.restoreTab) };
             troubleShootingForm.Show();
         }
 

@@ -6,6 +6,7 @@ using System.Threading;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.Restore;
 using WelmeVio.BA.Restore.Progress;
 using WelmeVio.BA.Restore.RestoreObjects;
 using WelmeVio.Collections;
@@ -222,9 +223,55 @@ namespace WelmeVio.Tests.Restore
 			restore.Restore();
 			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
 			string[] copies = { System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt"), System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "sub", "plan.txt") };
-			Assert.Equal(copies, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories).OrderBy(f => f));
+			Assert.Equal(copies, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal("contents of report.txt", File.ReadAllText(copies[0]));
 			Assert.Equal("contents of sub/plan.txt", File.ReadAllText(copies[1]));
+		}
+
+		/// <summary>
+		/// The restore console (061) over the same backup: its controller loads the known backups
+		/// from the catalogues folder, the search tab's controller finds the file by a part of its
+		/// name in them, and the row ticked in the search results gives the restore object the
+		/// console restores (here to another folder, as its confirmation screen would).
+		/// </summary>
+		[Fact]
+		public void TheRestoreConsoleFindsAFileInTheKnownBackupsAndRestoresTheTickedRow()
+		{
+			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = m_target;
+			BackUp(destination);
+
+			PrineRexRestore.MainFormController console = PrineRexRestore.MainFormController.Instance;
+			console.ClearCatalogues();
+			console.CataloguesLoadKnown(int.MaxValue);
+			Assert.Equal(1, console.RUIDP.NumberOfCatalogs);
+
+			var search = new PrineRexRestore.Controls.SearchAllFilterController(console.RUIDP);
+			using (var results = new PrineRexRestore.Controls.SearchAll.SearchResultsControl())
+			{
+				results.Controller = search;
+				search.SearchResultData.Criteria.WildCard = "port";
+				search.Progress = new ProgressState();
+				search.NewSearch();
+				Assert.Equal(1, search.FilesFound);
+
+				// Only a ticked row may be restored.
+				console.RestoreMode = RestoreModeType.Search;
+				Assert.False(console.IsRestoreAllowed);
+				System.Windows.Forms.ListView list = results.Controls.OfType<System.Windows.Forms.ListView>().Single();
+				Assert.Equal("report.txt", list.Items.Cast<System.Windows.Forms.ListViewItem>().Single().Text);
+				list.Items[0].Checked = true;
+				Assert.True(console.IsRestoreAllowed);
+
+				string alternate = System.IO.Path.Combine(m_root, "elsewhere");
+				IRestoreObject restore = results.GetRestoreObject();
+				restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(alternate));
+				restore.Restore();
+				string copy = System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt");
+				Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
+				Assert.Equal("contents of report.txt", File.ReadAllText(copy));
+			}
+			console.ClearCatalogues();
 		}
 
 		[Fact]

@@ -23,6 +23,16 @@ namespace WelmeVio.BA.Restore.Reporting
         {
             this.resultType = resultType;
         }
+        /// <summary>
+        /// A result with how much it weighs among the others reported.
+        /// </summary>
+        public Result(ResultImagesType resultType, Priority priority) : this(resultType)
+        {
+            Priority = priority;
+        }
+
+        public Priority Priority { get; }
+
         public Result(TaskOutcome outcome)
         {
             switch (outcome)

@@ -510,7 +510,7 @@ namespace PrineRexRestore.Confirmation
                 return false;
             }
 
-            var result = new Result(ResultImagesType.None, Priority.Medium);
+            var result = new Result(ResultImagesType.None, Priority.CauseMinor);
 
             var responseType = ResponseType.None;
 
@@ -520,7 +520,7 @@ namespace PrineRexRestore.Confirmation
             {
                 // On Server 2016 no VSS call is made, yet the attempt is still reported as
                 // Finished.
-                if (WindowsInfo.Instance.WindowsVersion != WindowsVersion.WindowsServer2016)
+                if (WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows2016)
                 {
                     OnProgressEventUpdated(lsPerformingSnapshotStart);
 
@@ -562,7 +562,7 @@ namespace PrineRexRestore.Confirmation
                     case ResponseType.Skip:
                         OnProgressEventUpdated(lsSnapshotContinue);
                         success = false;
-                        result = new Result(ResultImagesType.SnapshotSkipped, Priority.Medium);
+                        result = new Result(ResultImagesType.SnapshotSkipped, Priority.CauseMinor);
                         break;
                 }
             }
@@ -755,11 +755,11 @@ namespace PrineRexRestore.Confirmation
             reportSettings.EndDateTime = DateTime.Now;
 
             // This relies on the ResultImagesType ordering: results no worse than Finished count
-            // as success. A successful run that restored no files still gets an Ignored entry in
+            // as success. A successful run that restored no files still gets a Skipped entry in
             // ErrorsWarnings.
             if (reportSettings.Result.ResultType <= ResultImagesType.Finished && reportSettings.FilesRestoredCount == 0)
             {
-                var noItems = new Result(TaskOutcome.Ignored);
+                var noItems = new Result(ResultImagesType.Skipped);
 
                 reportSettings.AddReportArg(new ReportEventArgs(lsNoItemRestored, "", noItems, new[] {ReportCategoryType.ErrorsWarnings}));
             }

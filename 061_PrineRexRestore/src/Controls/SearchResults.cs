@@ -583,7 +583,7 @@ namespace PrineRexRestore.Controls
         public SearchResult(DateTime BackupDate, string BackupJob, string FilePath, DateTime ModificationTime,  ulong FileSize)
         {
             this.backupJobDate = BackupDate;
-            this.FileInformation = new WelmeVio.Traverser.FileInfo(FileSize, ModificationTime, default(System.DateTime), default(System.IO.FileAttributes), WelmeVio.Traverser.FileAttributesEx.IsFile);
+            this.FileInformation = new WelmeVio.Traverser.FileInfo(FileSize, ModificationTime, default(System.DateTime), default(System.IO.FileAttributes), WelmeVio.Traverser.FileAttributesEx.None);
             this.backupJobName = BackupJob;
             this.FilePath = FilePath;
         }

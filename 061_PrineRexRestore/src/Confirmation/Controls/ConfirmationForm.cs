@@ -25,6 +25,7 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.Traverser;
 using WelmeVio.Windows.Forms.Popups;
 using TaskOutcome = WelmeVio.Replicator.TreeReplicator.TaskOutcome;
+using ExchangeServer = WelmeVio.BA.IO.ExchangePicker.Helpers.ExchangeServer;
 
 namespace PrineRexRestore.Confirmation.Controls
 {
@@ -884,7 +885,7 @@ namespace PrineRexRestore.Confirmation.Controls
 						// tasks target it.
 						if (originalserverList.Contains(exchangeServer.ServerInfo) == false)
 						{
-							ServerInfo serverInfo = new ServerInfo(exchangeServer.ServerInfo.Name, exchangeServer.ServerInfo.DirectoryServer, exchangeServer.Logon);
+							ServerInfo serverInfo = exchangeServer.ServerInfo;
 							if (serverInfo != null)
 							{
 								originalserverList.Add(serverInfo);

@@ -20,6 +20,7 @@ using WelmeVio.BA.BackupDestinations.Fixed.Controls;
 using WelmeVio.FileCatalogue;
 using WelmeVio.BA.BackupDestinations.Portable.Controls;
 using WelmeVio.BA.BackupDestinations.Portable;
+using PrineRexRestore.Controls.BackupSelection;
 
 #endregion
 
