@@ -16,6 +16,7 @@ using WelmeVio.Text;
 using WelmeVio.Traverser;
 using WelmeVio.VSSInterop;
 using GRT.GRTProgress;
+using WelmeVio.BA.Restore.Progress;
 using WelmeVio.IO;
 using WelmeVio.Restore.Passwords;
 using WelmeVio.BA.BackupDestinations;
@@ -340,10 +341,10 @@ namespace GRT
         public void UpdateBackupDestination(IBackupDestinationForFileCatalogues newBackupDestination)
         {
             // Forces the catalogue to open if it has not been opened yet.
-            fileCatalogue.Value.BackupDestination = newBackupDestination;
+            fileCatalogue.Value.SetBackupDestination(newBackupDestination);
         }
 
-        public void SetupProgressController(GRTProgressFormController progressController, RestoreOptions restoreOptions)
+        public void SetupProgressController(RestoreProgressController progressController, RestoreOptions restoreOptions)
         {
             // Requires Initialize to have run; catalogueTraverser and dpController are null before
             // that.
@@ -491,7 +492,7 @@ namespace GRT
                         // An empty path is passed when no virtual disk switch was given, so every
                         // disk of the guest is mounted.
                         return traverserFactory.CreateForHyperVGuest(hvGuest, fileCatalogue.Value, 
-                            !string.IsNullOrWhiteSpace(HyperVGuestVirtualDiskRootFile)? Path.FromString(HyperVGuestVirtualDiskRootFile) : Path.Empty);
+                            !string.IsNullOrWhiteSpace(HyperVGuestVirtualDiskRootFile)? Path.FromString(HyperVGuestVirtualDiskRootFile) : Path.Empty, null);
                     }
                 }
                 return null;

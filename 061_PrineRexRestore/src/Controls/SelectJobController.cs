@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using WelmeVio.BA.GlobalSelections;
 using WelmeVio.BA.IO.DirectoryPicker;
 using WelmeVio.BA.Restore;
 using WelmeVio.BA.Restore.RestoreObjects;
@@ -85,6 +86,8 @@ namespace PrineRexRestore.Controls
                 traverser = new FileCatalogueTraverser(id.Name, id.Directory, MainFormController.PasswordPrompterInstance);
                 selectedMetadata = data.Metadata.GetMetadataByID(id);
                 directoryPickerController = new DirectoryPickerController(traverser, new WriterMetadataCollection());
+                directoryPickerController.DriveInfoProvider = new DriveInfoProvider();
+                directoryPickerController.GlobalNetworkSelections = GlobalSelections.Instance;
                 directoryPickerController.HasChangedChanged += (sender, e) => OnSelectionsChanged();
             }
             if (SelectedBackupChanged != null)

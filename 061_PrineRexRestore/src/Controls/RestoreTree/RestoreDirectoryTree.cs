@@ -52,7 +52,14 @@ namespace PrineRexRestore.Controls.RestoreTree
                 controller = value;
                 if (controller != null)
                 {
-                    controller.SelectedBackupChanged += (sender, e) => DirectoryPickerController = controller.DirectoryPickerController;
+                    controller.SelectedBackupChanged += (sender, e) =>
+                    {
+                        DirectoryPickerController = controller.DirectoryPickerController;
+                        if (controller.DirectoryPickerController != null)
+                        {
+                            directoryTreeView.PopulateDrives(new DirectoryPickerDisplayProperties(true, true, true, false));
+                        }
+                    };
                 }
             }
         }
