@@ -229,8 +229,8 @@ namespace WelmeVio.Tests.Restore
 		}
 
 		/// <summary>
-		/// The restore console (061) over the same backup: its controller loads the known backups
-		/// from the catalogues folder, the search tab's controller finds the file by a part of its
+		/// The restore console (061) over the same backup: its controller loads the backup of the
+		/// execution key it was started with from the catalogues folder, the search tab's controller finds the file by a part of its
 		/// name in them, and the row ticked in the search results gives the restore object the
 		/// console restores (here to another folder, as its confirmation screen would).
 		/// </summary>
@@ -241,7 +241,9 @@ namespace WelmeVio.Tests.Restore
 			destination.DestinationPath = m_target;
 			BackUp(destination);
 
+			// Started with the backup's execution key, as a backup's report opens it.
 			PrineRexRestore.MainFormController console = PrineRexRestore.MainFormController.Instance;
+			console.Args = new[] { "restoreexecution" };
 			console.ClearCatalogues();
 			console.CataloguesLoadKnown(int.MaxValue);
 			Assert.Equal(1, console.RUIDP.NumberOfCatalogs);
@@ -272,6 +274,7 @@ namespace WelmeVio.Tests.Restore
 				Assert.Equal("contents of report.txt", File.ReadAllText(copy));
 			}
 			console.ClearCatalogues();
+			console.Args = new string[0];
 		}
 
 		[Fact]
