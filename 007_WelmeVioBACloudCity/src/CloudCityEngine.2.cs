@@ -58,7 +58,7 @@ namespace WelmeVio.BA.CloudCity
                     // The null-conditional means a parent job with no backup engine is reported
                     // the same way as one with the wrong engine type. _parentJob itself is
                     // dereferenced, so it must not be null on this path.
-                    if (_parentJob.BackupEngine?.BackupEngineType != BackupEngineType.VSSBackupEngine)
+                    if (_parentJob.BackupEngine?.BackupEngineType != BackupEngines.BackupEngineType.LazarusEngine)
                         //BAKUP-709
                         BackupReportSection.AddCondition(new BackupCondition(
                             BackupConditionSeverity.Critical,
@@ -79,7 +79,7 @@ namespace WelmeVio.BA.CloudCity
                     // A job that does not depend on a parent takes only its own system selections.
                     // VSS selections are left as the new collection created them.
                     _selections.SystemSelections = SettingsBase.CloneLocal(
-                        ((BackupJobSelectionsCollection)selectionsCollection).SystemSelections);
+                        ((BackupJobSelectionsCollection)selectionsCollection).GetSelection<SystemSelections>());
                 }
             }
 
@@ -95,7 +95,7 @@ namespace WelmeVio.BA.CloudCity
                 $"_selections.SystemSelections: SystemState : {_selections.SystemSelections.SystemState}, BareMetal : {_selections.SystemSelections.BareMetal}, BackupEntireSystem : {_selections.SystemSelections.BackupEntireSystem}");
         }
 
-        private void SetupPathTranslators(ICopyManager copyManager)
+        private void SetupPathTranslators(CopyManager copyManager)
         {
             // With VSS, paths go through the copy manager's own translation, and its alternative
             // translator is cleared so no parent-job mapping is applied as well.
@@ -217,7 +217,7 @@ namespace WelmeVio.BA.CloudCity
             // StepPerformBackupImpl.
             _watchdog.Start();
             _watchdog.Heartbeat(nameof(StepLicenseCheck));
-            var unlicensedFeature = BackupConditionEnum.Invalid;
+            BackupConditionEnum unlicensedFeature;
 
             if (!DoLicenseCheck(_destination, BACapabilities.Cloud,
                     BackupConditionEnum.LICENSE_MISSING_CLOUD_ENGINE,
@@ -238,14 +238,14 @@ namespace WelmeVio.BA.CloudCity
             if (BALicenseManager.GetInstance().IsWarningPeriod(BACapabilities.Cloud))
             {
                 unlicensedFeature = AdjustConditionForAlternateEdition(BackupConditionEnum.LICENSE_TRIAL_CLOUD_ENGINE,
-                    BackupConditionEnum.CloudCityFeatureOnlyInSpecialReseasons, BACapabilities.Cloud);
+                    BackupConditionEnum.LICENSE_TRIAL_CLOUD_ENGINE_DESKTOP, BACapabilities.Cloud);
                 LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.Information, unlicensedFeature,
                         string.Empty,
                         string.Empty));
             }
             else if (BALicenseManager.GetInstance().IsWarningPeriodForSubscription())
                 LicenseSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning,
-                        BackupConditionEnum.BackupCareSubscriptionWillExpire, string.Empty,
+                        BackupConditionEnum.LICENSING_WARNING_WFH_SUBSCRIPTION_EXPIRY, string.Empty,
                         string.Empty));
 
             AddBackupCareLicenseWarnings(LicenseSection);
@@ -257,7 +257,7 @@ namespace WelmeVio.BA.CloudCity
             if (_destination.IsImmutabilityEnabled && !BAProductManager.GetInstance().HasValidSubscription())
             {
                 BAProductManager.GetInstance().GetBackupCareExpiry(out expiryInDays, out licenseType);
-                if (licenseType == BackupCareLicenseType.BackupCarePerTB && expiryInDays < 0)
+                if (licenseType == BackupCareLicenseType.BackupCare && expiryInDays < 0)
                 {
                     LogMethodEnd(false);
                     return false;
@@ -278,7 +278,7 @@ namespace WelmeVio.BA.CloudCity
                 // Per-TB thresholds: below 0 is an error, 0 to 6 days a warning, 7 to 29 days
                 // information, and 30 or more adds nothing. True is returned for any per-TB
                 // licence, even when no condition was added.
-                if (licenseType == BackupCareLicenseType.BackupCarePerTB)
+                if (licenseType == BackupCareLicenseType.BackupCare)
                 {
                     if (expiryInDays < 0)
                     {
@@ -339,7 +339,7 @@ namespace WelmeVio.BA.CloudCity
                         BackupReports.DestinationCheckSection = destinationCheck;
                         // Statuses are ordered, so ClosedWithWarning or anything worse fails the
                         // step.
-                        result = destinationCheck.Status < GenericRecordStatus.ClosedWithWarning;
+                        result = destinationCheck.Status < BackupReportStatus.MinorWarnings;
                         destCheckActivity.End(GetActivityStatusForReport(destinationCheck.Status));
                     }
                     catch (Exception exc)
@@ -457,7 +457,7 @@ namespace WelmeVio.BA.CloudCity
                             root.AddActivityAtomic(BackupMetadataKey,
                                 CloudCityEngineSteps.BackupMetadataFiles));
                     }
-                    AddVisibleVolumesActivities(volumes, root, BACKUP_KEY_PREFIX_CLOUD, ProgressType.Item);
+                    AddVisibleVolumesActivities(volumes, root, BACKUP_KEY_PREFIX_CLOUD, ProgressType.Files);
                     AddBackupActivity(
                         root.AddActivityAtomic(GenerateCatalogueKey,
                             CloudCityEngineSteps.GenerateCatalogue));

@@ -331,7 +331,7 @@ namespace WelmeVio.BA.CloudCity
                     // even when the upload fails.
                     if (!(backupEncryptionManager is null))
                     {
-                        cbfsHandler = backupEncryptionManager.AcquireHandler(vhdxPath.NormalPath, encryptionPassword);
+                        cbfsHandler = backupEncryptionManager.AcquireHandler(vhdxPath.NormalPath, encryptionPassword, true, false, false);
                         if (cbfsHandler.IsEncryptionSupported(vhdxPath.NormalPath))
                         {
                             // Make the target volume a child of encrypted folder (using appropriate parent relative part)
@@ -443,7 +443,7 @@ namespace WelmeVio.BA.CloudCity
                 var newVhdGuid = $"{BackupArtefacts.BackupDetails.BackupJobId}_vmd.{BackupArtefacts.BackupDetails.Revision}";
                 var vmdFileName = file.Name.Replace(vhdGuid, newVhdGuid);
 
-                var fileToUpload = Path.FromString(vmdFolder) / vmdFileName;
+                var fileToUpload = Path.FromString(vmdFolder) / (Path.Component)vmdFileName;
                 if (File.Exists(fileToUpload.LogicalPath))
                 {
                     try

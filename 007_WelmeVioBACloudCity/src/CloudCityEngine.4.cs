@@ -637,7 +637,7 @@ namespace WelmeVio.BA.CloudCity
             {
                 BackupReports.RecoverSection = new RecoverySection(includeBootFiles: true,
                                                                    createOptical: true,
-                                                                   BackupEngineType.CloudCityEngine,
+                                                                   WelmeVio.FileCatalogue.BackupManagement.BackupEngineType.Cloud,
                                                                    hardwareType,
                                                                    replaceWithCompatible: false,
                                                                    replaceWithSDIDrivers: false,

@@ -24,9 +24,7 @@ using WelmeVio.Security;
 using WelmeVio.Settings;
 using WelmeVio.Software;
 using WelmeVio.Traverser;
-using RansomwareDetection = WelmeVio.Refactor.DataImport.RemoteDbExport.Reports.RansomwareReport.RansomwareDetection;
 using static System.FormattableString;
-using Environment = WelmeVio.CloudDirectories.Environment;
 
 namespace WelmeVio.BA.CloudCity
 {

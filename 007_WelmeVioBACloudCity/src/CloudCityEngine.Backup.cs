@@ -18,6 +18,10 @@ using WelmeVio.Logging;
 using WelmeVio.Replicator;
 using WelmeVio.Traverser;
 using WelmeVio.Traverser.BackupSelections;
+using WelmeVio.BA.BackupJobs;
+using WelmeVio.FileCatalogue.BackupManagement;
+using WelmeVio.Preferences;
+using WelmeVio.Restore;
 
 namespace WelmeVio.BA.CloudCity
 {
@@ -66,7 +70,7 @@ namespace WelmeVio.BA.CloudCity
                 return new[]
                 {
                     typeof(AmazonS3Destination), typeof(AmazonS3CompatibleDestination), typeof(CustomizedS3CompatibleDestination),
-                    typeof(AzureBlobStorageDestination), typeof(WebDAVDestination), typeof(RackspaceCloudFilesDestination), typeof(LocalDirectoryDestination),
+                    typeof(AzureBlobStorageDestination), typeof(WebDAVDestination), typeof(LocalDirectoryDestination),
                 };
             }
         }
@@ -255,6 +259,150 @@ namespace WelmeVio.BA.CloudCity
         }
 
         /// <summary>
+        /// Opens the newest file catalogue of the parent job's last successful run and reads
+        /// which volumes it holds; persistent, it also makes the backup's files readable and maps
+        /// each volume to where its files are read now. Errors are left to the caller: the
+        /// fields stay unset.
+        /// </summary>
+        private void BeginAccessParentJobBackup(bool persistent)
+        {
+            if (_parentJobBackupCatalogue == null)
+            {
+                var lastSuccessful = BackupHistory.GetInstance().FetchLatestSummaries(_parentJob.Key, 10)
+                    .FirstOrDefault(s => s.Status >= BackupReportStatus.Success && s.Status <= BackupReportStatus.MajorWarnings);
+                if (lastSuccessful == null)
+                {
+                    return;
+                }
+                var cataloguePath = Path.FromString(BasicPreferences.GetInstance().CataloguesPath) / (Path.Component)_parentJob.Key / (Path.Component)(lastSuccessful.ExecutionKey + ".bac");
+                if (!System.IO.File.Exists(cataloguePath.NormalPath))
+                {
+                    return;
+                }
+                _parentJobBackupCatalogue = new FileCatalogue.FileCatalogue(cataloguePath.NormalPath, false);
+                _parentJobVolumePaths = _parentJobBackupCatalogue.BackupSummary?.Volumes.Select(v => v.FullPath).ToList();
+            }
+            if (persistent && _parentJobBackupAccessor == null && _parentJobVolumePaths != null)
+            {
+                var accessor = new AccessFileInBackup(_parentJobBackupCatalogue, null, new NullPasswordPrompter<CatalogueID>(), true);
+                var context = accessor.BeginBackupAccess(_parentJobVolumePaths);
+                _parentJobBackupAccessor = accessor;
+                var accessed = context.AccessedPaths.Where(p => p.Value != null).ToList();
+                SetupParentJobPathTranslators(accessed.Select(p => p.Key), accessed.Select(p => p.Value));
+            }
+        }
+
+        /// <summary>
+        /// A job that builds on a parent job's backup opens that backup before it runs: the run
+        /// stops with the reason in the report when the parent never ran, its catalogue is
+        /// missing or its backup can't be read. The bare-metal data of the parent's backup is read
+        /// with it. Other jobs go on at once.
+        /// </summary>
+        private bool TryAccessParentJobBackup()
+        {
+            if (!IsJobDependent)
+            {
+                return true;
+            }
+            var activity = _myActivities[AccessLocalBackup];
+            StartActivity(activity);
+            BackupConditionEnum? problem = null;
+            try
+            {
+                if (BackupHistory.GetInstance().FetchLatestSummaries(_parentJob.Key, 1).Length == 0)
+                {
+                    problem = BackupConditionEnum.PARENT_BACKUP_NEVER_BEEN_RUN;
+                }
+                else
+                {
+                    BeginAccessParentJobBackup(persistent: true);
+                    if (_parentJobBackupCatalogue == null)
+                    {
+                        problem = BackupConditionEnum.PARENT_BACKUP_CATALOGUE_NOT_FOUND;
+                    }
+                    else if (_parentJobBackupAccessor == null)
+                    {
+                        problem = BackupConditionEnum.PARENT_BACKUP_CATALOGUE_ACCESS_FAILURE;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                LoggingHelper.LogError(e, "Cannot access the parent job's backup");
+                problem = BackupConditionEnum.PARENT_BACKUP_ACCESS_FAILURE;
+            }
+            if (problem != null)
+            {
+                BackupReportSection.AddCachedBackupCondition(new BackupCondition(BackupConditionSeverity.Critical, problem.Value, _parentJob.Name, string.Empty));
+                activity?.End(ActivityStatus.Error);
+                return false;
+            }
+            PrepareBackupArtefacts(BackupMethod.Full, -1, _parentJobBackupCatalogue.JobRunTime);
+            activity?.End(ActivityStatus.Success);
+            return true;
+        }
+
+        /// <summary>
+        /// A job that builds on a parent job's backup uploads it again only when the parent has
+        /// backed up since this job's last run, or that run didn't succeed; else the run is
+        /// skipped with a warning.
+        /// </summary>
+        private bool CheckIfPreviousCloudJobIsNotSuccessfulOrParentJobIsChanged()
+        {
+            if (!IsJobDependent)
+            {
+                return true;
+            }
+            var previous = BackupHistory.GetInstance().FetchLatestSummaries(JobKey, 2)
+                .FirstOrDefault(s => s.ExecutionKey != ExecutionKey);
+            if (previous == null || previous.Status < BackupReportStatus.Success || previous.Status > BackupReportStatus.MajorWarnings)
+            {
+                return true;
+            }
+            if (_parentJobBackupCatalogue.JobRunTime > previous.StartDateTime)
+            {
+                return true;
+            }
+            BackupReportSection.AddCondition(new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.PARENT_BACKUP_NOT_CHANGED_SINCE_LAST_CLOUD_JOB_WARNING, string.Empty, string.Empty));
+            return false;
+        }
+
+        /// <summary>
+        /// The volumes of a bare-metal job are prepared for imaging when the job is set up.
+        /// </summary>
+        private void SetupLazarus()
+        {
+            if (!PrepareBackupVolumeInfos())
+            {
+                LoggingHelper.LogError(this, "Not every selected volume can be imaged", null);
+            }
+        }
+
+        /// <summary>
+        /// The report's restore section, from the summary of the run's catalogue.
+        /// </summary>
+        private void GenerateRestoreSectionFromCatalogue(Path cataloguePath)
+        {
+            foreach (var summary in BackupSummary.FromFileCatalogue(cataloguePath))
+            {
+                BackupReports.Restore = new RestoreSection(summary);
+            }
+        }
+
+        /// <summary>
+        /// The files the backup skipped that selected VSS applications need are reported, one
+        /// warning per application component.
+        /// </summary>
+        private void LogMoreDetailsForVssApplications()
+        {
+            if (!UseVss || _skippedVssFilesAndDirectories == null || _skippedVssFilesAndDirectories.IsEmpty)
+            {
+                return;
+            }
+            CheckAndWarnThatSpecificVssAppSkippedFiles(_skippedVssFilesAndDirectories, _copyManager.Value.WhoIncludesThis, BackupReports.CloudReport);
+        }
+
+        /// <summary>
         /// Closes the parent job's backup if this run opened it; its extracted files go with it.
         /// </summary>
         private void EndAccessParentJobBackup()
@@ -315,6 +463,7 @@ namespace WelmeVio.BA.CloudCity
                     StartActivity(activity);
                 }
                 var copyManager = _copyManager.Value;
+                SetupPathTranslators(copyManager);
                 foreach (var volume in copyManager.GetInvalidVolumes())
                 {
                     LoggingHelper.LogDebug(this, $"Volume not supported for the snapshot: {volume}", "RunVssStep");
@@ -418,10 +567,12 @@ namespace WelmeVio.BA.CloudCity
             if (warningException is SkippedFileWarningException skippedFile)
             {
                 copyManager.SetFileFailed(skippedFile.Path);
+                _skippedVssFilesAndDirectories?.Add(skippedFile.Path);
             }
             else if (warningException is SkippedDirectoryWarningException skippedDirectory)
             {
                 copyManager.SetDirectoryFailed(skippedDirectory.Path);
+                _skippedVssFilesAndDirectories?.Add(skippedDirectory.Path);
             }
         }
 

@@ -203,7 +203,7 @@ namespace WelmeVio.BA.CloudCity
 			this._cleanupCancellationTokenSource = new CancellationTokenSource();
 
 			this.copyNTFSAttrs = true;
-			this.reparsePointAction = ReparsePointActionEnum.CopyAsFile_Invalid;
+			this.reparsePointAction = ReparsePointActionEnum.Follow;
 			this.maxErrors = 100;
 			this.fullVSSMode = true;
 			// Starting at DateTime.MinValue makes any real time compare as later than the last
@@ -231,7 +231,7 @@ namespace WelmeVio.BA.CloudCity
 			this._cleanupCancellationTokenSource = new CancellationTokenSource();
 
 			this.copyNTFSAttrs = true;
-			this.reparsePointAction = ReparsePointActionEnum.CopyAsFile_Invalid;
+			this.reparsePointAction = ReparsePointActionEnum.Follow;
 			this.maxErrors = 100;
 			this.fullVSSMode = true;
 			System.DateTime now = System.DateTime.MinValue;
@@ -453,7 +453,7 @@ namespace WelmeVio.BA.CloudCity
 				if (openFileSettings == null)
 				{
 					this._openFileSettings = new OpenFileSettings();
-					this._openFileSettings.OFM = OpenFileManagerType.VolSnap;
+					this._openFileSettings.OFM = OpenFileManagerType.VSS;
 				}
 				else
 				{
@@ -758,7 +758,7 @@ namespace WelmeVio.BA.CloudCity
 						foreach (Path p in _parentJobVolumePaths)
 						{
 							PathInfo pi = new PathInfo(p.LogicalPath);
-							_selections.FileSelections.AddSelection(new FileSelection(pi, recurse: true, deep: true));
+							_selections.FileSelections.AddSelection(new FileSelection(pi, isInclude: true, isDirectory: true));
 						}
 					}
 				}
@@ -810,7 +810,7 @@ namespace WelmeVio.BA.CloudCity
 		{
 			get
 			{
-				return _openFileSettings.OFM == OpenFileManagerType.VolSnap;
+				return _openFileSettings.OFM == OpenFileManagerType.VSS;
 			}
 		}
 
@@ -897,7 +897,7 @@ namespace WelmeVio.BA.CloudCity
 				// The temporary target path is created lazily, once per instance, and then reused.
 				if (_backupTargetPath == null)
 				{
-					_backupTargetPath = Path.FromString(BasicPreferences.GetInstance().GetTempFileName(additionalGuid: "CloudLaz"));
+					_backupTargetPath = Path.FromString(BasicPreferences.GetInstance().GetTempFileName("CloudLaz"));
 				}
 				return _backupTargetPath;
 			}

@@ -13,8 +13,6 @@ using WelmeVio.BA.Properties;
 using WelmeVio.Config;
 using WelmeVio.Custom;
 using WelmeVio.Settings;
-using FC = WelmeVio.FileCatalogue.Controls.Tree;
-using FR = WelmeVio.FolderRestore;
 
 namespace WelmeVio.BA.CloudCity
 {
@@ -52,20 +50,18 @@ namespace WelmeVio.BA.CloudCity
         private SelectionTypeEnum[] GetSupportedSelectionTypes()
         {
             List<SelectionTypeEnum> list = new List<SelectionTypeEnum>();
-            list.Add( SelectionTypeEnum.FILECATALOGUE );
-            list.Add( SelectionTypeEnum.SYSTEM_IMAGE );
-            list.Add( SelectionTypeEnum.WINDOWS_SYSTEM_BACKUP );
-            list.Add( SelectionTypeEnum.EXCHANGE_SERVER );
-            list.Add( SelectionTypeEnum.MS_SQL_SERVER );
-            list.Add( SelectionTypeEnum.MYSQL_SERVER );
-            list.Add( SelectionTypeEnum.POSTGRES_SQL_SERVER );
-            list.Add( SelectionTypeEnum.M365 );
-            list.Add( SelectionTypeEnum.DIRECTORIES );
+            list.Add( SelectionTypeEnum.BackupJob );
+            list.Add( SelectionTypeEnum.System_BareMetal );
+            list.Add( SelectionTypeEnum.VSS_Writers_Complete );
+            list.Add( SelectionTypeEnum.Exchange_InfoStore );
+            list.Add( SelectionTypeEnum.SQL_Database );
+            list.Add( SelectionTypeEnum.mySQL_Database );
+            list.Add( SelectionTypeEnum.Files_Local );
             // System-state backup is offered unless BackupSystemStateEnabled is set to false. The
             // flag is read each time the capabilities are built or deserialized.
             if( ConfigHelper.GetPropertyAsBool( "", "BackupSystemStateEnabled", true ) )
             {
-                list.Add( SelectionTypeEnum.WINDOWS_SYSTEM );
+                list.Add( SelectionTypeEnum.System_SystemState );
             }
 
             return list.ToArray();
@@ -78,13 +74,13 @@ namespace WelmeVio.BA.CloudCity
         /// within these single-entry arrays.
         /// </summary>
         public override BackupSchemes.BackupMethod[] BackupMethods =>
-            new BackupSchemes.BackupMethod[] { BackupSchemes.BackupMethod.SPLIT_FILES };
+            new BackupSchemes.BackupMethod[] { BackupSchemes.BackupMethod.CloudCity };
 
         public override BackupSchemes.BackupMode[] BackupModes =>
-            new BackupSchemes.BackupMode[] { BackupSchemes.BackupMode.MIRROR_IMAGE };
+            new BackupSchemes.BackupMode[] { BackupSchemes.BackupMode.Automatic };
 
-        public override BackupSchemes.BackupMode DefaultBackupMode => BackupSchemes.BackupMode.MIRROR_IMAGE;
-        public override BackupSchemes.BackupMethod DefaultBackupMethod => BackupSchemes.BackupMethod.SPLIT_FILES;
+        public override BackupSchemes.BackupMode DefaultBackupMode => BackupSchemes.BackupMode.Automatic;
+        public override BackupSchemes.BackupMethod DefaultBackupMethod => BackupSchemes.BackupMethod.CloudCity;
 
         public override Boolean UI_SupportsEngineOptions => true;
 

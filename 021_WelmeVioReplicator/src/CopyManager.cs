@@ -44,14 +44,19 @@ namespace WelmeVio.Replicator
             TranslatePathError?.Invoke(volume, e);
         }
 
+        /// <summary>
+        /// Where set, paths are read through it instead (a backup read in place of the volumes).
+        /// </summary>
+        public IPathTranslator AlternativePathTranslator { get; set; }
+
         public Path TranslatePath(Path path)
         {
-            return InternalTranslatePath(path);
+            return AlternativePathTranslator != null ? AlternativePathTranslator.TranslatePath(path) : InternalTranslatePath(path);
         }
 
         public Path ReverseTranslatePath(Path path)
         {
-            return InternalReverseTranslatePath(path);
+            return AlternativePathTranslator != null ? AlternativePathTranslator.ReverseTranslatePath(path) : InternalReverseTranslatePath(path);
         }
 
         protected abstract Path InternalTranslatePath(Path path);

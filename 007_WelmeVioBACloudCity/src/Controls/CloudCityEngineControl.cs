@@ -116,7 +116,7 @@ namespace WelmeVio.BA.CloudCity.Controls
 			invalidSpaceDotSyntaxLabel.Text = CommonLocalizedSettings.lsInvalidSpaceDotSyntaxLabel;
 			invalidSpaceDotSyntaxCheckBox.Text = CommonLocalizedSettings.lsInvalidSpaceDotSyntaxCheckBox;
 
-			this.HelpLink = HelpFactory.GetHelpDictionary().Get(Keys.Manage.Main.CloudReplication);
+			this.HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Settings.Main.cloudBackupSettings);
 
 			// The cast throws if the engine is not a CloudCityEngine. The destination, however,
 			// becomes null if it is not a CloudDestination, and that null is passed to
@@ -132,7 +132,7 @@ namespace WelmeVio.BA.CloudCity.Controls
 		{
 			engine.CopyNTFSAttrs = copyNTFSAttrsCheckBox.Checked;
 			engine.MaxErrors = (int)maxErrorsNumericUpDown.Value;
-			engine.ReparsePointAction = reparsePointCheckBox.Checked ? Replicator.Options.ReparsePointActionEnum.Skip : Replicator.Options.ReparsePointActionEnum.Ignore;
+			engine.ReparsePointAction = reparsePointCheckBox.Checked ? Replicator.Options.ReparsePointActionEnum.SkipAndWarn : Replicator.Options.ReparsePointActionEnum.Ignore;
 			engine.IgnoreInvalidSpaceDotSyntaxWarnings = invalidSpaceDotSyntaxCheckBox.Checked;
             // Limiter settings are written only when the limiter is enabled and the values are
             // explicit, meaning stored before or edited by the user. Otherwise the engine's
@@ -160,7 +160,7 @@ namespace WelmeVio.BA.CloudCity.Controls
 			maxErrorsNumericUpDown.Value = engine.MaxErrors;
 			// A checked box maps to Skip and an unchecked box to Ignore. SaveMe uses the same
 			// mapping in reverse.
-			reparsePointCheckBox.Checked = engine.ReparsePointAction == Replicator.Options.ReparsePointActionEnum.Skip;
+			reparsePointCheckBox.Checked = engine.ReparsePointAction == Replicator.Options.ReparsePointActionEnum.SkipAndWarn;
 			invalidSpaceDotSyntaxCheckBox.Checked = engine.IgnoreInvalidSpaceDotSyntaxWarnings;
 		    if (limiterEnabled)
 		    {

@@ -1,4 +1,3 @@
-using Binarymission.WinFormControls.BinarySmartButtonSuite;
 using WelmeVio.BA.Activities;
 using WelmeVio.BA.Daemons.Core;
 using WelmeVio.Globalization;

@@ -25,7 +25,12 @@ namespace WelmeVio.BA.BackupSchemes
         /// TLog is last, so adding a member before it shifts every implicit value that follows.
         /// </summary>
         [Description("Transaction log")]
-        TLog
+        TLog,
+        /// <summary>
+        /// A cloud run: the data goes up in chunks, each backup whole.
+        /// </summary>
+        [Description("Cloud")]
+        CloudCity
     }
 
     [LocalizedSetting]

@@ -10,6 +10,16 @@ namespace WelmeVio.BackupEncryption.CBFS
     {
         string VirtualDirectory { get; }
 
+        /// <summary>
+        /// The folder the encrypted data itself is stored in.
+        /// </summary>
+        string EncryptedDirectory { get; }
+
+        /// <summary>
+        /// Whether the file is stored encrypted in this folder.
+        /// </summary>
+        bool IsEncryptionSupported(string path);
+
         CancellationToken StorageFailureToken { get; }
     }
 }
