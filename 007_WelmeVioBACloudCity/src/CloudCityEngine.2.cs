@@ -450,13 +450,11 @@ namespace WelmeVio.BA.CloudCity
                     // Volume activities for VSS plus BMR are added only for jobs that do not
                     // depend on a parent.
                     if (!IsJobDependent && IsVSSAndBMRSelected) AddVMDVolumesActivities(AllSupportedVolumesFromList(volumes), root);
-                    // The metadata backup is needed both for dependent jobs and for VSS plus BMR.
-                    if (IsJobDependent || IsVSSAndBMRSelected)
-                    {
-                        AddBackupActivity(
-                            root.AddActivityAtomic(BackupMetadataKey,
-                                CloudCityEngineSteps.BackupMetadataFiles));
-                    }
+                    // Every job uploads its metadata files; dependent jobs and VSS plus BMR jobs
+                    // upload their image data under the same activity first.
+                    AddBackupActivity(
+                        root.AddActivityAtomic(BackupMetadataKey,
+                            CloudCityEngineSteps.BackupMetadataFiles));
                     AddVisibleVolumesActivities(volumes, root, BACKUP_KEY_PREFIX_CLOUD, ProgressType.Files);
                     AddBackupActivity(
                         root.AddActivityAtomic(GenerateCatalogueKey,

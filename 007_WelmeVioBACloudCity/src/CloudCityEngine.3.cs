@@ -477,7 +477,7 @@ namespace WelmeVio.BA.CloudCity
         private bool ContainerValidation(IEnumerable<BackupIdentifier> backups, CloudCitySection reportSection, CancellationToken cancellationToken)
         {
             // The bypass skips both the reuse check and the sequence correction.
-            var bypass = ConfigHelper.RegistryOnly.GetPropertyAsBool("", "CCDisableContainerValidation");
+            var bypass = ConfigHelper.RegistryOnly.GetPropertyAsBool("", "CCDisableContainerValidation", false);
             if (bypass)
             {
                 return true;
@@ -485,7 +485,7 @@ namespace WelmeVio.BA.CloudCity
 
             try
             {
-                var allowContainerReuse = ConfigHelper.RegistryOnly.GetPropertyAsBool("", "CCAllowReuseOfContainers");
+                var allowContainerReuse = ConfigHelper.RegistryOnly.GetPropertyAsBool("", "CCAllowReuseOfContainers", false);
 
                 void AddContainerReuseCondition()
                 {

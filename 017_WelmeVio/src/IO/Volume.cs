@@ -590,8 +590,15 @@ namespace WelmeVio.IO
             {
             }
             // Before Windows 8: reading any firmware variable fails with ERROR_INVALID_FUNCTION
-            // on a BIOS machine only.
-            PartitionNative.GetFirmwareEnvironmentVariable(string.Empty, "{00000000-0000-0000-0000-000000000000}", IntPtr.Zero, 0);
+            // on a BIOS machine only. A system without the call has no UEFI firmware to ask.
+            try
+            {
+                PartitionNative.GetFirmwareEnvironmentVariable(string.Empty, "{00000000-0000-0000-0000-000000000000}", IntPtr.Zero, 0);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                return false;
+            }
             return Marshal.GetLastWin32Error() != PartitionNative.ERROR_INVALID_FUNCTION;
         }
     }
