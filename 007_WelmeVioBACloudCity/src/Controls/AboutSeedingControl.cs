@@ -1,5 +1,5 @@
 using WelmeVio.BA.Help.Keys;
-using WelmeVio.BA.Help.Keys.References;
+using References = WelmeVio.BA.Help.Keys.References;
 using WelmeVio.Globalization;
 using WelmeVio.Help;
 using WelmeVio.Windows.Forms;
@@ -145,7 +145,7 @@ namespace WelmeVio.BA.CloudCity.Controls
       {
         // Resolves the help key through the help dictionary, so the topic can be remapped without
         // changing this code.
-        Main lk = Main.AboutSeeding;
+        References.Main lk = References.Main.setUpCloudDestination;
         var dict = HelpFactory.GetHelpDictionary();
         return dict.Get(lk);
       }

@@ -77,7 +77,7 @@ namespace WelmeVio.BA.CloudCity.Controls
             base.SaveMe();
         }
 
-        private string HelpLink => HelpFactory.GetHelpDictionary().Get(Keys.References.Main.OverviewOfSeeding);
+        private string HelpLink => HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.References.Main.setUpCloudDestination);
 
         /// <inheritdoc/>
         protected override void Dispose(bool disposing)

@@ -57,7 +57,7 @@ namespace WelmeVio.BA.CloudCity.Restore {
 					// A failing destination test is treated as unverifiable, not as a wrong
 					// password: it is logged, shown and returns false.
 					try {
-						while (!canTestBackupEncryptionPassword.TestEncryptionPassword( currentPassword, Catalogue )) {
+						while (!canTestBackupEncryptionPassword.TestEncryptionPassword( currentPassword, Catalogue.BackupSummary )) {
 							if (!GetPassword( ref currentPassword )) {
 								return false;
 							}

@@ -96,6 +96,14 @@ namespace WelmeVio.BA.Licensing
 			return HasCapability(false, capability);
 		}
 
+		/// <summary>
+		/// The installation's products and the state of each, as the web services are told them.
+		/// </summary>
+		public static string GetLicenseDescription()
+		{
+			return string.Join(";", Array.ConvertAll(ProductManager.GetInstance().Products, p => p.ProductType + ":" + p.Status));
+		}
+
 		public bool IsCurrentProductSuite(Product product)
 		{
 			return product.ProductType.GetProductSuite().Contains(CurrentBAProductSuite);

@@ -56,6 +56,15 @@ namespace MountToolLib
       }
     }
 
+    /// <summary>
+    /// A VHD file to attach through the Windows virtual disk API, from the given path (or one set
+    /// later).
+    /// </summary>
+    public static IVHDMountableCreator CreateVHDMountable(string sourcePath)
+    {
+      return new Providers.Mountable.VHDMountable.MSAPIMountable { SourcePath = sourcePath };
+    }
+
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
     static extern IntPtr LoadLibrary(string fileName);
 
