@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
-using LordaRio.UI.Controls;
 using LordaRio.Resources;
 
 namespace LordaRio.UI.UserForms
@@ -274,8 +273,9 @@ namespace LordaRio.UI.UserForms
 		{
 			// splitLabel starts at X = -14 and uses a 0.1 pt font with a 3D border. Padding it
 			// with spaces stretches it into a separator until its right edge reaches the form
-			// width.
-			while (splitLabel.Location.X + splitLabel.Size.Width < Size.Width)
+			// width. Each space is a pixel wide under GDI; where spaces measure no width (Mono),
+			// the padding stops at one space a pixel of the form.
+			while (splitLabel.Location.X + splitLabel.Size.Width < Size.Width && splitLabel.Text.Length < Size.Width)
 			{
 				splitLabel.Text += " ";
 			}
@@ -430,7 +430,7 @@ namespace LordaRio.UI.UserForms
 			{
 				Log(LogType.Error, "ConnectToES error: " + e.Message + "  " + e.StackTrace);
 				mi1 = mi1 ??
-					  (() =>
+					  (MethodInvoker)(() =>
 					  {
 						  // Runs on the UI thread. It restores the controls and cursor that
 						  // btConnect_Click disabled, so the user can try again.
