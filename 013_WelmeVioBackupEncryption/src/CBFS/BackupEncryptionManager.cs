@@ -202,6 +202,19 @@ namespace WelmeVio.BackupEncryption.CBFS
 			{
 				get { return StorageFailure.Token; }
 			}
+
+			public string EncryptedDirectory
+			{
+				get { return BackupDirectory; }
+			}
+
+			/// <summary>
+			/// A file of the folder is stored encrypted when its meta file is beside it.
+			/// </summary>
+			public bool IsEncryptionSupported(string path)
+			{
+				return File.Exists(path.GetMetaFilePath());
+			}
 		}
 	}
 }
