@@ -108,6 +108,36 @@ namespace WelmeVio.Tests.CloudCity
 			Assert.Equal(big, File.ReadAllBytes(restored.Single(f => f.EndsWith("big.bin"))));
 			Assert.Equal("a letter", File.ReadAllText(restored.Single(f => f.EndsWith("a.txt"))));
 		}
+		/// <summary>
+		/// A container that holds another job's backup is not reused: the second job's run ends
+		/// with the reuse condition before it uploads, and the container keeps the one backup.
+		/// </summary>
+		[Fact]
+		public async Task TheBackupStep_OfAnotherJob_RefusesAContainerThatHoldsAJobsBackup()
+		{
+			var source = Directory.CreateDirectory(Path.Combine(m_root, "documents")).FullName;
+			File.WriteAllText(Path.Combine(source, "a.txt"), "a file");
+			var provider = new AmazonCloudFileProvider("AKIATESTKEY000000000", "test-secret", m_s3.Url, null, false);
+			await provider.CreateContainerAsync("cc-reuse", CancellationToken.None);
+			var firstRoot = new ActivityCollection("root", "Cloud job");
+			var first = SetUp(CloudDestinations.S3Compatible(m_s3.Url, "AKIATESTKEY000000000", "test-secret", "cc-reuse"), source, firstRoot);
+			Assert.True(first.RunBackupStep(firstRoot));
+
+			var secondRoot = new ActivityCollection("root", "Cloud job");
+			var second = SetUp(CloudDestinations.S3Compatible(m_s3.Url, "AKIATESTKEY000000000", "test-secret", "cc-reuse"), source, secondRoot);
+			second.RunBackupStep(secondRoot);
+
+			var report = second.BackupReportSections.OfType<CloudCitySection>().Single();
+			var condition = Assert.Single(report.Conditions, c => c.Severity >= BackupConditionSeverity.Critical);
+			Assert.Equal(BackupConditionEnum.CLOUD_CITY_CAN_NOT_REUSE_CONTAINER, condition.Code);
+			Assert.False(second.CataloguePath.HasValue);
+			var destination = CloudDestinations.S3Compatible(m_s3.Url, "AKIATESTKEY000000000", "test-secret", "cc-reuse");
+			var opened = await ((ICloudDestinationBase)destination).GetExistingContainerAsync(true, CancellationToken.None);
+			using (var manager = (await new CloudBackupManagerFactory().CreateBackupManager(opened, "container secret", new Options(OptionsContext.Restore, false, false), null, false, CancellationToken.None, new CloudSettings(), destination)).FromMaybe(null))
+			{
+				Assert.Single(await manager.ListBackups(CancellationToken.None));
+			}
+		}
 	}
 
 	[Collection("Settings directory")]
