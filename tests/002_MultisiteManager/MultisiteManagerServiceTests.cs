@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -34,8 +33,8 @@ namespace WelmeVio.Tests.MultisiteManager
 			BasicPreferences.DiagnosticsPath = dataPath;
 			RuntimeInfo.IsMultiSite = true;
 			WebService settings = WebService.CreateInstance();
-			settings.InternalHttpPort = FreePort();
-			settings.Port = FreePort();
+			settings.InternalHttpPort = LocalServerProcess.FreePort();
+			settings.Port = LocalServerProcess.FreePort();
 			settings.Save();
 
 			Assembly program = Assembly.LoadFrom(servicePath);
@@ -61,15 +60,6 @@ namespace WelmeVio.Tests.MultisiteManager
 		public void Stop()
 		{
 			serviceType.GetMethod("OnStop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, null);
-		}
-
-		private static int FreePort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
 		}
 	}
 
@@ -178,7 +168,7 @@ namespace WelmeVio.Tests.MultisiteManager
 			Assert.Equal(HttpStatusCode.OK, manager.Send(HttpMethod.Post, "/sites", Superuser, site.ToString()).StatusCode);
 
 			var sitePort = new HttpListener();
-			int port = FreePort();
+			int port = LocalServerProcess.FreePort();
 			sitePort.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
 			sitePort.Start();
 			var asked = sitePort.GetContextAsync();
@@ -219,15 +209,6 @@ namespace WelmeVio.Tests.MultisiteManager
 			for (int i = 0; i < 200 && client.IsAlive; i++)
 				Thread.Sleep(100);
 			return !client.IsAlive;
-		}
-
-		static int FreePort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
 		}
 	}
 }

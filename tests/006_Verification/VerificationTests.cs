@@ -1,21 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using WelmeVio.Activities;
-using WelmeVio.BA.BackupDestinations.Fixed;
-using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupVerification;
-using WelmeVio.BA.IntegrityData;
-using WelmeVio.Collections;
-using WelmeVio.FileCatalogue;
-using WelmeVio.Functional;
-using WelmeVio.Preferences;
-using WelmeVio.Replicator;
 using WelmeVio.Tests.SettingsTests;
 using WelmeVio.Traverser;
-using WelmeVio.Traverser.BackupSelections;
 using Xunit;
 using File = System.IO.File;
 using Path = WelmeVio.Traverser.Path;
@@ -31,79 +21,18 @@ namespace WelmeVio.Tests.BA.Verification
 	public class VerificationTests : IDisposable
 	{
 		private readonly string m_root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "welmevio-verify-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_source;
-		private readonly string m_target;
-		private const string JobKey = "verifiedjob";
-		private const string BackupName = "Backup 1";
+		private readonly FileCopyStyleBackup m_backup;
 
 		public VerificationTests(SettingsDirectory directory)
 		{
 			// As the executor starts: every part registers what it offers (the verifiers too).
 			ExceptionCatchingProgram.DefaultPreInitialize();
-			m_source = System.IO.Path.Combine(m_root, "data");
-			m_target = System.IO.Path.Combine(m_root, "backups");
-			foreach (var file in new[] { "report.txt", "notes.txt", "sub/plan.txt" })
-			{
-				string full = System.IO.Path.Combine(m_source, file);
-				Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
-				File.WriteAllText(full, "contents of " + file);
-			}
-			Directory.CreateDirectory(m_target);
+			m_backup = new FileCopyStyleBackup(m_root, "verifiedjob", "verifiedexecution");
 		}
 
 		public void Dispose()
 		{
 			Directory.Delete(m_root, true);
-		}
-
-		/// <summary>
-		/// Backs the source folder up as the file copy engine does with its integrity data kept
-		/// (FileCopyEngine.DoTheBackupSub): the replicator hashes each file it copies, each hash goes
-		/// to the integrity database worker, which writes each folder's database when the
-		/// replication completes.
-		/// Returns the catalogue's path.
-		/// </summary>
-		private Path BackUp()
-		{
-			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
-			destination.DestinationPath = m_target;
-			Path source = Path.FromString(m_source);
-			Path backupRoot = Path.FromString(m_target) / (Path.Component)BackupName;
-			var bi = new FileCatalogueBuilder.Instructions();
-			bi.CatalogueName = BackupName;
-			bi.CatalogueDirectory = Path.FromString(BasicPreferences.GetInstance().CataloguesPath) / (Path.Component)JobKey;
-			bi.Medium = WelmeVio.FileCatalogue.FileCatalogue.MediumType.Local;
-			bi.BackupFileName = new Path.Component(BackupName);
-			bi.BackupPath = Maybe<ICygwinPath>.Just(backupRoot);
-			bi.BackupCatalogueDirectory = Maybe<ICygwinPath>.Just(Path.FromString(m_target) / (Path.Component)".catalogues");
-			bi.IsDestinationCatalogueIgnored = Maybe<bool>.Just(true);
-			bi.DestinationContainer = Maybe<DestinationContainer>.Just(new DestinationContainer(destination, new List<ReplaceableVariable>()));
-			bi.JobId = Maybe<string>.Just(JobKey);
-			bi.Label = Maybe<string>.Just(BackupName);
-			bi.JobName = Maybe<string>.Just("Documents");
-			bi.ComputerName = Maybe<string>.Just(Environment.MachineName);
-			bi.MachineName = Maybe<string>.Just(Environment.MachineName);
-			bi.JobRunTime = Maybe<DateTime>.Just(DateTime.UtcNow);
-			bi.SelectedPaths = Maybe<IEnumerable<Path>>.Just(new[] { source });
-			bi.ExecutionKey = "verifiedexecution";
-
-			var selections = new FileSelections();
-			selections.AddSelection(new FileSelection(m_source, true, true));
-			var options = new Options();
-			options.Selections = selections;
-			options.UseVSS = false;
-			options.AddSpecialFileNameExclusion("~$bkint.db");
-			options.CalculateSourceFileHash = true;
-			var replicator = new TreeReplicator(options);
-			replicator.FileCatalogueBuilderInstructions = bi;
-			// In line, as the engine does with FPAsyncUpdateFileIntegrityInfo off.
-			replicator.FileCopied += (sender, args) => BackupIntegrityDbUpdateWorker.Instance.UpdateFileIntegrityInfo(false, args.DestinationPath, null, args.Hash);
-			replicator.ReplicateCompleted += (sender, args) => BackupIntegrityDbUpdateWorker.Stop();
-			Path volume = source.VolumeRoot;
-			string relative = volume.LogicalPath.Replace(System.IO.Path.VolumeSeparatorChar.ToString(), string.Empty).Replace(@"?\", string.Empty).Replace(@"\\", string.Empty);
-			replicator.Add(volume, backupRoot.ApplyRelative(Path.FromRelativePath(relative)));
-			replicator.Replicate(false);
-			return bi.CataloguePath;
 		}
 
 		/// <summary>
@@ -125,13 +54,14 @@ namespace WelmeVio.Tests.BA.Verification
 
 		private string BackupCopy(string file)
 		{
-			return Directory.GetFiles(System.IO.Path.Combine(m_target, BackupName), file, SearchOption.AllDirectories).Single();
+			return Directory.GetFiles(System.IO.Path.Combine(m_backup.Target, FileCopyStyleBackup.BackupName), file, SearchOption.AllDirectories).Single();
 		}
 
 		[Fact]
 		public void EveryFileOfAFileCopyBackupMatchesItsIntegrityData()
 		{
-			Path cataloguePath = BackUp();
+			// With its integrity data kept (FileCopyEngine.DoTheBackupSub).
+			Path cataloguePath = m_backup.BackUp(true);
 			// The integrity database sits beside the copies it describes.
 			Assert.True(File.Exists(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(BackupCopy("plan.txt")), "~$bkint.db")));
 
@@ -145,7 +75,7 @@ namespace WelmeVio.Tests.BA.Verification
 		[Fact]
 		public void AChangedAndAMissingCopyFailTheVerification()
 		{
-			Path cataloguePath = BackUp();
+			Path cataloguePath = m_backup.BackUp(true);
 			File.WriteAllText(BackupCopy("report.txt"), "altered after the backup");
 			File.Delete(BackupCopy("plan.txt"));
 

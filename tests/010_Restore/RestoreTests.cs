@@ -9,12 +9,9 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.Restore;
 using WelmeVio.BA.Restore.Progress;
 using WelmeVio.BA.Restore.RestoreObjects;
-using WelmeVio.Collections;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.FileCatalogue.Searchable;
-using WelmeVio.Functional;
-using WelmeVio.Preferences;
 using WelmeVio.Replicator;
 using WelmeVio.Restore;
 using WelmeVio.Restore.RestoreDestination;
@@ -42,70 +39,19 @@ namespace WelmeVio.Tests.Restore
 	{
 		private readonly string m_root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "welmevio-restore-" + Guid.NewGuid().ToString("N"));
 		private readonly string m_source;
-		private readonly string m_target;
-		private const string JobKey = "restorejob";
-		private const string BackupName = "Backup 1";
+		private readonly FileCopyStyleBackup m_backup;
 
 		public RestoreTests(SettingsDirectory directory)
 		{
 			// As the console starts: every part registers what it offers (the restorer factories too).
 			ExceptionCatchingProgram.DefaultPreInitialize();
-			m_source = System.IO.Path.Combine(m_root, "data");
-			m_target = System.IO.Path.Combine(m_root, "backups");
-			foreach (var file in new[] { "report.txt", "notes.txt", "sub/plan.txt" })
-			{
-				string full = System.IO.Path.Combine(m_source, file);
-				Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
-				File.WriteAllText(full, "contents of " + file);
-			}
-			Directory.CreateDirectory(m_target);
+			m_backup = new FileCopyStyleBackup(m_root, "restorejob", "restoreexecution");
+			m_source = m_backup.Source;
 		}
 
 		public void Dispose()
 		{
 			Directory.Delete(m_root, true);
-		}
-
-		/// <summary>
-		/// Backs the source folder up as the file copy engine does (FileCopyEngine.Instructions):
-		/// the replicator copies the volume under its full path into the backup folder and builds
-		/// the catalogue the instructions describe; returns the catalogue's path.
-		/// </summary>
-		private Path BackUp(LocalDirectoryForDirectory destination)
-		{
-			Path source = Path.FromString(m_source);
-			Path backupRoot = Path.FromString(m_target) / (Path.Component)BackupName;
-			var bi = new FileCatalogueBuilder.Instructions();
-			bi.CatalogueName = BackupName;
-			bi.CatalogueDirectory = Path.FromString(BasicPreferences.GetInstance().CataloguesPath) / (Path.Component)JobKey;
-			bi.Medium = WelmeVio.FileCatalogue.FileCatalogue.MediumType.Local;
-			bi.BackupFileName = new Path.Component(BackupName);
-			bi.BackupPath = Maybe<ICygwinPath>.Just(backupRoot);
-			bi.BackupCatalogueDirectory = Maybe<ICygwinPath>.Just(Path.FromString(m_target) / (Path.Component)".catalogues");
-			bi.IsDestinationCatalogueIgnored = Maybe<bool>.Just(true);
-			bi.DestinationContainer = Maybe<DestinationContainer>.Just(new DestinationContainer(destination, new List<ReplaceableVariable>()));
-			bi.JobId = Maybe<string>.Just(JobKey);
-			bi.Label = Maybe<string>.Just(BackupName);
-			bi.JobName = Maybe<string>.Just("Documents");
-			bi.ComputerName = Maybe<string>.Just(Environment.MachineName);
-			bi.MachineName = Maybe<string>.Just(Environment.MachineName);
-			bi.JobRunTime = Maybe<DateTime>.Just(DateTime.UtcNow);
-			bi.SelectedPaths = Maybe<IEnumerable<Path>>.Just(new[] { source });
-			bi.ExecutionKey = "restoreexecution";
-
-			// The job's selections filter the walk of the source volume, copied under its full path.
-			var selections = new FileSelections();
-			selections.AddSelection(new FileSelection(m_source, true, true));
-			var options = new Options();
-			options.Selections = selections;
-			options.UseVSS = false;
-			var replicator = new TreeReplicator(options);
-			replicator.FileCatalogueBuilderInstructions = bi;
-			Path volume = source.VolumeRoot;
-			string relative = volume.LogicalPath.Replace(System.IO.Path.VolumeSeparatorChar.ToString(), string.Empty).Replace(@"?\", string.Empty).Replace(@"\\", string.Empty);
-			replicator.Add(volume, backupRoot.ApplyRelative(Path.FromRelativePath(relative)));
-			replicator.Replicate(false);
-			return bi.CataloguePath;
 		}
 
 		/// <summary>
@@ -130,9 +76,7 @@ namespace WelmeVio.Tests.Restore
 		[Fact]
 		public void FilesFoundInAFileCopyBackupArePickedAndRestoredToAnotherFolderAndInPlace()
 		{
-			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
-			destination.DestinationPath = m_target;
-			Path cataloguePath = BackUp(destination);
+Path cataloguePath = m_backup.BackUp(false);
 
 			Path[] found = Search(cataloguePath, "report*");
 			Assert.Equal(new[] { System.IO.Path.Combine(m_source, "report.txt") }, found.Select(p => p.LogicalPath));
@@ -169,26 +113,12 @@ namespace WelmeVio.Tests.Restore
 		/// </summary>
 		private Path ZipBackUp(LocalDirectoryForFile destination)
 		{
-			const string backupFile = BackupName + ".zip";
-			var info = new FileCatalogueBuilder.Instructions();
-			info.CatalogueName = BackupName;
-			info.CatalogueDirectory = Path.FromString(BasicPreferences.GetInstance().CataloguesPath) / (Path.Component)JobKey;
-			info.Medium = WelmeVio.FileCatalogue.FileCatalogue.MediumType.ZIP;
-			info.BackupFileName = new Path.Component(backupFile);
-			info.IsDestinationCatalogueIgnored = Maybe<bool>.Just(true);
-			info.DestinationContainer = Maybe<DestinationContainer>.Just(new DestinationContainer(destination, new List<ReplaceableVariable>()));
-			info.JobId = Maybe<string>.Just(JobKey);
-			info.Label = Maybe<string>.Just(BackupName);
-			info.JobName = Maybe<string>.Just("Documents");
-			info.ComputerName = Maybe<string>.Just(Environment.MachineName);
-			info.MachineName = Maybe<string>.Just(Environment.MachineName);
-			info.JobRunTime = Maybe<DateTime>.Just(DateTime.UtcNow);
+			const string backupFile = FileCopyStyleBackup.BackupName + ".zip";
+			var info = m_backup.Instructions(WelmeVio.FileCatalogue.FileCatalogue.MediumType.ZIP, backupFile, destination);
 			info.HasNtfsStreams = true;
-			info.SelectedPaths = Maybe<IEnumerable<Path>>.Just(new[] { Path.FromString(m_source) });
-			info.ExecutionKey = "restoreexecution";
 
-			var zip = new WelmeVio.Zip.Zip(2, BackupName);
-			using (var stream = new FileStream(System.IO.Path.Combine(m_target, backupFile), FileMode.Create, FileAccess.Write))
+			var zip = new WelmeVio.Zip.Zip(2, FileCopyStyleBackup.BackupName);
+			using (var stream = new FileStream(System.IO.Path.Combine(m_backup.Target, backupFile), FileMode.Create, FileAccess.Write))
 			using (var catalogue = new FileCatalogueBuilderForZip(info))
 			{
 				zip.DestStream = stream;
@@ -211,7 +141,7 @@ namespace WelmeVio.Tests.Restore
 		public void FilesPickedInAZipBackupAreUnzippedToAnotherFolder()
 		{
 			var destination = new LocalDirectoryForFile(new EngineCapabilities(), new DummyEngine());
-			destination.DestinationPath = m_target;
+			destination.DestinationPath = m_backup.Target;
 			Path cataloguePath = ZipBackUp(destination);
 
 			Path[] found = Search(cataloguePath, "*plan*");
@@ -237,9 +167,7 @@ namespace WelmeVio.Tests.Restore
 		[Fact]
 		public void TheRestoreConsoleFindsAFileInTheKnownBackupsAndRestoresTheTickedRow()
 		{
-			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
-			destination.DestinationPath = m_target;
-			BackUp(destination);
+m_backup.BackUp(false);
 
 			// Started with the backup's execution key, as a backup's report opens it.
 			PrineRexRestore.MainFormController console = PrineRexRestore.MainFormController.Instance;
@@ -280,9 +208,7 @@ namespace WelmeVio.Tests.Restore
 		[Fact]
 		public void ARestoreIntoAFolderThatCannotBeMadeFails()
 		{
-			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
-			destination.DestinationPath = m_target;
-			Path cataloguePath = BackUp(destination);
+Path cataloguePath = m_backup.BackUp(false);
 
 			// Under a plain file no folder can be made (the tests run as root, who may write anywhere).
 			string file = System.IO.Path.Combine(m_root, "file");
@@ -339,9 +265,7 @@ namespace WelmeVio.Tests.Restore
 		[Fact]
 		public void ARecoveryTheWebApiStartsChecksTheFolderThenCopiesThePickedFiles()
 		{
-			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
-			destination.DestinationPath = m_target;
-			Path cataloguePath = BackUp(destination);
+Path cataloguePath = m_backup.BackUp(false);
 			string plan = System.IO.Path.Combine(m_source, "sub", "plan.txt");
 
 			string alternate = System.IO.Path.Combine(m_root, "recovered");

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.Text;
 using Funq;
 using Newtonsoft.Json.Linq;
@@ -70,18 +69,9 @@ namespace WelmeVio.Tests.WebServices
 		public WebServiceFixture()
 		{
 			BasicPreferences.DiagnosticsPath = DataPath;
-			Service = new LoopbackWebService(FreePort(), FreePort());
+			Service = new LoopbackWebService(LocalServerProcess.FreePort(), LocalServerProcess.FreePort());
 			Service.Start();
 			BaseUrl = string.Format("http://127.0.0.1:{0}", Service.InternalHttpPort);
-		}
-
-		static int FreePort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
 		}
 
 		public HttpResponseMessage Get(string path, string user = null, string password = null)

@@ -12,6 +12,7 @@ using MountToolUI.MountVHDFile;
 using MountToolUI.MountVHDFile.Controls;
 using WelmeVio.Windows.Forms.Popups;
 using Xunit;
+using static WelmeVio.Tests.MountToolUITests.PrivateFields;
 
 namespace WelmeVio.Tests.MountToolUITests
 {
@@ -64,11 +65,6 @@ namespace WelmeVio.Tests.MountToolUITests
 		private static string Texts(Control control)
 		{
 			return control.Text + " " + string.Join(" ", control.Controls.Cast<Control>().Select(Texts));
-		}
-
-		private static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
 		/// <summary>

@@ -7,52 +7,46 @@ using MountToolLib;
 using MountToolUI.SelectSinglePartition;
 using WelmeVio.IO;
 using Xunit;
+using static WelmeVio.Tests.MountToolUITests.PrivateFields;
 
 namespace WelmeVio.Tests.MountToolUITests
 {
 	public class SelectSinglePartitionTests
 	{
+		/// <summary>A mountable the picker only looks at: mounting and checking it do nothing.</summary>
+		abstract class Mountable : IMountable
+		{
+			public abstract bool IsMounted { get; }
+			public abstract string SourcePath { get; }
+			public string OriginalSourceString { get { return SourcePath; } }
+			public string ExposedPath { get; set; }
+			public string WorkingDirectory { get; set; }
+			public ActionOnMountStatusMismatch ActionOnMountStatusMismatch { get; set; }
+			public void Mount(bool readOnly, bool allowNoPartitions) { }
+			public void Unmount(bool force) { }
+			public void ClearIsMounted() { }
+			public bool DoesStatusReflectReality() { return true; }
+			public void EnsureStatusReflectsReality() { }
+		}
+
 		/// <summary>A partition of the attached disk, as the mount tool lists them.</summary>
-		class Partition : IMountablePartition
+		class Partition : Mountable, IMountablePartition
 		{
 			public uint PartitionIndex { get; set; }
 			public ulong Size { get; set; }
 			public string VolumeName { get; set; }
-			public bool IsMounted { get { return false; } }
-			public string SourcePath { get { return @"\\?\Volume{" + PartitionIndex + @"}\"; } }
-			public string OriginalSourceString { get { return SourcePath; } }
-			public string ExposedPath { get; set; }
-			public string WorkingDirectory { get; set; }
-			public ActionOnMountStatusMismatch ActionOnMountStatusMismatch { get; set; }
-			public void Mount(bool readOnly, bool allowNoPartitions) { }
-			public void Unmount(bool force) { }
-			public void ClearIsMounted() { }
-			public bool DoesStatusReflectReality() { return true; }
-			public void EnsureStatusReflectsReality() { }
+			public override bool IsMounted { get { return false; } }
+			public override string SourcePath { get { return @"\\?\Volume{" + PartitionIndex + @"}\"; } }
 		}
 
 		/// <summary>An attached disk whose volumes appear one after another.</summary>
-		class Disk : IVHDMountable
+		class Disk : Mountable, IVHDMountable
 		{
 			public readonly List<IMountablePartition> Volumes = new List<IMountablePartition>();
 			public uint VHDPartitions { get; set; }
 			public IMountablePartition[] GetMountableVolumes() { return Volumes.ToArray(); }
-			public bool IsMounted { get { return true; } }
-			public string SourcePath { get { return "disk.vhd"; } }
-			public string OriginalSourceString { get { return SourcePath; } }
-			public string ExposedPath { get; set; }
-			public string WorkingDirectory { get; set; }
-			public ActionOnMountStatusMismatch ActionOnMountStatusMismatch { get; set; }
-			public void Mount(bool readOnly, bool allowNoPartitions) { }
-			public void Unmount(bool force) { }
-			public void ClearIsMounted() { }
-			public bool DoesStatusReflectReality() { return true; }
-			public void EnsureStatusReflectsReality() { }
-		}
-
-		private static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+			public override bool IsMounted { get { return true; } }
+			public override string SourcePath { get { return "disk.vhd"; } }
 		}
 
 		/// <summary>

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using MountToolLib;
 using MountToolUI.MountImageWizard.Controls.WizardSteps.ChooseSnapshotStep;
 using MountToolUI.MountImageWizard.Controls.WizardSteps.MountDriveStep;
 using Xunit;
+using static WelmeVio.Tests.MountToolUITests.PrivateFields;
 
 namespace WelmeVio.Tests.MountToolUITests
 {
@@ -28,11 +28,6 @@ namespace WelmeVio.Tests.MountToolUITests
 			}
 			public IBackupInformation[] AvailableGuests { get; set; }
 			public override string ToString() { return OriginalMachineName; }
-		}
-
-		private static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
 		/// <summary>
