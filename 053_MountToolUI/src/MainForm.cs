@@ -2,7 +2,11 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using WelmeVio.Globalization;
+using WelmeVio.Windows.Forms.Wizard;
 using MountToolLib;
+using MountToolUI.MountImageWizard;
+using MountToolUI.MountImageWizard.Controls.WizardSteps.ChooseSnapshotStep;
+using MountToolUI.MountImageWizard.Controls.WizardSteps.MountDriveStep;
 using MountToolUI.MountedDrive;
 using MountToolUI.MountVHDFile;
 using MountToolUI.MountVHDFile.Controls;
@@ -12,7 +16,8 @@ namespace MountToolUI
 	/// <summary>
 	/// The mount tool's window: what the mount tool has mounted (source and where it is exposed),
 	/// kept up to date as mounts change, with the selected one unmounted on request; above it the
-	/// page of its mount type (a VHD file to mount for SingleVHD).
+	/// page of its mount type (a VHD file to mount for SingleVHD, the image-backup wizard for the
+	/// others).
 	/// </summary>
 	public class MainForm : Form
 	{
@@ -55,6 +60,18 @@ namespace MountToolUI
 				MountVHDFileControl mountVHDFileControl = new MountVHDFileControl { Dock = DockStyle.Top };
 				mountVHDFileControl.SetMountVHDFileController(new MountVHDFileController(controller));
 				Controls.Add(mountVHDFileControl);
+			}
+			else
+			{
+				// ImageBackup and HyperVImage: the wizard that finds the backups, takes a snapshot
+				// and mounts its drives
+				ClientSize = new Size(900, 760);
+				MountImageWizardController wizardController = new MountImageWizardController(controller);
+				WizardControl wizard = new WizardControl { Dock = DockStyle.Top, Height = 520 };
+				wizard.AddStep(new Step1ChooseSnapshot { Controller = wizardController });
+				wizard.AddStep(new Step2MountDrives { Controller = wizardController });
+				Controls.Add(wizard);
+				wizard.Ready();
 			}
 
 			mountList.SelectedIndexChanged += delegate { unmountButton.Enabled = mountList.SelectedItems.Count == 1; };

@@ -8,6 +8,7 @@ using WelmeVio.Traverser;
 
 using MountToolLib;
 using MountToolLib.Information;
+using MountToolUI.MountedDrive;
 
 
 namespace MountToolUI.MountImageWizard

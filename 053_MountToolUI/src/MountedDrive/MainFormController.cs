@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using WelmeVio.BA.DiscoverBackup;
 using WelmeVio.Globalization;
 using WelmeVio.IO;
 using WelmeVio.Logging;
@@ -31,6 +32,7 @@ namespace MountToolUI.MountedDrive
 
 		private readonly MountToolService mountTool = MountToolConfiguration.Instance;
 		private readonly MountType mountType;
+		private readonly List<KnownBackups> knownBackups = new List<KnownBackups>();
 
 		public event EventHandler<DriveLettersAvailableChangedEventArgs> DriveLettersAvailableChanged;
 
@@ -81,6 +83,63 @@ namespace MountToolUI.MountedDrive
 				ErrorPopup.Show(lsMountFailedTitle, string.Format(lsMountFailedFormat, path, driveLetter, e.Message), false, false, owner);
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Mounts each drive on the letter set on it, one after the other; a failure is logged and
+		/// shown over owner, stops the rest and gives false.
+		/// </summary>
+		public bool MountDrives(IWin32Window owner, params IMountableDrive[] mountableDrives)
+		{
+			foreach (IMountableDrive drive in mountableDrives)
+			{
+				try
+				{
+					this.mountTool.Mount(drive, false, false);
+				}
+				catch (Exception e)
+				{
+					EventLog.LogError(ErrorLevel.High, "MountToolUI", "402", drive.SourcePath, e);
+					ErrorPopup.Show(lsMountFailedTitle, string.Format(lsMountFailedFormat, drive.SourcePath, drive.ExposedPath, e.Message), false, false, owner);
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// The drives holding Windows image backups (a WindowsImageBackup folder at their root);
+		/// removable drives only when asked.
+		/// </summary>
+		public List<DriveLetter> GetDrivesWithSnapshots(bool searchRemovableMedia)
+		{
+			List<DriveLetter> drives = new List<DriveLetter>();
+			foreach (System.IO.DriveInfo drive in System.IO.DriveInfo.GetDrives())
+			{
+				if (drive.Name.Length < 2 || drive.Name[1] != ':' || !char.IsLetter(drive.Name[0]))
+					continue;
+				if (drive.DriveType == System.IO.DriveType.Removable && !searchRemovableMedia)
+					continue;
+				if (System.IO.Directory.Exists(System.IO.Path.Combine(drive.Name, "WindowsImageBackup")))
+					drives.Add(new DriveLetter(drive.Name[0]));
+			}
+			return drives;
+		}
+
+		/// <summary>
+		/// The backups known here besides those a search finds.
+		/// </summary>
+		public List<KnownBackups> KnownBackups
+		{
+			get { return this.knownBackups; }
+		}
+
+		/// <summary>
+		/// The execution keys of the known backups.
+		/// </summary>
+		public string[] GetExecutionKeys()
+		{
+			return this.knownBackups.SelectMany(known => known.Backups).Select(backup => backup.ExecutionKey).ToArray();
 		}
 
 		/// <summary>

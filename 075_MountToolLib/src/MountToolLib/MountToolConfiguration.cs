@@ -17,6 +17,24 @@ namespace MountToolLib
       get { lock (sync) return instance; }
     }
 
+    private static readonly Information.BackupSearch uiInstance = new Information.BackupSearch();
+
+    /// <summary>
+    /// The mount tool UI's search for the backups it can mount from.
+    /// </summary>
+    public static Information.BackupSearch UIInstance
+    {
+      get { return uiInstance; }
+    }
+
+    /// <summary>
+    /// Whether virtual disks can be merged (exported) here: Hyper-V's image management service.
+    /// </summary>
+    public static bool IsMergeSupported
+    {
+      get { return new Providers.Mountable.VHDMountable.MSAPI.MSAPI().IsVhdApiAvailable; }
+    }
+
     /// <summary>
     /// Makes newInstance the mount tool and hands back the one it replaces, to switch back to.
     /// </summary>

@@ -17,8 +17,6 @@ using MountToolLib.Mountables;
 using MountToolLib.Providers;
 using WelmeVio.Windows.Forms;
 using MountToolLib.Providers.VirtualAppDiskManager;
-using WelmeVio.Windows.Forms.Validation.Validate;
-using WelmeVio.PrineRex.Core.PrineRexVersion;
 using WelmeVio.Windows.Forms.Popups;
 
 namespace MountToolUI.MountImageWizard.Controls.WizardSteps.MountDriveStep
@@ -184,9 +182,10 @@ namespace MountToolUI.MountImageWizard.Controls.WizardSteps.MountDriveStep
 
         public override void WizardGotFocus(WizardAction action)
         {
-            // The selector is rebuilt only on a Normal entry. Other entries keep the existing
-            // selector and its choice, so a Normal entry must come first.
-            if (action == WizardAction.Normal)
+            // The selector is rebuilt on a Normal entry and on one from the step before (the
+            // host snapshot may have changed there). Other entries keep the existing selector
+            // and its choice.
+            if (action == WizardAction.Normal || action == WizardAction.Next)
             {
                 //Remove the current selector, if any
                 if (this.snapshotSelectionControl != null)
