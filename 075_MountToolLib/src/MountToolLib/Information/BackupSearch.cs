@@ -7,9 +7,10 @@ namespace MountToolLib.Information
 {
   /// <summary>
   /// The mount tool UI's search for the backups it can mount from: the Windows image backups kept
-  /// on a drive or in a folder (its WindowsImageBackup folder, one sub-folder a machine), newest
-  /// first, at most MaxRestorePoints of each machine (0: all). Every snapshot type lists them: the
-  /// Hyper-V guests inside a host's image backup are not read here.
+  /// on a drive or in a folder (its WindowsImageBackup folder, one sub-folder a machine), machine
+  /// by machine in name order, newest first, at most MaxRestorePoints of each machine (0: all).
+  /// Every snapshot type lists them: the Hyper-V guests inside a host's image backup are not read
+  /// here.
   /// </summary>
   public class BackupSearch
   {
@@ -39,7 +40,9 @@ namespace MountToolLib.Information
       if (!Directory.Exists(imageFolder))
         return backups;
 
-      foreach (string machineFolder in Directory.GetDirectories(imageFolder))
+      string[] machineFolders = Directory.GetDirectories(imageFolder);
+      Array.Sort(machineFolders, StringComparer.OrdinalIgnoreCase);
+      foreach (string machineFolder in machineFolders)
       {
         List<IBackupInformation> machineBackups = new List<IBackupInformation>();
         foreach (string backupFolder in Directory.GetDirectories(machineFolder))
