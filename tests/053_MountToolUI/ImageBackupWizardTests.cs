@@ -110,7 +110,7 @@ namespace WelmeVio.Tests.MountToolUITests
 			Assert.Matches("^[A-Z]:$", letter);
 			string popupText = Assert.Single(popups);
 			Assert.Contains("Mount failed", popupText);
-			Assert.Contains(image, popupText);
+			Assert.Contains(image + " could not be mounted as " + letter, popupText);
 			Assert.Empty(MountToolConfiguration.Instance.CurrentMountList);
 		}
 

@@ -100,7 +100,8 @@ namespace MountToolUI.MountedDrive
 				catch (Exception e)
 				{
 					EventLog.LogError(ErrorLevel.High, "MountToolUI", "402", drive.SourcePath, e);
-					ErrorPopup.Show(lsMountFailedTitle, string.Format(lsMountFailedFormat, drive.SourcePath, drive.ExposedPath, e.Message), false, false, owner);
+					MountableDrive onLetter = drive as MountableDrive;
+					ErrorPopup.Show(lsMountFailedTitle, string.Format(lsMountFailedFormat, drive.SourcePath, onLetter == null ? null : onLetter.MountedDriveLetter, e.Message), false, false, owner);
 					return false;
 				}
 			}
