@@ -25,8 +25,10 @@ namespace WelmeVio.Tests.Ransomware
 	/// product's signing key is not in the tree, so the files are signed here with a key of the
 	/// test's own and only the signature check's key is the test's; the rest is the kernel's.
 	/// </summary>
+	[Collection("Settings directory")]
 	public class DetectorScanTests : IDisposable
 	{
+		private readonly string previousDataPath = BasicPreferences.DiagnosticsPath;
 		private readonly string root = Path.Combine(Path.GetTempPath(), "csg-detector-" + Path.GetRandomFileName());
 		private readonly IRansomwareDetector detector;
 
@@ -92,7 +94,7 @@ namespace WelmeVio.Tests.Ransomware
 
 		public void Dispose()
 		{
-			BasicPreferences.DiagnosticsPath = null;
+			BasicPreferences.DiagnosticsPath = previousDataPath;
 			Directory.Delete(root, true);
 		}
 

@@ -63,6 +63,7 @@ namespace WelmeVio.Tests.WebServices
 	public class WebServiceFixture : IDisposable
 	{
 		public readonly string DataPath = Path.Combine(Path.GetTempPath(), "welmevio-web-" + Guid.NewGuid().ToString("N"));
+		private readonly string previousDataPath = BasicPreferences.DiagnosticsPath;
 		public readonly LoopbackWebService Service;
 		public readonly string BaseUrl;
 
@@ -96,11 +97,13 @@ namespace WelmeVio.Tests.WebServices
 		public void Dispose()
 		{
 			Service.Stop();
+			BasicPreferences.DiagnosticsPath = previousDataPath;
 			if (Directory.Exists(DataPath))
 				Directory.Delete(DataPath, true);
 		}
 	}
 
+	[Collection("Settings directory")]
 	public class WebServiceTests : IClassFixture<WebServiceFixture>
 	{
 		readonly WebServiceFixture web;
