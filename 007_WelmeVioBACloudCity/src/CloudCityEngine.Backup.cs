@@ -70,7 +70,7 @@ namespace WelmeVio.BA.CloudCity
                 return new[]
                 {
                     typeof(AmazonS3Destination), typeof(AmazonS3CompatibleDestination), typeof(CustomizedS3CompatibleDestination),
-                    typeof(AzureBlobStorageDestination), typeof(WebDAVDestination), typeof(LocalDirectoryDestination),
+                    typeof(AzureBlobStorageDestination), typeof(WebDAVDestination), typeof(RackspaceCloudFilesDestination), typeof(LocalDirectoryDestination),
                 };
             }
         }

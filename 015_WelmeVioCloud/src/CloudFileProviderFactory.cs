@@ -27,6 +27,11 @@ public static class CloudFileProviderFactory
 		return new AmazonCloudFileProvider(awsAccessKeyId, awsSecretAccessKey, url, containerName, ignoreSslWarnings);
 	}
 
+	public static ICloudFileProviderAsync CreateRackspaceProviderAsync(string username, string apiKey)
+	{
+		return new RackspaceCloudFileProvider(username, apiKey);
+	}
+
 	public static ICloudFileProviderAsync CreateAzureProviderAsync(string accountName, string accountKey)
 	{
 		return new AzureCloudFileProvider(accountName, accountKey);

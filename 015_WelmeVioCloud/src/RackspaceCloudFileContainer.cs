@@ -254,7 +254,7 @@ namespace WelmeVio.Cloud
 				}
 		}
 
-		public async Task<IEnumerable<string>> ListObjectsByMarkerAsync(string prefix, CancellationToken cancellationToken, MarkerToken markerToken)
+		public async Task<IEnumerable<string>> ListObjectsByMarkerAsync(string prefix, CancellationToken cancellationToken, IListObjectsAsyncToken markerToken)
 		{
 			 return await ListObjectsAsync(prefix, cancellationToken);
 		}
@@ -269,6 +269,74 @@ namespace WelmeVio.Cloud
 		{
 			return Task.FromResult(true);
 		}
+
+		public async Task<Unit> GetObjectAsync(CloudObjectName objectName, Stream outputStream, CancellationToken cancellationToken)
+		{
+			await GetObjectAsync(objectName.Name, outputStream, cancellationToken);
+			return Unit.Instance;
+		}
+
+		public async Task<CloudObjectMetadata> CreateObjectAsync(string objectName, CreateObjectAsyncArgs objectArgs, CancellationToken cancellationToken)
+		{
+			var start = objectArgs.InputStream.CanSeek ? objectArgs.InputStream.Position : 0;
+			await CreateObjectAsync(objectName, objectArgs.InputStream, cancellationToken);
+			return new CloudObjectMetadata(objectArgs.InputStream.CanSeek ? objectArgs.InputStream.Length - start : 0);
+		}
+
+		public override async Task<CloudObjectMetadata> GetObjectMetadataAsync(CloudObjectName objectName, CancellationToken cancellationToken)
+		{
+			using (await semaphore.UseAsync(cancellationToken))
+				try
+				{
+					var metaData = await Task.Run(() => cfp.GetObjectMetaData(container: containerName, objectName: objectName.Name), cancellationToken);
+					return new CloudObjectMetadata(long.Parse(metaData["Content-Length"]));
+				}
+				catch (Exception ex)
+				{
+					throw WrapException(ex, string.Format("RackspaceCloudFileContainer.GetObjectMetadataAsync(containerName={0}, objectName={1})", containerName, objectName.Name),
+						CloudException.RethrowOperationCancellationIfCancelled(cancellationToken));
+				}
+		}
+
+		public async Task<Unit> DeleteObjectAsync(CloudObjectName objectName, IDeleteObjectAsyncToken token, CancellationToken cancellationToken)
+		{
+			await DeleteObjectAsync(objectName.Name, cancellationToken);
+			return Unit.Instance;
+		}
+
+		/// <summary>
+		/// One page per round, the last name of a page kept in token.Marker as the place to go on
+		/// from (null at the end); a single-batch token stops after one page.
+		/// </summary>
+		public async Task ListObjectsAsync(string prefix, CancellationToken cancellationToken, ListObjectsAsyncKind listKind, IListObjectsAsyncToken token)
+		{
+			using (await semaphore.UseAsync(cancellationToken))
+				try
+				{
+					do
+					{
+						var page = await Task.Run(() => cfp.ListObjects(container: containerName, prefix: prefix, marker: token.Marker as string).ToList(), cancellationToken);
+						foreach (var o in page)
+							token.Add(o.Name, new CloudObjectMetadata(o.Bytes));
+						token.Marker = page.Count == 0 ? null : page[page.Count - 1].Name;
+					} while (token.Marker != null && !token.IsSingleBatch);
+				}
+				catch (Exception ex)
+				{
+					throw WrapException(ex, string.Format("RackspaceCloudFileContainer.ListObjectsAsync(containerName={0}, prefix={1})", containerName, prefix),
+						CloudException.RethrowOperationCancellationIfCancelled(cancellationToken));
+				}
+		}
+
+		public Task DeleteContainerAsync(CancellationToken cancellationToken, IDeleteObjectsAsyncToken token)
+		{
+			return DeleteContainerAsync(cancellationToken);
+		}
+
+		/// <summary>
+		/// The container's objects go with it (DeleteContainer with deleteObjects).
+		/// </summary>
+		public override bool IsDeleteContainerAsyncSupportsNonEmptyContainer => true;
 
 		public ICloudSettings ProviderSpecificSettings { get { return new CloudSettings(); } }
 

@@ -205,6 +205,21 @@ namespace WelmeVio.Cloud
         });
     }
 
+    ICloudFileContainer ICloudFileProvider.GetContainer(string containerName)
+    {
+      return GetContainer(containerName).Match(() => throw new CloudException(string.Format("RackspaceCloudFileProvider.GetContainer({0}): not found", containerName), null, HttpStatusCode.NotFound), c => c);
+    }
+
+    async Task<ICloudFileContainerAsync> ICloudFileProviderAsync.GetContainerAsync(string containerName, CancellationToken cancellationToken)
+    {
+      return (await GetContainerAsync(containerName, cancellationToken)).Match(() => throw new CloudException(string.Format("RackspaceCloudFileProvider.GetContainerAsync({0}): not found", containerName), null, HttpStatusCode.NotFound), c => c);
+    }
+
+    async Task<IEnumerable<string>> ICloudFileProviderAsync.ListContainersAsync(CancellationToken cancellationToken)
+    {
+      return await ListContainersAsync(cancellationToken).ToList();
+    }
+
     internal static CloudException WrapException(Exception e, string message, ExceptionFilter exceptionFilter, bool logWrappedException = true)
     {
       HttpStatusCode? code = null;

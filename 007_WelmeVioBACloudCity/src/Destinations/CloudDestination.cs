@@ -38,6 +38,11 @@ namespace WelmeVio.BA.CloudCity.Destinations
         {
         }
 
+        public CloudDestination(CloudDestination other)
+            : base(other)
+        {
+        }
+
         public CloudLimiterSettings DefaultLimiterSettings
         {
             get { return defaultLimiterSettings; }

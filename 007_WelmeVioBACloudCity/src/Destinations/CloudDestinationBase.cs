@@ -119,6 +119,12 @@ namespace WelmeVio.BA.CloudCity.Destinations
             LocalizedSettings.Load(GetType());
         }
 
+        public CloudDestinationBase(CloudDestinationBase other)
+            : base(other)
+        {
+            LocalizedSettings.Load(GetType());
+        }
+
         #region BackupDestination reimplementations
 
         public override BackupDestinations.GenericMedium CreateTestGenericMedium()
