@@ -31,6 +31,9 @@ token = uuid.uuid4().hex
 containers = {}
 
 class Handler(BaseHTTPRequestHandler):
+    # Connections kept open, as a Swift proxy keeps them: the client reuses them.
+    protocol_version = 'HTTP/1.1'
+
     def log_message(self, *args):
         pass
 
