@@ -154,6 +154,14 @@ namespace WelmeVio.Tests.WebAPI
 				Assert.Equal(HttpStatusCode.OK, activities.StatusCode);
 				Assert.IsType<JArray>(JToken.Parse(Body(activities)));
 			}
+			using (var jobs = Send(HttpMethod.Get, "/api/v1/BackupJob", "TESTDOMAIN\\operator", "op secret"))
+			{
+				// The jobs list holds the job the console added, with its destination.
+				Assert.True(jobs.StatusCode == HttpStatusCode.OK, Body(jobs));
+				JObject job = (JObject)JArray.Parse(Body(jobs)).Single(j => (string)j["Id"] == key);
+				Assert.Equal("Nightly", (string)job["Name"]);
+				Assert.NotNull(job["BackupDestination"]["DestinationType"]);
+			}
 			using (var unknownJob = Send(HttpMethod.Get, "/api/v1/BackupActivity/MostRecentTopLevelForJob/nosuchjob", "TESTDOMAIN\\operator", "op secret"))
 			{
 				Assert.Equal(HttpStatusCode.NotFound, unknownJob.StatusCode);
@@ -183,15 +191,16 @@ namespace WelmeVio.Tests.WebAPI
 		}
 
 		/// <summary>
-		/// The CryptoSafeGuard job status the console sets reaches a subscriber of the notifications
-		/// connection.
+		/// The CryptoSafeGuard job status the console sets, and a job the console adds, reach a
+		/// subscriber of the notifications connection.
 		/// </summary>
 		[Fact]
-		public void AJobStatusChangeReachesTheNotificationsSubscriber()
+		public void AJobStatusChangeAndANewJobReachTheNotificationsSubscriber()
 		{
 			host.AddAccount("TESTDOMAIN", "operator", "op secret", true);
 			var received = new List<string>();
 			var statusChanged = new ManualResetEventSlim();
+			var jobCreated = new ManualResetEventSlim();
 			using (var connection = new Connection(Url("/api/v1/rt/Notifications")))
 			{
 				connection.Received += message =>
@@ -200,6 +209,8 @@ namespace WelmeVio.Tests.WebAPI
 						received.Add(message);
 					if (message.Contains("CryptoSafeGuardJobStatusChanged"))
 						statusChanged.Set();
+					if (message.Contains("\"JobCreated\""))
+						jobCreated.Set();
 				};
 				Assert.True(connection.Start(new LongPollingTransport()).Wait(TimeSpan.FromSeconds(30)));
 				Assert.Equal(ConnectionState.Connected, connection.State);
@@ -213,6 +224,14 @@ namespace WelmeVio.Tests.WebAPI
 					notification = JObject.Parse(received.First(m => m.Contains("CryptoSafeGuardJobStatusChanged")));
 				Assert.Equal("CryptoSafeGuardNotificationsSource", (string)notification["Source"]);
 				Assert.Equal(WelmeVio.Config.CryptoSafeGuardJobStatus.Blocked, notification["Payload"]["JobStatus"].ToObject<WelmeVio.Config.CryptoSafeGuardJobStatus>());
+
+				// A job the console adds reaches the subscriber as a created job.
+				string key = client.AddDailyJob("Nightly", new TimeSpan(22, 0, 0), false);
+				Assert.True(jobCreated.Wait(TimeSpan.FromSeconds(30)), string.Join("\n", received));
+				lock (received)
+					notification = JObject.Parse(received.First(m => m.Contains("\"JobCreated\"")));
+				Assert.Equal("JobNotificationsSource", (string)notification["Source"]);
+				Assert.Equal(key, (string)notification["Payload"].Single()["Id"]);
 			}
 		}
 	}

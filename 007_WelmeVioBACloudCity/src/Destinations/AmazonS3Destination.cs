@@ -45,6 +45,12 @@ namespace WelmeVio.BA.CloudCity.Destinations
         /// </summary>
         [Setting]
         string _awsRegion = "";        
+
+        public string AwsRegion
+        {
+            get { return _awsRegion; }
+            set { _awsRegion = value; }
+        }
          public AmazonS3Destination(EngineCapabilities capabilities)
             : base(capabilities)
         {

@@ -723,7 +723,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
             }
         }
 
-        protected string ContainerName
+        public string ContainerName
         {
             // Routed through the explicit interface property so that this and
             // ICloudDestinationBase.ContainerName share _containerName.

@@ -434,6 +434,19 @@ namespace WelmeVio.BA.BackupDestinations
             set { doNotSaveSettings = value; }
         }
 
+        /// <summary>
+        /// The key of the job a Web API request built this destination for (0 for none).
+        /// </summary>
+        [NonSetting]
+        [NonSerialized]
+        private int jobId;
+
+        public int JobId
+        {
+            get { return jobId; }
+            set { jobId = value; }
+        }
+
         public override void SaveSettings()
         {
             if (!doNotSaveSettings)

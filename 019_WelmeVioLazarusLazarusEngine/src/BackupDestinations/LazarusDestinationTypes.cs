@@ -57,6 +57,18 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
       [ObsoleteSetting]
       bool encryptCatalogueAtDestination = false;
 
+      /// <summary>
+      /// The encryption password a client of the Web API gave this destination, kept encrypted in its settings.
+      /// </summary>
+      [EncryptedHiddenSetting]
+      private string _encryptionPassword = string.Empty;
+
+      public string EncryptionPassword
+      {
+         get { return _encryptionPassword; }
+         set { _encryptionPassword = value; }
+      }
+
       public LocalDriveForLazarus(WelmeVio.BA.BackupEngines.EngineCapabilities engineCapabilities, WelmeVio.BA.BackupEngines.IHowExecuteOptions howToTestOptions) : base(engineCapabilities, howToTestOptions)
       {
       }
@@ -280,6 +292,18 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
 
         [ObsoleteSetting]
         bool encryptCatalogueAtDestination = false;
+
+        /// <summary>
+        /// The encryption password a client of the Web API gave this destination, kept encrypted in its settings.
+        /// </summary>
+        [EncryptedHiddenSetting]
+        private string _encryptionPassword = string.Empty;
+
+        public string EncryptionPassword
+        {
+            get { return _encryptionPassword; }
+            set { _encryptionPassword = value; }
+        }
 
         public NASForLazarus(WelmeVio.BA.BackupEngines.EngineCapabilities engineCapabilities, WelmeVio.BA.BackupEngines.IHowExecuteOptions howToTestOptions) : base(engineCapabilities, howToTestOptions)
         {

@@ -221,10 +221,10 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         private static void RegisterLazarusDestinationFactories()
         {
             // LocalDriveForLazarus, LocalDirectoryDestination and CryptoSafeGuardDestination are
-            // all registered under DestinationType.Unknown; they are told apart only by the
+            // all registered under DestinationType.LocalDirectory; they are told apart only by the
             // generic type and by each factory method's engine-type check.
-            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<LocalDriveForLazarus, BackupDestinationConstructionContext>(DestinationType.Unknown, LocalDriveForLazarusDestinationFactory);
-            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<NASForLazarus, BackupDestinationConstructionContext>(DestinationType.FixedNetworkDrive, NASForLazarusDestinationFactory);
+            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<LocalDriveForLazarus, BackupDestinationConstructionContext>(DestinationType.LocalDirectory, LocalDriveForLazarusDestinationFactory);
+            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<NASForLazarus, BackupDestinationConstructionContext>(DestinationType.NAS, NASForLazarusDestinationFactory);
         }
 
         private static LocalDriveForLazarus LocalDriveForLazarusDestinationFactory(BackupDestinationConstructionContext context)
@@ -251,10 +251,10 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 
         private static void RegisterCloudCityDestinationFactories()
         {
-            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<LocalDirectoryDestination, BackupDestinationConstructionContext>(DestinationType.Unknown, LocalDirectoryForCloudCityDestinationFactory);
-            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CloudCity.Destinations.AmazonS3Destination, BackupDestinationConstructionContext>(DestinationType.S3Cloud, AmazonS3DestinationForCloudCityDestinationFactory);
-            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CloudCity.Destinations.AzureBlobStorageDestination, BackupDestinationConstructionContext>(DestinationType.AzureBlobStorageCloud, AzureBlobStorageDestinationForCloudCityDestinationFactory);
-            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CloudCity.Destinations.WebDAVDestination, BackupDestinationConstructionContext>(DestinationType.WebDAVCloud, WebDAVDestinationForCloudCityDestinationFactory);
+            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<LocalDirectoryDestination, BackupDestinationConstructionContext>(DestinationType.LocalDirectory, LocalDirectoryForCloudCityDestinationFactory);
+            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CloudCity.Destinations.AmazonS3Destination, BackupDestinationConstructionContext>(DestinationType.Cloud_AWS, AmazonS3DestinationForCloudCityDestinationFactory);
+            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CloudCity.Destinations.AzureBlobStorageDestination, BackupDestinationConstructionContext>(DestinationType.Cloud_Azure, AzureBlobStorageDestinationForCloudCityDestinationFactory);
+            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CloudCity.Destinations.WebDAVDestination, BackupDestinationConstructionContext>(DestinationType.Cloud_WebDAV, WebDAVDestinationForCloudCityDestinationFactory);
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
 
         private static void RegisterCryptoSafeGuardDestinationFactories()
         {
-            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CryptoSafeGuardDestination, BackupDestinationConstructionContext>(DestinationType.Unknown, LocalDirectoryForCryptoSafeGuardDestinationFactory);
+            BackupDestinationFactory.Instance.RegisterBackupDestinationFactoryMethod<CryptoSafeGuardDestination, BackupDestinationConstructionContext>(DestinationType.LocalDirectory, LocalDirectoryForCryptoSafeGuardDestinationFactory);
         }
 
         private static CryptoSafeGuardDestination LocalDirectoryForCryptoSafeGuardDestinationFactory(BackupDestinationConstructionContext context)
@@ -341,12 +341,12 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         private string GetEncryptionPassword(EncryptedBackupDestination backupDestination, ResolutionContext resolutionContext)
         {
             // Same fallback as the NAS password: an empty encryption password is taken from the
-            // saved job, but only if that job's destination implements ISupportsBackupEncryption;
+            // saved job, but only if that job's destination implements ISupportsEncryption;
             // otherwise the result is null.
             if (!backupDestination.EncryptionPassword.IsNullOrEmpty())
                 return backupDestination.EncryptionPassword;
 
-            return (GetBackupJob(resolutionContext)?.Destination as ISupportsBackupEncryption)?.EncryptionPassword;
+            return (GetBackupJob(resolutionContext)?.Destination as ISupportsEncryption)?.EncryptionPassword;
         }
 
         private BackupJob GetBackupJob(ResolutionContext resolutionContext)
@@ -366,7 +366,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
             }
             catch (Exception ex)
             {
-                EventLog.LogError(ErrorLevel.Diagnostic, "BackupDestinationProfile", string.Empty, $"Error fetching job {jobId}", ex);
+                EventLog.LogError(ErrorLevel.DebugVerbose, "BackupDestinationProfile", string.Empty, $"Error fetching job {jobId}", ex);
                 return null;
             }
         }
