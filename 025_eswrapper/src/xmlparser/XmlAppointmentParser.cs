@@ -33,16 +33,5 @@ namespace eswrapper.xmlparser
             }
             return ParserError.OK;
         }
-
-        public override XmlNode GetXml(ItemType item)
-        {
-            XmlNode node = m_XmlDoc.CreateElement(m_parserTag);
-            XmlNode recurrence = m_recurrenceParser.GetXml(item);
-            if (recurrence != null)
-            {
-                node.AppendChild(recurrence);
-            }
-            return node;
-        }
     }
 }
