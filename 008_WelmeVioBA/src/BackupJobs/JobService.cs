@@ -5,6 +5,7 @@ namespace WelmeVio.BA.BackupJobs
 	using System.Linq;
 	using System.Runtime.Serialization;
 	using System.Text.RegularExpressions;
+	using System.Threading;
 	using WelmeVio.BA.BackupDestinations;
 	using WelmeVio.BA.BackupSchemes;
 	using WelmeVio.BA.CryptoSafeGuard;
@@ -136,7 +137,20 @@ namespace WelmeVio.BA.BackupJobs
 				}
 				if (listHandler != null)
 				{
-					listHandler(this, new ListChangedEventArgs<BackupJob>(changed, changeType));
+					// Its subscribers (the Web API's notifications) map the jobs through caches that ask this
+					// daemon, so they run beside the daemon's command thread, not on it.
+					ListChangedEventArgs<BackupJob> args = new ListChangedEventArgs<BackupJob>(changed, changeType);
+					ThreadPool.QueueUserWorkItem(delegate
+					{
+						try
+						{
+							listHandler(this, args);
+						}
+						catch (Exception e)
+						{
+							EventLog.LogError(ErrorLevel.NonCritical, "Job Server", new JobsLC().ErrorFiringOnJobsChanged, "Failed to fire the job list changed event", e);
+						}
+					});
 				}
 			}
 			catch (Exception e)
