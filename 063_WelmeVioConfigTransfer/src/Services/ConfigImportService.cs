@@ -56,9 +56,11 @@ namespace WelmeVio.ConfigTransfer.Services
         private void ClearImportedConfig()
         {
             var importableConfigType = typeof(IImportableConfig);
-            var importableConfigTypes = Assembly.GetExecutingAssembly()
-                .GetTypes()
-                .Where(type => importableConfigType.IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            Type[] types;
+            try { types = Assembly.GetExecutingAssembly().GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types; } // types naming an assembly this machine lacks come back null
+            var importableConfigTypes = types
+                .Where(type => type != null && importableConfigType.IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
                 .ToList();
             foreach (var configType in importableConfigTypes)
             {

@@ -1,3 +1,4 @@
+using WelmeVio.Config;
 using WelmeVio.ConfigTransfer.ErrorHandling;
 using WelmeVio.Logging;
 using WelmeVio.Web;
@@ -83,7 +84,7 @@ namespace WelmeVio.ConfigTransfer.Web
         {
             try
             {
-                var url = $"https://hooks.configtransfer.example/wfh/{route}";
+                var url = $"{ConfigHelper.GetProperty("", "ConfigTransfer.Url", "https://hooks.configtransfer.example/wfh")}/{route}";
                 var content = new StringContent(requestJson, Encoding.UTF8, "application/json");
                 var timeout = TimeSpan.FromSeconds(10);
                 // A new client is created and disposed for each call; the response is fully
