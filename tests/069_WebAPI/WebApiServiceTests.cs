@@ -34,7 +34,7 @@ namespace WelmeVio.Tests.WebAPI
 	/// beside it over IPC, and HTTP requests as the browser console sends them.
 	/// </summary>
 	[Collection("Settings directory")]
-	public class WebApiServiceTests : IDisposable
+	public partial class WebApiServiceTests : IDisposable
 	{
 		private readonly string dataPath = Path.Combine(Path.GetTempPath(), "welmevio-webapi-" + Guid.NewGuid().ToString("N"));
 		private readonly int port = LocalServerProcess.FreePort();

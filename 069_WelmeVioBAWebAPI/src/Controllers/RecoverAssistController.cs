@@ -15,7 +15,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
         /// Shared by all requests because Web API creates a controller per request; starts at 0 of
         /// 0 so progress can be polled before any build.
         /// </summary>
-        private static ProgressEventArgs currentProgressEventArgs = new ProgressEventArgs(0, 0, string.Empty, BuildTargetType.Folder, string.Empty);
+        private static ProgressEventArgs currentProgressEventArgs = new ProgressEventArgs(0, 0, string.Empty, BuildTargetType.None, string.Empty);
         private static RABuilder builder;
         private static RAOptions raOptions;
         private static RecoverAssistBuildOptions userOptions;
@@ -80,7 +80,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
             // build makes a new one.
             if (builder == null)
             {
-                builder = RecoverAssistHelper.GetRABuilder(new MSPProxyImpl(false));
+                builder = RecoverAssistHelper.GetRABuilder(MSPHelper.GetInfo());
                 builder.OnProgressEvent += delegate (object sender, ProgressEventArgs args)
                 {
                     // Progress never moves backwards: reports lower than the highest value seen
@@ -101,9 +101,9 @@ namespace WelmeVio.BA.WebAPI.Controllers
 
                 builder.OnCompleteEvent += delegate (object sender)
                 {
-                    ProgressEventArgs args = new ProgressEventArgs(100, 100, string.Empty, userOptions?.BuildTarget ?? BuildTargetType.Folder, userOptions?.TargetPath ?? string.Empty);
+                    ProgressEventArgs args = new ProgressEventArgs(100, 100, string.Empty, userOptions?.BuildTarget ?? BuildTargetType.None, userOptions?.TargetPath ?? string.Empty);
                     currentProgressEventArgs = args;
-                    NotificationHandler.Instance.OnRecoverAssistProgress(StatusEventArgs.StatusKindType.Done, args);
+                    NotificationHandler.Instance.OnRecoverAssistProgress(StatusEventArgs.StatusKindType.Complete, args);
                     Running = false;
                 };
 
@@ -111,7 +111,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 {
                     // On error the error code is placed in the Progress field with a total of 100,
                     // and the message is carried as the status text.
-                    ProgressEventArgs args = new ProgressEventArgs(error, 100, message, userOptions?.BuildTarget ?? BuildTargetType.Folder, userOptions?.TargetPath ?? string.Empty);
+                    ProgressEventArgs args = new ProgressEventArgs(error, 100, message, userOptions?.BuildTarget ?? BuildTargetType.None, userOptions?.TargetPath ?? string.Empty);
                     currentProgressEventArgs = args;
                     NotificationHandler.Instance.OnRecoverAssistProgress(StatusEventArgs.StatusKindType.Error, args);
                     Running = false;
@@ -136,7 +136,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
             {
                 InitialiseBuilderAndOptions(options);
                 if (raOptions == null || !raOptions.CheckOptions()) throw new RaException("Invalid options");
-                if (options.BuildTarget == BuildTargetType.ExistingDrive)
+                if (options.BuildTarget == BuildTargetType.USB)
                 {
                     if (!raOptions.CheckDrive()) throw new RaException($"Target '{options.TargetPath}' not suitable");
                 }
@@ -144,7 +144,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 // build.
                 OverallProgress = 0;
                 var result = (ExitCodes)builder?.StartHidden(raOptions);
-                if (result == ExitCodes.OK)
+                if (result == ExitCodes.EXIT_NO_ERROR)
                 {
                     // Set only once the builder reports it started; the complete and error events
                     // clear it.
@@ -169,7 +169,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
         {
             RAOptions raOptions = new RAOptions();
             raOptions.SetTargetPath(options.TargetPath);
-            raOptions.SetSourceType(BuildSourceType.ThisMachine);
+            raOptions.SetSourceType(BuildSourceType.Installed);
             // The source is the running machine, so its Windows folder is used; DoNotVerify skips
             // checking that the folder exists.
             raOptions.SetSourcePath(Environment.GetFolderPath(Environment.SpecialFolder.Windows, Environment.SpecialFolderOption.DoNotVerify));
