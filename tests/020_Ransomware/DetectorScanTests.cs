@@ -1,18 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
-using System.Xml;
 using System.Xml.Linq;
 using Ninject;
-using WelmeVio.BA.XmlSigning;
 using WelmeVio.DependencyInjection;
-using WelmeVio.Ransomware.Configuration;
-using WelmeVio.Ransomware.Cryptography;
 using WelmeVio.Ransomware.Detectors;
 using WelmeVio.Ransomware.Enums;
-using WelmeVio.Ransomware.Reflection;
 using WelmeVio.Ransomware.Whitelists;
 using WelmeVio.Preferences;
 using Xunit;
@@ -21,9 +15,8 @@ namespace WelmeVio.Tests.Ransomware
 {
 	/// <summary>
 	/// The CryptoDetector's scan as its Program runs it: the detector from the shared kernel, the
-	/// shipped playlist, rule definition and system whitelist read from the program's folder. The
-	/// product's signing key is not in the tree, so the files are signed here with a key of the
-	/// test's own and only the signature check's key is the test's; the rest is the kernel's.
+	/// shipped playlist, rule definition and system whitelist read from the program's folder
+	/// (<see cref="SignedDetectorProgram"/>).
 	/// </summary>
 	[Collection("Settings directory")]
 	public class DetectorScanTests : IDisposable
@@ -32,64 +25,9 @@ namespace WelmeVio.Tests.Ransomware
 		private readonly string root = Path.Combine(Path.GetTempPath(), "csg-detector-" + Path.GetRandomFileName());
 		private readonly IRansomwareDetector detector;
 
-		private class ProgramFolder : IAssemblyWrapper
-		{
-			private readonly AssemblyWrapper assemblyWrapper = new AssemblyWrapper();
-
-			public ProgramFolder(string baseDirectory)
-			{
-				BaseDirectory = baseDirectory;
-			}
-
-			public string BaseDirectory { get; }
-
-			public System.Reflection.Assembly GetExecutingAssembly()
-			{
-				return assemblyWrapper.GetExecutingAssembly();
-			}
-
-			public System.Reflection.Assembly GetEntryAssembly()
-			{
-				return assemblyWrapper.GetEntryAssembly();
-			}
-		}
-
-		private class TestKeyValidator : IXmlSignatureValidator
-		{
-			private readonly RSACryptoServiceProvider key;
-
-			public TestKeyValidator(RSACryptoServiceProvider key)
-			{
-				this.key = key;
-			}
-
-			public bool ValidateXmlSignature(XmlDocument document)
-			{
-				return new XmlFileSigner().CheckSignature(document, key);
-			}
-		}
-
 		public DetectorScanTests()
 		{
-			string programFolder = Path.Combine(root, "program");
-			string source = Path.Combine(Path.GetDirectoryName(typeof(DetectorScanTests).Assembly.Location), "..", "..", "..", "..", "020_WelmeVioRansomware");
-			var key = new RSACryptoServiceProvider(1024);
-			foreach (string file in Directory.GetFiles(source, "*.*", SearchOption.AllDirectories).Where(f => !f.Contains(Path.DirectorySeparatorChar + "src" + Path.DirectorySeparatorChar)))
-			{
-				string copy = Path.Combine(programFolder, file.Substring(source.Length + 1));
-				Directory.CreateDirectory(Path.GetDirectoryName(copy));
-				File.Copy(file, copy);
-				if (copy.EndsWith(".xml"))
-				{
-					new XmlFileSigner().SignXmlFile(copy, key);
-				}
-			}
-
-			IKernel kernel = NinjectKernel.Instance;
-			kernel.Rebind<IAssemblyWrapper>().ToMethod(c => new ProgramFolder(programFolder));
-			kernel.Rebind<IXmlSignatureValidator>().ToMethod(c => new TestKeyValidator(key));
-			kernel.Rebind<IConfigurationProvider>().To<ConfigurationProvider>().InSingletonScope();
-			detector = kernel.Get<IRansomwareDetector>();
+			detector = SignedDetectorProgram.Install(Path.Combine(root, "program"));
 		}
 
 		public void Dispose()

@@ -52,6 +52,7 @@ namespace WelmeVio.BA.Licensing.MOP {
 	public interface IMopManagerApi: IMopManager {
 		MopLicenseInfo Info();
 
+		MopResponse Register(int clientId, int siteId);
 		MopAddSiteResponse AddSite(int clientId, string siteName);
 		MopResponse Evaluate(string evaluationKey);
 		MopRenewTokenResponse Renew();

@@ -85,6 +85,7 @@ namespace WelmeVio.BA.Licensing.MOP
 		public MopAuthorizeResponse Authorize(string user, string pass) { return Refuse<MopAuthorizeResponse>("authorize"); }
 		public MopResponse Register(MopClient client, MopSite site, int licensingEdition) { return Refuse<MopResponse>("register"); }
 		public MopResponse DeRegister() { return Refuse<MopResponse>("deregister"); }
+		public MopResponse Register(int clientId, int siteId) { return Refuse<MopResponse>("register"); }
 		public MopLicenseInfo Info() { return Refuse<MopLicenseInfo>("info"); }
 		public MopAddSiteResponse AddSite(int clientId, string siteName) { return Refuse<MopAddSiteResponse>("add site"); }
 		public MopResponse Evaluate(string evaluationKey) { return Refuse<MopResponse>("evaluate"); }

@@ -30,7 +30,7 @@ namespace WelmeVio.BA.WebAPI.Helpers.CryptoSafeGuard
 
         /// <summary>
         /// Applying the whitelist before counting means whitelisted files lower the count and can
-        /// turn the rating to Unknown when no warnings remain.
+        /// turn the rating to NoThreat when no warnings remain.
         /// </summary>
         public CryptoSafeGuardInfectionSummary GetInfectionSummary(bool applyWhitelist)
         {
@@ -40,8 +40,8 @@ namespace WelmeVio.BA.WebAPI.Helpers.CryptoSafeGuard
             List<string> warningMessages = GetWarningMessages(result);
 
             // The overall rating is reported only when there is a suspicious file or a warning;
-            // with neither, the summary says Unknown even if the combined result rates otherwise.
-            ThreatRating threatRating = suspiciousFiles.Any() || warningMessages.Any() ? result.OverallThreatRating : ThreatRating.Unknown;
+            // with neither, the summary says NoThreat even if the combined result rates otherwise.
+            ThreatRating threatRating = suspiciousFiles.Any() || warningMessages.Any() ? result.OverallThreatRating : ThreatRating.NoThreat;
             return new CryptoSafeGuardInfectionSummary
                    {
                        NumberOfSuspiciousFiles = suspiciousFiles.Count,
