@@ -5,13 +5,17 @@ using Xunit;
 
 namespace WelmeVio.Tests.WebAPI
 {
-	public partial class WebApiServiceTests
+	/// <summary>
+	/// The RecoverAssist routes of the Web API the service starts.
+	/// </summary>
+	[Collection("Settings directory")]
+	public class RecoverAssistRouteTests : WebApiServiceTestBase
 	{
 		/// <summary>
-		/// The RecoverAssist routes of the service's Web API: before any build, nothing runs and the
-		/// progress is 0 of 0; a build request without options is refused; a build request stops where
-		/// the media builder's licence token is made, whose key (the pub.xml resource) this tree
-		/// does not hold, and nothing is left running.
+		/// Before any build, nothing runs and the progress is 0 of 0; a build request without
+		/// options is refused; a build request stops where the media builder's licence token is
+		/// made, whose key (the pub.xml resource) this tree does not hold, and nothing is left
+		/// running.
 		/// </summary>
 		[Fact]
 		public void ARecoverAssistBuildStopsAtItsLicenceKeyAndNothingRuns()
