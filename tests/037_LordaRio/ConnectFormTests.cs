@@ -91,7 +91,7 @@ namespace WelmeVio.Tests.LordaRioTests
 
 				form.ConnectToEs(ci);
 
-				Assert.Equal(new[] { "EnableDestinationTab", "EsConnected:backup@example.test" }, notified);
+				Assert.Equal(new[] { "EnableDestinationTab", "OnConnected:backup@example.test" }, notified);
 				Assert.Equal(new[] { "Destination server 127.0.0.1", "Destination mailbox backup@example.test", "Destination folder Inbox", "Destination folder Calendar" }, nodes);
 				Assert.Same(form, ci.ConnectForm);
 			}

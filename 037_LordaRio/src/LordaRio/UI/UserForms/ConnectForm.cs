@@ -358,7 +358,7 @@ namespace LordaRio.UI.UserForms
 					throw new Exception("Unable connect to server");
 				
 				ci.MenuItemText = r.MailboxNode.Name;
-				ci.MailboxNode = r.MailboxNode.Description.base_id;
+				ci.MainSourceNode = r.MailboxNode.Description.base_id;
 				ci.ServerNode = r.ServerNode.Description.base_id;
 
 				// This path closes with DialogResult.OK and returns before the static defaults and
@@ -410,7 +410,7 @@ namespace LordaRio.UI.UserForms
 
 				SavePassword = SavePasswordCheckBox.Checked;
 
-				mPublisher.Notify(UGCommand.EsConnected, ci);
+				mPublisher.Notify(UGCommand.OnConnected, ci);
 
 				// The static fields outlive this form. Only a successful normal connect sets them,
 				// and the next ConnectForm created with originalMailbox/host reads back the check

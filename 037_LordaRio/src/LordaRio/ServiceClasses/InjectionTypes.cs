@@ -1,0 +1,11 @@
+namespace LordaRio.ServiceClasses
+{
+    /// <summary>
+    /// The kinds of live server items are injected into.
+    /// </summary>
+    public enum InjectionTypes
+    {
+        Exchange,
+        Sql
+    }
+}
