@@ -7,6 +7,7 @@ namespace LordaRio.ServiceClasses {
 		Debug,
 		Info,
 		Warning,
-		Error
+		Error,
+		FileAndConsole
 	}
 }

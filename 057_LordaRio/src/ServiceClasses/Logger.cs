@@ -6,7 +6,7 @@ namespace LordaRio.ServiceClasses
 {
     /// <summary>
     /// The program's log: one line a message, with its time and level, in LordaRio.log in the log
-    /// folder.
+    /// folder; a FileAndConsole line goes to the console too.
     /// </summary>
     public static class Logger
     {
@@ -18,6 +18,10 @@ namespace LordaRio.ServiceClasses
         {
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}", DateTime.Now, type, text);
             Trace.WriteLine(line);
+            if (type == LogType.FileAndConsole)
+            {
+                Console.WriteLine(line);
+            }
             try
             {
                 lock (_lock)

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Text;
 using System.Text.RegularExpressions;
 using LordaRio.UI.Common;
@@ -59,6 +60,14 @@ namespace LordaRio.ServiceClasses
                 result = Regex.Replace(result, "<[^>]+>", string.Empty);
             }
             return result;
+        }
+
+        /// <summary>
+        /// The colour as HTML writes it, e.g. "#F0F0F0".
+        /// </summary>
+        public static string GetHexColor(Color color)
+        {
+            return string.Format("#{0:X2}{1:X2}{2:X2}", color.R, color.G, color.B);
         }
     }
 }

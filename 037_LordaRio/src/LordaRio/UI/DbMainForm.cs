@@ -8,16 +8,12 @@ using System.Xml;
 using AsyncClient.DataTypes.Full;
 using LordaRio.Resources;
 using LordaRio.ServiceClasses;
-using LordaRio.ServiceClasses.Utils;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using LordaRio.UI.Controls;
 
-using UiCommon;
 using UiCommon.src;
-using UiCommon.Helpers;
 
-using Action = LordaRio.ServiceClasses.Action;
 using UGStatusInfo = LordaRio.ServiceClasses.UGStatusInfo;
 using LordaRio.UI.Common;
 
@@ -875,5 +871,1392 @@ namespace LordaRio.UI
             DestinationTabControl.Invalidate();
             CheckSeparatorVisibility();
         }
+
+        private const string ClearTagString = "Clear";
+        private const int WM_KEYDOWN = 0x0100;
+        // The width the destination pane keeps while no live server is attached.
+        private const int ClosedDestinationWidth = 240;
+
+        private readonly UGController _controller;
+        private readonly UGProgressDialog _progressDialog;
+        private readonly UGHotKeys _hotKeys;
+        private readonly List<ToolStripItem> _disconnectItemsList = new List<ToolStripItem>();
+        private readonly Dictionary<string, string> _mailboxInfos = new Dictionary<string, string>();
+        private Control _focusedControlBeforeShowSearchForm;
+        private Control _focusedControlBeforeSplitterMove;
+        private int _splitPanelMouseX;
+
+        /// <summary>
+        /// The yes/no question last shown; it is closed with the window.
+        /// </summary>
+        public UGYesNoForm LastShownYesNoForm { get; set; }
+
+        /// <summary>
+        /// Where the browse/destination splitter stands in the window, which the service buttons
+        /// line up with.
+        /// </summary>
+        private int SplitDBsSplitterDistance
+        {
+            get { return splitMessages.Panel1.Padding.Left + splitDBs.SplitterDistance; }
+        }
+
+        public DbMainForm(UGController controller)
+        {
+            InitializeComponent();
+
+            _controller = controller;
+            _progressDialog = new UGProgressDialog(_controller, Icon);
+            _hotKeys = new UGHotKeys(mainMenu1);
+            _disconnectItemsList.Add(DisconnectAll);
+
+            InitializeStrings();
+
+            // The screens of the window take their commands from the controller.
+            foreach (IContainer container in new IContainer[] { workspaceMain, workspaceDestination, ugMessageControl1, serviceButtons1, demoBanner, ugStatusBar1 })
+            {
+                _controller.Register(container);
+            }
+            _controller.Notify(UGCommand.SetPublisher, _controller);
+        }
+
+        private void Log(LogType type, string text)
+        {
+            LordaRio.ServiceClasses.Logger.Log(type, string.Format("[DbMainForm]{0}", text));
+        }
+
+        private void InvokeIfRequired(MethodInvoker mi)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(mi);
+            }
+            else
+            {
+                mi();
+            }
+        }
+
+        /// <summary>
+        /// Each menu item's text is the resource App/Strings/MainForm/NAME (its name); an item
+        /// without one keeps the text of the layout.
+        /// </summary>
+        private void InitializeStrings()
+        {
+            string value;
+            if (ProductManager.ReadResource("App/Strings/MainForm/Caption", out value))
+            {
+                Text = value;
+            }
+            foreach (ToolStripMenuItem item in AllMenuItems(mainMenu1.Items))
+            {
+                if (ProductManager.ReadResource("App/Strings/MainForm/" + item.Name, out value))
+                {
+                    item.Text = value;
+                }
+            }
+        }
+
+        private static IEnumerable<ToolStripMenuItem> AllMenuItems(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                ToolStripMenuItem menuItem = item as ToolStripMenuItem;
+                if (menuItem == null)
+                {
+                    continue;
+                }
+                yield return menuItem;
+                foreach (ToolStripMenuItem child in AllMenuItems(menuItem.DropDownItems))
+                {
+                    yield return child;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The window answers no request: what the screens ask for (tree roots, nodes) their
+        /// workspaces hold.
+        /// </summary>
+        public object Request(UGCommand command, object obj, string toElement = "")
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Escape in the window cancels the operation under way.
+        /// </summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            if (m.Msg == WM_KEYDOWN && (Keys)(int)m.WParam == Keys.Escape && ContainsFocus && _controller.CurrentState != State.ST_NONE)
+            {
+                CancelCurrentOperation();
+                return true;
+            }
+            return false;
+        }
+
+        #region Notifications
+
+        private void SetSplitterInfoNotify(SplitterInfo splitterInfo)
+        {
+            if (splitterInfo == null)
+            {
+                return;
+            }
+            if (splitterInfo.DbSplitterDistance > 0 && UGController.IsDestinationOpened)
+            {
+                splitDBs.SplitterDistance = splitterInfo.DbSplitterDistance;
+            }
+            if (splitterInfo.MessagesSplitterDistance > 0)
+            {
+                splitMessages.SplitterDistance = splitterInfo.MessagesSplitterDistance;
+            }
+        }
+
+        /// <summary>
+        /// A database was opened: its name goes into the caption; it can be closed and reloaded.
+        /// </summary>
+        private void OpenFileNotify(string path)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                string caption;
+                if (!ProductManager.ReadResource("App/Strings/MainForm/Caption", out caption))
+                {
+                    caption = Text.Split(new[] { " - " }, StringSplitOptions.None)[0];
+                }
+                Text = caption + " - " + System.IO.Path.GetFileName(path);
+                mCloseFile.Enabled = true;
+                EnableFileReload(true);
+                standardSaveToES.Enabled = true;
+            }));
+        }
+
+        private void EnableFileReload(bool enable)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate { mReloadFile.Enabled = enable; }));
+        }
+
+        private void SetStatusNotify(UGStatusInfo info)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate { _progressDialog.SetStatus(info); }));
+        }
+
+        private void SetStatusExNotify(UGStatusInfoEx info)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate { _progressDialog.SetStatus(info); }));
+        }
+
+        /// <summary>
+        /// The progress dialog shows while an operation runs, unless the user turned it off.
+        /// </summary>
+        private void EnableProgressDialogNotify(bool enable)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                if (enable && mShowProgressDialog.Checked && Visible)
+                {
+                    if (!_progressDialog.Visible)
+                    {
+                        _progressDialog.Show(this);
+                    }
+                }
+                else if (_progressDialog.Visible)
+                {
+                    _progressDialog.Hide();
+                }
+            }));
+        }
+
+        /// <summary>
+        /// The database reader's reports: a database that opened can be browsed and saved; one
+        /// that failed or whose reader broke off can only be opened again.
+        /// </summary>
+        private void DspchNotifyGot(Notify notify)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                bool opened = notify.Code == AsyncClient.DataTypes.Enums.NotifyCode.EseSuccess;
+                mCloseFile.Enabled = opened;
+                mSaveFile.Enabled = opened;
+                if (!opened)
+                {
+                    Log(LogType.Error, "Database reader: " + notify.Code + " " + notify.Text);
+                    splitMessages.Panel2Collapsed = false;
+                }
+            }));
+        }
+
+        private void SaveAndFlushSettings()
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                UGSettings settings = _controller.Settings;
+                settings.ShowMailboxMismatchWarning = mShowMailboxMismatchWarning.Checked;
+                settings.ShowRemoveFolderWarning = mShowRemoveFolderWarning.Checked;
+                settings.ShowNotificationPanel = mShowNotificationPanel.Checked;
+                settings.ShowProgressDialog = mShowProgressDialog.Checked;
+                settings.ShowFilterPanel = mShowFilterPanel.Checked;
+                settings.TimeGmt = mTimeGmt.Checked;
+                settings.PstEncoding = PSTAnsi.Checked ? UGController.PstEncodings.Ansi : UGController.PstEncodings.Unicode;
+                settings.DeletedItemsMode = mShowOnlyDeleted.Checked ? 1 : mShowBoth.Checked ? 2 : 0;
+                settings.RestorePrefix = mRestorePrefixInjection.Checked ? 1 : mRestorePrefixPst.Checked ? 2 : mRestorePrefixBoth.Checked ? 3 : 0;
+                settings.DisableAutoUpdates = mDisableAutoUpdates.Checked;
+                settings.UpdateAutomatically = mUpdateAutomatically.Checked;
+                if (UGController.IsDestinationOpened)
+                {
+                    settings.DbSplitterDistance = splitDBs.SplitterDistance;
+                }
+                settings.MessagesSplitterDistance = splitMessages.SplitterDistance;
+            }));
+            try
+            {
+                _controller.Settings.Save();
+            }
+            catch (Exception e)
+            {
+                Log(LogType.Error, "SaveAndFlushSettings: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// The options as they were left; the controller and the reader follow them.
+        /// </summary>
+        private void LoadSettings()
+        {
+            UGSettings settings = _controller.Settings;
+            mShowMailboxMismatchWarning.Checked = settings.ShowMailboxMismatchWarning;
+            _controller.EsWrapper.SetIsThrowMailboxMismatchExceptionFlag(settings.ShowMailboxMismatchWarning);
+            mShowRemoveFolderWarning.Checked = settings.ShowRemoveFolderWarning;
+            mShowNotificationPanel.Checked = settings.ShowNotificationPanel;
+            splitMessages.Panel2Collapsed = !settings.ShowNotificationPanel;
+            mShowProgressDialog.Checked = settings.ShowProgressDialog;
+            _progressDialog.IsHidden = !settings.ShowProgressDialog;
+            mShowFilterPanel.Checked = settings.ShowFilterPanel;
+            CheckOne(settings.TimeGmt ? mTimeGmt : mTimeLocal, mTimeLocal, mTimeGmt);
+            _controller.EsWrapper.SetLocalTimeZone(!settings.TimeGmt);
+            _controller.Notify(UGCommand.PstEncodingChanged, settings.PstEncoding);
+            CheckOne(new[] { mShowOnlyNonDeleted, mShowOnlyDeleted, mShowBoth }[settings.DeletedItemsMode], mShowOnlyNonDeleted, mShowOnlyDeleted, mShowBoth);
+            CheckOne(new[] { mRestorePrefixNo, mRestorePrefixInjection, mRestorePrefixPst, mRestorePrefixBoth }[settings.RestorePrefix], mRestorePrefixNo, mRestorePrefixInjection, mRestorePrefixPst, mRestorePrefixBoth);
+            mDisableAutoUpdates.Checked = settings.DisableAutoUpdates;
+            mUpdateAutomatically.Checked = settings.UpdateAutomatically;
+            SetSplitterInfoNotify(new SplitterInfo { DbSplitterDistance = settings.DbSplitterDistance, MessagesSplitterDistance = settings.MessagesSplitterDistance });
+        }
+
+        /// <summary>
+        /// Checks the one item of a group of choices and unchecks the others.
+        /// </summary>
+        private static void CheckOne(ToolStripMenuItem selected, params ToolStripMenuItem[] group)
+        {
+            foreach (ToolStripMenuItem item in group)
+            {
+                item.Checked = item == selected;
+            }
+        }
+
+        /// <summary>
+        /// A search opens a tab of its own with a workspace showing what it finds.
+        /// </summary>
+        private void AddSearchTab(int id, FindQuery query)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                UGWorkspace workspace = new UGWorkspace();
+                workspace.ControlOwned = (ControlOwned)id;
+                workspace.SearchQuery = query;
+                workspace.Dock = DockStyle.Fill;
+                TabPage page = new TabPage(query.Query);
+                page.Tag = query.Query;
+                page.Controls.Add(workspace);
+                MainTabControl.TabPages.Add(page);
+
+                _controller.Register(workspace);
+                workspace.Notification(UGCommand.SetPublisher, _controller);
+
+                MainTabControl.SelectedTab = page;
+            }));
+        }
+
+        private void AddSqlSearchTab(object obj)
+        {
+            AddSearchTab(_controller.SqlController.NextSearchId(), (FindQuery)obj);
+        }
+
+        private void SelectTab(int num)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                if (num >= 0 && num < MainTabControl.TabPages.Count)
+                {
+                    MainTabControl.SelectedIndex = num;
+                }
+            }));
+        }
+
+        private UGWorkspace GetActivePageWorkspace()
+        {
+            TabPage page = MainTabControl.SelectedTab;
+            return page == null ? null : WorkspaceOf(page);
+        }
+
+        private static UGWorkspace WorkspaceOf(TabPage page)
+        {
+            foreach (Control control in page.Controls)
+            {
+                UGWorkspace workspace = control as UGWorkspace;
+                if (workspace != null)
+                {
+                    return workspace;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The tab page whose workspace has this id (ControlOwned): the browse page, the
+        /// destination or a search tab; null when none has.
+        /// </summary>
+        private TabPage GetTabPageByControlOwned(int id)
+        {
+            List<TabPage> pages = new List<TabPage>();
+            foreach (TabPage page in MainTabControl.TabPages)
+            {
+                pages.Add(page);
+            }
+            pages.Add(tabPageDestination);
+            foreach (TabPage page in pages)
+            {
+                UGWorkspace workspace = WorkspaceOf(page);
+                if (workspace != null && (int)workspace.ControlOwned == id)
+                {
+                    return page;
+                }
+            }
+            return null;
+        }
+
+        private UGWorkspace GetWorkspace(int id)
+        {
+            TabPage page = GetTabPageByControlOwned(id);
+            return page == null ? null : WorkspaceOf(page);
+        }
+
+        /// <summary>
+        /// A search tab shows its query and how many items it found, e.g. "from:anna (12)".
+        /// </summary>
+        private void SetSearchTabCaption(UGWorkspace workspace, int value)
+        {
+            TabPage page = workspace.Parent as TabPage;
+            if (page == null)
+            {
+                return;
+            }
+            InvokeIfRequired(new MethodInvoker(delegate { page.Text = string.Format("{0} ({1})", page.Tag, value); }));
+        }
+
+        /// <summary>
+        /// Opens the destination pane (a live server was attached): the reverse of
+        /// DisableDestinationTab, the splitter in the middle of the window.
+        /// </summary>
+        private void EnableDestinationTab()
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                openESSeparator.Available = true;
+                DestinationTabControl.DisplayDisabled = false;
+                tabPageDestination.BackColor = SystemColors.Window;
+                workspaceDestination.PreviewSplitter.BringToFront();
+                workspaceDestination.InfoPanel.SendToBack();
+                splitPanel.Invalidate();
+                splitDBs.SplitterDistance = _controller.Settings.DbSplitterDistance > 0 ? _controller.Settings.DbSplitterDistance : splitDBs.Width / 2;
+                serviceButtons1.Notification(UGCommand.SplitterMoving, SplitDBsSplitterDistance);
+                cbShowConnectionItemList.Visible = true;
+                cbShowConnectionItemList.Checked = true;
+                ChangeShowConnectionButtonLocation(0);
+                UGController.IsDestinationOpened = true;
+                saveToES.Enabled = mAllowConnections.Checked;
+                DestinationTabControl.Invalidate();
+                CheckSeparatorVisibility();
+            }));
+        }
+
+        /// <summary>
+        /// With no live server attached the destination offers its connect dialog; with one, it
+        /// shows its item list.
+        /// </summary>
+        private void ShowDestinationDialog()
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                if (!UGController.IsDestinationOpened)
+                {
+                    mAttachToEs_Click(this, EventArgs.Empty);
+                }
+                else
+                {
+                    cbShowConnectionItemList.Checked = true;
+                }
+            }));
+        }
+
+        /// <summary>
+        /// The list-button sits at the right end of the destination's tab strip, offset pixels
+        /// further left.
+        /// </summary>
+        private void ChangeShowConnectionButtonLocation(int offset)
+        {
+            cbShowConnectionItemList.Left = DestinationTabControl.Right - cbShowConnectionItemList.Width - offset;
+        }
+
+        /// <summary>
+        /// A live server was attached: it is kept (and saved for the recent connections), and the
+        /// New connection menu gets an item that disconnects it.
+        /// </summary>
+        private void OnConnectedNotify(ConnectInfo cinfo)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                _controller.AddConnection(cinfo, ConnectForm.SavePassword);
+
+                ToolStripMenuItemEx item = new ToolStripMenuItemEx();
+                item.Text = cinfo.MenuItemText ?? cinfo.Host;
+                item.Tag = cinfo;
+                item.Click += delegate { DisconnectConnection(cinfo); };
+                mNewConnection.DropDownItems.Insert(mNewConnection.DropDownItems.IndexOf(DisconnectAll), item);
+                _disconnectItemsList.Add(item);
+
+                LoadConnections();
+                SaveAndFlushSettings();
+            }));
+        }
+
+        /// <summary>
+        /// Disconnects a live server: its menu item goes, and with the last one the destination
+        /// pane closes.
+        /// </summary>
+        private void DisconnectConnection(ConnectInfo info)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                _controller.Disconnect(info);
+                foreach (ToolStripItem item in new List<ToolStripItem>(_disconnectItemsList))
+                {
+                    if (item.Tag == info)
+                    {
+                        _disconnectItemsList.Remove(item);
+                    }
+                }
+                RemoveConnectionMenuItem(info.MainSourceNode);
+                _controller.Notify(UGCommand.ClearCtrl, workspaceDestination.Name);
+                if (!UGController.IsDestinationOpened)
+                {
+                    DisableDestinationTab();
+                }
+                LoadConnections();
+            }));
+        }
+
+        /// <summary>
+        /// A saved connection in the recent list of its kind (Exchange or SQL Server), before the
+        /// list's separator.
+        /// </summary>
+        private void LoadConnectionInfo(ConnectInfo cinfo)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                ToolStripMenuItemEx menu = cinfo.InjectionType == InjectionTypes.Sql ? mRecentSql : mRecentEs;
+                ToolStripItem separator = cinfo.InjectionType == InjectionTypes.Sql ? mRecentSqlSeparator : mRecentEsSeparator;
+                ToolStripMenuItem item = CreateConnectionMenuItem(cinfo);
+                if (_controller.IsServerConnected(cinfo))
+                {
+                    DisableMenuItem(item);
+                }
+                menu.DropDownItems.Insert(menu.DropDownItems.IndexOf(separator), item);
+            }));
+        }
+
+        /// <summary>
+        /// A recent connection's item connects to it again; its Remove item forgets it.
+        /// </summary>
+        private ToolStripMenuItem CreateConnectionMenuItem(ConnectInfo info)
+        {
+            ToolStripMenuItemEx item = new ToolStripMenuItemEx();
+            item.Text = string.IsNullOrEmpty(info.MenuItemText) ? info.Host : info.MenuItemText;
+            item.Tag = info;
+            item.Click += delegate
+            {
+                if (item.DropDownItems.Count == 0 || !item.DropDown.Visible)
+                {
+                    _controller.Notify(UGCommand.ConnectToSavedConnection, info);
+                }
+            };
+
+            ToolStripMenuItemEx connect = new ToolStripMenuItemEx();
+            connect.Text = "Connect";
+            connect.Click += delegate { _controller.Notify(UGCommand.ConnectToSavedConnection, info); };
+            ToolStripMenuItemEx remove = new ToolStripMenuItemEx();
+            remove.Text = "Remove";
+            remove.Click += delegate { _controller.Notify(UGCommand.RemoveSavedConnection, info); };
+            item.DropDownItems.AddRange(new ToolStripItem[] { connect, remove });
+            return item;
+        }
+
+        /// <summary>
+        /// Takes the saved connections out of a recent list; removeSaved forgets them as well.
+        /// </summary>
+        private void ClearConnectionMenu(ToolStripMenuItem menu, bool removeSaved)
+        {
+            foreach (ToolStripItem item in new List<ToolStripItem>(AllItems(menu.DropDownItems)))
+            {
+                ConnectInfo info = item.Tag as ConnectInfo;
+                if (info == null)
+                {
+                    continue;
+                }
+                menu.DropDownItems.Remove(item);
+                if (removeSaved)
+                {
+                    _controller.RemoveSavedConnection(info);
+                }
+            }
+        }
+
+        private static IEnumerable<ToolStripItem> AllItems(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                yield return item;
+            }
+        }
+
+        /// <summary>
+        /// Fills the recent lists from the saved connections, the newest first.
+        /// </summary>
+        private void LoadConnections()
+        {
+            ClearConnectionMenu(mRecentEs, false);
+            ClearConnectionMenu(mRecentSql, false);
+            foreach (ConnectInfo info in _controller.Settings.Connections)
+            {
+                LoadConnectionInfo(info);
+            }
+            CheckSeparatorVisibility();
+        }
+
+        private bool HasSavedConnections(InjectionTypes type)
+        {
+            return _controller.Settings.Connections.Exists(c => c.InjectionType == type);
+        }
+
+        private void RemoveSavedConnections(ConnectInfo cinfo)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                _controller.RemoveSavedConnection(cinfo);
+                _controller.UpdateLiveServerMode();
+                SaveAndFlushSettings();
+            }));
+        }
+
+        /// <summary>
+        /// A separator shows only between items: a recent list's before its Clear item when it
+        /// has saved connections, the New connection menu's when a server is live.
+        /// </summary>
+        private void CheckSeparatorVisibility()
+        {
+            bool esSaved = HasSavedConnections(InjectionTypes.Exchange);
+            bool sqlSaved = HasSavedConnections(InjectionTypes.Sql);
+            mRecentEsSeparator.Available = esSaved;
+            mRecentEsClear.Available = esSaved;
+            mRecentSqlSeparator.Available = sqlSaved;
+            mRecentSqlClear.Available = sqlSaved;
+            mRecentConnectionsSeparator.Available = esSaved || sqlSaved;
+            mRecentConnectionsClear.Available = esSaved || sqlSaved;
+
+            bool live = false;
+            foreach (ToolStripItem item in mNewConnection.DropDownItems)
+            {
+                live |= item.Tag is ConnectInfo;
+            }
+            openESSeparator.Available = live;
+            DisconnectAll.Available = live;
+        }
+
+        /// <summary>
+        /// Connected to the original mailbox's server for the standard injection: it can start
+        /// when the open database has mailboxes.
+        /// </summary>
+        private void RequestMailboxes()
+        {
+            List<ulong> roots = _controller.Request(UGCommand.GetTreeRootIdList, null, ControlOwned.Main.ToString()) as List<ulong>;
+            InvokeIfRequired(new MethodInvoker(delegate { standardSaveToES.Enabled = roots != null && roots.Count > 0; }));
+        }
+
+        /// <summary>
+        /// What the server told about a mailbox; the standard injection offers the first one
+        /// known as the original mailbox.
+        /// </summary>
+        private void AddMailboxInfo(string mailbox, string xmlText)
+        {
+            lock (_mailboxInfos)
+            {
+                _mailboxInfos[mailbox] = xmlText;
+            }
+            Log(LogType.Info, "Mailbox info: " + mailbox + " " + eswrapper.ESWrapper.GetGuidFromXml(xmlText));
+        }
+
+        /// <summary>
+        /// The standard injection: items go back into their original mailbox, on the server
+        /// last used for it.
+        /// </summary>
+        private void ShowStandardInjectionForm()
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                string originalMailbox = string.Empty;
+                lock (_mailboxInfos)
+                {
+                    foreach (string mailbox in _mailboxInfos.Keys)
+                    {
+                        originalMailbox = mailbox;
+                        break;
+                    }
+                }
+                ConnectEsForm form = new ConnectEsForm(_controller, Icon, originalMailbox, _controller.StandartInjectionHost ?? string.Empty);
+                form.ShowDialog(this);
+            }));
+        }
+
+        /// <summary>
+        /// A help page: a link opens in the browser, a name of the product's help (App/Help/NAME)
+        /// its page.
+        /// </summary>
+        private void ShowHelp(string helpName)
+        {
+            string url = helpName;
+            string page;
+            if (!helpName.Contains("://") && ProductManager.ReadResource("App/Help/" + helpName, out page))
+            {
+                url = page;
+            }
+            OpenLink(url);
+        }
+
+        private void OpenLink(string url)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(url);
+            }
+            catch (Exception e)
+            {
+                Log(LogType.Error, "OpenLink " + url + ": " + e.Message);
+                _controller.Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.Error, url + ": " + e.Message, ""));
+            }
+        }
+
+        private void OpenResourceLink(string name)
+        {
+            string url;
+            if (ProductManager.ReadResource("App/Links/" + name, out url))
+            {
+                OpenLink(url);
+            }
+            else
+            {
+                Log(LogType.Warning, "No link App/Links/" + name);
+            }
+        }
+
+        /// <summary>
+        /// The Recent menu lists the recent database files, the one just opened checked; each
+        /// opens its file again.
+        /// </summary>
+        private void ReloadRecentFiles(string fileName)
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                menuRecent.DropDownItems.Clear();
+                foreach (string path in _controller.Settings.RecentFiles)
+                {
+                    string file = path;
+                    ToolStripMenuItemEx item = new ToolStripMenuItemEx();
+                    item.Text = file;
+                    item.Checked = string.Equals(file, fileName, StringComparison.OrdinalIgnoreCase);
+                    item.Click += delegate { _controller.OpenFile(file, false); };
+                    menuRecent.DropDownItems.Add(item);
+                }
+                if (menuRecent.DropDownItems.Count == 0)
+                {
+                    menuRecent.DropDownItems.Add(menuRecentEmpty);
+                }
+            }));
+        }
+
+        private void EnableMenuItems(List<ToolStripItem> items, bool enable)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                item.Enabled = enable;
+            }
+        }
+
+        /// <summary>
+        /// The product's edition hides what it doesn't offer: a menu item whose resource
+        /// Options/Menu/NAME is "false".
+        /// </summary>
+        private void SetMenuItemsByProduct()
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                string value;
+                foreach (ToolStripMenuItem item in AllMenuItems(mainMenu1.Items))
+                {
+                    if (ProductManager.ReadResource("Options/Menu/" + item.Name, out value) && value == "false")
+                    {
+                        item.Available = false;
+                    }
+                }
+            }));
+        }
+
+        /// <summary>
+        /// Stops what is under way: the processing lines go, the progress dialog closes and the
+        /// controller is idle again.
+        /// </summary>
+        private void CancelCurrentOperation()
+        {
+            if (_controller.CurrentState == State.ST_NONE)
+            {
+                return;
+            }
+            _controller.Notify(UGCommand.DeleteProcessing, string.Empty);
+            EnableProgressDialogNotify(false);
+            _controller.SetState(State.ST_NONE);
+        }
+
+        /// <summary>
+        /// The update form (a window of the updater) belongs to this window.
+        /// </summary>
+        private void SetUpdateFormOwner()
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                Form form = UpdateForm();
+                if (form != null)
+                {
+                    form.Owner = this;
+                }
+            }));
+        }
+
+        private void BringToFrontUpdateForm()
+        {
+            InvokeIfRequired(new MethodInvoker(delegate
+            {
+                Form form = UpdateForm();
+                if (form != null)
+                {
+                    form.BringToFront();
+                }
+            }));
+        }
+
+        private Form UpdateForm()
+        {
+            foreach (Form form in Application.OpenForms)
+            {
+                if (form != this && form.Name == "UpdateForm")
+                {
+                    return form;
+                }
+            }
+            return null;
+        }
+
+        #endregion
+
+        #region Event handlers
+
+        private void MainFrame_Load(object sender, EventArgs e)
+        {
+            Application.AddMessageFilter(this);
+            LoadSettings();
+            ReloadRecentFiles(null);
+            LoadConnections();
+            DisableDestinationTab();
+            mCloseFile.Enabled = false;
+            mReloadFile.Enabled = false;
+            mSaveFile.Enabled = false;
+            SetMenuItemsByProduct();
+            // No licence key can be entered here (the licensing library isn't in the tree): the
+            // program runs unregistered, with the demo banner.
+            demoBanner.Visible = true;
+        }
+
+        private void MainFrame_Shown(object sender, EventArgs e)
+        {
+            _controller.Notify(UGCommand.ControllerInitialized, null);
+        }
+
+        private void MainFrame_Activated(object sender, EventArgs e)
+        {
+            _controller.Notify(UGCommand.EnableHotkeys, true);
+        }
+
+        private void MainFrame_Deactivate(object sender, EventArgs e)
+        {
+            _controller.Notify(UGCommand.EnableHotkeys, false);
+        }
+
+        /// <summary>
+        /// While an operation runs the user confirms closing; the options are saved.
+        /// </summary>
+        private void MainFrame_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (_controller.CurrentState != State.ST_NONE && e.CloseReason == CloseReason.UserClosing
+                && MessageBox.Show(this, "An operation is under way. Close anyway?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+            {
+                e.Cancel = true;
+                return;
+            }
+            Application.RemoveMessageFilter(this);
+            SaveAndFlushSettings();
+            if (LastShownYesNoForm != null && !LastShownYesNoForm.IsDisposed)
+            {
+                LastShownYesNoForm.Close();
+            }
+            if (_controller.Client.IsConnected)
+            {
+                _controller.CloseFile(true);
+            }
+        }
+
+        /// <summary>
+        /// A closed destination pane keeps its width at the right; minimised, the progress dialog
+        /// hides.
+        /// </summary>
+        private void MainFrame_Resize(object sender, EventArgs e)
+        {
+            if (WindowState == FormWindowState.Minimized)
+            {
+                EnableProgressDialogNotify(false);
+                return;
+            }
+            if (!UGController.IsDestinationOpened && Size.Width - ClosedDestinationWidth > splitDBs.Panel1MinSize)
+            {
+                splitDBs.SplitterDistance = Size.Width - ClosedDestinationWidth;
+                serviceButtons1.Notification(UGCommand.SplitterMoving, SplitDBsSplitterDistance);
+            }
+        }
+
+        private void MainTab_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            UGWorkspace workspace = GetActivePageWorkspace();
+            if (workspace != null)
+            {
+                _controller.Notify(UGCommand.FocusTree, null, workspace.ControlOwned.ToString());
+            }
+        }
+
+        private void workspaceMain_SizeChanged(object sender, EventArgs e)
+        {
+            splitPanel.Invalidate();
+        }
+
+        private void splitDBs_SplitterMoving(object sender, SplitterCancelEventArgs e)
+        {
+            serviceButtons1.Notification(UGCommand.SplitterMoving, splitMessages.Panel1.Padding.Left + e.SplitX);
+        }
+
+        private void splitDBs_SplitterMoved(object sender, SplitterEventArgs e)
+        {
+            serviceButtons1.Notification(UGCommand.SplitterMoving, SplitDBsSplitterDistance);
+            ChangeShowConnectionButtonLocation(0);
+        }
+
+        private void splitDBs_SizeChanged(object sender, EventArgs e)
+        {
+            ChangeShowConnectionButtonLocation(0);
+        }
+
+        /// <summary>
+        /// The splitter itself takes no focus: entering it hands the focus to the browse tree.
+        /// </summary>
+        private void splitDBs_Enter(object sender, EventArgs e)
+        {
+            UGWorkspace workspace = GetActivePageWorkspace();
+            if (workspace != null && !workspace.TreeControl.IsSearchInTree)
+            {
+                workspace.TreeControl.NodeTree.Select();
+            }
+        }
+
+        /// <summary>
+        /// Dragging the splitter moves the focus to it; the control that had it gets it back on
+        /// release.
+        /// </summary>
+        private void splitDBs_MouseDown(object sender, MouseEventArgs e)
+        {
+            _focusedControlBeforeSplitterMove = UGController.FocusedControl(this);
+        }
+
+        private void splitDBs_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (_focusedControlBeforeSplitterMove != null && _focusedControlBeforeSplitterMove != splitDBs)
+            {
+                _focusedControlBeforeSplitterMove.Focus();
+            }
+            _focusedControlBeforeSplitterMove = null;
+        }
+
+        private void splitPanel_LocationChanged(object sender, EventArgs e)
+        {
+            ChangeShowConnectionButtonLocation(0);
+        }
+
+        /// <summary>
+        /// The strip between the panes shows a grip, three dots half way down.
+        /// </summary>
+        private void splitPanel_Paint(object sender, PaintEventArgs e)
+        {
+            int x = splitPanel.Width / 2 - 1;
+            int y = splitPanel.Height / 2 - 6;
+            for (int i = 0; i < 3; i++)
+            {
+                e.Graphics.FillRectangle(SystemBrushes.ControlDark, x, y + i * 5, 3, 3);
+            }
+        }
+
+        /// <summary>
+        /// A double click on the strip opens the destination (its connect dialog when none is
+        /// attached) or closes it.
+        /// </summary>
+        private void splitPanel_MouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            if (UGController.IsDestinationOpened && cbShowConnectionItemList.Checked)
+            {
+                cbShowConnectionItemList.Checked = false;
+            }
+            else
+            {
+                ShowDestinationDialog();
+            }
+        }
+
+        private void splitPanel_MouseDown(object sender, MouseEventArgs e)
+        {
+            _splitPanelMouseX = e.X;
+        }
+
+        /// <summary>
+        /// Dragging the strip moves the splitter, while the destination is open.
+        /// </summary>
+        private void splitPanel_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left || !UGController.IsDestinationOpened)
+            {
+                return;
+            }
+            int distance = splitDBs.SplitterDistance + e.X - _splitPanelMouseX;
+            if (distance > splitDBs.Panel1MinSize && distance < splitDBs.Width - splitDBs.Panel2MinSize)
+            {
+                splitDBs.SplitterDistance = distance;
+                serviceButtons1.Notification(UGCommand.SplitterMoving, SplitDBsSplitterDistance);
+            }
+        }
+
+        /// <summary>
+        /// The destination's item list shows beside its tree while the button is down.
+        /// </summary>
+        private void cbShowConnectionItemList_CheckedChanged(object sender, EventArgs e)
+        {
+            workspaceDestination.TreeSplitter.Panel2Collapsed = !cbShowConnectionItemList.Checked;
+        }
+
+        /// <summary>
+        /// Opens an Exchange database file (.edb) for browsing.
+        /// </summary>
+        private void mOpenFile_Click(object sender, EventArgs e)
+        {
+            OpenFile.Filter = "Exchange databases (*.edb)|*.edb|All files (*.*)|*.*";
+            OpenFile.CheckFileExists = true;
+            if (OpenFile.ShowDialog(this) == DialogResult.OK)
+            {
+                _controller.OpenFile(OpenFile.FileName, false);
+            }
+        }
+
+        private void mReloadFile_Click(object sender, EventArgs e)
+        {
+            if (!string.IsNullOrEmpty(_controller.FileName))
+            {
+                _controller.OpenFile(_controller.FileName, false);
+            }
+        }
+
+        /// <summary>
+        /// Opens the database again with its transaction logs replayed.
+        /// </summary>
+        private void mReopenDatabaseLogs_Click(object sender, EventArgs e)
+        {
+            if (!string.IsNullOrEmpty(_controller.FileName))
+            {
+                _controller.OpenFile(_controller.FileName, true);
+            }
+        }
+
+        private void mCloseFile_Click(object sender, EventArgs e)
+        {
+            _controller.CloseFile(true);
+            mCloseFile.Enabled = false;
+            mSaveFile.Enabled = false;
+            EnableFileReload(false);
+            standardSaveToES.Enabled = false;
+            InitializeStrings();
+        }
+
+        private void mAttachToEs_Click(object sender, EventArgs e)
+        {
+            ConnectEsForm form = new ConnectEsForm(_controller, Icon, string.Empty);
+            form.ShowDialog(this);
+        }
+
+        private void mAttachToO365_Click(object sender, EventArgs e)
+        {
+            ConnectO365Form form = new ConnectO365Form(_controller, Icon);
+            form.ShowDialog(this);
+        }
+
+        private void mAttachToSqlServer_Click(object sender, EventArgs e)
+        {
+            ConnectSqlForm form = new ConnectSqlForm(_controller);
+            form.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// Clears the saved connections of the list the Clear item belongs to (both kinds from
+        /// the shared list while both are offered).
+        /// </summary>
+        private void mRecentConnectionsClear_Click(object sender, EventArgs e)
+        {
+            LiveServerMode mode = _controller.LiveServerMode;
+            if (sender == mRecentEsClear || (sender != mRecentSqlClear && mode == LiveServerMode.Exchange))
+            {
+                _controller.Settings.Connections.RemoveAll(c => c.InjectionType == InjectionTypes.Exchange);
+            }
+            else if (sender == mRecentSqlClear || mode == LiveServerMode.Sql)
+            {
+                _controller.Settings.Connections.RemoveAll(c => c.InjectionType == InjectionTypes.Sql);
+            }
+            else
+            {
+                _controller.Settings.Connections.Clear();
+            }
+            _controller.UpdateLiveServerMode();
+            SaveAndFlushSettings();
+        }
+
+        private void DisconnectAll_Click(object sender, EventArgs e)
+        {
+            List<ConnectInfo> connections = new List<ConnectInfo>();
+            foreach (ToolStripItem item in mNewConnection.DropDownItems)
+            {
+                ConnectInfo info = item.Tag as ConnectInfo;
+                if (info != null)
+                {
+                    connections.Add(info);
+                }
+            }
+            foreach (ConnectInfo info in connections)
+            {
+                DisconnectConnection(info);
+            }
+        }
+
+        /// <summary>
+        /// Looks for Exchange databases under a folder; they are listed in the Recent menu.
+        /// </summary>
+        private void mSearchEDBs_Click(object sender, EventArgs e)
+        {
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                int found = 0;
+                Stack<string> folders = new Stack<string>();
+                folders.Push(dialog.SelectedPath);
+                while (folders.Count > 0)
+                {
+                    string folder = folders.Pop();
+                    try
+                    {
+                        foreach (string file in System.IO.Directory.GetFiles(folder, "*.edb"))
+                        {
+                            _controller.AddRecentFile(file);
+                            found++;
+                        }
+                        foreach (string sub in System.IO.Directory.GetDirectories(folder))
+                        {
+                            folders.Push(sub);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A folder that can't be read is passed over.
+                        Log(LogType.Warning, "Search for EDBs: " + folder + " " + ex.Message);
+                    }
+                }
+                _controller.Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.Notify, string.Format("{0} Exchange database(s) found under {1}; they are in File > Recent.", found, dialog.SelectedPath), ""));
+            }
+        }
+
+        /// <summary>
+        /// Saves the items selected in the active workspace.
+        /// </summary>
+        private void mSaveFile_Click(object sender, EventArgs e)
+        {
+            UGWorkspace workspace = GetActivePageWorkspace();
+            if (workspace != null)
+            {
+                _controller.Notify(UGCommand.SaveItems, null, workspace.ControlOwned.ToString());
+            }
+        }
+
+        private void standardSaveToES_Click(object sender, EventArgs e)
+        {
+            ShowStandardInjectionForm();
+        }
+
+        /// <summary>
+        /// The items selected in the active workspace go into the attached live server.
+        /// </summary>
+        private void saveToES_Click(object sender, EventArgs e)
+        {
+            _controller.Notify(UGCommand.SaveItems, null, ControlOwned.Destination.ToString());
+        }
+
+        private void mCancelOperation_Click(object sender, EventArgs e)
+        {
+            CancelCurrentOperation();
+        }
+
+        private void mOpenLogFolder_Click(object sender, EventArgs e)
+        {
+            System.IO.Directory.CreateDirectory(LordaRio.ServiceClasses.Logger.LogFolder);
+            OpenLink(LordaRio.ServiceClasses.Logger.LogFolder);
+        }
+
+        /// <summary>
+        /// Deletes the saved search indexes and the logs in the log folder, after the user
+        /// confirms; a file in use stays.
+        /// </summary>
+        private void mRemoveLogAndTempDatabase_Click(object sender, EventArgs e)
+        {
+            string folder = LordaRio.ServiceClasses.Logger.LogFolder;
+            if (!System.IO.Directory.Exists(folder)
+                || MessageBox.Show(this, "Delete the saved search indexes and logs in " + folder + "?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+            {
+                return;
+            }
+            foreach (string file in System.IO.Directory.GetFiles(folder))
+            {
+                try
+                {
+                    System.IO.File.Delete(file);
+                }
+                catch (Exception ex)
+                {
+                    Log(LogType.Warning, "Not deleted: " + file + " " + ex.Message);
+                }
+            }
+        }
+
+        private void mExit_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void mShowMailboxMismatchWarning_Click(object sender, EventArgs e)
+        {
+            mShowMailboxMismatchWarning.Checked = !mShowMailboxMismatchWarning.Checked;
+            _controller.EsWrapper.SetIsThrowMailboxMismatchExceptionFlag(mShowMailboxMismatchWarning.Checked);
+            SaveAndFlushSettings();
+        }
+
+        private void mShowRemoveFolderWarning_Click(object sender, EventArgs e)
+        {
+            mShowRemoveFolderWarning.Checked = !mShowRemoveFolderWarning.Checked;
+            SaveAndFlushSettings();
+        }
+
+        private void mShowNotificationPanel_Click(object sender, EventArgs e)
+        {
+            mShowNotificationPanel.Checked = !mShowNotificationPanel.Checked;
+            splitMessages.Panel2Collapsed = !mShowNotificationPanel.Checked;
+            SaveAndFlushSettings();
+        }
+
+        private void mShowProgressDialog_Click(object sender, EventArgs e)
+        {
+            mShowProgressDialog.Checked = !mShowProgressDialog.Checked;
+            _progressDialog.IsHidden = !mShowProgressDialog.Checked;
+            SaveAndFlushSettings();
+        }
+
+        /// <summary>
+        /// Export into live Exchange: selected items can be saved into the attached server.
+        /// </summary>
+        private void mAllowConnections_Click(object sender, EventArgs e)
+        {
+            mAllowConnections.Checked = !mAllowConnections.Checked;
+            saveToES.Enabled = mAllowConnections.Checked && UGController.IsDestinationOpened;
+        }
+
+        private void mShowFilterPanel_Click(object sender, EventArgs e)
+        {
+            mShowFilterPanel.Checked = !mShowFilterPanel.Checked;
+            SaveAndFlushSettings();
+        }
+
+        private void PSTUnicode_Click(object sender, EventArgs e)
+        {
+            _controller.Notify(UGCommand.PstEncodingChanged, UGController.PstEncodings.Unicode);
+            SaveAndFlushSettings();
+        }
+
+        private void PSTAnsi_Click(object sender, EventArgs e)
+        {
+            _controller.Notify(UGCommand.PstEncodingChanged, UGController.PstEncodings.Ansi);
+            SaveAndFlushSettings();
+        }
+
+        private void mShowOnlyNonDeleted_Click(object sender, EventArgs e)
+        {
+            CheckOne(mShowOnlyNonDeleted, mShowOnlyNonDeleted, mShowOnlyDeleted, mShowBoth);
+            SaveAndFlushSettings();
+        }
+
+        private void mShowOnlyDeleted_Click(object sender, EventArgs e)
+        {
+            CheckOne(mShowOnlyDeleted, mShowOnlyNonDeleted, mShowOnlyDeleted, mShowBoth);
+            SaveAndFlushSettings();
+        }
+
+        private void mShowBoth_Click(object sender, EventArgs e)
+        {
+            CheckOne(mShowBoth, mShowOnlyNonDeleted, mShowOnlyDeleted, mShowBoth);
+            SaveAndFlushSettings();
+        }
+
+        /// <summary>
+        /// Times of the browsed items are shown in local time or GMT.
+        /// </summary>
+        private void mTimeLocal_Click(object sender, EventArgs e)
+        {
+            CheckOne(mTimeLocal, mTimeLocal, mTimeGmt);
+            _controller.EsWrapper.SetLocalTimeZone(true);
+            SaveAndFlushSettings();
+        }
+
+        private void mTimeGmt_Click(object sender, EventArgs e)
+        {
+            CheckOne(mTimeGmt, mTimeLocal, mTimeGmt);
+            _controller.EsWrapper.SetLocalTimeZone(false);
+            SaveAndFlushSettings();
+        }
+
+        private void mRestorePrefixNo_Click(object sender, EventArgs e)
+        {
+            CheckOne(mRestorePrefixNo, mRestorePrefixNo, mRestorePrefixInjection, mRestorePrefixPst, mRestorePrefixBoth);
+            SaveAndFlushSettings();
+        }
+
+        private void mRestorePrefixInjection_Click(object sender, EventArgs e)
+        {
+            CheckOne(mRestorePrefixInjection, mRestorePrefixNo, mRestorePrefixInjection, mRestorePrefixPst, mRestorePrefixBoth);
+            SaveAndFlushSettings();
+        }
+
+        private void mRestorePrefixPst_Click(object sender, EventArgs e)
+        {
+            CheckOne(mRestorePrefixPst, mRestorePrefixNo, mRestorePrefixInjection, mRestorePrefixPst, mRestorePrefixBoth);
+            SaveAndFlushSettings();
+        }
+
+        private void mRestorePrefixBoth_Click(object sender, EventArgs e)
+        {
+            CheckOne(mRestorePrefixBoth, mRestorePrefixNo, mRestorePrefixInjection, mRestorePrefixPst, mRestorePrefixBoth);
+            SaveAndFlushSettings();
+        }
+
+        /// <summary>
+        /// Automatic updates off, or updates installed without asking: one excludes the other.
+        /// </summary>
+        private void mDisableAutoUpdates_Click(object sender, EventArgs e)
+        {
+            mDisableAutoUpdates.Checked = !mDisableAutoUpdates.Checked;
+            if (mDisableAutoUpdates.Checked)
+            {
+                mUpdateAutomatically.Checked = false;
+            }
+            SaveAndFlushSettings();
+        }
+
+        private void mUpdateAutomatically_Click(object sender, EventArgs e)
+        {
+            mUpdateAutomatically.Checked = !mUpdateAutomatically.Checked;
+            if (mUpdateAutomatically.Checked)
+            {
+                mDisableAutoUpdates.Checked = false;
+            }
+            SaveAndFlushSettings();
+        }
+
+        private void mCheckForUpdates_Click(object sender, EventArgs e)
+        {
+            OpenResourceLink("Update");
+        }
+
+        private void mHelpContents_Click(object sender, EventArgs e)
+        {
+            ShowHelp("StartPage");
+        }
+
+        private void mHelpOrder_Click(object sender, EventArgs e)
+        {
+            OpenResourceLink("Order");
+        }
+
+        private void mHelpSupport_Click(object sender, EventArgs e)
+        {
+            OpenResourceLink("Support");
+        }
+
+        private void mHelpWebsite_Click(object sender, EventArgs e)
+        {
+            OpenResourceLink("Website");
+        }
+
+        /// <summary>
+        /// The licence manager: no licence key can be had here, so it says the copy is
+        /// unregistered and offers the order page.
+        /// </summary>
+        private void mHelpLM_Click(object sender, EventArgs e)
+        {
+            if (MessageBox.Show(this, "This copy is not registered: no licence key is installed. Open the order page?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
+            {
+                OpenResourceLink("Order");
+            }
+        }
+
+        private void mHelpAbout_Click(object sender, EventArgs e)
+        {
+            MessageBox.Show(this, Text.Split(new[] { " - " }, StringSplitOptions.None)[0] + Environment.NewLine + "Version " + Application.ProductVersion, mHelpAbout.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        #endregion
     }
 }
