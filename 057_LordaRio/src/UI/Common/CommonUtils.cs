@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
@@ -23,6 +24,24 @@ namespace LordaRio.UI.Common
         {
             byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(encrypted), null, DataProtectionScope.CurrentUser);
             return Encoding.UTF8.GetString(data);
+        }
+
+        /// <summary>
+        /// The text of a resource embedded in this program's library, by its manifest name.
+        /// </summary>
+        public static string ReadEmbedded(string name)
+        {
+            using (Stream stream = typeof(CommonUtils).Assembly.GetManifestResourceStream(name))
+            {
+                if (stream == null)
+                {
+                    throw new ResourceNotExistsException("Embedded resource does not exist: " + name);
+                }
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
         }
 
         /// <summary>

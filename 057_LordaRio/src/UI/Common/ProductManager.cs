@@ -63,6 +63,28 @@ namespace LordaRio.UI.Common
         }
 
         /// <summary>
+        /// Whether the product lets a database that broke off be opened again from its messages
+        /// (Options/CanReloadFile is "true").
+        /// </summary>
+        public static bool CanReloadFile
+        {
+            get
+            {
+                string value;
+                bool canReload;
+                return ReadResource("Options/CanReloadFile", out value) && bool.TryParse(value, out canReload) && canReload;
+            }
+        }
+
+        /// <summary>
+        /// The support page the messages' "support" link opens (App/Urls/Support).
+        /// </summary>
+        public static string SupportUrl
+        {
+            get { return ReadResource("App/Urls/Support"); }
+        }
+
+        /// <summary>
         /// Throws ResourceNotExistsException when the element is missing.
         /// </summary>
         public static string ReadResource(string xmlPath)

@@ -23,7 +23,7 @@ namespace LordaRio.UI.UserControls
         private readonly List<NotificationMessage> _messages = new List<NotificationMessage>();
         private bool _showReopenTip = true;
 
-        private IContainer components;
+        private System.ComponentModel.IContainer components;
         private MainMessageControl _mainMessageControl;
         private ContextMenuStrip ctxMenuBrowser;
         private ToolStripMenuItem mCopy;
@@ -501,13 +501,13 @@ namespace LordaRio.UI.UserControls
 
         /// <summary>
         /// Renders the whole list again on each call. Normal systems write an HTML page built from
-        /// the embedded template; on Server Core a list of coloured entries is passed instead.
+        /// the embedded template; where no browser renders (Server Core, Mono) a list of coloured entries is passed instead.
         /// </summary>
         private void DrawMessages()
         {
             var invoker = new EmptyDel(() =>
             {
-                if (!CommonUtils.CheckServerCoreOs())
+                if (MainMessageControl.IsBrowserView)
                 {
                     // Don't remove, there is the dispose control exception
                     if (_mainMessageControl.Document == null)

@@ -1,0 +1,362 @@
+namespace LordaRio.UI.UserControls
+{
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Windows.Forms;
+
+    using AsyncClient.DataTypes.Enums;
+    using AsyncClient.DataTypes.Full;
+
+    using LordaRio.Resources;
+    using LordaRio.ServiceClasses;
+    using LordaRio.UI.Common;
+
+    /// <summary>
+    /// A workspace of the main window (the browsed database, the destination mailbox or a search
+    /// tab): the folder tree beside the item list, and the selected item's preview. The tree takes
+    /// the nodes the controller's NodeGot handlers hand to this workspace (their target is its
+    /// ControlOwned name). In the destination, a live mailbox, selecting a folder lists its
+    /// subfolders and items and selecting an item previews it, through the controller's EsWrapper.
+    /// While the workspace has nothing to show, InfoPanel covers it.
+    /// </summary>
+    public class UGWorkspace : UGContainer
+    {
+        private readonly SplitContainer _previewSplitter;
+        private readonly SplitContainer _treeSplitter;
+        private readonly UGTreeControl _treeControl;
+        private readonly UGListControl _listControl;
+        private readonly TabControl _previewTab;
+        private readonly Panel _infoPanel;
+        private readonly Label _infoLabel;
+        private readonly HashSet<TreeNode> _loadedNodes = new HashSet<TreeNode>();
+
+        public UGWorkspace()
+        {
+            _treeControl = new UGTreeControl { Dock = DockStyle.Fill, Name = "TreeControl" };
+            _listControl = new UGListControl { Dock = DockStyle.Fill, Name = "ListControl" };
+            _previewTab = new TabControl { Dock = DockStyle.Fill, Name = "PreviewTab" };
+
+            _treeSplitter = new SplitContainer { Dock = DockStyle.Fill, Name = "TreeSplitter" };
+            _treeSplitter.Panel1.Controls.Add(_treeControl);
+            _treeSplitter.Panel2.Controls.Add(_listControl);
+
+            _previewSplitter = new SplitContainer { Dock = DockStyle.Fill, Name = "PreviewSplitter", Orientation = Orientation.Horizontal };
+            _previewSplitter.Panel1.Controls.Add(_treeSplitter);
+            _previewSplitter.Panel2.Controls.Add(_previewTab);
+
+            _infoLabel = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Name = "InfoLabel" };
+            _infoPanel = new Panel { Dock = DockStyle.Fill, Name = "InfoPanel", BackColor = Colors.FormBackColor };
+            _infoPanel.Controls.Add(_infoLabel);
+
+            Controls.Add(_infoPanel);
+            Controls.Add(_previewSplitter);
+            _previewSplitter.BringToFront();
+
+            _treeControl.NodeTree.AfterSelect += NodeTreeOnAfterSelect;
+            _listControl.ItemList.SelectedIndexChanged += ItemListOnSelectedIndexChanged;
+
+            ContainerName = "UGWorkspace";
+            TotalItemsCount = -1;
+            ControlFiller();
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public UGTreeControl TreeControl
+        {
+            get { return _treeControl; }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public UGListControl ListControl
+        {
+            get { return _listControl; }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public TabControl PreviewTab
+        {
+            get { return _previewTab; }
+        }
+
+        /// <summary>
+        /// Covers the workspace while it has nothing to show; InfoText is its text.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public Panel InfoPanel
+        {
+            get { return _infoPanel; }
+        }
+
+        public string InfoText
+        {
+            get { return _infoLabel.Text; }
+            set { _infoLabel.Text = value; }
+        }
+
+        /// <summary>
+        /// Splits the folders and items (Panel1) from the preview (Panel2).
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public SplitContainer PreviewSplitter
+        {
+            get { return _previewSplitter; }
+        }
+
+        /// <summary>
+        /// Splits the folder tree (Panel1) from the item list (Panel2).
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public SplitContainer TreeSplitter
+        {
+            get { return _treeSplitter; }
+        }
+
+        /// <summary>
+        /// The search this workspace's page shows (null for a browse page).
+        /// </summary>
+        public FindQuery SearchQuery { get; set; }
+
+        /// <summary>
+        /// How many items the selected folder holds; -1 until a folder is listed.
+        /// </summary>
+        public int TotalItemsCount { get; set; }
+
+        /// <summary>
+        /// How many of them the list shows.
+        /// </summary>
+        public int ViewedItemsCount { get; set; }
+
+        /// <summary>
+        /// SetPublisher also hands the controller to the tree and the list, and makes the tree take
+        /// the nodes the controller's handlers hand to this workspace. SelectNode selects a
+        /// connected mailbox in the destination's tree.
+        /// </summary>
+        public override void Notification(UGCommand command, object obj, string toElement = "")
+        {
+            try
+            {
+                switch (command)
+                {
+                    case UGCommand.SetPublisher:
+                        if (mPublisher == null)
+                        {
+                            base.Notification(command, obj, toElement);
+                            _treeControl.Notification(command, obj, toElement);
+                            _listControl.Notification(command, obj, toElement);
+                            mPublisher.ServerNodeGot += ServerNodeGot;
+                            mPublisher.MailboxNodeGot += MailboxNodeGot;
+                            mPublisher.NodesGot += NodesGot;
+                        }
+                        break;
+                    case UGCommand.SelectNode:
+                        if (ControlOwned == ControlOwned.Destination)
+                        {
+                            BaseId id = (BaseId)obj;
+                            InvokeIfRequired(() => _treeControl.SelectMailbox(id));
+                        }
+                        break;
+                    default:
+                        base.Notification(command, obj, toElement);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log(LogType.Error, "Notification Error: " + command + " " + ex.Message + " " + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// GetTreeRootIdList, aimed at this workspace: the ids of the mailboxes in its tree.
+        /// </summary>
+        public override object Query(UGCommand command, object obj, string toElement = "")
+        {
+            if (toElement != ControlOwned.ToString())
+            {
+                return null;
+            }
+
+            switch (command)
+            {
+                case UGCommand.GetTreeRootIdList:
+                    {
+                        List<ulong> ids = new List<ulong>();
+                        InvokeIfRequired(() =>
+                        {
+                            foreach (TreeNode mailbox in _treeControl.MailboxNodes)
+                            {
+                                NodeInfo info = (NodeInfo)mailbox.Tag;
+                                if (info.Description.obj_id != null)
+                                {
+                                    ids.Add(info.Description.obj_id.Id);
+                                }
+                            }
+                        });
+                        return ids;
+                    }
+                default:
+                    return base.Query(command, obj, toElement);
+            }
+        }
+
+        private void Log(LogType type, string text)
+        {
+            Logger.Log(type, string.Format("[UGWorkspace]{0}", text));
+        }
+
+        private void InvokeIfRequired(EmptyDel work)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(work);
+            }
+            else
+            {
+                work();
+            }
+        }
+
+        private void ServerNodeGot(NodeInfo node, string toElement)
+        {
+            if (toElement == ControlOwned.ToString())
+            {
+                InvokeIfRequired(() => _treeControl.AddServerNode(node));
+            }
+        }
+
+        private void MailboxNodeGot(NodeInfo node, string toElement)
+        {
+            if (toElement == ControlOwned.ToString())
+            {
+                InvokeIfRequired(() => _treeControl.AddMailboxNode(node));
+            }
+        }
+
+        private void NodesGot(List<NodeInfo> nodes, string toElement)
+        {
+            if (toElement == ControlOwned.ToString())
+            {
+                InvokeIfRequired(() => _treeControl.AddNodes(nodes));
+            }
+        }
+
+        /// <summary>
+        /// A mailbox or folder of the live mailbox: its subfolders are fetched the first time it is
+        /// selected, and its items listed each time.
+        /// </summary>
+        private void NodeTreeOnAfterSelect(object sender, TreeViewEventArgs e)
+        {
+            try
+            {
+                NodeInfo info = e.Node == null ? null : e.Node.Tag as NodeInfo;
+                if (ControlOwned != ControlOwned.Destination || mPublisher == null || mPublisher.EsWrapper == null
+                    || info == null || info.Description.obj_id == null || info.Type == NodeType.Server)
+                {
+                    return;
+                }
+
+                Cursor = Cursors.WaitCursor;
+                if (_loadedNodes.Add(e.Node) && e.Node.Nodes.Count == 0)
+                {
+                    List<NodeInfo> subLayer = mPublisher.EsWrapper.GetSubLayer(info.Description.obj_id);
+                    if (subLayer != null)
+                    {
+                        _treeControl.AddNodes(subLayer);
+                    }
+                }
+
+                List<ItemInfo> items = mPublisher.EsWrapper.GetItems(info.Description.obj_id) ?? new List<ItemInfo>();
+                _listControl.ShowItems(items);
+                _previewTab.TabPages.Clear();
+                TotalItemsCount = mPublisher.EsWrapper.GetItemsCnt(info.Description.obj_id);
+                ViewedItemsCount = items.Count;
+            }
+            catch (Exception ex)
+            {
+                Log(LogType.Error, "NodeTreeOnAfterSelect Error: " + ex.Message + " " + ex.StackTrace);
+            }
+            finally
+            {
+                Cursor = Cursors.Default;
+            }
+        }
+
+        /// <summary>
+        /// The selected item's views, a tab each: its text, HTML or RTF source, or its property
+        /// table a row a line, or its attachments' names.
+        /// </summary>
+        private void ItemListOnSelectedIndexChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (ControlOwned != ControlOwned.Destination || mPublisher == null || _listControl.ItemList.SelectedItems.Count != 1)
+                {
+                    return;
+                }
+
+                ItemInfo item = (ItemInfo)_listControl.ItemList.SelectedItems[0].Tag;
+                DataInfo data = mPublisher.EsWrapper.GetDataItem(item.Description.obj_id);
+                _previewTab.TabPages.Clear();
+                if (data == null)
+                {
+                    return;
+                }
+
+                foreach (Data view in data.Views)
+                {
+                    TabPage page = new TabPage(string.IsNullOrEmpty(view.Caption) ? view.Type.ToString() : view.Caption);
+                    TextBox text = new TextBox
+                    {
+                        Dock = DockStyle.Fill,
+                        Multiline = true,
+                        ReadOnly = true,
+                        ScrollBars = ScrollBars.Both,
+                        BackColor = Colors.PreviewBackColor,
+                        Text = ViewText(view)
+                    };
+                    page.Controls.Add(text);
+                    _previewTab.TabPages.Add(page);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log(LogType.Error, "ItemListOnSelectedIndexChanged Error: " + ex.Message + " " + ex.StackTrace);
+            }
+        }
+
+        private static string ViewText(Data view)
+        {
+            List<string> lines = new List<string>();
+            switch (view.Type)
+            {
+                case ViewMode.Table:
+                    if (view.Table.Data != null)
+                    {
+                        foreach (List<string> row in view.Table.Data)
+                        {
+                            lines.Add(string.Join("\t", row));
+                        }
+                    }
+                    break;
+                case ViewMode.Attachments:
+                    foreach (AsyncClient.DataTypes.Full.FileInfo file in view.Files)
+                    {
+                        lines.Add(file.Name);
+                    }
+                    break;
+                default:
+                    lines.Add(view.StringValue);
+                    break;
+            }
+            return string.Join(Environment.NewLine, lines);
+        }
+    }
+}

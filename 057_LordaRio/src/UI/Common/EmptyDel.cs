@@ -1,0 +1,7 @@
+namespace LordaRio.UI.Common
+{
+    /// <summary>
+    /// A piece of work a control hands to its UI thread.
+    /// </summary>
+    public delegate void EmptyDel();
+}
