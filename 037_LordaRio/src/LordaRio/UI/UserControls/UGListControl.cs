@@ -6,6 +6,7 @@ namespace LordaRio.UI.UserControls
     using AsyncClient.DataTypes.Full;
 
     using LordaRio.Resources;
+    using LordaRio.ServiceClasses;
 
     /// <summary>
     /// The item list of a workspace: a row an item, a column a field of its list row (named by the
@@ -39,6 +40,10 @@ namespace LordaRio.UI.UserControls
             get { return _itemList; }
         }
 
+        /// <summary>
+        /// The items a row each; the columns are the fields of the mail list (their names are
+        /// resource macros, e.g. "@@Column2Msg@@"), named by the first item's.
+        /// </summary>
         public void ShowItems(List<ItemInfo> items)
         {
             _itemList.BeginUpdate();
@@ -51,36 +56,23 @@ namespace LordaRio.UI.UserControls
                     return;
                 }
 
-                List<Field> first = items[0].Data ?? new List<Field>();
+                List<Field> first = MailFields(items[0]);
                 if (first.Count == 0)
                 {
                     _itemList.Columns.Add(string.Empty, 300);
                 }
                 foreach (Field field in first)
                 {
-                    _itemList.Columns.Add(field.Name, 150);
+                    _itemList.Columns.Add(Utils.ParseString(field.Name, true, false), 150);
                 }
 
                 foreach (ItemInfo item in items)
                 {
-                    ListViewItem row = null;
-                    if (item.Data == null || item.Data.Count == 0)
+                    List<Field> fields = MailFields(item);
+                    ListViewItem row = new ListViewItem(fields.Count > 0 ? fields[0].Text : item.Name);
+                    for (int i = 1; i < fields.Count; i++)
                     {
-                        row = new ListViewItem(item.Name);
-                    }
-                    else
-                    {
-                        foreach (Field field in item.Data)
-                        {
-                            if (row == null)
-                            {
-                                row = new ListViewItem(field.Text);
-                            }
-                            else
-                            {
-                                row.SubItems.Add(field.Text);
-                            }
-                        }
+                        row.SubItems.Add(fields[i].Text);
                     }
                     row.Tag = item;
                     _itemList.Items.Add(row);
@@ -90,6 +82,22 @@ namespace LordaRio.UI.UserControls
             {
                 _itemList.EndUpdate();
             }
+        }
+
+        private static List<Field> MailFields(ItemInfo item)
+        {
+            List<Field> fields = new List<Field>();
+            if (item.Data != null)
+            {
+                foreach (Field field in item.Data)
+                {
+                    if (field.ColumnMask.Contains(Field.MailColumnNo))
+                    {
+                        fields.Add(field);
+                    }
+                }
+            }
+            return fields;
         }
     }
 }

@@ -4,6 +4,9 @@ namespace LordaRio.UI.UserControls
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Drawing;
+    using System.Net;
+    using System.Text;
+    using System.Text.RegularExpressions;
     using System.Windows.Forms;
 
     using AsyncClient.DataTypes.Enums;
@@ -290,8 +293,8 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// The selected item's views, a tab each: its text, HTML or RTF source, or its property
-        /// table a row a line, or its attachments' names.
+        /// The selected item's views, a tab each (CreateView), named by their captions' resource
+        /// macros (e.g. "@@HtmlBodyPreviewMsg@@").
         /// </summary>
         private void ItemListOnSelectedIndexChanged(object sender, EventArgs e)
         {
@@ -312,17 +315,8 @@ namespace LordaRio.UI.UserControls
 
                 foreach (Data view in data.Views)
                 {
-                    TabPage page = new TabPage(string.IsNullOrEmpty(view.Caption) ? view.Type.ToString() : view.Caption);
-                    TextBox text = new TextBox
-                    {
-                        Dock = DockStyle.Fill,
-                        Multiline = true,
-                        ReadOnly = true,
-                        ScrollBars = ScrollBars.Both,
-                        BackColor = Colors.PreviewBackColor,
-                        Text = ViewText(view)
-                    };
-                    page.Controls.Add(text);
+                    TabPage page = new TabPage(string.IsNullOrEmpty(view.Caption) ? view.Type.ToString() : Utils.ParseString(view.Caption, true, false));
+                    page.Controls.Add(CreateView(view));
                     _previewTab.TabPages.Add(page);
                 }
             }
@@ -332,8 +326,24 @@ namespace LordaRio.UI.UserControls
             }
         }
 
-        private static string ViewText(Data view)
+        /// <summary>
+        /// An RTF view (base64) in a rich text box, an HTML one in a browser where one renders
+        /// (else its text), a table a row a line, attachments by name, text as it is.
+        /// </summary>
+        private static Control CreateView(Data view)
         {
+            if (view.Type == ViewMode.Rtf && !string.IsNullOrEmpty(view.StringValue))
+            {
+                RichTextBox rtf = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true, BackColor = Colors.RtfPreviewBackColor };
+                rtf.Rtf = Encoding.Default.GetString(Convert.FromBase64String(view.StringValue)).TrimEnd('\0');
+                return rtf;
+            }
+
+            if (view.Type == ViewMode.Html && MainMessageControl.IsBrowserView)
+            {
+                return new UGWebBrowser { Dock = DockStyle.Fill, DocumentText = view.StringValue };
+            }
+
             List<string> lines = new List<string>();
             switch (view.Type)
             {
@@ -352,11 +362,23 @@ namespace LordaRio.UI.UserControls
                         lines.Add(file.Name);
                     }
                     break;
+                case ViewMode.Html:
+                    lines.Add(WebUtility.HtmlDecode(Regex.Replace(view.StringValue ?? string.Empty, "<[^>]+>", string.Empty)));
+                    break;
                 default:
                     lines.Add(view.StringValue);
                     break;
             }
-            return string.Join(Environment.NewLine, lines);
+
+            return new TextBox
+            {
+                Dock = DockStyle.Fill,
+                Multiline = true,
+                ReadOnly = true,
+                ScrollBars = ScrollBars.Both,
+                BackColor = Colors.PreviewBackColor,
+                Text = string.Join(Environment.NewLine, lines)
+            };
         }
     }
 }
