@@ -70,7 +70,8 @@ namespace WelmeVio.Tests.LordaRioTests
 
 		private static string FindProductXml()
 		{
-			string folder = AppDomain.CurrentDomain.BaseDirectory;
+			// The test assembly's own place (xunit may run a shadow copy of it), in the tree's tests/bin.
+			string folder = Path.GetDirectoryName(new Uri(typeof(MainFormTests).Assembly.CodeBase).LocalPath);
 			while (!File.Exists(Path.Combine(folder, "037_LordaRio", "Product.xml")))
 			{
 				folder = Path.GetDirectoryName(folder);
@@ -94,7 +95,25 @@ namespace WelmeVio.Tests.LordaRioTests
 
 		private ToolStripMenuItem Menu(string name)
 		{
-			return (ToolStripMenuItem)Find<MenuStrip>("mainMenu1").Items.Find(name, true).Single();
+			return Menu(form, name);
+		}
+
+		private static ToolStripMenuItem Menu(Form window, string name)
+		{
+			MenuStrip menu = (MenuStrip)window.Controls.Find("mainMenu1", true).Single();
+			return MenuItems(menu.Items).Single(i => i.Name == name);
+		}
+
+		private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
+		{
+			foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
+			{
+				yield return item;
+				foreach (ToolStripMenuItem child in MenuItems(item.DropDownItems))
+				{
+					yield return child;
+				}
+			}
 		}
 
 		[Fact]
@@ -179,6 +198,11 @@ namespace WelmeVio.Tests.LordaRioTests
 			Assert.False(Menu("mCloseFile").Enabled);
 			Assert.Equal("LordaRio", form.Text);
 			Assert.Equal(State.ST_NONE, controller.CurrentState);
+
+			// The database that didn't open can be tried again with its logs replayed; the reader refuses again.
+			Assert.True(Menu("mReloadFile").Enabled);
+			Menu("mReopenDatabaseLogs").PerformClick();
+			Assert.Equal(2, messages.Count);
 		}
 
 		[Fact]
@@ -212,9 +236,8 @@ namespace WelmeVio.Tests.LordaRioTests
 			{
 				next.Register(nextForm);
 				nextForm.Show();
-				ToolStripItem[] items = ((MenuStrip)nextForm.Controls.Find("mainMenu1", true).Single()).Items.Find("mTimeGmt", true);
-				Assert.True(((ToolStripMenuItem)items.Single()).Checked);
-				Assert.True(((ToolStripMenuItem)((MenuStrip)nextForm.Controls.Find("mainMenu1", true).Single()).Items.Find("PSTAnsi", true).Single()).Checked);
+				Assert.True(Menu(nextForm, "mTimeGmt").Checked);
+				Assert.True(Menu(nextForm, "PSTAnsi").Checked);
 				Assert.True(((SplitContainer)nextForm.Controls.Find("splitMessages", true).Single()).Panel2Collapsed);
 			}
 		}

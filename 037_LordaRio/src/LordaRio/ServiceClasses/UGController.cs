@@ -94,6 +94,18 @@ namespace LordaRio.ServiceClasses
             {
                 container.Notification(command, obj, toElement);
             }
+
+            // Opening a file again, asked by a screen (the notification panel's link), is the
+            // controller's own work once the screens know.
+            if (command == UGCommand.ReloadFile)
+            {
+                ReloadFileArgs args = (ReloadFileArgs)obj;
+                if (!string.IsNullOrEmpty(args.Password))
+                {
+                    PstPassword = args.Password;
+                }
+                OpenFile(args.FileName, args.WithLogs);
+            }
         }
 
         /// <summary>
@@ -153,8 +165,9 @@ namespace LordaRio.ServiceClasses
                 {
                     CloseFile(false);
                 }
-                Client.Open(path, withLogs);
+                // The file tried stays named, so it can be opened again (with its logs) after a failure.
                 FileName = path;
+                Client.Open(path, withLogs);
                 IsEdbOpened = true;
                 AddRecentFile(path);
                 Notify(UGCommand.OpenFile, path);

@@ -1083,6 +1083,9 @@ namespace LordaRio.UI
                 {
                     Log(LogType.Error, "Database reader: " + notify.Code + " " + notify.Text);
                     splitMessages.Panel2Collapsed = false;
+                    // A database that didn't open can be tried again, or with its logs replayed.
+                    EnableFileReload(!string.IsNullOrEmpty(_controller.FileName));
+                    mReopenDatabaseLogs.Available = !string.IsNullOrEmpty(_controller.FileName);
                 }
             }));
         }
@@ -1687,6 +1690,7 @@ namespace LordaRio.UI
             DisableDestinationTab();
             mCloseFile.Enabled = false;
             mReloadFile.Enabled = false;
+            mReopenDatabaseLogs.Available = false;
             mSaveFile.Enabled = false;
             SetMenuItemsByProduct();
             // No licence key can be entered here (the licensing library isn't in the tree): the
