@@ -57,6 +57,7 @@ namespace LordaRio.UI.UserControls
                     Dock = DockStyle.Fill,
                     Name = "rtbBrowser",
                     ReadOnly = true,
+                    BackColor = Colors.MessagesBackColor,
                     BorderStyle = BorderStyle.None,
                     DetectUrls = false,
                     WordWrap = true
