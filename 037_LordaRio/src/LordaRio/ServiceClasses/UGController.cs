@@ -155,10 +155,12 @@ namespace LordaRio.ServiceClasses
         /// <summary>
         /// Opens a database file for browsing. On success the screens get OpenFile and the reader's
         /// success; when the reader can't open it, they get its error (Err2000) and an error line.
+        /// The status shows the file being opened, then the file or the error.
         /// </summary>
         public bool OpenFile(string path, bool withLogs)
         {
             SetState(State.ST_OPENING);
+            Notify(UGCommand.SetStatusEx, new UGStatusInfoEx("Opening", path));
             try
             {
                 if (Client.IsConnected)
@@ -170,6 +172,7 @@ namespace LordaRio.ServiceClasses
                 Client.Open(path, withLogs);
                 IsEdbOpened = true;
                 AddRecentFile(path);
+                Notify(UGCommand.SetStatus, new UGStatusInfo(path));
                 Notify(UGCommand.OpenFile, path);
                 Notify(UGCommand.DspchNotifyGot, new Notify(NotifyCode.EseSuccess, path));
                 return true;
@@ -177,6 +180,7 @@ namespace LordaRio.ServiceClasses
             catch (Exception e)
             {
                 Logger.Log(LogType.Error, "OpenFile " + path + ": " + e.Message);
+                Notify(UGCommand.SetStatus, new UGStatusInfo(e.Message));
                 Notify(UGCommand.DspchNotifyGot, new Notify(NotifyCode.Err2000, e.Message));
                 Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageTypes.Error, e.Message, ""));
                 return false;

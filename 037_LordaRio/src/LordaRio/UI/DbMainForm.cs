@@ -1409,7 +1409,9 @@ namespace LordaRio.UI
         /// </summary>
         private void ClearConnectionMenu(ToolStripMenuItem menu, bool removeSaved)
         {
-            foreach (ToolStripItem item in new List<ToolStripItem>(AllItems(menu.DropDownItems)))
+            ToolStripItem[] items = new ToolStripItem[menu.DropDownItems.Count];
+            menu.DropDownItems.CopyTo(items, 0);
+            foreach (ToolStripItem item in items)
             {
                 ConnectInfo info = item.Tag as ConnectInfo;
                 if (info == null)
@@ -1421,14 +1423,6 @@ namespace LordaRio.UI
                 {
                     _controller.RemoveSavedConnection(info);
                 }
-            }
-        }
-
-        private static IEnumerable<ToolStripItem> AllItems(ToolStripItemCollection items)
-        {
-            foreach (ToolStripItem item in items)
-            {
-                yield return item;
             }
         }
 
