@@ -31,6 +31,9 @@ namespace LordaRio.UI.UserControls
             Controls.Add(_destinationButtons);
             ContainerName = "ServiceButtons";
             ControlFiller();
+            // Tool strips keep their own font: the buttons take the panel's (the product's size).
+            _mainButtons.Font = Font;
+            _destinationButtons.Font = Font;
         }
 
         private static ToolStrip CreateStrip(string name)
