@@ -52,12 +52,8 @@ namespace WelmeVio.Tests.LordaRioTests
 		{
 			Directory.CreateDirectory(dir);
 			ProductManager.ResourceFile = Path.Combine(dir, "Product.xml");
-			File.WriteAllText(ProductManager.ResourceFile,
-				"<Product><App><Strings><ConnectForm><Host>Host:</Host><UserName>User name:</UserName><Password>Password:</Password>"
-				+ "<UseCurrentUser>Use current user</UseCurrentUser><UseImpersonation>Use impersonation</UseImpersonation><Mailbox>Mailbox:</Mailbox>"
-				+ "<Connect>Connect</Connect><Cancel>Cancel</Cancel><Caption>Connect to Exchange Server</Caption><ExchangeImpersonationLink>http://127.0.0.1/</ExchangeImpersonationLink>"
-				+ "<Link>Exchange impersonation</Link><Info>{0} lets you open another mailbox.</Info><SavePassword>Save password</SavePassword></ConnectForm>"
-				+ "<ESDiagnostics><Ping433Error>The server does not answer on port 443.</Ping433Error></ESDiagnostics></Strings></App></Product>");
+			// The program's resource settings: they are read once a run, so every LordaRio test reads the same.
+			File.Copy(MainFormTests.FindProductXml(), ProductManager.ResourceFile);
 			LordaRio.ServiceClasses.Logger.LogFolder = dir;
 			eswrapper.Logger.SetPath(dir);
 		}

@@ -68,7 +68,7 @@ namespace WelmeVio.Tests.LordaRioTests
 			Application.DoEvents();
 		}
 
-		private static string FindProductXml()
+		internal static string FindProductXml()
 		{
 			// The test assembly's own place (xunit may run a shadow copy of it), in the tree's tests/bin.
 			string folder = Path.GetDirectoryName(new Uri(typeof(MainFormTests).Assembly.CodeBase).LocalPath);
