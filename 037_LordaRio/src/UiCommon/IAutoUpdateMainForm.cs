@@ -1,10 +1,13 @@
 namespace UiCommon.src
 {
     /// <summary>
-    /// Marks a program's main window as the one the automatic update owns its update form to and
-    /// brings it in front of (the window handles SetUpdateFormOwner and BringToFrontUpdateForm).
+    /// A program's main window as the automatic update sees it: its update form is owned by the
+    /// window and brought in front of it.
     /// </summary>
     public interface IAutoUpdateMainForm
     {
+        void SetUpdateFormOwner();
+
+        void BringToFrontUpdateForm();
     }
 }

@@ -1379,20 +1379,14 @@ namespace LordaRio.UI
         }
 
         /// <summary>
-        /// A recent connection's item connects to it again; its Remove item forgets it.
+        /// A recent connection's item: its Connect item connects to it again, its Remove item
+        /// forgets it.
         /// </summary>
         private ToolStripMenuItem CreateConnectionMenuItem(ConnectInfo info)
         {
             ToolStripMenuItemEx item = new ToolStripMenuItemEx();
             item.Text = string.IsNullOrEmpty(info.MenuItemText) ? info.Host : info.MenuItemText;
             item.Tag = info;
-            item.Click += delegate
-            {
-                if (item.DropDownItems.Count == 0 || !item.DropDown.Visible)
-                {
-                    _controller.Notify(UGCommand.ConnectToSavedConnection, info);
-                }
-            };
 
             ToolStripMenuItemEx connect = new ToolStripMenuItemEx();
             connect.Text = "Connect";
@@ -1635,7 +1629,7 @@ namespace LordaRio.UI
         /// <summary>
         /// The update form (a window of the updater) belongs to this window.
         /// </summary>
-        private void SetUpdateFormOwner()
+        public void SetUpdateFormOwner()
         {
             InvokeIfRequired(new MethodInvoker(delegate
             {
@@ -1647,7 +1641,7 @@ namespace LordaRio.UI
             }));
         }
 
-        private void BringToFrontUpdateForm()
+        public void BringToFrontUpdateForm()
         {
             InvokeIfRequired(new MethodInvoker(delegate
             {
