@@ -659,6 +659,7 @@ namespace eswrapper
                 mailboxNode.Description.obj_id = serverObjId;
                 mailboxNode.Description.Parent = srvObjId;
                 mailboxNode.Description.RootId = serverObjId.Id;
+                mailboxNode.Description.base_id.Id = serverObjId.Id;
                 mailboxNode.Description.Alias = "Mailbox";
                 mailboxNode.CountType = SubView.ChildCount;
                 mailboxNode.ListMode = ListMode.List;

@@ -184,9 +184,8 @@ namespace WelmeVio.Tests.LordaRioTests
 			Connect();
 
 			TreeView tree = destination.TreeControl.NodeTree;
-			Assert.Equal(1, tree.Nodes.Count);
-			Assert.Equal(1, tree.Nodes[0].Nodes.Count);
-			Assert.Same(tree.Nodes[0].Nodes[0], tree.SelectedNode);
+			TreeNode server = Assert.Single(tree.Nodes.Cast<TreeNode>());
+			Assert.Same(Assert.Single(server.Nodes.Cast<TreeNode>()), tree.SelectedNode);
 			Assert.Single(notified, n => n.Key == UGCommand.OnConnected);
 		}
 

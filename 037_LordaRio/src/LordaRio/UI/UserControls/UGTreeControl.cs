@@ -116,14 +116,14 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// Selects the mailbox node of that root id.
+        /// Selects the mailbox node of that root id (a mailbox's base id, as its folders').
         /// </summary>
         public bool SelectMailbox(BaseId id)
         {
             foreach (TreeNode mailbox in MailboxNodes)
             {
                 NodeInfo info = (NodeInfo)mailbox.Tag;
-                if (info.Description.base_id.Id == id.Id || (info.Description.obj_id != null && info.Description.obj_id.Id == id.Id))
+                if (info.Description.base_id.Id == id.Id)
                 {
                     _nodeTree.SelectedNode = mailbox;
                     mailbox.EnsureVisible();
