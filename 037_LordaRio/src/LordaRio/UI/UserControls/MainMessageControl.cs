@@ -143,6 +143,19 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
+        /// The browser, which fills the control, shows the control's context menu (its own is
+        /// turned off by IsWebBrowserContextMenuEnabled).
+        /// </summary>
+        protected override void OnContextMenuStripChanged(EventArgs e)
+        {
+            base.OnContextMenuStripChanged(e);
+            if (_browser != null)
+            {
+                _browser.ContextMenuStrip = ContextMenuStrip;
+            }
+        }
+
+        /// <summary>
         /// The browser opens the address; the text view has pages only of messages, so any address
         /// shows it empty.
         /// </summary>
