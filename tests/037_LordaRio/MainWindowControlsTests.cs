@@ -55,7 +55,7 @@ namespace WelmeVio.Tests.LordaRioTests
 		{
 			Directory.CreateDirectory(dir);
 			ProductManager.ResourceFile = Path.Combine(dir, "Product.xml");
-			File.Copy(FindProductXml(), ProductManager.ResourceFile);
+			File.Copy(MainFormTests.FindProductXml(), ProductManager.ResourceFile);
 			LordaRio.ServiceClasses.Logger.LogFolder = dir;
 			UGSettings.SettingsFolder = dir;
 			eswrapper.Logger.SetPath(dir);
@@ -79,16 +79,6 @@ namespace WelmeVio.Tests.LordaRioTests
 			controller.Register(new Watcher(notified));
 			form.Show();
 			Application.DoEvents();
-		}
-
-		private static string FindProductXml()
-		{
-			string folder = Path.GetDirectoryName(new Uri(typeof(MainWindowControlsTests).Assembly.CodeBase).LocalPath);
-			while (!File.Exists(Path.Combine(folder, "037_LordaRio", "Product.xml")))
-			{
-				folder = Path.GetDirectoryName(folder);
-			}
-			return Path.Combine(folder, "037_LordaRio", "Product.xml");
 		}
 
 		public void Dispose()
@@ -190,21 +180,21 @@ namespace WelmeVio.Tests.LordaRioTests
 		}
 
 		[Fact]
-		public void TheToolBarButtonsFollowAndClickTheirMenuItems()
+		public void TheToolBarButtonsFollowAndClickTheirMenuItemsAndDisconnectingEmptiesTheDestination()
 		{
 			ToolStripItem save = Find<ToolStrip>("MainButtons").Items["bmSaveFile"];
 			ToolStripItem disconnect = Find<ToolStrip>("DestinationButtons").Items["bDisconnectAll"];
 			Assert.False(save.Enabled);
 			Assert.False(disconnect.Available);
 
-			controller.Notify(UGCommand.EnableDestinationTab, null);
-			controller.Notify(UGCommand.OnConnected, new ConnectInfo { Host = "127.0.0.1", Username = "backup", MenuItemText = "backup@example.test" });
+			Connect();
 			Assert.True(disconnect.Available);
 
 			disconnect.PerformClick();
 
 			Assert.False(UGController.IsDestinationOpened);
 			Assert.False(disconnect.Available);
+			Assert.Empty(Find<UGWorkspace>("workspaceDestination").TreeControl.NodeTree.Nodes);
 		}
 	}
 }

@@ -29,7 +29,6 @@ namespace LordaRio.UI.UserControls
             _destinationButtons = CreateStrip("DestinationButtons");
             Controls.Add(_mainButtons);
             Controls.Add(_destinationButtons);
-            ContainerName = "ServiceButtons";
             ControlFiller();
             // Tool strips keep their own font: the buttons take the panel's (the product's size).
             _mainButtons.Font = Font;

@@ -17,12 +17,18 @@ namespace LordaRio.UI.UserControls
     {
         protected UGController mPublisher;
 
+        private string _containerName;
+
         /// <summary>
-        /// The name a command's target names this panel by.
+        /// The name a command's target names this panel by; its control name unless set.
         /// </summary>
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public string ContainerName { get; set; }
+        public string ContainerName
+        {
+            get { return _containerName ?? Name; }
+            set { _containerName = value; }
+        }
 
         /// <summary>
         /// The workspace this panel belongs to.

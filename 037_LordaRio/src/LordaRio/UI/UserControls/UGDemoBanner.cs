@@ -24,7 +24,6 @@ namespace LordaRio.UI.UserControls
             _text = new Label { Dock = DockStyle.Fill, Name = "BannerText", TextAlign = ContentAlignment.MiddleLeft };
             Controls.Add(_text);
             Controls.Add(_close);
-            ContainerName = "UGDemoBanner";
             ControlFiller();
             InitializeStrings();
         }

@@ -31,7 +31,6 @@ namespace LordaRio.UI.UserControls
                 ForeColor = Colors.FontColor
             };
             Controls.Add(_itemList);
-            ContainerName = "UGListControl";
             ControlFiller();
         }
 

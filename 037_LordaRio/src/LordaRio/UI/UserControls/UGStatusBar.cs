@@ -24,7 +24,6 @@ namespace LordaRio.UI.UserControls
             _strip = new StatusStrip { Dock = DockStyle.Fill, SizingGrip = false, BackColor = Colors.StatusBarBackColor };
             _strip.Items.AddRange(new ToolStripItem[] { _text, _progress });
             Controls.Add(_strip);
-            ContainerName = "UGStatusBar";
             ControlFiller();
         }
 

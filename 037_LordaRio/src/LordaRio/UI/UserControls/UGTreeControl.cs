@@ -35,7 +35,6 @@ namespace LordaRio.UI.UserControls
             };
             _nodeTree.KeyPress += NodeTreeOnKeyPress;
             Controls.Add(_nodeTree);
-            ContainerName = "UGTreeControl";
             ControlFiller();
         }
 

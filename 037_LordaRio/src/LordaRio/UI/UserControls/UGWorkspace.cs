@@ -60,7 +60,6 @@ namespace LordaRio.UI.UserControls
             _treeControl.NodeTree.AfterSelect += NodeTreeOnAfterSelect;
             _listControl.ItemList.SelectedIndexChanged += ItemListOnSelectedIndexChanged;
 
-            ContainerName = "UGWorkspace";
             TotalItemsCount = -1;
             ControlFiller();
         }
@@ -139,8 +138,9 @@ namespace LordaRio.UI.UserControls
 
         /// <summary>
         /// SetPublisher also hands the controller to the tree and the list, and makes the tree take
-        /// the nodes the controller's handlers hand to this workspace. SelectNode selects a
-        /// connected mailbox in the destination's tree.
+        /// the nodes the controller's handlers hand to this workspace. ClearCtrl aimed at this
+        /// workspace (its control name) empties it. SelectNode selects a connected mailbox in the
+        /// destination's tree.
         /// </summary>
         public override void Notification(UGCommand command, object obj, string toElement = "")
         {
@@ -157,6 +157,12 @@ namespace LordaRio.UI.UserControls
                             mPublisher.ServerNodeGot += ServerNodeGot;
                             mPublisher.MailboxNodeGot += MailboxNodeGot;
                             mPublisher.NodesGot += NodesGot;
+                        }
+                        break;
+                    case UGCommand.ClearCtrl:
+                        if ((string)obj == ContainerName)
+                        {
+                            InvokeIfRequired(Clear);
                         }
                         break;
                     case UGCommand.SelectNode:
@@ -208,6 +214,19 @@ namespace LordaRio.UI.UserControls
                 default:
                     return base.Query(command, obj, toElement);
             }
+        }
+
+        /// <summary>
+        /// Empties the tree, the list and the preview.
+        /// </summary>
+        private void Clear()
+        {
+            _treeControl.NodeTree.Nodes.Clear();
+            _loadedNodes.Clear();
+            _listControl.ShowItems(new List<ItemInfo>());
+            _previewTab.TabPages.Clear();
+            TotalItemsCount = -1;
+            ViewedItemsCount = 0;
         }
 
         private void Log(LogType type, string text)
