@@ -57,6 +57,7 @@ namespace LordaRio.UI.UserControls
                     case UGCommand.SplitterMoving:
                         int distance = (int)obj;
                         _destinationButtons.Left = Math.Max(distance + Padding.Left, _mainButtons.Right);
+                        FitDestinationButtons();
                         break;
                     default:
                         base.Notification(command, obj, toElement);
@@ -67,6 +68,21 @@ namespace LordaRio.UI.UserControls
             {
                 Logger.Log(LogType.Error, "[ServiceButtons]Notification Error: " + command + " " + ex.Message + " " + ex.StackTrace);
             }
+        }
+
+        /// <summary>
+        /// The destination's buttons end at the panel's right edge; those that don't fit go to the
+        /// strip's overflow menu.
+        /// </summary>
+        private void FitDestinationButtons()
+        {
+            _destinationButtons.Width = Math.Max(0, ClientSize.Width - _destinationButtons.Left);
+        }
+
+        protected override void OnSizeChanged(EventArgs e)
+        {
+            base.OnSizeChanged(e);
+            FitDestinationButtons();
         }
 
         /// <summary>
@@ -102,6 +118,9 @@ namespace LordaRio.UI.UserControls
 
             AddButtons(_mainButtons, MainItems, items);
             AddButtons(_destinationButtons, DestinationItems, items);
+            _destinationButtons.Height = _destinationButtons.PreferredSize.Height;
+            _destinationButtons.AutoSize = false;
+            FitDestinationButtons();
         }
 
         private static void CollectItems(ToolStripItemCollection collection, Dictionary<string, ToolStripMenuItem> items)

@@ -62,6 +62,12 @@ namespace LordaRio.UI.UserControls
 
             TotalItemsCount = -1;
             ControlFiller();
+
+            string info;
+            if (!CommonUtils.IsDesignMode && ProductManager.ReadResource("App/Strings/UGWorkspace/Info", out info))
+            {
+                _infoLabel.Text = info;
+            }
         }
 
         [Browsable(false)]
@@ -86,19 +92,14 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// Covers the workspace while it has nothing to show; InfoText is its text.
+        /// Covers the workspace while it has nothing to show (App/Strings/UGWorkspace/Info says
+        /// how to fill it).
         /// </summary>
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public Panel InfoPanel
         {
             get { return _infoPanel; }
-        }
-
-        public string InfoText
-        {
-            get { return _infoLabel.Text; }
-            set { _infoLabel.Text = value; }
         }
 
         /// <summary>
