@@ -116,7 +116,7 @@ namespace WelmeVio.Tests.LordaRioTests
 		}
 
 		[Fact]
-		public void TheMessagesPanelShowsAnErrorInRedAndItsReloadLinkAsksToOpenTheFileAgain()
+		public void AFailedOpenShowsItsErrorInRedInTheMessagesAndStatusBarAndItsReloadLinkOpensTheFileAgain()
 		{
 			string edb = Path.Combine(dir, "Mailbox Database.edb");
 			File.WriteAllBytes(edb, new byte[8192]);
@@ -130,7 +130,10 @@ namespace WelmeVio.Tests.LordaRioTests
 			Assert.Contains("Open it again", view.Text);
 			view.Select(view.Text.IndexOf("Extensible Storage Engine", StringComparison.Ordinal), 1);
 			Assert.Equal(Color.Red.ToArgb(), view.SelectionColor.ToArgb());
+			// The status bar shows how the operation ended.
+			Assert.Contains("Extensible Storage Engine", Find<UGStatusBar>("ugStatusBar1").Controls.OfType<StatusStrip>().Single().Items["StatusText"].Text);
 
+			Assert.Single(notified, n => n.Key == UGCommand.DspchNotifyGot);
 			int link = view.Text.IndexOf("Open it again", StringComparison.Ordinal);
 			view.Select(link, 0);
 			Point at = view.GetPositionFromCharIndex(link + 2);
@@ -139,6 +142,8 @@ namespace WelmeVio.Tests.LordaRioTests
 
 			ReloadFileArgs reload = (ReloadFileArgs)notified.Single(n => n.Key == UGCommand.ReloadFile).Value;
 			Assert.Equal(edb, reload.FileName);
+			// The reader was asked again (and refused again).
+			Assert.Equal(2, notified.Count(n => n.Key == UGCommand.DspchNotifyGot));
 		}
 
 		[Fact]
