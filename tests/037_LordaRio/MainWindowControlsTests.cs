@@ -106,12 +106,12 @@ namespace WelmeVio.Tests.LordaRioTests
 			return new[] { item }.Concat(menu == null ? Enumerable.Empty<ToolStripItem>() : menu.DropDownItems.Cast<ToolStripItem>().SelectMany(Descendants));
 		}
 
-		private void Connect()
+		private void Connect(string host = "127.0.0.1")
 		{
-			using (ConnectEsForm dialog = new ConnectEsForm(controller, null, null, "127.0.0.1"))
+			using (ConnectEsForm dialog = new ConnectEsForm(controller, null, null, host))
 			{
 				dialog.UseCurUserCheckBox.Checked = false;
-				dialog.ConnectToEs(new ConnectInfo { Host = "127.0.0.1", Username = "backup", Password = "secret" });
+				dialog.ConnectToEs(new ConnectInfo { Host = host, Username = "backup", Password = "secret" });
 			}
 		}
 
@@ -182,6 +182,45 @@ namespace WelmeVio.Tests.LordaRioTests
 			TreeNode server = Assert.Single(tree.Nodes.Cast<TreeNode>());
 			Assert.Same(Assert.Single(server.Nodes.Cast<TreeNode>()), tree.SelectedNode);
 			Assert.Single(notified, n => n.Key == UGCommand.OnConnected);
+		}
+
+		[Fact]
+		public void DisconnectingOneServerLeavesTheOthersMailboxInTheDestination()
+		{
+			// The server at localhost holds another mailbox (another root folder, another address).
+			string otherRoot = Convert.ToBase64String(new byte[4].Concat(System.Text.Encoding.ASCII.GetBytes("0f6a2c1e-9999-2222-3333-444455556666")).ToArray());
+			ExchangeServiceBinding.Server = (binding, request) =>
+			{
+				BaseResponseMessageType answer = exchange.Answer(binding, request);
+				if (binding.Url.Contains("localhost"))
+				{
+					foreach (ResponseMessageType message in answer.ResponseMessages.Items)
+					{
+						FolderInfoResponseMessageType folders = message as FolderInfoResponseMessageType;
+						ResolveNamesResponseMessageType names = message as ResolveNamesResponseMessageType;
+						if (folders != null && folders.Folders != null)
+						{
+							folders.Folders = new BaseFolderType[] { StandInExchange.Folder(otherRoot, "Top of Information Store", "IPF.Note") };
+						}
+						if (names != null)
+						{
+							names.ResolutionSet.Resolution[0].Mailbox.EmailAddress = "other@example.test";
+						}
+					}
+				}
+				return answer;
+			};
+			Connect();
+			Connect("localhost");
+			TreeView tree = Find<UGWorkspace>("workspaceDestination").TreeControl.NodeTree;
+			Assert.Equal(new[] { "127.0.0.1", "localhost" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+			Menu("mNewConnection").DropDownItems.Cast<ToolStripItem>().First(i => i.Tag is ConnectInfo && ((ConnectInfo)i.Tag).Host == "127.0.0.1").PerformClick();
+
+			TreeNode server = Assert.Single(tree.Nodes.Cast<TreeNode>());
+			Assert.Equal("localhost", server.Text);
+			Assert.Equal("other@example.test", Assert.Single(server.Nodes.Cast<TreeNode>()).Text);
+			Assert.True(UGController.IsDestinationOpened);
 		}
 
 		[Fact]

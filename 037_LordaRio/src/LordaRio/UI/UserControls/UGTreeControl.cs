@@ -132,6 +132,26 @@ namespace LordaRio.UI.UserControls
             return false;
         }
 
+        /// <summary>
+        /// Takes the mailbox of that root id out of the tree, and its server when no other mailbox
+        /// of it is left.
+        /// </summary>
+        public void RemoveMailbox(BaseId id)
+        {
+            foreach (TreeNode mailbox in MailboxNodes)
+            {
+                if (((NodeInfo)mailbox.Tag).Description.base_id.Id == id.Id)
+                {
+                    TreeNode server = mailbox.Parent;
+                    mailbox.Remove();
+                    if (server != null && server.Nodes.Count == 0)
+                    {
+                        server.Remove();
+                    }
+                }
+            }
+        }
+
         private static TreeNode CreateNode(NodeInfo node)
         {
             return new TreeNode(node.Name) { Tag = node };

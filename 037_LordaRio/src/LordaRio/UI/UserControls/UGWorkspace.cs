@@ -34,6 +34,7 @@ namespace LordaRio.UI.UserControls
         private readonly Panel _infoPanel;
         private readonly Label _infoLabel;
         private readonly HashSet<TreeNode> _loadedNodes = new HashSet<TreeNode>();
+        private readonly Dictionary<ulong, ConnectInfo> _connections = new Dictionary<ulong, ConnectInfo>();
 
         public UGWorkspace()
         {
@@ -140,7 +141,7 @@ namespace LordaRio.UI.UserControls
         /// <summary>
         /// SetPublisher also hands the controller to the tree and the list, and makes the tree take
         /// the nodes the controller's handlers hand to this workspace. ClearCtrl aimed at this
-        /// workspace (its control name) empties it. SelectNode selects a connected mailbox in the
+        /// workspace (its control name) takes the disconnected mailboxes out of it. SelectNode selects a connected mailbox in the
         /// destination's tree.
         /// </summary>
         public override void Notification(UGCommand command, object obj, string toElement = "")
@@ -158,6 +159,13 @@ namespace LordaRio.UI.UserControls
                             mPublisher.ServerNodeGot += ServerNodeGot;
                             mPublisher.MailboxNodeGot += MailboxNodeGot;
                             mPublisher.NodesGot += NodesGot;
+                        }
+                        break;
+                    case UGCommand.OnConnected:
+                        ConnectInfo info = (ConnectInfo)obj;
+                        if (ControlOwned == ControlOwned.Destination && info.MainSourceNode != null)
+                        {
+                            _connections[info.MainSourceNode.Id] = info;
                         }
                         break;
                     case UGCommand.ClearCtrl:
@@ -218,16 +226,34 @@ namespace LordaRio.UI.UserControls
         }
 
         /// <summary>
-        /// Empties the tree, the list and the preview.
+        /// Takes out of the tree the mailboxes whose connection (as OnConnected named it) the
+        /// controller no longer holds, with a server left with none; with the selected folder's
+        /// mailbox gone, the list and the preview are emptied too.
         /// </summary>
         private void Clear()
         {
-            _treeControl.NodeTree.Nodes.Clear();
-            _loadedNodes.Clear();
-            _listControl.ShowItems(new List<ItemInfo>());
-            _previewTab.TabPages.Clear();
-            TotalItemsCount = -1;
-            ViewedItemsCount = 0;
+            TreeNode selected = _treeControl.NodeTree.SelectedNode;
+            foreach (TreeNode mailbox in _treeControl.MailboxNodes)
+            {
+                ulong id = ((NodeInfo)mailbox.Tag).Description.base_id.Id;
+                ConnectInfo info;
+                if (_connections.TryGetValue(id, out info) && mPublisher.IsServerConnected(info))
+                {
+                    continue;
+                }
+
+                _connections.Remove(id);
+                _treeControl.RemoveMailbox(((NodeInfo)mailbox.Tag).Description.base_id);
+            }
+
+            _loadedNodes.RemoveWhere(node => node.TreeView == null);
+            if (selected != null && selected.TreeView == null)
+            {
+                _listControl.ShowItems(new List<ItemInfo>());
+                _previewTab.TabPages.Clear();
+                TotalItemsCount = -1;
+                ViewedItemsCount = 0;
+            }
         }
 
         private void Log(LogType type, string text)
