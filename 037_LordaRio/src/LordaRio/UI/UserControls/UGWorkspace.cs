@@ -139,10 +139,10 @@ namespace LordaRio.UI.UserControls
         public int ViewedItemsCount { get; set; }
 
         /// <summary>
-        /// SetPublisher also hands the controller to the tree and the list, and makes the tree take
-        /// the nodes the controller's handlers hand to this workspace. ClearCtrl aimed at this
-        /// workspace (its control name) takes the disconnected mailboxes out of it. SelectNode selects a connected mailbox in the
-        /// destination's tree.
+        /// SetPublisher also makes the tree take the nodes the controller's handlers hand to this
+        /// workspace. OnConnected names a connection's mailbox; ClearCtrl aimed at this workspace
+        /// (its control name) takes the disconnected ones out of it. SelectNode selects a
+        /// connected mailbox in the destination's tree.
         /// </summary>
         public override void Notification(UGCommand command, object obj, string toElement = "")
         {
@@ -154,8 +154,6 @@ namespace LordaRio.UI.UserControls
                         if (mPublisher == null)
                         {
                             base.Notification(command, obj, toElement);
-                            _treeControl.Notification(command, obj, toElement);
-                            _listControl.Notification(command, obj, toElement);
                             mPublisher.ServerNodeGot += ServerNodeGot;
                             mPublisher.MailboxNodeGot += MailboxNodeGot;
                             mPublisher.NodesGot += NodesGot;
@@ -171,7 +169,7 @@ namespace LordaRio.UI.UserControls
                     case UGCommand.ClearCtrl:
                         if ((string)obj == ContainerName)
                         {
-                            InvokeIfRequired(Clear);
+                            InvokeIfRequired(RemoveDisconnectedMailboxes);
                         }
                         break;
                     case UGCommand.SelectNode:
@@ -230,7 +228,7 @@ namespace LordaRio.UI.UserControls
         /// controller no longer holds, with a server left with none; with the selected folder's
         /// mailbox gone, the list and the preview are emptied too.
         /// </summary>
-        private void Clear()
+        private void RemoveDisconnectedMailboxes()
         {
             TreeNode selected = _treeControl.NodeTree.SelectedNode;
             foreach (TreeNode mailbox in _treeControl.MailboxNodes)
