@@ -199,6 +199,7 @@ namespace WelmeVio.Settings
 						settings.settingsVersion = version;
 					return false;
 				}
+				SettingsSerializer.CallDeserializationCallback(obj);
 				return true;
 			}
 			catch (Exception e) when (e is XmlException || e is SerializationException || e is FormatException || e is OverflowException || e is ArgumentException || e is InvalidCastException)
