@@ -663,9 +663,9 @@ namespace ServiceStack.WebHost.Endpoints.Support
 			{
 				RegisterService(type);
 			}
-			foreach (var type in types.Where(t => Loads(() => t.IsDefined(typeof(RouteAttribute), true))))
+			foreach (var type in types.Where(t => Loads(() => t.IsDefined(typeof(RouteAttribute), false))))
 			{
-				foreach (RouteAttribute route in type.GetCustomAttributes(typeof(RouteAttribute), true))
+				foreach (RouteAttribute route in type.GetCustomAttributes(typeof(RouteAttribute), false))
 				{
 					Routes.Add(type, route.Path, route.Verbs);
 				}

@@ -435,6 +435,7 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public virtual void GetObjectData(FieldInfo[] fieldMembers, out object[] fieldData)
 		{
+			BeforeSerialization();
 			fieldData = new object[fieldMembers.Length];
 			for (int i = 0; i < fieldMembers.Length; i++)
 				fieldData[i] = fieldMembers[i].GetValue(this);
