@@ -199,6 +199,7 @@ namespace WelmeVio.Settings
 						settings.settingsVersion = version;
 					return false;
 				}
+				SettingsSerializer.CallDeserializationCallback(obj);
 				return true;
 			}
 			catch (Exception e) when (e is XmlException || e is SerializationException || e is FormatException || e is OverflowException || e is ArgumentException || e is InvalidCastException)
@@ -434,6 +435,7 @@ namespace WelmeVio.Settings
 		/// </summary>
 		public virtual void GetObjectData(FieldInfo[] fieldMembers, out object[] fieldData)
 		{
+			BeforeSerialization();
 			fieldData = new object[fieldMembers.Length];
 			for (int i = 0; i < fieldMembers.Length; i++)
 				fieldData[i] = fieldMembers[i].GetValue(this);
