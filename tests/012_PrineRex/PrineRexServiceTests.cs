@@ -85,7 +85,7 @@ namespace WelmeVio.Tests.PrineRex
 		public string[] LogTitles(string title)
 		{
 			log.AddEvent(ErrorLevel.Warning.ToString(), "ServiceTest", title, "", "", null, null, "");
-			return log.GetCurrentEntries(200).Cast<StandardLogEntry>().Select(e => e.EventTitle).ToArray();
+			return log.GetCurrentEntries(2000).Cast<StandardLogEntry>().Select(e => e.EventTitle).ToArray();
 		}
 	}
 
