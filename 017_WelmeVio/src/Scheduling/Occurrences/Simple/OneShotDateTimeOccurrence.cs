@@ -13,7 +13,7 @@ namespace WelmeVio.Scheduling.Occurrences.Simple
 	{
 		[Setting] private DateTime theDateTime;
 	    /// <summary>
-	    /// dayStart moves the day boundary; a run at or before it belongs to the previous day.
+	    /// dayStart is the logical day start: a run at or before it belongs to the previous backup day.
 	    /// </summary>
 	    [Setting] private TimeSpan dayStart;
 
@@ -43,10 +43,9 @@ namespace WelmeVio.Scheduling.Occurrences.Simple
 
 		public override bool IsValidDate( DateTime date )
 		{
-		    // Example: dayStart 06:00 and a run at 03:00 on the 10th give a valid date of the 9th.
-		    if ( dayStart == TimeSpan.Zero || theDateTime.TimeOfDay > dayStart )
-		        return date.Date == theDateTime.Date;
-		    return date.Date == theDateTime.Date.AddDays( -1 );
+		    // The run's own calendar date, as GetNextDate, IsValidTime and the schemes' day walks
+		    // take it; dayStart only names the logical day the run belongs to.
+		    return date.Date == theDateTime.Date;
 		}
 
 		public override DateTime GetNextDate( DateTime start )
