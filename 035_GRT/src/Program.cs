@@ -1,6 +1,12 @@
 using System;
 using System.Windows.Forms;
 
+using WelmeVio.BA.Daemons;
+using WelmeVio.BA.Daemons.Core;
+using WelmeVio.Commands.Remoting;
+using WelmeVio.Daemons;
+using WelmeVio.Daemons.Settings;
+using WelmeVio.Daemons.StandardLogging;
 using WelmeVio.PrineRex;
 
 namespace GRT
@@ -23,6 +29,19 @@ namespace GRT
 		{
 			Application.EnableVisualStyles();
 			new Program(args).Main();
+		}
+
+		/// <summary>
+		/// The restore's activities are the service's (RestoreProgressController makes them through
+		/// the BA daemon), so GRT reaches the service's daemons over IPC.
+		/// </summary>
+		protected override void PostInitialize()
+		{
+			WelmeVioDaemonRemotingConfiguration.SetupRemotingAsClientWithChannels();
+			BADaemonRemotingConfiguration.SetupRemotingAsClientWithChannels();
+			StandardLoggingDaemonProxy.SetInstance(new StandardLoggingDaemonCommandInvoker(new IpcConnectionSpecification()));
+			SettingsDaemonProxy.SetInstance(new SettingsDaemonCommandInvoker(new IpcConnectionSpecification()), false);
+			FlexibleBADaemonProxy.SetInstance(new BADaemonCommandInvoker(new IpcConnectionSpecification()), false);
 		}
 
 		protected override Form CreateMainForm()
