@@ -8,15 +8,15 @@ using Xunit;
 namespace WelmeVio.Tests.SQLRestore
 {
 	/// <summary>
-	/// What the SQL restore wizard's point-in-time steps rest on without a server: the backup files
+	/// What the SQL restore wizard's steps rest on without a server: the backup files
 	/// of a folder searched (the wizard's ServerSelectionContainer over MSSqlDb), the databases of a
 	/// server found in their names, and the files a restore to a point in time needs picked.
 	/// </summary>
-	public class PointInTimeTests : IDisposable
+	public class SQLRestoreTests : IDisposable
 	{
 		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "welmevio-sqlpit-" + Guid.NewGuid().ToString("N"));
 
-		public PointInTimeTests()
+		public SQLRestoreTests()
 		{
 			Directory.CreateDirectory(m_dir);
 		}
@@ -76,6 +76,29 @@ namespace WelmeVio.Tests.SQLRestore
 			Assert.Same(options[1], navigator[Day.AddHours(11).AddMinutes(45)]);
 			Assert.Null(navigator[Day.AddHours(10).AddMinutes(45)]);
 			Assert.Same(options[1], navigator.GetOptionForTime(Day.AddHours(10).AddMinutes(50), false));
+		}
+
+		/// <summary>
+		/// The wizard's restore type step with a server that can't be reached (a port on this
+		/// machine nothing listens on): the connection test fails, so neither restore type can be
+		/// chosen and the wizard can't go on.
+		/// </summary>
+		[Fact]
+		public void AServerThatCannotBeReachedOffersNoRestoreType()
+		{
+			var container = new global::SQLRestore.ServerSelectionContainer(new MSSqlDb());
+			container.ServerToRestore = "127.0.0.1," + LocalServerProcess.FreePort();
+			using (var step = new global::SQLRestore.SQLStep2SelectBackupType(container))
+			{
+				step.WizardGotFocus(WelmeVio.Windows.Forms.Wizard.WizardAction.Next);
+				Assert.False(Field<System.Windows.Forms.CheckBox>(step, "pointInTimeCheckBox").Enabled);
+				Assert.False(Field<System.Windows.Forms.CheckBox>(step, "masterRestoreCheckBox").Enabled);
+			}
+		}
+
+		private static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 		}
 	}
 }
