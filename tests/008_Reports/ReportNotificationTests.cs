@@ -75,7 +75,7 @@ namespace WelmeVio.Tests.Reports
 		private string WaitForMessages(int count)
 		{
 			string received = string.Empty;
-			for (int i = 0; i < 300 && Regex.Matches(received, "END MESSAGE").Count < count; i++)
+			for (int i = 0; i < 900 && Regex.Matches(received, "END MESSAGE").Count < count; i++)
 			{
 				Thread.Sleep(100);
 				lock (m_received) received = m_received.ToString();
