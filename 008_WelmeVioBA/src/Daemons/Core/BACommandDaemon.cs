@@ -215,8 +215,10 @@ namespace WelmeVio.BA.Daemons.Core
             // call base ...
             base.Kill();
 
-            // kill static instance ...
-            StaticInstance = null;
+            // kill static instance ... (only when it is this one: a daemon killed earlier and
+            // finalized later must not take a newer daemon's place away)
+            if (StaticInstance == this)
+                StaticInstance = null;
         }
     }
 
