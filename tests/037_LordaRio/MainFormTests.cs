@@ -98,7 +98,7 @@ namespace WelmeVio.Tests.LordaRioTests
 			return Menu(form, name);
 		}
 
-		private static ToolStripMenuItem Menu(Form window, string name)
+		internal static ToolStripMenuItem Menu(Form window, string name)
 		{
 			MenuStrip menu = (MenuStrip)window.Controls.Find("mainMenu1", true).Single();
 			return MenuItems(menu.Items).Single(i => i.Name == name);

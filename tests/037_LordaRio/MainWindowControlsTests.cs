@@ -97,13 +97,7 @@ namespace WelmeVio.Tests.LordaRioTests
 
 		private ToolStripMenuItem Menu(string name)
 		{
-			return Find<MenuStrip>("mainMenu1").Items.Cast<ToolStripItem>().SelectMany(Descendants).OfType<ToolStripMenuItem>().Single(i => i.Name == name);
-		}
-
-		private static IEnumerable<ToolStripItem> Descendants(ToolStripItem item)
-		{
-			ToolStripMenuItem menu = item as ToolStripMenuItem;
-			return new[] { item }.Concat(menu == null ? Enumerable.Empty<ToolStripItem>() : menu.DropDownItems.Cast<ToolStripItem>().SelectMany(Descendants));
+			return MainFormTests.Menu(form, name);
 		}
 
 		private void Connect(string host = "127.0.0.1")
