@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using eswrapper;
 using eswrapper.ExchangeWebServices;
@@ -17,32 +19,35 @@ namespace WelmeVio.Tests.LordaRioTests
 {
 	/// <summary>
 	/// LordaRio's main window started as its program starts it (the controller, the window
-	/// registered with it), with the program's resource settings; the Exchange server is the
-	/// stand-in, answered by the test.
+	/// registered with it), with the program's resource settings: its menus, the messages panel,
+	/// the destination workspace over the Exchange stand-in (answered by the test), the tool bar.
 	/// </summary>
 	[Collection("Exchange stand-in")]
 	public class MainFormTests : IDisposable
 	{
 		private readonly string dir = Path.Combine(Path.GetTempPath(), "lordario-" + Guid.NewGuid().ToString("N"));
-		private readonly List<NotificationMessage> messages = new List<NotificationMessage>();
+		private readonly List<KeyValuePair<UGCommand, object>> notified = new List<KeyValuePair<UGCommand, object>>();
+		private readonly StandInExchange exchange = new StandInExchange();
 		private readonly UGController controller;
 		private readonly DbMainForm form;
 
-		private class MessageWatcher : IContainer
+		private List<NotificationMessage> Messages
 		{
-			private readonly List<NotificationMessage> messages;
+			get { return notified.Where(n => n.Key == UGCommand.AddMessage).Select(n => (NotificationMessage)n.Value).ToList(); }
+		}
 
-			public MessageWatcher(List<NotificationMessage> messages)
+		private class Watcher : IContainer
+		{
+			private readonly List<KeyValuePair<UGCommand, object>> notified;
+
+			public Watcher(List<KeyValuePair<UGCommand, object>> notified)
 			{
-				this.messages = messages;
+				this.notified = notified;
 			}
 
 			public void Notification(UGCommand command, object obj, string toElement = "")
 			{
-				if (command == UGCommand.AddMessage)
-				{
-					messages.Add((NotificationMessage)obj);
-				}
+				notified.Add(new KeyValuePair<UGCommand, object>(command, obj));
 			}
 
 			public object Request(UGCommand command, object obj, string toElement = "")
@@ -60,10 +65,23 @@ namespace WelmeVio.Tests.LordaRioTests
 			UGSettings.SettingsFolder = dir;
 			eswrapper.Logger.SetPath(dir);
 
+			exchange.Folders.Add(StandInExchange.Folder("inbox", "Inbox", "IPF.Note"));
+			exchange.Items["inbox"] = new List<ItemType>
+			{
+				new MessageType
+				{
+					ItemId = new ItemIdType { Id = "m1" }, ItemClass = "IPM.Note", Subject = "Minutes", DisplayTo = "Bob",
+					From = new SingleRecipientType { Item = new EmailAddressType { Name = "Alice" } },
+					Body = new BodyType { BodyType1 = BodyTypeType.HTML, Value = "<p>see <b>you</b> at noon</p>" },
+					ExtendedProperty = new[] { StandInExchange.Property(0x001A, "IPM.Note"), StandInExchange.Property(0x0037, "Minutes"), StandInExchange.Property(0x3007, "2020-03-03T10:00:00Z") }
+				}
+			};
+			ExchangeServiceBinding.Server = exchange.Answer;
+
 			controller = new UGController(new ESWrapper());
 			form = new DbMainForm(controller);
 			controller.Register(form);
-			controller.Register(new MessageWatcher(messages));
+			controller.Register(new Watcher(notified));
 			form.Show();
 			Application.DoEvents();
 		}
@@ -116,6 +134,15 @@ namespace WelmeVio.Tests.LordaRioTests
 			}
 		}
 
+		private void Connect(string host = "127.0.0.1")
+		{
+			using (ConnectEsForm dialog = new ConnectEsForm(controller, null, null, host))
+			{
+				dialog.UseCurUserCheckBox.Checked = false;
+				dialog.ConnectToEs(new ConnectInfo { Host = host, Username = "backup", Password = "secret" });
+			}
+		}
+
 		[Fact]
 		public void TheProgramShowsItsMenusWorkspacesAndStatusBar()
 		{
@@ -135,10 +162,7 @@ namespace WelmeVio.Tests.LordaRioTests
 		[Fact]
 		public void AttachingToExchangeShowsTheMailboxFoldersInTheDestination()
 		{
-			StandInExchange exchange = new StandInExchange();
-			exchange.Folders.Add(StandInExchange.Folder("inbox", "Inbox", "IPF.Note"));
 			exchange.Folders.Add(StandInExchange.Folder("calendar", "Calendar", "IPF.Appointment"));
-			ExchangeServiceBinding.Server = exchange.Answer;
 
 			Timer fill = new Timer { Interval = 100 };
 			fill.Tick += delegate
@@ -182,7 +206,7 @@ namespace WelmeVio.Tests.LordaRioTests
 		}
 
 		[Fact]
-		public void OpeningAnExchangeDatabaseShowsTheReadersError()
+		public void OpeningAnExchangeDatabaseShowsTheReadersErrorInRedAndItsLinkOpensTheFileAgain()
 		{
 			string edb = Path.Combine(dir, "Mailbox Database.edb");
 			File.WriteAllBytes(edb, new byte[8192]);
@@ -190,7 +214,7 @@ namespace WelmeVio.Tests.LordaRioTests
 
 			Menu("menuRecent").DropDownItems[0].PerformClick();
 
-			NotificationMessage error = messages.Single();
+			NotificationMessage error = Messages.Single();
 			Assert.Equal(NotificationMessage.MessageTypes.Error, error.Type);
 			Assert.Contains("Extensible Storage Engine", error.Message);
 			Assert.False(Find<SplitContainer>("splitMessages").Panel2Collapsed);
@@ -198,28 +222,30 @@ namespace WelmeVio.Tests.LordaRioTests
 			Assert.False(Menu("mCloseFile").Enabled);
 			Assert.Equal("LordaRio", form.Text);
 			Assert.Equal(State.ST_NONE, controller.CurrentState);
+			// Mono's WebBrowser has no document: the panel shows its messages as lines of text.
+			RichTextBox view = Find<RichTextBox>("rtbBrowser");
+			Assert.Contains("Open it again", view.Text);
+			view.Select(view.Text.IndexOf("Extensible Storage Engine", StringComparison.Ordinal), 1);
+			Assert.Equal(Color.Red.ToArgb(), view.SelectionColor.ToArgb());
+			// The status bar shows how the operation ended.
+			Assert.Contains("Extensible Storage Engine", Find<UGStatusBar>("ugStatusBar1").Controls.OfType<StatusStrip>().Single().Items["StatusText"].Text);
 
-			// The database that didn't open can be tried again with its logs replayed; the reader refuses again.
+			Assert.Single(notified, n => n.Key == UGCommand.DspchNotifyGot);
+			int link = view.Text.IndexOf("Open it again", StringComparison.Ordinal);
+			view.Select(link, 0);
+			Point at = view.GetPositionFromCharIndex(link + 2);
+			typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X + 1, at.Y + 2, 0) });
+
+			ReloadFileArgs reload = (ReloadFileArgs)notified.Single(n => n.Key == UGCommand.ReloadFile).Value;
+			Assert.Equal(edb, reload.FileName);
+			// The reader was asked again (and refused again).
+			Assert.Equal(2, notified.Count(n => n.Key == UGCommand.DspchNotifyGot));
+
+			// It can also be tried again with its logs replayed; the reader refuses again.
 			Assert.True(Menu("mReloadFile").Enabled);
 			Menu("mReopenDatabaseLogs").PerformClick();
-			Assert.Equal(2, messages.Count);
-		}
-
-		[Fact]
-		public void DisconnectingTheLastServerClosesTheDestination()
-		{
-			ConnectInfo info = new ConnectInfo { Host = "127.0.0.1", Username = "backup", MenuItemText = "backup@example.test" };
-			controller.Notify(UGCommand.EnableDestinationTab, null);
-			controller.Notify(UGCommand.OnConnected, info);
-			Assert.True(Menu("DisconnectAll").Available);
-
-			Menu("DisconnectAll").PerformClick();
-
-			Assert.False(UGController.IsDestinationOpened);
-			Assert.False(controller.IsServerConnected(info));
-			Assert.False(Menu("DisconnectAll").Available);
-			// Still in the recent list, and connectable again.
-			Assert.True(Menu("mRecentEs").DropDownItems.Cast<ToolStripItem>().First().Enabled);
+			Assert.Equal(3, Messages.Count);
 		}
 
 		[Fact]
@@ -240,6 +266,106 @@ namespace WelmeVio.Tests.LordaRioTests
 				Assert.True(Menu(nextForm, "PSTAnsi").Checked);
 				Assert.True(((SplitContainer)nextForm.Controls.Find("splitMessages", true).Single()).Panel2Collapsed);
 			}
+		}
+
+		[Fact]
+		public void ADestinationFolderListsItsItemsAndAnItemShowsItsPreview()
+		{
+			Connect();
+			UGWorkspace destination = Find<UGWorkspace>("workspaceDestination");
+			TreeNode inbox = destination.TreeControl.NodeTree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Inbox");
+
+			destination.TreeControl.NodeTree.SelectedNode = inbox;
+
+			ListView list = destination.ListControl.ItemList;
+			Assert.Equal(new[] { "Subject", "From", "To", "Created" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+			Assert.Equal(new[] { "Minutes", "Alice" }, list.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Take(2).Select(s => s.Text));
+			Assert.Equal(1, destination.ViewedItemsCount);
+			Assert.Equal(3, destination.TotalItemsCount);
+
+			list.Items[0].Selected = true;
+			Application.DoEvents();
+
+			TabControl preview = (TabControl)destination.PreviewTab;
+			Assert.Equal(new[] { "HTML", "Properties" }, preview.TabPages.Cast<TabPage>().Select(p => p.Text).Take(2));
+			Assert.Equal("see you at noon", preview.TabPages[0].Controls[0].Text);
+		}
+
+		[Fact]
+		public void ConnectingToAnAttachedMailboxAgainSelectsItInsteadOfAddingIt()
+		{
+			Connect();
+			UGWorkspace destination = Find<UGWorkspace>("workspaceDestination");
+			destination.TreeControl.NodeTree.SelectedNode = destination.TreeControl.NodeTree.Nodes[0].Nodes[0].Nodes[0];
+
+			Connect();
+
+			TreeView tree = destination.TreeControl.NodeTree;
+			TreeNode server = Assert.Single(tree.Nodes.Cast<TreeNode>());
+			Assert.Same(Assert.Single(server.Nodes.Cast<TreeNode>()), tree.SelectedNode);
+			Assert.Single(notified, n => n.Key == UGCommand.OnConnected);
+		}
+
+		[Fact]
+		public void DisconnectingOneServerLeavesTheOthersMailboxInTheDestination()
+		{
+			// The server at localhost holds another mailbox (another root folder, another address).
+			string otherRoot = Convert.ToBase64String(new byte[4].Concat(System.Text.Encoding.ASCII.GetBytes("0f6a2c1e-9999-2222-3333-444455556666")).ToArray());
+			ExchangeServiceBinding.Server = (binding, request) =>
+			{
+				BaseResponseMessageType answer = exchange.Answer(binding, request);
+				if (binding.Url.Contains("localhost"))
+				{
+					foreach (ResponseMessageType message in answer.ResponseMessages.Items)
+					{
+						FolderInfoResponseMessageType folders = message as FolderInfoResponseMessageType;
+						ResolveNamesResponseMessageType names = message as ResolveNamesResponseMessageType;
+						if (folders != null && folders.Folders != null)
+						{
+							folders.Folders = new BaseFolderType[] { StandInExchange.Folder(otherRoot, "Top of Information Store", "IPF.Note") };
+						}
+						if (names != null)
+						{
+							names.ResolutionSet.Resolution[0].Mailbox.EmailAddress = "other@example.test";
+						}
+					}
+				}
+				return answer;
+			};
+			Connect();
+			Connect("localhost");
+			TreeView tree = Find<UGWorkspace>("workspaceDestination").TreeControl.NodeTree;
+			Assert.Equal(new[] { "127.0.0.1", "localhost" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+			Menu("mNewConnection").DropDownItems.Cast<ToolStripItem>().First(i => i.Tag is ConnectInfo && ((ConnectInfo)i.Tag).Host == "127.0.0.1").PerformClick();
+
+			TreeNode server = Assert.Single(tree.Nodes.Cast<TreeNode>());
+			Assert.Equal("localhost", server.Text);
+			Assert.Equal("other@example.test", Assert.Single(server.Nodes.Cast<TreeNode>()).Text);
+			Assert.True(UGController.IsDestinationOpened);
+		}
+
+		[Fact]
+		public void TheToolBarButtonsFollowAndClickTheirMenuItemsAndDisconnectingTheLastServerClosesTheDestination()
+		{
+			ToolStripItem save = Find<ToolStrip>("MainButtons").Items["bmSaveFile"];
+			ToolStripItem disconnect = Find<ToolStrip>("DestinationButtons").Items["bDisconnectAll"];
+			Assert.False(save.Enabled);
+			Assert.False(disconnect.Available);
+
+			Connect();
+			Assert.True(disconnect.Available);
+			Assert.True(Menu("DisconnectAll").Available);
+
+			disconnect.PerformClick();
+
+			Assert.False(UGController.IsDestinationOpened);
+			Assert.False(controller.IsServerConnected(new ConnectInfo { Host = "127.0.0.1", Username = "backup" }));
+			Assert.False(disconnect.Available);
+			Assert.False(Menu("DisconnectAll").Available);
+			Assert.Empty(Find<UGWorkspace>("workspaceDestination").TreeControl.NodeTree.Nodes);
+			// Still in the recent list, and connectable again.
+			Assert.True(Menu("mRecentEs").DropDownItems.Cast<ToolStripItem>().First().Enabled);
 		}
 	}
 }
