@@ -183,16 +183,19 @@ namespace WelmeVio.CloudDirectories
             }
         }
 
-        private static void UpdateStats(TransferStats2 stats, Action<TransferStats2> update)
+        /// <summary>
+        /// Adds the counts to a file's stats as a delta, so its progress passes them on to the
+        /// volume's and the overall totals.
+        /// </summary>
+        internal static void UpdateStats(TransferStats2 stats, Action<TransferStats2> update)
         {
             if (stats == null || stats.IsEmpty)
             {
                 return;
             }
-            lock (stats)
-            {
-                update(stats);
-            }
+            var delta = new TransferStats2();
+            update(delta);
+            stats.AddDelta(delta);
         }
 
         /// <summary>

@@ -134,9 +134,12 @@ namespace WelmeVio.CloudDirectories
             var fileStats = progress.NewTransferStats();
             fileStats.Path = targetPath;
             fileStats.FileInfo = record.FileInfo;
-            fileStats.TotalFiles = 1;
-            fileStats.TotalSize = record.FileInfo.Size;
             progress.AddFileStats(fileStats);
+            CloudCoordinator.UpdateStats(fileStats, s =>
+            {
+                s.TotalFiles = 1;
+                s.TotalSize = record.FileInfo.Size;
+            });
             try
             {
                 Stream output;
@@ -178,11 +181,11 @@ namespace WelmeVio.CloudDirectories
                         File.Delete(temporaryPath);
                     }
                 }
-                lock (fileStats)
+                CloudCoordinator.UpdateStats(fileStats, s =>
                 {
-                    fileStats.TransferredFiles = 1;
-                    fileStats.ProcessedSize = record.FileInfo.Size;
-                }
+                    s.TransferredFiles = 1;
+                    s.ProcessedSize = record.FileInfo.Size;
+                });
                 lock (DownloadedFiles)
                 {
                     DownloadedFiles.Add(targetPath);
@@ -219,6 +222,7 @@ namespace WelmeVio.CloudDirectories
                 var chunkList = await _coordinator.ReadChunkList(record.ChunkId, cancellationToken, fileStats);
                 chunkIds = chunkList.ChunkIdsAndInfo.OrderBy(c => c.Offset).Select(c => c.ChunkId).ToList();
             }
+            CloudCoordinator.UpdateStats(fileStats, s => s.TotalChunks = (uint)chunkIds.Count());
             foreach (var chunkId in chunkIds)
             {
                 using (var chunk = await _coordinator.DownloadChunk(chunkId, cancellationToken))
@@ -228,11 +232,11 @@ namespace WelmeVio.CloudDirectories
                         throw new InvalidDataException($"The chunk {chunkId} has {chunk.Length} bytes.");
                     }
                     await chunk.CopyToAsync(output, 81920, cancellationToken);
-                    lock (fileStats)
+                    CloudCoordinator.UpdateStats(fileStats, s =>
                     {
-                        fileStats.TransferredChunks++;
-                        fileStats.TransferredSize += (ulong)chunk.Length;
-                    }
+                        s.TransferredChunks = 1;
+                        s.TransferredSize = (ulong)chunk.Length;
+                    });
                 }
             }
         }

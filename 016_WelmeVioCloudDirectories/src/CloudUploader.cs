@@ -205,18 +205,18 @@ namespace WelmeVio.CloudDirectories
             var fileStats = backupProgress.NewTransferStats();
             fileStats.Path = pathReverseTranslator(filePath);
             fileStats.FileInfo = fileInfo;
-            fileStats.TotalFiles = 1;
-            fileStats.TotalSize = fileInfo.Size;
             backupProgress.AddFileStats(fileStats);
+            CloudCoordinator.UpdateStats(fileStats, s =>
+            {
+                s.TotalFiles = 1;
+                s.TotalSize = fileInfo.Size;
+            });
             try
             {
                 if (IsUnchanged(previousRecord, fileInfo))
                 {
                     UsedChunks.Add(previousRecord.FileHash);
-                    lock (fileStats)
-                    {
-                        fileStats.ProcessedSize = fileInfo.Size;
-                    }
+                    CloudCoordinator.UpdateStats(fileStats, s => s.ProcessedSize = fileInfo.Size);
                     return previousRecord.WithFileInfo(fileInfo);
                 }
 
@@ -236,10 +236,7 @@ namespace WelmeVio.CloudDirectories
                             var hash = _coordinator.FileStreamer.ComputeHash(chunk.ChunkStream);
                             chunkId = await _coordinator.SynchroniseChunk(FileIdentifier.Default, hash, cancellationToken, fileStats, chunk.ChunkStream, false);
                             UsedChunks.Add(chunkId.Hash);
-                            lock (fileStats)
-                            {
-                                fileStats.TotalChunks = 1;
-                            }
+                            CloudCoordinator.UpdateStats(fileStats, s => s.TotalChunks = 1);
                         }
                     }
                     else
@@ -255,18 +252,15 @@ namespace WelmeVio.CloudDirectories
                         var chunkList = new CloudFileChunkList(chunkIdsAndInfo.Values.ToList(), _coordinator);
                         chunkId = await _coordinator.WriteChunkList(chunkList, FileIdentifier.Default, cancellationToken, fileStats);
                         UsedChunks.Add(chunkId.Hash);
-                        lock (fileStats)
-                        {
-                            fileStats.TotalChunks = (uint)chunkIdsAndInfo.Count;
-                        }
+                        CloudCoordinator.UpdateStats(fileStats, s => s.TotalChunks = (uint)chunkIdsAndInfo.Count);
                     }
                 }
-                lock (fileStats)
+                CloudCoordinator.UpdateStats(fileStats, s =>
                 {
-                    fileStats.TransferredFiles = 1;
-                    fileStats.NewOrChangedFiles = 1;
-                    fileStats.NewOrChangedSize = fileInfo.Size;
-                }
+                    s.TransferredFiles = 1;
+                    s.NewOrChangedFiles = 1;
+                    s.NewOrChangedSize = fileInfo.Size;
+                });
                 return new CloudFileRecord(name, fileInfo, isCompact, FileIdentifier.Default, chunkId);
             }
             catch (Exception e) when (!(e is OperationCanceledException) && IsSourceError(e))

@@ -90,6 +90,9 @@ namespace WelmeVio.Tests.CloudCity
 			var report = engine.BackupReportSections.OfType<CloudCitySection>().Single();
 			Assert.DoesNotContain(report.Conditions, c => c.Severity >= BackupConditionSeverity.Critical);
 			Assert.True(engine.CataloguePath.HasValue);
+			// The report's figures are the upload's totals.
+			Assert.Equal(2, report.NumberOFFiles);
+			Assert.Equal(big.Length + "a letter".Length, report.BytesChanged);
 
 			// The backup as a restore reads it: the destination's container opened afresh, with the
 			// destination's immutability settings.
