@@ -40,7 +40,7 @@ namespace PrineRexService
 
             // The working directory is set to the executable's folder, so relative paths resolve
             // there rather than in the service's default directory.
-            System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath));
+            System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(typeof(PrineRexService).Assembly.Location));
 
             InitializeComponent();
         }

@@ -39,6 +39,25 @@ namespace WelmeVio.Tests.BAExecutor
 			return FlexibleBADaemonProxy.Instance.Jobs.AddJob(job);
 		}
 
+		/// <summary>Whether the service's BA daemon answers within the time.</summary>
+		public bool WaitForService(int seconds)
+		{
+			DateTime until = DateTime.Now.AddSeconds(seconds);
+			while (DateTime.Now < until)
+			{
+				try
+				{
+					if (FlexibleBADaemonProxy.Instance.CheckIsAlive())
+						return true;
+				}
+				catch (Exception)
+				{
+				}
+				Thread.Sleep(500);
+			}
+			return false;
+		}
+
 		/// <summary>The job run now as the ManualLauncher asks; the execution's key.</summary>
 		public string RunNow(string target)
 		{
@@ -101,14 +120,15 @@ namespace WelmeVio.Tests.BAExecutor
 			Directory.Delete(root, true);
 		}
 
-		private static string ExecutorFolder()
+		private static string ServiceFolder()
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ServiceRunTests).Assembly.Location), "..", "..", "..", "..", "060_BAExecutorWinApp", "bin", "Debug", "net48"));
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ServiceRunTests).Assembly.Location), "..", "..", "..", "..", "056_PrineRexService", "bin", "Debug", "net48"));
 		}
 
 		/// <summary>
-		/// The service with its data where the executors it starts find theirs (the DataPath
-		/// setting), started in the executor's folder, and a console beside it.
+		/// The service program started as its README starts it (mono-service in its own folder),
+		/// with its data where the executors it starts find theirs (the DataPath setting), and a
+		/// console beside it.
 		/// </summary>
 		private void WithService(Action<RunNowClient> test)
 		{
@@ -117,25 +137,29 @@ namespace WelmeVio.Tests.BAExecutor
 			registry.SetProperty(ConfigHelper.DefaultConfigGroup, "DataPath", data);
 			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BasicPreferences.BaseKey))
 				key.Flush();
-			string folder = Environment.CurrentDirectory;
-			Environment.CurrentDirectory = ExecutorFolder();
-			AppDomain serviceDomain = AppDomain.CreateDomain("PrineRexService", null, AppDomain.CurrentDomain.SetupInformation);
 			AppDomain consoleDomain = AppDomain.CreateDomain("Console", null, AppDomain.CurrentDomain.SetupInformation);
-			BAServiceHost host = (BAServiceHost)serviceDomain.CreateInstanceAndUnwrap(typeof(BAServiceHost).Assembly.FullName, typeof(BAServiceHost).FullName);
+			ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(root, "service.lock") + " PrineRexService.exe")
+			{
+				WorkingDirectory = ServiceFolder(),
+				UseShellExecute = false,
+			};
+			start.EnvironmentVariables["MONO_IOMAP"] = "all";
+			Process service = Process.Start(start);
 			try
 			{
-				host.UseDataPath(data);
-				host.Start();
-				Assert.True(host.WaitForBADaemon(30));
 				RunNowClient client = (RunNowClient)consoleDomain.CreateInstanceAndUnwrap(typeof(RunNowClient).Assembly.FullName, typeof(RunNowClient).FullName);
 				client.Connect();
+				Assert.True(client.WaitForService(60));
 				test(client);
 			}
 			finally
 			{
-				host.Kill();
+				using (Process kill = Process.Start("kill", service.Id.ToString()))
+					kill.WaitForExit();
+				if (!service.WaitForExit(60000))
+					service.Kill();
+				service.Dispose();
 				AppDomain.Unload(consoleDomain);
-				Environment.CurrentDirectory = folder;
 				registry.DeleteProperty(ConfigHelper.DefaultConfigGroup, "DataPath");
 			}
 		}
@@ -167,7 +191,7 @@ namespace WelmeVio.Tests.BAExecutor
 			WithService(client =>
 			{
 				string jobKey = client.AddJob(Path.Combine(root, "backups"));
-				ProcessStartInfo start = new ProcessStartInfo("mono", "BAExecutorWinApp.exe ce " + jobKey + " " + Convert.ToBase64String(Encoding.UTF8.GetBytes("new secret"))) { UseShellExecute = false };
+				ProcessStartInfo start = new ProcessStartInfo("mono", "BAExecutorWinApp.exe ce " + jobKey + " " + Convert.ToBase64String(Encoding.UTF8.GetBytes("new secret"))) { UseShellExecute = false, WorkingDirectory = ServiceFolder() };
 				using (Process executor = Process.Start(start))
 					Assert.True(executor.WaitForExit(120000));
 
