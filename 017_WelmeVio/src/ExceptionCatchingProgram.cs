@@ -61,7 +61,17 @@ namespace WelmeVio
                 PostInitialize();
                 Form mainForm = CreateMainForm();
                 if (mainForm != null)
-                    Application.Run(mainForm);
+                {
+                    try
+                    {
+                        Application.Run(mainForm);
+                    }
+                    catch (ObjectDisposedException) when (mainForm.IsDisposed)
+                    {
+                        // A form that closes itself in its Load handler, its work done, is disposed
+                        // there under Mono before Run shows it; the program has ended normally.
+                    }
+                }
             }
             catch (Exception e)
             {

@@ -180,9 +180,17 @@ namespace WelmeVio.Tests.BAExecutor
 					key.Flush();
 				try
 				{
-					Tuple<int, string> run = WithService((service, client) => RunExecutor("wl"));
+					string[] titles = null;
+					Tuple<int, string> run = WithService((service, client) =>
+					{
+						Tuple<int, string> ended = RunExecutor("wl");
+						titles = service.Host.LogTitles();
+						return ended;
+					});
 					Assert.Equal(0, run.Item1);
 					Assert.True(serve.Wait(1000), run.Item2);
+					// Its window closes itself once the logging is done: the program ends without an error.
+					Assert.DoesNotContain(titles, t => t.StartsWith("Exception in the program"));
 				}
 				finally
 				{
