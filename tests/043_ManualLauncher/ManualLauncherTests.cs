@@ -1,11 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
 using WelmeVio.BA.Daemons;
 using WelmeVio.BA.Daemons.Core;
@@ -81,6 +84,41 @@ namespace WelmeVio.Tests.ManualLauncher
 				Assert.Contains("System.ArgumentException", output);
 				Assert.DoesNotContain("PostInitialize", output);
 			}
+		}
+
+		/// <summary>
+		/// Run now with the launcher's window (no -u): the manual scheme asks in its dialog, and OK
+		/// takes the run with the description typed there.
+		/// </summary>
+		[Fact]
+		public void TheRunNowDialogTakesTheRunAsConfirmed()
+		{
+			BackupScheme scheme = new LocalDirManualScheme(new EngineCapabilities());
+			System.Windows.Forms.Timer confirm = new System.Windows.Forms.Timer { Interval = 100 };
+			confirm.Tick += delegate
+			{
+				Form dialog = Application.OpenForms.OfType<RunNowManualDialog>().FirstOrDefault();
+				if (dialog == null || !dialog.Visible)
+					return;
+				confirm.Stop();
+				Button ok = (Button)dialog.AcceptButton;
+				if (!ok.Visible)
+				{
+					// A dialog without its OK button can only be closed.
+					dialog.Close();
+					return;
+				}
+				dialog.Controls.Find("txtDescription", true).Single().Text = "Before the move";
+				ok.PerformClick();
+			};
+			confirm.Start();
+
+			RunNowConfiguration runNow;
+			bool confirmed = scheme.RunNow(true, out runNow, true, false);
+			confirm.Dispose();
+
+			Assert.True(confirmed);
+			Assert.Equal("Before the move", ((ScheduleOverride)scheme.ManualOverrideCollection.Cast<ManualOverride>().Single()).Description);
 		}
 
 		[Fact]

@@ -9,7 +9,6 @@ namespace WelmeVio.Windows.Forms.Components
 	public enum BannerFormType
 	{
 		None = 0,
-		Blank = None,
 		Ok = 1,
 		OK = Ok,
 		ButtonOk = Ok,
@@ -31,6 +30,7 @@ namespace WelmeVio.Windows.Forms.Components
 		BtnOkCancelCustom = Ok | Cancel | Custom,
 		OKCancelWithCustomButton = BtnOkCancelCustom,
 		OKCancelHelp = Ok | Cancel | Help,
+		Blank = OkCancel,
 		Restore = OkCancel,
 		Error = OkCancel,
 		Cloud = OkCancel,
