@@ -50,6 +50,18 @@ namespace WelmeVio.Cloud
 			return new WebDAVCloudFileContainer(this, url);
 		}
 
+		/// <summary>Makes the collection at url; one that is there already (405) is fine.</summary>
+		internal async Task MakeCollection(string url, CancellationToken cancellationToken)
+		{
+			using (var response = await _client.SendAsync(new HttpRequestMessage(new HttpMethod("MKCOL"), url), cancellationToken))
+			{
+				if (response.StatusCode != HttpStatusCode.MethodNotAllowed)
+				{
+					Check(response, $"MKCOL {url}");
+				}
+			}
+		}
+
 		public async Task<ICloudFileContainerAsync> GetContainerAsync(string containerName, CancellationToken cancellationToken)
 		{
 			var url = ContainerUrl(containerName);
