@@ -240,6 +240,12 @@ namespace WelmeVio.BA.CloudCity
             foreach (var activity in BackupActivities.Where(a => a.Status == ActivityStatus.Executing))
             {
                 activity.Detail = detail;
+                if (activity is ActivityProgressive progressive)
+                {
+                    // The volume activities count files.
+                    progressive.MaxProgress = stats.TotalFiles;
+                    progressive.CurrentProgress = stats.TransferredFiles;
+                }
             }
         }
 

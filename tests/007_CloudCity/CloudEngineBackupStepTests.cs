@@ -93,6 +93,8 @@ namespace WelmeVio.Tests.CloudCity
 			// The report's figures are the upload's totals.
 			Assert.Equal(2, report.NumberOFFiles);
 			Assert.Equal(big.Length + "a letter".Length, report.BytesChanged);
+			// The volume's activity counted the files.
+			Assert.Equal(2, root.Cast<Activity>().OfType<ActivityProgressive>().Single(a => a.Key.StartsWith("CLOUDVOL:")).MaxProgress);
 
 			// The backup as a restore reads it: the destination's container opened afresh, with the
 			// destination's immutability settings.

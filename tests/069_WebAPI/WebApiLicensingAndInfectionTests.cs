@@ -107,6 +107,10 @@ namespace WelmeVio.Tests.WebAPI
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 				Assert.Equal(JTokenType.Null, JObject.Parse(Body(response))["Clients"].Type);
 			}
+			// The licence information the portal gives: its refusal, by the response's names.
+			JObject info = GetObject("/api/v1/licensing/info");
+			Assert.False((bool)info["Success"]);
+			Assert.Contains("refused", (string)info["Message"]);
 		}
 
 		/// <summary>

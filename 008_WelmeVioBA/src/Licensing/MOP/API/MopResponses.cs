@@ -5,9 +5,10 @@ using Newtonsoft.Json;
 namespace WelmeVio.BA.Licensing.MOP.API {
 	/// <summary>
 	/// The answer to a licensing portal request; Success is false when the portal refused it or
-	/// could not be reached, and Message then says why.
+	/// could not be reached, and Message then says why. Its JSON (the Web API's answers) names
+	/// the properties, not the backing fields a [Serializable] type would give.
 	/// </summary>
-	[Serializable]
+	[Serializable, JsonObject]
 	public class MopResponse {
 		public bool Success { get; set; }
 		public string Message { get; set; }
