@@ -600,14 +600,15 @@ namespace WelmeVio.CloudDirectories
         }
 
         /// <summary>
-        /// The backup folders of the earlier backups the engine chose, newest first, as baselines.
+        /// The volumes folders of the earlier backups the engine chose, newest first, as baselines
+        /// (each volume is looked up in them by its relative path, as it is stored).
         /// </summary>
         private async Task<IEnumerable<CloudTraverser>> PreviousBackups(CancellationToken cancellationToken)
         {
             var result = new List<CloudTraverser>();
             foreach (var backupId in _usedBackups)
             {
-                var backup = (await GetTraverserAtPath(BackupPath(backupId), cancellationToken, true)).FromMaybe(null);
+                var backup = (await GetTraverserAtPath(BackupPath(backupId) / volumesSubdirectory, cancellationToken, true)).FromMaybe(null);
                 if (backup != null)
                 {
                     result.Add(backup);

@@ -54,22 +54,22 @@ namespace WelmeVio.Tests.CloudCity
 			Directory.Delete(m_root, true);
 		}
 
-		internal static CloudCityEngineBehindLicence SetUp(BackupDestination destination, string source, ActivityCollection root)
+		internal static CloudCityEngineBehindLicence SetUp(BackupDestination destination, string source, ActivityCollection root, string jobKey = null, int sequence = 1)
 		{
-			var engine = new CloudCityEngineBehindLicence { JobKey = "ccjob" + Guid.NewGuid().ToString("N") };
+			var engine = new CloudCityEngineBehindLicence { JobKey = jobKey ?? "ccjob" + Guid.NewGuid().ToString("N") };
 			var selections = (FileProtectionSelectionsCollection)engine.CreateSelections();
 			selections.FileSelections.AddSelection(new FileSelection(new PathInfo(source), true, true));
 			var instance = RuntimeInstance.CreateTestInstance();
 			instance.StartTime = DateTime.Now;
 			engine.SetupEngine(instance, destination, destination.CreateTestGenericMedium(), selections,
-				new OpenFileSettings { OFM = OpenFileManagerType.None }, engine.JobKey, "Cloud job", 1);
+				new OpenFileSettings { OFM = OpenFileManagerType.None }, engine.JobKey, "Cloud job", sequence);
 			engine.CreateActivityTree(root, "root", "Cloud job");
 			return engine;
 		}
 
 		/// <summary>
 		/// The backup step uploads the selected folder into the container in chunks, with the
-		/// run's catalogue; the backup it lists restores byte for byte.
+		/// run's catalogue; the job's next backup restores byte for byte.
 		/// </summary>
 		[Fact]
 		public async Task TheBackupStep_UploadsTheFolderInChunks_AndItRestoresByteForByte()
@@ -96,6 +96,15 @@ namespace WelmeVio.Tests.CloudCity
 			// The volume's activity counted the files.
 			Assert.Equal(2, root.Cast<Activity>().OfType<ActivityProgressive>().Single(a => a.Key.StartsWith("CLOUDVOL:")).MaxProgress);
 
+			// The job's next run takes the first backup as its baseline: only the changed file is new.
+			File.WriteAllText(Path.Combine(source, "letters", "a.txt"), "a letter, changed");
+			var nextRoot = new ActivityCollection("root", "Cloud job");
+			var next = SetUp(CloudDestinations.S3Compatible(m_s3.Url, "AKIATESTKEY000000000", "test-secret", "cc-step"), source, nextRoot, engine.JobKey, 2);
+			Assert.True(next.RunBackupStep(nextRoot));
+			var nextReport = next.BackupReportSections.OfType<CloudCitySection>().Single();
+			Assert.Equal(2, nextReport.NumberOFFiles);
+			Assert.Equal("a letter, changed".Length, nextReport.BytesChanged);
+
 			// The backup as a restore reads it: the destination's container opened afresh, with the
 			// destination's immutability settings.
 			var factory = new CloudBackupManagerFactory();
@@ -106,12 +115,12 @@ namespace WelmeVio.Tests.CloudCity
 			{
 				Assert.NotNull(manager);
 				Assert.True((await manager.ListChunkObjectNames(CancellationToken.None)).Count() > 2);
-				var backup = (await manager.ListBackups(CancellationToken.None)).Single();
+				var backup = (await manager.ListBackups(CancellationToken.None)).OrderBy(b => b.StartTime).Last();
 				await manager.RestoreFullBackup(backup, TPath.FromString(target), CancellationToken.None);
 			}
 			var restored = Directory.GetFiles(target, "*", SearchOption.AllDirectories);
 			Assert.Equal(big, File.ReadAllBytes(restored.Single(f => f.EndsWith("big.bin"))));
-			Assert.Equal("a letter", File.ReadAllText(restored.Single(f => f.EndsWith("a.txt"))));
+			Assert.Equal("a letter, changed", File.ReadAllText(restored.Single(f => f.EndsWith("a.txt"))));
 		}
 		/// <summary>
 		/// A container that holds another job's backup is not reused: the second job's run ends
