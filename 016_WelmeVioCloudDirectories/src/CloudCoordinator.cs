@@ -268,7 +268,7 @@ namespace WelmeVio.CloudDirectories
         /// <summary>
         /// Stores the chunk list of a non-compact file and returns the list's identifier.
         /// </summary>
-        public Task<ChunkIdentifier> WriteChunkList(CloudFileChunkList chunkList, FileIdentifier fileId, CancellationToken cancellationToken, TransferStats2 stats)
+        public async Task<ChunkIdentifier> WriteChunkList(CloudFileChunkList chunkList, FileIdentifier fileId, CancellationToken cancellationToken, TransferStats2 stats)
         {
             var ms = new MemoryStream();
             using (var bw = new BinaryWriter(ms, System.Text.Encoding.UTF8, true))
@@ -277,7 +277,16 @@ namespace WelmeVio.CloudDirectories
             }
             ms.Position = 0;
             var hash = FileStreamer.ComputeHash(ms);
-            return SynchroniseChunk(fileId, hash, cancellationToken, stats, ms, false);
+            // The list's upload counts with the file's, but its bytes are none of the file's.
+            var listStats = new TransferStats2();
+            var chunkId = await SynchroniseChunk(fileId, hash, cancellationToken, listStats, ms, false);
+            UpdateStats(stats, s =>
+            {
+                s.TransferredChunks = listStats.TransferredChunks;
+                s.TransferredSize = listStats.TransferredSize;
+                s.ActualTransferredSize = listStats.ActualTransferredSize;
+            });
+            return chunkId;
         }
 
         /// <summary>

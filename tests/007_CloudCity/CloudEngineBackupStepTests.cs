@@ -93,8 +93,10 @@ namespace WelmeVio.Tests.CloudCity
 			// The report's figures are the upload's totals.
 			Assert.Equal(2, report.NumberOFFiles);
 			Assert.Equal(big.Length + "a letter".Length, report.BytesChanged);
-			// The volume's activity counted the files.
-			Assert.Equal(2, root.Cast<Activity>().OfType<ActivityProgressive>().Single(a => a.Key.StartsWith("CLOUDVOL:")).MaxProgress);
+			// The volume's activity counted the files and their bytes.
+			var volume = root.Cast<Activity>().OfType<ActivityProgressive>().Single(a => a.Key.StartsWith("CLOUDVOL:"));
+			Assert.Equal(2, volume.MaxProgress);
+			Assert.EndsWith(string.Format("{0} of {0} bytes", report.DataSize), volume.Detail.ToString());
 
 			// The job's next run takes the first backup as its baseline: only the changed file is new.
 			File.WriteAllText(Path.Combine(source, "letters", "a.txt"), "a letter, changed");
