@@ -12,12 +12,19 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
 using WelmeVio.FileCatalogue;
+using WelmeVio.Settings;
+using WelmeVio.Tests.SettingsTests;
 using Xunit;
 
 namespace WelmeVio.Tests.BitLockerPrepareTests
 {
+	[Collection("Settings directory")]
 	public class BitLockerPrepareTests
 	{
+		public BitLockerPrepareTests(SettingsDirectory directory)
+		{
+		}
+
 		private static void OnUiThread(Action action)
 		{
 			Exception failure = null;
@@ -61,8 +68,9 @@ namespace WelmeVio.Tests.BitLockerPrepareTests
 		}
 
 		/// <summary>
-		/// A medium to prepare: its row looks for it in its drive at once; with no such drive here
-		/// the row says the medium is in no drive and offers no encryption.
+		/// A medium to prepare, in a job kept in the job store (as the program fetches it from the
+		/// service): its row looks for it in its drive at once; with no such drive here the row
+		/// says the medium is in no drive and offers no encryption.
 		/// </summary>
 		[Fact]
 		public void AMediumInNoDriveCannotBeEncrypted()
@@ -76,6 +84,11 @@ namespace WelmeVio.Tests.BitLockerPrepareTests
 			ScheduleInstance week1 = new ScheduleInstance(ScheduleInstanceMajorType.WeekNumbered, 0, "Week 1", "Week 1", BackupMethod.Full, BackupMode.Overwrite, FrequencyType.Weekly, true, false, null, true, ReportAction.SendStandaloneReport);
 			week1.MediumNeedsPreparation = true;
 			week1.LinkedGenericMedium = new HardDrive("Week 1");
+			destination.BackupScheme.ScheduleInstanceCollection.AddScheduleInstance(week1);
+			string key = JobService.Instance.AddJob(new BackupJob { Name = "Weekly", BackupEngine = engine, Destination = destination });
+			BackupJob kept = new BackupJob(key, KeySettingAttribute.GetAllKeysAndDataForSavedSections(typeof(BackupJob)).RawSectionData);
+			ScheduleInstance keptWeek1 = Assert.Single(kept.Destination.BackupScheme.ScheduleInstanceCollection.GetPreparableScheduleInstances());
+			Assert.Equal("Week 1", Assert.IsType<HardDrive>(keptWeek1.LinkedGenericMedium).Label);
 
 			PrepareBitlockerMediaStatus status = PrepareBitlockerMediaStatus.Unknown;
 			string statusText = null;
@@ -84,7 +97,7 @@ namespace WelmeVio.Tests.BitLockerPrepareTests
 			{
 				using (Form owner = new Form())
 				{
-					DelayedPrepareMediaControl row = new DelayedPrepareMediaControl(owner, week1, destination);
+					DelayedPrepareMediaControl row = new DelayedPrepareMediaControl(owner, keptWeek1, kept.Destination);
 					owner.Controls.Add(row);
 					owner.Show();
 					DateTime until = DateTime.Now.AddSeconds(30);

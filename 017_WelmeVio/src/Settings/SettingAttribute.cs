@@ -15,7 +15,7 @@ namespace WelmeVio.Settings
 		public readonly FieldSectionType SectionType;
 
 		/// <summary>
-		/// The name the value is saved under; null keeps the field's own name.
+		/// The name the value is saved under; null or empty keeps the field's own name.
 		/// </summary>
 		public readonly string Name;
 

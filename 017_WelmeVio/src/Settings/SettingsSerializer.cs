@@ -88,7 +88,7 @@ namespace WelmeVio.Settings
 						continue;
 					string name = field.Name;
 					SettingAttribute setting = attrib as SettingAttribute;
-					if (setting != null && setting.Name != null)
+					if (setting != null && !string.IsNullOrEmpty(setting.Name))
 						name = setting.Name;
 					// A base class field hidden by a derived field of the same name is saved under
 					// its class's name too.
