@@ -1,6 +1,12 @@
 using System;
 using System.Windows.Forms;
 
+using WelmeVio.BA.Daemons;
+using WelmeVio.BA.Daemons.Core;
+using WelmeVio.Commands.Remoting;
+using WelmeVio.Daemons;
+using WelmeVio.Daemons.Settings;
+using WelmeVio.Daemons.StandardLogging;
 using WelmeVio.PrineRex;
 
 namespace PrineRexRestore
@@ -23,6 +29,19 @@ namespace PrineRexRestore
 		{
 			Application.EnableVisualStyles();
 			new Program(args).Main();
+		}
+
+		/// <summary>
+		/// The confirmation screen asks the service which backups are running before a restore,
+		/// so the console reaches the service's daemons over IPC.
+		/// </summary>
+		protected override void PostInitialize()
+		{
+			WelmeVioDaemonRemotingConfiguration.SetupRemotingAsClientWithChannels();
+			BADaemonRemotingConfiguration.SetupRemotingAsClientWithChannels();
+			StandardLoggingDaemonProxy.SetInstance(new StandardLoggingDaemonCommandInvoker(new IpcConnectionSpecification()));
+			SettingsDaemonProxy.SetInstance(new SettingsDaemonCommandInvoker(new IpcConnectionSpecification()), false);
+			FlexibleBADaemonProxy.SetInstance(new BADaemonCommandInvoker(new IpcConnectionSpecification()), false);
 		}
 
 		protected override Form CreateMainForm()

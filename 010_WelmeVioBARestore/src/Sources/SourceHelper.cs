@@ -16,9 +16,13 @@ namespace WelmeVio.BA.Restore.Sources
         /// <summary>
         /// A folder location of the original's own type where the original has a destination path;
         /// otherwise a local folder (or drive, for an image backup) destination for the medium.
+        /// An empty path gives none (the restore's alternate backup path cleared: the original
+        /// location is read again).
         /// </summary>
         public static IBackupDestinationForFileCatalogues GetDestinationFromPath(string path, WelmeVio.FileCatalogue.FileCatalogue.MediumType medium, IBackupDestinationForFileCatalogues original)
         {
+            if (string.IsNullOrEmpty(path))
+                return null;
             DummyEngine engine = new DummyEngine();
             IBackupDestinationWithDestinationPath destination;
             if (original is IBackupDestinationWithDestinationPath && original is BackupDestination)

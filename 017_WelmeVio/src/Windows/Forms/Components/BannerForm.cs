@@ -734,7 +734,7 @@ namespace WelmeVio.Windows.Forms.Components.BannerForm
             // 
             this.okButton.AutoSize = true;
             this.okButton.BackColor = Color.FromArgb(0, 240, 240, 240);
-            this.okButton.DialogResult = DialogResult.OK;
+            this.okButton.DialogResult = DialogResult.None;
             this.okButton.FlatStyle = FlatStyle.Standard;
             this.okButton.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
             this.okButton.ForeColor = SystemColors.ControlText;
@@ -874,9 +874,11 @@ namespace WelmeVio.Windows.Forms.Components.BannerForm
         }
 
         /// <summary>
-        /// Vetoing works only through this handler. okButton and cancelButton carry their own
-        /// DialogResult, so a click starts closing the modal form whatever the click handler
-        /// decides. Leaving okToClose false is what cancels that close here.
+        /// Vetoing works only through this handler. cancelButton carries its own DialogResult, so
+        /// a click starts closing the modal form whatever the click handler decides; okButton's
+        /// handler sets the form's DialogResult itself once nothing vetoed (a DialogResult of the
+        /// button's own closes the form on Mono before the handler runs). Leaving okToClose false
+        /// is what cancels a close here.
         /// </summary>
         private void BannerForm_FormClosing(object sender, FormClosingEventArgs e)
         {
