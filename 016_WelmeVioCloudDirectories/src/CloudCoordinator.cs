@@ -277,15 +277,10 @@ namespace WelmeVio.CloudDirectories
             }
             ms.Position = 0;
             var hash = FileStreamer.ComputeHash(ms);
-            // The list's upload counts with the file's, but its bytes are none of the file's.
+            // The list is none of the file's chunks or bytes: only what its upload sent counts.
             var listStats = new TransferStats2();
             var chunkId = await SynchroniseChunk(fileId, hash, cancellationToken, listStats, ms, false);
-            UpdateStats(stats, s =>
-            {
-                s.TransferredChunks = listStats.TransferredChunks;
-                s.TransferredSize = listStats.TransferredSize;
-                s.ActualTransferredSize = listStats.ActualTransferredSize;
-            });
+            UpdateStats(stats, s => s.ActualTransferredSize = listStats.ActualTransferredSize);
             return chunkId;
         }
 
