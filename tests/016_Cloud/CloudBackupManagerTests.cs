@@ -66,6 +66,8 @@ namespace WelmeVio.Tests.CloudDirectories
 						p => p, p => p, new Dictionary<string, string>(), CancellationToken.None);
 					// The 3 MB file is stored as several chunk objects.
 					Assert.True((await manager.ListChunkObjectNames(CancellationToken.None)).Count() > 2);
+					// Its chunks are all uploaded; its chunk list is none of them.
+					Assert.Equal(manager.Progress.Stats.TotalChunks, manager.Progress.Stats.TransferredChunks);
 				}
 			}
 			Assert.True(await factory.IsContainerInitialized(new CloudRootObjectArgs(container, CancellationToken.None, null)));
