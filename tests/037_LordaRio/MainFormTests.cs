@@ -211,6 +211,8 @@ namespace WelmeVio.Tests.LordaRioTests
 			string edb = Path.Combine(dir, "Mailbox Database.edb");
 			File.WriteAllBytes(edb, new byte[8192]);
 			controller.AddRecentFile(edb);
+			// Listed as Search for EDBs lists a file it finds: not ticked, as no database is open.
+			Assert.False(((ToolStripMenuItem)Menu("menuRecent").DropDownItems[0]).Checked);
 
 			Menu("menuRecent").DropDownItems[0].PerformClick();
 

@@ -214,7 +214,8 @@ namespace LordaRio.ServiceClasses
         }
 
         /// <summary>
-        /// The newest first, at most MaxRecentFiles; the screens rebuild their recent lists.
+        /// The newest first, at most MaxRecentFiles; the screens rebuild their recent lists, with
+        /// the open database ticked (a file only found, by Search for EDBs, is not open).
         /// </summary>
         public void AddRecentFile(string path)
         {
@@ -224,7 +225,7 @@ namespace LordaRio.ServiceClasses
             {
                 Settings.RecentFiles.RemoveRange(MaxRecentFiles, Settings.RecentFiles.Count - MaxRecentFiles);
             }
-            Notify(UGCommand.ReloadRecentFiles, path);
+            Notify(UGCommand.ReloadRecentFiles, IsEdbOpened ? FileName : null);
         }
 
         public bool IsServerConnected(ConnectInfo info)
