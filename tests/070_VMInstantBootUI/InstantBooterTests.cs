@@ -91,6 +91,9 @@ namespace WelmeVio.Tests.VMInstantBootTests
 			Assert.True(item.IsBMR);
 			Assert.StartsWith(Path.Combine(m_backups, "PC1", "7", "InstantBoot-Images-"), item.InstantBootDataFolderPrefix);
 			Assert.Equal(bad, Assert.Single(result.BadBackups).CatalogueId);
+			// The window's list shows its image for a feature the backup has (Success16) apart from
+			// the one for a feature it lacks (s).
+			Assert.NotEqual(VMInstantBootUI.Properties.Resource1.s.GetPixel(8, 8), VMInstantBootUI.Properties.Resource1.Success16.GetPixel(8, 8));
 
 			// Only backups with a bare-metal image are listed where one is asked for.
 			Assert.Equal(new[] { good }, ((ListBackupsResult)Run(new CommandLineOptions { ToList = true, BMROnly = true })).AllBackups.Select(b => b.CatalogueId));
