@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using WelmeVio.BA.Daemons;
+using WelmeVio.BA.Daemons.Core;
 using WelmeVio.DependencyInjection;
 using WelmeVio.Ransomware.CommandLine;
 using WelmeVio.Ransomware.Detectors;
@@ -22,6 +24,9 @@ namespace WelmeVio.Ransomware.CryptoDetector.Application
 
 		public static void Main(string[] args)
 		{
+			// The job-based rules and a rescan read the jobs from the service's BA daemon.
+			BADaemonRemotingConfiguration.SetupRemotingAsClientWithChannels();
+			FlexibleBADaemonProxy.SetInstance(new BADaemonCommandInvoker(new WelmeVio.Commands.Remoting.IpcConnectionSpecification()), false);
 			try
 			{
 				// ValidateOptions runs as a parse-time check; its empty-string return means valid,
