@@ -570,6 +570,9 @@ namespace WelmeVio.FileCatalogue
 				Directory.Delete(folder, true);
 			}
 			backupSummary = BackupSummary.FromFileCatalogue(this).FromMaybe(null);
+			// The execution key is kept in the summary (see Close).
+			if (backupSummary != null)
+				ExecutionKey = backupSummary.ExecutionKey;
 			return true;
 		}
 

@@ -169,6 +169,15 @@ namespace WelmeVio.Tests.GRT
 			Assert.Equal(File.ReadAllBytes(m_report), File.ReadAllBytes(copies[0]));
 			Assert.Equal(File.ReadAllBytes(m_plan), File.ReadAllBytes(copies[1]));
 			Assert.Equal(new[] { global::GRT.Properties.Resources.AppName + ": The restore has finished with 0 errors and 0 warnings." }, boxes);
+
+			// The restore's report names the backup by its execution key (kept in the catalogue's summary).
+			string saved = Directory.GetFiles(System.IO.Path.Combine(m_settings.DataPath, "restoreReports"), "*.restorereport").OrderBy(File.GetLastWriteTimeUtc).Last();
+			using (var stream = File.OpenRead(saved))
+			{
+				var report = (WelmeVio.BA.Restore.Reporting.ReportSettings)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
+				Assert.Equal("grtexecution", report.ExecutionKey);
+				Assert.Equal(2, report.FilesRestoredCount);
+			}
 		}
 	}
 }
