@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupSelections;
@@ -39,6 +40,45 @@ namespace WelmeVio.Tests.CopyAssistTests
 			progress.DoActivities();
 			ActivityCollection activities = progress.Activities;
 			return String.Format("{0} copied, {1} errors, destination check {2}", progress.Progress.FilesCopied, progress.ErrorCount, activities["-1"].Status);
+		}
+
+		private static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+		}
+
+		/// <summary>
+		/// Copies the folder as a user of the window does: the folders typed, Copy pressed; once the
+		/// progress screen shows the copy's end, it is closed. Answers the counts it showed.
+		/// </summary>
+		public string CopyInWindow(string programPath, string source, string destination)
+		{
+			using (var window = new System.Windows.Forms.Form())
+			using (var driver = new System.Windows.Forms.Timer { Interval = 200 })
+			{
+				var body = (System.Windows.Forms.Control)Activator.CreateInstance(Assembly.LoadFrom(programPath).GetType("CopyAssist.Controls.CopyAssistMainForm"));
+				body.GetType().GetMethod("Initialize").Invoke(body, new object[] { controller });
+				window.Controls.Add(body);
+				window.Show();
+				((System.Windows.Forms.TextBox)Field(body, "textSource")).Text = source;
+				((System.Windows.Forms.TextBox)Field(body, "textDestination")).Text = destination;
+				string counts = null;
+				driver.Tick += delegate
+				{
+					foreach (System.Windows.Forms.Form progress in System.Windows.Forms.Application.OpenForms)
+					{
+						if (progress.GetType().Name == "CopyAssistProgress" && ((System.Windows.Forms.Button)Field(progress, "buttonCancel")).Text == "Close")
+						{
+							counts = ((System.Windows.Forms.Label)Field(progress, "labelCounts")).Text;
+							progress.Close();
+							break;
+						}
+					}
+				};
+				driver.Start();
+				((System.Windows.Forms.Button)Field(body, "buttonCopy")).PerformClick();
+				return counts;
+			}
 		}
 	}
 
@@ -96,6 +136,13 @@ namespace WelmeVio.Tests.CopyAssistTests
 
 				Assert.Equal("changed at the destination", File.ReadAllText(copiedA));
 				Assert.Equal(3, Directory.GetFiles(destination, "*.txt", SearchOption.AllDirectories).Length);
+
+				// Through the window, another folder typed: only that folder is copied, not the one
+				// copied before.
+				Write("source/other/d.txt", "fourth");
+				string elsewhere = System.IO.Path.Combine(root, "elsewhere");
+				Assert.StartsWith("1 files copied, 0 not copied", copyAssist.CopyInWindow(ProgramPath(), System.IO.Path.Combine(root, "source", "other"), elsewhere));
+				Assert.Equal(new[] { "d.txt" }, Directory.GetFiles(elsewhere, "*", SearchOption.AllDirectories).Select(System.IO.Path.GetFileName));
 			}
 			finally
 			{

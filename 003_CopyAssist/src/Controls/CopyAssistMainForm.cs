@@ -110,7 +110,9 @@ namespace CopyAssist.Controls
 				return;
 			}
 
+			// The folder typed is the one copied: a folder of an earlier copy is no longer selected.
 			FileSelections selections = controller.DirectoryPickerController.Selections.FileSelections;
+			selections.ClearSelections();
 			selections.AddSelection(new FileSelection(new PathInfo(textSource.Text.Trim()), true, true));
 
 			controller.DestinationPath = Path.FromString(textDestination.Text.Trim());
