@@ -94,6 +94,13 @@ namespace WelmeVio.Tests.BAExecutor
 			return new[] { monitor.Completed.ToString(), monitor.Succeeded.ToString(), monitor.Details };
 		}
 
+		/// <summary>Whether the service still holds the run's activity as active, and its status.</summary>
+		public string RunActivity(string executionKey)
+		{
+			bool active = FlexibleBADaemonProxy.Instance.Activities.ListActiveActivities().Any(a => a.Key == executionKey);
+			return (active ? "active " : "ended ") + FlexibleBADaemonProxy.Instance.Activities.FetchActivityByKeyIncludeEnded(executionKey).Status;
+		}
+
 		/// <summary>The execution's status, its report's status and conditions.</summary>
 		public string[] Execution(string executionKey)
 		{
@@ -223,6 +230,8 @@ namespace WelmeVio.Tests.BAExecutor
 				Assert.Equal("Completed", execution[0]);
 				Assert.Equal("MajorWarnings", execution[1]);
 				Assert.Contains("NO_VALID_SELECTIONS_TO_BACKUP", execution.Skip(2));
+				// The executor ran the service's activity for the run, which has ended with the run's result.
+				Assert.Equal("ended Warning", client.RunActivity(executionKey));
 			});
 		}
 	}

@@ -82,6 +82,10 @@ namespace WelmeVio.Commands.Remoting
 				if (parameter.IsRemote)
 					parameter.SetFromRemote(originalCommand);
 			}
+			// A remote return value is the reference the original brought back, not the copy in
+			// its serialized command.
+			if (isRemoteReturnValue)
+				returnValue = ((ParameterizedRemotableCommand)originalCommand).returnValue;
 		}
 
 		public override void SponsorParametersBeforeExecution()
