@@ -1,7 +1,8 @@
 // Stands in for Ninject's OWIN hosting (Ninject.Web.Common.OwinHost and Ninject.Web.WebApi.OwinHost) and
 // the Web API OWIN adapter under it (Microsoft.AspNet.WebApi.Owin; no package registry serves them
 // here): the kernel is kept for the pipeline, Web API resolves its controllers and services through it,
-// and each request reaching UseNinjectWebApi is handed to Web API's HttpServer and its answer written back.
+// and each request reaching UseNinjectWebApi is handed to Web API's HttpServer and its answer written back
+// (one no route matches goes on to the next middleware).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,6 +70,12 @@ namespace Ninject.Web.WebApi.OwinHost
 
                 using (var response = await invoker.SendAsync(request, CancellationToken.None).ConfigureAwait(false))
                 {
+                    // A request no route matches goes on to the next middleware (the static files), as Web API's OWIN adapter does.
+                    if (response.StatusCode == System.Net.HttpStatusCode.NotFound && request.Properties.TryGetValue(System.Web.Http.Hosting.HttpPropertyKeys.NoRouteMatched, out var noRoute) && noRoute is bool && (bool)noRoute)
+                    {
+                        await next().ConfigureAwait(false);
+                        return;
+                    }
                     context.Response.StatusCode = (int)response.StatusCode;
                     foreach (var header in response.Headers.Where(h => h.Key != "Transfer-Encoding"))
                     {

@@ -62,6 +62,32 @@ namespace WelmeVio.Tests.WebAPI
 				Assert.Equal(HttpStatusCode.NotFound, knownJob.StatusCode);
 				Assert.Contains("No recent activitiy", Body(knownJob));
 			}
+
+			// Run now from the console: the job shows running, then, once the service has given the
+			// run up (no executor beside the test), no longer; the run's activity links its report,
+			// which the Web API serves from the data folder.
+			string executionKey;
+			client.RunNow(key, out executionKey);
+			Assert.Equal("Running", JobStatus(key));
+			DateTime until = DateTime.Now.AddSeconds(90);
+			while (JobStatus(key) == "Running" && DateTime.Now < until)
+				Thread.Sleep(500);
+			Assert.NotEqual("Running", JobStatus(key));
+			string reportUri;
+			using (var activities = Send(HttpMethod.Get, "/api/v1/BackupActivity", "TESTDOMAIN\\operator", "op secret"))
+				reportUri = (string)JArray.Parse(Body(activities)).Single(a => (string)a["Key"] == executionKey)["ReportUri"];
+			Assert.Equal(Url("/api/v1/BackupActivity/Report/" + executionKey), reportUri);
+			using (var report = Send(HttpMethod.Get, new Uri(reportUri).AbsolutePath, "TESTDOMAIN\\operator", "op secret"))
+			{
+				Assert.True(report.StatusCode == HttpStatusCode.OK, Body(report));
+				Assert.Contains("Backup job: Nightly", Body(report));
+			}
+		}
+
+		private string JobStatus(string key)
+		{
+			using (var job = Send(HttpMethod.Get, "/api/v1/BackupJob/" + key, "TESTDOMAIN\\operator", "op secret"))
+				return (string)JObject.Parse(Body(job))["Status"];
 		}
 
 		/// <summary>A model the validator judges bad, posted as the console posts it.</summary>
@@ -113,6 +139,12 @@ namespace WelmeVio.Tests.WebAPI
 					notification = JObject.Parse(received.First(m => m.Contains("CryptoSafeGuardJobStatusChanged")));
 				Assert.Equal("CryptoSafeGuardNotificationsSource", (string)notification["Source"]);
 				Assert.Equal(WelmeVio.Config.CryptoSafeGuardJobStatus.Blocked, notification["Payload"]["JobStatus"].ToObject<WelmeVio.Config.CryptoSafeGuardJobStatus>());
+				// The run status (no scan has run) and the settings (their controller takes the
+				// service's preferences from the kernel) are answered too.
+				using (var runStatus = Send(HttpMethod.Get, "/api/v1/CryptoSafeGuard/RunStatus", "TESTDOMAIN\\operator", "op secret"))
+					Assert.Equal("NotScanning", (string)JObject.Parse(Body(runStatus))["RunStatus"]);
+				using (var settings = Send(HttpMethod.Get, "/api/v1/CryptoSafeGuard/Settings", "TESTDOMAIN\\operator", "op secret"))
+					Assert.True(settings.StatusCode == HttpStatusCode.OK, Body(settings));
 
 				// A job the console adds reaches the subscriber as a created job.
 				string key = client.AddDailyJob("Nightly", new TimeSpan(22, 0, 0), false);

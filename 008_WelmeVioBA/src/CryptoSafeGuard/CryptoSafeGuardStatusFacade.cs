@@ -9,10 +9,10 @@ namespace WelmeVio.BA.CryptoSafeGuard
 	/// </summary>
 	public class CryptoSafeGuardStatusFacade : ICryptoSafeGuardStatusFacade
 	{
-		/// <summary>The entry of the scan started last; null when no scan has run.</summary>
+		/// <summary>The entry of the scan started last; an empty entry (not scanning) when no scan has run.</summary>
 		public CryptoSafeGuardRuntimeInfoForJob GetRuntimeInfoForJob()
 		{
-			return CryptoSafeGuardRuntimeInfo.Instance.CryptoSafeGuardRuntimeInfoForJobs.Values.OrderByDescending(info => info.ScanStartDateTime).FirstOrDefault();
+			return CryptoSafeGuardRuntimeInfo.Instance.CryptoSafeGuardRuntimeInfoForJobs.Values.OrderByDescending(info => info.ScanStartDateTime).FirstOrDefault() ?? new CryptoSafeGuardRuntimeInfoForJob();
 		}
 
 		public CryptoSafeGuardJobStatus JobStatus

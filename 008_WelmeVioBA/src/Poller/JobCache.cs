@@ -129,19 +129,13 @@ namespace WelmeVio.BA.Poller
 		}
 
 		/// <summary>
-		/// The job's current run status, or null when the daemon reported none for it.
+		/// The job's current run status, or null when the daemon reported none for it; fetched
+		/// again first when a run started, ended or was queued since the last fetch (the service's
+		/// web hosts, which no poller refreshes, see a run end too).
 		/// </summary>
 		public BackupJobCurrentExecutionStatus GetCurrentExecutionStatusByJobKey(string jobKey)
 		{
-			bool fetched;
-			lock (sync)
-			{
-				fetched = statusesFetched;
-			}
-			if (!fetched)
-			{
-				RefreshJobsExecutionContent(RefreshOptions.WaitForRefreshToComplete);
-			}
+			RefreshJobsExecutionContent(RefreshOptions.WaitForRefreshToComplete);
 			lock (sync)
 			{
 				BackupJobCurrentExecutionStatus status;

@@ -1,8 +1,10 @@
 using System.Web.Http;
+using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Licensing.MOP;
 using WelmeVio.BA.Marketing;
 using WelmeVio.BA.WebAPI.Helpers;
+using WelmeVio.Preferences;
 using Ninject.Modules;
 
 namespace WelmeVio.BA.WebAPI.DependencyInjection
@@ -24,6 +26,9 @@ namespace WelmeVio.BA.WebAPI.DependencyInjection
             }
 
             Kernel.Rebind<IMapperHelper>().ToMethod(context => MapperHelper.Instance);
+            // The service's job service and preferences are singletons the kernel cannot construct.
+            Kernel.Rebind<IJobService>().ToMethod(context => JobService.Instance);
+            Kernel.Rebind<IBasicPreferences>().ToMethod(context => BasicPreferences.GetInstance());
             // Both interfaces map to MopManager in singleton scope, giving one instance per
             // interface binding.
             Kernel.Rebind<IMopManagerApi>().To<MopManager>().InSingletonScope();

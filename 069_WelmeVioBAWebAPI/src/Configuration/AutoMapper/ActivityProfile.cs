@@ -176,17 +176,17 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
         /// </summary>
         public static string GetReportUrl(string key, UrlHelper urlHelper)
         {
-            return urlHelper?.Link("BackupReportByKeyRoute", new {key}) ?? string.Empty;
+            return urlHelper?.Link("BackupReportByKeyRoute", new { reportKey = key }) ?? string.Empty;
         }
 
         public static string GetRestoreReportUrl(string key, UrlHelper urlHelper)
         {
-            return urlHelper?.Link("RestoreReportByKeyRoute", new {key}) ?? string.Empty;
+            return urlHelper?.Link("RestoreReportByKeyRoute", new { reportKey = key }) ?? string.Empty;
         }
 
         private static string GetDestinationCheckReportUrl(string key, UrlHelper urlHelper)
         {
-            return urlHelper?.Link("DestinationCheckreportByKeyRoute", new {key}) ?? string.Empty;
+            return urlHelper?.Link("DestinationCheckreportByKeyRoute", new { reportKey = key }) ?? string.Empty;
         }
     }
 
