@@ -139,12 +139,14 @@ namespace WelmeVio.Tests.WebAPI
 					notification = JObject.Parse(received.First(m => m.Contains("CryptoSafeGuardJobStatusChanged")));
 				Assert.Equal("CryptoSafeGuardNotificationsSource", (string)notification["Source"]);
 				Assert.Equal(WelmeVio.Config.CryptoSafeGuardJobStatus.Blocked, notification["Payload"]["JobStatus"].ToObject<WelmeVio.Config.CryptoSafeGuardJobStatus>());
-				// The run status (no scan has run) and the settings (their controller takes the
-				// service's preferences from the kernel) are answered too.
+				// The run status (no scan has run) is answered too, and the settings (their controller
+				// takes the service's preferences from the kernel) keep the SMS number put.
 				using (var runStatus = Send(HttpMethod.Get, "/api/v1/CryptoSafeGuard/RunStatus", "TESTDOMAIN\\operator", "op secret"))
 					Assert.Equal("NotScanning", (string)JObject.Parse(Body(runStatus))["RunStatus"]);
+				using (var put = Send(HttpMethod.Put, "/api/v1/CryptoSafeGuard/Settings", "TESTDOMAIN\\operator", "op secret", "{\"CryptoSafeGuardEnabled\":true,\"ShieldEnabled\":false,\"SmsNumber\":\"+441234567890\",\"SmsOptionalText\":\"Office\"}"))
+					Assert.True(put.StatusCode == HttpStatusCode.OK, Body(put));
 				using (var settings = Send(HttpMethod.Get, "/api/v1/CryptoSafeGuard/Settings", "TESTDOMAIN\\operator", "op secret"))
-					Assert.True(settings.StatusCode == HttpStatusCode.OK, Body(settings));
+					Assert.Equal("+441234567890", (string)JObject.Parse(Body(settings))["SmsNumber"]);
 
 				// A job the console adds reaches the subscriber as a created job.
 				string key = client.AddDailyJob("Nightly", new TimeSpan(22, 0, 0), false);

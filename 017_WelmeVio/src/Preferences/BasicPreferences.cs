@@ -26,6 +26,8 @@ namespace WelmeVio.Preferences
 	{
 		bool EnableCryptoSafeGuard { get; set; }
 		bool EnableCryptoSafeGuardShield { get; set; }
+		string SmsNumber { get; set; }
+		string SmsOptionalText { get; set; }
 		void SaveSettings();
 	}
 

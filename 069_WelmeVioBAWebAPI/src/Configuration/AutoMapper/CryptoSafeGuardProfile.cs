@@ -56,7 +56,7 @@ namespace WelmeVio.BA.WebAPI.Configuration.AutoMapper
                 .ForMember(dest => dest.ShieldEnabled, m => m.MapFrom(src => src.EnableCryptoSafeGuardShield));
 
             // The settings object is written onto an existing preferences instance taken from the
-            // mapping context, so only the two flags change; mapping without a
+            // mapping context, so only the two flags and the SMS number and text change; mapping without a
             // BasicPreferencesConstructionContext fails in GetBasicPreferences.
             CreateMap<CryptoSafeGuardSettings, IBasicPreferences>()
                 .ConstructUsing(GetBasicPreferences)
