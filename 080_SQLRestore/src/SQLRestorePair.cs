@@ -182,8 +182,6 @@ namespace SQLRestore
 			}
             catch (DatabaseInUseForRestoreException exUsed)
             {
-                // General exceptions log without setting a condition, so ResultMessage then
-                // returns "Successful" even though the result is Failure.
                 condition = new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.SQL_DATABASE_IN_USE, exUsed.Message,
                     "SQLRestore");
 
@@ -204,6 +202,7 @@ namespace SQLRestore
             }
             catch (Exception e)
             {
+                condition = new MSSQLErrorMapper().GetConditionForError(e);
                 EventLog.AlternateLog("SQLRestorePair/Restore", e.ToString());                
                 return RestoreResult.Failure;
             }

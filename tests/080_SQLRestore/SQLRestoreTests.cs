@@ -76,6 +76,11 @@ namespace WelmeVio.Tests.SQLRestore
 			Assert.Same(options[1], navigator[Day.AddHours(11).AddMinutes(45)]);
 			Assert.Null(navigator[Day.AddHours(10).AddMinutes(45)]);
 			Assert.Same(options[1], navigator.GetOptionForTime(Day.AddHours(10).AddMinutes(50), false));
+			// A restore that fails outside SQL Server's own errors (here a time no backup of the
+			// chain covers) reports why, not "Successful".
+			var pair = new global::SQLRestore.SQLRestorePair(new MSSqlDb(), options[1], Day.AddHours(9));
+			Assert.Equal(global::SQLRestore.RestoreResult.Failure, pair.Restore(new MSSqlBasicAuth("sa", "x")));
+			Assert.NotEqual("Successful", pair.ResultMessage);
 		}
 
 		/// <summary>
