@@ -10,7 +10,7 @@ using WelmeVio.Globalization;
 namespace SQLRestore
 {
 	[Serializable()]
-	[ActivityDetailDisplay("SQLRestore.DBRestoreProgressDetails, SQLRestore")]
+	[ActivityDetailDisplay("SQLRestore.DBRestoreProgressDetails, WelmeVio")]
 	class DBRestoreProgress : ICancelProperty
 	{
 		private bool cancelButtonEnabled = true;

@@ -101,6 +101,25 @@ namespace WelmeVio.Tests.SQLRestore
 			}
 		}
 
+		/// <summary>
+		/// The restore step's activity monitor shows the restore log the wizard keeps for the
+		/// database being restored (its DBRestoreProgress) in the activity's detail display.
+		/// </summary>
+		[Fact]
+		public void TheRestoreLogOfADatabaseShowsInItsActivityDetail()
+		{
+			var container = new global::SQLRestore.ServerSelectionContainer(new MSSqlDb());
+			object progress = Field<object>(container, "progress");
+			WelmeVio.Activities.ActivityCollection activity = new WelmeVio.Activities.ActivityCollection("root", "SQL restore").AddActivityCollection("SRVsales", "sales");
+			progress.GetType().GetMethod("StartDB").Invoke(progress, new object[] { activity, "" });
+			using (var panel = new WelmeVio.BA.Activities.Controls.ActivityDetailPanel())
+			{
+				panel.BindToActivity(activity);
+				var log = panel.Controls.Cast<System.Windows.Forms.Control>().SelectMany(c => c.Controls.Cast<System.Windows.Forms.Control>()).OfType<System.Windows.Forms.RichTextBox>().Single();
+				Assert.Equal("Restoring sales...", log.Text.Trim());
+			}
+		}
+
 		private static T Field<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
