@@ -76,6 +76,11 @@ namespace WelmeVio.Tests.SQLRestore
 			Assert.Same(options[1], navigator[Day.AddHours(11).AddMinutes(45)]);
 			Assert.Null(navigator[Day.AddHours(10).AddMinutes(45)]);
 			Assert.Same(options[1], navigator.GetOptionForTime(Day.AddHours(10).AddMinutes(50), false));
+			// A restore that fails outside SQL Server's own errors (here a time no backup of the
+			// chain covers) reports why, not "Successful".
+			var pair = new global::SQLRestore.SQLRestorePair(new MSSqlDb(), options[1], Day.AddHours(9));
+			Assert.Equal(global::SQLRestore.RestoreResult.Failure, pair.Restore(new MSSqlBasicAuth("sa", "x")));
+			Assert.NotEqual("Successful", pair.ResultMessage);
 		}
 
 		/// <summary>
@@ -93,6 +98,25 @@ namespace WelmeVio.Tests.SQLRestore
 				step.WizardGotFocus(WelmeVio.Windows.Forms.Wizard.WizardAction.Next);
 				Assert.False(Field<System.Windows.Forms.CheckBox>(step, "pointInTimeCheckBox").Enabled);
 				Assert.False(Field<System.Windows.Forms.CheckBox>(step, "masterRestoreCheckBox").Enabled);
+			}
+		}
+
+		/// <summary>
+		/// The restore step's activity monitor shows the restore log the wizard keeps for the
+		/// database being restored (its DBRestoreProgress) in the activity's detail display.
+		/// </summary>
+		[Fact]
+		public void TheRestoreLogOfADatabaseShowsInItsActivityDetail()
+		{
+			var container = new global::SQLRestore.ServerSelectionContainer(new MSSqlDb());
+			object progress = Field<object>(container, "progress");
+			WelmeVio.Activities.ActivityCollection activity = new WelmeVio.Activities.ActivityCollection("root", "SQL restore").AddActivityCollection("SRVsales", "sales");
+			progress.GetType().GetMethod("StartDB").Invoke(progress, new object[] { activity, "" });
+			using (var panel = new WelmeVio.BA.Activities.Controls.ActivityDetailPanel())
+			{
+				panel.BindToActivity(activity);
+				var log = panel.Controls.Cast<System.Windows.Forms.Control>().SelectMany(c => c.Controls.Cast<System.Windows.Forms.Control>()).OfType<System.Windows.Forms.RichTextBox>().Single();
+				Assert.Equal("Restoring sales...", log.Text.Trim());
 			}
 		}
 
