@@ -75,8 +75,9 @@ namespace WelmeVio.Tests.SettingsImporter
 
 		/// <summary>
 		/// Settings exported on one machine replace another machine's: the import step copies them
-		/// in; the steps that stop and start the Windows service reach the service control
-		/// manager, which is not here, so the import as a whole is reported as not complete.
+		/// in, keeping the replaced ones in SettingsBackup.zip; the steps that stop and start the
+		/// Windows service reach the service control manager, which is not here, so the import as
+		/// a whole is reported as not complete.
 		/// </summary>
 		[Fact]
 		public void ImporterBringsInTheSettingsTheProgramExported()
@@ -98,8 +99,11 @@ namespace WelmeVio.Tests.SettingsImporter
 				Assert.Contains("-3=Success", steps);
 				Assert.Contains("-2=Error", steps);
 				Assert.Contains("0=Success", steps);
-				Assert.Contains("4=Success", steps);
+				// the exported mail server is switched on without a sender address
+				Assert.Contains("4=Error", steps);
 				Assert.Equal("mail.exported.test", target.SavedMailServerName());
+				// the settings the import replaced are kept beside the data
+				Assert.True(File.Exists(Path.Combine(root, "target", "SettingsBackup.zip")));
 			}
 			finally
 			{

@@ -346,8 +346,8 @@ namespace WelmeVio.PrineRex.Setup
 	    foreach (String dir in subDirectories)
 	    {
 		// Folders in this list survive an import. Names are compared case-sensitively against the
-		// last path segment.
-		List<String> keepDirNames = new List<String>(new String[] { "logs", "imgs", "Events", "add_catalogues", "catalogues", "CryptoSafeGuardResults", "forensics" });
+		// last path segment. The temporary folder holds the import's own backup of the settings.
+		List<String> keepDirNames = new List<String>(new String[] { "logs", "imgs", "Events", "add_catalogues", "catalogues", "CryptoSafeGuardResults", "forensics", "temp" });
 		if (keepDirNames.Find(delegate(String keepDir) { return Path.GetFileName(dir) == keepDir; }) == null)
 		{
 		    try

@@ -25,7 +25,7 @@ namespace PrineRex.UI.ContentPanels.GlobalSettings.EmailServerSettings
         {
             if (!mailServer.Enabled)
                 return true;
-            return !String.IsNullOrEmpty(mailServer.ServerName) && mailServer.ServerPort > 0 && mailServer.FromAddress != null;
+            return !String.IsNullOrEmpty(mailServer.ServerName) && mailServer.ServerPort > 0 && !String.IsNullOrEmpty(mailServer.FromAddress.EmailAddress);
         }
     }
 }
