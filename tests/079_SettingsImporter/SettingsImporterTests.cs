@@ -33,6 +33,18 @@ namespace WelmeVio.Tests.SettingsImporter
 			mailServer.SaveSettings();
 		}
 
+		public void SaveBackupUser(string userName)
+		{
+			BasicPreferences.GetInstance().UserName = userName;
+			BasicPreferences.GetInstance().SaveSettings();
+		}
+
+		/// <summary>The backup user the importer's identity check reads.</summary>
+		public string BackupUserName()
+		{
+			return BasicPreferences.GetInstance().UserName;
+		}
+
 		public string SavedMailServerName()
 		{
 			return MailServer.CreateInstanceUsingSavedSettings().ServerName;
@@ -89,6 +101,7 @@ namespace WelmeVio.Tests.SettingsImporter
 			{
 				ImportingMachine source = Machine("Exporter", Path.Combine(root, "source"));
 				source.SaveMailServer("mail.exported.test");
+				source.SaveBackupUser("exported-user");
 				source.Export(archive);
 				Assert.True(File.Exists(archive));
 
@@ -102,6 +115,7 @@ namespace WelmeVio.Tests.SettingsImporter
 				// the exported mail server is switched on without a sender address
 				Assert.Contains("4=Error", steps);
 				Assert.Equal("mail.exported.test", target.SavedMailServerName());
+				Assert.Equal("exported-user", target.BackupUserName());
 				// the settings the import replaced are kept beside the data
 				Assert.True(File.Exists(Path.Combine(root, "target", "SettingsBackup.zip")));
 			}

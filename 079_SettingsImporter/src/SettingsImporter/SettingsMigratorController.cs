@@ -307,6 +307,9 @@ namespace SettingsImporter
                     // Imports every setting in the archive; the false argument is passed through
                     // as is.
                     BAExport.ImportAll(settingsFilePath, false);
+                    // The later checks (backup user identity) read the preferences just imported,
+                    // not those read before the import.
+                    BasicPreferences.GetInstance().LoadSettings();
 
                     activity.End(Activities.ActivityStatus.Success);
                 }
