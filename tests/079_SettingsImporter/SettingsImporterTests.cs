@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using WelmeVio.Activities;
@@ -7,6 +9,10 @@ using WelmeVio.Preferences;
 using WelmeVio.PrineRex.Setup;
 using WelmeVio.Web.Mail;
 using Xunit;
+using Form = System.Windows.Forms.Form;
+using Application = System.Windows.Forms.Application;
+using Button = System.Windows.Forms.Button;
+using Timer = System.Windows.Forms.Timer;
 
 namespace WelmeVio.Tests.SettingsImporter
 {
@@ -67,6 +73,45 @@ namespace WelmeVio.Tests.SettingsImporter
 			type.GetMethod("DoActivities").Invoke(controller, null);
 			return root.Cast<Activity>().Select(a => a.Key + "=" + a.Status).ToArray();
 		}
+
+		/// <summary>
+		/// Opens the importer's window on the archive and clicks Import; answers the text of each
+		/// message box it shows (each answered with its default button), and the window closes
+		/// after the second.
+		/// </summary>
+		public string[] ImportInWindow(string importerPath, string archive)
+		{
+			Type type = Assembly.LoadFrom(importerPath).GetType("SettingsImporter.SettingsMigratorForm");
+			List<string> shown = new List<string>();
+			using (Form window = (Form)Activator.CreateInstance(type, archive))
+			using (Timer watcher = new Timer { Interval = 100 })
+			{
+				HashSet<Form> closed = new HashSet<Form>();
+				watcher.Tick += delegate
+				{
+					Form[] boxes = Application.OpenForms.Cast<Form>().Where(f => f != window).ToArray();
+					// the window closes from its own message loop, once the last box is gone
+					if (shown.Count == 2 && boxes.Length == 0)
+					{
+						watcher.Stop();
+						window.Close();
+					}
+					foreach (Form box in boxes.Where(f => f.Visible && !closed.Contains(f)))
+					{
+						FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+						if (text == null)
+							continue;
+						closed.Add(box);
+						shown.Add((string)text.GetValue(box));
+						box.AcceptButton.PerformClick();
+					}
+				};
+				window.Shown += delegate { ((Button)type.GetField("btnImport", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).PerformClick(); };
+				watcher.Start();
+				Application.Run(window);
+			}
+			return shown.ToArray();
+		}
 	}
 
 	[Collection("Settings directory")]
@@ -118,6 +163,32 @@ namespace WelmeVio.Tests.SettingsImporter
 				Assert.Equal("exported-user", target.BackupUserName());
 				// the settings the import replaced are kept beside the data
 				Assert.True(File.Exists(Path.Combine(root, "target", "SettingsBackup.zip")));
+			}
+			finally
+			{
+				Directory.Delete(root, true);
+			}
+		}
+
+		/// <summary>
+		/// An archive of a newer version is refused at the version check: the window says so, and
+		/// at the end that the import did not complete (its steps were skipped, none failed).
+		/// </summary>
+		[Fact]
+		public void TheWindowRefusesSettingsOfANewerVersion()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "welmevio-import-" + Guid.NewGuid().ToString("N"));
+			string archive = Path.Combine(root, "newer.zip");
+			Directory.CreateDirectory(root);
+			try
+			{
+				using (ZipArchive zip = ZipFile.Open(archive, ZipArchiveMode.Create))
+				using (StreamWriter writer = new StreamWriter(zip.CreateEntry("BAQuickVersion.txt").Open()))
+					writer.Write("8.0.0.0\r\n8.0.1\r\n");
+
+				string[] shown = Machine("Importer", Path.Combine(root, "target")).ImportInWindow(ImporterPath(), archive);
+
+				Assert.Equal(new[] { "The settings file comes from a newer version (8.0.1) and cannot be imported.", "The settings import did not complete." }, shown);
 			}
 			finally
 			{

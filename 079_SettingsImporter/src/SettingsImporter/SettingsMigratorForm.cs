@@ -113,10 +113,12 @@ namespace SettingsImporter
             if (e.Error != null)
                 throw e.Error;
 
-            string message = controller.MigrationSuccess ? "The settings were imported." : "The settings import did not complete.";
+            // Settings of a newer version are refused: the steps are skipped, none of them failed.
+            bool imported = controller.MigrationSuccess && !controller.ActivitiesSkipped;
+            string message = imported ? "The settings were imported." : "The settings import did not complete.";
             if (controller.JobNamesWithEmptyPassword.Count > 0)
                 message += Environment.NewLine + "These jobs need their encryption password entered again: " + String.Join(", ", controller.JobNamesWithEmptyPassword);
-            MessageBox.Show(this, message, Text, MessageBoxButtons.OK, controller.MigrationSuccess ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
+            MessageBox.Show(this, message, Text, MessageBoxButtons.OK, imported ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
         }
 
         private void controller_IncorrectSettingVersion(Version version)
