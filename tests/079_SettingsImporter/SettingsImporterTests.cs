@@ -87,11 +87,12 @@ namespace WelmeVio.Tests.SettingsImporter
 			using (Timer watcher = new Timer { Interval = 100 })
 			{
 				HashSet<Form> closed = new HashSet<Form>();
+				DateTime until = DateTime.Now.AddSeconds(60);
 				watcher.Tick += delegate
 				{
 					Form[] boxes = Application.OpenForms.Cast<Form>().Where(f => f != window).ToArray();
 					// the window closes from its own message loop, once the last box is gone
-					if (shown.Count == 2 && boxes.Length == 0)
+					if ((shown.Count == 2 || DateTime.Now > until) && boxes.Length == 0)
 					{
 						watcher.Stop();
 						window.Close();
