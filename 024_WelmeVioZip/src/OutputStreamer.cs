@@ -93,6 +93,7 @@ namespace WelmeVio.Zip
 					{
 						globSync.zipProgress.IncrementFile();
 						globSync.zipProgress.IncrementBytes(itemInfo.UncompressedSize);
+						globSync.zipProgress.CompressedBytes += itemInfo.CompressedSize;
 						globSync.zipReport.AddFile(path, itemInfo.UncompressedSize);
 					}
 				}

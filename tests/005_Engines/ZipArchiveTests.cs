@@ -69,6 +69,8 @@ namespace WelmeVio.Tests.BA.Engines
 			{
 				ZipArchiveEntry[] files = archive.Entries.Where(e => e.Name.Length > 0).ToArray();
 				Assert.Equal(new[] { "a.txt", "notes.txt" }, files.Select(e => e.Name).OrderBy(n => n));
+				// The progress the engine reports the compressed size from (a tape target has no file to measure).
+				Assert.Equal((ulong)files.Sum(e => e.CompressedLength), zip.ZipProgress.CompressedBytes);
 				ZipArchiveEntry a = files.Single(e => e.Name == "a.txt");
 				Assert.True(a.CompressedLength < a.Length / 10);
 				using (StreamReader reader = new StreamReader(a.Open()))
