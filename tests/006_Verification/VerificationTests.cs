@@ -88,6 +88,9 @@ namespace WelmeVio.Tests.BA.Verification
 			Assert.Contains("report.txt", section.Log);
 			Assert.Contains("plan.txt", section.Log);
 			Assert.DoesNotContain("notes.txt", section.Log);
+			// The three files were tested: one passed, two failed.
+			Assert.Contains("Files passed reading &amp; integrity test</b><img src=\"../ imgs / s.gif\" width=\"10\" height=\"1\"/></td><td><b>1</b>", section.Log);
+			Assert.Contains("Total files tested</b></td><td><b>3</b>", section.Log);
 		}
 	}
 }

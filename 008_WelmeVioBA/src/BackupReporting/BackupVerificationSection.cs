@@ -165,8 +165,7 @@ namespace WelmeVio.BA.BackupReporting
 
             LogBuilder.AppendLine(String.Format("<tr><td><b>{0}</b><img src=\"../ imgs / s.gif\" width=\"10\" height=\"1\"/></td><td {1}><b>{2}</b></td></tr>", lsResultDetailsFailedItemsCountCaption, redTag, failedFilesCount));
             LogBuilder.AppendLine("<tr><td><hr/></td></tr>");
-            // The total is the raw TotalItemsCount, so it includes uncounted failures and may not
-            // equal the sum of the rows above.
+            // The total is the raw TotalItemsCount: the items that passed and the counted failures.
             LogBuilder.AppendLine(String.Format("<tr><td><b>{0}</b></td><td><b>{1}</b></td></tr>", lsResultDetailsTotalFiles, verificationResult.TotalItemsCount));
 
             LogBuilder.AppendLine("<tr><td><br/></td><td></td></tr>");

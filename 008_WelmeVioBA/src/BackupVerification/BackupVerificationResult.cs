@@ -98,7 +98,12 @@ namespace WelmeVio.BA.BackupVerification
                     return;
                 }
                 _failedItems.Add(path, new VerificationFailureInfo(errorCode, fileIntegrityInfo, actualHash));
-                if (!counted)
+                // A counted item is one of the items tested: the verifiers count only the items that pass.
+                if (counted)
+                {
+                    _totalItemsCount++;
+                }
+                else
                 {
                     _uncountedFailedItemsCount++;
                 }
