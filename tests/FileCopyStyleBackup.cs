@@ -115,5 +115,37 @@ namespace WelmeVio.Tests
 			replicator.Replicate(false);
 			return bi.CataloguePath;
 		}
+
+		/// <summary>
+		/// Backs the source folder up as the zip engine does (ZipEngine's StepPerformBackup): the zip
+		/// library's pipeline over a traverser of the folder writes the backup file into the
+		/// destination folder while a FileCatalogueBuilderForZip records each file of it in the
+		/// catalogue its instructions describe (the engine's ZipInstructions); returns the catalogue's path.
+		/// </summary>
+		public Path ZipBackUp(LocalDirectoryForFile destination)
+		{
+			const string backupFile = BackupName + ".zip";
+			var info = Instructions(WelmeVio.FileCatalogue.FileCatalogue.MediumType.ZIP, backupFile, destination);
+			info.HasNtfsStreams = true;
+
+			var zip = new WelmeVio.Zip.Zip(2, BackupName);
+			using (var stream = new FileStream(System.IO.Path.Combine(Target, backupFile), FileMode.Create, FileAccess.Write))
+			using (var catalogue = new FileCatalogueBuilderForZip(info))
+			{
+				zip.DestStream = stream;
+				zip.DefaultCompressionLevel = WelmeVio.Zip.ZLibCompressionLevel.Z_DEFAULT_COMPRESSION;
+				zip.PrefixDriveLetterToPath = true;
+				zip.UpdateLocalFileHeaderAfterCompression = true;
+				// The job's selections filter the walk of the source's volume, as the engine walks each volume.
+				var selections = new FileSelections();
+				selections.AddSelection(new FileSelection(Source, true, true));
+				Path volume = Path.FromString(Source).VolumeRoot;
+				SelectionInfo selectionInfo = SelectionInfo.FromSelections(new PathSelections(selections));
+				zip.AddTraverser(new FilterTraverser(new SelectionFilter(selectionInfo.LookupDirectory(volume)) & new IgnoreReparsePointsFilter(), new FilesystemTraverser(volume)));
+				zip.CatalogueBuilder = catalogue;
+				zip.Start();
+			}
+			return info.CataloguePath;
+		}
 	}
 }

@@ -68,14 +68,14 @@ namespace WelmeVio.Zip
         }
 
         /// <summary>
-        /// The name a file or directory takes in the archive, led by its volume's prefix when
-        /// prefixVolumeRoot is set.
+        /// The name a file or directory takes in the archive, led by its volume's prefix and a
+        /// separator when prefixVolumeRoot is set (the form ZipFile's test of a name expects).
         /// </summary>
         public static string GetPathInZip(WelmeVio.Traverser.Path path, bool prefixVolumeRoot)
         {
             string pathInZip = FormatZipPath(path);
             string prefix = GetZipPathPrefixFromPath(path);
-            if (prefixVolumeRoot && prefix.Length > 0)
+            if (prefixVolumeRoot)
                 pathInZip = prefix + DefaultConstants.ZipDirectorySeparator + pathInZip;
             return pathInZip;
         }

@@ -72,6 +72,21 @@ namespace WelmeVio.Tests.BA.Verification
 			Assert.Equal(("contents of report.txt" + "contents of notes.txt" + "contents of sub/plan.txt").Length, section.DataSize);
 		}
 
+		/// <summary>
+		/// A zip backup's verifier reads every entry back (a dry run of the zip restorer) and
+		/// checks each one's name and data against the catalogue.
+		/// </summary>
+		[Fact]
+		public void EveryFileOfAZipBackupReadsBackWhole()
+		{
+			var destination = new WelmeVio.BA.BackupDestinations.Fixed.LocalDirectoryForFile(new WelmeVio.BA.BackupEngines.EngineCapabilities(), new WelmeVio.BA.BackupEngines.DummyEngine());
+			destination.DestinationPath = m_backup.Target;
+			BackupVerificationSection section = Verify(m_backup.ZipBackUp(destination));
+
+			Assert.Equal(BackupReportStatus.Success, section.Status);
+			Assert.Contains("Total files tested</b></td><td><b>3</b>", section.Log);
+		}
+
 		[Fact]
 		public void AChangedAndAMissingCopyFailTheVerification()
 		{

@@ -105,44 +105,12 @@ Path cataloguePath = m_backup.BackUp(false);
 			Assert.Equal("changed too", File.ReadAllText(System.IO.Path.Combine(m_source, "notes.txt")));
 		}
 
-		/// <summary>
-		/// Backs the source folder up as the zip engine does (ZipEngine's StepPerformBackup): the zip
-		/// library's pipeline over a traverser of the folder writes the backup file into the
-		/// destination folder while a FileCatalogueBuilderForZip records each file of it in the
-		/// catalogue its instructions describe (the engine's ZipInstructions); returns the catalogue's path.
-		/// </summary>
-		private Path ZipBackUp(LocalDirectoryForFile destination)
-		{
-			const string backupFile = FileCopyStyleBackup.BackupName + ".zip";
-			var info = m_backup.Instructions(WelmeVio.FileCatalogue.FileCatalogue.MediumType.ZIP, backupFile, destination);
-			info.HasNtfsStreams = true;
-
-			var zip = new WelmeVio.Zip.Zip(2, FileCopyStyleBackup.BackupName);
-			using (var stream = new FileStream(System.IO.Path.Combine(m_backup.Target, backupFile), FileMode.Create, FileAccess.Write))
-			using (var catalogue = new FileCatalogueBuilderForZip(info))
-			{
-				zip.DestStream = stream;
-				zip.DefaultCompressionLevel = WelmeVio.Zip.ZLibCompressionLevel.Z_DEFAULT_COMPRESSION;
-				zip.PrefixDriveLetterToPath = true;
-				zip.UpdateLocalFileHeaderAfterCompression = true;
-				// The job's selections filter the walk of the source's volume, as the engine walks each volume.
-				var selections = new FileSelections();
-				selections.AddSelection(new FileSelection(m_source, true, true));
-				Path volume = Path.FromString(m_source).VolumeRoot;
-				SelectionInfo selectionInfo = SelectionInfo.FromSelections(new PathSelections(selections));
-				zip.AddTraverser(new FilterTraverser(new SelectionFilter(selectionInfo.LookupDirectory(volume)) & new IgnoreReparsePointsFilter(), new FilesystemTraverser(volume)));
-				zip.CatalogueBuilder = catalogue;
-				zip.Start();
-			}
-			return info.CataloguePath;
-		}
-
 		[Fact]
 		public void FilesPickedInAZipBackupAreUnzippedToAnotherFolder()
 		{
 			var destination = new LocalDirectoryForFile(new EngineCapabilities(), new DummyEngine());
 			destination.DestinationPath = m_backup.Target;
-			Path cataloguePath = ZipBackUp(destination);
+			Path cataloguePath = m_backup.ZipBackUp(destination);
 
 			Path[] found = Search(cataloguePath, "*plan*");
 			Assert.Equal(new[] { System.IO.Path.Combine(m_source, "sub", "plan.txt") }, found.Select(p => p.LogicalPath));
