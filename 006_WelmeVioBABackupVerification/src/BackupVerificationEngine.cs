@@ -317,7 +317,7 @@ namespace WelmeVio.BA.BackupVerification
 		/// <summary>
 		/// The catalogue of the job's most recent run found in the catalogue folder.
 		/// </summary>
-		private static Maybe<Path> LatestCataloguePath(string jobKey)
+		internal static Maybe<Path> LatestCataloguePath(string jobKey)
 		{
 			BackupJobExecutionSummary latest = BackupHistory.GetInstance().FetchLatestSummaries(jobKey, 1).FirstOrDefault();
 			if (latest == null)
@@ -325,6 +325,8 @@ namespace WelmeVio.BA.BackupVerification
 				return Maybe<Path>.Nothing;
 			}
 			FileCatalogueRepository repository = new FileCatalogueRepository(new NullPasswordPrompter<CatalogueID>());
+			// The catalogues found are keyed by their summaries only with the metadata cache on.
+			repository.SetMetadataCacheEnabled(true);
 			List<KeyValuePair<CatalogueKey, Path>> found = repository.LookForCatalogue(Path.FromString(BasicPreferences.GetInstance().CataloguesPath), new ProgressState(), Maybe<IEnumerable<string>>.Just(new[] { latest.ExecutionKey }));
 			return found.Count == 0 ? Maybe<Path>.Nothing : Maybe<Path>.Just(found.OrderByDescending(c => c.Key.JobRunTime).First().Value);
 		}

@@ -27,7 +27,7 @@ namespace WelmeVio.Tests.BA.Verification
 		{
 			// As the executor starts: every part registers what it offers (the verifiers too).
 			ExceptionCatchingProgram.DefaultPreInitialize();
-			m_backup = new FileCopyStyleBackup(m_root, "verifiedjob", "verifiedexecution");
+			m_backup = new FileCopyStyleBackup(m_root, "7", "7.1");
 		}
 
 		public void Dispose()
@@ -64,6 +64,13 @@ namespace WelmeVio.Tests.BA.Verification
 			Path cataloguePath = m_backup.BackUp(true);
 			// The integrity database sits beside the copies it describes.
 			Assert.True(File.Exists(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(BackupCopy("plan.txt")), "~$bkint.db")));
+
+			// The verification step looks the job's latest run up in the history and finds its catalogue.
+			var execution = new WelmeVio.BA.BackupJobs.BackupJobExecution("7", 1, "Documents", "", null, WelmeVio.BA.BackupSchemes.RuntimeInstance.CreateTestInstance(), new WelmeVio.BA.BackupEngines.FileCopy.FileCopyEngine(), null, null, null, null, null, null);
+			execution.BackupReport = new BackupReport(execution.Key);
+			execution.BackupReport.Start(DateTime.Now);
+			WelmeVio.BA.BackupJobs.BackupHistory.GetInstance().RegisterNewHistoricalExecution(execution);
+			Assert.Equal(cataloguePath, BackupVerificationEngine.LatestCataloguePath("7").FromMaybe(Path.Empty));
 
 			BackupVerificationSection section = Verify(cataloguePath);
 
