@@ -83,6 +83,8 @@ namespace WelmeVio.Tests.IOTests
 			Assert.True(Drive.GetDiskStatistics(dir, out total, out free, out used));
 			Assert.True(total > 0 && used <= total && free <= total);
 			Assert.Equal(total, Drive.GetDiskTotalSpace(dir));
+			// A destination keeps its folder with backslashes (its media usage report reads the capacity so).
+			Assert.Equal(total, Drive.GetDiskTotalSpace(dir.Replace('/', '\\')));
 			Assert.Equal(WelmeVio.IO.DriveType.Fixed, Drive.GetDriveType(dir));
 			Assert.Equal(0UL, Drive.GetDiskTotalSpace("no-such-drive"));
 		}

@@ -49,11 +49,12 @@ namespace WelmeVio.IO
         }
 
         /// <summary>
-        /// The mounted drive whose root is the longest start of the path.
+        /// The mounted drive whose root is the longest start of the path (written with either
+        /// separator, as the destinations keep theirs).
         /// </summary>
         private static DriveInfo FindDriveInfo(string path)
         {
-            string full = path.Length == 1 ? path + @":\" : path;
+            string full = path.Length == 1 ? path + @":\" : path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
             return DriveInfo.GetDrives()
                 .Where(d => full.StartsWith(d.Name, StringComparison.OrdinalIgnoreCase) ||
                             string.Equals(full.TrimEnd('\\', '/'), d.Name.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
