@@ -18,8 +18,8 @@ namespace WelmeVio.Tests
 {
 	/// <summary>
 	/// A source folder of sample files (ROOT/data) and a backup of it made as the file copy engine
-	/// makes one (FileCopyEngine.Instructions) into ROOT/backups, with its catalogue in the job's
-	/// folder under the catalogues path.
+	/// makes one (FileCopyEngine.Instructions), or the zip engine, into ROOT/backups, with its
+	/// catalogue in the job's folder under the catalogues path.
 	/// </summary>
 	internal sealed class FileCopyStyleBackup
 	{
