@@ -27,7 +27,7 @@ namespace WelmeVio.Tests.BA.Verification
 		{
 			// As the executor starts: every part registers what it offers (the verifiers too).
 			ExceptionCatchingProgram.DefaultPreInitialize();
-			m_backup = new FileCopyStyleBackup(m_root, "verifiedjob", "verifiedexecution");
+			m_backup = new FileCopyStyleBackup(m_root, "7", "7.1");
 		}
 
 		public void Dispose()
@@ -65,11 +65,33 @@ namespace WelmeVio.Tests.BA.Verification
 			// The integrity database sits beside the copies it describes.
 			Assert.True(File.Exists(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(BackupCopy("plan.txt")), "~$bkint.db")));
 
+			// The verification step looks the job's latest run up in the history and finds its catalogue.
+			var execution = new WelmeVio.BA.BackupJobs.BackupJobExecution("7", 1, "Documents", "", null, WelmeVio.BA.BackupSchemes.RuntimeInstance.CreateTestInstance(), new WelmeVio.BA.BackupEngines.FileCopy.FileCopyEngine(), null, null, null, null, null, null);
+			execution.BackupReport = new BackupReport(execution.Key);
+			execution.BackupReport.Start(DateTime.Now);
+			WelmeVio.BA.BackupJobs.BackupHistory.GetInstance().RegisterNewHistoricalExecution(execution);
+			Assert.Equal(cataloguePath, BackupVerificationEngine.LatestCataloguePath("7").FromMaybe(Path.Empty));
+
 			BackupVerificationSection section = Verify(cataloguePath);
 
 			Assert.Equal(BackupReportStatus.Success, section.Status);
 			Assert.Empty(section.Conditions);
 			Assert.Equal(("contents of report.txt" + "contents of notes.txt" + "contents of sub/plan.txt").Length, section.DataSize);
+		}
+
+		/// <summary>
+		/// A zip backup's verifier reads every entry back (a dry run of the zip restorer) and
+		/// checks each one's name and data against the catalogue.
+		/// </summary>
+		[Fact]
+		public void EveryFileOfAZipBackupReadsBackWhole()
+		{
+			var destination = new WelmeVio.BA.BackupDestinations.Fixed.LocalDirectoryForFile(new WelmeVio.BA.BackupEngines.EngineCapabilities(), new WelmeVio.BA.BackupEngines.DummyEngine());
+			destination.DestinationPath = m_backup.Target;
+			BackupVerificationSection section = Verify(m_backup.ZipBackUp(destination));
+
+			Assert.Equal(BackupReportStatus.Success, section.Status);
+			Assert.Contains("Total files tested</b></td><td><b>3</b>", section.Log);
 		}
 
 		[Fact]
@@ -88,6 +110,9 @@ namespace WelmeVio.Tests.BA.Verification
 			Assert.Contains("report.txt", section.Log);
 			Assert.Contains("plan.txt", section.Log);
 			Assert.DoesNotContain("notes.txt", section.Log);
+			// The three files were tested: one passed, two failed.
+			Assert.Contains("Files passed reading &amp; integrity test</b><img src=\"../ imgs / s.gif\" width=\"10\" height=\"1\"/></td><td><b>1</b>", section.Log);
+			Assert.Contains("Total files tested</b></td><td><b>3</b>", section.Log);
 		}
 	}
 }
