@@ -10,7 +10,7 @@ using WelmeVio.Globalization;
 namespace SQLRestore
 {
 	[Serializable()]
-	[ActivityDetailDisplay("SQLRestore.DBRestoreProgressDetails, WelmeVio")]
+	[ActivityDetailDisplay("SQLRestore.DBRestoreProgressDetails, SQLRestore")]
 	class DBRestoreProgress : ICancelProperty
 	{
 		private bool cancelButtonEnabled = true;

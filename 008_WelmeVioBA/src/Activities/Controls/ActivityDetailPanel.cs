@@ -422,9 +422,11 @@ namespace WelmeVio.BA.Activities.Controls {
 				Type operationDetailDisplayType = null;
 				try {
 					// Type.GetType with one argument returns null for an unknown type rather than
-					// throwing. The null check below covers that case, and the catch covers
-					// malformed names.
-					operationDetailDisplayType = Type.GetType(activityDetailDisplayAttribute.ActivityDetailDisplayType);
+					// throwing; the parts are built into one assembly, so a name whose assembly
+					// part is gone is looked up by its full name in the detail type's assembly.
+					// The null check below covers a type found in neither, the catch malformed names.
+					operationDetailDisplayType = Type.GetType(activityDetailDisplayAttribute.ActivityDetailDisplayType)
+						?? detailDataType.Assembly.GetType(activityDetailDisplayAttribute.ActivityDetailDisplayType.Split(',')[0].Trim());
 				} catch( Exception ) {
 					EventLog.LogEvent(EventLevel.Warning, "Activity", STR_CantGetDisplayType);
 					return;
