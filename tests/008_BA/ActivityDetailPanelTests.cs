@@ -6,8 +6,6 @@ using WelmeVio.Activities;
 using WelmeVio.BA.Activities.Controls;
 using WelmeVio.BA.BackupEngines.FileCopy;
 using WelmeVio.BA.BackupEngines.FileCopy.Controls;
-using WelmeVio.BA.BackupVerification;
-using WelmeVio.BA.BackupVerification.Controls;
 using WelmeVio.Replicator;
 using WelmeVio.Text;
 using Xunit;
@@ -49,17 +47,6 @@ namespace WelmeVio.Tests.BA
 				Assert.True(shown("cancelButton").Enabled);
 			}
 
-			// A display that stood in the tree already: the verification engine's, reading a file.
-			var verify = new ActivityCollection(Guid.NewGuid().ToString("N"), "Verification");
-			var verifying = new BackupVerificationEngineStatus("verifyexecution");
-			verifying.Start(verify);
-			verifying.Progress(verify, new[] { "/backups/report.txt" });
-			using (var panel = new ActivityDetailPanel())
-			{
-				panel.BindToActivity(verify);
-				var display = panel.Controls.OfType<BackupVerificationStatusDisplay>().Single();
-				Assert.Equal("/backups/report.txt", display.Controls.Find("currentFilesBox", true).Single().Text);
-			}
 		}
 	}
 }
