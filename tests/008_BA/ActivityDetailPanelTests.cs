@@ -46,7 +46,6 @@ namespace WelmeVio.Tests.BA
 				Assert.Equal(SimpleByteSizeFormatter.FormatSize(512UL), shown("bytesNotCopiedBox").Text);
 				Assert.True(shown("cancelButton").Enabled);
 			}
-
 		}
 	}
 }
