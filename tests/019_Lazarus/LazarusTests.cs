@@ -124,6 +124,29 @@ namespace WelmeVio.Tests.Lazarus
 		}
 
 		[Fact]
+		public void ABackupChainSavedBesideTheImagesIsListedBackAndAnEmptyOneIsDropped()
+		{
+			// As the engine records a backup in its chain, in the job's folder, and reads the chains at the next backup.
+			string job = Path.Combine(m_backups, "PC1", "7");
+			Directory.CreateDirectory(job);
+			BackupChainManager manager = new BackupChainManager("7");
+			BackupChainInfo chain = manager.NewBackupChainInfo();
+			chain.FirstBackupStartTime = new DateTime(2024, 1, 2, 3, 4, 5);
+			chain.BackupRevisions.Add(1);
+			chain.BackupRevisions.Add(2);
+			chain.LastBackupStartTime = new DateTime(2024, 1, 3, 3, 4, 5);
+			manager.SaveBackupChainInfo(chain, job);
+			manager.SaveBackupChainInfo(manager.NewBackupChainInfo(), job);
+
+			BackupChainInfo listed = Assert.Single(manager.GetBackupChains(job));
+
+			Assert.Equal(chain.Id, listed.Id);
+			Assert.Equal(new[] { 1, 2 }, listed.BackupRevisions.ToArray());
+			Assert.Equal(new DateTime(2024, 1, 3, 3, 4, 5), listed.LastBackupStartTime);
+			Assert.Equal(new[] { chain.Id + ".config" }, Directory.GetFiles(job).Select(Path.GetFileName).ToArray());
+		}
+
+		[Fact]
 		public void TheImagingEngineReportsAVolumeItCannotOpen()
 		{
 			WelmeVio.Lazarus.LazarusHelper helper = WelmeVio.Lazarus.LazarusHelper.Instance;

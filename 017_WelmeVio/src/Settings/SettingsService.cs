@@ -269,7 +269,7 @@ namespace WelmeVio.Settings
 				ISerializationStore store;
 				if (!stores.TryGetValue(storeType, out store))
 				{
-					store = new AppConfigStore(true);
+					store = storeType == StoreType.SingleSectionStore ? new SingleSectionStore() : new AppConfigStore(true);
 					stores[storeType] = store;
 				}
 				return store;

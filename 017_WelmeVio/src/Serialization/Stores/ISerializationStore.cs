@@ -21,12 +21,14 @@ public interface ISerializationStore {
 	void GetTableFromXml(XmlDocument doc, SectionStoreSpecification section, Hashtable sectionData);
 }
 /// <summary>
-/// The store a settings class is kept in. The other names the settings classes carry are aliases
-/// of Default: the store chosen for the whole program.
+/// The store a settings class is kept in. System keeps each section in a file of its own, named
+/// after its key (the image engine's backup chains, whose files are copied to and from the
+/// backups); the other names the settings classes carry are aliases of Default: the store chosen
+/// for the whole program.
 /// </summary>
 public enum StoreType {
 	Default, AppConfigStore, SingleSectionStore,
-	File=Default, XmlFile=Default, System=Default, Content=Default, Memory=Default, LocalMachine=Default,
+	File=Default, XmlFile=Default, System=SingleSectionStore, Content=Default, Memory=Default, LocalMachine=Default,
 	RegistryKey=Default, RegistryHKEY_USER=Default, StoreManual_HKEY_LOCAL_MACHINE_Software=Default,
 	Application_File_Encrypted=Default, ApplicationSpecificOnly=Default
 }
