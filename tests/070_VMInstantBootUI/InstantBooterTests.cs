@@ -3,7 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using LazarusBackupConfig;
+using Ninject;
 using VMInstantBoot;
+using WelmeVio.BackupEncryption.CBFS;
+using WelmeVio.BackupEncryption.Configuration;
+using WelmeVio.BackupEncryption.ErrorHandling;
+using WelmeVio.DependencyInjection;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.Lazarus.LazarusEngine;
@@ -122,6 +127,32 @@ namespace WelmeVio.Tests.VMInstantBootTests
 
 			Assert.False(result.Success);
 			Assert.Equal(string.Format(error, id), result.ErrorMsg);
+		}
+	
+		/// <summary>
+		/// -M's mount of an encrypted job folder (MountEncrypted hands it to the encryption helper),
+		/// in a process where nothing has opened an encrypted destination before.
+		/// </summary>
+		[Fact]
+		public void MountingAnEncryptedJobFolderShowsItsFilesClearWithItsPasswordOnly()
+		{
+			string jobFolder = Path.Combine(m_backups, "PC1", "7");
+			Directory.CreateDirectory(jobFolder);
+			IBackupEncryptionManager manager = NinjectKernel.Instance.Get<IBackupEncryptionManager>();
+			IEncryptionAesConfigurationProvider configuration = NinjectKernel.Instance.Get<IEncryptionAesConfigurationProvider>();
+			configuration.EncryptionKind = EncryptionKind.EncryptedWithCBFS;
+			ICBFSConnectHandler handler = manager.AcquireHandler(jobFolder, "secret", false, false, false);
+			File.WriteAllText(Path.Combine(handler.VirtualDirectory, "C_1.vhdx"), "image");
+			manager.ReleaseHandler(handler);
+			configuration.EncryptionKind = EncryptionKind.ClearText;
+
+			using (EncryptionHelper encryption = new EncryptionHelper(null))
+				Assert.Throws<EncryptionAesInvalidPasswordException>(() => encryption.GetPath("wrong", jobFolder, jobFolder, false, true));
+			using (EncryptionHelper encryption = new EncryptionHelper(null))
+			{
+				string mounted = encryption.GetPath("secret", jobFolder, jobFolder, false, true);
+				Assert.Equal("image", File.ReadAllText(Path.Combine(mounted, "C_1.vhdx")));
+			}
 		}
 	}
 }

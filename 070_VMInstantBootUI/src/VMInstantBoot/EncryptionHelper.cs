@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WelmeVio.BackupEncryption.CBFS;
+using WelmeVio.BackupEncryption.Configuration;
 using WelmeVio.DependencyInjection;
 using Ninject;
 
@@ -45,6 +46,8 @@ namespace VMInstantBoot
             if (!_mounts.TryGetValue(jobFolder, out mount))
             {
                 IBackupEncryptionManager manager = NinjectKernel.Instance.Get<IBackupEncryptionManager>();
+                // A backup given with a password is an encrypted one: the manager mounts it decrypted only for this kind.
+                NinjectKernel.Instance.Get<IEncryptionAesConfigurationProvider>().EncryptionKind = EncryptionKind.EncryptedWithCBFS;
                 mount = new Mount { Handler = manager.AcquireHandler(jobFolder, password, readOnly, false, false) };
                 _mounts.Add(jobFolder, mount);
             }
