@@ -82,9 +82,13 @@ namespace WelmeVio.Tests.BackupEncryption
 			manager.CleanUpAfterEncryptionPasswordChanged(folder);
 			Assert.False(Directory.Exists(folder + ".oldmeta"));
 
+			// a file stored clear beside them (the catalogue) is shown as it is, and left as it was
+			File.WriteAllText(Path.Combine(folder, "job.xml"), "<clear/>");
 			handler = manager.AcquireHandler(folder, "new key", true, false, false);
 			Assert.Equal(data, File.ReadAllBytes(Path.Combine(handler.VirtualDirectory, "vol", "image.vhdx")));
+			Assert.Equal("<clear/>", File.ReadAllText(Path.Combine(handler.VirtualDirectory, "job.xml")));
 			manager.ReleaseHandler(handler);
+			Assert.False(File.Exists(Path.Combine(folder, "job.xml.meta")));
 		}
 	}
 }

@@ -138,7 +138,8 @@ namespace WelmeVio.BackupEncryption.CBFS
 
 		/// <summary>
 		/// The files of a backup folder as the driver reaches them: each through an encryption
-		/// stream with the password; meta files are not shown.
+		/// stream with the password, a file without its meta file (stored clear) as it is; meta
+		/// files are not shown.
 		/// </summary>
 		sealed class EncryptedFolder : ICBFSStorage
 		{
@@ -165,6 +166,8 @@ namespace WelmeVio.BackupEncryption.CBFS
 				string file = Path.Combine(directory, name);
 				if (write)
 					Directory.CreateDirectory(Path.GetDirectoryName(file));
+				else if (!File.Exists(file.GetMetaFilePath()))
+					return File.OpenRead(file);
 				return streamFactory.CreateEncryptionStream(file, password, write ? FileMode.Create : FileMode.Open, write ? FileAccess.ReadWrite : FileAccess.Read);
 			}
 
