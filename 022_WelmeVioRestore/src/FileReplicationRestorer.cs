@@ -78,6 +78,9 @@ namespace WelmeVio.Restore
             replicator.FileCopied += (sender, e) => OnFileRestored(e.DestinationPath, e.Size);
             replicator.BytesCopiedCurrentFile += OnRestoringOngoing;
 
+            // The replicator keeps one task per source folder: the files picked in one folder
+            // share its task, and each of them starts and ends with it.
+            var tasksOfBackupPath = new Dictionary<Path, List<PathBasedRestoreTask>>();
             foreach (PathBasedRestoreTask task in Tasks)
             {
                 var originalPath = task.IsDirectory ? task.Path : task.Path.Parent;
@@ -94,15 +97,25 @@ namespace WelmeVio.Restore
                     OnEndTask(task, TreeReplicator.TaskOutcome.Failed);
                     continue;
                 }
+                List<PathBasedRestoreTask> sharing;
+                if (tasksOfBackupPath.TryGetValue(backupPath, out sharing))
+                {
+                    sharing.Add(task);
+                    continue;
+                }
+                sharing = new List<PathBasedRestoreTask> { task };
+                tasksOfBackupPath.Add(backupPath, sharing);
                 var restorePath = task.IsDirectory ? RestorePathFromOriginalPath(task.Path) : RestorePathFromOriginalPath(task.Path).Parent;
-                var thisTask = task;
                 replicator.Add(backupPath, restorePath, Maybe<Path>.Nothing, null,
-                    () => OnStartTask(thisTask),
+                    () => sharing.ForEach(OnStartTask),
                     outcome =>
                     {
-                        if (outcome != TreeReplicator.TaskOutcome.Succeeded)
-                            vssRestoreManager.SetDirectoryFailed(thisTask.Path);
-                        OnEndTask(thisTask, outcome);
+                        foreach (var thisTask in sharing)
+                        {
+                            if (outcome != TreeReplicator.TaskOutcome.Succeeded)
+                                vssRestoreManager.SetDirectoryFailed(thisTask.Path);
+                            OnEndTask(thisTask, outcome);
+                        }
                     });
             }
             replicator.Replicate(false);

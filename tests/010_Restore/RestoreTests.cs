@@ -81,18 +81,23 @@ Path cataloguePath = m_backup.BackUp(false);
 			Path[] found = Search(cataloguePath, "report*");
 			Assert.Equal(new[] { System.IO.Path.Combine(m_source, "report.txt") }, found.Select(p => p.LogicalPath));
 
-			// To another folder: only the picked file, under its volume's folder and full path.
+			// To another folder: only the picked files, under their volume's folder and full path;
+			// each picked file is a task that starts and ends, also two in one folder.
 			string alternate = System.IO.Path.Combine(m_root, "elsewhere");
-			RestoreObject restore = Pick(cataloguePath, found);
+			RestoreObject restore = Pick(cataloguePath, found.Concat(new[] { Path.FromString(System.IO.Path.Combine(m_source, "notes.txt")) }).ToArray());
 			restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(alternate));
 			var restored = new List<string>();
+			var ended = new List<string>();
 			restore.fileRestored += (path, size) => restored.Add(path.LogicalPath);
+			restore.endTask += (task, outcome) => ended.Add(task.Key + " " + outcome);
 			restore.Restore();
 			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
 			string copy = System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt");
-			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
+			string notes = System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "notes.txt");
+			Assert.Equal(new[] { notes, copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal("contents of report.txt", File.ReadAllText(copy));
-			Assert.Equal(new[] { copy }, restored);
+			Assert.Equal(new[] { notes, copy }, restored.OrderBy(f => f, StringComparer.Ordinal));
+			Assert.Equal(2, ended.Count(e => e.EndsWith(" Succeeded")));
 
 			// In place: the changed file gets the backed-up contents back, the others stay as they are.
 			string original = System.IO.Path.Combine(m_source, "report.txt");
