@@ -2,16 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.Restore;
 using WelmeVio.BA.Restore.Progress;
+using WelmeVio.BA.Restore.Reporting;
 using WelmeVio.BA.Restore.RestoreObjects;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.FileCatalogue.Searchable;
+using WelmeVio.Preferences;
 using WelmeVio.Replicator;
 using WelmeVio.Restore;
 using WelmeVio.Restore.RestoreDestination;
@@ -247,6 +250,13 @@ Path cataloguePath = m_backup.BackUp(false);
 			string copy = System.IO.Path.Combine(alternate, plan.TrimStart('/'));
 			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
 			Assert.Equal(0u, done.ErrorCount);
+
+			// The report it saved, as the web API lists it: the bytes restored are those of the file.
+			ReportSettings saved;
+			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, done.Progress.Key + ".restorereport")))
+				saved = (ReportSettings)new BinaryFormatter().Deserialize(stream);
+			var listed = WelmeVio.BA.WebAPI.MapperHelper.Map<WelmeVio.BA.WebAPI.Models.RestoreReport>(saved);
+			Assert.Equal((ulong)new System.IO.FileInfo(plan).Length, listed.TotalRestoreSize);
 
 			// A folder that can't be made fails the destination check, and nothing is copied.
 			string file = System.IO.Path.Combine(m_root, "file");

@@ -75,7 +75,10 @@ namespace WelmeVio.BA.Restore.Reporting
 
         public int FilesRestoredCount { get; private set; }
         public int FilesFailedCount { get; private set; }
-        public ulong BytesRestored { get; private set; }
+        /// <summary>
+        /// The bytes of the files restored (the web API's restore report reads it by this name).
+        /// </summary>
+        public ulong TotalRestoreSize { get; private set; }
 
         /// <summary>
         /// The worst result of all the entries.
@@ -106,7 +109,7 @@ namespace WelmeVio.BA.Restore.Reporting
         public void AddRestoredFile(Path path, ulong size)
         {
             FilesRestoredCount++;
-            BytesRestored += size;
+            TotalRestoreSize += size;
         }
 
         public void AddFailedFile()
