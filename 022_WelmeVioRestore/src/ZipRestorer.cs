@@ -147,8 +147,20 @@ namespace WelmeVio.Restore
                     zipFile.Password = password;
                 zipFile.DryRun = DryRun;
                 zipFile.RegisterCanceller(cancelManager);
-                zipFile.StartUnzipFile += path => HandleStartFile(path, 0);
-                zipFile.EndUnzipFile += HandleEndFile;
+                // The zip raises StartUnzipFile twice for each file: with its original path as it
+                // takes the entry, then with its restore path as it writes it; the first one is
+                // passed on, as the original path HandleStartFile maps.
+                Path startedFile = null;
+                zipFile.StartUnzipFile += path =>
+                {
+                    if (startedFile == null)
+                        HandleStartFile(startedFile = path, 0);
+                };
+                zipFile.EndUnzipFile += info =>
+                {
+                    startedFile = null;
+                    HandleEndFile(info);
+                };
                 zipFile.OnUnzipError += HandleUnzipError;
 
                 var extractInfo = new ExtractInfo(RestorePathFromOriginalPath, vssRestoreManager);

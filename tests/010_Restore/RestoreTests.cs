@@ -126,10 +126,14 @@ Path cataloguePath = m_backup.BackUp(false);
 			string alternate = System.IO.Path.Combine(m_root, "elsewhere");
 			RestoreObject restore = Pick(cataloguePath, found.Concat(new[] { Path.FromString(System.IO.Path.Combine(m_source, "report.txt")) }).ToArray());
 			restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(alternate));
+			var restoring = new List<string>();
+			restore.fileRestoring += (path, size) => restoring.Add(path.LogicalPath);
 			restore.Restore();
 			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
 			string[] copies = { System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt"), System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "sub", "plan.txt") };
 			Assert.Equal(copies, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal));
+			// Each file is announced once, with the place it goes to.
+			Assert.Equal(copies, restoring.OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal("contents of report.txt", File.ReadAllText(copies[0]));
 			Assert.Equal("contents of sub/plan.txt", File.ReadAllText(copies[1]));
 		}
