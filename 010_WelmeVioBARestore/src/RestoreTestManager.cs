@@ -236,7 +236,7 @@ namespace WelmeVio.BA.Restore
                 if (exchangeFiles.Contains(file.Key))
                     section.AddUnsuccessfulExchangeFile(file.Key.NormalPath + "/" + message);
             }
-            if (errors.Count > 0 || section.NumberOfFilesSelected > 0 && restored.Count < picked.Count)
+            if (errors.Count > 0 || restored.Count < picked.Count)
                 section.Status = BackupReportStatus.Errors;
         }
     }

@@ -272,6 +272,27 @@ Path cataloguePath = m_backup.BackUp(false);
 			Assert.Equal("x", File.ReadAllText(file));
 		}
 
+		/// <summary>
+		/// The restore test a job runs after its backup (005's BackupVerificationStep): each file
+		/// of the backup restored into a temporary folder and counted; one that is not restored
+		/// fails the test.
+		/// </summary>
+		[Fact]
+		public void TheRestoreTestOfABackupFailsOnAFileNotRestored()
+		{
+			Path cataloguePath = m_backup.BackUp(false);
+			File.Delete(m_backup.Target + "/" + FileCopyStyleBackup.BackupName + m_source + "/notes.txt");
+
+			var options = new WelmeVio.BA.BackupJobs.RestoreTestOptions();
+			options.IsFullRestoreTestEnabled = true;
+			var activity = new ActivityCollection(RestoreTestManager.RestoreTestActivityKey, RestoreTestManager.lsTestRestore);
+			var section = new RestoreTestManager(cataloguePath, options, string.Empty, "restoreexecution", Path.Empty)
+				.RunBackupVerification(activity, new List<Path>(), false, false, false);
+			Assert.Equal(WelmeVio.BA.BackupReporting.BackupReportStatus.Errors, section.Status);
+			Assert.Equal(ActivityStatus.Error, activity.Status);
+			Assert.Contains(System.IO.Path.Combine(m_source, "notes.txt") + "\n       - The file was not restored.", section.ToPlainText());
+		}
+
 		private static RestoreObject Pick(Path cataloguePath, params Path[] paths)
 		{
 			var prompter = new CachingPasswordPrompter<CatalogueID>(new WelmeVio.Restore.Passwords.CataloguePasswordPrompter());
