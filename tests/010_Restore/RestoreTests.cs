@@ -2,16 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using WelmeVio.Activities;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.Restore;
 using WelmeVio.BA.Restore.Progress;
+using WelmeVio.BA.Restore.Reporting;
 using WelmeVio.BA.Restore.RestoreObjects;
 using WelmeVio.FileCatalogue;
 using WelmeVio.FileCatalogue.BackupManagement;
 using WelmeVio.FileCatalogue.Searchable;
+using WelmeVio.Preferences;
 using WelmeVio.Replicator;
 using WelmeVio.Restore;
 using WelmeVio.Restore.RestoreDestination;
@@ -81,18 +84,23 @@ Path cataloguePath = m_backup.BackUp(false);
 			Path[] found = Search(cataloguePath, "report*");
 			Assert.Equal(new[] { System.IO.Path.Combine(m_source, "report.txt") }, found.Select(p => p.LogicalPath));
 
-			// To another folder: only the picked file, under its volume's folder and full path.
+			// To another folder: only the picked files, under their volume's folder and full path;
+			// each picked file is a task that starts and ends, also two in one folder.
 			string alternate = System.IO.Path.Combine(m_root, "elsewhere");
-			RestoreObject restore = Pick(cataloguePath, found);
+			RestoreObject restore = Pick(cataloguePath, found.Concat(new[] { Path.FromString(System.IO.Path.Combine(m_source, "notes.txt")) }).ToArray());
 			restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(alternate));
 			var restored = new List<string>();
+			var ended = new List<string>();
 			restore.fileRestored += (path, size) => restored.Add(path.LogicalPath);
+			restore.endTask += (task, outcome) => ended.Add(task.Key + " " + outcome);
 			restore.Restore();
 			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
 			string copy = System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt");
-			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
+			string notes = System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "notes.txt");
+			Assert.Equal(new[] { notes, copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal("contents of report.txt", File.ReadAllText(copy));
-			Assert.Equal(new[] { copy }, restored);
+			Assert.Equal(new[] { notes, copy }, restored.OrderBy(f => f, StringComparer.Ordinal));
+			Assert.Equal(2, ended.Count(e => e.EndsWith(" Succeeded")));
 
 			// In place: the changed file gets the backed-up contents back, the others stay as they are.
 			string original = System.IO.Path.Combine(m_source, "report.txt");
@@ -118,10 +126,14 @@ Path cataloguePath = m_backup.BackUp(false);
 			string alternate = System.IO.Path.Combine(m_root, "elsewhere");
 			RestoreObject restore = Pick(cataloguePath, found.Concat(new[] { Path.FromString(System.IO.Path.Combine(m_source, "report.txt")) }).ToArray());
 			restore.AlternateDestination = new SpecificPathRestoreDestination(Path.FromString(alternate));
+			var restoring = new List<string>();
+			restore.fileRestoring += (path, size) => restoring.Add(path.LogicalPath);
 			restore.Restore();
 			Assert.Equal(TreeReplicator.TaskOutcome.Succeeded, restore.Result);
 			string[] copies = { System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "report.txt"), System.IO.Path.Combine(alternate, m_source.TrimStart('/'), "sub", "plan.txt") };
 			Assert.Equal(copies, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal));
+			// Each file is announced once, with the place it goes to.
+			Assert.Equal(copies, restoring.OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal("contents of report.txt", File.ReadAllText(copies[0]));
 			Assert.Equal("contents of sub/plan.txt", File.ReadAllText(copies[1]));
 		}
@@ -243,6 +255,13 @@ Path cataloguePath = m_backup.BackUp(false);
 			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
 			Assert.Equal(0u, done.ErrorCount);
 
+			// The report it saved, as the web API lists it: the bytes restored are those of the file.
+			ReportSettings saved;
+			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, done.Progress.Key + ".restorereport")))
+				saved = (ReportSettings)new BinaryFormatter().Deserialize(stream);
+			var listed = WelmeVio.BA.WebAPI.MapperHelper.Map<WelmeVio.BA.WebAPI.Models.RestoreReport>(saved);
+			Assert.Equal((ulong)new System.IO.FileInfo(plan).Length, listed.TotalRestoreSize);
+
 			// A folder that can't be made fails the destination check, and nothing is copied.
 			string file = System.IO.Path.Combine(m_root, "file");
 			File.WriteAllText(file, "x");
@@ -251,6 +270,27 @@ Path cataloguePath = m_backup.BackUp(false);
 			Assert.Equal(ActivityStatus.Error, done.Activities[0].Status);
 			Assert.Equal(ActivityStatus.Skipped, done.Activities[2].Status);
 			Assert.Equal("x", File.ReadAllText(file));
+		}
+
+		/// <summary>
+		/// The restore test a job runs after its backup (005's BackupVerificationStep): each file
+		/// of the backup restored into a temporary folder and counted; one that is not restored
+		/// fails the test.
+		/// </summary>
+		[Fact]
+		public void TheRestoreTestOfABackupFailsOnAFileNotRestored()
+		{
+			Path cataloguePath = m_backup.BackUp(false);
+			File.Delete(m_backup.Target + "/" + FileCopyStyleBackup.BackupName + m_source + "/notes.txt");
+
+			var options = new WelmeVio.BA.BackupJobs.RestoreTestOptions();
+			options.IsFullRestoreTestEnabled = true;
+			var activity = new ActivityCollection(RestoreTestManager.RestoreTestActivityKey, RestoreTestManager.lsTestRestore);
+			var section = new RestoreTestManager(cataloguePath, options, string.Empty, "restoreexecution", Path.Empty)
+				.RunBackupVerification(activity, new List<Path>(), false, false, false);
+			Assert.Equal(WelmeVio.BA.BackupReporting.BackupReportStatus.Errors, section.Status);
+			Assert.Equal(ActivityStatus.Error, activity.Status);
+			Assert.Contains(System.IO.Path.Combine(m_source, "notes.txt") + "\n       - The file was not restored.", section.ToPlainText());
 		}
 
 		private static RestoreObject Pick(Path cataloguePath, params Path[] paths)
