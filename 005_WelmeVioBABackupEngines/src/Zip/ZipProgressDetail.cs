@@ -65,41 +65,22 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			this.tableLayoutPanel.RowCount = 8;
 			this.tableLayoutPanel.Dock = DockStyle.Fill;
 			this.tableLayoutPanel.Name = "tableLayoutPanel";
-			this.driveBox = AddRow(0, "driveLabel", lsDriveLabelText, "driveBox");
-			this.statusBox = AddRow(1, "statusLabel", lsStatusLabelText, "statusBox");
-			this.runningTimeBox = AddRow(2, "runningTimeLabel", lsRunningTimeLabelText, "runningTimeBox");
-			this.fileBeingProcessedBox = AddRow(3, "fileBeingProcessedLabel", lsFileBeingProcessedLabelText, "fileBeingProcessedBox");
+			this.driveBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 0, "driveLabel", lsDriveLabelText, "driveBox");
+			this.statusBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 1, "statusLabel", lsStatusLabelText, "statusBox");
+			this.runningTimeBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 2, "runningTimeLabel", lsRunningTimeLabelText, "runningTimeBox");
+			this.fileBeingProcessedBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 3, "fileBeingProcessedLabel", lsFileBeingProcessedLabelText, "fileBeingProcessedBox");
 			this.fileBeingProcessedBox.AutoSize = false;
 			this.fileBeingProcessedBox.Dock = DockStyle.Fill;
 			this.fileBeingProcessedBox.AutoEllipsis = true;
-			this.filesBox = AddRow(4, "filesLabel", lsFilesLabelText, "filesBox");
-			this.bytesBox = AddRow(5, "bytesLabel", lsBytesLabelText, "bytesBox");
-			this.compressedBytesBox = AddRow(6, "compressedBytesLabel", lsCompressedBytesLabelText, "compressedBytesBox");
+			this.filesBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 4, "filesLabel", lsFilesLabelText, "filesBox");
+			this.bytesBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 5, "bytesLabel", lsBytesLabelText, "bytesBox");
+			this.compressedBytesBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 6, "compressedBytesLabel", lsCompressedBytesLabelText, "compressedBytesBox");
 			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
 			this.Controls.Add(this.tableLayoutPanel);
 			this.Name = "ZipProgressDetail";
 			this.tableLayoutPanel.ResumeLayout(false);
 			this.tableLayoutPanel.PerformLayout();
 			this.ResumeLayout(false);
-		}
-
-		/// <summary>
-		/// Adds a row of a caption label and the label that shows its figure, and returns the
-		/// latter.
-		/// </summary>
-		private Label AddRow(int row, string labelName, string labelText, string boxName)
-		{
-			Label label = new Label();
-			label.AutoSize = true;
-			label.Name = labelName;
-			label.Text = labelText;
-			Label box = new Label();
-			box.AutoSize = true;
-			box.Name = boxName;
-			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-			this.tableLayoutPanel.Controls.Add(label, 0, row);
-			this.tableLayoutPanel.Controls.Add(box, 1, row);
-			return box;
 		}
 
 		#region IActivityDetail Members

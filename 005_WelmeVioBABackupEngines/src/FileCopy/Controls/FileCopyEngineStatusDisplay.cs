@@ -78,18 +78,18 @@ namespace WelmeVio.BA.BackupEngines.FileCopy.Controls
 			this.tableLayoutPanel.RowCount = 10;
 			this.tableLayoutPanel.Dock = DockStyle.Fill;
 			this.tableLayoutPanel.Name = "tableLayoutPanel";
-			this.currentDriveBox = AddRow(0, "currentDriveLabel", lsCurrentDriveLabelText, "currentDriveBox");
-			this.currentStatusBox = AddRow(1, "currentStatusLabel", lsCurrentStatusLabelText, "currentStatusBox");
-			this.timeElapsedBox = AddRow(2, "timeElapsedLabel", lsTimeElapsedLabelText, "timeElapsedBox");
-			this.currentFileBox = AddRow(3, "currentFileLabel", lsCurrentFileLabelText, "currentFileBox");
+			this.currentDriveBox = AddRow(this.tableLayoutPanel, 0, "currentDriveLabel", lsCurrentDriveLabelText, "currentDriveBox");
+			this.currentStatusBox = AddRow(this.tableLayoutPanel, 1, "currentStatusLabel", lsCurrentStatusLabelText, "currentStatusBox");
+			this.timeElapsedBox = AddRow(this.tableLayoutPanel, 2, "timeElapsedLabel", lsTimeElapsedLabelText, "timeElapsedBox");
+			this.currentFileBox = AddRow(this.tableLayoutPanel, 3, "currentFileLabel", lsCurrentFileLabelText, "currentFileBox");
 			this.currentFileBox.AutoSize = false;
 			this.currentFileBox.Dock = DockStyle.Fill;
 			this.currentFileBox.AutoEllipsis = true;
 			this.tableLayoutPanel.SetColumnSpan(this.currentFileBox, 2);
-			this.filesCopiedBox = AddRow(4, "filesCopiedLabel", lsFilesCopiedLabelText, "filesCopiedBox");
-			this.filesNotCopiedBox = AddRow(5, "filesNotCopiedLabel", lsFilesNotCopiedLabelText, "filesNotCopiedBox");
-			this.bytesCopiedBox = AddRow(6, "bytesCopiedLabel", lsBytesCopiedLabelText, "bytesCopiedBox");
-			this.bytesNotCopiedBox = AddRow(7, "bytesNotCopiedLabel", lsBytesNotCopiedLabelText, "bytesNotCopiedBox");
+			this.filesCopiedBox = AddRow(this.tableLayoutPanel, 4, "filesCopiedLabel", lsFilesCopiedLabelText, "filesCopiedBox");
+			this.filesNotCopiedBox = AddRow(this.tableLayoutPanel, 5, "filesNotCopiedLabel", lsFilesNotCopiedLabelText, "filesNotCopiedBox");
+			this.bytesCopiedBox = AddRow(this.tableLayoutPanel, 6, "bytesCopiedLabel", lsBytesCopiedLabelText, "bytesCopiedBox");
+			this.bytesNotCopiedBox = AddRow(this.tableLayoutPanel, 7, "bytesNotCopiedLabel", lsBytesNotCopiedLabelText, "bytesNotCopiedBox");
 			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
 			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 			this.tableLayoutPanel.Controls.Add(this.cancelButton, 2, 9);
@@ -107,9 +107,9 @@ namespace WelmeVio.BA.BackupEngines.FileCopy.Controls
 
 		/// <summary>
 		/// Adds a row of a caption label and the label that shows its figure, and returns the
-		/// latter.
+		/// latter (the rsync and zip displays add theirs the same way).
 		/// </summary>
-		private Label AddRow(int row, string labelName, string labelText, string boxName)
+		internal static Label AddRow(TableLayoutPanel tableLayoutPanel, int row, string labelName, string labelText, string boxName)
 		{
 			Label label = new Label();
 			label.AutoSize = true;
@@ -118,9 +118,9 @@ namespace WelmeVio.BA.BackupEngines.FileCopy.Controls
 			Label box = new Label();
 			box.AutoSize = true;
 			box.Name = boxName;
-			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-			this.tableLayoutPanel.Controls.Add(label, 0, row);
-			this.tableLayoutPanel.Controls.Add(box, 1, row);
+			tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+			tableLayoutPanel.Controls.Add(label, 0, row);
+			tableLayoutPanel.Controls.Add(box, 1, row);
 			return box;
 		}
 

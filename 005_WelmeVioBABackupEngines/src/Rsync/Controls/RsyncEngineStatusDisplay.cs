@@ -83,20 +83,20 @@ namespace WelmeVio.BA.BackupEngines.Rsync.Controls
 			this.tableLayoutPanel.RowCount = 10;
 			this.tableLayoutPanel.Dock = DockStyle.Fill;
 			this.tableLayoutPanel.Name = "tableLayoutPanel";
-			this.currentDriveBox = AddRow(0, "currentDriveLabel", lsCurrentDriveLabelText, "currentDriveBox");
-			this.currentStatusBox = AddRow(1, "currentStatusLabel", lsCurrentStatusLabelText, "currentStatusBox");
-			this.timeElapsedBox = AddRow(2, "timeElapsedLabel", lsTimeElapsedLabelText, "timeElapsedBox");
-			this.currentFileBox = AddRow(3, "currentFileLabel", lsCurrentFileLabelText, "currentFileBox");
+			this.currentDriveBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 0, "currentDriveLabel", lsCurrentDriveLabelText, "currentDriveBox");
+			this.currentStatusBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 1, "currentStatusLabel", lsCurrentStatusLabelText, "currentStatusBox");
+			this.timeElapsedBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 2, "timeElapsedLabel", lsTimeElapsedLabelText, "timeElapsedBox");
+			this.currentFileBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 3, "currentFileLabel", lsCurrentFileLabelText, "currentFileBox");
 			this.currentFileBox.AutoSize = false;
 			this.currentFileBox.Dock = DockStyle.Fill;
 			this.currentFileBox.AutoEllipsis = true;
 			this.tableLayoutPanel.SetColumnSpan(this.currentFileBox, 2);
-			this.progressBox = AddRow(4, "progressLabel", lsProgressLabelText, "progressBox");
+			this.progressBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 4, "progressLabel", lsProgressLabelText, "progressBox");
 			this.progressBar.Name = "progressBar";
 			this.tableLayoutPanel.Controls.Add(this.progressBar, 2, 4);
-			this.filesProcessedBox = AddRow(5, "filesProcessedLabel", lsFilesProcessedLabelText, "filesProcessedBox");
-			this.bytesProcessedBox = AddRow(6, "bytesProcessedLabel", lsBytesProcessedLabelText, "bytesProcessedBox");
-			this.bytesTransferredBox = AddRow(7, "bytesTransferredLabel", lsBytesTransferredLabelText, "bytesTransferredBox");
+			this.filesProcessedBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 5, "filesProcessedLabel", lsFilesProcessedLabelText, "filesProcessedBox");
+			this.bytesProcessedBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 6, "bytesProcessedLabel", lsBytesProcessedLabelText, "bytesProcessedBox");
+			this.bytesTransferredBox = FileCopy.Controls.FileCopyEngineStatusDisplay.AddRow(this.tableLayoutPanel, 7, "bytesTransferredLabel", lsBytesTransferredLabelText, "bytesTransferredBox");
 			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
 			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 			this.tableLayoutPanel.Controls.Add(this.outputTextBox, 0, 8);
@@ -117,25 +117,6 @@ namespace WelmeVio.BA.BackupEngines.Rsync.Controls
 			this.tableLayoutPanel.ResumeLayout(false);
 			this.tableLayoutPanel.PerformLayout();
 			this.ResumeLayout(false);
-		}
-
-		/// <summary>
-		/// Adds a row of a caption label and the label that shows its figure, and returns the
-		/// latter.
-		/// </summary>
-		private Label AddRow(int row, string labelName, string labelText, string boxName)
-		{
-			Label label = new Label();
-			label.AutoSize = true;
-			label.Name = labelName;
-			label.Text = labelText;
-			Label box = new Label();
-			box.AutoSize = true;
-			box.Name = boxName;
-			this.tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-			this.tableLayoutPanel.Controls.Add(label, 0, row);
-			this.tableLayoutPanel.Controls.Add(box, 1, row);
-			return box;
 		}
 
 		#region IActivityDetail Members
