@@ -86,8 +86,8 @@ namespace WelmeVio.Serialization
 
 		#region Writing
 		/// <summary>
-		/// Fills element with value, declared as declaredType; when encrypt is set a string value is
-		/// written encrypted.
+		/// Fills element with value, declared as declaredType. encrypt marks an encrypted setting;
+		/// the value is written as it is (the tree gives no scheme for encrypting settings).
 		/// </summary>
 		public static void WriteValue(XmlElement element, object value, Type declaredType, bool encrypt)
 		{
