@@ -44,12 +44,16 @@ namespace WelmeVio.Cloud
 		public async Task<CloudObjectMetadata> CreateObjectAsync(string objectName, CreateObjectAsyncArgs objectArgs, CancellationToken cancellationToken)
 		{
 			var start = objectArgs.InputStream.CanSeek ? objectArgs.InputStream.Position : 0;
-			var request = new HttpRequestMessage(HttpMethod.Put, ObjectUrl(objectName)) { Content = new StreamContent(objectArgs.InputStream) };
-			try
+			async Task Put()
 			{
+				var request = new HttpRequestMessage(HttpMethod.Put, ObjectUrl(objectName)) { Content = new StreamContent(objectArgs.InputStream) };
 				using (await _provider.Send(request, cancellationToken, $"PUT {objectName}"))
 				{
 				}
+			}
+			try
+			{
+				await Put();
 			}
 			catch (CloudException e) when (e.HttpStatusCode == HttpStatusCode.Conflict && objectName.Contains('/') && objectArgs.InputStream.CanSeek)
 			{
@@ -60,10 +64,7 @@ namespace WelmeVio.Cloud
 					await _provider.MakeCollection(ObjectUrl(string.Join("/", parts.Take(i))) + "/", cancellationToken);
 				}
 				objectArgs.InputStream.Position = start;
-				request = new HttpRequestMessage(HttpMethod.Put, ObjectUrl(objectName)) { Content = new StreamContent(objectArgs.InputStream) };
-				using (await _provider.Send(request, cancellationToken, $"PUT {objectName}"))
-				{
-				}
+				await Put();
 			}
 			return new CloudObjectMetadata(objectArgs.InputStream.CanSeek ? objectArgs.InputStream.Length - start : 0);
 		}
