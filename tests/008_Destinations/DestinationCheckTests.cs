@@ -5,7 +5,10 @@ using System.Linq;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
+using WelmeVio.Rsync;
+using WelmeVio.Settings;
 using WelmeVio.Tests.SettingsTests;
 using Xunit;
 
@@ -73,6 +76,58 @@ namespace WelmeVio.Tests.Destinations
 			Assert.False(done.Succeeded);
 			Assert.True(done.Report.Status >= BackupReportStatus.Errors);
 			Assert.True(done.Report.ContainsCondition(BackupConditionEnum.LOCAL_DIR_DOES_NOT_EXIST));
+		}
+
+		/// <summary>
+		/// The rsync server destination's test (what its test dialog runs: the destination path
+		/// is made on the server) against an rsync daemon on 127.0.0.1, and the job that names
+		/// it kept in the job store and read back.
+		/// </summary>
+		[Fact]
+		public void AnRsyncDaemonDestinationIsTestedAndItsJobReadBackFromTheJobStore()
+		{
+			int port = LocalServerProcess.FreePort();
+			string module = Path.Combine(m_root, "module");
+			Directory.CreateDirectory(module);
+			string config = Path.Combine(m_root, "rsyncd.conf");
+			File.WriteAllText(config, "use chroot = no\n[backups]\npath = " + module + "\nread only = no\nuid = root\ngid = root\n");
+			RsyncServer destination = new RsyncServer(new WelmeVio.BA.BackupEngines.Rsync.RsyncEngineCapabilities());
+			destination.ServerType = RsyncServerTypeEnum.daemon;
+			destination.HostName = "127.0.0.1";
+			destination.Port = (uint)port;
+			destination.UserName = string.Empty;
+			Func<string, RsyncExitCode> test = path =>
+			{
+				destination.DestinationPath = path;
+				Options options = new Options();
+				options.SetupPackagePaths(RsyncPackage.AvailableVersions.MostRecentlyBuilt_RecommendedForBareMetalBackup_2018);
+				destination.SetDestinationSpecificOptions(options);
+				return new RsyncReplicator(options).TestConnection(destination.RemotePath);
+			};
+			using (new LocalServerProcess(new ProcessStartInfo("rsync", "--daemon --no-detach --address=127.0.0.1 --port=" + port + " --config=\"" + config + "\""), port, "rsync --daemon", 100))
+			{
+				Assert.Equal(RsyncExitCode.UnknownModule, test("nightly"));
+				Assert.Equal(RsyncExitCode.Success, test("backups/nightly"));
+			}
+			Assert.True(Directory.Exists(Path.Combine(module, "nightly")));
+
+			destination.BackupScheme = destination.GetBackupSchemes().Last();
+			BackupJob job = new BackupJob();
+			job.Name = "Rsync " + Guid.NewGuid();
+			job.BackupEngine = new DummyEngine();
+			job.Destination = destination;
+			string key = JobService.Instance.AddJob(job);
+			try
+			{
+				BackupJob loaded = new BackupJob(key, KeySettingAttribute.GetAllKeysAndDataForSavedSections(typeof(BackupJob)).RawSectionData);
+				RsyncServer kept = Assert.IsType<RsyncServer>(loaded.Destination);
+				Assert.Equal("rsync://127.0.0.1:" + port + "/backups/nightly", kept.RemotePath.NativePath);
+				Assert.IsType<WelmeVio.BA.BackupEngines.Rsync.RsyncEngineCapabilities>(kept.EngineCapabilities);
+			}
+			finally
+			{
+				JobService.Instance.RemoveJob(job);
+			}
 		}
 
 		/// <summary>

@@ -10,6 +10,10 @@ namespace WelmeVio.BA.BackupEngines.Rsync
 	[Serializable]
 	public class RsyncEngineCapabilities : EngineCapabilities
 	{
+		public RsyncEngineCapabilities() { }
+
+		public RsyncEngineCapabilities( System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context ) : base( info, context ) { }
+
 		public override void OnDeserialization( Object sender )
 		{
 			base.OnDeserialization( sender );
