@@ -58,6 +58,8 @@ namespace WelmeVio.Tests.CloudCity
 			var report = CloudDestinations.Check(destination);
 
 			Assert.DoesNotContain(report.Conditions, c => c.Severity >= BackupConditionSeverity.Critical);
+			Assert.Equal(BackupReportStatus.Success, report.Status);
+			Assert.Contains("cc-check", report.ToPlainText().Split(new[] { "were unavailable" }, StringSplitOptions.None)[0]);
 		}
 	}
 

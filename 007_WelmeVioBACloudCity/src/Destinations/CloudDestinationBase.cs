@@ -1095,7 +1095,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
                 var report = new DestinationCheckSection()
                 {
-                    Status = BackupReporting.BackupReportStatus.Errors
+                    Status = BackupReporting.BackupReportStatus.Success
                 };
 
                 // A password that cannot be read fails the whole check at once; every later step
@@ -1189,8 +1189,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
                         }
 
                         // Any condition added so far at Warning level or above stops the later
-                        // steps; the report starts as Errors, so this relies on AddCondition
-                        // recomputing Status from the conditions.
+                        // steps; the report starts as Success and AddCondition raises its Status.
                         ok = report.Status < BackupReporting.BackupReportStatus.MajorWarnings;
                     }
                     catch(Exception e)
@@ -1418,7 +1417,8 @@ namespace WelmeVio.BA.CloudCity.Destinations
                             BackupConditionEnum.CLOUD_CITY_CONTAINER_IS_NOT_FULLY_PROTECTED,
                             string.Empty, Category));
                     }
-                    else if(checkStatus == ObjectLockCheckStatus.NotConfigured)
+                    // The condition is that of a job with immutability on; with it off a container without object lock is the plain case.
+                    else if(dest.IsImmutabilityEnabled && checkStatus == ObjectLockCheckStatus.NotConfigured)
                     {
                         report.AddCondition(new BackupCondition(
                             BackupConditionSeverity.Critical,
