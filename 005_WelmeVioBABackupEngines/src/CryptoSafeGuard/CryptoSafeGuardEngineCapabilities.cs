@@ -14,6 +14,10 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 	{
 		#region Construction
 
+		public CryptoSafeGuardEngineCapabilities() { }
+
+		public CryptoSafeGuardEngineCapabilities(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+
 		/// <summary>
 		/// Selection types this engine accepts; Init passes them to SetupSelections after
 		/// deserialization.
