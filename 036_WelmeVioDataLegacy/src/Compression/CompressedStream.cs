@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using WelmeVio.Data.Compression;
 
 namespace WelmeVio.Data.Legacy.Compression
 {

@@ -1,8 +1,10 @@
 using System;
 
 using WelmeVio.Data.Legacy.Compression.CompressionEngine.Managed;
-using static WelmeVio.Data.Legacy.Compression.CompressionEngine.Managed.BZLib;
+using static WelmeVio.Data.Compression.CompressionEngine.Managed.BZLib;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
+using WelmeVio.Data.Compression;
+using WelmeVio.Data.Compression.CompressionEngine.Managed;
 
 namespace WelmeVio.Data.Legacy.Compression
 {

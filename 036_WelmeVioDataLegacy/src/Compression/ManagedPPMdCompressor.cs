@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
+using WelmeVio.Data.Compression;
 
 namespace WelmeVio.Data.Legacy.Compression
 {

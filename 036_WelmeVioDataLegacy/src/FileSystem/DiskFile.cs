@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using WelmeVio.Data.Legacy.Utils.Strings;
+using WelmeVio.Data.Utils.Strings;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 
 namespace WelmeVio.Data.Legacy.FileSystem

@@ -1,4 +1,4 @@
-using WelmeVio.Data.Legacy.Utils.Strings;
+using WelmeVio.Data.Utils.Strings;
 
 namespace WelmeVio.Data.Legacy.FileSystem
 {

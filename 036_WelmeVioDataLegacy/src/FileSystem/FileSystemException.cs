@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-using WelmeVio.Data.Legacy.Utils.Strings;
+using WelmeVio.Data.Utils.Strings;
 
 namespace WelmeVio.Data.Legacy.FileSystem
 {
@@ -38,9 +38,9 @@ namespace WelmeVio.Data.Legacy.FileSystem
                     try
                     {
                         return message +
-                            WelmeVio.Data.Legacy.Utils.Environment.XceedEnvironment.NewLine +
+                            WelmeVio.Data.Utils.Environment.XceedEnvironment.NewLine +
                             "Type: " + this.Item.GetType().ToString() +
-                            WelmeVio.Data.Legacy.Utils.Environment.XceedEnvironment.NewLine +
+                            WelmeVio.Data.Utils.Environment.XceedEnvironment.NewLine +
                             "FullName: " + this.Item.FullName;
                     }
                     catch

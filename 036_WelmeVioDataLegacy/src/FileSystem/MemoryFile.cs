@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.Utils.Streams;
-using WelmeVio.Data.Legacy.Utils.Strings;
+using WelmeVio.Data.Utils.Strings;
 
 namespace WelmeVio.Data.Legacy.FileSystem
 {

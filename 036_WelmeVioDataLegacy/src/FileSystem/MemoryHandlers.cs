@@ -701,7 +701,7 @@ namespace WelmeVio.Data.Legacy.FileSystem
 			if (!m_stream.CanRead)
 				throw new FileSystemIOException("The stream cannot be read.", this, null);
 
-			return new WelmeVio.Data.Legacy.Utils.Streams.TransientStream(m_stream);
+			return new WelmeVio.Data.Utils.Streams.TransientStream(m_stream);
 		}
 
 		protected override Stream DoOpenWrite(FileSystemEventsSession session, bool overwrite, FileShare share)
@@ -709,7 +709,7 @@ namespace WelmeVio.Data.Legacy.FileSystem
 			if (!m_stream.CanWrite)
 				throw new FileSystemIOException("The stream cannot be written.", this, null);
 
-			return new WelmeVio.Data.Legacy.Utils.Streams.TransientStream(m_stream);
+			return new WelmeVio.Data.Utils.Streams.TransientStream(m_stream);
 		}
 
 		protected override bool IsPathRooted(string path)

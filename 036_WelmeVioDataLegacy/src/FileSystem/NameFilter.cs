@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
-using WelmeVio.Data.Legacy.Utils.Files;
+using WelmeVio.Data.Utils.Files;
 
 namespace WelmeVio.Data.Legacy.FileSystem
 {

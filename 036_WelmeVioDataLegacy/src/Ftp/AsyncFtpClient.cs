@@ -1,3 +1,4 @@
+using WelmeVio.Data.Ftp.Engine;
 #if !S46 && !S50
 namespace WelmeVio.Data.Legacy.Ftp
 {

@@ -3,6 +3,7 @@ using System.Linq;
 
 namespace WelmeVio.Data.Legacy.Ftp
 {
+    using Utils = WelmeVio.Data.Utils;
     /// <summary>Represents an X.509 certificate.</summary>
     public class Certificate
     {

@@ -4,6 +4,7 @@ using WelmeVio.Data.Legacy;
 
 namespace WelmeVio.Data.Legacy.Ftp
 {
+	using Utils = WelmeVio.Data.Utils;
 	/// <summary>Provides access to X.509 certificate stores, which contain certificates, revocation lists and certificate trust information.</summary>
 	/// <remarks>Use this class to open a certificate store. You open a certificate store 
 	/// to verify client or serve identity during private communication or open a 

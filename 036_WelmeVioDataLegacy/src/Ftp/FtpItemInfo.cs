@@ -3,7 +3,7 @@ using System.Collections;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
-using WelmeVio.Data.Legacy.Utils.Collections;
+using WelmeVio.Data.Utils.Collections;
 
 namespace WelmeVio.Data.Legacy.Ftp
 {

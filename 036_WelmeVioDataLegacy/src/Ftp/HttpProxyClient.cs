@@ -5,7 +5,8 @@ using System.Net.Sockets;
 using System.Text;
 
 using WelmeVio.Data.Legacy.Ftp.Engine;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Ssl;
+using FtpAsyncResult = WelmeVio.Data.Ftp.Engine.FtpAsyncResult;
 
 namespace WelmeVio.Data.Legacy.Ftp
 {

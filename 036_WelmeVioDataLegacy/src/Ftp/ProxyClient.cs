@@ -7,7 +7,8 @@ using System.Net.Sockets;
 
 using WelmeVio.Data.Legacy.Ftp.Engine;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Ssl;
+using FtpAsyncResult = WelmeVio.Data.Ftp.Engine.FtpAsyncResult;
 
 namespace WelmeVio.Data.Legacy.Ftp
 {

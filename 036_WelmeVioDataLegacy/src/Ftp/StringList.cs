@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using WelmeVio.Data.Legacy.Utils.Collections;
+using WelmeVio.Data.Utils.Collections;
 
 namespace WelmeVio.Data.Legacy.Ftp
 {

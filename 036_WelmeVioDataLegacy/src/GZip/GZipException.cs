@@ -1,7 +1,7 @@
 using System;
 
 using WelmeVio.Data.Legacy.FileSystem;
-using WelmeVio.Data.Legacy.Utils.Environment;
+using WelmeVio.Data.Utils.Environment;
 
 namespace WelmeVio.Data.Legacy.GZip
 {

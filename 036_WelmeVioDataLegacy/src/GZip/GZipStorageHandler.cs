@@ -11,6 +11,8 @@ using WelmeVio.Data.Legacy.Compression.Formats;
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Storage;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using StorageItemState = WelmeVio.Data.Utils.Storage.StorageItemState;
+using TransientStream = WelmeVio.Data.Utils.Streams.TransientStream;
 
 namespace WelmeVio.Data.Legacy.GZip
 {

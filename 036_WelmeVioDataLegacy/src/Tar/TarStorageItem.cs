@@ -6,6 +6,7 @@ using WelmeVio.Data.Legacy.Utils;
 using WelmeVio.Data.Legacy.Utils.Dates;
 using WelmeVio.Data.Legacy.Utils.Storage;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using StorageItemState = WelmeVio.Data.Utils.Storage.StorageItemState;
 
 namespace WelmeVio.Data.Legacy.Tar
 {
@@ -499,22 +500,22 @@ namespace WelmeVio.Data.Legacy.Tar
                 stringData = this.FormatString(m_name, NameLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal((int)this.Permissions);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal((int)this.Permissions);
                 stringData = FormatOctal(stringData, PermissionsLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(this.UserID);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal(this.UserID);
                 stringData = FormatOctal(stringData, UserIDLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(this.GroupID);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal(this.GroupID);
                 stringData = FormatOctal(stringData, GroupIDLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
                 // Data-bearing items record ExpectedSize, while header-only types record Size.
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(this.ExpectedSize);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal(this.ExpectedSize);
                 if (this.IsHeaderWithoutData)
-                    stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(this.Size);
+                    stringData = WelmeVio.Data.Utils.Convert.ToOctal(this.Size);
 
                 stringData = FormatOctal(stringData, SizeLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
@@ -523,7 +524,7 @@ namespace WelmeVio.Data.Legacy.Tar
                 if (this.LastModifiedDateTime > DateTime.MinValue)
                     modifyTime = Dates.ToUnixDateTime(this.LastModifiedDateTime);
 
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(modifyTime);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal(modifyTime);
                 stringData = FormatOctal(stringData, LastModifiedDateTimeLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
@@ -545,11 +546,11 @@ namespace WelmeVio.Data.Legacy.Tar
                 stringData = FormatString(this.GroupName, GroupNameLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(this.DeviceMajorNumber);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal(this.DeviceMajorNumber);
                 stringData = FormatOctal(stringData, DeviceMajorNumberLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(this.DeviceMinorNumber);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal(this.DeviceMinorNumber);
                 stringData = FormatOctal(stringData, DeviceMinorNumberLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
 
@@ -565,7 +566,7 @@ namespace WelmeVio.Data.Legacy.Tar
                 // Seeks back to offset 148 and overwrites the placeholder. The stream length stays
                 // at 512.
                 headerWriter.Seek(HeaderChecksumOffset, SeekOrigin.Begin);
-                stringData = WelmeVio.Data.Legacy.Utils.Convert.ToOctal(this.HeaderChecksum);
+                stringData = WelmeVio.Data.Utils.Convert.ToOctal(this.HeaderChecksum);
                 stringData = FormatOctal(stringData, TarStorageItem.HeaderChecksumLength);
                 headerWriter.Write(encoding.GetBytes(stringData));
             }

@@ -5,6 +5,7 @@ using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Dates;
 using WelmeVio.Data.Legacy.Utils.Storage;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using StorageItemState = WelmeVio.Data.Utils.Storage.StorageItemState;
 
 namespace WelmeVio.Data.Legacy.Tar
 {

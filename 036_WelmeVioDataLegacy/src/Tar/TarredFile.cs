@@ -4,7 +4,7 @@ using System.IO;
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.Utils.Storage;
-using WelmeVio.Data.Legacy.Utils.Strings;
+using WelmeVio.Data.Utils.Strings;
 
 namespace WelmeVio.Data.Legacy.Tar
 {

@@ -400,7 +400,7 @@ namespace WelmeVio.Data.Legacy.Tar
 				{
 					// The trailing separator is stripped first, so that Path.GetFileName returns
 					// the last segment rather than an empty string.
-					return WelmeVio.Data.Legacy.Utils.Strings.StringCheck.ReplaceNull(Path.GetFileName(m_fullName.TrimEnd(Path.DirectorySeparatorChar)));
+					return WelmeVio.Data.Utils.Strings.StringCheck.ReplaceNull(Path.GetFileName(m_fullName.TrimEnd(Path.DirectorySeparatorChar)));
 				}
 				catch (Exception except)
 				{

@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using WelmeVio.Data.Legacy.Compression;
 using WelmeVio.Data.Legacy.Utils.Dates;
-using WelmeVio.Data.Legacy.Utils.Strings;
+using WelmeVio.Data.Utils.Strings;
+using WelmeVio.Data.Zip;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Zip.Sfx;
+using WelmeVio.Data.Zip;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

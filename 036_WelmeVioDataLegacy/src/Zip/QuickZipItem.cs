@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using WelmeVio.Data.Legacy.Compression;
+using WelmeVio.Data.Zip;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

@@ -342,7 +342,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 }
             }
         }
-        public virtual WelmeVio.Data.Legacy.Zip.EncryptionMethod DefaultEncryptionMethod
+        public virtual WelmeVio.Data.Zip.EncryptionMethod DefaultEncryptionMethod
         {
             get
             {
@@ -506,7 +506,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 }
             }
         }
-        public WelmeVio.Data.Legacy.Zip.SplitNameFormat SplitNameFormat
+        public WelmeVio.Data.Zip.SplitNameFormat SplitNameFormat
         {
             get
             {
@@ -600,24 +600,24 @@ namespace WelmeVio.Data.Legacy.Zip
         /// Maps between the flags and the static ZipHandler.DefaultExtraHeaders list, which is
         /// shared process-wide. Reading rebuilds the flags from the list each time.
         /// </summary>
-        public static WelmeVio.Data.Legacy.Zip.ExtraHeaders DefaultExtraHeaders
+        public static WelmeVio.Data.Zip.ExtraHeaders DefaultExtraHeaders
         {
             get
             {
-                WelmeVio.Data.Legacy.Zip.ExtraHeaders headers = WelmeVio.Data.Legacy.Zip.ExtraHeaders.None;
+                WelmeVio.Data.Zip.ExtraHeaders headers = WelmeVio.Data.Zip.ExtraHeaders.None;
                 // Headers with any other signature are skipped. An empty list gives None.
                 foreach (ExtraHeader header in ZipHandler.DefaultExtraHeaders)
                 {
                     switch (header.Signature)
                     {
                         case FileTimesSignature:
-                            headers |= WelmeVio.Data.Legacy.Zip.ExtraHeaders.FileTimes;
+                            headers |= WelmeVio.Data.Zip.ExtraHeaders.FileTimes;
                             break;
                         case ExtendedTimeStampSignature:
-                            headers |= WelmeVio.Data.Legacy.Zip.ExtraHeaders.ExtendedTimeStamp;
+                            headers |= WelmeVio.Data.Zip.ExtraHeaders.ExtendedTimeStamp;
                             break;
                         case UnicodeSignature:
-                            headers |= WelmeVio.Data.Legacy.Zip.ExtraHeaders.Unicode;
+                            headers |= WelmeVio.Data.Zip.ExtraHeaders.Unicode;
                             break;
                     }
                 }
@@ -625,10 +625,10 @@ namespace WelmeVio.Data.Legacy.Zip
             }
             set
             {
-                WelmeVio.Data.Legacy.Zip.ExtraHeaders known =
-                    WelmeVio.Data.Legacy.Zip.ExtraHeaders.Unicode
-                    | WelmeVio.Data.Legacy.Zip.ExtraHeaders.FileTimes
-                    | WelmeVio.Data.Legacy.Zip.ExtraHeaders.ExtendedTimeStamp;
+                WelmeVio.Data.Zip.ExtraHeaders known =
+                    WelmeVio.Data.Zip.ExtraHeaders.Unicode
+                    | WelmeVio.Data.Zip.ExtraHeaders.FileTimes
+                    | WelmeVio.Data.Zip.ExtraHeaders.ExtendedTimeStamp;
                 // Any bit outside the three known flags rejects the whole value before the list is
                 // touched, so a bad value leaves the defaults unchanged.
                 if ((value & known) != value)
@@ -640,7 +640,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 // signature is present, which keeps duplicates out. It is removed only if present
                 // and its flag is clear.
                 ExtraHeader header = ZipHandler.DefaultExtraHeaders.Find(UnicodeSignature);
-                if ((value & WelmeVio.Data.Legacy.Zip.ExtraHeaders.Unicode) == WelmeVio.Data.Legacy.Zip.ExtraHeaders.Unicode)
+                if ((value & WelmeVio.Data.Zip.ExtraHeaders.Unicode) == WelmeVio.Data.Zip.ExtraHeaders.Unicode)
                 {
                     if (header == null)
                     {
@@ -653,7 +653,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 }
 
                 header = ZipHandler.DefaultExtraHeaders.Find(FileTimesSignature);
-                if ((value & WelmeVio.Data.Legacy.Zip.ExtraHeaders.FileTimes) == WelmeVio.Data.Legacy.Zip.ExtraHeaders.FileTimes)
+                if ((value & WelmeVio.Data.Zip.ExtraHeaders.FileTimes) == WelmeVio.Data.Zip.ExtraHeaders.FileTimes)
                 {
                     if (header == null)
                     {
@@ -666,7 +666,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 }
 
                 header = ZipHandler.DefaultExtraHeaders.Find(ExtendedTimeStampSignature);
-                if ((value & WelmeVio.Data.Legacy.Zip.ExtraHeaders.ExtendedTimeStamp) == WelmeVio.Data.Legacy.Zip.ExtraHeaders.ExtendedTimeStamp)
+                if ((value & WelmeVio.Data.Zip.ExtraHeaders.ExtendedTimeStamp) == WelmeVio.Data.Zip.ExtraHeaders.ExtendedTimeStamp)
                 {
                     if (header == null)
                     {
@@ -762,19 +762,19 @@ namespace WelmeVio.Data.Legacy.Zip
     }
     public class DiskRequiredEventArgs : WelmeVio.Data.Legacy.FileSystem.FileSystemEventArgs
     {
-        private WelmeVio.Data.Legacy.Zip.DiskRequiredReason m_reason;
+        private WelmeVio.Data.Zip.DiskRequiredReason m_reason;
         private WelmeVio.Data.Legacy.FileSystem.AbstractFile m_zipFile;
         private int m_number;
         private long m_splitSize;
-        private WelmeVio.Data.Legacy.Zip.DiskRequiredAction m_action;
+        private WelmeVio.Data.Zip.DiskRequiredAction m_action;
 
         /// <summary>
         /// Every argument is checked, so handlers always see a defined reason and action, a
         /// non-null file, a disk number of 1 or more and a split size of 0 or more.
         /// </summary>
-        internal DiskRequiredEventArgs(WelmeVio.Data.Legacy.Zip.DiskRequiredReason reason, WelmeVio.Data.Legacy.FileSystem.AbstractFile zipFile, int diskNumber, long splitSize, WelmeVio.Data.Legacy.Zip.DiskRequiredAction defaultAction)
+        internal DiskRequiredEventArgs(WelmeVio.Data.Zip.DiskRequiredReason reason, WelmeVio.Data.Legacy.FileSystem.AbstractFile zipFile, int diskNumber, long splitSize, WelmeVio.Data.Zip.DiskRequiredAction defaultAction)
         {
-            if (!global::System.Enum.IsDefined(typeof(WelmeVio.Data.Legacy.Zip.DiskRequiredReason), reason))
+            if (!global::System.Enum.IsDefined(typeof(WelmeVio.Data.Zip.DiskRequiredReason), reason))
             {
                 throw new global::System.ArgumentException("Unknown reason.", "reason");
             }
@@ -790,7 +790,7 @@ namespace WelmeVio.Data.Legacy.Zip
             {
                 WelmeVio.Data.Legacy.Utils.Exceptions.ThrowException.ThrowArgumentOutOfRangeException("splitSize", splitSize, "The split size cannot be less than zero.");
             }
-            if (!global::System.Enum.IsDefined(typeof(WelmeVio.Data.Legacy.Zip.DiskRequiredAction), defaultAction))
+            if (!global::System.Enum.IsDefined(typeof(WelmeVio.Data.Zip.DiskRequiredAction), defaultAction))
             {
                 throw new global::System.ArgumentException("Unknown default action.", "defaultAction");
             }
@@ -800,7 +800,7 @@ namespace WelmeVio.Data.Legacy.Zip
             m_splitSize = splitSize;
             m_action = defaultAction;
         }
-        public WelmeVio.Data.Legacy.Zip.DiskRequiredReason Reason
+        public WelmeVio.Data.Zip.DiskRequiredReason Reason
         {
             get
             {
@@ -853,7 +853,7 @@ namespace WelmeVio.Data.Legacy.Zip
         /// <summary>
         /// A handler may pick another action, but only a defined DiskRequiredAction value.
         /// </summary>
-        public WelmeVio.Data.Legacy.Zip.DiskRequiredAction Action
+        public WelmeVio.Data.Zip.DiskRequiredAction Action
         {
             get
             {
@@ -861,7 +861,7 @@ namespace WelmeVio.Data.Legacy.Zip
             }
             set
             {
-                if (!global::System.Enum.IsDefined(typeof(WelmeVio.Data.Legacy.Zip.DiskRequiredAction), value))
+                if (!global::System.Enum.IsDefined(typeof(WelmeVio.Data.Zip.DiskRequiredAction), value))
                 {
                     throw new global::System.ArgumentException("Unknown action.", "value");
                 }

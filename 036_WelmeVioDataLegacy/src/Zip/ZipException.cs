@@ -35,7 +35,7 @@ namespace WelmeVio.Data.Legacy.Zip
 					{
 						// e.g. "Bad data" with a file at C:\a.zip becomes "Bad data", a newline,
 						// then "Zip file: C:\a.zip".
-						return thisMessage + WelmeVio.Data.Legacy.Utils.Environment.XceedEnvironment.NewLine + "Zip file: " + this.ZipFile.FullName;
+						return thisMessage + WelmeVio.Data.Utils.Environment.XceedEnvironment.NewLine + "Zip file: " + this.ZipFile.FullName;
 					}
 					catch {} // Do nothing - just return the base message
 				}

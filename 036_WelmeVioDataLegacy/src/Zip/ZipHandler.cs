@@ -9,6 +9,13 @@ using WelmeVio.Data.Legacy.Utils.Streams;
 using WelmeVio.Data.Legacy.Zip.Sfx;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.Utils;
+using DiskRequiredAction = WelmeVio.Data.Zip.DiskRequiredAction;
+using DiskRequiredReason = WelmeVio.Data.Zip.DiskRequiredReason;
+using EncryptionMethod = WelmeVio.Data.Zip.EncryptionMethod;
+using SplitNameFormat = WelmeVio.Data.Zip.SplitNameFormat;
+using StreamSearcher = WelmeVio.Data.Utils.Streams.StreamSearcher;
+using ChangedEventHandler = WelmeVio.Data.Zip.Sfx.ChangedEventHandler;
+using INotifyChanges = WelmeVio.Data.Zip.Sfx.INotifyChanges;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

@@ -5,6 +5,12 @@ using WelmeVio.Data.Legacy.Compression;
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
 using WelmeVio.Data.Legacy.Compression.Formats;
+using DiskRequiredReason = WelmeVio.Data.Zip.DiskRequiredReason;
+using EncryptionMethod = WelmeVio.Data.Zip.EncryptionMethod;
+using ExtraHeaders = WelmeVio.Data.Zip.ExtraHeaders;
+using ZipCompressionMethod = WelmeVio.Data.Zip.ZipCompressionMethod;
+using CompressionException = WelmeVio.Data.Compression.CompressionException;
+using TransientStream = WelmeVio.Data.Utils.Streams.TransientStream;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

@@ -3,6 +3,7 @@ using System.IO;
 
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
+using WelmeVio.Data.Zip;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

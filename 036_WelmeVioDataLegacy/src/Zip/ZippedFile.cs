@@ -4,7 +4,8 @@ using System.IO;
 using WelmeVio.Data.Legacy.Compression;
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
-using WelmeVio.Data.Legacy.Utils.Strings;
+using WelmeVio.Data.Utils.Strings;
+using WelmeVio.Data.Zip;
 
 namespace WelmeVio.Data.Legacy.Zip
 {

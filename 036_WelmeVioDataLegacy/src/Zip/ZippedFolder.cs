@@ -4,9 +4,12 @@ using System.IO;
 
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.FileSystem;
+using WelmeVio.Data.Zip;
 
 namespace WelmeVio.Data.Legacy.Zip
 {
+using Zip = WelmeVio.Data.Zip;
+using Utils = WelmeVio.Data.Utils;
 
 /// <summary>
 /// Exposes one folder inside a zip archive as an AbstractFolder. The folder is identified by

@@ -3,6 +3,7 @@ using System.IO;
 using WelmeVio.Data.Legacy.Compression;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using TransientStream = WelmeVio.Data.Utils.Streams.TransientStream;
 
 namespace WelmeVio.Data.Legacy.Compression.Formats
 {

@@ -1,5 +1,5 @@
 using System;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Ssl;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Net;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Ssl;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine

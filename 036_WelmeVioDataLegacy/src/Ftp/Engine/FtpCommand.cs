@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using WelmeVio.Data.Ftp.Engine;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {

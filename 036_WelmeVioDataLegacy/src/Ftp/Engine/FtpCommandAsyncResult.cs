@@ -1,3 +1,4 @@
+using WelmeVio.Data.Ftp.Engine;
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {
 	/// <summary>

@@ -6,8 +6,9 @@ using System.Collections;
 
 using WelmeVio.Data.Legacy.Utils;
 using WelmeVio.Data.Legacy.Utils.Security;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
-using WelmeVio.Data.Legacy.Utils.Security.Certificates;
+using WelmeVio.Data.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Certificates;
+using WelmeVio.Data.Ftp.Engine;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {
@@ -489,7 +490,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
                 this.Engine.Tracing.WriteLine("Error sending command: " + ex.Message);
                 throw new FtpIOException("An I/O error occurred while sending a command.", ex);
             }
-            catch (WelmeVio.Data.Legacy.Utils.Security.SecurityException ex)
+            catch (WelmeVio.Data.Utils.Security.SecurityException ex)
             {
                 this.Engine.Tracing.WriteLine("Error sending command: " + ex.Message);
                 throw new FtpSslException("An SSL error occurred while sending a command.", ex);
@@ -501,7 +502,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
                 if (ex is ObjectDisposedException && m_socket.ActiveEncryption == SecureProtocol.None && m_socket.SecureProtocol != SecureProtocol.None)
                 {
                     this.Engine.Tracing.WriteLine("Error sending command: The Ssl handshake failed.");
-                    throw new FtpSslException("An SSL error occurred while sending a command.", new WelmeVio.Data.Legacy.Utils.Security.SecurityException("An error occurred while communicating with the remote host.", new WelmeVio.Data.Legacy.Utils.Security.Ssl.Shared.SslException(WelmeVio.Data.Legacy.Utils.Security.Ssl.Shared.AlertDescription.CertificateUnknown, "The certificate could not be verified.")));
+                    throw new FtpSslException("An SSL error occurred while sending a command.", new WelmeVio.Data.Utils.Security.SecurityException("An error occurred while communicating with the remote host.", new WelmeVio.Data.Utils.Security.Ssl.Shared.SslException(WelmeVio.Data.Utils.Security.Ssl.Shared.AlertDescription.CertificateUnknown, "The certificate could not be verified.")));
                 }
 
                 this.Engine.Tracing.WriteLine("Error sending command: " + ex.Message);
@@ -789,7 +790,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
         /// <summary>
         /// The server certificate is stored so later data connections can be matched against it.
         /// </summary>
-        private void OnServerCertificateReceived(SecureSocket socket, WelmeVio.Data.Legacy.Utils.Security.Certificates.Certificate remote, CertificateChain chain, VerifyEventArgs e)
+        private void OnServerCertificateReceived(SecureSocket socket, WelmeVio.Data.Utils.Security.Certificates.Certificate remote, CertificateChain chain, VerifyEventArgs e)
         {
             m_serverCertificate = new Certificate(remote);
             CertificateReceivedEventHandler handler = this.CertificateReceived;
@@ -802,7 +803,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
                 again = false;
 
                 CertificateStatus status = chain.VerifyChain(m_securityOptions.CommonName, AuthType.Server,
-                        (WelmeVio.Data.Legacy.Utils.Security.Certificates.VerificationFlags)m_verificationFlags);
+                        (WelmeVio.Data.Utils.Security.Certificates.VerificationFlags)m_verificationFlags);
                 CertificateReceivedEventArgs args = new CertificateReceivedEventArgs(new Certificate(remote), m_verificationFlags, (VerificationStatus)status);
 
                 if (handler != null)
@@ -822,7 +823,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
         /// A data connection is accepted only if it presents exactly the certificate seen on the
         /// command channel. It is always rejected if the command channel never received one.
         /// </summary>
-        private void OnDataServerCertificateReceived(SecureSocket socket, WelmeVio.Data.Legacy.Utils.Security.Certificates.Certificate remote, CertificateChain chain, VerifyEventArgs e)
+        private void OnDataServerCertificateReceived(SecureSocket socket, WelmeVio.Data.Utils.Security.Certificates.Certificate remote, CertificateChain chain, VerifyEventArgs e)
         {
             if (m_serverCertificate == null)
             {

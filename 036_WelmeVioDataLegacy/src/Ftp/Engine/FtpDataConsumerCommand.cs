@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using WelmeVio.Data.Ftp.Engine;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {
@@ -462,7 +463,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 			{
 				throw new ArgumentNullException("result");
 			}
-			WelmeVio.Data.Legacy.Ftp.Engine.FtpAsyncResult baseResult = result as WelmeVio.Data.Legacy.Ftp.Engine.FtpAsyncResult;
+			WelmeVio.Data.Ftp.Engine.FtpAsyncResult baseResult = result as WelmeVio.Data.Ftp.Engine.FtpAsyncResult;
 			if (baseResult == null)
 			{
 				throw new ArgumentException("Invalid IAsyncResult.", "result");

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Ssl;
 using WelmeVio.Data.Legacy.Utils.Streams;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine

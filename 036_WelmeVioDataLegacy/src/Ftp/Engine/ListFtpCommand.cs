@@ -114,7 +114,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 					// The listing is copied into memory. The copy closes its destination when it
 					// ends, so the MemoryStream itself is handed over as the callback state, to be
 					// rewound and read afterwards.
-					Stream temp = new WelmeVio.Data.Legacy.Utils.Streams.TransientStream(memory);
+					Stream temp = new WelmeVio.Data.Utils.Streams.TransientStream(memory);
 					BeginCopyStream(dataStream, temp, null, new AsyncCallback(CopyStreamCompleted), memory);
 					// True tells the base class that this command consumes the stream, so
 					// AcquireDataStream has nothing to hand out.

@@ -7,8 +7,9 @@ using SysSsl = System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
 using WelmeVio.Data.Legacy.Utils.Exceptions;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Ssl;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using WelmeVio.Data.Ftp.Engine;
 
 namespace WelmeVio.Data.Legacy.Ftp.Engine
 {

@@ -5,9 +5,10 @@ using System.Security.Permissions;
 using System.Threading;
 
 using WelmeVio.Data.Legacy.Utils.Exceptions;
-using WelmeVio.Data.Legacy.Utils.Security.Ssl;
+using WelmeVio.Data.Utils.Security.Ssl;
 
 using System.Security.Cryptography.X509Certificates;
+using WelmeVio.Data.Ftp.Engine;
 using SysSsl = System.Net.Security;
 
 

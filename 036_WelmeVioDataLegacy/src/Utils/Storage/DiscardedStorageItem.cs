@@ -3,6 +3,7 @@ using System.IO;
 
 
 using WelmeVio.Data.Legacy.FileSystem;
+using WelmeVio.Data.Utils.Storage;
 
 namespace WelmeVio.Data.Legacy.Utils.Storage
 {

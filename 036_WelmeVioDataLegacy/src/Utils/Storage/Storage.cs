@@ -5,6 +5,10 @@ using System.Reflection;
 
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using StorageItemState = WelmeVio.Data.Utils.Storage.StorageItemState;
+using ForwardSeekableStream = WelmeVio.Data.Utils.Streams.ForwardSeekableStream;
+using PositionedStream = WelmeVio.Data.Utils.Streams.PositionedStream;
+using TransientStream = WelmeVio.Data.Utils.Streams.TransientStream;
 
 namespace WelmeVio.Data.Legacy.Utils.Storage
 {

@@ -4,6 +4,8 @@ using System.Collections;
 
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using WelmeVio.Data.Utils.Storage;
+using WelmeVio.Data.Utils.Streams;
 
 namespace WelmeVio.Data.Legacy.Utils.Storage
 {

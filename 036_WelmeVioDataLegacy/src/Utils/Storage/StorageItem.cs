@@ -2,6 +2,7 @@ using System;
 using System.IO;
 
 using WelmeVio.Data.Legacy.FileSystem;
+using WelmeVio.Data.Utils.Storage;
 
 namespace WelmeVio.Data.Legacy.Utils.Storage
 {

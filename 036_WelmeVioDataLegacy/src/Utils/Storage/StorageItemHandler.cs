@@ -4,6 +4,8 @@ using System.IO;
 
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using StorageItemState = WelmeVio.Data.Utils.Storage.StorageItemState;
+using TransientStream = WelmeVio.Data.Utils.Streams.TransientStream;
 
 namespace WelmeVio.Data.Legacy.Utils.Storage
 {

@@ -1,4 +1,5 @@
 using System;
+using WelmeVio.Data.Zip.Sfx;
 
 namespace WelmeVio.Data.Legacy.Zip.Sfx
 {

@@ -6,7 +6,7 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 /// Holds an extension, application and description. Each setter raises Changed, even when the new
 /// value equals the old one.
 /// </summary>
-public class ExtensionAssociation : WelmeVio.Data.Legacy.Utils.INotifyChanges
+public class ExtensionAssociation : WelmeVio.Data.Zip.Sfx.INotifyChanges
 {
   private string m_extension = String.Empty;
   private string m_application = String.Empty;
@@ -15,7 +15,7 @@ public class ExtensionAssociation : WelmeVio.Data.Legacy.Utils.INotifyChanges
   /// <summary>
   /// This event is raised when one of the values is changed.
   /// </summary>
-  event WelmeVio.Data.Legacy.Utils.ChangedEventHandler WelmeVio.Data.Legacy.Utils.INotifyChanges.Changed
+  event WelmeVio.Data.Zip.Sfx.ChangedEventHandler WelmeVio.Data.Zip.Sfx.INotifyChanges.Changed
   {
     add { this.ChangedStorage += value; }
     remove { this.ChangedStorage -= value; }
@@ -85,6 +85,6 @@ public class ExtensionAssociation : WelmeVio.Data.Legacy.Utils.INotifyChanges
 
 
   //variables
-  private WelmeVio.Data.Legacy.Utils.ChangedEventHandler ChangedStorage;
+  private WelmeVio.Data.Zip.Sfx.ChangedEventHandler ChangedStorage;
 }
 }

@@ -1,6 +1,7 @@
 using System;
 using WelmeVio.Data.Legacy.Utils;
-using WelmeVio.Data.Legacy.Utils.Collections;
+using WelmeVio.Data.Utils.Collections;
+using WelmeVio.Data.Zip.Sfx;
 
 namespace WelmeVio.Data.Legacy.Zip.Sfx
 {

@@ -1,5 +1,6 @@
 using System;
 using WelmeVio.Data.Legacy.Utils;
+using WelmeVio.Data.Zip.Sfx;
 
 namespace WelmeVio.Data.Legacy.Zip.Sfx
 {

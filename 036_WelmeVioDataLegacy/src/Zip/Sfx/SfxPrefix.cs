@@ -6,6 +6,7 @@ using System.IO;
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
 using WelmeVio.Data.Legacy.Utils.Exceptions;
+using WelmeVio.Data.Zip.Sfx;
 
 namespace WelmeVio.Data.Legacy.Zip.Sfx
 {

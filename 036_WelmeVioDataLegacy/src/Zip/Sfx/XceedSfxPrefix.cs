@@ -6,9 +6,18 @@ using System.Drawing.Imaging;
 
 using WelmeVio.Data.Legacy.FileSystem;
 using WelmeVio.Data.Legacy.Utils.Streams;
+using Buttons = WelmeVio.Data.Zip.Sfx.Buttons;
+using ChangedEventHandler = WelmeVio.Data.Zip.Sfx.ChangedEventHandler;
+using DialogMessages = WelmeVio.Data.Zip.Sfx.DialogMessages;
+using DialogStrings = WelmeVio.Data.Zip.Sfx.DialogStrings;
+using ExistingFileBehavior = WelmeVio.Data.Zip.Sfx.ExistingFileBehavior;
+using INotifyChanges = WelmeVio.Data.Zip.Sfx.INotifyChanges;
+using StreamSearcher = WelmeVio.Data.Utils.Streams.StreamSearcher;
+using TransientStream = WelmeVio.Data.Utils.Streams.TransientStream;
 
 namespace WelmeVio.Data.Legacy.Zip.Sfx
 {
+	using Zip = WelmeVio.Data.Zip;
 	/// <summary>
 	/// Sfx prefix used to create a self-extracting zip archive that unzips using
 	/// Xceed's default appearence.
