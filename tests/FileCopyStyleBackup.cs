@@ -79,15 +79,17 @@ namespace WelmeVio.Tests
 		/// folder, building the catalogue the instructions describe. With the integrity data kept
 		/// (FileCopyEngine.DoTheBackupSub) the replicator hashes each file it copies, each hash goes
 		/// to the integrity database worker, which writes each folder's database when the
-		/// replication completes. Returns the catalogue's path.
+		/// replication completes. Returns the catalogue's path. A name other than BackupName
+		/// names the backup's folder and catalogue, as a scheme's run names them (its backup path).
 		/// </summary>
-		public Path BackUp(bool withIntegrityData)
+		public Path BackUp(bool withIntegrityData, string name = BackupName)
 		{
 			var destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
 			destination.DestinationPath = Target;
 			Path source = Path.FromString(Source);
-			Path backupRoot = Path.FromString(Target) / (Path.Component)BackupName;
-			var bi = Instructions(WelmeVio.FileCatalogue.FileCatalogue.MediumType.Local, BackupName, destination);
+			Path backupRoot = Path.FromString(Target) / (Path.Component)name;
+			var bi = Instructions(WelmeVio.FileCatalogue.FileCatalogue.MediumType.Local, name, destination);
+			bi.CatalogueName = name;
 			bi.BackupPath = Maybe<ICygwinPath>.Just(backupRoot);
 			bi.BackupCatalogueDirectory = Maybe<ICygwinPath>.Just(Path.FromString(Target) / (Path.Component)".catalogues");
 

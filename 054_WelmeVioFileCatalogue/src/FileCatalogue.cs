@@ -290,6 +290,8 @@ namespace WelmeVio.FileCatalogue
 			creating = true;
 			isOpen = true;
 			backupSummary = new BackupSummary(this);
+			// Each new catalogue gets its own id, by which the summary caches find it.
+			backupSummary.CatalogueUId = Guid.NewGuid();
 		}
 
 		public void Append(DirectoryRecord directory)

@@ -10,8 +10,9 @@ namespace WelmeVio.BA.DiscoverBackup
 {
 	/// <summary>
 	/// The backups already known, as the summaries their catalogues hold: this machine's own
-	/// catalogues (the catalogue folder), and with them those discovered on destinations and
-	/// added by the user (its sub-folders). A catalogue without a readable summary is passed over.
+	/// catalogues (its jobs' folders in the catalogue folder), and with them those discovered on
+	/// destinations and added by the user (its discovered and added folders). A catalogue without
+	/// a readable summary is passed over.
 	/// </summary>
 	public class KnownBackups
 	{
@@ -32,7 +33,7 @@ namespace WelmeVio.BA.DiscoverBackup
 		/// </summary>
 		public static KnownBackups LoadOnlyLocal()
 		{
-			return Load(SearchOption.TopDirectoryOnly);
+			return Load(false);
 		}
 
 		/// <summary>
@@ -40,7 +41,7 @@ namespace WelmeVio.BA.DiscoverBackup
 		/// </summary>
 		public static KnownBackups LoadAll()
 		{
-			return Load(SearchOption.AllDirectories);
+			return Load(true);
 		}
 
 		/// <summary>
@@ -59,14 +60,17 @@ namespace WelmeVio.BA.DiscoverBackup
 			return volume.DriveLetter.Match(() => volume.FullPath.ToString(), driveLetter => driveLetter.ToString());
 		}
 
-		private static KnownBackups Load(SearchOption searchOption)
+		private static KnownBackups Load(bool withDiscoveredAndAdded)
 		{
-			string cataloguesPath = BasicPreferences.GetInstance().CataloguesPath;
+			BasicPreferences preferences = BasicPreferences.GetInstance();
+			string cataloguesPath = preferences.CataloguesPath;
 			List<BackupSummary> summaries = new List<BackupSummary>();
 			if (Directory.Exists(cataloguesPath))
 			{
-				foreach (string catalogue in Directory.GetFiles(cataloguesPath, "*.bac", searchOption))
+				foreach (string catalogue in Directory.GetFiles(cataloguesPath, "*.bac", SearchOption.AllDirectories))
 				{
+					if (!withDiscoveredAndAdded && (catalogue.StartsWith(preferences.DiscoveredCataloguesPath + Path.DirectorySeparatorChar) || catalogue.StartsWith(preferences.AddedCataloguesPath + Path.DirectorySeparatorChar)))
+						continue;
 					foreach (BackupSummary summary in BackupSummary.FromFileCatalogue(WelmeVio.Traverser.Path.FromString(catalogue)))
 						summaries.Add(summary);
 				}
