@@ -202,7 +202,9 @@ namespace WelmeVio.BA.BackupJobs
                         {
                             return record;
                         }
-						executionSummariesCache.Add(executionKey, record);
+						// Cached under its ExecutionKey, as AddExecutionToTable caches one, so that removing the
+						// run from memory finds it.
+						executionSummariesCache.Add(new ExecutionKey(executionKey), record);
 					}
 					catch(Exception ex)
 					{

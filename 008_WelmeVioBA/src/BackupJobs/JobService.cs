@@ -933,27 +933,30 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				return;
 			}
-			all.Sort();
+			all = all.OrderBy(key => history.FetchExecutionSummary(key.Key, false)?.StartDateTime ?? DateTime.MinValue).ToList();
 			history.RemoveFromMemory(all.Take(all.Count - MaxUnarchivedExecutions).ToList());
 		}
 
 		/// <summary>
-		/// Deletes the oldest runs, files too, beyond the most the history and archive hold.
+		/// Deletes the oldest runs, files too, beyond the most the history and archive hold (the
+		/// runs whose summaries are kept, in the live history or not).
 		/// </summary>
 		public void CleanupArchive()
 		{
 			BackupHistory history = BackupHistory.GetInstance();
-			List<ExecutionKey> all = history.GetAllExecutionKeysSnapshot();
+			List<ExecutionKey> all = KeySettingAttribute.GetAllKeysForSavedSections(typeof(BackupJobExecutionSummary)).Select(key => new ExecutionKey(key)).ToList();
 			if (all.Count <= MaxArchivedExecutions)
 			{
 				return;
 			}
-			all.Sort();
+			all = all.OrderBy(key => history.FetchExecutionSummary(key.Key, false)?.StartDateTime ?? DateTime.MinValue).ToList();
 			foreach (ExecutionKey key in all.Take(all.Count - MaxArchivedExecutions))
 			{
 				BackupJobExecution execution = history.FetchExecution(key);
 				if (execution != null)
 				{
+					// Its summary taken in first, so that it is deleted with the run.
+					history.FetchExecutionSummary(key.Key, true);
 					history.RemoveExecutionFromTable(execution, true);
 				}
 			}
