@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using WelmeVio.BA.BackupDestinations;
+using WelmeVio.Functional;
 using Xunit;
 using TPath = WelmeVio.Traverser.Path;
 
@@ -55,6 +56,32 @@ namespace WelmeVio.Tests.Destinations
 			Assert.Equal(new[] { "mon.bkf", "tue.bkf.zip", "wed.bkf" }, cache.SuccessfullyDeleted.Select(Path.GetFileName).ToArray());
 			Assert.Empty(cache.UnsuccessfullyDeleted);
 			Assert.Equal(new[] { "notes.txt", "thu.ZIP" }, Directory.GetFiles(m_root).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray());
+		}
+
+		/// <summary>
+		/// The file copy engine's cache (each backup a folder) keeping seven days of backups named
+		/// by their weekday, before next Monday's run: last Monday's backup, the one expired, is
+		/// deleted (it isn't renamed onto its own name, which fails).
+		/// </summary>
+		[Fact]
+		public void KeepingSevenDaysDeletesTheExpiredBackupOfTheNextRunsName()
+		{
+			string[] days = { "Monday", "Tuesday", "Wednesday" };
+			for (int i = 0; i < days.Length; i++)
+			{
+				string folder = Path.Combine(m_root, days[i]);
+				Directory.CreateDirectory(folder);
+				File.WriteAllText(Path.Combine(folder, "report.txt"), days[i]);
+				Directory.SetLastWriteTime(folder, DateTime.Now.AddDays(i - 7));
+			}
+
+			BackupCache medium = new BackupCache { Type = BackupCacheType.KeepNumberOfDaysOld, NumberOfDaysToKeep = 7 };
+			LocalBackupCacheForDirectory cache = new LocalBackupCacheForDirectory(medium, backup => new TPath[0]) { Directory = m_root };
+			cache.PerformStartupCheck(Maybe<TPath.Component>.Just(new TPath.Component("Monday")));
+
+			Assert.Equal(new[] { "Monday" }, cache.SuccessfullyDeleted.Select(Path.GetFileName).ToArray());
+			Assert.Empty(cache.UnsuccessfullyDeleted);
+			Assert.Equal(new[] { "Tuesday", "Wednesday" }, Directory.GetDirectories(m_root).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray());
 		}
 	}
 }

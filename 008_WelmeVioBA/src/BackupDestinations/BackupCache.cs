@@ -261,9 +261,13 @@ namespace WelmeVio.BA.BackupDestinations
             // keep anything dated at or before now minus 2 days 4 hours is removed. The extra
             // hours absorb a daylight saving shift.
             DateTime deleteUpTo = DateTimeEx.SafeSubtractFromNow(TimeSpan.FromDays(numberOfDaysToKeep - 1) + TimeSpan.FromHours(4)); // this allows for daylight savings time
-            var toDelete = GetBackupFilesByDate().Where(file => file.DateTime <= deleteUpTo).ToList();
+            var backups = GetBackupFilesByDate();
+            var backupNameExists = backups.Any(ci => String.Compare(ci.Name, nextBackup.FromMaybe(Traverser.Path.Component.Empty).Name, StringComparison.CurrentCultureIgnoreCase) == 0);
+            var toDelete = backups.Where(file => file.DateTime <= deleteUpTo).ToList();
 
-            DeleteOrRenameFiles(toDelete, nextBackup, (file, renameTo) => LogEvent(EventLevel.DebugVerbose, String.Format("Removing file '{0}' from the cache as it is more than {1} day(s) old (dated '{2}'){3}", file.FullName, numberOfDaysToKeep, file.DateTime.ToString(DateTimeFormats.Formats.ShortDateOnly), formatRenameLogMessage(renameTo))));
+            // As when keeping a number of backups: where the next backup's name already exists,
+            // nothing is renamed (a backup is never renamed onto that name).
+            DeleteOrRenameFiles(toDelete, (backupNameExists ? Maybe<Traverser.Path.Component>.Nothing : nextBackup), (file, renameTo) => LogEvent(EventLevel.DebugVerbose, String.Format("Removing file '{0}' from the cache as it is more than {1} day(s) old (dated '{2}'){3}", file.FullName, numberOfDaysToKeep, file.DateTime.ToString(DateTimeFormats.Formats.ShortDateOnly), formatRenameLogMessage(renameTo))));
         }
 
         protected void KeepNumberOfBackups()
