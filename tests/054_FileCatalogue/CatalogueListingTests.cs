@@ -75,6 +75,9 @@ namespace WelmeVio.Tests.FileCatalogue
 				Guid id = BackupSummary.FromFileCatalogue(catalogue).FromMaybe(null).CatalogueUId;
 				Assert.Equal(catalogue.LogicalPath, cache.GetCataloguePath(id.ToString())?.LogicalPath);
 			}
+			// Next week's Monday, its catalogue written again in place: found by its new id.
+			TPath again = backup.BackUp(false, names[0]);
+			Assert.Equal(again.LogicalPath, cache.GetCataloguePath(BackupSummary.FromFileCatalogue(again).FromMaybe(null).CatalogueUId.ToString())?.LogicalPath);
 			Assert.Equal(catalogues.Select(catalogue => catalogue.LogicalPath), KnownBackups.LoadOnlyLocal().Backups.Where(summary => summary.JobKey == "61").Select(summary => summary.CataloguePath.LogicalPath).OrderBy(path => path, StringComparer.Ordinal));
 		}
 	}

@@ -200,6 +200,10 @@ namespace WelmeVio.FileCatalogue.BackupManagement {
                 // The lookup and the optional rescan run under one lock, so no other population
                 // can interleave between them.
                 if (!_catalogueIdToBackupSummaryMap.TryGetValue(catalogueGuid, out cachedSummary) && repopulateOnCacheMiss) {
+                    // An id not known may be that of a catalogue written again in place (a
+                    // scheme's backup name recurring), so every catalogue is read again.
+                    _pathToBackupSummaryMap.Clear();
+                    _catalogueIdToBackupSummaryMap.Clear();
                     UnsafePopulateCache();
                     _catalogueIdToBackupSummaryMap.TryGetValue(catalogueGuid, out cachedSummary);
                 }
@@ -279,8 +283,8 @@ namespace WelmeVio.FileCatalogue.BackupManagement {
             }
 
             foreach (WelmeVio.Traverser.Path path in newCataloguePaths) {
-                // Paths already cached are not re-read, so a catalogue changed in place keeps its
-                // old summary until it is removed.
+                // Paths already cached are not re-read here, so a catalogue changed in place keeps
+                // its old summary until it is removed or an id not known is looked up.
                 if (!_pathToBackupSummaryMap.ContainsKey(path)) {
                     BackupSummary summary = BackupSummary.FromFileCatalogue(path).FromMaybe(null);
 
