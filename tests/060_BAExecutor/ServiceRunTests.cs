@@ -94,6 +94,12 @@ namespace WelmeVio.Tests.BAExecutor
 			return new[] { monitor.Completed.ToString(), monitor.Succeeded.ToString(), monitor.Details };
 		}
 
+		/// <summary>The service's check for missed runs, as on a resume from sleep.</summary>
+		public void CheckForMissedJobs()
+		{
+			FlexibleBADaemonProxy.Instance.Jobs.CheckForMissedJobs();
+		}
+
 		/// <summary>Whether the service still holds the run's activity as active, and its status.</summary>
 		public string RunActivity(string executionKey)
 		{
@@ -232,6 +238,9 @@ namespace WelmeVio.Tests.BAExecutor
 				Assert.Contains("NO_VALID_SELECTIONS_TO_BACKUP", execution.Skip(2));
 				// The executor ran the service's activity for the run, which has ended with the run's result.
 				Assert.Equal("ended Warning", client.RunActivity(executionKey));
+				// A manual job has no scheduled run to miss: the check tries to set up no run for it.
+				client.CheckForMissedJobs();
+				Assert.DoesNotContain(File.ReadAllLines(Path.Combine(root, "data", "logs", "PrineRex.log")), line => line.Contains("Unable to setup job to start"));
 			});
 		}
 	}

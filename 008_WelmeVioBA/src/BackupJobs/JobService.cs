@@ -709,7 +709,7 @@ namespace WelmeVio.BA.BackupJobs
 					continue;
 				}
 				DateTime missed = job.GetNextBackupTimeFrom(job.RuntimeState.LastActionTime);
-				if (missed == DateTime.MaxValue || missed >= now - job.MaxLateTime)
+				if (missed == DateTime.MinValue || missed >= now - job.MaxLateTime)
 				{
 					continue;
 				}
