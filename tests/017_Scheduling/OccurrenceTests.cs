@@ -1,5 +1,7 @@
 using System;
 using WelmeVio.Scheduling;
+using WelmeVio.Scheduling.Flexible;
+using WelmeVio.Scheduling.Flexible.Specification;
 using WelmeVio.Scheduling.Occurrences.Simple;
 using WelmeVio.Scheduling.Occurrences.Simple.TimeBased;
 using Xunit;
@@ -78,6 +80,18 @@ namespace WelmeVio.Tests.Scheduling
 
 			Assert.Equal(new DateTime(2026, 12, 21), everyOtherWeek.GetNextDate(new DateTime(2026, 12, 14)));
 			Assert.Equal(new DateTime(2027, 1, 4), everyOtherWeek.GetNextDate(new DateTime(2026, 12, 21)));
+		}
+
+		[Fact]
+		public void WorkdayRecurrenceGoesFromFridayToTheNextMonday()
+		{
+			// The work schedule of UserPrefs: every week, Monday to Friday, on the hour from 9 to 16.
+			Occurrence workdays = new RecurringOccurrence(FullDateRecurrence.CreateInstanceEveryYearByWeek(YearWeekSpecification.EveryWeek, WeekDaySpecification.CreateRange(DayOfWeek.Monday, DayOfWeek.Friday)),
+				FullTimeRecurrence.CreateInstanceByHour(HourSpecification.CreateRange(9, 16), HourMinuteSpecification.CreateSingle(0)));
+
+			Assert.Equal(new DateTime(2026, 12, 21), workdays.GetNextDate(new DateTime(2026, 12, 18)));
+			Assert.Equal(new DateTime(2027, 3, 8), workdays.GetNextDate(new DateTime(2027, 3, 5)));
+			Assert.Equal(new TimeSpan(11, 0, 0), workdays.GetNextTime(new DateTime(2027, 3, 8), new TimeSpan(10, 30, 0)));
 		}
 
 		[Fact]

@@ -116,7 +116,7 @@ namespace WelmeVio.Scheduling.Flexible.Specification
 			if (date.DayOfYear < firstSunday)
 				result = YearWeekSpecification.MaxYearWeek(date.Year);
 			else
-				result = (((date.DayOfYear - firstSunday) + 1) / 7);
+				result = ((date.DayOfYear - firstSunday) / 7) + 1;
 
 			return result;
 		}
