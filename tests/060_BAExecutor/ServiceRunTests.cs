@@ -8,6 +8,7 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
+using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectoryForDirectory;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
@@ -98,6 +99,38 @@ namespace WelmeVio.Tests.BAExecutor
 		public void CheckForMissedJobs()
 		{
 			FlexibleBADaemonProxy.Instance.Jobs.CheckForMissedJobs();
+		}
+
+		/// <summary>
+		/// A job of the dummy engine backing up daily at the times of day given (its day from midnight), kept
+		/// in the service and its run for the first time started as a run now of that time; the
+		/// run's key.
+		/// </summary>
+		public string RunScheduled(string target, TimeSpan[] times)
+		{
+			DummyEngine engine = new DummyEngine();
+			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), engine);
+			destination.DestinationPath = target;
+			LocalDirBasicForDirectory scheme = new LocalDirBasicForDirectory(new EngineCapabilities());
+			destination.BackupScheme = scheme;
+			scheme.Schedule.BackupDays = new[] { true, true, true, true, true, true, true };
+			scheme.Schedule.BackupTimes = times;
+			scheme.Schedule.IsDayShifted = false;
+			scheme.CreateDefaultSchedule();
+			BackupJob job = new BackupJob();
+			job.Name = "Daily " + Guid.NewGuid().ToString("N");
+			job.BackupEngine = engine;
+			job.Destination = destination;
+			job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(FlexibleBADaemonProxy.Instance.Jobs.AddJob(job));
+			string executionKey;
+			FlexibleBADaemonProxy.Instance.Jobs.UpdateJobForRunNow(job, DateTime.Today.Add(times[0]), out executionKey);
+			return executionKey;
+		}
+
+		/// <summary>The key of the job's last execution the service has taken in as ended.</summary>
+		public string LastCompleted(string jobKey)
+		{
+			return FlexibleBADaemonProxy.Instance.Jobs.FetchJob(jobKey).RuntimeState.LastCompletedExecutionKey;
 		}
 
 		/// <summary>Whether the service still holds the run's activity as active, and its status.</summary>
@@ -212,6 +245,36 @@ namespace WelmeVio.Tests.BAExecutor
 				Assert.Equal("True", monitor[0]);
 				Assert.Equal("False", monitor[1]);
 				Assert.Contains("doesn't support encryption configuration", monitor[2]);
+			});
+		}
+
+		/// <summary>
+		/// A daily job whose run at its first time ran, and whose second time passed unrun (more
+		/// than its late time ago, not the day's last): the check for missed runs reports that
+		/// run missed once; checked again later it reports it no more.
+		/// </summary>
+		[Fact]
+		public void ARunMissedIsReportedOnce()
+		{
+			TimeSpan now = DateTime.Now.TimeOfDay;
+			TimeSpan minute = new TimeSpan(now.Hours, now.Minutes, 0);
+			WithService(client =>
+			{
+				string first = client.RunScheduled(Path.Combine(root, "backups"), new[] { minute - TimeSpan.FromMinutes(4), minute - TimeSpan.FromMinutes(2), minute + TimeSpan.FromMinutes(2) });
+				string jobKey = first.Split('.')[0];
+				DateTime until = DateTime.Now.AddMinutes(2);
+				while (client.LastCompleted(jobKey) != first && DateTime.Now < until)
+					Thread.Sleep(1000);
+
+				client.CheckForMissedJobs();
+				string missed = jobKey + ".2";
+				Assert.Equal(new[] { "Died", "MajorWarnings", "EXECUTER_MISSED" }, client.Execution(missed));
+				until = DateTime.Now.AddMinutes(1);
+				while (client.LastCompleted(jobKey) != missed && DateTime.Now < until)
+					Thread.Sleep(1000);
+
+				client.CheckForMissedJobs();
+				Assert.Equal("New", client.Execution(jobKey + ".3")[0]);
 			});
 		}
 

@@ -697,7 +697,7 @@ namespace WelmeVio.BA.BackupJobs
 
 		/// <summary>
 		/// A scheduled run that was missed by more than the job's late time, and that the job does
-		/// not run late, gets a report saying it was missed.
+		/// not run late, gets a report saying it was missed, once.
 		/// </summary>
 		public void CheckForMissedJobs()
 		{
@@ -708,7 +708,12 @@ namespace WelmeVio.BA.BackupJobs
 				{
 					continue;
 				}
-				DateTime missed = job.GetNextBackupTimeFrom(job.RuntimeState.LastActionTime);
+				// A missed run reported before is the last execution taken in: the search goes on after it.
+				DateTime from = job.RuntimeState.LastActionTime;
+				BackupJobExecution last = job.RuntimeState.LastCompletedExecution;
+				if (last != null && last.RuntimeInstance != null && last.RuntimeInstance.ScheduleTime >= from)
+					from = last.RuntimeInstance.ScheduleTime.AddSeconds(1);
+				DateTime missed = job.GetNextBackupTimeFrom(from);
 				if (missed == DateTime.MinValue || missed >= now - job.MaxLateTime)
 				{
 					continue;
