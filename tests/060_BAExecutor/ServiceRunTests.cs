@@ -256,6 +256,9 @@ namespace WelmeVio.Tests.BAExecutor
 		[Fact]
 		public void ARunMissedIsReportedOnce()
 		{
+			// The job's times are minutes either side of now, within one day.
+			while (DateTime.Now.TimeOfDay < TimeSpan.FromMinutes(5) || DateTime.Now.TimeOfDay > new TimeSpan(23, 56, 0))
+				Thread.Sleep(10000);
 			TimeSpan now = DateTime.Now.TimeOfDay;
 			TimeSpan minute = new TimeSpan(now.Hours, now.Minutes, 0);
 			WithService(client =>
