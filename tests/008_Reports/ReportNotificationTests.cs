@@ -38,7 +38,7 @@ namespace WelmeVio.Tests.Reports
 				string.Format("-W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:{0}", m_port)),
 				m_port, "The SMTP server", 100, (s, e) => { lock (m_received) m_received.AppendLine(e.Data); });
 
-			MailServer mailServer = MailServer.CreateInstanceForManualSetup();
+			MailServer mailServer = MailServer.CreateInstanceUsingSavedSettings();
 			mailServer.ServerName = "127.0.0.1";
 			mailServer.ServerPort = m_port;
 			mailServer.ConnectionType = ConnectionType.SMTP;

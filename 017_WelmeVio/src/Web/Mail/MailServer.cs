@@ -45,6 +45,12 @@ namespace WelmeVio.Web.Mail
 		private IMailComponent mailComponent;
 		[NonSerialized]
 		private string communicationLog = string.Empty;
+		/// <summary>
+		/// Made for manual setup (settings being tried, as a test mail does): saving it keeps the
+		/// saved settings as they are.
+		/// </summary>
+		[NonSerialized]
+		private bool forManualSetup;
 
 		protected MailServer()
 		{
@@ -66,11 +72,12 @@ namespace WelmeVio.Web.Mail
 		}
 
 		/// <summary>
-		/// A mail server with no saved settings, to be filled in (and tested) by hand.
+		/// A mail server with no saved settings, to be filled in (and tested) by hand; it is never
+		/// saved over the saved settings.
 		/// </summary>
 		public static MailServer CreateInstanceForManualSetup()
 		{
-			return new MailServer();
+			return new MailServer { forManualSetup = true };
 		}
 
 		public bool Enabled
@@ -138,6 +145,10 @@ namespace WelmeVio.Web.Mail
 
 		public override void SaveSettings()
 		{
+			if (forManualSetup)
+			{
+				return;
+			}
 			fromName = FromAddress.Name;
 			fromEmailAddress = FromAddress.EmailAddress;
 			lastModified = DateTimeEx.Now;
