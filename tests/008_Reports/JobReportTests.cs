@@ -32,14 +32,14 @@ namespace WelmeVio.Tests.Reports
 			Directory.Delete(m_root, true);
 		}
 
-		internal static BackupJobExecution FailedRun(string root)
+		internal static BackupJobExecution FailedRun(string root, string jobName = "Nightly")
 		{
 			string file = Path.Combine(root, "file");
 			File.WriteAllText(file, "x");
 			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
 			destination.DestinationPath = Path.Combine(file, "backups");
 
-			BackupJobExecution execution = new BackupJobExecution(new Random().Next(1000, 1000000).ToString(), 1, "Nightly", "Documents to the NAS", null, null, null, destination, destination.CreateTestGenericMedium(), null, null, null, null);
+			BackupJobExecution execution = new BackupJobExecution(new Random().Next(1000, 1000000).ToString(), 1, jobName, "Documents to the NAS", null, null, null, destination, destination.CreateTestGenericMedium(), null, null, null, null);
 			BackupReport report = new BackupReport(execution.Key);
 			execution.PopulateSkeletonReport(report);
 			report.Start();
@@ -53,7 +53,7 @@ namespace WelmeVio.Tests.Reports
 		[Fact]
 		public void AFailedRunsReportIsWrittenAsTextAndHtml()
 		{
-			BackupReport report = FailedRun(m_root).BackupReport;
+			BackupReport report = FailedRun(m_root, "Nightly <NAS> & co").BackupReport;
 
 			Assert.Equal(BackupReportStatus.Errors, report.Status);
 			string text = report.ToPlainText();
@@ -65,6 +65,8 @@ namespace WelmeVio.Tests.Reports
 			cache.GenerateHtmlReports(report.Key);
 			string html = File.ReadAllText(cache.GetHtmlFile(report.Key, HtmlReportType.Safe));
 			Assert.Contains("Nightly", html);
+			// The job's name shows as it is written, not taken for markup.
+			Assert.Contains("Backup job: Nightly &lt;NAS&gt; &amp; co</h1>", html);
 			Assert.Contains("Unable to find the directory", html);
 			Assert.Contains("The drive or local directory does not exist", html);
 		}

@@ -57,8 +57,9 @@ namespace WelmeVio.BA.BackupReporting
 							if (reader.HasValue)
 							{
 								// WriteRaw keeps the mapped "&name;" text as it is instead of
-								// escaping the '&'.
-								writer.WriteRaw(MapToISOEntities(reader.Value));
+								// escaping the '&'; the text's own '&', '<' and '>' (the reader
+								// gives them unescaped) are escaped first.
+								writer.WriteRaw(MapToISOEntities(reader.Value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;")));
 							}
 							else
 							{
