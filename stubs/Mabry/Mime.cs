@@ -196,16 +196,26 @@ namespace Mabry.Net.Mime
 
         protected override void WriteHeaders(StringBuilder text)
         {
-            text.Append("From: " + From + "\r\n");
-            text.Append("To: " + To + "\r\n");
+            text.Append("From: " + AddressHeader(From) + "\r\n");
+            text.Append("To: " + AddressHeader(To) + "\r\n");
             if (!string.IsNullOrEmpty(CC))
             {
-                text.Append("Cc: " + CC + "\r\n");
+                text.Append("Cc: " + AddressHeader(CC) + "\r\n");
             }
             text.Append("Subject: " + Subject + "\r\n");
             text.Append("Date: " + DateTime.Now.ToString("ddd, dd MMM yyyy HH:mm:ss ", System.Globalization.CultureInfo.InvariantCulture) + DateTime.Now.ToString("zzz").Replace(":", "") + "\r\n");
             text.Append("MIME-Version: 1.0\r\n");
             base.WriteHeaders(text);
+        }
+
+        /// <summary>
+        /// An address list as the header carries it: a quoted display name with characters outside
+        /// ASCII goes as an RFC 2047 encoded-word (UTF-8, base64), the rest as given.
+        /// </summary>
+        private static string AddressHeader(string list)
+        {
+            return list == null ? null : System.Text.RegularExpressions.Regex.Replace(list, "\"([^\"]*[^\\x00-\\x7F][^\"]*)\"",
+                m => "=?utf-8?B?" + Convert.ToBase64String(Encoding.UTF8.GetBytes(m.Groups[1].Value)) + "?=");
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace WelmeVio.Tests.WebTests
 		public void MailReachesTheServerWithRecipientSubjectAndBody()
 		{
 			MailServer server = Server(m_port);
-			MailRecipients recipients = new MailRecipients(new MailAddress("Ops", "ops@example.com") { ContentType = MailContentType.PlainText });
+			MailRecipients recipients = new MailRecipients(new MailAddress("Jürgen Müller", "ops@example.com") { ContentType = MailContentType.PlainText });
 			MailContent content = new MailContent { Subject = "Job Nightly failed", PlainTextBody = "The job Nightly ended with 2 errors." };
 
 			server.Connect();
@@ -95,6 +95,8 @@ namespace WelmeVio.Tests.WebTests
 			// The server prints each line of the message as a Python bytes literal: b'...'.
 			received = Regex.Replace(received, @"(?m)^b'(.*)'\r?$", "$1");
 			Assert.Matches(@"(?m)^To: .*ops@example\.com", received);
+			// A name outside ASCII goes as an encoded-word, which mail readers decode.
+			Assert.Contains("To: =?utf-8?B?" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Jürgen Müller")) + "?= <ops@example.com>", received);
 			Assert.Matches(@"(?m)^From: .*backup@example\.com", received);
 			Match subject = Regex.Match(received, @"(?m)^Subject: (.*(\r?\n[ \t].*)*)");
 			Assert.Equal("Job Nightly failed", DecodeHeader(subject.Groups[1].Value.Trim()));
