@@ -1,7 +1,8 @@
 // Stand-in for the IDesign threading library (IDesign.Threading): a background worker that runs
 // its DoWork handlers on a thread of its own and raises RunWorkerCompleted afterwards, on the
 // synchronization context (the UI thread) that started it, with the result, the error thrown
-// and whether the work was cancelled; and the cancellable event arguments it passes.
+// and whether the work was cancelled, through EventsHelper; and the cancellable event
+// arguments it passes.
 using System;
 using System.Threading;
 
@@ -117,11 +118,14 @@ namespace IDesign.Threading
 			cancellationPending = true;
 		}
 
+		/// <summary>
+		/// Raised as the library raises events (EventsHelper): what a handler throws stays with
+		/// the event instead of ending the thread.
+		/// </summary>
 		private void Complete(RunWorkerCompletedEventArgs completed)
 		{
 			isBusy = false;
-			if (RunWorkerCompleted != null)
-				RunWorkerCompleted(this, completed);
+			IDesign.Helpers.EventsHelper.UnsafeFire(RunWorkerCompleted, this, completed);
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace WelmeVio.Tests.WebTests
 			Assert.Matches(@"(?m)^b'To: test@example\.com'", received);
 			Assert.Contains("PrineRex test.", received);
 			// The settings tried are not saved: the mail server page still shows the saved one.
-			JToken saved = JObject.Parse(m_manager.Send(HttpMethod.Get, "/notifications/email/wan/all", Superuser).Content.ReadAsStringAsync().Result)["EmailNotifications"]["MailServer"];
+			JToken saved = JObject.Parse(m_manager.Send(HttpMethod.Get, "/notifications/email/wan/localsite", Superuser).Content.ReadAsStringAsync().Result)["EmailNotifications"]["MailServer"];
 			Assert.Equal("saved.example", (string)saved["ServerName"]);
 			Assert.Equal(2525, (int)saved["ServerPort"]);
 		}
