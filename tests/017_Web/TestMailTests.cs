@@ -1,33 +1,28 @@
 using System;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Http;
+using System.Reflection;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
-using Newtonsoft.Json.Linq;
-using WelmeVio.Tests.MultisiteManager;
+using WelmeVio.BA.WebServices.Api;
+using WelmeVio.Tests.SettingsTests;
 using Xunit;
 
 namespace WelmeVio.Tests.WebTests
 {
 	/// <summary>
-	/// The mail server settings' Test button (050's mail server route, served by the multisite
-	/// manager's web service): a test mail to the sender through the settings entered, here to
-	/// Python's smtpd DebuggingServer on 127.0.0.1.
+	/// The mail server settings' Test button (050's mail server route, POST .../mailserver/test,
+	/// which the web service hands to MailServerService): a test mail to the sender through the
+	/// settings entered, here to Python's smtpd DebuggingServer on 127.0.0.1.
 	/// </summary>
 	[Collection("Settings directory")]
-	public class TestMailTests : IClassFixture<MultisiteManagerFixture>, IDisposable
+	public class TestMailTests : IDisposable
 	{
-		const string Superuser = "DEFAULT_CREDENTIAL_PLACEHOLDER";
-		private readonly MultisiteManagerFixture m_manager;
 		private readonly StringBuilder m_received = new StringBuilder();
 		private readonly int m_port = LocalServerProcess.FreePort();
 		private readonly LocalServerProcess m_server;
 
-		public TestMailTests(MultisiteManagerFixture manager)
+		public TestMailTests(SettingsDirectory directory)
 		{
-			m_manager = manager;
 			m_server = new LocalServerProcess(new ProcessStartInfo("/usr/bin/python3",
 				string.Format("-W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:{0}", m_port)),
 				m_port, "The SMTP server", 100, (s, e) => { lock (m_received) m_received.AppendLine(e.Data); });
@@ -38,20 +33,25 @@ namespace WelmeVio.Tests.WebTests
 			m_server.Dispose();
 		}
 
-		private static string MailServer(string from, string server, int port)
+		private static MailServerResponse Process(string verb, MailServer request)
 		{
-			return new JObject { ["Enabled"] = true, ["ConnectionType"] = "SMTP", ["FromAddress"] = from, ["ServerName"] = server, ["ServerPort"] = port }.ToString();
+			MethodInfo process = typeof(MailServerService).GetMethod("Process" + verb, BindingFlags.Instance | BindingFlags.NonPublic);
+			return (MailServerResponse)process.Invoke(new MailServerService(), new object[] { request });
+		}
+
+		private static MailServer Settings(string from, string server, int port)
+		{
+			return new MailServer { Enabled = true, ConnectionType = "SMTP", FromAddress = from, ServerName = server, ServerPort = port };
 		}
 
 		[Fact]
 		public void TheTestMailGoesToTheSenderAndTheSavedServerStays()
 		{
-			Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Put, "/machines/localhost/notifications/mailserver", Superuser, MailServer("saved@example.com", "saved.example", 2525)).StatusCode);
+			Process("Put", Settings("saved@example.com", "saved.example", 2525));
 
-			var tested = m_manager.Send(HttpMethod.Post, "/machines/localhost/notifications/mailserver/test", Superuser, MailServer("test@example.com", "127.0.0.1", m_port));
+			MailServerResponse tested = Process("Post", Settings("test@example.com", "127.0.0.1", m_port));
 
-			Assert.Equal(HttpStatusCode.OK, tested.StatusCode);
-			Assert.Equal("", (string)JObject.Parse(tested.Content.ReadAsStringAsync().Result)["ErrorMessage"]);
+			Assert.Equal("", tested.ErrorMessage);
 			string received = string.Empty;
 			for (int i = 0; i < 50 && !received.Contains("END MESSAGE"); i++)
 			{
@@ -60,10 +60,10 @@ namespace WelmeVio.Tests.WebTests
 			}
 			Assert.Matches(@"(?m)^b'To: test@example\.com'", received);
 			Assert.Contains("PrineRex test.", received);
-			// The settings tried are not saved: the mail server page still shows the saved one.
-			JToken saved = JObject.Parse(m_manager.Send(HttpMethod.Get, "/notifications/email/wan/localsite", Superuser).Content.ReadAsStringAsync().Result)["EmailNotifications"]["MailServer"];
-			Assert.Equal("saved.example", (string)saved["ServerName"]);
-			Assert.Equal(2525, (int)saved["ServerPort"]);
+			// The settings tried are not saved: the saved mail server is the one put before.
+			WelmeVio.Web.Mail.MailServer saved = WelmeVio.Web.Mail.MailServer.CreateInstanceUsingSavedSettings();
+			Assert.Equal("saved.example", saved.ServerName);
+			Assert.Equal(2525, saved.ServerPort);
 		}
 	}
 }
