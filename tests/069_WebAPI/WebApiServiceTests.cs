@@ -147,6 +147,9 @@ namespace WelmeVio.Tests.WebAPI
 					Assert.True(put.StatusCode == HttpStatusCode.OK, Body(put));
 				using (var settings = Send(HttpMethod.Get, "/api/v1/CryptoSafeGuard/Settings", "TESTDOMAIN\\operator", "op secret"))
 					Assert.Equal("+441234567890", (string)JObject.Parse(Body(settings))["SmsNumber"]);
+				// The test SMS goes to the SMS service, which can't be reached from here.
+				using (var sms = Send(HttpMethod.Post, "/api/v1/CryptoSafeGuard/Sms/Test", "TESTDOMAIN\\operator", "op secret", "{\"PhoneNumber\":\"+441234567890\",\"OptionalText\":\"Office\"}"))
+					Assert.Contains("The SMS service can't be reached: the message to +441234567890", Body(sms));
 
 				// A job the console adds reaches the subscriber as a created job.
 				string key = client.AddDailyJob("Nightly", new TimeSpan(22, 0, 0), false);

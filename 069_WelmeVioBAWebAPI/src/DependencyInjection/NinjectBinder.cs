@@ -3,6 +3,7 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.Licensing.MOP;
 using WelmeVio.BA.Marketing;
+using WelmeVio.BA.SMS;
 using WelmeVio.BA.WebAPI.Helpers;
 using WelmeVio.Preferences;
 using Ninject.Modules;
@@ -35,6 +36,7 @@ namespace WelmeVio.BA.WebAPI.DependencyInjection
             Kernel.Rebind<IMopManager>().To<MopManager>().InSingletonScope();
 
             Kernel.Rebind<IEmailManager>().To<EmailManager>().InSingletonScope();
+            Kernel.Rebind<ISmsSender>().To<SmsSender>();
 
             Kernel.Rebind<IAttributionSettings>().To<AttributionSettings>().InSingletonScope();
         }
