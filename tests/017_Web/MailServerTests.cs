@@ -3,11 +3,14 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using WelmeVio.Tests.SettingsTests;
 using WelmeVio.Web.Mail;
 using Xunit;
+using Api = WelmeVio.BA.WebServices.Api;
 
 namespace WelmeVio.Tests.WebTests
 {
@@ -15,13 +18,14 @@ namespace WelmeVio.Tests.WebTests
 	/// Sends through MailServer and the Mabry mail component to Python's smtpd DebuggingServer on
 	/// 127.0.0.1, which prints each message it receives.
 	/// </summary>
+	[Collection("Settings directory")]
 	public class MailServerTests : IDisposable
 	{
 		private readonly StringBuilder m_received = new StringBuilder();
 		private readonly LocalServerProcess m_server;
 		private readonly int m_port = LocalServerProcess.FreePort();
 
-		public MailServerTests()
+		public MailServerTests(SettingsDirectory directory)
 		{
 			m_server = new LocalServerProcess(new ProcessStartInfo("/usr/bin/python3",
 				string.Format("-W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:{0}", m_port)),
@@ -41,6 +45,20 @@ namespace WelmeVio.Tests.WebTests
 			server.ConnectionType = ConnectionType.SMTP;
 			server.FromAddress = new MailAddress("Backup", "backup@example.com");
 			return server;
+		}
+
+		/// <summary>
+		/// What the server has printed once a whole message has come, or after five seconds.
+		/// </summary>
+		private string WaitForMessage()
+		{
+			string received = string.Empty;
+			for (int i = 0; i < 50 && !received.Contains("END MESSAGE"); i++)
+			{
+				Thread.Sleep(100);
+				lock (m_received) received = m_received.ToString();
+			}
+			return received;
 		}
 
 		/// <summary>
@@ -85,12 +103,7 @@ namespace WelmeVio.Tests.WebTests
 			}
 
 			Assert.True(sent);
-			string received = null;
-			for (int i = 0; i < 50 && (received == null || !received.Contains("END MESSAGE")); i++)
-			{
-				Thread.Sleep(100);
-				lock (m_received) received = m_received.ToString();
-			}
+			string received = WaitForMessage();
 			Assert.Contains("END MESSAGE", received);
 			// The server prints each line of the message as a Python bytes literal: b'...'.
 			received = Regex.Replace(received, @"(?m)^b'(.*)'\r?$", "$1");
@@ -101,6 +114,39 @@ namespace WelmeVio.Tests.WebTests
 			Match subject = Regex.Match(received, @"(?m)^Subject: (.*(\r?\n[ \t].*)*)");
 			Assert.Equal("Job Nightly failed", DecodeHeader(subject.Groups[1].Value.Trim()));
 			Assert.Contains("The job Nightly ended with 2 errors.", received);
+		}
+
+		private static Api.MailServerResponse Process(string verb, Api.MailServer request)
+		{
+			MethodInfo process = typeof(Api.MailServerService).GetMethod("Process" + verb, BindingFlags.Instance | BindingFlags.NonPublic);
+			return (Api.MailServerResponse)process.Invoke(new Api.MailServerService(), new object[] { request });
+		}
+
+		private static Api.MailServer Settings(string from, string server, int port)
+		{
+			return new Api.MailServer { Enabled = true, ConnectionType = "SMTP", FromAddress = from, ServerName = server, ServerPort = port };
+		}
+
+		/// <summary>
+		/// The mail server settings' Test button (050's mail server route, POST .../mailserver/test,
+		/// which the web service hands to MailServerService): a test mail to the sender through the
+		/// settings entered; the settings tried are not saved.
+		/// </summary>
+		[Fact]
+		public void TheTestMailGoesToTheSenderAndTheSavedServerStays()
+		{
+			Process("Put", Settings("saved@example.com", "saved.example", 2525));
+
+			Api.MailServerResponse tested = Process("Post", Settings("test@example.com", "127.0.0.1", m_port));
+
+			Assert.Equal("", tested.ErrorMessage);
+			string received = WaitForMessage();
+			Assert.Matches(@"(?m)^b'To: test@example\.com'", received);
+			Assert.Contains("PrineRex test.", received);
+			// The saved mail server is the one put before.
+			MailServer saved = MailServer.CreateInstanceUsingSavedSettings();
+			Assert.Equal("saved.example", saved.ServerName);
+			Assert.Equal(2525, saved.ServerPort);
 		}
 
 		[Fact]
