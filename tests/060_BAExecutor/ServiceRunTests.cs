@@ -26,13 +26,13 @@ namespace WelmeVio.Tests.BAExecutor
 	/// </summary>
 	public class RunNowClient : ExecutorJobClient
 	{
-		/// <summary>A manual job of the dummy engine to the folder, kept in the service; its key.</summary>
-		public string AddJob(string target)
+		/// <summary>A job of the dummy engine to the folder (manual unless a scheme is given), kept in the service; its key.</summary>
+		public string AddJob(string target, BackupScheme scheme = null)
 		{
 			DummyEngine engine = new DummyEngine();
 			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), engine);
 			destination.DestinationPath = target;
-			destination.BackupScheme = new LocalDirManualScheme(new EngineCapabilities());
+			destination.BackupScheme = scheme ?? new LocalDirManualScheme(new EngineCapabilities());
 			BackupJob job = new BackupJob();
 			job.Name = "Dummy " + Guid.NewGuid().ToString("N");
 			job.BackupEngine = engine;
@@ -108,20 +108,12 @@ namespace WelmeVio.Tests.BAExecutor
 		/// </summary>
 		public string RunScheduled(string target, TimeSpan[] times)
 		{
-			DummyEngine engine = new DummyEngine();
-			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), engine);
-			destination.DestinationPath = target;
 			LocalDirBasicForDirectory scheme = new LocalDirBasicForDirectory(new EngineCapabilities());
-			destination.BackupScheme = scheme;
 			scheme.Schedule.BackupDays = new[] { true, true, true, true, true, true, true };
 			scheme.Schedule.BackupTimes = times;
 			scheme.Schedule.IsDayShifted = false;
 			scheme.CreateDefaultSchedule();
-			BackupJob job = new BackupJob();
-			job.Name = "Daily " + Guid.NewGuid().ToString("N");
-			job.BackupEngine = engine;
-			job.Destination = destination;
-			job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(FlexibleBADaemonProxy.Instance.Jobs.AddJob(job));
+			BackupJob job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(AddJob(target, scheme));
 			string executionKey;
 			FlexibleBADaemonProxy.Instance.Jobs.UpdateJobForRunNow(job, DateTime.Today.Add(times[0]), out executionKey);
 			return executionKey;
