@@ -47,10 +47,14 @@ namespace WelmeVio.Tests.BA.Engines
 			Directory.Delete(m_root, true);
 		}
 
-		private LocalServerProcess StartDaemon(int port)
+		/// <summary>
+		/// An rsync daemon on 127.0.0.1 at the port, serving the module folder as "backups"; its
+		/// configuration is written in the folder given.
+		/// </summary>
+		internal static LocalServerProcess StartDaemon(string folder, string module, int port)
 		{
-			string config = System.IO.Path.Combine(m_root, "rsyncd.conf");
-			File.WriteAllText(config, "use chroot = no\n[backups]\npath = " + m_module + "\nread only = no\nuid = root\ngid = root\n");
+			string config = System.IO.Path.Combine(folder, "rsyncd.conf");
+			File.WriteAllText(config, "use chroot = no\n[backups]\npath = " + module + "\nread only = no\nuid = root\ngid = root\n");
 			var start = new ProcessStartInfo("rsync", "--daemon --no-detach --address=127.0.0.1 --port=" + port + " --config=\"" + config + "\"");
 			return new LocalServerProcess(start, port, "rsync --daemon", 100);
 		}
@@ -97,7 +101,7 @@ namespace WelmeVio.Tests.BA.Engines
 			destination.DestinationPath = "backups";
 
 			var output = new List<string>();
-			using (StartDaemon(port))
+			using (StartDaemon(m_root, m_module, port))
 			{
 				var outcome = Transfer(destination, "Backup 1", output);
 				Assert.True(TreeReplicator.TaskOutcome.Succeeded == outcome.Item1, outcome.Item2 + "\n" + string.Join("\n", output));

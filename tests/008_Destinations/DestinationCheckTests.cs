@@ -89,8 +89,6 @@ namespace WelmeVio.Tests.Destinations
 			int port = LocalServerProcess.FreePort();
 			string module = Path.Combine(m_root, "module");
 			Directory.CreateDirectory(module);
-			string config = Path.Combine(m_root, "rsyncd.conf");
-			File.WriteAllText(config, "use chroot = no\n[backups]\npath = " + module + "\nread only = no\nuid = root\ngid = root\n");
 			RsyncServer destination = new RsyncServer(new WelmeVio.BA.BackupEngines.Rsync.RsyncEngineCapabilities());
 			destination.ServerType = RsyncServerTypeEnum.daemon;
 			destination.HostName = "127.0.0.1";
@@ -104,7 +102,7 @@ namespace WelmeVio.Tests.Destinations
 				destination.SetDestinationSpecificOptions(options);
 				return new RsyncReplicator(options).TestConnection(destination.RemotePath);
 			};
-			using (new LocalServerProcess(new ProcessStartInfo("rsync", "--daemon --no-detach --address=127.0.0.1 --port=" + port + " --config=\"" + config + "\""), port, "rsync --daemon", 100))
+			using (WelmeVio.Tests.BA.Engines.RsyncTransferTests.StartDaemon(m_root, module, port))
 			{
 				Assert.Equal(RsyncExitCode.UnknownModule, test("nightly"));
 				Assert.Equal(RsyncExitCode.Success, test("backups/nightly"));
