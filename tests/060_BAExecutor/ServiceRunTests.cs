@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
@@ -13,9 +15,13 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.Daemons.Core;
+using WelmeVio.BA.BackupSelections;
+using WelmeVio.BA.GlobalSelections.Email;
+using WelmeVio.BA.Notifications;
 using WelmeVio.Config;
 using WelmeVio.Preferences;
 using WelmeVio.Tests.BA.Jobs;
+using WelmeVio.Web.Mail;
 using Xunit;
 
 namespace WelmeVio.Tests.BAExecutor
@@ -26,8 +32,11 @@ namespace WelmeVio.Tests.BAExecutor
 	/// </summary>
 	public class RunNowClient : ExecutorJobClient
 	{
-		/// <summary>A job of the dummy engine to the folder (manual unless a scheme is given), kept in the service; its key.</summary>
-		public string AddJob(string target, BackupScheme scheme = null)
+		/// <summary>
+		/// A job of the dummy engine to the folder (manual unless a scheme is given), its report mailed
+		/// to the address given, kept in the service; its key.
+		/// </summary>
+		public string AddJob(string target, BackupScheme scheme = null, string mailTo = null)
 		{
 			DummyEngine engine = new DummyEngine();
 			LocalDirectoryForDirectory destination = new LocalDirectoryForDirectory(new EngineCapabilities(), engine);
@@ -37,6 +46,15 @@ namespace WelmeVio.Tests.BAExecutor
 			job.Name = "Dummy " + Guid.NewGuid().ToString("N");
 			job.BackupEngine = engine;
 			job.Destination = destination;
+			if (mailTo != null)
+			{
+				BAMailAddress address = new BAMailAddress(mailTo, MailContentType.PlainText);
+				GlobalEmailList.Instance.Add(address);
+				EmailAddressKeysList recipients = new EmailAddressKeysList();
+				recipients.Add(address.Key);
+				job.Notifications = new NotificationCollection();
+				job.Notifications.AddNotification(new ReportNotificationSettings { Recipients = recipients });
+			}
 			return FlexibleBADaemonProxy.Instance.Jobs.AddJob(job);
 		}
 
@@ -59,10 +77,20 @@ namespace WelmeVio.Tests.BAExecutor
 			return false;
 		}
 
-		/// <summary>The job run now as the ManualLauncher asks; the execution's key.</summary>
-		public string RunNow(string target)
+		/// <summary>The mail server the service sends through, saved as its settings page saves it.</summary>
+		public void SaveMailServer(int port)
 		{
-			BackupJob job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(AddJob(target));
+			MailServer server = MailServer.CreateInstanceUsingSavedSettings();
+			server.ServerName = "127.0.0.1";
+			server.ServerPort = port;
+			server.FromAddress = new MailAddress("backup@example.com");
+			server.SaveSettings();
+		}
+
+		/// <summary>The job run now as the ManualLauncher asks; the execution's key.</summary>
+		public string RunNow(string target, string mailTo = null)
+		{
+			BackupJob job = FlexibleBADaemonProxy.Instance.Jobs.FetchJob(AddJob(target, null, mailTo));
 			RunNowConfiguration runNow;
 			string executionKey;
 			Assert.True(job.Destination.BackupScheme.RunNow(false, out runNow, true, false));
@@ -276,14 +304,16 @@ namespace WelmeVio.Tests.BAExecutor
 		/// <summary>
 		/// Run now of a job the service lets run (the dummy engine needs no licence): the service
 		/// starts "BAExecutorWinApp.exe KEY.SEQ", the executor runs it and exits, and the service
-		/// sees it gone and takes the completed execution in (the job has nothing selected).
+		/// sees it gone and takes the completed execution in (the job has nothing selected); its
+		/// report goes to a mail server that doesn't answer.
 		/// </summary>
 		[Fact]
 		public void ARunTheServiceHandsOverEndsCompleted()
 		{
 			WithService(client =>
 			{
-				string executionKey = client.RunNow(Path.Combine(root, "backups"));
+				client.SaveMailServer(LocalServerProcess.FreePort());
+				string executionKey = client.RunNow(Path.Combine(root, "backups"), "ops@example.com");
 				string[] execution = client.Execution(executionKey);
 				DateTime until = DateTime.Now.AddMinutes(2);
 				while (execution[0] != "Completed" && DateTime.Now < until)
@@ -296,9 +326,18 @@ namespace WelmeVio.Tests.BAExecutor
 				Assert.Contains("NO_VALID_SELECTIONS_TO_BACKUP", execution.Skip(2));
 				// The executor ran the service's activity for the run, which has ended with the run's result.
 				Assert.Equal("ended Warning", client.RunActivity(executionKey));
+				string log = Path.Combine(root, "data", "logs", "PrineRex.log");
+				// The report's mail failed (its command tried five times, each failure logged), and
+				// the service goes on.
+				until = DateTime.Now.AddMinutes(1);
+				while (Regex.Matches(File.ReadAllText(log), "SendEmailCommand").Count < 5 && DateTime.Now < until)
+					Thread.Sleep(1000);
+				Thread.Sleep(2000);
+				Task<bool> answers = Task.Run(() => client.WaitForService(10));
+				Assert.True(answers.Wait(30000) && answers.Result);
 				// A manual job has no scheduled run to miss: the check tries to set up no run for it.
 				client.CheckForMissedJobs();
-				Assert.DoesNotContain(File.ReadAllLines(Path.Combine(root, "data", "logs", "PrineRex.log")), line => line.Contains("Unable to setup job to start"));
+				Assert.DoesNotContain(File.ReadAllLines(log), line => line.Contains("Unable to setup job to start"));
 			});
 		}
 	}

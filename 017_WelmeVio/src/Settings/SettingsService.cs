@@ -85,15 +85,13 @@ namespace WelmeVio.Settings
 		public void ProcessRequests()
 		{
 			// The store lock is held from taking the requests to writing them, so two callers
-			// cannot write them out of order.
+			// cannot write them out of order. The requests stay queued until written, so a load
+			// finds them without the store lock.
 			lock (storeLock)
 			{
 				RequestItem[] items;
 				lock (requests)
-				{
 					items = requests.ToArray();
-					requests.Clear();
-				}
 				foreach (RequestItem item in items)
 				{
 					try
@@ -105,6 +103,8 @@ namespace WelmeVio.Settings
 						SettingsLog.LogError("Settings request failed: " + item, new RequestItemException(item, e));
 					}
 				}
+				lock (requests)
+					requests.RemoveRange(0, items.Length);
 			}
 		}
 
@@ -123,12 +123,12 @@ namespace WelmeVio.Settings
 					result[sectionName] = pending.SectionData[sectionName];
 				return result;
 			}
-			lock (storeLock)
-			{
-				XmlNode node = GetStore(sectionName).Load(GetSpecification(sectionName));
-				if (node != null)
-					result[sectionName] = node.OuterXml;
-			}
+			// Without the store lock: a section is written whole to a new file that then replaces
+			// the old one. Static settings load in class constructors, which Mono runs under its
+			// loader lock, while the holder of the store lock may wait on it to compile code.
+			XmlNode node = GetStore(sectionName).Load(GetSpecification(sectionName));
+			if (node != null)
+				result[sectionName] = node.OuterXml;
 			return result;
 		}
 
