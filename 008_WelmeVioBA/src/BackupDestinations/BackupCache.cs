@@ -255,6 +255,12 @@ namespace WelmeVio.BA.BackupDestinations
             return renameTo.Match("", newName => String.Format(". Renamed to {0}", newName));
         }
 
+        /// <summary>Whether one of the backups already has the next backup's name.</summary>
+        private static bool BackupNameExists(IList<CacheFileInfo> backups, Maybe<Traverser.Path.Component> nextBackup)
+        {
+            return backups.Any(ci => String.Compare(ci.Name, nextBackup.FromMaybe(Traverser.Path.Component.Empty).Name, StringComparison.CurrentCultureIgnoreCase) == 0);
+        }
+
         protected virtual void KeepNumberOfDaysOld(Maybe<Traverser.Path.Component> nextBackup, int numberOfDaysToKeep)
         {
             // The window is one day shorter than the setting plus four hours, so with 3 days to
@@ -262,7 +268,7 @@ namespace WelmeVio.BA.BackupDestinations
             // hours absorb a daylight saving shift.
             DateTime deleteUpTo = DateTimeEx.SafeSubtractFromNow(TimeSpan.FromDays(numberOfDaysToKeep - 1) + TimeSpan.FromHours(4)); // this allows for daylight savings time
             var backups = GetBackupFilesByDate();
-            var backupNameExists = backups.Any(ci => String.Compare(ci.Name, nextBackup.FromMaybe(Traverser.Path.Component.Empty).Name, StringComparison.CurrentCultureIgnoreCase) == 0);
+            var backupNameExists = BackupNameExists(backups, nextBackup);
             var toDelete = backups.Where(file => file.DateTime <= deleteUpTo).ToList();
 
             // As when keeping a number of backups: where the next backup's name already exists,
@@ -283,7 +289,7 @@ namespace WelmeVio.BA.BackupDestinations
         protected virtual void KeepNumberOfBackups(Maybe<Traverser.Path.Component> nextBackup, int numberOfBackupsToKeep)
         {
             var backups            = GetBackupFilesByDate();
-            var backupNameExists   = backups.Any(ci => String.Compare(ci.Name, nextBackup.FromMaybe(Traverser.Path.Component.Empty).Name, StringComparison.CurrentCultureIgnoreCase) == 0);
+            var backupNameExists   = BackupNameExists(backups, nextBackup);
             // One extra file is removed to make room for the next backup unless a backup of that
             // name already exists. With 5 backups, 3 to keep and a new name, 3 are taken; a count
             // of zero or less takes none.

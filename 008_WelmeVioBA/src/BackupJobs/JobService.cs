@@ -927,6 +927,12 @@ namespace WelmeVio.BA.BackupJobs
 			CleanupArchive();
 		}
 
+		/// <summary>The runs by their start, oldest first (a run without a summary before all).</summary>
+		private static List<ExecutionKey> OldestFirst(BackupHistory history, List<ExecutionKey> runs)
+		{
+			return runs.OrderBy(key => history.FetchExecutionSummary(key.Key, false)?.StartDateTime ?? DateTime.MinValue).ToList();
+		}
+
 		/// <summary>
 		/// Keeps the newest runs in the live history; the older ones leave it (their files stay).
 		/// </summary>
@@ -938,7 +944,7 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				return;
 			}
-			all = all.OrderBy(key => history.FetchExecutionSummary(key.Key, false)?.StartDateTime ?? DateTime.MinValue).ToList();
+			all = OldestFirst(history, all);
 			history.RemoveFromMemory(all.Take(all.Count - MaxUnarchivedExecutions).ToList());
 		}
 
@@ -954,7 +960,7 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				return;
 			}
-			all = all.OrderBy(key => history.FetchExecutionSummary(key.Key, false)?.StartDateTime ?? DateTime.MinValue).ToList();
+			all = OldestFirst(history, all);
 			foreach (ExecutionKey key in all.Take(all.Count - MaxArchivedExecutions))
 			{
 				BackupJobExecution execution = history.FetchExecution(key);
