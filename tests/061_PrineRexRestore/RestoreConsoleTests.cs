@@ -19,7 +19,7 @@ namespace WelmeVio.Tests.RestoreConsole
 {
 	/// <summary>
 	/// PrineRexRestore.exe in an AppDomain of its own, as a program beside the service: its Main runs
-	/// with an execution key; once the backup is loaded, the search tab finds the files named, the
+	/// with an execution key; once the backup is loaded and selected, the search tab finds the files named, the
 	/// first row is ticked and "Restore to..." pressed; on the confirmation screen the folder to
 	/// restore to is chosen and Restore pressed; once the restore has completed the screen and the
 	/// window are closed. Every message box is read and closed.
@@ -62,7 +62,9 @@ namespace WelmeVio.Tests.RestoreConsole
 							Field<Button>(popup, "okButton").PerformClick();
 						var main = Application.OpenForms.OfType<global::PrineRexRestore.MainForm>().FirstOrDefault();
 						var confirmation = Application.OpenForms.OfType<ConfirmationForm>().FirstOrDefault();
-						if (stage == 0 && main != null && global::PrineRexRestore.MainFormController.Instance.RUIDP.NumberOfCatalogs == 1)
+						// The catalogue counts before the load's handlers have run, and one of them clears
+						// the search list; the console selects the backup once they all have.
+						if (stage == 0 && main != null && global::PrineRexRestore.MainFormController.Instance.RUIDP.NumberOfCatalogs == 1 && Field<bool>(main, "backupAutoSelected"))
 						{
 							stage = 1;
 							var tabs = Field<TabControl>(main, "tabControl");
