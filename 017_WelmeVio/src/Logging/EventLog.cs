@@ -57,17 +57,30 @@ namespace WelmeVio.Logging
                 string fileName = LogFileName(logName);
                 lock (alternateLock)
                 {
-                    FileInfo file = new FileInfo(fileName);
-                    if (file.Exists && file.Length > maxSize)
+                    // The lock is this application domain's: a writer of another domain or
+                    // process may have the file open, and the append is tried again.
+                    for (int attempt = 1; ; attempt++)
                     {
-                        string oldFileName = fileName + ".old";
-                        if (File.Exists(oldFileName))
-                            File.Delete(oldFileName);
-                        File.Move(fileName, oldFileName);
+                        try
+                        {
+                            FileInfo file = new FileInfo(fileName);
+                            if (file.Exists && file.Length > maxSize)
+                            {
+                                string oldFileName = fileName + ".old";
+                                if (File.Exists(oldFileName))
+                                    File.Delete(oldFileName);
+                                File.Move(fileName, oldFileName);
+                            }
+                            File.AppendAllText(fileName,
+                                string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}: {3}{4}", DateTime.Now,
+                                    Process.GetCurrentProcess().Id, category, message, Environment.NewLine));
+                            break;
+                        }
+                        catch (IOException) when (attempt < 50)
+                        {
+                            System.Threading.Thread.Sleep(10);
+                        }
                     }
-                    File.AppendAllText(fileName,
-                        string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}: {3}{4}", DateTime.Now,
-                            Process.GetCurrentProcess().Id, category, message, Environment.NewLine));
                 }
             }
             catch (Exception ex)
