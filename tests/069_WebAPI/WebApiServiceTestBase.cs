@@ -22,6 +22,16 @@ namespace WelmeVio.Tests.WebAPI
 	{
 		private IRansomwareDetector detector;
 
+		/// <summary>
+		/// Sets the WebApiPort setting in this domain. Mono's registry keeps each domain's copy of a
+		/// key and writes it back whole, so a service domain left by an earlier test could put its
+		/// own port back before this one read it.
+		/// </summary>
+		public void UseWebApiPort(int port)
+		{
+			ConfigHelper.RegistryOnly.SetProperty("", "WebApiPort", port);
+		}
+
 		public void AddAccount(string domain, string name, string password, bool administrator)
 		{
 			AccountDirectory.AddUser(domain, name, password, administrator);
@@ -62,13 +72,11 @@ namespace WelmeVio.Tests.WebAPI
 			// The Web API traces to %Temp%, which Windows always sets.
 			if (Environment.GetEnvironmentVariable("Temp") == null)
 				Environment.SetEnvironmentVariable("Temp", Path.GetTempPath());
-			ConfigHelper.RegistryOnly.SetProperty("", "WebApiPort", port);
-			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WelmeVio.Preferences.BasicPreferences.BaseKey))
-				key.Flush();
 			host = CreateIn<WebApiServiceHost>(AppDomain.CreateDomain("PrineRexService", null, AppDomain.CurrentDomain.SetupInformation));
 			clientDomain = AppDomain.CreateDomain("Console", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
+				host.UseWebApiPort(port);
 				host.UseDataPath(dataPath);
 				host.Start();
 				Assert.True(host.WaitForBADaemon(30));
