@@ -57,20 +57,20 @@ namespace WelmeVio.Logging
                 string fileName = LogFileName(logName);
                 lock (alternateLock)
                 {
+                    FileInfo file = new FileInfo(fileName);
+                    if (file.Exists && file.Length > maxSize)
+                    {
+                        string oldFileName = fileName + ".old";
+                        if (File.Exists(oldFileName))
+                            File.Delete(oldFileName);
+                        File.Move(fileName, oldFileName);
+                    }
                     // The lock is this application domain's: a writer of another domain or
                     // process may have the file open, and the append is tried again.
                     for (int attempt = 1; ; attempt++)
                     {
                         try
                         {
-                            FileInfo file = new FileInfo(fileName);
-                            if (file.Exists && file.Length > maxSize)
-                            {
-                                string oldFileName = fileName + ".old";
-                                if (File.Exists(oldFileName))
-                                    File.Delete(oldFileName);
-                                File.Move(fileName, oldFileName);
-                            }
                             File.AppendAllText(fileName,
                                 string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}: {3}{4}", DateTime.Now,
                                     Process.GetCurrentProcess().Id, category, message, Environment.NewLine));
