@@ -330,8 +330,10 @@ namespace WelmeVio.Tests.BAExecutor
 				// The report's mail failed (its command tried five times, each failure logged), and
 				// the service goes on.
 				until = DateTime.Now.AddMinutes(1);
-				while (Regex.Matches(File.ReadAllText(log), "SendEmailCommand").Count < 5 && DateTime.Now < until)
+				int mailFailures;
+				while ((mailFailures = Regex.Matches(File.ReadAllText(log), "SendEmailCommand").Count) < 5 && DateTime.Now < until)
 					Thread.Sleep(1000);
+				Assert.True(mailFailures >= 5);
 				Thread.Sleep(2000);
 				Task<bool> answers = Task.Run(() => client.WaitForService(10));
 				Assert.True(answers.Wait(30000) && answers.Result);
