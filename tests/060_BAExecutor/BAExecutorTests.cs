@@ -70,6 +70,18 @@ namespace WelmeVio.Tests.BAExecutor
 			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(BAExecutorTests).Assembly.Location), "..", "..", "..", "..", "060_BAExecutorWinApp", "bin", "Debug", "net48"));
 		}
 
+		/// <summary>
+		/// The executor's temporary folder in its data folder (its DataPath setting, else the program's
+		/// folder in the common application data; a test's own data path in this process is not the
+		/// executor's), created as an installation has it.
+		/// </summary>
+		private static string ExecutorTempPath()
+		{
+			string dataPath = ConfigHelper.GetProperty(ConfigHelper.DefaultConfigGroup, "DataPath",
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PrineRex"));
+			return Directory.CreateDirectory(Path.Combine(dataPath, "temp")).FullName;
+		}
+
 		/// <summary>The executor started as its users start it; its exit code and output.</summary>
 		private static Tuple<int, string> RunExecutor(string arguments)
 		{
@@ -135,9 +147,7 @@ namespace WelmeVio.Tests.BAExecutor
 		[Fact]
 		public void CultureCommandStoresTheUsersCulture()
 		{
-			string dataPath = ConfigHelper.GetProperty(ConfigHelper.DefaultConfigGroup, "DataPath",
-				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PrineRex"));
-			string file = Path.Combine(dataPath, "temp") + "CultureInfo.json";
+			string file = ExecutorTempPath() + "CultureInfo.json";
 			File.Delete(file);
 
 			Tuple<int, string> run = RunExecutor("cs");
@@ -173,8 +183,8 @@ namespace WelmeVio.Tests.BAExecutor
 					context.Response.Close();
 				});
 				registry.SetProperty(ConfigHelper.DefaultConfigGroup, "WebLoggingQuery.BaseURL", url);
-				// The installation's temporary folder, where the Exchange facts are read from.
-				Directory.CreateDirectory(BasicPreferences.GetInstance().TempPath);
+				// The installation's temporary folder, where the executor reads the Exchange facts from.
+				ExecutorTempPath();
 				// Mono keeps the registry in files it writes later: written now, for the executor.
 				using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BasicPreferences.BaseKey))
 					key.Flush();
