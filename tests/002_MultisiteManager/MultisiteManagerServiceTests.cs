@@ -68,7 +68,7 @@ namespace WelmeVio.Tests.MultisiteManager
 	/// </summary>
 	public class MultisiteManagerFixture : IDisposable
 	{
-		readonly string dataPath = Path.Combine(Path.GetTempPath(), "welmevio-bamm-" + Guid.NewGuid().ToString("N"));
+		public readonly string DataPath = Path.Combine(Path.GetTempPath(), "welmevio-bamm-" + Guid.NewGuid().ToString("N"));
 		readonly AppDomain domain;
 		readonly MultisiteManagerHost host;
 		public readonly int InternalPort, PublicPort;
@@ -78,7 +78,7 @@ namespace WelmeVio.Tests.MultisiteManager
 			string servicePath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MultisiteManagerFixture).Assembly.Location), "..", "..", "..", "..", "002_PrineRexMultisiteManagerService", "bin", "Debug", "net48", "PrineRexMultisiteManagerService.exe"));
 			domain = AppDomain.CreateDomain("MultisiteManager", null, AppDomain.CurrentDomain.SetupInformation);
 			host = (MultisiteManagerHost)domain.CreateInstanceAndUnwrap(typeof(MultisiteManagerHost).Assembly.FullName, typeof(MultisiteManagerHost).FullName);
-			int[] ports = host.Start(servicePath, dataPath);
+			int[] ports = host.Start(servicePath, DataPath);
 			InternalPort = ports[0];
 			PublicPort = ports[1];
 		}
@@ -110,8 +110,8 @@ namespace WelmeVio.Tests.MultisiteManager
 			finally
 			{
 				AppDomain.Unload(domain);
-				if (Directory.Exists(dataPath))
-					Directory.Delete(dataPath, true);
+				if (Directory.Exists(DataPath))
+					Directory.Delete(DataPath, true);
 			}
 		}
 	}
@@ -209,6 +209,39 @@ namespace WelmeVio.Tests.MultisiteManager
 			for (int i = 0; i < 200 && client.IsAlive; i++)
 				Thread.Sleep(100);
 			return !client.IsAlive;
+		}
+	}
+
+	[Collection("Settings directory")]
+	public class MultisiteManagerMigrationTests
+	{
+		/// <summary>
+		/// A first start on a new data folder takes the configuration and web services of the
+		/// newest older version the machine holds (here v10's folder in the common application
+		/// data).
+		/// </summary>
+		[Fact]
+		public void FirstStartMigratesTheDataOfVersion10()
+		{
+			string previous = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PrineRex MultiSite Manager v10");
+			Directory.CreateDirectory(Path.Combine(previous, "configuration"));
+			Directory.CreateDirectory(Path.Combine(previous, "webservices"));
+			File.WriteAllText(Path.Combine(previous, "configuration", "WelmeVio.Preferences.BasicPreferences.config"),
+				"<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><WelmeVio.Preferences.BasicPreferences>"
+				+ "<versionNumber>10.5.0.0</versionNumber><userName>siteadmin</userName></WelmeVio.Preferences.BasicPreferences></configuration>");
+			File.WriteAllText(Path.Combine(previous, "webservices", "site.txt"), "v10 site");
+			try
+			{
+				using (var manager = new MultisiteManagerFixture())
+				{
+					Assert.Contains("<userName>siteadmin</userName>", File.ReadAllText(Path.Combine(manager.DataPath, "configuration", "WelmeVio.Preferences.BasicPreferences.config")));
+					Assert.Equal("v10 site", File.ReadAllText(Path.Combine(manager.DataPath, "webservices", "site.txt")));
+				}
+			}
+			finally
+			{
+				Directory.Delete(previous, true);
+			}
 		}
 	}
 }
