@@ -156,10 +156,12 @@ namespace WelmeVio.Restore
                     if (startedFile == null)
                         HandleStartFile(startedFile = path, 0);
                 };
+                // A file the overwrite options skip ends without a path: it is not restored.
                 zipFile.EndUnzipFile += info =>
                 {
                     startedFile = null;
-                    HandleEndFile(info);
+                    if (!info.Success || !info.DestinationPath.IsEmpty)
+                        HandleEndFile(info);
                 };
                 zipFile.OnUnzipError += HandleUnzipError;
 

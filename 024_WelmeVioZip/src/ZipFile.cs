@@ -844,10 +844,11 @@ namespace WelmeVio.Zip
                 // if all neeeded properties are met:
                 // create dirs
                 // else error
+                // A skipped item gives back no path, as one with no restore action: nothing was restored.
                 if (!(extractInfo.OverwriteExisting || extractInfo.UpdateOnly) || restoreAction.RestoreIfNotThere)
                 {
                     if (FilesystemTraverser.FileOrDirectoryExists(restoreAction.RestorePath))
-                        return restorePath;
+                        return Path.Empty;
                 }
 
                 // Update mode skips the item when the target on disk is newer than the one in the
@@ -857,7 +858,7 @@ namespace WelmeVio.Zip
                     foreach (WelmeVio.Traverser.FileInfo fi in WelmeVio.Traverser.FileInfo.MaybeFromPath(restoreAction.RestorePath))
                     {
                         if (zipItemInfo.FileInfo.ModificationTime < fi.ModificationTime)
-                            return restorePath;
+                            return Path.Empty;
                     }
                 }
 

@@ -214,7 +214,7 @@ Path cataloguePath = m_backup.BackUp(false);
 		/// DoRecovery): a RestoreProgressController without a window, set up with the picked
 		/// paths, run through its destination check, backup check and copy.
 		/// </summary>
-		private static RestoreProgressController Recover(Path cataloguePath, Path alternate, params Path[] files)
+		private static RestoreProgressController Recover(Path cataloguePath, Path alternate, OverwriteFileType overwrite, params Path[] files)
 		{
 			bool wasService = ExceptionCatchingProgram.IsBAService;
 			ExceptionCatchingProgram.IsBAService = true;
@@ -229,7 +229,7 @@ Path cataloguePath = m_backup.BackUp(false);
 				{
 					RestoreToOriginalLocation = false,
 					SpecificRestoreDestinationPath = alternate,
-					OverwriteFileType = OverwriteFileType.overwriteExisting,
+					OverwriteFileType = overwrite,
 				};
 				controller.SetupParameters(new SelectionsCollection(new BackupSelectionsBase[] { fileSelections }), options, traverser, prompter, new EmptyTraverser());
 				controller.DoActivities(true);
@@ -249,27 +249,53 @@ Path cataloguePath = m_backup.BackUp(false);
 			string plan = System.IO.Path.Combine(m_source, "sub", "plan.txt");
 
 			string alternate = System.IO.Path.Combine(m_root, "recovered");
-			RestoreProgressController done = Recover(cataloguePath, Path.FromString(alternate), Path.FromString(plan));
+			RestoreProgressController done = Recover(cataloguePath, Path.FromString(alternate), OverwriteFileType.overwriteExisting, Path.FromString(plan));
 			Assert.Equal(ActivityStatus.Success, done.Activities.Status);
 			string copy = System.IO.Path.Combine(alternate, plan.TrimStart('/'));
 			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
 			Assert.Equal(0u, done.ErrorCount);
 
 			// The report it saved, as the web API lists it: the bytes restored are those of the file.
-			ReportSettings saved;
-			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, done.Progress.Key + ".restorereport")))
-				saved = (ReportSettings)new BinaryFormatter().Deserialize(stream);
-			var listed = WelmeVio.BA.WebAPI.MapperHelper.Map<WelmeVio.BA.WebAPI.Models.RestoreReport>(saved);
+			var listed = WelmeVio.BA.WebAPI.MapperHelper.Map<WelmeVio.BA.WebAPI.Models.RestoreReport>(SavedReport(done));
 			Assert.Equal((ulong)new System.IO.FileInfo(plan).Length, listed.TotalRestoreSize);
 
 			// A folder that can't be made fails the destination check, and nothing is copied.
 			string file = System.IO.Path.Combine(m_root, "file");
 			File.WriteAllText(file, "x");
-			done = Recover(cataloguePath, Path.FromString(System.IO.Path.Combine(file, "recovered")), Path.FromString(plan));
+			done = Recover(cataloguePath, Path.FromString(System.IO.Path.Combine(file, "recovered")), OverwriteFileType.overwriteExisting, Path.FromString(plan));
 			Assert.Equal(ActivityStatus.Error, done.Activities.Status);
 			Assert.Equal(ActivityStatus.Error, done.Activities[0].Status);
 			Assert.Equal(ActivityStatus.Skipped, done.Activities[2].Status);
 			Assert.Equal("x", File.ReadAllText(file));
+		}
+
+		private static ReportSettings SavedReport(RestoreProgressController done)
+		{
+			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, done.Progress.Key + ".restorereport")))
+				return (ReportSettings)new BinaryFormatter().Deserialize(stream);
+		}
+
+		/// <summary>
+		/// A recovery from a zip backup that overwrites no file: a file already in the folder is
+		/// kept and is not counted as restored in the report; the other picked file is.
+		/// </summary>
+		[Fact]
+		public void AZipRecoveryThatOverwritesNothingCountsOnlyTheFilesItWrites()
+		{
+			var destination = new LocalDirectoryForFile(new EngineCapabilities(), new DummyEngine());
+			destination.DestinationPath = m_backup.Target;
+			Path cataloguePath = m_backup.ZipBackUp(destination);
+			string report = System.IO.Path.Combine(m_source, "report.txt");
+			string plan = System.IO.Path.Combine(m_source, "sub", "plan.txt");
+
+			string alternate = System.IO.Path.Combine(m_root, "recovered");
+			string kept = System.IO.Path.Combine(alternate, report.TrimStart('/'));
+			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(kept));
+			File.WriteAllText(kept, "kept");
+			RestoreProgressController done = Recover(cataloguePath, Path.FromString(alternate), OverwriteFileType.noOverwrite, Path.FromString(report), Path.FromString(plan));
+			Assert.Equal("kept", File.ReadAllText(kept));
+			Assert.Equal("contents of sub/plan.txt", File.ReadAllText(System.IO.Path.Combine(alternate, plan.TrimStart('/'))));
+			Assert.Equal(1, SavedReport(done).FilesRestoredCount);
 		}
 
 		/// <summary>

@@ -3,11 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
 using PrineRexRestore.Confirmation;
 using PrineRexRestore.Confirmation.Controls;
 using WelmeVio.Activities;
+using WelmeVio.BA.BackupDestinations;
+using WelmeVio.BA.Restore.Reporting;
+using WelmeVio.FileCatalogue;
 using WelmeVio.Preferences;
 using WelmeVio.Restore.RestoreDestination;
 using WelmeVio.Tests.PrineRex;
@@ -144,13 +148,15 @@ namespace WelmeVio.Tests.RestoreConsole
 		/// <summary>
 		/// Started with the backup's execution key: the file found by the search tab and ticked is
 		/// restored through the confirmation screen (its backup location left as the original) to
-		/// another folder, and the screen stays open to show the restore's result.
+		/// another folder, and the screen stays open to show the restore's result; the report it saves
+		/// names the backup restored from.
 		/// </summary>
 		[Fact]
 		public void AFileFoundAndTickedIsRestoredThroughTheConfirmationScreen()
 		{
-			m_backup.BackUp(false);
+			Path cataloguePath = m_backup.BackUp(false);
 			string alternate = System.IO.Path.Combine(m_root, "elsewhere");
+			string reportKey = ReportSettings.PeekNextKey();
 
 			AppDomain serviceDomain = AppDomain.CreateDomain("PrineRexService", null, AppDomain.CurrentDomain.SetupInformation);
 			PrineRexServiceHost host = (PrineRexServiceHost)serviceDomain.CreateInstanceAndUnwrap(typeof(PrineRexServiceHost).Assembly.FullName, typeof(PrineRexServiceHost).FullName);
@@ -179,6 +185,14 @@ namespace WelmeVio.Tests.RestoreConsole
 			string copy = System.IO.Path.Combine(alternate, m_backup.Source.TrimStart('/'), "report.txt");
 			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
 			Assert.Equal("contents of report.txt", File.ReadAllText(copy));
+
+			ReportSettings saved;
+			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, reportKey + ".restorereport")))
+				saved = (ReportSettings)new BinaryFormatter().Deserialize(stream);
+			var catalogue = new FileCatalogueTraverser(cataloguePath.FileName.Name.Replace(".bac", string.Empty), cataloguePath.Parent, new ConstantPasswordPrompter<CatalogueID>(string.Empty)).FileCatalogue;
+			Assert.Equal(catalogue.JobRunTime, saved.BackupDateTime);
+			Assert.Equal("consoleexecution", saved.ExecutionKey);
+			Assert.Equal(DestinationType.LocalDirectory, saved.BackupDestination);
 		}
 	}
 }

@@ -787,6 +787,10 @@ namespace PrineRexRestore.Confirmation
 
         private void restoreObject_RestorerChanged(object sender, RestorerChangedEventArgs e)
         {
+            // The backup restored from, as the restore progress controller's report has it.
+            reportSettings.BackupDateTime = e.Restorer.Catalogue.JobRunTime;
+            reportSettings.ExecutionKey = e.Restorer.Catalogue.ExecutionKey;
+            reportSettings.BackupDestination = ((BackupDestination)e.Restorer.Catalogue.BackupDestination).DestinationType;
             OnRestorerChanged(e.Restorer);
         }
 
