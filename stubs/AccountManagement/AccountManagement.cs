@@ -1,13 +1,19 @@
 // Stands in for Windows sign-in: System.DirectoryServices.AccountManagement (the machine's and the
 // domains' accounts and groups, which Mono doesn't have) and the Windows logon behind HttpListener's
 // integrated authentication (which Mono's HttpListener doesn't do). The directory knows the machine's
-// built-in Administrators group and no account: only AccountDirectory.AddUser (a test's own call) adds
-// one, with its password and whether it is in the local Administrators group. AccountDirectory.LogOn
-// turns a name and password the listener received into a Windows principal, for known accounts only.
+// built-in Administrators group and the machine's accounts as its administrator lists them in
+// Accounts.txt beside the program (the service's folder, 056_PrineRexService/bin/Debug/net48), read at
+// each look-up, one account a line, passwords in plain text:
+//     DOMAIN\name:password:Administrators
+// (no DOMAIN\ is the machine's own name; the last field, Administrators or empty, tells whether the
+// account is in the local Administrators group; lines starting with # are comments). A test adds its
+// own accounts with AccountDirectory.AddUser. AccountDirectory.LogOn turns a name and password the
+// listener received into a Windows principal, for known accounts only.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Principal;
 
@@ -30,7 +36,7 @@ namespace System.DirectoryServices.AccountManagement
         Guid
     }
 
-    /// <summary>The accounts the stand-in knows: none until AddUser.</summary>
+    /// <summary>The accounts the stand-in knows: those of Accounts.txt and those AddUser adds.</summary>
     public static class AccountDirectory
     {
         private class Account
@@ -42,6 +48,8 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         private static readonly ConcurrentDictionary<string, Account> accounts = new ConcurrentDictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+
+        private static readonly string accountsFile = Path.Combine(Path.GetDirectoryName(typeof(AccountDirectory).Assembly.Location), "Accounts.txt");
 
         internal static readonly SecurityIdentifier AdministratorsSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
 
@@ -72,7 +80,7 @@ namespace System.DirectoryServices.AccountManagement
 
         internal static IEnumerable<UserPrincipal> Users(PrincipalContext context)
         {
-            return accounts.Values.Where(a => InContext(a, context)).Select(a => new UserPrincipal(context, a.Domain, a.Name)).ToList();
+            return Known().Values.Where(a => InContext(a, context)).Select(a => new UserPrincipal(context, a.Domain, a.Name)).ToList();
         }
 
         internal static UserPrincipal FindUser(PrincipalContext context, string identity)
@@ -104,7 +112,36 @@ namespace System.DirectoryServices.AccountManagement
                 identity = identity.Substring(separator + 1);
             }
             Account account;
-            return domain != null && accounts.TryGetValue(domain + "\\" + identity, out account) ? account : null;
+            return domain != null && Known().TryGetValue(domain + "\\" + identity, out account) ? account : null;
+        }
+
+        /// <summary>The accounts listed in Accounts.txt, with those AddUser added over them.</summary>
+        private static Dictionary<string, Account> Known()
+        {
+            var known = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+            foreach (var line in File.Exists(accountsFile) ? File.ReadAllLines(accountsFile) : new string[0])
+            {
+                int first = line.IndexOf(':'), last = line.LastIndexOf(':');
+                if (line.TrimStart().StartsWith("#") || first <= 0 || last == first)
+                {
+                    continue;
+                }
+                var name = line.Substring(0, first).Trim();
+                var separator = name.IndexOf('\\');
+                var account = new Account
+                {
+                    Domain = separator < 0 ? Environment.MachineName : name.Substring(0, separator),
+                    Name = name.Substring(separator + 1),
+                    Password = line.Substring(first + 1, last - first - 1),
+                    Administrator = string.Equals(line.Substring(last + 1).Trim(), "Administrators", StringComparison.OrdinalIgnoreCase)
+                };
+                known[account.Domain + "\\" + account.Name] = account;
+            }
+            foreach (var added in accounts)
+            {
+                known[added.Key] = added.Value;
+            }
+            return known;
         }
 
         /// <summary>The identity of a signed-in account: a Windows identity under the account's name.</summary>

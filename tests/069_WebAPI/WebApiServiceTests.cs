@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -17,6 +18,29 @@ namespace WelmeVio.Tests.WebAPI
 	[Collection("Settings directory")]
 	public class WebApiServiceTests : WebApiServiceTestBase
 	{
+		/// <summary>
+		/// An account the machine's administrator lists in Accounts.txt beside the service signs in
+		/// and gets the jobs.
+		/// </summary>
+		[Fact]
+		public void AnAdministratorListedBesideTheServiceGetsTheJobs()
+		{
+			string accounts = Path.Combine(Path.GetDirectoryName(typeof(System.DirectoryServices.AccountManagement.AccountDirectory).Assembly.Location), "Accounts.txt");
+			File.WriteAllText(accounts, "LISTED\\admin:listed secret:Administrators\n");
+			try
+			{
+				using (var jobs = Send(HttpMethod.Get, "/api/v1/BackupJob", "LISTED\\admin", "listed secret"))
+				{
+					Assert.Equal(HttpStatusCode.OK, jobs.StatusCode);
+					Assert.IsType<JArray>(JToken.Parse(Body(jobs)));
+				}
+			}
+			finally
+			{
+				File.Delete(accounts);
+			}
+		}
+
 		/// <summary>
 		/// The jobs' activities and a job's status over HTTP: only an account in the local
 		/// Administrators group gets answers; the job the console added is known to the Web API.
@@ -116,6 +140,9 @@ namespace WelmeVio.Tests.WebAPI
 			var received = new List<string>();
 			var statusChanged = new ManualResetEventSlim();
 			var jobCreated = new ManualResetEventSlim();
+			// The status is kept in the machine's registry: put back to its default first, so that Blocked is a change.
+			using (var reset = Send(HttpMethod.Put, "/api/v1/CryptoSafeGuard/JobStatus", "TESTDOMAIN\\operator", "op secret", "{\"JobStatus\":\"NoIssue\"}"))
+				Assert.True(reset.StatusCode == HttpStatusCode.OK, Body(reset));
 			using (var connection = new Connection(Url("/api/v1/rt/Notifications")))
 			{
 				connection.Received += message =>
