@@ -256,7 +256,7 @@ Path cataloguePath = m_backup.BackUp(false);
 			Assert.Equal(0u, done.ErrorCount);
 
 			// The report it saved, as the web API lists it: the bytes restored are those of the file.
-			var listed = WelmeVio.BA.WebAPI.MapperHelper.Map<WelmeVio.BA.WebAPI.Models.RestoreReport>(SavedReport(done));
+			var listed = WelmeVio.BA.WebAPI.MapperHelper.Map<WelmeVio.BA.WebAPI.Models.RestoreReport>(SavedReport(done.Progress.Key));
 			Assert.Equal((ulong)new System.IO.FileInfo(plan).Length, listed.TotalRestoreSize);
 
 			// A folder that can't be made fails the destination check, and nothing is copied.
@@ -269,9 +269,10 @@ Path cataloguePath = m_backup.BackUp(false);
 			Assert.Equal("x", File.ReadAllText(file));
 		}
 
-		private static ReportSettings SavedReport(RestoreProgressController done)
+		/// <summary>The restore report saved under the key, as the web API reads it.</summary>
+		internal static ReportSettings SavedReport(string key)
 		{
-			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, done.Progress.Key + ".restorereport")))
+			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, key + ".restorereport")))
 				return (ReportSettings)new BinaryFormatter().Deserialize(stream);
 		}
 
@@ -295,7 +296,7 @@ Path cataloguePath = m_backup.BackUp(false);
 			RestoreProgressController done = Recover(cataloguePath, Path.FromString(alternate), OverwriteFileType.noOverwrite, Path.FromString(report), Path.FromString(plan));
 			Assert.Equal("kept", File.ReadAllText(kept));
 			Assert.Equal("contents of sub/plan.txt", File.ReadAllText(System.IO.Path.Combine(alternate, plan.TrimStart('/'))));
-			Assert.Equal(1, SavedReport(done).FilesRestoredCount);
+			Assert.Equal(1, SavedReport(done.Progress.Key).FilesRestoredCount);
 		}
 
 		/// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
 using PrineRexRestore.Confirmation;
@@ -186,9 +185,7 @@ namespace WelmeVio.Tests.RestoreConsole
 			Assert.Equal(new[] { copy }, Directory.GetFiles(alternate, "*", SearchOption.AllDirectories));
 			Assert.Equal("contents of report.txt", File.ReadAllText(copy));
 
-			ReportSettings saved;
-			using (var stream = File.OpenRead(System.IO.Path.Combine(BasicPreferences.GetInstance().RestoreReportsPath, reportKey + ".restorereport")))
-				saved = (ReportSettings)new BinaryFormatter().Deserialize(stream);
+			ReportSettings saved = WelmeVio.Tests.Restore.RestoreTests.SavedReport(reportKey);
 			var catalogue = new FileCatalogueTraverser(cataloguePath.FileName.Name.Replace(".bac", string.Empty), cataloguePath.Parent, new ConstantPasswordPrompter<CatalogueID>(string.Empty)).FileCatalogue;
 			Assert.Equal(catalogue.JobRunTime, saved.BackupDateTime);
 			Assert.Equal("consoleexecution", saved.ExecutionKey);
