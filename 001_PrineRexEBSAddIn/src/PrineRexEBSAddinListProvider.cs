@@ -80,7 +80,15 @@ namespace PrineRexEBSAddIn
             public void Grab(object instanceObject)
             {
                 EBSServerInstance instance = instanceObject as EBSServerInstance;
-                List<EBSBackupJob> jobList = instance.FetchJobs();
+                List<EBSBackupJob> jobList;
+                try
+                {
+                    jobList = instance.FetchJobs();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
                 lock (list)
                 {
                     list.AddRange(jobList);
