@@ -67,6 +67,7 @@ namespace PrineRexMultisiteManagerService
                 {
                     outfile.WriteLine(except.ToString());
                 }
+                throw;
             }
         }
 
