@@ -636,7 +636,7 @@ namespace PrineRexMultisiteManagerService
             {
                 CheckRequestQueue(out exitNow);
             }
-            else
+            else if (!EndLoop) // a requested end is a normal stop, not a dead daemon
             {
                 string lastCommandInStatus1 = "Unable to determine";
 
