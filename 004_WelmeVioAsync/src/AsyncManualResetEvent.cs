@@ -210,9 +210,9 @@ namespace WelmeVio.Async
         }
 
         /// <summary>
-        /// Static, so a Reset on any instance can make a concurrent Reset on another instance skip.
+        /// Per instance, so only a concurrent Reset on this same instance can make a Reset skip.
         /// </summary>
-        private static SemaphoreSlim _resetSemaphore = new SemaphoreSlim(1, 1);
+        private SemaphoreSlim _resetSemaphore = new SemaphoreSlim(1, 1);
         private CancellationToken _cancellationToken;
         private CancellationTokenRegistration? _cancellationTokenRegistration;
         private volatile TaskCompletionSource<bool> _tcsValue = new TaskCompletionSource<bool>();
