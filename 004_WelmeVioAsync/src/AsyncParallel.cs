@@ -189,15 +189,7 @@ namespace WelmeVio.Async
                     // A fresh key per item lets the item task remove itself from _tasks when it
                     // finishes.
                     var taskId = Guid.NewGuid();
-                    var task = GetItemTask(taskId,
-                        sourceItem,
-                        sourceItemAction,
-                        options.CancellationToken,
-                        options.ExceptionHandler,
-                        options.Token,
-                        options.BeforeHandler,
-                        options.AfterHandler);
-                    if (!_tasks.TryAdd(taskId, task))
+                    if (!_tasks.TryAdd(taskId, null))
                     {
                         EventLog.LogError(
                             ErrorLevel.TransientError,
@@ -206,14 +198,24 @@ namespace WelmeVio.Async
                             $"Error registering task {taskId}");
                     }
 
+                    var task = GetItemTask(taskId,
+                        sourceItem,
+                        sourceItemAction,
+                        options.CancellationToken,
+                        options.ExceptionHandler,
+                        options.Token,
+                        options.BeforeHandler,
+                        options.AfterHandler);
+                    _tasks.TryUpdate(taskId, task, null);
+
                     EventLog.LogDebugVerbose(
                         _logCategory,
                         $"Running task {taskId}; queued: {_queuedTasks}, running: {_runningTasks}; total count: {_tasks.Count}");
                 }
             }
 
-            // Finished items have already removed themselves, so only tasks still registered are
-            // awaited.
+            // Items that finished without a rethrown exception have already removed themselves, so
+            // only tasks still registered are awaited.
             await Task.WhenAll(_tasks.Values.Where(t => t != null));
         }
 
@@ -239,6 +241,7 @@ namespace WelmeVio.Async
                             return;
                         }
 
+                        var rethrown = false;
                         try
                         {
                             // The running slot is acquired first, and the queue slot taken in
@@ -311,15 +314,16 @@ namespace WelmeVio.Async
                             }
                             else
                             {
+                                rethrown = true;
                                 throw;
                             }
                         }
                         finally
                         {
-                            if (taskId != Guid.Empty)
+                            if (taskId != Guid.Empty && !rethrown)
                             {
                                 Task itemTask = null;
-                                // Removal keeps _tasks limited to unfinished items.
+                                // Removal keeps _tasks limited to unfinished or faulted items.
                                 if (!_tasks.TryRemove(taskId, out itemTask))
                                 {
                                     EventLog.LogError(
