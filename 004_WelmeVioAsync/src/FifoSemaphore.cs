@@ -45,7 +45,18 @@ namespace WelmeVio.Async
                 {
                     // Completes when some entrant dequeues this source. Throws instead if the
                     // token cancels it first.
-                    await tcs.Task;
+                    try
+                    {
+                        await tcs.Task;
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        if (await waitAndDequeueTask)
+                        {
+                            Release();
+                        }
+                        throw;
+                    }
                 }
                 return await waitAndDequeueTask;
             }    
@@ -56,9 +67,12 @@ namespace WelmeVio.Async
             if (await this._semaphore.WaitAsync(Timeout.Infinite, cancellationToken))
             {
                 Interlocked.Increment(ref _semaphoreEntranceCount);
-                if (_queue.TryDequeue(out var tcs))
+                while (_queue.TryDequeue(out var tcs))
                 {
-                    tcs.TrySetResult(Unit.Instance);
+                    if (tcs.TrySetResult(Unit.Instance))
+                    {
+                        break;
+                    }
                 }
                 return true;
             }
@@ -77,7 +91,12 @@ namespace WelmeVio.Async
 
         public async Task<IDisposable> UseAsync(CancellationToken cancellationToken = default)
         {
-            await this.WaitAsync(cancellationToken).AwaitWithPeriodicGC(_waitTime);
+            var waitTask = this.WaitAsync(cancellationToken);
+            await waitTask.AwaitWithPeriodicGC(_waitTime);
+            if (!await waitTask)
+            {
+                throw new OperationCanceledException(cancellationToken);
+            }
             return FinalizableDisposable.Create(() => Release());
         }
 
