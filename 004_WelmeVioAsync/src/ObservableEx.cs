@@ -219,7 +219,7 @@ namespace WelmeVio.Async
         /// </remarks>
         public static IObservable<T> HotConcat<T>(params IObservable<T>[] sources)
         {
-            var s2 = sources.Select(s => s.BufferUntilSubscribed());
+            var s2 = sources.Select(s => s.BufferUntilSubscribed()).ToArray();
             var subscriptions = new CompositeDisposable(s2.Select(s => s.Connect()).ToArray());
 
             return Observable.Create<T>(observer =>
