@@ -144,7 +144,7 @@ namespace WelmeVio.Async
             var keys = new HashSet<TKey>();
             // Selectors start together through SelectMany, so which duplicate wins follows
             // completion order, not source order.
-            return txs.WhereAsync(async x => keys.Add(await asyncSelector(x))).Memoise();
+            return txs.WhereAsync(async x => { var key = await asyncSelector(x); lock (keys) { return keys.Add(key); } }).Memoise();
         }
 
         public static async Task<IEnumerable<T>> Memoise<T>(this Task<IEnumerable<T>> txs)
