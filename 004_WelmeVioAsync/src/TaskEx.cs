@@ -223,10 +223,11 @@ namespace WelmeVio.Async
 				{
 					if(retryWithTimeout)
 					{
-						// The sources are disposed only on success. On the timeout and exception
-						// paths they are left for finalization.
+						// The sources are disposed when the attempt ends, on every path.
 						var cts = new CancellationTokenSource();
 						var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, cts.Token);
+						try
+						{
 						var task = f(linkedCts.Token);
 
 						// AwaitFor with a positive timeout returns a value only if f finished in
@@ -307,6 +308,12 @@ namespace WelmeVio.Async
 						}
 
 						throw new RetryTimeoutException(timeout);
+						}
+						finally
+						{
+							linkedCts.Dispose();
+							cts.Dispose();
+						}
 					}
 
 					{
@@ -629,13 +636,13 @@ namespace WelmeVio.Async
 				try
 				{
 					// With await, only the first inner exception is thrown, and it is not an
-					// AggregateException. Such faults escape this catch rather than being
-					// collected.
+					// AggregateException. The faults are therefore gathered from the tasks
+					// themselves.
 					await Task.WhenAll(taskList);
 				}
-				catch(AggregateException ae)
+				catch(Exception)
 				{
-					exceptions.AddRange(ae.Flatten().InnerExceptions);
+					exceptions.AddRange(taskList.Where(t => t.IsFaulted).SelectMany(t => t.Exception.Flatten().InnerExceptions));
 				}
 
 				// Recomputed after each wait. WhenAll ends only when every task has finished, so
@@ -650,7 +657,7 @@ namespace WelmeVio.Async
 			}
 
 			// return the tasks that completed as expected
-			return inputTasks.CompletedTasks();
+			return inputTasks.Where(t => t.Status == TaskStatus.RanToCompletion);
 		}
 
 		public static bool CompletedExecution(this Task task)
