@@ -979,8 +979,10 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
         #region HowConnect2Link_LinkClicked
         void HowConnect2Link_LinkClicked( object sender, LinkLabelLinkClickedEventArgs e )
         {
-            // iCAS is read here without a null check. The connect link and the warning link both
-            // lead here.
+            // Without a Client Access Server role holder there is nothing to edit. The connect
+            // link and the warning link both lead here.
+            if( iCAS == null )
+                return;
             ExchangeCASForm form = new ExchangeCASForm( iCAS.ClientAccessServerName );
             if( DialogResult.OK == form.ShowDialog() )
             {
@@ -995,6 +997,8 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
         {
             // When no net-only ID is required, the dialog opens on the Backup User Identity
             // choice.
+            if( iCAS == null )
+                return;
             LogonUPD logon = iCAS.IsNetOnlyIDRequired ? new LogonUPD( iCAS.NetOnlyIDUserName, iCAS.NetOnlyIDPassword, iCAS.NetOnlyIDDomain ) : new LogonUPD( true );
 
             ExchangeUserForm form = new ExchangeUserForm( logon, ExchangeUserForm.Style.CASWithDefaultButton );
