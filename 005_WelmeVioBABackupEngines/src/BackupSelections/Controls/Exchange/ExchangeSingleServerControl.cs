@@ -218,9 +218,9 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
                         this.labelAccessability.Text = lsServerAccessibleAsUser;
 
                         //fallback
-                        if (this.MailboxSelection.Server.Logon.IsEqual(logonUPD))
+                        if (!this.MailboxSelection.Server.Logon.IsEqual(logonUPD))
                         {
-                            // Only runs when the working logon is equal to the stored server
+                            // Only runs when the working logon differs from the stored server
                             // logon.
                             this.MailboxSelection.UpdateServerLogon(logonUPD);
                         }
@@ -505,8 +505,11 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
 
         public override void SaveMe()
         {
-            // Needs a mailbox selection; copies the tick back into it before the base save.
-            this.mailboxSelection.BackupPublicFolders = publicFoldersCheckBox.Checked;
+            // With a mailbox selection, copies the tick back into it before the base save.
+            if (this.mailboxSelection != null)
+            {
+                this.mailboxSelection.BackupPublicFolders = publicFoldersCheckBox.Checked;
+            }
             base.SaveMe();
         }
     }
