@@ -38,15 +38,15 @@ namespace WelmeVio.Lazarus.LazarusEngine
         protected override void BeforeSerialization()
         {
             base.BeforeSerialization();
-            // Volume selections are rebuilt from file selections before saving, so the two match
-            // on disk.
-            this.SynchFileSelectionsToVolumeSelections();
+            // Volume and file selections are synchronised before saving, so the two match on
+            // disk.
+            this.SynchSelections();
         }
 
 		public void SynchSelections()
 		{
 			// With no file selections, volumes are the source; otherwise files overwrite volumes.
-			if (FileSelections == null)
+			if (!HasSelection<FileSelections>())
 				SynchVolumeSelectionsToFileSelections();
 			else
 				SynchFileSelectionsToVolumeSelections();

@@ -1,5 +1,6 @@
 using WelmeVio.BA.BackupEngines.CryptoSafeGuard;
 using WelmeVio.BA.BackupJobs;
+using WelmeVio.BA.BackupSelections;
 using WelmeVio.Settings;
 using WelmeVio.Tests.SettingsTests;
 using Xunit;
@@ -27,6 +28,27 @@ namespace WelmeVio.Tests.WebAPI
 				BackupJob loaded = new BackupJob(key, KeySettingAttribute.GetAllKeysAndDataForSavedSections(typeof(BackupJob)).RawSectionData);
 				Assert.Equal(job.Name, loaded.Name);
 				Assert.IsType<CryptoSafeGuardEngineCapabilities>(loaded.Destination.EngineCapabilities);
+			}
+			finally
+			{
+				JobService.Instance.RemoveJob(job);
+			}
+		}
+
+		[Fact]
+		public void AVolumeSelectedInANewScanJobIsKeptWhenTheJobIsSaved()
+		{
+			BackupJob job = new CryptoSafeGuardManualScanJobFactory().ConstructCryptoSafeGuardManualScanJob();
+			CryptoSafeGuardEngineSelectionsCollection selections = (CryptoSafeGuardEngineSelectionsCollection)job.Selections;
+			Assert.False(selections.HasSelection<FileSelections>());
+			selections.VolumeSelections.AddVolumeSelection(new VolumeSelection("D:"));
+			string key = JobService.Instance.AddJob(job);
+			try
+			{
+				BackupJob loaded = new BackupJob(key, KeySettingAttribute.GetAllKeysAndDataForSavedSections(typeof(BackupJob)).RawSectionData);
+				CryptoSafeGuardEngineSelectionsCollection loadedSelections = (CryptoSafeGuardEngineSelectionsCollection)loaded.Selections;
+				Assert.Equal(1, loadedSelections.VolumeSelections.NumSelections);
+				Assert.Equal(1, loadedSelections.FileSelections.NumSelections);
 			}
 			finally
 			{

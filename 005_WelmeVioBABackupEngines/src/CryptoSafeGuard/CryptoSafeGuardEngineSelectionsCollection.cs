@@ -46,9 +46,9 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 		protected override void BeforeSerialization()
 		{
 			base.BeforeSerialization();
-			// Volume selections are derived from file selections before saving so both stay
+			// Volume and file selections are synchronised before saving so both stay
 			// consistent on disk.
-			SynchFileSelectionsToVolumeSelections();
+			SynchSelections();
 		}
 
 		private static BackupSelectionsBase[] GetBaseSelections()
@@ -71,7 +71,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 		/// </summary>
 		private void SynchSelections()
 		{
-			if (FileSelections == null)
+			if (!HasSelection<FileSelections>())
 			{
 				SynchVolumeSelectionsToFileSelections();
 			}
