@@ -1320,7 +1320,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                             ((ExbackupStartInformation)startInfo).GetMailboxesWithNoPst();
                     }
 
-                    if (startInfo.Mailboxes.Length != 0)
+                    if (startInfo.Mailboxes != null && startInfo.Mailboxes.Length != 0)
                     {
                         // Make non-period version.
                         if (!useOriginalExmergeExecutable)
