@@ -990,7 +990,7 @@ namespace WelmeVio.BA.BackupEngines
 					// Uncertain_NotCompleted status and the copy step skipped. For example, with a
 					// local cache (copy target primary) and an unreachable cache, the backup is
 					// written directly to the copy target.
-					if ( ( !copyTargetPathSucceeded && !eb.CopyTargetIsPrimaryDestination ) || ( !primarySucceeded && eb.CopyTargetIsPrimaryDestination ) )
+					if ( ( primarySucceeded || copyTargetPathSucceeded ) && ( ( !copyTargetPathSucceeded && !eb.CopyTargetIsPrimaryDestination ) || ( !primarySucceeded && eb.CopyTargetIsPrimaryDestination ) ) )
 					{
 						BackupCondition c2 = new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE,
 							primarySucceeded ? eb.FileCopyTarget : eb.FileLocalTarget, "");
