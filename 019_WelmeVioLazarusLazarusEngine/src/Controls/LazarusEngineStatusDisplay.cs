@@ -64,6 +64,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.Controls
 
         private void cancelButton_Click(object sender, EventArgs e)
         {
+            if (status == null) { return; }
             BAProxy.Jobs.CancelJobExecution(status.ExecutionKey);
 
             // The next status update sets it again from CancelButtonEnabled.

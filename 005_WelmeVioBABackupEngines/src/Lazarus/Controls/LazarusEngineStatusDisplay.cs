@@ -64,7 +64,7 @@ namespace WelmeVio.BA.BackupEngines.Lazarus.Controls
 			set
 			{
 				// Anything that is not a LazarusEngineStatus leaves the status null and the
-				// display untouched, and a later cancel click would then dereference null.
+				// display untouched, and a later cancel click then does nothing.
 				this.status = value as LazarusEngineStatus;
 				if ( this.status != null )
 				{
@@ -117,6 +117,10 @@ namespace WelmeVio.BA.BackupEngines.Lazarus.Controls
 
 		private void cancelButton_Click( object sender, EventArgs e )
 		{
+			if ( this.status == null )
+			{
+				return;
+			}
 			this.BAProxy.Jobs.CancelJobExecution( this.status.ExecutionKey );
 			// Disabled straight away so a second click cannot send another cancel before the next
 			// status update sets the state again.
