@@ -749,13 +749,16 @@ For a Linux or Unix server, assuming the seed is on /mnt/usbdrive/
 								// RsyncOutputHandler; it is cleared after disposal so that later
 								// output is not written to a closed writer.
 								logger = openLogger();
-								using (logger)
-								{
-									IHyperVGuestInfoCollector collector = MountToolLib.Providers.VSS.GuestInfoCollectorFactory.NewGuestInfoCollector();
-									replicator.Replicate( collector );
+								try {
+									using (logger)
+									{
+										IHyperVGuestInfoCollector collector = MountToolLib.Providers.VSS.GuestInfoCollectorFactory.NewGuestInfoCollector();
+										replicator.Replicate( collector );
+									}
 								}
-
-								logger = (StreamWriter)null;
+								finally {
+									logger = (StreamWriter)null;
+								}
 
 								// Only a Completed or Warning run is recorded as the last
 								// successful backup, and FindLinkDest on the next run will
