@@ -220,7 +220,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             possibleSizeIncrease = 0;
             if (upgradeAutomatically == false)
             {
-                foreach (DriveLetter currCritical in _criticalVolumesDict.Keys)
+                foreach (DriveLetter currCritical in new List<DriveLetter>(_criticalVolumesDict.Keys))
                 {
                     if (IsDriveFullySelected(sourcePaths, currCritical) == false)
                     {
