@@ -144,7 +144,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             return false;
         }
 
-        protected bool DeleteFile( CacheFileInfo fi )
+        protected override bool DeleteFile( CacheFileInfo fi )
         {
             bool x = base.DeleteFile( fi );
 

@@ -162,7 +162,7 @@ namespace WelmeVio.BA.BackupDestinations
             StaticSettings.Load(typeof(BackupCache));
         }
 
-        protected bool DeleteFile(CacheFileInfo fi)
+        protected virtual bool DeleteFile(CacheFileInfo fi)
         {
             return DeleteOrRenameFile(fi, Maybe<Traverser.Path.Component>.Nothing);
         }
