@@ -281,10 +281,9 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                     }
                                 }
 
-                                // When the wbadmin Hyper-V parameter is in use, no component file
-                                // paths are returned. This check applies to every writer, not only
-                                // Hyper-V.
-                                if (UseWbadminHypervParameter)
+                                // When the wbadmin Hyper-V parameter is in use, no Hyper-V component
+                                // file paths are returned. Other writers' files are still included.
+                                if (UseWbadminHypervParameter && component.WriterId == ComponentUtil.HyperVGuid)
                                 {
                                     continue;
                                 }
@@ -379,7 +378,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                 {
                     foreach (string volume in Volumes)
                     {
-                        var volumePath = System.IO.Path.Combine(volume, path);
+                        var volumePath = volume.TrimEnd('\\') + path;
                         yield return System.IO.Path.Combine(volumePath, selection.Mask);
                     }
                 }
