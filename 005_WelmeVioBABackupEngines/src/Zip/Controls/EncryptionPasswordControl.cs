@@ -146,15 +146,17 @@ namespace WelmeVio.BA.BackupEngines.Zip.Controls
             get { return labelTitle.Text; }
             set { labelTitle.Text = value; }
         }
+        private bool titleVisible = true;
         public bool TitleVisible
         {
-            get { return labelTitle.Visible; }
+            get { return titleVisible; }
             set
             {
                 // Relayout only if value has changed
-                if (labelTitle.Visible == value)
+                if (titleVisible == value)
                     return;
 
+                titleVisible = value;
                 labelTitle.Visible = value;
                 UpdateControlsLayout();
             }
