@@ -164,9 +164,10 @@ namespace WelmeVio.BA.CloudCity
 			}
 
 			bool emptyLabelFound = false;
+			BackupIdentifier lastEmptyLabelBackup = default(BackupIdentifier);
 
-			// Walks oldest first, so the first empty label seen is the oldest; by default only
-			// that one is deleted, keeping the newer ones.
+			// Walks oldest first, so the last empty label seen is the most recent; by default only
+			// that one is kept.
 			foreach (BackupIdentifier backupId in prevBackupsNewerFirst.Reverse())
 			{
 				cancellationToken.ThrowIfCancellationRequested();
@@ -208,9 +209,17 @@ namespace WelmeVio.BA.CloudCity
 				if (string.IsNullOrEmpty(backupLabel))
 				{
 					// add all empty label backups except the most recent one
-					if (!emptyLabelFound || RetentionPolicyRemoveAllWithEmptyLabel)
+					if (RetentionPolicyRemoveAllWithEmptyLabel)
 					{
 						backupsToDelete.Add(backupId);
+					}
+					else
+					{
+						if (emptyLabelFound)
+						{
+							backupsToDelete.Add(lastEmptyLabelBackup);
+						}
+						lastEmptyLabelBackup = backupId;
 						emptyLabelFound = true;
 					}
 				}
