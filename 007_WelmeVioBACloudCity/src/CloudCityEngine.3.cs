@@ -183,7 +183,7 @@ namespace WelmeVio.BA.CloudCity
                    (task.Status != TaskStatus.RanToCompletion))
             {
                 // Wait until either the task completes or the wait is interrupted.
-                task.Wait(10000);
+                Task.WaitAny(new[] { task }, 10000);
                 if (ConfigHelper.GetPropertyAsBool("", "CCInterrupRunBackupAsyncWait", false))
                 {
                     break;
@@ -192,6 +192,10 @@ namespace WelmeVio.BA.CloudCity
 
             // Runs whether the task completed, faulted, was canceled or the wait was interrupted.
             SkipBackupActivities();
+
+            // A fault or cancel of the task is still passed on to the step afterwards.
+            if (task.IsFaulted || task.IsCanceled)
+                task.Wait();
         }
 
         private string BackupArtefactsFilePathJobDependent
