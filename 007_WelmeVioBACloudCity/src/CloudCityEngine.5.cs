@@ -225,7 +225,11 @@ namespace WelmeVio.BA.CloudCity
                         if( !ignoreRootOnce )
                         {
                             if( !ContainerValidation( backupList, reportSection, cancellationToken ) )
+                            {
+                                backupManager.Dispose();
+                                backupManager = null;
                                 return null;
+                            }
                         }
 
                         #endregion
