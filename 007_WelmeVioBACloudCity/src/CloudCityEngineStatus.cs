@@ -73,10 +73,10 @@ namespace WelmeVio.BA.CloudCity
 		public uint ChunksTransferred { get { return TransferStats.TransferredChunks; } }
 		public DateTime StartTime { get { return startTime; } }
 		/// <summary>
-		/// Open-ended until Finish: while running it reads the current local time, whereas
-		/// startTime and finishTime are stored from UtcNow.
+		/// Open-ended until Finish: while running it reads the current UTC time, matching
+		/// startTime and finishTime, which are stored from UtcNow.
 		/// </summary>
-		public DateTime EndTime { get { return finishTime ?? DateTimeEx.Now; } }
+		public DateTime EndTime { get { return finishTime ?? DateTimeEx.UtcNow; } }
 		public ulong NewOrChangedFiles { get { return TransferStats.NewOrChangedFiles; } }
 		public ulong NewOrChangedSize { get { return TransferStats.NewOrChangedSize; } }
 		public ulong ActualTransferredSize { get { return TransferStats.ActualTransferredSize; } }
