@@ -149,7 +149,7 @@ namespace WelmeVio.BA.CloudCity.Controls
                                 // Stored values above the field's Maximum would make
                                 // NumericUpDown.Value throw, so they are capped; with a Maximum of
                                 // 999, a stored 1500 shows as 999 and is saved as 999.
-                                numToKeep.Value = ClampToMaximum(numToKeepValue);
+                                numToKeep.Value = Math.Max(numToKeep.Minimum, ClampToMaximum(numToKeepValue));
                         }
 
                         UpdateYearlyLimitVisibility();
