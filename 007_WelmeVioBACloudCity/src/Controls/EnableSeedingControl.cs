@@ -60,10 +60,13 @@ namespace WelmeVio.BA.CloudCity.Controls
 
             if (this.checkboxEnableSeeding.Checked)
             {
-                // A fresh Id is issued on every save while the box is checked, even if seeding was
-                // already initiated, so re-saving replaces the previous request's Id.
-                seedingProgress.Id = System.Guid.NewGuid();
-                seedingProgress.Stage = SeedingStage.Initiated;
+                // A fresh Id is issued only when seeding has not yet been initiated, so re-saving
+                // keeps the existing request's Id and stage.
+                if (seedingProgress.Stage < SeedingStage.Initiated)
+                {
+                    seedingProgress.Id = System.Guid.NewGuid();
+                    seedingProgress.Stage = SeedingStage.Initiated;
+                }
             }
             else
             {
