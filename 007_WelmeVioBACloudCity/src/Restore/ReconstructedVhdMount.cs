@@ -47,6 +47,6 @@ namespace WelmeVio.BA.CloudCity.Restore {
 			}
 		}
 
-		public string MountedPath { get { return VhdMountable.ExposedPath; } }
+		public string MountedPath { get { return mountedVolume?.ExposedPath; } }
 	}
 }
