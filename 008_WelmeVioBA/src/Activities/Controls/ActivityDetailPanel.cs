@@ -522,6 +522,7 @@ namespace WelmeVio.BA.Activities.Controls {
 		/// <param name="disposing"></param>
 		protected override void Dispose( bool disposing ) {
 			if( disposing ) {
+				Unsubscribe();
 				// The poll timer is created outside the designer container, so it is disposed here
 				// separately.
 				this.activityStatePollTimer?.Dispose();
