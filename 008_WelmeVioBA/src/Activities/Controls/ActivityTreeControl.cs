@@ -182,7 +182,12 @@ namespace WelmeVio.BA.Activities.Controls
 				Unsubscribe();
 			}
 
+			ICollection oldControls = this.myActivityControls.Values;
 			this.Controls.Clear();
+			foreach (Control oldControl in oldControls)
+			{
+				oldControl.Dispose();
+			}
 			this.myActivityControls = new Hashtable();
 		}
 		/// <summary>
@@ -364,10 +369,15 @@ namespace WelmeVio.BA.Activities.Controls
 		}
 
 		/// <summary>
-		/// Has no InvokeRequired check, unlike the other handlers.
+		/// Marshals to the UI thread, like the other handlers.
 		/// </summary>
 		private void activity_ActivityDetailChanged(object sender, ActivityEventArgs args)
 		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new ActivityChangedEventHandler(activity_ActivityDetailChanged), sender, args);
+				return;
+			}
 			Activity activity = args.SafeActivity;
 			if (this.myActivityControls.Contains(activity.Guid))
 			{
