@@ -102,13 +102,14 @@ namespace WelmeVio.BA.BackupDestinations
 				}
 				catch (Exception e)
 				{
-					// Failures do not sleep, so 61 failures in a row can happen well inside one
-					// second despite the logged message.
+					// Failures sleep too, so 61 failures in a row span about a minute, matching the
+					// logged message.
 					if (errCount++ > 60)
 					{
 						LogError(ErrorLevel.Warning, "xxxx", "ProcessCheck failed for 60 seconds", e);
 						break;
 					}
+					System.Threading.Thread.Sleep(ThreadSleepTime);
 					
                 }
 			}
