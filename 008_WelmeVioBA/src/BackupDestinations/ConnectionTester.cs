@@ -134,8 +134,10 @@ namespace WelmeVio.BA.BackupDestinations
             this.TesterProcessId = testExecutor.Start();
             this.TestStarted = DateTimeEx.Now;
             // A process id of zero or less means the helper did not start; the test is then marked
-            // completed at once, and TestSucceeded keeps its current value.
+            // completed at once, with TestSucceeded set to false.
             this.TestCompleted = (this.TesterProcessId > 0 ? false : true);
+            if (this.TestCompleted)
+                this.TestSucceeded = false;
 
             // if the process is not started we have to record that the test is completed with a false result
             if (this.TestCompleted && (testExecutor.StartException != null))
