@@ -96,7 +96,9 @@ namespace WelmeVio.RalledexDestination
         public RalledexDestinationOptionsControl(RalledexDestination? destination)
         {
             _dest = destination;
-            _dest!.PropertyChanged += OnDestinationPropertyChanged;
+            // The parameterless constructor passes null; the panel is then built without a destination.
+            if (_dest != null)
+                _dest.PropertyChanged += OnDestinationPropertyChanged;
 
             InitializeComponent();
 
@@ -250,8 +252,8 @@ namespace WelmeVio.RalledexDestination
 
             // Row 7 holds the path controls and row 8 the size controls, as placed in
             // InitializeComponent. Moving those rows means changing these indices.
-            mainLayout.RowVisible(7, _dest!.AllowsSubdirectory);
-            if (_dest.AllowsSubdirectory)
+            mainLayout.RowVisible(7, _dest != null && _dest.AllowsSubdirectory);
+            if (_dest != null && _dest.AllowsSubdirectory)
                 txtPath.Text = "";
 
             bool allowSettingSize = ConfigHelper.GetPropertyAsBool("Ralledex", "AllowSettingSize", false);
@@ -308,11 +310,11 @@ namespace WelmeVio.RalledexDestination
             if (disposing && (this.components != null))
                 this.components.Dispose();
 
-            if (disposing)
+            if (disposing && _dest != null)
             {
                 // The handler is removed so the destination no longer holds a reference to this
                 // disposed control.
-                _dest!.PropertyChanged -= OnDestinationPropertyChanged;
+                _dest.PropertyChanged -= OnDestinationPropertyChanged;
             }
 
             base.Dispose(disposing);

@@ -61,9 +61,11 @@ namespace WelmeVio.BA.BackupDestinations.Controls {
             LocalizedSettings.LocalizeControl(this, typeof(CopyToBackupCacheControl));
             this.HelpLink = HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination);
             this.setting = setting;
-            // Dereferences setting, so the parameterless constructor, which passes null, throws
-            // here.
-            this.backupCacheControl1.Setting = setting.CopyToCache;
+            // The parameterless constructor passes null, in which case the child control is left
+            // without a setting.
+            if (setting != null) {
+                this.backupCacheControl1.Setting = setting.CopyToCache;
+            }
         }
 
         public override void LoadMe() {

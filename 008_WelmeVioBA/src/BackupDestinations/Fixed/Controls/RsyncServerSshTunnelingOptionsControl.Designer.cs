@@ -86,6 +86,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
             this.setting = setting;
             InitializeComponent();
             LocalizedSettings.LocalizeControl(this, typeof(RsyncServerSshTunnelingOptionsControl));
+            // The parameterless constructor passes null; the labels then keep their designer state.
+            if (this.setting == null)
+                return;
 
             if (string.IsNullOrEmpty(this.setting.MandatoryTunnelDomainName))
             {
