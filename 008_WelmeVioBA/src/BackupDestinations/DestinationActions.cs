@@ -512,6 +512,10 @@ namespace WelmeVio.BA.BackupDestinations
                             report.AddContent(col.Item1.FileName.Name, col.Item2.Total, col.Item2.Compressed);
                         }
                     }
+                    catch (ThreadAbortException)
+                    {
+                        // Aborted on timeout; the caller reports the timeout
+                    }
                     catch
                     {
                         // Failed to compile MediaUsage, so just report that
@@ -530,6 +534,7 @@ namespace WelmeVio.BA.BackupDestinations
             {
                 // It has timed out!
                 calculateForMediaUsage.Abort();
+                calculateForMediaUsage.Join();
 
                 report.AddCondition(new BackupCondition(BackupConditionSeverity.Information, BackupConditionEnum.MEDIA_USAGE_TIMEOUT, string.Empty, string.Empty));
             }
