@@ -433,7 +433,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
 
         void bw_RunWorkerCompleted(object sender, IDesign.Threading.RunWorkerCompletedEventArgs e)
         {
-            Result result = e.Result as Result;
+            Result result = e.Error == null ? e.Result as Result : new Result(false, e.Error.Message);
             if (result != null)
             {
                 TestComplete(result.success, result.errorMessage);
