@@ -315,7 +315,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
         /// </summary>
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            Result r = e.Result as Result;
+            Result r = (e.Error == null) ? e.Result as Result : new Result(false, lsTestFailed + ": " + e.Error.Message);
 
             if (r != null)
             {
