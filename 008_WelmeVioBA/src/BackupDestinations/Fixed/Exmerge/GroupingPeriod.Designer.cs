@@ -248,12 +248,12 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Exmerge
 
         public static bool operator ==(GroupingMethod a, GroupingPeriod b)
         {
-            return a.Equals(b);
+            return !ReferenceEquals(b, null) && a == b.groupingMethod;
         }
 
         public static bool operator !=(GroupingMethod a, GroupingPeriod b)
         {
-            return !a.Equals(b);
+            return !(a == b);
         }
     }
 }
