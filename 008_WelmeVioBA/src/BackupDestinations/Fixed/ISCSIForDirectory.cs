@@ -81,7 +81,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 
                 result.Header = string.Format(MediaUsageSection.lsDefaultHeaderFormat, dest.DisplayPath);
                 Helper_AddMediaUsageContentForDirectory(result, 
-                    directoryScheme.IsMirrorMode, 
+                    directoryScheme != null && directoryScheme.IsMirrorMode, 
                     dest.DestinationPath, 
                     capacity, 
                     usage);
