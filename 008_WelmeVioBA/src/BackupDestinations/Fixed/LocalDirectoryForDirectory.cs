@@ -118,7 +118,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
 
                 // Mirror mode changes how the directory contents are listed, so the flag is passed
                 // through.
-                Helper_AddMediaUsageContentForDirectory(muReturn, castScheme.IsMirrorMode, 
+                Helper_AddMediaUsageContentForDirectory(muReturn, castScheme != null && castScheme.IsMirrorMode, 
                     dest.DestinationPath);
 
                 // The status is set to success before the warning helper runs, so any warning it

@@ -118,7 +118,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed {
                 muReturn.Header = 
                     string.Format(MediaUsageSection.lsDefaultHeaderFormat, dest.DestinationPath);
 
-                Helper_AddMediaUsageContentForDirectory(muReturn, castScheme.IsMirrorMode, 
+                Helper_AddMediaUsageContentForDirectory(muReturn, castScheme != null && castScheme.IsMirrorMode, 
                     dest.DestinationPath);
 
                 // The status is set before warnings are added, so a warning shows alongside
