@@ -31,7 +31,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 		private string driveName;
 		public string DriveName
 		{
-			get { return driveName; }
+			get { return driveNameComboBox.Text; }
 			set
 			{
 				driveName = value;
