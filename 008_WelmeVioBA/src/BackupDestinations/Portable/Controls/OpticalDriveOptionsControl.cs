@@ -176,7 +176,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
         {
             // don't save the new location from the UI if this is a reload
 
-            if (driveDetails != null)
+            if (driveDetails != null && this.cboDrives.SelectedIndex < driveDetails.Length)
             {
                 // This relies on PopulateDrives having added one item per driveDetails entry, in
                 // the same order.
@@ -264,7 +264,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
                     popup.ShowDialog();
             }
             // An empty result gets its own message, which differs from the thrown-error path.
-            if (this.driveDetails.Length == 0)
+            else if (this.driveDetails.Length == 0)
             {
                 using (ErrorPopup popup = new ErrorPopup(string.Format(lsAutodetectFail, lsZeroDetectResults)))
                     popup.ShowDialog();
@@ -282,7 +282,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 			this.cboDrives.Items.Clear();
 
 			// go thru the list and see which drives are supported, if any
-			foreach (DriveDetails d in this.driveDetails)
+			foreach (DriveDetails d in this.driveDetails ?? new DriveDetails[0])
 			{
                 this.cboDrives.Items.Add(d.ToString());
 
