@@ -65,8 +65,16 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
                 return;
             }
 
-            if( !IsRSMServiceOK() )
+            try
             {
+                if( !IsRSMServiceOK() )
+                {
+                    return;
+                }
+            }
+            catch( RSMException )
+            {
+                MessageBox.Show( lsRSMDisabled );
                 return;
             }
 
@@ -99,6 +107,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             // The argument array is [timer, popup]. DoWork returns the same two plus the library
             // list at index 2, the layout that the completion handler and CancelDetect both rely
             // on.
+            detectArguments = new object[] { detectTapeTimer, popup, new Library[0] };
             bgDetectTapeWorker = new BackgroundWorker();
             bgDetectTapeWorker.DoWork += new DoWorkEventHandler( bgWorker_DoWork );
             bgDetectTapeWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler( bgWorker_RunWorkerCompleted );
@@ -210,9 +219,10 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
         /// </summary>
         private void bgWorker_RunWorkerCompleted( object sender, RunWorkerCompletedEventArgs e )
         {
-            Timer t = (Timer)( (object[])e.Result )[0];
-            ProgressPopup popup = (ProgressPopup)( (object[])e.Result )[1];
-            Library[] libraryList = (Library[])( (object[])e.Result )[2];
+            object[] results = ( e.Error == null ) ? (object[])e.Result : detectArguments;
+            Timer t = (Timer)results[0];
+            ProgressPopup popup = (ProgressPopup)results[1];
+            Library[] libraryList = (Library[])results[2];
 
             if( t != null )
             {
@@ -296,6 +306,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             // can still start one once the worker field is cleared.
             hasAutodetected = true;
             bgDetectTapeWorker = null;
+            detectArguments = null;
         }
         #endregion
 
@@ -783,6 +794,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
         private bool hasAutodetected;
 
         private BackgroundWorker bgDetectTapeWorker;
+
+        // Timer, popup and an empty library list of the running detection, used when it completes with an error.
+        private object[] detectArguments;
 
         /// <summary>
         /// 120000 ms, i.e. 2 minutes before the timer fires CancelDetect.
