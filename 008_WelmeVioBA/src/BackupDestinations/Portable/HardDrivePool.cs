@@ -197,12 +197,12 @@ namespace WelmeVio.BA.BackupDestinations.Portable
 			// configured path rather than an earlier temporary one.
 			this.temporaryPath = this.DestinationPath.Replace(this.DrivePathRoot, tempDriveLetter.Path);
 
-			// An empty path has no root, so an empty string is swapped instead of calling
-			// GetPathRoot on it.
+			// An empty path has no root, so GetPathRoot is not called on it.
 			var pathRoot = string.IsNullOrEmpty(path) ? "" : System.IO.Path.GetPathRoot(path);
 			// The untranslated copy keeps any variables in place, so the eject, label and prepare
-			// code that reads only its first character sees the new drive letter.
-			temporaryPathWithoutTranslation = path.Replace(pathRoot, tempDriveLetter.Path);
+			// code that reads only its first character sees the new drive letter. A path with no
+			// root of its own uses the translated temporary path instead.
+			temporaryPathWithoutTranslation = string.IsNullOrEmpty(pathRoot) ? this.temporaryPath : path.Replace(pathRoot, tempDriveLetter.Path);
 
 			// Set last so that DestinationPath and DrivePathRoot above still return the configured
 			// drive while the temporary paths are being built.
