@@ -83,5 +83,30 @@ namespace WelmeVio.Tests.Destinations
 			Assert.Empty(cache.UnsuccessfullyDeleted);
 			Assert.Equal(new[] { "Tuesday", "Wednesday" }, Directory.GetDirectories(m_root).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray());
 		}
+
+		/// <summary>
+		/// The same cache where a file already holds the next run's name: the expired backup
+		/// can't be renamed onto it, so it stays under its old name, and so does its catalogue.
+		/// </summary>
+		[Fact]
+		public void AnExpiredBackupThatCannotBeRenamedKeepsItsCatalogue()
+		{
+			string folder = Path.Combine(m_root, "Monday");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "report.txt"), "Monday");
+			Directory.SetLastWriteTime(folder, DateTime.Now.AddDays(-7));
+			string catalogue = Make("Monday.cat", 7);
+			Make("Friday", 0);
+
+			BackupCache medium = new BackupCache { Type = BackupCacheType.KeepNumberOfDaysOld, NumberOfDaysToKeep = 7 };
+			LocalBackupCacheForDirectory cache = new LocalBackupCacheForDirectory(medium, backup =>
+				new[] { TPath.FromString(Path.Combine(m_root, backup.Name + ".cat")) }) { Directory = m_root };
+			cache.PerformStartupCheck(Maybe<TPath.Component>.Just(new TPath.Component("Friday")));
+
+			Assert.Empty(cache.SuccessfullyDeleted);
+			Assert.Single(cache.UnsuccessfullyDeleted);
+			Assert.True(Directory.Exists(folder));
+			Assert.True(File.Exists(catalogue));
+		}
 	}
 }

@@ -63,17 +63,20 @@ namespace WelmeVio.BA.BackupDestinations
 
         public override void Rename(Traverser.Path.Component newName)
         {
+            bool moved = false;
             try 
             {
                 Path currentPath = Path.FromString(di.Parent.FullName);
                 Path newPath = currentPath / newName;
                 di.MoveTo(newPath.LogicalPath);
+                moved = true;
             }
             finally
             {
-                // Runs whether or not the move succeeded, so usage data and catalogues are dropped
-                // even if the directory keeps its old name.
-                DeleteAdditionalFiles();
+                // Runs only when the move succeeded, so usage data and catalogues are kept
+                // if the directory keeps its old name.
+                if (moved)
+                    DeleteAdditionalFiles();
             }
         }
     }
