@@ -238,12 +238,13 @@ namespace WelmeVio.BA.BackupJobs
         {
             BackupJobExecution backupJobExecution;
             BackupJobExecutionSummary backupJobExecutionSummary;
-            // The summary files are deleted only if the summary was in the cache. The execution's
+            // A summary that is not cached is loaded so its files are deleted too. The execution's
             // own settings are deleted through the object passed in.
             RemoveExecutionFromMemory(new ExecutionKey(execution.Key), out backupJobExecution, out backupJobExecutionSummary);
             if (deleteFiles)
             {
                 execution.DeleteSettings();
+                if (backupJobExecutionSummary == null) backupJobExecutionSummary = FetchExecutionSummary(execution.Key, false);
                 if (backupJobExecutionSummary != null) backupJobExecutionSummary.DeleteSettings();
             }
 
@@ -274,9 +275,9 @@ namespace WelmeVio.BA.BackupJobs
                 {
                     execution = executionsCache[key] as BackupJobExecution;
                     executionsCache.Remove(key);
-                    // The key leaves the key list only when the execution itself was cached.
-                    executionKeys.Remove(key);
                 }
+                // The key leaves the key list whether or not the execution itself was cached.
+                executionKeys.Remove(key);
                 if (executionSummariesCache.Contains(key))
                 {
                     summary = (BackupJobExecutionSummary)executionSummariesCache[key];
@@ -346,10 +347,12 @@ namespace WelmeVio.BA.BackupJobs
 
             if (!loadParticular && !isMaxGiven)
             {
-                // With no job key and no max, this returns the shared list itself, not a copy.
-                // Callers must not change it. GetAllExecutionKeysSnapshot exists for callers that
-                // need a copy.
-                return executionKeys;
+                // With no job key and no max, this returns a copy of the whole shared list, taken
+                // under the lock.
+                lock (lockMe)
+                {
+                    return new List<ExecutionKey>(executionKeys);
+                }
             }
 
             // some funky logic added to optimize this loop because it finds itself creating a lot of
@@ -509,7 +512,7 @@ namespace WelmeVio.BA.BackupJobs
         public List<ExecutionKey> GetExecutionsStartedBefore(DateTime thisTime)
         {
             List<ExecutionKey> ways = new List<ExecutionKey>();
-            foreach (ExecutionKey key in executionKeys)
+            foreach (ExecutionKey key in GetAllExecutionKeysSnapshot())
             {
                 // Passing false keeps this scan over every key from filling the summary cache.
                 BackupJobExecutionSummary jes = FetchExecutionSummary(key.Key, false);
