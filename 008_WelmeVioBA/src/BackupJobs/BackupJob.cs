@@ -331,9 +331,8 @@ namespace WelmeVio.BA.BackupJobs
 				}
 			}
 
-			// BackupEngine is dereferenced without a null check here, unlike in the version 9 step
-			// below.
-			if (settingsVersion < 8 && (this.BackupEngine.BackupEngineType == BackupEngineType.CloudCityEngine) && this.Selections is ISystemSelectionsCollection)
+			// BackupEngine is checked for null here, as in the version 9 step below.
+			if (settingsVersion < 8 && this.BackupEngine != null && (this.BackupEngine.BackupEngineType == BackupEngineType.CloudCityEngine) && this.Selections is ISystemSelectionsCollection)
 			{
 				((ISystemSelectionsCollection)Selections).SystemSelections.ValueWasEverSelectedAutomatically =
 					true;
