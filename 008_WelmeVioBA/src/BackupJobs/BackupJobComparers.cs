@@ -32,7 +32,7 @@ namespace WelmeVio.BA.BackupJobs
 		public class NextStartTime : IComparer
 		{
 			/// <summary>
-			/// Stored but never read, so the reverse flag has no effect on the order.
+			/// When set, the order is reversed.
 			/// </summary>
 			private bool reverse;
 
@@ -68,7 +68,9 @@ namespace WelmeVio.BA.BackupJobs
 			{
 				// Jobs are ordered by their next backup time, looking no more than seven days
 				// ahead and taking suspension into account.
-				return DateTime.Compare(x.Destination.BackupScheme.GetNextBackupTimeFromNowTo( DateTimeEx.Now.AddDays(7), x.Suspended ), y.Destination.BackupScheme.GetNextBackupTimeFromNowTo( DateTimeEx.Now.AddDays(7), y.Suspended ));
+				DateTime nextX = x.Destination.BackupScheme.GetNextBackupTimeFromNowTo( DateTimeEx.Now.AddDays(7), x.Suspended );
+				DateTime nextY = y.Destination.BackupScheme.GetNextBackupTimeFromNowTo( DateTimeEx.Now.AddDays(7), y.Suspended );
+				return reverse ? DateTime.Compare(nextY, nextX) : DateTime.Compare(nextX, nextY);
 			}
 		}
 
@@ -110,7 +112,7 @@ namespace WelmeVio.BA.BackupJobs
 			public int Compare(BackupJob x, BackupJob y)
 			{
 				// Culture-sensitive, case-insensitive order by job name.
-				return String.Compare( x.Name, y.Name );
+				return reverse ? String.Compare( y.Name, x.Name ) : String.Compare( x.Name, y.Name );
 			}
 		}
 	}
