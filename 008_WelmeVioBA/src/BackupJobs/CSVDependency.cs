@@ -278,11 +278,14 @@ namespace WelmeVio.BA.BackupJobs
 
             // Job state is keyed by job key, but the log line entry is keyed by the execution key.
             string key = execution.JobKey;
-            jobs.Remove(key);
-            backwardCounter.Remove(key);
-            lastCheckTime.Remove(key);
-            lastVssRefreshTime.Remove(key);
-            lastLogLine.Remove(execution.Key);
+            lock (syncRoot)
+            {
+                jobs.Remove(key);
+                backwardCounter.Remove(key);
+                lastCheckTime.Remove(key);
+                lastVssRefreshTime.Remove(key);
+                lastLogLine.Remove(execution.Key);
+            }
             
             if (executionDied)
             {
@@ -1128,9 +1131,9 @@ namespace WelmeVio.BA.BackupJobs
             lock (syncRoot)
             {
                 LogCurrentExecutions(string.Format("SignalJobExecutionEnded - removing job {0}", executionKey));
-                // Removes only from the list. The concurrency flag is cleared later, when Refresh
-                // sees a final status.
+                // Removes the execution from the list and drops its concurrency flag.
                 this.runningJobExecutions.RemoveAll(execution => execution.Key == executionKey);
+                concurrentBackupEnabled.Remove(executionKey);
                 LogCurrentExecutions(string.Format("SignalJobExecutionEnded - removed job {0}", executionKey));
             }
         }
