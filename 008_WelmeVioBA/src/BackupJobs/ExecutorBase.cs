@@ -678,6 +678,7 @@ namespace WelmeVio.BA.BackupJobs
             // Combines the network paths from every selection and from the destination, keeping
             // duplicates. Callers remove duplicates by UNC path.
             ArrayList bases = new ArrayList();
+            if (selections != null)
             foreach (BackupSelections.BackupSelectionsBase selection in selections.GetSelections())
                 if (selection is IHasNetworkPaths)
                     bases.AddRange(((IHasNetworkPaths)selection).GetNetworkPaths());
