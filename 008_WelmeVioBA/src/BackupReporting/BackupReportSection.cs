@@ -145,8 +145,8 @@ namespace WelmeVio.BA.BackupReporting
         }
 
         /// <summary>
-        /// The lock covers only fetching the reference. Enumerating the returned list is not
-        /// synchronized with later additions.
+        /// Returns a copy taken under the lock. Enumerating the returned list is not affected by
+        /// later additions.
         /// </summary>
         public IEnumerable<BackupCondition> CachedBackupConditions
         {
@@ -154,7 +154,7 @@ namespace WelmeVio.BA.BackupReporting
             {
                 lock (cachedBackupConditionsLock)
                 {
-                    return cachedBackupConditions;
+                    return cachedBackupConditions.ToList();
                 }
             }
         }
@@ -974,9 +974,9 @@ namespace WelmeVio.BA.BackupReporting
             numbersToReplaceContaining.Sort(new ConditionTextReplacementComparer(true));
             foreach (ConditionTextReplacement ctr in numbersToReplaceContaining)
             {
-                // The matched text is encoded a second time inside GetHighlightedText, after
-                // already being encoded when the match was made.
-                result = ctr.Replace(result, GetHighlightedText(ctr.TextToReplace, ctr.Url));
+                // The matched text was already encoded when the match was made, so it is inserted
+                // as it is between the highlight markup.
+                result = ctr.Replace(result, $"{string.Format(ConditionHighlightStartHtmlFormat, HTMLEncode(ctr.Url))}{ctr.TextToReplace}{ConditionHighlightEndHtml}");
             }
 
             // The highlight markup closes and reopens <samp> around each link. This outer pair is
