@@ -199,7 +199,7 @@ namespace WelmeVio.BA.BackupReporting
 		}
 		/// <summary>
 		/// The first child sets Success or MajorWarnings. Each later child that is not Success sets
-		/// MinorWarnings, and later successes change nothing.
+		/// MinorWarnings when the status is still Success, and later successes change nothing.
 		/// </summary>
 		protected override void UpdateStatusByChildSection(BackupReportSection section)
 		{
@@ -214,7 +214,7 @@ namespace WelmeVio.BA.BackupReporting
 					Status = BackupReportStatus.MajorWarnings;
 				}
 			}
-			else if (section.Status != BackupReportStatus.Success)
+			else if (section.Status != BackupReportStatus.Success && Status == BackupReportStatus.Success)
 			{
 				Status = BackupReportStatus.MinorWarnings;
 			}
@@ -227,7 +227,7 @@ namespace WelmeVio.BA.BackupReporting
 			returnString.AppendFormat(TextMajorHeader(lsSectionHeader, Status));
 			returnString.AppendFormat(lsDatabaseFormat, Database);
 
-			if (ProtectedFromTime == DateTime.MinValue)
+			if (ProtectedFromTime == DateTime.MinValue || ProtectedToTime == DateTime.MinValue)
 			{
 				returnString.Append(lsNoProtection);
 			}
