@@ -507,7 +507,7 @@ namespace WelmeVio.BA.BackupReporting
     private void UpdateSettings()
     {
       // Persist the window position and size when they change
-      if ( startPoint != Location || startSize != Size )
+      if ( WindowState == FormWindowState.Normal && ( startPoint != Location || startSize != Size ) )
       {
         startPoint = Location;
         startSize = Size;
