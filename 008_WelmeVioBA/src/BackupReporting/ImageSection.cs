@@ -108,7 +108,7 @@ namespace WelmeVio.BA.BackupReporting
 
 		public string DedupVolumesRestoreNonOptimised
 		{
-			get { return dedupVolumesBackupOptimised; }
+			get { return dedupVolumesBackupNonOptimised; }
 		}
 
 		public DateTime StartDateTime
