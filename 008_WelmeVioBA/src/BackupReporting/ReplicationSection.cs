@@ -147,6 +147,7 @@ namespace WelmeVio.BA.BackupReporting
             if (didVerify)
             {
                 returnVal += TextMinorHeader(lsVerify);
+                returnVal += (verifySuccess ? lsVerificationSuccess : lsVerificationFailure) + "\n\n";
                 returnVal += verifyLog;
             }
 
