@@ -22,7 +22,7 @@ namespace WelmeVio.BA.BackupReporting
         /// </summary>
         private bool alreadyCheckedTruncatedFileList = false;
 
-        private bool isVerificationReportingEnabled;
+        private bool isVerificationReportingEnabled = true;
 
         [LocalizedSetting]
         private static string lsSectionHeader;
