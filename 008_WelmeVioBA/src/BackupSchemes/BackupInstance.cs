@@ -365,8 +365,8 @@ namespace WelmeVio.BA.BackupSchemes
         /// <summary>Creates an instance of this class from the values of another instance of this class.</summary>
         /// <param name="original">The instance of this class which contains the values assigned to the created instance.</param>
         public BackupInstance(BackupInstance original) :
-            this(original.BackupLabel,
-            original.BackupPath,
+            this(original.backupLabel,
+            original.backupPath,
             original.Method,
             original.Mode,
             original.FrequencyType,
