@@ -90,8 +90,10 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			// Clearing the time of day first keeps the picker's date and adds the saved BackupTime
 			// to midnight. For example, a 22:00 picker value and a 03:30 setting give 03:30 on the
 			// same date, not 01:30 the next day.
+			this.dtpTime.ValueChanged -= new System.EventHandler(this.dtpTime_ValueChanged);
 			this.dtpTime.Value = this.dtpTime.Value.Subtract(this.dtpTime.Value.TimeOfDay);
 			this.dtpTime.Value = this.dtpTime.Value.Add(this.setting.BackupTime);
+			this.dtpTime.ValueChanged += new System.EventHandler(this.dtpTime_ValueChanged);
 
 			// The enabled flags are applied after base.LoadMe, so they come from the setting and
 			// are not overwritten by the base load.
@@ -167,6 +169,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			this.dtpTime.Size = new System.Drawing.Size(105, 24);
 			this.dtpTime.TabIndex = 5;
 			this.dtpTime.Value = new System.DateTime(2006, 6, 14, 22, 0, 0, 0);
+			this.dtpTime.ValueChanged += new System.EventHandler(this.dtpTime_ValueChanged);
 			// 
 			// lblBackupTime
 			// 
