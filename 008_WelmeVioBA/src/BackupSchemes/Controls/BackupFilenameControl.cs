@@ -152,6 +152,11 @@ namespace WelmeVio.BA.BackupSchemes.Controls
                 }
             }
 
+            if (!string.IsNullOrEmpty(backupFileExtension) && !txtBackupFilename.Text.EndsWith(backupFileExtension, StringComparison.OrdinalIgnoreCase))
+            {
+                errorStringList.Add(string.Format(BackupFilenameControl.vsExtension, backupFileExtension));
+            }
+
             // bypass(if exists) failure if there are errors...
             return base.ValidateMe(errorStringList, ref abortValidation, ref disableBypass) && errorStringList.Count == 0;
         }
