@@ -52,7 +52,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls.Helpers
                     this.SuspendLayout();
                     this.imageBorderPanel.BorderWidth= 0;
                     this.imageBorderPanel.AutoBorderColor= false;
-                    this.BackColor = value;
+                    this.imageBorderPanel.BackColor = value;
                     this.ResumeLayout();
 
                 }
