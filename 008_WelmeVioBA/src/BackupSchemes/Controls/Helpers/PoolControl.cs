@@ -161,7 +161,13 @@ namespace WelmeVio.BA.BackupSchemes.Controls.Helpers
 
             this.SuspendLayout();
 
+            Control[] oldControls = new Control[this.Controls.Count];
+            this.Controls.CopyTo(oldControls, 0);
             this.Controls.Clear();
+            foreach(Control oldControl in oldControls)
+            {
+                oldControl.Dispose();
+            }
             int y = 1;
 
 
