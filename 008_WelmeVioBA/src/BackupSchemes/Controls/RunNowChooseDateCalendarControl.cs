@@ -227,6 +227,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
             if (n < 0)
             {
                 this.DisplaySelectedDateDetails();
+                return;
             }
             // Changing SelectionStart raises DateChanged, and that handler refreshes the details,
             // so they are only filled in directly when the date stays the same.
