@@ -108,6 +108,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls {
 
 		#region Member Controls
 		ArrayList menuItems = new ArrayList();
+		BackupScheme currentScheme;
 		private WelmeVio.Windows.Forms.BorderedPanels.Heading schemeSelectionHeading;
 		#endregion Member Controls
 
@@ -166,6 +167,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls {
 		}
 
 		private void SelectThisScheme(BackupScheme scheme) {
+			currentScheme = scheme;
 			SetScheduleControl(scheme);
 
 			// The view control must be a UserControl, or the cast throws.
@@ -346,7 +348,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls {
 			// Only a CustomDailyScheme prompts to save; No and Cancel both discard the changes and
 			// the new scheme is still selected.
 			if (HasChanged) {
-                if (SelectedScheme is CustomDailyScheme && DialogResult.Yes == MessageBox.Show(this, string.Format(lsSaveChangesText, SelectedScheme.UI_Name), Software.Software.Instance.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1)) {
+                if (currentScheme is CustomDailyScheme && DialogResult.Yes == MessageBox.Show(this, string.Format(lsSaveChangesText, currentScheme.UI_Name), Software.Software.Instance.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1)) {
 					SaveMe();
 				}
 			}
