@@ -68,6 +68,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 			// are cut to whole minutes by the int cast on save.
 			decimal d = (decimal)schedule.TimeBetweenBackups.TotalMinutes;
 			d = (d > everyUpDown.Maximum) ? everyUpDown.Maximum : d;
+			d = (d < everyUpDown.Minimum) ? everyUpDown.Minimum : d;
 			everyUpDown.Value = d;
 
 			base.LoadMe();
