@@ -119,6 +119,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.SQL.Controls
 			TimeSpan finish = dtpFinishTime.Value.TimeOfDay;
 			bool startOnDayShift = setting.RequiresDayShift(start);
 			bool finishOnDayShift = setting.RequiresDayShift(finish);
+			bool timeRangeValid = true;
 
 			// The range is accepted when the start is on the scheduled day and the finish is on
 			// the morning after, or when both fall on the same side of the day shift with the
@@ -132,11 +133,11 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.SQL.Controls
 				// shift falls.
 				errorStringList.Add(String.Format(vsInvalidTimeRangeFormat,
 					(DateTimeEx.Today + setting.DayStart).ToString(DateTimeFormats.Formats.ShortTimeOnly)));
+				timeRangeValid = false;
 			}
 
-			// The time range error only adds an entry to the list; the result still comes from the
-			// base validation.
-			return base.ValidateMe(errorStringList, ref abortValidation, ref disableBypass);
+			// The time range error makes the page invalid; the base validation still runs.
+			return base.ValidateMe(errorStringList, ref abortValidation, ref disableBypass) && timeRangeValid;
 		}
 
 
