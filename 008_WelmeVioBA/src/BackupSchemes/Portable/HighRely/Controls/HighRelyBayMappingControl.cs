@@ -17,11 +17,11 @@ namespace WelmeVio.BA.BackupSchemes.Portable.HighRely.Controls
 
 		public int BayNum { get { return bayNum; } }
 		/// <summary>
-		/// Only the first two characters of the selected item are kept, so "E: Backup" becomes
-		/// "E:". This throws if nothing is selected, which can happen when the text was typed or
-		/// shows the not-found entry.
+		/// Only the first two characters of the combo text are kept, so "E: Backup" becomes
+		/// "E:". The text is used so that a typed drive or the not-found entry is also returned
+		/// when nothing is selected.
 		/// </summary>
-		public Path SelectedDrive { get { return Path.FromString(driveLetterComboBox.SelectedItem.ToString().Substring(0, 2)); } }
+		public Path SelectedDrive { get { return Path.FromString(driveLetterComboBox.Text.Substring(0, 2)); } }
 
 		public HighRelyBayMappingControl(HighRelySystem highRelySystem, int bayNum)
 		{
