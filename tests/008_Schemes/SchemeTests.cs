@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
+using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
 using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
+using WelmeVio.BA.BackupSchemes.Portable.Disk;
 using WelmeVio.Scheduling;
 using WelmeVio.Settings;
 using Xunit;
@@ -90,6 +92,21 @@ namespace WelmeVio.Tests.BA.Schemes
 			GenericMedium medium = scheme.GetGenericMediumForRuntimeInstance(weekly);
 			Assert.IsType<LocalDirectoryLocation>(medium);
 			Assert.Same(scheme.GetBackupCache(), medium.Cache);
+		}
+
+		[Fact]
+		public void APortableCustomSchemeNamesItsDailyFilesWithTheEngineExtensionOnce()
+		{
+			HardDrivePoolForFile destination = new HardDrivePoolForFile(new TestEngineCapabilities(), new SimpleEngine());
+			DiskFileBasedCustomDailyScheme scheme = destination.GetBackupSchemes().OfType<DiskFileBasedCustomDailyScheme>().Single();
+			destination.BackupScheme = scheme;
+			scheme.Schedule.BackupDays = new[] { true, true, true, true, true, true, true };
+			scheme.CreateDefaultSchedule();
+
+			// The daily pool rotates from the current week, so the run looked at is the next one; its
+			// default name takes the engine's extension once.
+			DateTime next = scheme.GetNextRunDateTime(DateTime.Now, 7);
+			Assert.Equal("%WEEKDAYLONG%.bkf", scheme.GetRuntimeInstanceForDateTime(next, false).BackupPath);
 		}
 
 		[Fact]

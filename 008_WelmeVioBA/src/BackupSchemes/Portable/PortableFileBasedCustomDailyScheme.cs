@@ -41,10 +41,9 @@ namespace WelmeVio.BA.BackupSchemes.Portable
         public PortableFileBasedCustomDailyScheme(WelmeVio.BA.BackupEngines.EngineCapabilities engineCapabilities)
             : base(engineCapabilities)
         {
-            // The default name carries the engine extension, but CustomiseScheduleInstance appends
-            // the extension again to the daily path, so a default daily path ends with the
-            // extension twice.
-            BackupFilename = "%WEEKDAYLONG%" + engineCapabilities.BackupFileExtension;
+            // The default name omits the engine extension, because CustomiseScheduleInstance
+            // appends the extension to the daily path.
+            BackupFilename = "%WEEKDAYLONG%";
         }
 
 
