@@ -43,7 +43,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.QuikStor
         static QuikStorDailyBackupWeeklyRotatingForDirectory()
         {
             // The type given here decides which class's localized fields get filled in.
-            LocalizedSettings.Load(typeof(QuikStorDailyRotatingFullForDirectory));
+            LocalizedSettings.Load(typeof(QuikStorDailyBackupWeeklyRotatingForDirectory));
         }
 
         /// <summary>
