@@ -298,7 +298,7 @@ namespace WelmeVio.BA.BackupSelections
 
         private void bg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            OnFinished(size);
+            OnFinished(e.Error != null ? -1 : size);
         }
 
         #endregion
