@@ -146,6 +146,7 @@ namespace WelmeVio.BA.BackupSelections.MailboxRestore
 
         public MailboxJobRestoreInfo(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            this.Init();
         }
 
         public TargetPSTFormat PSTFormat
