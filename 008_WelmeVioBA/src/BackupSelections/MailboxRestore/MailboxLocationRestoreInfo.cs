@@ -50,6 +50,7 @@ namespace WelmeVio.BA.BackupSelections.MailboxRestore
 
         public MailboxLocationRestoreInfo(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            this.mailboxList = new List<MailboxRestoreInfo>();
         }
 
         public override void LoadMailbox(MailboxOutputRestoreInfo output)
