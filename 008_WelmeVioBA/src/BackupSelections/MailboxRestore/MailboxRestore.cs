@@ -65,12 +65,13 @@ namespace WelmeVio.BA.BackupSelections.MailboxRestore
 		}
 
 		/// <summary>
-		/// Only the base is restored here; periodList stays null after deserialization until
-		/// something assigns it.
+		/// Only the base is restored here; periodList is not a setting and starts empty after
+		/// deserialization.
 		/// </summary>
 		public MailboxServerRestoreInfo(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
+			periodList = new List<MailboxPeriodRestoreInfo>();
 		}
 
 		#endregion
@@ -303,6 +304,7 @@ namespace WelmeVio.BA.BackupSelections.MailboxRestore
 		public MailboxPeriodRestoreInfo(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
+			this.locationList = new List<MailboxLocationRestoreInfo>();
 		}
 
 		#endregion
@@ -424,6 +426,7 @@ namespace WelmeVio.BA.BackupSelections.MailboxRestore
 		public MailboxRestoreInfo(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
+			outputList = new List<MailboxOutputRestoreInfo>();
 		}
 		#endregion
 
@@ -561,14 +564,14 @@ namespace WelmeVio.BA.BackupSelections.MailboxRestore
 
 			// swap in the "newest"
 			DateTime thisDate = MaxDate, existDate = newInfo.MaxDate;
-			MailboxRestoreInfo keep = (thisDate > existDate) ? this : newInfo;
+			MailboxRestoreInfo keep = (thisDate > existDate) ? new MailboxRestoreInfo(this) : newInfo;
 			MailboxRestoreInfo thrown = (thisDate > existDate) ? newInfo : this;
 			foreach (MailboxOutputRestoreInfo output in thrown.Outputs)
 			{
 				keep.LoadMailbox(output);
 			}
-			// When this tree node wins, it replaces the copy in the list, so tree nodes and list
-			// entries can become the same object.
+			// When this tree node wins, a copy of it replaces the entry in the list, so tree nodes
+			// and list entries stay separate objects.
 			if (newInfo != keep)
 			{
 				list.Remove(newInfo);
@@ -590,9 +593,9 @@ namespace WelmeVio.BA.BackupSelections.MailboxRestore
 			MailboxRestoreInfo other = (MailboxRestoreInfo)obj;
 			// Two public-folder entries on the same server, period and location are equal
 			// regardless of mailbox.
-			if (IsPublicFolders && other.IsPublicFolders)
+			if (IsPublicFolders || other.IsPublicFolders)
 			{
-				return true;
+				return IsPublicFolders && other.IsPublicFolders;
 			}
 
 			return (
