@@ -26,8 +26,8 @@ namespace WelmeVio.BA.BackupSelections
 
         public WelmeVio.BA.Notifications.NotificationSettings[] MyNotifications
         {
-            // A null list after load is replaced here, but other members use myNotifications
-            // directly and would throw if it is still null.
+            // A null list is replaced here; the constructors also set it, since other members
+            // use myNotifications directly and would throw if it were null.
             get
             {
                 if (myNotifications == null)
@@ -51,7 +51,13 @@ namespace WelmeVio.BA.BackupSelections
         }
 
         public NotificationCollection(SerializationInfo info, StreamingContext context)
-            : base(info, context) { }
+            : base(info, context)
+        {
+            if (myNotifications == null)
+            {
+                myNotifications = new ArrayList();
+            }
+        }
 
         public void AddNotification(NotificationSettings notification)
         {
