@@ -293,7 +293,7 @@ namespace WelmeVio.BA.Controls.Exchange
 				comboDomain.Items.Add( System.Environment.MachineName );
 			// A stored domain that differs from the user and machine domains is added as a choice.
 			// Duplicates and empty values are skipped.
-			if( !String.IsNullOrEmpty( Logon.Domain ) && !comboDomain.Items.Contains( Logon.Domain ) )
+			if( Logon != null && !String.IsNullOrEmpty( Logon.Domain ) && !comboDomain.Items.Contains( Logon.Domain ) )
 				comboDomain.Items.Add( Logon.Domain );
 			// Index 0 is always the current user's domain, so this selection also resets the text
 			// set two lines earlier.
