@@ -30,9 +30,9 @@ namespace WelmeVio.BA.CryptoSafeGuard
             {
                 lock (syncLock)
                 {
-                    // The wrapper is built under the lock but is a live view over the same
-                    // dictionary, so callers enumerating it can still see later changes.
-                    return new ReadOnlyDictionary<string, CryptoSafeGuardRuntimeInfoForJob>(cryptoSafeGuardRuntimeInfoForJobs);
+                    // A snapshot copy is taken under the lock, so callers enumerating it do not
+                    // see later changes.
+                    return new ReadOnlyDictionary<string, CryptoSafeGuardRuntimeInfoForJob>(new Dictionary<string, CryptoSafeGuardRuntimeInfoForJob>(cryptoSafeGuardRuntimeInfoForJobs));
                 }
             }
         }
