@@ -110,16 +110,17 @@ namespace WelmeVio.BA.CryptoSafeGuard
                 // inside a longer hostname is treated as this machine.
                 if (HostInfo.IsLocalHost(server) || HostInfo.Hostname.IndexOf(server, 0, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
+                    var segments = newPath.Substring(2).Split(new[] { '\\' });
                     List<ShareInfo> shares = EnumerateNetShares(".");
                     foreach (var share in shares)
                     {
-                        // Takes the first share whose name appears anywhere in the path; the + 1
-                        // skips the backslash after the share name.
-                        var index = newPath.IndexOf(share.ShareName, StringComparison.OrdinalIgnoreCase);
+                        // Takes the share whose name is the segment after the server name; the + 1
+                        // skips the backslash after the share name, if there is one.
+                        var index = segments.Length > 1 && String.Equals(segments[1], share.ShareName, StringComparison.OrdinalIgnoreCase) ? server.Length + 3 : -1;
                         if (index >= 0)
                         {
                             var localShare = share.SharePath.TrimEnd(new[] { '\\' }) + "\\";
-                            newPath = localShare + newPath.Substring(index + share.ShareName.Length + 1);
+                            newPath = localShare + newPath.Substring(Math.Min(newPath.Length, index + share.ShareName.Length + 1));
                             break;
                         }
                     }
