@@ -73,15 +73,15 @@ namespace WelmeVio.BA.GlobalSelections
             pathLabel.Text = path.UNCPath;
             errorMessageTextBox.Text = errorMessage;
 
-            // Selecting a radio button fires CheckedChanged, so picking specifyLogonRadioButton
+            // Checking a radio button fires CheckedChanged, so checking specifyLogonRadioButton
             // here also enables the logon panel.
             if (path.Logon.UseBackupUserIdentity)
             {
-                useBackupUserIdentityRadioButton.Select();
+                useBackupUserIdentityRadioButton.Checked = true;
             }
             else
             {
-                specifyLogonRadioButton.Select();
+                specifyLogonRadioButton.Checked = true;
             }
 
             // The user's domain is always the first entry, so index 0 is the default when the path
