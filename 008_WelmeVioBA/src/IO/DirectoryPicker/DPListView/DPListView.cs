@@ -445,7 +445,6 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPListView {
             Console.WriteLine("opening context menu");
             dpContextMenu1.MenuItems.Clear();
             dpContextMenu1.MenuItems.Add("Exclude");
-            dpContextMenu1.Show(this, new System.Drawing.Point(10, 10));
         }
 
 
