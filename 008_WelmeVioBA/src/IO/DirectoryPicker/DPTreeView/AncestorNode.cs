@@ -727,7 +727,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
                         }
                     }
 
-                    if (FilePopulated)
+                    if (FilePopulated && fileNodes != null)
                     {
                         foreach (var node in fileNodes)
                         {
@@ -738,13 +738,16 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
                         }
 
                     }
-                    // BeginUpdate and EndUpdate must stay paired. If a child throws, EndUpdate is
-                    // skipped and the catch only logs.
-                    ParentTreeView.EndUpdate();
+                    // BeginUpdate and EndUpdate must stay paired. If a child throws, the catch logs
+                    // and EndUpdate still runs in the finally block.
                 }
                 catch
                 {
                     WelmeVio.Logging.EventLog.UnsavedLog(STR_ExceptionOccuredInRecursiveCheckFor + Text);
+                }
+                finally
+                {
+                    ParentTreeView.EndUpdate();
                 }
             }
             ignoreCheckRequests = false;
