@@ -1230,14 +1230,13 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
                     }
                     if( parent != null )
                     {
-                        // This loop returns on its first pass, so only the direct parent's
-                        // ForcedOn decides whether unchecking is cancelled; grandparents are never
-                        // reached.
+                        // This loop walks up every ancestor, and unchecking is cancelled when any
+                        // of them is ForcedOn.
                         do
                         {
-                            if( parent != null )
+                            if( parent.ForcedOn )
                             {
-                                e.Cancel = parent.ForcedOn;
+                                e.Cancel = true;
                                 return;
                             }
                             parent = parent.Parent as AncestorNode;
