@@ -33,7 +33,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView {
             base.OnBeforeCheck(e);
             // The base runs first so BeforeCheck handlers still fire. The cancel then overrides
             // whatever they set while CheckBoxEdit is false.
-            e.Cancel = !this.CheckBoxEdit;
+            e.Cancel = e.Cancel || !this.CheckBoxEdit;
         }
 
         [DefaultValue(true)] public bool CheckBoxEdit { get; set; } = true;
