@@ -199,10 +199,11 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 			}
 			catch(UnauthorizedAccessException ex)
 			{
-				// On failure listeners get an empty result first; the code below can then report
-				// the partial array as complete a second time.
+				// On failure listeners get an empty result, and nothing more is reported for
+				// this request.
 				EventsHelper.UnsafeFireInParallel(new CancelEventHandler(CheckCancel), DirPopulateComplete, new object[]{this, new PopulateCompleteEventArgs(populateRequest, new DirectoryNode[0])});
 				EventLog.UnsavedLog("Unauthorized exception in populating directorynode " + ex.ToString());
+				return;
 			}
 			catch(Exception ex)
 			{
@@ -212,6 +213,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 				{
 					EventsHelper.UnsafeFire(this.PopulatingDirectoryNodeException, new object[]{ex});
 				}
+				return;
 			}
 
 			// Once the thread is ending, no completion is fired, so nodes that are being torn down
