@@ -25,9 +25,12 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
         {
             this.writerMetadata = writerMetadata;
             Details = new string[] { Text };
-            // This is set by every writer node built, so the flag keeps only the result of the
-            // most recently built writer.
-            controller.HasShieldedVMs = detectShieldedComponents(writerMetadata);
+            // This is raised by any writer node built with shielded components, so the flag
+            // keeps the result of every writer built.
+            if (detectShieldedComponents(writerMetadata))
+            {
+                controller.HasShieldedVMs = true;
+            }
 
             WriterMetadata metadata = writerMetadata;
             // Writer icons are stored in the shared image list under the writer name and added
