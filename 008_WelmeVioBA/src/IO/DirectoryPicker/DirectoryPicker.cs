@@ -102,30 +102,31 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
         }
 
         /// <summary>
-        /// Walks the siblings after TopNode and populates each one. Every sibling must be an
-        /// AncestorNode, or the cast throws. Names of dynamic VHD volumes are appended to
+        /// Walks the root nodes of the tree and populates each AncestorNode among them. Other
+        /// root nodes are passed over. Names of dynamic VHD volumes are appended to
         /// dynamicDrives, which is not cleared first.
         /// </summary>
         public void EnsureAllDrivesArePopulated(List<string> dynamicDrives = null) {
-            var node = (AncestorNode)directoryTreeView.TopNode;
-            if (node == null) {
+            var treeNode = directoryTreeView.Nodes.Count > 0 ? directoryTreeView.Nodes[0] : null;
+            if (treeNode == null) {
                 return;
             }
 
-            node = (AncestorNode)node.NextNode;
-            while (node != null) {
-                // populate the volume
-                node.PopulateIfUnpopulated();
+            while (treeNode != null) {
+                if (treeNode is AncestorNode node) {
+                    // populate the volume
+                    node.PopulateIfUnpopulated();
 
-                // store dynamic volumes
-                if (dynamicDrives != null) {
-                    if (node is VhdNode nodeAsVhdNode && nodeAsVhdNode.VhdIsDynamicDrive) {
-                        dynamicDrives.Add(node.Name);
+                    // store dynamic volumes
+                    if (dynamicDrives != null) {
+                        if (node is VhdNode nodeAsVhdNode && nodeAsVhdNode.VhdIsDynamicDrive) {
+                            dynamicDrives.Add(node.Name);
+                        }
                     }
                 }
 
                 // move to the next volume
-                node = (AncestorNode)node.NextNode;
+                treeNode = treeNode.NextNode;
 
             }
         }
