@@ -392,7 +392,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
                     if (destinationRoot is BackupDestinations.DecoratedDestination) {
                         destinationRoot = destinationRoot.InnerDestination as BackupDestinations.BackupDestination;
                     }
-                    else if (destinationRoot is FileCatalogue.IBackupDestinationWithDestinationPath) {
+                    if (destinationRoot is FileCatalogue.IBackupDestinationWithDestinationPath) {
                         string destinationRootPath = ((FileCatalogue.IBackupDestinationWithDestinationPath)destinationRoot).DestinationPath;
                         if (!WelmeVio.Text.StringHelper.IsNullOrWhiteSpace(destinationRootPath)) {
                             // Only the drive-letter prefix of the destination is compared, for
@@ -513,6 +513,8 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
             // Clearing the field directly bypasses the setter, so no WriterMetadataChanged event
             // or group update fires here. A new load starts only if none is already running.
             this.writerMetadataCollection = null;
+            VssApplicationSupport.MetadataCacheCompleted -= VssApplicationSupport_MetadataCacheCompleted;
+            VssApplicationSupport.MetadataCacheCompleted += VssApplicationSupport_MetadataCacheCompleted;
             if (!VssApplicationSupport.IsMetadataCacheInProgress)
             {
                 VssApplicationSupport.LoadMetadataCacheAsync();
@@ -766,8 +768,8 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
 
         #endregion user interface mvc handling
         /// <summary>
-        /// The handler unsubscribes on first completion, so the metadata is applied only once per
-        /// controller. It then recomputes required volumes against the loaded cache.
+        /// The handler unsubscribes on completion, so the metadata is applied once per load.
+        /// It then recomputes required volumes against the loaded cache.
         /// </summary>
         private void VssApplicationSupport_MetadataCacheCompleted(object sender, EventArgs e)
         {
