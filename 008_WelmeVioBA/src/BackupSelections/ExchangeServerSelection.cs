@@ -83,7 +83,7 @@ namespace WelmeVio.BA.BackupSelections {
 			Logon = server.Logon;
 
 			// Every storage group found on the server is added, each active by default.
-			foreach (ExchangeStorageGroup storageGroup in server.GetStorageGroups()) {
+			foreach (ExchangeStorageGroup storageGroup in server.GetStorageGroups() ?? new ExchangeStorageGroup[0]) {
 				StorageGroupSelections.Add(new ExchangeStorageSelection(storageGroup.Name, storageGroup.Logon));
 			}
 		}

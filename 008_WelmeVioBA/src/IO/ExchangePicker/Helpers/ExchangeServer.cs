@@ -302,7 +302,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
                 return result;
             }
             
-            foreach (StorageGroupInfo sg in ExchangeQuery.EnumerateExchangeStorageGroupsWithAuth(server.DirectoryServer, server.ADsPath, logon.LDAPUsername, logon.Password))
+            foreach (StorageGroupInfo sg in ExchangeQuery.EnumerateExchangeStorageGroupsWithAuth(server.DirectoryServer, server.ADsPath, logon.LDAPUsername, logon.Password) ?? new StorageGroupInfo[0])
             {
                 // A null store list is treated as empty so one storage group without stores does
                 // not stop the loop.

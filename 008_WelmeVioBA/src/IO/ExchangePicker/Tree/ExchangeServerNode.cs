@@ -51,7 +51,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
                 return;
             }
 
-			ExchangeStorageGroup [] storage = server.GetStorageGroups();
+			ExchangeStorageGroup [] storage = server.GetStorageGroups() ?? new ExchangeStorageGroup[0];
             if (storage.Length == 0)
 			{
                 Nodes.Add(noneText, noneText, 3);
@@ -105,7 +105,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
 			else
 			{
 				//If not populated, create selections for any storageGroups that are NOT nodes
-				foreach(ExchangeStorageGroup child in server.GetStorageGroups())
+				foreach(ExchangeStorageGroup child in server.GetStorageGroups() ?? new ExchangeStorageGroup[0])
 				{
 					ExchangeStorageSelection storage = child.GetStorageSelection();
 					// An unexpanded server has no per-group choice, so all groups count as chosen.
