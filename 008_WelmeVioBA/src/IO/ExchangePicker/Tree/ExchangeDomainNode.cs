@@ -94,11 +94,11 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
 
 			ExchangeServerSelections ret = new ExchangeServerSelections();
 			
-			// Every child is assumed to be a server node; a "None found" leaf here would fail the
-			// cast.
-			foreach(ExchangeServerNode child in Nodes)
+			// Only server nodes are considered; a "None found" leaf is skipped.
+			foreach(TreeNode node in Nodes)
 			{
-				if (child.Checked)
+				ExchangeServerNode child = node as ExchangeServerNode;
+				if (child != null && child.Checked)
 				{
 					//Add any chosen servers to result
 					ret.AddSelection(child.GetServerSelection());
