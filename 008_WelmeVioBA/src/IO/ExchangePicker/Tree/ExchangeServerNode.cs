@@ -95,8 +95,10 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
             if (isPopulated)
 			{
                 //If populated, create selections for any storageGroups that are nodes
-				foreach(ExchangeStorageGroupNode child in Nodes)
+				foreach(TreeNode node in Nodes)
 				{
+					ExchangeStorageGroupNode child = node as ExchangeStorageGroupNode;
+					if (child == null) continue;
 					ExchangeStorageSelection storage = child.GetStorageSelection();
 					storage.IsActive = child.Checked;
 					ret.Add(storage);
