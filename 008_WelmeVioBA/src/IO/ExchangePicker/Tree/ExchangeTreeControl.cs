@@ -47,7 +47,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
             BackgroundWorker bgWorker = new BackgroundWorker();
 
             // Set before the worker starts, so a second call during the search returns early; it
-            // is never cleared, so the tree is filled at most once per control.
+            // is cleared only when the search fails, so the tree is filled at most once per control.
             populated = true;
 
             bgWorker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
@@ -101,7 +101,14 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
             pPopup.UnDisplay();
             pPopup.Close();
 
-            System.Collections.ArrayList domains = e.Result as ArrayList;
+            System.Collections.ArrayList domains = e.Error == null ? e.Result as ArrayList : null;
+            if (domains == null)
+            {
+                if (e.Error != null)
+                    EventLog.LogError(ErrorLevel.Error, new ExchangeLC().Category, new ExchangeLC().DETECTION_ERROR, "Could not search for Exchange domains", e.Error);
+                populated = false;
+                return;
+            }
  
             foreach (Object o in domains)
             {
