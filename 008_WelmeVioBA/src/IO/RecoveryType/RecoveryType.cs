@@ -321,7 +321,7 @@ namespace WelmeVio.BA.IO.RecoveryType
                 return;
             }
 
-            if (this.BareMetalAvailable)
+            if (this.BareMetalAvailable && controller.BareMetalCannotBeUsed == false)
             {
                 radioBareMetal.Checked = true;
             }
