@@ -65,6 +65,7 @@ namespace WelmeVio.BA.IO.SQLPicker
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Panel databasesPanel;
         private bool authOK;
+        private string connectedServerText;
         private ProgressPopup popup;
 
         private System.ComponentModel.IContainer components = null;
@@ -165,8 +166,8 @@ namespace WelmeVio.BA.IO.SQLPicker
             }
 
             // The panel is enabled only after a successful Connect and disabled again when a
-            // different server is picked from the list.
-            if (!databasesPanel.Enabled)
+            // different server is picked from the list; the box must still show the connected name.
+            if (!databasesPanel.Enabled || serverComboBox.Text != connectedServerText)
             {
                 disableBypass = true;
                 errorStringList.Add(lsNoConnect);
@@ -482,6 +483,7 @@ namespace WelmeVio.BA.IO.SQLPicker
                 // the credentials that passed the connection test.
                 sqlServer = sqlDb.GetServer(this.SelectedServer, attempt.Auth);
                 SetDatabaseLists(this.SelectedServer);
+                connectedServerText = serverComboBox.Text;
                 databasesPanel.Enabled = true;
             }
         }
