@@ -477,7 +477,16 @@ namespace WelmeVio.BA.IO.SQLPicker
             }
             UpdateDescription(lsFetchingDatabaseList);
 
-            var databases = new List<string>(server.GetDatabases(MSSqlServer.SQLTimeoutInSeconds));             
+            List<string> databases;
+            try
+            {
+                databases = new List<string>(server.GetDatabases(MSSqlServer.SQLTimeoutInSeconds));
+            }
+            catch (Exception)
+            {
+                UpdateDescription(lsErrorConnectingToServer);
+                return;
+            }
 
             List<string> add = new List<string>();
             List<string> remove = new List<string>();
