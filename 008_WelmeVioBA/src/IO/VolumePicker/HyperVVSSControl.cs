@@ -125,7 +125,7 @@ namespace WelmeVio.BA.IO.VolumePicker
             this.selections = selections;
             ArrayList lvis = new ArrayList();
 
-            foreach (WriterMetadata metadata in hyperVMetadata)
+            foreach (WriterMetadata metadata in hyperVMetadata ?? new List<WriterMetadata>())
             {
                 foreach (WriterMetadata.Component compo in metadata.TopLevelComponents)
                 {
