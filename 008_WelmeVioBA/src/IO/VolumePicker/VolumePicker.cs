@@ -169,6 +169,7 @@ namespace WelmeVio.BA.IO.VolumePicker
             // own handlers.
             UpdateForceSelected();
             UpdateRequiredVolumes();
+            SetTotalSize();
 
             volumesListView.EndUpdate();
 
