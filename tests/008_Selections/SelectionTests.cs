@@ -5,6 +5,7 @@ using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSelections;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
+using WelmeVio.BA.IO.VolumePicker;
 using WelmeVio.Replicator;
 using WelmeVio.Settings;
 using WelmeVio.Traverser;
@@ -82,6 +83,26 @@ namespace WelmeVio.Tests.BA.Selections
 				new[] { "docs/old/keep.doc", "docs/report.doc", "photos/best.jpg" }.Select(Under),
 				walked.GetAllFiles().Select(p => p.LogicalPath).OrderBy(p => p, StringComparer.Ordinal));
 			JobService.Instance.RemoveJob(loaded);
+		}
+
+		[Fact]
+		public void AVolumeUnselectedWithRefreshedFiguresIsNoLongerCountedAndCanBeSelectedAgain()
+		{
+			VolumePickerController controller = new VolumePickerController(new VolumePickerDisplayProperties());
+			controller.VolumeSelections = new VolumeSelections();
+			VolumeDetails stored = new VolumeDetails { volume = @"\\?\Volume{1}\", mountPoint = @"D:\", usedSpace = 20 };
+			controller.AddVolumeSelection(stored);
+
+			// The list was refreshed in between, so the used space differs from the stored entry.
+			VolumeDetails refreshed = stored;
+			refreshed.usedSpace = 35;
+			controller.RemoveSelection(refreshed);
+			Assert.Equal(0UL, controller.GetSelectedVolumeSize());
+			Assert.False(controller.IsVolumeSelected(refreshed));
+
+			controller.AddVolumeSelection(refreshed);
+			Assert.True(controller.IsVolumeSelected(refreshed));
+			Assert.Equal(35UL, controller.GetSelectedVolumeSize());
 		}
 	}
 }

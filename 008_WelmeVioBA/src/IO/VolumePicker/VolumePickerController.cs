@@ -377,10 +377,9 @@ namespace WelmeVio.BA.IO.VolumePicker
             }
             if (alreadySelected)
             {
-                // List.Remove uses the struct's default equality, not DetailsEqual, so an entry
-                // that only matches by DetailsEqual can stay in the list while its selection is
-                // removed.
-                selectedVolumes.Remove(volumeDetails);
+                // Entries are matched with DetailsEqual, as in the check above, so the stored entry
+                // is removed together with its selection.
+                selectedVolumes.RemoveAll(delegate(VolumeDetails existing) { return DetailsEqual(volumeDetails, existing); });
                 // Built exactly as in AddVolumeSelection; a different key choice here would leave
                 // the stored selection behind.
                 VolumeSelection volumeSelection = new VolumeSelection(string.IsNullOrEmpty(volumeDetails.mountPoint) ? volumeDetails.volume : volumeDetails.mountPoint);
