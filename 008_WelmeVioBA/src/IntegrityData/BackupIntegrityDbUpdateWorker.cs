@@ -209,7 +209,16 @@ namespace WelmeVio.BA.IntegrityData
                 // everything gathered for the previous one first.
                 if (this._cachedDirectory == null || this._cachedDirectory != destinationPath.Parent)
                 {
-                    this.FlushCachedDirectory();
+                    // A failed flush loses only the previous folder's batch; this request is still
+                    // recorded for the new folder.
+                    try
+                    {
+                        this.FlushCachedDirectory();
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggingHelper.LogError(ex);
+                    }
 
                     this._cachedDirectory = destinationPath.Parent;
                 }
@@ -591,6 +600,8 @@ namespace WelmeVio.BA.IntegrityData
             finally
             {
                 this._cachedDirectory = null; // Remove any references to external objects.
+                this._filesIntegrityCache.Clear();
+                this.ClearFileNamesCache();
             }
         }
 
