@@ -93,6 +93,15 @@ namespace WelmeVio.BA.Notifications
 					}
 					catch
 					{
+						if (this.notificationDomain != null)
+						{
+							try
+							{
+								AppDomain.Unload(this.notificationDomain);
+							}
+							catch {}
+							this.notificationDomain = null;
+						}
 						return null;
 					}
 				}
