@@ -181,10 +181,10 @@ namespace WelmeVio.BA.Services.Controls
 
                 if (!serverIsAlive)
                 {
-                    // RemoveCurrent runs first, while SelectedServer still holds the name
-                    // RemoveFromKnown needs.
-                    this.RemoveCurrent();
+                    // RemoveFromKnown runs first, while SelectedServer still holds the name
+                    // it needs.
                     this.RemoveFromKnown(knowServersAsList);
+                    this.RemoveCurrent();
                     return;
                 }
                 else
@@ -227,8 +227,8 @@ namespace WelmeVio.BA.Services.Controls
 
                         // The server stays in currentServer even after it is removed here, so a
                         // later Unsubscribe still tries to release it.
-                        this.RemoveCurrent();
                         this.RemoveFromKnown(knowServersAsList);
+                        this.RemoveCurrent();
                         return;
                     }
                 }
@@ -256,9 +256,8 @@ namespace WelmeVio.BA.Services.Controls
         }
 
         /// <summary>
-        /// The caller passes a copy of KnownServers, and only a change to it is saved. Because
-        /// SelectedServer is read after RemoveCurrent, an item that was removed or cleared may not
-        /// match.
+        /// The caller passes a copy of KnownServers, and only a change to it is saved. It must run
+        /// before RemoveCurrent, while SelectedServer still holds the name to remove.
         /// </summary>
         private void RemoveFromKnown(ArrayList list)
         {
@@ -440,6 +439,7 @@ namespace WelmeVio.BA.Services.Controls
             serversComboBox.Name = "serversComboBox";
             serversComboBox.Size = new System.Drawing.Size(121, 21);
             serversComboBox.TabIndex = 0;
+            serversComboBox.Leave += new System.EventHandler(serversComboBox_Leave);
             serversComboBox.SelectedIndexChanged += new System.EventHandler(serversComboBox_SelectedIndexChanged);
             // 
             // JobServerSelector
@@ -509,8 +509,8 @@ namespace WelmeVio.BA.Services.Controls
 
                 if (!serverIsAlive)
                 {
-                    this.RemoveCurrent();
                     this.RemoveFromKnown(knowServersAsList);
+                    this.RemoveCurrent();
                     return;
                 }
                 else
