@@ -764,6 +764,7 @@ namespace WelmeVio.BA.Executor
         {
             var paths = new ArrayList();
 
+            if (this.selections != null)
             foreach (BackupSelectionsBase selBase in this.selections.GetSelections())
             {
                 if (selBase is IHasNetworkPaths)
