@@ -131,6 +131,12 @@ namespace WelmeVio.BA.Restore.Progress
         [NonSerialized]
         private object lockUpdateTotals = new object();
 
+        [OnDeserialized]
+        private void OnDeserializedRestoreLock(StreamingContext context)
+        {
+            lockUpdateTotals = new object();
+        }
+
         public void OnAddToTotals(int items, ulong bytes)
         {
             // Only the totals are updated under this lock. The per-item counters below are
