@@ -1150,9 +1150,9 @@ namespace WelmeVio.BA.Restore.Progress
                 overallActivityStatus = restoringActivityStatus;
                 return;
             }
-            // Suppressed known errors are the only thing that can lift the status above Success
-            // here, so the task ends as Success.
-            if (KnownErrorsSuppressed && restoringActivityStatus > ActivityStatus.Success)
+            // Unless a failure or critical error was seen (counted, or it made the status Error),
+            // a task with suppressed known errors ends as Success.
+            if (KnownErrorsSuppressed && errorCount == 0 && restoringActivityStatus != ActivityStatus.Error && restoringActivityStatus > ActivityStatus.Success)
             {
                 Activities[operationTaskActivity].End(ActivityStatus.Success);
                 restoringActivityStatus = ActivityStatus.Success;
