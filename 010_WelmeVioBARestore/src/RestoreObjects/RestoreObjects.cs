@@ -34,6 +34,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
         WelmeVio.FileCatalogue.IBackupDestinationForFileCatalogues alternateBackupLocation;
         TaskOutcome result;
         bool aborted = false;
+        volatile IRestoreObject currentRestoreObject;
         StringBuilder logs = new StringBuilder();
 
         List<IRestoreObject> restoreObjects = new List<IRestoreObject>();
@@ -322,12 +323,14 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 
 
         /// <summary>
-        /// Only sets a flag; it takes effect when Restore reaches the next child, and a child
-        /// already running is not stopped here.
+        /// Sets a flag and aborts the child currently running; later children are aborted when
+        /// Restore reaches them.
         /// </summary>
         public void Abort()
         {
             aborted = true;
+            var running = currentRestoreObject;
+            if (running != null) running.Abort();
         }
 
         public void AddRestoreObject(IRestoreObject obj)
@@ -372,6 +375,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 
                  // Once aborted, every later child is aborted before its Restore is called rather
                  // than skipped.
+                 currentRestoreObject = rObj;
                  if (aborted) rObj.Abort();
                  rObj.Restore ();
                  // result is never reset, so a second run keeps the worst outcome of the first.
