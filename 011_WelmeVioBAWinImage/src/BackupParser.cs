@@ -1024,11 +1024,15 @@ namespace WelmeVio.BA.WinImage
                 return;
             }
 
-            if (SummaryContainsErrorCode(-2147212513))
+            if (SummaryContainsErrorCode(-2147212519))
             {
                 report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042319, String.Empty, String.Empty));
             }
-            if (SummaryContainsErrorCode(-2147212284))
+            if (SummaryContainsErrorCode(-2147212513))
+            {
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x8004231f, String.Empty, String.Empty));
+            }
+            if (SummaryContainsErrorCode(-2147212292))
             {
                 report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.WINIMAGE_UNABLE_VSS, String.Empty, String.Empty));
             }
@@ -1040,13 +1044,21 @@ namespace WelmeVio.BA.WinImage
             {
                 report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042306, String.Empty, String.Empty));
             }
-            if (SummaryContainsErrorCode(-2147212522))
+            if (SummaryContainsErrorCode(-2147212523))
             {
                 report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042315, String.Empty, String.Empty));
             }
-            if (SummaryContainsErrorCode(-2147212300))
+            if (SummaryContainsErrorCode(-2147212522))
+            {
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042316, String.Empty, String.Empty));
+            }
+            if (SummaryContainsErrorCode(-2147212284))
             {
                 report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x80042404L, String.Empty, String.Empty));
+            }
+            if (SummaryContainsErrorCode(-2147212300))
+            {
+                report.AddCondition(new BackupCondition(severityOfErrorIfDetected, BackupConditionEnum.VSS_0x800423f4L, String.Empty, String.Empty));
             }
             if (SummaryContainsErrorCode(-2147212490))
             {
