@@ -193,8 +193,20 @@ namespace WelmeVio.BA.WinImage
                     second = second.Trim();
                 }
 
-                // When no path was found directly, the text before the bracket is looked up as a
-                // volume label, and after that the bracketed text.
+                // When no path was found directly, a drive letter before the bracket is used;
+                // otherwise that text is looked up as a volume label, and after that the bracketed text.
+                if (path.IsEmpty && first != null && first.TrimEnd('\\').Length == 2 && first[1] == ':' && char.IsLetter(first[0]))
+                {
+                    try
+                    {
+                        path = Path.FromDriveLetter(new DriveLetter(first[0]), true);
+                    }
+                    catch
+                    {
+                        path = Path.Empty;
+                    }
+                }
+
                 if (path.IsEmpty)
                 {
                     //path was not determined from "first"/"second" ("X:\"/"\mnt\??_Volume{6836077e-0000-0000-0000-602e00000000}\")
