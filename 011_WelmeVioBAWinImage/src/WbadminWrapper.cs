@@ -464,9 +464,9 @@ namespace WelmeVio.BA.WinImage
 					process.StartInfo.Arguments += " -systemState"; 
 				}
 
-                // When a wbadmin_mock.exe sits in the current directory, it replaces wbadmin and
+                // When a wbadmin_mock.exe sits in the application's base directory, it replaces wbadmin and
                 // all the arguments built above are discarded.
-                string mockWbadmin = System.IO.Path.Combine(Environment.CurrentDirectory, "wbadmin_mock.exe");
+                string mockWbadmin = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wbadmin_mock.exe");
                 if (File.Exists(mockWbadmin))
                 {
                     process.StartInfo.FileName = mockWbadmin;
