@@ -102,13 +102,16 @@ namespace PrineRex.Poller
                 }
             }
 
-            // Waiting options block until the current refresh finishes before claiming lockBool;
+            // Waiting options block until the current refresh finishes before claiming lockBool,
+            // and give up if polling is suspended first;
             // the wait runs while holding thisLock, so other callers queue behind it.
             if (option != RefreshOptions.NoWait)
                 lock (thisLock)
                 {
                     if (lockBool)
                         WaitForRefresh();
+                    if (lockBool)
+                        return;
                     lockBool = true;
                 }
 
