@@ -185,8 +185,9 @@ namespace WelmeVio.PrineRex.Diagnostics.UI
             else
             {
                 // Any button other than OK, including Cancel, exits the whole application
-                // regardless of closeApp.
-                Application.Exit();
+                // when closeApp is set.
+                if (closeApp)
+                    Application.Exit();
             }
         }
 
@@ -196,8 +197,8 @@ namespace WelmeVio.PrineRex.Diagnostics.UI
             {
                 popup.ShowDialog(this);
             }
-            // Only the successful-send path honours closeApp; when it is false the caller's
-            // application keeps running.
+            // As on Cancel, closeApp decides here; when it is false the caller's application
+            // keeps running.
             if (closeApp)
                 Application.Exit();
         }
