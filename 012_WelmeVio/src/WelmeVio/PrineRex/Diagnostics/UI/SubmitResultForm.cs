@@ -403,6 +403,15 @@ namespace WelmeVio.PrineRex.Diagnostics.UI
             catch
             {
                 result = false;
+
+                // The send step may throw after the bundle was compiled, so the path is still
+                // recorded for a manual upload.
+                try
+                {
+                    if (this.includeDiagnostics && Diagnostics.DiagnosticsCompiled)
+                        this.savedDiagnostics = Maybe<Path>.Just(Path.FromString(Diagnostics.DiagnosticFilePath));
+                }
+                catch { }
             }
 
             return result;
