@@ -139,6 +139,8 @@ namespace WelmeVio.PrineRex.Setup
 		AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.RelativeSearchPath, false);
 	    BAExport be = (BAExport) domain.CreateInstanceAndUnwrap(typeof(BAExport).Assembly.FullName, 
 		typeof(BAExport).FullName, false, BindingFlags.Default, null, constructors, null, null);
+	    try
+	    {
 
 	    // Each object is passed across the domain boundary and un-remoted there, so its
 	    // SaveSettings writes into the temp folder rather than the live one.
@@ -155,6 +157,11 @@ namespace WelmeVio.PrineRex.Setup
 	    be.SaveJobService(jobService);
 	    
 	    foreach (BackupJob job in jobService.ListJobs()) { be.SaveJob(job); }
+	    }
+	    finally
+	    {
+		AppDomain.Unload(domain);
+	    }
 
 	    // Any existing target file is removed first, so the zip is built fresh instead of
 	    // appending to an old archive.
@@ -221,6 +228,8 @@ namespace WelmeVio.PrineRex.Setup
 	    // Existing subdirectories are zipped before they are deleted, and the zip is then copied
 	    // into the data folder so the previous settings can still be recovered. Failures on single
 	    // folders are ignored, so the zip may be partial.
+	    try
+	    {
 	    ZipSubdirectories(dir, saveSettingsPath);
 	    DeleteSubdirectories(dir);
 
@@ -255,6 +264,9 @@ namespace WelmeVio.PrineRex.Setup
 		EventLog.LogError(ErrorLevel.Error, "BAExport", "", "Error removing installation GUID during import", ex);
 	    }
 
+	    }
+	    finally
+	    {
 	    if (stopStartService)
 	    {
 		try
@@ -262,6 +274,7 @@ namespace WelmeVio.PrineRex.Setup
 		    BAService.StartPrineRexService();
 		}
 		catch { }
+	    }
 	    }
 	}
 
