@@ -334,7 +334,7 @@ namespace WelmeVio.PrineRex.Setup
         {
             try
             {
-                return this.GetBoolForIntValue(valueName);
+                return this.GetIntValue(valueName) == 1;
             }
             catch
             {
