@@ -237,7 +237,7 @@ namespace WelmeVio.BackupEncryption.CryptoService {
 		void EncryptWithNewPassword(string newPassword) {
 			Load();
 
-			_MasterEncryptionKeyInfo = _MasterEncryptionKeyInfo.Clone(newPassword);
+			_MasterEncryptionKeyInfo = MasterEncryptionKeyInfo.Clone(newPassword);
 
 			using (MemoryStream stream = new MemoryStream()) {
 				using (BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8, true)) {
