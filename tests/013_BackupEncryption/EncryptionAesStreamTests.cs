@@ -54,6 +54,28 @@ namespace WelmeVio.Tests.BackupEncryption
 			Assert.Throws<EncryptionAesInvalidPasswordException>(() => factory.CreateEncryptionStream(file, "wrong key", FileMode.Open, FileAccess.Read));
 		}
 
+		[Fact]
+		public void BackupStreamFlushedMidWayGoesOnWhereItWas()
+		{
+			string file = Path.Combine(directory, "flushed.dat");
+			byte[] data = Enumerable.Range(0, 10000).Select(i => (byte)(i * 3 + i / 256)).ToArray();
+
+			using (var stream = factory.CreateEncryptionStream(file, "right key", FileMode.Create, FileAccess.ReadWrite))
+			{
+				stream.Write(data, 0, 6000);
+				stream.Flush();
+				Assert.Equal(6000, stream.Position);
+				stream.Write(data, 6000, data.Length - 6000);
+			}
+
+			using (var stream = factory.CreateEncryptionStream(file, "right key", FileMode.Open, FileAccess.Read))
+			using (var read = new MemoryStream())
+			{
+				stream.CopyTo(read);
+				Assert.Equal(data, read.ToArray());
+			}
+		}
+
 		/// <summary>
 		/// A destination's encrypted backup folder as the engines open it: written through the
 		/// mount, kept encrypted, shown again only with its password, and re-keyed by a password

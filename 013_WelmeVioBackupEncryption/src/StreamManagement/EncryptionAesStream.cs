@@ -164,6 +164,7 @@ namespace WelmeVio.BackupEncryption.StreamManagement
 
 			// Ignore parallel encryption when flushing, to keep align with the original process.
 			int nBlocks = GetNumberOfBlocks(this.backendStream.Length);
+			long originalPosition = this.backendStream.Position;
 			// Every block still marked zero is written as real ciphertext of zeros, which also
 			// marks it non-zero, so after a flush the backend holds no gaps.
 			for (long iBlock = 0; iBlock < nBlocks; iBlock++)
@@ -175,7 +176,7 @@ namespace WelmeVio.BackupEncryption.StreamManagement
 				// The content is still zero, do encryption for all blocks.
 				EncryptAndWriteFullEncryptionBlock(blockZero, 0, blockZeroEncrypted, 0, positionCur);
 			}
-			this.backendStream.Seek(0, SeekOrigin.Begin);
+			this.backendStream.Seek(originalPosition, SeekOrigin.Begin);
 			this.backendStream.Flush();
 			this.fileDataNeedsToFlush = false;
 		}
