@@ -78,8 +78,7 @@ namespace WelmeVio.Burner
                                        || device.MediaProfile == MediaProfile.DvdPlusRDL
                                        || device.MediaProfile == MediaProfile.DvdPlusRw);
 
-                // For BD media the switch sets result, but the chain below still runs and
-                // overwrites it with the Erase or Format result.
+                // For BD media the switch sets result, and the chain below is skipped.
                 if (device.MediaIsBD)
                 {
                     switch (device.MediaProfile)
@@ -96,7 +95,7 @@ namespace WelmeVio.Burner
                     }
                 }
 
-                if (supportsFormat)
+                else if (supportsFormat)
                 {
                     // The quick format result is ignored; the wait lets the drive settle before
                     // the full-size format that decides the result.
