@@ -95,7 +95,7 @@ namespace WelmeVio.Burner
             {
                 isSuccessful = this.McdbController.EraseDisc(true);
                 // Waits only when the erase was started, and ends only when OnEraseDone arrives.
-                while (!this.eraseCompleted)
+                while (isSuccessful && !this.eraseCompleted)
                 {
                     System.Windows.Forms.Application.DoEvents();
                     System.Threading.Thread.Sleep(100);
