@@ -350,6 +350,7 @@ namespace WelmeVio.Burner
 
 			var device = GetDevice();
 			SolteLin.Burner.DataDisc dataDisc = null;
+			writeStarted = false;
 
 			bool burned = false;
 
@@ -364,7 +365,7 @@ namespace WelmeVio.Burner
 				PrepareForOverwriteOrAppend( device, out loadTrackLayout, ref freeSpace, out eraseRequired );
 
 				// We've determined above that we're a Burn.Overwrite
-				if( eraseRequired && BurnComponent == BurnComponentType.PrimoBurner )
+				if( eraseRequired && ( BurnComponent == BurnComponentType.PrimoBurner || IsOs64Bit() ) )
 					EraseDiscBeforeBurn( device );
 
 				dataDisc = SolteLin.Burner.Library.CreateDataDisc();
@@ -450,6 +451,18 @@ namespace WelmeVio.Burner
 					device = null;
 				}
 				SolteLin.Burner.Library.DisableTraceLog();
+			}
+		}
+
+		private bool IsOs64Bit()
+		{
+			try
+			{
+				return WindowsInfo.Instance.Is64Bit;
+			}
+			catch
+			{
+				return false;
 			}
 		}
 
@@ -565,10 +578,10 @@ namespace WelmeVio.Burner
 				writeStarted = true;
 				FireDataWriteStart( bytesToBurn );
 			}
-			// Every non-Writing status after the write starts fires the finish event again,
-			// because writeStarted is never reset here.
+			// The first non-Writing status after the write starts fires the finish event once.
 			if( writeStarted && e.Status != SolteLin.Burner.DataDiscStatus.Writing )
 			{
+				writeStarted = false;
 				FireDataWriteFinish();
 			}
 		}
