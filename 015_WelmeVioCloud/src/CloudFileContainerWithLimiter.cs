@@ -113,7 +113,7 @@ namespace WelmeVio.Cloud
             // This converts the total retry time into a number of attempts. With the defaults, 30
             // minutes is 1,800,000 ms, divided by 100 ms gives 18,000 lease attempts before
             // MaximumRetriesException.
-            limiterRetryLeaseAcquireMax = (int)TimeSpan.FromMinutes(tmpLimiterRetryLeaseAcquireMaxMins).TotalMilliseconds / limiterRetryDelayAcquireMs;
+            limiterRetryLeaseAcquireMax = (int)TimeSpan.FromMinutes(tmpLimiterRetryLeaseAcquireMaxMins).TotalMilliseconds / Math.Max(limiterRetryDelayAcquireMs, 1);
             EventLog.LogDebug(nameof(CloudFileContainerWithLimiter), $"{nameof(limiterRetryLeaseAcquireMax)}: {limiterRetryLeaseAcquireMax}");
 
             limiterThresholdForRateSlowDownPercents = ConfigHelper.RegistryOnly.GetPropertyAsInt("", "CCLimiterThresholdForRateSlowDownPercents", 5);
