@@ -120,8 +120,8 @@ namespace WelmeVio.Cloud
                 return left == right;
             }
             // The comparison uses sets, so entry order and duplicates do not affect equality.
-            HashSet<CloudLimiterConfigEntry> leftSet = new HashSet<CloudLimiterConfigEntry>(left.Entries);
-            HashSet<CloudLimiterConfigEntry> rightSet = new HashSet<CloudLimiterConfigEntry>(right.Entries);
+            HashSet<CloudLimiterConfigEntry> leftSet = new HashSet<CloudLimiterConfigEntry>(left.Entries ?? Enumerable.Empty<CloudLimiterConfigEntry>());
+            HashSet<CloudLimiterConfigEntry> rightSet = new HashSet<CloudLimiterConfigEntry>(right.Entries ?? Enumerable.Empty<CloudLimiterConfigEntry>());
             return leftSet.SetEquals(rightSet);
         }
     }
