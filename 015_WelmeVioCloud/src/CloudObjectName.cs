@@ -79,10 +79,8 @@ namespace WelmeVio.Cloud
             unchecked
             {
                 int hash = 17;
-                // Equals compares names ignoring case, but this uses the case-sensitive string
-                // hash. Names that differ only in case can therefore be equal and still hash
-                // differently.
-                hash = hash * 23 + Name.GetHashCode();
+                // Equals compares names ignoring case, so the name is hashed ignoring case too.
+                hash = hash * 23 + System.StringComparer.OrdinalIgnoreCase.GetHashCode(Name);
                 hash = hash * 23 + CloudProperties.GetVersionIdHashCode(VersionId);
                 if (hash == 0)
                 {
