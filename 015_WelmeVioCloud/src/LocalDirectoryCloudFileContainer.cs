@@ -376,15 +376,14 @@ namespace WelmeVio.Cloud
                     var listFrom = from k in new FilesystemTraverser(config.Path).GetAllFilesAndFileInfos()
                                    select new PairTmp<string, long>(fGetCygwinPath(k.Key), (long)k.Value.Size);  
                     
-                    // The prefix is matched against the on-disk relative path before it is mapped
-                    // back to the compatible name, so in non-compatible mode a prefix is compared
-                    // with the local layout.
-                    var listTemp = listFrom.Where(t => t.Item1.StartsWith(prefix))                                    
-                                     .Select(t => 
+                    // The on-disk relative path is mapped back to the compatible name before the
+                    // prefix is matched, so a prefix is always compared with compatible names.
+                    var listTemp = listFrom.Select(t => 
                                      { 
                                      t.Item1 = BackupModeToCompatible(config.BackupMode, t.Item1);
                                      return t;
                                      })
+                                     .Where(t => t.Item1.StartsWith(prefix))
                                      .GetEnumerator();
                     
                     e = listTemp;
