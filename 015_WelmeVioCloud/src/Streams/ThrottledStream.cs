@@ -60,18 +60,26 @@ namespace WelmeVio.Cloud.Streams
             // UseConcurrentStreamsInsteadOfTasks), and the flag is never reset.
             uploadingToWebDAV = true;
 
-            // The callback receives the inner read task, so EndRead can take the byte count from
-            // task.Result; the returned continuation task is also a Task<int>.
-            if (callback != null)
-                return Task.Run(async () => await ReadAsync(buffer, offset, count, CancellationToken.None)
-                           .ContinueWith((task, state) =>
-                           {
-                               EventLog.LogDebugVerbose("ThrottledStream", $"(#{currentStreamId}) invoke BeginRead callback...");
-                               callback(task);
-                               return task.Result;
-                           }, stateIgnored));
-            else
-                return Task.Run(async () => await ReadAsync(buffer, offset, count, CancellationToken.None));
+            // The callback and the caller both receive the same Task<int>, which carries the
+            // caller's state as AsyncState, so EndRead can take the byte count from task.Result.
+            var tcs = new TaskCompletionSource<int>(stateIgnored);
+            Task.Run(async () => await ReadAsync(buffer, offset, count, CancellationToken.None))
+                .ContinueWith(task =>
+                {
+                    if (task.IsFaulted)
+                        tcs.TrySetException(task.Exception.InnerExceptions);
+                    else if (task.IsCanceled)
+                        tcs.TrySetCanceled();
+                    else
+                        tcs.TrySetResult(task.Result);
+
+                    if (callback != null)
+                    {
+                        EventLog.LogDebugVerbose("ThrottledStream", $"(#{currentStreamId}) invoke BeginRead callback...");
+                        callback(tcs.Task);
+                    }
+                }, TaskScheduler.Default);
+            return tcs.Task;
         }
 
         public override int EndRead(IAsyncResult asyncResult)
