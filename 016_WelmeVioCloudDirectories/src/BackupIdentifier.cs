@@ -69,7 +69,7 @@ namespace WelmeVio.CloudDirectories
 
         public override bool Equals(object obj)
         {
-            return obj is BackupIdentifier && base.Equals((BackupIdentifier)obj);
+            return obj is BackupIdentifier && this.Equals((BackupIdentifier)obj);
         }
         /// <summary>
         /// Compares the text form, so two nulls are equal and null never equals a non-null
