@@ -70,9 +70,9 @@ namespace WelmeVio.CloudDirectories
                 if (disposeTheChunkStream && false == object.ReferenceEquals(tsk1Stream, _chunkStream)) tsk1Stream.Dispose();
                 throw;
             }
-            // Runs while _transformed is still false, so the original stream is disposed only when
-            // the caller did not ask to leave it open.
-            Cleanup();
+            // Runs only when a stage produced a new stream, while _transformed is still false, so the
+            // original stream is disposed only when the caller did not ask to leave it open.
+            if (false == object.ReferenceEquals(tsk1Stream, _chunkStream)) Cleanup();
             _chunkStream = tsk1Stream;
             _transformed = true;
         }
