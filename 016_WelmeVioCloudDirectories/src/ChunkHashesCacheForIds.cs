@@ -126,7 +126,7 @@ namespace WelmeVio.CloudDirectories
 		public void SetChunkHashSyncInExistingCache(ChunkHash hash, DateTime retainUntilDate)
 		{
 			if (_cacheBig!=null)
-				_cacheBig.Update(hash, hv => hv.WithMaxRetainUntilDateNotSynchronized(retainUntilDate));
+				_cacheBig.Update(hash, hv => hv.WithMaxRetainUntilDateSynchronized(retainUntilDate));
 			else
 				_cacheSmall.Update(hash, hv =>
 				{
