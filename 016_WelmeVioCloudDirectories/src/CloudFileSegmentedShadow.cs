@@ -95,7 +95,7 @@ namespace WelmeVio.CloudDirectories
 
             using (_segmentsSemaphore.WaitAndReleaseWhenDisposed())
             {
-                segment = GetSegmentForChunk(chunkInfo.ChunkNumber);
+                _segments.TryGetValue(chunkInfo.ChunkNumber, out segment);
 
                 // A segment is removed only when it holds exactly one chunk. Chunks inside
                 // multi-chunk segments are left in place.
