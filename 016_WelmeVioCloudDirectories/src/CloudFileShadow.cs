@@ -169,8 +169,11 @@ namespace WelmeVio.CloudDirectories
                     while (bytesToRead > 0)
                     {
                         int c = await _shadowFileStream.ReadAsync(chunkData, bytesRead, bytesToRead, args.CancellationToken);
-                        bytesRead = c;
-                        bytesToRead -= bytesRead;
+                        if (c == 0)
+                            throw new EndOfStreamException(
+                                $"Unexpected end of shadow file '{_shadowFilePath}' at {_shadowFileStream.Position}. Stream length: {_shadowFileStream.Length}.");
+                        bytesRead += c;
+                        bytesToRead -= c;
                     }
 
                     await _dataFileStream.WriteAsync(chunkData, 0, chunkData.Length, args.CancellationToken);
