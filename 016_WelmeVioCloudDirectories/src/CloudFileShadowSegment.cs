@@ -78,7 +78,7 @@ namespace WelmeVio.CloudDirectories
                 // failed chunk.
                 LastChunkNumber = chunkInfo.ChunkHashAndInfo.ChunkInfo.ChunkNumber;
 
-                long posBeforeAdd = chunkStream.Position;
+                long posBeforeAdd = _segmentFileStream.Position;
                 try
                 {
                     await chunkStream.CopyToAsync(_segmentFileStream, FileStreamer.StreamBufferSize, cancellationToken);
@@ -89,8 +89,8 @@ namespace WelmeVio.CloudDirectories
                 catch
                 {
                     // Runs on any failure of the copy, then rethrows.
-                    chunkStream.SetLength(posBeforeAdd);     // rollback the chunk
-                    chunkStream.Seek(0, SeekOrigin.End);
+                    _segmentFileStream.SetLength(posBeforeAdd);     // rollback the chunk
+                    _segmentFileStream.Seek(0, SeekOrigin.End);
                     throw;
                 }
             }
@@ -167,15 +167,15 @@ namespace WelmeVio.CloudDirectories
                 {
                     FileStream stream = new FileStream(
                         path,
-                        FileMode.OpenOrCreate,
+                        FileMode.Create,
                         FileAccess.ReadWrite,
                         FileShare.Read,
                         FileStreamer.StreamBufferSize,
                         FileOptions.WriteThrough | FileOptions.Asynchronous | FileOptions.RandomAccess
                     );
 
-                    // OpenOrCreate keeps any existing content, and seeking to the end makes new
-                    // chunks append after it.
+                    // Create discards any existing content, and seeking to the end makes new
+                    // chunks append after what this segment has written.
                     stream.Seek(0L, SeekOrigin.End);
                     return stream;
                 }, rct),
