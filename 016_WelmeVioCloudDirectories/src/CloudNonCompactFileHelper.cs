@@ -300,7 +300,7 @@ namespace WelmeVio.CloudDirectories
                     // handled on every outcome.
                     completedFunc(chunkId, exception);
                 }
-            }, cancellationToken);
+            });
 
             LoggingHelper.LogVerbose(this, () => $"Returning sync file task. task Id = {task.Id}", "SyncFileNonCompactChunkTask");
             return task;
