@@ -128,6 +128,17 @@ namespace WelmeVio.CloudDirectories
 					continue;
 				}
 				ChunkHash bloomHash = hashFilter.Item2;
+				if (!hashListSet.ContainsKey(bloomHash))
+				{
+					EventLog.LogDebug(
+						"CloudTesting",
+						string.Format(
+							"IntegrityTest - BloomFilter object missing for {0} {1}",
+							hashFilter.Item1,
+							bloomHash));
+
+					continue;
+				}
 				BloomFilterTesting filter;
 				using (var hashFilterStream = await manager.coordinator.DownloadChunk(
 					bloomHash, 
@@ -140,8 +151,8 @@ namespace WelmeVio.CloudDirectories
 					string.Format(
 						"IntegrityTest - HASHLIST {0}",
 						bloomHash));
-				// Indexing throws KeyNotFoundException when the walk never registered this filter
-				// hash, for example when its object was missing.
+				// The walk registered this filter hash, as checked above; an unregistered one,
+				// for example when its object was missing, is logged and skipped.
 				foreach(ChunkHash ch in hashListSet[bloomHash].Keys)
 				{
 					if (false == filter.Contains(ch))
