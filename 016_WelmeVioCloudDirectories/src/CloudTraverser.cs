@@ -110,11 +110,18 @@ namespace WelmeVio.CloudDirectories
         /// its hash is derived from that record rather than read from storage.
         /// </summary>
         private CloudTraverser(Path path, FileInfo fileInfo, Task<IEnumerable<CloudTraverser>> subdirectories, Task<IEnumerable<CloudFileRecord>> fileRecords, CloudCoordinator coordinator)
+            : this(path, fileInfo, FileIdentifier.Default, subdirectories, fileRecords, coordinator, CancellationToken.None)
+        {
+        }
+
+        private CloudTraverser(Path path, FileInfo fileInfo, FileIdentifier fileId, Task<IEnumerable<CloudTraverser>> subdirectories, Task<IEnumerable<CloudFileRecord>> fileRecords, CloudCoordinator coordinator, CancellationToken cancellationToken)
         {
             _chunkId = ChunkIdentifier.Default;
             _path = path;
             _fileInfo = fileInfo;
+            _fileId = fileId;
             _coordinator = coordinator;
+            _cancellationToken = cancellationToken;
             _subdirectoryTraversers = LazyTask.Create(subdirectories);
             _fileRecords = LazyTask.Create(fileRecords);
             _cloudDirectoryRecord = LazyTask.Create(async () =>
@@ -512,7 +519,7 @@ namespace WelmeVio.CloudDirectories
         private CloudTraverser ModifySubdirectories(Func<IEnumerable<CloudTraverser>, IEnumerable<CloudTraverser>> f)
         {
             var subdirs = (GetCloudDirectories(false).Select(f)).Memoise();
-            return new CloudTraverser(_path, _fileInfo.WithModificationTime(DateTimeEx.UtcNow), subdirs, _fileRecords.Value, _coordinator);
+            return new CloudTraverser(_path, _fileInfo.WithModificationTime(DateTimeEx.UtcNow), _fileId, subdirs, _fileRecords.Value, _coordinator, _cancellationToken);
         }
 
         /// <summary>
@@ -537,7 +544,7 @@ namespace WelmeVio.CloudDirectories
         private CloudTraverser ModifyFiles(Func<IEnumerable<CloudFileRecord>, IEnumerable<CloudFileRecord>> f)
         {
             var files = (GetCloudFiles().Select(f)).Memoise();
-            return new CloudTraverser(_path, _fileInfo.WithModificationTime(DateTimeEx.UtcNow), _subdirectoryTraversers.Value, files, _coordinator);
+            return new CloudTraverser(_path, _fileInfo.WithModificationTime(DateTimeEx.UtcNow), _fileId, _subdirectoryTraversers.Value, files, _coordinator, _cancellationToken);
         }
 
         /// <summary>
@@ -633,7 +640,7 @@ namespace WelmeVio.CloudDirectories
         /// </summary> 
         private CloudTraverser WithTimes(DateTime mTime, DateTime cTime)
         {
-            return new CloudTraverser(_path, _fileInfo.WithTimes(mTime, cTime), _subdirectoryTraversers.Value, _fileRecords.Value, _coordinator);
+            return new CloudTraverser(_path, _fileInfo.WithTimes(mTime, cTime), _fileId, _subdirectoryTraversers.Value, _fileRecords.Value, _coordinator, _cancellationToken);
         }
 
         /// <summary>
@@ -641,7 +648,7 @@ namespace WelmeVio.CloudDirectories
         /// </summary> 
         private CloudTraverser WithModificationTime(DateTime mTime)
         {
-            return new CloudTraverser(_path, _fileInfo.WithModificationTime(mTime), _subdirectoryTraversers.Value, _fileRecords.Value, _coordinator);
+            return new CloudTraverser(_path, _fileInfo.WithModificationTime(mTime), _fileId, _subdirectoryTraversers.Value, _fileRecords.Value, _coordinator, _cancellationToken);
         }
 
         /// <summary>
@@ -686,6 +693,10 @@ namespace WelmeVio.CloudDirectories
         /// </summary>
         public CloudTraverser EnsureDirectoryExistsAtPath(Path path, DateTime? cTime = default(DateTime?))
         {
+            if (path.IsEmpty)
+            {
+                return this;
+            }
             var t = this;
             foreach (var a in Enumerable.Range(1, Math.Max(0, path.Components.Count - 1)).Select(n => Path.RelativeFromComponents(path.Components.Take(n))))
             {
