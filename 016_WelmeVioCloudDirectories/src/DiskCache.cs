@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Reactive.Linq;
@@ -71,7 +72,7 @@ namespace WelmeVio.CloudDirectories
 
                 // The memory entry takes the bytes when the source task finishes. The file write
                 // runs alongside it and is not awaited.
-                task.Do(bytes => memCacheTcs.SetResult(bytes));
+                CompleteFrom(task, memCacheTcs);
 
                 return task;
             }
@@ -106,6 +107,7 @@ namespace WelmeVio.CloudDirectories
                     }
 
                     ret = GetOrAdd(hash, task);
+                    CompleteFrom(ret, memCacheTcs);
                 }
 
                 return ret;
@@ -193,8 +195,18 @@ namespace WelmeVio.CloudDirectories
             return (Path)cacheFolderPath / (Path.Component)hash.ToString();
         }
 
+        private static void CompleteFrom(Task<byte[]> source, TaskCompletionSource<byte[]> tcs)
+        {
+            source.ContinueWith(t =>
+            {
+                if (t.IsFaulted) tcs.TrySetException(t.Exception.InnerExceptions);
+                else if (t.IsCanceled) tcs.TrySetCanceled();
+                else tcs.TrySetResult(t.Result);
+            }, TaskContinuationOptions.ExecuteSynchronously);
+        }
+
         /// <summary>
-        /// If the write fails or is cancelled, the partial file is deleted and tcs is left unset.
+        /// If the write fails or is cancelled, the partial file is deleted, the hash leaves dict and tcs is failed.
         /// Cancellation is not logged.
         /// </summary>
         private async Task WriteToDiskCache(ChunkHash hash, Task<byte[]> task, TaskCompletionSource<Unit> tcs)
@@ -217,6 +229,8 @@ namespace WelmeVio.CloudDirectories
             catch (Exception e)
             {
                 Remove(hash);
+                ((ICollection<KeyValuePair<ChunkHash, Task>>)dict).Remove(new KeyValuePair<ChunkHash, Task>(hash, tcs.Task));
+                tcs.TrySetException(e);
                 if(e is OperationCanceledException == false)
                 { 
                     EventLog.LogError(ErrorLevel.Warning, "DiskCache", "", "Error writing to disk cache : " + (diskCachePath ?? "Unknown"), e);

@@ -85,6 +85,20 @@ namespace WelmeVio.Tests.CloudDirectories
 			Assert.Equal(big, File.ReadAllBytes(restored.Single(f => f.EndsWith("big.bin"))));
 			Assert.Equal("a small file, one chunk", File.ReadAllText(restored.Single(f => f.EndsWith("small.txt"))));
 		}
+
+		[Fact]
+		public async Task ChunkCache_FailedDownload_LaterReadOfTheChunkFailsToo()
+		{
+			var hash = new WelmeVio.Chunking.ChunkHash(1u, 2u, 3u, 4u, 5u, 6u, 7u, 8u);
+			using (var cache = new ChunkCache(TPath.FromString(System.IO.Path.Combine(m_root, "cache")), 4, true))
+			{
+				await Assert.ThrowsAsync<IOException>(() => cache.GetOrAdd(hash, Task.FromException<byte[]>(new IOException("download failed")), true));
+				// A later read of the same chunk gets the failure instead of waiting forever.
+				var later = cache.GetOrAdd(hash, Task.FromResult(new byte[] { 1 }), true);
+				Assert.Same(later, await Task.WhenAny(later, Task.Delay(TimeSpan.FromSeconds(10))));
+				await Assert.ThrowsAsync<IOException>(() => later);
+			}
+		}
 	}
 
 	public class CloudBackupManagerCredentialsTests : IClassFixture<MotoS3ServerCheckingCredentials>
