@@ -31,12 +31,13 @@ namespace WelmeVio.CloudDirectories
 
 		public DownloadedChunkHandlerArgs CloneWithNewChunkAndInfo(ChunkAndInfo newChunkAndInfo)
 		{
-			// ChunksDownloadControlEvent is not copied, so a clone's event is always null.
+			// ChunksDownloadControlEvent is copied, so a clone shares the same event.
 			return new DownloadedChunkHandlerArgs 
 			{ 
 				ChunkAndInfo				= newChunkAndInfo, 
 				OutOfSequenceChunks			= this.OutOfSequenceChunks, 
 				ChunksDownloadQueueSemaphore= this.ChunksDownloadQueueSemaphore,
+				ChunksDownloadControlEvent	= this.ChunksDownloadControlEvent,
 				FileStream					= this.FileStream, 
 				ChunkWriteSemaphore			= this.ChunkWriteSemaphore,
 				CancellationToken			= this.CancellationToken,
