@@ -49,6 +49,9 @@ namespace WelmeVio.Activities.ActivitiesWithPostman
 		/// <param name="eventName">The name of the event</param>
 		private void RemoveEventSubscriber(ActivityChangedEventHandler value, string eventName)
 		{
+				// No subscriber has ever been added, so there is no courier and nothing to remove.
+				if (eventWorkerThread == null)
+				{ return; }
 				// Removal passes the same event name, client id and delegate as registration so
 				// that it addresses the same entry.
 				eventWorkerThread.DeregisterRecipient(new PostmanPublisher(this, eventName), Command.StaticClientID, value);
@@ -77,6 +80,9 @@ namespace WelmeVio.Activities.ActivitiesWithPostman
 		/// <param name="eventName">The name of the event</param>
 		private void RemoveEventSubscriber(ActivityTreeChangedEventHandler value, string eventName)
 		{
+			// No subscriber has ever been added, so there is no courier and nothing to remove.
+			if (eventWorkerThread == null)
+			{ return; }
 			eventWorkerThread.DeregisterRecipient(new PostmanPublisher(this, eventName), Command.StaticClientID, value);                
 		}
 		#endregion
@@ -104,8 +110,8 @@ namespace WelmeVio.Activities.ActivitiesWithPostman
 		{
 			add
 			{
-				// Must run before AddEventSubscriber. The subscriber methods use eventWorkerThread
-				// without a null check, and only this call creates it.
+				// Must run before AddEventSubscriber. It uses eventWorkerThread without a null
+				// check, and only this call creates it.
 				KickOffEventThread();
 				AddEventSubscriber(value, "ActivityStatusChanged");
 			}
