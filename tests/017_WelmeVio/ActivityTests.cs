@@ -59,5 +59,21 @@ namespace WelmeVio.Tests.Core
 			copy.Complete();
 			Assert.Equal(100, state.Progress);
 		}
+
+		[Fact]
+		public void ChangesInACopiedJobTreeStayInTheCopy()
+		{
+			ActivityCollection root = new ActivityCollection("job", "Backup job");
+			ActivityCollection volume = root.AddActivityCollection("c", "Volume C:");
+			volume.AddActivityAtomic("copy", "Copying files");
+			List<string> heard = new List<string>();
+			root.ActivityStatusChanged += (sender, args) => heard.Add(args.SafeActivity.Key);
+
+			ActivityCollection copy = (ActivityCollection)root.Clone();
+			((ActivityCollection)copy["c"])["copy"].Start();
+
+			Assert.Empty(heard);
+			Assert.Equal(ActivityStatus.Executing, ((ActivityCollection)copy["c"])["copy"].Status);
+		}
 	}
 }

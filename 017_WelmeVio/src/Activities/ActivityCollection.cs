@@ -222,11 +222,10 @@ namespace WelmeVio.Activities
 		/// <returns>A new Activity that has clones of the child Activity instances assigned to it.</returns>
 		public override Activity Clone()
 		{
-			// MemberwiseClone shares the child list and table with the source; BuildLists below
-			// replaces them so the copy gets its own.
-			ActivityCollection newActivityCollection = (ActivityCollection) MemberwiseClone();
-			// A clone is a new activity and must not share the source's identity.
-			newActivityCollection.guid = Guid.NewGuid();
+			// The base copy gets a new identity and none of the source's listeners, so neither it
+			// nor a cloned child stays wired to the original tree. It still shares the child list
+			// and table with the source; BuildLists below replaces them so the copy gets its own.
+			ActivityCollection newActivityCollection = (ActivityCollection) base.Clone();
 			// Passing the source deep-copies each child and re-wires its events to the clone
 			// rather than the source.
 			newActivityCollection.BuildLists(this);
