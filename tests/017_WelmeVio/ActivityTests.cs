@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WelmeVio.Activities;
+using WelmeVio.Activities.RemoteWrappers;
 using Xunit;
 
 namespace WelmeVio.Tests.Core
@@ -74,6 +75,20 @@ namespace WelmeVio.Tests.Core
 
 			Assert.Empty(heard);
 			Assert.Equal(ActivityStatus.Executing, ((ActivityCollection)copy["c"])["copy"].Status);
+		}
+
+		[Fact]
+		public void AWrappedCollectionListsTheChildrenItHadBeforeItWasWrapped()
+		{
+			ActivityCollection root = new ActivityCollection("job", "Backup job");
+			root.AddActivityAtomic("scan", "Scanning");
+			root.AddActivityAtomic("copy", "Copying files");
+
+			List<string> keys = new List<string>();
+			foreach (Activity child in new RemoteActivityCollection(root))
+				keys.Add(child.Key);
+
+			Assert.Equal(new[] { "scan", "copy" }, keys);
 		}
 	}
 }

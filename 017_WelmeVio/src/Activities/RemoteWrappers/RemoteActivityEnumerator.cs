@@ -35,9 +35,6 @@ namespace WelmeVio.Activities.RemoteWrappers
 		{
 			get
 			{
-				// Read before the remote call so a value exists to return on failure.
-				object fallbackCurrent = fallbackEnumerator.Current;
-
 				try
 				{
 					object rawActivity = wrappedEnumerator.Current;
@@ -48,7 +45,8 @@ namespace WelmeVio.Activities.RemoteWrappers
 				catch (Exception exc)
 				{
 					RemoteActivityWrapper.HandleRemoteException(exc, true);
-					return fallbackCurrent;
+					// The local value is read only on failure, since the local side may hold fewer children.
+					return fallbackEnumerator.Current;
 				}
 			}
 		}
