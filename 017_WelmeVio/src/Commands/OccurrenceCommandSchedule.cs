@@ -35,16 +35,18 @@ namespace WelmeVio.Commands
             }
             DateTime nextDate = occurrence.GetNextDate(afterThisTime);
             if (nextDate == DateTime.MinValue) { return nextDate; }
-            TimeSpan minTimeSpan = beforeThisTime.TimeOfDay;
-            // For a date after the window end's date, any time of day qualifies; on that same date
-            // the time must not fall before the window end's time of day.
-            if (nextDate > beforeThisTime.Date)
+            TimeSpan minTimeSpan = afterThisTime.TimeOfDay;
+            // For a date after the window start's date, any time of day qualifies; on that same date
+            // the time must not fall before the window start's time of day.
+            if (nextDate > afterThisTime.Date)
             {
                 minTimeSpan = TimeSpan.Zero;
             }
             
             TimeSpan nextTime = occurrence.GetNextTime(nextDate, minTimeSpan);
-            return nextDate + nextTime;
+            DateTime next = nextDate + nextTime;
+            if (next > beforeThisTime) { return DateTime.MinValue; }
+            return next;
         }
     }
 }
