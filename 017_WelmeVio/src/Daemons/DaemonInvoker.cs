@@ -81,6 +81,7 @@ namespace WelmeVio.Daemons
 			catch(Exception e1)
 			{
 				EventLog.AlternateLog("DaemonInvoker", e1.ToString());
+				throw;
 			}
 
 			return null;
@@ -92,9 +93,11 @@ namespace WelmeVio.Daemons
 		/// <param name="intermediateResult"></param>
 		public void InvokeCompleted(ICommandAsyncResult intermediateResult)
 		{
-			if (remoteVersionOfCommandToRunRemotely!=null)
+			DaemonCommand
+				completedCommand = (DaemonCommand)intermediateResult.AsyncCommand;
+			if (completedCommand!=null && completedCommand.HasRemoteBits)
 			{
-				SponsorshipManager.UnregisterIfClientCares(remoteVersionOfCommandToRunRemotely);
+				SponsorshipManager.UnregisterIfClientCares(completedCommand);
 			}
 
 			((DaemonCommand)intermediateResult.AsyncCommand).SetSerializedCommand();
