@@ -101,7 +101,8 @@ namespace WelmeVio.Daemons
 
         public virtual CommandDaemon GetDefaultCommandDaemon()
         {
-            if (getCommandDaemonAction == null)
+            if (getCommandDaemonAction == null
+                || (ReferenceEquals(getCommandDaemonAction.Target, this) && getCommandDaemonAction.Method.DeclaringType == typeof(FlexibleDaemonProxy)))
             {
                 return null;
             }
@@ -111,7 +112,8 @@ namespace WelmeVio.Daemons
 
         public virtual Object GetService(IDaemonCommand daemonCommand)
         {
-            if (getServiceAction == null)
+            if (getServiceAction == null
+                || (ReferenceEquals(getServiceAction.Target, this) && getServiceAction.Method.DeclaringType == typeof(FlexibleDaemonProxy)))
             {
                 throw new NotSupportedException("Cannot run a FlexibleDaemonProxy without a getServiceAction");
             }
