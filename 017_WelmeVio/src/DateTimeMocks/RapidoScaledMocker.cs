@@ -35,9 +35,9 @@ namespace WelmeVio.DateTimeMocks
     {
       get 
       {
-        // When stopped it returns the real stop time, not the scaled mock time.
-        if (stopped)
-          return actualTimeStopped.ToUniversalTime();
+        // When stopped it returns the scaled mock time frozen at the stop moment.
+        if (stopped && started)
+          return startTime + TimeSpan.FromMilliseconds((actualTimeStopped - actualTimeStarted).TotalMilliseconds * scale);
         if (!started) return startTime;
         // Local DateTime.Now is used for both ends; a daylight-saving change between Start and now
         // skews the elapsed time.
