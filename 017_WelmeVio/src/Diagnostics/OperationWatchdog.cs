@@ -271,7 +271,18 @@ namespace WelmeVio.Diagnostics
             LoggingHelper.LogDebug(this, $"Attempting graceful hang handling...");
 
             // Attempting to run the hang handler in a Task so Wait can timeout
-            if (Task.Run(() => _hangHandler(_lastLoggedHeartbeatCaller)).Wait(_hangHandlerTimeout))
+            bool handlerCompleted;
+            try
+            {
+               handlerCompleted = Task.Run(() => _hangHandler(_lastLoggedHeartbeatCaller)).Wait(_hangHandlerTimeout);
+            }
+            catch (AggregateException ex)
+            {
+               LoggingHelper.LogDebug(this, $"Hang handler failed: {ex.InnerException?.Message}");
+               handlerCompleted = false;
+            }
+
+            if (handlerCompleted)
             {
                LoggingHelper.LogDebug(this, $"Hang handling completed.");
                return;
@@ -312,6 +323,11 @@ namespace WelmeVio.Diagnostics
          {
             if (disposing)
             {
+               // Let the monitor thread leave its waits before the handles are released.
+               if (_monitorThread != null && _monitorThread.IsAlive && Thread.CurrentThread != _monitorThread)
+               {
+                  _monitorThread.Join();
+               }
                _monitorHeartbeatEvent?.Dispose();
                _monitorHeartbeatEvent = null;
                _monitorStartEvent?.Dispose();
