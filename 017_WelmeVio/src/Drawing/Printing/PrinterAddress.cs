@@ -51,7 +51,7 @@ namespace WelmeVio.Drawing.Printing
 			if ((object) a == null || (object) b == null)
 				return false;
 
-			return ( a.Address == b.Address );
+			return ( a.Address == b.Address || ( a.Address != null && b.Address != null && a.Address.ToLower() == b.Address.ToLower() ) );
 		}
 
 		public static bool operator !=(PrinterAddress a, PrinterAddress b)
