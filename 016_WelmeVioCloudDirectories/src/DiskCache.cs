@@ -72,7 +72,7 @@ namespace WelmeVio.CloudDirectories
 
                 // The memory entry takes the bytes when the source task finishes. The file write
                 // runs alongside it and is not awaited.
-                CompleteFrom(task, memCacheTcs);
+                memCacheTcs.TrySetFromTask(task);
 
                 return task;
             }
@@ -107,7 +107,7 @@ namespace WelmeVio.CloudDirectories
                     }
 
                     ret = GetOrAdd(hash, task);
-                    CompleteFrom(ret, memCacheTcs);
+                    memCacheTcs.TrySetFromTask(ret);
                 }
 
                 return ret;
@@ -193,16 +193,6 @@ namespace WelmeVio.CloudDirectories
         private Path GetPath(ChunkHash hash)
         {
             return (Path)cacheFolderPath / (Path.Component)hash.ToString();
-        }
-
-        private static void CompleteFrom(Task<byte[]> source, TaskCompletionSource<byte[]> tcs)
-        {
-            source.ContinueWith(t =>
-            {
-                if (t.IsFaulted) tcs.TrySetException(t.Exception.InnerExceptions);
-                else if (t.IsCanceled) tcs.TrySetCanceled();
-                else tcs.TrySetResult(t.Result);
-            }, TaskContinuationOptions.ExecuteSynchronously);
         }
 
         /// <summary>

@@ -36,23 +36,13 @@ namespace WelmeVio.BA.BackupEngines.Zip
     {
       // Streams saved without a system selection get one here; its system state flag is copied
       // from the snapshot selections.
-      if (!HasSelectionOfType(typeof(SystemSelections)))
+      if (!HasSelection<SystemSelections>())
       {
         SystemSelections = new SystemSelections();
         // Reading VssSelections adds a new one if none exists, so this line never sees null from
         // the getter.
         SystemSelections.SystemState = VssSelections.SystemStateSelected;
       }
-    }
-
-    private bool HasSelectionOfType(Type t)
-    {
-      foreach (BackupSelectionsBase bsb in mySelections)
-      {
-        if (bsb.GetType() == t)
-          return true;
-      }
-      return false;
     }
 
     public FileSelections FileSelections

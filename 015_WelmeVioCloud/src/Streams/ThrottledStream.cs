@@ -1,3 +1,4 @@
+using WelmeVio.Async;
 using WelmeVio.Core.Streams;
 using WelmeVio.Logging;
 using WelmeVio.Text;
@@ -63,16 +64,9 @@ namespace WelmeVio.Cloud.Streams
             // The callback and the caller both receive the same Task<int>, which carries the
             // caller's state as AsyncState, so EndRead can take the byte count from task.Result.
             var tcs = new TaskCompletionSource<int>(stateIgnored);
-            Task.Run(async () => await ReadAsync(buffer, offset, count, CancellationToken.None))
+            tcs.TrySetFromTask(Task.Run(async () => await ReadAsync(buffer, offset, count, CancellationToken.None)))
                 .ContinueWith(task =>
                 {
-                    if (task.IsFaulted)
-                        tcs.TrySetException(task.Exception.InnerExceptions);
-                    else if (task.IsCanceled)
-                        tcs.TrySetCanceled();
-                    else
-                        tcs.TrySetResult(task.Result);
-
                     if (callback != null)
                     {
                         EventLog.LogDebugVerbose("ThrottledStream", $"(#{currentStreamId}) invoke BeginRead callback...");

@@ -47,7 +47,8 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
             BackgroundWorker bgWorker = new BackgroundWorker();
 
             // Set before the worker starts, so a second call during the search returns early; it
-            // is cleared only when the search fails, so the tree is filled at most once per control.
+            // is cleared only when the search fails, so a failed search can be run again and the
+            // tree is still filled at most once per control.
             populated = true;
 
             bgWorker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
