@@ -59,10 +59,12 @@ namespace WelmeVio.Tests.Reports
 
 		private static BackupJob JobMailingTo(params BAMailAddress[] addresses)
 		{
+			// Added at once: each save has the BA daemon reload the list from the file, and in
+			// this process a reload between two adds could drop the second.
+			GlobalEmailList.Instance.Add(addresses);
 			EmailAddressKeysList recipients = new EmailAddressKeysList();
 			foreach (BAMailAddress address in addresses)
 			{
-				GlobalEmailList.Instance.Add(address);
 				recipients.Add(address.Key);
 			}
 			BackupJob job = new BackupJob();

@@ -108,6 +108,22 @@ namespace WelmeVio.Tests.Cloud
 		}
 
 		/// <summary>
+		/// Deletes the container as CloudHelper does. Mono's HttpWebRequest can fail writing the
+		/// headers of a DELETE that the server has already answered with its empty 204; the SDK then
+		/// sends it again, and the second answer is NoSuchBucket, the first having deleted it.
+		/// </summary>
+		private static async Task DeleteContainer(ICloudFileContainerAsync container)
+		{
+			try
+			{
+				await CloudHelper.DeleteContainerAsync(container, CancellationToken.None);
+			}
+			catch (CloudException e) when (CloudException.GetAmazonS3ExceptionErrorCode(e.InnerException) == AWSErrorCodes.NoSuchBucket)
+			{
+			}
+		}
+
+		/// <summary>
 		/// Cuts the file into chunks, uploads each chunk not yet in the container (named by its
 		/// keyed hash, compressed then encrypted) and returns the file's chunk hashes in order.
 		/// </summary>
@@ -224,7 +240,7 @@ namespace WelmeVio.Tests.Cloud
 			Assert.True(await container.ObjectExistsAsync("a", true, CancellationToken.None));
 			Assert.False(await container.ObjectExistsAsync("missing", true, CancellationToken.None));
 
-			await CloudHelper.DeleteContainerAsync(container, CancellationToken.None);
+			await DeleteContainer(container);
 			Assert.DoesNotContain("cloudtest-properties", await provider.ListContainersAsync(CancellationToken.None));
 			Assert.Null(await provider.GetContainerAsync("cloudtest-properties", CancellationToken.None));
 		}
@@ -256,7 +272,7 @@ namespace WelmeVio.Tests.Cloud
 			var versions = (await CloudHelper.ListAllObjectsAsync(container, "", CancellationToken.None, false)).ToList();
 			Assert.Equal(2, versions.Count);
 
-			await CloudHelper.DeleteContainerAsync(container, CancellationToken.None);
+			await DeleteContainer(container);
 			Assert.Null(await provider.GetContainerAsync("cloudtest-versions", CancellationToken.None));
 		}
 
