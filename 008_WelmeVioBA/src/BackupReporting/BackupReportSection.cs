@@ -976,7 +976,7 @@ namespace WelmeVio.BA.BackupReporting
             {
                 // The matched text was already encoded when the match was made, so it is inserted
                 // as it is between the highlight markup.
-                result = ctr.Replace(result, $"{string.Format(ConditionHighlightStartHtmlFormat, HTMLEncode(ctr.Url))}{ctr.TextToReplace}{ConditionHighlightEndHtml}");
+                result = ctr.Replace(result, GetHighlightedText(ctr.TextToReplace, ctr.Url));
             }
 
             // The highlight markup closes and reopens <samp> around each link. This outer pair is
@@ -984,10 +984,12 @@ namespace WelmeVio.BA.BackupReporting
             return "<samp>" + result + "</samp>";
         }
 
-        public static string GetHighlightedText(string textToHighlight, string url)
+        /// <summary>
+        /// Wraps text that is already HTML-encoded in the highlight markup; only the url is encoded here.
+        /// </summary>
+        public static string GetHighlightedText(string encodedText, string url)
         {
             var encodedUrl = HTMLEncode(url);
-            var encodedText = HTMLEncode(textToHighlight);
             return $"{string.Format(ConditionHighlightStartHtmlFormat, encodedUrl)}{encodedText}{ConditionHighlightEndHtml}";
         }
 
