@@ -383,7 +383,7 @@ namespace WelmeVio.Drawing.Printing
 					PRINTER_INFO_2[] Printers = new PRINTER_INFO_2[cReturned];
 					// The buffer holds cReturned PRINTER_INFO_2 records back to back, so each is
 					// read at the next multiple of the marshalled size.
-					int offset = pAddr.ToInt32();
+					long offset = pAddr.ToInt64();
 					Type type = typeof(PRINTER_INFO_2);
 					int increment = Marshal.SizeOf(type);
 
