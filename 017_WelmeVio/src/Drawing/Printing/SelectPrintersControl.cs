@@ -60,8 +60,12 @@ namespace WelmeVio.Drawing.Printing
 
         public void SaveSettings()
         {
-            // Persists the library's current state as the default; nothing is read back from the
-            // list here.
+            // Copies the ticked printers into the library's selection, then persists the library's
+            // current state as the default.
+            printingLibrary.SelectedPrinters.Clear();
+            foreach (string printer in lstPrinters.CheckedItems) {
+                printingLibrary.SelectedPrinters.Add(printer);
+            }
             printingLibrary.SaveToDefaults();
         }
         #endregion
