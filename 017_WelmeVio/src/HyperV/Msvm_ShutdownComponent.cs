@@ -22,7 +22,7 @@ namespace WelmeVio.HyperV
             {
                 WMI.HyperV.WmiOperatingStatus value = WMI.HyperV.WmiOperatingStatus.Unknown;
 
-                uint? status = this.Dynamic.WMI_OperatingStatus as uint?;
+                UInt16? status = this.Dynamic.WMI_OperatingStatus as UInt16?;
                 if (status != null)
                 {
                     value = (WMI.HyperV.WmiOperatingStatus)(UInt16)status.Value;
