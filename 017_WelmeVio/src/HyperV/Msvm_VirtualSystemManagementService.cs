@@ -331,9 +331,9 @@ namespace WelmeVio.HyperV
 
             if (invokeResult != null) 
             {
-                // Each returned path is loaded as a settings object. This assumes the out argument
-                // is present; a missing array is not replaced with an empty one.
-                importedSnapshots = invokeResult.OutArguments["ImportedSnapshots"].As<String[]>().Select(s => WMIDynamicObject<Msvm_VirtualSystemSettingData>.FromWMIPath(s)).ToArray();
+                // Each returned path is loaded as a settings object. A missing array is replaced
+                // with an empty one.
+                importedSnapshots = invokeResult.OutArguments["ImportedSnapshots"].As<String[]>(new String[0]).Select(s => WMIDynamicObject<Msvm_VirtualSystemSettingData>.FromWMIPath(s)).ToArray();
                 job = CIM_ConcreteJob<Msvm_ConcreteJob>.FromInvocationResult(invokeResult);
                 result = invokeResult.Result.As<uint>();
             }
@@ -665,14 +665,16 @@ namespace WelmeVio.HyperV
             {
 			    result = invokeResult.Result.As<uint>();
                 // The service may finish synchronously or hand back an async job; on the job path
-                // the job's error code replaces the call result, and a job without an error code
-                // counts as success even if the wait timed out, because the return value of Wait
-                // is not checked.
+                // the job's error code replaces the call result, a wait that ends before the job
+                // finishes maps to WMI_ERROR_TIMEOUT, and a finished job without an error code
+                // counts as success.
                 if (result == WMI_ERROR_ASYNC_JOB_STARTED)
                 {
                     job = CIM_ConcreteJob<Msvm_ConcreteJob>.FromInvocationResult( invokeResult);
-                    job.Wait();
-                    if (job.ErrorCode.HasValue)
+                    if (!job.Wait())
+                    {
+                        result = WMI_ERROR_TIMEOUT;
+                    } else if (job.ErrorCode.HasValue)
                     {
                         result = Convert.ToUInt32( job.ErrorCode.Value);
                     } else {
