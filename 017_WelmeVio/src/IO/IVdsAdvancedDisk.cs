@@ -12,10 +12,18 @@ namespace WelmeVio.IO
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IVdsAdvancedDisk
     {
+        void GetPartitionProperties(ulong ullOffset, out VDS_PARTITION_PROP pPartitionProp);
+
         /// <summary>
         /// Returns an HRESULT as int; the partition array comes back together with its count.
         /// </summary>
         int QueryPartitions(out VDS_PARTITION_PROP[] ppPartitionPropArray, out int plNumberOfPartitions);
+
+        void CreatePartition(ulong ullOffset, ulong ullSize, IntPtr para, out IntPtr ppAsync);
+
+        void DeletePartition(ulong ullOffset, [MarshalAs(UnmanagedType.Bool)] bool bForce, [MarshalAs(UnmanagedType.Bool)] bool bForceProtected);
+
+        void ChangeAttributes(ulong ullOffset, IntPtr para);
 
         /// <summary>
         /// The partition is identified by its byte offset on the disk.
