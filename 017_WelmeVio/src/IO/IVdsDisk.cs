@@ -13,6 +13,7 @@ namespace WelmeVio.IO
     {
         void GetProperties(out VDS_DISK_PROP diskProperties);                             // Valid - out var is set to get back the properties
         void GetPack(out IVdsPack ppPack);
+        void GetIdentificationData(System.IntPtr pLunInfo);
         /// <summary>
         /// The extent array comes back as a raw pointer, so the caller has to marshal it using
         /// plNumberOfExtents.
