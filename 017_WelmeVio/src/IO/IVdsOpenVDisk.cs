@@ -16,6 +16,7 @@ namespace WelmeVio.IO
         /// Returns an HRESULT as int, so failures come back as a code to check rather than as an
         /// exception.
         /// </summary>
+        [PreserveSig]
         int Detach(DETACH_VIRTUAL_DISK_FLAG Flags, uint ProviderSpecificFlags);
         void DetachAndDelete();
         void Compact();
