@@ -13,11 +13,12 @@ namespace WelmeVio.IO
         /// Slot order must match the native interface.
         /// </summary>
         void CreatePack(out IVdsPack pPack);
+        void GetProvider([MarshalAs(UnmanagedType.IUnknown)] out object ppProvider);
         /// <summary>
         /// These return an HRESULT as int, and the out enumerator is only meaningful when that code
         /// indicates success.
         /// </summary>
-        int QueryDisks(out IEnumVdsObject ppEnum);
         int QueryVolumes(out IEnumVdsObject ppEnum);
+        int QueryDisks(out IEnumVdsObject ppEnum);
     }
 }
