@@ -11,8 +11,17 @@ namespace WelmeVio.IO
     [Guid("EE2D5DED-6236-4169-931D-B9778CE03DC6")]
     public interface IVdsVolumeMF
     {
-        void AddAccessPath(string pwszPath);
+        // Slot placeholders keep the native method order; do not call.
+        void GetFileSystemProperties_Slot();
 
-        void DeleteAccessPath(string pwszPath, bool bForce);
+        void Format_Slot();
+
+        void AddAccessPath([MarshalAs(UnmanagedType.LPWStr)] string pwszPath);
+
+        void QueryAccessPaths_Slot();
+
+        void QueryReparsePoints_Slot();
+
+        void DeleteAccessPath([MarshalAs(UnmanagedType.LPWStr)] string pwszPath, bool bForce);
     }
 }
