@@ -20,8 +20,8 @@ namespace WelmeVio.IO {
             int dwReserved);
 
         /// <summary>
-        /// Stays null only if detection returns null; FullType then reports the octet-stream
-        /// default.
+        /// Stays null when detection fails and no type is proposed; FullType then reports the
+        /// octet-stream default.
         /// </summary>
         private String mimeType = null;
 
@@ -52,8 +52,8 @@ namespace WelmeVio.IO {
         /// </summary>
         public String SubType {
             get {
-                // Throws IndexOutOfRangeException when the type has no slash, such as an empty
-                // string from a failed detection.
+                // Throws IndexOutOfRangeException when the type has no slash, such as a proposed
+                // type without one.
                 return FullType.Split('/')[1];
             }
         }
@@ -105,14 +105,14 @@ namespace WelmeVio.IO {
         }
 
         /// <summary>
-        /// Returns detection output when the call succeeds, otherwise the proposed type, or an
-        /// empty string if none was given.
+        /// Returns detection output when the call succeeds, otherwise the proposed type, or
+        /// null if none was given.
         /// </summary>
         private static string MimeTypeFrom(byte[] dataBytes, string mimeProposed) {
             if (dataBytes == null)
                 throw new ArgumentNullException("dataBytes");
 
-            String mimeType = string.Empty;
+            String mimeType = null;
             IntPtr suggested = System.IntPtr.Zero;
             IntPtr filepath = System.IntPtr.Zero;
             IntPtr res = System.IntPtr.Zero;
