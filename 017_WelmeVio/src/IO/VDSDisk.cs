@@ -99,7 +99,7 @@ namespace WelmeVio.IO
 			{
 				IVdsDisk2 disk = (IVdsDisk2)this.disk;
 				// Any failure, including a disk without IVdsDisk2, returns false.
-				disk.SetSANMode(true);
+				disk.SetSANMode(false);
 				return true;
 			}
 			catch
