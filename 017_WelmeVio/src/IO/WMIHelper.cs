@@ -279,6 +279,19 @@ namespace WelmeVio.IO
             // partial table and the remaining classes are still read.
             var set = GetWMIData(classes);
 
+            // Cluster classes are registered in their own namespace, so they are read again there.
+            foreach (var clusterClass in new[] { WMIClass_MSCluster_Cluster, WMIClass_MSCluster_ClusterSharedVolume, WMIClass_MSCluster_Node })
+            {
+                try
+                {
+                    GetWMIClassInstancesData(@"\\.\root\MSCluster", clusterClass, set);
+                }
+                catch
+                {
+                    EventLog.LogDebug("Diagnostics", "Cluster data not available.");
+                }
+            }
+
             // WMI classes only available in Server 2012 (not Windows 8)
             if (WindowsInfo.Instance.IsServerPost2008R2)
             {
