@@ -54,7 +54,7 @@ namespace WelmeVio.Logging.ContextLogger {
 		/// control field means updating its attribute too.
 		/// </summary>
 		[TargetedLocalizedSetting("m_View", "RowFilter")]
-		protected static string lsM_ViewRowFilter = @"ExceptionName <> \'\'";
+		protected static string lsM_ViewRowFilter = "ExceptionName <> \'\'";
 		[TargetedLocalizedSetting("m_FilterGroup", "Text")]
 		protected static string lsM_FilterGroupText = "View Filter:";
 		[TargetedLocalizedSetting("errorsCheckBox", "Text")]
