@@ -442,6 +442,10 @@ namespace WelmeVio.OAuth2
             };
 
             this.RequestAccessToken(this.FormatUrlParams(param));
+            if (string.IsNullOrEmpty(this.RefreshToken))
+            {
+                this.RefreshToken = refreshToken;
+            }
         }
 
         /// <summary>
@@ -575,8 +579,8 @@ namespace WelmeVio.OAuth2
         {
             // JWT segments are Base64url without padding; padding is restored here, e.g. length 10
             // gets "==". A remainder of 1 cannot be padded and Convert throws. The "-" and "_"
-            // characters are not mapped back to "+" and "/", so a segment containing them fails to
-            // decode.
+            // characters are mapped back to "+" and "/" first.
+            base64Str = base64Str.Replace('-', '+').Replace('_', '/');
             int mod4 = base64Str.Length % 4;
             if (mod4 > 0)
             {
