@@ -76,7 +76,8 @@ namespace WelmeVio.PowerManagement
                     if (_worker == null)
                     {
                         SetupCancellationToken();
-                        _worker = new Thread(Work);
+                        var cst = _cancellationTokenSource;
+                        _worker = new Thread(() => Work(cst));
                         _worker.IsBackground = true;
                         _worker.Start();
                     }
@@ -88,10 +89,9 @@ namespace WelmeVio.PowerManagement
         /// SetThreadExecutionState applies per thread, so the same thread that sets the flag must
         /// clear it; it waits until cancelled, then restores ES_CONTINUOUS alone.
         /// </summary>
-        private void Work()
+        private void Work(CancellationTokenSource cst)
         {
-            // Captured locally because AllowSleep nulls the field right after cancelling.
-            var cst = _cancellationTokenSource;
+            // Passed in by the starter because AllowSleep may null the field before this thread runs.
             var token = cst.Token;
             Kernel32API.SetThreadExecutionState(ExecutionState.ES_CONTINUOUS | ExecutionState.ES_SYSTEM_REQUIRED);
             token.WaitHandle.WaitOne();
