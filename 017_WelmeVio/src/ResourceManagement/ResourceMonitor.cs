@@ -152,7 +152,7 @@ namespace WelmeVio.ResourceManagement
                     _resourceObjectList.Remove(monitoredResource.MonitoredResourceId);
                 }
 
-                var addingResource = new MonitoredResourceWithActions<R>(monitoredResource, typeof (T).FullName, typeof (U).FullName);
+                var addingResource = new MonitoredResourceWithActions<R>(monitoredResource, typeof (T).AssemblyQualifiedName, typeof (U).AssemblyQualifiedName);
                 _resourceObjectList.Add(monitoredResource.MonitoredResourceId, addingResource);
 
                 // Saved inside the lock so no other change interleaves with the write.
@@ -263,6 +263,9 @@ namespace WelmeVio.ResourceManagement
                 {
                     // Waiting on the cancellation handle lets shutdown end the five-second pause
                     // at once.
+                    if (cancellationToken.IsCancellationRequested)
+                        break;
+
                     var cancel = cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds(5));
                     if (cancel)
                         break;
