@@ -44,7 +44,7 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
 							m_ChannelName = (string)property.Value;
 							break;
 						case "priority":
-							m_ChannelPriority = (int)property.Value;
+							m_ChannelPriority = Convert.ToInt32(property.Value);
 							break;
 					}
 				}
