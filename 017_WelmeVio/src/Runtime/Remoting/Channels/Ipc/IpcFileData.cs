@@ -79,6 +79,7 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
             Byte[] bytes = Convert.FromBase64String(request);
             MemoryStream mstream = new MemoryStream(bytes);
             IFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new IpcFileDataBinder();
             IpcFileData result = null;
             
             try
@@ -92,6 +93,38 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
                 mstream.Close();
             }
             return result;
+        }
+
+        private sealed class IpcFileDataBinder : SerializationBinder
+        {
+            private static readonly string[] s_Allowed =
+            {
+                "mscorlib|System.Guid", "mscorlib|System.String", "mscorlib|System.Byte[]",
+                "mscorlib|System.Object[]", "mscorlib|System.Collections.ArrayList",
+                "mscorlib|System.Collections.Hashtable", "mscorlib|System.Collections.DictionaryEntry",
+                "mscorlib|System.Collections.CaseInsensitiveComparer", "mscorlib|System.Collections.CaseInsensitiveHashCodeProvider",
+                "mscorlib|System.Globalization.CompareInfo", "mscorlib|System.Runtime.Remoting.Channels.TransportHeaders",
+                "System.Runtime.Remoting|System.Runtime.Remoting.Channels.BaseTransportHeaders"
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                string asmName = new AssemblyName(assemblyName).Name;
+                Assembly own = typeof(IpcFileData).Assembly;
+                if (asmName == own.GetName().Name)
+                {
+                    Type ownType = own.GetType(typeName, false);
+                    if (ownType != null)
+                        return ownType;
+                }
+                if (Array.IndexOf(s_Allowed, asmName + "|" + typeName) >= 0)
+                {
+                    Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                    if (type != null)
+                        return type;
+                }
+                throw new SerializationException("Type not permitted: " + typeName);
+            }
         }
 
         private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
