@@ -53,7 +53,7 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
 							break;
 
 						case "priority":
-							this.m_ChannelPriority = (int)property.Value;
+							this.m_ChannelPriority = Convert.ToInt32(property.Value);
 							break;
 						
 						case "numthreads":
