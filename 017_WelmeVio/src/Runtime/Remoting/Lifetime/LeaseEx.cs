@@ -46,7 +46,8 @@ namespace WelmeVio.Runtime.Remoting.Lifetime
 			}
 
 			StringBuilder sb = new StringBuilder();
-			sb.AppendFormat("Lease for: {0}", obj.ToString().Substring(0,20));
+			string text = obj.ToString();
+			sb.AppendFormat("Lease for: {0}", text.Substring(0, Math.Min(20, text.Length)));
 			sb.AppendFormat("\tCurrentState: {0}", Lease.CurrentState);
 			sb.AppendFormat("\tCurrentState: {0}", Lease.CurrentState);
 			sb.AppendFormat("\tCurrentLeaseTime: {0}", Lease.CurrentLeaseTime);
