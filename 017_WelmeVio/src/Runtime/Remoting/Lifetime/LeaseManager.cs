@@ -78,16 +78,16 @@ namespace WelmeVio.Runtime.Remoting.Lifetime
 			if (obj == null)
 				return;
 
-			// The timer starts with the first registration. Unregister stops it when the last one
-			// is removed.
-			if (!timer.Enabled)
-			{
-				timer.AutoReset = true;
-				timer.Start();
-			}
-
 			lock (leases.SyncRoot)
 			{
+				// The timer starts with the first registration. Unregister stops it when the last one
+				// is removed.
+				if (!timer.Enabled)
+				{
+					timer.AutoReset = true;
+					timer.Start();
+				}
+
 				if (leases.ContainsKey(obj))
 					return;
 				leases.Add(obj, null);
@@ -131,12 +131,12 @@ namespace WelmeVio.Runtime.Remoting.Lifetime
 				if (!leases.ContainsKey(obj))
 					return;
 				leases.Remove(obj);
-				// The count is read inside the lock, and the timer is stopped after releasing it.
+				// The count is read and the timer is stopped inside the lock.
 				noMoreLeases = (leases.Count == 0);
-			}
 
-			if (noMoreLeases)
-				timer.Stop();
+				if (noMoreLeases)
+					timer.Stop();
+			}
 		}
 
 		/// <summary>
@@ -196,7 +196,8 @@ namespace WelmeVio.Runtime.Remoting.Lifetime
 						{
 							lock (leases.SyncRoot)
 							{
-								leases[kvp.Key] = lease;
+								if (leases.ContainsKey(kvp.Key))
+									leases[kvp.Key] = lease;
 							}
 						}
 					}
