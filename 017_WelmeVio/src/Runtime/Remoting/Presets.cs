@@ -635,11 +635,24 @@ namespace WelmeVio.Runtime.Remoting
         public void SetupRemotingAsClient( out bool justStartedItThen )
         {
             justStartedItThen = false;
-            if( ChannelServices.GetChannel( TcpChannelName ) == null )
+            if( ChannelServices.GetChannel( TcpChannelName ) == null && !HasClientChannel() )
             {
                 this.SetupRemotingAsClient();
                 justStartedItThen = true;
             }
+        }
+
+
+        private bool HasClientChannel()
+        {
+            foreach( IChannel channel in ChannelServices.RegisteredChannels )
+            {
+                if( channel != null && channel.ChannelName.StartsWith( this.TcpChannelName + "_" ) )
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
 
