@@ -349,8 +349,11 @@ namespace WelmeVio.Runtime.Remoting
 
 			// Rejection events on this copy are re-raised on the source instance, and changes on
 			// the source trigger a reload here.
+			this.IdentityRejected -= new IdentityEventHandler(singletonInstance.Internal_IdentityRejected);
 			this.IdentityRejected += new IdentityEventHandler(singletonInstance.Internal_IdentityRejected);
+			this.EndPointRejected -= new EndPointEventHandler(singletonInstance.Internal_EndPointRejected);
 			this.EndPointRejected += new EndPointEventHandler(singletonInstance.Internal_EndPointRejected);
+			singletonInstance.MainInstanceChanged -= new TcpRemotingAuthorizerEventHandler(Internal_MainInstanceChanged);
 			singletonInstance.MainInstanceChanged += new TcpRemotingAuthorizerEventHandler(Internal_MainInstanceChanged);
 		}
 
