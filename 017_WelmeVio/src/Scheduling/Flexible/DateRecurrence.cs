@@ -34,10 +34,11 @@ namespace WelmeVio.Scheduling.Flexible
           from = lowerLevel.GetNextDate(from, false);
         }
         // The outer search carries on from the last lower-level date tried, so the next
-        // higher-level step starts after the scanned dates.
+        // higher-level step starts at that date and may still include it.
         if (from != DateTime.MinValue)
-          to = from;
-        to = higherLevel.GetNextDate(to, false);
+          to = higherLevel.GetNextDate(from, true);
+        else
+          to = higherLevel.GetNextDate(to, false);
       }
 
       return DateTime.MinValue;
