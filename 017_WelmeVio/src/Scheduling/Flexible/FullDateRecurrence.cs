@@ -195,10 +195,9 @@ namespace WelmeVio.Scheduling.Flexible
       return new FullDateRecurrence(new MonthToDayWithinYear(month, monthweek, weekday), relevance);
     }    
     /// <summary>
-    /// Unlike its neighbors this method is an instance method, so it needs an existing object to be
-    /// called.
+    /// Like its neighbors this method is static, so it is called on the type.
     /// </summary>
-    public FullDateRecurrence CreateInstanceEveryYearByMonth(int month, int monthweek, DayOfWeek weekday, DateRange relevance)
+    public static FullDateRecurrence CreateInstanceEveryYearByMonth(int month, int monthweek, DayOfWeek weekday, DateRange relevance)
     {
       return new FullDateRecurrence(new MonthToDayWithinYear(month, monthweek, weekday), relevance);
     }
