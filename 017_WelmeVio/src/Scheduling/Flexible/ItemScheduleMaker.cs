@@ -93,7 +93,7 @@ namespace WelmeVio.Scheduling.Flexible
         }
 
         /// <summary>
-        /// The date range is passed on as is, and RangeOccurrence adds one day to its end.
+        /// The date range is passed on as is, and RangeOccurrence keeps its end.
         /// </summary>
         public static RangeOccurrence GetSpecificOccurrence(DateRange dateRange, TimeSpan time)
         {

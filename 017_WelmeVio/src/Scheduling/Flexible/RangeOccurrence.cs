@@ -42,7 +42,7 @@ namespace WelmeVio.Scheduling.Flexible
         }
 
         public RangeOccurrence(DateRange range, FullTimeRecurrence time)
-            : this(range.From, range.To, time)
+            : this(range.From, range.To, time, true)
         {
         }
 
