@@ -73,6 +73,16 @@ namespace WelmeVio.Tests.Scheduling
 		}
 
 		[Fact]
+		public void MonthlyOnTheThirdWeekdayCountsItsWeekdaysFromTheFirstOfTheMonth()
+		{
+			Occurrence thirdWeekday = ItemScheduleMaker.GetMonthlyOccurrence(1, TenPm, 3, true);
+
+			// January 2027 starts on a Friday: its weekdays are the 1st, 4th and 5th; February's the 1st to the 3rd.
+			Assert.Equal(new DateTime(2027, 1, 5), thirdWeekday.GetNextDate(new DateTime(2027, 1, 4)));
+			Assert.Equal(new DateTime(2027, 2, 3), thirdWeekday.GetNextDate(new DateTime(2027, 1, 5)));
+		}
+
+		[Fact]
 		public void WeeklyCycleRunsInTheOffsetWeekOnly()
 		{
 			// Every second week, the week after the one holding the start date.

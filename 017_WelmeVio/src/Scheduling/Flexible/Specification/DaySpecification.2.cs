@@ -67,20 +67,22 @@ namespace WelmeVio.Scheduling.Flexible.Specification
 				if (date>d) return DateTime.MinValue;
 				return d;
 			}
-			// Counts matching days forward from date itself, not from the 1st, so item is relative
-			// to date here.
+			// Counts matching days forward from the 1st of date's month, so item is a position
+			// within the month.
 			int day=0;
-			DateTime d1=date;
-			while (day<item) {
+			DateTime d1=new DateTime(date.Year,date.Month,1);
+			DateTime found=d1;
+			while (day<item && d1.Month==date.Month) {
 				if (IsCorrectDayType(d1.DayOfWeek)) {
 					day++;
-					date=d1;
+					found=d1;
 				}
 				d1=d1.AddDays(1);
 			}
-			// AddDays can cross into the next month while counting, so the result may lie outside
-			// date's month.
-			return day==item?date:DateTime.MinValue;
+			// Counting stops at the month's end, and an item earlier than the reference day is not
+			// returned.
+			if (day!=item || date>found) return DateTime.MinValue;
+			return found;
 		}
 
 		public override string ToString() {
