@@ -194,7 +194,7 @@ namespace WelmeVio.Scheduling.Flexible.Specification {
 		/// <summary>
 		/// specification for every minute of the hour
 		/// </summary>
-		public static HourMinuteSpecification EveryMinute = CreateRegular(1, 1);
+		public static HourMinuteSpecification EveryMinute = CreateRegular(0, 1);
 		/// <summary>
 		/// constructor with a starting minute and frequency which returns a specification in sequence until the end of the hour
 		/// </summary>
