@@ -194,7 +194,7 @@ namespace WelmeVio.Scheduling.Flexible.Specification {
 		/// <summary>
 		/// specification for every hour of the day
 		/// </summary>
-		public static HourSpecification EveryHour = CreateRegular(1, 1);
+		public static HourSpecification EveryHour = CreateRegular(0, 1);
 		/// <summary>
 		/// constructor with a starting hour and frequency which returns a specification in sequence until the end of day
 		/// </summary>
