@@ -8,12 +8,12 @@ namespace WelmeVio.Scheduling.Flexible.Specification.Selections
 		public readonly int Frequency;
 
 		/// <summary>
-		/// A frequency of 0 passes this check.
+		/// A frequency of 0 fails this check.
 		/// </summary>
 		public RegularSelection(int frequency)
 		{
-			if (frequency < 0)
-				throw new ArgumentException("Frequency cannot be less than 0 for a RegularSelection.", "frequency");
+			if (frequency <= 0)
+				throw new ArgumentException("Frequency must be greater than 0 for a RegularSelection.", "frequency");
 			this.Frequency = frequency;
 		}
 
