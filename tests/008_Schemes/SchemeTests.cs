@@ -110,6 +110,21 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
+		public void AMonthlyArchiveOnTheLastFridayRunsOnTheLastFridayOfTheMonth()
+		{
+			// A pool destination offers it to engines with incremental backups.
+			MonthBasedArchiveForFile scheme = new MonthBasedArchiveForFile(new TestEngineCapabilities());
+			scheme.ArchivingDay.HasYearly = false;
+			scheme.ArchivingDay.HasQuarterly = false;
+			scheme.ArchivingDay.Monthly.ArchiveDay = ArchiveDayEnum.LastDayOfWeek;
+			scheme.ArchivingDay.Monthly.ArchiveDayOfWeek = DayOfWeek.Friday;
+			scheme.CreateDefaultSchedule();
+
+			// January 2024's last Friday is the 26th; its first is the 5th.
+			Assert.Equal(Monday.AddDays(25), scheme.GetNextRunDateTime(Monday, 40).Date);
+		}
+
+		[Fact]
 		public void ADailyAndWeeklySchemeRotatesItsWeeklyDayThroughItsWeeklyFiles()
 		{
 			LocalDirectoryForFile destination;

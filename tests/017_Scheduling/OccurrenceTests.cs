@@ -50,6 +50,18 @@ namespace WelmeVio.Tests.Scheduling
 		}
 
 		[Fact]
+		public void MonthlyArchiveOnTheFirstOrLastFridayFindsItsNextDate()
+		{
+			// As a month-based archive scheme makes it when neither a day of the month nor a day
+			// counted from its end is chosen.
+			Occurrence firstFriday = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(ScheduleGenerator.SingleDay(DayOfWeek.Friday), ScheduleGenerator.AllMonths, new bool[31], 0, true, new[] { TenPm });
+			Occurrence lastFriday = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(ScheduleGenerator.SingleDay(DayOfWeek.Friday), ScheduleGenerator.AllMonths, new bool[31], 0, false, new[] { TenPm });
+
+			Assert.Equal(new DateTime(2027, 2, 5), firstFriday.GetNextDate(new DateTime(2027, 1, 1)));
+			Assert.Equal(new DateTime(2027, 1, 29), lastFriday.GetNextDate(new DateTime(2027, 1, 1)));
+		}
+
+		[Fact]
 		public void MonthlyLastDaySlotFollowsTheLengthOfTheMonth()
 		{
 			var days = new bool[32];

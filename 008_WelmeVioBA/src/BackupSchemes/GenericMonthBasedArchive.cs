@@ -131,7 +131,7 @@ namespace WelmeVio.BA.BackupSchemes
                     break;
             }
 
-            Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, isLast, archivingDay.BackupTimes);
+            Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, !isLast, archivingDay.BackupTimes);
             occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
             ScheduleInstance si = new ScheduleInstance(majorId, minorId, label, label,
                 engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode,

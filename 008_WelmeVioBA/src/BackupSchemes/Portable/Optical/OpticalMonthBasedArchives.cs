@@ -130,7 +130,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 				months[archivingDay.Yearly.MonthOfYear-1]=true;
 				monthsOfYear[archivingDay.Yearly.MonthOfYear-1]=true;
 				string siLabel = DateTimeWords.Year;
-				Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, isLast, archivingDay.BackupTimes);
+				Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, !isLast, archivingDay.BackupTimes);
 				// DayShiftOccurrence wraps the month rule so the same day shift as the other
 				// schemes applies to every archive date, including the yearly one.
 				occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
@@ -195,7 +195,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 						months[monthOfYear]=true;
 						monthsOfYear[monthOfYear]=true;
 					
-						Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, isLast, archivingDay.BackupTimes);
+						Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, !isLast, archivingDay.BackupTimes);
 						occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
 						ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.QuarterNumbered, quarterN, siLabel, siLabel, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Quarterly, true, true, occurrence, true,  ReportAction.SendStandaloneReport);
 						CustomiseScheduleInstance(si, siLabel);
@@ -256,7 +256,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable.Optical
 						months[monthOfYear]=true;
 						monthsOfYear[monthOfYear]=true;
 					
-						Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, isLast, archivingDay.BackupTimes);
+						Occurrence occurrence = new ArchiveMonthWithSpecificDaysOccurrenceWithTime(daysOfWeek, months, daysOfMonth, lastMonthDay, !isLast, archivingDay.BackupTimes);
 						occurrence = new DayShiftOccurrence(occurrence, CalculateDayShift());
 						ScheduleInstance si = new ScheduleInstance(ScheduleInstanceMajorType.MonthOfYear, monthN, siLabel, siLabel, engineCapabilities.DefaultBackupMethod,engineCapabilities.DefaultBackupMode, FrequencyType.Monthly, true, true, occurrence, true, ReportAction.SendStandaloneReport);
 						CustomiseScheduleInstance(si, siLabel);

@@ -104,9 +104,6 @@ namespace WelmeVio.Scheduling.Occurrences.Simple
 			if ( NumActiveMonthsInYear == 0 )
 				return DateTime.MinValue;
 
-			if ( NumActiveDaysInMonth == 0 && lastDayOfMonth == 0 )
-				return DateTime.MinValue;
-
 			// The search starts the day after start, so the start day itself is never returned.
 			start = start.AddDays( 1 ).Date;
 			for ( ;
