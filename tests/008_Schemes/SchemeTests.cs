@@ -57,6 +57,21 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
+		public void ADailyBackupBeforeTheLogicalDayStartRunsTheFollowingMorning()
+		{
+			LocalDirectoryForFile destination;
+			LocalDirBasic scheme = SchemeOffered<LocalDirBasic>(out destination);
+			scheme.Schedule.BackupDays = new[] { false, true, false, false, false, false, false };
+			scheme.Schedule.BackupTime = new TimeSpan(2, 0, 0);
+			scheme.CreateDefaultSchedule();
+
+			// 02:00 is before the 06:00 day start, so Monday's backup runs early on Tuesday.
+			DateTime next = scheme.GetNextRunDateTime(Monday, 7);
+			Assert.Equal(Monday.AddDays(1).AddHours(2), next);
+			Assert.Equal("Monday", scheme.GetRuntimeInstanceForDateTime(next, false).BackupLabel);
+		}
+
+		[Fact]
 		public void ACustomSchemeGivesItsWeeklyAndMonthlyDaysToTheirOwnFilesAndItsCacheToEveryMedium()
 		{
 			LocalDirectoryForFile destination;

@@ -6,8 +6,7 @@ using WelmeVio.Settings;
 namespace WelmeVio.Scheduling.Occurrences.Simple
 {
 	/// <summary>
-	/// Every call is passed unchanged to the wrapped occurrence; shiftAmount is stored but none of
-	/// these members read it.
+	/// Every call is passed to the wrapped occurrence; dates are moved by shiftAmount days.
 	/// </summary>
 	[Serializable]
 	[ClassSetting(ClassSectionType.NoSection)]
@@ -34,12 +33,12 @@ namespace WelmeVio.Scheduling.Occurrences.Simple
 
 		public override bool IsValidTime( DateTime date, TimeSpan time )
 		{
-			return originalOccurrence.IsValidTime( date, time );
+			return originalOccurrence.IsValidTime( date.AddDays( -shiftAmount ), time );
 		}
 
 		public override TimeSpan GetNextTime( DateTime date, TimeSpan start )
 		{
-			return originalOccurrence.GetNextTime( date, start );
+			return originalOccurrence.GetNextTime( date.AddDays( -shiftAmount ), start );
 		}
 
 		public override bool IsDateOnly
@@ -52,12 +51,13 @@ namespace WelmeVio.Scheduling.Occurrences.Simple
 
 		public override bool IsValidDate( DateTime date )
 		{
-			return originalOccurrence.IsValidDate( date );
+			return originalOccurrence.IsValidDate( date.AddDays( -shiftAmount ) );
 		}
 
 		public override DateTime GetNextDate( DateTime start )
 		{
-			return originalOccurrence.GetNextDate( start );
+			DateTime next = originalOccurrence.GetNextDate( start.AddDays( -shiftAmount ) );
+			return next == DateTime.MinValue ? next : next.AddDays( shiftAmount );
 		}
 
 		public override bool ShouldSendMediaChangeNotification( DateTime datetime )
