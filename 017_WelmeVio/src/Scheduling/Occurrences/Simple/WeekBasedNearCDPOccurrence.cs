@@ -74,8 +74,8 @@ namespace WelmeVio.Scheduling.Occurrences.Simple
 		    if ( start < startTime )
 				return startTime;
 
-			// When the first step would not come before endTime, startTime is the only run.
-			if ( startTime + timeBetweenOccurrences >= endTime )
+			// When the first step would come after endTime, or the window is a single time, startTime is the only run.
+			if ( startTime + timeBetweenOccurrences > endTime || startTime == endTime )
 				return TimeSpan.MinValue;
 
 		    // Steps always count from startTime, so runs stay aligned however start is set.
