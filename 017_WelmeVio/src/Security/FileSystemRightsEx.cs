@@ -32,7 +32,7 @@ public enum FileSystemRightsEx:uint {
 	Write							=0x00000116,
 	Delete							=0x00010000,
 	ReadPermissions					=0x00020000,
-	Read							=0x0002008F,
+	Read							=0x00020089,
 	ReadAndExecute					=0x000200A9,
 	Modify							=0x000301BF,
 	ChangePermissions				=0x00040000,
