@@ -42,9 +42,9 @@ namespace WelmeVio.Security.UserRights
 		public static string LogonAsBatch = "SeBatchLogonRight";
 
 		/// <summary>
-		/// This holds the same string as LogonLocally, so the two cannot be told apart by value.
+		/// SeServiceLogonRight lets an account log on as a service.
 		/// </summary>
-		public static string LogonAsService = "SeInteractiveLogonRight";
+		public static string LogonAsService = "SeServiceLogonRight";
 
 		// SeInteractiveLogonRight - Allow log on locally - Allows a user to log on at the computer's keyboard - For an Active Directory object, users who can log on locally can log on directly to a domain controller
 
