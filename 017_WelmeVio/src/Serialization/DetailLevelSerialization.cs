@@ -106,7 +106,7 @@ namespace WelmeVio.Serialization
 
 			if( expectedDetail == DetailLevel.DontCare )
 			{
-				contextLevel = expectedDetail;
+				contextLevel = desiredDetailLevels;
 			}
 			// 1. The expected detail level must be supported by the stream
 			else if( (desiredDetailLevels & expectedDetail) != expectedDetail )
@@ -129,7 +129,7 @@ namespace WelmeVio.Serialization
 
 			foreach( FieldInfo field in type.GetFields( BindingFlags.NonPublic | BindingFlags.Instance ) )
 			{
-				foreach( Attribute attribute in field.GetCustomAttributes( Type.GetType( "WelmeVio.DetailLevelAttribute" ), false ) )
+				foreach( Attribute attribute in field.GetCustomAttributes( typeof( DetailLevelAttribute ), false ) )
 				{
 					DetailLevelAttribute detailLevelAttribute = attribute as DetailLevelAttribute;
 
@@ -155,7 +155,7 @@ namespace WelmeVio.Serialization
 
 			foreach( FieldInfo field in type.GetFields( BindingFlags.NonPublic | BindingFlags.Instance ) )
 			{
-				foreach( Attribute attribute in field.GetCustomAttributes( Type.GetType( "WelmeVio.DetailLevelAttribute" ), false ) )
+				foreach( Attribute attribute in field.GetCustomAttributes( typeof( DetailLevelAttribute ), false ) )
 				{
 					DetailLevelAttribute detailLevelAttribute = attribute as DetailLevelAttribute;
 
