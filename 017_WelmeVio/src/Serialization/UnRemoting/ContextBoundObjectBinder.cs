@@ -23,7 +23,7 @@ namespace WelmeVio.Serialization.UnRemoting
 				type = Type.GetType(parsedband);
 				TypesCache[parsedband] = type;
 			}
-			if (type.IsSubclassOf(typeof(ContextBoundObject)))
+			if (type != null && type.IsSubclassOf(typeof(ContextBoundObject)))
 			{
 				return typeof(ContextBoundObjectHolder);
 			}
