@@ -48,6 +48,7 @@ namespace WelmeVio.Serialization.UnRemoting
 				EventLog.AlternateLog("UnRemotingSurrogate",
 					AppDomainEx.GetReallyFriendlyName(AppDomain.CurrentDomain) + ":" +
 					ex.ToString());
+				throw;
 			}
 		}
 
@@ -114,6 +115,7 @@ namespace WelmeVio.Serialization.UnRemoting
 				EventLog.AlternateLog("UnRemotingSurrogate",
 					AppDomainEx.GetReallyFriendlyName(AppDomain.CurrentDomain) + ":" +
 					ex.ToString());
+				throw;
 			}
 
 			return obj;
