@@ -173,18 +173,23 @@ namespace WelmeVio.SupportedApplications.Exchange
                 String filePath = fileList[i];
                 bool rebased = false;
 
+                String bestKey = null;
                 foreach (String key in volumeToSnapshot.Keys)
                 {
-                    // The first matching prefix is taken, and dictionary order is not fixed. A
-                    // mount point nested under another one can therefore be rebased onto the outer
-                    // snapshot.
-                    if (filePath.StartsWith(key, StringComparison.OrdinalIgnoreCase))
+                    // The longest matching prefix is taken, so a mount point nested under another
+                    // one is rebased onto its own snapshot.
+                    if (filePath.StartsWith(key, StringComparison.OrdinalIgnoreCase)
+                        && (bestKey == null || key.Length > bestKey.Length))
                     {
-                        filePath = volumeToSnapshot[key] + filePath.Substring(key.Length);
-                        snapshotPathList[i] = filePath;
-                        rebased = true;
-                        break;
+                        bestKey = key;
                     }
+                }
+
+                if (bestKey != null)
+                {
+                    filePath = volumeToSnapshot[bestKey] + filePath.Substring(bestKey.Length);
+                    snapshotPathList[i] = filePath;
+                    rebased = true;
                 }
 
                 if (!rebased)
