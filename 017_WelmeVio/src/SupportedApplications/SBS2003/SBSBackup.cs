@@ -188,9 +188,9 @@ namespace WelmeVio.SupportedApplications.SBS2003
 					File.Exists(Path.Combine(iisBackupPath, "default.htm")))
 					File.Copy(Path.Combine(iisBackupPath, "default.htm"), Path.Combine(iisBackupPath, "default.htm.bak"));
 
-				// OpenOrCreate does not truncate, so if the new text is shorter, the end of the
-				// old file remains after it.
-				var fs = new FileStream(Path.Combine(iisBackupPath, "default.htm"), FileMode.OpenOrCreate, FileAccess.Write);
+				// Create truncates an existing file, so no part of the old page remains after the
+				// new text.
+				var fs = new FileStream(Path.Combine(iisBackupPath, "default.htm"), FileMode.Create, FileAccess.Write);
 				var w  = new StreamWriter(fs, System.Text.Encoding.UTF8);
 				w.Write(Resources.ManagementHTML);
 				w.Close();
