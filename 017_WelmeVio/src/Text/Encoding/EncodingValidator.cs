@@ -44,7 +44,9 @@ namespace WelmeVio.Text.Encoding
              }
              catch (EncoderFallbackException ex)
              {
-                result = s.Replace(ex.CharUnknown, newChar);
+                result = ex.IsUnknownSurrogate()
+                    ? s.Replace(new string(new[] { ex.CharUnknownHigh, ex.CharUnknownLow }), newChar.ToString())
+                    : s.Replace(ex.CharUnknown, newChar);
                 result = ReplaceInvalidChar(result, newChar); //recursively replace remaining characters
              }
 
