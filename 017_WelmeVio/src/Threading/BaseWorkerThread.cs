@@ -119,8 +119,11 @@ namespace WelmeVio.Threading
         public override bool Equals(object obj)
         {
             ExceptionIfDisposed();
-            // Compares the thread object, not this instance, with obj.
-            return m_ThreadObj.Equals(obj);
+            // Equal to itself, to its thread object, or to a worker wrapping the same thread.
+            if (ReferenceEquals(this, obj)) return true;
+            BaseWorkerThread other = obj as BaseWorkerThread;
+            if (other != null) return m_ThreadObj != null && m_ThreadObj.Equals(other.m_ThreadObj);
+            return m_ThreadObj != null && m_ThreadObj.Equals(obj);
         }
 
         /// <summary>
@@ -260,6 +263,7 @@ namespace WelmeVio.Threading
         public void Start()
         {
             ExceptionIfDisposed();
+            isStarted = true;
             m_ThreadObj.Start();
         }
 
