@@ -18,7 +18,7 @@ namespace WelmeVio.Tests.Core
 		}
 
 		[Fact]
-		public void SavedItemDataComesBackButATypeOutsideTheLibraryLeavesTheItemUnloaded()
+		public void SavedItemDataComesBackAndATypeOutsideTheLibraryIsLoadedAgain()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "backlog-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
@@ -31,8 +31,8 @@ namespace WelmeVio.Tests.Core
 
 				Assert.Equal(7, loaded.Id);
 				Assert.Equal(request.ToString(), loaded.ItemData);
-				// Type.GetType resolves the saved full name only within the library and mscorlib.
-				Assert.Null(loaded.Item);
+				// The saved full name is found among the loaded assemblies, not only in the library.
+				Assert.Equal(request.Path, ((QueuedRequest)loaded.Item).Path);
 			}
 			finally
 			{

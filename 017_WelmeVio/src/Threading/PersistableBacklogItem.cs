@@ -114,9 +114,14 @@ namespace WelmeVio.Threading
 
             try
             {
-                // Type.GetType needs a name the runtime can resolve from the full name alone;
-                // otherwise the failure is logged and Item stays null.
+                // Type.GetType resolves the stored full name only within the library and mscorlib,
+                // so a type of another assembly is looked up among the loaded ones; if none has it,
+                // the failure is logged and Item stays null.
                 var type = Type.GetType(_itemType);
+                if (type == null)
+                    foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                        if ((type = assembly.GetType(_itemType)) != null)
+                            break;
                 _item = WelmeVio.Serialization.JsonSerializationHelper.FromJson<IPersistableItem>(type, _itemData, null);
             }
             catch (Exception ex)
