@@ -201,6 +201,7 @@ namespace WelmeVio.WMI
                         // Only arguments passed by name reach the method, because only they appear
                         // in ArgumentNames; parameters the call does not name keep their defaults.
                         int index = binder.CallInfo.ArgumentNames.IndexOf(_name);
+                        if (index >= 0) index += binder.CallInfo.ArgumentCount - binder.CallInfo.ArgumentNames.Count;
                         if (index >= 0 && index < binder.CallInfo.ArgumentCount)
                         {
                             _inParams[_name] = args[index];
