@@ -295,10 +295,11 @@ namespace WelmeVio.WMI
             string propertyName = retVal.GetMemberName<T, string>((o) => WMIClassScope);
             string wmiClassScope = (string)typeof(T).InvokeMember(propertyName, System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public, null, null, null);
 
-            // Example: with scope \\.\root\cimv2, T named Foo and partialPath Handle="4", this
+            // Example: with scope \\.\root\cimv2, T for WMI class Foo and partialPath Handle="4", this
             // gives \\.\root\cimv2:Foo.CreationClassName="Foo",Handle="4". The class part uses the
-            // C# name of T.
-            string fullPath = string.Format(@"{0}:{1}.CreationClassName=""{1}"",{2}", wmiClassScope, ClassName, partialPath);
+            // WMI class name of T.
+            string wmiClassName = new T().WMIClassName;
+            string fullPath = string.Format(@"{0}:{1}.CreationClassName=""{1}"",{2}", wmiClassScope, wmiClassName, partialPath);
 
             retVal = FromWMIPath(fullPath);
 
@@ -328,7 +329,7 @@ namespace WelmeVio.WMI
 
             #region Check wmi class name to T
             // If parsing failed, className stays "" and this throws the mismatch exception.
-            if ((className == ClassName)) 
+            if ((className == new T().WMIClassName)) 
             {
                 // The properties are copied onto a new, unsaved instance, so the result is a copy,
                 // not a binding to an existing object.
@@ -556,12 +557,12 @@ namespace WelmeVio.WMI
                         }
                     case "real32":
                         {
-                            retVal = Convert.ToSingle(propertyValue);
+                            retVal = Convert.ToSingle(propertyValue, System.Globalization.CultureInfo.InvariantCulture);
                             break;
                         }
                     case "real64":
                         {
-                            retVal = Convert.ToDouble(propertyValue);
+                            retVal = Convert.ToDouble(propertyValue, System.Globalization.CultureInfo.InvariantCulture);
                             break;
                         }
                     default:
@@ -666,7 +667,7 @@ namespace WelmeVio.WMI
                         break;
                     }
             }// end switch
-            retVal = Array.CreateInstance(arrayElementType, valueNodes.Count) as object[];
+            retVal = arrayElementType.IsValueType ? new object[valueNodes.Count] : Array.CreateInstance(arrayElementType, valueNodes.Count) as object[];
             for (var i = 0; i < valueNodes.Count; i++)
             {
                 string valueText = valueNodes[i].InnerText;
@@ -775,7 +776,7 @@ namespace WelmeVio.WMI
                 else 
                 {
                     // Null is returned only for reference or nullable targets.
-                    if (typeof(System.ValueType).IsAssignableFrom(typeof(V)))
+                    if (typeof(System.ValueType).IsAssignableFrom(typeof(V)) && Nullable.GetUnderlyingType(typeof(V)) == null)
                     {
                         throw new MemberAccessException(StringHelper.FormatWith(
                             "The value of a value type property {0} is null.", propertyName));
@@ -920,7 +921,7 @@ namespace WelmeVio.WMI
             {
                 if (_wmiObject == null)
                 {
-                    _wmiObject = GetWMIObject();
+                    SetWMIObject(GetWMIObject());
                 }
                 return _wmiObject;
             }
@@ -1108,9 +1109,10 @@ namespace WelmeVio.WMI
                         foreach (var property in inParams.Properties)
                         {
                             string propertyName = property.Name;
-                            // Only arguments passed by name reach WMI. The position of a name in
-                            // ArgumentNames is used directly as the index into args.
+                            // Only arguments passed by name reach WMI. ArgumentNames covers the
+                            // trailing arguments, so its position is offset into args.
                             var idx = binder.CallInfo.ArgumentNames.IndexOf(propertyName);
+                            if (idx >= 0) idx += binder.CallInfo.ArgumentCount - binder.CallInfo.ArgumentNames.Count;
                             if (idx >= 0 && idx < binder.CallInfo.ArgumentCount)
                             {
                                 inParams[propertyName] = args[idx];
