@@ -37,7 +37,7 @@ namespace WelmeVio.WMI
         /// Gets  the enumeration value for the X processorType where x is the
         /// named field associated with the value.
         /// </summary>
-        public ProcessorTypes ProcessorType { get { return (ProcessorTypes) ((this.Dynamic.WMI_ProcessorType as uint?) ?? (uint) ProcessorTypes.Unknown); } }
+        public ProcessorTypes ProcessorType { get { return (ProcessorTypes) ((this.Dynamic.WMI_ProcessorType as ushort?) ?? (ushort) ProcessorTypes.Unknown); } }
         /// <summary>
         /// A missing or non-uint value reads as 0.
         /// </summary>
