@@ -417,25 +417,29 @@ namespace WelmeVio.WMI
 
                 // GetWMIWin32DiskPartition can return null. The exception that follows is caught
                 // below and gives false.
-                using (var partition = GetWMIWin32DiskPartition(driveLetter[0]))
+                try
                 {
-                    partitionIndex = Convert.ToInt32(partition.GetPropertyValue("Index"));
-                    diskIndex = Convert.ToInt32(partition.GetPropertyValue("DiskIndex"));
-                }
-
-                // The temporary letter is removed only on success. If the lookup above throws, the
-                // letter stays assigned.
-                if (isTemporaryDriveLetterUsed)
-                {
-                    try
+                    using (var partition = GetWMIWin32DiskPartition(driveLetter[0]))
                     {
-                        // A failure to remove the letter is only traced, so the indexes already
-                        // read are still returned.
-                        DiskPart.RemoveAssignedDriveLetter(driveLetter[0]);
+                        partitionIndex = Convert.ToInt32(partition.GetPropertyValue("Index"));
+                        diskIndex = Convert.ToInt32(partition.GetPropertyValue("DiskIndex"));
                     }
-                    catch (Exception ex)
+                }
+                finally
+                {
+                    // The temporary letter is removed whether or not the lookup above succeeds.
+                    if (isTemporaryDriveLetterUsed)
                     {
-                        ex.Trace();
+                        try
+                        {
+                            // A failure to remove the letter is only traced, so the indexes already
+                            // read are still returned.
+                            DiskPart.RemoveAssignedDriveLetter(driveLetter[0]);
+                        }
+                        catch (Exception ex)
+                        {
+                            ex.Trace();
+                        }
                     }
                 }
 
