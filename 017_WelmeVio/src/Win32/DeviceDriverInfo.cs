@@ -13,7 +13,7 @@ namespace WelmeVio.Win32
         private string fileName;
 
         [DllImport("psapi", EntryPoint = "EnumDeviceDrivers")]
-        private static extern bool EnumDeviceDrivers([In][Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U4)]IntPtr[] ddAddresses, uint arraySizeBytes, [MarshalAs(UnmanagedType.U4)]out uint bytesNeeded);
+        private static extern bool EnumDeviceDrivers([In][Out][MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.SysInt)]IntPtr[] ddAddresses, uint arraySizeBytes, [MarshalAs(UnmanagedType.U4)]out uint bytesNeeded);
 
         [DllImport("psapi", EntryPoint = "GetDeviceDriverBaseName")]
         private static extern int GetDeviceDriverBaseName(IntPtr ddAddress, StringBuilder ddBaseName, int baseNameStringSizeChars);
