@@ -15,7 +15,7 @@ namespace WelmeVio.Win32
         private SafeWaitHandle _timerHandle;
         private DateTime _dueTime;
         private object _waitHandleLock = new object();
-        private ManualResetEvent _waitHandle;
+        private volatile ManualResetEvent _waitHandle;
         private bool _isTimerSet;
         /// <summary>
         /// An unnamed, auto-reset timer.
@@ -111,11 +111,12 @@ namespace WelmeVio.Win32
                     {
                         if (_waitHandle == null)
                         {
-                            _waitHandle = new ManualResetEvent(false);
+                            ManualResetEvent waitHandle = new ManualResetEvent(false);
 
                             CreateHandle();
 
-                            _waitHandle.SafeWaitHandle = Handle;
+                            waitHandle.SafeWaitHandle = Handle;
+                            _waitHandle = waitHandle;
                         }
                     }
                 }
