@@ -9,7 +9,7 @@ namespace WelmeVio.Windows.Forms.BorderedPanels
 	/// <seealso cref="WelmeVio.Windows.Forms.BorderedPanels.IBordered"/>
 	/// <seealso cref="WelmeVio.Windows.Forms.BorderedPanels.BorderedPanel"/>
 	/// </summary>
-	[ProvideProperty("BorderStyleString", typeof(Control))]
+	[ProvideProperty("BorderStyleString", typeof(BorderedPanel))]
 	public class BorderStyleStringProvider : Component, IExtenderProvider
 	{
 
