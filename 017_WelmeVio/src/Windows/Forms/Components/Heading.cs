@@ -22,8 +22,8 @@ namespace WelmeVio.Windows.Forms.Components
 		/// </summary>
 		public Heading()
 		{
-			// The surface is taken before the size is set and is created again on every resize,
-			// because the paint handler draws on it instead of the one the paint event supplies.
+			// The surface is taken before the size is set and is created again on every resize;
+			// the paint handler draws on the one the paint event supplies.
 			g = this.CreateGraphics ();
 			InitializeComponent();
 
@@ -83,7 +83,7 @@ namespace WelmeVio.Windows.Forms.Components
 
 		private void Heading2_Paint(object sender, PaintEventArgs e)
 		{
-			g.DrawString (text, Font, brush, labelLocation);
+			e.Graphics.DrawString (text, Font, brush, labelLocation);
 		}
 
 		private void Heading2_Resize(object sender, System.EventArgs e)
