@@ -31,7 +31,7 @@ namespace WelmeVio.Windows.Forms.Validation
         System.Windows.Forms.Control.ControlCollection controls;
 
         /// <summary>
-        /// Errors accumulate across calls to Validate because the list is never cleared.
+        /// Errors from the most recent call to Validate; the list is cleared at the start of each call.
         /// </summary>
         List<string> errorStrings = new List<string>();
 
@@ -54,6 +54,7 @@ namespace WelmeVio.Windows.Forms.Validation
 
         public bool Validate()
         {
+            errorStrings.Clear();
             if (multipleObjectValidate)
             {
                 return ValidateMultiple(controls);
