@@ -4,6 +4,7 @@ namespace WelmeVio.Windows.Forms.Validation.Validators
 	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Diagnostics.CodeAnalysis;
+	using System.Runtime.Serialization;
 
 	/// <summary>
 	/// This class collects a set of <b>IValidator</b> instances, allowing callers to simply set IsXxxx properties to construct and refine different IValidator implementations.
@@ -14,6 +15,8 @@ namespace WelmeVio.Windows.Forms.Validation.Validators
 	{
 		private bool requireLocal = false;
 		private bool requireContent = false;
+		[OptionalField]
+		private bool requireContentWithoutSpaces = false;
 		private bool requireNonVirtualPath = false;
 		private bool requireLocalPath = false;
 		private bool requireNetworkPath = false;
@@ -195,8 +198,8 @@ namespace WelmeVio.Windows.Forms.Validation.Validators
 			}
 			set
 			{
-				// This flag is shared with RequireContentWithoutSpaces, so either getter reports
-				// true after either setter sets it.
+				// This flag is kept apart from RequireContentWithoutSpaces, which has its own
+				// field.
 				this.requireContent = value;
 				if (value)
 				{
@@ -217,13 +220,12 @@ namespace WelmeVio.Windows.Forms.Validation.Validators
 		{
 			get
 			{
-				return this.requireContent;
+				return this.requireContentWithoutSpaces;
 			}
 			set
 			{
-				// Writes the same field as RequireContent; turning this off makes RequireContent
-				// read false even while ContainsTextValidator stays in the list.
-				this.requireContent = value;
+				// Writes its own field, so RequireContent keeps reporting its own check.
+				this.requireContentWithoutSpaces = value;
 				if (value)
 				{
 					this.validators.Add(new ContainsNoSpacesValidator());
