@@ -272,7 +272,7 @@ namespace WelmeVio.DB
 
 		/// <summary>
 		/// Orders by file time stamp and then by start date. Anything that is not a
-		/// BackupFileSpecification is passed back to the Comparer.
+		/// BackupFileSpecification raises an ArgumentException.
 		/// </summary>
 		public int CompareTo(object obj)
 		{
@@ -292,7 +292,7 @@ namespace WelmeVio.DB
 			}
 
 			else
-				return comparer.Compare(this, obj);
+				throw new ArgumentException("Object is not a BackupFileSpecification", "obj");
 		}
 
 	}
