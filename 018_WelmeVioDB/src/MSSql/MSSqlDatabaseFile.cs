@@ -95,9 +95,9 @@ namespace WelmeVio.DB.MSSql
 			// throwing.
 			fileGroupName = reader.IsDBNull(fileGroupNameOrdinal) ? null : reader.GetString(fileGroupNameOrdinal);
 
-            // Size and MaxSize are read as 64-bit values, so the column types must be bigint.
-            size = reader.GetInt64(reader.GetOrdinal("Size"));
-            maxSize = reader.GetInt64(reader.GetOrdinal("MaxSize"));
+            // Size and MaxSize are converted to 64-bit values, so numeric or bigint columns are accepted.
+            size = Convert.ToInt64(reader.GetValue(reader.GetOrdinal("Size")));
+            maxSize = Convert.ToInt64(reader.GetValue(reader.GetOrdinal("MaxSize")));
 			
             isReadOnly = reader.GetBoolean(reader.GetOrdinal("IsReadOnly"));
 			isPresent = reader.GetBoolean(reader.GetOrdinal("IsPresent"));
