@@ -73,10 +73,10 @@ namespace WelmeVio.DB.MSSql
         {
             // Local if the name is "(local)" or "." or the machine name, compared without case,
             // with or without an instance part. An alias that has an instance part, such as ".\X",
-            // is not matched by this check.
+            // is matched as well.
             string localMachineLower = LocalMachineName.ToLower();
             return
-                IsSpecialLocalInstanceName(name) ||
+                IsSpecialLocalInstanceName(name.Split('\\')[0]) ||
                 name.ToLower() == localMachineLower ||
                 name.ToLower().StartsWith(localMachineLower + "\\");
         }
