@@ -323,6 +323,7 @@ using BackupType = WelmeVio.DB.BackupType;
 					this.OnSqlMessage(err);
 				}
 
+				command.Connection.Close();
 				throw;
 			}
 		}
@@ -1156,7 +1157,7 @@ using BackupType = WelmeVio.DB.BackupType;
 				{
 					options += ", ";
 				}
-				options += string.Format(StopAtOptionFormat, pointInTime);
+				options += string.Format(System.Globalization.CultureInfo.InvariantCulture, StopAtOptionFormat, pointInTime);
 
 			}
 
