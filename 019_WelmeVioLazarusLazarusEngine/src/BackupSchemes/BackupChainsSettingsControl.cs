@@ -409,6 +409,7 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
         private void rbLimitTo_CheckedChanged(object sender, EventArgs e)
         {
             numMaxBackupsToKeep.Enabled = rbLimitTo.Checked;
+            PolicyChanged(sender, e);
         }
     }
 }
