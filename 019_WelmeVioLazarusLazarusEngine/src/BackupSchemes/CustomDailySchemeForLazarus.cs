@@ -67,12 +67,12 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
         #region private methods
 
         /// <summary>
-        /// Only a newly built scheme gets fresh settings; replacing them while deserializing would
-        /// discard the saved chain and history values.
+        /// A newly built scheme, or one stored without settings, gets fresh settings; replacing
+        /// stored ones while deserializing would discard the saved chain and history values.
         /// </summary>
         private void Initialize(bool deserializing)
         {
-            if (!deserializing)
+            if (!deserializing || _lazarusSchemeSettings == null)
             {
                 _lazarusSchemeSettings = new LazarusSchemeSettings();
             }

@@ -20,8 +20,8 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
     public class DailyRotatingFullForLazarus : DailyRotatingFullForImaging, ILazarusSchemeSettings
     {
         /// <summary>
-        /// Created only by the normal constructor. After deserialization it must come from the
-        /// stored data; otherwise every accessor below throws.
+        /// Created by the normal constructor. After deserialization it comes from the stored
+        /// data, or gets the defaults when the stored data holds none.
         /// </summary>
         [Setting] private LazarusSchemeSettings _lazarusSchemeSettings;
 
@@ -72,12 +72,12 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
         }
 
         /// <summary>
-        /// Only a fresh scheme gets default settings. On deserialization, replacing the field would
-        /// discard the saved retention values.
+        /// A fresh scheme, or one stored without settings, gets default settings. On deserialization,
+        /// replacing stored settings would discard the saved retention values.
         /// </summary>
         private void Initialize(bool deserializing)
         {
-            if (!deserializing)
+            if (!deserializing || _lazarusSchemeSettings == null)
             {
                 _lazarusSchemeSettings = new LazarusSchemeSettings();
             };

@@ -65,9 +65,9 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupSchemes
 
 		private void Initialize(bool deserializing)
 		{
-			// Only a freshly constructed scheme gets default settings; a deserialized one keeps
-			// what was stored, even if that is null.
-			if (!deserializing)
+			// A freshly constructed scheme gets default settings; a deserialized one keeps
+			// what was stored, and gets defaults only if nothing was stored.
+			if (!deserializing || _lazarusSchemeSettings == null)
 			{
 				_lazarusSchemeSettings = new LazarusSchemeSettings();
 			}
