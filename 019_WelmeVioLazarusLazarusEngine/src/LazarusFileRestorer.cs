@@ -380,9 +380,10 @@ namespace WelmeVio.Lazarus.LazarusEngine
             var results = new Dictionary<Path, Path>();
             foreach (var v in this._volumeDetails)
             {
-                // Throws if any volume failed to mount, since its MountableVolumeBackup is null;
-                // failed volumes also share Path.Empty as key, so later ones overwrite earlier
-                // ones.
+                // Volumes that failed to mount, or were unmounted, have no MountableVolumeBackup
+                // and are skipped.
+                if (v.MountableVolumeBackup == null)
+                    continue;
                 results[v.MountPoint] = Path.FromStringPath(v.MountableVolumeBackup.SourcePath);
             }
 
