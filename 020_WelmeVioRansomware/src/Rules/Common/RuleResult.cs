@@ -71,7 +71,7 @@ namespace WelmeVio.Ransomware.Rules.Common
         public List<IFileInfoAdapter> SuspiciousFiles { get; private set; }
 
         [DataMember(Name = "SuspiciousFiles")]
-        [JsonProperty("suspiciousFiles")]
+        [JsonProperty("suspiciousFiles", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public SuspiciousFileSerializableList SuspiciousFilesSerialized
         {
             get
@@ -91,7 +91,7 @@ namespace WelmeVio.Ransomware.Rules.Common
         public List<string> WarningMessages { get; private set; }
 
         [DataMember(Name = "WarningMessages")]
-        [JsonProperty("warningMessages")]
+        [JsonProperty("warningMessages", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public WarningMessageSerializableList WarningMessagesSerialized
         {
             get
@@ -107,7 +107,7 @@ namespace WelmeVio.Ransomware.Rules.Common
         public List<string> ErrorMessages { get; private set; }
 
         [DataMember(Name = "ErrorMessages")]
-        [JsonProperty("errorMessages")]
+        [JsonProperty("errorMessages", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public ErrorMessageSerializableList ErrorMessagesSerialized
         {
             get
@@ -197,12 +197,13 @@ namespace WelmeVio.Ransomware.Rules.Common
         }
 
         /// <summary>
-        /// Deserialisers can skip the constructor, so ErrorMessages is created here before the
+        /// Deserialisers can skip the constructor, so InputFiles and ErrorMessages are created here before the
         /// serialised setter runs.
         /// </summary>
         [OnDeserializing]
         private void OnDeserializing(StreamingContext context)
         {
+            InputFiles = new List<IFileInfoAdapter>();
             ErrorMessages = new List<string>();
         }
     }
