@@ -16,9 +16,10 @@ namespace WelmeVio.Replicator.FileCache
     {
         private bool disposed = false;
         public FileCache(Path cacheFolder)
-            : this()
         {
             this.CacheFolder = cacheFolder;
+            InitCacheFolder();
+            InitReplicator();
         }
         public FileCache()
         {
@@ -51,8 +52,9 @@ namespace WelmeVio.Replicator.FileCache
         }
         private void ClearCache()
         {
-            if (Directory.Exists(CacheFolder.LogicalPath)) return;
+            if (!Directory.Exists(CacheFolder.LogicalPath)) return;
             Directory.Delete(CacheFolder.LogicalPath, true);
+            Directory.CreateDirectory(CacheFolder.LogicalPath);
         }
         private Path GetDestinationPath(Path sourceFullPath)
         {
