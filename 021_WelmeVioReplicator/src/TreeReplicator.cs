@@ -1799,10 +1799,9 @@ public class TreeReplicator : ICancelManager
                 // that this one copy failed.
                 FileReplicator.OnePathErrorHandler sourceCopyErrorHandler = (p1, e) => copySucceeded = false;
                 FileReplicator.TwoPathErrorHandler destinationCopyErrorHandler = (p1, p2, e) => copySucceeded = false;
-                // The reparse point duplication error only counts as a failure when no destination
-                // path is given; a non-null second path leaves the copy marked as succeeded.
+                // A reparse point duplication error marks this copy as failed.
                 FileReplicator.TwoPathErrorHandler duplicateReparsePointErrorHandler =
-                    (p1, p2, e) => copySucceeded = p2 != null;
+                    (p1, p2, e) => copySucceeded = false;
 
                 fileReplicator.CopySourceError += sourceCopyErrorHandler;
                 fileReplicator.CopyDestinationError += destinationCopyErrorHandler;
