@@ -41,7 +41,9 @@ namespace WelmeVio.Restore.HyperV {
             _component = components.FirstOrDefault();
             // The first component becomes this node and the rest hang below it; the payload lands
             // on the deepest node.
-            Add(components.Skip(1), payload);
+            if (Add(components.Skip(1), payload) == null) {
+                _payload = payload;
+            }
         }
 
         public ComponentTreeNode<T> Parent {
