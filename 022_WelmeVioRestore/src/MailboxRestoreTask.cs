@@ -89,7 +89,7 @@ namespace WelmeVio.Restore
                         // the server the archive was taken from.
                         var destinationServer = DestinationServer;
                         ret.Add(new MailboxOutputRestoreInfo(
-                            destinationServer.ServerInfo,
+                            destinationServer != null ? destinationServer.ServerInfo : Mailbox.Server,
                             restoreOutput.Logon,
                             restoreOutput.Period,
                             restoreOutput.Location,
@@ -283,9 +283,9 @@ namespace WelmeVio.Restore
                 {
                     gotMailboxes = destinationServerObject.GetMailBoxes(false);
 
-                    // An empty list from a server whose logon equals the restorer logon triggers
-                    // one retry with a freshly built server object on that logon.
-                    if (gotMailboxes.Length == 0 && destinationServerObject.Logon.IsEqual(Logon))
+                    // An empty list from a server whose logon differs from the restorer logon triggers
+                    // one retry with a freshly built server object on the restorer logon.
+                    if (gotMailboxes.Length == 0 && !destinationServerObject.Logon.IsEqual(Logon))
                     {
                         gotMailboxes = new ExchangeServer(destinationServerObject.ServerInfo, Logon).GetMailBoxes(false);
                     }
