@@ -68,9 +68,9 @@ namespace WelmeVio.Restore
             get
             {
                 // Without a matched destination mailbox a private mailbox has nothing to restore
-                // into, so no outputs are offered; public folders skip this check because they
-                // never get a destination mailbox.
-                if (!Mailbox.IsPublicFolders && DestinationMailbox == null)
+                // into, so no outputs are offered; public folders and a restore to a path skip this
+                // check because they need no destination mailbox.
+                if (!Mailbox.IsPublicFolders && DestinationMailbox == null && !(RestoreDestination is SpecificPathRestoreDestination))
                 {
                     return new MailboxOutputRestoreInfo[] { };
                 }

@@ -316,7 +316,7 @@ namespace WelmeVio.Restore
 
 
 					// iterate pst files to restore to location
-					foreach (MailboxOutputRestoreInfo pst in currentTask.Mailbox.Outputs) {
+					foreach (MailboxOutputRestoreInfo pst in currentTask.MatchingOutputs) {
 						// The first archive of a period gets count 0 and a plain name; later ones
 						// get a suffix, so two "2019Q1" archives become "2019Q1.pst" and
 						// "2019Q1(1).pst" instead of overwriting each other.
@@ -413,7 +413,7 @@ namespace WelmeVio.Restore
 						bool processStarted = false;
 
 						if (IsNetOnlyIDRequired) {
-							var cmdLine = string.Format("{0} \"{1}\"", ExBackupRestoreExePath, iniFilePath.LogicalPath);
+							var cmdLine = string.Format("\"{0}\" \"{1}\"", ExBackupRestoreExePath, iniFilePath.LogicalPath);
 							EventLog.LogDebug(
 								"MailboxRestorer",
 								string.Format(
@@ -530,8 +530,18 @@ namespace WelmeVio.Restore
 							// The result counts come from the tool's own log file next to the ini
 							// file, not from the parsed standard output; this call throws when
 							// items failed or none were processed, which sets the task outcome
-							// below.
-							logRestoreResults(getLogFilePathFromIniFilePath(iniFilePath), codePage);
+							// here, and the task's remaining ini files still run.
+							try {
+								logRestoreResults(getLogFilePathFromIniFilePath(iniFilePath), codePage);
+							} catch (NoItemsProcessedException) {
+								OnLogMessage(lsLOG_NoItemsFound);
+								if (taskOutcome == TreeReplicator.TaskOutcome.Succeeded)
+									taskOutcome = TreeReplicator.TaskOutcome.MinorWarnings;
+							} catch (ItemsFailedToRestoreException) {
+								OnLogMessage(lsLOG_SomeItemsRestored);
+								if (taskOutcome != TreeReplicator.TaskOutcome.Failed)
+									taskOutcome = TreeReplicator.TaskOutcome.MajorWarnings;
+							}
 
 							if (CopyPstToTempDirBeforeImport) {
 								foreach (KeyValuePair<Path, Path> kvp in task.TempPathMap) {
