@@ -259,8 +259,10 @@ namespace WelmeVio.Restore.MountInBackup {
                     }
 
                     // The first extracted disk becomes the mounted volume. Per the comment above,
-                    // BeginAccess may return null, which would throw here and land in the retry
-                    // dialog.
+                    // BeginAccess may return null when the user skips, so nothing is returned.
+                    if (extractedPaths == null || extractedPaths[0] == null) {
+                        return null;
+                    }
                     string vhdPath = extractedPaths[0].FullPath;
                     this.originalVolumeInfo = new DriveVolumeInfo(vhdPath);
                     // The properties now point at the extracted VHD, so a later base mount works
