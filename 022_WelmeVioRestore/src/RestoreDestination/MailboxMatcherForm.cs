@@ -33,13 +33,13 @@ namespace WelmeVio.Restore.RestoreDestination
         }
 
         /// <summary>
-        /// Base handling runs first. Only the Custom button writes the user's choices back into the
+        /// Base handling runs first. Only the OK button writes the user's choices back into the
         /// matcher info.
         /// </summary>
         public override void OnOnButtonClicked(object sender, ref BannerFormEventArgs args)
         {
             base.OnOnButtonClicked(sender, ref args);
-            if (args.buttonClicked == BannerFormType.Custom)
+            if (args.buttonClicked == BannerFormType.Ok)
             {
                 mailboxMatcher1.UpdateDestinationMailbox();
             }
