@@ -78,11 +78,11 @@ namespace WelmeVio.Restore
         }
 
         /// <summary>
-        /// The hash is built from the ToString text, which combines Key with both descriptions.
+        /// The hash is built from Key, the same value that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.ToString().GetHashCode();
+            return this.Key.GetHashCode();
         }
 
         public static bool operator ==(RestoreTask t1, RestoreTask t2)
@@ -94,9 +94,8 @@ namespace WelmeVio.Restore
 
         public static bool operator !=(RestoreTask t1, RestoreTask t2)
         {
-            // True when either side's Equals rejects the other, so a type-asymmetric pair counts
-            // as unequal.
-            return (!Object.Equals(null, t1) && !(t1.Equals(t2))) || (!Object.Equals(null, t2) && !(t2.Equals(t1)));
+            // The exact negation of ==, going through the left operand's Equals.
+            return !((Object.Equals(null, t1) && Object.Equals(null, t2)) || (!Object.Equals(null, t1) && t1.Equals(t2)));
         }
         #endregion
 
