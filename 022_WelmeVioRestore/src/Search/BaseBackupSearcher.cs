@@ -150,10 +150,13 @@ namespace WelmeVio.Restore.Search
             get
             {
                 int currentStep = 0;
-                var results = this.Results;
-                if (results != null)
-                    foreach (var r in results)
-                        currentStep += r.CurrentStep;
+                lock (locker)
+                {
+                    var results = this.Results;
+                    if (results != null)
+                        foreach (var r in results)
+                            currentStep += r.CurrentStep;
+                }
                 return currentStep;
             }
         }
