@@ -354,7 +354,8 @@ namespace WelmeVio.Restore.Search.SQLite {
                 var name_condition = ComposeNameCondition(query.SearchFor);
                 cmd.CommandText = $"SELECT F.PK, FN.Name, F.Created, F.Modified, F.Size, F.Dir_PK "
                                   + $" FROM {table_Files} F INNER JOIN {table_FileNames} FN ON F.Name_PK = FN.PK "
-                                  + $" WHERE {name_condition} {size_condition} {modified_condition} {created_condition} {limit_condition}";
+                                  + " WHERE " + (name_condition.Length > 0 ? name_condition : "1=1")
+                                  + $" {size_condition} {modified_condition} {created_condition} {limit_condition}";
                 var reader = cmd.ExecuteReader();
 
                 while (reader.Read()) {
@@ -403,7 +404,8 @@ namespace WelmeVio.Restore.Search.SQLite {
                 var name_condition = ComposeNameCondition(query.SearchFor);
                 cmd.CommandText = $"SELECT D.PK, DN.Name, D.Created, D.Modified, D.Parent_Dir_PK "
                                   + $" FROM {table_Dirs} D INNER JOIN {table_DirNames} DN ON D.Name_PK = DN.PK "
-                                  + $" WHERE {name_condition} {modified_condition} {created_condition} {limit_condition}";
+                                  + " WHERE " + (name_condition.Length > 0 ? name_condition : "1=1")
+                                  + $" {modified_condition} {created_condition} {limit_condition}";
                 var reader = cmd.ExecuteReader();
 
                 while (reader.Read()) {
