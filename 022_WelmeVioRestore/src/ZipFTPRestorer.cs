@@ -30,6 +30,7 @@ namespace WelmeVio.Restore
 		#region Fields
 
 		string tempPathZip = "";
+		readonly string tempFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		private FTPServerForFile ftpServer;
 		private bool tempZipAvailable;
 		bool disposed = false;
@@ -84,10 +85,11 @@ namespace WelmeVio.Restore
 			string errorMessage = "";
 			string zipFilename = Catalogue.Name + ".zip";
 			string auxZipFilename = zipFilename + AuxiliaryZip.Extension;
-			string pathAuxZip = Path.Combine(tempPathZip, auxZipFilename);
+			string pathAuxZip = Path.Combine(tempFolder, auxZipFilename);
 			try {
 				if (!tempZipAvailable)
 				{
+					Directory.CreateDirectory(tempFolder);
 					if (success)
 						success = ftpServer.Client.Connect(ref errorMessage);
 					if (success)
@@ -102,10 +104,8 @@ namespace WelmeVio.Restore
 					if (auxZipDetected)
 						auxZip = new AuxiliaryZipRead(pathAuxZip);
 
-					// tempPathZip changes here from the download folder to the full archive path;
-					// OpenStream relies on tempZipAvailable to avoid appending the file name a
-					// second time.
-					tempPathZip = Path.Combine(tempPathZip, zipFilename);
+					// tempPathZip is set here to the full archive path inside the download folder.
+					tempPathZip = Path.Combine(tempFolder, zipFilename);
 					if (success)
 						success = ftpServer.Client.GetSingleFile(zipFilename, tempPathZip, ref errorMessage);
 
@@ -138,7 +138,7 @@ namespace WelmeVio.Restore
 				try {
 					// Removes the whole folder holding the downloaded archive, index file
 					// included; errors are ignored so disposal never throws.
-					Directory.Delete(Path.GetDirectoryName(tempPathZip), true);
+					Directory.Delete(tempFolder, true);
 				} catch (Exception)
 				{ }
 
