@@ -549,6 +549,7 @@ namespace WelmeVio.Restore
 			// null afterwards.
 			using (var logWriter    = (logger = new StreamWriter(logPath))) {
                 Path rsyncryptoTmpDir		= Path.Empty;
+				try {
 
 				// The password error is raised before any task starts, so nothing is restored when
 				// the keys cannot be extracted.
@@ -621,7 +622,9 @@ namespace WelmeVio.Restore
 					OnEndTask(t, outcome);
 				}
 
-				DirectoryRemover.RemoveDirectory(rsyncryptoTmpDir);
+				} finally {
+					DirectoryRemover.RemoveDirectory(rsyncryptoTmpDir);
+				}
 			}
 
 			logger	= null;
