@@ -29,6 +29,7 @@ namespace WelmeVio.Zip
 		/// wrapper header.
 		/// </summary>
 		private bool firstRun = true;
+		private bool closed;
 
 		private DeflateStream(Stream innerStream)
 		{
@@ -108,15 +109,18 @@ namespace WelmeVio.Zip
 
 		public override void Close()
         {
-            if (compressionLevel != 0)
+            if (compressionLevel != 0 && !closed)
             {
+                closed = true;
                 uint destLen = (uint)compressedBufSize;
                 // Finishing with flush mode 4 and no input emits the final block plus a four-byte
                 // trailing checksum.
                 ZLibWin32.DeflateBlock(compressedBuf, ref destLen, sourceBuf, 0, 4, threadNumber);
                 // Drops the four checksum bytes; e.g. destLen 14 writes 10 bytes.
-                innerStream.Write(compressedBuf, 0, (int)destLen - 4);
-                length += destLen - 4;
+                int skip = firstRun ? 2 : 0;
+                innerStream.Write(compressedBuf, skip, (int)destLen - 4 - skip);
+                length += destLen - 4 - (uint)skip;
+                firstRun = false;
                 // Frees the native state for this thread number; after this, another stream may
                 // use it.
                 ZLibWin32.DeflateEnd(threadNumber);
