@@ -42,9 +42,9 @@ namespace WelmeVio.Zip.Pipe
 		{
 			if(!this.disposed)
 			{
-				// The temporary file is removed together with the stream. This also runs from the
+				// When disposing, the temporary file is removed together with the stream. This also runs from the
 				// finalizer, where stream may already be finalized.
-				if (stream != null)
+				if (disposing && stream != null)
 				{
 					stream.Close();
 					File.Delete(fullPath);
