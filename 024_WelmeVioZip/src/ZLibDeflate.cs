@@ -38,8 +38,7 @@ namespace WelmeVio.Zip
 			this.compressionLevel= compressionLevel;
 			this.length= 0;
 
-			// With level 0 no native state is created, yet CloseDeflate still calls into the
-			// native state for this thread number.
+			// With level 0 no native state is created, and CloseDeflate makes no native call.
 			if (compressionLevel != 0)
 				ZLibWin32.InitDeflateState(this.threadNumber, this.compressionLevel);
 
@@ -68,7 +67,7 @@ namespace WelmeVio.Zip
 			
 			// Only the first output block has its first two bytes stripped and the rest shifted
 			// down; the native result code is not checked.
-			if (firstRun == true)
+			if (firstRun == true && compressionLevel != 0)
 			{
 				// removing the 15 possible 2 bytes of 32KB window.							
 				outputLength -= 2;
@@ -82,6 +81,11 @@ namespace WelmeVio.Zip
 
 		public int CloseDeflate()
 		{
+			if (compressionLevel == 0)
+			{
+				outputLength= 0;
+				return OutputLength;
+			}
 			outputLength= (uint)compressedBufSize;
 			// Flush value 4 marks the last block, so this call sends no input and only emits the
 			// stream's closing output.
