@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace WelmeVio.Zip
@@ -15,11 +16,21 @@ namespace WelmeVio.Zip
 		static private bool is64Bit= true;
 		#region Simple functions
 
-		[DllImport("zlibr64")]
-		public static extern string zlibVersion();
+		[DllImport("zlibr64", EntryPoint = "zlibVersion")]
+		private static extern IntPtr zlibVersion_64Ptr();
+
+		public static string zlibVersion()
+		{
+			return Marshal.PtrToStringAnsi(zlibVersion_64Ptr());
+		}
 
 		[DllImport("zlibr32", EntryPoint = "zlibVersion")]
-		public static extern string zlibVersion_32();
+		private static extern IntPtr zlibVersion_32Ptr();
+
+		public static string zlibVersion_32()
+		{
+			return Marshal.PtrToStringAnsi(zlibVersion_32Ptr());
+		}
 
 		[DllImport("zlibr64", EntryPoint = "compress")]
 		public static extern ZLibError compress_64(byte[] dest, ref int destLength, byte[] source, int sourceLength );
@@ -102,12 +113,13 @@ namespace WelmeVio.Zip
 		#endregion
 
 		/// <summary>
-		/// Sets the process-wide library choice from the OS bitness reported by WindowsInfo. The
+		/// Sets the process-wide library choice from the OS bitness reported by WindowsInfo and the
+		/// bitness of the current process. The
 		/// result is global to every caller.
 		/// </summary>
 		static public void CheckCPUVersion()
 		{
-			if(WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit)
+			if(WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
 			{
 				is64Bit = true;
 			}

@@ -7,7 +7,8 @@ namespace WelmeVio.IO
 
 	/// <summary>
 	/// Routes each native call to balib.dll or balib64.dll, chosen at run time by the 64-bit flag
-	/// on the Windows info instance, so one build works in either process bitness.
+	/// on the Windows info instance and the process bitness, so one build works in either process
+	/// bitness.
 	/// </summary>
 	public class BALib
 	{
@@ -130,7 +131,7 @@ namespace WelmeVio.IO
 		{
 			// The flag must match the process bitness, since a 64-bit process can load only
 			// balib64.dll and a 32-bit one only balib.dll.
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit)
+			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
 			{
 				return RemoveByDriveLetter64(driveLetter);
 			}
@@ -144,7 +145,7 @@ namespace WelmeVio.IO
 		#region EjectVolume
 		public static int EjectVolume(System.Char driveLetter)
 		{
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit)
+			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
 			{
 				return EjectVolume64(driveLetter);
 			}
@@ -162,7 +163,7 @@ namespace WelmeVio.IO
 		/// </summary>
 		public static int GetDeviceInstanceID(System.Char driveLetter, [Out] StringBuilder deviceID, [Out] StringBuilder deviceInstanceID, [Out] StringBuilder parentDeviceInstanceID)
 		{
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit)
+			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
 			{
 				return GetDeviceInstanceID64(driveLetter, deviceID, deviceInstanceID, parentDeviceInstanceID);
 			}
@@ -179,7 +180,7 @@ namespace WelmeVio.IO
 		/// </summary>
 		public static int GetDeviceInstanceIDByVol(string volume, [Out] StringBuilder deviceID, [Out] StringBuilder deviceInstanceID, [Out] StringBuilder parentDeviceInstanceID)
 		{
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit)
+			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
 			{
 				return GetDeviceInstanceIDByVol64(volume, deviceID, deviceInstanceID, parentDeviceInstanceID);
 			}
