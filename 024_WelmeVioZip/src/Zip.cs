@@ -485,7 +485,8 @@ namespace WelmeVio.Zip
 				destTape.Close();
 			}
 			zipFile.Close();
-			AuxZip.Close();
+			if (AuxZip != null)
+				AuxZip.Close();
 
 			// Release ZLibWin32 unmanaged DLLs
 			ZLibWin32.CloseDeflateEngine();
