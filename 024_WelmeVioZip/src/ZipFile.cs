@@ -525,7 +525,7 @@ namespace WelmeVio.Zip
             // ZIP names use forward slashes and carry no volume root.
             string path_in_zip = sourcePath.PathWithoutVolumeRoot.ToString().Replace("\\", "/");
             FileInfo fileInfo = new FileInfo(sourcePath.LogicalPath);
-            Stream sourceStream = new FileStream(sourcePath.LogicalPath, FileMode.Open);
+            Stream sourceStream = new FileStream(sourcePath.LogicalPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             this.ZipFromStream(path_in_zip, sourceStream, compressionLevel, threadNum: 0, fileInfo: fileInfo);
             sourceStream.Close();
         }
@@ -621,10 +621,9 @@ namespace WelmeVio.Zip
                 crc32Sum.Update(new ArraySegment<byte>(inBuffer, (int)0, readCount));
 
                 int writeCount;
-                // A short read marks the final block, so a source whose length is an exact
-                // multiple of the block size never sees a short read here and Z_FINISH is not sent
-                // for it.
-                lastBlock = (readCount < this.ZLibBlockSize);
+                // A short read or reaching the end of the source marks the final block, so a
+                // source whose length is an exact multiple of the block size also gets Z_FINISH.
+                lastBlock = (readCount < this.ZLibBlockSize) || (sourceStream.Position >= sourceStream.Length);
 
                 if (compressionLevel == ZLibCompressionLevel.Z_NO_COMPRESSION)
                 {

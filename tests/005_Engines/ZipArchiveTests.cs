@@ -77,5 +77,28 @@ namespace WelmeVio.Tests.BA.Engines
 					Assert.Equal(letter, reader.ReadToEnd());
 			}
 		}
+
+		/// <summary>
+		/// A file whose length is a whole number of the compressor's 16 KB blocks ends with a full
+		/// read, and is zipped whole all the same.
+		/// </summary>
+		[Fact]
+		public void AFileOfWholeBlocksIsZippedWhole()
+		{
+			string text = new string('x', 16 * 1024 - 5) + "end\r\n";
+			Write("blocks.txt", text);
+			string zipPath = Path.Combine(root, "backup.zip");
+
+			Zip.Zip zip = new Zip.Zip(2, zipPath);
+			zip.DestStream = new FileStream(zipPath, FileMode.Create, FileAccess.Write);
+			zip.DefaultCompressionLevel = ZLibCompressionLevel.Z_DEFAULT_COMPRESSION;
+			zip.UpdateLocalFileHeaderAfterCompression = true;
+			zip.AddTraverser(new FilesystemTraverser(Traverser.Path.FromString(Path.Combine(root, "documents"))));
+			zip.Start();
+
+			using (ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zipPath))
+			using (StreamReader reader = new StreamReader(archive.Entries.Single(e => e.Name == "blocks.txt").Open()))
+				Assert.Equal(text, reader.ReadToEnd());
+		}
 	}
 }
