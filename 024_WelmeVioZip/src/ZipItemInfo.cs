@@ -824,8 +824,8 @@ namespace WelmeVio.Zip
 						// ORs these bits back into external_file_attributes.
 						FileInfo	= new WelmeVio.Traverser.FileInfo(
 							this.UncompressedSize,
-							DateTime.FromFileTime(modificationFileTime),
-							DateTime.FromFileTime(creationFileTime),
+							DateTime.FromFileTimeUtc(modificationFileTime),
+							DateTime.FromFileTimeUtc(creationFileTime),
 							fileAttributes, 
 							WelmeVio.Traverser.FileAttributesEx.NTFS2KOnly);
 						break;
