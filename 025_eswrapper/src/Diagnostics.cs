@@ -54,6 +54,8 @@ namespace eswrapper
                     Logger.WriteLine("address: " + pars.smtp);
                     Logger.WriteLine("domain: " + pars.domain);
                 }
+                else
+                    info.bADConnected = true;
                 
                 Logger.WriteLine("**Pinging server");
 
@@ -184,7 +186,9 @@ namespace eswrapper
             catch (Exception)
             {
                 // Messages already beginning with "@" are localization keys and are appended as
-                // is; others go in as a parameter. A null errMessage would throw here.
+                // is; others go in as a parameter. A null errMessage adds no error line.
+                if (info.errMessage == null)
+                    return attribs;
                 if (!info.errMessage.StartsWith("@"))
                 {
                     attribs.Add(String.Format("@@##RESDiagnostics/ErrorMessageParamText|{0}@@", GetErrorMessage(info.errMessage)));// "Обнаружены ошибки: %error"
@@ -269,11 +273,16 @@ namespace eswrapper
             }
             catch (WebException ex)
             {
-                // A trust failure means the TLS handshake reached the server, so the port is open.
-                if (ex.Status != WebExceptionStatus.TrustFailure)
-                    throw;
-                Logger.WriteLine("Connection to 443 succeeded, server certificate is not trusted");
-                return true;
+                if (ex.Status == WebExceptionStatus.ProtocolError && ex.Response is HttpWebResponse)
+                    response = (HttpWebResponse)ex.Response;
+                else
+                {
+                    // A trust failure means the TLS handshake reached the server, so the port is open.
+                    if (ex.Status != WebExceptionStatus.TrustFailure)
+                        throw;
+                    Logger.WriteLine("Connection to 443 succeeded, server certificate is not trusted");
+                    return true;
+                }
             }
 
 
