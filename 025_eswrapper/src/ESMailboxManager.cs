@@ -303,7 +303,8 @@ namespace eswrapper
                         {
                             ItemsCnt += items.Items.Length;
                         }
-                        return ItemsCnt;
+                        if (items.Items == null || items.Items.Length < indexPage.MaxEntriesReturned)
+                            return ItemsCnt;
                     }
                     else {
                         throw new EswException(message.MessageText);

@@ -80,5 +80,20 @@ namespace WelmeVio.Tests.EswrapperTests
 			Assert.Equal("<p>at noon</p>", html.Views[0].StringValue);
 			Assert.Contains(html.Views[1].Table.Data, row => row.Contains("Lunch"));
 		}
+
+		[Fact]
+		public void AFolderWhoseCountTheServerLeavesOutCountsAllItsItems()
+		{
+			exchange.Folders.Clear();
+			exchange.Folders.Add(new FolderType { FolderId = new FolderIdType { Id = "archive" }, DisplayName = "Archive", FolderClass = "IPF.Note" });
+			exchange.Items["archive"] = Enumerable.Range(0, 2500).Select(i => (ItemType)new MessageType { ItemId = new ItemIdType { Id = "a" + i } }).ToList();
+			ESWrapper wrapper = new ESWrapper();
+			wrapper.InitLog(logDir);
+
+			ConnectionNodes nodes = wrapper.ConnectToMailbox("127.0.0.1", "backup", "secret", null);
+			NodeInfo archive = wrapper.GetSubLayer(nodes.MailboxNode.Description.obj_id).Single();
+
+			Assert.Equal(2500, wrapper.GetItemsCnt(archive.Description.obj_id));
+		}
 	}
 }
