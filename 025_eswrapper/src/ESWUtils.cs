@@ -235,9 +235,9 @@ namespace eswrapper
                     htmlBody = htmlBody.Remove(srcIndex, beginIndex - srcIndex);
                     htmlBody = htmlBody.Insert(srcIndex, clientDownloadPath);
                     // Resumes the search after the end of the replaced src value, so the rewritten
-                    // tag is not matched again. A missing quote and > ends the loop, leaving later
+                    // tag is not matched again. A missing closing quote ends the loop, leaving later
                     // images unchanged.
-                    oLength = htmlBody.IndexOf("\">", srcIndex);;
+                    oLength = htmlBody.IndexOf('\"', srcIndex + clientDownloadPath.Length);
                     if (oLength < 0)
                         break;
                 }
