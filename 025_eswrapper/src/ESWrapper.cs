@@ -825,9 +825,13 @@ namespace eswrapper
                 // Counts are corrected on the whole batch before anything is written to idTable.
                 // If this call throws, the cache is left untouched for this listing.
                 mailbox.UpdateSubFoldersCnt(ref entities);
+                lock (csIdTableLock)
+                lock (csIdCount)
+                {
                 foreach (EntityInfo ent in entities)
                 {
                     AddObjectToIdTable(ent);
+                }
                 }
 
                 return nodes;
