@@ -127,7 +127,7 @@ namespace eswrapper.xmlparser
             }
 
             //if empty, exchange crashes :-/
-            if (at.Content == null)
+            if (at.Content == null || at.Content.Length == 0)
             {
                 at.Content = new byte[1] { 0 };
             }
