@@ -298,38 +298,37 @@ namespace eswrapper.xmlparser
 
             if (TryToGetNodeValue(ref data, "DateTimeCreated", commonNode))
             {
-                // Each date is re-formatted as "yyyy-MM-ddTHH:mm:ssZ" without converting it to
-                // UTC, so 10:00 local is sent as 10:00Z.
-                extProps.Add(CreateExtendedProperty(0x3007, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                // Each date is converted to UTC and re-formatted as "yyyy-MM-ddTHH:mm:ssZ".
+                extProps.Add(CreateExtendedProperty(0x3007, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (TryToGetNodeValue(ref data, "DateTimeSent", commonNode))
             {
-                extProps.Add(CreateExtendedProperty(0x0039, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                extProps.Add(CreateExtendedProperty(0x0039, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (TryToGetNodeValue(ref data, "DateTimeReceived", commonNode))
             {
-                extProps.Add(CreateExtendedProperty(0x0E06, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                extProps.Add(CreateExtendedProperty(0x0E06, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
 
             if (TryToGetNodeValue(ref data, "DateTimeDelivery", commonNode))
             {
-                extProps.Add(CreateExtendedProperty(0x0010, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                extProps.Add(CreateExtendedProperty(0x0010, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (TryToGetNodeValue(ref data, "DateTimeReport", commonNode))
             {
-                extProps.Add(CreateExtendedProperty(0x0032, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                extProps.Add(CreateExtendedProperty(0x0032, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (TryToGetNodeValue(ref data, "DateTimeProviderSubmit", commonNode))
             {
-                extProps.Add(CreateExtendedProperty(0x0048, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                extProps.Add(CreateExtendedProperty(0x0048, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (TryToGetNodeValue(ref data, "DateTimeOriginalSubmit", commonNode))
             {
-                extProps.Add(CreateExtendedProperty(0x004E, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                extProps.Add(CreateExtendedProperty(0x004E, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (TryToGetNodeValue(ref data, "DateTimeOriginalDelivery", commonNode))
             {
-                extProps.Add(CreateExtendedProperty(0x0055, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                extProps.Add(CreateExtendedProperty(0x0055, MapiPropertyTypeType.SystemTime, DateTime.Parse(data, new CultureInfo("de-DE", false)).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
 
             if (TryToGetNodeValue(ref data, "IconIdx", commonNode))
@@ -586,23 +585,22 @@ namespace eswrapper.xmlparser
             if (null != item.DateTimeCreated)
             {
                 XmlNode timeNode = node.AppendChild(m_XmlDoc.CreateElement("DateTimeCreated"));
-                // Dates are written with the current culture's DateTime.ToString(), which need not
-                // be the de-DE format GetProperties reads back.
-                timeNode.InnerText = item.DateTimeCreated.ToString();
+                // Dates are written in the de-DE format that GetProperties reads back.
+                timeNode.InnerText = item.DateTimeCreated.ToString(new CultureInfo("de-DE", false));
             }
 
             // DateTimeReceived
             if (null != item.DateTimeReceived)
             {
                 XmlNode timeNode = node.AppendChild(m_XmlDoc.CreateElement("DateTimeReceived"));
-                timeNode.InnerText = item.DateTimeReceived.ToString();
+                timeNode.InnerText = item.DateTimeReceived.ToString(new CultureInfo("de-DE", false));
             }
 
             // DateTimeSent
             if (null != item.DateTimeSent)
             {
                 XmlNode timeNode = node.AppendChild(m_XmlDoc.CreateElement("DateTimeSent"));
-                timeNode.InnerText = item.DateTimeSent.ToString();
+                timeNode.InnerText = item.DateTimeSent.ToString(new CultureInfo("de-DE", false));
             }
 
             // Importance
@@ -635,7 +633,7 @@ namespace eswrapper.xmlparser
             if (item.ReminderDueBySpecified)
             {
                 XmlNode timeNode = node.AppendChild(m_XmlDoc.CreateElement("ReminderDueBy"));
-                timeNode.InnerText = item.ReminderDueBy.ToString();
+                timeNode.InnerText = item.ReminderDueBy.ToString(new CultureInfo("de-DE", false));
             }
 
             // Sensitivity

@@ -48,9 +48,9 @@ namespace eswrapper.xmlparser
             // DateTimeStart
             if (TryToGetNodeValue(ref StrValue, "DateTimeStart", m_node))
             {
-                // Start is parsed with de-DE rules and then written as "yyyy-MM-ddTHH:mm:ssZ"
-                // without converting it to UTC.
-                dtStart = DateTime.Parse(StrValue, new CultureInfo("de-DE", false));
+                // Start is parsed with de-DE rules, converted to UTC and written as
+                // "yyyy-MM-ddTHH:mm:ssZ".
+                dtStart = DateTime.Parse(StrValue, new CultureInfo("de-DE", false)).ToUniversalTime();
                 extProps.Add(CreateExtendedProperty("0006200A-0000-0000-C000-000000000046", 0x8706, MapiPropertyTypeType.SystemTime, dtStart.ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (TryToGetNodeValue(ref StrValue, "Duration", m_node))
