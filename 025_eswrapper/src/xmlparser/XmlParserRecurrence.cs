@@ -142,12 +142,12 @@ namespace eswrapper.xmlparser
             {
                 patternTypeNode.InnerText = PatternType.Yearly.ToString();
                 ExchangeWebServices.RelativeYearlyRecurrencePatternType p = pattern as ExchangeWebServices.RelativeYearlyRecurrencePatternType;
-                // The relative yearly pattern writes its day as "Days" while the relative monthly
-                // one writes "DayOfWeek". CreateSimplePattern reads the yearly DaysOfWeek from
-                // "DayOfWeek", so this field is not read back by that path.
+                // The relative yearly pattern writes its day as "DayOfWeek", like the relative
+                // monthly one. CreateSimplePattern reads the yearly DaysOfWeek from
+                // "DayOfWeek", so this field is read back by that path.
                 tmpNode = pNode.AppendChild(m_XmlDoc.CreateElement("DayOfWeekIndex"));
                 tmpNode.InnerText = p.DayOfWeekIndex.ToString();
-                tmpNode = pNode.AppendChild(m_XmlDoc.CreateElement("Days"));
+                tmpNode = pNode.AppendChild(m_XmlDoc.CreateElement("DayOfWeek"));
                 tmpNode.InnerText = p.DaysOfWeek;
                 tmpNode = pNode.AppendChild(m_XmlDoc.CreateElement("Month"));
                 tmpNode.InnerText = p.Month.ToString();
@@ -215,26 +215,30 @@ namespace eswrapper.xmlparser
             return pNode;
         }
         /// <summary>
-        /// StartDate is always written. NumberOfOccurrences or EndDate follows only for numbered or
-        /// end-date ranges, and no EndType element is written.
+        /// StartDate is always written, formatted as de-DE. NumberOfOccurrences or EndDate follows
+        /// only for numbered or end-date ranges, each together with its EndType element.
         /// </summary>
         private System.Xml.XmlNode GetRecurrenceRangeXml(ExchangeWebServices.RecurrenceRangeBaseType range)
         {
             System.Xml.XmlNode node = m_XmlDoc.CreateElement("Range");
             System.Xml.XmlNode tmpNode = null;
             tmpNode = node.AppendChild(m_XmlDoc.CreateElement("StartDate"));
-            tmpNode.InnerText = range.StartDate.ToString();
+            tmpNode.InnerText = range.StartDate.ToString(new System.Globalization.CultureInfo("de-DE", false));
             if (range is ExchangeWebServices.NumberedRecurrenceRangeType)
             {
                 ExchangeWebServices.NumberedRecurrenceRangeType r = range as ExchangeWebServices.NumberedRecurrenceRangeType;
                 tmpNode = node.AppendChild(m_XmlDoc.CreateElement("NumberOfOccurrences"));
                 tmpNode.InnerText = r.NumberOfOccurrences.ToString();
+                tmpNode = node.AppendChild(m_XmlDoc.CreateElement("EndType"));
+                tmpNode.InnerText = EndType.Occurrences.ToString();
             }
             else if (range is ExchangeWebServices.EndDateRecurrenceRangeType)
             {
                 ExchangeWebServices.EndDateRecurrenceRangeType r = range as ExchangeWebServices.EndDateRecurrenceRangeType;
                 tmpNode = node.AppendChild(m_XmlDoc.CreateElement("EndDate"));
-                tmpNode.InnerText = r.EndDate.ToString();
+                tmpNode.InnerText = r.EndDate.ToString(new System.Globalization.CultureInfo("de-DE", false));
+                tmpNode = node.AppendChild(m_XmlDoc.CreateElement("EndType"));
+                tmpNode.InnerText = EndType.EndBy.ToString();
             }
             return node;
         }
