@@ -69,12 +69,12 @@ namespace eswrapper.xmlparser
             return ParserError.OK;
         }
         /// <summary>
-        /// Output is wrapped in an "Activity" element. The order differs from GetProperties (Width
+        /// Output is wrapped in an element named by the parser tag. The order differs from GetProperties (Width
         /// comes before Left), and each value is cast to string.
         /// </summary>
         public override System.Xml.XmlNode GetXml(ExchangeWebServices.ItemType item)
         {
-            System.Xml.XmlNode note = m_XmlDoc.CreateElement("Activity");
+            System.Xml.XmlNode note = m_XmlDoc.CreateElement(m_parserTag);
             System.Xml.XmlNode node = null;
             ExtendedPropertyType eP = null;
             eP = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 35584);
