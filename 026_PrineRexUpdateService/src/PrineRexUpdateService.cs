@@ -137,6 +137,8 @@ namespace PrineRexUpdateService
             {
                 WelmeVio.Logging.EventLog.AlternateLog("Migrate", "Stopped BA service");
 
+                try
+                {
                 // Run the migrator
                 PrineRexRegistry registry = new PrineRexRegistry();
                 // Looks for older settings under the machine-wide common application data folder.
@@ -168,12 +170,15 @@ namespace PrineRexUpdateService
                 WelmeVio.Logging.EventLog.AlternateLog("Migrate", "Upgrading keys");
                 // Runs on every Migrate command, whether or not a migration happened in this call.
                 UpgradeKeys();
-
+                }
+                finally
+                {
                 // Start the PrineRex service manually
                 WelmeVio.Logging.EventLog.AlternateLog("Migrate", "Starting BA service");
                 // Reached even when the key upgrade fails, because UpgradeKeys logs and swallows
                 // its exceptions.
                 StartBAService();
+                }
             }
         }
 
