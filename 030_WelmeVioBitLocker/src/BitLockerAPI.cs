@@ -73,9 +73,9 @@ namespace WelmeVio.BitLocker
             //create an object that points to our instance of Win32_EncryptableVolume
             if (!string.IsNullOrWhiteSpace(deviceID))
             {
-                // The device ID is inserted between single quotes without escaping, so it must not
-                // contain a quote character.
-                path.RelativePath = string.Format("Win32_EncryptableVolume.DeviceID='{0}'", deviceID);
+                // The device ID is inserted between single quotes with only backslashes escaped, so
+                // it must not contain a quote character.
+                path.RelativePath = string.Format("Win32_EncryptableVolume.DeviceID='{0}'", deviceID.Replace(@"\", @"\\"));
             }
             var options = new ConnectionOptions();
             // Packet privacy is requested for the connection because these calls carry passphrases
