@@ -180,7 +180,10 @@ namespace WelmeVio.BitLocker
 
 				if (mediumIdMatches)
 				{
-					EncryptDriveSynchronous(volume, friendlyName, progressState);
+					if (!EncryptDriveSynchronous(volume, friendlyName, progressState))
+					{
+						return false;
+					}
 				}
 				else
 				{

@@ -862,6 +862,11 @@ namespace BitLockerPrepare
 				{
 					dpmc.Result = BackupReportStatus.Success;
 				}
+				else if ( progress.CancelAcknowledged )
+				{
+					// A pause the volume has acknowledged ends the run as paused, not failed.
+					dpmc.Result = BackupReportStatus.Cancelled;
+				}
 				else
 				{
 					dpmc.Result = BackupReportStatus.Errors;
