@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 
 namespace WelmeVio.HyperVDocumentor.Business
 {
-    [XmlRoot(ElementName="BiosSetting", DataType="string")]
+    [XmlRoot(ElementName="BiosSetting")]
     public class BiosSettingDef
     {
         public BiosSettingDef()

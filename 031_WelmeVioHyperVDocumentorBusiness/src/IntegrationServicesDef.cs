@@ -6,7 +6,7 @@ namespace WelmeVio.HyperVDocumentor.Business
     /// Serialized as an "IntegrationService" element. A service counts as not offered until it is
     /// set.
     /// </summary>
-    [XmlRoot(ElementName = "IntegrationService", DataType="string")]
+    [XmlRoot(ElementName = "IntegrationService")]
     public class IntegrationServicesDef
     {
         private bool _serviceOffered = false;

@@ -7,7 +7,7 @@ namespace WelmeVio.HyperVDocumentor.Business
     /// One record covers both synthetic and legacy adapters; IsLegacy tells them apart. It is
     /// serialized as a "NetworkAdapter" element.
     /// </summary>
-    [XmlRoot(ElementName="NetworkAdapter", DataType="string")]
+    [XmlRoot(ElementName="NetworkAdapter")]
     public class NetworkAdapterDef
     {
         private bool _isLegacy;

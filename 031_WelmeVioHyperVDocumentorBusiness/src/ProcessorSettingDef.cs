@@ -5,7 +5,7 @@ namespace WelmeVio.HyperVDocumentor.Business
     /// Root element for XmlSerializer; every property here has a public getter and setter, so all
     /// five values round-trip through XML.
     /// </summary>
-    [XmlRoot(ElementName = "ProcessorSetting", DataType = "string")]
+    [XmlRoot(ElementName = "ProcessorSetting")]
     public class ProcessorSettingDef
     {
         #region Variables

@@ -5,7 +5,7 @@ namespace WelmeVio.HyperVDocumentor.Business
     /// <summary>
     /// Root element for XmlSerializer; all four properties are read and written by it.
     /// </summary>
-    [XmlRoot(ElementName = "SerialPort", DataType = "string")]
+    [XmlRoot(ElementName = "SerialPort")]
     public class SerialPortDef
     {
         #region Variables

@@ -18,7 +18,7 @@ namespace WelmeVio.HyperVDocumentor.Business
     /// <summary>
     /// Root element for XmlSerializer.
     /// </summary>
-    [XmlRoot(ElementName = "StorageController", DataType = "string")]
+    [XmlRoot(ElementName = "StorageController")]
     public class StorageControllerDef
     {
         #region Constructors
