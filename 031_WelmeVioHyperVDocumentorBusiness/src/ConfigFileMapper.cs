@@ -490,9 +490,9 @@ namespace WelmeVio.HyperVDocumentor.Business
         {
             NetworkAdapterDef nwAdapterDef = new NetworkAdapterDef();
             nwAdapterDef.IsLegacy = true;
-            // The legacy adapter's virtual port name is the parameter the WMI retriever matches
-            // against Msvm_EmulatedEthernetPortSettingData, taking its "Connection" property. On
-            // any exception the result is an empty string, and then no MAC address is set.
+            // The legacy adapter's virtual port name is matched against the "Connection" property
+            // of Msvm_EmulatedEthernetPortSettingData, and its "Address" is taken. On any
+            // exception the result is an empty string, and then no MAC address is set.
             string macAddress = GetValue("LegacyNetworkCardMacAddress", "", currentNode.SelectSingleNode("virtual_port_name[@type='string']").Value);
             if (macAddress != "")
             {
@@ -803,10 +803,11 @@ namespace WelmeVio.HyperVDocumentor.Business
                             return "";
                         }
                     case "LegacyNetworkCardMacAddress":
-                        query = "SELECT * FROM Msvm_EmulatedEthernetPortSettingData";
+                        string escapedPortName = (parameter ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
+                        query = string.Format("SELECT * FROM Msvm_EmulatedEthernetPortSettingData where Connection LIKE \"%{0}%\"", escapedPortName);
                         try
                         {
-                            return this._wmiRetriver.GetValue(query, parameter) ?? defaultValue;
+                            return this._wmiRetriver.GetValue(query, "Address") ?? defaultValue;
                         }
                         catch (Exception)
                         {
