@@ -131,14 +131,14 @@ namespace WelmeVio.Ransomware.Facades.Backup
                 new FileCatalogue.FileCatalogue(lastCatalog.FullName, false),
                 new Restore.Passwords.CataloguePasswordPrompter()))
             {
-                // Select runs lazily and the walker is disposed on return, so results must be
-                // materialized before the using ends, as the ToList in the caller does.
+                // Select runs lazily and the walker is disposed on return, so results are
+                // materialized here before the using ends.
                 return walker.GetAllFilesAndFileInfos().Select(f => new BackupFileInfo
                 {
                     Path = f.Key.NormalPath,
                     ModificationDateTime = f.Value.ModificationTime,
                     SizeBytes = (long)f.Value.Size
-                });
+                }).ToList();
             }
         }
     }
