@@ -841,7 +841,8 @@ namespace GRT.GRTProgress
             }
             else if ((suppressed145ErrorCount == 1 ||
                     suppressed183ErrorCount == 1 ||
-                    suppressedRootPathErrorCount > 0) && restoringActivityStatus>ActivityStatus.Complete)
+                    suppressedRootPathErrorCount > 0) && restoringActivityStatus>ActivityStatus.Complete &&
+                    errorCount == 0)
             {
                 // Only suppressed errors occurred so finish as complete.
                 Activities[lsRestoreTaskActivity].End(ActivityStatus.Complete);
