@@ -388,9 +388,19 @@ namespace WelmeVio.Data.Legacy.Compression.Formats
       /// chained constructor returns.
       /// </summary>
       internal XceedCompressedStream( Stream inner, CompressionMethod method, CompressionLevel level, bool readHeader, int initialAdler32 )
-         : this( inner, method, level, readHeader )
+         : this( inner, method, level, false )
       {
          m_initialAdler32 = initialAdler32;
+
+         if( readHeader )
+         {
+            if( !inner.CanRead )
+            {
+               throw new ArgumentException( "An attempt was made to read the header while the inner stream was not readable.", "inner" );
+            }
+
+            CheckReadHeader();
+         }
       }
 
       /// <summary>
