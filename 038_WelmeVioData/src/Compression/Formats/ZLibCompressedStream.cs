@@ -234,9 +234,9 @@ namespace WelmeVio.Data.Compression.Formats
       /// <inheritdoc/>
       protected override Stream ReadHeader( Stream stream )
       {
-         // Reading always selects Deflated, whatever m_method holds. For example, 8 | 128 = 136.
+         // Reading selects the method held in m_method. For example, 8 | 128 = 136.
          CompressedStream compressed = new CompressedStream( stream,
-            ( CompressionMethod ) ( ( int ) CompressionMethod.Deflated | c_zlibFormat ), m_level );
+            ( CompressionMethod ) ( ( int ) m_method | c_zlibFormat ), m_level );
 
          compressed.Transient = true;
 
