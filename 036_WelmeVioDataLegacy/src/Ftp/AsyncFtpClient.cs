@@ -1396,8 +1396,8 @@ namespace WelmeVio.Data.Legacy.Ftp
 			RenameToFtpCommand toCommand = null;
 			try
 			{
-				fromCommand = new RenameFromFtpCommand( currentFilename );
-				toCommand = new RenameToFtpCommand( newFilename );
+				fromCommand = new RenameFromFtpCommand( LocalToServer( currentFilename ) );
+				toCommand = new RenameToFtpCommand( LocalToServer( newFilename ) );
 				return BeginRenameFile( commandChannel, fromCommand, toCommand, callback, state );
 			}
 			catch
@@ -2795,6 +2795,7 @@ namespace WelmeVio.Data.Legacy.Ftp
 				// Build commands
 				TypeFtpCommand typeCommand = ((IProvideFtpCommands)this).GetTypeCommand( false );
 				DataFtpCommand dataCommand = ((IProvideFtpCommands)this).GetDataCommand();
+				remoteFilename = LocalToServer( remoteFilename );
 				BaseStoreFileFtpCommand storeCommand = append ? (BaseStoreFileFtpCommand)new AppendFileFtpCommand( remoteFilename ) : new StoreFileFtpCommand( remoteFilename );
 
 				// Build command sequence

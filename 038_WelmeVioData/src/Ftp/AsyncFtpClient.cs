@@ -1664,8 +1664,8 @@ namespace WelmeVio.Data.Ftp
 
             try
             {
-                fromCommand = new RenameFromFtpCommand(currentFilename);
-                toCommand = new RenameToFtpCommand(newFilename);
+                fromCommand = new RenameFromFtpCommand(this.LocalToServer(currentFilename));
+                toCommand = new RenameToFtpCommand(this.LocalToServer(newFilename));
                 return this.BeginRenameFile(commandChannel, fromCommand, toCommand, callback, state);
             }
             catch
@@ -3366,8 +3366,8 @@ namespace WelmeVio.Data.Ftp
                 TypeFtpCommand typeCommand = ((IProvideFtpCommands)this).GetTypeCommand(false);
                 DataFtpCommand dataCommand = ((IProvideFtpCommands)this).GetDataCommand();
 
-                // The store command is built without LocalToServer, so the remote name is sent as
-                // the caller wrote it.
+                // As with the download stream, the remote name goes through LocalToServer.
+                remoteFilename = this.LocalToServer(remoteFilename);
                 BaseStoreFileFtpCommand storeCommand = (!append) ?
                     new StoreFileFtpCommand(remoteFilename) :
                     new AppendFileFtpCommand(remoteFilename);
