@@ -18,6 +18,6 @@ namespace WelmeVio.Data.Ftp
       LocalMachineGroupPolicy = 524288,
       Services = 327680,
       Unknown = 0,
-      Users = 65536
+      Users = 393216
    }
 }
