@@ -71,7 +71,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
             commandChannel.SendBytes(telnetInterrupt, false);
 
             //  Send sync byte to server.
-            byte[] telnetSync = new byte[] { 242 };
+            byte[] telnetSync = new byte[] { 255, 242 };
             commandChannel.SendBytes(telnetSync, true);
 
             //  Send ABOR command like a normal command.

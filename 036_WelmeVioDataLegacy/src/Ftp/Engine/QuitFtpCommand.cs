@@ -64,7 +64,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 					commandChannel.SendBytes(new byte[] {255, 244}, false);
 
 					// Should send DM (0xF2) as urgent data
-					commandChannel.SendBytes(new byte[] {242}, true);
+					commandChannel.SendBytes(new byte[] {255, 242}, true);
 				}
 				base.SendCommand(commandChannel);
 			}

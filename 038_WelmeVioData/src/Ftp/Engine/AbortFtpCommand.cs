@@ -78,7 +78,7 @@ namespace WelmeVio.Data.Ftp.Engine {
 				commandChannel.SendBytes(new byte[]{(byte)255, (byte)244}, false);
 
 				// Synch signal
-				commandChannel.SendBytes(new byte[]{(byte)242}, true);
+				commandChannel.SendBytes(new byte[]{(byte)255, (byte)242}, true);
 			}
 
 			// ABOR Command
