@@ -41,7 +41,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
     /// Initializes a new instance of the <see cref="AccountFtpCommand"/> class.
     /// </summary>
     public AccountFtpCommand()
-      : this(string.Empty)
+      : base()
     {
     }
 
