@@ -181,7 +181,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
           return SecureProtocol.Ssl3;
 
         case AuthenticationMethod.Tls:
-          return SecureProtocol.Ssl3 | SecureProtocol.Tls1;
+          return SecureProtocol.Tls1;
 
         default:
           throw new FtpInternalException("Unsupported authentication method.");
