@@ -119,8 +119,8 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
         SecurityOptions m_dataSecurityOptions = new SecurityOptions(SecureProtocol.None, null, ConnectionEnd.Client, CredentialVerification.Manual,
             null, String.Empty, SecurityFlags.Default, SslAlgorithms.SECURE_CIPHERS, null);
         /// <summary>
-        /// Waiting reply receivers are kept last-in, first-out, so each complete reply goes to the
-        /// most recent BeginReceiveReply caller. If no one is waiting, the reply is only raised
+        /// Waiting reply receivers are kept on a stack, but each complete reply goes to the oldest
+        /// waiting BeginReceiveReply caller. If no one is waiting, the reply is only raised
         /// through ReplyReceived and is not kept.
         /// </summary>
         Stack m_pendingReceiveReplies = new Stack();
@@ -620,7 +620,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
                 if (fr.UserState != this)
                     throw new ArgumentException("Invalid IAsyncResult object provided.");
 
-                if (!fr.AsyncWaitHandle.WaitOne())
+                if (!BaseFtpCommand.GlobalWaitOne(fr.AsyncWaitHandle, this.Engine.DefaultTimeout))
                 {
                     if (!CancelReceiveReply(fr))
                         fr = null;
@@ -1065,7 +1065,12 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
             {
                 if (m_pendingReceiveReplies.Count > 0)
                 {
-                    fr = m_pendingReceiveReplies.Pop() as FtpAsyncResult;
+                    // ToArray lists the newest first, so the oldest waiter is last.
+                    object[] waiters = m_pendingReceiveReplies.ToArray();
+                    fr = waiters[waiters.Length - 1] as FtpAsyncResult;
+                    m_pendingReceiveReplies.Clear();
+                    for (int i = waiters.Length - 2; i >= 0; i--)
+                        m_pendingReceiveReplies.Push(waiters[i]);
 
                     if (fr == null)
                         throw new FtpInternalException("Invalid object type stored in queue.");
