@@ -119,7 +119,7 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 				// below. The finally block detaches on every path.
 				if(!WaitOne(result.AsyncWaitHandle, Timeout))
 				{
-					result.Complete(null, new FtpTimeoutException("The FTP command execution timed-out."));
+					result.Complete(new FtpTimeoutException("The FTP command execution timed-out."), null);
 				}
 
 				// An abort takes precedence over any recorded error, which is wrapped rather than
