@@ -80,14 +80,18 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 			{
 				throw new FtpInternalException("AcquireDataStream cannot be called more than once.");
 			}
-			// The wait's own return value is ignored. An error or abort is instead seen through
-			// AsyncResult.Error, and a timeout leaves m_dataStream as it is, possibly null.
-			WaitOne(m_dataStreamAvailable, new TimeSpan(0, 0, timeout));
+			// An error or abort is seen through AsyncResult.Error; a wait that is not signalled
+			// without any recorded error is reported as a timeout.
+			bool available = WaitOne(m_dataStreamAvailable, new TimeSpan(0, 0, timeout));
 			lock (m_lock)
 			{
 				if (this.AsyncResult.Error != null)
 				{
 					throw this.AsyncResult.Error;
+				}
+				if (!available)
+				{
+					throw new FtpTimeoutException("The operation timed-out.");
 				}
 				// Ownership passes to the caller, who must give this same instance back through
 				// ReleaseDataStream.
