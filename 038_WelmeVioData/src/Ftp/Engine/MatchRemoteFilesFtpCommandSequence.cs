@@ -275,8 +275,11 @@ namespace WelmeVio.Data.Ftp.Engine
 					case MultipleFileTransferErrorAction.Ignore:	//The user wants to ignore/continue
 						// The child sequence and the change back out are dropped, and the folder
 						// is skipped. This depends on both still being next in the queue.
-						RemoveNextCommand(typeof(MatchRemoteFilesFtpCommandSequence)).Dispose();	//Destroy child sequence
-						RemoveNextCommand(typeof(ChangeFolderFtpCommand)).Dispose();	//Destroy folder changing command
+						if ((command as ChangeFolderFtpCommand).Folder != m_currentFolder)
+						{
+							RemoveNextCommand(typeof(MatchRemoteFilesFtpCommandSequence)).Dispose();	//Destroy child sequence
+							RemoveNextCommand(typeof(ChangeFolderFtpCommand)).Dispose();	//Destroy folder changing command
+						}
 						return(false);
 
 					// A fresh copy goes in front, and the child and the change back stay queued
