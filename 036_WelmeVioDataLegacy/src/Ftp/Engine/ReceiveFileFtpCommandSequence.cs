@@ -160,15 +160,16 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 		{
 			add
 			{
-				// Each subscription also adds OnProgression once more, so with two subscribers
-				// every progress event is handled twice.
-				m_retrieveCommand.Progression += new ProgressionEventHandler(OnProgression);
+				// OnProgression is added only when the first subscriber arrives, so each progress
+				// event is handled once.
+				bool firstSubscriber = m_fileTransferStatusStorage == null;
 				m_fileTransferStatusStorage += value;
+				if (firstSubscriber && m_fileTransferStatusStorage != null) m_retrieveCommand.Progression += new ProgressionEventHandler(OnProgression);
 			}
 			remove
 			{
 				m_fileTransferStatusStorage -= value;
-				m_retrieveCommand.Progression -= new ProgressionEventHandler(OnProgression);
+				if (m_fileTransferStatusStorage == null) m_retrieveCommand.Progression -= new ProgressionEventHandler(OnProgression);
 			}
 		}
 

@@ -12,17 +12,18 @@ namespace WelmeVio.Data.Ftp.Engine
 		///</remarks>
 		public event FileTransferStatusEventHandler FileTransferStatus
 		{
-			// Each add hooks OnProgression onto the store command once more, and each remove
-			// unhooks one. Keep adds and removes paired.
 			add
 			{
-				m_storeCommand.Progression += new ProgressionEventHandler(OnProgression);
+				// OnProgression is added only when the first subscriber arrives, so each progress
+				// event is handled once.
+				bool firstSubscriber = m_fileTransferStatusStorage == null;
 				m_fileTransferStatusStorage += value;
+				if (firstSubscriber && m_fileTransferStatusStorage != null) m_storeCommand.Progression += new ProgressionEventHandler(OnProgression);
 			}
 			remove
 			{
 				m_fileTransferStatusStorage -= value;
-				m_storeCommand.Progression -= new ProgressionEventHandler(OnProgression);
+				if (m_fileTransferStatusStorage == null) m_storeCommand.Progression -= new ProgressionEventHandler(OnProgression);
 			}
 		}
 
