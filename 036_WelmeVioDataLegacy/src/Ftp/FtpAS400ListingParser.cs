@@ -32,7 +32,11 @@ namespace WelmeVio.Data.Legacy.Ftp
 		{
 			// line will be null when the listing has been completely parsed
 			if (line == null)
-				return m_lastEntry;
+			{
+				FtpItemInfo l_pending = m_lastEntry;
+				m_lastEntry = null;
+				return l_pending;
+			}
 
 			// Lines that do not match are not entries and fall through to return null. The pending
 			// entry stays in place.

@@ -44,7 +44,11 @@ namespace WelmeVio.Data.Ftp
 		{
 			// A null line flushes the last pending entry at the end of the listing.
 			if (line == null)
-				return m_lastEntry;
+			{
+				FtpItemInfo pending = m_lastEntry;
+				m_lastEntry = null;
+				return pending;
+			}
 
 			Match match = mg_regex.Match(line);
 			if (match.Success)
