@@ -22,7 +22,7 @@ namespace WelmeVio.Data.Legacy.GZip
 
                 // The archive file's name is appended when it can be read. Any failure while
                 // reading it falls back to the plain message.
-                if (Item.HostFile != null)
+                if (Item != null && Item.HostFile != null)
                 {
                     try
                     {
