@@ -334,7 +334,7 @@ namespace WelmeVio.Data.Legacy.Utils.Storage
 										// Rename the temp file back to our matching file's name
 										m_matchingFile.Name = m_writingFile.Name;
 									}
-									catch { return; }
+									catch (Exception e) { throw new FileSystemIOException("The changes could not be committed over the original file.", m_writingFile, e); }
 								}
 								else
 								{

@@ -433,12 +433,11 @@ namespace WelmeVio.Data.Utils.Storage
 
 										return;
 									}
-									catch
+									catch (Exception e)
 									{
-										// Commit failures in the same folder are swallowed. The
-										// counter and m_writingFile are still reset by the finally
-										// block.
-										return;
+										// The counter and m_writingFile are still reset by the
+										// finally block.
+										throw new FileSystemIOException("The changes could not be committed over the original file.", m_writingFile, e);
 									}
 								}
 
