@@ -46,9 +46,9 @@ namespace WelmeVio.Data.Utils.Storage
 		public bool CanUpdateInPlace => m_canUpdateInPlace;
 
 		/// <summary>
-		/// Items are sorted by location. This returns the first item at offset 0, even if it is
-		/// empty, and stops at the first one there that holds bytes. It returns null when no item
-		/// starts at offset 0.
+		/// Items are sorted by location. This returns the first item at offset 0 that holds bytes,
+		/// or the first empty one there when none does. It returns null when no item starts at
+		/// offset 0.
 		/// </summary>
 		public StorageItem FirstItem
 			{
@@ -60,7 +60,7 @@ namespace WelmeVio.Data.Utils.Storage
 					if (item.Location.Offset > 0)
 						break;
 
-					if (firstUsedItem == null)
+					if (firstUsedItem == null || item.Location.TotalSize > 0)
 						firstUsedItem = item;
 
 					if (item.Location.TotalSize > 0)
