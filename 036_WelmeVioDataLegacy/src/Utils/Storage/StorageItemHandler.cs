@@ -320,7 +320,8 @@ namespace WelmeVio.Data.Legacy.Utils.Storage
 		{
 			if (m_duplicateIndex == 0)
 			{
-				int lastSeparator = FullName.LastIndexOf(Path.DirectorySeparatorChar);
+				int lastSeparator = FullName.TrimEnd(Path.DirectorySeparatorChar).
+						LastIndexOf(Path.DirectorySeparatorChar);
 
 				m_duplicatePath = FullName.Substring(0, lastSeparator + 1);
 				m_duplicateName = Path.GetFileNameWithoutExtension(Name);
@@ -338,7 +339,8 @@ namespace WelmeVio.Data.Legacy.Utils.Storage
 				String duplicateFullName = m_duplicateName + duplicate;
 				if (! FullNameTooLong(m_duplicatePath, duplicateFullName))
 				{
-					return m_duplicatePath + duplicateFullName;
+					return m_duplicatePath + duplicateFullName +
+							(IsFolder ? Path.DirectorySeparatorChar.ToString() : String.Empty);
 				}
 
 				// The base name is shortened one character at a time until the full name fits;
