@@ -467,12 +467,13 @@ namespace WelmeVio.Data.Utils.Streams
 					throw new NotSupportedException("Cannot seek before " +
 						"the beginning of the stream.");
 
-				// Seeking into the leading bytes only moves the leading-bytes counter and leaves
-				// the inner stream where it is.
+				// Seeking into the leading bytes moves the leading-bytes counter and returns
+				// the inner stream to its initial position.
 				if (value < m_leadingBytes.Length)
 				{
 					// Seek in the leading bytes:
 					m_leadingBytesRead = (int)value;
+					m_innerStream.Position = m_initialPosition;
 				}
 				else
 				{
