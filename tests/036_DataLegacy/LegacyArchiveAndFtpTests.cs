@@ -42,6 +42,20 @@ namespace WelmeVio.Tests.DataLegacy
 		}
 
 		[Fact]
+		public void ZipCommentWithAccentsKeepsTheArchiveReadable()
+		{
+			// The comment's length is stored in bytes; an accented letter takes more than one.
+			string zip = Path.Combine(m_root, "commented.zip");
+			QuickZip.Zip(zip, true, true, false, Path.Combine(m_root, "src", "*"));
+			new ZipArchive(new WelmeVio.Data.Legacy.FileSystem.DiskFile(zip)).Comment = "Sauvegarde d\u00e9j\u00e0 faite";
+
+			Assert.Equal("Sauvegarde d\u00e9j\u00e0 faite", new ZipArchive(new WelmeVio.Data.Legacy.FileSystem.DiskFile(zip)).Comment);
+			string restored = Path.Combine(m_root, "restored");
+			QuickZip.Unzip(zip, restored, "*");
+			Assert.Equal("bravo", File.ReadAllText(Path.Combine(restored, "b.txt")));
+		}
+
+		[Fact]
 		public void GZippedFileIsStandardGzip()
 		{
 			// Written through the legacy gzip file system, read by the framework's GZipStream;

@@ -219,15 +219,15 @@ namespace WelmeVio.Data.Legacy.Zip
 			}
 			set
 			{
-				if (value.Length > ushort.MaxValue)
+				int byteCount = Encoding.Default.GetByteCount(value);
+				if (byteCount > ushort.MaxValue)
 				{
 					throw new ArgumentException(
-						"The zip comment can not exceed 65535 characters.");
+						"The zip comment can not exceed 65535 bytes.");
 				}
 
-				// The stored length counts characters, while WriteToStream writes Encoding.Default
-				// bytes, so the two only agree for single-byte code pages.
-				m_zipCommentLength = (ushort)value.Length;
+				// The stored length counts the Encoding.Default bytes that WriteToStream writes.
+				m_zipCommentLength = (ushort)byteCount;
 				m_zipComment = value;
 			}
 		}

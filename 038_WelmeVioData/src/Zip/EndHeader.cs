@@ -117,11 +117,12 @@ namespace WelmeVio.Data.Zip
       get { return this.m_zipComment; }
       set
       {
-        // The length is stored as a ushort, so 65535 is the largest value that fits. A null value
-        // throws NullReferenceException here.
-        if( value.Length > 0xFFFF )
-          throw new System.ArgumentException( "The zip comment can not exceed 65535 characters." );
-        this.m_zipCommentLength = (ushort)value.Length;
+        // The length is stored as a ushort, so 65535 is the largest value that fits. It counts the
+        // Encoding.Default bytes that WriteToStream writes. A null value throws here.
+        int byteCount = System.Text.Encoding.Default.GetByteCount( value );
+        if( byteCount > 0xFFFF )
+          throw new System.ArgumentException( "The zip comment can not exceed 65535 bytes." );
+        this.m_zipCommentLength = (ushort)byteCount;
         this.m_zipComment = value;
       }
     }
