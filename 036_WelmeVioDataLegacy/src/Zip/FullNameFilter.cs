@@ -125,10 +125,11 @@ namespace WelmeVio.Data.Legacy.Zip
 				fullName = fullName.Remove( 0, 1 );
 			}
 
-			// Any name that GetFullPath changes is rejected; this covers relative names and also
-			// those with ".." parts or trailing separators. GetFullPath can itself throw for
-			// invalid characters.
-			if ( System.IO.Path.GetFullPath( fullName ) != fullName )
+			// Any name that GetFullPath changes, apart from the added drive, is rejected; this covers
+			// relative names and also those with ".." parts or trailing separators. GetFullPath can
+			// itself throw for invalid characters.
+			string resolvedName = System.IO.Path.GetFullPath( fullName );
+			if ( resolvedName != fullName && resolvedName.Substring( System.IO.Path.GetPathRoot( resolvedName ).Length - 1 ) != fullName )
 			{
 				throw new ArgumentException(
 					"The full name cannot be a relative path.",
