@@ -513,6 +513,7 @@ namespace WelmeVio.Data.Legacy.Zip
 			}
 			catch
 			{
+				m_openStreams--;
 				this.Release(session);
 				throw;
 			}
@@ -885,7 +886,16 @@ namespace WelmeVio.Data.Legacy.Zip
 
 					// The first read runs inside the table lock. A second caller for the same file
 					// waits and then gets the loaded handler.
-					handler.Refresh(session);
+					try
+					{
+						handler.Refresh(session);
+					}
+					catch
+					{
+						mg_zipHandlerTable.Remove(key);
+						handler.Dispose();
+						throw;
+					}
 
 					return handler;
 				}

@@ -1161,8 +1161,17 @@ namespace WelmeVio.Data.Zip
 				ZipHandler newHandler = new ZipHandler(session, zipFile, splitNameFormat);
 				mg_zipHandlerTable.Add(key, newHandler);
 				// Refresh runs inside the lock, so other callers wait until the archive has been
-				// read.
-				newHandler.Refresh(session);
+				// read. A handler that fails to read is taken out of the table again.
+				try
+				{
+					newHandler.Refresh(session);
+				}
+				catch
+				{
+					mg_zipHandlerTable.Remove(key);
+					newHandler.Dispose();
+					throw;
+				}
 				return newHandler;
 			}
 		}
