@@ -560,10 +560,10 @@ namespace WelmeVio.Data.Legacy.Zip
 			try {
 
 				// The flag is set before any stream exists so a concurrent open sees the item as
-				// busy; it is cleared only by the closing handler.
+				// busy; it is cleared by the closing handler, or below if opening fails.
 				m_isOpenWrite = true;
 				if(m_tempFile == null)
-					m_tempFile = m_zipHandler.TempFolder.CreateTempFile();
+					m_tempFile = tempFile = m_zipHandler.TempFolder.CreateTempFile();
 
 				FileSystemEventsSession session = FileSystemEvents.Empty.CreateSession(this, null);
 				m_zipHandler.AddRefModify(session);
@@ -606,6 +606,8 @@ namespace WelmeVio.Data.Legacy.Zip
 
 				if(tempFileStream != null)
 					tempFileStream.Close();
+
+				m_isOpenWrite = false;
 
 				if(tempFile != null) {
 
@@ -736,8 +738,8 @@ namespace WelmeVio.Data.Legacy.Zip
 				throw new ArgumentNullException("endHeader");
 
 			int headerSize = 0;
-			long offset = m_header.WriteCentralHeader(stream, out headerSize);
 			uint disk = m_zipHandler.CurrentDiskNumber;
+			long offset = m_header.WriteCentralHeader(stream, out headerSize);
 
 			// The first central header fixes the central directory's start offset and disk for the
 			// end header.
@@ -988,7 +990,7 @@ namespace WelmeVio.Data.Legacy.Zip
 				if(ext.Length > 0)
 					name = name.Substring(0, name.Length - ext.Length);
 
-				m_copyTemplate = string.Format("{0}({{0}}){1}", name, ext);
+				m_copyTemplate = string.Format("{0}({{0}}){1}", name.Replace("{", "{{").Replace("}", "}}"), ext.Replace("{", "{{").Replace("}", "}}"));
 			}
 
 			m_header.FileName = string.Format(m_copyTemplate, m_copyIndex.ToString());

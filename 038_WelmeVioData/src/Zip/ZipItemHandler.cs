@@ -627,6 +627,7 @@ namespace WelmeVio.Data.Zip
 				if(stream != null) {
 					stream.Close();
 				}
+				m_isOpenWrite = false;
 				if(exc is FileSystemIOException || exc is IOException) {
 					throw new ZipIOException(m_zipHandler.LastZipFile, exc);
 				}
@@ -736,10 +737,10 @@ namespace WelmeVio.Data.Zip
 				throw new ArgumentNullException("endHeader");
 			}
 			int byteLength;
-			long headerOffset = m_header.WriteCentralHeader(stream, out byteLength);
-			// startDisk is read after the header is written, so the comparison below sees the same
-			// disk number and that branch does not run as written.
+			// startDisk is read before the header is written, so the comparison below sees a disk
+			// change made while writing it.
 			uint startDisk = m_zipHandler.CurrentDiskNumber;
+			long headerOffset = m_header.WriteCentralHeader(stream, out byteLength);
 			// The first central header fixes where the central directory starts and which disk
 			// holds it.
 			if(endHeader.CentralHeadersTotal == 0) {
@@ -988,8 +989,8 @@ namespace WelmeVio.Data.Zip
 					oldPath = oldPath.Substring(0, oldPath.Length - extension.Length);
 				}
 				m_copyTemplate = string.Format("{0}({{0}}){1}",
-					oldPath,
-					extension);
+					oldPath.Replace("{", "{{").Replace("}", "}}"),
+					extension.Replace("{", "{{").Replace("}", "}}"));
 			}
 			// The name is changed directly in the header, without the renaming done by the
 			// FullName setter.
