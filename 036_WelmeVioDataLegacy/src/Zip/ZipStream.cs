@@ -200,7 +200,7 @@ internal class ZipStream : Stream
 
     // An end of data on a multi-disk archive moves to the next disk and retries, so callers see
     // one continuous stream.
-    if( ( readSize == 0 ) && ( m_handler.LastDiskNumber > 0 ) && ( m_handler.LastDiskNumber != UInt32.MaxValue ) )
+    if( ( readSize == 0 ) && ( count > 0 ) && ( m_handler.LastDiskNumber > 0 ) && ( m_handler.LastDiskNumber != UInt32.MaxValue ) && ( DiskNumber < m_handler.LastDiskNumber ) )
     {
       ChangeDisk( DiskNumber + 1, DiskRequiredReason.Reading );
       return Read( buffer, offset, count );

@@ -304,7 +304,7 @@ namespace WelmeVio.Data.Zip
 			int read = m_innerStream.Read(buffer, offset, count);
 			// End of data on a multi-disk set moves to the next disk and retries the read.
 			// LastDiskNumber values of 0 and uint.MaxValue skip this step.
-			if (read == 0 && m_handler.LastDiskNumber > 0 && m_handler.LastDiskNumber != uint.MaxValue)
+			if (read == 0 && count > 0 && m_handler.LastDiskNumber > 0 && m_handler.LastDiskNumber != uint.MaxValue && this.DiskNumber < m_handler.LastDiskNumber)
 			{
 				ChangeDisk(this.DiskNumber + 1, DiskRequiredReason.Reading);
 				return Read(buffer, offset, count);
