@@ -437,6 +437,12 @@ namespace LordaRio.UI.UserControls
         /// <param name="msg">The message.</param>
         public void AddMessage(NotificationMessage msg)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new EmptyDel(() => AddMessage(msg)));
+                return;
+            }
+
             foreach (var message in _messages)
             {
                 // A message is dropped when a message with the same non-zero id is already listed
