@@ -451,10 +451,17 @@ namespace LordaRio.UI.UserForms
 						  Invalidate();
 					  });
 				var mi = mi1;
-				if (InvokeRequired)
-					Invoke(mi);
-				else
-					mi();
+				try
+				{
+					if (InvokeRequired)
+						Invoke(mi);
+					else
+						mi();
+				}
+				catch (Exception ex)
+				{
+					Log(LogType.Error, "ConnectToES diagnostics error: " + ex.Message + "  " + ex.StackTrace);
+				}
 			}
 		}
 
