@@ -466,9 +466,9 @@ namespace WelmeVio.Data.Compression
                     {
                         // remaining counts bytes at the tail of this chunk that lie past the end
                         // of the compressed data. For example, with a chunk at offset 2048 of size
-                        // 1024 and remaining 100, bytes 2972 to 3071 are kept.
-                        m_remainingBytes = new byte[remaining];
-                        Buffer.BlockCopy(m_compressed, m_compressedOffset + chunk - remaining, m_remainingBytes, 0, remaining);
+                        // 1024 and remaining 100, bytes 2972 to the end of the read block are kept.
+                        m_remainingBytes = new byte[remaining + m_compressedCount - chunk];
+                        Buffer.BlockCopy(m_compressed, m_compressedOffset + chunk - remaining, m_remainingBytes, 0, m_remainingBytes.Length);
                     }
 
                     m_compressedOffset += chunk;
