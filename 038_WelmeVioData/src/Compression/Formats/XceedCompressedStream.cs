@@ -134,9 +134,19 @@ namespace WelmeVio.Data.Compression.Formats
 		/// <param name="readHeader">If true, read the header during construction. Otherwise, read the header on the first read or write the header on the first write.</param>
 		/// <param name="initialAdler32">The initial value for the Adler32 checksum.</param>
 		/// <param name="encryptionPassword">A password to use to encrypt/decrypt the stream.</param>
-		internal XceedCompressedStream( Stream inner, CompressionMethod method, CompressionLevel level, bool readHeader, int initialAdler32, string encryptionPassword ): this( inner, method, level, readHeader, encryptionPassword )
+		internal XceedCompressedStream( Stream inner, CompressionMethod method, CompressionLevel level, bool readHeader, int initialAdler32, string encryptionPassword ): this( inner, method, level, false, encryptionPassword )
 		{
+			if( readHeader == true && inner.CanRead == false )
+			{
+				throw new ArgumentException( "An attempt was made to read the header while the inner stream was not readable.", "inner" );
+			}
+
 			this.m_initialAdler32 = initialAdler32;
+
+			if( readHeader == true )
+			{
+				this.CheckReadHeader();
+			}
 		}
 		#endregion
 
