@@ -254,9 +254,9 @@ namespace WelmeVio.Data.Compression
                         // Call BZ2_bzCompress
                         bzReturnValue = BZLib.BZ2_bzCompress(ref m_bzstream, bzAction);
 
-                        // Output is full while input remains: grow by 64 KiB and call again with
-                        // the same input.
-                        if (m_bzstream.avail_out == 0 && m_bzstream.avail_in != 0)
+                        // Output is full while input or flush output remains: grow by 64 KiB and
+                        // call again with the same input.
+                        if (m_bzstream.avail_out == 0 && (m_bzstream.avail_in != 0 || bzReturnValue == BZReturnValue.BZ_FLUSH_OK))
                         {
                             // The buffer space needs to be larger
                             newLength += 64 * 1024;
