@@ -165,6 +165,7 @@ namespace WelmeVio.Data.Legacy.Compression
 
                 // Keep track about top output length
                 ulong total_out_before = m_bzstream.total_out;
+                int padding = endOfData ? 1 : 0;
 
                 // Call BZip2 Decompress
                 if (endOfData)
@@ -192,11 +193,14 @@ namespace WelmeVio.Data.Legacy.Compression
                         ulong test = m_bzstream.total_out;
                         bzReturnValue = BZLib.BZ2_bzDecompress(ref m_bzstream);
 
-                        // A call that produces no new output ends the loop as if the stream end
-                        // had been reached.
+                        // A call that produces no new output and reports no error ends the loop as
+                        // if the stream end had been reached.
                         if (test == m_bzstream.total_out)
                         {
-                            bzReturnValue = BZReturnValue.BZ_STREAM_END;
+                            if (bzReturnValue == BZReturnValue.BZ_OK || bzReturnValue == BZReturnValue.BZ_OUTBUFF_FULL)
+                            {
+                                bzReturnValue = BZReturnValue.BZ_STREAM_END;
+                            }
                         }
                         else if (m_bzstream.avail_in != 0)
                         {
@@ -282,7 +286,7 @@ namespace WelmeVio.Data.Legacy.Compression
 
                 // Input the engine did not consume. After the stream end these are the bytes past
                 // the compressed data, which CompressedStream keeps as leftover.
-                remaining = (int) m_bzstream.avail_in;
+                remaining = Math.Max(0, (int) m_bzstream.avail_in - padding);
             }
             catch (CompressionException)
             {
