@@ -242,7 +242,8 @@ namespace WelmeVio.Data.Legacy.Compression
                         returnCode = XZLib.Inflate(ref m_zstream, flush);
                     }
 
-                    if (returnCode == ReturnCode.Z_OK)
+                    if ((returnCode == ReturnCode.Z_OK) ||
+                        ((returnCode == ReturnCode.Z_BUF_ERROR) && (count == 0)))
                     {
                         returnSize = (int)(m_zstream.total_out - totalOutCurrent);
                     }
