@@ -213,9 +213,9 @@ namespace WelmeVio.Data.Compression
                         throw new TargetInvocationException("Error while calling EncodeStream method", e);
                     }
 
-                    // A final call uninitializes the encoder after each encode pass, so no call
+                    // A final call uninitializes the encoder after its last encode pass, so no call
                     // may follow one with endOfData true.
-                    if (endOfData)
+                    if (endOfData && inLength == 0)
                     {
                         try
                         {
@@ -229,7 +229,7 @@ namespace WelmeVio.Data.Compression
                     }
 
                     //saving new data                        
-                    outAvailable += (uint)(outData.Length - outOffset);
+                    outAvailable = (uint)(outData.Length - outOffset);
 
                     // An offset of zero while input remains means the buffer filled up, so it
                     // grows by 64 KB before retrying.
@@ -242,16 +242,16 @@ namespace WelmeVio.Data.Compression
                         if (m_compressionBuffer.Length < returnSize)
                         {
                             byte[] savedBuffer = new byte[returnSize];
-                            m_compressionBuffer.CopyTo(savedBuffer, 0);
+                            Array.Copy(m_compressionBuffer, 0, savedBuffer, savedBuffer.Length - m_compressionBuffer.Length, m_compressionBuffer.Length);
                             m_compressionBuffer = savedBuffer;
                             savedBuffer = null;
                         }
 
                     }
 
-                    // Advances past consumed input, e.g. count 100 with 40 left moves inOffset
-                    // forward by 60.
-                    inOffset += (uint)(count - inLength);
+                    // Advances past consumed input, e.g. count 100 with 40 left puts inOffset
+                    // 60 past offset.
+                    inOffset = (uint)(offset + count - inLength);
 
                 } while (inLength != 0);
 
