@@ -2738,7 +2738,12 @@ namespace WelmeVio.Data.Legacy.Ftp
 			catch( Exception error )
 			{
 				if( sequence != null )
+				{
+					sequence.FileTransferStatus -= new FileTransferStatusEventHandler( OnSequenceFileTransferStatus );
+					sequence.ReceivingFile -= new TransferringFileEventHandler( OnSequenceReceivingFile );
+					ResetState( sequence.CommandChannel, FtpClientState.ReceivingFile );
 					sequence.Dispose();
+				}
 				ftpAsyncResult.Complete( error, null );
 			}
 		}
@@ -2888,7 +2893,12 @@ namespace WelmeVio.Data.Legacy.Ftp
 			catch( Exception error )
 			{
 				if( sequence != null )
+				{
+					sequence.FileTransferStatus -= new FileTransferStatusEventHandler( OnSequenceFileTransferStatus );
+					sequence.SendingFile -= new TransferringFileEventHandler( OnSequenceSendingFile );
+					ResetState( sequence.CommandChannel, FtpClientState.SendingFile );
 					sequence.Dispose();
+				}
 				ftpAsyncResult.Complete( error, null );
 			}
 		}

@@ -3311,6 +3311,9 @@ namespace WelmeVio.Data.Ftp
                 // if we got an error, we need to dispose the sequence.
                 if (sequence != null)
                 {
+                    sequence.FileTransferStatus -= this.OnSequenceFileTransferStatus;
+                    sequence.ReceivingFile -= this.OnSequenceReceivingFile;
+                    this.ResetState(sequence.CommandChannel, FtpClientState.ReceivingFile);
                     sequence.Dispose();
                 }
                 
@@ -3491,6 +3494,9 @@ namespace WelmeVio.Data.Ftp
                 // if we got an error, we need to dispose the sequence.
                 if (sequence != null)
                 {
+                    sequence.FileTransferStatus -= this.OnSequenceFileTransferStatus;
+                    sequence.SendingFile -= this.OnSequenceSendingFile;
+                    this.ResetState(sequence.CommandChannel, FtpClientState.SendingFile);
                     sequence.Dispose();
                 }
 
