@@ -20,8 +20,7 @@ namespace WelmeVio.Data.Ftp.Engine {
 			// Validation
 			if (accountName == null)
 				throw new ArgumentNullException("accountName");
-			// An empty name throws here, so the parameterless constructor, which passes an empty
-			// string, always throws.
+			// An empty name throws here.
 			if (accountName.Length == 0)
 				throw new ArgumentException("The account name cannot be empty.", "accountName");
 
@@ -30,7 +29,7 @@ namespace WelmeVio.Data.Ftp.Engine {
 		}
 
 		/// <summary>Initializes a new instance of the <b>AccountFtpCommand</b> class.</summary>
-		public AccountFtpCommand() : this(string.Empty) {}
+		public AccountFtpCommand() {}
 
 		/// <summary>Initializes a new instance of the <b>AccountFtpCommand</b> class.</summary>
 		/// <param name="template">The command from which to initialize this new instance.</param>
