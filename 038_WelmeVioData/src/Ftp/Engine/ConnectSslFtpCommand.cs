@@ -39,7 +39,7 @@ namespace WelmeVio.Data.Ftp.Engine
 				case AuthenticationMethod.Ssl:
 					return SecureProtocol.Ssl3;
 				case AuthenticationMethod.Tls:
-					return (SecureProtocol.Ssl3 | SecureProtocol.Tls1);
+					return SecureProtocol.Tls1;
 				default:
 					throw new FtpInternalException("Unsupported authentication method.");
 			}
