@@ -89,7 +89,7 @@ namespace WelmeVio.Data.Ftp.Engine
 			}
 
 			// wait for processing of data stream to have started
-			WaitOne(m_dataStreamAvailable, new TimeSpan(0, 0, timeout));
+			if (!WaitOne(m_dataStreamAvailable, new TimeSpan(0, 0, timeout))) throw new FtpTimeoutException("The operation timed-out.");
 
 			lock (m_lock)
 			{
