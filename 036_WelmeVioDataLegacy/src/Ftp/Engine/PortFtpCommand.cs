@@ -148,8 +148,10 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 		}
 		protected override void ProcessErrorReply(FtpCommandChannel commandChannel, FtpReply reply)
 		{
-			// The channel is discarded on refusal so DataChannel does not hand out an unusable
-			// one.
+			// The channel is closed and discarded on refusal so DataChannel does not hand out an
+			// unusable one.
+			if (m_dataChannel != null)
+				m_dataChannel.Close();
 			m_dataChannel = null;
 			base.ProcessErrorReply (commandChannel, reply);
 		}

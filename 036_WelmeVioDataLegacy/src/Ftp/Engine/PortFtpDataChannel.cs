@@ -152,6 +152,16 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 			
 			result.Complete(new FtpIOException("The data connection was cancelled."), null);
 		}
+
+		//---------------------------------------------------------------------
+		/// <summary>
+		/// Closes the listener when no connection will be accepted.
+		/// </summary>
+		//---------------------------------------------------------------------
+		public void Close()
+		{
+			m_listener.Close();
+		}
 		#endregion
 
 		#region Members

@@ -92,7 +92,9 @@ namespace WelmeVio.Data.Ftp.Engine
 
 		protected override void ProcessErrorReply(FtpCommandChannel commandChannel, FtpReply reply)
 		{
-			// On an error reply the server will not connect, so the channel is dropped.
+			// On an error reply the server will not connect, so the channel is closed and dropped.
+			if (m_dataChannel != null)
+				m_dataChannel.Close();
 			m_dataChannel = null;
 			base.ProcessErrorReply (commandChannel, reply);
 		}

@@ -139,6 +139,14 @@ namespace WelmeVio.Data.Ftp.Engine
         }
 
         /// <summary>
+        /// Closes the listener when no connection will be accepted.
+        /// </summary>
+        public void Close()
+        {
+            m_listener.Close();
+        }
+
+        /// <summary>
         /// Creates a listener and binds it to the local address.
         /// </summary>
         /// <param name="localAddress">The local address to bind the listener to.</param>
