@@ -252,6 +252,8 @@ namespace WelmeVio.Data.Legacy.Ftp
 			m_filesPercent = -1;
 			// Marks the current file as complete, so a 0-byte file can still report 100%.
 			m_bytesCompleted = true;	// this is a hack for .NET's 0-byte file download
+			m_bytesPercent = -1;
+			m_allBytesPercent = -1;
 		}
 
 		/// <summary>Gets the number of files that have skipped because of a restart.</summary>
@@ -262,6 +264,8 @@ namespace WelmeVio.Data.Legacy.Ftp
 			m_filesSkipped++;
 			m_filesPercent = -1;
 			m_bytesCompleted = true;	// this is a hack to allow the next file transfer to be notified
+			m_bytesPercent = -1;
+			m_allBytesPercent = -1;
 		}
 
 		/// <summary>Gets the total number of files to transfer or 0 if unknown.</summary>

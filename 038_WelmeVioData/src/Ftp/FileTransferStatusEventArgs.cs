@@ -315,6 +315,8 @@ namespace WelmeVio.Data.Ftp
 			m_filesTransferred++;
 			m_filesPercent = -1;
 			m_bytesCompleted = true;
+			m_bytesPercent = -1;
+			m_allBytesPercent = -1;
 		}
 
 		/// <summary>
@@ -330,6 +332,8 @@ namespace WelmeVio.Data.Ftp
 			m_filesSkipped++;
 			m_filesPercent = -1;
 			m_bytesCompleted = true;
+			m_bytesPercent = -1;
+			m_allBytesPercent = -1;
 		}
 
 		/// <summary>
