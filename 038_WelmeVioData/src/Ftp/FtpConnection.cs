@@ -775,7 +775,10 @@ namespace WelmeVio.Data.Ftp
                 if ( folderInfo == null )
                 {
                     folderInfo = new VolatileFtpFolderInfo( info, DefaultItemInfoDuration );
-                    m_folderInfos.Add( workingFolder, folderInfo );
+                    lock ( m_lock )
+                    {
+                        m_folderInfos[ workingFolder ] = folderInfo;
+                    }
                 }
                 else
                 {
@@ -824,7 +827,10 @@ namespace WelmeVio.Data.Ftp
             else
             {
                 VolatileFtpFolderInfo cachedInfo = new VolatileFtpFolderInfo( items, DefaultItemInfoDuration );
-                m_folderInfos.Add( workingFolder, cachedInfo );
+                lock ( m_lock )
+                {
+                    m_folderInfos[ workingFolder ] = cachedInfo;
+                }
             }
         }
         // Notifies the connection pool that the given folder's information has become outdated.
@@ -915,16 +921,19 @@ namespace WelmeVio.Data.Ftp
             client.SendTelnetInterruptSignal = this.SendTelnetInterruptSignal;
 
             // After connecting from an endpoint the host name is empty, so it is taken from the
-            // client. The server address, and with it Port, is refreshed from the client on every
-            // update.
+            // client. For an endpoint connection the server address is refreshed from the client;
+            // Port is refreshed on every update.
             if ( string.IsNullOrEmpty( m_hostName ) )
             {
                 m_hostName = client.HostName;
             }
-            m_serverAddress = client.ServerAddress;
             if ( m_serverAddress != null )
             {
-                m_port = m_serverAddress.Port;
+                m_serverAddress = client.ServerAddress;
+            }
+            if ( client.ServerAddress != null )
+            {
+                m_port = client.ServerAddress.Port;
             }
         }
 
