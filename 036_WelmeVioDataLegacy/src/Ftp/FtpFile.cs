@@ -372,8 +372,7 @@ namespace WelmeVio.Data.Legacy.Ftp
         }
         
         /// <summary>
-        /// A missing file raises ItemDoesNotExistException inside the try, which the general catch
-        /// below turns into -1.
+        /// A missing file raises ItemDoesNotExistException; other failures read as -1.
         /// </summary>
         protected override long DoSize
         {
@@ -390,6 +389,10 @@ namespace WelmeVio.Data.Legacy.Ftp
                     {
                         return itemInfo.Size;
                     }
+                }
+                catch (ItemDoesNotExistException)
+                {
+                    throw;
                 }
                 catch (FtpIOException ex)
                 {

@@ -375,6 +375,10 @@ namespace WelmeVio.Data.Ftp
 
           return info.Size;
         }
+        catch (ItemDoesNotExistException)
+        {
+          throw;
+        }
         catch (FtpIOException ex)
         {
           throw new FileSystemIOException(this, ex);
