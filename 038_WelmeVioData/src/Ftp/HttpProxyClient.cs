@@ -357,7 +357,7 @@ namespace WelmeVio.Data.Ftp
 			{
 				// The using disposes the result on every exit, including a timeout and a rethrown
 				// error.
-				if(!ar.AsyncWaitHandle.WaitOne(state.CommandChannel.Engine.DefaultTimeout.Milliseconds, false))
+				if(!ar.AsyncWaitHandle.WaitOne(state.CommandChannel.Engine.DefaultTimeout, false))
 				{
 					throw new FtpTimeoutException("The handshake with the HTTP proxy timed out.");
 				}
