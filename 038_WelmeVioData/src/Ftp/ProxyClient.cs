@@ -200,7 +200,7 @@ namespace WelmeVio.Data.Ftp
 			FtpAsyncResult ar = asyncResult as FtpAsyncResult;
 			using(ar)
 			{
-				if(!ar.AsyncWaitHandle.WaitOne(commandChannel.Engine.DefaultTimeout.Milliseconds, false))
+				if(!ar.AsyncWaitHandle.WaitOne(commandChannel.Engine.DefaultTimeout, false))
 				{
 					throw new FtpTimeoutException("The handshake with the HTTP proxy timed out.");
 				}
