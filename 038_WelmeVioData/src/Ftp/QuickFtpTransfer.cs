@@ -27,9 +27,9 @@ namespace WelmeVio.Data.Ftp
 		/// </summary>
 		public List<FileSystemItem> CreateItemListFromPath(bool isFromDiskPath, string[] filePaths, bool recursive)
 		{
-			// The walk starts at a folder named by the local directory separator, which serves as
-			// the Ftp root for every given path.
-			FtpFolder ftpFolder = new FtpFolder(m_ftpConnection, Path.DirectorySeparatorChar.ToString());
+			// The walk starts at the Ftp root folder "\", whatever the local directory separator,
+			// which serves as the Ftp root for every given path.
+			FtpFolder ftpFolder = new FtpFolder(m_ftpConnection, "\\");
 
 			return base.CreateItemListFromPaths(ftpFolder, isFromDiskPath, filePaths, recursive, null);
 		}
