@@ -15,9 +15,9 @@ namespace WelmeVio.Data.GZip
 			{
 				string theMessage = base.Message;
 
-				// Item is dereferenced here, so this getter depends on an item having been
+				// Item is checked here, so this getter also works when no item has been
 				// supplied.
-				if( Item.HostFile != null )
+				if( Item != null && Item.HostFile != null )
 				{
 					try
 					{
