@@ -851,6 +851,11 @@ namespace WelmeVio.Data.Synchronization
 						workDataEqualToMaster,
 						out keepGoing,
 						out conflictChangedMasterItem );
+
+					if( conflictChangedMasterItem )
+					{
+						masterItemIndex = session.AnalysisArgs.MasterFileIndex;
+					}
 				}
 				while( !retry && conflictChangedMasterItem );
 
@@ -1132,6 +1137,11 @@ namespace WelmeVio.Data.Synchronization
 							subFiles,
 							processedContent,
 							out abort );
+
+						if( abort )
+						{
+							return;
+						}
 					}
 				}
 
@@ -1309,6 +1319,11 @@ namespace WelmeVio.Data.Synchronization
 
 
 					session.OnCompleted();
+
+					if( abort )
+					{
+						return;
+					}
 				}
 			}
 
@@ -1930,6 +1945,10 @@ namespace WelmeVio.Data.Synchronization
 					{
 						masterItemIndex = -1;
 						masterItemUnresolved = true;
+					}
+					else if( i < masterItemIndex )
+					{
+						masterItemIndex--;
 					}
 				}
 			}
