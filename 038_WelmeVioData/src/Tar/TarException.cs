@@ -16,7 +16,7 @@ namespace WelmeVio.Data.Tar
       {
         string baseMessage = base.Message;
 
-        if( Item.HostFile != null)
+        if( Item != null && Item.HostFile != null)
         {
           try
           {
