@@ -265,7 +265,12 @@ namespace WelmeVio.Data.Legacy.Utils.Storage
 
 							if (m_writingFile.Exists)
 							{
-								throw new ItemAlreadyExistsException("The output file already exists.", m_writingFile);
+								AbstractFile existingFile = m_writingFile;
+								m_writingFile = null;
+								m_sameParent = false;
+								m_matchingFile.Name = m_originalName;
+								m_originalName = String.Empty;
+								throw new ItemAlreadyExistsException("The output file already exists.", existingFile);
 							}
 
 							try

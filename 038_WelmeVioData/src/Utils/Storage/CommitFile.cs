@@ -251,7 +251,7 @@ namespace WelmeVio.Data.Utils.Storage
 
 		public override bool IsSameAs(FileSystemItem target)
 		{
-			MethodInfo isSameAs = target.GetType().GetMethod("IsSameAs", BindingFlags.NonPublic);
+			MethodInfo isSameAs = target.GetType().GetMethod("IsSameAs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
 			if (isSameAs == null)
 			{
@@ -263,7 +263,7 @@ namespace WelmeVio.Data.Utils.Storage
 
 		protected override bool IsPathRooted(string path)
 		{
-			MethodInfo isPathRooted = m_matchingFile.GetType().GetMethod("IsPathRooted", BindingFlags.NonPublic);
+			MethodInfo isPathRooted = m_matchingFile.GetType().GetMethod("IsPathRooted", BindingFlags.NonPublic | BindingFlags.Instance);
 
 			if (isPathRooted == null)
 			{
@@ -356,7 +356,12 @@ namespace WelmeVio.Data.Utils.Storage
 							// another entry.
 							if (m_writingFile.Exists)
 							{
-								throw new ItemAlreadyExistsException("The output file already exists.", m_writingFile);
+								AbstractFile existingFile = m_writingFile;
+								m_writingFile = null;
+								m_sameParent = false;
+								m_matchingFile.Name = m_originalName;
+								m_originalName = String.Empty;
+								throw new ItemAlreadyExistsException("The output file already exists.", existingFile);
 							}
 
 							try
