@@ -916,7 +916,7 @@ namespace WelmeVio.Data.Zip
 						return;
 
 					short headerID = BitConverter.ToInt16(extraField, index);
-					short dataLen = BitConverter.ToInt16(extraField, index + 2);
+					ushort dataLen = BitConverter.ToUInt16(extraField, index + 2);
 					index += 4;
 
 					if (remaining - index < dataLen)
