@@ -49,7 +49,7 @@ namespace WelmeVio.Replicator {
                 // are backed up correctly, fully and entirely (at least OS and DATA vhds)
                 VssFactory.GetMetadataOptions options = new VssFactory.GetMetadataOptions();
                 // Only components that made it into the backup are returned; unsuccessful ones are
-                // also dropped unless the catalogue has no WinImageMetadata.
+                // also dropped when the catalogue has no WinImageMetadata.
                 options.IncludeOnlyBackedUpComponents = true;
                 // If we don't have WinImageMetadata it's because this is a Hybrid backup
                 options.IncludeOnlySuccessfulComponents = !fc.HasWinImageMetadata;
