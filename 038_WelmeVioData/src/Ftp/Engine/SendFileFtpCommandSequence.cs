@@ -16,9 +16,8 @@ namespace WelmeVio.Data.Ftp.Engine
 			{
 				// OnProgression is added only when the first subscriber arrives, so each progress
 				// event is handled once.
-				bool firstSubscriber = m_fileTransferStatusStorage == null;
+				if (m_fileTransferStatusStorage == null && value != null) m_storeCommand.Progression += new ProgressionEventHandler(OnProgression);
 				m_fileTransferStatusStorage += value;
-				if (firstSubscriber && m_fileTransferStatusStorage != null) m_storeCommand.Progression += new ProgressionEventHandler(OnProgression);
 			}
 			remove
 			{
