@@ -30,7 +30,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 		{
 			m_bytesProcessed = bytesProcessed;
 			// A total of -1 means the size is unknown and makes Percent return -1; a total of 0
-			// would divide by zero in Percent.
+			// also makes Percent return -1.
 			m_uncompressedSize = totalBytesCount;
 			m_zipItemLocalHeader = zipItemLocalHeader;
 		}
@@ -59,8 +59,8 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 			get
 			{
 				// -1 is the marker set by the two-argument constructor when the total size is
-				// unknown, so no percentage can be computed.
-				if(m_uncompressedSize == -1)
+				// unknown, and a total of 0 gives no ratio, so no percentage can be computed.
+				if(m_uncompressedSize == -1 || m_uncompressedSize == 0)
 				{
 					return -1;
 				}
