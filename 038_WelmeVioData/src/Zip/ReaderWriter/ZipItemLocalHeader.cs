@@ -16,7 +16,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 		/// <summary>
 		/// Initializes a new instance of the zip compression item. This info is later passed to the Zip Writer or Reader.
 		/// </summary>
-		public ZipItemLocalHeader(string fileName) : this(fileName, Data.Compression.CompressionMethod.Deflated64, Data.Compression.CompressionLevel.Normal)
+		public ZipItemLocalHeader(string fileName) : this(fileName, Data.Compression.CompressionMethod.Deflated, Data.Compression.CompressionLevel.Normal)
 		{}
 
 		/// <summary>
