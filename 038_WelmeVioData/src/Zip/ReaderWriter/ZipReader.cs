@@ -544,6 +544,10 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 					throw new ZipReaderException("Error while reading extra fields from local header. Read bytes: " + buffer.Length + ", expected extra field length: " + extraFieldLength);
 				}
 				ReadAesExtraHeaders(itemInfo, buffer);
+				if (itemInfo.CompressedSize == uint.MaxValue || itemInfo.UncompressedSize == uint.MaxValue)
+				{
+					ReadZip64ExtraHeaders(itemInfo, buffer);
+				}
 			}
 		}
 
@@ -625,7 +629,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 				StreamSearcher searcher = new StreamSearcher(extraFieldData);
 				if (searcher.Find((short)0x0001)) // Zip64 extended information extra field
 				{
-					int dataOffset = 0;
+					int dataOffset = (int) extraFieldData.Position + 2;
 					uint size = BitConverter.ToUInt16(extraFieldsData, (int) extraFieldData.Position);
 					bool hasRelativeHeaderOffset = false;
 					bool hasUncompressedSize = true;
