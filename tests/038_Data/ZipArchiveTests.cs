@@ -5,6 +5,7 @@ using System.Linq;
 using WelmeVio.Data.Compression;
 using WelmeVio.Data.FileSystem;
 using WelmeVio.Data.Zip;
+using WelmeVio.Data.Zip.ReaderWriter;
 using Xunit;
 
 namespace WelmeVio.Tests.Data
@@ -69,6 +70,28 @@ namespace WelmeVio.Tests.Data
 			File.WriteAllBytes(zipPath, bytes);
 
 			Assert.Throws<CompressionException>(() => QuickZip.Unzip(zipPath, Path.Combine(m_root, "out2"), "*.*"));
+		}
+
+		[Fact]
+		public void StreamedArchiveEndsRightAfterItsCentralDirectory()
+		{
+			// One item with the default header; the end record must follow the central directory,
+			// or readers take the gap for data put before the archive.
+			MemoryStream output = new MemoryStream();
+			ZipWriter writer = new ZipWriter(output);
+			writer.WriteItemLocalHeader(new ZipItemLocalHeader("prefs.xml"));
+			byte[] data = System.Text.Encoding.ASCII.GetBytes("<prefs />");
+			writer.WriteItemData(data, 0, data.Length);
+			writer.CloseZipFile();
+
+			byte[] bytes = output.ToArray();
+			int end = bytes.Length - 22;
+			Assert.Equal(end, BitConverter.ToInt32(bytes, end + 12) + BitConverter.ToInt32(bytes, end + 16));
+			using (var check = new System.IO.Compression.ZipArchive(new MemoryStream(bytes)))
+			using (var reader = new StreamReader(check.Entries.Single().Open()))
+			{
+				Assert.Equal("<prefs />", reader.ReadToEnd());
+			}
 		}
 
 		private static int IndexOf(byte[] bytes, byte[] pattern)

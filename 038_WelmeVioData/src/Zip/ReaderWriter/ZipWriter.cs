@@ -221,7 +221,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
     }
 
     /// <summary>
-    /// Ends the current entry, then writes the central directory, the Zip64 end record, the locator
+    /// Ends the current entry, then writes the central directory, the Zip64 end record and locator
     /// if needed, and the classic end record. Calling it again does nothing.
     /// </summary>
     public void CloseZipFile()
@@ -241,9 +241,9 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 
       WriteCentralHeader();
 
-      // The Zip64 end record is always written; the locator that points to it is added only when
-      // the classic end record overflows.
-      UInt64 zip64EndHeaderOffset = WriteZip64EndHeader();
+      // The Zip64 end record and the locator that points to it are added only when the classic
+      // end record overflows.
+      UInt64 zip64EndHeaderOffset = (UInt64)m_innerStream.Position;
 
       // Locator is needed when there are more than 65535 entries, the central directory is 4 GiB
       // or larger, or it starts at 4 GiB or later.
@@ -251,6 +251,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
           (UInt64)((Int64)zip64EndHeaderOffset - (Int64)m_centralDirectoryOffset) >= UInt32.MaxValue ||
           m_centralDirectoryOffset >= UInt32.MaxValue)
       {
+        WriteZip64EndHeader();
         WriteZip64EndHeaderLocator(zip64EndHeaderOffset);
       }
 
