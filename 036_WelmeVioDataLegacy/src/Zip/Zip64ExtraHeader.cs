@@ -147,7 +147,7 @@ namespace WelmeVio.Data.Legacy.Zip
             if (hasLocalHeaderDisk)
                 writer.Write(header.LocalHeaderDisk);
 
-            return (short)headerSize;
+            return (short)(headerSize + 4);
         }
     }
 }

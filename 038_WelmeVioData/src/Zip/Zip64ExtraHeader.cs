@@ -194,7 +194,7 @@ namespace WelmeVio.Data.Zip
                 writer.Write( header.LocalHeaderDisk );
             }
 
-            return (Int16) dataSize;
+            return (Int16)( dataSize + 4 );
 		}
 	}
 #pragma warning restore 1591
