@@ -697,6 +697,7 @@ namespace WelmeVio.Data.Zip
 			}
 			catch
 			{
+				m_openStreams--;
 				// This undoes the AddRef above so that the total count stays paired on failure.
 				Release(session);
 				throw;
