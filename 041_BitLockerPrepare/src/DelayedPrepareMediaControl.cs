@@ -305,6 +305,11 @@ namespace BitLockerPrepare
 			}
 			private set
 			{
+				if (this.InvokeRequired)
+				{
+					this.Invoke(new MethodInvoker(() => this.Result = value));
+					return;
+				}
 				this.result = value;
 				// Only success replaces the media icon. Other results leave it as it is.
 				if (this.result == BackupReportStatus.Success)
@@ -615,7 +620,7 @@ namespace BitLockerPrepare
 			{
 				return;
 			}
-			if ( this.IsDriveFound && this.Status == PrepareBitlockerMediaStatus.QueuedForEncryption )
+			if ( !this.IsDriveFound && this.Status == PrepareBitlockerMediaStatus.QueuedForEncryption )
 			{
 				this.Status = PrepareBitlockerMediaStatus.DriveNotAvailable;
 				return;
@@ -681,6 +686,7 @@ namespace BitLockerPrepare
 				else
 				{
 					// The drive may have changed so lets refresh the combobox
+					this.CanRefreshDrives = true;
 					RefreshDrives( );
 				}
 			}
