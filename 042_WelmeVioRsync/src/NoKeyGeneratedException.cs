@@ -5,9 +5,14 @@ namespace WelmeVio.Rsync
 	public class NoKeyGeneratedException : Exception
 	{
 		/// <summary>
-		/// A public field named Message hides the inherited Message property, so code holding an
-		/// Exception reference reads the base message instead.
+		/// A public field named Message hides the inherited Message property; the constructor gives
+		/// the base message the same text, so code holding an Exception reference reads it too.
 		/// </summary>
 		public string Message = "No key pair found.  Register with the RSync server to create a new key pair.";
+
+		public NoKeyGeneratedException()
+			: base("No key pair found.  Register with the RSync server to create a new key pair.")
+		{
+		}
 	}
 }
