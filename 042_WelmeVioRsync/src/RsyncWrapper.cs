@@ -160,7 +160,7 @@ namespace WelmeVio.Rsync
 
         RsyncExitCode doSynchronise(ICygwinPath source, ICygwinPath destination, IEnumerable<Path> compareDest, bool isFile)
         {
-            setEnvironmentVariables(destination);
+            setEnvironmentVariables(destination is Path ? source : destination);
 
             string cmd = options.LocalRsyncPath.IsEmpty ? "rsync.exe" : options.LocalRsyncPath.LogicalPath;
 
@@ -259,6 +259,7 @@ namespace WelmeVio.Rsync
         void setEnvironmentVariables(ICygwinPath destination)
         {
             Environment.SetEnvironmentVariable("CYGWIN", "nontsec nodosfilewarning codepage:utf8");
+            Environment.SetEnvironmentVariable("RSYNC_PASSWORD", null);
 
             if (destination is IHasPassword)
             {
