@@ -189,7 +189,7 @@ namespace WelmeVio.Functional.Async
 
     public static Task Then(this Task task, Action f)
     {
-      return task.ContinueWith(t => { rethrowTaskException(t); f(); });
+      return task.ContinueWith(t => { rethrowTaskException(t); if (t.IsCanceled) throw new TaskCanceledException(t); f(); });
     }
 
     public static Task Then<T>(this Task<T> task, Action<T> f)
