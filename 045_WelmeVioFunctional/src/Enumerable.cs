@@ -111,7 +111,8 @@ namespace WelmeVio.Functional
 
         public static IEnumerable<T> Take(int n, IEnumerable<T> xs)
         {
-            return Enumerable<T>.TakeWhile(x => n-- > 0, xs);
+            int i = n;
+            foreach (var y in Enumerable<T>.TakeWhile(x => i-- > 0, xs)) yield return y;
         }
 
         public static IEnumerable<T> DropWhile(Func<T, bool> f, IEnumerable<T> xs)
@@ -132,7 +133,8 @@ namespace WelmeVio.Functional
 
         public static IEnumerable<T> Drop(int n, IEnumerable<T> xs)
         {
-            return Enumerable<T>.DropWhile(x => n-- > 0, xs);
+            int i = n;
+            foreach (var y in Enumerable<T>.DropWhile(x => i-- > 0, xs)) yield return y;
         }
 
         public static IEnumerable<T> Repeat(T x)
