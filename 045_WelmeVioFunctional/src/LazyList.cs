@@ -272,13 +272,15 @@ namespace WelmeVio.Functional
         public U Foldl<U>(U seed, Func<T, U, U> f)
         {
             // Every cell is forced before a result is returned, so this never returns on an
-            // infinite list. Each element adds a nested call.
-            var fix = Delegates.Fix<Lazy<LazyListImpl>, U, U>((r) => (list, u) => MatchImpl<U>(
-                list.Value,
-                nil: () => u,
-                cons: (h, t) => r(t, f(h, u))
-            ));
-            return fix(Impl, seed);
+            // infinite list. Elements are visited in a loop, so stack depth stays constant.
+            var list = Impl.Value;
+            var u = seed;
+            while (list != null)
+            {
+                u = f(list.head, u);
+                list = list.tail.Value;
+            }
+            return u;
         }
 
         /// <summary>
