@@ -130,27 +130,20 @@ namespace WelmeVio.Functional
             var lli = this.impl;
             var lloi = new LinkedList<U>.LinkedListImpl();
             var i = lloi;
-            while (true)
+            while (lli != null)
             {
                 // Each inner list's cells are copied into the output chain, so the result shares
                 // nothing with the lists f returns.
                 var fi = f(lli.head).impl;
                 while (fi != null)
                 {
-                    i.head = fi.head;
-                    fi = fi.tail;
-                    if (fi == null)
-                        break;
-                    i.tail = new LinkedList<U>.LinkedListImpl();
+                    i.tail = new LinkedList<U>.LinkedListImpl(fi.head, null);
                     i = i.tail;
+                    fi = fi.tail;
                 }
                 lli = lli.tail;
-                if (lli == null)
-                    break;
-                i.tail = new LinkedList<U>.LinkedListImpl();
-                i = i.tail;
             }
-            return new LinkedList<U>(lloi);
+            return new LinkedList<U>(lloi.tail);
         }
 
         public LinkedList<V> SelectMany<U, V>(Func<T, LinkedList<U>> f, Func<T, U, V> g)
