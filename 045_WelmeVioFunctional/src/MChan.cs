@@ -112,14 +112,14 @@ namespace WelmeVio.Functional
 
 		private static void disposeVar(MVar<MVar<ChItem>> mmv)
 		{
-			foreach (MVar<ChItem> v in mmv)
+			foreach (MVar<ChItem> v in mmv.TryTake())
 			{
-				foreach (ChItem ci in v)
+				foreach (ChItem ci in v.TryTake())
 					ci.Dispose();
 				v.Dispose();
 			}
-			// Each inner variable is enumerated with blocking takes, so a hole that is still empty
-			// would block here.
+			// Each variable is enumerated with non-blocking takes, so a hole that is still empty
+			// is skipped here.
 			mmv.Dispose();
 		}
 
