@@ -140,6 +140,7 @@ using RuntimeSupport;
         /// </summary>
         public unsafe LazarusReturnType StartBackup()
         {
+            m_IsCancellationRequested = false;
             return (LazarusReturnType)Module1.LBK_BkpStart(hBackup);
         }
 
@@ -192,12 +193,13 @@ using RuntimeSupport;
         /// </summary>
         public unsafe LazarusReturnType StartRestore(RestoreFlags restoreFlags, RestoreBootType restoreBoot)
         {
+            m_IsCancellationRequested = false;
             return (LazarusReturnType)Module1.LBK_RstStart(hRestore, (uint)restoreFlags, (uint)restoreBoot);
         }
 
         /// <summary>
-        /// Stop only sets the shared flag, so a later backup on the same instance also sees it as
-        /// cancelled, because nothing here clears it.
+        /// Stop only sets the shared flag; the next backup or restore start on this instance
+        /// clears it.
         /// </summary>
         public void StopRestore()
         {
