@@ -101,7 +101,7 @@ namespace WelmeVio.BA.WebServices.Api
 			var result=new Account {
 				Name=accountInfo.Username,
 				Username=accountInfo.Username,
-				Password=accountInfo.Password,
+				Password=null,
 				AccountId=(Guid)accountInfo.Id,
 				Comment=accountInfo.Comment,
 				Roles=accountInfo.Roles==null ? new List<string>() : accountInfo.Roles.ToList(),
