@@ -165,8 +165,8 @@ namespace WelmeVio.BA.WebServices.Api
         {
             protected override System.Collections.Generic.IEnumerable<string> GetKeyFields(EmailNotifications request)
             {
-                // Cached entries are keyed by Scope only, not SiteId.
-                return CollectKeys(request.Scope);
+                // Cached entries are keyed by Scope and SiteId.
+                return CollectKeys(request.Scope).Concat(CollectKeys(request.SiteId));
             }
 
             public override Maybe<DateTime> LastModified(EmailNotifications request, bool forResponse)
