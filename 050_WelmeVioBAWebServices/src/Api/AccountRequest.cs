@@ -45,8 +45,8 @@ namespace WelmeVio.BA.WebServices.Api
 		public string Username { get; set; }
 
 		[ApiMember(Verb="GET", IsRequired=false, ParameterType="path", DataType="string", Description="Account password")]
-		[ApiMember(Verb="POST", IsRequired=true, ParameterType="query", DataType="string", Description="Account password")]
-		[ApiMember(Verb="PUT", IsRequired=true, ParameterType="query", DataType="string", Description="Account password")]
+		[ApiMember(Verb="POST", IsRequired=true, ParameterType="body", DataType="string", Description="Account password")]
+		[ApiMember(Verb="PUT", IsRequired=true, ParameterType="body", DataType="string", Description="Account password")]
 		public string Password { get; set; }
 
 		[ApiMember(Verb="GET", IsRequired=false, ParameterType="path", DataType="string", Description="Email address")]
@@ -54,7 +54,7 @@ namespace WelmeVio.BA.WebServices.Api
 		[ApiMember(Verb="PUT", IsRequired=false, ParameterType="query", DataType="string", Description="Email address")]
 		public string Email { get; set; }
 
-		[ApiMember(Verb="PUT", IsRequired=false, ParameterType="query", DataType="string", Description="Old account password")]
+		[ApiMember(Verb="PUT", IsRequired=false, ParameterType="body", DataType="string", Description="Old account password")]
 		public string OldPassword { get; set; }
 
 		[ApiMember(Verb="GET", IsRequired=false, ParameterType="path", DataType="array", Description="Account role")]

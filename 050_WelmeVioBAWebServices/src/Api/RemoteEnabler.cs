@@ -27,7 +27,7 @@ namespace WelmeVio.BA.WebServices.Api
         [ApiMember(DataType = "string", ParameterType = "query", Description = "Windows domain")]
         public string Domain { get; set; }
 
-        [ApiMember(DataType = "string", ParameterType = "query", Description = "Windows password")]
+        [ApiMember(DataType = "string", ParameterType = "body", Description = "Windows password")]
         public string Password { get; set; }
         
         [Description("Was the script executed?")]
