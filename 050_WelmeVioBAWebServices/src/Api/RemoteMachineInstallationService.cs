@@ -350,7 +350,7 @@ namespace WelmeVio.BA.WebServices.Api
 
         protected override bool FilterOperationType(RemoteMachineInstallation request,
             RemoteMachineInstallation originalRequest)
-            => request.Hostname != originalRequest.Action;
+            => request.Action != originalRequest.Action;
 
         protected override RemoteMachineInstallation RemoveSecurityInfo(RemoteMachineInstallation request)
             => new RemoteMachineInstallation
