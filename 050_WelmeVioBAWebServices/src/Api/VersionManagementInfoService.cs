@@ -360,13 +360,13 @@ namespace WelmeVio.BA.WebServices.Api
 
                 // The release is looked up again because only the request travels with the event;
                 // if none matches, the requested string is used as the display version.
-                var productReleaseInfo = GetMatchingRelease(data.Request.RequestedReleaseType, data.Request.RequestedVersion);
+                var productReleaseInfo = string.IsNullOrWhiteSpace(data.Request.RequestedVersion) ? VersionInfo.Current.GetLatestRelease() : GetMatchingRelease(data.Request.RequestedReleaseType, data.Request.RequestedVersion);
                 EventLog.LogDebug("VersionDownload", "Updating config with download details", String.Format("ProductReleaseInfo: DisplayVersion '{0}', InternalVersion '{1}', Type '{2}'", productReleaseInfo?.DisplayVersion, productReleaseInfo?.InternalVersion, productReleaseInfo?.Type));
                 EventLog.LogDebug("VersionDownload", "Updating config with download details #2", String.Format("Downloaded installer version = {0}, internal version = {1}, path = {2}", productReleaseInfo != null ? productReleaseInfo.DisplayVersion : data.Request.RequestedVersion, data.Request.RequestedVersion, data.LocalFile));
                 WebService.Instance.DownloadedInstallerVersion = productReleaseInfo != null ? productReleaseInfo.DisplayVersion : data.Request.RequestedVersion;
                 // For a default download RequestedVersion is empty, so the stored internal version
-                // is empty too, and FilterRoutedResponse then leaves push data alone.
-                WebService.Instance.DownloadedInstallerInternalVersion = data.Request.RequestedVersion;
+                // comes from the latest release instead.
+                WebService.Instance.DownloadedInstallerInternalVersion = string.IsNullOrWhiteSpace(data.Request.RequestedVersion) && productReleaseInfo != null ? productReleaseInfo.InternalVersion.ToString(3) : data.Request.RequestedVersion;
                 WebService.Instance.DownloadedInstallerPath = data.LocalFile;
                 WebService.Instance.SaveAsync(true);
                 EventLog.LogDebug("VersionDownload", "Updated config contains", String.Format("Downloaded installer version = {0}, internal version = {1}, path = {2}", WebService.Instance.DownloadedInstallerVersion, WebService.Instance.DownloadedInstallerInternalVersion, WebService.Instance.DownloadedInstallerPath));
