@@ -41,7 +41,10 @@ namespace WelmeVio.BA.WebServices
 
 		public static void Save(string filename, BAInstallSettings obj)
 		{
-			var objCopy = obj;
+			var copySerializer = new XmlSerializer(typeof(BAInstallSettings));
+			var copyWriter = new StringWriter();
+			copySerializer.Serialize(copyWriter, obj);
+			var objCopy = (BAInstallSettings)copySerializer.Deserialize(new StringReader(copyWriter.ToString()));
 			var crypt = Rijndael.K1;
 			objCopy.BACASettings.Password = crypt.EncryptAndBase64Encode(objCopy.BACASettings.Password);
 			objCopy.BACASettings.Username = crypt.EncryptAndBase64Encode(objCopy.BACASettings.Username);
