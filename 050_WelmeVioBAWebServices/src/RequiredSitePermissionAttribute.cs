@@ -62,7 +62,7 @@ namespace WelmeVio.BA.WebServices
                 if (WebService.Instance.IsMachineInPermittedSite(session.UserName, MachineId.FromDto(machineIdParam)))
                     return;
             }
-            else
+            else if (siteIdParam == null || siteIdParam.SiteId.IsNullOrEmpty())
                 return;
 
             res.StatusCode = 403;

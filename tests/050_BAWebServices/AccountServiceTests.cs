@@ -45,5 +45,12 @@ namespace WelmeVio.Tests.BAWebServices
 			Assert.Equal(HttpStatusCode.Conflict, manager.Send(HttpMethod.Post, "/accounts", Superuser, Account("audit", "OPS@example.com")).StatusCode);
 			Assert.Equal(HttpStatusCode.Conflict, manager.Send(HttpMethod.Post, "/accounts", Superuser, Account(Superuser, "admin@example.com")).StatusCode);
 		}
+
+		[Fact]
+		public void AnAccountWithoutTheSiteIsRefusedItsMachines()
+		{
+			manager.Send(HttpMethod.Post, "/accounts", Superuser, Account("guest", "guest@example.com"));
+			Assert.Equal(HttpStatusCode.Forbidden, manager.Send(HttpMethod.Get, "/sites/S-" + System.Guid.NewGuid() + "/machines", "guest").StatusCode);
+		}
 	}
 }
