@@ -57,6 +57,13 @@ namespace WelmeVio.BA.WebServices.SSDP {
 				// do nothing here, this is normal shutdown condition
 			} catch (Exception e) {
 				EventLog.AlternateLog("SSDP.ERROR.MulticastRecivedCallback", e.Message + e.StackTrace);
+				try {
+					if (running) {
+						MulticastSetBeginReceive();
+					}
+				} catch (Exception ex) {
+					EventLog.AlternateLog("SSDP.ERROR.MulticastRecivedCallback", ex.Message + ex.StackTrace);
+				}
 			}
 		}
 
@@ -96,6 +103,13 @@ namespace WelmeVio.BA.WebServices.SSDP {
 				// do nothing here, this is normal shutdown condition
 			} catch (Exception e) {
 				EventLog.AlternateLog("SSDP.ERRROR.UnicastReceiveCallback", e.Message + e.StackTrace);
+				try {
+					if (running) {
+						UnicastSetBeginReceive();
+					}
+				} catch (Exception ex) {
+					EventLog.AlternateLog("SSDP.ERRROR.UnicastReceiveCallback", ex.Message + ex.StackTrace);
+				}
 			}
 		}
 
@@ -155,7 +169,9 @@ namespace WelmeVio.BA.WebServices.SSDP {
 				msgReceiver = receiver;
 
 				// Set up the unicast and multicast clients
-				udpUnicastClient = new UdpClient(unicastPort);
+				if (udpUnicastClient == null || udpUnicastClient.Client == null) {
+					udpUnicastClient = new UdpClient(unicastPort);
+				}
 				udpMulticastClient = new UdpClient(multicastPort);
 				IPAddress ipaddress = IPAddress.Parse(multicastIP);
 				// The socket on port 1900 only receives group traffic after it joins the group.
@@ -170,14 +186,19 @@ namespace WelmeVio.BA.WebServices.SSDP {
 				MulticastSetBeginReceive();
 			} catch (Exception e) {
 				EventLog.AlternateLog("SSDP.ERROR.Start", e.Message + e.StackTrace);
+				return false;
 			}
 			return true;
 		}
 
 		public void Stop() {
 			running = false;
-			udpMulticastClient.Close();
-			udpUnicastClient.Close();
+			if (udpMulticastClient != null) {
+				udpMulticastClient.Close();
+			}
+			if (udpUnicastClient != null) {
+				udpUnicastClient.Close();
+			}
 		}
 
 		public bool IsRunning {
