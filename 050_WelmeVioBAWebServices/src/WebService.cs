@@ -395,6 +395,10 @@ namespace WelmeVio.BA.WebServices {
                                                                             accountInfo = accountInfo.UpdateAccountInfo(request);
                                                                             if (oldUsername != request.Username) {
                                                                                 RefreshUsernameAccountMap();
+                                                                                if (appHost != null) {
+                                                                                    appHost.RemoveAuth(oldUsername);
+                                                                                    appHost.AddAuth(accountInfo.Username, accountInfo.Password, (accountInfo.Roles ?? new[] { "User" }).ToList());
+                                                                                }
                                                                             }
                                                                         }
                                                                         if (passwordChanged && appHost != null) {
@@ -403,6 +407,7 @@ namespace WelmeVio.BA.WebServices {
                                                                         SaveAsync(true);
                                                                         return accountInfo;
                                                                     }));
+            RefreshUsernameAccountMap();
             return UserAccounts.Value.Lookup(accountId);
         }
 
@@ -432,6 +437,10 @@ namespace WelmeVio.BA.WebServices {
                                                                         accountInfo = accountInfo.UpdateAccountCredentials(newUsername, newPassword, newEmail);
                                                                         foreach (var username in newUsername.Where(x => x != oldUsername)) {
                                                                             RefreshUsernameAccountMap();
+                                                                            if (appHost != null) {
+                                                                                appHost.RemoveAuth(oldUsername);
+                                                                                appHost.AddAuth(accountInfo.Username, accountInfo.Password, accountInfo.Roles.ToList());
+                                                                            }
                                                                         }
                                                                         foreach (var password in newPassword.Where(x => x != oldPassword)) {
                                                                             if (appHost != null) {
@@ -441,6 +450,7 @@ namespace WelmeVio.BA.WebServices {
                                                                         SaveAsync(true);
                                                                         return accountInfo;
                                                                     }));
+                    RefreshUsernameAccountMap();
                 }
             }
         }
@@ -974,7 +984,8 @@ namespace WelmeVio.BA.WebServices {
                                                  foreach ( var machineInfo in ProvisionalMachines.Value.Select(pm => pm.Value).ToArray() ) {
                                                      if ( !machineInfo.HasTunnel ) {
                                                          EventLog.AlternateLog("WebService.PingMachinesAndSites", string.Format("Remove unreachable Provisional Machine {0} ({1})", machineInfo.MachineName, machineInfo.MachineId));
-                                                         RemoveMachine(machineInfo.MachineId);
+                                                         ProvisionalMachines.Modify(m => m.Remove(machineInfo.MachineId));
+                                                         SaveAsync(true);
                                                      }
                                                  }
                                              } catch {

@@ -47,6 +47,18 @@ namespace WelmeVio.Tests.BAWebServices
 		}
 
 		[Fact]
+		public void AnAccountTheSuperuserRenamesLogsInAndIsFoundUnderItsNewName()
+		{
+			var added = manager.Send(HttpMethod.Post, "/accounts", Superuser, Account("ren", "ren@example.com"));
+			string accountId = (string)JObject.Parse(added.Content.ReadAsStringAsync().Result)["Account"]["AccountId"];
+			var renamed = new JObject { ["Username"] = "ren2", ["Password"] = "ren2" }.ToString();
+			Assert.Equal(HttpStatusCode.OK, manager.Send(HttpMethod.Put, "/accounts/" + accountId, Superuser, renamed).StatusCode);
+
+			Assert.Equal(HttpStatusCode.OK, manager.Send(HttpMethod.Get, "/users/ren2", "ren2").StatusCode);
+			Assert.Equal(HttpStatusCode.OK, manager.Send(HttpMethod.Put, "/users/ren2", Superuser, new JObject { ["Comment"] = "renamed" }.ToString()).StatusCode);
+		}
+
+		[Fact]
 		public void AnAccountWithoutTheSiteIsRefusedItsMachines()
 		{
 			manager.Send(HttpMethod.Post, "/accounts", Superuser, Account("guest", "guest@example.com"));
