@@ -49,9 +49,9 @@ namespace WelmeVio.WebServices
 			{
 				var type = typeof( EnumType );
 
-				foreach ( ulong key in Enum.GetValues( type ) )
+				foreach ( object key in Enum.GetValues( type ) )
 				{
-					var value = ( EnumType ) Enum.ToObject( typeof( EnumType ), key );
+					var value = ( EnumType ) key;
 					var name = value.ToString();
 					if ( english )
 					{
