@@ -77,10 +77,10 @@ namespace WelmeVio.WebServices
 					var val = string.Empty;
 					if (prop != null) {
 						var dtoValue = prop.GetValue (dto, null);	
-						var type = prop.GetType ();
+						var type = prop.PropertyType;
 						if (type.IsValueType) {							
-							var defaultVal = type.GetConstructor(new Type[] {}).Invoke(new object[]{});
-							if (dtoValue != defaultVal) {
+							var defaultVal = Activator.CreateInstance (type);
+							if (!Equals (dtoValue, defaultVal)) {
 								val = dtoValue.ToString ();
 							}
 						} else if (dtoValue != null) {
