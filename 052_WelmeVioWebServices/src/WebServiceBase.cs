@@ -416,6 +416,7 @@ namespace WelmeVio.WebServices
         public WebServiceBase(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.requestLog = new AlternateLog(this.LogName);
         }
 
         /// <summary>
