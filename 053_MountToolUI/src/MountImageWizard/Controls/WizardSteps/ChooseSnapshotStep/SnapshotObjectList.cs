@@ -102,9 +102,15 @@ namespace MountToolUI.MountImageWizard.Controls.WizardSteps.ChooseSnapshotStep
                 // A zero width hides the column but keeps its index, so sub-item positions still
                 // line up. Other mount types leave both widths as they are.
                 if (value == MountType.ImageBackup)
+                {
+                    driveLettersColumnHeader.Width = 250;
                     guestColumnHeader.Width = 0;
+                }
                 else if (value == MountType.HyperVImage)
+                {
+                    guestColumnHeader.Width = 250;
                     driveLettersColumnHeader.Width = 0;
+                }
             }
         }
 
