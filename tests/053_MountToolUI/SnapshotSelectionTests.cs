@@ -80,7 +80,7 @@ namespace WelmeVio.Tests.MountToolUITests
 
 				// the guest option with no guest picked changes nothing
 				Field<RadioButton>(selector, "guestSelectRadioButton").Checked = true;
-				Assert.Null(selector.SelectedSnapshot);
+				Assert.Same(host, selector.SelectedSnapshot);
 				Assert.True(guests.Enabled);
 
 				guests.SelectedIndex = 0;
@@ -90,7 +90,7 @@ namespace WelmeVio.Tests.MountToolUITests
 				Assert.Same(host, selector.SelectedSnapshot);
 				Assert.False(guests.Enabled);
 			}
-			Assert.Equal(new IBackupInformation[] { guest, host }, told);
+			Assert.Equal(new IBackupInformation[] { host, guest, host }, told);
 		}
 	}
 }

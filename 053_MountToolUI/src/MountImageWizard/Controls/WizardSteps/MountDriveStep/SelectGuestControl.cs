@@ -58,7 +58,14 @@ namespace MountToolUI.MountImageWizard.Controls.WizardSteps.MountDriveStep
                 // names and not the old ones.
                 this.SetUp(value);
                 ComboBoxFormatter.ResizeComboBox(this.guestSelectComboBox);
-                this.hostSelectRadioButton.Checked = true;
+                if (this.hostSelectRadioButton.Checked)
+                {
+                    this.hostSelectRadioButton_CheckedChanged(this.hostSelectRadioButton, EventArgs.Empty);
+                }
+                else
+                {
+                    this.hostSelectRadioButton.Checked = true;
+                }
             }
         }
 
