@@ -266,10 +266,13 @@ namespace MountToolUI.MountImageWizard
 
         public void SearchAllBackups()
         {
-            // Repeats the last drive-letter search with a limit of 0; the search uses the stored
-            // driveLetter even when the last search was by path.
+            // Repeats the last search, by path or by drive letter, with a limit of 0; does nothing
+            // when no location is selected.
             MountToolConfiguration.UIInstance.MaxRestorePoints = 0;
-            this.SearchForAvailableBackups();
+            if (this.snapshotLocationType == SnapshotLocationType.specifiedPath)
+                this.SetPathToVHD(this.pathToNetworkVHD);
+            else if (this.driveLetter != null)
+                this.SearchForAvailableBackups();
         }
 
         public string GetPathToNetworkVHD()
