@@ -345,9 +345,8 @@ namespace WelmeVio.FileCatalogue.BackupManagement
 		public bool IsEncryptedDestination
 		{
 			// backupDestination is null until SetBackupDestination or deserialisation supplies it.
-			// On a summary from Empty this throws, and so do IsCatalogueEncrypted and
-			// WhenPasswordRequired.
-			get { return backupDestination.IsEncryptionEnabled(); }
+			// A summary without a destination, such as one from Empty, reports no encryption.
+			get { return backupDestination != null && backupDestination.IsEncryptionEnabled(); }
 		}
 
 		/// <summary>
@@ -881,7 +880,7 @@ namespace WelmeVio.FileCatalogue.BackupManagement
 
 			// we don't support emebdded mailbox backup, we only support embedded exchange backup
 			// V2 embedded exchange backup will backup as mailbox type, so we need to check for both 
-			HasMailBoxBackup = fileCatalogue.HasEmbeddedExchangeEngine | fileCatalogue.catalogueMetadata.Medium == FileCatalogue.MediumType.Exmerge;
+			HasMailBoxBackup = !exchangeServerList.IsEmpty() | fileCatalogue.HasEmbeddedExchangeEngine | fileCatalogue.catalogueMetadata.Medium == FileCatalogue.MediumType.Exmerge;
 
 			// The loop only tests whether CSVPaths has any element. The |= keeps that result when
 			// the embedded flag is false.
