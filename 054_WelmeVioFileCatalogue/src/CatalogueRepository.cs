@@ -251,7 +251,7 @@ namespace WelmeVio.FileCatalogue
                     // may already have been added.
                     return keys;
                 }
-                if (count >= numToLoad) return keys;
+                if (count >= numToLoad) break;
                 progressState.Progress = (count * 100) / MetaDataCalculator;
 
                 //add file name to the repository
