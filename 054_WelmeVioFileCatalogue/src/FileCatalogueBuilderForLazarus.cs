@@ -18,7 +18,7 @@ namespace WelmeVio.FileCatalogue
             instructions.PathTranslator = pathTranslator;
 
             var everythingUpToThreeLevels = !instructions.CatalogueIsFull.FromMaybe(true) ?
-                new FilterTraverser(new DepthBoundedFilter(0), new FilesystemTraverser(trav.GetPath())) :
+                new FilterTraverser(new DepthBoundedFilter(3), new FilesystemTraverser(trav.GetPath())) :
                 trav;
 
             var contents = everythingUpToThreeLevels.Walk();
