@@ -56,7 +56,7 @@ namespace WelmeVio.FileCatalogue
                         foreach (var missingFiles in mPossiblyMissingFiles)
                         {
                             var missingFilePath = translateBackupToOrig(
-                                path.Construct(fileKeyValue.Key)
+                                walkResult.Path.Construct(fileKeyValue.Key)
                             );
 
                             missingFiles.Remove(missingFilePath);
