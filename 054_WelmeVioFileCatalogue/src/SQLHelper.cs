@@ -23,7 +23,7 @@ namespace WelmeVio.FileCatalogue
 
             // Do this twice, once for WOW64 nodes and once for non-WOW64 nodes
             bool wow64 = false;
-            // The loop runs twice: first the 32-bit registry view (wow64 false), then the 64-bit
+            // The loop runs twice: first the 64-bit registry view (wow64 false), then the 32-bit
             // view. Toggling back to false ends it.
             do
             {
@@ -70,7 +70,7 @@ namespace WelmeVio.FileCatalogue
         // Yield registry pairs of data from key in localsystem, (in 64-bit or 32-bit mode depending on the value of wow64)
         private static IEnumerable<Tuple<string, string>> GetRegistryNameValuePair(bool wow64, string key)
         {
-            RegistryKey rootKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, wow64 ? RegistryView.Registry64 : RegistryView.Registry32);
+            RegistryKey rootKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, wow64 ? RegistryView.Registry32 : RegistryView.Registry64);
             RegistryKey regKey = rootKey.OpenSubKey(key);
             // Stops yielding when the key is absent in this view.
             if (regKey == null) yield break;
