@@ -221,6 +221,11 @@ namespace WelmeVio.FileCatalogue.Searchable
                         resultComposer.CurrentStep++;
                         stepsLeft--;
                     }
+                    else
+                    {
+                        resultComposer.CurrentStep += stepsLeft;
+                        stepsLeft = 0;
+                    }
                 }
                 catch (Exception ex)
                 {
