@@ -234,7 +234,7 @@ namespace WelmeVio.FileCatalogue
             Path res = path;
             foreach (KeyValuePair<Path, Path> pair in dictionary)
             {
-                res = path.Reparent(pair.Key, pair.Value);
+                res = res.Reparent(pair.Key, pair.Value);
             }
             return res;
         }
