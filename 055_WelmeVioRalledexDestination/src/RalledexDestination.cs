@@ -123,6 +123,8 @@ namespace WelmeVio.RalledexDestination {
             Compression = other.Compression;
             Encryption = other.Encryption;
             Password = other.Password;
+            FingerprintingMode = other.FingerprintingMode;
+            Enabled = other.Enabled;
         }
 
         /// <summary>
@@ -327,8 +329,8 @@ namespace WelmeVio.RalledexDestination {
         }
 
         /// <summary>
-        /// The copy leaves the original untouched and gets its own CActions bound to the copy
-        /// rather than to this instance.
+        /// The copy leaves the original untouched; when enabled it gets its own CActions bound to
+        /// the copy rather than to this instance.
         /// </summary>
         public override IBackupDestinationForFileCatalogues WithInnerDestination(IBackupDestinationForFileCatalogues innerDestination) {
             BackupDestination inner = innerDestination as BackupDestination;
@@ -337,7 +339,9 @@ namespace WelmeVio.RalledexDestination {
                 throw new ApplicationException("RalledexDestination.WithInnerDestination: innerDestination is not a BackupDestination");
             }
             RalledexDestination dest = new RalledexDestination(this,inner);
-            dest.myActions = new CActions(dest);
+            if (dest.Enabled) {
+                dest.myActions = new CActions(dest);
+            }
             return dest;
         }
 
@@ -359,7 +363,7 @@ namespace WelmeVio.RalledexDestination {
         /// <summary>
         /// Does nothing if already mounted. Steps: make sure the file system exists and stays
         /// attached, read its info, make sure the virtual disk exists, then give its volume the
-        /// mount point. Failures are logged, not thrown to the caller.
+        /// mount point. Failures are logged and then thrown to the caller.
         /// </summary>
         internal void Mount() {
             if (IsMounted) {
@@ -424,6 +428,9 @@ namespace WelmeVio.RalledexDestination {
                 if (!successfullMount || mountException!=null) {
                     LogError(ErrorLevel.Error, "", string.Format("Failed mounting file system '{0}' as '{1}\'.", FileSystemWorkingPath, DestinationPath), mountException);
                 }
+            }
+            if (!successfullMount) {
+                throw new InvalidOperationException(string.Format("Failed mounting file system '{0}'.", FileSystemWorkingPath), mountException);
             }
         }
 
@@ -979,7 +986,8 @@ namespace WelmeVio.RalledexDestination {
 
             /// <summary>
             /// The inner destination must mount first because the container folder lives on it. A
-            /// container mount error becomes a report condition instead of an exception.
+            /// container mount error becomes a report condition and a failed result instead of an
+            /// exception.
             /// </summary>
             protected override MountResult DoMount(MountOptions options) {
                 if (IsMounted) {
@@ -994,6 +1002,8 @@ namespace WelmeVio.RalledexDestination {
                         mountedPrev = true;
                     } catch (Exception e) {
                         EventLog.LogUnhandledException(_dest._loggingCategory, "1", e);
+                        mountedPrev = false;
+                        baseResult = MountResult.GetErroredResult(e.Message);
                         foreach (BackupReporting.BackupReportSection section in mReport) {
                             string headline = LocalizedEnums.ToString(BackupReporting.BackupConditionEnum.BackupDestinationNotAccessible) + " : " + _dest.FileSystemPath;
                             section.AddCondition(new BackupReporting.BackupCondition(BackupReporting.BackupConditionSeverity.Critical, BackupReporting.BackupConditionEnum.BackupDestinationNotAccessible, headline, e.Message));

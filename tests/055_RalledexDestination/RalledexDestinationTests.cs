@@ -127,6 +127,22 @@ namespace WelmeVio.Tests.RalledexDestinationTests
 		}
 
 		/// <summary>
+		/// A container that the service can't make or mount fails the destination's mount, so a
+		/// backup doesn't go on without it.
+		/// </summary>
+		[Fact]
+		public void TheMountFailsWhereTheContainerCannotBeMounted()
+		{
+			var inner = new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine());
+			inner.DestinationPath = m_root;
+			var destination = new RalledexDestination.RalledexDestination(inner);
+			destination.Enabled = true;
+			m_answer = command => "success=0\nerror=-3\n";
+
+			Assert.False(destination.Actions.Mount().Success);
+		}
+
+		/// <summary>
 		/// An existing container is attached with its password (a wrong one is told apart from
 		/// other failures), checked and, where it needs it, repaired until the service reports it
 		/// healthy; with no service running, attaching fails with the service's error.
