@@ -534,7 +534,8 @@ namespace WelmeVio.RalledexDestination
                 result = ConnectDiskImage(fsId, vdAttributes, out volume);
                 if (result)
                 {
-                    result = MountVolume(volume, mountPath);
+                    string wantedPath = mountPath;
+                    result = MountVolume(volume, wantedPath) || volume.GetVolumeMountPoints().Any(mp => mp == wantedPath);
                 }
                 // Rolls back the connect and attach when any later step fails. If that rollback
                 // throws, the catch blocks below handle it.
