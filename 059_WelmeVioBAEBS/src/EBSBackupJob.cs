@@ -350,6 +350,7 @@ namespace WelmeVio.BA.EBS
 		public virtual TaskCondition GetMonitorNowTaskCondition()
 		{
 			if( ( MonitorExecutionKey != null ) && ( MonitorExecutionKey.Length > 0 ) 
+			    && ( CurrentExecutionStatus != null )
 			    && ( CurrentExecutionStatus.CurrentOverallStatus == BackupJobOverallStatus.Running ) )
 					return TaskCondition.Enabled;
 				
@@ -361,8 +362,8 @@ namespace WelmeVio.BA.EBS
 		/// </summary>
 		public virtual TaskCondition GetLaunchConsoleTaskCondition()
 		{
-			if( ( serverInstance.PreferredTCPServer != System.Net.IPAddress.Loopback ) && 
-				( serverInstance.PreferredTCPServer != System.Net.IPAddress.IPv6Loopback ) )
+			if( ( !System.Net.IPAddress.Loopback.Equals( serverInstance.PreferredTCPServer ) ) && 
+				( !System.Net.IPAddress.IPv6Loopback.Equals( serverInstance.PreferredTCPServer ) ) )
 				return TaskCondition.Invisible;
 
 			return TaskCondition.Enabled;
