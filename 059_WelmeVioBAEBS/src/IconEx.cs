@@ -1,11 +1,14 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 namespace WelmeVio.BA.EBS
 {
     [Serializable]
     public class IconEx
     {
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         /// <summary>
         /// Only Bitmap images convert; anything else returns null.
         /// </summary>
@@ -19,7 +22,21 @@ namespace WelmeVio.BA.EBS
 
             lock (bmp)
             {
-                return Icon.FromHandle(bmp.GetHicon());
+                IntPtr hIcon = bmp.GetHicon();
+                try
+                {
+                    using (Icon tmp = Icon.FromHandle(hIcon))
+                    {
+                        return (Icon)tmp.Clone();
+                    }
+                }
+                finally
+                {
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        DestroyIcon(hIcon);
+                    }
+                }
             }
         }
         public static Icon GetNewIconOrDefault(Icon icon, Icon defIcon)

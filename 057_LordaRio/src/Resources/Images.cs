@@ -1,5 +1,7 @@
+using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Runtime.InteropServices;
 
 namespace LordaRio.Resources
 {
@@ -9,6 +11,9 @@ namespace LordaRio.Resources
     /// </summary>
     public static class Images
     {
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         public static Icon CrossGrey
         {
             get { return Cross(Color.Gray); }
@@ -53,7 +58,16 @@ namespace LordaRio.Resources
                     g.DrawLine(pen, 1, 1, 8, 8);
                     g.DrawLine(pen, 1, 8, 8, 1);
                 }
-                return Icon.FromHandle(bitmap.GetHicon());
+                IntPtr hIcon = bitmap.GetHicon();
+                using (Icon icon = Icon.FromHandle(hIcon))
+                {
+                    Icon copy = (Icon)icon.Clone();
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        DestroyIcon(hIcon);
+                    }
+                    return copy;
+                }
             }
         }
     }
