@@ -158,6 +158,10 @@ namespace WelmeVio.BA.EBS
                 {
                     //often listening for connection when we are shutting down, just ignore:
                 }
+                catch (ObjectDisposedException)
+                {
+                    //listener was stopped while the accept was pending, just ignore:
+                }
             }
             protected virtual void ProcessClient(TcpClient client)
             {
@@ -250,9 +254,10 @@ namespace WelmeVio.BA.EBS
             }
             public bool IsServerAvailable(string managementServer, string requestString)
             {
+                TcpClient client = null;
                 try
                 {
-                    TcpClient client = new TcpClient();
+                    client = new TcpClient();
                     // The connect waits at most one second. A connection that is still pending or
                     // was refused reads as Connected false.
                     IAsyncResult iar = client.BeginConnect(managementServer, EBS_MGMT_SERVER_DETECTION_PORT, new AsyncCallback(EndConnect), client);
@@ -281,6 +286,17 @@ namespace WelmeVio.BA.EBS
                 {
                     WelmeVio.Logging.EventLog.AlternateLog("EBSDETECTCLIENT_IsServerAvailable", exc.ToString());
                     return false;
+                }
+                finally
+                {
+                    if (client != null)
+                    {
+                        try
+                        {
+                            client.Close();
+                        }
+                        catch { }
+                    }
                 }
             }
 
