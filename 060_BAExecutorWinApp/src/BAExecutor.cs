@@ -323,9 +323,10 @@ namespace BAExecutorWinApp
                 // It's OK if job stays null - we just won't be able to redirect logging when have init issues
             }
 
+            SystemMutexWrapper recoveryOrPasswordMutex = null;
             try
             {
-                var recoveryOrPasswordMutex = (
+                recoveryOrPasswordMutex = (
                     execution.BackupEngine?.PreventConcurrentRecoveryOrPasswordChange != false)
                     ? new SystemMutexWrapper(
                         JobSystemMutexConfig.GetBackupRecoveryPasswordChangeMutexId(job))
@@ -334,8 +335,8 @@ namespace BAExecutorWinApp
                 this.executor.Initialize();
 
                 // The mutex is released through the callback Run is given, not here, so it stays
-                // held while the executor works; if Initialize throws first, it is never handed
-                // over.
+                // held while the executor works; if Initialize throws first, the catch below
+                // releases it.
                 this.executor.Run(() => recoveryOrPasswordMutex?.Dispose());
             }
             catch (SystemMutexWrapperException e)
@@ -344,6 +345,13 @@ namespace BAExecutorWinApp
                 EventLog.LogUnhandledException(this, nameof(BAExecutor_Load), e);
 
                 this.executor.HandleSystemMutexError();
+            }
+            catch (Exception e)
+            {
+                recoveryOrPasswordMutex?.Dispose();
+                EventLog.LogUnhandledException(this, nameof(Execute), e);
+                Environment.ExitCode = 1;
+                this.BeginInvoke(new MethodInvoker(this.Close));
             }
         }
 
