@@ -224,7 +224,7 @@ namespace PrineRexRestore.Confirmation
                     passwordType = PasswordType.Destination;
                     break;
                 case CheckType.Destination:
-                    passwordType = PasswordType.Source;
+                    passwordType = PasswordType.Destination;
                     break;
             }
 
