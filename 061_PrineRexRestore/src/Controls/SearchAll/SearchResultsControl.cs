@@ -466,7 +466,10 @@ namespace PrineRexRestore.Controls.SearchAll
         // Used for updating selections when items are checked or unchecked.
         private void lvc_Results_ItemChecked(object sender, ItemCheckedEventArgs e)
         {
-            SelectionsChanged.Invoke(this, new System.EventArgs());
+            if (SelectionsChanged != null)
+            {
+                SelectionsChanged(this, new System.EventArgs());
+            }
         }
     }
 }
