@@ -49,8 +49,8 @@ namespace PrineRexRestore.Sources.Controls
             clearButton.Enabled = (controller.RUIDP.NumberOfCatalogs == 0) ? false : true;
             SetBackupsLoadedLabelText();
 
-            // The handler keeps a reference to this form, so the controller holds it alive for as
-            // long as it lives.
+            // The handler keeps a reference to this form, so it is removed again when the form is
+            // disposed.
             controller.repositoryUpdated += new EventHandler(controller_repositoryUpdated);
         }
 
@@ -89,6 +89,10 @@ namespace PrineRexRestore.Sources.Controls
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (controller != null))
+            {
+                controller.repositoryUpdated -= new EventHandler(controller_repositoryUpdated);
             }
             base.Dispose(disposing);
         }
