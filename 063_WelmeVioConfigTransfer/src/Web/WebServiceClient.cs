@@ -48,7 +48,14 @@ namespace WelmeVio.ConfigTransfer.Web
             var defaultResponse = new { encryption_key = string.Empty, error_code = string.Empty };
             // The anonymous object only supplies the shape for deserialization; fields absent from
             // the response keep these empty defaults.
-            var getEncryptionKeyResponse = JsonConvert.DeserializeAnonymousType(responseJson, defaultResponse);
+            var getEncryptionKeyResponse = defaultResponse;
+            try
+            {
+                getEncryptionKeyResponse = JsonConvert.DeserializeAnonymousType(responseJson, defaultResponse) ?? defaultResponse;
+            }
+            catch (JsonException) when (!httpResponse.IsSuccessStatusCode)
+            {
+            }
 
             // The body is read and parsed before the status check so that a failed response can
             // still report its error_code and be logged.
@@ -69,7 +76,14 @@ namespace WelmeVio.ConfigTransfer.Web
             var httpResponse = await SendHttpRequest("open-package", requestJson);
             var responseJson = await httpResponse.Content.ReadAsStringAsync();
             var defaultResponse = new { decryption_key = string.Empty, error_code = string.Empty };
-            var getDecryptionKeyResponse = JsonConvert.DeserializeAnonymousType(responseJson, defaultResponse);
+            var getDecryptionKeyResponse = defaultResponse;
+            try
+            {
+                getDecryptionKeyResponse = JsonConvert.DeserializeAnonymousType(responseJson, defaultResponse) ?? defaultResponse;
+            }
+            catch (JsonException) when (!httpResponse.IsSuccessStatusCode)
+            {
+            }
 
             ValidateHttpResponse(httpResponse, responseJson, getDecryptionKeyResponse.error_code);
 
