@@ -44,5 +44,29 @@ namespace WelmeVio.Tests.ExmergeTests
 			Assert.Equal(new[] { "(W) warning", "(E) failed" }, list.FormattedErrorMessages);
 			Assert.Equal(new[] { "(E) failed", "(W) warning" }, list.FormattedMessages);
 		}
+
+		/// <summary>
+		/// A second session started on the same thread before the first logged its summary: the
+		/// first session's items still count in the totals.
+		/// </summary>
+		[Fact]
+		public void ASessionFollowedOnItsThreadBeforeItsSummaryStillCountsItsItems()
+		{
+			var parser = new ExbackupParser();
+			foreach (string line in new[]
+			{
+				"(I) 0/ExBackup build of 1.0 starting",
+				"(I) 1a/Session #1 created for mailbox: /o=Org/cn=alice",
+				"(I) 1a/Opened Exchange Mailbox for \"Alice\"",
+				"(I) 1a/Writing message 101",
+				"(I) 1a/Session #2 created for mailbox: /o=Org/cn=bob",
+				"(I) 1a/Opened Exchange Mailbox for \"Bob\"",
+				"(I) 1a/Writing message 201",
+			})
+				parser.Parse(line);
+			parser.ForceFinish();
+
+			Assert.Equal(2u, parser.TotalItemsProcessedCount);
+		}
 	}
 }

@@ -337,7 +337,15 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 		/// <param name="parser"></param>
 		public ExbackupParser(ExbackupParser parser)
 		{
+			this.headerThreadParser = parser.headerThreadParser;
 			this.threadParsers = new Dictionary<int, ThreadParser>(parser.threadParsers);
+			foreach (ThreadParser threadParser in this.threadParsers.Values)
+			{
+				if (threadParser is ProcessingThreadParser)
+				{
+					((ProcessingThreadParser)threadParser).MailboxSummary += new MailboxSummaryEventHandler(this.ProcessingThreadParser_MailboxSummary);
+				}
+			}
 			this.completedThreadParsers = new List<ThreadParser>(parser.completedThreadParsers);
 			this.sanitizedLog = new StringBuilder(parser.sanitizedLog.ToString());
 			this.totalFoldersProcessedCount = parser.totalFoldersProcessedCount;
@@ -439,6 +447,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 			catch (NewProcessingThreadParserRequiredException)
 			{
 				// it completed last thread parser...
+				threadParser.ForceFinish();
 				CompleteThreadParser(threadId, threadParser);
 
 				// try another 'new' (undecided) one to store output based on the same threadId
