@@ -128,7 +128,9 @@ namespace WelmeVio.VSSInterop
 
             // This is a prefix match, so deeper descendants count too. "A\B\C" is a subcomponent
             // of path "A", name "B".
-            return c1.LogicalPath.ToUpperInvariant().StartsWith( acFullPath.ToUpperInvariant() );
+            var sPath = c1.LogicalPath.ToUpperInvariant();
+            var sFull = acFullPath.ToUpperInvariant();
+            return ( sPath == sFull ) || sPath.StartsWith( sFull + "\\" );
         }
 
 

@@ -63,6 +63,17 @@ namespace WelmeVio.Tests.VSSInteropTests
 		}
 
 		[Fact]
+		public void ADatabaseDoesNotTakeThePartsOfOneWhoseNameStartsWithItsName()
+		{
+			m_writers.AddComponentToExistingWriter(Part(Sql, "", "Sales2019", true, @"C:\SQL\Sales2019"));
+			m_writers.AddComponentToExistingWriter(Part(Sql, "Sales2019", "Log", true, @"C:\SQL\Sales2019\Log"));
+			VssSelections selections = new VssSelections();
+			selections.AddComponent(new ComponentIdentifier(Sql, "", "Sales"), true);
+
+			Assert.DoesNotContain(@"C:\SQL\Sales2019\Log", m_writers.LookupRequiredPaths(m_writers.ExpandSelections(selections)));
+		}
+
+		[Fact]
 		public void SystemStateTakesEveryWriterOfSystemComponentsWhole()
 		{
 			IVssExpandedSelections expanded = m_writers.ExpandSelections(new VssSelectionsSelectSystemState(new VssSelections()));
