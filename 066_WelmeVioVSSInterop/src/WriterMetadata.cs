@@ -199,9 +199,9 @@ namespace WelmeVio.VSSInterop {
             this.restoreInfo = restoreInfo;
 
             // Each component gets a back-reference to this instance; Children and
-            // DependencyComponents resolve through it. Filter passes the same Component objects
-            // into a new instance, so after filtering they point at the filtered writer. Their
-            // children are then looked up only among the kept components.
+            // DependencyComponents resolve through it. Filter passes copies of the kept
+            // components into a new instance, so the copies' children are looked up only among
+            // the kept components and the original writer keeps its own.
             foreach (Component c in this.components)
                 c.WriterMetadata = this;
         }
@@ -228,7 +228,7 @@ namespace WelmeVio.VSSInterop {
 
         /// <summary>
         /// Identity, usage, source, exclusions and restore info are shared with this instance, not
-        /// copied. Only the component list is new.
+        /// copied. Only the component list and the components in it are new.
         /// </summary>
         public WriterMetadata Filter(IEnumerable<IBackedUpComponent> filterComponents,
                                      bool successfulComponentsOnly)
@@ -238,7 +238,7 @@ namespace WelmeVio.VSSInterop {
 
             foreach (Component c in components)
                 if (containsComponent(filterComponents, c, successfulComponentsOnly))
-                    comps.Add(c);
+                    comps.Add(c.Copy());
 
             return new WriterMetadata(instanceId, writerId, writerName, usage, source, excludeFiles,
                                       comps, restoreInfo);
@@ -691,6 +691,8 @@ namespace WelmeVio.VSSInterop {
             {
                 set { writerMetadata = value; }
             }
+
+            internal Component Copy() => (Component)MemberwiseClone();
 
             /// <summary>
             /// An unattached component reports no children instead of failing.
