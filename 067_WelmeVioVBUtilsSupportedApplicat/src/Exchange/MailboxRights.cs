@@ -122,8 +122,7 @@ namespace WelmeVio.VBUtils.SupportedApplications.Exchange
 
                     try
                     {
-                        // Other failures of this assignment fall through to SetInfo, so an
-                        // unrecognised error code is reported only if SetInfo itself then fails.
+                        // Other failures of this assignment are reported as errorSettingRights.
                         Interaction.CallByName(objUser, "MailboxRights", CallType.Let, oSecurityDescriptor);
                     }
                     catch (COMException e)
@@ -137,12 +136,12 @@ namespace WelmeVio.VBUtils.SupportedApplications.Exchange
                             case unchecked((int)0x80070539):
                                 return Result.errorBadDomainUser;
                             default:
-                                break;
+                                return Result.errorSettingRights;
                         }
                     }
                     catch (Exception)
                     {
-
+                        return Result.errorSettingRights;
                     }
                     // The rights change is committed to the directory only by this call; any
                     // failure here becomes errorSettingRights.
