@@ -84,13 +84,14 @@ namespace WelmeVio.VBUtils.SupportedApplications.Exchange
             }
         }
         /// <summary>
-        /// Lists mailbox store names first, then public store names. This getter does not call
-        /// EnsureOpened, so the group must already be open, through OpenGroup, Name or Mailboxes.
+        /// Lists mailbox store names first, then public store names. This getter calls
+        /// EnsureOpened itself, so the group need not be opened beforehand.
         /// </summary>
         public string[] Stores
         {
             get
             {
+                EnsureOpened();
                 object oa;
                 System.Collections.ArrayList al = new System.Collections.ArrayList();
                 oa = Interaction.CallByName(sg, "MailboxStoreDBs", CallType.Get);
