@@ -39,9 +39,9 @@ namespace WelmeVio.BA.WebAPI.Configuration
         {
             get
             {
-                // The wrapped explorer may cache its collection; additions then land in that same
-                // collection and repeat on every read of this property.
-                var apiDescriptions = _wrappedApiExplorer?.ApiDescriptions ?? new Collection<ApiDescription>();
+                // The wrapped explorer may cache its collection; additions go to a copy so they
+                // do not repeat on later reads of this property.
+                var apiDescriptions = new Collection<ApiDescription>((_wrappedApiExplorer?.ApiDescriptions ?? new Collection<ApiDescription>()).ToList());
                 CustomizeApiDescriptions(apiDescriptions);
                 return apiDescriptions;
             }
