@@ -18,10 +18,35 @@ namespace Microsoft.Owin.Cors
 {
     public class CorsOptions
     {
-        /// <summary>Every origin, header and method.</summary>
-        public static readonly CorsOptions AllowAll = new CorsOptions { AllowAnyOrigin = true };
+        /// <summary>Every origin, header and method, with credentials.</summary>
+        public static readonly CorsOptions AllowAll = new CorsOptions { PolicyProvider = new CorsPolicyProvider { PolicyResolver = request => Task.FromResult(
+            new System.Web.Cors.CorsPolicy { AllowAnyOrigin = true, AllowAnyHeader = true, AllowAnyMethod = true, SupportsCredentials = true }) } };
 
+        public ICorsPolicyProvider PolicyProvider { get; set; }
+    }
+
+    public interface ICorsPolicyProvider
+    {
+        Task<System.Web.Cors.CorsPolicy> GetCorsPolicyAsync(IOwinRequest request);
+    }
+
+    public class CorsPolicyProvider : ICorsPolicyProvider
+    {
+        public Func<IOwinRequest, Task<System.Web.Cors.CorsPolicy>> PolicyResolver { get; set; }
+
+        public virtual Task<System.Web.Cors.CorsPolicy> GetCorsPolicyAsync(IOwinRequest request) => PolicyResolver(request);
+    }
+}
+
+namespace System.Web.Cors
+{
+    /// <summary>Only the any-origin, any-header and any-method forms are kept.</summary>
+    public class CorsPolicy
+    {
         public bool AllowAnyOrigin { get; set; }
+        public bool AllowAnyHeader { get; set; }
+        public bool AllowAnyMethod { get; set; }
+        public bool SupportsCredentials { get; set; }
     }
 }
 
@@ -118,22 +143,24 @@ namespace Owin
     {
         public static IAppBuilder UseCors(this IAppBuilder app, CorsOptions options)
         {
-            return app.Use((context, next) =>
+            return app.Use(async (context, next) =>
             {
                 var origin = context.Request.Headers["Origin"];
-                if (string.IsNullOrEmpty(origin) || !options.AllowAnyOrigin) return next();
-                context.Response.Headers["Access-Control-Allow-Origin"] = origin;
-                context.Response.Headers["Access-Control-Allow-Credentials"] = "true";
+                var policy = string.IsNullOrEmpty(origin) ? null : await options.PolicyProvider.GetCorsPolicyAsync(context.Request);
+                if (policy == null || !policy.AllowAnyOrigin) { await next(); return; }
+                // With credentials the origin is echoed; without, any origin is answered with "*".
+                context.Response.Headers["Access-Control-Allow-Origin"] = policy.SupportsCredentials ? origin : "*";
+                if (policy.SupportsCredentials) context.Response.Headers["Access-Control-Allow-Credentials"] = "true";
                 var preflightMethod = context.Request.Headers["Access-Control-Request-Method"];
                 if (context.Request.Method == "OPTIONS" && !string.IsNullOrEmpty(preflightMethod))
                 {
-                    context.Response.Headers["Access-Control-Allow-Methods"] = preflightMethod;
+                    if (policy.AllowAnyMethod) context.Response.Headers["Access-Control-Allow-Methods"] = preflightMethod;
                     var requestHeaders = context.Request.Headers["Access-Control-Request-Headers"];
-                    if (!string.IsNullOrEmpty(requestHeaders)) context.Response.Headers["Access-Control-Allow-Headers"] = requestHeaders;
+                    if (!string.IsNullOrEmpty(requestHeaders) && policy.AllowAnyHeader) context.Response.Headers["Access-Control-Allow-Headers"] = requestHeaders;
                     context.Response.StatusCode = 204;
-                    return Task.FromResult(0);
+                    return;
                 }
-                return next();
+                await next();
             });
         }
 

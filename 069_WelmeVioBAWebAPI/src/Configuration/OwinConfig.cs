@@ -29,7 +29,16 @@ namespace WelmeVio.BA.WebAPI.Configuration {
         public void Configuration(IAppBuilder app) {
             DisableOwinTracing(app);
 
-      app.UseCors(Microsoft.Owin.Cors.CorsOptions.AllowAll);
+      app.UseCors(new Microsoft.Owin.Cors.CorsOptions {
+        PolicyProvider = new Microsoft.Owin.Cors.CorsPolicyProvider {
+          PolicyResolver = request => System.Threading.Tasks.Task.FromResult(new System.Web.Cors.CorsPolicy {
+            AllowAnyOrigin = true,
+            AllowAnyHeader = true,
+            AllowAnyMethod = true,
+            SupportsCredentials = false
+          })
+        }
+      });
             ConfigureAuth(app);
 
         SignalRConfig.ConfigureSignalR(app);

@@ -29,9 +29,10 @@ namespace WelmeVio.BA.WebAPI.Configuration
             var cc = new ConnectionConfiguration();
             app.Map(path, map =>
             {
-                // CORS is opened to every origin only under this path, and must come before
-                // RunSignalR to apply.
-                map.UseCors(CorsOptions.AllowAll);
+                // CORS is opened to every origin under this path, without credentials, and must
+                // come before RunSignalR to apply.
+                map.UseCors(new CorsOptions { PolicyProvider = new CorsPolicyProvider { PolicyResolver = request => System.Threading.Tasks.Task.FromResult(
+                    new System.Web.Cors.CorsPolicy { AllowAnyOrigin = true, AllowAnyHeader = true, AllowAnyMethod = true, SupportsCredentials = false }) } });
                 map.RunSignalR<T>(cc);
             });
         }
