@@ -429,7 +429,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                             // After a successful change, the stored job is saved with only its
                             // password replaced. All other edits to the parent in this request are
                             // discarded.
-                            if (isEncryptionPasswordChanged_Succeeded)
+                            if (isEncryptionPasswordChanged && isEncryptionPasswordChanged_Succeeded)
                             {
                                 originalJobDestination.EncryptionPassword = updatedJobEncryptedDestination.EncryptionPassword;
                                 job = originalJob;
@@ -566,7 +566,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                                                 throw new ApplicationException(lsPasswordChangeIsNotSupported);
                                             }
                                         }
-                                        if (isDependentEncryptionPasswordChanged_Succeeded)
+                                        if (isEncryptionPasswordChanged && isDependentEncryptionPasswordChanged_Succeeded)
                                         {
                                             originalJobDestination.EncryptionPassword = updatedJobEncryptedDestination.EncryptionPassword;
                                             job = cachedJob;
@@ -577,6 +577,8 @@ namespace WelmeVio.BA.WebAPI.Controllers
                                             // Password is not changed. Prevent clearing password if hasn't been give.
                                             updatedJobEncryptedDestination.EncryptionPassword = originalJobDestination?.EncryptionPassword;
 
+                                            var originalReverseIncremental = (cachedJob?.Destination.BackupScheme as WelmeVio.Lazarus.LazarusEngine.BackupSchemes.ISchemeWithReverseIncremental)?.ReverseIncremental;
+
                                             //
                                             // Flip resulting cached job's destination and schedule to the new settings
                                             //
@@ -585,7 +587,6 @@ namespace WelmeVio.BA.WebAPI.Controllers
                                             //
                                             // Make sure the Reverse-incremental mode is not changed
                                             //
-                                            var originalReverseIncremental = (cachedJob?.Destination.BackupScheme as WelmeVio.Lazarus.LazarusEngine.BackupSchemes.ISchemeWithReverseIncremental)?.ReverseIncremental;
                                             var updatedReverseIncremental = (job?.Destination.BackupScheme as WelmeVio.Lazarus.LazarusEngine.BackupSchemes.ISchemeWithReverseIncremental)?.ReverseIncremental;
                                             if (originalReverseIncremental != updatedReverseIncremental)
                                             {
