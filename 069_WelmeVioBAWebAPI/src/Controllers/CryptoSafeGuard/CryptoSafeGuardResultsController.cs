@@ -73,7 +73,10 @@ namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
             {
                 var results = MapJobResultsToScanResults(resultsGrouping.Key, resultsGrouping, maxResultsPerJob);
 
-                responseData.Add(results);
+                if (results != null)
+                {
+                    responseData.Add(results);
+                }
             }
 
             return Ok(responseData);
@@ -102,9 +105,12 @@ namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
         [ExcludeFromCodeCoverage]
         private CryptoSafeGuardScanResults MapJobResultsToScanResults(string jobId, IEnumerable<CryptoSafeGuardResultContainer> results, int maxResults)
         {
-            // This fetch is not guarded, unlike GetBackupJob, so an ArgumentException from it
-            // propagates.
-            var job = jobService.FetchJob(jobId);
+            // A job that can no longer be fetched yields null, and the caller skips it.
+            var job = GetBackupJob(jobId);
+            if (job == null)
+            {
+                return null;
+            }
 
             var jobResults = new CryptoSafeGuardScanResults
             {
