@@ -617,9 +617,10 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 LoggingHelper.LogDebug(this, $"Launching EGR for \"{accessedPath}\" (\"{paths.First()}\")");
                 var egrProc = ExchangeGranularRestoreWrapper.LaunchExchangeGranularRestore(accessedPath.LogicalPath, selections.CurrentUser);
 
-                // If the launch fails, the method returns without ending backup access.
+                // If the launch fails, backup access is ended before the method returns.
                 if (egrProc == null)
                 {
+                    accessFileObj.EndAccess(false);
                     return Content(HttpStatusCode.InternalServerError, OperationResult.Error(-1, lsLaunchingEGRFailed));
                 }
 
