@@ -35,6 +35,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
         /// lower-case user names. An entry is never refreshed.
         /// </summary>
         private static readonly ConcurrentDictionary<string, string> _cachedUserLocales = new ConcurrentDictionary<string, string>();
+        private static readonly object _cultureFileLock = new object();
         private readonly IMopService _mopService;
 
         private readonly IMopManagerApi _mopManager;
@@ -77,6 +78,8 @@ namespace WelmeVio.BA.WebAPI.Controllers
             // The culture is read by a helper launched for the user through the task scheduler,
             // since the service runs under another account; it writes a JSON file that is read
             // below.
+            lock (_cultureFileLock)
+            {
             var cultureInfoProcess = BAExecutorHelper.LaunchUsingTaskScheduler("cs", user.Name);
             cultureInfoProcess.EnableRaisingEvents = true;
 
@@ -100,8 +103,8 @@ namespace WelmeVio.BA.WebAPI.Controllers
 
             try
             {
-                // One shared file name under the temp path; concurrent requests for different
-                // users can overwrite each other's file.
+                // One shared file name under the temp path; requests are serialised by the lock
+                // so one user's file is not overwritten by another's.
                 var cultureJsonPath = $"{BasicPreferences.GetInstance().TempPath}CultureInfo.json";
                 userLocale = CultureInfoHelper.Deserialize(Thread.CurrentThread.CurrentCulture, cultureJsonPath).Name;
                 // Cached before the delete, so a failed delete only logs a warning and still
@@ -123,6 +126,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
             {
                 EventLog.LogError(ErrorLevel.Error, nameof(SettingsController), "", $"Failed deserializing CultureInfo for {user.Name}.", ex);
                 return Content(HttpStatusCode.InternalServerError, OperationResult.Error(ex, -1));
+            }
             }
         }
 
