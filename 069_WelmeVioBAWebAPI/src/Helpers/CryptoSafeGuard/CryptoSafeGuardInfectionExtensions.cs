@@ -17,14 +17,14 @@ namespace WelmeVio.BA.WebAPI.Helpers.CryptoSafeGuard
 		public static string ToLocalPath(this string urlPath)
 		{
 			string localPath = urlPath;
-			// Replace affects every occurrence, not just the leading one.
+			// Only the leading prefix is swapped.
 			if (urlPath.StartsWith(NetworkUrlPrefix, System.StringComparison.OrdinalIgnoreCase))
 			{
-				localPath = urlPath.Replace(NetworkUrlPrefix, NetworkPathPrefix);
+				localPath = NetworkPathPrefix + urlPath.Substring(NetworkUrlPrefix.Length);
 			}
 			else if (urlPath.StartsWith(GuestUrlPrefix, System.StringComparison.OrdinalIgnoreCase))
 			{
-				localPath = urlPath.Replace(GuestUrlPrefix, GuestPathPrefix);
+				localPath = GuestPathPrefix + urlPath.Substring(GuestUrlPrefix.Length);
 			}
 			// Only use "Windows" format internally
 			localPath = localPath.Replace('/', '\\');
