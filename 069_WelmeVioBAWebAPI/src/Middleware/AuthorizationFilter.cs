@@ -361,14 +361,21 @@ namespace WelmeVio.BA.WebAPI.Middleware
         void Reauthorize(object state)
         {
             LoggingHelper.LogVerbose(this, () => $"Reauthorizing {_lastAuthorizedIdentityName} after waiting {_reauthorizationPeriodMinutes}");
-            if (IsAuthorized(_lastAuthorizedPrincipal, true))
+            try
             {
-                LoggingHelper.LogVerbose(this, () => $"Reauthorization succeeded for {_lastAuthorizedIdentityName}");
+                if (IsAuthorized(_lastAuthorizedPrincipal, true))
+                {
+                    LoggingHelper.LogVerbose(this, () => $"Reauthorization succeeded for {_lastAuthorizedIdentityName}");
+                }
+                else
+                {
+                    // NOTE: It's normal for this to fail due to exceptions or connectivity or domain or authentication issues.
+                    LoggingHelper.LogDebug(this, $"Reauthorization failed for {_lastAuthorizedIdentityName} (this may be a false negative due an in-progress authorization; check log messages above this.)");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                // NOTE: It's normal for this to fail due to exceptions or connectivity or domain or authentication issues.
-                LoggingHelper.LogDebug(this, $"Reauthorization failed for {_lastAuthorizedIdentityName} (this may be a false negative due an in-progress authorization; check log messages above this.)");
+                LoggingHelper.LogError(this, $"Reauthorization failed for {_lastAuthorizedIdentityName}", ex);
             }
         }
 
