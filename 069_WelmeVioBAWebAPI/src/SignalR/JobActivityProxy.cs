@@ -107,11 +107,12 @@ namespace WelmeVio.BA.WebAPI.SignalR
 				}
 
 				// Past activities only fill the slots left over from seven; with seven or more
-				// current executions nothing from history is added or sent.
+				// current executions only the seven newest of them are sent.
 				totalToLoadCount = totalToLoadCount - backupActivities.Count;
 
 				if (totalToLoadCount <= 0)
 				{
+					NotifyClients(JobNotificationTypes.JobActivityModified, backupActivities.Take(topActivitiesCount).ToList());
 					return;
 				}
 
