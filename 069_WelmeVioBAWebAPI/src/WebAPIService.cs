@@ -147,6 +147,7 @@ namespace WelmeVio.BA.WebAPI
 
                     // The semaphore is released as soon as the task is queued, not when it
                     // finishes, so a second Start can still slip in while this one runs.
+                    start.ContinueWith(t => LoggingHelper.LogError(this, "Error while starting the Web API service", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
                     start.Start();
                 }
                 finally
