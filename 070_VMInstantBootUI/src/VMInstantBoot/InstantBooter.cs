@@ -523,12 +523,14 @@ namespace VMInstantBoot
                 return commandResult;
             }
 
+			try
+			{
 			foreach (string vhdFile in allVHDXFiles)
 			{
 			    string parentPath = string.Empty;
 			    // The false flag differs from ReparentVHDs, which passes true for the same call.
 			    LazarusReturnType result = LazarusHelper.Instance.GetParentPath(
-                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning), out parentPath, false);
+                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning, true), out parentPath, false);
 				// A parent that cannot be connected is reported as a warning with its recorded
 				// path. The listing goes on.
 				if (result == LazarusReturnType.LBK_VHD_PARENT_IS_NOT_RESOLVED_WARNING)
@@ -549,6 +551,15 @@ namespace VMInstantBoot
                     // Any other error is logged, and the loop continues with the next file. The
                     // method still returns success.
                     InstantBootLogger.LogError(lsGetParentPathFailed.FormatWith(vhdFile, result));
+				}
+			}
+			}
+			finally
+			{
+				// The loop's paths are not counted, so this one release frees the job folder's mount.
+				if (!keepRunning)
+				{
+					_encryptionHelper.ReleaseHandler(jobFolder);
 				}
 			}
             InstantBootLogger.Log(lsEndOfList);
@@ -594,13 +605,15 @@ namespace VMInstantBoot
 		        return result;
 		    }
 
+			try
+			{
 			foreach (string vhdFile in allVHDXFiles)
 			{
 			    string fileName = Path.GetFileName(vhdFile);
 
                 string parentPath = string.Empty;
                 LazarusReturnType lResult = LazarusHelper.Instance.GetParentPath(
-                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning), out parentPath, true);
+                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, true, keepRunning, true), out parentPath, true);
                 // Both results count as a recorded parent. Only the name of that parent is used
                 // below to find a replacement.
                 if (lResult == LazarusReturnType.LBK_VHD_PARENT_IS_NOT_RESOLVED_WARNING
@@ -631,8 +644,8 @@ namespace VMInstantBoot
 				// The child path is mapped with false and the parent path with true, the same
 				// pattern MakeBoot uses for its output folder and its images.
 				lResult = LazarusHelper.Instance.ReconnectParent(
-                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, false, keepRunning), 
-                    _encryptionHelper.GetPath(Options.Password, jobFolder, enb, true, keepRunning));
+                    _encryptionHelper.GetPath(Options.Password, jobFolder, vhdFile, false, keepRunning, true), 
+                    _encryptionHelper.GetPath(Options.Password, jobFolder, enb, true, keepRunning, true));
 				if (lResult != LazarusReturnType.LBK_OK)
 				{
                     return new CommandResult { ErrorMsg = lsReconnectParentFailed.FormatWith(lResult, vhdFile, enb) };
@@ -640,6 +653,15 @@ namespace VMInstantBoot
 				else
 				{
                     InstantBootLogger.Log(lsReconnectParentSucceeded.FormatWith(vhdFile, enb));
+				}
+			}
+			}
+			finally
+			{
+				// The loop's paths are not counted, so this one release frees the job folder's mount.
+				if (!keepRunning)
+				{
+					_encryptionHelper.ReleaseHandler(jobFolder);
 				}
 			}
 
