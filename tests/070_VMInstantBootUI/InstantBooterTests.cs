@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using LazarusBackupConfig;
 using Ninject;
 using VMInstantBoot;
+using VMInstantBootUI;
 using WelmeVio.BackupEncryption.CBFS;
 using WelmeVio.BackupEncryption.Configuration;
 using WelmeVio.BackupEncryption.ErrorHandling;
@@ -17,6 +19,10 @@ using WelmeVio.Tests.SettingsTests;
 using Xunit;
 using BackupEngineType = WelmeVio.FileCatalogue.BackupManagement.BackupEngineType;
 using Volume = LazarusBackupConfig.Volume;
+using Application = System.Windows.Forms.Application;
+using Button = System.Windows.Forms.Button;
+using Form = System.Windows.Forms.Form;
+using Timer = System.Windows.Forms.Timer;
 
 namespace WelmeVio.Tests.VMInstantBootTests
 {
@@ -114,6 +120,41 @@ namespace WelmeVio.Tests.VMInstantBootTests
 			Assert.False(result.Success);
 			Assert.StartsWith("CreateBootableImages failed with error ", result.ErrorMsg);
 			Assert.Empty(Directory.GetDirectories(Path.Combine(m_backups, "PC1", "7"), "InstantBoot-*"));
+		}
+
+		/// <summary>
+		/// The window's Instant Boot button on a backup that has its boot folder and all five numbered
+		/// ones already: the run fails, and the folders that were there before are all kept.
+		/// </summary>
+		[Fact]
+		public void AFailedBootRunInTheWindowKeepsTheBootFoldersThatWereThere()
+		{
+			ImageBackup("7", "Images", new DateTime(2024, 1, 2, 3, 4, 5), true, true);
+			string prefix = ((ListBackupsResult)Run(new CommandLineOptions { ToList = true })).GoodBackups.Single().InstantBootDataFolderPrefix;
+			string[] folders = new[] { prefix }.Concat(Enumerable.Range(1, 5).Select(n => string.Format("{0} ({1})", prefix, n))).ToArray();
+			foreach (string folder in folders)
+				Directory.CreateDirectory(folder);
+
+			using (EncryptionHelper encryption = new EncryptionHelper(null))
+			using (MainForm window = new MainForm(encryption, m_backups))
+			using (Timer watcher = new Timer { Interval = 100 })
+			{
+				// each message box is answered with its default button
+				watcher.Tick += delegate
+				{
+					foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic) != null).ToArray())
+						box.AcceptButton.PerformClick();
+				};
+				window.Shown += delegate
+				{
+					((Button)typeof(MainForm).GetField("btnInstantBoot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).PerformClick();
+					window.Close();
+				};
+				watcher.Start();
+				Application.Run(window);
+			}
+
+			Assert.All(folders, folder => Assert.True(Directory.Exists(folder), folder));
 		}
 
 		[Theory]

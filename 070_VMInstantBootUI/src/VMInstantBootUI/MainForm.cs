@@ -597,6 +597,7 @@ namespace VMInstantBootUI
                 folder = string.Format("{0} ({1})", item.InstantBootDataFolderPrefix, suffix);
                 ++suffix;
             }
+            var folderExisted = Directory.Exists(folder);
 
             // ListId picks the backup by its catalogue id, and InstantBoot is the target folder
             // chosen above.
@@ -618,13 +619,13 @@ namespace VMInstantBootUI
 
             var genericResult = ShowPopup(lsCreatingIBFiles, func, true);
             // A failed or cancelled run may leave a partly written folder with the name chosen
-            // above. Only that one folder is removed, compared without regard to case, so older
-            // boot folders of the same backup are kept.
+            // above. Only that one folder is removed, and only if it did not exist before the run,
+            // compared without regard to case, so older boot folders of the same backup are kept.
             if (!genericResult.Success)
             {
                 foreach (var tempFolder in item.InstantBootDataFolders)
                 {
-                    if (string.Compare(tempFolder.Name, folder, true) == 0)
+                    if (!folderExisted && string.Compare(tempFolder.Name, folder, true) == 0)
                     {
                         DeleteBootFolders(new[] { Tuple.Create(item, tempFolder) });
                         break;
