@@ -152,7 +152,7 @@ namespace WelmeVio.Traverser
 			}
 
 			public FoundBothFilesEventArgs(FoundFileEventArgs args)
-				: this(args.Path, args.FileInfo, args.DestinationPath, args.FileInfo, args.Depth, args.OriginalPath, args.DestinationPath, args.OriginalPath)
+				: this(args.Path, args.FileInfo, args.DestinationPath, args.FileInfo, args.Depth, args.OriginalPath, args.DestinationPath, args.RelativePath)
 			{
 			}
 		}
