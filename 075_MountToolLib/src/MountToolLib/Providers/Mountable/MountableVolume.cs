@@ -148,6 +148,9 @@ namespace MountToolLib.Providers.Mountable
       if (String.IsNullOrEmpty(this.ExposedPath) && this.IsMounted)
         return false;
 
+      if (String.IsNullOrEmpty(this.ExposedPath))
+        return true;
+
       if (this.IsMounted)
         if (System.IO.Directory.Exists(this.ExposedPath) == false)
           return false;
