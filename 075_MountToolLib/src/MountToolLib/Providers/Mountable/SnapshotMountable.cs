@@ -189,6 +189,7 @@ namespace MountToolLib.Providers.Mountable
       EventLog.AlternateLog(nameof(SnapshotMountable), String.Format("Exposing snapshot '{0}' at '{1}'",
         this.snapshotGuid, this.tempExposedPath));
 
+      bool refCountIncremented = false;
       try
       {
         IVssSnapshotProperties p = query.GetSnapshotProperties(this.SnapshotGuid);
@@ -197,6 +198,7 @@ namespace MountToolLib.Providers.Mountable
         // to unexpose.
         CommandDaemonProxy.Instance.Execute<int>(
             () => GuidRefCountManager<SnapshotsRefCountManager>.Instance.IncrementRefCount(this.SnapshotGuid));
+        refCountIncremented = true;
 
         Path currentPath = Path.FromString(p.ExposedName);
         Path requiredPath = Path.FromString(this.ExposedPath);
@@ -221,6 +223,15 @@ namespace MountToolLib.Providers.Mountable
       {
         EventLog.AlternateLog(nameof(SnapshotMountable), "Failed to mount - the VSS system is reporting inconsistent results: " + 
           ex.Message);
+        if (refCountIncremented)
+        {
+          try
+          {
+            CommandDaemonProxy.Instance.Execute<int>(
+                () => GuidRefCountManager<SnapshotsRefCountManager>.Instance.DecrementRefCount(this.SnapshotGuid));
+          }
+          catch { }
+        }
         throw new System.ApplicationException(lsExVSSInconsistentStates, ex);
       }
       if (this.GetMountStatus() == MountStatusIs.Mounted)
@@ -232,7 +243,16 @@ namespace MountToolLib.Providers.Mountable
       else
       {
         // On a failed exposure, the state and reference count are undone on a best-effort basis.
-        try { this.Unmount(true); } catch { }
+        try
+        {
+          int refCount = CommandDaemonProxy.Instance.Execute<int>(
+              () => GuidRefCountManager<SnapshotsRefCountManager>.Instance.DecrementRefCount(this.SnapshotGuid));
+          if (refCount == 0)
+            query.UnexposeSnapshot(this.snapshotGuid);
+        }
+        catch { }
+        this.isMounted = false;
+        throw new System.ApplicationException(lsExVSSInconsistentStates);
       }
     }
 
@@ -308,7 +328,7 @@ namespace MountToolLib.Providers.Mountable
       if (fromPath.TrimEnd('\\').Substring(0, this.snapshotRoot.Length) != this.snapshotRoot)
         return fromPath;
 
-      return this.ExposedPath.TrimEnd('\\') + @"\" + fromPath.Substring(this.snapshotRoot.Length + 1);
+      return this.ExposedPath.TrimEnd('\\') + @"\" + (fromPath.Length > this.snapshotRoot.Length ? fromPath.Substring(this.snapshotRoot.Length + 1) : string.Empty);
     }
 
     public string GetRelativePathFromSnapshotRoot(string snapshotPath)
