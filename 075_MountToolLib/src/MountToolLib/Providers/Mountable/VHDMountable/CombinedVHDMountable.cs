@@ -138,10 +138,10 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
 
             if (AllowRealSCSI)
             {
-                // The driver is chosen up front when the OS API is disabled or a recent failure
-                // opened an avoidance window; a fresh instance starts with an empty window, so
-                // only the disabled case applies here.
-                if (!AllowMSAPI || ShouldAvoidMSAPI)
+                // The driver is chosen up front when the OS API is disabled, is unavailable while
+                // the driver is installed, or a recent failure opened an avoidance window; a fresh
+                // instance starts with an empty window, so that case does not apply here.
+                if (!AllowMSAPI || (!msapi.IsApiAvailable && RealSCSIWrapper.IsDriverInstalled()) || ShouldAvoidMSAPI)
                 {
                     if (realSCSI == null)
                     {
@@ -155,7 +155,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
             }
 
             // Default choice: the OS backend, selected even if IsApiAvailable reported it
-            // unusable, so failures surface on first use and may trigger the fallback.
+            // unusable when no allowed driver is installed, so failures surface on first use.
             if (msapi == null)
             {
                 msapi = new MSAPIMountable();
