@@ -24,14 +24,17 @@ namespace MountToolLib.Providers.Mountable.VHDMountable.MSAPI
                     {
                         EventLog.AlternateLog("Win7APIwithDiskPart", String.Format("Failed to unmount with DiskPart: {0}", vhdToUnmount));
                         // Errors from the fallback are swallowed here; the re-check below decides
-                        // what gets logged.
+                        // whether the unmount failed.
                         base.APIUnmountVHD(vhdToUnmount, force);
                     }
                     catch { }
                 }
 
                 if (APIIsMounted(vhdToUnmount, true))
+                {
                     EventLog.LogDebug("VirtualDiskAPIwithDiskPart", String.Format("Failed to unmount the VHD: {0}", vhdToUnmount));
+                    throw new MSAPIException("Failed to unmount", null);
+                }
                 else
                     EventLog.LogDebug("VirtualDiskAPIwithDiskPart", String.Format("Unmounted VHD {0}", vhdToUnmount));
             }
