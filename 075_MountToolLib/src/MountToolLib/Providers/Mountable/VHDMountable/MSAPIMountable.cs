@@ -159,12 +159,12 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
                     // difference from them. After it, the child is based on the link, not the
                     // original.
                     foreach (var hardLink in MaybeGetHardLinkPathForAVHD(api, avhdOriginal)) {
-                        hardLinkToAvhd = hardLink.LogicalPath;
-                        CreateHardLink(avhdOriginal, hardLink);
+                        var createdLink = CreateHardLink(avhdOriginal, hardLink);
+                        hardLinkToAvhd = createdLink.LogicalPath;
                         // The link path is saved straight away so it can still be found and
                         // cleaned up if a later step fails.
                         base.OnDataChanged();
-                        derivedOfVhd = hardLink.LogicalPath;
+                        derivedOfVhd = createdLink.LogicalPath;
                     }
 
                     // Due to a bug in some of the MS APIs, the difference file may be save in place
