@@ -75,9 +75,9 @@ namespace MountToolLib.Providers.VSS
           
           if ( !string.IsNullOrEmpty(parentXmlFileFull) )
           {
-            // Uses backupDocument, which is null unless backupDocumentXml was given; a null
-            // reference here lands in the catch and keeps only the first-level chains.
-            GuestComponentData gcd = backupDocument.GetGuestComponentData(info.MachineGUID);
+            // Uses backupDocument, which is null unless backupDocumentXml was given; without it
+            // the ancestors are read with null component data.
+            GuestComponentData gcd = backupDocument != null ? backupDocument.GetGuestComponentData(info.MachineGUID) : null;
             BuildUpVirtualDisksChain(parentXmlFileFull, knownXmlFilesFullPath, gcd, ref virtualDisksChain);
           }
         }
