@@ -32,17 +32,20 @@ namespace ProtectorHelper
         {
             if (newPath.StartsWith(@"\\"))
             {
-                string machineName = newPath.Substring(2).Split('\\').First();
-                // The hostname check is a substring match, so a machine name that is only part of
-                // this host's name still counts as local.
-                if (HostInfo.IsLocalHost(machineName) || HostInfo.Hostname.IndexOf(machineName, 0, StringComparison.OrdinalIgnoreCase) >= 0)
+                string[] segments = newPath.Substring(2).Split('\\');
+                string machineName = segments.First();
+                // The hostname check is a whole-name match, on the full name or its first label (the
+                // short name of a domain member), so a machine name that is only part of this host's
+                // name does not count as local.
+                if (HostInfo.IsLocalHost(machineName) || string.Equals(HostInfo.Hostname, machineName, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(HostInfo.Hostname.Split('.').First(), machineName, StringComparison.OrdinalIgnoreCase))
                 {
                     IEnumerable<NetShare.ShareInfo> shares = NetShare.EnumerateNetShares(".");
                     foreach (NetShare.ShareInfo share in shares)
                     {
-                        // The share name may match anywhere in the path, and the first enumerated
-                        // share that matches wins.
-                        int matchIndex = newPath.IndexOf(share.ShareName, StringComparison.OrdinalIgnoreCase);
+                        // The share name must equal the path segment right after the machine name.
+                        int matchIndex = (segments.Length > 1 && string.Equals(segments[1], share.ShareName, StringComparison.OrdinalIgnoreCase))
+                            ? machineName.Length + 3 : -1;
                         if (matchIndex >= 0)
                         {
                             // The +1 skips the separator after the share name. For example,

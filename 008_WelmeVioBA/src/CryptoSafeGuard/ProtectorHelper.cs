@@ -106,9 +106,10 @@ namespace WelmeVio.BA.CryptoSafeGuard
             {
                 // Server name is the first segment after the leading two backslashes.
                 var server = newPath.Substring(2).Split(new[] { '\\' }).First();
-                // A substring match against the hostname also counts as local, so a short name
-                // inside a longer hostname is treated as this machine.
-                if (HostInfo.IsLocalHost(server) || HostInfo.Hostname.IndexOf(server, 0, StringComparison.OrdinalIgnoreCase) >= 0)
+                // The whole hostname or its first label (the short name of a domain member) counts
+                // as local; a name that is only part of the hostname does not.
+                if (HostInfo.IsLocalHost(server) || String.Equals(HostInfo.Hostname, server, StringComparison.OrdinalIgnoreCase)
+                    || String.Equals(HostInfo.Hostname.Split('.').First(), server, StringComparison.OrdinalIgnoreCase))
                 {
                     var segments = newPath.Substring(2).Split(new[] { '\\' });
                     List<ShareInfo> shares = EnumerateNetShares(".");
