@@ -81,6 +81,7 @@ namespace SQLRestore
                         // only point in time restore can be done..
                         pointInTimeCheckBox.Enabled = true;
                         masterRestoreCheckBox.Enabled = false;
+                        masterRestoreCheckBox.Checked = false;
                         // Setting Checked raises CheckedChanged, so SetRestoreType runs and the
                         // container records PointInTimeRestore without any user click.
                         pointInTimeCheckBox.Checked = true;
