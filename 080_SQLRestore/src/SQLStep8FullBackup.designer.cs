@@ -286,6 +286,11 @@ namespace SQLRestore
                 if (cancelled)
                 {
                     this.serverSelectionContainer.Cleanup();
+                    this.cancelled = false;
+                    this.cancelBackupButton.Visible = false;
+                    this.cancelBackupButton.Enabled = true;
+                    this.startBackupButton.Visible = true;
+                    this.checkBox1.Enabled = true;
                     return;
                 }
 
