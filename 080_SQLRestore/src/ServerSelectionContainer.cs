@@ -374,8 +374,8 @@ namespace SQLRestore
 
         /// <summary>
         /// Only one backup or restore runs at a time. A call made while another is running returns
-        /// without doing anything and raises no event. The flag is cleared only by the
-        /// RunWorkerCompleted handlers.
+        /// without doing anything and raises no event. The flag is cleared by the
+        /// RunWorkerCompleted handlers, or at once if setting up the shares throws.
         /// </summary>
         public void BackupPair(SQLRestorePair pair)
 		{
@@ -385,7 +385,15 @@ namespace SQLRestore
 			}
 			this.locked = true;
 			this.OnActionBegin(pair.DatabaseName);
-			this.SetupSharesForPair(pair);
+			try
+			{
+				this.SetupSharesForPair(pair);
+			}
+			catch
+			{
+				this.locked = false;
+				throw;
+			}
 			IDesign.Threading.BackgroundWorker backgroundWorker = new IDesign.Threading.BackgroundWorker();
 			backgroundWorker.DoWork += this.bw_BackupDoWork;
 			backgroundWorker.RunWorkerCompleted += this.bw_BackupRunWorkerCompleted;
@@ -431,7 +439,15 @@ namespace SQLRestore
 			// been in that array when the activities were built.
 			Activity activity = this.Activities[key];
 			this.Progress.StartDB(activity, "");
-			this.SetupSharesForPair(pair);
+			try
+			{
+				this.SetupSharesForPair(pair);
+			}
+			catch
+			{
+				this.locked = false;
+				throw;
+			}
 			IDesign.Threading.BackgroundWorker backgroundWorker = new IDesign.Threading.BackgroundWorker();
 			backgroundWorker.DoWork += this.bw_RestoreDoWork;
 			backgroundWorker.RunWorkerCompleted += this.bw_RestoreRunWorkerCompleted;
