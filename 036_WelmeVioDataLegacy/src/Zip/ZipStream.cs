@@ -272,8 +272,8 @@ internal class ZipStream : Stream
       mayHaveSpanned = false;
       try
       {
-        // On IOException with spanning allowed, the disk is changed and the whole buffer is
-        // written again on the new disk.
+        // On IOException with spanning allowed, the current disk is cut back to where this write
+        // started, the disk is changed and the whole buffer is written again on the new disk.
         m_innerStream.Write( buffer, offset, count );
 
         //if spanning is allowed, we need to flush for each write.
@@ -287,6 +287,9 @@ internal class ZipStream : Stream
         //if spanning isn't allowed, rethrow
         if( m_handler.AllowSpanning == false )
           throw;
+
+        if( m_innerStream.CanSeek )
+          m_innerStream.SetLength( initialPosition );
 
         //if spanning is allowed, go ahead and write the data to the new disk
         ChangeDisk( DiskNumber + 1, DiskRequiredReason.DiskFull );

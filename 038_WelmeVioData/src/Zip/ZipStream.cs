@@ -404,11 +404,16 @@ namespace WelmeVio.Data.Zip
 				}
 				catch (IOException)
 				{
-					// An IOException with spanning allowed asks for the next disk and repeats the
-					// whole write there.
+					// An IOException with spanning allowed cuts the current disk back to where this
+					// write started, asks for the next disk and repeats the whole write there.
 					if (!m_handler.AllowSpanning)
 					{
 						throw;
+					}
+
+					if (m_innerStream.CanSeek)
+					{
+						m_innerStream.SetLength(position);
 					}
 
 					ChangeDisk(this.DiskNumber + 1, DiskRequiredReason.DiskFull);
