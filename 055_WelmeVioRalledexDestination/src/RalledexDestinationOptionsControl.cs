@@ -171,9 +171,8 @@ namespace WelmeVio.RalledexDestination
             if (chkEncryption.Checked)
             {
                 _dest.Encryption = cbxEncryption.SelectedItem == null ? defaultEncryption : (Encryption)cbxEncryption.SelectedItem;
-                // The password is kept only when both boxes hold the same text. Otherwise it stays
-                // empty, because the line above cleared it, while the encryption mode is still
-                // saved.
+                // The password is kept only when both boxes hold the same text; ValidateMe refuses
+                // a save where they differ.
                 if (txtPassword.GetInternalText(passKey) == txtConfirmPassword.GetInternalText(passKey))
                 {
                     _dest.Password = txtPassword.GetInternalText(passKey);
@@ -192,10 +191,15 @@ namespace WelmeVio.RalledexDestination
 
         public override bool ValidateMe(List<string> errorStringList, ref bool abortValidation, ref bool disableBypass)
         {
-            // This panel adds no checks of its own. Validation of the path field comes from the
-            // validator set in InitializeComponent, which requires content and adds a trailing
-            // slash.
+            // With encryption checked, the two password boxes must match. Validation of the path
+            // field comes from the validator set in InitializeComponent, which requires content
+            // and adds a trailing slash.
             bool result = true;
+            if (chkEncryption.Checked && txtPassword.GetInternalText(passKey) != txtConfirmPassword.GetInternalText(passKey))
+            {
+                errorStringList.Add(lsLblPasswordMismatchWarningText!);
+                result = false;
+            }
             return result & base.ValidateMe(errorStringList, ref abortValidation, ref disableBypass);
         }
 
