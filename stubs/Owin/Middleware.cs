@@ -18,10 +18,6 @@ namespace Microsoft.Owin.Cors
 {
     public class CorsOptions
     {
-        /// <summary>Every origin, header and method, with credentials.</summary>
-        public static readonly CorsOptions AllowAll = new CorsOptions { PolicyProvider = new CorsPolicyProvider { PolicyResolver = request => Task.FromResult(
-            new System.Web.Cors.CorsPolicy { AllowAnyOrigin = true, AllowAnyHeader = true, AllowAnyMethod = true, SupportsCredentials = true }) } };
-
         public ICorsPolicyProvider PolicyProvider { get; set; }
     }
 
