@@ -394,7 +394,6 @@ namespace WelmeVio.BA.WebServices {
                                                                             var oldUsername = accountInfo.Username;
                                                                             accountInfo = accountInfo.UpdateAccountInfo(request);
                                                                             if (oldUsername != request.Username) {
-                                                                                RefreshUsernameAccountMap();
                                                                                 if (appHost != null) {
                                                                                     appHost.RemoveAuth(oldUsername);
                                                                                     appHost.AddAuth(accountInfo.Username, accountInfo.Password, (accountInfo.Roles ?? new[] { "User" }).ToList());
@@ -436,7 +435,6 @@ namespace WelmeVio.BA.WebServices {
                                                                         string oldUsername = accountInfo.Username;
                                                                         accountInfo = accountInfo.UpdateAccountCredentials(newUsername, newPassword, newEmail);
                                                                         foreach (var username in newUsername.Where(x => x != oldUsername)) {
-                                                                            RefreshUsernameAccountMap();
                                                                             if (appHost != null) {
                                                                                 appHost.RemoveAuth(oldUsername);
                                                                                 appHost.AddAuth(accountInfo.Username, accountInfo.Password, accountInfo.Roles.ToList());
