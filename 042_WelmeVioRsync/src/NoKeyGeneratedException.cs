@@ -8,10 +8,12 @@ namespace WelmeVio.Rsync
 		/// A public field named Message hides the inherited Message property; the constructor gives
 		/// the base message the same text, so code holding an Exception reference reads it too.
 		/// </summary>
-		public string Message = "No key pair found.  Register with the RSync server to create a new key pair.";
+		public string Message = NoKeyText;
+
+		private const string NoKeyText = "No key pair found.  Register with the RSync server to create a new key pair.";
 
 		public NoKeyGeneratedException()
-			: base("No key pair found.  Register with the RSync server to create a new key pair.")
+			: base(NoKeyText)
 		{
 		}
 	}
