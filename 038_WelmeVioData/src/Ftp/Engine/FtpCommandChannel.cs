@@ -1067,9 +1067,7 @@ namespace WelmeVio.Data.Ftp.Engine
                     // ToArray lists the newest first, so the oldest waiter is last.
                     object[] waiters = m_pendingReceiveReplies.ToArray();
                     fr = waiters[waiters.Length - 1] as FtpAsyncResult;
-                    m_pendingReceiveReplies.Clear();
-                    for (int i = waiters.Length - 2; i >= 0; i--)
-                        m_pendingReceiveReplies.Push(waiters[i]);
+                    CancelReceiveReply(fr);
 
                     if (fr == null)
                         throw new FtpInternalException("Invalid object type stored in queue.");
