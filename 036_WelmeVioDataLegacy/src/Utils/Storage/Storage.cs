@@ -75,8 +75,8 @@ namespace WelmeVio.Data.Legacy.Utils.Storage
 				foreach (StorageItem item in m_items.Values)
 				{
 					if (item.Location.Offset > 0) { break; }
-					if ((storageItem == null) || (item.Location.TotalSize > 0)) { storageItem = item; }
-					if (item.Location.TotalSize > 0) { break; }
+					if (item.Location.TotalSize > 0) { return item; }
+					if (storageItem == null) { storageItem = item; }
 				}
 
 				return storageItem;

@@ -60,11 +60,11 @@ namespace WelmeVio.Data.Utils.Storage
 					if (item.Location.Offset > 0)
 						break;
 
-					if (firstUsedItem == null || item.Location.TotalSize > 0)
-						firstUsedItem = item;
-
 					if (item.Location.TotalSize > 0)
-						break;
+						return item;
+
+					if (firstUsedItem == null)
+						firstUsedItem = item;
 					}
 				return firstUsedItem;
 				}
