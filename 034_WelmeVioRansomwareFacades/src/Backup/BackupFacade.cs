@@ -78,9 +78,7 @@ namespace WelmeVio.Ransomware.Facades.Backup
             var jobIds = jobId.HasValue ? new List<int> { jobId.Value } : jobFacade.GetJobIds();
             foreach (var catalogueId in jobIds)
             {
-                // ToList makes the file list concrete once, so the Any check and the count reuse
-                // it.
-                var info = GetLastBackupInfoForJob(catalogueId, preferencesFacade.CataloguesPath).ToList();
+                var info = GetLastBackupInfoForJob(catalogueId, preferencesFacade.CataloguesPath);
                 if (info.Any())
                 {
                     results.Add(catalogueId, info);
@@ -93,7 +91,7 @@ namespace WelmeVio.Ransomware.Facades.Backup
             return results;
         }
 
-        private IEnumerable<BackupFileInfo> GetLastBackupInfoForJob(int jobId, string cataloguesPath)
+        private List<BackupFileInfo> GetLastBackupInfoForJob(int jobId, string cataloguesPath)
         {
             var lastCatalog = this.GetLastCatalogueForJob(jobId, cataloguesPath);
             if (lastCatalog != null)
@@ -101,7 +99,7 @@ namespace WelmeVio.Ransomware.Facades.Backup
                 return this.GetBackupInfo(lastCatalog);
             }
 
-            return Enumerable.Empty<BackupFileInfo>();
+            return new List<BackupFileInfo>();
         }
 
         /// <summary>
@@ -123,7 +121,7 @@ namespace WelmeVio.Ransomware.Facades.Backup
                 LastOrDefault().ToFileInfoAdapter();
         }
 
-        private IEnumerable<BackupFileInfo> GetBackupInfo(IFileInfoAdapter lastCatalog)
+        private List<BackupFileInfo> GetBackupInfo(IFileInfoAdapter lastCatalog)
         {
             // Opened with false as its second argument and a prompter in case the catalogue is
             // password-protected.
