@@ -756,6 +756,10 @@ namespace WelmeVio.HyperVDocumentor.Business
             if (dataSource == DataSourceEnum.WMI)
             {
                 string query = string.Empty;
+                // Backslashes and double quotes are escaped so that the parameter stays inside the
+                // quoted LIKE pattern of a WQL query. A null parameter becomes an empty pattern,
+                // which matches every instance.
+                string escapedParameter = (parameter ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
                 switch (configPropertyName)
                 {
                     case "SnapshotRootLocation":
@@ -767,10 +771,6 @@ namespace WelmeVio.HyperVDocumentor.Business
                             dataRootClass = "Msvm_VirtualSystemSettingData";
                         }
 
-                        // Backslashes and double quotes are escaped so that the parameter stays
-                        // inside the quoted LIKE pattern of the WQL query. A null parameter
-                        // becomes an empty pattern, which matches every instance.
-                        string escapedParameter = (parameter ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
                         query = string.Format("SELECT * FROM {0} where InstanceID LIKE \"%{1}%\"", dataRootClass, escapedParameter);
                         try
                         {
@@ -803,8 +803,7 @@ namespace WelmeVio.HyperVDocumentor.Business
                             return "";
                         }
                     case "LegacyNetworkCardMacAddress":
-                        string escapedPortName = (parameter ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
-                        query = string.Format("SELECT * FROM Msvm_EmulatedEthernetPortSettingData where Connection LIKE \"%{0}%\"", escapedPortName);
+                        query = string.Format("SELECT * FROM Msvm_EmulatedEthernetPortSettingData where Connection LIKE \"%{0}%\"", escapedParameter);
                         try
                         {
                             return this._wmiRetriver.GetValue(query, "Address") ?? defaultValue;
