@@ -175,8 +175,8 @@ namespace PrineRexUpdateService
                 {
                 // Start the PrineRex service manually
                 WelmeVio.Logging.EventLog.AlternateLog("Migrate", "Starting BA service");
-                // Reached even when the key upgrade fails, because UpgradeKeys logs and swallows
-                // its exceptions.
+                // Reached on every path out of the try above, including a failed migration or key
+                // upgrade.
                 StartBAService();
                 }
             }

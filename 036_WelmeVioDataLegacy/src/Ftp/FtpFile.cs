@@ -372,7 +372,8 @@ namespace WelmeVio.Data.Legacy.Ftp
         }
         
         /// <summary>
-        /// A missing file raises ItemDoesNotExistException; other failures read as -1.
+        /// A missing file raises ItemDoesNotExistException and an FTP I/O failure
+        /// FileSystemIOException; other failures read as -1.
         /// </summary>
         protected override long DoSize
         {
