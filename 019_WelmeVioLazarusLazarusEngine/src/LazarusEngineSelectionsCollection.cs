@@ -30,7 +30,7 @@ namespace WelmeVio.Lazarus.LazarusEngine
 		{
 			base.OnDeserialization(sender);
 			// Streams without file selections get them built from the volume selections.
-			if(FileSelections == null)
+			if(!HasSelection<FileSelections>())
 				SynchVolumeSelectionsToFileSelections();
 			if (SystemSelections == null)
 				SystemSelections = new SystemSelections();

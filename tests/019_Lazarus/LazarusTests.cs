@@ -124,6 +124,19 @@ namespace WelmeVio.Tests.Lazarus
 		}
 
 		[Fact]
+		public void SelectionsLoadedWithoutFileSelectionsKeepTheirVolumesWhenSavedAgain()
+		{
+			// As settings are loaded (the deserialization callback) and saved again (GetObjectData).
+			LazarusEngineSelectionsCollection selections = new LazarusEngineSelectionsCollection();
+			selections.VolumeSelections.AddVolumeSelection(new VolumeSelection(@"C:\"));
+			selections.OnDeserialization(null);
+			object[] data;
+			selections.GetObjectData(new System.Reflection.FieldInfo[0], out data);
+
+			Assert.Single(selections.VolumeSelections.Selections);
+		}
+
+		[Fact]
 		public void ABackupChainSavedBesideTheImagesIsListedBackAndAnEmptyOneIsDropped()
 		{
 			// As the engine records a backup in its chain, in the job's folder, and reads the chains at the next backup.

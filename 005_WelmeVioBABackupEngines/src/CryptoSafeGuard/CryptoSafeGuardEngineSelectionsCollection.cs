@@ -30,7 +30,7 @@ namespace WelmeVio.BA.BackupEngines.CryptoSafeGuard
 			// the volume list when missing after load.
 			if (!Software.Software.Instance.IsKamino)
 			{
-				if (FileSelections == null)
+				if (!HasSelection<FileSelections>())
 				{
 					SynchVolumeSelectionsToFileSelections();
 				}
