@@ -560,12 +560,6 @@ namespace WelmeVio.Restore
 					// The counter is raised once per task, after all ini files of that task, and
 					// is what the next task reports as its progress value.
 					OnItemRestored(Path.Empty, (ulong)++mailboxesRestored);
-				} catch (NoItemsProcessedException) {
-					OnLogMessage(lsLOG_NoItemsFound);
-					taskOutcome = TreeReplicator.TaskOutcome.MinorWarnings;
-				} catch (ItemsFailedToRestoreException) {
-					OnLogMessage(lsLOG_SomeItemsRestored);
-					taskOutcome = TreeReplicator.TaskOutcome.MajorWarnings;
 				} catch (Exception ex) {
 					OnLogMessage(string.Format(lsLOG_Error01, ex.Message));
 					taskOutcome = TreeReplicator.TaskOutcome.Failed;
