@@ -108,12 +108,8 @@ namespace WelmeVio.OAuth2
 
             // save the values
             this.AccessToken = auth.AccessToken;
-            // The refresh response may omit a refresh token; BaseAuth clears it first, so the
-            // stored value is kept in that case.
-            if (!string.IsNullOrEmpty(auth.RefreshToken))
-            {
-                this.RefreshToken = auth.RefreshToken;
-            }
+            // The refresh response may omit a refresh token; BaseAuth then keeps the one it was given.
+            this.RefreshToken = auth.RefreshToken;
             this.AccessTokenExpire = auth.AccessTokenExpire;
 
             // make sure you call SaveMyProperties() afterwards on this object to store the values...
