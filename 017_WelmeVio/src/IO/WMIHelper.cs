@@ -268,18 +268,16 @@ namespace WelmeVio.IO
                 WMIHelper.WMIClass_Win32_OptionalFeature,
                 WMIHelper.WMIClass_Win32_ServerFeature,
                 WMIHelper.WMIClass_Win32_QuickFixEngineering,
-                WMIHelper.WMIClass_MSCluster_Cluster,
-                WMIHelper.WMIClass_MSCluster_ClusterSharedVolume,
-                WMIHelper.WMIClass_MSCluster_Node,
                 WMIHelper.WMIClass_Win32_PnPSignedDriver,
             };
 
-            // The cluster classes may not exist on a machine. Errors raised while reading their
-            // instances are absorbed in GetInstancesData, so a failed class leaves an empty or
-            // partial table and the remaining classes are still read.
+            // Errors raised while reading a class's instances are absorbed in GetInstancesData,
+            // so a failed class leaves an empty or partial table and the remaining classes are
+            // still read.
             var set = GetWMIData(classes);
 
-            // Cluster classes are registered in their own namespace, so they are read again there.
+            // Cluster classes are registered in their own namespace, so they are read there,
+            // after the classes above. A machine without that namespace gets no table for them.
             foreach (var clusterClass in new[] { WMIClass_MSCluster_Cluster, WMIClass_MSCluster_ClusterSharedVolume, WMIClass_MSCluster_Node })
             {
                 try
