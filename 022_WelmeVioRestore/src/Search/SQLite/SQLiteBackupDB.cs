@@ -354,7 +354,7 @@ namespace WelmeVio.Restore.Search.SQLite {
                 var name_condition = ComposeNameCondition(query.SearchFor);
                 cmd.CommandText = $"SELECT F.PK, FN.Name, F.Created, F.Modified, F.Size, F.Dir_PK "
                                   + $" FROM {table_Files} F INNER JOIN {table_FileNames} FN ON F.Name_PK = FN.PK "
-                                  + " WHERE " + (name_condition.Length > 0 ? name_condition : "1=1")
+                                  + " WHERE " + name_condition
                                   + $" {size_condition} {modified_condition} {created_condition} {limit_condition}";
                 var reader = cmd.ExecuteReader();
 
@@ -404,7 +404,7 @@ namespace WelmeVio.Restore.Search.SQLite {
                 var name_condition = ComposeNameCondition(query.SearchFor);
                 cmd.CommandText = $"SELECT D.PK, DN.Name, D.Created, D.Modified, D.Parent_Dir_PK "
                                   + $" FROM {table_Dirs} D INNER JOIN {table_DirNames} DN ON D.Name_PK = DN.PK "
-                                  + " WHERE " + (name_condition.Length > 0 ? name_condition : "1=1")
+                                  + " WHERE " + name_condition
                                   + $" {modified_condition} {created_condition} {limit_condition}";
                 var reader = cmd.ExecuteReader();
 
@@ -442,12 +442,12 @@ namespace WelmeVio.Restore.Search.SQLite {
         #region private part - implementation
   
         /// <summary>
-        /// Returns an empty string for null or blank input. Otherwise * and ? become the SQL
-        /// wildcards, and literal %, _ and \ are escaped. For example, "a_b*.txt" becomes
+        /// Returns "1=1", which matches every name, for null or blank input. Otherwise * and ? become
+        /// the SQL wildcards, and literal %, _ and \ are escaped. For example, "a_b*.txt" becomes
         /// "a\_b%.txt".
         /// </summary>
         private static string ComposeNameCondition(string searchFor) {
-            var name_condition = "";
+            var name_condition = "1=1";
 
             if (false == string.IsNullOrWhiteSpace(searchFor)) {
                 // The backslash is escaped first, so the backslashes added for % and _ are not
