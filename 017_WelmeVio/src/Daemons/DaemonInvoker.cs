@@ -14,9 +14,6 @@ namespace WelmeVio.Daemons
 	[Serializable]
 	public abstract class DaemonInvoker : RemotingRequest, IRemotableCommandInvoker
 	{
-		private DaemonCommand
-			remoteVersionOfCommandToRunRemotely;
-
 		/// <summary>
 		/// Returns the command daemon that requested commands are run on, or null if there is none
 		/// </summary>
@@ -38,10 +35,8 @@ namespace WelmeVio.Daemons
 
 				if (command.CommandToRunRemotely.HasRemoteBits)
 				{
-					remoteVersionOfCommandToRunRemotely = (DaemonCommand)command.CommandToRunRemotely;
-
 					//register the client to keep the remote command alive
-					SponsorshipManager.RegisterIfClientCares(remoteVersionOfCommandToRunRemotely);
+					SponsorshipManager.RegisterIfClientCares((DaemonCommand)command.CommandToRunRemotely);
 				}
 
 				CommandDaemon
@@ -83,8 +78,6 @@ namespace WelmeVio.Daemons
 				EventLog.AlternateLog("DaemonInvoker", e1.ToString());
 				throw;
 			}
-
-			return null;
 		}
 
 		/// <summary>
