@@ -171,7 +171,6 @@ namespace WelmeVio.SupportedApplications.Exchange
             for (int i = 0; i < fileList.Length; i++)
             {
                 String filePath = fileList[i];
-                bool rebased = false;
 
                 String bestKey = null;
                 foreach (String key in volumeToSnapshot.Keys)
@@ -189,10 +188,9 @@ namespace WelmeVio.SupportedApplications.Exchange
                 {
                     filePath = volumeToSnapshot[bestKey] + filePath.Substring(bestKey.Length);
                     snapshotPathList[i] = filePath;
-                    rebased = true;
                 }
 
-                if (!rebased)
+                if (bestKey == null)
                 {
                     // A file on a volume that was not captured stops the whole translation. The
                     // exception message is the file's path root.
