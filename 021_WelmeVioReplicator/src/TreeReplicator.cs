@@ -1799,13 +1799,11 @@ public class TreeReplicator : ICancelManager
                 // that this one copy failed.
                 FileReplicator.OnePathErrorHandler sourceCopyErrorHandler = (p1, e) => copySucceeded = false;
                 FileReplicator.TwoPathErrorHandler destinationCopyErrorHandler = (p1, p2, e) => copySucceeded = false;
-                // A reparse point duplication error marks this copy as failed.
-                FileReplicator.TwoPathErrorHandler duplicateReparsePointErrorHandler =
-                    (p1, p2, e) => copySucceeded = false;
 
                 fileReplicator.CopySourceError += sourceCopyErrorHandler;
                 fileReplicator.CopyDestinationError += destinationCopyErrorHandler;
-                fileReplicator.DuplicateReparsePointError += duplicateReparsePointErrorHandler;
+                // A reparse point duplication error marks this copy as failed too.
+                fileReplicator.DuplicateReparsePointError += destinationCopyErrorHandler;
 
                 log(destinationExists ? LogEventType.Overwriting : LogEventType.Copying, path1,
                         fileInfo, path1 + " -> " + destinationPath);
@@ -1836,7 +1834,7 @@ public class TreeReplicator : ICancelManager
 
                 fileReplicator.CopySourceError -= sourceCopyErrorHandler;
                 fileReplicator.CopyDestinationError -= destinationCopyErrorHandler;
-                fileReplicator.DuplicateReparsePointError -= duplicateReparsePointErrorHandler;
+                fileReplicator.DuplicateReparsePointError -= destinationCopyErrorHandler;
 
                 // copyFileResult is only assigned when the disk space check passes, and
                 // copySucceeded is cleared otherwise, so the dereference below is reached only
