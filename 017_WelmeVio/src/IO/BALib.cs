@@ -122,6 +122,15 @@ namespace WelmeVio.IO
 		#endregion
 		#endregion
 
+		/// <summary>
+		/// Whether the balib64.dll imports are used. This must match the process bitness, since a
+		/// 64-bit process can load only balib64.dll and a 32-bit one only balib.dll.
+		/// </summary>
+		private static bool Use64BitLibrary
+		{
+			get { return WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8; }
+		}
+
 		#region Public Methods
 		#region RemoveByDriveLetter
 		/// <summary>
@@ -129,9 +138,7 @@ namespace WelmeVio.IO
 		/// </summary>
 		public static int RemoveByDriveLetter(System.Char driveLetter)
 		{
-			// The flag must match the process bitness, since a 64-bit process can load only
-			// balib64.dll and a 32-bit one only balib.dll.
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
+			if (Use64BitLibrary)
 			{
 				return RemoveByDriveLetter64(driveLetter);
 			}
@@ -145,7 +152,7 @@ namespace WelmeVio.IO
 		#region EjectVolume
 		public static int EjectVolume(System.Char driveLetter)
 		{
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
+			if (Use64BitLibrary)
 			{
 				return EjectVolume64(driveLetter);
 			}
@@ -163,7 +170,7 @@ namespace WelmeVio.IO
 		/// </summary>
 		public static int GetDeviceInstanceID(System.Char driveLetter, [Out] StringBuilder deviceID, [Out] StringBuilder deviceInstanceID, [Out] StringBuilder parentDeviceInstanceID)
 		{
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
+			if (Use64BitLibrary)
 			{
 				return GetDeviceInstanceID64(driveLetter, deviceID, deviceInstanceID, parentDeviceInstanceID);
 			}
@@ -180,7 +187,7 @@ namespace WelmeVio.IO
 		/// </summary>
 		public static int GetDeviceInstanceIDByVol(string volume, [Out] StringBuilder deviceID, [Out] StringBuilder deviceInstanceID, [Out] StringBuilder parentDeviceInstanceID)
 		{
-			if (WelmeVio.SupportedApplications.WindowsInfo.Instance.Is64Bit && IntPtr.Size == 8)
+			if (Use64BitLibrary)
 			{
 				return GetDeviceInstanceIDByVol64(volume, deviceID, deviceInstanceID, parentDeviceInstanceID);
 			}
