@@ -349,10 +349,7 @@ namespace WelmeVio.BA.BackupJobs
             {
                 // With no job key and no max, this returns a copy of the whole shared list, taken
                 // under the lock.
-                lock (lockMe)
-                {
-                    return new List<ExecutionKey>(executionKeys);
-                }
+                return GetAllExecutionKeysSnapshot();
             }
 
             // some funky logic added to optimize this loop because it finds itself creating a lot of
