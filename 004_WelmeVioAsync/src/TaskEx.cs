@@ -238,8 +238,6 @@ namespace WelmeVio.Async
 
 						if(completed.HasValue)
 						{
-							linkedCts.Dispose();
-							cts.Dispose();
 							return completed.OrDefault();
 						}
 
