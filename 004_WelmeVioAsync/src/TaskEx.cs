@@ -612,11 +612,6 @@ namespace WelmeVio.Async
 			});
 		}
 
-		public static IEnumerable<TTask> CompletedTasks<TTask>(this IEnumerable<TTask> tasks) where TTask : Task
-		{
-			return tasks.Where(t => t.IsCompleted);
-		}
-
 		/// <summary>
 		/// Wait for all inputs tasks to complete or error, returning the tasks that ran to completion
 		/// </summary>
