@@ -384,17 +384,9 @@ namespace WelmeVio.Burner
 
 				SetWriteSpeed( device );
 
-				bool is64Bit;
-				try
-				{
-					// A failed OS check counts as 32-bit, which sends MagicBurner requests to
-					// MagicBurner.
-					is64Bit = WindowsInfo.Instance.Is64Bit;
-				}
-				catch
-				{
-					is64Bit = false;
-				}
+				// A failed OS check counts as 32-bit, which sends MagicBurner requests to
+				// MagicBurner.
+				bool is64Bit = IsOs64Bit();
 
 				// A MagicBurner request on 64-bit Windows still burns with PrimoBurner.
 				if( BurnComponent == BurnComponentType.MagicBurner && !is64Bit )
