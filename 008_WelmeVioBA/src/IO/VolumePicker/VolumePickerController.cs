@@ -366,20 +366,10 @@ namespace WelmeVio.BA.IO.VolumePicker
 
         public void RemoveSelection(VolumeDetails volumeDetails)
         {
-            bool alreadySelected = false;
-            foreach (VolumeDetails existingDetails in selectedVolumes)
+            // Entries are matched with DetailsEqual, and only when one was removed is its selection
+            // removed too.
+            if (selectedVolumes.RemoveAll(delegate(VolumeDetails existing) { return DetailsEqual(volumeDetails, existing); }) > 0)
             {
-                if (DetailsEqual(volumeDetails, existingDetails))
-                {
-                    alreadySelected = true;
-                    break;
-                }
-            }
-            if (alreadySelected)
-            {
-                // Entries are matched with DetailsEqual, as in the check above, so the stored entry
-                // is removed together with its selection.
-                selectedVolumes.RemoveAll(delegate(VolumeDetails existing) { return DetailsEqual(volumeDetails, existing); });
                 // Built exactly as in AddVolumeSelection; a different key choice here would leave
                 // the stored selection behind.
                 VolumeSelection volumeSelection = new VolumeSelection(string.IsNullOrEmpty(volumeDetails.mountPoint) ? volumeDetails.volume : volumeDetails.mountPoint);
