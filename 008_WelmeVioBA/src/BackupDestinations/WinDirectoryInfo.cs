@@ -63,21 +63,12 @@ namespace WelmeVio.BA.BackupDestinations
 
         public override void Rename(Traverser.Path.Component newName)
         {
-            bool moved = false;
-            try 
-            {
-                Path currentPath = Path.FromString(di.Parent.FullName);
-                Path newPath = currentPath / newName;
-                di.MoveTo(newPath.LogicalPath);
-                moved = true;
-            }
-            finally
-            {
-                // Runs only when the move succeeded, so usage data and catalogues are kept
-                // if the directory keeps its old name.
-                if (moved)
-                    DeleteAdditionalFiles();
-            }
+            Path currentPath = Path.FromString(di.Parent.FullName);
+            Path newPath = currentPath / newName;
+            di.MoveTo(newPath.LogicalPath);
+            // Reached only when the move succeeded, so usage data and catalogues are kept
+            // if the directory keeps its old name.
+            DeleteAdditionalFiles();
         }
     }
 }
