@@ -28,13 +28,11 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 			set { driveNameLabel.Text = value; }
 		}
 
-		private string driveName;
 		public string DriveName
 		{
 			get { return driveNameComboBox.Text; }
 			set
 			{
-				driveName = value;
 				driveNameComboBox.Text = value;
 			}
 		}
