@@ -32,8 +32,8 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
         /// <summary>
         /// Ends a detection that has run past the timeout. The completion handler is unhooked first
         /// so the worker's own completion cannot run it a second time. It is then called directly
-        /// with the timer, the popup, an empty library list and a TimeoutException carrying
-        /// lsDetectTimeoutMessage.
+        /// with a TimeoutException carrying lsDetectTimeoutMessage, so it takes the timer, the
+        /// popup and an empty library list from detectArguments.
         /// </summary>
         private void CancelDetect( Timer timerToCancel )
         {
@@ -43,12 +43,10 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 
             if( timerToCancel != null )
             {
-                ProgressPopup popup = timerToCancel.Tag as ProgressPopup;
-                // The popup is read from the timer's Tag, set in StartDetect, so the handler
-                // closes the same popup the worker would have passed back.
+                // With an error the handler reads no result: the timer and popup to close come
+                // from detectArguments, set in StartDetect.
                 bgWorker_RunWorkerCompleted( this,
-                    new RunWorkerCompletedEventArgs(
-                        new object[] { timerToCancel, popup, new Library[0] },
+                    new RunWorkerCompletedEventArgs( null,
                         new System.TimeoutException( lsDetectTimeoutMessage ), false ) );
             }
         }
@@ -101,12 +99,11 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             Timer detectTapeTimer = new Timer();
             detectTapeTimer.Interval = TAPEDRIVE_DETECT_TIMEOUT;
             detectTapeTimer.Tick += new EventHandler( detectTapeTimer_Tick );
-            detectTapeTimer.Tag = popup;
             detectTapeTimer.Start();
 
             // The argument array is [timer, popup]. DoWork returns the same two plus the library
-            // list at index 2, the layout that the completion handler and CancelDetect both rely
-            // on.
+            // list at index 2, the layout that the completion handler relies on, and that
+            // detectArguments has for a completion with an error.
             detectArguments = new object[] { detectTapeTimer, popup, new Library[0] };
             bgDetectTapeWorker = new BackgroundWorker();
             bgDetectTapeWorker.DoWork += new DoWorkEventHandler( bgWorker_DoWork );
