@@ -105,13 +105,13 @@ namespace WelmeVio.BA.CryptoSafeGuard
             if (PathHandler.IsNetworkPath(newPath))
             {
                 // Server name is the first segment after the leading two backslashes.
-                var server = newPath.Substring(2).Split(new[] { '\\' }).First();
+                var segments = newPath.Substring(2).Split(new[] { '\\' });
+                var server = segments.First();
                 // The whole hostname or its first label (the short name of a domain member) counts
                 // as local; a name that is only part of the hostname does not.
                 if (HostInfo.IsLocalHost(server) || String.Equals(HostInfo.Hostname, server, StringComparison.OrdinalIgnoreCase)
                     || String.Equals(HostInfo.Hostname.Split('.').First(), server, StringComparison.OrdinalIgnoreCase))
                 {
-                    var segments = newPath.Substring(2).Split(new[] { '\\' });
                     List<ShareInfo> shares = EnumerateNetShares(".");
                     foreach (var share in shares)
                     {
