@@ -115,13 +115,14 @@ namespace WelmeVio.BA.CryptoSafeGuard
                     List<ShareInfo> shares = EnumerateNetShares(".");
                     foreach (var share in shares)
                     {
-                        // Takes the share whose name is the segment after the server name; the + 1
-                        // skips the backslash after the share name, if there is one.
-                        var index = segments.Length > 1 && String.Equals(segments[1], share.ShareName, StringComparison.OrdinalIgnoreCase) ? server.Length + 3 : -1;
-                        if (index >= 0)
+                        // Takes the share whose name is the segment after the server name, which
+                        // starts after the two leading backslashes, the server name and a backslash
+                        // (server.Length + 3); the + 1 skips the backslash after the share name, if
+                        // there is one.
+                        if (segments.Length > 1 && String.Equals(segments[1], share.ShareName, StringComparison.OrdinalIgnoreCase))
                         {
                             var localShare = share.SharePath.TrimEnd(new[] { '\\' }) + "\\";
-                            newPath = localShare + newPath.Substring(Math.Min(newPath.Length, index + share.ShareName.Length + 1));
+                            newPath = localShare + newPath.Substring(Math.Min(newPath.Length, server.Length + 3 + share.ShareName.Length + 1));
                             break;
                         }
                     }
