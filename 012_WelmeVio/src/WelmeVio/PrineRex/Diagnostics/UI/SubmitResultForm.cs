@@ -391,27 +391,27 @@ namespace WelmeVio.PrineRex.Diagnostics.UI
             try
             {
                 result = Diagnostics.CompileAndSendDiagnostics(new SendInfoArguments(this.Subject, this.Message, this.email, this.category, this.includeDiagnostics));
+            }
+            catch
+            {
+                result = false;
+            }
 
-                // Even when the submission failure, the diagnostics folder should be there to allow the user to send manually.
+            // Even when the submission failure, the diagnostics folder should be there to allow the user to send manually.
+            try
+            {
                 if (this.includeDiagnostics && Diagnostics.DiagnosticsCompiled)
                 {
-                    // Recorded whether or not the send succeeded, so the results window can point
-                    // to the file for a manual upload.
+                    // Recorded whether the send succeeded, failed or threw (it may throw after the
+                    // bundle was compiled), so the results window can point to the file for a
+                    // manual upload.
                     this.savedDiagnostics = Maybe<Path>.Just(Path.FromString(Diagnostics.DiagnosticFilePath));
                 }
             }
             catch
             {
+                // A failure to record the path counts as a failed submission.
                 result = false;
-
-                // The send step may throw after the bundle was compiled, so the path is still
-                // recorded for a manual upload.
-                try
-                {
-                    if (this.includeDiagnostics && Diagnostics.DiagnosticsCompiled)
-                        this.savedDiagnostics = Maybe<Path>.Just(Path.FromString(Diagnostics.DiagnosticFilePath));
-                }
-                catch { }
             }
 
             return result;
