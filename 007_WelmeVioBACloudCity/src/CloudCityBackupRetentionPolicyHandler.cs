@@ -163,7 +163,6 @@ namespace WelmeVio.BA.CloudCity
 				currentYear = DateTimeEx.UtcNow.Year;
 			}
 
-			bool emptyLabelFound = false;
 			BackupIdentifier lastEmptyLabelBackup = default(BackupIdentifier);
 
 			// Walks oldest first, so the last empty label seen is the most recent; by default only
@@ -215,12 +214,11 @@ namespace WelmeVio.BA.CloudCity
 					}
 					else
 					{
-						if (emptyLabelFound)
+						if (lastEmptyLabelBackup != null)
 						{
 							backupsToDelete.Add(lastEmptyLabelBackup);
 						}
 						lastEmptyLabelBackup = backupId;
-						emptyLabelFound = true;
 					}
 				}
 				else if (backupLabel == cBackupLabel)
