@@ -464,11 +464,11 @@ namespace WelmeVio.BA.Restore.Progress
             // The destination check only runs for a specific location, and the backup check is
             // skipped for Hyper-V guest granular recovery. These match the activities added in
             // Activities.
-            bool flag = restoreOptions.RestoreToOriginalLocation || StepDestinationCheck(Activities[lsDestinationCheckActivity]);
-            bool flag2 = IsHyperVGuestGranularRestore || StepBackupCheck(Activities[lsBackupCheckActivity]);
+            bool destinationCheckPassed = restoreOptions.RestoreToOriginalLocation || StepDestinationCheck(Activities[lsDestinationCheckActivity]);
+            bool backupCheckPassed = IsHyperVGuestGranularRestore || StepBackupCheck(Activities[lsBackupCheckActivity]);
             // If either check fails, the recovery task is skipped and a report is still written,
             // so every run leaves a report.
-            if (!flag || !flag2)
+            if (!destinationCheckPassed || !backupCheckPassed)
             {
                 Activities[operationTaskActivity].End(ActivityStatus.Skipped);
                 Activities.End(ActivityStatus.Error);
@@ -528,8 +528,8 @@ namespace WelmeVio.BA.Restore.Progress
             ICloudLimiterStatsProvider cloudLimiterStatsProvider = restorer as ICloudLimiterStatsProvider;
             if (cloudLimiterStatsProvider != null)
             {
-                long num = System.Threading.Interlocked.Increment(ref _numberOfProgressUpdates);
-                if (forceStatsUpdate || num % 3 == 0L)
+                long updateCount = System.Threading.Interlocked.Increment(ref _numberOfProgressUpdates);
+                if (forceStatsUpdate || updateCount % 3 == 0L)
                 {
                     progress.RequestsStats = cloudLimiterStatsProvider.GetRequestsStats();
                 }
@@ -829,18 +829,18 @@ namespace WelmeVio.BA.Restore.Progress
                 Directory.CreateDirectory(largeFileListsPath);
             }
             string fileName = string.Format("Restore Log {0}.txt", DateTime.Now.ToString("yyyy-MM-dd HH.mm.ss"));
-            string text = System.IO.Path.Combine(largeFileListsPath, fileName);
+            string copiedFileListPath = System.IO.Path.Combine(largeFileListsPath, fileName);
             try
             {
-                File.Copy(path, text, overwrite: true);
+                File.Copy(path, copiedFileListPath, overwrite: true);
             }
             catch (Exception exception)
             {
-                string error = $"Error copying {path} to {text}.";
+                string error = $"Error copying {path} to {copiedFileListPath}.";
                 LogException(error, exception);
                 return path;
             }
-            return text;
+            return copiedFileListPath;
         }
 
         private void SetUpRestorer(WelmeVio.Restore.RestoreOptions options, SelectionsCollection selectionsCollection, FileCatalogueTraverser catalogueTraverser, IPasswordPrompter<CatalogueID> passwordPrompter, Traverser.Traverser backupTraverser)
@@ -930,12 +930,12 @@ namespace WelmeVio.BA.Restore.Progress
             {
                 backupAccessInfo.Catalogue.SetBackupDestination(AlternateSourceLocation);
             }
-            bool flag = backupFinder.AccessDestination(backupAccessInfo);
-            if (!flag && AlternateSourceLocation != null)
+            bool destinationAccessed = backupFinder.AccessDestination(backupAccessInfo);
+            if (!destinationAccessed && AlternateSourceLocation != null)
             {
                 backupAccessInfo.Catalogue.SetBackupDestination(backupDestination);
             }
-            return flag;
+            return destinationAccessed;
         }
 
         /// MajorWarnings and MinorWarnings both map to Warning (ActivityStatus has one warning value);
@@ -988,10 +988,10 @@ namespace WelmeVio.BA.Restore.Progress
             {
                 FileRestoreFailed(path, restoreError);
             }
-            string text = path.LogicalPath;
+            string logicalPath = path.LogicalPath;
             // Repeated errors for the same path are dropped, so one failing item adds only one
             // failed file. An empty path is never treated as a repeat.
-            if (path.IsEmpty || !(text == lastFailedItemPath))
+            if (path.IsEmpty || !(logicalPath == lastFailedItemPath))
             {
                 WelmeVio.Restore.RestoreErrors.FileReplicationRestoreError fileReplicationRestoreError = restoreError as
                 WelmeVio.Restore.RestoreErrors.FileReplicationRestoreError;
@@ -1015,8 +1015,7 @@ namespace WelmeVio.BA.Restore.Progress
                             // resets these counts for each task.
                             case 145:
                                 {
-                                    int num2 = suppressed145ErrorCount = suppressed145ErrorCount + 1;
-                                    if (num2 < 2)
+                                    if (++suppressed145ErrorCount < 2)
                                     {
                                         return;
                                     }
@@ -1024,8 +1023,7 @@ namespace WelmeVio.BA.Restore.Progress
                                 }
                             case 183:
                                 {
-                                    int num2 = suppressed183ErrorCount = suppressed183ErrorCount + 1;
-                                    if (num2 < 2)
+                                    if (++suppressed183ErrorCount < 2)
                                     {
                                         return;
                                     }
@@ -1034,14 +1032,14 @@ namespace WelmeVio.BA.Restore.Progress
                         }
                     }
                 }
-                lastFailedItemPath = text;
-                string text2 = $"{restoreError.Message} ({path.LogicalPath})";
+                lastFailedItemPath = logicalPath;
+                string reportMessage = $"{restoreError.Message} ({path.LogicalPath})";
                 // Information only goes to the log and the report. It doesn't count as a failed
                 // file and doesn't change the status.
                 if (restoreError.Severity == BackupConditionSeverity.Information)
                 {
                     LogInformation(path, restoreError.Message);
-                    reportSettings.AddReportArg(new ReportEventArgs(lsInformation, text2, new Result(ResultImagesType.Info), new string[2]
+                    reportSettings.AddReportArg(new ReportEventArgs(lsInformation, reportMessage, new Result(ResultImagesType.Info), new string[2]
                     {
                         category,
                         ReportCategoryType.ErrorsWarnings
@@ -1053,7 +1051,7 @@ namespace WelmeVio.BA.Restore.Progress
                     LogErrorMessage(path, restoreError);
                     restoreFileList.AddUnsuccessfulFile(path, restoreError);
                     reportSettings.AddFailedFile();
-                    reportSettings.AddReportArg(new ReportEventArgs(lsError, text2, new Result(
+                    reportSettings.AddReportArg(new ReportEventArgs(lsError, reportMessage, new Result(
                     BackupConditionExtensions.ToResultImagesType(restoreError.Severity)), new string[2]
                     {
                         category,
@@ -1087,13 +1085,13 @@ namespace WelmeVio.BA.Restore.Progress
         /// </summary>
         private void restorer_FilesRestored(IDictionary<Path, ulong> restoredFiles)
         {
-            ulong num = 0uL;
+            ulong totalSize = 0uL;
             foreach (KeyValuePair<Path, ulong> restoredFile in restoredFiles)
             {
-                num += restoredFile.Value;
+                totalSize += restoredFile.Value;
                 reportSettings.AddRestoredFile(restoredFile.Key, restoredFile.Value);
             }
-            progress.OnMultipleItemsRestored(restoredFiles.Count, num);
+            progress.OnMultipleItemsRestored(restoredFiles.Count, totalSize);
             restoreFileList.AddSuccessfulFiles(restoredFiles.Keys);
             UpdateUI();
             if (FileRestored != null)
@@ -1328,16 +1326,16 @@ namespace WelmeVio.BA.Restore.Progress
 
         private ActivityCollection CreateRootActivity()
         {
-            string text = restoreOptions.RestoreToOriginalLocation ? lsRestoreToOriginalLocation :
+            string rootActivityName = restoreOptions.RestoreToOriginalLocation ? lsRestoreToOriginalLocation :
             string.Format(operationToSpecifiedLocation, restoreOptions.SpecificRestoreDestinationPath.LogicalPath);
             ActivityCollection activityCollection = null;
             if (ExceptionCatchingProgram.IsBAService)
             {
-                activityCollection = ActivityService.GetInstance().CreateServerSideActivity(RootActivityKey, text);
+                activityCollection = ActivityService.GetInstance().CreateServerSideActivity(RootActivityKey, rootActivityName);
             }
             else
             {
-                activityCollection = FlexibleBADaemonProxy.Instance.Activities.CreateServerSideActivity(RootActivityKey, text);
+                activityCollection = FlexibleBADaemonProxy.Instance.Activities.CreateServerSideActivity(RootActivityKey, rootActivityName);
             }
             progress?.Progress(activityCollection);
             return activityCollection;
