@@ -148,20 +148,19 @@ namespace WelmeVio.Replicator
             var providers = new List<Guid>();
             using (IVssQuery query = CreateForQuery())
             {
-                var enumerable = query.QueryProviders();
-                var list = enumerable.ToList();
+                var installedProviders = query.QueryProviders().ToList();
 
                 // Provider filtering applies only when a conflicting or Hyper-V integration
                 // provider is present; otherwise the list stays empty, and an empty list is passed
                 // on as the allowed providers.
-                if (list.Any(p => Providers.IsConflictingOrHyperVIC(p.ProviderId)))
+                if (installedProviders.Any(p => Providers.IsConflictingOrHyperVIC(p.ProviderId)))
                 {
-                    if (list.Any(p => p.ProviderId == Providers.MicrosoftSystem))
+                    if (installedProviders.Any(p => p.ProviderId == Providers.MicrosoftSystem))
                     {
                         providers.Add(Providers.MicrosoftSystem);
                     }
 
-                    if (list.Any(p => p.ProviderId == Providers.MicrosoftFileshare))
+                    if (installedProviders.Any(p => p.ProviderId == Providers.MicrosoftFileshare))
                     {
                         providers.Add(Providers.MicrosoftFileshare);
                     }
@@ -169,10 +168,10 @@ namespace WelmeVio.Replicator
                     // Remaining providers are appended in priority order: fileshare, then
                     // hardware, then software, then any other type, with no duplicates.
                     // Conflicting ones are dropped at the end, keeping this order.
-                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_FILESHARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
-                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_HARDWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
-                    list.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_SOFTWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
-                    list.ForEach(p => { if (!providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
+                    installedProviders.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_FILESHARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
+                    installedProviders.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_HARDWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
+                    installedProviders.ForEach(p => { if (p.ProviderType == VSS_PROVIDER_TYPE.VSS_PROV_SOFTWARE && !providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
+                    installedProviders.ForEach(p => { if (!providers.Contains(p.ProviderId)) providers.Add(p.ProviderId); });
                 }
             }
 
@@ -311,14 +310,14 @@ namespace WelmeVio.Replicator
             {
                 // Returns the cached collection if present; otherwise gathers once and returns the
                 // result, or an empty collection if the gather left no value.
-                foreach (var enumerator in mMetadataCollection)
+                foreach (var cachedCollection in mMetadataCollection)
                 {
-                    return enumerator;
+                    return cachedCollection;
                 }
                 doGetMetadata();
-                foreach (var enumerator in mMetadataCollection)
+                foreach (var cachedCollection in mMetadataCollection)
                 {
-                    return enumerator;
+                    return cachedCollection;
                 }
                 return new WriterMetadataCollection();
             }
@@ -583,13 +582,13 @@ namespace WelmeVio.Replicator
                     var selexp = metadataCollection.ExpandSelections(selections, Maybe<ICollection<string>>.Just(selectedVolumes));
 
                     writerMetadataXml = new Dictionary<Guid, string>();
-                    var list = new List<WriterMetadata>(metadataCollection.Writers);
+                    var writers = new List<WriterMetadata>(metadataCollection.Writers);
                     foreach(var pair in backup.GetWriterMetadataXML())
                     {
                         // Writers are matched to XML by instance id; only the first match is
                         // considered, and it is added only if its writer participates in the
                         // selection. Add throws if two instances share a writer id.
-                        foreach (var id in list.Where(writer => writer.InstanceId == pair.Key)
+                        foreach (var id in writers.Where(writer => writer.InstanceId == pair.Key)
                             .Select(writer => writer.WriterId))
                         {
                             if (!selexp.IsWriterParticipating(id))
@@ -612,15 +611,15 @@ namespace WelmeVio.Replicator
                     {
                         return TryGetWhileLoading(new Dictionary<Path, Path>(), () =>
                         {
-                            foreach (var enumerator in mCriticalVolumes)
+                            foreach (var cachedVolumes in mCriticalVolumes)
                             {
-                                return enumerator;
+                                return cachedVolumes;
                             }
 
                             // During a load the critical volumes are computed only if metadata is
                             // already cached; otherwise an empty map is returned so that no gather
                             // starts while the background load runs.
-                            foreach (var enumerator in mMetadataCollection)
+                            foreach (var cachedCollection in mMetadataCollection)
                             {
                                 return doGetCriticalVolumes();
                             }
@@ -632,9 +631,9 @@ namespace WelmeVio.Replicator
                     {
                         return TryGetWhileLoading(new Dictionary<Path, Path>(), () =>
                         {
-                            foreach (var enumerator in mCriticalVolumes)
+                            foreach (var cachedVolumes in mCriticalVolumes)
                             {
-                                return enumerator;
+                                return cachedVolumes;
                             }
                             
                             return doGetCriticalVolumes();
