@@ -1436,9 +1436,9 @@ namespace WelmeVio.BA.BackupEngines
 
 			// Unlike the local copy step, any status other than Successful makes this step return
 			// false.
-			bool result2 = (this.ea.Replication.Status == BackupReportStatus.Success);
-			LogMethodEnd(result2);
-			return result2;
+			bool replicationSucceeded = (this.ea.Replication.Status == BackupReportStatus.Success);
+			LogMethodEnd(replicationSucceeded);
+			return replicationSucceeded;
 		}
 
 		private void ftpProgressCallback(long progress, long total)
