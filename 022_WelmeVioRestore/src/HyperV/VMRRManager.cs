@@ -830,7 +830,7 @@ namespace WelmeVio.Restore.HyperV
 
                 // If there are no children
                 bool callAgain = false;
-                Path result2;
+                Path relativePath;
                 if (!node.Children.Any())
                 {
                     if (node.Payload != null)
@@ -839,8 +839,8 @@ namespace WelmeVio.Restore.HyperV
                     }
                     else
                     {
-                        result2 = Path.RelativeFromComponents(node.PathComponents);
-                        result.Add(result2.LogicalPath);
+                        relativePath = Path.RelativeFromComponents(node.PathComponents);
+                        result.Add(relativePath.LogicalPath);
                     }
                 }
                 else
@@ -857,8 +857,8 @@ namespace WelmeVio.Restore.HyperV
                         callAgain = comp.Count() <= 2;
                         if (!callAgain)
                         {
-                            result2 = Path.RelativeFromComponents(comp);
-                            result.Add(result2.LogicalPath);
+                            relativePath = Path.RelativeFromComponents(comp);
+                            result.Add(relativePath.LogicalPath);
                         }
                     }
 
