@@ -840,32 +840,32 @@ namespace WelmeVio.Restore
 		public void DetectAuxiliaryZip()
 		{
 			Path path = BackupLocationTraverser.GetPath();
-			Path path2;
-			string text = path.FileName.Name;
-			string text2 = ".zip";
+			Path auxZipPath;
+			string baseName = path.FileName.Name;
+			string zipExtension = ".zip";
 			// Strips a trailing ".zip" so that both "name.zip" and "name" give the same base. The
 			// auxiliary file is looked for first as base plus ".zip" plus the auxiliary extension,
 			// then as base plus that extension alone.
-			if (text.EndsWith(text2))
+			if (baseName.EndsWith(zipExtension))
 			{
 				// LastIndexOf finds the final ".zip", which EndsWith has just confirmed, so Remove
 				// cuts off only the suffix.
-				int index = text.LastIndexOf(text2);
-				text = text.Remove(index);
+				int index = baseName.LastIndexOf(zipExtension);
+				baseName = baseName.Remove(index);
 			}
-			path2 = path.Parent / new Path.Component(text + text2 + AuxiliaryZip.Extension);
-			if (File.Exists(path2.LogicalPath))
+			auxZipPath = path.Parent / new Path.Component(baseName + zipExtension + AuxiliaryZip.Extension);
+			if (File.Exists(auxZipPath.LogicalPath))
 			{
 				auxZipDetected = true;
-				auxZip = new AuxiliaryZipRead(path2.LogicalPath);
+				auxZip = new AuxiliaryZipRead(auxZipPath.LogicalPath);
 			}
 			else
 			{
-				path2 = path.Parent / new Path.Component(text + AuxiliaryZip.Extension);
-				if (File.Exists(path2.LogicalPath))
+				auxZipPath = path.Parent / new Path.Component(baseName + AuxiliaryZip.Extension);
+				if (File.Exists(auxZipPath.LogicalPath))
 				{
 					auxZipDetected = true;
-					auxZip = new AuxiliaryZipRead(path2.LogicalPath);
+					auxZip = new AuxiliaryZipRead(auxZipPath.LogicalPath);
 				}
 				else
 				{
