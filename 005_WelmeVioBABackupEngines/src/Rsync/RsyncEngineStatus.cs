@@ -393,12 +393,12 @@ namespace WelmeVio.BA.BackupEngines.Rsync
 		{
 			get
 			{
-				StringBuilder b = new StringBuilder();
+				StringBuilder outputBuilder = new StringBuilder();
 
 				foreach ( string s in outputText )
-					b.AppendLine( s );
+					outputBuilder.AppendLine( s );
 
-				return b.ToString();
+				return outputBuilder.ToString();
 			}
 		}
 
