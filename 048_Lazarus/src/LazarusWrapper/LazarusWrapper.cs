@@ -324,8 +324,8 @@ using RuntimeSupport;
 
         private unsafe void CallbackLog(LBK_LOG_LEVEL lvl, char* str)
         {
-            String str2 = new String(str);
-            raise_Log((LogLevel)lvl, str2);
+            String message = new String(str);
+            raise_Log((LogLevel)lvl, message);
         }
 
 

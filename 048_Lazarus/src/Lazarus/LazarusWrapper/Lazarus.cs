@@ -409,8 +409,8 @@ namespace Lazarus.LazarusWrapper
 		/// </summary>
 		private unsafe void CallbackLog(LIB_LOG_LEVEL lvl, char* str)
 		{
-			string str2 = new string(str);
-			raise_Log((LogLevel)lvl, str2);
+			string message = new string(str);
+			raise_Log((LogLevel)lvl, message);
 		}
 
 		/// <summary>
