@@ -684,9 +684,9 @@ namespace VMInstantBootUI
             dgvCleanup.ClearSelection();
             tabControl.SelectedTab = tabCleanup;
 
-            var array = new DataGridViewRow[dgvCleanup.RowCount];
-            dgvCleanup.Rows.CopyTo(array, 0);
-            array.ToList().ForEach(row =>
+            var rows = new DataGridViewRow[dgvCleanup.RowCount];
+            dgvCleanup.Rows.CopyTo(rows, 0);
+            rows.ToList().ForEach(row =>
             {
                 var tag = GetDgvCleanupTag(row);
                 if (tag == null)
