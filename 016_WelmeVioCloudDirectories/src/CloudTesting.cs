@@ -105,12 +105,12 @@ namespace WelmeVio.CloudDirectories
 					allChunks.Count()));
 			// Check HashestFilter
 			var backups = await manager.ListBackups(cancellationToken);
-			var tasks = backups.Select(async b => {
+			var tasks = backups.Select(async backup => {
 				var fileHash = await manager.GetTopLevelFileHash(
-					b,
+					backup,
 					(Path.Component)hashFilterName,
 					cancellationToken);
-				return Tuple.Create(b, fileHash);
+				return Tuple.Create(backup, fileHash);
 			}); 
 			// Looks up the HashFilter hashes for all backups concurrently; a backup without one
 			// yields the default hash and is skipped below.
@@ -250,10 +250,10 @@ namespace WelmeVio.CloudDirectories
 
 				bool fileExist = true;
 				// Check if the hash already exists
-				var b = await manager.coordinator.Container.ObjectExistsAsync(CloudCoordinator.HashToObjectName(fileRecord.FileHash), 
+				var objectExists = await manager.coordinator.Container.ObjectExistsAsync(CloudCoordinator.HashToObjectName(fileRecord.FileHash), 
 					true,
 					cancellationToken);
-				if (!b)
+				if (!objectExists)
 				{
 					EventLog.LogDebug(
 						"CloudTraverser",
