@@ -142,17 +142,17 @@ namespace WelmeVio.BA.WinImage
 		/// </summary>
 		private static string[] join(string[] a, string[] b)
 		{
-			var list = new List<string>(a);
+			var joined = new List<string>(a);
 
 			foreach (var s in b)
 			{
-				if (!list.Contains(s))
+				if (!joined.Contains(s))
 				{
-					list.Add(s);
+					joined.Add(s);
 				}
 			}
 
-			return list.ToArray();
+			return joined.ToArray();
 		}
 
 		/// <summary>
