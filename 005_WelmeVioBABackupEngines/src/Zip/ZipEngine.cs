@@ -1975,8 +1975,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 					foreach(var p in fileErrorRecords)
 					{
 						var type = p.Key;
-						var list = p.Value;
-						string seleMsg = ConvertPathListToString(list);
+						string seleMsg = ConvertPathListToString(p.Value);
                         
 						BackupConditionEnum code = BackupConditionEnum.BACKUP_SKIPPED_FILES;
 						switch(type)
