@@ -100,8 +100,8 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
 
 		private bool AddError(QuickRestorePointsError error, string detail)
 		{
-			string text;
-			errors[error] = errors.TryGetValue(error, out text) ? text + Environment.NewLine + detail : detail;
+			string existingDetail;
+			errors[error] = errors.TryGetValue(error, out existingDetail) ? existingDetail + Environment.NewLine + detail : detail;
 			return false;
 		}
 	}
