@@ -2013,15 +2013,15 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 
             public MailboxExportSection[] GetReportsForServer(string serverName)
             {
-                var list = ((ArrayList)mailboxes[serverName]);
+                var serverReports = ((ArrayList)mailboxes[serverName]);
 
-                if (list == null)
+                if (serverReports == null)
                 {
                     return new MailboxExportSection[0];
                 }
                 else
                 {
-                    return (MailboxExportSection[])list.ToArray(typeof(MailboxExportSection));
+                    return (MailboxExportSection[])serverReports.ToArray(typeof(MailboxExportSection));
                 }
             }
 
@@ -2041,9 +2041,9 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     if (InformationSection != null && InformationSection.Conditions.Count > 0)
                         ret.Add(InformationSection);
 
-                    foreach (ArrayList list in mailboxes.Values)
+                    foreach (ArrayList serverReports in mailboxes.Values)
                     {
-                        foreach (MailboxExportSection item in list)
+                        foreach (MailboxExportSection item in serverReports)
                         {
                             ret.Add(item);
                         }
