@@ -101,14 +101,14 @@ namespace WelmeVio.BA.BackupEngines.Stress.Controls
             // milliseconds; for example, 10 steps times 100 notifications times 500 ms gives
             // 500000 ms, which displays as 00:08:20.
             TimeSpan ts = new TimeSpan(0, 0, 0, 0, (int)(numSteps.Value * numProgress.Value * numWaitTime.Value));
-            string text = ts.ToString();
+            string durationText = ts.ToString();
             // TimeSpan.ToString appends fractional seconds when they are nonzero, so the text is
             // cut to ten characters; a span of a day or more loses its tail the same way.
-            if (text.Length > 10)
+            if (durationText.Length > 10)
             {
-                text = text.Substring(0, 10);
+                durationText = durationText.Substring(0, 10);
             }
-            lblDuration.Text = text;
+            lblDuration.Text = durationText;
         }
 
         /// <summary>
