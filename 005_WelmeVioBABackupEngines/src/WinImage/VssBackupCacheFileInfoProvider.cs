@@ -227,7 +227,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
         /// </summary>
         public List<VSSBackupCacheFileInfo> Fetch()
         {
-            List<VSSBackupCacheFileInfo> list = new List<VSSBackupCacheFileInfo>();
+            List<VSSBackupCacheFileInfo> fileInfos = new List<VSSBackupCacheFileInfo>();
             using (var vssQuery = VssFactory.CreateForQuery())
             {
                 foreach (VssSnapshotProperties backupVssSnapshot in vssQuery.QuerySnapshots())
@@ -241,17 +241,17 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         {
                             if (infoForSnapshot.ContainsKey(backupVssSnapshot.SnapshotId))
                             {
-                                list.Add(infoForSnapshot[backupVssSnapshot.SnapshotId]);
+                                fileInfos.Add(infoForSnapshot[backupVssSnapshot.SnapshotId]);
                             }
                         }
                         else
                         {
-                            list.Add(new VSSBackupCacheFileInfo(targetPath, backupVssSnapshot));
+                            fileInfos.Add(new VSSBackupCacheFileInfo(targetPath, backupVssSnapshot));
                         }
                     }
                 }
             }
-            return list;
+            return fileInfos;
         }
     }
 }
