@@ -444,8 +444,8 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         return new string[0];
                     }
 
-                    List<string> list = new List<string>(getVssIncludePaths(false, possiblyMissingFilesDict, VssApplicationSupport.MetadataCollection));
-                    return list.ToArray();
+                    List<string> includePaths = new List<string>(getVssIncludePaths(false, possiblyMissingFilesDict, VssApplicationSupport.MetadataCollection));
+                    return includePaths.ToArray();
                 }
             }
 
