@@ -49,22 +49,22 @@ namespace WelmeVio.BA.CloudCity
 
         private SelectionTypeEnum[] GetSupportedSelectionTypes()
         {
-            List<SelectionTypeEnum> list = new List<SelectionTypeEnum>();
-            list.Add( SelectionTypeEnum.BackupJob );
-            list.Add( SelectionTypeEnum.System_BareMetal );
-            list.Add( SelectionTypeEnum.VSS_Writers_Complete );
-            list.Add( SelectionTypeEnum.Exchange_InfoStore );
-            list.Add( SelectionTypeEnum.SQL_Database );
-            list.Add( SelectionTypeEnum.mySQL_Database );
-            list.Add( SelectionTypeEnum.Files_Local );
+            List<SelectionTypeEnum> selectionTypes = new List<SelectionTypeEnum>();
+            selectionTypes.Add( SelectionTypeEnum.BackupJob );
+            selectionTypes.Add( SelectionTypeEnum.System_BareMetal );
+            selectionTypes.Add( SelectionTypeEnum.VSS_Writers_Complete );
+            selectionTypes.Add( SelectionTypeEnum.Exchange_InfoStore );
+            selectionTypes.Add( SelectionTypeEnum.SQL_Database );
+            selectionTypes.Add( SelectionTypeEnum.mySQL_Database );
+            selectionTypes.Add( SelectionTypeEnum.Files_Local );
             // System-state backup is offered unless BackupSystemStateEnabled is set to false. The
             // flag is read each time the capabilities are built or deserialized.
             if( ConfigHelper.GetPropertyAsBool( "", "BackupSystemStateEnabled", true ) )
             {
-                list.Add( SelectionTypeEnum.System_SystemState );
+                selectionTypes.Add( SelectionTypeEnum.System_SystemState );
             }
 
-            return list.ToArray();
+            return selectionTypes.ToArray();
         }
 
         public override Boolean SupportsOpenFilesOptions => true;
