@@ -63,18 +63,18 @@ namespace WelmeVio.Cloud.Exceptions
             }
 
             var code = httpStatusCode ?? GetHttpStatusCode(e);
-            var text = string.IsNullOrEmpty(message) ? e.Message : $"{message}: {e.Message}";
+            var fullMessage = string.IsNullOrEmpty(message) ? e.Message : $"{message}: {e.Message}";
             if (logWrappedException)
             {
-                EventLog.LogDebug("CloudException", $"{text} (status {(int?)code})");
+                EventLog.LogDebug("CloudException", $"{fullMessage} (status {(int?)code})");
             }
 
             if (IsRetryable(e, code))
             {
-                return new RetryableCloudException(text, e, code);
+                return new RetryableCloudException(fullMessage, e, code);
             }
 
-            return new CloudException(text, e, code);
+            return new CloudException(fullMessage, e, code);
         }
 
         /// <summary>
