@@ -587,8 +587,8 @@ namespace WelmeVio.Cloud
             var before = windowCounter.GetValue();
             if (windowCounter.AddValue(elapsedMs, indexAddValue, forceUpdate))
             {
-                var text = (indexAddValue > 0 ? "SlowDownRate" : "BoostRate");
-                EventLog.LogDebug(nameof(CloudFileContainerWithLimiter), $"{text} from {before} to {windowCounter.GetValue()}");
+                var rateChange = (indexAddValue > 0 ? "SlowDownRate" : "BoostRate");
+                EventLog.LogDebug(nameof(CloudFileContainerWithLimiter), $"{rateChange} from {before} to {windowCounter.GetValue()}");
                 return true;
             }
 
