@@ -106,12 +106,12 @@ namespace WelmeVio.BA.WinImage
 			}
 
 			LoadStringsForAllCultures();
-			var list = new ArrayList();
+			var cultures = new ArrayList();
 			// en-US goes first so English output is matched before the other cultures. It may also
 			// appear again among the keys, which only costs a repeat attempt.
-			list.Add("en-US");
-			list.AddRange(stringsInAllCultures.Keys);
-			foreach (string lang in list)
+			cultures.Add("en-US");
+			cultures.AddRange(stringsInAllCultures.Keys);
+			foreach (string lang in cultures)
 			{
 				WbadminStrings strings = (WbadminStrings)stringsInAllCultures[lang];
 				if (strings != null)
@@ -174,13 +174,13 @@ namespace WelmeVio.BA.WinImage
 		/// </summary>
 		protected CStyleMatch MatchOnlyTheFirstLine(string[] patterns, string log)
 		{
-			string text = log.Replace('\u00A0', ' ');
+			string normalizedLog = log.Replace('\u00A0', ' ');
 			foreach (string pattern in patterns)
 			{
 				if (!string.IsNullOrEmpty(pattern))
 				{
-					string pattern2 = pattern.Split(new[] { "\\r\\n", "\\r", "\\n" }, StringSplitOptions.None).First().Replace('\u00A0', ' ');
-					CStyleMatch cStyleMatch = Match(pattern2, text);
+					string firstLinePattern = pattern.Split(new[] { "\\r\\n", "\\r", "\\n" }, StringSplitOptions.None).First().Replace('\u00A0', ' ');
+					CStyleMatch cStyleMatch = Match(firstLinePattern, normalizedLog);
 					if (cStyleMatch != null)
 					{
 						return cStyleMatch;
@@ -215,12 +215,12 @@ namespace WelmeVio.BA.WinImage
 		/// </summary>
 		protected CStyleMatch[] Matches(string[] patterns, string log)
 		{
-			var list = new List<CStyleMatch>();
+			var matches = new List<CStyleMatch>();
 			foreach (string pattern in patterns)
 			{
-				list.AddRange(Matches(pattern, log));
+				matches.AddRange(Matches(pattern, log));
 			}
-			return list.ToArray();
+			return matches.ToArray();
 		}
 	}
 }
