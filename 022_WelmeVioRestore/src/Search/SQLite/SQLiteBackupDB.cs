@@ -300,7 +300,7 @@ namespace WelmeVio.Restore.Search.SQLite {
         /// later condition begins with " AND ". A limit of 0 or less returns every match.
         /// </summary>
         public static List<File> FindFiles(System.Data.SQLite.SQLiteConnection dbConnection, SearchQuery query, int limit) {
-            var list = new List<File>();
+            var foundFiles = new List<File>();
             using (var cmd = dbConnection.CreateCommand()) {
                 var size_condition = "";
                 switch (query.SizeOption) {
@@ -368,15 +368,15 @@ namespace WelmeVio.Restore.Search.SQLite {
                         (Int64) reader["Size"],
                         (uint)dir_pk,
                         "");
-                    list.Add(rec);
+                    foundFiles.Add(rec);
                 }
             }
-            return list;
+            return foundFiles;
         }
 
   
         public static List<Dir> GetDirs(System.Data.SQLite.SQLiteConnection dbConnection, SearchQuery query, int limit) {
-            var list = new List<Dir>();
+            var foundDirs = new List<Dir>();
             using (var cmd = dbConnection.CreateCommand()) {
 
                 var modified_condition = ComposeDateCondition(
@@ -417,10 +417,10 @@ namespace WelmeVio.Restore.Search.SQLite {
                     // A volume root comes back with ParentNo 0.
                     rec.ParentNo = (uint) (Int64) reader["Parent_Dir_PK"];
 
-                    list.Add(rec);
+                    foundDirs.Add(rec);
                 }
             }
-            return list;
+            return foundDirs;
         }
 
         /// <summary>
@@ -670,12 +670,12 @@ namespace WelmeVio.Restore.Search.SQLite {
         private static void BulkInsertFiles(System.Data.SQLite.SQLiteConnection dbConnection, IList<File> data) {
             if (data.Count > 0) {
                 var bulk = new SQLiteBulkInsert(dbConnection, table_Files);
-                var obj = data[0];
+                var firstItem = data[0];
                 bulk.AddParameter("PK", System.Data.DbType.Int64);
-                bulk.AddParameter(obj.GetMemberName(x => x.Name_PK), System.Data.DbType.Int64);
-                bulk.AddParameter(obj.GetMemberName(x => x.Created), System.Data.DbType.DateTime);
-                bulk.AddParameter(obj.GetMemberName(x => x.Modified), System.Data.DbType.DateTime);
-                bulk.AddParameter(obj.GetMemberName(x => x.Size), System.Data.DbType.Int64);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.Name_PK), System.Data.DbType.Int64);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.Created), System.Data.DbType.DateTime);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.Modified), System.Data.DbType.DateTime);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.Size), System.Data.DbType.Int64);
                 bulk.AddParameter("Dir_PK", System.Data.DbType.Int64);
 
                 // One array is reused for every row. The column values are set in the same order
@@ -709,9 +709,9 @@ namespace WelmeVio.Restore.Search.SQLite {
             // An empty list writes nothing. The first item is only used to read the member names.
             if (data.Count > 0) {
                 var bulk = new SQLiteBulkInsert(dbConnection, tableName);
-                var obj = data[0];
-                bulk.AddParameter(obj.GetMemberName(x => x.PK), System.Data.DbType.Int64);
-                bulk.AddParameter(obj.GetMemberName(x => x.name), System.Data.DbType.String);
+                var firstItem = data[0];
+                bulk.AddParameter(firstItem.GetMemberName(x => x.PK), System.Data.DbType.Int64);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.name), System.Data.DbType.String);
 
                 var row = new object[2];
                 foreach (var rec in data) {
@@ -726,11 +726,11 @@ namespace WelmeVio.Restore.Search.SQLite {
         private static void BulkInsertDirs(System.Data.SQLite.SQLiteConnection dbConnection, IList<Dir> data) {
             if (data.Count > 0) {
                 var bulk = new SQLiteBulkInsert(dbConnection, table_Dirs);
-                var obj = data[0];
+                var firstItem = data[0];
                 bulk.AddParameter("PK", System.Data.DbType.Int64);
-                bulk.AddParameter(obj.GetMemberName(x => x.Name_PK), System.Data.DbType.Int64);
-                bulk.AddParameter(obj.GetMemberName(x => x.Created), System.Data.DbType.DateTime);
-                bulk.AddParameter(obj.GetMemberName(x => x.Modified), System.Data.DbType.DateTime);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.Name_PK), System.Data.DbType.Int64);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.Created), System.Data.DbType.DateTime);
+                bulk.AddParameter(firstItem.GetMemberName(x => x.Modified), System.Data.DbType.DateTime);
                 bulk.AddParameter("Parent_Dir_PK", System.Data.DbType.Int64);
 
                 var row = new object[5];
