@@ -793,11 +793,11 @@ namespace WelmeVio.Restore
 			// ExcludeSelected returns every overall mailbox not in the selection, IncludeAll
 			// returns all of them, and any other type returns just the selection.
 			if (selectionType == ExchangeMailboxSelection.MailboxSelectionType.ExcludeSelected) {
-				List<MailboxRestoreInfo> list = new List<MailboxRestoreInfo>();
+				List<MailboxRestoreInfo> unselected = new List<MailboxRestoreInfo>();
 				foreach (MailboxRestoreInfo m in overall) {
-					if (!mailboxlist.Contains(m)) list.Add(m);
+					if (!mailboxlist.Contains(m)) unselected.Add(m);
 				}
-				return list.ToArray();
+				return unselected.ToArray();
 			} else if (selectionType == ExchangeMailboxSelection.MailboxSelectionType.IncludeAll) {
 				return overall;
 			}
