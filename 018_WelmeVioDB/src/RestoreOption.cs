@@ -76,11 +76,11 @@ namespace WelmeVio.DB
 				if (!hasTLog)
 					return new BackupFileSpecification[0];
 
-				ArrayList list = new ArrayList();
+				ArrayList transactionLogSpecs = new ArrayList();
 				foreach(BackupFileSpecification spec in backupFileSpecifications)
 					if (spec.Type == BackupType.TransactionLog)
-						list.Add(spec);
-				return (BackupFileSpecification[])list.ToArray(typeof(BackupFileSpecification));
+						transactionLogSpecs.Add(spec);
+				return (BackupFileSpecification[])transactionLogSpecs.ToArray(typeof(BackupFileSpecification));
 			}
 		}
 		internal bool HasDiff
@@ -125,23 +125,23 @@ namespace WelmeVio.DB
 				if ((pointInTime < ProtectionFromTime) || (pointInTime > ProtectionToTime))
 					return null;
 
-				ArrayList list = new ArrayList();
+				ArrayList specsToRestore = new ArrayList();
 				foreach (BackupFileSpecification spec in backupFileSpecifications)
 				{
 					// All files that start at or before the point are taken, plus the first one
 					// that starts after it, because the log covering that point lies in that file.
 					if (spec.BackupStartDate > pointInTime)
 					{
-						list.Add(spec);
+						specsToRestore.Add(spec);
 						break;
 					}
 					else
 					{
-						list.Add(spec);
+						specsToRestore.Add(spec);
 					}
 				}
 					
-				return (BackupFileSpecification[])list.ToArray(typeof(BackupFileSpecification));
+				return (BackupFileSpecification[])specsToRestore.ToArray(typeof(BackupFileSpecification));
 			}
 		}
 
