@@ -180,14 +180,14 @@ namespace WelmeVio.DB
 			// Set before the restore because restoring needs exclusive use of the database.
 			server.ForceSingleConnectionOnly = true;
 
-			ArrayList list = new ArrayList();
+			ArrayList backupFilenames = new ArrayList();
 			// The indexer returns null outside the protection window, and this loop then throws.
 			foreach(BackupFileSpecification spec in restoreOption[pointInTime])
 			{
-				list.Add(spec.BackupFilename);
+				backupFilenames.Add(spec.BackupFilename);
 			}
 
-			string[] backups = (string[])list.ToArray(typeof(string));
+			string[] backups = (string[])backupFilenames.ToArray(typeof(string));
 			server.RestoreDatabase(backups, pointInTime, DefaultTimeout, SQLPointInTimeRestoreTimeoutInSeconds);
 		}
 	}
