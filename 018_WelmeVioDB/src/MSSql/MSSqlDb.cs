@@ -164,23 +164,23 @@ namespace WelmeVio.DB.MSSql
 			bool local = (location & ServerLocation.Local) > 0;
 			bool remote = (location & ServerLocation.Remote) > 0;
 
-			List<string> list = new List<string>();
+			List<string> servers = new List<string>();
 			foreach (string server in this.sqlImpl.GetInstances())
 			{
 				// add the server block
 				if ((local && IsLocalServer(server)) ||
 					(remote && !IsLocalServer(server)))
-					list.Add(server);
+					servers.Add(server);
 			}
 			// When Local is asked and nothing local answered, the remote results found so far are
 			// discarded and installed instances are returned.
-			if (local && list.Count == 0)
+			if (local && servers.Count == 0)
 			{
 				// theres no local server running, check registry to see if it is installed
 				return GetInstalledInstances();
 			}
 
-			return list.ToArray();
+			return servers.ToArray();
 		}
 		/// <summary>
 		/// Returns null when the registry value is missing, empty or not a valid version string.
