@@ -94,7 +94,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
                 this.alternateDestination = value;
                 // Each setter pushes the value down to every child so that all jobs restore to the
                 // same target; objects added later do not receive it.
-                foreach (var obj in restoreObjects) obj.AlternateDestination = value;
+                foreach (var child in restoreObjects) child.AlternateDestination = value;
             }
         }
         public string AlternateBackupPath
@@ -108,7 +108,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
                 // The alternate path is resolved against the first child's original backup
                 // location and then also handed to each child as a raw path.
                 AlternateBackupLocation = Sources.SourceHelper.GetDestinationFromPath(value, FileCatalogue.FileCatalogue.MediumType.Local, OriginalBackupLocation);
-                foreach (var obj in restoreObjects) obj.AlternateBackupPath = value;
+                foreach (var child in restoreObjects) child.AlternateBackupPath = value;
             }
         }
         public FileCatalogue.IBackupDestinationForFileCatalogues AlternateBackupLocation
@@ -120,7 +120,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
             set
             {
                 alternateBackupLocation = value;
-                foreach (var obj in restoreObjects) obj.AlternateBackupLocation = value;
+                foreach (var child in restoreObjects) child.AlternateBackupLocation = value;
                 
             }
         }
@@ -131,9 +131,9 @@ namespace WelmeVio.BA.Restore.RestoreObjects
         {
             get 
             {
-                foreach(var obj in restoreObjects)
+                foreach(var child in restoreObjects)
                 {
-                    return obj.OriginalBackupLocation;
+                    return child.OriginalBackupLocation;
                 }
                 return null; 
             }
@@ -145,16 +145,16 @@ namespace WelmeVio.BA.Restore.RestoreObjects
             {
                 // Drive letters are merged in first-seen order with duplicates dropped, e.g.
                 // children with C,D and D,E give C,D,E.
-                System.Collections.ArrayList list = new System.Collections.ArrayList();
-                foreach(var obj in restoreObjects)
+                System.Collections.ArrayList mergedDriveLetters = new System.Collections.ArrayList();
+                foreach(var child in restoreObjects)
                 {
-                    foreach(var driveLetter in obj.DriveLetters)
+                    foreach(var driveLetter in child.DriveLetters)
                     {
-                        if (!list.Contains(driveLetter)) list.Add(driveLetter);
+                        if (!mergedDriveLetters.Contains(driveLetter)) mergedDriveLetters.Add(driveLetter);
 
                     }
                 }
-                return (string[])list.ToArray(typeof(string));
+                return (string[])mergedDriveLetters.ToArray(typeof(string));
                 
             }
         }
@@ -296,9 +296,9 @@ namespace WelmeVio.BA.Restore.RestoreObjects
         {
             // Destination types, controls and options all come from the first child only, which
             // must implement ISingleBackupRestoreObject or the cast throws.
-            foreach (var obj in restoreObjects)
+            foreach (var child in restoreObjects)
             {
-                return ((ISingleBackupRestoreObject)obj).GetRestoreDestinationTypes();
+                return ((ISingleBackupRestoreObject)child).GetRestoreDestinationTypes();
             }
             // Fallback when there are no children: a one-element array holding the enum's default
             // value.
@@ -306,17 +306,17 @@ namespace WelmeVio.BA.Restore.RestoreObjects
          }
         public IRestoreDestinationControl GetRestoreDestinationControl(RestoreDestinationType type)
         {
-            foreach (var obj in restoreObjects)
+            foreach (var child in restoreObjects)
             {
-                return ((ISingleBackupRestoreObject)obj).GetRestoreDestinationControl(type);
+                return ((ISingleBackupRestoreObject)child).GetRestoreDestinationControl(type);
             }
             return new EmptyRestoreDestinationControl();
         }
         public Control GetRestoreOptionsControl()
         {
-            foreach (var obj in restoreObjects)
+            foreach (var child in restoreObjects)
             {
-                return ((ISingleBackupRestoreObject)obj).GetRestoreOptionsControl();
+                return ((ISingleBackupRestoreObject)child).GetRestoreOptionsControl();
             }
             return new Control();
         }
@@ -342,9 +342,9 @@ namespace WelmeVio.BA.Restore.RestoreObjects
         }
         public void AddRestoreObject(List<IRestoreObject> objs)
         {
-            foreach (var obj in objs)
+            foreach (var child in objs)
             {
-                obj.RestorerChanged += restoreObject_RestorerChanged;
+                child.RestorerChanged += restoreObject_RestorerChanged;
             }
             restoreObjects.AddRange (objs);
         }
@@ -402,9 +402,9 @@ namespace WelmeVio.BA.Restore.RestoreObjects
         {
             List<RestoreTask> tasks = new List<RestoreTask>();
             // Each child must implement ISingleBackupRestoreObject or the foreach cast throws.
-            foreach (ISingleBackupRestoreObject obj in restoreObjects)
+            foreach (ISingleBackupRestoreObject child in restoreObjects)
             {
-                tasks.AddRange(((IRestoreObject)obj).GetTasks());
+                tasks.AddRange(((IRestoreObject)child).GetTasks());
             }
             return tasks;
         }
