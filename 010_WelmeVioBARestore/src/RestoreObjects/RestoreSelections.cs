@@ -19,26 +19,23 @@ namespace WelmeVio.Restore
             this.traverser = traverser;
             // When several selections of one type exist, the last one wins because each iteration
             // overwrites the field.
-            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(WelmeVio.BA.BackupSelections.FileSelections)))
+            foreach (BackupSelectionsBase selection in selections.GetSelections(typeof(WelmeVio.BA.BackupSelections.FileSelections)))
             {
-                WelmeVio.BA.BackupSelections.FileSelections fileSelections = (WelmeVio.BA.BackupSelections.FileSelections)obj;
-                this.fileTraverserSelections = fileSelections;
+                this.fileTraverserSelections = (WelmeVio.BA.BackupSelections.FileSelections)selection;
             }
-            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(IVssBackupSelections)))
+            foreach (BackupSelectionsBase selection in selections.GetSelections(typeof(IVssBackupSelections)))
             {
-                IVssBackupSelections fileSelections = (IVssBackupSelections)obj;
-                this.vssSelections = fileSelections;
+                this.vssSelections = (IVssBackupSelections)selection;
             }
-            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(SystemSelections)))
+            foreach (BackupSelectionsBase selection in selections.GetSelections(typeof(SystemSelections)))
             {
                 // A system-state selection wraps whatever VSS selections were set just before, so
                 // it must be applied after the VSS loop.
-                if (((SystemSelections)obj).SystemState) this.vssSelections = new VssSelectionsSelectSystemState(vssSelections);
+                if (((SystemSelections)selection).SystemState) this.vssSelections = new VssSelectionsSelectSystemState(vssSelections);
             }
-            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(ExchangeMailboxSelections)))
+            foreach (BackupSelectionsBase selection in selections.GetSelections(typeof(ExchangeMailboxSelections)))
             {
-                ExchangeMailboxSelections fileSelections = (ExchangeMailboxSelections)obj;
-                this.mailboxSelections = fileSelections;
+                this.mailboxSelections = (ExchangeMailboxSelections)selection;
             }
         }
         public RestoreSelections(FileCatalogueTraverser traverser, ITraverserSelections selections)
@@ -132,20 +129,17 @@ namespace WelmeVio.Restore
 
             // Mailbox selections are collected but not passed on, so they do not affect the
             // result.
-            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(ITraverserSelections)))
+            foreach (BackupSelectionsBase selection in selections.GetSelections(typeof(ITraverserSelections)))
             {
-                ITraverserSelections fileSelections = (ITraverserSelections)obj;
-                fileTraverserSelections = fileSelections;
+                fileTraverserSelections = (ITraverserSelections)selection;
             }
-            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(IVssSelections)))
+            foreach (BackupSelectionsBase selection in selections.GetSelections(typeof(IVssSelections)))
             {
-                IVssBackupSelections fileSelections = (IVssBackupSelections)obj;
-                vssSelections = fileSelections;
+                vssSelections = (IVssBackupSelections)selection;
             }
-            foreach (BackupSelectionsBase obj in selections.GetSelections(typeof(ExchangeMailboxSelections)))
+            foreach (BackupSelectionsBase selection in selections.GetSelections(typeof(ExchangeMailboxSelections)))
             {
-                ExchangeMailboxSelections fileSelections = (ExchangeMailboxSelections)obj;
-                mailboxSelections = fileSelections;
+                mailboxSelections = (ExchangeMailboxSelections)selection;
             }
             return GetTaskSelections(fileTraverserSelections, vssSelections, catalogeTraverser);
         }
