@@ -24,8 +24,7 @@ namespace WelmeVio.BA.CloudCity
             {
                 // Awaiting rethrows the task's own exception. Reading Result instead would wrap it
                 // in an AggregateException.
-                var result = await task;
-                return result;
+                return await task;
             }
 
             // The original task is neither cancelled nor observed here, so it keeps running after

@@ -694,8 +694,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
 
         public static string GetExceptionError(Exception e, string destinationName)
         {
-            var s = CloudException.GetExceptionError(e, destinationName);
-            return s;
+            return CloudException.GetExceptionError(e, destinationName);
         }
 
         /// <summary>
