@@ -469,8 +469,7 @@ namespace WelmeVio.Cloud
         /// </summary>
         public static async Task<bool> IsContainerEmptyAsync(ICloudFileContainerAsync container, CancellationToken cancellationToken)
         {
-            bool res = await IsFolderEmptyAsync(string.Empty, container, cancellationToken, ListObjectsAsyncKind.ListVersionsIfPresent);
-            return res;
+            return await IsFolderEmptyAsync(string.Empty, container, cancellationToken, ListObjectsAsyncKind.ListVersionsIfPresent);
         }
 
         /// <summary>
