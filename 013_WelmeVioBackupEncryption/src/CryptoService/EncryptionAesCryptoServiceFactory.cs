@@ -23,8 +23,7 @@ namespace WelmeVio.BackupEncryption.CryptoService {
 		/// <param name="metaFile">Encryption AES meta file.</param>
 		/// <returns>crypto service</returns>
 		public IEncryptionAesCryptoService CreateEncryptionAesCryptoService(IEncryptionAesMetaFile metaFile) {
-			IEncryptionAesCryptoService result = new EncryptionAesCryptoService(configurationProvider, metaFile);
-			return result;
+			return new EncryptionAesCryptoService(configurationProvider, metaFile);
 		}
 	}
 }

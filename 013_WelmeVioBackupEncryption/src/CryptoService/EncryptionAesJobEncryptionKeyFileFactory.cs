@@ -25,8 +25,7 @@ namespace WelmeVio.BackupEncryption.CryptoService {
 		/// <param name="settings">Settings to read Encryption AES Job Encryption Key file.</param>
 		/// <returns>Encryption AES Job Encryption Key file</returns>
 		public IEncryptionAesJobEncryptionKeyFile CreateAesJobEncryptionKeyFile(EncryptionAesJobEncryptionKeySettings settings) {
-			IEncryptionAesJobEncryptionKeyFile result = new EncryptionAesJobEncryptionKeyFile(encryptionKeyInfoFactory, settings);
-			return result;
+			return new EncryptionAesJobEncryptionKeyFile(encryptionKeyInfoFactory, settings);
 		}
 	}
 }

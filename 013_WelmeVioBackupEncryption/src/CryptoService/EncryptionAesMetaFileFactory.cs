@@ -25,8 +25,7 @@ namespace WelmeVio.BackupEncryption.CryptoService {
 		/// <param name="settings">Settings to read Encryption AES Metafile.</param>
 		/// <returns>Encryption AES Metafile</returns>
 		public IEncryptionAesMetaFile CreateAesMetaFile(EncryptionAesSettings settings) {
-			IEncryptionAesMetaFile result = new EncryptionAesMetaFile(encryptionKeyInfoFactory, settings);
-			return result;
+			return new EncryptionAesMetaFile(encryptionKeyInfoFactory, settings);
 		}
 	}
 }
