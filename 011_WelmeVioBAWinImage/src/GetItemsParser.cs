@@ -91,8 +91,7 @@ namespace WelmeVio.BA.WinImage
             {
                 EventLog.AlternateLog("GetItemsParser", log);
             }
-            WinImageBackupVolumes fin = new WinImageBackupVolumes(volumes);            
-            return fin;
+            return new WinImageBackupVolumes(volumes);
 		}
 
 		public string[] ParseLog(string log)
