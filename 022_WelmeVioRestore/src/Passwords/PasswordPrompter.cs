@@ -39,8 +39,7 @@ namespace WelmeVio.Restore.Passwords {
             // When called from a worker thread, re-enters this method on the dialog's thread and
             // returns its result.
             if (this._passwordControl.InvokeRequired) {
-                bool result = (bool)this._passwordControl.Invoke(this.passwordPrompterDelegate);
-                return result;
+                return (bool)this._passwordControl.Invoke(this.passwordPrompterDelegate);
             }
 
             DialogResult dialogResult = DialogResult.None;
