@@ -1056,19 +1056,19 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                             // For example, a monthly PST last written on the 12th is recorded as
                             // ending on the 12th, not at month end.
                             var endedAt = periodEnd < updatedAt ? periodEnd : updatedAt;
-                            var path2 = null == mailbox ? "" : mailbox.Location;
-                            var pstFormat2 = this.PSTFormat;
+                            var mailboxLocation = null == mailbox ? "" : mailbox.Location;
+                            var targetPstFormat = this.PSTFormat;
 
                             result.LoadMailbox(new MailboxOutputRestoreInfo(
                                                        server.ServerInfo,
                                                        server.Logon,
                                                        groupingPeriod,
-                                                       path2,
+                                                       mailboxLocation,
                                                        mailbox,
                                                        filename,
                                                        periodStart,
                                                        endedAt,
-                                                       pstFormat2
+                                                       targetPstFormat
                                                       )
                                               );
 
