@@ -565,8 +565,8 @@ namespace WelmeVio.BA.Restore.Progress
         public void AddForensicDataToSelections(SelectionsCollection selectionsCollection)
         {
             FileSelections selection = selectionsCollection.GetSelection<FileSelections>();
-            PathInfo pathInfo2 = new PathInfo((Path.FromVolumeGuid(Volume.CloudBackupRootVirtualVolumeGuid) / (Path.Component)"Forensics.zip").NormalPath);
-            FileSelection item = new FileSelection(pathInfo2, true, isDirectory: true);
+            PathInfo forensicsPathInfo = new PathInfo((Path.FromVolumeGuid(Volume.CloudBackupRootVirtualVolumeGuid) / (Path.Component)"Forensics.zip").NormalPath);
+            FileSelection item = new FileSelection(forensicsPathInfo, true, isDirectory: true);
             selection.AddSelection(item);
         }
 
@@ -1096,9 +1096,9 @@ namespace WelmeVio.BA.Restore.Progress
             UpdateUI();
             if (FileRestored != null)
             {
-                foreach (KeyValuePair<Path, ulong> restoredFile2 in restoredFiles)
+                foreach (KeyValuePair<Path, ulong> restoredFile in restoredFiles)
                 {
-                    FileRestored(restoredFile2.Key, restoredFile2.Value);
+                    FileRestored(restoredFile.Key, restoredFile.Value);
                 }
             }
         }
