@@ -398,8 +398,8 @@ namespace Lazarus.LazarusWrapper
 		{
 			// The native path is copied into a managed string before raising, so handlers never
 			// see the native buffer.
-			string filePath2 = new string(filePath);
-			raise_BackupVolumeDiffFileProgress((DiffFileType)fileType, fileId, filePath2);
+			string managedFilePath = new string(filePath);
+			raise_BackupVolumeDiffFileProgress((DiffFileType)fileType, fileId, managedFilePath);
 			return !m_IsCancellationRequested;
 		}
 
