@@ -1742,15 +1742,15 @@ namespace WelmeVio.Restore.HyperV
             // into the mounted backup. If the mapper returns nothing, the original path is kept.
             Func<string, string> updatePathAndBackupFileSpecFormat = originalPath =>
             {
-                Path path2 = Path.FromString(originalPath);
-                Path path1 = UpdatePathCreatedAndOrRenamedDuringBackup(rapidRecoverySettings, path2);
+                Path sourcePath = Path.FromString(originalPath);
+                Path updatedPath = UpdatePathCreatedAndOrRenamedDuringBackup(rapidRecoverySettings, sourcePath);
 
-                string newPath = path1.LogicalPath;
+                string newPath = updatedPath.LogicalPath;
                 // Path equality here means UpdatePathCreatedAndOrRenamedDuringBackup found no
                 // entry and returned the same object.
-                if (path2 == path1)
+                if (sourcePath == updatedPath)
                 {
-                    var paths = new Path[] { path2 };
+                    var paths = new Path[] { sourcePath };
                     IDictionary<Path, Path> accessPathMap = rapidRecoverySettings.Accessor.MapPathsInBackup(paths, true);
                     newPath = accessPathMap.Values.Select(path => path.LogicalPath).FirstOrDefault() ?? originalPath;
                 }
