@@ -106,10 +106,10 @@ namespace WelmeVio.CloudDirectories
 				// pairs.
 				return items.Select(kvp => KeyValuePair.Create(kvp.Key, kvp.Value.SizeOnStorage));
 			}
-			IEnumerable<KeyValuePair<ChunkHash, int>> items2=_cacheSmall.Items;
+			IEnumerable<KeyValuePair<ChunkHash, int>> smallCacheItems=_cacheSmall.Items;
 			if (funcExclude!=null)
-				items2=items2.Where(kvp => !funcExclude(kvp.Key));
-			return items2;
+				smallCacheItems=smallCacheItems.Where(kvp => !funcExclude(kvp.Key));
+			return smallCacheItems;
 		}
 
 		/// <summary>
