@@ -188,8 +188,8 @@ namespace WelmeVio.CloudDirectories
                     sw=Stopwatch.StartNew();
                 }
                 TransferStats2 transferStats = null;
-                var tsk0 = _cacheTask.Value;
-                while (tsk0 != await Task.WhenAny(new Task[]{tsk0, Task.Delay(4000, cancellationToken) }))
+                var cacheTask = _cacheTask.Value;
+                while (cacheTask != await Task.WhenAny(new Task[]{cacheTask, Task.Delay(4000, cancellationToken) }))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     // A compare-exchange with equal values reads the counter atomically.
