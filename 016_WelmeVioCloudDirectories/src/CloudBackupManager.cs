@@ -139,7 +139,7 @@ namespace WelmeVio.CloudDirectories
 
                     if (Options.DryRun && CloudProperties.TestingMetadataOnlyOnTestRestore)
                     {
-                        var dl2 = new List<DownloadTask>();
+                        var testRestoreDownloads = new List<DownloadTask>();
 
                         var topLevelTraversers = new List<CloudTraverser>();
                         // Any volume subdirectories found during the lookup are collected into
@@ -169,15 +169,15 @@ namespace WelmeVio.CloudDirectories
                                 {
                                     throw new InvalidOperationException($"unexpected fInfo");
                                 }
-                                dl2.Add(new DownloadTask(virtualPath / directory.GetName(), directory));
+                                testRestoreDownloads.Add(new DownloadTask(virtualPath / directory.GetName(), directory));
                             }
                         }
                         foreach (var file in await (traverserAtPath.GetCloudFiles()))
                         {
-                            dl2.Add(new DownloadTask(virtualPath, traverserAtPath, file));
+                            testRestoreDownloads.Add(new DownloadTask(virtualPath, traverserAtPath, file));
                         }
 
-                        await downloader.Download(dl2, cancellationToken, Progress, taskSemaphore);
+                        await downloader.Download(testRestoreDownloads, cancellationToken, Progress, taskSemaphore);
                         // Checked only after the other top-level items have been downloaded, so
                         // they are fetched even when this throws.
                         if (topLevelTraversers.Count == 0)
