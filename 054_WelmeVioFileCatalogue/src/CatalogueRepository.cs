@@ -242,9 +242,9 @@ namespace WelmeVio.FileCatalogue
             var MetaDataCalculator = numToLoad >= catalogFiles.Count ? catalogFiles.Count : numToLoad;
 
             //for all files
-            foreach (var value in catalogFiles)
+            foreach (var catalogFile in catalogFiles)
             {
-                Path path1 = value.Key;
+                Path catalogueFilePath = catalogFile.Key;
                 if (progressState.Cancelled)
                 {
                     // Returns early without raising cataloguesAdded, even though some catalogues
@@ -255,9 +255,9 @@ namespace WelmeVio.FileCatalogue
                 progressState.Progress = (count * 100) / MetaDataCalculator;
 
                 //add file name to the repository
-                CatalogueID id = GetCatalogueID(path1);
+                CatalogueID id = GetCatalogueID(catalogueFilePath);
                 
-                    if (CheckCatalogueFiles(id.Name, path1.Parent))
+                    if (CheckCatalogueFiles(id.Name, catalogueFilePath.Parent))
                     {
                         // A catalogue already in the repository is neither counted nor keyed
                         // again.
@@ -268,7 +268,7 @@ namespace WelmeVio.FileCatalogue
                             {
                                 try
                                 {
-                                    var backupSummary = BackupSummary.FromFileCatalogue(path1).FromMaybe(null);
+                                    var backupSummary = BackupSummary.FromFileCatalogue(catalogueFilePath).FromMaybe(null);
                                     // Metadata is cached only when the container is not encrypted;
                                     // a null summary also counts as not encrypted.
                                     if (!(backupSummary?.IsContainerEncrypted ?? false))
@@ -279,7 +279,7 @@ namespace WelmeVio.FileCatalogue
                                     {
                                         var key = new CatalogueKey(backupSummary.ComputerName, backupSummary.JobKey,
                                             backupSummary.StartTime);
-                                        keys.Add(new KeyValuePair<CatalogueKey, Path>(key, path1));
+                                        keys.Add(new KeyValuePair<CatalogueKey, Path>(key, catalogueFilePath));
                                     }
                                 }
                                 catch (Exception e)
