@@ -205,8 +205,8 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
       {
 		    List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
 
-          LocalDriveOptionsControl options1 = new LocalDriveOptionsControl(this, options.ConnectionTesterInfo);
-			 uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localSystemProtection)));
+          LocalDriveOptionsControl optionsControl = new LocalDriveOptionsControl(this, options.ConnectionTesterInfo);
+			 uiControlList.Add(optionsControl.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localSystemProtection)));
 
 			return uiControlList.ToArray();		
       }
@@ -375,8 +375,8 @@ namespace WelmeVio.Lazarus.LazarusEngine.BackupDestinations
         {
             List<ExpandableSettingControl> uiControlList = new List<ExpandableSettingControl>();
             
-            NASOptionsControl options1 = new NASOptionsControl(this, options.ConnectionTesterInfo, this);
-            uiControlList.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
+            NASOptionsControl optionsControl = new NASOptionsControl(this, options.ConnectionTesterInfo, this);
+            uiControlList.Add(optionsControl.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.localNetwork)));
 
             return uiControlList.ToArray();
         }
