@@ -397,36 +397,36 @@ namespace WelmeVio.Restore.MountInBackup {
             string locDesc = "";
 
             if (catalogue != null) {
-                WelmeVio.FileCatalogue.IBackupDestinationForFileCatalogues iBdApi3 = catalogue.BackupDestination;
-                if (iBdApi3 != null) {
-                    if (iBdApi3 is IContainerDestination) {
-                        locDesc = (iBdApi3 as IContainerDestination).ContainerPath;
+                WelmeVio.FileCatalogue.IBackupDestinationForFileCatalogues backupDestination = catalogue.BackupDestination;
+                if (backupDestination != null) {
+                    if (backupDestination is IContainerDestination) {
+                        locDesc = (backupDestination as IContainerDestination).ContainerPath;
                     }
                     else {
 
                         // A wrapper hides the real destination type, so it is unwrapped one level
                         // before the type checks.
-                        if (iBdApi3 is DecoratedDestination) {  // the catalogue api implementation may present the destination with other interfaces, like ECASD
-                            iBdApi3 = iBdApi3.InnerDestination;
+                        if (backupDestination is DecoratedDestination) {  // the catalogue api implementation may present the destination with other interfaces, like ECASD
+                            backupDestination = backupDestination.InnerDestination;
                         }
 
-                        if (iBdApi3 is RsyncServer) {
-                            locDesc = (iBdApi3 as RsyncServer).RemotePath.NativePath;
+                        if (backupDestination is RsyncServer) {
+                            locDesc = (backupDestination as RsyncServer).RemotePath.NativePath;
                         }
-                        else if (iBdApi3 is FTPServer) {
-                            locDesc = (iBdApi3 as FTPServer).URL;
+                        else if (backupDestination is FTPServer) {
+                            locDesc = (backupDestination as FTPServer).URL;
                         }
-                        else if (iBdApi3 is DirectTapeDrive) {
-                            locDesc = (iBdApi3 as DirectTapeDrive).DriveName;
+                        else if (backupDestination is DirectTapeDrive) {
+                            locDesc = (backupDestination as DirectTapeDrive).DriveName;
                         }
-                        else if (iBdApi3 is ISCSI) {
-                            locDesc = (iBdApi3 as ISCSI).DisplayPath;
+                        else if (backupDestination is ISCSI) {
+                            locDesc = (backupDestination as ISCSI).DisplayPath;
                         }
-                        else if (iBdApi3 is IBackupDestinationWithDestinationPath) {
-                            locDesc = (iBdApi3 as IBackupDestinationWithDestinationPath).DestinationPath;
+                        else if (backupDestination is IBackupDestinationWithDestinationPath) {
+                            locDesc = (backupDestination as IBackupDestinationWithDestinationPath).DestinationPath;
                         }
                         else {
-                            locDesc = iBdApi3.ToString();
+                            locDesc = backupDestination.ToString();
                         }
 
                     }
