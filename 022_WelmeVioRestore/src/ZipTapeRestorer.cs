@@ -100,12 +100,12 @@ namespace WelmeVio.Restore
         {
             string baseFileName = Catalogue.Name + ".bac";
 
-            var destination1 = (BackupLocationInfo.BackupDestination as DirectTapeDrive);
-            if (destination1 != null)
+            var directTapeDrive = (BackupLocationInfo.BackupDestination as DirectTapeDrive);
+            if (directTapeDrive != null)
             {
                 // Any append mode above None means the archive may not be at the fixed position,
                 // so it is searched for by name and serial first.
-                if (destination1.AppendMode > DirectTapeDrive.TapeAppendMode.NoAppendToTape)
+                if (directTapeDrive.AppendMode > DirectTapeDrive.TapeAppendMode.NoAppendToTape)
                 {
                     appendEnabled = true;
                 }
