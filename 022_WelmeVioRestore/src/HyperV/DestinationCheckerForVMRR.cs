@@ -27,26 +27,26 @@ namespace WelmeVio.Restore.HyperV
         /// </summary>
         public static bool CheckDestinationForRapidRecoveredVM(BackupDestination backupDestination, DestinationCheckSection destinationCheckSection)
         {
-            Path p1 = Path.FromString(backupDestination.ConcurrencyPath);
+            Path concurrencyPath = Path.FromString(backupDestination.ConcurrencyPath);
 
             foreach (RapidlyRecoveredGuestInfo rrgi in VMRRManager.Default.Settings.RecoveredGuests)
             {
                 foreach (MountToolLib.IMountableDrive md in rrgi.MountService.CurrentMountList)
                 {
-                    Path p2 = Path.FromString(md.SourcePath);
+                    Path mountSourcePath = Path.FromString(md.SourcePath);
 
                     // The match is made by volume root alone. Any mount anywhere on the same
                     // volume fails the check, even one outside the concurrency path.
-                    if (p2.VolumeRoot == p1.VolumeRoot)
+                    if (mountSourcePath.VolumeRoot == concurrencyPath.VolumeRoot)
                     {
                         // Reports the destination's logical path and the recovered guest's new
                         // name, which fill the two placeholders in the message.
-                        string th = StringHelper.FormatWith(lsErrorMessageDetails, p1.LogicalPath, rrgi.NewGuestName);
+                        string errorDetails = StringHelper.FormatWith(lsErrorMessageDetails, concurrencyPath.LogicalPath, rrgi.NewGuestName);
 
                         BackupCondition backupCondition = new BackupCondition(
                             BackupConditionSeverity.Critical,
                             BackupConditionEnum.DestinationCheckFailed,
-                            th,
+                            errorDetails,
                             typeof(DestinationCheckerForVMRR).Name);
 
                         destinationCheckSection.AddCondition(backupCondition);
