@@ -487,9 +487,9 @@ namespace WelmeVio.BA.Restore
             /* must be backup to disk, but do not test it to be at DestinationPath because some of them map to more than one path */
             IHasCustomPortableMediumReadyCheckResult backupDest = (backupDestination?.Actions as IHasCustomPortableMediumReadyCheckResult);
             IBackupDestinationWithDestinationPath withPath = backupDestination as IBackupDestinationWithDestinationPath;
-            IBackupDestinationWithPassword backupDest1 = backupDestination as IBackupDestinationWithPassword;
+            IBackupDestinationWithPassword withPassword = backupDestination as IBackupDestinationWithPassword;
 
-            return withPath != null && backupDest1 != null && backupDest != null;
+            return withPath != null && withPassword != null && backupDest != null;
         }
 
         void TryUnlockBitlockedVolume(BackupDestination backupDestination, ref Exception unlockException)
