@@ -186,9 +186,9 @@ namespace WelmeVio.CloudDirectories
             // WriteToStream, so the caller still owns the stream.
             using (var reader = new StreamReader(s, Encoding.UTF8, false, 1024, true))
             {
-                string s0 = reader.ReadLine();
-                if (!int.TryParse(s0, out version))
-                    throw new ApplicationException(string.Format("PropertiesObj: Unable to read the version: {0}", s0));
+                string line = reader.ReadLine();
+                if (!int.TryParse(line, out version))
+                    throw new ApplicationException(string.Format("PropertiesObj: Unable to read the version: {0}", line));
                 // Newer formats are refused rather than half-read; older and equal versions load.
                 if (version > CurrentVersion)
                     throw new ApplicationException(string.Format("PropertiesObj: Unsupported file format version {0} > {1}", version, CurrentVersion));
@@ -196,8 +196,8 @@ namespace WelmeVio.CloudDirectories
                 if (version > 0)
                 {
                     // A missing second line gives null here, and GetBytes then throws.
-                    s0 = reader.ReadLine();
-                    using (var memStream = new MemoryStream(Encoding.UTF8.GetBytes(s0)))
+                    line = reader.ReadLine();
+                    using (var memStream = new MemoryStream(Encoding.UTF8.GetBytes(line)))
                     {
                         var serializer = new DataContractJsonSerializer(typeof(ConcurrentDictionary<string, string>));
                         props = serializer.ReadObject(memStream) as ConcurrentDictionary<string, string>;
