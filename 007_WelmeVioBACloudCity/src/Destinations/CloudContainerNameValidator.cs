@@ -18,9 +18,9 @@ namespace WelmeVio.BA.CloudCity.Destinations {
     public CloudContainerNameValidator() {
     }
     public virtual bool Validate( string containerName, bool includePeriodChar, out string errors ) {
-      StringBuilder errors1 = new StringBuilder();
+      StringBuilder errorsBuilder = new StringBuilder();
       if( containerName.IsNullOrWhiteSpace() ) {
-        errors1.AppendLine(
+        errorsBuilder.AppendLine(
             lsNoContainerName
         );
       } else {
@@ -28,7 +28,7 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         // Length is checked alongside the character rules so several errors can be reported
         // together.
         if( length < 3 || length > 63 ) {
-          errors1.AppendLine(
+          errorsBuilder.AppendLine(
             lsLentghIsOutsideOf3and63
           );
         }
@@ -36,20 +36,20 @@ namespace WelmeVio.BA.CloudCity.Destinations {
         // The hyphen is appended last in the class so it is literal; with periods allowed the
         // class is "[a-z0-9.-]".
         if( !Regex.IsMatch( containerName, string.Format( "^[{0}-]*$", allowedChars ) ) ) {
-          errors1.AppendLine(
+          errorsBuilder.AppendLine(
             lsBadCharacter
           );
         } else {
           // Hyphen rules are checked only when all characters are valid; for example "a-b" passes,
           // while "-ab", "ab-" and "a--b" fail.
           if( !Regex.IsMatch( containerName, string.Format( "^[{0}]+(-[{1}]+)*$", allowedChars, allowedChars ) ) ) {
-            errors1.AppendLine(
+            errorsBuilder.AppendLine(
               lsHyphenRules
             );
           }
         }
       }
-      errors = errors1.ToString();
+      errors = errorsBuilder.ToString();
       // Valid only when no error line was added.
       return errors.IsNullOrEmpty();
     }
