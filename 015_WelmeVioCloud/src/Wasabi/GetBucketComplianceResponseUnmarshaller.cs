@@ -32,8 +32,8 @@ namespace WelmeVio.Cloud.Wasabi
                 {
                     if (context.TestExpression("BucketComplianceConfiguration", targetDepth))
                     {
-                        BucketComplianceConfigurationUnmarshaller unmarshaller2 = BucketComplianceConfigurationUnmarshaller.Instance;
-                        response.Compliance = unmarshaller2.Unmarshall(context);
+                        BucketComplianceConfigurationUnmarshaller complianceUnmarshaller = BucketComplianceConfigurationUnmarshaller.Instance;
+                        response.Compliance = complianceUnmarshaller.Unmarshall(context);
                         continue;
                     }
                 }

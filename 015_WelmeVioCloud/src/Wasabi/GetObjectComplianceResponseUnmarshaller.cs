@@ -30,8 +30,8 @@ namespace WelmeVio.Cloud.Wasabi
                 {
                     if (context.TestExpression("ObjectComplianceConfiguration", targetDepth))
                     {
-                        ObjectComplianceConfigurationUnmarshaller unmarshaller2 = ObjectComplianceConfigurationUnmarshaller.Instance;
-                        response.Compliance = unmarshaller2.Unmarshall(context);
+                        ObjectComplianceConfigurationUnmarshaller complianceUnmarshaller = ObjectComplianceConfigurationUnmarshaller.Instance;
+                        response.Compliance = complianceUnmarshaller.Unmarshall(context);
                         continue;
                     }
                 }
