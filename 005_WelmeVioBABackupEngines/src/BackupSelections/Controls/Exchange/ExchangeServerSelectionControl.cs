@@ -923,8 +923,8 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
                     string textTotal = lsRemoteUserLink_REMOTEUSER.Replace("[PRINEREX]", WelmeVio.Software.Software.Instance.ProductName);
                     RemoteUserLink.Text = textTotal.Replace( "[REMOTEUSER]", textToMark );
 
-                    int pos2 = textTotal.IndexOf( "[REMOTEUSER]" );
-                    RemoteUserLink.LinkArea = new LinkArea( pos2, textToMark.Length );
+                    int linkStart = textTotal.IndexOf( "[REMOTEUSER]" );
+                    RemoteUserLink.LinkArea = new LinkArea( linkStart, textToMark.Length );
                 }
             }
 
@@ -950,8 +950,8 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
                 string textTotal = lsHowConnectLink_CAS.Replace("[PRINEREX]", WelmeVio.Software.Software.Instance.ProductName);
                 HowConnectLink.Text = textTotal.Replace( "[CAS]", cas );
 
-                int pos2 = textTotal.IndexOf( "[CAS]" );
-                HowConnectLink.LinkArea = new LinkArea( pos2, cas.Length );
+                int linkStart = textTotal.IndexOf( "[CAS]" );
+                HowConnectLink.LinkArea = new LinkArea( linkStart, cas.Length );
             }
             else
             {
@@ -959,8 +959,8 @@ namespace WelmeVio.BA.BackupEngines.BackupSelections.Controls.Exchange
                 string textTotal = lsHowConnectLink_DIRECTLY.Replace("[PRINEREX]", WelmeVio.Software.Software.Instance.ProductName);
                 HowConnectLink.Text = textTotal.Replace( "[DIRECTLY]", textToMark );
 
-                int pos2 = textTotal.IndexOf( "[DIRECTLY]" );
-                HowConnectLink.LinkArea = new LinkArea( pos2, textToMark.Length );
+                int linkStart = textTotal.IndexOf( "[DIRECTLY]" );
+                HowConnectLink.LinkArea = new LinkArea( linkStart, textToMark.Length );
             }
 
             UpdateExchange2010CasWarning();
