@@ -1351,10 +1351,10 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                         startInfo.DeleteOriginalFromServer = false;
                         startInfo.ExecutionPhase = "b";
 
-                        Activity myActivity2 = myActivity[Key.Perform2Exmerge(server.Name, period)];
+                        Activity secondPassActivity = myActivity[Key.Perform2Exmerge(server.Name, period)];
 
                         foreach (var report in StepPerformExmerge(
-                                                        myActivity2,
+                                                        secondPassActivity,
                                                         false,
                                                         server.ServerInfo
                                                   )
@@ -1384,7 +1384,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                     }
                 }
 
-                Activity myActivity1 = myActivity[Key.PerformExmerge(server.Name, period)];
+                Activity mainPassActivity = myActivity[Key.PerformExmerge(server.Name, period)];
 
                 startInfo.DeleteOriginalFromServer = DeleteOriginalFromServer;
                 // The second pass set an include list, so it is cleared before the exclude list
@@ -1402,7 +1402,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
                 ranAlways = !everythingIsOk && instructions.IsAutomaticExport;
 
                 var reportArray = StepPerformExmerge(
-                                                   myActivity1,
+                                                   mainPassActivity,
                                                    ranAlways,
                                                    server.ServerInfo);
 
