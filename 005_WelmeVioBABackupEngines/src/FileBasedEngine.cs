@@ -992,10 +992,10 @@ namespace WelmeVio.BA.BackupEngines
 					// written directly to the copy target.
 					if ( ( primarySucceeded || copyTargetPathSucceeded ) && ( ( !copyTargetPathSucceeded && !eb.CopyTargetIsPrimaryDestination ) || ( !primarySucceeded && eb.CopyTargetIsPrimaryDestination ) ) )
 					{
-						BackupCondition c2 = new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE,
+						BackupCondition locationUnavailable = new BackupCondition(BackupConditionSeverity.MajorWarning, BackupConditionEnum.BACKUP_LOCATION_UNAVAILABLE,
 							primarySucceeded ? eb.FileCopyTarget : eb.FileLocalTarget, "");
 
-						ea.DestinationCheck.AddCondition( c2 );
+						ea.DestinationCheck.AddCondition( locationUnavailable );
 						ea.DestinationCheck.Status = BackupReportStatus.Unknown;
 
 						activityStatus = ActivityStatus.Warning;
