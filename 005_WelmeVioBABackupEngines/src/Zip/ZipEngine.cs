@@ -2684,11 +2684,11 @@ namespace WelmeVio.BA.BackupEngines.Zip
             // survives unless a file-only rule matches, and anything is dropped if a rule for both
             // files and folders matches. With no exclusions every part is False, so everything
             // passes.
-            Filter exclFilter2 = (new IsDirectoryFilter() | !onlyFilesExclFilter)
+            Filter keepFilter = (new IsDirectoryFilter() | !onlyFilesExclFilter)
                 & (!new IsDirectoryFilter() | !onlyDirsExclFilter)
                 & !filterPartsApplicableToDirectoriesAtTopLevel;
 
-            return exclFilter2;
+            return keepFilter;
         }
 
 		public string OldEncryptedPassword { get { return _encryptedPassword; } }
