@@ -144,10 +144,10 @@ namespace WelmeVio.BA.WinImage
                             continue;
                         }
 
-                        string second1 = volumePath.Substring(i + 1, j - i - 1);
-                        if (PathHandler.IsPathRooted(second1))
+                        string bracketedPath = volumePath.Substring(i + 1, j - i - 1);
+                        if (PathHandler.IsPathRooted(bracketedPath))
                         {
-                            path = Path.FromStringPath(second1);
+                            path = Path.FromStringPath(bracketedPath);
                             if (path.IsEmpty || path.IsRelativePath)
                             {
                                 path = Path.Empty; //weird, shouldn't happen
@@ -172,7 +172,7 @@ namespace WelmeVio.BA.WinImage
 
                         if (path.IsEmpty)
                         {
-                            second = second1;
+                            second = bracketedPath;
                         }
 
                         first = volumePath.Substring(0, i);
