@@ -21,8 +21,7 @@ namespace msclr { namespace interop {
         }
         public unsafe UnicodeStringHolder(char** _to_object, string _from_object)
         {
-            IntPtr ptr1 = Marshal.StringToHGlobalUni(_from_object);
-            this._ip = ptr1;
+            this._ip = Marshal.StringToHGlobalUni(_from_object);
             // Writes the pointer into the caller's slot. It stays valid only until this holder is
             // disposed.
             _to_object[0] = (char*) this._ip.ToPointer();
