@@ -601,8 +601,8 @@ namespace WelmeVio.BA.BackupEngines.WinImage
         {
             this.DeleteOldTempCatalogues(this.CatalogueDirectory);
             Path backupCatalogueDirectory = this.BackupCatalogueDirectory;
-            string tempdir = (string)null;
-            string logicalPath = (string)null;
+            string tempdir = null;
+            string logicalPath = null;
             // For each volume GUID in the path, the volume root is mapped to a temporary directory
             // and the path is rebased onto it. The finally block removes only the last mapping
             // made.
