@@ -60,15 +60,15 @@ namespace WelmeVio.FileCatalogue.BackupManagement
             {
                 // Throws if GuestName is null. For "SRV\\Guest1" the result is "Guest1"; text
                 // without a backslash is returned whole.
-                string temp = GuestName;
+                string displayName = GuestName;
                 // Show only the hyper V guest name, not the server name
-                int index = temp.LastIndexOf('\\');
+                int index = displayName.LastIndexOf('\\');
                 // index + 1 is never past the length, so a trailing backslash gives an empty name.
-                if (index >= 0 && index + 1 <= temp.Length)
+                if (index >= 0 && index + 1 <= displayName.Length)
                 {
-                    temp = temp.Substring(index + 1);
+                    displayName = displayName.Substring(index + 1);
                 }
-                return temp;
+                return displayName;
             }
         }
 
