@@ -168,8 +168,8 @@ namespace WelmeVio.CloudDirectories
                         serializer.WriteObject(memStream, _props);
                         // The JSON goes on one line because the reader takes exactly one line
                         // back; this relies on the serializer emitting no raw newlines.
-                        string s2 = Encoding.UTF8.GetString(memStream.ToArray(), 0, (int)memStream.Length);
-                        writer.WriteLine(s2);
+                        string json = Encoding.UTF8.GetString(memStream.ToArray(), 0, (int)memStream.Length);
+                        writer.WriteLine(json);
                     }
                 }
             }
