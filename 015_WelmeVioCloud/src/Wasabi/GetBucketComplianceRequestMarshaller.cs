@@ -31,9 +31,9 @@ namespace WelmeVio.Cloud.Wasabi
             if (!publicRequest.IsSetBucketName())
                 throw new System.ArgumentException("BucketName is a required property and must be set before making this call.", "publicRequest.BucketName");
 
-            string str = string.Format("/{0}", (object)publicRequest.BucketName);
+            string resourcePath = string.Format("/{0}", (object)publicRequest.BucketName);
             request.AddSubResource("compliance");
-            request.ResourcePath = str;
+            request.ResourcePath = resourcePath;
             return request;
         }
 

@@ -31,7 +31,7 @@ namespace WelmeVio.Cloud.Wasabi
             if (!publicRequest.IsSetKey())
                 throw new ArgumentException("Key is a required property and must be set before making this call.", "publicRequest.Key");
 
-            string str = string.Format("/{0}/{1}", (object)publicRequest.BucketName, (object)StringUtils.FromString(publicRequest.Key));
+            string resourcePath = string.Format("/{0}/{1}", (object)publicRequest.BucketName, (object)StringUtils.FromString(publicRequest.Key));
 
             request.AddSubResource("compliance");
 
@@ -39,7 +39,7 @@ namespace WelmeVio.Cloud.Wasabi
             {
                 request.Parameters.Add("versionId", StringUtils.FromString(publicRequest.VersionId));
             }
-            request.ResourcePath = str;
+            request.ResourcePath = resourcePath;
             // Sends the parameters in the query string instead of a form body, which a GET request
             // needs.
             request.UseQueryString = true;
