@@ -548,8 +548,8 @@ namespace WelmeVio.Cloud
             // If none of the dividers matched '0' remainder -- we fallback to
             // [rateIndex, 0]
 
-            int tmpVar = _rateLimiterIndexes[rateIndex, 2];
-            for (int divider = tmpVar; divider < (tmpVar + _rateLimiterIndexes[rateIndex, 3]); divider++)
+            int firstDivider = _rateLimiterIndexes[rateIndex, 2];
+            for (int divider = firstDivider; divider < (firstDivider + _rateLimiterIndexes[rateIndex, 3]); divider++)
             {
                 if (requestNumber % divider == 0)
                     return _rateLimiterIndexes[rateIndex, 1];
