@@ -1310,9 +1310,9 @@ namespace WelmeVio.BA.BackupEngines.Zip
 		private string ConvertStringListToString(IEnumerable<string> stringList)
 		{
 			string errMsg = "";
-			foreach (string str in stringList)
+			foreach (string line in stringList)
 			{
-				errMsg = errMsg + str + "\n";
+				errMsg = errMsg + line + "\n";
 			}
 			
 			EncodingValidator validator = new EncodingValidator();
