@@ -2586,11 +2586,11 @@ namespace WelmeVio.BA.BackupEngines.FileCopy
                 this.Medium = medium;
                 if (destination is IBackupDestinationWithDestinationPath)
                 {
-                    String str = ((IBackupDestinationWithDestinationPath)destination).DestinationPath;
+                    String destinationPath = ((IBackupDestinationWithDestinationPath)destination).DestinationPath;
                     // A trailing backslash is trimmed so that later path joins produce no double
                     // separators.
-                    str = str.TrimEnd(new char[] { '\\' });
-                    targetPath = Path.FromString(str);
+                    destinationPath = destinationPath.TrimEnd(new char[] { '\\' });
+                    targetPath = Path.FromString(destinationPath);
 
                     if (destination.InnerDestination is BackupDestinations.Portable.PortableDestination)
                         this.EjectAfterBackup_Destination = ((BackupDestinations.Portable.PortableDestination)destination.InnerDestination).EjectAfterBackup;
