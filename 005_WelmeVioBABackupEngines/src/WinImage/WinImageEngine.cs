@@ -551,10 +551,10 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             {
                 if (WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows7 || !this.instructions.HasHyperVVss || this.nonRecursiveIncludePaths == null)
                     return;
-                string str = string.Empty;
+                string pathList = string.Empty;
                 foreach (string path in this.nonRecursiveIncludePaths)
-                    str = str + "  " + path;
-                EventLog.LogEvent(EventLevel.Warning, "PostProcessingCatalogue", "Non-recursive VSS include paths are " + str);
+                    pathList = pathList + "  " + path;
+                EventLog.LogEvent(EventLevel.Warning, "PostProcessingCatalogue", "Non-recursive VSS include paths are " + pathList);
             }
             catch (Exception ex)
             {
