@@ -114,20 +114,20 @@ namespace WelmeVio.BA.BackupEngines.FileCopy {
 		/// collection, so a getter never returns null but can change the collection.
 		/// </summary>
 		private BackupSelectionsBase GetSelectionByType( Type t ) {
-			BackupSelectionsBase res;
+			BackupSelectionsBase newSelection;
 
-			foreach( BackupSelectionsBase b in mySelections ) {
-				if( b.GetType() == t ) {
-					return b;
+			foreach( BackupSelectionsBase selection in mySelections ) {
+				if( selection.GetType() == t ) {
+					return selection;
 				}
 			}
 
 			// This needs a public parameterless constructor on the type. Without one, Activator
 			// throws.
-			res = Activator.CreateInstance( t ) as BackupSelectionsBase;
-			this.AddSelections( res );
+			newSelection = Activator.CreateInstance( t ) as BackupSelectionsBase;
+			this.AddSelections( newSelection );
 
-			return res;
+			return newSelection;
 		}
 
 		#endregion Utilities

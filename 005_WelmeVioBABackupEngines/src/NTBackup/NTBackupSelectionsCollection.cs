@@ -131,14 +131,14 @@ namespace WelmeVio.BA.BackupEngines.NTBackup
 		/// </summary>
 		private BackupSelectionsBase GetSelectionByType(Type t)
 		{
-			foreach (BackupSelectionsBase b in this.mySelections)
+			foreach (BackupSelectionsBase selection in this.mySelections)
 			{
-				if (b.GetType() == t)
-					return b;
+				if (selection.GetType() == t)
+					return selection;
 			}
-			BackupSelectionsBase bsb = System.Activator.CreateInstance(t) as BackupSelectionsBase;
-			this.AddSelections(bsb);
-			return bsb;
+			BackupSelectionsBase newSelection = System.Activator.CreateInstance(t) as BackupSelectionsBase;
+			this.AddSelections(newSelection);
+			return newSelection;
 		}
 	}
 }
