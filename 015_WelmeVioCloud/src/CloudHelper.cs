@@ -87,12 +87,12 @@ namespace WelmeVio.Cloud
                 {
                     return _nullItem.GetTotal();
                 }
-                int res = 0;
+                int total = 0;
                 foreach (DeleteObjectsAsyncTokenItem item in _items.Value.Values)
                 {
-                    res += item.GetTotal();
+                    total += item.GetTotal();
                 }
-                return res;
+                return total;
             }
 
             public void AddErrors(string objectNameFirst, int errors)
@@ -110,12 +110,12 @@ namespace WelmeVio.Cloud
                 {
                     return _nullItem.GetErrors();
                 }
-                int res = 0;
+                int totalErrors = 0;
                 foreach (DeleteObjectsAsyncTokenItem item in _items.Value.Values)
                 {
-                    res += item.GetErrors();
+                    totalErrors += item.GetErrors();
                 }
-                return res;
+                return totalErrors;
             }
 
             public void AddLocked(string objectNameFirst, int locked)
@@ -133,12 +133,12 @@ namespace WelmeVio.Cloud
                 {
                     return _nullItem.GetLocked();
                 }
-                int res = 0;
+                int totalLocked = 0;
                 foreach (DeleteObjectsAsyncTokenItem item in _items.Value.Values)
                 {
-                    res += item.GetLocked();
+                    totalLocked += item.GetLocked();
                 }
-                return res;
+                return totalLocked;
             }
 
             public void Clear()
