@@ -231,12 +231,12 @@ namespace WelmeVio.FileCatalogue
         /// </summary>
         private Path translate(Path path, Dictionary<Path, Path> dictionary)
         {
-            Path res = path;
+            Path translated = path;
             foreach (KeyValuePair<Path, Path> pair in dictionary)
             {
-                res = res.Reparent(pair.Key, pair.Value);
+                translated = translated.Reparent(pair.Key, pair.Value);
             }
-            return res;
+            return translated;
         }
     }
 }
