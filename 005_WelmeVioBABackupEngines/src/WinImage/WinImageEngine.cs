@@ -67,7 +67,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                     ProtectorHelper.StopBackupProtector();
                     LogDebug("CSG", "Stopped protector");
                 }
-                FileCatalogueBuilderForImage catalogueBuilderForImage = (FileCatalogueBuilderForImage)null;
+                FileCatalogueBuilderForImage catalogueBuilderForImage = null;
                 IAuthentication destination = this.instructions.Destination as IAuthentication;
                 if (destination != null)
                 {
@@ -79,7 +79,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         this.LogError(ErrorLevel.Minor, "StepCreateFileCatalogue", string.Format("Error authenticating backup destination due to {0}", (object)authenticationResult.ErrorMessage));
                 }
                 this.downgradedToShortCatalogue = false;
-                FileCatalogueBuilder.Instructions catalogueInstructions = (FileCatalogueBuilder.Instructions)null;
+                FileCatalogueBuilder.Instructions catalogueInstructions = null;
                 try
                 {
                     try
@@ -87,7 +87,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                         BackupVersion lastVersion = this.GetLastVersion();
                         if (lastVersion == (BackupVersion)null)
                             throw new WbadminGetLastVersionException("Cannot retrieve the LastVersion after backup.", (Exception)null);
-                        VssSnapshotProperties snapshot = (VssSnapshotProperties)null;
+                        VssSnapshotProperties snapshot = null;
                         Maybe<Guid> snapshotId = Maybe<Guid>.Nothing;
                         if (lastVersion.SnapshotID != Guid.Empty)
                         {
@@ -199,7 +199,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             {
                                 Path vhdOrVhdxFile = MountToolLib.Traverser.VhdTraverser.LocateVhdOrVhdxFile(this.vhdDirectory, imageBackupVolumeInfo.VolumeGUID.ToString());
                                 BackupConditionEnum failureCondition = BackupConditionEnum.SUCCESSFUL;
-                                MountableDrive mountableDrive = (MountableDrive)null;
+                                MountableDrive mountableDrive = null;
                                 try
                                 {
                                     mountableDrive = this.MountVHD(vhdOrVhdxFile.LogicalPath, snapshotId, false);
@@ -210,7 +210,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                                     bool enableMFTParsing = useMFT;
                                     bool volumeIsReallyNTFS = false;
                                     bool filesFound = false;
-                                    Traverser.Traverser traverser = (Traverser.Traverser)null;
+                                    Traverser.Traverser traverser = null;
                                     try
                                     {
                                         // Both ref flags are set by Construct. enableMFTParsing
