@@ -178,9 +178,9 @@ namespace WelmeVio.BA.BackupEngines.WinImage
                             this.avoidFullCatalogueDueToPossibleHang = mustUseSnapshot && VhdmpHangMitigator.Instance.VhdmpHangWasObserved;
                             if (!keepSnapshot)
                             {
-                                snapshot = (VssSnapshotProperties)null;
+                                snapshot = null;
                                 this.VSSSnapshotFound = false;
-                                catalogueMetadata.SnapshotProperties = (VssSnapshotProperties)null;
+                                catalogueMetadata.SnapshotProperties = null;
                                 snapshotId = snapshotId.Empty();
                             }
                         }
