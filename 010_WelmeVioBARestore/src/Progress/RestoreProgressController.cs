@@ -969,15 +969,14 @@ namespace WelmeVio.BA.Restore.Progress
         {
             get
             {
-                string empty = string.Empty;
                 Maybe<ICygwinPath>? path = Catalogue?.BackupLocationInfo?.Path;
                 if (!path.HasValue)
                 {
-                    return empty;
+                    return string.Empty;
                 }
-                Maybe<string> value = path.Value.Select((ICygwinPath p) => string.Format(lsRestoreCategory,
+                Maybe<string> nativePathCategory = path.Value.Select((ICygwinPath p) => string.Format(lsRestoreCategory,
                 p.NativePath));
-                return value.FromMaybe(Catalogue?.BackupLocation ?? empty);
+                return nativePathCategory.FromMaybe(Catalogue?.BackupLocation ?? string.Empty);
             }
         }
 
