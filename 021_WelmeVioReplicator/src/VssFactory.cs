@@ -334,9 +334,9 @@ namespace WelmeVio.Replicator
                     {
                         return TryGetWhileLoading(new WriterMetadataCollection(), () =>
                         {
-                            foreach (var enumerator in mMetadataCollection)
+                            foreach (var cachedCollection in mMetadataCollection)
                             {
-                                return enumerator;
+                                return cachedCollection;
                             }
                             return new WriterMetadataCollection();
                         });
