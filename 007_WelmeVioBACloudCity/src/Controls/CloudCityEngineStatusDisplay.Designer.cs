@@ -189,14 +189,14 @@ namespace WelmeVio.BA.CloudCity.Controls
 				writeAverageBox.Text = status.RequestsStats.TotalPutAvg.ToString();
 				writeJobLimitBox.Text = status.RequestsStats.MaxPutPerSec.ToString();
 			}
-			string text = (!status.IsSkipStepMode) ? lsCancelButtonText : status.SkipStepModeText;
-			if (string.IsNullOrEmpty(text))
+			string cancelButtonText = (!status.IsSkipStepMode) ? lsCancelButtonText : status.SkipStepModeText;
+			if (string.IsNullOrEmpty(cancelButtonText))
 			{
-				text = lsCancelButtonText;
+				cancelButtonText = lsCancelButtonText;
 			}
-			if (cancelButton.Text != text)
+			if (cancelButton.Text != cancelButtonText)
 			{
-				cancelButton.Text = text;
+				cancelButton.Text = cancelButtonText;
 			}
 			if (!cancelRequested)
 			{
