@@ -917,13 +917,13 @@ namespace WelmeVio.BA.CloudCity.Destinations
             // throws with the connection-timeout text, and a missing container throws
             // lsContainerNotFound.
             var container = await GetContainer(enableRetry, cancellationToken)
-                .AwaitForOrThrow(TimeSpan.FromSeconds(30), string.Format(lsConnectionTimeoutError, ContainerName));
+                .AwaitForOrThrow(TimeSpan.FromSeconds(CONNECTION_TIMEOUT_SECONDS), string.Format(lsConnectionTimeoutError, ContainerName));
             if (container == null)
             {
                 throw new Exception(lsContainerNotFound.FormatWith(ContainerName));
             }
 
-            await CheckContainerOnDiscovery(container, cancellationToken).AwaitForOrThrow(TimeSpan.FromSeconds(30), string.Format(lsConnectionTimeoutError, ContainerName));
+            await CheckContainerOnDiscovery(container, cancellationToken).AwaitForOrThrow(TimeSpan.FromSeconds(CONNECTION_TIMEOUT_SECONDS), string.Format(lsConnectionTimeoutError, ContainerName));
 
             return container;
         }
@@ -932,7 +932,7 @@ namespace WelmeVio.BA.CloudCity.Destinations
         {
             var container = await GetExistingContainerAsync(true, CancellationToken.None);
             return await GetCloudBackupManager(container)
-                .AwaitForOrThrow(TimeSpan.FromSeconds(30), string.Format(lsConnectionTimeoutError, ContainerName));
+                .AwaitForOrThrow(TimeSpan.FromSeconds(CONNECTION_TIMEOUT_SECONDS), string.Format(lsConnectionTimeoutError, ContainerName));
         }
 
         /// <summary>
