@@ -296,9 +296,9 @@ internal class AmazonCloudFileContainer : ImmutabilityCloudFileContainer, ICloud
 		{
 			cancellationToken.ThrowIfCancellationRequested();
 			var response = await _client.ListObjectsV2Async(request, cancellationToken);
-			foreach (var o in response.S3Objects ?? new List<S3Object>())
+			foreach (var s3Object in response.S3Objects ?? new List<S3Object>())
 			{
-				token.Add(ObjectNameOf(o.Key), new CloudObjectMetadata(o.Size, HashOfETag(o.ETag), null, default(DateTime), null));
+				token.Add(ObjectNameOf(s3Object.Key), new CloudObjectMetadata(s3Object.Size, HashOfETag(s3Object.ETag), null, default(DateTime), null));
 			}
 
 			var more = response.IsTruncated == true;

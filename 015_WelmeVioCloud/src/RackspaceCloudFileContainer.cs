@@ -316,8 +316,8 @@ namespace WelmeVio.Cloud
 					do
 					{
 						var page = await Task.Run(() => cfp.ListObjects(container: containerName, prefix: prefix, marker: token.Marker as string).ToList(), cancellationToken);
-						foreach (var o in page)
-							token.Add(o.Name, new CloudObjectMetadata(o.Bytes));
+						foreach (var storageObject in page)
+							token.Add(storageObject.Name, new CloudObjectMetadata(storageObject.Bytes));
 						token.Marker = page.Count == 0 ? null : page[page.Count - 1].Name;
 					} while (token.Marker != null && !token.IsSingleBatch);
 				}
