@@ -282,16 +282,16 @@ namespace Lazarus.VMInstantBoot
                         continue;
                     }
 
-                    int x;
-                    if (!int.TryParse(nameParts[0], out x))
+                    int parsedJobId;
+                    if (!int.TryParse(nameParts[0], out parsedJobId))
                     {
                         if (Options.Verbose)
                             LogVerbose($"Unable to parse the IDs: {backupArtefactsFileInfo.Name}, ID: {nameParts[0]}");
                         continue;
                     }
 
-                    int z;
-                    if (!int.TryParse(nameParts[1], out z))
+                    int parsedRevision;
+                    if (!int.TryParse(nameParts[1], out parsedRevision))
                     {
                         if (Options.Verbose)
                             LogVerbose($"Unable to parse the IDs: {backupArtefactsFileInfo.Name}, ID: {nameParts[1]}");
