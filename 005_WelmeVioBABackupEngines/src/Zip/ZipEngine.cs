@@ -3052,67 +3052,67 @@ namespace WelmeVio.BA.BackupEngines.Zip
 
 			public FileCatalogueBuilder.Instructions FileCatalogueBuilderInstructions()
 			{
-				FileCatalogueBuilder.Instructions x = new FileCatalogueBuilder.Instructions();
+				FileCatalogueBuilder.Instructions catalogueInstructions = new FileCatalogueBuilder.Instructions();
 				
-				x.CatalogueName = CatalogueName;
-				x.CatalogueDirectory = CatalogueDirectory;
-				x.Medium = CatalogueMedium;
-				x.BackupFileName = new Path.Component(RuntimeInstance.BackupPath);
-                x.IsDestinationCatalogueIgnored = true;
-                x.DestinationContainer = new DestinationContainer(Destination, variables);
-                var w = GlobalSelections.GlobalSelections.Instance;
-                x.DriveInfoProvider = Traverser.RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)w);
-                x.JobId = this.backupJobKey;
-                x.Label = RuntimeInstance.UI_CustomizedBackupLabel;
-                x.JobName = this.JobName;
-                x.ComputerName = MachineNameHelper.GetComputerName(this.MachineName);
-                x.MachineName = this.MachineName;
-                x.JobRunTime = this.RuntimeInstance.StartTime;
-                x.JobScheduleTime = this.RuntimeInstance.ScheduleTime;
+				catalogueInstructions.CatalogueName = CatalogueName;
+				catalogueInstructions.CatalogueDirectory = CatalogueDirectory;
+				catalogueInstructions.Medium = CatalogueMedium;
+				catalogueInstructions.BackupFileName = new Path.Component(RuntimeInstance.BackupPath);
+                catalogueInstructions.IsDestinationCatalogueIgnored = true;
+                catalogueInstructions.DestinationContainer = new DestinationContainer(Destination, variables);
+                var globalSelections = GlobalSelections.GlobalSelections.Instance;
+                catalogueInstructions.DriveInfoProvider = Traverser.RootFilesystemTraverser.ForLogicalDrives((WelmeVio.IO.IDriveInfoProvider)globalSelections);
+                catalogueInstructions.JobId = this.backupJobKey;
+                catalogueInstructions.Label = RuntimeInstance.UI_CustomizedBackupLabel;
+                catalogueInstructions.JobName = this.JobName;
+                catalogueInstructions.ComputerName = MachineNameHelper.GetComputerName(this.MachineName);
+                catalogueInstructions.MachineName = this.MachineName;
+                catalogueInstructions.JobRunTime = this.RuntimeInstance.StartTime;
+                catalogueInstructions.JobScheduleTime = this.RuntimeInstance.ScheduleTime;
                 string password;
                 if (Destination.TryGetEncryptionPassword(out password))
                 {
-                    x.BackupIsEncrypted = true;
-                    x.EncryptionPassword = password;
+                    catalogueInstructions.BackupIsEncrypted = true;
+                    catalogueInstructions.EncryptionPassword = password;
                 }
-                x.HasSystemStateBackup = VssSelections.SystemStateSelected;
-                x.HasNtfsStreams = true;
+                catalogueInstructions.HasSystemStateBackup = VssSelections.SystemStateSelected;
+                catalogueInstructions.HasNtfsStreams = true;
 			    foreach (IEmbeddedEngine embeddedEngine in embeddedEngines)
 			    {
 			        if (embeddedEngine is EmbeddedExmergeEngine && embeddedEngine.RequiresExecution)
 			        {
 			            string exchangeMailboxSelectionList = MailboxJobRestoreInfo.GetXmlStringFromJobKey(embeddedEngine.JobKey);
-                        x.MailboxJobRestoreInfoXML = exchangeMailboxSelectionList;
+                        catalogueInstructions.MailboxJobRestoreInfoXML = exchangeMailboxSelectionList;
 
 			            // Each mailbox restore entry overwrites the server list, so only the last
 			            // entry's servers are kept.
-			            foreach (var mailboxJobRestoreInfoXML in x.MailboxJobRestoreInfoXML)
+			            foreach (var mailboxJobRestoreInfoXML in catalogueInstructions.MailboxJobRestoreInfoXML)
 			            {
-			                var a = MailboxJobRestoreInfo.LoadFromSerializedData(mailboxJobRestoreInfoXML);
-			                x.ExchangeServersBackedUp = a.Servers.Select(s=>s.Server).ToList();
+			                var restoreInfo = MailboxJobRestoreInfo.LoadFromSerializedData(mailboxJobRestoreInfoXML);
+			                catalogueInstructions.ExchangeServersBackedUp = restoreInfo.Servers.Select(s=>s.Server).ToList();
 			                
 			            }
 			        }
 			    }
-                x.CSVPaths = CSVCollection.GetAllCSVPaths();
+                catalogueInstructions.CSVPaths = CSVCollection.GetAllCSVPaths();
 				// A bare drive such as "C:" becomes "C:\", so it parses as the drive root and not
 				// the drive's current directory.
-				x.SelectedPaths = FileSelections.CurrentSelections.Cast<FileSelection>().Select(s => Path.FromString(s.Path.EndsWith(":") ? s.Path + "\\" : s.Path)).ToList();
-                x.ExecutionKey = ExecutionKey;
-                x.Embedded = Embedded;
-				x.HasExchangeVss = HasExchange;
-                x.HasHyperVVss = HasHyperV;
-				x.BackupMethod = RuntimeInstance == null ? 0 : (Int32)RuntimeInstance.Method;
+				catalogueInstructions.SelectedPaths = FileSelections.CurrentSelections.Cast<FileSelection>().Select(s => Path.FromString(s.Path.EndsWith(":") ? s.Path + "\\" : s.Path)).ToList();
+                catalogueInstructions.ExecutionKey = ExecutionKey;
+                catalogueInstructions.Embedded = Embedded;
+				catalogueInstructions.HasExchangeVss = HasExchange;
+                catalogueInstructions.HasHyperVVss = HasHyperV;
+				catalogueInstructions.BackupMethod = RuntimeInstance == null ? 0 : (Int32)RuntimeInstance.Method;
 				// A post-processor is only needed when Exchange or Hyper-V VSS data has to be
 				// summarised into the catalogue.
 				if (HasExchange || HasHyperV)
 				{
-					x.PostProcessor = new FileCataloguePostProcessorForVssSummary(x, GuestInfoCollectorFactory.NewGuestInfoCollector());
+					catalogueInstructions.PostProcessor = new FileCataloguePostProcessorForVssSummary(catalogueInstructions, GuestInfoCollectorFactory.NewGuestInfoCollector());
 				}
 
-                x.IgnoreInvalidSpaceDotSyntaxWarnings = IgnoreInvalidSpaceDotSyntaxWarnings;
+                catalogueInstructions.IgnoreInvalidSpaceDotSyntaxWarnings = IgnoreInvalidSpaceDotSyntaxWarnings;
 
-				return x;
+				return catalogueInstructions;
 			}
 
 			public IEnumerable<string> VssFiles
