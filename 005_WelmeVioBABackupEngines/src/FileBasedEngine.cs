@@ -714,19 +714,19 @@ namespace WelmeVio.BA.BackupEngines
 			/// </summary>
 			private ReplaceableVariable OnBackupFilenameChanged()
 			{
-				string v = FileLocalTarget;
+				string backupFilename = FileLocalTarget;
 
                 return OnExecutionDictionaryChanged(new ReplaceableVariable(
-                    BackupEngine.nBackupFilename, BackupEngine.dBackupFilename, v)
+                    BackupEngine.nBackupFilename, BackupEngine.dBackupFilename, backupFilename)
                 );
 			}
 
             public virtual ReplaceableVariable[] GetReplaceableVariables()
             {
                 // Raises ExecutionDictionaryChanged as a side effect while building the list.
-                ArrayList a = new ArrayList(){ OnBackupFilenameChanged() };
+                ArrayList replaceableVariables = new ArrayList(){ OnBackupFilenameChanged() };
 
-                return (ReplaceableVariable[])a.ToArray(typeof(ReplaceableVariable));
+                return (ReplaceableVariable[])replaceableVariables.ToArray(typeof(ReplaceableVariable));
             }
 
 			/// <summary>
