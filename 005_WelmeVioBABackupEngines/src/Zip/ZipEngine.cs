@@ -383,7 +383,7 @@ namespace WelmeVio.BA.BackupEngines.Zip
 			{
 				get
 				{
-					ArrayList a = new ArrayList();
+					ArrayList sections = new ArrayList();
 					bool BackupWasSuccessful = false;
 					
 					// InProgress is treated as success here, because the engine marks a good run
@@ -392,85 +392,85 @@ namespace WelmeVio.BA.BackupEngines.Zip
 						BackupWasSuccessful = ZipReport.Status == BackupReportStatus.Unknown || ZipReport.Status == BackupReportStatus.Success;
 					
 					if (Exceptions != null)
-						a.Add(Exceptions);
+						sections.Add(Exceptions);
 					
 					if (LicenseSection != null)
-						a.Add(LicenseSection);
+						sections.Add(LicenseSection);
 
                     if (HyperVSection != null)
-                        a.Add(HyperVSection);
+                        sections.Add(HyperVSection);
 
 					if (BackupWasSuccessful)
 					{
 						if (Recovery != null)
 						{
 							if (!Recovery.IsEmpty)
-								a.Add(Recovery);
+								sections.Add(Recovery);
 						}
 
 						if (Restore != null)
 						{
 							if (!Restore.IsEmpty)
-								a.Add(Restore);
+								sections.Add(Restore);
 						}
                     }
 
 					if (DestinationCheck != null)
-						a.Add(DestinationCheck);
+						sections.Add(DestinationCheck);
 					
 					if (DeleteOldBackups != null)
-						a.Add(DeleteOldBackups);
+						sections.Add(DeleteOldBackups);
 					
 					foreach (EmbeddedEnginesReportSectionsCollection mc in EmbeddedEnginesReports)
-						a.AddRange(mc.ReportSections);
+						sections.AddRange(mc.ReportSections);
 
                     if(ExchangeCheckReport != null)
-                        a.Add(ExchangeCheckReport);
+                        sections.Add(ExchangeCheckReport);
 
 					if (ZipReport != null)
-						a.Add(ZipReport);
+						sections.Add(ZipReport);
 					
 					if (Compression != null)
-						a.Add(Compression);
+						sections.Add(Compression);
 					
 					if (Replication != null)
-						a.Add(Replication);
+						sections.Add(Replication);
 					
 					if (OpenFileCopy != null)
-						a.Add(OpenFileCopy);
+						sections.Add(OpenFileCopy);
 
 					if (VssApplicationsReport != null)
 					{
 					    if (!VssApplicationsReport.IsEmpty)
 					    {
-					        a.Add(VssApplicationsReport);
+					        sections.Add(VssApplicationsReport);
 					    }
 					}
 
 					if (MediaUsage != null)
-						a.Add(MediaUsage);
+						sections.Add(MediaUsage);
 					
 					if (Retension != null)
-						a.Add(Retension);
+						sections.Add(Retension);
 
 				    if (CryptoSafeGuardSection != null)
 				    {
-				        a.Add(CryptoSafeGuardSection);
+				        sections.Add(CryptoSafeGuardSection);
 				    }
 
 				    if (ForensicSection != null)
 				    {
-				        a.Add(ForensicSection);
+				        sections.Add(ForensicSection);
 				    }
 
 					if (BackupWasSuccessful)
 					{
 					    if (RestoreTest != null)
 					    {
-					        a.Add(RestoreTest);
+					        sections.Add(RestoreTest);
 					    }
 					}
-					return ((BackupReportSection[])(a.ToArray(typeof(BackupReportSection))));
+					return ((BackupReportSection[])(sections.ToArray(typeof(BackupReportSection))));
 				}
 			}
 		}
