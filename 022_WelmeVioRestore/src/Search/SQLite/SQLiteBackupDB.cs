@@ -178,7 +178,7 @@ namespace WelmeVio.Restore.Search.SQLite {
             var names = new Trie<int>(); 
 
             foreach (DirectoryRecord dr in fc.GetAllDirectoryRecords()) {
-                var path = Path.FromString((String)dr.Name);
+                var path = Path.FromString(dr.Name);
 
                 String name, parent;
                 long parentNo = 0;
