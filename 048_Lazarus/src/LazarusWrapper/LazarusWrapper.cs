@@ -174,7 +174,7 @@ using RuntimeSupport;
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsRetryIfPathNotFound()
         {
-            return (bool)Module1.LBK_IsRetryIfPathNotFound();
+            return Module1.LBK_IsRetryIfPathNotFound();
         }
         
         public void SetReadCacheSizeMB(int iReadCacheSizeMB)
