@@ -163,7 +163,7 @@ using RuntimeSupport;
 
         public int GetAutoSaveIntervalMB()
         {
-            return (int)Module1.LBK_GetAutoSaveIntervalMB();
+            return Module1.LBK_GetAutoSaveIntervalMB();
         }
         
         public void SetRetryIfPathNotFound([MarshalAs(UnmanagedType.U1)] bool bEnabled)
@@ -184,7 +184,7 @@ using RuntimeSupport;
 
         public int GetReadCacheSizeMB()
         {
-            return (int)Module1.LBK_GetReadCacheBufSizeMB();
+            return Module1.LBK_GetReadCacheBufSizeMB();
         }
 
 
