@@ -596,9 +596,9 @@ using BackupType = WelmeVio.DB.BackupType;
 
 					return true;
 				}
-				catch (Exception ex1)
+				catch (Exception connectException)
 				{
-					ex = ex1;
+					ex = connectException;
 					return false;
 				}
 				finally
