@@ -195,7 +195,7 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
         /// Lays out one capability row of the grid: the choice control sits in column 0, the
         /// provides text in column 1 and the capability control in column 2 of the same row, with
         /// the problem label in column 1 of the row below. The row below must already hold a
-        /// control in column 1, or line3 is null.
+        /// control in column 1, or problemLabel is null.
         /// </summary>
         private void SetRow(TableLayoutPanel choicesPanel, int row, Capability capability)
         {
@@ -208,28 +208,28 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
 
             bool enabled = !(choiceControl.Enabled == false);
             choiceControl.ForeColor = (capability.IsAvailable ? SystemColors.ControlText : Color.DimGray);
-            Control line1 = choicesPanel.GetControlFromPosition(1, row);
-            line1.Text = capability.ProvidesDescription;
-            line1.ForeColor = (capability.IsAvailable ? SystemColors.ControlText : Color.DimGray);
-            choicesPanel.SetColumnSpan(line1, 1);
+            Control descriptionLabel = choicesPanel.GetControlFromPosition(1, row);
+            descriptionLabel.Text = capability.ProvidesDescription;
+            descriptionLabel.ForeColor = (capability.IsAvailable ? SystemColors.ControlText : Color.DimGray);
+            choicesPanel.SetColumnSpan(descriptionLabel, 1);
 
             // A previous call may have moved the capability control down to column 0 of the next
             // row, so look there when column 2 is empty. This lets SetRow run again on the same
             // row after a redetect.
-            Control line2 = choicesPanel.GetControlFromPosition(2, row);
-            if (line2 == null)
-                line2 = choicesPanel.GetControlFromPosition(0, row + 1);
+            Control capabilityControl = choicesPanel.GetControlFromPosition(2, row);
+            if (capabilityControl == null)
+                capabilityControl = choicesPanel.GetControlFromPosition(0, row + 1);
             // Brown marks a capability the user has chosen but that is not available; an unchosen,
             // unavailable one stays grey.
-            line2.ForeColor = (capability.IsAvailable ? SystemColors.ControlText : (choice ? Color.Brown : Color.DimGray));
-            choicesPanel.SetColumnSpan(line2, 1);
+            capabilityControl.ForeColor = (capability.IsAvailable ? SystemColors.ControlText : (choice ? Color.Brown : Color.DimGray));
+            choicesPanel.SetColumnSpan(capabilityControl, 1);
 
             {
-                if ((line2 is MailboxEngineCapability))
-                    (line2 as MailboxEngineCapability).SetUp(capability, choice || enabled == false);
+                if ((capabilityControl is MailboxEngineCapability))
+                    (capabilityControl as MailboxEngineCapability).SetUp(capability, choice || enabled == false);
             }
 
-            Control line3 = choicesPanel.GetControlFromPosition(1, row + 1);
+            Control problemLabel = choicesPanel.GetControlFromPosition(1, row + 1);
 
             // A chosen but unavailable capability, or one that can be reinstalled, moves the
             // capability control under the choice, indented by 29, and shows the problem text
@@ -237,28 +237,28 @@ namespace WelmeVio.BA.BackupEngines.Exmerge.Controls
             // is hidden.
             if (!capability.IsAvailable && choice)
             {
-                line2.Margin = new Padding(29, 0, 3, 3);
-                choicesPanel.SetCellPosition(line2, new TableLayoutPanelCellPosition(0, row + 1));
-                choicesPanel.SetColumnSpan(line1, 1);
-                line3.Text = capability.ProblemDescription;
-                line3.Visible = true;
-                choicesPanel.SetColumnSpan(line3, 1);
+                capabilityControl.Margin = new Padding(29, 0, 3, 3);
+                choicesPanel.SetCellPosition(capabilityControl, new TableLayoutPanelCellPosition(0, row + 1));
+                choicesPanel.SetColumnSpan(descriptionLabel, 1);
+                problemLabel.Text = capability.ProblemDescription;
+                problemLabel.Visible = true;
+                choicesPanel.SetColumnSpan(problemLabel, 1);
             }
             else if (!capability.HasReinstaller)
             {
-                choicesPanel.SetCellPosition(line2, new TableLayoutPanelCellPosition(2, row));
-                line3.Visible = false;
+                choicesPanel.SetCellPosition(capabilityControl, new TableLayoutPanelCellPosition(2, row));
+                problemLabel.Visible = false;
                 // When we change the cell we get some fancy "reflow" here, to avoid issues we did some runtime layout updates manually
-                line2.Margin = new Padding(3);
+                capabilityControl.Margin = new Padding(3);
             }
             else
             {
-                line2.Margin = new Padding(29, 0, 3, 3);
-                choicesPanel.SetCellPosition(line2, new TableLayoutPanelCellPosition(0, row + 1));
-                choicesPanel.SetColumnSpan(line1, 1);
-                line3.Text = capability.ProblemDescription;
-                line3.Visible = true;
-                choicesPanel.SetColumnSpan(line3, 1);
+                capabilityControl.Margin = new Padding(29, 0, 3, 3);
+                choicesPanel.SetCellPosition(capabilityControl, new TableLayoutPanelCellPosition(0, row + 1));
+                choicesPanel.SetColumnSpan(descriptionLabel, 1);
+                problemLabel.Text = capability.ProblemDescription;
+                problemLabel.Visible = true;
+                choicesPanel.SetColumnSpan(problemLabel, 1);
             }
 
             this.pstFormatTableLayoutPanel.ResumeLayout();
