@@ -111,26 +111,26 @@ namespace VMInstantBoot
 
             foreach (var backup in result.AllBackups)
             {
-                var s = string.Empty;
+                var tags = string.Empty;
                 if (backup.IsEncrypted || backup.ShowBMR)
                 {
                     if (backup.IsEncrypted)
                     {
-                        s += lsEncrypted;
+                        tags += lsEncrypted;
                     }
                     if (backup.ShowBMR)
                     {
-                        if (s.Length != 0)
-                            s += ", ";
-                        s += lsBMR;
+                        if (tags.Length != 0)
+                            tags += ", ";
+                        tags += lsBMR;
                     }
                 }
 
                 // Tags are wrapped in parentheses only when present. For example, an encrypted
                 // backup with BMR gets "(Encrypted, BMR)".
-                s = s.Length != 0 ? $"({s})" : string.Empty;
+                tags = tags.Length != 0 ? $"({tags})" : string.Empty;
                 var displaylbackup =
-                    $"{backup.CatalogueId}\t{backup.MachineJobName}-{InstantBootHelper.GetDateTimeString(backup.DateTime)} {s}";
+                    $"{backup.CatalogueId}\t{backup.MachineJobName}-{InstantBootHelper.GetDateTimeString(backup.DateTime)} {tags}";
 
                 // Invalid backups are still listed, but in red.
                 if (backup.IsValid)
