@@ -321,11 +321,11 @@ namespace WelmeVio.CloudDirectories
 
                 if (shadowChunkInfo.ShadowEntryTime != DateTime.MinValue && shadowChunkInfo.ShadowLeaveTime != DateTime.MinValue)
                 {
-                    Double s = (shadowChunkInfo.ShadowLeaveTime - shadowChunkInfo.ShadowEntryTime).TotalMilliseconds;
+                    Double timeInShadow_ms = (shadowChunkInfo.ShadowLeaveTime - shadowChunkInfo.ShadowEntryTime).TotalMilliseconds;
 
-                    if (s >= 0)
+                    if (timeInShadow_ms >= 0)
                     {
-                        minTimeInShadow_ms = Math.Min(minTimeInShadow_ms, s);
+                        minTimeInShadow_ms = Math.Min(minTimeInShadow_ms, timeInShadow_ms);
                     }
                     else
                     {
@@ -333,8 +333,8 @@ namespace WelmeVio.CloudDirectories
                             $"Shadowed chunk #{shadowChunkInfo.ChunkHashAndInfo.ChunkInfo.ChunkNumber} ({shadowChunkInfo.ChunkHashAndInfo.Hash}) anomaly: {seDateTime} - {slDateTime}");
                     }
 
-                    maxTimeInShadow_ms = Math.Max(maxTimeInShadow_ms, s);
-                    totalTimeInShadow_ms += s;
+                    maxTimeInShadow_ms = Math.Max(maxTimeInShadow_ms, timeInShadow_ms);
+                    totalTimeInShadow_ms += timeInShadow_ms;
                 }
                 else if (shadowChunkInfo.Shadowed)
                 {
