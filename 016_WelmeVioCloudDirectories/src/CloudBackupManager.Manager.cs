@@ -90,8 +90,8 @@ namespace WelmeVio.CloudDirectories
         {
             // Names become one path component each; an empty name or a separator would change the
             // layout, so they are replaced.
-            var s = string.IsNullOrEmpty(name) ? "_" : name.Replace('\\', '_').Replace('/', '_');
-            return (Path.Component)s;
+            var safeName = string.IsNullOrEmpty(name) ? "_" : name.Replace('\\', '_').Replace('/', '_');
+            return (Path.Component)safeName;
         }
 
         public static Path BackupPath(BackupIdentifier id)
