@@ -146,7 +146,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
 
         protected override bool DeleteFile( CacheFileInfo fi )
         {
-            bool x = base.DeleteFile( fi );
+            bool deleted = base.DeleteFile( fi );
 
             VSSBackupCacheFileInfo vi = fi as VSSBackupCacheFileInfo;
 
@@ -159,7 +159,7 @@ namespace WelmeVio.BA.BackupEngines.WinImage
             {
                 preventDeletesUntilRetry = true;
             }
-            return x;
+            return deleted;
         }
 
         protected override ulong GetFreeSpace()
