@@ -307,14 +307,14 @@ namespace WelmeVio.Cloud.Wasabi
                 var retainUntilDate = default(DateTime);
                 // The header holds the retain-until time. If it is absent or empty,
                 // default(DateTime) is returned.
-                var s = response.Headers["x-wasabi-retention-time"];   // always returned in UTC
-                if (!string.IsNullOrEmpty(s))
+                var retentionTime = response.Headers["x-wasabi-retention-time"];   // always returned in UTC
+                if (!string.IsNullOrEmpty(retentionTime))
                 {
                     try
                     {
                         // The value is parsed with the invariant culture so the result does not
                         // depend on the machine's locale.
-                        var date = (DateTime)Convert.ChangeType(s, typeof(DateTime), CultureInfo.InvariantCulture);
+                        var date = (DateTime)Convert.ChangeType(retentionTime, typeof(DateTime), CultureInfo.InvariantCulture);
                         // default(DateTime) is left unconverted, so it keeps meaning "no
                         // retention" instead of being shifted by the local offset.
                         if (date != default(DateTime))
