@@ -592,25 +592,25 @@ namespace WelmeVio.CloudDirectories
         /// </summary>
         private int SegmentFinderByChunkOffset(long offset, CloudFileShadowSegment shadowSegment)
         {
-            int r = 0;
+            int comparison = 0;
 
             ChunkInfo firstChunkInfo = shadowSegment.Chunks[0].ChunkHashAndInfo.ChunkInfo;
             ChunkInfo lastChunkInfo = shadowSegment.Chunks[shadowSegment.Chunks.Count - 1].ChunkHashAndInfo.ChunkInfo;
 
             if (offset < firstChunkInfo.Offset)
             {
-                r = -1;
+                comparison = -1;
             }
             else if (offset >= (lastChunkInfo.Offset + lastChunkInfo.ChunkSize))
             {
-                r = 1;
+                comparison = 1;
             }
             else
             {
-                r = 0;
+                comparison = 0;
             }
 
-            return r;
+            return comparison;
         }
 
         private CloudFileShadowSegment GetSegmentForChunk(int chunkNumber)

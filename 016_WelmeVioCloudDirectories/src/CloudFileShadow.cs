@@ -168,12 +168,12 @@ namespace WelmeVio.CloudDirectories
                     int bytesRead = 0;
                     while (bytesToRead > 0)
                     {
-                        int c = await _shadowFileStream.ReadAsync(chunkData, bytesRead, bytesToRead, args.CancellationToken);
-                        if (c == 0)
+                        int readCount = await _shadowFileStream.ReadAsync(chunkData, bytesRead, bytesToRead, args.CancellationToken);
+                        if (readCount == 0)
                             throw new EndOfStreamException(
                                 $"Unexpected end of shadow file '{_shadowFilePath}' at {_shadowFileStream.Position}. Stream length: {_shadowFileStream.Length}.");
-                        bytesRead += c;
-                        bytesToRead -= c;
+                        bytesRead += readCount;
+                        bytesToRead -= readCount;
                     }
 
                     await _dataFileStream.WriteAsync(chunkData, 0, chunkData.Length, args.CancellationToken);

@@ -697,12 +697,12 @@ namespace WelmeVio.CloudDirectories
             {
                 return this;
             }
-            var t = this;
-            foreach (var a in Enumerable.Range(1, Math.Max(0, path.Components.Count - 1)).Select(n => Path.RelativeFromComponents(path.Components.Take(n))))
+            var current = this;
+            foreach (var ancestorPath in Enumerable.Range(1, Math.Max(0, path.Components.Count - 1)).Select(n => Path.RelativeFromComponents(path.Components.Take(n))))
             {
-                t = t.AddDirectoryAtPathIfNotThere(a);
+                current = current.AddDirectoryAtPathIfNotThere(ancestorPath);
             }
-            return t.AddDirectoryAtPathIfNotThere(path, cTime);
+            return current.AddDirectoryAtPathIfNotThere(path, cTime);
         }
 
         /// <summary>
