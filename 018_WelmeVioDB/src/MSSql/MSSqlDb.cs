@@ -187,25 +187,25 @@ namespace WelmeVio.DB.MSSql
 		/// </summary>
 		public static Version GetClientToolsVersion()
 		{
-			Version rv = null;
-			string v = "";
+			Version version = null;
+			string versionText = "";
 			try
 			{
-				v = RegistryKeyEx.GetStringValue(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\Microsoft SQL Server\90\Tools\ClientSetup\CurrentVersion", "CurrentVersion");
+				versionText = RegistryKeyEx.GetStringValue(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\Microsoft SQL Server\90\Tools\ClientSetup\CurrentVersion", "CurrentVersion");
 			}
 			catch
 			{
 			}
-			if (v != "")
+			if (versionText != "")
 			{
 				try
 				{
-					rv = new Version(v);
+					version = new Version(versionText);
 				}
 				catch {}
 			}
 
-			return rv;
+			return version;
 		}
 		#endregion
 
