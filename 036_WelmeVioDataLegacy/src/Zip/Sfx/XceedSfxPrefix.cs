@@ -785,8 +785,8 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 				}
 
 				str = ReadEncodedString(reader, MaximumMessageSize, ref key);
-				StringList list = new StringList(ReplaceOldVariables(str, false));
-				foreach (string line in list)
+				StringList lines = new StringList(ReplaceOldVariables(str, false));
+				foreach (string line in lines)
 				{
 					if (line.Length > 0)
 					{
@@ -796,8 +796,8 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 						// a plain command.
 						if (line[0] == '#' && line.Length > 1)
 						{
-							string str2 = line.Substring(2, line.Length - 2);
-							if ((str2 != null) && (str2.Length > 0))
+							string content = line.Substring(2, line.Length - 2);
+							if ((content != null) && (content.Length > 0))
 							{
 								char command = line[1];
 
@@ -806,7 +806,7 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 									case 'C':
 									case 'c':
 									{
-										string[] copyFile = str2.Split('|');
+										string[] copyFile = content.Split('|');
 										if (copyFile.Length != 2)
 										{
 											throw new InvalidSfxModuleException(InvalidSfxConfigMessage);
@@ -818,14 +818,14 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 									case 'R':
 									case 'r':
 									{
-										m_dllsToRegister.Add(str2);
+										m_dllsToRegister.Add(content);
 										addToExecuteAfter = false;
 										break;
 									}
 									case 'K':
 									case 'k':
 									{
-										string[] regKey = str2.Split('|');
+										string[] regKey = content.Split('|');
 
 										object value = null;
 										if (regKey.Length != 3)
@@ -912,9 +912,9 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 				str = ReadEncodedString(reader, MaximumTitleSize, ref key);
 				m_programGroup.Title = ReplaceOldVariables(str, false);
 				str = ReadEncodedString(reader, MaximumMessageSize, ref key);
-				list = new StringList(ReplaceOldVariables(str, false));
+				lines = new StringList(ReplaceOldVariables(str, false));
 
-				foreach (string item in list)
+				foreach (string item in lines)
 				{
 					string[] split = item.Split('|');
 					if (split == null || split.Length != 2)
@@ -929,8 +929,8 @@ namespace WelmeVio.Data.Legacy.Zip.Sfx
 
 				m_extensionsToAssociate.Clear();
 				str = ReadEncodedString(reader, MaximumMessageSize, ref key);
-				list = new StringList(ReplaceOldVariables(str, false));
-				foreach (string item in list)
+				lines = new StringList(ReplaceOldVariables(str, false));
+				foreach (string item in lines)
 				{
 					string[] split = item.Split('|');
 					if (split == null || split.Length != 3)
