@@ -105,14 +105,14 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 
     public override string ToString()
     {
-      string text = "ALLO " + this.m_maxFileSize.ToString(CultureInfo.InvariantCulture);
+      string command = "ALLO " + this.m_maxFileSize.ToString(CultureInfo.InvariantCulture);
 
       if (this.m_maxRecordSize != -1)
       {
-        text = text + " R " + this.m_maxRecordSize.ToString(CultureInfo.InvariantCulture);
+        command = command + " R " + this.m_maxRecordSize.ToString(CultureInfo.InvariantCulture);
       }
 
-      return text;
+      return command;
     }
 
     #endregion
