@@ -132,17 +132,17 @@ namespace WelmeVio.Data.Legacy.FileSystem
 
 		public MemoryItemHandler[] GetExistingChildren()
 		{
-			ArrayList list = new ArrayList();
+			ArrayList existingChildren = new ArrayList();
 			lock (m_children)
 			{
 				foreach (MemoryItemHandler child in m_children.Values)
 				{
 					if (child.Exists)
-						list.Add(child);
+						existingChildren.Add(child);
 				}
 			}
 
-			return (MemoryItemHandler[])list.ToArray(typeof(MemoryItemHandler));
+			return (MemoryItemHandler[])existingChildren.ToArray(typeof(MemoryItemHandler));
 		}
 
 		/// <summary>

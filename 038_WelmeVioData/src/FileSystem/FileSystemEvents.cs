@@ -327,11 +327,11 @@ namespace WelmeVio.Data.FileSystem
 
 		internal ArrayList GetSortedList()
 		{
-			ArrayList list = new ArrayList(m_list);
+			ArrayList pairs = new ArrayList(m_list);
 			if (m_comparer != null)
-				list.Sort(m_comparer);
+				pairs.Sort(m_comparer);
 
-			return list;
+			return pairs;
 		}
 
 		public virtual void Dispose()

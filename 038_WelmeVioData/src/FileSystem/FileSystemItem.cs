@@ -449,21 +449,21 @@ namespace WelmeVio.Data.FileSystem
 		/// </summary>
 		protected virtual FileSystemItem ListCopyTo(FileSystemEventsSession session, bool replaceExistingFiles)
 		{
-			ArrayList list = session.GetSortedList();
+			ArrayList pairs = session.GetSortedList();
 
 			long totalBytes = 0;
-			foreach (ItemPair pair in list)
+			foreach (ItemPair pair in pairs)
 			{
 				AbstractFile file = pair.current as AbstractFile;
 				if (file != null && file.Exists)
 					totalBytes += file.Size;
 			}
 
-			session.InitializeProgression(list.Count, totalBytes);
+			session.InitializeProgression(pairs.Count, totalBytes);
 
 			FileSystemItem first = null;
 
-			foreach (ItemPair pair in list)
+			foreach (ItemPair pair in pairs)
 			{
 				session.CheckAbort();
 				FileSystemItem copy = CopyPair(session, pair, replaceExistingFiles);
