@@ -107,11 +107,11 @@ namespace WelmeVio.Data.FileSystem
 						{
 							using (Stream writerStream = newFile.OpenWrite(true))
 							{
-								byte[] array = new byte[65536];
+								byte[] buffer = new byte[65536];
 								int bytesCount;
-								while ((bytesCount = readerStream.Read(array, 0, array.Length)) > 0)
+								while ((bytesCount = readerStream.Read(buffer, 0, buffer.Length)) > 0)
 								{
-									writerStream.Write(array, 0, bytesCount);
+									writerStream.Write(buffer, 0, bytesCount);
 								}
 							}
 						}

@@ -75,18 +75,18 @@ namespace WelmeVio.Data.FileSystem
 				// FullName; folders come first in the result, then files.
 				string[] fileNames = domain.GetFileNames(this.FullName + "*");
 				string[] folderNames = domain.GetDirectoryNames(this.FullName + "*");
-				FileSystemItem[] array = new FileSystemItem[folderNames.Length + fileNames.Length];
+				FileSystemItem[] items = new FileSystemItem[folderNames.Length + fileNames.Length];
 				for (int i = 0; i < folderNames.Length; i++)
 				{
-					array[i] = new IsolatedFolder(this.FullName + folderNames[i]);
+					items[i] = new IsolatedFolder(this.FullName + folderNames[i]);
 				}
 
 				for (int i = 0; i < fileNames.Length; i++)
 				{
-					array[folderNames.Length + i] = new IsolatedFile(this.FullName + fileNames[i]);
+					items[folderNames.Length + i] = new IsolatedFile(this.FullName + fileNames[i]);
 				}
 
-				return array;
+				return items;
 			}
 			catch (IsolatedStorageException ise)
 			{
