@@ -345,17 +345,17 @@ namespace WelmeVio.Data.Ftp
 				if (cert == null)
 					return new Certificate[0];
 
-				ArrayList list = new ArrayList();
+				ArrayList matches = new ArrayList();
 
 				while (cert != null)
 				{
-					list.Add(new Certificate(cert));
+					matches.Add(new Certificate(cert));
 					// Passing cert continues the search after the current match. If the previous
 					// certificate were omitted, the same first match would be found forever.
 					cert = m_innerStore.FindCertificateBySubjectName(name, cert);
 				}
 
-				return (Certificate[])list.ToArray(typeof(Certificate));
+				return (Certificate[])matches.ToArray(typeof(Certificate));
 			}
 			catch (Exception e)
 			{
@@ -376,16 +376,16 @@ namespace WelmeVio.Data.Ftp
 				if (cert == null)
 					return new Certificate[0];
 
-				ArrayList list = new ArrayList();
+				ArrayList matches = new ArrayList();
 
 				while (cert != null)
 				{
-					list.Add(new Certificate(cert));
+					matches.Add(new Certificate(cert));
 					// Resumes the substring search after the current match until it returns null.
 					cert = m_innerStore.FindCertificateBySubjectString(subject, cert);
 				}
 
-				return (Certificate[])list.ToArray(typeof(Certificate));
+				return (Certificate[])matches.ToArray(typeof(Certificate));
 			}
 			catch (Exception e)
 			{
