@@ -506,7 +506,7 @@ namespace WelmeVio.Data.Ftp
 
     protected override FileSystemItem[] DoGetChildItems(FileSystemEventsSession session)
     {
-      ArrayList list = new ArrayList();
+      ArrayList children = new ArrayList();
 
       try
       {
@@ -553,15 +553,15 @@ namespace WelmeVio.Data.Ftp
 
             if (itemType == FtpItemType.File)
             {
-              list.Add(new FtpFile(m_connection, m_workingFolder, item.Name));
+              children.Add(new FtpFile(m_connection, m_workingFolder, item.Name));
             }
             else if((item.Name != ".") && (item.Name != ".."))
             {
-              list.Add(new FtpFolder(m_connection, m_workingFolder, item.Name));
+              children.Add(new FtpFolder(m_connection, m_workingFolder, item.Name));
             }
           }
 
-          return (FileSystemItem[])list.ToArray(typeof(FileSystemItem));
+          return (FileSystemItem[])children.ToArray(typeof(FileSystemItem));
         }
         finally
         {
