@@ -390,19 +390,19 @@ namespace WelmeVio.Data.Ftp.Engine
 
 			try
 			{
-				int r = 0;
-				byte[] b = new byte[8192];
-				while (!this.Aborted && (r = cs.Source.Read(b, 0, b.Length)) > 0)
+				int bytesRead = 0;
+				byte[] buffer = new byte[8192];
+				while (!this.Aborted && (bytesRead = cs.Source.Read(buffer, 0, buffer.Length)) > 0)
 				{
 					// update progression
 					if (cs.Progress != null)
 					{
-						cs.Progress.IncrementTransferred(r);
+						cs.Progress.IncrementTransferred(bytesRead);
 						this.OnProgression(cs.Progress);
 					}
 
 					// write received data to destination stream
-					cs.Destination.Write(b, 0, r);
+					cs.Destination.Write(buffer, 0, bytesRead);
 
 					// update idle state
 					UpdateIdle();
