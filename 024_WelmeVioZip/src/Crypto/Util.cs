@@ -9,10 +9,10 @@ namespace WelmeVio.Zip.Crypto
         /// </summary>
         public static string FormatByteArray(byte[] bytes)
         {
-            var text = new StringBuilder(bytes.Length * 2);
+            var hex = new StringBuilder(bytes.Length * 2);
             foreach (byte b in bytes)
-                text.Append(b.ToString("X2"));
-            return text.ToString();
+                hex.Append(b.ToString("X2"));
+            return hex.ToString();
         }
     }
 }
