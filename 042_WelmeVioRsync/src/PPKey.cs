@@ -77,10 +77,10 @@ namespace WelmeVio.Rsync
 		{
 			if (!overwriteExistingKeys)
 			{
-				bool flag;
-				bool privateExists = this.CheckForExistingPrivateKeyFile(out flag);
+				bool isLegacy;
+				bool privateExists = this.CheckForExistingPrivateKeyFile(out isLegacy);
 				bool publicExists = this.CheckForExistingPublicKeyFile();
-				if (privateExists & publicExists && !flag)
+				if (privateExists & publicExists && !isLegacy)
 				{
 					return true;
 				}
