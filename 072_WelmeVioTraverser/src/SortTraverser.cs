@@ -34,10 +34,10 @@ namespace WelmeVio.Traverser
 		{
 			var files = traverser.GetFiles().ToList();
 			files.Sort(comparison);
-			var list = new FileList();
+			var sortedFiles = new FileList();
 			foreach (var file in files)
-				list.Add(file.Key, file.Value);
-			return list;
+				sortedFiles.Add(file.Key, file.Value);
+			return sortedFiles;
 		}
 
 		public override IEnumerator<Traverser> GetEnumerator()
