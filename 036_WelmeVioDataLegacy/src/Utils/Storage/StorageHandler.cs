@@ -293,8 +293,7 @@ namespace WelmeVio.Data.Legacy.Utils.Storage
 				return null;
 			}
 
-			StorageItemHandler firstItemHandler = GetItem(firstItem.FullName, false);
-			return firstItemHandler;
+			return GetItem(firstItem.FullName, false);
 		}
 
 

@@ -291,8 +291,7 @@ namespace WelmeVio.Data.Utils.Storage
 				return null;
 			}
 
-			StorageItemHandler firstItemHandler = GetItem(firstItem.FullName, false);
-			return firstItemHandler;
+			return GetItem(firstItem.FullName, false);
 		}
 
 
