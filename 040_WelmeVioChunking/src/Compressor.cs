@@ -9,14 +9,12 @@ namespace WelmeVio.Chunking
         {
             // leaveOpen is true, so disposing the gzip stream writes its trailer but leaves
             // outStream open.
-            var compressorOut = new GZipStream(outStream, CompressionMode.Compress, true);
-            return compressorOut;
+            return new GZipStream(outStream, CompressionMode.Compress, true);
         }
 
         public Stream Decompress(Stream inputStream)
         {
-            var decompressStream = new GZipStream(inputStream, CompressionMode.Decompress, true);
-            return decompressStream;
+            return new GZipStream(inputStream, CompressionMode.Decompress, true);
         }
     }
 

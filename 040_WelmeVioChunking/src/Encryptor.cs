@@ -24,8 +24,7 @@ namespace WelmeVio.Chunking
 
         public CryptoStream Encrypt(Stream outStream)
         {
-            var cryptoStream = new CryptoStream(outStream, encryptor, CryptoStreamMode.Write, true);
-            return cryptoStream;
+            return new CryptoStream(outStream, encryptor, CryptoStreamMode.Write, true);
         }
 
         /// <summary>
@@ -34,8 +33,7 @@ namespace WelmeVio.Chunking
         /// </summary>
         public CryptoStream Decrypt(Stream outStream)
         {
-            var cryptoStream = new CryptoStream(outStream, decryptor, CryptoStreamMode.Write, true);
-            return cryptoStream;
+            return new CryptoStream(outStream, decryptor, CryptoStreamMode.Write, true);
         }
 
         public void Dispose()
