@@ -933,8 +933,7 @@ namespace WelmeVio.Rsync
             string s = c.ToString();
             string lower = s.ToLowerInvariant();
             string upper = s.ToUpperInvariant();
-            bool ascii = isAsciiLetter(c);
-            if (ascii)
+            if (isAsciiLetter(c))
                 yield return string.Format("[{0}{1}]", lower, upper);
             else if (s == upper && s == lower)
                 yield return s;
