@@ -277,9 +277,7 @@ namespace WelmeVio.Data.FileSystem
 			try
 			{
                 IsolatedStorageFile domain = IsolatedFolder.m_domainStore;
-				IsolatedStorageFileStream stream = new IsolatedStorageFileStream(this.FullName, FileMode.Open, FileAccess.Read, share, domain);
-
-				return stream;
+				return new IsolatedStorageFileStream(this.FullName, FileMode.Open, FileAccess.Read, share, domain);
 			}
 			catch (IsolatedStorageException ise)
 			{
