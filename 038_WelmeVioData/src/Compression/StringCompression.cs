@@ -113,9 +113,7 @@ namespace WelmeVio.Data.Compression
 				count +=subchunk.Length;
 			}
 
-			string res = System.Text.Encoding.UTF8.GetString(baDecompressed);
-
-			return res;
+			return System.Text.Encoding.UTF8.GetString(baDecompressed);
 		}
 
 	}
