@@ -618,7 +618,7 @@ namespace WelmeVio.Zip
             while ((readCount = sourceStream.Read(inBuffer, 0, this.ZLibBlockSize)) > 0)
             {
                 
-                crc32Sum.Update(new ArraySegment<byte>(inBuffer, (int)0, readCount));
+                crc32Sum.Update(new ArraySegment<byte>(inBuffer, 0, readCount));
 
                 int writeCount;
                 // A short read or reaching the end of the source marks the final block, so a
@@ -1075,7 +1075,7 @@ namespace WelmeVio.Zip
                                             (int)(zipItemInfo.UncompressedSize - totalRead) : blockSize);
                                         
                                         totalRead += (ulong)readCount;
-                                        crc32Sum.Update(new ArraySegment<byte>(inBuffer, (int)0, readCount));
+                                        crc32Sum.Update(new ArraySegment<byte>(inBuffer, 0, readCount));
                                         destinationFileStream.Write(inBuffer, 0, readCount);
                                         this.OnBytesCopiedCurrentFile((ulong)readCount);
                                     }
@@ -1134,7 +1134,7 @@ namespace WelmeVio.Zip
                                                 0, DefaultConstants.InflaterOutputBlockSize);
                                             totalOut += (ulong)readFromInflater;
 
-                                            crc32Sum.Update(new ArraySegment<byte>(outBufferInflater, (int)0, readFromInflater));
+                                            crc32Sum.Update(new ArraySegment<byte>(outBufferInflater, 0, readFromInflater));
 
                                             destinationFileStream.Write(outBufferInflater, 0, readFromInflater);
                                             this.OnBytesCopiedCurrentFile((ulong)readFromInflater);
@@ -1151,7 +1151,7 @@ namespace WelmeVio.Zip
                                                 (int)(compressedByteCountToRead - totalRead) : blockSize);
                                             readCount = InnerStream.Read(inBuffer, 0, readCount);
                                             totalRead += (ulong)readCount;
-                                            crc32Sum.Update(new ArraySegment<byte>(inBuffer, (int)0, readCount));
+                                            crc32Sum.Update(new ArraySegment<byte>(inBuffer, 0, readCount));
                                             destinationFileStream.Write(inBuffer, 0, readCount);
                                             this.OnBytesCopiedCurrentFile((ulong)readCount);
                                         }
