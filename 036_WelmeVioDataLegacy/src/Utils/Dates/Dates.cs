@@ -45,16 +45,16 @@ namespace WelmeVio.Data.Legacy.Utils.Dates
 		public static DateTime FromDosDateTime(ushort dosDate, ushort dosTime)
 		{
 			// Retrieve date values.
-			int day = (int)(dosDate & DayMask);
+			int day = dosDate & DayMask;
 			// Bits 5-8 hold the month (1-12); bits 9-15 hold years since 1980.
-			int month = (int)((dosDate & MonthMask) >> 5);
-			int year = (int)(((dosDate & YearMask) >> 9) + 1980);
+			int month = (dosDate & MonthMask) >> 5;
+			int year = ((dosDate & YearMask) >> 9) + 1980;
 
 			// Retrieve time values.
-			int hour = (int)((dosTime & HoursMask) >> 11);
-			int minutes = (int)((dosTime & MinutesMask) >> 5);
+			int hour = (dosTime & HoursMask) >> 11;
+			int minutes = (dosTime & MinutesMask) >> 5;
 			// DOS stores seconds halved in 5 bits, so only even seconds (0-58) come back.
-			int seconds = (int)(dosTime & SecondsMask) * 2;
+			int seconds = (dosTime & SecondsMask) * 2;
 
 			// No range check is made, so invalid fields such as a zero day make the DateTime
 			// constructor throw.
@@ -100,7 +100,7 @@ namespace WelmeVio.Data.Legacy.Utils.Dates
 		{
 			// 116444736000000000 is the 1970 epoch in 100 ns file-time ticks; seconds are scaled
 			// by 10^7 ticks. The result is in local time.
-			return DateTime.FromFileTime((long)((unixDateTime * 10000000L) + 116444736000000000L));
+			return DateTime.FromFileTime((unixDateTime * 10000000L) + 116444736000000000L);
 		}
 
 		public static uint ToUnixDateTime(DateTime dateTime)
