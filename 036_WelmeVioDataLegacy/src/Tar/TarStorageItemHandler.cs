@@ -257,7 +257,7 @@ namespace WelmeVio.Data.Legacy.Tar
 
             // This is the number of zero bytes needed to reach a block boundary. It is 0 when the
             // size is already a multiple of the block size.
-            int lastBlockLen = ((int)TarStorageHandler.BlockSize - (int)(TarItem.Size % TarStorageHandler.BlockSize)) % (int)TarStorageHandler.BlockSize;
+            int lastBlockLen = (TarStorageHandler.BlockSize - (int)(TarItem.Size % TarStorageHandler.BlockSize)) % TarStorageHandler.BlockSize;
             if (lastBlockLen > 0)
             {
                 byte[] paddingData = new byte[lastBlockLen];
