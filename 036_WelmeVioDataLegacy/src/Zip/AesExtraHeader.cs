@@ -69,7 +69,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 throw new InvalidZipStructureException("The AES extra header contains an invalid strength value.");
 
             // Maps code 1, 2 or 3 to 128, 192 or 256 bits, e.g. 2 * 64 + 64 = 192.
-            int strength = (int)(strengthRaw * 64) + 64;
+            int strength = strengthRaw * 64 + 64;
 
             // Update
             header.CompressionMethod = (ZipCompressionMethod)(ushort)compressionMethod;
@@ -93,8 +93,8 @@ namespace WelmeVio.Data.Legacy.Zip
             writer.Write(Signature);
             writer.Write((short)7);
 
-            writer.Write((short)VendorVersion);
-            writer.Write((short)VendorID);
+            writer.Write(VendorVersion);
+            writer.Write(VendorID);
 
             // Inverse of the mapping in Read, e.g. (256 - 64) / 64 = 3.
             int strength = (header.EncryptionStrength - 64) / 64;

@@ -95,7 +95,7 @@ namespace WelmeVio.Data.Legacy.Zip
             if (writer == null)
                 throw new ArgumentNullException("writer");
 
-            writer.Write((short)ExtendedTimeStampSignature);
+            writer.Write(ExtendedTimeStampSignature);
 
             if (forCentralHeader)
             {
@@ -130,7 +130,7 @@ namespace WelmeVio.Data.Legacy.Zip
                     size += 4;
                 }
 
-                writer.Write((short)size);
+                writer.Write(size);
                 writer.Write(flags);
                 writer.Write(Dates.ToUnixDateTime(header.LastModifiedDateTime));
                 if ((flags & LastAccessedFlag) == LastAccessedFlag)

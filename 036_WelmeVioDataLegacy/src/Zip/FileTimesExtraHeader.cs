@@ -95,7 +95,7 @@ namespace WelmeVio.Data.Legacy.Zip
             if (writer == null)
                 throw new ArgumentNullException("writer");
 
-            writer.Write((short)FileTimesSignature);
+            writer.Write(FileTimesSignature);
 
             if (forCentralHeader)
             {
@@ -103,7 +103,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 // and size.
                 writer.Write((short)32);
                 writer.Write(0); // reserved
-                writer.Write((short)FileTimesTag);
+                writer.Write(FileTimesTag);
                 writer.Write((short)24);
                 long fileTime = header.LastModifiedDateTime.ToFileTime();
                 writer.Write(fileTime);

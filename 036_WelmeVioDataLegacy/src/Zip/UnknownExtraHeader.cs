@@ -68,7 +68,7 @@ namespace WelmeVio.Data.Legacy.Zip
             if (data == null)
                 return 0;
 
-            writer.Write((short)Signature);
+            writer.Write(Signature);
             writer.Write((short)data.Length);
             if (data.Length != 0)
                 writer.Write(data);

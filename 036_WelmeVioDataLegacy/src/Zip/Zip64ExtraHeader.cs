@@ -133,7 +133,7 @@ namespace WelmeVio.Data.Legacy.Zip
                 return 0;
 
             // The spec says writers must write fields in uncompressed size, compressed size, local file info
-            writer.Write((short)Zip64Signature);
+            writer.Write(Zip64Signature);
             writer.Write((ushort)headerSize);
 
             // The order must match what Read expects: uncompressed size, compressed size, offset,
