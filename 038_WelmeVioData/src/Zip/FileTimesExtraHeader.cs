@@ -113,24 +113,24 @@ namespace WelmeVio.Data.Zip
                 writer.Write((short)32); // 4 + 4 + 2 + 2 + 8 + 8 + 8.
 
                 writer.Write((int)0); // No in-segement main archive recovery signature.
-                writer.Write((short)FileTimesTag);
+                writer.Write(FileTimesTag);
                 writer.Write((short)24);
 
                 long fileTime = header.LastModifiedDateTime.ToFileTime();
 
-                writer.Write((long)fileTime);
+                writer.Write(fileTime);
 
                 // A missing access or creation time is written as the modification time, so all
                 // three slots are always filled.
                 if (header.LastAccessedDateTime == DateTime.MinValue)
-                    writer.Write((long)fileTime);
+                    writer.Write(fileTime);
                 else
-                    writer.Write((long)header.LastAccessedDateTime.ToFileTime());
+                    writer.Write(header.LastAccessedDateTime.ToFileTime());
 
                 if (header.CreationDateTime == DateTime.MinValue)
-                    writer.Write((long)fileTime);
+                    writer.Write(fileTime);
                 else
-                    writer.Write((long)header.CreationDateTime.ToFileTime());
+                    writer.Write(header.CreationDateTime.ToFileTime());
 
                 return 36;
             }
