@@ -265,7 +265,7 @@ namespace WelmeVio.Data.Ftp
 		/// </summary>
 		long UpdateLength()
 		{
-			if(m_length == (long)long.MinValue)
+			if(m_length == long.MinValue)
 			{
 				FtpItemInfo info = m_connection.GetItemInfo(m_folder, m_name);
 				if(info == null)
