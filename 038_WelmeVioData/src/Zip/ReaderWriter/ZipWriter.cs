@@ -248,7 +248,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
       // Locator is needed when there are more than 65535 entries, the central directory is 4 GiB
       // or larger, or it starts at 4 GiB or later.
       if( m_itemInfoList.Count > UInt16.MaxValue ||
-          (UInt64)((Int64)zip64EndHeaderOffset - (Int64)m_centralDirectoryOffset) >= UInt32.MaxValue ||
+          (UInt64)((Int64)zip64EndHeaderOffset - m_centralDirectoryOffset) >= UInt32.MaxValue ||
           m_centralDirectoryOffset >= UInt32.MaxValue)
       {
         WriteZip64EndHeader();
@@ -448,7 +448,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 
           if (needs64LocalHeaderDisk)
           {
-            binWriter.Write((UInt32)itemInfo.LocalHeaderDisk);
+            binWriter.Write(itemInfo.LocalHeaderDisk);
           }
         }
         catch(Exception exc)
@@ -516,12 +516,12 @@ namespace WelmeVio.Data.Zip.ReaderWriter
         try
         {
           // Every entry declares the Zip64 version, whether or not it is large.
-          ushort versionNeeded = (ushort)(ushort)ZipVersionField.VerZip64;
+          ushort versionNeeded = (ushort)ZipVersionField.VerZip64;
 
           /* Local File Header Signature     4 bytes  (0x04034b50)*/
           binWriter.Write((UInt32)ZipSignature.LocalHeader);
           /* Version need to Extract         2 bytes */
-          binWriter.Write((UInt16)versionNeeded);
+          binWriter.Write(versionNeeded);
           /* G.P. Bit flag                   2 bytes */
           binWriter.Write((UInt16)itemInfo.GeneralBitFlags);
 
@@ -618,7 +618,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
             // TransientStream sits between AES and the inner stream, as ZCrypt does with
             // Transient, so disposing the encryption stream does not close the archive stream.
             encryptionStream = new TransientStream(m_innerStream);
-            encryptionStream = new AesEncryptionStream((Stream)encryptionStream, m_decryptionPassword, itemInfo.EncryptionStrength,true);
+            encryptionStream = new AesEncryptionStream(encryptionStream, m_decryptionPassword, itemInfo.EncryptionStrength,true);
             break;
           default:
             throw new ZipWriterException("Unsupported encryption method: "+ itemInfo.EncryptionMethod);
@@ -896,8 +896,8 @@ namespace WelmeVio.Data.Zip.ReaderWriter
           binWriter.Write((UInt32)0x06064b50);                       
           // 44 is the record size excluding the leading signature and this size field (56 - 12).
           binWriter.Write((UInt64)44);  // 44 bytes without extended data structures/information (min size)
-          binWriter.Write((UInt16)(ushort)ZipVersionField.VerZip64);
-          binWriter.Write((UInt16)(ushort)ZipVersionField.VerZip64);
+          binWriter.Write((ushort)ZipVersionField.VerZip64);
+          binWriter.Write((ushort)ZipVersionField.VerZip64);
           binWriter.Write((UInt32)0);        // NumberOfThisDisk
           binWriter.Write((UInt32)0);        // NumberOfTheDiskWithTheStartOfTheCentralDirectory
           binWriter.Write((UInt64)m_itemInfoList.Count);      // NumberOfCentralDirectoryEntriesOnThisDisk
