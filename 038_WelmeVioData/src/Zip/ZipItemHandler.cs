@@ -984,7 +984,7 @@ namespace WelmeVio.Data.Zip
 			// For example, a\b.txt becomes a\b(1).txt, then a\b(2).txt.
 			if(++m_copyIndex == 1) {
 				string oldPath = m_header.FileName;
-				string extension = (string)Path.GetExtension(oldPath);
+				string extension = Path.GetExtension(oldPath);
 				if(extension.Length > 0) {
 					oldPath = oldPath.Substring(0, oldPath.Length - extension.Length);
 				}
