@@ -68,7 +68,7 @@ namespace WelmeVio.Traverser {
 
 		public static Int64 IntsToLong (Int32 lo, Int32 hi)
 		{
-			return new LongConverter((Int32)lo, (Int32)hi).longVal;
+			return new LongConverter(lo, hi).longVal;
 		}
 
 		/// <summary>
