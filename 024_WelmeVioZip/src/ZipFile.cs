@@ -1071,7 +1071,7 @@ namespace WelmeVio.Zip
                                     while (totalRead < zipItemInfo.UncompressedSize)
                                     {
                                         readCount = sharpCryptStream.Read(inBuffer, 0,
-                                            (((ulong)(totalRead + (ulong)blockSize)) > zipItemInfo.UncompressedSize) ?
+                                            ((totalRead + (ulong)blockSize) > zipItemInfo.UncompressedSize) ?
                                             (int)(zipItemInfo.UncompressedSize - totalRead) : blockSize);
                                         
                                         totalRead += (ulong)readCount;
@@ -1123,7 +1123,7 @@ namespace WelmeVio.Zip
                                         {
                                             if (inflater.IsNeedingInput)
                                             {
-                                                readCount = (((ulong)(totalRead + (ulong)blockSize)) > compressedByteCountToRead ?
+                                                readCount = ((totalRead + (ulong)blockSize) > compressedByteCountToRead ?
                                                     (int)(compressedByteCountToRead - totalRead) : blockSize);
                                                 readCount = this.InnerStream.Read(inBuffer, 0, readCount);
                                                 totalRead += (ulong)readCount;
@@ -1147,7 +1147,7 @@ namespace WelmeVio.Zip
                                     {
                                         while (totalRead < compressedByteCountToRead)
                                         {
-                                            readCount = (((ulong)(totalRead + (ulong)blockSize)) > compressedByteCountToRead ?
+                                            readCount = ((totalRead + (ulong)blockSize) > compressedByteCountToRead ?
                                                 (int)(compressedByteCountToRead - totalRead) : blockSize);
                                             readCount = InnerStream.Read(inBuffer, 0, readCount);
                                             totalRead += (ulong)readCount;
