@@ -81,15 +81,15 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 			if (index != -1)
 			{
 				index += 5;
-				int index2 = index;
-				for(;(index2 < message.Length) && Char.IsDigit(message[index2]); index2++);
-				if (index2 > index)
+				int endIndex = index;
+				for(;(endIndex < message.Length) && Char.IsDigit(message[endIndex]); endIndex++);
+				if (endIndex > index)
 				{
 					try
 					{
 						// Digits that overflow Int32 throw; the error is swallowed and the
 						// requested size is kept.
-						int size = Int32.Parse(message.Substring(index, (index2 - index)), NumberStyles.None, CultureInfo.InvariantCulture);
+						int size = Int32.Parse(message.Substring(index, (endIndex - index)), NumberStyles.None, CultureInfo.InvariantCulture);
 						m_size = size;
 					}
 					catch
