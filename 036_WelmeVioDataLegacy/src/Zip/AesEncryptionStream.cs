@@ -79,16 +79,16 @@ namespace WelmeVio.Data.Legacy.Zip
             }
             else
             {
-                byte[] buffer2 = new byte[2];
+                byte[] testVerifierKey = new byte[2];
                 // A short first read is retried once for the second byte.
-                int count = innerStream.Read(buffer2, 0, 2);
+                int count = innerStream.Read(testVerifierKey, 0, 2);
                 if (count == 1)
-                    count = innerStream.Read(buffer2, 1, 1);
+                    count = innerStream.Read(testVerifierKey, 1, 1);
                 if (count == 0)
                     throw new IOException("Unexpected end of stream while reading encrypted stream.");
                 // The verifier has only 2 bytes, so about 1 in 65536 wrong passwords passes here.
                 // Those are caught by the authentication code at close.
-                if (keyVerifier[0] != buffer2[0] || keyVerifier[1] != buffer2[1])
+                if (keyVerifier[0] != testVerifierKey[0] || keyVerifier[1] != testVerifierKey[1])
                     throw new InvalidDecryptionPasswordException("The provided password does not match the verifier key.");
             }
 

@@ -104,10 +104,10 @@ namespace WelmeVio.Data.Zip
         else
         {
           byte[] testVerifierKey = new byte[ 2 ];
-          int andPlease = innerStream.Read( testVerifierKey, 0, 2 );
-          if( andPlease == 1 ) // If we only read one too
-            andPlease = innerStream.Read( testVerifierKey, 1, 1 );
-          if( andPlease == 0 ) // If we didn't read at all, throws an error (end of file)
+          int count = innerStream.Read( testVerifierKey, 0, 2 );
+          if( count == 1 ) // If we only read one too
+            count = innerStream.Read( testVerifierKey, 1, 1 );
+          if( count == 0 ) // If we didn't read at all, throws an error (end of file)
           {
             throw new System.IO.IOException( "Unexpected end of stream while reading encrypted stream." );
           }
