@@ -73,16 +73,16 @@ namespace WelmeVio.Data.Compression
 					return compressed;
 
 				case CompressionMethod.Deflated64:
-					byte[] compressed2;
-					Compressor zipOut2 = new ManagedDeflate64Compressor((int)level);
-					resultSize = zipOut2.Compress(buffer, offset, count, true, out compressed2);
-					if (resultSize < compressed2.Length)
+					byte[] compressed64;
+					Compressor zipOut64 = new ManagedDeflate64Compressor((int)level);
+					resultSize = zipOut64.Compress(buffer, offset, count, true, out compressed64);
+					if (resultSize < compressed64.Length)
 					{
 						byte[] savedCompressed = new byte[resultSize];
-						Buffer.BlockCopy(compressed2, 0, savedCompressed, 0, resultSize);
-						compressed2 = savedCompressed;
+						Buffer.BlockCopy(compressed64, 0, savedCompressed, 0, resultSize);
+						compressed64 = savedCompressed;
 					}
-					return compressed2;
+					return compressed64;
 
 				// Stored returns a copy of the requested range, never the caller's array.
 				case CompressionMethod.Stored:
@@ -159,18 +159,18 @@ namespace WelmeVio.Data.Compression
 					return decompressed;
 
 				case CompressionMethod.Deflated64:
-					byte[] decompressed2;
-					Decompressor zipOut2 = new ManagedDeflate64Decompressor();
-					bool enofdata2 = true;
-					int remaining2 = 0;
-					int resultSize2 = zipOut2.Decompress(buffer, offset, count, ref enofdata2, out decompressed2, out remaining2);
-					if (resultSize2 < decompressed2.Length)
+					byte[] decompressed64;
+					Decompressor zipOut64 = new ManagedDeflate64Decompressor();
+					bool enofdata64 = true;
+					int remaining64 = 0;
+					int resultSize64 = zipOut64.Decompress(buffer, offset, count, ref enofdata64, out decompressed64, out remaining64);
+					if (resultSize64 < decompressed64.Length)
 					{
-						byte[] savedCompressed = new byte[resultSize2];
-						Buffer.BlockCopy(decompressed2, 0, savedCompressed, 0, resultSize2);
-						decompressed2 = savedCompressed;
+						byte[] savedCompressed = new byte[resultSize64];
+						Buffer.BlockCopy(decompressed64, 0, savedCompressed, 0, resultSize64);
+						decompressed64 = savedCompressed;
 					}
-					return decompressed2;
+					return decompressed64;
 
 				case CompressionMethod.Stored:
 					byte[] stored = new byte[count];
