@@ -320,8 +320,8 @@ namespace WelmeVio.Data.Ftp
 
 			byte[] buffer = Encoding.UTF8.GetBytes(connectCommand);
 			// EndHandshake relies on this exact object being the result's UserState.
-			ProxyProcessingState state2 = new ProxyProcessingState(commandChannel, socket);
-			FtpAsyncResult ar = new FtpAsyncResult(state2, callback, state);
+			ProxyProcessingState proxyState = new ProxyProcessingState(commandChannel, socket);
+			FtpAsyncResult ar = new FtpAsyncResult(proxyState, callback, state);
 
 			try
 			{
