@@ -159,15 +159,15 @@ namespace WelmeVio.Rsync
 
 		private void DeleteExistingKeys()
 		{
-			FileInfo fileInfo;
-			if (this.CheckForExistingPrivateKeyFile(out fileInfo))
+			FileInfo privateKeyFile;
+			if (this.CheckForExistingPrivateKeyFile(out privateKeyFile))
 			{
-				fileInfo.Delete();
+				privateKeyFile.Delete();
 			}
-			FileInfo fileInfo2;
-			if (this.CheckForExistingPublicKeyFile(out fileInfo2))
+			FileInfo publicKeyFile;
+			if (this.CheckForExistingPublicKeyFile(out publicKeyFile))
 			{
-				fileInfo2.Delete();
+				publicKeyFile.Delete();
 			}
 		}
 
