@@ -829,10 +829,10 @@ namespace WelmeVio.Rsync
         IEnumerable<string> getSelectionsRules(IPathSelections selections, Path sourcePath)
         {
             // Reverse the order because the order is significant, and the selections are not added in reverse order.
-            var selections2 = new List<IPathSelection>(selections);
-            selections2.Reverse();
+            var reversedSelections = new List<IPathSelection>(selections);
+            reversedSelections.Reverse();
 
-            foreach (var selection in expandPathSelectionsForNtStreams(selections2))
+            foreach (var selection in expandPathSelectionsForNtStreams(reversedSelections))
             {
                 if (selection.IsInclude)
                 {
