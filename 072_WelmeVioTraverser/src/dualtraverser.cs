@@ -46,13 +46,13 @@ namespace WelmeVio.Traverser
 		{
 			// Keyed by name, so a later second-side child with an equal name replaces an earlier
 			// one.
-			var traversers2 = new Dictionary<Path.Component, Traverser>();
+			var secondTraversers = new Dictionary<Path.Component, Traverser>();
 
 			// A null second side is walked as an empty tree.
 			foreach (var t in Second ?? new EmptyTraverser())
 			{
 				Second.CopyEvents(t);
-				traversers2[t.GetName()] = t;	// names must be unique
+				secondTraversers[t.GetName()] = t;	// names must be unique
 			}
 
 			if (First != null)
@@ -61,14 +61,14 @@ namespace WelmeVio.Traverser
 				{
 					First.CopyEvents(t);
 					var name = t.GetName();
-					if (traversers2.ContainsKey(name))
+					if (secondTraversers.ContainsKey(name))
 					{
-						var dt = new DualTraverser(t, traversers2[name]);
+						var dt = new DualTraverser(t, secondTraversers[name]);
 						dt.copyEvents(this);
 						yield return dt;
 						// Removing matched names leaves only second-only children for the final
 						// loop.
-						traversers2.Remove(name);
+						secondTraversers.Remove(name);
 					}
 					else
 					{
@@ -78,7 +78,7 @@ namespace WelmeVio.Traverser
 					}
 				}
 			}
-			foreach (var e in traversers2.Values)
+			foreach (var e in secondTraversers.Values)
 			{
 				// A new empty replicator traverser stands in as the missing first side.
 				var dt = new DualTraverser(new ReplicatorTraverser(), e);
