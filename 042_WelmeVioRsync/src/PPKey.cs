@@ -106,10 +106,7 @@ namespace WelmeVio.Rsync
 			// Used only for its out value: once the old files are deleted this is the current
 			// private key name, which ssh-keygen writes to.
 			this.CheckForExistingPrivateKeyFile(out fileInfo);
-			string arguments = StringHelper.FormatWith(ssSSHKeyGenCommandLine, new object[]
-			{
-				fileInfo.FullName
-			});
+			string arguments = StringHelper.FormatWith(ssSSHKeyGenCommandLine, fileInfo.FullName);
 			Process process = new Process();
 			process.StartInfo.FileName = this.rSyncPackage.SshKeygenPath;
 			process.StartInfo.Arguments = arguments;
