@@ -893,11 +893,11 @@ namespace WelmeVio.Data.Ftp
                     FtpListingParser instance = (FtpListingParser)Activator.CreateInstance( parser.GetType() );
                     client.ListingParsers.Add( instance );
                 }
-                catch ( TargetInvocationException ex1 )
+                catch ( TargetInvocationException invocationException )
                 {
                     // Unwraps the reflection wrapper so the caller sees what the parser's
                     // constructor itself threw.
-                    throw ex1.InnerException;
+                    throw invocationException.InnerException;
                 }
                 catch ( MissingMethodException )
                 {
