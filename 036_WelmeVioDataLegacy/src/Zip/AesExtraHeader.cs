@@ -18,7 +18,7 @@ namespace WelmeVio.Data.Legacy.Zip
         public const short VendorID = 0x4541;  // "AE"
 
         public AesExtraHeader()
-            : base(unchecked((short)0x9901))
+            : base(unchecked((short)AesSignature))
         {
         }
 
