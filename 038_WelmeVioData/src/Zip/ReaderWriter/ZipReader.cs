@@ -583,7 +583,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 			using (MemoryStream extraFieldData = new MemoryStream(extraFieldsData))
 			{
 				StreamSearcher searcher = new StreamSearcher(extraFieldData);
-				if (searcher.Find((ushort)0x9901)) // WinZip AES extra field
+				if (searcher.Find(ReaderWriterConstants.AesExtraHeaderSignature)) // WinZip AES extra field
 				{
 					uint size = BitConverter.ToUInt16(extraFieldsData, (int)extraFieldData.Position);
 					// The field body must be exactly 7 bytes: version, vendor ID, strength and
@@ -601,7 +601,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 					{
 						throw new ZipReaderException("Unknown AES extra header version.", null);
 					}
-					if (vendorId != 0x4541) // "AE"
+					if (vendorId != ReaderWriterConstants.AesVendorID) // "AE"
 					{
 						throw new ZipReaderException("Unknown AES extra header vendor ID.", null);
 					}
@@ -627,7 +627,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 			using (MemoryStream extraFieldData = new MemoryStream(extraFieldsData))
 			{
 				StreamSearcher searcher = new StreamSearcher(extraFieldData);
-				if (searcher.Find((short)0x0001)) // Zip64 extended information extra field
+				if (searcher.Find(ReaderWriterConstants.Zip64ExtraHeaderSignature)) // Zip64 extended information extra field
 				{
 					int dataOffset = (int) extraFieldData.Position + 2;
 					uint size = BitConverter.ToUInt16(extraFieldsData, (int) extraFieldData.Position);
