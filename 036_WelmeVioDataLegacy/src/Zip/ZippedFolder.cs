@@ -171,15 +171,15 @@ public class ZippedFolder : AbstractFolder
       {
         switch( header.Signature )
         {
-          case 21838:
+          case UnicodeExtraHeader.UnicodeSignature:
             headers |= Zip.ExtraHeaders.Unicode;
             break;
 
-          case 10:
+          case FileTimesExtraHeader.FileTimesSignature:
             headers |= Zip.ExtraHeaders.FileTimes;
             break;
 
-          case 21589:
+          case ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature:
             headers |= Zip.ExtraHeaders.ExtendedTimeStamp;
             break;
         }
@@ -209,7 +209,7 @@ public class ZippedFolder : AbstractFolder
         ExtraHeader header;
 
         // Unicode header
-        header = itemHandler.ExtraHeaders.Find( 21838 );
+        header = itemHandler.ExtraHeaders.Find( UnicodeExtraHeader.UnicodeSignature );
 
         // Dirty is set only when a header is actually added or removed. Setting the current value
         // again leaves the archive untouched.
@@ -231,7 +231,7 @@ public class ZippedFolder : AbstractFolder
         }
 
         // FileTimes header
-        header = itemHandler.ExtraHeaders.Find( 10 );
+        header = itemHandler.ExtraHeaders.Find( FileTimesExtraHeader.FileTimesSignature );
 
         if( (value & Zip.ExtraHeaders.FileTimes) == Zip.ExtraHeaders.FileTimes )
         {
@@ -251,7 +251,7 @@ public class ZippedFolder : AbstractFolder
         }
 
         // ExtendedTimeStamp header
-        header = itemHandler.ExtraHeaders.Find( 21589 );
+        header = itemHandler.ExtraHeaders.Find( ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature );
 
         if( (value & Zip.ExtraHeaders.ExtendedTimeStamp) == Zip.ExtraHeaders.ExtendedTimeStamp )
         {
