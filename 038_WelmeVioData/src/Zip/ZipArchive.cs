@@ -494,13 +494,13 @@ namespace WelmeVio.Data.Zip
 					// the round trip loses it.
 					switch (header.Signature)
 					{
-						case 10:
+						case FileTimesExtraHeader.FileTimesSignature:
 							value |= ExtraHeaders.FileTimes;
 							break;
-						case 21589:
+						case ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature:
 							value |= ExtraHeaders.ExtendedTimeStamp;
 							break;
-						case 21838:
+						case UnicodeExtraHeader.UnicodeSignature:
 							value |= ExtraHeaders.Unicode;
 							break;
 					}
@@ -517,7 +517,7 @@ namespace WelmeVio.Data.Zip
 				// Each flag is applied on its own: a header is added only when the flag is set and
 				// none is present, and removed only when the flag is clear and one is present.
 				// Setting the same value twice therefore never creates duplicate headers.
-				ExtraHeader header = ZipHandler.DefaultExtraHeaders.Find(21838);
+				ExtraHeader header = ZipHandler.DefaultExtraHeaders.Find(UnicodeExtraHeader.UnicodeSignature);
 				// ZipHandler.DefaultExtraHeaders is static, so this change reaches every archive
 				// that reads the defaults afterwards, not just this instance.
 				if ((value & ExtraHeaders.Unicode) == ExtraHeaders.Unicode)
@@ -530,7 +530,7 @@ namespace WelmeVio.Data.Zip
 				}
 				// The header variable is reused, so it must be looked up again before each flag is
 				// tested. Otherwise the FileTimes test would act on the Unicode header.
-				header = ZipHandler.DefaultExtraHeaders.Find(10);
+				header = ZipHandler.DefaultExtraHeaders.Find(FileTimesExtraHeader.FileTimesSignature);
 				if ((value & ExtraHeaders.FileTimes) == ExtraHeaders.FileTimes)
 				{
 					if (header == null) ZipHandler.DefaultExtraHeaders.Add(new FileTimesExtraHeader());
@@ -540,7 +540,7 @@ namespace WelmeVio.Data.Zip
 					if (header != null) ZipHandler.DefaultExtraHeaders.Remove(header);
 				}
 				// Looked up again for the same reason before the ExtendedTimeStamp test.
-				header = ZipHandler.DefaultExtraHeaders.Find(21589);
+				header = ZipHandler.DefaultExtraHeaders.Find(ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature);
 				if ((value & ExtraHeaders.ExtendedTimeStamp) == ExtraHeaders.ExtendedTimeStamp)
 				{
 					if (header == null) ZipHandler.DefaultExtraHeaders.Add(new ExtendedTimeStampExtraHeader());

@@ -297,15 +297,15 @@ namespace WelmeVio.Data.Zip
 				{
 					switch(eh.Signature)
 					{
-						case (short) 0x000A:
+						case FileTimesExtraHeader.FileTimesSignature:
 							result |= ExtraHeaders.FileTimes;
 							break;
 
-						case (short) 0x5455:
+						case ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature:
 							result |= ExtraHeaders.ExtendedTimeStamp;
 							break;
 
-						case (short) 0x554E:
+						case UnicodeExtraHeader.UnicodeSignature:
 							result |= ExtraHeaders.Unicode;
 							break;
 					}
@@ -332,7 +332,7 @@ namespace WelmeVio.Data.Zip
 					// is set and it is absent, and removed only when the flag is clear and it is
 					// present. Setting the same value twice therefore leaves the archive
 					// unchanged.
-					ExtraHeader unicode = zih.ExtraHeaders.Find(0x554E);
+					ExtraHeader unicode = zih.ExtraHeaders.Find(UnicodeExtraHeader.UnicodeSignature);
 					if((value & ExtraHeaders.Unicode) == ExtraHeaders.Unicode)
 					{
 						if(unicode == null)
@@ -352,7 +352,7 @@ namespace WelmeVio.Data.Zip
 						}
 					}
 
-					ExtraHeader fileTimes = zih.ExtraHeaders.Find(0x000A);
+					ExtraHeader fileTimes = zih.ExtraHeaders.Find(FileTimesExtraHeader.FileTimesSignature);
 					if((value & ExtraHeaders.FileTimes) == ExtraHeaders.FileTimes)
 					{
 						if(fileTimes == null)
@@ -370,7 +370,7 @@ namespace WelmeVio.Data.Zip
 						}
 					}
 
-					ExtraHeader extendedTimeStamp = zih.ExtraHeaders.Find(0x5455);
+					ExtraHeader extendedTimeStamp = zih.ExtraHeaders.Find(ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature);
 					if((value & ExtraHeaders.ExtendedTimeStamp) == ExtraHeaders.ExtendedTimeStamp)
 					{
 						if(extendedTimeStamp == null)

@@ -229,15 +229,15 @@ namespace WelmeVio.Data.Zip
 					// signature on the item is ignored.
 					switch (header.Signature)
 					{
-						case 0x000A:
+						case FileTimesExtraHeader.FileTimesSignature:
 							headers |= ExtraHeaders.FileTimes;
 							break;
 
-						case 0x5455:
+						case ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature:
 							headers |= ExtraHeaders.ExtendedTimeStamp;
 							break;
 
-						case 0x554E:
+						case UnicodeExtraHeader.UnicodeSignature:
 							headers |= ExtraHeaders.Unicode;
 							break;
 
@@ -268,7 +268,7 @@ namespace WelmeVio.Data.Zip
 
 					// Each header is added or removed only when its presence differs from the
 					// requested flag, and only then is the archive marked dirty.
-					ExtraHeader header = item.ExtraHeaders.Find(0x554E);
+					ExtraHeader header = item.ExtraHeaders.Find(UnicodeExtraHeader.UnicodeSignature);
 					if ((value & ExtraHeaders.Unicode) == ExtraHeaders.Unicode)
 					{
 						if (header == null)
@@ -286,7 +286,7 @@ namespace WelmeVio.Data.Zip
 						}
 					}
 
-					header = item.ExtraHeaders.Find(0x000A);
+					header = item.ExtraHeaders.Find(FileTimesExtraHeader.FileTimesSignature);
 					if ((value & ExtraHeaders.FileTimes) == ExtraHeaders.FileTimes)
 					{
 						if (header == null)
@@ -304,7 +304,7 @@ namespace WelmeVio.Data.Zip
 						}
 					}
 
-					header = item.ExtraHeaders.Find(0x5455);
+					header = item.ExtraHeaders.Find(ExtendedTimeStampExtraHeader.ExtendedTimeStampSignature);
 					if ((value & ExtraHeaders.ExtendedTimeStamp) == ExtraHeaders.ExtendedTimeStamp)
 					{
 						if (header == null)
