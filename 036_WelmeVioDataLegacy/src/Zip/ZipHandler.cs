@@ -1293,7 +1293,7 @@ namespace WelmeVio.Data.Legacy.Zip
 						{
 							throw new InvalidZipStructureException("Could not find a central header where one was expected in the zip file.", m_zipFile);
 						}
-						if (BitConverter.ToInt32(signature, 0) != 0x02014b50) // Central header signature.
+						if (BitConverter.ToInt32(signature, 0) != ItemHeader.CentralSignature) // Central header signature.
 						{
 							throw new InvalidZipStructureException("Could not find a central header where one was expected in the zip file.", m_zipFile);
 						}
@@ -1407,7 +1407,7 @@ namespace WelmeVio.Data.Legacy.Zip
 						{
 							throw new InvalidZipStructureException("Could not find a Zip64 End Header where one was expected.", m_zipFile);
 						}
-						if (BitConverter.ToInt32(signature, 0) != 0x06064b50) // Zip64 end header signature.
+						if (BitConverter.ToInt32(signature, 0) != EndHeader.Zip64Signature) // Zip64 end header signature.
 						{
 							throw new InvalidZipStructureException("Could not find a Zip64 End Header where one was expected.", m_zipFile);
 						}
@@ -1486,7 +1486,7 @@ namespace WelmeVio.Data.Legacy.Zip
 				}
 				if (this.AllowSpanning || SplitSize > 0)
 				{
-					writer.Write((uint)0x08074b50); // Has to go in first block (also included when splitted).
+					writer.Write(ItemHeader.DescriptorSignature); // Has to go in first block (also included when splitted).
 				}
 				WriteLocalHeaders(session, writer);
 				if (zipSession != null)

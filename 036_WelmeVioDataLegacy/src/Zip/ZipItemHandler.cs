@@ -370,7 +370,7 @@ namespace WelmeVio.Data.Legacy.Zip
 							// The first four bytes at the local header offset must be the local
 							// header signature; anything else means the central directory points
 							// at the wrong place.
-							if(BitConverter.ToInt32(localHeaderSignatureBuffer, 0) != 0x04034B50)
+							if(BitConverter.ToInt32(localHeaderSignatureBuffer, 0) != ItemHeader.LocalSignature)
 								throw new InvalidZipStructureException("Could not find a local header where one was expected in the zip file.", m_zipHandler.LastZipFile);
 
 							// The TransientStream wrapper lets the reader be disposed without
