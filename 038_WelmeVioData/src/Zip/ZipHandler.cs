@@ -1783,7 +1783,7 @@ namespace WelmeVio.Data.Zip
 						byte[] signature = reader.ReadBytes(4);
 						if (signature.Length != 4)
 							throw new InvalidZipStructureException("Could not find a central header where one was expected in the zip file.", m_zipFile);
-						if (BitConverter.ToInt32(signature, 0) != 0x02014b50)
+						if (BitConverter.ToInt32(signature, 0) != ItemHeader.CentralSignature)
 							throw new InvalidZipStructureException("Could not find a central header where one was expected in the zip file.", m_zipFile);
 
 						ItemHeader header = new ItemHeader();
@@ -1901,7 +1901,7 @@ namespace WelmeVio.Data.Zip
 						byte[] signature = reader.ReadBytes(4);
 						if (signature.Length != 4)
 							throw new InvalidZipStructureException("Could not find a Zip64 End Header where one was expected.", m_zipFile);
-						if (BitConverter.ToInt32(signature, 0) != 0x06064b50)
+						if (BitConverter.ToInt32(signature, 0) != EndHeader.Zip64Signature)
 							throw new InvalidZipStructureException("Could not find a Zip64 End Header where one was expected.", m_zipFile);
 
 						//read it
@@ -2002,7 +2002,7 @@ namespace WelmeVio.Data.Zip
 				//if this is the main zip file of a set of split archives, add the 
 				//spanning signature to the beginning of the file
 				if (this.AllowSpanning || this.SplitSize > 0)
-					writer.Write((uint) 0x08074b50);
+					writer.Write(ItemHeader.DescriptorSignature);
 
 				//write out the local file headers
 				this.WriteLocalHeaders(session, writer);

@@ -415,7 +415,7 @@ namespace WelmeVio.Data.Zip
 						zipStream.Read(headerBuffer, 0, headerBuffer.Length);
 						// The four bytes at LocalHeaderOffset must be the local header signature;
 						// anything else means the central directory points at the wrong place.
-						if(BitConverter.ToInt32(headerBuffer, 0) != 0x04034b50) {
+						if(BitConverter.ToInt32(headerBuffer, 0) != ItemHeader.LocalSignature) {
 							throw new InvalidZipStructureException("Could not find a local header where one was expected in the zip file.", m_zipHandler.LastZipFile);
 						}
 
