@@ -484,9 +484,9 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 			uint signature = BitConverter.ToUInt32(buffer, 0);
 			switch (signature)
 			{
-				case 0x02014b50: return ZipSignatureType.CentralHeader; // central directory file header
-				case 0x08074b50: return ZipSignatureType.DataDescriptor; // data descriptor header
-				case 0x04034b50: return ZipSignatureType.LocalHeader; // local file header
+				case ReaderWriterConstants.CentralSignature: return ZipSignatureType.CentralHeader; // central directory file header
+				case ReaderWriterConstants.DescriptorSignature: return ZipSignatureType.DataDescriptor; // data descriptor header
+				case ReaderWriterConstants.LocalSignature: return ZipSignatureType.LocalHeader; // local file header
 			}
 			throw new ZipReaderException("No zip header signature found.");
 		}
@@ -857,9 +857,9 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 				{
 					searchedSignatureOffset = (int) readBufferStream.Position;
 				}
-				else if (searchedSignature == 0x04034b50) // local file header
+				else if (searchedSignature == ReaderWriterConstants.LocalSignature) // local file header
 				{
-					searchedSignature = 0x02014b50; // central directory file header
+					searchedSignature = ReaderWriterConstants.CentralSignature; // central directory file header
 					readBufferStream.Seek(0, SeekOrigin.Begin);
 					if (searcher.Find(searchedSignature))
 					{
@@ -892,13 +892,13 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 
 			if (itemInfo.HasDescriptorHeader)
 			{
-				nextSignatureToSearchFor = 0x08074b50; // data descriptor header
+				nextSignatureToSearchFor = ReaderWriterConstants.DescriptorSignature; // data descriptor header
 			}
 			else
 			{
 				//If the current item contained no descriptor header, we can only search for a new local header or a central header 
 				//(if no new item follows) because the compressed stream may not have been fully consumed by the compressor.
-				nextSignatureToSearchFor = 0x04034b50; // local file header
+				nextSignatureToSearchFor = ReaderWriterConstants.LocalSignature; // local file header
 			}
 
 			// A CompressedSize of 0 means the data end was found by the decompressor, so the next
@@ -942,9 +942,9 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 
 			switch (nextSignatureToSearchFor)
 			{
-				case 0x02014b50: m_zipReaderState = ZipReaderState.READ_CENTRAL_HEADER; break;
-				case 0x08074b50: m_zipReaderState = ZipReaderState.READ_DATA_DESCRIPTOR; break;
-				case 0x04034b50: m_zipReaderState = ZipReaderState.READ_LOCAL_HEADER; break;
+				case ReaderWriterConstants.CentralSignature: m_zipReaderState = ZipReaderState.READ_CENTRAL_HEADER; break;
+				case ReaderWriterConstants.DescriptorSignature: m_zipReaderState = ZipReaderState.READ_DATA_DESCRIPTOR; break;
+				case ReaderWriterConstants.LocalSignature: m_zipReaderState = ZipReaderState.READ_LOCAL_HEADER; break;
 				default: throw new ZipReaderException("Unexpected ZipReader state.");
 			}
 
