@@ -893,7 +893,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
           // Position is taken before writing; this is the physical offset stored in the locator.
           Zip64EndHeaderPosition = (UInt64)m_innerStream.Position;
 
-          binWriter.Write((UInt32)0x06064b50);                       
+          binWriter.Write((UInt32)ZipSignature.Zip64EndHeader);                       
           // 44 is the record size excluding the leading signature and this size field (56 - 12).
           binWriter.Write((UInt64)44);  // 44 bytes without extended data structures/information (min size)
           binWriter.Write((ushort)ZipVersionField.VerZip64);
@@ -928,7 +928,7 @@ namespace WelmeVio.Data.Zip.ReaderWriter
 
         try
         {
-          binWriter.Write((UInt32)0x06054b50);           
+          binWriter.Write((UInt32)ZipSignature.EndHeader);           
           binWriter.Write((UInt16)0);                                    //NumberOfTheDisk
 
           binWriter.Write((UInt16)0);                                    //NumberOfTheDiskWithTheStartOfTheCentralDirectory
