@@ -499,7 +499,7 @@ namespace WelmeVio.Data.Legacy.Ftp
         /// </summary>
         protected override FileSystemItem[] DoGetChildItems(FileSystemEventsSession session)
         {
-            ArrayList tmpItems = new ArrayList();
+            ArrayList children = new ArrayList();
             try
             {
                 AsyncFtpClient asyncFtpClient = m_connection.AcquireConnection(m_workingFolder);
@@ -544,20 +544,20 @@ namespace WelmeVio.Data.Legacy.Ftp
                         if (itemType == FtpItemType.File)
                         {
                             // file
-                            tmpItems.Add(new FtpFile(m_connection, m_workingFolder, itemInfo.Name));
+                            children.Add(new FtpFile(m_connection, m_workingFolder, itemInfo.Name));
                         }
                         else
                         {
                             // folder: excluding . and .. folders
                             if (itemInfo.Name != "." && itemInfo.Name != "..")
                             {
-                                tmpItems.Add(new FtpFolder(m_connection, m_workingFolder, itemInfo.Name));
+                                children.Add(new FtpFolder(m_connection, m_workingFolder, itemInfo.Name));
                             }
                         }
                     }
                     // The client is released in the finally even after a successful return, so the
                     // array is built before release.
-                    return (FileSystemItem[])tmpItems.ToArray(typeof(FileSystemItem));
+                    return (FileSystemItem[])children.ToArray(typeof(FileSystemItem));
                 }
                 finally
                 {
