@@ -278,24 +278,24 @@ namespace WelmeVio.Data.Legacy.Ftp
     /// <param name="value">A string value to add to the collection.</param>
     public int Add(string value)
     {
-      int item = -1;
+      int index = -1;
 
       using (StringReader reader = new StringReader(value))
       {
-        string str = null;
+        string line = null;
 
-        while ((str = reader.ReadLine()) != null)
+        while ((line = reader.ReadLine()) != null)
         {
-          int temp = ListAdd(str);
+          int lineIndex = ListAdd(line);
 
-          if (item == -1)
+          if (index == -1)
           {
-            item = temp;
+            index = lineIndex;
           }
         }
       }
 
-      return item;
+      return index;
     }
 
     /// <summary>
