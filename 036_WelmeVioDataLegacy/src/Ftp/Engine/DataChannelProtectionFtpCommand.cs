@@ -61,28 +61,27 @@ namespace WelmeVio.Data.Legacy.Ftp.Engine
 		
 		public override string ToString()
 		{
-			string l;
-			l = "PROT ";
+			string command = "PROT ";
 			// Mapping used: Clear→C, Integrity→S, Confidential→E, Private→P.
 			switch (m_protection)
 			{
 				case DataChannelProtection.Clear:
-					l = l + "C";
+					command = command + "C";
 					break;
 				
 				case DataChannelProtection.Integrity:
-					l = l + "S";
+					command = command + "S";
 					break;
 				
 				case DataChannelProtection.Confidential:
-					l = l + "E";
+					command = command + "E";
 					break;
 				
 				case DataChannelProtection.Private:
-					l = l + "P";
+					command = command + "P";
 					break;
 			}
-			return l;
+			return command;
 		}
 
 

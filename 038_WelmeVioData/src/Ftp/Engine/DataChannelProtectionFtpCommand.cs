@@ -61,24 +61,24 @@ namespace WelmeVio.Data.Ftp.Engine
 		/// <returns>A string containing the command.</returns>
 		public override string ToString()
 		{
-			string s = "PROT ";
+			string command = "PROT ";
 			switch (m_protection)
 			{
 				case DataChannelProtection.Clear:
-					s += "C";
+					command += "C";
 					break;
 				case DataChannelProtection.Integrity:
-					s += "S";
+					command += "S";
 					break;
 				case DataChannelProtection.Confidential:
-					s += "E";
+					command += "E";
 					break;
 				case DataChannelProtection.Private:
-					s += "P";
+					command += "P";
 					break;
 			}
 
-			return s;
+			return command;
 		}
 
 		/// <summary>

@@ -32,22 +32,22 @@ namespace WelmeVio.Data.Ftp.Engine
 
 		public override string ToString()
 		{
-			string str = "STRU ";
+			string command = "STRU ";
 			switch (m_type)
 			{
 				case StructureType.File:
-					str += "F"; // Default
+					command += "F"; // Default
 					break;
 				case StructureType.Record:
-					str += "R";
+					command += "R";
 					break;
 				case StructureType.Page:
-					str += "P";
+					command += "P";
 					break;
 				default:
 					throw new FtpInternalException("Invalid structure type.");
 			}
-			return str;
+			return command;
 		}
 
 		protected override void ProcessSuccessReply(FtpCommandChannel commandChannel, FtpReply reply)

@@ -33,19 +33,19 @@ namespace WelmeVio.Data.Ftp.Engine
 
 		public override string ToString()
 		{
-			string str = "MODE ";
+			string command = "MODE ";
 			switch (m_mode)
 			{
 				case TransferMode.Stream:
-					str += "S"; // Default
+					command += "S"; // Default
 					break;
 				case TransferMode.ZLibCompressed:
-					str += "Z";
+					command += "Z";
 					break;
 				default:
 					throw new FtpInternalException("Invalid transfer mode.");
 			}
-			return str;
+			return command;
 		}
 
 		protected override void ProcessSuccessReply(FtpCommandChannel commandChannel, FtpReply reply)

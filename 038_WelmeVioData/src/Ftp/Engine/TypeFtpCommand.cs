@@ -48,37 +48,37 @@ namespace WelmeVio.Data.Ftp.Engine
 
 		public override string ToString()
 		{
-			string str = "TYPE ";
+			string command = "TYPE ";
 
 			switch (m_format)
 			{
 				case RepresentationType.Ascii:
 					// This case only runs for Ascii, so the test always yields "A".
-					str += m_format == RepresentationType.Ascii ? "A" : "E";
+					command += m_format == RepresentationType.Ascii ? "A" : "E";
 					switch (m_option)
 					{
 						case RepresentationTypeOption.Default:
 							break;
 						case RepresentationTypeOption.NonPrint:
-							str += " N";
+							command += " N";
 							break;
 						case RepresentationTypeOption.TelnetFormatEffectors:
-							str += " T";
+							command += " T";
 							break;
 						case RepresentationTypeOption.CarriageControl:
-							str += " C";
+							command += " C";
 							break;
 						default:
 							throw new FtpInternalException("Invalid property values");
 					}
 					break;
 				case RepresentationType.Binary:
-					str += "I";
+					command += "I";
 					break;
 				default:
 					throw new FtpInternalException("Invalid property values");
 			}
-			return str;
+			return command;
 		}
 
 		protected override void ProcessSuccessReply(FtpCommandChannel commandChannel, FtpReply reply)
