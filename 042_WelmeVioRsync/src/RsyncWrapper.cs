@@ -1047,11 +1047,11 @@ namespace WelmeVio.Rsync
 
                     this.supplementaryExitCode = RsyncExitCode.Success;
                     this.transferStarted = false;
-                    RsyncExitCode e = runProcess(cmd, args);
-                    if (e == RsyncExitCode.Killed && dataTransferMonitor.Cancelled)
+                    RsyncExitCode exitCode = runProcess(cmd, args);
+                    if (exitCode == RsyncExitCode.Killed && dataTransferMonitor.Cancelled)
                         return RsyncExitCode.MaxDataTransferExceeded;
                     
-                    switch (e)
+                    switch (exitCode)
                     {
                     case RsyncExitCode.Success:
                     case RsyncExitCode.Killed:
@@ -1063,9 +1063,9 @@ namespace WelmeVio.Rsync
                         break;
                     }
                     // Failure to preserve meta data will be considered success
-                    if (e == RsyncExitCode.PartialTransferDueToVanishedSourceFiles)
+                    if (exitCode == RsyncExitCode.PartialTransferDueToVanishedSourceFiles)
                         return RsyncExitCode.Success;
-                    return e;
+                    return exitCode;
                 }
             }
             finally
