@@ -339,8 +339,8 @@ namespace WelmeVio.Data.Ftp.Engine
 
                         // m_socket is already null here, so this falls back to the cached server
                         // address.
-                        IPEndPoint a = ServerAddress;
-                        string address = a == null ? String.Empty : a.ToString();
+                        IPEndPoint serverAddress = ServerAddress;
+                        string address = serverAddress == null ? String.Empty : serverAddress.ToString();
                         this.Engine.Tracing.WriteLine("Disconnected from {0} on {1} @ {2}", address, DateTime.Now.ToShortDateString(), DateTime.Now.ToLongTimeString());
 
                         // Handlers run before the socket is shut down.
@@ -888,10 +888,10 @@ namespace WelmeVio.Data.Ftp.Engine
                     throw new FtpIOException("The socket was abruptly disconnected.");
 
                 socket.EndConnect(asyncResult);
-                IPEndPoint a = socket.RemoteEndPoint as IPEndPoint;
+                IPEndPoint remoteEndPoint = socket.RemoteEndPoint as IPEndPoint;
                 // Replaces the requested address with the endpoint the socket actually reached.
-                if (a != null)
-                    m_cachedServerAddress = a;
+                if (remoteEndPoint != null)
+                    m_cachedServerAddress = remoteEndPoint;
                 
                 this.Engine.Tracing.WriteLine("Connected to {0} on {1} @ {2}",
                         ServerAddress.ToString(), DateTime.Now.ToShortDateString(),
@@ -1082,24 +1082,24 @@ namespace WelmeVio.Data.Ftp.Engine
             if (except == null)
                 throw new ArgumentNullException("except");
 
-            Stack s = null;
+            Stack pendingReplies = null;
             lock (m_lock)
             {
                 // The copy is taken and the shared stack is cleared under the lock, and callers
                 // are completed outside it. Stack.Clone keeps the order, so waiters are failed
                 // newest first.
-                s = m_pendingReceiveReplies.Clone() as Stack;
+                pendingReplies = m_pendingReceiveReplies.Clone() as Stack;
                 m_pendingReceiveReplies.Clear();
             }
 
-            while (s.Count > 0)
+            while (pendingReplies.Count > 0)
             {
-                FtpAsyncResult fr = s.Pop() as FtpAsyncResult;
+                FtpAsyncResult pendingReply = pendingReplies.Pop() as FtpAsyncResult;
 
-                if (fr == null)
+                if (pendingReply == null)
                     throw new FtpInternalException("Invalid object type in pending ReceiveReply.");
 
-                fr.Complete(except, null);
+                pendingReply.Complete(except, null);
             }
         }
     }
