@@ -28,15 +28,15 @@ namespace WelmeVio.Data.Synchronization
 				return 1;
 			}
 
-			uint lenn2;
+			uint blockLength;
 			uint len = (uint)count;
 			while (len > 0) {
 				// 5552 is the most bytes that can be added before s2 could overflow 32 bits, so
 				// the modulo is applied at least that often.
-				lenn2 = len < 5552 ? len : 5552;
-				len -= lenn2;
+				blockLength = len < 5552 ? len : 5552;
+				len -= blockLength;
 
-				while (lenn2 >= 16) {
+				while (blockLength >= 16) {
 					s1 += buf[startindex++];
 					s2 += s1;
 					s1 += buf[startindex++];
@@ -70,15 +70,15 @@ namespace WelmeVio.Data.Synchronization
 					s1 += buf[startindex++];
 					s2 += s1;
 
-					lenn2 -= 16;
+					blockLength -= 16;
 
 				}
 
-				if (lenn2 != 0) {
+				if (blockLength != 0) {
 					do {
 						s1 += buf[startindex++];
 						s2 += s1;
-					} while (--lenn2 != 0);
+					} while (--blockLength != 0);
 				}
 
 
