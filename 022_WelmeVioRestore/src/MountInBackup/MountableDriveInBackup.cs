@@ -21,7 +21,6 @@ using WelmeVio.Globalization;
 
 namespace WelmeVio.Restore.MountInBackup {
     /// <summary>
-    /// BA-11616. 
     /// Implements a Mountable. Customized to Restore.
     /// Facilitates mounting/browsing of contents from within a backup set.
     /// </summary>
