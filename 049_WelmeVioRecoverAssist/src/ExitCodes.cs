@@ -152,7 +152,7 @@ namespace WelmeVio.RecoverAssist
 
 		/// <summary>
 		/// Not performed
-		/// PRBA-6164 BLOCKER Installer does not generates warning if run on XP machine
+		/// Installer does not generates warning if run on XP machine
 		/// </summary>
 		[Description("Corrupted resource")]
 		EXIT_UNUSED00 = -24,
@@ -316,55 +316,55 @@ namespace WelmeVio.RecoverAssist
 		EXIT_IMAGE_VERIFY_FAILED = -50,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("bkplib.dll failed to copy from BA folder")]
 		EXIT_COPY_BKPLIB_FAILED = -51,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("cbfsconnect20.cab failed to copy from BA folder")]
 		EXIT_COPY_CBFSCONNECT20CAB_FAILED = -52,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("bfsconnect20.dll failed to copy from BA folder")]
 		EXIT_COPY_CBFSCONNECT20DLL_FAILED = -53,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("enclib.dll failed to copy from BA folder")]
 		EXIT_COPY_ENCLIB_FAILED = -54,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("ra.exe failed to copy from BA folder")]
 		EXIT_COPY_RAEXE_FAILED = -55,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("radiag.exe failed to copy from BA folder")]
 		EXIT_COPY_RADIAGEXE_FAILED = -56,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("winpeshl.ini failed to copy from BA folder")]
 		EXIT_COPY_WINPESHLINI_FAILED = -57,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("vdsmount.exe failed to copy from BA folder")]
 		EXIT_COPY_VDSMOUNTEXE_FAILED = -58,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("PCRestoreHook.dll failed to copy from BA folder")]
 		EXIT_COPY_PCRESTOREHOOKDLL_FAILED = -59,
@@ -376,13 +376,13 @@ namespace WelmeVio.RecoverAssist
 		EXIT_COPY_LIBWIM15DLL_FAILED = -61,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("wxbase32u_*.dll failed to copy from BA folder")]
 		EXIT_COPY_WXWIDGETSDLL_FAILED = -62,
 
 		/// <summary>
-		/// PRBA-6333: Reconcile missing core files between RLS and the rest of the installer
+		/// Reconcile missing core files between RLS and the rest of the installer
 		/// </summary>
 		[Description("VS C++ CRT files failed to copy from BA folder")]
 		EXIT_COPY_VSCRT_FILES_FAILED = -63,
