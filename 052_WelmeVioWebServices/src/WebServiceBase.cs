@@ -577,11 +577,9 @@ namespace WelmeVio.WebServices
             {
                 try
                 {
-                    #region Bug
-                    /* Bug #59108: Users would like to be able to better control multi-site connections.
+                    /* Users would like to be able to better control multi-site connections.
                      * Generate a new batch file on startup to be opened by the user.
                      */
-                    #endregion Bug
                     string fileContent = string.Format("start {0}", this.URL);
                     // The path is formed by plain concatenation, so InstallationPath must end with
                     // a separator.
@@ -666,12 +664,10 @@ namespace WelmeVio.WebServices
         {
             get
             {
-                #region Bug
-                /* Bug #58811: Removed HostInfo.Hostname.  The reason for removing this
+                /* Removed HostInfo.Hostname.  The reason for removing this
                  * is that this value is captured when BA.NET is started and will not
                  * be updated if the web services hostname is updated.
                  */
-                #endregion Bug
 
                 if (this.userAgent == null)
                 {

@@ -135,10 +135,8 @@ namespace WelmeVio.WebServices.Api
             // that succeeded, so a failed close leaves the new port without a firewall rule.
             if (service.Port != request.Port)
             {
-                #region Bug
-                /* Bug #59311: When we're opening/closing firewall ports in response to port changes, close the "old" one first.
+                /* When we're opening/closing firewall ports in response to port changes, close the "old" one first.
                  */
-                #endregion Bug
 
                 ConfigureFirewallForBACACommand firewallCmd = new ConfigureFirewallForBACACommand();
                 firewallCmd.EnableFirewallExceptions = false;
