@@ -392,7 +392,7 @@ namespace WelmeVio.BA.Executor
 			bool wasProtected = ProtectorHelper.Started;
 			try
 			{
-				// stop short protector - script may mount user selected drive (SPT-3326)
+				// stop short protector - script may mount user selected drive
 				if (wasProtected)
 				{
 					ProtectorHelper.StopBackupProtector();
@@ -539,7 +539,7 @@ namespace WelmeVio.BA.Executor
 			bool wasProtected = ProtectorHelper.Started;
 			try
 			{
-				// stop short protector - script may mount user selected drive (SPT-3326)
+				// stop short protector - script may mount user selected drive
 				if (wasProtected)
 				{
 					ProtectorHelper.StopBackupProtector();
