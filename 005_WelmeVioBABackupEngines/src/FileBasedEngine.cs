@@ -194,19 +194,19 @@ namespace WelmeVio.BA.BackupEngines
 			}
 
             /// <summary>
-            /// CPE-6555 - With 'allow multiple instance in parallel' enabled, FTP temp folder is overwritten
+            /// With 'allow multiple instance in parallel' enabled, FTP temp folder is overwritten
             /// so store job name
             /// </summary>
             public string JobName { get; set; }
 
             /// <summary>
-            /// CPE-29782 - With 'allow multiple instance in parallel' enabled, FTP temp folder is overwritten
+            /// With 'allow multiple instance in parallel' enabled, FTP temp folder is overwritten
             /// so store machine name
             /// </summary>
             public string MachineName { get; set; }
 
             /// <summary>
-            /// CPE-29782 - With 'allow multiple instance in parallel' enabled, FTP temp folder is overwritten
+            /// With 'allow multiple instance in parallel' enabled, FTP temp folder is overwritten
             /// so store sequence number
             /// </summary>
             public int SequenceNumber { get; set; }
@@ -746,7 +746,7 @@ namespace WelmeVio.BA.BackupEngines
 		[NonSetting] private BASnapshotManager snapshotManager;
 
 		/// <summary>
-		/// Should bypass FileCopy step as the catalogue rootpath already exists in the Destination (scheme), FCT-34937
+		/// Should bypass FileCopy step as the catalogue rootpath already exists in the Destination (scheme)
 		/// </summary>
 		[NonSetting] protected bool bypassFileCopyStep = false;
 
