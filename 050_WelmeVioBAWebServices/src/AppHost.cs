@@ -109,7 +109,7 @@ namespace WelmeVio.BA.WebServices
             Plugins.Add(new BaDeactivateFormat());
             Plugins.Add(new SessionFeature());
 
-            // BA-8998 - moved to here from run.cs (which doesn't call Configure() when running in linux/mac environments, so session expiry was not being set)
+            // Moved to here from run.cs (which doesn't call Configure() when running in linux/mac environments, so session expiry was not being set)
             // Even without running on linux/mac, better to have this in one place only.
             var biz = WebService.Instance;
             var credentialsProvider = new BACredentialsAuthProvider();

@@ -47,7 +47,7 @@ namespace WelmeVio.BA.WebServices.Api
 				throw new HttpError(HttpStatusCode.NotFound, ex.Flatten().InnerException);
 			}
 			
-			// MIT-188 Use RemoteApp if the machine is a Windows Server or the OS version is higher than WS2012.
+			// Use RemoteApp if the machine is a Windows Server or the OS version is higher than WS2012.
 			var useRemoteApp = remoteMachineIsServer || remoteMachineOSIsNewerThanWS2012;
 
 			RemoteConsoleInfo rci = MakeRemoteConsoleInfo(machineInfo, useRemoteApp, request.JobToEdit, gateway, accountId);
