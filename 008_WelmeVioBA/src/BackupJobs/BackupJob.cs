@@ -274,7 +274,6 @@ namespace WelmeVio.BA.BackupJobs
 			//     the instance being setting up is of the correct version.
 			base.HandleSettingsUpgrade();
 
-			// +BAXP64SP06-9412
 			// Can migrate very simply by copying all the file selections into volume selections
 			// in a NAS imaging job, on Windows 8
 			// Selections is FileAndVolumeSelectionsCollection
@@ -286,7 +285,6 @@ namespace WelmeVio.BA.BackupJobs
 					fileAndVolumeSelectionsCollection.SynchFileSelectionsToVolumeSelections();
 				}
 			}
-			// -BAXP64SP06-9412
 
 			if (settingsVersion < 2 && this.Selections is ISystemSelectionsCollection)
 			{
