@@ -176,7 +176,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
                    dest.DestinationPath :
                   dest.DestinationPath.TrimEnd('\\') + @"\";
 
-                // BA-185 Create backup destination throws error that it cannot be created if not present
+                // Create backup destination throws error that it cannot be created if not present
                 try
                 {
                     if (!Directory.Exists(destinationPath))
