@@ -62,11 +62,11 @@ namespace WelmeVio.BA.CryptoSafeGuard
             "sqlservr.exe",
             // wbadmin is used to back up
             "wbadmin.exe",
-            // whitelisted when restoring store virtual machines (PBS-789, KW-1004)
+            // whitelisted when restoring store virtual machines
             "vm-instant-boot.exe",
-            // whitelisted when restoring Hyper-V virtual machines (KW-998)
+            // whitelisted when restoring Hyper-V virtual machines
             "ZipRestoreFileNameMapper.exe",
-            // whitelisted when restoring Hyper-V virtual machines (KW-998) - not needed anymore, keep until next upgrade (version >= 4?)
+            // whitelisted when restoring Hyper-V virtual machines - not needed anymore, keep until next upgrade (version >= 4?)
             "VMInstantBootUI.exe",
             // Windows Defender
             "MsMpEng.exe", "vmwp.exe", "vmms.exe"
@@ -127,9 +127,9 @@ namespace WelmeVio.BA.CryptoSafeGuard
             "wbengine.exe",
             // used to access what needs accessing
             "wbadmin.exe",
-            // whitelisted when restoring store virtual machines (PBS-789, KW-1004)
+            // whitelisted when restoring store virtual machines
             "vm-instant-boot.exe",
-            // whitelisted when restoring Hyper-V virtual machines (KW-998) (not needed anymore)
+            // whitelisted when restoring Hyper-V virtual machines (not needed anymore)
             "VMInstantBootUI.exe"
         };
     }
