@@ -38,7 +38,6 @@ namespace WelmeVio.BA.CloudCity
 		/// <summary>
 		/// Specifies if a backup will delete a backup with invalid properties when a Unique label retention policy is enabled
 		/// This setting can be used to delete old backups done with old versions
-		/// Ref: TR-50994
 		/// </summary>
 		private static readonly Lazy<bool> _retentionPolicyRemoveWithInvalidProps = new Lazy<bool>(
 			() => ConfigHelper.RegistryOnly.GetPropertyAsBool("", "CCRetentionPolicyRemoveWithInvalidProps", false)
