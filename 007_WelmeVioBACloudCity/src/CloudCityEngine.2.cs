@@ -59,7 +59,6 @@ namespace WelmeVio.BA.CloudCity
                     // the same way as one with the wrong engine type. _parentJob itself is
                     // dereferenced, so it must not be null on this path.
                     if (_parentJob.BackupEngine?.BackupEngineType != BackupEngines.BackupEngineType.LazarusEngine)
-                        //BAKUP-709
                         BackupReportSection.AddCondition(new BackupCondition(
                             BackupConditionSeverity.Critical,
                             BackupConditionEnum.CLOUD_CITY_UNEXPECTED_BACKUP_EXCEPTION,
