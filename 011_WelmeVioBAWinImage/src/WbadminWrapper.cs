@@ -960,7 +960,6 @@ namespace WelmeVio.BA.WinImage
                             WriteToLog(outputLogger, progress, lsCheckCapacity);
                         }
                     }
-                    // See #43839
                     // Retry only if we have not attempted "numTimesRetryAttempted" times and if:
                     // Part 1) If there is not enough space in target
                     // - and if the interval since first backup attempt is less than the user-defined
@@ -980,7 +979,7 @@ namespace WelmeVio.BA.WinImage
                             retry = true;
                         }
                     }
-                    // Part 2) see #43839 and CD-1040
+                    // Part 2)
                     // There seems to be a bug, where wbadmin fails to record disk usage during backup. 
                     // The parser gets a 25% and then no more information.  The consequence is that wbadmin
                     // is run once even though the entire backup has been done.  Incremental backups after 
