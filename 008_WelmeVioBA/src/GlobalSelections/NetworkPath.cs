@@ -167,13 +167,13 @@ namespace WelmeVio.BA.GlobalSelections
 				{
 					return string.Empty;
 				}
-				string text = this.uncPath.TrimStart(new char[]
+				string trimmedPath = this.uncPath.TrimStart(new char[]
 				{
 					'\\'
 				});
-				if (text.Contains("\\"))
+				if (trimmedPath.Contains("\\"))
 				{
-					return text.Substring(text.IndexOf("\\"));
+					return trimmedPath.Substring(trimmedPath.IndexOf("\\"));
 				}
 				return string.Empty;
 			}
@@ -273,10 +273,10 @@ namespace WelmeVio.BA.GlobalSelections
 				ErrorPopup.Show(NetworkPath.lsAuthErrorTitle, string.Format(NetworkPath.lsAuthErrorText, this.uncPath, NetworkPath.lsInvalidPath), false);
 				return false;
 			}
-			int num = this.CheckPathValidity();
-			if (this.IsAuthFailure(num))
+			int errorCode = this.CheckPathValidity();
+			if (this.IsAuthFailure(errorCode))
 			{
-				UNCAuthFailureForm uNCAuthFailureForm = new UNCAuthFailureForm(this, Security.GetErrorMessage(num));
+				UNCAuthFailureForm uNCAuthFailureForm = new UNCAuthFailureForm(this, Security.GetErrorMessage(errorCode));
 				uNCAuthFailureForm.ShowDialog(owner);
 				if (uNCAuthFailureForm.DialogResult == DialogResult.OK)
 				{
@@ -294,12 +294,12 @@ namespace WelmeVio.BA.GlobalSelections
 				if (uNCAuthFailureForm.DialogResult == DialogResult.Ignore)
 				{
 					this.logon = uNCAuthFailureForm.GetLogonUPD();
-					num = 0;
+					errorCode = 0;
 				}
 			}
 			// Codes 0 and 1219 are accepted without a prompt. For any other code, the user's
 			// answer to the error popup becomes the result.
-			return num == 0 || num == 1219 || ErrorPopup.Show(NetworkPath.lsAuthErrorTitle, string.Format(NetworkPath.lsAuthErrorText, this.uncPath, Security.GetErrorMessage(num)), true, false, owner);
+			return errorCode == 0 || errorCode == 1219 || ErrorPopup.Show(NetworkPath.lsAuthErrorTitle, string.Format(NetworkPath.lsAuthErrorText, this.uncPath, Security.GetErrorMessage(errorCode)), true, false, owner);
 		}
 
 		public bool IsValidUNCPath()
@@ -318,14 +318,14 @@ namespace WelmeVio.BA.GlobalSelections
 
 		public int NetUse()
 		{
-			int num = this.NetUse(this.driveLetter, this.uncPath, this.logon?.DomainSpecificUserName, this.logon?.Password);
+			int errorCode = this.NetUse(this.driveLetter, this.uncPath, this.logon?.DomainSpecificUserName, this.logon?.Password);
 			// For this one code, the connection is retried without a local drive letter, so access
 			// still works through the plain share path.
-			if (num == 1200)
+			if (errorCode == 1200)
 			{
-				num = this.NetUse(null, this.uncPath, this.logon?.DomainSpecificUserName, this.logon?.Password);
+				errorCode = this.NetUse(null, this.uncPath, this.logon?.DomainSpecificUserName, this.logon?.Password);
 			}
-			return num;
+			return errorCode;
 		}
 
 		public int NetDisconnect()
@@ -359,7 +359,7 @@ namespace WelmeVio.BA.GlobalSelections
 				wasConnected,
 				hasRequiredAccess
 			}));
-			int num = 0;
+			int firstErrorCode = 0;
 			if (!wasConnected || !hasRequiredAccess)
 			{
 				// Up to three disconnect/connect rounds. The first failing code is kept so the
@@ -367,12 +367,12 @@ namespace WelmeVio.BA.GlobalSelections
 				for (int i = 0; i < 3; i++)
 				{
 					this.Disconnect(true, "EnsureAccessConnectIfNecessaryHelper", 345);
-					int num2 = this.Connect("EnsureAccessConnectIfNecessaryHelper", 347);
-					if (num2 != 0 && num == 0)
+					int connectResult = this.Connect("EnsureAccessConnectIfNecessaryHelper", 347);
+					if (connectResult != 0 && firstErrorCode == 0)
 					{
-						num = num2;
+						firstErrorCode = connectResult;
 					}
-					if (num2 == 0 && this.IsConnected("EnsureAccessConnectIfNecessaryHelper", 353))
+					if (connectResult == 0 && this.IsConnected("EnsureAccessConnectIfNecessaryHelper", 353))
 					{
 						break;
 					}
@@ -389,7 +389,7 @@ namespace WelmeVio.BA.GlobalSelections
 					if (hasRequiredAccess)
 					{
 						this.Disconnect(true, "EnsureAccessConnectIfNecessaryHelper", 363);
-						num = 0;
+						firstErrorCode = 0;
 						hasRequiredAccess = this.HasRequiredAccess(ensureWriteAccess, pathToTest, "EnsureAccessConnectIfNecessaryHelper", 365);
 					}
 				}
@@ -400,9 +400,9 @@ namespace WelmeVio.BA.GlobalSelections
 			}
 			// A failure must never be reported with code 0, so a generic non-zero code is used
 			// when no connect call failed.
-			if (num == 0)
+			if (firstErrorCode == 0)
 			{
-				num = 2;
+				firstErrorCode = 2;
 			}
 			// Put the connection state back as it was found: reconnect if it was connected on
 			// entry, otherwise remove what these attempts added.
@@ -418,7 +418,7 @@ namespace WelmeVio.BA.GlobalSelections
 			// that did not exist before it started, so the caller knows it owns a connection to
 			// remove later.
 			bool isConnected = !wasConnected && this.IsConnected("EnsureAccessConnectIfNecessaryHelper", 397);
-			return AuthenticationResult.CreateResult(new int?(num), isConnected);
+			return AuthenticationResult.CreateResult(new int?(firstErrorCode), isConnected);
 		}
 
 		private bool TestWriteFileAccess(string pathToTest)
@@ -443,9 +443,9 @@ namespace WelmeVio.BA.GlobalSelections
 				{
 					fileInfo.Delete();
 				}
-				catch (Exception ex2)
+				catch (Exception cleanupEx)
 				{
-					EventLog.LogError(ErrorLevel.Minor, "TestWriteFileAccess", string.Empty, string.Format("Error deleting file \"{0}\" as part of cleanup", path), ex2);
+					EventLog.LogError(ErrorLevel.Minor, "TestWriteFileAccess", string.Empty, string.Format("Error deleting file \"{0}\" as part of cleanup", path), cleanupEx);
 				}
 			}
 			return false;
@@ -470,9 +470,9 @@ namespace WelmeVio.BA.GlobalSelections
 				{
 					DirectoryRemover.RemoveDirectory(path);
 				}
-				catch (Exception ex2)
+				catch (Exception cleanupEx)
 				{
-					EventLog.LogError(ErrorLevel.Minor, "TestWriteDirectoryAccess", string.Empty, string.Format("Error deleting directory \"{0}\" as part of cleanup", path), ex2);
+					EventLog.LogError(ErrorLevel.Minor, "TestWriteDirectoryAccess", string.Empty, string.Format("Error deleting directory \"{0}\" as part of cleanup", path), cleanupEx);
 				}
 			}
 			return result;
@@ -559,16 +559,16 @@ namespace WelmeVio.BA.GlobalSelections
 		{
 			try
 			{
-				int num = this.NetUse();
+				int errorCode = this.NetUse();
 				EventLog.LogDebug("Connect", string.Format("{0} returned {1} for {2} (method='{3}', line={4})", new object[]
 				{
 					"NetUse",
-					num,
+					errorCode,
 					this.UNCPath,
 					methodName,
 					lineNumber
 				}));
-				return num;
+				return errorCode;
 			}
 			catch (Exception ex)
 			{
@@ -583,16 +583,16 @@ namespace WelmeVio.BA.GlobalSelections
 			{
 				// Removes the connection by share path only, with an empty drive letter, so any
 				// mapped drive letter is not targeted here.
-				int num = this.NetDisconnect(string.Empty, this.UNCPath, force);
+				int errorCode = this.NetDisconnect(string.Empty, this.UNCPath, force);
 				EventLog.LogDebug("Connect", string.Format("{0} returned {1} for {2} (method='{3}', line={4})", new object[]
 				{
 					"NetDisconnect",
-					num,
+					errorCode,
 					this.UNCPath,
 					methodName,
 					lineNumber
 				}));
-				return num;
+				return errorCode;
 			}
 			catch (Exception ex)
 			{
@@ -620,7 +620,7 @@ namespace WelmeVio.BA.GlobalSelections
 		private bool HasRequiredAccess(bool ensureWriteAccess, string pathToTest, [CallerMemberName] string methodName = "<unknown>", [CallerLineNumber] int lineNumber = 0)
 		{
 			bool wasConnected = this.IsConnected("HasRequiredAccess", 622);
-			string[] array = pathToTest.Split(new char[]
+			string[] pathSegments = pathToTest.Split(new char[]
 			{
 				System.IO.Path.DirectorySeparatorChar,
 				System.IO.Path.AltDirectorySeparatorChar
@@ -628,7 +628,7 @@ namespace WelmeVio.BA.GlobalSelections
 			// The loop runs at most once per path segment. It exits early through a return, and
 			// the exception below is reached only if every level was tried without a decision, or
 			// at once when the path has no segments.
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < pathSegments.Length; i++)
 			{
 				EventLog.LogDebug("HasRequiredAccess", string.Format("Troubleshooting assist: Connected to {0} = {1} (method='{2}', line={3})", new object[]
 				{
@@ -641,17 +641,17 @@ namespace WelmeVio.BA.GlobalSelections
 				// mode a missing directory fails at once.
 				if (Directory.Exists(pathToTest))
 				{
-					bool flag = !ensureWriteAccess || this.TestWriteAccess(pathToTest);
-					string text = flag ? "Has" : "Does not have";
+					bool hasAccess = !ensureWriteAccess || this.TestWriteAccess(pathToTest);
+					string accessWording = hasAccess ? "Has" : "Does not have";
 					EventLog.LogDebug("HasRequiredAccess", string.Format("{0} required access to {1} (ensureWriteAccess={2}, method='{3}', line={4})", new object[]
 					{
-						text,
+						accessWording,
 						pathToTest,
 						ensureWriteAccess,
 						methodName,
 						lineNumber
 					}));
-					if (flag)
+					if (hasAccess)
 					{
 						return true;
 					}
