@@ -345,36 +345,36 @@ namespace WelmeVio.Text.Encoding
         /// </summary>
         private static int Read7BitEncodedInt(BinaryReader reader)
         {
-            int num = 0;
-            int num2 = 0;
-            byte b;
+            int result = 0;
+            int shift = 0;
+            byte currentByte;
             do
             {
                 // At most five bytes (35 bits) are read. A sixth continuation throws, and running
                 // out of input throws from ReadByte.
-                if (num2 == 5 * 7)
+                if (shift == 5 * 7)
                 {
                     throw new FormatException();
                 }
 
-                b = reader.ReadByte();
-                num |= (b & 0x7f) << num2;
-                num2 += 7;
-            } while ((b & 0x80) != 0);
+                currentByte = reader.ReadByte();
+                result |= (currentByte & 0x7f) << shift;
+                shift += 7;
+            } while ((currentByte & 0x80) != 0);
 
-            return num;
+            return result;
         }
 
         private static void Write7BitEncodedInt(BinaryWriter writer, int value)
         {
             // Same format as Read7BitEncodedInt: 300 is written as 0xAC 0x02.
-            uint num = (uint)value;
-            while (num >= 0x80)
+            uint remaining = (uint)value;
+            while (remaining >= 0x80)
             {
-                writer.Write((byte)(num | 0x80));
-                num = (num >> 7);
+                writer.Write((byte)(remaining | 0x80));
+                remaining = (remaining >> 7);
             }
-            writer.Write((byte)num);
+            writer.Write((byte)remaining);
         }
         #endregion
     }
