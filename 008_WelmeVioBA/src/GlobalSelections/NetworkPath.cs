@@ -276,24 +276,24 @@ namespace WelmeVio.BA.GlobalSelections
 			int errorCode = this.CheckPathValidity();
 			if (this.IsAuthFailure(errorCode))
 			{
-				UNCAuthFailureForm uNCAuthFailureForm = new UNCAuthFailureForm(this, Security.GetErrorMessage(errorCode));
-				uNCAuthFailureForm.ShowDialog(owner);
-				if (uNCAuthFailureForm.DialogResult == DialogResult.OK)
+				UNCAuthFailureForm authFailureForm = new UNCAuthFailureForm(this, Security.GetErrorMessage(errorCode));
+				authFailureForm.ShowDialog(owner);
+				if (authFailureForm.DialogResult == DialogResult.OK)
 				{
-					this.logon = uNCAuthFailureForm.GetLogonUPD();
+					this.logon = authFailureForm.GetLogonUPD();
 					// New credentials are retried recursively. The user stays in this loop until
 					// the check passes or the dialog is cancelled or ignored.
 					return this.ConfirmAuth(owner);
 				}
-				if (uNCAuthFailureForm.DialogResult == DialogResult.Cancel)
+				if (authFailureForm.DialogResult == DialogResult.Cancel)
 				{
 					return false;
 				}
 				// Ignore keeps the entered credentials without checking them and treats the result
 				// as success.
-				if (uNCAuthFailureForm.DialogResult == DialogResult.Ignore)
+				if (authFailureForm.DialogResult == DialogResult.Ignore)
 				{
-					this.logon = uNCAuthFailureForm.GetLogonUPD();
+					this.logon = authFailureForm.GetLogonUPD();
 					errorCode = 0;
 				}
 			}
