@@ -61,14 +61,14 @@ namespace WelmeVio.BA.IO.HyperVGuest
         /// </summary>
         public static bool ShouldDisplayTab(BackupJob job)
         {
-            bool flag;
+            bool shouldDisplay;
             if (job == null)
             {
-                flag = false;
+                shouldDisplay = false;
             }
             else if (!WelmeVio.SupportedApplications.WindowsInfo.Instance.SupportsHyperV)
             {
-                flag = false;
+                shouldDisplay = false;
             }
             else
             {
@@ -77,18 +77,18 @@ namespace WelmeVio.BA.IO.HyperVGuest
                 // continue.
                 if (!(engineCapabilities.SupportsSelection(WelmeVio.BA.BackupSelections.SelectionTypeEnum.VSS_Writers_Complete) ? true : engineCapabilities.SupportsSelection(WelmeVio.BA.BackupSelections.SelectionTypeEnum.VSS_Writers_Granular)))
                 {
-                    flag = false;
+                    shouldDisplay = false;
                 }
                 else if (!ExchangeVMCredentialTab.ShouldEnableTab(job))
                 {
-                    flag = !ExchangeVMCredentialTab.IsHyperV() ? false : true;
+                    shouldDisplay = !ExchangeVMCredentialTab.IsHyperV() ? false : true;
                 }
                 else
                 {
-                    flag = true;
+                    shouldDisplay = true;
                 }
             }
-            return flag;
+            return shouldDisplay;
         }
 
         /// <summary>
