@@ -487,77 +487,77 @@ namespace WelmeVio.PrineRex.Diagnostics.UI
             }
 
             // Set link area text:
-            string text;
-            // text2 holds the second line. It stays empty when there is no file to point at, which
-            // keeps linkLabel3 hidden.
-            string text2;
+            string linkMessage;
+            // filePathMessage holds the second line. It stays empty when there is no file to point at,
+            // which keeps linkLabel3 hidden.
+            string filePathMessage;
             switch (result.Type)
             {
                 case SendInfoResultType.FailedToCompile:
-                    text = lsLinkMessageCompilationIssue;
-                    text2 = lsDiagnosticsExePath;
+                    linkMessage = lsLinkMessageCompilationIssue;
+                    filePathMessage = lsDiagnosticsExePath;
                     break;
                 case SendInfoResultType.DiagnosticsTooBig:
-                    text = lsLinkMessageTooBigIssue;
-                    text2 = lsDiagnosticFilePath;
+                    linkMessage = lsLinkMessageTooBigIssue;
+                    filePathMessage = lsDiagnosticFilePath;
                     break;
                 case SendInfoResultType.FailedToPost:
                     // Without a saved bundle there is nothing to upload, so the user is asked to
                     // contact support instead of uploading manually.
                     if (result.SavedDiagnostics.IsEmpty)
                     {
-                        text = lsLinkMessageContactSupportManually;
+                        linkMessage = lsLinkMessageContactSupportManually;
                     }
                     else
                     {
-                        text = lsLinkMessageFailedToPostIssue;
+                        linkMessage = lsLinkMessageFailedToPostIssue;
                     }
 
                     if (result.SavedDiagnostics.IsEmpty)
                     {
-                        text2 = "";
+                        filePathMessage = "";
                     }
                     else
                     {
-                        text2 = lsDiagnosticFilePath;
+                        filePathMessage = lsDiagnosticFilePath;
                     }
 
                     break;
                 case SendInfoResultType.GenericFailure:
-                    text = lsLinkMessageGenericFailureIssue;
-                    text2 = "";
+                    linkMessage = lsLinkMessageGenericFailureIssue;
+                    filePathMessage = "";
                     break;
                 default:
                     // The default case covers success. Beta builds get no follow-up line.
-                    text = (BetaVersion.Instance.IsBetaVersion ? "" : lsLinkLabel2Text);
-                    text2 = "";
+                    linkMessage = (BetaVersion.Instance.IsBetaVersion ? "" : lsLinkLabel2Text);
+                    filePathMessage = "";
                     break;
             }
 
             // The build name is URL-encoded because it goes into a query string.
             string submitUrlId = HttpUtility.UrlEncode(CustomBuild.Instance.Name);
             // [U]...[/U] marks the span that SetupLinkArea turns into the clickable link area.
-            text = text.Replace("[[MANUALUPLOADURL]]", String.Format("[U]https://www.vendor.example/PrineRex/diags/submit.php?build={0}[/U]", submitUrlId));
-            text = text.Replace("[[SUPPORTEMAIL]]", "[U]" + BetaVersion.Instance.SupportEmailAddress + "[/U]");
+            linkMessage = linkMessage.Replace("[[MANUALUPLOADURL]]", String.Format("[U]https://www.vendor.example/PrineRex/diags/submit.php?build={0}[/U]", submitUrlId));
+            linkMessage = linkMessage.Replace("[[SUPPORTEMAIL]]", "[U]" + BetaVersion.Instance.SupportEmailAddress + "[/U]");
 
-            LocalizedSettings.SetupLinkArea(this.linkLabel2, text);
+            LocalizedSettings.SetupLinkArea(this.linkLabel2, linkMessage);
 
             // Set link area 3 text:
             this.linkLabel3.Visible = false;
-            if (text2 != "")
+            if (filePathMessage != "")
             {
                 // Runs at most once because SavedDiagnostics is a Maybe. If it is empty, the file
                 // path placeholder stays unreplaced.
                 foreach (Path p in result.SavedDiagnostics)
                 {
-                    text2 = text2.Replace("[[DIAGNOSTICFILEPATH]]", "[U]" + p.LogicalPath + "[/U]");
+                    filePathMessage = filePathMessage.Replace("[[DIAGNOSTICFILEPATH]]", "[U]" + p.LogicalPath + "[/U]");
                 }
 
                 // The executable path is built from the install directory, matching the
                 // diagnostics.exe named in the compilation message.
-                text2 = text2.Replace("[[DIAGNOSTICSEXEPATH]]", "[U]" + System.IO.Path.Combine(BasicPreferences.GetInstance().InstallationPath, "diagnostics.exe") + "[/U]");
+                filePathMessage = filePathMessage.Replace("[[DIAGNOSTICSEXEPATH]]", "[U]" + System.IO.Path.Combine(BasicPreferences.GetInstance().InstallationPath, "diagnostics.exe") + "[/U]");
 
-                LocalizedSettings.SetupLinkArea(this.linkLabel3, text2);
+                LocalizedSettings.SetupLinkArea(this.linkLabel3, filePathMessage);
                 this.linkLabel3.Visible = true;
             }
 
@@ -696,15 +696,15 @@ namespace WelmeVio.PrineRex.Diagnostics.UI
         private void linkLabel2_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // The click reads back only the text inside the link area.
-            string text = this.linkLabel2.Text.Substring(this.linkLabel2.LinkArea.Start, this.linkLabel2.LinkArea.Length);
+            string linkText = this.linkLabel2.Text.Substring(this.linkLabel2.LinkArea.Start, this.linkLabel2.LinkArea.Length);
 
             Uri tempUri;
             // Email addresses contain "@" and are skipped. Only absolute URIs, such as the manual
             // upload address, are opened in a browser, so the support email link does nothing when
             // clicked.
-            if (!text.Contains("@") && Uri.TryCreate(text, UriKind.RelativeOrAbsolute, out tempUri) && tempUri.IsAbsoluteUri)
+            if (!linkText.Contains("@") && Uri.TryCreate(linkText, UriKind.RelativeOrAbsolute, out tempUri) && tempUri.IsAbsoluteUri)
             {
-                WebAddress webAddress = new WebAddress(text);
+                WebAddress webAddress = new WebAddress(linkText);
                 webAddress.ShowInBrowser(this);
                 return;
             }
