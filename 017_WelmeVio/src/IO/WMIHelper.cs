@@ -420,10 +420,10 @@ namespace WelmeVio.IO
                 // 3} becomes "1, 2, 3". A null array falls through to DBNull below.
                 if (pData.IsArray && pData.Value != null)
                 {
-                    var list = (System.Collections.IList)pData.Value;
-                    object[] list2 = new object[list.Count];
-                    list.CopyTo(list2, 0);
-                    string[] strList = Array.ConvertAll(list2, Convert.ToString);
+                    var values = (System.Collections.IList)pData.Value;
+                    object[] valueArray = new object[values.Count];
+                    values.CopyTo(valueArray, 0);
+                    string[] strList = Array.ConvertAll(valueArray, Convert.ToString);
                     pValue = string.Join(", ", strList);
                 }
                 else
