@@ -68,10 +68,10 @@ namespace WelmeVio.ResourceManagement
                     DeleteSettings();
                     LoadSettings();
                 }
-                catch (Exception ex2)
+                catch (Exception retryEx)
                 {
                     EventLog.LogError(ErrorLevel.Error, "ResourceMonitor", "",
-                        "Unexpected error while loading settings second time", ex2);
+                        "Unexpected error while loading settings second time", retryEx);
                 }
             }
 
