@@ -985,7 +985,7 @@ namespace WelmeVio.WMI
                                 instance.WMIObject = IO.WMIHelper.GetWMIClassInstances(instance.WMIScope, instance.WMIClassName).Cast<ManagementObject>().FirstOrDefault();
                                 WMIDynamicObject<T>._instance = instance;
                             }
-                            catch (Exception ex1)
+                            catch (Exception initEx)
                             {
                                 try
                                 {
@@ -995,17 +995,17 @@ namespace WelmeVio.WMI
                                         instance = null;
                                     }
                                 }
-                                catch (Exception ex2)
+                                catch (Exception disposeEx)
                                 {
                                     Logging.EventLog.LogError(ErrorLevel.Error,
                                         StringHelper.FormatWith("WMIDynamicObject<{0}>", ClassName), "", 
-                                        "Failed disposing Instance", ex2);
+                                        "Failed disposing Instance", disposeEx);
                                 }
                                 finally
                                 {
                                     Logging.EventLog.LogError(ErrorLevel.Error,
                                         StringHelper.FormatWith("WMIDynamicObject<{0}>", ClassName), "",
-                                        "Failed initializing Instance", ex1);
+                                        "Failed initializing Instance", initEx);
                                 }
                             }
                         }
