@@ -181,8 +181,8 @@ namespace WelmeVio.GetOpt {
 				prevShortOption = shortOption;
 			}
 
-			foreach (string str in longOpts) {
-				string longOpt = str;
+			foreach (string declaredLongOpt in longOpts) {
+				string longOpt = declaredLongOpt;
 				// Every long option string must be non-empty, or indexing the last char throws.
 				// Only one trailing '=' is stripped, so "chocolate==" is registered as
 				// "chocolate=" and needs a value.
@@ -202,34 +202,34 @@ namespace WelmeVio.GetOpt {
 			// mixed. A lone "-" goes to the remainder. Clustered flags like "-ab" are not split
 			// and must be declared as written.
 			for (int i = 0; i < args.Length; ++i) {
-				string str = args[i];
-				if ((str.Length >= 2) && (str[0] == '-'))
+				string currentArg = args[i];
+				if ((currentArg.Length >= 2) && (currentArg[0] == '-'))
 				{
 					// ref. https://msdn.microsoft.com/ja-jp/library/18c2kb1t.aspx
 					// 密封クラスなので大丈夫だが、IndexOf()を選択
-					if(tempCommandLineOptionList.IndexOf(str) == -1)
+					if(tempCommandLineOptionList.IndexOf(currentArg) == -1)
 					{
 						// 許可されてないオプションが与えられた
-						throw new InvalidOptionException(str);
+						throw new InvalidOptionException(currentArg);
 					}
 
 					// Options that take no value get an empty string.
 					string arg = "";
 
-					if (tempOptionList.IndexOf(str) != -1)
+					if (tempOptionList.IndexOf(currentArg) != -1)
 					{
 						// 次のフラグを下記のif文を使ってチェックしているので、
 						// この値が必ず"-fnv"とか"-a19"になる事は、ないはず
 
 						if (((++i) >= args.Length) || (args[i].Length > 0 && args[i][0] == '-'))
 						{
-							throw new MissingArgumentException(str);
+							throw new MissingArgumentException(currentArg);
 						}
 						arg = args[i];
 					}
 
 					// Repeated options are all kept in command-line order.
-					optList.Add(new Opt(str, arg));
+					optList.Add(new Opt(currentArg, arg));
 				}
 				else {
 					remainder.Add(args[i]);
