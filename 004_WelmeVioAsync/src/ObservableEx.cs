@@ -219,8 +219,8 @@ namespace WelmeVio.Async
         /// </remarks>
         public static IObservable<T> HotConcat<T>(params IObservable<T>[] sources)
         {
-            var s2 = sources.Select(s => s.BufferUntilSubscribed()).ToArray();
-            var subscriptions = new CompositeDisposable(s2.Select(s => s.Connect()).ToArray());
+            var buffered = sources.Select(s => s.BufferUntilSubscribed()).ToArray();
+            var subscriptions = new CompositeDisposable(buffered.Select(s => s.Connect()).ToArray());
 
             return Observable.Create<T>(observer =>
             {
@@ -228,7 +228,7 @@ namespace WelmeVio.Async
                 // Disposing any one subscription also disposes the connections made above, which
                 // all subscribers share.
                 var composite = new CompositeDisposable(subscriptions, disposable);
-                disposable.Disposable = s2.Concat().Subscribe(observer);
+                disposable.Disposable = buffered.Concat().Subscribe(observer);
                 return composite;
             });
         }
