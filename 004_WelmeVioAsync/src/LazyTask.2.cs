@@ -66,8 +66,7 @@ namespace WelmeVio.Async
             {
                 var t = await lt;
                 var u = await f(t);
-                var v = g(t, u);
-                return v;
+                return g(t, u);
             });
         }
     }
