@@ -84,8 +84,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
 
 		protected override bool HandleSettingsUpgrade()
 		{
-			bool ret = base.HandleSettingsUpgrade();
-			return ret;
+			return base.HandleSettingsUpgrade();
 		}
 		#endregion
 
