@@ -409,8 +409,7 @@ namespace WelmeVio.BA.Daemons.Core
 
 		public virtual bool UpdateJob(BackupJob job)
 		{
-			bool result = (bool)Invoke("UpdateJob", new CommandParameter("job", job));
-			return result;
+			return (bool)Invoke("UpdateJob", new CommandParameter("job", job));
 		}
 
 		public virtual BackupJobOverallStatus UpdateJobForRunNow(
