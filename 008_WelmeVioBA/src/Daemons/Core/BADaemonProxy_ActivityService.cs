@@ -48,8 +48,7 @@ namespace WelmeVio.BA.Daemons.Core
 
 		public virtual Activity[] ListActiveActivities()
 		{
-			var result = (Activity[])Invoke("ListActiveActivities");
-			return result;
+			return (Activity[])Invoke("ListActiveActivities");
 		}
 
 		public virtual Activity FetchActivityByGuid(Guid activityGuid)
