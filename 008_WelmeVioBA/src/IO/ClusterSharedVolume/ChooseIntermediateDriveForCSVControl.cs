@@ -469,8 +469,7 @@ namespace WelmeVio.BA.IO.ClusterSharedVolume
                 Replicator.ClusterSharedVolume.ClusterSharedVolumeCollection csvs = new Replicator.ClusterSharedVolume.ClusterSharedVolumeCollection(this.VSSSelections, this.VSSWriterMetadataCollection);
                 // Validation is needed only when the selections resolve to at least one Cluster
                 // Shared Volume.
-                var result = !csvs.IsEmpty;
-                return result;
+                return !csvs.IsEmpty;
             }
             return false;
         }
