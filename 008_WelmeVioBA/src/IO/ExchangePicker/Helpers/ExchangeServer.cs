@@ -70,8 +70,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Helpers
 
         public ExchangeServerSelection GetExchangeServerSelection()
         {
-            ExchangeServerSelection result = new ExchangeServerSelection(serverInfo, logon);
-            return result;
+            return new ExchangeServerSelection(serverInfo, logon);
         }
 
         /// <summary>
