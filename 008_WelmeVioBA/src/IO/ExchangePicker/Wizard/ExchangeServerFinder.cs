@@ -185,8 +185,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 		static ExchangeServer[] GetExchangeServers(ServerInfo[] serverInfos, LogonUPD logon) {
 			// A null array from the query counts as no servers.
 			List<ServerInfo> serverInfoList = new List<ServerInfo>(serverInfos ?? new ServerInfo[0]);
-			var result = serverInfoList.ConvertAll((serverInfo) => new ExchangeServer(serverInfo, logon)).ToArray();
-			return result;
+			return serverInfoList.ConvertAll((serverInfo) => new ExchangeServer(serverInfo, logon)).ToArray();
 		}
 
 		void InitialPopulate(List<string> alreadyAddedServers) {
