@@ -14,8 +14,7 @@ namespace WelmeVio.BA.WebServices
         /// </summary>
         public static VerificationInfo GetCurrent()
         {
-            VerificationInfo vi = new VerificationInfo();
-            return vi;
+            return new VerificationInfo();
         }
 
         public WelmeVio.BA.BackupVerification.VerificationStats[] VerificationStats
