@@ -297,8 +297,7 @@ namespace WelmeVio.BA.Windows.Forms
                     {
                         using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                         {
-                            String res = reader.ReadToEnd();
-                            return res;
+                            return reader.ReadToEnd();
                         }
                     }
                 }
@@ -399,8 +398,7 @@ namespace WelmeVio.BA.Windows.Forms
             packageDirectory = WelmeVio.Traverser.Path.GetRandomTempFilePath("DIF02").LogicalPath;
             System.IO.Directory.CreateDirectory(packageDirectory);
             sz.StartInfo.OutputDirectory = packageDirectory;
-            bool result = sz.Extract(this.ExtractFolders, packagePath);
-            return result;
+            return sz.Extract(this.ExtractFolders, packagePath);
         }
         protected virtual bool Step4_ShowEULA(string packagePath, out bool skippedNoEULA)
         {
