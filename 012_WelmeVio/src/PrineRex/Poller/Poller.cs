@@ -175,8 +175,7 @@ namespace PrineRex.Poller
                     coms[i] = cache.GetServiceConsoleCom();
                     i++;
                 }
-                IServiceConsoleCom[] result = FlexibleBADaemonProxy.Instance.Jobs.UpdateInfo(coms);
-                return result;
+                return FlexibleBADaemonProxy.Instance.Jobs.UpdateInfo(coms);
             }
             catch
             {
