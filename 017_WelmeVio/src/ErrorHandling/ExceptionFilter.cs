@@ -78,8 +78,7 @@ namespace WelmeVio.ErrorHandling
                 return false;
 
             Type T = e.GetType();
-            bool included = _inclusions.Contains(T);
-            return included;
+            return _inclusions.Contains(T);
         }
 
         public bool IsExcluded(object e)
@@ -88,8 +87,7 @@ namespace WelmeVio.ErrorHandling
                 return false;
 
             Type T = e.GetType();
-            bool excluded = _exclusions.Contains(T);
-            return excluded;
+            return _exclusions.Contains(T);
         }
 
         public bool IsIncluded(object e)
