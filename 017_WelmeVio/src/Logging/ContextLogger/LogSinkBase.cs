@@ -29,8 +29,7 @@ namespace WelmeVio.Logging.ContextLogger {
 		
 		
 		public virtual IMessage SyncProcessMessage(IMessage msg) {
-			IMethodReturnMessage mrm = (IMethodReturnMessage) m_NextSink.SyncProcessMessage(msg);
-			return mrm;
+			return (IMethodReturnMessage) m_NextSink.SyncProcessMessage(msg);
 		}
 
 		public virtual IMessageCtrl AsyncProcessMessage(IMessage msg, IMessageSink replySink) {
