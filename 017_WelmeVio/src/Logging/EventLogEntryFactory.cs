@@ -46,8 +46,7 @@ namespace WelmeVio.Logging
         {
             string exceptionDescription = GetExceptionDescription(exception);
 
-            var logEntry = new StandardLogEntry(id, level, category, title, description, errorNumber, exception, attachments, context, exceptionDescription);
-            return logEntry;
+            return new StandardLogEntry(id, level, category, title, description, errorNumber, exception, attachments, context, exceptionDescription);
         }
 
         public StandardLogEntry NewLogEntry(string level, string category, string title, string description, string errorNumber, 
