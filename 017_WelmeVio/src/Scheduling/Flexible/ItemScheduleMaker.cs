@@ -98,8 +98,7 @@ namespace WelmeVio.Scheduling.Flexible
         public static RangeOccurrence GetSpecificOccurrence(DateRange dateRange, TimeSpan time)
         {
             timeRecurrence = FullTimeRecurrence.CreateInstanceSingleByHour(time);
-            RangeOccurrence occurrence = new RangeOccurrence(dateRange, timeRecurrence);
-            return occurrence;
+            return new RangeOccurrence(dateRange, timeRecurrence);
         }
 
         /// <summary>
