@@ -115,8 +115,7 @@ namespace WelmeVio.Serialization.UnRemoting
 				StreamReader reader = new StreamReader(ms);
 				using (reader)
 				{
-					string soap = reader.ReadToEnd();
-					return soap;
+					return reader.ReadToEnd();
 				}
 			}
 		}
