@@ -111,8 +111,7 @@ namespace WelmeVio.SupportedApplications.Exchange
                 {
                     foreach (System.Management.ManagementObject mo in mos.Get())
                     {
-                        string r = mo["ExchangeVersion"].ToString();
-                        return r;
+                        return mo["ExchangeVersion"].ToString();
                     }
                 }
             }
