@@ -143,8 +143,7 @@ namespace WelmeVio.SupportedApplications.Exchange
             cmd.Parameters.Add("User", userToCheckPrivilegesFor);
             cmds.Add(cmd);
 
-            ICollection<PSObject> eisOut = ExchangeManagementShellWrapper.Instance.PipelineInvoke(cmds);
-            return eisOut;
+            return ExchangeManagementShellWrapper.Instance.PipelineInvoke(cmds);
         }
 
         /// <summary>
