@@ -55,8 +55,7 @@ namespace WelmeVio.WMI
         /// </summary>
         public static string WMICExecute (string commandLine)
         {
-            string result = ExternalToolExecuteHelper.Execute(WMICExe, commandLine);
-            return result;
+            return ExternalToolExecuteHelper.Execute(WMICExe, commandLine);
         }
     }
 }
