@@ -211,8 +211,7 @@ namespace WelmeVio.Web
             if (useBUICredentials)
             {
                 EventLog.AlternateLog("WebProxy", "Use BUI credentials for web request and/or proxy");
-                NetworkCredential cred = new NetworkCredential(userName, password, domain);
-                return cred;
+                return new NetworkCredential(userName, password, domain);
             }
             // Not running via CPAU so use the default credentials
             else
