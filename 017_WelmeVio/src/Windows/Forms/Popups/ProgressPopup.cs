@@ -62,14 +62,12 @@ namespace WelmeVio.Windows.Forms.Popups
 
 			public bool Wait()
 			{
-				bool b = mre.WaitOne();
-				return b;
+				return mre.WaitOne();
 			}
 
 			public bool Wait(int milliseconds)
 			{
-				bool b = mre.WaitOne(milliseconds, false);
-				return b;
+				return mre.WaitOne(milliseconds, false);
 			}
 
 			public System.IAsyncResult BeginInvoke(Delegate method, object[] args)
