@@ -34,14 +34,14 @@ namespace WelmeVio.Core.CapabilitiesManagement
 				throw new ArgumentNullException("capability");
 			lock (sync)
 			{
-				List<CapabilityBase> list;
-				if (!registered.TryGetValue(typeof(TTarget), out list))
+				List<CapabilityBase> capabilities;
+				if (!registered.TryGetValue(typeof(TTarget), out capabilities))
 				{
-					list = new List<CapabilityBase>();
-					registered.Add(typeof(TTarget), list);
+					capabilities = new List<CapabilityBase>();
+					registered.Add(typeof(TTarget), capabilities);
 				}
-				list.RemoveAll(c => c.GetType() == capability.GetType());
-				list.Add(capability);
+				capabilities.RemoveAll(c => c.GetType() == capability.GetType());
+				capabilities.Add(capability);
 			}
 		}
 
@@ -76,10 +76,10 @@ namespace WelmeVio.Core.CapabilitiesManagement
 			where TCapability : CapabilityBase
 		{
 			capability = null;
-			List<CapabilityBase> list;
-			if (!registered.TryGetValue(key, out list))
+			List<CapabilityBase> capabilities;
+			if (!registered.TryGetValue(key, out capabilities))
 				return false;
-			foreach (CapabilityBase c in list)
+			foreach (CapabilityBase c in capabilities)
 			{
 				TCapability match = c as TCapability;
 				if (match != null && match.Supports(targetType))
