@@ -94,8 +94,8 @@ namespace WelmeVio.BA.WebServices.InProductNotifications
 
             foreach (JToken item in notifications)
             {
-                JObject obj = item as JObject;
-                if (obj == null)
+                JObject notificationObject = item as JObject;
+                if (notificationObject == null)
                 {
                     feed.ParseErrors.Add("Skipped a notification entry that was not a JSON object.");
                     continue;
@@ -105,13 +105,13 @@ namespace WelmeVio.BA.WebServices.InProductNotifications
                 {
                     // Each notification is parsed on its own, so a failure in one, including one
                     // raised by a condition constructor, drops only that entry.
-                    feed.Notifications.Add(ParseNotification(obj));
+                    feed.Notifications.Add(ParseNotification(notificationObject));
                 }
                 catch (Exception ex)
                 {
                     // SafeId falls back to "<no id>" so the error text can still be built when the
                     // failing entry has no id.
-                    feed.ParseErrors.Add("Skipped notification '" + SafeId(obj) + "': " + ex.Message);
+                    feed.ParseErrors.Add("Skipped notification '" + SafeId(notificationObject) + "': " + ex.Message);
                 }
             }
 
@@ -177,12 +177,12 @@ namespace WelmeVio.BA.WebServices.InProductNotifications
 
         private static IEnumerable<RuleNode> ParseChildren(JToken arrayToken, string op)
         {
-            JArray array = arrayToken as JArray;
-            if (array == null)
+            JArray ruleArray = arrayToken as JArray;
+            if (ruleArray == null)
                 throw new RuleParseException("'" + op + "' must be an array of rule nodes.");
 
             List<RuleNode> children = new List<RuleNode>();
-            foreach (JToken child in array)
+            foreach (JToken child in ruleArray)
             {
                 children.Add(ParseRule(child));
             }
