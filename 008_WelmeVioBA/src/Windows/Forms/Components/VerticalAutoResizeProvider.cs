@@ -118,8 +118,8 @@ namespace WelmeVio.Windows.Forms.Components
 			if (initializing || !entries.TryGetValue(control, out entry) || !entry.Enabled)
 				return;
 			int width = Math.Max(1, control.Width - control.Padding.Horizontal);
-			Size text = TextRenderer.MeasureText(control.Text ?? string.Empty, control.Font, new Size(width, int.MaxValue), TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl);
-			int height = Math.Max(entry.MinimumHeight, text.Height + control.Padding.Vertical + entry.Margin);
+			Size textSize = TextRenderer.MeasureText(control.Text ?? string.Empty, control.Font, new Size(width, int.MaxValue), TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl);
+			int height = Math.Max(entry.MinimumHeight, textSize.Height + control.Padding.Vertical + entry.Margin);
 			if (height != control.Height)
 				control.Height = height;
 		}

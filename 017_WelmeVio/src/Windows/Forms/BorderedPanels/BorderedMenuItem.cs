@@ -164,8 +164,8 @@ namespace WelmeVio.Windows.Forms.BorderedPanels
 			pictureBox.Width = imageSize;
 			if (!autosize)
 				return;
-			int text = TextRenderer.MeasureText(label.Text ?? string.Empty, label.Font).Width;
-			Width = Padding.Horizontal + imageSize + text + 8;
+			int textWidth = TextRenderer.MeasureText(label.Text ?? string.Empty, label.Font).Width;
+			Width = Padding.Horizontal + imageSize + textWidth + 8;
 		}
 
 		private void UpdateLook()

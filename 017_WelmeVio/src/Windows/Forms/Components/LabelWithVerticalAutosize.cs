@@ -84,8 +84,8 @@ namespace WelmeVio.Windows.Forms.Components
 			if (!AutoSize || MaximumSize.Width <= 0)
 				return base.GetPreferredSize(proposedSize);
 			int width = Math.Max(1, MaximumSize.Width - Padding.Horizontal);
-			Size text = TextRenderer.MeasureText(Text ?? string.Empty, Font, new Size(width, int.MaxValue), TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl);
-			Size size = new Size(Math.Min(text.Width + Padding.Horizontal, MaximumSize.Width), text.Height + Padding.Vertical);
+			Size textSize = TextRenderer.MeasureText(Text ?? string.Empty, Font, new Size(width, int.MaxValue), TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl);
+			Size size = new Size(Math.Min(textSize.Width + Padding.Horizontal, MaximumSize.Width), textSize.Height + Padding.Vertical);
 			if (MaximumSize.Height > 0 && size.Height > MaximumSize.Height)
 				size.Height = MaximumSize.Height;
 			return size;

@@ -53,10 +53,10 @@ namespace WelmeVio.Windows.Forms.Components
 		public override Size GetPreferredSize(Size proposedSize)
 		{
 			int maxTextWidth = proposedSize.Width > icon.Width + Padding.Horizontal ? proposedSize.Width - icon.Width - Padding.Horizontal : int.MaxValue;
-			Size text = TextRenderer.MeasureText(label.Text ?? string.Empty, Font, new Size(maxTextWidth, int.MaxValue), TextFormatFlags.WordBreak);
-			text.Width += label.Padding.Horizontal;
-			text.Height += label.Padding.Vertical;
-			return new Size(icon.Width + text.Width + Padding.Horizontal, Math.Max(icon.Height, text.Height) + Padding.Vertical);
+			Size textSize = TextRenderer.MeasureText(label.Text ?? string.Empty, Font, new Size(maxTextWidth, int.MaxValue), TextFormatFlags.WordBreak);
+			textSize.Width += label.Padding.Horizontal;
+			textSize.Height += label.Padding.Vertical;
+			return new Size(icon.Width + textSize.Width + Padding.Horizontal, Math.Max(icon.Height, textSize.Height) + Padding.Vertical);
 		}
 	}
 }

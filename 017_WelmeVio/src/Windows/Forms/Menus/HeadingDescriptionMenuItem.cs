@@ -58,9 +58,9 @@ namespace WelmeVio.Windows.Forms.Menus
 		private void FitHeight()
 		{
 			int width = Math.Max(1, Width - Padding.Horizontal);
-			int text = TextRenderer.MeasureText(descriptionLabel.Text ?? string.Empty, descriptionLabel.Font, new Size(width, int.MaxValue), TextFormatFlags.WordBreak).Height;
-			descriptionLabel.Height = text;
-			Height = Padding.Vertical + headingLabel.Height + text;
+			int textHeight = TextRenderer.MeasureText(descriptionLabel.Text ?? string.Empty, descriptionLabel.Font, new Size(width, int.MaxValue), TextFormatFlags.WordBreak).Height;
+			descriptionLabel.Height = textHeight;
+			Height = Padding.Vertical + headingLabel.Height + textHeight;
 		}
 
 		protected override void OnSizeChanged(EventArgs e)
