@@ -149,12 +149,12 @@ namespace WelmeVio.HyperV
 				// dash, for example "(1/2/2020 - 10:30:00 AM)", has its dashes and parentheses
 				// turned into spaces. The result is then parsed in the current culture as local
 				// time.
-				string text = Regex.Match(ElementName, "\\([^\\(\\)]+-.*?\\)").Value;
-				if (!StringHelper.IsNullOrEmpty(text))
+				string dateText = Regex.Match(ElementName, "\\([^\\(\\)]+-.*?\\)").Value;
+				if (!StringHelper.IsNullOrEmpty(dateText))
 				{
-					text = text.Replace('-', ' ').Replace('(', ' ').Replace(')', ' ');
+					dateText = dateText.Replace('-', ' ').Replace('(', ' ').Replace(')', ' ');
 					DateTime value;
-					if (DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal, out value))
+					if (DateTime.TryParse(dateText, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal, out value))
 					{
 						return new Nullable<DateTime>(value);
 					}
@@ -205,15 +205,15 @@ namespace WelmeVio.HyperV
 			Msvm_VirtualSystemSettingData result = null;
 			if (invocationResult != null)
 			{
-				object obj;
-				if (!invocationResult.OutArguments.TryGetValue("ResultingSnapshot", out obj))
+				object snapshotValue;
+				if (!invocationResult.OutArguments.TryGetValue("ResultingSnapshot", out snapshotValue))
 				{
-					invocationResult.RefArguments.TryGetValue("ResultingSnapshot", out obj);
+					invocationResult.RefArguments.TryGetValue("ResultingSnapshot", out snapshotValue);
 				}
-				string text = obj.As<string>();
-				if (!StringHelper.IsNullOrWhiteSpace(text))
+				string snapshotPath = snapshotValue.As<string>();
+				if (!StringHelper.IsNullOrWhiteSpace(snapshotPath))
 				{
-					result = WMIDynamicObject<Msvm_VirtualSystemSettingData>.FromWMIPath(text);
+					result = WMIDynamicObject<Msvm_VirtualSystemSettingData>.FromWMIPath(snapshotPath);
 				}
 			}
 			return result;
