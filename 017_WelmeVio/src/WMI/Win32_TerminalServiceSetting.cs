@@ -26,10 +26,10 @@ namespace WelmeVio.WMI
             get
             {
                 dynamic _this = this;
-                object obj = _this.WMI_AllowTSConnections;
-                uint temp = Convert.ToUInt32(obj);
+                object rawValue = _this.WMI_AllowTSConnections;
+                uint numericValue = Convert.ToUInt32(rawValue);
                 // Only the value 1 means connections are allowed; any other value reads as false.
-                return (temp == 1);
+                return (numericValue == 1);
             }
         }
 
