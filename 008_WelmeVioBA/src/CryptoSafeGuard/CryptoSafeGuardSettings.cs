@@ -53,7 +53,7 @@ namespace WelmeVio.BA.CryptoSafeGuard
 
         public bool StrictMode
         {
-            get => bool.TryParse(strictMode, out bool b) ? b : false;
+            get => bool.TryParse(strictMode, out bool isStrict) ? isStrict : false;
             set => strictMode = value.ToString();
         }
 
