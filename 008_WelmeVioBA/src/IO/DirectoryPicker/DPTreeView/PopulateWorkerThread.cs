@@ -228,7 +228,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 
 		private FileNode[] GetFileNodesFromParent(AncestorNode parentNode, out string[] subfiles)
 		{
-			System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<string> leafNames = new System.Collections.Generic.List<string>();
 			System.Collections.Generic.List<FileNode> resultingFilenodes = new System.Collections.Generic.List<FileNode>();
 
 			// Leaves of any other type get no file node but are still added to the name list, so
@@ -243,10 +243,10 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
 				{
 					resultingFilenodes.Add(new FileNode(parentNode.Controller, leaf, parentNode));
 				}
-				list.Add(leaf.Name);
+				leafNames.Add(leaf.Name);
 			}
 
-			subfiles = list.ToArray();
+			subfiles = leafNames.ToArray();
 			return resultingFilenodes.ToArray();
 		}
 
