@@ -534,8 +534,8 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard {
 				if(!searchString.IsEmpty && !remoteLogon.IsEmpty) {
 					bool shouldWarn = (string.Compare("Windows2008r2", WindowsInfo.Instance.WindowsVersion.ToString(), true) == 0) && (WindowsInfo.Instance.OSVersionInfo.ServicePackMajor < 1);
 					if(shouldWarn) {
-						string text = lsWarnAboutActiveDirectorySearchBugOnWin08R2withoutServicePack01.Replace("[PrineRex]", Software.Software.Instance.ProductName);
-						MessageBox.Show(text, Software.Software.Instance.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						string warning = lsWarnAboutActiveDirectorySearchBugOnWin08R2withoutServicePack01.Replace("[PrineRex]", Software.Software.Instance.ProductName);
+						MessageBox.Show(warning, Software.Software.Instance.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						warningAboutBugInWin08R2Shown = true;
 					}
 				}
