@@ -51,16 +51,16 @@ namespace WelmeVio.PrineRex.Setup
 		{
 			get
 			{
-				var list = new List<string>();
+				var folders = new List<string>();
 
 				int startVersion = Software.Instance.IsKamino ? 1 : 4;
 
 				// Starts at the current major, so the current version's own folder is also listed;
 				// FindV4Details skips it only when it matches the current data path.
 				for (int i = TOO_LATE_VERSION; i >= startVersion; i--)
-					list.Add(string.Format("{0} V{1}", ProductFolder, i.ToString()));
+					folders.Add(string.Format("{0} V{1}", ProductFolder, i.ToString()));
 
-				return list.ToArray();
+				return folders.ToArray();
 			}
 		}
 
