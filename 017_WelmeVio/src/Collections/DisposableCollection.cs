@@ -49,11 +49,11 @@ namespace WelmeVio.Collections
             base.RemoveItem(index);
 
             // Removed and replaced items are disposed only when the backing store is a List<T>.
-            List<T> list = this.Items as List<T>;
+            List<T> backingList = this.Items as List<T>;
 
             // Dispose the removed item only when no other slot still holds it, so an item added
             // twice stays alive until its last copy leaves.
-            if(list != null && list.IndexOf(item) < 0)
+            if(backingList != null && backingList.IndexOf(item) < 0)
             {
                // The empty using block disposes the item and skips a null one.
                using(item)
@@ -70,11 +70,11 @@ namespace WelmeVio.Collections
             T previous = this.Items[index];
             base.SetItem(index, item);
 
-            List<T> list = this.Items as List<T>;
+            List<T> backingList = this.Items as List<T>;
 
             // Reference comparison: assigning an item to the slot it already occupies never
             // disposes it.
-            if(previous != item && list != null && list.IndexOf(previous) < 0)
+            if(previous != item && backingList != null && backingList.IndexOf(previous) < 0)
             {
                using(previous)
                {
