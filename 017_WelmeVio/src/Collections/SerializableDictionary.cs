@@ -68,12 +68,12 @@ namespace WelmeVio.Collections
         {
             get
             {
-                List<K> list = new List<K>();
+                List<K> keys = new List<K>();
                 foreach (object[] pair in data)
                 {
-                    list.Add((K)pair[0]);
+                    keys.Add((K)pair[0]);
                 }
-                return list;
+                return keys;
             }
         }
 
@@ -81,12 +81,12 @@ namespace WelmeVio.Collections
         {
             get
             {
-                List<V> list = new List<V>();
+                List<V> values = new List<V>();
                 foreach (object[] pair in data)
                 {
-                    list.Add((V)pair[1]);
+                    values.Add((V)pair[1]);
                 }
-                return list;
+                return values;
             }
         }
 
