@@ -128,20 +128,20 @@ namespace WelmeVio.IO
 				IntPtr tmp; uint count;
 				disk.QueryExtents(out tmp, out count);
 
-				IntPtr array = tmp;
-				List<VDS_DISK_EXTENT> list = new List<VDS_DISK_EXTENT>();
+				IntPtr extentPtr = tmp;
+				List<VDS_DISK_EXTENT> extentList = new List<VDS_DISK_EXTENT>();
 				while (count > 0)
 				{
 					// Walks the unmanaged array of count structs one after another, then frees it
 					// as one block.
-					VDS_DISK_EXTENT extent = (VDS_DISK_EXTENT)Marshal.PtrToStructure(array, typeof(VDS_DISK_EXTENT));
-					list.Add(extent);
-					array = new IntPtr(array.ToInt64() + Marshal.SizeOf<VDS_DISK_EXTENT>(extent));
+					VDS_DISK_EXTENT extent = (VDS_DISK_EXTENT)Marshal.PtrToStructure(extentPtr, typeof(VDS_DISK_EXTENT));
+					extentList.Add(extent);
+					extentPtr = new IntPtr(extentPtr.ToInt64() + Marshal.SizeOf<VDS_DISK_EXTENT>(extent));
 					count--;
 				}
 				Marshal.FreeCoTaskMem(tmp);
 
-				extents = list.ToArray();
+				extents = extentList.ToArray();
 			}
 			catch (StackOverflowException) { throw; }
 			catch (Exception) { }
