@@ -336,10 +336,10 @@ namespace WelmeVio.Logging
             MethodBase method = stackFrame.GetMethod();
             if (method == null)
                 return string.Empty;
-            string text = (method.DeclaringType == null ? "" : method.DeclaringType.FullName + ".") + method.Name;
+            string description = (method.DeclaringType == null ? "" : method.DeclaringType.FullName + ".") + method.Name;
             if (withLineNumber && stackFrame.GetFileLineNumber() > 0)
-                text += ":" + stackFrame.GetFileLineNumber();
-            return text;
+                description += ":" + stackFrame.GetFileLineNumber();
+            return description;
         }
 
         #endregion
