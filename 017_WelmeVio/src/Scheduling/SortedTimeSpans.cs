@@ -27,9 +27,9 @@ namespace WelmeVio.Scheduling
     /// </summary>
     public SortedTimeSpans(params TimeSpan[] times)
     {
-      List<TimeSpan> list = new List<TimeSpan>(times);
-      list.Sort();
-      this.times = list.ToArray();
+      List<TimeSpan> sorted = new List<TimeSpan>(times);
+      sorted.Sort();
+      this.times = sorted.ToArray();
     }    
 
     #endregion
