@@ -117,12 +117,12 @@ namespace WelmeVio.Settings
 
 		private Type[] GetAllClassesWithSettings( Assembly assembly )
 		{
-			System.Collections.ArrayList array = new System.Collections.ArrayList();
+			System.Collections.ArrayList settingTypes = new System.Collections.ArrayList();
 			foreach (Type type in assembly.GetTypes())
 			{
 				if (ClassSettingAttribute.IsSettingType(type))
 				{
-					array.Add(type);
+					settingTypes.Add(type);
 				}
 				else
 				{
@@ -132,7 +132,7 @@ namespace WelmeVio.Settings
 					{
 						if (info.IsDefined(typeof(MemberSettingAttribute),true))
 						{
-							array.Add(type);
+							settingTypes.Add(type);
 							// One marked member is enough; stopping here keeps the type from being
 							// added twice.
 							break;
@@ -141,7 +141,7 @@ namespace WelmeVio.Settings
 				}
 			}
 
-			return (Type[]) array.ToArray(typeof(Type));
+			return (Type[]) settingTypes.ToArray(typeof(Type));
 		}
 
 		private void assemblyComboBox_SelectedIndexChanged( object sender, EventArgs e )
