@@ -128,8 +128,8 @@ namespace WelmeVio.SupportedApplications.Exchange
             xmldoc.XmlResolver = null;
             xmldoc.LoadXml(xmlMetadata);
 
-            XmlNodeList list = xmldoc.GetElementsByTagName("FILE_LIST");
-            foreach (XmlNode node in list)
+            XmlNodeList fileListNodes = xmldoc.GetElementsByTagName("FILE_LIST");
+            foreach (XmlNode node in fileListNodes)
             {
                 // If a FILE_LIST element lacks either the filespec or the path attribute, this
                 // throws a NullReferenceException.
