@@ -119,14 +119,14 @@ namespace WelmeVio.Functional
         {
             // Stays true only until the first element that fails f; after that every element is
             // yielded unchecked.
-            bool b = true;
+            bool dropping = true;
             foreach (var x in xs)
             {
-                if (b)
+                if (dropping)
                     if (f(x))
                         continue;
                     else
-                        b = false;
+                        dropping = false;
                 yield return x;
             }
         }
