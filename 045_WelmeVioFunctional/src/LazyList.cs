@@ -273,12 +273,12 @@ namespace WelmeVio.Functional
         {
             // Every cell is forced before a result is returned, so this never returns on an
             // infinite list. Elements are visited in a loop, so stack depth stays constant.
-            var list = Impl.Value;
+            var cell = Impl.Value;
             var u = seed;
-            while (list != null)
+            while (cell != null)
             {
-                u = f(list.head, u);
-                list = list.tail.Value;
+                u = f(cell.head, u);
+                cell = cell.tail.Value;
             }
             return u;
         }
