@@ -157,10 +157,10 @@ namespace WelmeVio.Functional
 		{
 			// Waits until every variable is full. WaitAll also accepts at most 64 handles.
 			WaitHandle.WaitAll(vs.Select(v => v.full).ToArray());
-			T[] list = new T[vs.Length];
+			T[] values = new T[vs.Length];
 			for (int i = 0; i < vs.Length; i++)
-				list[i] = vs[i].finishTake();
-			return list;
+				values[i] = vs[i].finishTake();
+			return values;
 		}
 
 		/// <summary>
@@ -171,14 +171,14 @@ namespace WelmeVio.Functional
 		/// <returns></returns>
 		public static IEnumerable<T> TakeEach(MVar<T>[] vs)
 		{
-			List<MVar<T>> list = ((IEnumerable<MVar<T>>)vs).ToList();
-			while (!list.IsEmpty())
+			List<MVar<T>> remaining = ((IEnumerable<MVar<T>>)vs).ToList();
+			while (!remaining.IsEmpty())
 			{
 				// ix indexes the shrinking list, not vs. Removing the entry after the take means
 				// each variable is taken exactly once, in arrival order.
-				int ix = WaitHandle.WaitAny(list.Select(v => v.full).ToArray());
-				T x = list[ix].finishTake();
-				list.RemoveAt(ix);
+				int ix = WaitHandle.WaitAny(remaining.Select(v => v.full).ToArray());
+				T x = remaining[ix].finishTake();
+				remaining.RemoveAt(ix);
 				yield return x;
 			}
 		} 
