@@ -80,8 +80,8 @@ namespace WelmeVio.Async
             }
 
             // TrySetResult, so a race with Reset or another Set does not throw.
-            var tmp = _tcsValue.TrySetResult(true);
-            this.LogVerbose(() => $"hashCode:<{GetHashCode():X8}> task:<{_tcsValue.Task.GetHashCode():X8}> - {tmp}");
+            var wasSet = _tcsValue.TrySetResult(true);
+            this.LogVerbose(() => $"hashCode:<{GetHashCode():X8}> task:<{_tcsValue.Task.GetHashCode():X8}> - {wasSet}");
         }
 
         /// <summary>
@@ -205,8 +205,8 @@ namespace WelmeVio.Async
         /// </summary>
         private void TryCancel()
         {
-            var tmp = _tcsError.TrySetCanceled();
-            this.LogVerbose(() => $"hashCode:<{GetHashCode():X8}> task.HC:<{_tcsValue.Task.GetHashCode():X8}>, task.Id: {_tcsValue.Task.Id} - {tmp}");
+            var wasCancelled = _tcsError.TrySetCanceled();
+            this.LogVerbose(() => $"hashCode:<{GetHashCode():X8}> task.HC:<{_tcsValue.Task.GetHashCode():X8}>, task.Id: {_tcsValue.Task.Id} - {wasCancelled}");
         }
 
         /// <summary>
