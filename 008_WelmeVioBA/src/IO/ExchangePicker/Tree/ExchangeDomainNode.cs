@@ -92,7 +92,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
 			// no server nodes.
 			if (!isPopulated) return null;
 
-			ExchangeServerSelections ret = new ExchangeServerSelections();
+			ExchangeServerSelections selections = new ExchangeServerSelections();
 			
 			// Only server nodes are considered; a "None found" leaf is skipped.
 			foreach(TreeNode node in Nodes)
@@ -101,11 +101,11 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
 				if (child != null && child.Checked)
 				{
 					//Add any chosen servers to result
-					ret.AddSelection(child.GetServerSelection());
+					selections.AddSelection(child.GetServerSelection());
 				}
 			}
 
-			return ret;
+			return selections;
 		}
 		#endregion
 		

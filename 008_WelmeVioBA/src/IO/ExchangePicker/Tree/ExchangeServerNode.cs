@@ -85,10 +85,10 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
         public ExchangeServerSelection GetServerSelection()
 		{
 			//Get instance of the serverSelection object with the basic information filled in
-			ExchangeServerSelection ret = server.GetExchangeServerSelection();
+			ExchangeServerSelection serverSelection = server.GetExchangeServerSelection();
 
 			//Persist node check state and set whether all of the server is chosen
-			ret.IsAllSelected = this.Checked;
+			serverSelection.IsAllSelected = this.Checked;
             
             // Expanded nodes report each group's own check state; unexpanded ones have no group
             // nodes, so every group is fetched from the server and marked active.
@@ -101,7 +101,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
 					if (child == null) continue;
 					ExchangeStorageSelection storage = child.GetStorageSelection();
 					storage.IsActive = child.Checked;
-					ret.Add(storage);
+					serverSelection.Add(storage);
 				}                
 			}
 			else
@@ -112,10 +112,10 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
 					ExchangeStorageSelection storage = child.GetStorageSelection();
 					// An unexpanded server has no per-group choice, so all groups count as chosen.
 					storage.IsActive = true;
-					ret.Add(storage);
+					serverSelection.Add(storage);
 				}                
 			}
-			return ret;
+			return serverSelection;
 		}
         #endregion
 

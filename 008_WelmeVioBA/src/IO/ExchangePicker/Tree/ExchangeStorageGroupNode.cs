@@ -46,9 +46,9 @@ namespace WelmeVio.BA.IO.ExchangePicker.Tree
 		/// </summary>
 		public ExchangeStorageSelection GetStorageSelection()
 		{
-			ExchangeStorageSelection ret = group.GetStorageSelection();
-			ret.IsActive                 = Checked;
-			return ret;
+			ExchangeStorageSelection selection = group.GetStorageSelection();
+			selection.IsActive                 = Checked;
+			return selection;
 		}
 		#endregion
 
