@@ -144,16 +144,16 @@ namespace WelmeVio.BA.IO.VolumePicker
 
         private bool AllVolumesSelected()
         {   
-            bool ret = true;
+            bool allSelected = true;
             foreach (HyperVListViewItem item in hyperVFileList.Items)
             {
                 item.Update(selectedVolumes);
                 if (!item.AllVolumesSelected)
                 {
-                    ret = false;
+                    allSelected = false;
                 }
             }
-            return ret;
+            return allSelected;
         }
 
         public void Update(IPathContainer selectedVolumes)
