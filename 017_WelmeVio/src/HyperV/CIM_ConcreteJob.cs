@@ -105,18 +105,18 @@ namespace WelmeVio.HyperV
                 {
                     result = _this.WMI_GetError(Error: out wmiErrors);
                 }
-                var res = result as WMIDynamicInvocationResult;
-                if (res != null)
+                var invocationResult = result as WMIDynamicInvocationResult;
+                if (invocationResult != null)
                 {
                     if (this.WMIScope == @"root\virtualization\v2")
                     {
                         // The out value from the dynamic call is replaced by the one read from the
                         // invocation result's out arguments.
-                        wmiErrors = res.OutArguments["Errors"].As<string[]>();
+                        wmiErrors = invocationResult.OutArguments["Errors"].As<string[]>();
                     }
                     else
                     {
-                        wmiErrors = new string[] { res.OutArguments["Error"].As<string>() };
+                        wmiErrors = new string[] { invocationResult.OutArguments["Error"].As<string>() };
                     }
                     if (wmiErrors != null)
                     {
@@ -131,7 +131,7 @@ namespace WelmeVio.HyperV
                             errorList.AddRange(wmiErrors);
                         }
                     }
-                    resultCode = res.Result.As<uint>();
+                    resultCode = invocationResult.Result.As<uint>();
                 }
             }
             catch (Exception e)
