@@ -150,7 +150,7 @@ namespace WelmeVio.HyperV
 
 			Msvm_ConcreteJob job;
 			uint result = Msvm_VirtualSystemManagementService.InstanceThrows.ValidatePlannedSystem(plannedSystem, out job);
-			if (result == 4096 && job != null)
+			if (result == IO.WMIHelper.ReturnValue_JobStarted && job != null)
 				job.Wait(GuestOperationTimeoutMs);
 			IList<string> jobErrors = new List<string>();
 			if (result == 0 || (job != null && job.IsSuccessful()))
@@ -303,7 +303,7 @@ namespace WelmeVio.HyperV
 
 		private static void WaitForResult(uint result, Msvm_ConcreteJob job, string operation)
 		{
-			if (result == 4096 && job != null)
+			if (result == IO.WMIHelper.ReturnValue_JobStarted && job != null)
 			{
 				if (!job.Wait(GuestOperationTimeoutMs))
 					throw new System.TimeoutException(operation + " timed out");

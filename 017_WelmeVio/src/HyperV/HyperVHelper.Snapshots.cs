@@ -48,9 +48,9 @@ namespace WelmeVio.HyperV
 			snapshot.ElementName = name;
 			Msvm_ConcreteJob job;
 			uint result = Msvm_VirtualSystemManagementService.Instance.ModifySystemSettings(snapshot, out job);
-			if (result == 4096 && !Msvm_ConcreteJob.Wait(job, GuestOperationTimeoutMs))
+			if (result == IO.WMIHelper.ReturnValue_JobStarted && !Msvm_ConcreteJob.Wait(job, GuestOperationTimeoutMs))
 				throw new TimeoutException(string.Format("Renaming the checkpoint of guest {0} timed out", guestId));
-			if (result != 0 && result != 4096)
+			if (result != 0 && result != IO.WMIHelper.ReturnValue_JobStarted)
 				throw new ExternalException(string.Format("Failed renaming the checkpoint of guest {0}", guestId), Convert.ToInt32(result));
 		}
 
