@@ -93,7 +93,7 @@ namespace WelmeVio.HyperV
 
 			// 4096 means the method started a job. Success depends on that job finishing within
 			// the timeout, and then the result is reset to 0.
-			if (result == 4096)
+			if (result == WMI_ERROR_ASYNC_JOB_STARTED)
 			{
 				int timeout = Timeout;
 				if (!Msvm_ConcreteJob.Wait(job, timeout))
@@ -111,7 +111,7 @@ namespace WelmeVio.HyperV
 			Msvm_ConcreteJob job;
 			uint result = DestroySnapshot(snapshot, out job);
 
-			if (result == 4096)
+			if (result == WMI_ERROR_ASYNC_JOB_STARTED)
 			{
 				int timeout = Timeout;
 				if (!Msvm_ConcreteJob.Wait(job, timeout))
@@ -132,7 +132,7 @@ namespace WelmeVio.HyperV
 			// CreateSnapshot.
 			uint result = CreateSnapshot(snapshotThis, "", 2, out snapshot, out job);
 
-			if (result == 4096)
+			if (result == WMI_ERROR_ASYNC_JOB_STARTED)
 			{
 				int timeout = Timeout;
 				if (!Msvm_ConcreteJob.Wait(job, timeout))
