@@ -16,24 +16,24 @@ namespace WelmeVio.HyperV
         {
             uint retVal = 0;
             job = null;
-            object res = null;
+            object callResult = null;
             string key = "";
             // The v2 namespace exposes GetVirtualHardDiskSettingData with a SettingData output,
             // while the older interface uses GetVirtualHardDiskInfo with an Info output.
             if (WMIScope == "root\\virtualization\\v2")
             {
-                res = _this.WMI_GetVirtualHardDiskSettingData(Path: path, SettingData: out settingData, Job: out job);
+                callResult = _this.WMI_GetVirtualHardDiskSettingData(Path: path, SettingData: out settingData, Job: out job);
                 key = "SettingData";
             }
             else
             {
-                res = _this.WMI_GetVirtualHardDiskInfo(Path: path, Info: out settingData, Job: out job);
+                callResult = _this.WMI_GetVirtualHardDiskInfo(Path: path, Info: out settingData, Job: out job);
                 key = "Info";
             }
 
             // When the call returns a dynamic invocation result, its out arguments replace the
             // values bound to the out parameters.
-            if (res is WMIDynamicInvocationResult mgmtRes)
+            if (callResult is WMIDynamicInvocationResult mgmtRes)
             {
                 settingData = mgmtRes.OutArguments[key].As<string>();
                 job = Msvm_StorageJob.FromInvocationResult(mgmtRes);
@@ -48,8 +48,8 @@ namespace WelmeVio.HyperV
         {
             Msvm_VirtualHardDiskSettingData retVal = null;
             string settingEmbeddedInstance = "";
-            var res = GetVirtualHardDiskSettingData(path, out settingEmbeddedInstance, out Msvm_StorageJob job);
-            switch (res)
+            var returnCode = GetVirtualHardDiskSettingData(path, out settingEmbeddedInstance, out Msvm_StorageJob job);
+            switch (returnCode)
             {
                 case 0:
                     retVal = WMIDynamicObject<Msvm_VirtualHardDiskSettingData>.FromEmbeddedInstance(settingEmbeddedInstance);
@@ -57,7 +57,7 @@ namespace WelmeVio.HyperV
                 // 4096 means the call started a background job; the setting data is only read
                 // after the job finishes within ten seconds, otherwise the failure is logged and
                 // null is returned.
-                case 4096:
+                case WMI_ERROR_ASYNC_JOB_STARTED:
                     if (CIM_ConcreteJob<Msvm_StorageJob>.Wait(job, 10000))
                         retVal = WMIDynamicObject<Msvm_VirtualHardDiskSettingData>.FromEmbeddedInstance(settingEmbeddedInstance);
                     else
@@ -65,7 +65,7 @@ namespace WelmeVio.HyperV
                     break;
                 // Any other code is thrown with the code as its error code.
                 default:
-                    throw new ExternalException($"Msvm_ImageManagementService.GetVirtualHardDiskSettingData has failed with code {res}", (int)res);
+                    throw new ExternalException($"Msvm_ImageManagementService.GetVirtualHardDiskSettingData has failed with code {returnCode}", (int)returnCode);
             }
             return retVal;
         }
