@@ -115,16 +115,16 @@ namespace WelmeVio.IO {
             String mimeType = null;
             IntPtr suggested = System.IntPtr.Zero;
             IntPtr filepath = System.IntPtr.Zero;
-            IntPtr res = System.IntPtr.Zero;
+            IntPtr mimeTypePtr = System.IntPtr.Zero;
 
             // Check if user provided us with a Proposed (suggested) MIME type...
             if (mimeProposed != null && mimeProposed.Length > 0)
                 mimeType = mimeProposed;
 
             // Passing a null URL makes the result depend only on the bytes and the proposed type.
-            int retVal = FindMimeFromData(IntPtr.Zero, null, dataBytes, dataBytes.Length, mimeProposed, 0, out res, 0);
-            if (retVal == 0x0 && res != System.IntPtr.Zero) // S_OK == 0x0
-                return Marshal.PtrToStringUni(res); // looks like we got one...
+            int retVal = FindMimeFromData(IntPtr.Zero, null, dataBytes, dataBytes.Length, mimeProposed, 0, out mimeTypePtr, 0);
+            if (retVal == 0x0 && mimeTypePtr != System.IntPtr.Zero) // S_OK == 0x0
+                return Marshal.PtrToStringUni(mimeTypePtr); // looks like we got one...
             else // Something went wrong...
                 return mimeType; // Return proposed type because FindMimeFromData failed
         }
