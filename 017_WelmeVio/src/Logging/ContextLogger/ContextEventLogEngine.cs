@@ -128,7 +128,7 @@ namespace WelmeVio.Logging.ContextLogger
 
 		private static IEventLogger ConstructIEventLogger(Type logger, Type[] constructorTypes, object[] constructorValues)
 		{
-			IEventLogger ret = null;
+			IEventLogger eventLogger = null;
 
 			try
 			{
@@ -140,13 +140,13 @@ namespace WelmeVio.Logging.ContextLogger
 
 					// If GetInstance exists, call it
 					if(getInstance != null)
-						ret = (IEventLogger)getInstance.Invoke(null, null);
+						eventLogger = (IEventLogger)getInstance.Invoke(null, null);
 						// Otherwise call the default constructor
 					else
 					{
 						System.Reflection.ConstructorInfo defaultConstructor = logger.GetConstructor(new Type[]{});
 
-						ret = (IEventLogger)defaultConstructor.Invoke(null);
+						eventLogger = (IEventLogger)defaultConstructor.Invoke(null);
 					}
 				}
 					// Constructor is defined
@@ -154,7 +154,7 @@ namespace WelmeVio.Logging.ContextLogger
 				{
 					System.Reflection.ConstructorInfo constructor = logger.GetConstructor(constructorTypes);
 
-					ret = (IEventLogger)constructor.Invoke(constructorValues);
+					eventLogger = (IEventLogger)constructor.Invoke(constructorValues);
 				}
 			}
 			catch(Exception ex)
@@ -162,7 +162,7 @@ namespace WelmeVio.Logging.ContextLogger
 				EventLog.AlternateLog("ContextEventLogEngine", ex.ToString());
 			}
 
-			return ret;
+			return eventLogger;
 		}
 
 		/// <summary>
