@@ -484,8 +484,8 @@ namespace WelmeVio.Logging.ContextLogger {
 
 		private void OnClear(object sender, System.EventArgs e) {
 			if (m_Logbook != null) {
-				DialogResult ret = MessageBox.Show("Are you sure you want to clear the content of the logbook?", "Logbook Viewer", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
-				if (ret == DialogResult.Yes) {
+				DialogResult answer = MessageBox.Show("Are you sure you want to clear the content of the logbook?", "Logbook Viewer", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
+				if (answer == DialogResult.Yes) {
 					m_Logbook.Clear();
 					OnReload(this, e);
 				}
