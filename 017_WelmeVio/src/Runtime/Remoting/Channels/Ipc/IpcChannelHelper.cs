@@ -47,7 +47,7 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
 
 		public static string Parse(string url, out string objectUri)
 		{
-            string ret = null;
+            string channelUrl = null;
 
 			if (!url.StartsWith(Protocol))
 			{
@@ -69,17 +69,17 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
                 return null;
 			}
 
-			ret = Protocol + uri.Host;
+			channelUrl = Protocol + uri.Host;
 
 			if(!(uri.IsDefaultPort))
-				ret = ret + ":" + uri.Port.ToString();
+				channelUrl = channelUrl + ":" + uri.Port.ToString();
 
 			objectUri = uri.AbsolutePath;
 
             if(objectUri.Replace("/",string.Empty) == string.Empty)
                 objectUri = null;
             
-            return ret;
+            return channelUrl;
 		}
 
         public static int PipeBufferSize = 5000;
