@@ -235,10 +235,10 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
             get
             {
                 lockTimeToEnd.WaitOne();
-                bool temp = this.timeToEnd;
+                bool currentValue = this.timeToEnd;
                 lockTimeToEnd.ReleaseMutex();
 
-                return temp;
+                return currentValue;
             }
             set
             {
