@@ -309,10 +309,10 @@ namespace WelmeVio.Serialization
 		{
 			// Grows by one each time, so adding n references copies O(n²) elements in total; the
 			// constructor with no target leaves fixupRefs null and this throws then.
-			SectionFixupRef[] tmp = new SectionFixupRef[fixupRefs.Length + 1];
-			fixupRefs.CopyTo(tmp, 0);
-			tmp[tmp.GetUpperBound(0)] = fixupRef;
-			fixupRefs = tmp;
+			SectionFixupRef[] grown = new SectionFixupRef[fixupRefs.Length + 1];
+			fixupRefs.CopyTo(grown, 0);
+			grown[grown.GetUpperBound(0)] = fixupRef;
+			fixupRefs = grown;
 		}
 
 		private void SetupMembers(string[] members)
