@@ -73,9 +73,9 @@ namespace WelmeVio.Daemons
 				//instead, the proxy gets an InvokeCommandAsyncResult, returned now
 				return invokeCommandAsyncResult;
 			}
-			catch(Exception e1)
+			catch(Exception ex)
 			{
-				EventLog.AlternateLog("DaemonInvoker", e1.ToString());
+				EventLog.AlternateLog("DaemonInvoker", ex.ToString());
 				throw;
 			}
 		}
