@@ -464,7 +464,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPListView {
                     e.NewValue = CheckState.Checked;
                     return;
                 }
-                AncestorNode parent = ((AncestorNode)item.LinkedNode.Parent);
+                AncestorNode parent = item.LinkedNode.Parent;
                 // Make sure that if the parent is forced on, the child must
                 // be forced on, too.
                 if (parent != null && (parent != null && parent.ForcedOn)) {
