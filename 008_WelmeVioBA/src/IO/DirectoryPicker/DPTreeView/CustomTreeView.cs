@@ -1239,7 +1239,7 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
                                 e.Cancel = true;
                                 return;
                             }
-                            parent = parent.Parent as AncestorNode;
+                            parent = parent.Parent;
                         }
                         while( parent != null );
                     }
