@@ -43,7 +43,7 @@ namespace WelmeVio.BA.IO.ExchangePicker.Wizard
 		#region Private Properties
 		internal WizardStep Step2
 		{
-			get { return (WizardStep)stepList[1]; }
+			get { return stepList[1]; }
 		}
 		#endregion		
 
