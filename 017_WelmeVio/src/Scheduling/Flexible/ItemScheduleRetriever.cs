@@ -29,14 +29,14 @@ namespace WelmeVio.Scheduling.Flexible
                 return TimeSpan.Zero;
             }
 
-            int h = (int)s.Item;
+            int h = s.Item;
 
             s = item.HourMinuteSpecification.Selection as Specification.Selections.SingleSelection;
             if (s == null)
             {
                 return TimeSpan.Zero;
             }
-            int H = (int)s.Item;
+            int H = s.Item;
 
             return new TimeSpan(h, H, 0);
 
@@ -115,7 +115,7 @@ namespace WelmeVio.Scheduling.Flexible
                 {
                     // Turns the stored 1-based day back into a DayOfWeek (Sunday = 0). Every item
                     // must be a single selection, or the cast throws.
-                    int i = (int)(((Specification.Selections.SingleSelection)(wds.Selection)).Item) - 1;
+                    int i = ((Specification.Selections.SingleSelection)(wds.Selection)).Item - 1;
                     weekdays.Add((DayOfWeek)i);
                 }
 
@@ -146,7 +146,7 @@ namespace WelmeVio.Scheduling.Flexible
                 {
                     return -1;
                 }
-                return (int)(((Specification.Selections.SingleSelection)(dwithinmonth.MonthDaySpecification.Selection)).Item);
+                return ((Specification.Selections.SingleSelection)(dwithinmonth.MonthDaySpecification.Selection)).Item;
             }
             else if (item.WithinMonth is WeekAndDayWithinMonth)
             {
@@ -160,7 +160,7 @@ namespace WelmeVio.Scheduling.Flexible
                 {
                     return -1;
                 }
-                return (int)((Specification.Selections.SingleSelection)(wwithinmonth.MonthWeekSpecification.Selection)).Item;
+                return ((Specification.Selections.SingleSelection)(wwithinmonth.MonthWeekSpecification.Selection)).Item;
             }
             return -1;
         }
