@@ -138,7 +138,7 @@ namespace WelmeVio.Scheduling
       {
         // The week is keyed by its rotate day. For example, with RotateDay = Wednesday (3) and a
         // start date on a Monday (1), 7 - 3 = 4 days are added to date.
-        dateRotateDay = date.AddDays((int)7 - (int)RotateDay);
+        dateRotateDay = date.AddDays(7 - (int)RotateDay);
       }
       else
       {
