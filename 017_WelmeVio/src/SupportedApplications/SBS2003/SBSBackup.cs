@@ -23,8 +23,8 @@ namespace WelmeVio.SupportedApplications.SBS2003
 
 		static private readonly string SBS2003BackupKey =                                     @"SOFTWARE\Microsoft\SmallBusinessServer\Backup";
 		static private readonly string SBS2003Backup_BackupConfiguration =                    "Backup Configuration";
-		static private readonly int    SBS2003Backup_BackupConfiguration_Enabled =            (int) 0x1;
-		static private readonly int    SBS2003Backup_BackupConfiguration_Disabled =           (int) 0x2;
+		static private readonly int    SBS2003Backup_BackupConfiguration_Enabled =            0x1;
+		static private readonly int    SBS2003Backup_BackupConfiguration_Disabled =           0x2;
         static private readonly string SBS2003Backup_ScheduledTaskFileName =                  "Back Up Small Business Server.job";       
         static private readonly string SBS2003Backup_ScheduledTaskFilePath;
         
