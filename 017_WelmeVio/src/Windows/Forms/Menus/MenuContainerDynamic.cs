@@ -81,7 +81,7 @@ namespace WelmeVio.Windows.Forms.Menus
 			if (!NewItemsAppearAtTop)
 				item.BringToFront();
 			if (MaxItems > 0 && items.Count > MaxItems)
-				Remove((Control)items[0]);
+				Remove(items[0]);
 		}
 
 		public void Clear()
