@@ -261,11 +261,11 @@ namespace WelmeVio.HyperV
 		/// </summary>
 		public static string CopyGuestConfigWithNewId(Guid newGuestId, string guestConfigurationFile, bool isCreatedDuringBackupFile, Guid newConfigId, string rootDir, IDictionary<Guid, Guid> idMap)
 		{
-			string text = File.ReadAllText(guestConfigurationFile);
+			string configuration = File.ReadAllText(guestConfigurationFile);
 			foreach (KeyValuePair<Guid, Guid> ids in idMap)
-				text = Regex.Replace(text, Regex.Escape(ids.Key.ToString("D")), ids.Value.ToString("D").ToUpper(), RegexOptions.IgnoreCase);
+				configuration = Regex.Replace(configuration, Regex.Escape(ids.Key.ToString("D")), ids.Value.ToString("D").ToUpper(), RegexOptions.IgnoreCase);
 			string copy = Path.Combine(rootDir, newConfigId.ToString("D").ToUpper() + Path.GetExtension(guestConfigurationFile));
-			File.WriteAllText(copy, text);
+			File.WriteAllText(copy, configuration);
 			return copy;
 		}
 
