@@ -119,8 +119,8 @@ namespace WelmeVio.HelperApplications
                 if (File.Exists(stat))
                 {
                     // Unix: "pid (name) state ppid ..."
-                    string text = File.ReadAllText(stat);
-                    parentId = int.Parse(text.Substring(text.LastIndexOf(')') + 2).Split(' ')[1]);
+                    string statLine = File.ReadAllText(stat);
+                    parentId = int.Parse(statLine.Substring(statLine.LastIndexOf(')') + 2).Split(' ')[1]);
                 }
                 else
                 {
