@@ -147,7 +147,7 @@ namespace WelmeVio.PrineRex.Setup
 	    be.SavePrefs(BasicPreferences.GetInstance());
 	    MailServer mailServer = MailServer.CreateInstanceUsingSavedSettings();
 	    be.SaveMailServer(mailServer);
-	    GlobalEmailList list = GlobalEmailList.Instance; be.SaveGlobalEmailList(list.Addresses);
+	    GlobalEmailList emailList = GlobalEmailList.Instance; be.SaveGlobalEmailList(emailList.Addresses);
 	    GlobalPrinterList printerList = GlobalPrinterList.Instance; be.SaveGlobalPrinterList();
 	    
 	    BA.GlobalSelections.GlobalSelections globalSelections = BA.GlobalSelections.GlobalSelections.Instance; 
