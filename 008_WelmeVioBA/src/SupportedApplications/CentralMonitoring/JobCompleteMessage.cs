@@ -362,8 +362,8 @@ namespace WelmeVio.BA.SupportedApplications.CentralMonitoring
             //writes most recent xml payload to disk in temp folder
             try
             {
-                var temp = BasicPreferences.GetInstance().TempPath;
-                var xmlDumpPath = System.IO.Path.Combine(temp, "jobComplete." + jobKey + ".xml");
+                var tempPath = BasicPreferences.GetInstance().TempPath;
+                var xmlDumpPath = System.IO.Path.Combine(tempPath, "jobComplete." + jobKey + ".xml");
 
                 if (File.Exists(xmlDumpPath))
                 {
