@@ -82,34 +82,34 @@ namespace WelmeVio.BA.Notifications
 		/// </summary>
 		public static string GetDurationString(TimeSpan duration)
 		{
-			StringBuilder str = new StringBuilder();
+			StringBuilder durationText = new StringBuilder();
 			string prefix = string.Empty;
 			if(duration.TotalDays >= 1)
 			{
-				str.AppendFormat(lsDurationDaysFormat, prefix, (int) Math.Floor(duration.TotalDays));
+				durationText.AppendFormat(lsDurationDaysFormat, prefix, (int) Math.Floor(duration.TotalDays));
 				prefix = ", ";
 			}
 			if(duration.Hours >= 1)
 			{
-				str.AppendFormat(lsDurationHoursFormat, prefix, duration.Hours);
+				durationText.AppendFormat(lsDurationHoursFormat, prefix, duration.Hours);
 				prefix = ", ";
 			}
 			if(duration.Minutes >= 1)
 			{
-				str.AppendFormat(lsDurationMinutesFormat, prefix, duration.Minutes);
+				durationText.AppendFormat(lsDurationMinutesFormat, prefix, duration.Minutes);
 				prefix = ", ";
 			}
 			if(duration.Seconds >= 1 && duration.TotalDays < 1)
 			{
-				str.AppendFormat(lsDurationSecondsFormat, prefix, duration.Seconds);
+				durationText.AppendFormat(lsDurationSecondsFormat, prefix, duration.Seconds);
 				prefix = ", ";
 			}
-			if(str.Length == 0)
+			if(durationText.Length == 0)
 			{
-				str.Append(lsDurationMinimum);
+				durationText.Append(lsDurationMinimum);
 			}
 
-			return str.ToString();
+			return durationText.ToString();
 		}
 
 		public static string GetIntegerString(ulong num)
