@@ -14,9 +14,9 @@ namespace WelmeVio.Windows.Forms.Validation.Converters
 		{
 			if (textToConvert == null)
 				return null;
-			string text = textToConvert.Trim();
-			if (Regex.IsMatch(text, @"^[A-Za-z](:\\?)?$"))
-				return char.ToUpperInvariant(text[0]) + ":";
+			string trimmed = textToConvert.Trim();
+			if (Regex.IsMatch(trimmed, @"^[A-Za-z](:\\?)?$"))
+				return char.ToUpperInvariant(trimmed[0]) + ":";
 			return textToConvert;
 		}
 	}
