@@ -139,9 +139,9 @@ namespace WelmeVio.BA.IO.VolumePicker
 			foreach (string vol in volumesRequired)
 				sb.Append(vol + " ");
 
-			string str = sb.ToString();
-			str = str.TrimEnd(' ');
-			return str;
+			string joined = sb.ToString();
+			joined = joined.TrimEnd(' ');
+			return joined;
 		}
 
 		private string[] GetDrivesForThisComponent(WelmeVio.VSSInterop.WriterMetadata.Component component)
