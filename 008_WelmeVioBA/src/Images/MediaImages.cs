@@ -148,9 +148,7 @@ namespace WelmeVio.BA.Images
 			// name gives null, and an exception gives a logged blank 16x16 bitmap.
 			try
 			{
-				Image image = resourceManager.GetObject (imageName) as Image;
-
-				return image;
+				return resourceManager.GetObject (imageName) as Image;
 			}
 			catch ( Exception )
 			{
