@@ -235,9 +235,7 @@ namespace WelmeVio.BA.SupportedApplications.CentralMonitoring
             xw.WriteEndElement();
             xw.Flush();
 
-            string xml = nsb.ToString();
-
-            return xml;
+            return nsb.ToString();
         }
 
         /// <summary>
