@@ -23,9 +23,7 @@ namespace WelmeVio.IO
             // Queries every Win32_Processor instance in the root\cimv2 namespace; one instance is
             // returned per processor package.
             ManagementObjectSearcher search = new ManagementObjectSearcher("root\\cimv2", "select * from Win32_Processor");
-            ManagementObjectCollection collection = search.Get();
-
-            return collection;
+            return search.Get();
         }
 
         /// <summary>
