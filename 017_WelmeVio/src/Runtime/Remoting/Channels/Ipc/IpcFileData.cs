@@ -68,9 +68,7 @@ namespace WelmeVio.Runtime.Remoting.Channels.Ipc
         {
             get
             {
-                MemoryStream memStream = new MemoryStream(m_StreamBytes, false);
-
-                return memStream;
+                return new MemoryStream(m_StreamBytes, false);
             }
         }
 
