@@ -162,9 +162,7 @@ namespace WelmeVio.Text
             // default (two in en-US). For example, 1536 bytes gives "1.50 kB", 153600 gives "150
             // kB", and 1048575 rounds to "1,024 kB".
             string format = string.Format("{{0:n{0}}} {{1}}", (result >= 100) ? "0" : "");
-            string strout = string.Format(format, result, divisor);
-
-            return strout;
+            return string.Format(format, result, divisor);
         }
     }
 }
