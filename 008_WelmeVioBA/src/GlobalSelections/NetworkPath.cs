@@ -299,7 +299,7 @@ namespace WelmeVio.BA.GlobalSelections
 			}
 			// Codes 0 and 1219 are accepted without a prompt. For any other code, the user's
 			// answer to the error popup becomes the result.
-			return errorCode == 0 || errorCode == 1219 || ErrorPopup.Show(NetworkPath.lsAuthErrorTitle, string.Format(NetworkPath.lsAuthErrorText, this.uncPath, Security.GetErrorMessage(errorCode)), true, false, owner);
+			return errorCode == 0 || errorCode == Win32.SystemErrorCodes.ERROR_SESSION_CREDENTIAL_CONFLICT || ErrorPopup.Show(NetworkPath.lsAuthErrorTitle, string.Format(NetworkPath.lsAuthErrorText, this.uncPath, Security.GetErrorMessage(errorCode)), true, false, owner);
 		}
 
 		public bool IsValidUNCPath()
