@@ -21,7 +21,7 @@ namespace WelmeVio.Encryption
         {
         }
 
-        private readonly int HashLengthBytes = 32;
+        private readonly int HashLengthBytes = DefaultHashLengthBytes;
 
         public Hash(int hashLengthBytes, byte[] bytes)
         {
