@@ -524,11 +524,11 @@ namespace WelmeVio.BA.GlobalSelections
 		{
 			switch (errorNumber)
 			{
-			case 5:
-			case 86:
+			case Win32.SystemErrorCodes.ERROR_ACCESS_DENIED:
+			case Win32.SystemErrorCodes.ERROR_INVALID_PASSWORD:
 			case 1123:
-			case 1326:
-			case 2202:
+			case Win32.SystemErrorCodes.ERROR_LOGON_FAILURE:
+			case Win32.SystemErrorCodes.ERROR_BAD_USERNAME:
 				return true;
 			default:
 				return false;
