@@ -170,9 +170,9 @@ namespace WelmeVio.PowerManagement
                         waiter = secondaryWaiter;
 
                     int ndx = WaitHandle.WaitAny(waiter, PowerStatusCheckIntervalSeconds * 1000);
-                    // 258 is WaitHandle.WaitTimeout; any other index means cancellation or the
-                    // timer fired.
-                    if (ndx == 258)
+                    // WaitTimeout means the interval passed; any other index means cancellation or
+                    // the timer fired.
+                    if (ndx == WaitHandle.WaitTimeout)
                     {
                         OnPowerCheck();
                         continue;
