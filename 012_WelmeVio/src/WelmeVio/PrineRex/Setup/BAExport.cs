@@ -398,18 +398,18 @@ namespace WelmeVio.PrineRex.Setup
 		}
 		else
 		{
-		    foreach (IEmbeddedEngine engine1 in job.BackupEngine.EmbeddedEngines)
+		    foreach (IEmbeddedEngine embeddedEngine in job.BackupEngine.EmbeddedEngines)
 		    {
-			if (engine1 is ExmergeEngine)
+			if (embeddedEngine is ExmergeEngine)
 			{
-			    ExchangeMailboxSelections selections1 = ((IExmergeSelectionsCollection)engine1.Selections).ExchangeMailboxSelections;
+			    ExchangeMailboxSelections embeddedSelections = ((IExmergeSelectionsCollection)embeddedEngine.Selections).ExchangeMailboxSelections;
 			    // Only the first embedded Exmerge engine is considered. If it has no active
 			    // selections, the job is skipped even when later engines have some.
-			    if ((selections1 == null) || !selections1.HasActiveSelections)
+			    if ((embeddedSelections == null) || !embeddedSelections.HasActiveSelections)
 			    {
 				break;
 			    }
-			    engine = (ExmergeEngine)engine1;
+			    engine = (ExmergeEngine)embeddedEngine;
 			    break;
 			}
 		    }
