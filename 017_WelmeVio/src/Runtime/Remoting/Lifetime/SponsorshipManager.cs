@@ -312,22 +312,22 @@ namespace WelmeVio.Runtime.Remoting.Lifetime
 				int badObjectCount = 0;
 
 				ArrayList keys = new ArrayList();
-				foreach (MarshalByRefObject obj in this.m_LeaseList.Keys)
+				foreach (MarshalByRefObject sponsoredObject in this.m_LeaseList.Keys)
 				{
-					keys.Add(obj);
+					keys.Add(sponsoredObject);
 				}
 
 				while (m_LeaseList.Count - badObjectCount > 0)
 				{
-					MarshalByRefObject obj = (MarshalByRefObject)keys[0];
+					MarshalByRefObject sponsoredObject = (MarshalByRefObject)keys[0];
 
 					try
 					{
-						ILease lease = (ILease)m_LeaseList[obj]; // don't get tranparent proxy it can hang
+						ILease lease = (ILease)m_LeaseList[sponsoredObject]; // don't get tranparent proxy it can hang
 						// Removed from the key list before unregistering, so a failing object is
 						// not tried again.
-						keys.Remove(obj);
-						Unregister(obj, lease);
+						keys.Remove(sponsoredObject);
+						Unregister(sponsoredObject, lease);
 					}
 					catch (Exception X)
 					{
@@ -491,13 +491,13 @@ namespace WelmeVio.Runtime.Remoting.Lifetime
 		{
 			string output = string.Format("Lease count: {0}\n", LeaseCount);
 
-			foreach (MarshalByRefObject obj in m_LeaseList.Keys)
+			foreach (MarshalByRefObject sponsoredObject in m_LeaseList.Keys)
 			{
 				try
 				{
 					// Formatting a proxy can call across the network and fail. The error message
 					// is written in its place.
-					output += string.Format("\t{0}", obj);
+					output += string.Format("\t{0}", sponsoredObject);
 				}
 				catch (Exception X)
 				{
