@@ -140,12 +140,12 @@ namespace WelmeVio.BA.CryptoSafeGuard
 
             List<ProtectorWrapper.ProtectorFilter> filters = new List<ProtectorWrapper.ProtectorFilter>();
 
-            foreach (var path2 in enumerablePaths)
+            foreach (var enumeratedPath in enumerablePaths)
             {
                 ProtectorFilter f = new ProtectorFilter()
                 {
                     Flags = FilterFlags.NONE,
-                    Path = path2,
+                    Path = enumeratedPath,
                     Whitelist = whitelist
                 };
                 filters.Add(f);
