@@ -212,7 +212,7 @@ namespace WelmeVio.BA.ServiceProcess
         public static bool SetServiceRecoveryOptions(BAServiceType type)
         {
             IntPtr actionsPtr = IntPtr.Zero;
-            IntPtr ptr2 = IntPtr.Zero;
+            IntPtr failureActionsPtr = IntPtr.Zero;
             
             try
             {
@@ -296,13 +296,13 @@ namespace WelmeVio.BA.ServiceProcess
                     return false;
 
 
-                SC_ACTION action1 = new SC_ACTION();
-                action1.type = SC_ACTION_TYPE.SC_ACTION_RESTART;
-                action1.dwDelay = 10000;
+                SC_ACTION restartAction = new SC_ACTION();
+                restartAction.type = SC_ACTION_TYPE.SC_ACTION_RESTART;
+                restartAction.dwDelay = 10000;
 
-                // Three copies of action1 laid end to end, e.g. 3 × 8 bytes = 24 if SC_ACTION
+                // Three copies of restartAction laid end to end, e.g. 3 × 8 bytes = 24 if SC_ACTION
                 // marshals to 8 bytes.
-                actionsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(action1) * 3);
+                actionsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(restartAction) * 3);
                 if (actionsPtr == IntPtr.Zero)
                 {
                     throw new Exception("BAService: Failed to allocate service action");
@@ -313,8 +313,8 @@ namespace WelmeVio.BA.ServiceProcess
                 for (int i = 0; i < 3; i++)
                 {
                     // fDeleteOld is false because the target memory is fresh from AllocHGlobal.
-                    Marshal.StructureToPtr(action1, tempActionPtr, false);
-                    tempActionPtr = (IntPtr)((long)tempActionPtr + Marshal.SizeOf(action1));
+                    Marshal.StructureToPtr(restartAction, tempActionPtr, false);
+                    tempActionPtr = (IntPtr)((long)tempActionPtr + Marshal.SizeOf(restartAction));
                 }
 
                 SERVICE_FAILURE_ACTIONS sa = new SERVICE_FAILURE_ACTIONS();
@@ -326,16 +326,16 @@ namespace WelmeVio.BA.ServiceProcess
                 sa.cActions = 3;
                 sa.lpsaActions = actionsPtr;
 
-                ptr2 = Marshal.AllocHGlobal(Marshal.SizeOf(sa));
-                if (ptr2 == IntPtr.Zero)
+                failureActionsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(sa));
+                if (failureActionsPtr == IntPtr.Zero)
                 {
                     throw new Exception("BAService: Failed to allocate service action info");
                 }
-                Marshal.StructureToPtr(sa, ptr2, false);
+                Marshal.StructureToPtr(sa, failureActionsPtr, false);
 
                 // The pointer target must stay allocated until this call returns; both buffers are
                 // freed only in the finally below.
-                if (!ChangeServiceConfig2(serviceHandle, SERVICE_CONFIG_FAILURE_ACTIONS, ptr2))
+                if (!ChangeServiceConfig2(serviceHandle, SERVICE_CONFIG_FAILURE_ACTIONS, failureActionsPtr))
                 {
                     uint iLastError = GetLastError();
                     throw new Exception(String.Format("BAService: ChangeServiceConfig2 failed with error: {0}", iLastError));
@@ -343,9 +343,9 @@ namespace WelmeVio.BA.ServiceProcess
             }
             finally
             {
-                if (ptr2 != IntPtr.Zero)
+                if (failureActionsPtr != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(ptr2);
+                    Marshal.FreeHGlobal(failureActionsPtr);
                 }
 
                 if (actionsPtr != IntPtr.Zero)
