@@ -47,12 +47,12 @@ namespace WelmeVio.SupportedApplications.Exchange
             System.Text.RegularExpressions.Regex exchangeVerRegex = new System.Text.RegularExpressions.Regex(exchangeVersionPattern, options);
             System.Text.RegularExpressions.Regex exchangeBuildRegex = new System.Text.RegularExpressions.Regex(exchangeBuildPattern, options);
 
-            System.Text.RegularExpressions.Match match1 = exchangeVerRegex.Match(verStr);
-            System.Text.RegularExpressions.Match match2 = exchangeBuildRegex.Match(verStr);
+            System.Text.RegularExpressions.Match versionMatch = exchangeVerRegex.Match(verStr);
+            System.Text.RegularExpressions.Match buildMatch = exchangeBuildRegex.Match(verStr);
 
-            if (!match1.Success)
+            if (!versionMatch.Success)
                 return verBuildRev;
-            if (!match2.Success)
+            if (!buildMatch.Success)
                 return verBuildRev;
 
             int majorVer = 0, minorVer = 0, build = 0;
@@ -60,7 +60,7 @@ namespace WelmeVio.SupportedApplications.Exchange
 
             // Group 0 is the whole match and group 1 the literal word, so the number captures sit
             // at index 2 and 3.
-            foreach (System.Text.RegularExpressions.Group gr in match1.Groups)
+            foreach (System.Text.RegularExpressions.Group gr in versionMatch.Groups)
             {
                 System.Text.RegularExpressions.CaptureCollection cc = gr.Captures;
 
@@ -78,7 +78,7 @@ namespace WelmeVio.SupportedApplications.Exchange
             // Reset because the counter is reused for the build match, whose number is group 2.
             groupNr = 0;
 
-            foreach (System.Text.RegularExpressions.Group gr in match2.Groups)
+            foreach (System.Text.RegularExpressions.Group gr in buildMatch.Groups)
             {
                 System.Text.RegularExpressions.CaptureCollection cc = gr.Captures;
 
