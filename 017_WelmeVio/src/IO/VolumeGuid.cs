@@ -114,8 +114,8 @@ namespace WelmeVio.IO
             {
                 return false;
             }
-            VolumeGuid guid2 = obj as VolumeGuid;
-            return guid.Equals(guid2.Guid);
+            VolumeGuid other = obj as VolumeGuid;
+            return guid.Equals(other.Guid);
         }
 
         /// <summary>
