@@ -70,14 +70,14 @@ namespace WelmeVio.Scheduling.Flexible.Specification
 			// Counts matching days forward from the 1st of date's month, so item is a position
 			// within the month.
 			int day=0;
-			DateTime d1=new DateTime(date.Year,date.Month,1);
-			DateTime found=d1;
-			while (day<item && d1.Month==date.Month) {
-				if (IsCorrectDayType(d1.DayOfWeek)) {
+			DateTime candidate=new DateTime(date.Year,date.Month,1);
+			DateTime found=candidate;
+			while (day<item && candidate.Month==date.Month) {
+				if (IsCorrectDayType(candidate.DayOfWeek)) {
 					day++;
-					found=d1;
+					found=candidate;
 				}
-				d1=d1.AddDays(1);
+				candidate=candidate.AddDays(1);
 			}
 			// Counting stops at the month's end, and an item earlier than the reference day is not
 			// returned.
