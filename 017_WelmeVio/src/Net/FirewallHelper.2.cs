@@ -336,7 +336,7 @@ namespace WelmeVio.Net
                 // The result starts true and is ANDed with each active profile. It is true only
                 // when every active profile has the firewall on, and also true when no profile bit
                 // is set. Any COM error yields false.
-                bool res = true;
+                bool allEnabled = true;
                 try
                 {
                     // CurrentProfileTypes is a bit mask, and several profiles can be active at
@@ -344,22 +344,22 @@ namespace WelmeVio.Net
                     int types = (int)FirewallPolicy.CurrentProfileTypes;
                     if ((types & (int)NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN) > 0)
                     {
-                        res &= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN];
+                        allEnabled &= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN];
                     }
                     if ((types & (int)NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE) > 0)
                     {
-                        res &= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE];
+                        allEnabled &= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE];
                     }
                     if ((types & (int)NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC) > 0)
                     {
-                        res &= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC];
+                        allEnabled &= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC];
                     }
                 }
                 catch
                 {
-                    res = false;
+                    allEnabled = false;
                 }
-                return res;
+                return allEnabled;
             }
         }
         /// <summary>
@@ -375,29 +375,29 @@ namespace WelmeVio.Net
                 }
                 // The result starts false and is ORed, so it is true when at least one active
                 // profile has the firewall on.
-                bool res = false;
+                bool anyEnabled = false;
                 try
                 {
                     int types = (int)FirewallPolicy.CurrentProfileTypes;
                     if ((types & (int)NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN) > 0)
                     {
-                        res |= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN];
+                        anyEnabled |= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN];
                     }
                     if ((types & (int)NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE) > 0)
                     {
-                        res |= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE];
+                        anyEnabled |= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE];
                     }
                     if ((types & (int)NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC) > 0)
                     {
-                        res |= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC];
+                        anyEnabled |= FirewallPolicy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC];
                     }
                 }
                 catch
                 {
-                    res = false;
+                    anyEnabled = false;
 
                 }
-                return res;
+                return anyEnabled;
             }
         }
 
