@@ -107,13 +107,13 @@ namespace WelmeVio.Scheduling.Flexible
         /// </summary>
         public static Occurrence GetSpecificOccurrence(RangeOccurrence[] rangeOccurenceList)
         {
-            OccurrenceCollection o = new OccurrenceCollection(false);
+            OccurrenceCollection occurrences = new OccurrenceCollection(false);
 
             foreach (var item in rangeOccurenceList)
             {
-                o.Add(item);
+                occurrences.Add(item);
             }
-            return o;
+            return occurrences;
         }
     }
 }
