@@ -75,13 +75,13 @@ namespace WelmeVio.BA.IO.HyperVGuest
                 WelmeVio.BA.BackupEngines.EngineCapabilities engineCapabilities = job.BackupEngine.EngineCapabilities;
                 // Support for either complete or granular VSS writer selection is enough to
                 // continue.
-                if (!(engineCapabilities.SupportsSelection(WelmeVio.BA.BackupSelections.SelectionTypeEnum.VSS_Writers_Complete) ? true : engineCapabilities.SupportsSelection(WelmeVio.BA.BackupSelections.SelectionTypeEnum.VSS_Writers_Granular)))
+                if (!(engineCapabilities.SupportsSelection(WelmeVio.BA.BackupSelections.SelectionTypeEnum.VSS_Writers_Complete) || engineCapabilities.SupportsSelection(WelmeVio.BA.BackupSelections.SelectionTypeEnum.VSS_Writers_Granular)))
                 {
                     shouldDisplay = false;
                 }
                 else if (!ExchangeVMCredentialTab.ShouldEnableTab(job))
                 {
-                    shouldDisplay = !ExchangeVMCredentialTab.IsHyperV() ? false : true;
+                    shouldDisplay = ExchangeVMCredentialTab.IsHyperV();
                 }
                 else
                 {
