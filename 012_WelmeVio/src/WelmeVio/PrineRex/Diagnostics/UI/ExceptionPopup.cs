@@ -129,7 +129,7 @@ namespace WelmeVio.PrineRex.Diagnostics.UI
         {
             // Send is enabled only while diagnostics consent is ticked; the checkbox text marks it
             // as required.
-            OKButtonEnabled = this.chkIncludeDiagnostics.Checked ? true : false;
+            OKButtonEnabled = this.chkIncludeDiagnostics.Checked;
         }
 
         void ExceptionPopup_OnButtonClicked(object sender, ref BannerFormEventArgs e)
