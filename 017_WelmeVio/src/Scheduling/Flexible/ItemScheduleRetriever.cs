@@ -29,16 +29,16 @@ namespace WelmeVio.Scheduling.Flexible
                 return TimeSpan.Zero;
             }
 
-            int h = s.Item;
+            int hours = s.Item;
 
             s = item.HourMinuteSpecification.Selection as Specification.Selections.SingleSelection;
             if (s == null)
             {
                 return TimeSpan.Zero;
             }
-            int H = s.Item;
+            int minutes = s.Item;
 
-            return new TimeSpan(h, H, 0);
+            return new TimeSpan(hours, minutes, 0);
 
         }
 
@@ -47,10 +47,10 @@ namespace WelmeVio.Scheduling.Flexible
         /// </summary>
         public static TimeSpan GetSingleTime(Occurrence occurrence)
         {
-            RecurringOccurrence rccurence = occurrence as RecurringOccurrence;
-            if (rccurence != null)
+            RecurringOccurrence recurring = occurrence as RecurringOccurrence;
+            if (recurring != null)
             {
-                return GetSingleTime(rccurence.Time);
+                return GetSingleTime(recurring.Time);
             }
             return TimeSpan.Zero;
         }
@@ -62,28 +62,28 @@ namespace WelmeVio.Scheduling.Flexible
         /// </summary>
         public static int GetFrequency(Occurrence occurrence)
         {
-            RecurringOccurrence rccurence = occurrence as RecurringOccurrence;
+            RecurringOccurrence recurring = occurrence as RecurringOccurrence;
 
-            if (rccurence != null)
+            if (recurring != null)
             {
                 Specification.Selections.RegularSelection rs = null;
 
-                if (rccurence.Date.WithinYear is WeekAndDayWithinYear)
+                if (recurring.Date.WithinYear is WeekAndDayWithinYear)
                 {
 
-                    rs = ((WeekAndDayWithinYear)(rccurence.Date.WithinYear)).YearWeekSpecification.Selection as Specification.Selections.RegularSelection;
+                    rs = ((WeekAndDayWithinYear)(recurring.Date.WithinYear)).YearWeekSpecification.Selection as Specification.Selections.RegularSelection;
                 }
-                else if (rccurence.Date.WithinYear is DayWithinYear)
+                else if (recurring.Date.WithinYear is DayWithinYear)
                 {
-                    rs = ((DayWithinYear)(rccurence.Date.WithinYear)).YearDaySpecification.Selection as Specification.Selections.RegularSelection;
+                    rs = ((DayWithinYear)(recurring.Date.WithinYear)).YearDaySpecification.Selection as Specification.Selections.RegularSelection;
                 }
-                else if (rccurence.Date.WithinYear is MonthToDayWithinYear)
+                else if (recurring.Date.WithinYear is MonthToDayWithinYear)
                 {
-                    rs = ((MonthToDayWithinYear)(rccurence.Date.WithinYear)).MonthSpecification.Selection as Specification.Selections.RegularSelection;
+                    rs = ((MonthToDayWithinYear)(recurring.Date.WithinYear)).MonthSpecification.Selection as Specification.Selections.RegularSelection;
                 }
                 else
                 {
-                    rs = rccurence.Date.YearSpecification.Selection as Specification.Selections.RegularSelection;
+                    rs = recurring.Date.YearSpecification.Selection as Specification.Selections.RegularSelection;
                 }
 
                 if (rs == null)
@@ -99,9 +99,9 @@ namespace WelmeVio.Scheduling.Flexible
         public static DayOfWeek[] GetWeekDays(Occurrence occurrence)
         {
             // A non-recurring occurrence causes a NullReferenceException below, not a null result.
-            RecurringOccurrence rccurence = occurrence as RecurringOccurrence;
+            RecurringOccurrence recurring = occurrence as RecurringOccurrence;
 
-            WeekAndDayWithinYear item = rccurence.Date.WithinYear as WeekAndDayWithinYear;
+            WeekAndDayWithinYear item = recurring.Date.WithinYear as WeekAndDayWithinYear;
             if (item != null)
             {
                 ArrayList weekdays = new ArrayList();
@@ -130,9 +130,9 @@ namespace WelmeVio.Scheduling.Flexible
         /// </summary>
         public static int GetDayNumber(Occurrence occurrence)
         {
-            RecurringOccurrence rccurence = occurrence as RecurringOccurrence;
+            RecurringOccurrence recurring = occurrence as RecurringOccurrence;
 
-            MonthToDayWithinYear item = rccurence.Date.WithinYear as MonthToDayWithinYear;
+            MonthToDayWithinYear item = recurring.Date.WithinYear as MonthToDayWithinYear;
 
             if (item == null)
             {
