@@ -46,11 +46,11 @@ namespace WelmeVio.ErrorHandling
             if (this == _emptyFilter)
                 return this;
 
-            Type T = typeof(E);
-            if (_exclusions.Contains(T))
-                _exclusions.Remove(T);
-            if (!_inclusions.Contains(T))
-                _inclusions.Add(T);
+            Type type = typeof(E);
+            if (_exclusions.Contains(type))
+                _exclusions.Remove(type);
+            if (!_inclusions.Contains(type))
+                _inclusions.Add(type);
 
             return this;
         }
@@ -60,11 +60,11 @@ namespace WelmeVio.ErrorHandling
             if (this == _emptyFilter)
                 return this;
 
-            Type T = typeof(E);
-            if (_inclusions.Contains(T))
-                _inclusions.Remove(T);
-            if (!_exclusions.Contains(T))
-                _exclusions.Add(T);
+            Type type = typeof(E);
+            if (_inclusions.Contains(type))
+                _inclusions.Remove(type);
+            if (!_exclusions.Contains(type))
+                _exclusions.Add(type);
 
             return this;
         }
@@ -77,8 +77,8 @@ namespace WelmeVio.ErrorHandling
             if (e == null)
                 return false;
 
-            Type T = e.GetType();
-            return _inclusions.Contains(T);
+            Type type = e.GetType();
+            return _inclusions.Contains(type);
         }
 
         public bool IsExcluded(object e)
@@ -86,8 +86,8 @@ namespace WelmeVio.ErrorHandling
             if (e == null)
                 return false;
 
-            Type T = e.GetType();
-            return _exclusions.Contains(T);
+            Type type = e.GetType();
+            return _exclusions.Contains(type);
         }
 
         public bool IsIncluded(object e)
@@ -95,7 +95,7 @@ namespace WelmeVio.ErrorHandling
             if (e == null)
                 return false;
 
-            Type T = e.GetType();
+            Type type = e.GetType();
             // Exclusions only means everything not excluded is included. With no rules at all
             // nothing is included; otherwise only the listed types are. For example
             // New().Exclude<TimeoutException>() includes ArgumentException but not
