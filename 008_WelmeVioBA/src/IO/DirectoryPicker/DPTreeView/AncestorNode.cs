@@ -843,8 +843,8 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
         protected static string ShortName(string longName)
         {
             // Trims trailing separators first, so "C:\a\b\" gives "b". "C:\" gives "C:".
-            string trimedLongName = longName.TrimEnd('\\');
-            return trimedLongName.Substring(trimedLongName.LastIndexOf('\\') + 1);
+            string trimmedLongName = longName.TrimEnd('\\');
+            return trimmedLongName.Substring(trimmedLongName.LastIndexOf('\\') + 1);
         }
 
         #region Event stuff
