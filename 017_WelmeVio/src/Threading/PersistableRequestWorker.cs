@@ -315,12 +315,12 @@ namespace WelmeVio.Threading
 
         protected bool MoveBacklogFileToTemp(string filePath)
         {
-            var sucess = false;
+            var success = false;
             var tempPath = Path.Combine(BasicPreferences.GetInstance().TempPath, BacklogFolder);
             try
             {
                 FileRoutines.Move(filePath, tempPath);
-                sucess = true;
+                success = true;
             }
             catch (Exception error)
             {
@@ -329,7 +329,7 @@ namespace WelmeVio.Threading
                     error,
                     ErrorLevel.Warning);
             }
-            return sucess;
+            return success;
         }
 
         /// <summary>
