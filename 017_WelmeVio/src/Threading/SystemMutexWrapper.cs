@@ -34,14 +34,14 @@ namespace WelmeVio.Threading
 
         public SystemMutexWrapper(int timeOutMs, string mutexId = null)
         {
-            string mutextIdKey;
+            string mutexIdKey;
 
             // "Normalize" the mutex id so it can't exceed the 260 characters limit.
             if (string.IsNullOrWhiteSpace(mutexId))
             {
                 // Without an id, the assembly GUID names the mutex, so every process loading this
                 // assembly shares one lock.
-                mutextIdKey = string.Empty;
+                mutexIdKey = string.Empty;
 
                 // The simplest way to ensure global uniqueness of the mutex with consuming minimal resources
                 var guidAttribute = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false);
@@ -49,7 +49,7 @@ namespace WelmeVio.Threading
             }
             else
             {
-                mutextIdKey = mutexId;
+                mutexIdKey = mutexId;
 
                 // Compute a 32 bytes hash using SHA256 so the mutex name can't be too long.
                 using (var sha256 = SHA256.Create())
@@ -75,7 +75,7 @@ namespace WelmeVio.Threading
                 if (!_hasHandle)
                 {
                     throw new SystemMutexWrapperException(
-                        $"Timeout waiting for exclusive access to system mutex '{mutexName}', '{mutextIdKey}'");
+                        $"Timeout waiting for exclusive access to system mutex '{mutexName}', '{mutexIdKey}'");
                 }
 
                 EventLog.LogDebug(nameof(SystemMutexWrapper), $"Acquired system mutex {mutexName}; {mutexId}");
