@@ -446,13 +446,13 @@ namespace WelmeVio.WMI
                 for (int i = 0; i < propertyNodes.Count; i++)
                 {
                     var propertyNode = propertyNodes[i];
-                    var propertyNamee = propertyNode.Attributes["NAME"].Value;
+                    var propertyName = propertyNode.Attributes["NAME"].Value;
                     var propertyType = propertyNode.Attributes["TYPE"].Value;
                     var value = propertyNode.ChildNodes.Cast<System.Xml.XmlNode>().FirstOrDefault(node => node.Name == "VALUE");
                     // A property with no VALUE child becomes empty text, which converts to null.
                     var valueText = value != null ? value.InnerText : string.Empty;
                     var retValue = GetCIMPropertyValue(propertyType, valueText);
-                    retVal[propertyNamee] = retValue;
+                    retVal[propertyName] = retValue;
                 }
 
                 arrayNodes = doc.SelectNodes(@"//PROPERTY.ARRAY");
