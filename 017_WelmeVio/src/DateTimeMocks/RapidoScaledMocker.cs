@@ -41,8 +41,8 @@ namespace WelmeVio.DateTimeMocks
         if (!started) return startTime;
         // Local DateTime.Now is used for both ends; a daylight-saving change between Start and now
         // skews the elapsed time.
-        TimeSpan ellapsed = DateTime.Now - actualTimeStarted ;
-        TimeSpan adjusted = TimeSpan.FromMilliseconds(ellapsed.TotalMilliseconds * scale);
+        TimeSpan elapsed = DateTime.Now - actualTimeStarted ;
+        TimeSpan adjusted = TimeSpan.FromMilliseconds(elapsed.TotalMilliseconds * scale);
         return startTime + adjusted;
       }
     }
