@@ -274,16 +274,16 @@ namespace WelmeVio.ServiceProcess
                     if (processExited)
                         break;
 
-                    bool mustForse;
+                    bool mustForce;
                     // Reads and clears the kill request under the lock together, so a request is
                     // consumed once and a Kill that lands between the two steps is not lost.
                     lock (objectLock)
                     {
-                        mustForse = forceExitProcess;
+                        mustForce = forceExitProcess;
                         forceExitProcess = false;
                     }
 
-                    if (mustForse)
+                    if (mustForce)
                     {
                         process.Kill();
                         break;
