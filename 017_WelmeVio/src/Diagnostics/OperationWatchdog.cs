@@ -369,17 +369,17 @@ namespace WelmeVio.Diagnostics
          // OW_SimulateHangTimeSeconds sets the delay in seconds, by default twice the heartbeat timeout times the maximum number of missed heartbeats.
          if (!_simulateHangEnabled) return;
 
-         string simlulateHangMethodName = ConfigHelper.RegistryOnly.GetProperty(string.Empty, "OW_SimulateHang", "");
-         if (StringHelper.IsNullOrWhiteSpace(simlulateHangMethodName)) return;
+         string simulateHangMethodName = ConfigHelper.RegistryOnly.GetProperty(string.Empty, "OW_SimulateHang", "");
+         if (StringHelper.IsNullOrWhiteSpace(simulateHangMethodName)) return;
 
-         if (string.Compare(heartbeatCaller, simlulateHangMethodName, StringComparison.InvariantCultureIgnoreCase) == 0)
+         if (string.Compare(heartbeatCaller, simulateHangMethodName, StringComparison.InvariantCultureIgnoreCase) == 0)
          {
             // With defaults, 3600 s x 12 x 2 gives 86400 s, one day.
             var defaultSleepTimeInSeconds = Convert.ToInt32(_heartbeatTimeout.TotalSeconds * _maxMissedHeartbeats * 2);
             int sleepTimeInSeconds = ConfigHelper.RegistryOnly.GetPropertyAsInt(string.Empty, "OW_SimulateHangTimeSeconds", defaultSleepTimeInSeconds);
-            LoggingHelper.LogDebug(this, $"Simulating hang for '{simlulateHangMethodName}'. Delaying by {sleepTimeInSeconds} seconds - start");
+            LoggingHelper.LogDebug(this, $"Simulating hang for '{simulateHangMethodName}'. Delaying by {sleepTimeInSeconds} seconds - start");
             Thread.Sleep(TimeSpan.FromSeconds(sleepTimeInSeconds));
-            LoggingHelper.LogDebug(this, $"Simulating hang for '{simlulateHangMethodName}' - end");
+            LoggingHelper.LogDebug(this, $"Simulating hang for '{simulateHangMethodName}' - end");
          }
       }
 
