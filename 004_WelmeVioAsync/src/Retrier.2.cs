@@ -148,7 +148,7 @@ namespace WelmeVio.Async
             var retrierConfigInfo = $"Retrier name: '{retrierNamePrefix}', {this}";
             // The configuration is logged only when its text for this name differs from what was
             // last logged. Repeated GetRetrier calls with the same settings log once.
-            if (_retriersConfigInfo.TryGetValue(retrierNamePrefix, out string loggedRetrierConigInfo) && retrierConfigInfo == loggedRetrierConigInfo)
+            if (_retriersConfigInfo.TryGetValue(retrierNamePrefix, out string loggedRetrierConfigInfo) && retrierConfigInfo == loggedRetrierConfigInfo)
             {
                 retrierConfigInfo = String.Empty;
             }
