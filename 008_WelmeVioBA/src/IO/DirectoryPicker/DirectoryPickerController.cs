@@ -459,15 +459,15 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
                         }
                     }
                     // remove related volumes (/Shares/Volume3 and /Shares/Volume3/ClusterStorage/Volume1)
-                    int i2 = 0;
+                    int outerIndex = 0;
                     // Keeps only the outermost path of each nested chain. For example, with
                     // "/Shares/Volume3" and "/Shares/Volume3/ClusterStorage/Volume1", only
                     // "/Shares/Volume3" remains. The index advances only when nothing was removed,
                     // because RemoveAt shifts the later entries down.
-                    while (i2 < retval.Count - 1) {
-                        Path currentStringPath = Path.FromString(retval[i2]);
+                    while (outerIndex < retval.Count - 1) {
+                        Path currentStringPath = Path.FromString(retval[outerIndex]);
                         bool selectionPathisDescendant = false;
-                        int j = i2 + 1;
+                        int j = outerIndex + 1;
                         while (j < retval.Count) {
                             Path otherStringPath = Path.FromString(retval[j]);
                             // The inner index is not advanced after a removal, because the next
@@ -483,9 +483,9 @@ namespace WelmeVio.BA.IO.DirectoryPicker {
                                 j++; // not related
                         }
                         if (selectionPathisDescendant) {
-                            retval.RemoveAt(i2);
+                            retval.RemoveAt(outerIndex);
                         } else
-                            i2++; // not related
+                            outerIndex++; // not related
 					}
 				}
 			}
