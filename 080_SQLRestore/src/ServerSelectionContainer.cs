@@ -314,12 +314,12 @@ namespace SQLRestore
 					SQLRestorePair sQLRestorePair = this.SQLRestorePairs[i];
 					string key = sQLRestorePair.InstanceName + sQLRestorePair.DatabaseName;
 					ActivityCollection activityCollection = this.root.AddActivityCollection(key, sQLRestorePair.DatabaseName);
-					string text = string.Format(lsBackupDatabase01, sQLRestorePair.DatabaseName);
-					activityCollection.AddActivityAtomic(text, text);
+					string backupDatabaseText = string.Format(lsBackupDatabase01, sQLRestorePair.DatabaseName);
+					activityCollection.AddActivityAtomic(backupDatabaseText, backupDatabaseText);
 					string[] files = sQLRestorePair.Files;
-					foreach (string text2 in files)
+					foreach (string file in files)
 					{
-						activityCollection.AddActivityAtomic(text2, text2);
+						activityCollection.AddActivityAtomic(file, file);
 					}
 					activityCollection.AddActivityAtomic(lsRevertChanges, lsRevertChanges);
 				}
@@ -352,22 +352,22 @@ namespace SQLRestore
         /// </summary>
         public void AddDirectories(params string[] directories)
 		{
-			foreach (string text in directories)
+			foreach (string directory in directories)
 			{
-				savedDirectories.Add(text);
-				this.PointInTimeRestore.AddSearchDirectory(text);
-				this.MasterDatabaseRestore.AddDirectory(text);
+				savedDirectories.Add(directory);
+				this.PointInTimeRestore.AddSearchDirectory(directory);
+				this.MasterDatabaseRestore.AddDirectory(directory);
 			}
 			this.Save();
 		}
 
         public void RemoveDirectories(params string[] directories)
 		{
-			foreach (string text in directories)
+			foreach (string directory in directories)
 			{
-				savedDirectories.Remove(text);
-				this.PointInTimeRestore.RemoveSearchDirectory(text);
-				this.MasterDatabaseRestore.RemoveDirectory(text);
+				savedDirectories.Remove(directory);
+				this.PointInTimeRestore.RemoveSearchDirectory(directory);
+				this.MasterDatabaseRestore.RemoveDirectory(directory);
 			}
 			this.Save();
 		}
@@ -474,7 +474,7 @@ namespace SQLRestore
         public bool Authenticate()
 		{
 			Exception ex = null;
-			bool flag = false;
+			bool connected = false;
 			do
 			{
 				using (AuthenticationForm authenticationForm = this.GetAuthForm())
@@ -485,14 +485,14 @@ namespace SQLRestore
 						return false;
 					}
 					ISqlAuth logon = this.sqlDb.GetAuth(authenticationForm.Logon);
-					flag = this.sqlDb.TestConnection(this.serverToRestore, logon, MSSqlServer.SQLTimeoutInSeconds, out ex);
-					if (flag)
+					connected = this.sqlDb.TestConnection(this.serverToRestore, logon, MSSqlServer.SQLTimeoutInSeconds, out ex);
+					if (connected)
 					{
 						this.auth = logon;
 					}
 				}
 			}
-			while (!flag);
+			while (!connected);
 			return true;
 		}
 
@@ -540,16 +540,16 @@ namespace SQLRestore
 
 		private string RemapDirectory(string directory)
 		{
-			string text = null;
+			string remappedDirectory = null;
 			if (this.maps.ContainsKey(directory))
 			{
-				text = ((SQLDirectory)this.maps[directory]).RuntimeDirectory;
+				remappedDirectory = ((SQLDirectory)this.maps[directory]).RuntimeDirectory;
 			}
 			else
 			{
-				text = this.AddNewMap(directory);
+				remappedDirectory = this.AddNewMap(directory);
 			}
-			return text;
+			return remappedDirectory;
 		}
 
 		/// <summary>
@@ -568,12 +568,11 @@ namespace SQLRestore
 				return;
 			}
 			this.AppendLog("The remote SQL Server will use temporary shares to access these local directories:");
-			string[] array = localDirectories;
-			foreach (string text in array)
+			foreach (string localDirectory in localDirectories)
 			{
-				string text2 = this.RemapDirectory(text);
-				this.AppendLog($"\t{text} -> {text2}");
-				pair.AddMap(text, text2);
+				string remappedDirectory = this.RemapDirectory(localDirectory);
+				this.AppendLog($"\t{localDirectory} -> {remappedDirectory}");
+				pair.AddMap(localDirectory, remappedDirectory);
 			}
 			this.AppendLog("");
 		}
@@ -610,12 +609,12 @@ namespace SQLRestore
 		{
 			lock (useActivityLock)
 			{
-				string text = Path.GetFileName(details.BackupFilename);
+				string backupFileName = Path.GetFileName(details.BackupFilename);
 				foreach (ActivityCollection activity in Activities)
 				{
 					foreach (Activity item in activity)
 					{
-						if (!(item.Key != text))
+						if (!(item.Key != backupFileName))
 						{
 							item.End(skipped ? ActivityStatus.Skipped : (restored ? ActivityStatus.Success : ActivityStatus.Error));
 							break;
@@ -784,23 +783,23 @@ namespace SQLRestore
 			// The safety backup is taken before Restore because it is the only way back if the
 			// restore fails. When it fails, the restore still goes ahead and no revert is
 			// possible.
-			bool flag = sQLRestorePair.BackupForRevertingChanges(this.auth, out fileName);
-			if (flag)
+			bool safetyBackupCreated = sQLRestorePair.BackupForRevertingChanges(this.auth, out fileName);
+			if (safetyBackupCreated)
 			{
 				this.AppendLog(string.Format(lsBackupForRevertingChangesCreated01, fileName));
 			}
-			this.OnBackupForRevertingChanges(sQLRestorePair, flag ? ActivityStatus.Success : ActivityStatus.Error);
+			this.OnBackupForRevertingChanges(sQLRestorePair, safetyBackupCreated ? ActivityStatus.Success : ActivityStatus.Error);
 			RestoreResult restoreResult = sQLRestorePair.Restore(this.auth);
 			string message = sQLRestorePair.ResultMessage;
 			// A revert is tried only when the restore failed and a safety backup exists. On any
 			// other result the revert step is marked Skipped.
-			if (restoreResult == RestoreResult.Failure && flag)
+			if (restoreResult == RestoreResult.Failure && safetyBackupCreated)
 			{
-				bool flag2 = sQLRestorePair.RevertChanges(this.auth, fileName);
-				this.OnRevertChanges(sQLRestorePair, flag2 ? ActivityStatus.Success : ActivityStatus.Error);
+				bool reverted = sQLRestorePair.RevertChanges(this.auth, fileName);
+				this.OnRevertChanges(sQLRestorePair, reverted ? ActivityStatus.Success : ActivityStatus.Error);
 				// The safety backup file is deleted only after a successful revert. If the revert
 				// fails, the file is kept so the database can still be recovered by hand.
-				if (flag2)
+				if (reverted)
 				{
 					try
 					{
