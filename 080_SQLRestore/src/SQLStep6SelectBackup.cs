@@ -164,7 +164,7 @@ namespace SQLRestore
 
 			// Toggles each pass, so the first, third, fifth and later rows get the light blue
 			// background and the others keep the default.
-			bool b = true;
+			bool highlightRow = true;
 
 			var databases = serverSelectionContainer.PointInTimeRestore.GetAvailableDatabaseNames(serverSelectionContainer.ServerToRestore);
 
@@ -182,10 +182,10 @@ namespace SQLRestore
 
 				singleDatabaseFlowSettingContainer.Add(sdoc);
 
-				if (b)
+				if (highlightRow)
 					sdoc.BackColor = WelmeVio.Windows.Design.StandardColors.LightLightBlue;
 
-				b = !b;
+				highlightRow = !highlightRow;
 			}
 		}
 
