@@ -305,15 +305,15 @@ namespace WelmeVio.BA.WebAPI.Middleware
                         {
                             LoggingHelper.LogVerbose(this, () => $"{group.Name}");
                         }
-                        catch (Exception ex1)
+                        catch (Exception ex)
                         {
-                            LoggingHelper.LogError(this, $"Couldn't get group.Name", ex1);
+                            LoggingHelper.LogError(this, $"Couldn't get group.Name", ex);
                         }
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    LoggingHelper.LogError(this, $"Couldn't get user groups.", ex2);
+                    LoggingHelper.LogError(this, $"Couldn't get user groups.", ex);
                 }
             }
 
