@@ -295,12 +295,12 @@ namespace WelmeVio.BA.WebServices.Api
                     // request ID and the target file.
                     wc.DownloadFileAsync(exeUri, fnExe, new DownloadData { Request = request, LocalFile = fnExe });
                 }
-                catch (Exception e2)
+                catch (Exception ex)
                 {
                     theStatus[id].Progress = AsyncProgressState.Failed;
                     // Only an exception raised while starting the download lands here; failures
                     // during transfer arrive through wc_DownloadFileCompleted.
-                    theStatus[id].ErrorMessage = e2.InnerException != null ? e2.InnerException.Message : e2.Message;
+                    theStatus[id].ErrorMessage = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                     EventLog.LogDebug("VersionDownload", "Async download failed", String.Format("Error: {0}", theStatus[id].ErrorMessage));
                 }
             }
