@@ -57,14 +57,14 @@ namespace WelmeVio.BA.WebServices.Networking
 
 		private void Reader()
 		{
-			byte[] b = new byte[BufferLength];
+			byte[] buffer = new byte[BufferLength];
 
 			try
 			{
 				int readBytes;
-				while ((readBytes = this.inSock.Receive(b, BufferLength, SocketFlags.None)) > 0)
+				while ((readBytes = this.inSock.Receive(buffer, BufferLength, SocketFlags.None)) > 0)
 				{
-					outSock.Send(b,readBytes, SocketFlags.None);
+					outSock.Send(buffer,readBytes, SocketFlags.None);
 				}
 			}
 			catch(Exception ex)
@@ -84,14 +84,14 @@ namespace WelmeVio.BA.WebServices.Networking
 
 		private void Writer()
 		{
-			byte[] b = new byte[BufferLength];
+			byte[] buffer = new byte[BufferLength];
 
 			try
 			{
 				int readBytes;
-				while ((readBytes = outSock.Receive(b ,BufferLength,SocketFlags.None)) > 0)
+				while ((readBytes = outSock.Receive(buffer ,BufferLength,SocketFlags.None)) > 0)
 				{
-					this.inSock.Send(b,readBytes ,SocketFlags.None);
+					this.inSock.Send(buffer,readBytes ,SocketFlags.None);
 				}
 			}
 			catch(Exception ex)
@@ -111,7 +111,7 @@ namespace WelmeVio.BA.WebServices.Networking
 
 		private Socket ConnectSocket(string server, int port)
 		{
-			Socket s = null;
+			Socket connectedSocket = null;
 			IPHostEntry hostEntry = Dns.GetHostEntry(server);
 
 			foreach (IPAddress address in hostEntry.AddressList)
@@ -132,7 +132,7 @@ namespace WelmeVio.BA.WebServices.Networking
 				if(tempSocket.Connected)
 				{
 					tempSocket.Blocking = true;
-					s = tempSocket;
+					connectedSocket = tempSocket;
 					break;
 				}
 				else
@@ -141,7 +141,7 @@ namespace WelmeVio.BA.WebServices.Networking
 				}
 			}
 
-			return s;
+			return connectedSocket;
 		}
 	}
 }
