@@ -542,16 +542,16 @@ namespace eswrapper
 
             AttachmentType[]          itemAttachments = resultItem.Attachments;
             List<AttachmentType> attachlist = new List<AttachmentType>(itemAttachments.Length);
-            for (int item1 = 0; item1 < itemAttachments.Length; item1++)
+            for (int i = 0; i < itemAttachments.Length; i++)
             {
-                AttachmentType attach = GetAttachment(itemAttachments[item1].AttachmentId);
+                AttachmentType attach = GetAttachment(itemAttachments[i].AttachmentId);
                 // Attachments the server fails to return are skipped, so the result can be shorter
                 // than the item's list.
                 if (attach != null)
                 {
                     // The content id is copied from the item's attachment entry onto the fetched
                     // attachment.
-                    attach.ContentId = itemAttachments[item1].ContentId;
+                    attach.ContentId = itemAttachments[i].ContentId;
                     attachlist.Add(attach);
                 }
             }

@@ -2077,12 +2077,12 @@ namespace eswrapper
 
         private void AddRowToPropTable(ref List<List<string>> strTable, string[] strVals)
         {
-            List<string> str = new List<string>();
+            List<string> row = new List<string>();
             foreach (string st in strVals)
             {
-                str.Add(st);
+                row.Add(st);
             }
-            strTable.Add(str);
+            strTable.Add(row);
         }
 
         /// <summary>
@@ -2395,21 +2395,21 @@ namespace eswrapper
             }
             if (item.Companies != null)
             {
-                string str = "";
+                string companies = "";
                 foreach (string company in item.Companies)
                 {
-                    str = str + company + "; ";
+                    companies = companies + company + "; ";
                 }
-                AddRowToPropTable(ref strTable, new string[2] { "Companies", str });
+                AddRowToPropTable(ref strTable, new string[2] { "Companies", companies });
             }
             if (item.Contacts != null)
             {
-                string str = "";
+                string contacts = "";
                 foreach (string contact in item.Contacts)
                 {
-                    str = str + contact + "; ";
+                    contacts = contacts + contact + "; ";
                 }
-                AddRowToPropTable(ref strTable, new string[2] { "Contacts", str });
+                AddRowToPropTable(ref strTable, new string[2] { "Contacts", contacts });
             }
         }
 
@@ -2460,8 +2460,8 @@ namespace eswrapper
             {
                 // Only bit 3 is shown. For example, 9 & 8 = 8 gives True and 1 & 8 = 0 gives
                 // False. Convert.ToInt32 throws if the value is not numeric.
-                int flag = Convert.ToInt32(extend.Item);
-                AddRowToPropTable(ref res, new string[2] { "IsDraft", Convert.ToBoolean(flag & 8).ToString() });
+                int messageFlags = Convert.ToInt32(extend.Item);
+                AddRowToPropTable(ref res, new string[2] { "IsDraft", Convert.ToBoolean(messageFlags & 8).ToString() });
             }
             ExtendedPropertyType entryType = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 0x8700);
             if (entryType != null)

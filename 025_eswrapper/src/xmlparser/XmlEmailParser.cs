@@ -105,13 +105,13 @@ namespace eswrapper.xmlparser
             {
                 return;
             }
-            XmlNode list = parent.AppendChild(m_XmlDoc.CreateElement(name));
+            XmlNode recipientsNode = parent.AppendChild(m_XmlDoc.CreateElement(name));
             foreach (EmailAddressType address in addresses)
             {
                 XmlNode node = GetEmailAdressXml(address);
                 if (node != null)
                 {
-                    list.AppendChild(node);
+                    recipientsNode.AppendChild(node);
                 }
             }
         }

@@ -70,8 +70,7 @@ namespace WelmeVio.WebServices.Api
                 X509Certificate = string.Empty
             };
 
-            byte[] array = x509cert.Export(X509ContentType.SerializedCert);
-            cert.X509Certificate = Convert.ToBase64String(array);
+            cert.X509Certificate = Convert.ToBase64String(x509cert.Export(X509ContentType.SerializedCert));
             return cert;
         }
 

@@ -55,9 +55,9 @@ namespace WelmeVio.ConfigTransfer.Configuration
 
             // Recipients replace the global list as a whole; an empty list clears it, and a null
             // list throws.
-            var list = Recipients
+            var mailAddresses = Recipients
                 .Select(r => new BAMailAddress(r.EmailAddress, r.Name, r.ContentType)).ToArray();
-            GlobalEmailList.Instance.Set(list);
+            GlobalEmailList.Instance.Set(mailAddresses);
         }
     }
 }
