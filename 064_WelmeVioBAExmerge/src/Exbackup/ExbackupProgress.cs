@@ -375,18 +375,18 @@ namespace WelmeVio.BA.Exmerge.Exbackup {
 			// A null folder name is kept under the empty name, because dictionary keys cannot be
 			// null.
 			if (folderName==null) folderName=string.Empty;
-			ExbackupErrorList list=null;
+			ExbackupErrorList folderErrors=null;
 
-			if (this.folderErrorMessages.ContainsKey(folderName)) list=this.folderErrorMessages[folderName]; 
+			if (this.folderErrorMessages.ContainsKey(folderName)) folderErrors=this.folderErrorMessages[folderName]; 
 			else {
-				list=new ExbackupErrorList();
-				this.folderErrorMessages.Add(folderName,list);
+				folderErrors=new ExbackupErrorList();
+				this.folderErrorMessages.Add(folderName,folderErrors);
 			}
 
 			ExbackupError e=new ExbackupError(tag,errorMessage);
 			// Duplicates are checked only within the same folder, so the same error may appear
 			// under several folders.
-			if (!list.Contains(e)) list.Add(e);
+			if (!folderErrors.Contains(e)) folderErrors.Add(e);
 		}
 	}
 }
