@@ -118,16 +118,16 @@ namespace WelmeVio.VBUtils.SupportedApplications.Exchange
             get
             {
                 EnsureOpened();
-                object oa;
-                object o;
-                oa = Interaction.CallByName(sg, "MailboxStoreDBs", CallType.Get);
+                object mailboxStoreDbs;
+                object mailboxStoreDb;
+                mailboxStoreDbs = Interaction.CallByName(sg, "MailboxStoreDBs", CallType.Get);
                 // A single store object is reused; each Open replaces the store it refers to.
-                o = Interaction.CreateObject("CDOEXM.MailboxStoreDB");
+                mailboxStoreDb = Interaction.CreateObject("CDOEXM.MailboxStoreDB");
                 System.Collections.ArrayList al = new System.Collections.ArrayList();
-                for (int i = Information.LBound((Array)oa, 1); i <= Information.UBound((Array)oa, 1); i++)
+                for (int i = Information.LBound((Array)mailboxStoreDbs, 1); i <= Information.UBound((Array)mailboxStoreDbs, 1); i++)
                 {
-                    Interaction.CallByName(Interaction.CallByName(o, "DataSource", CallType.Get), "Open", CallType.Method, ((Array)oa).GetValue(i));
-                    foreach (object @field in (System.Collections.IEnumerable)Interaction.CallByName(o, "Fields", CallType.Get))
+                    Interaction.CallByName(Interaction.CallByName(mailboxStoreDb, "DataSource", CallType.Get), "Open", CallType.Method, ((Array)mailboxStoreDbs).GetValue(i));
+                    foreach (object @field in (System.Collections.IEnumerable)Interaction.CallByName(mailboxStoreDb, "Fields", CallType.Get))
                     {
                         // homeMDBBL lists the objects whose home store is this database, so it
                         // gives the store's mailbox entries.
