@@ -14,19 +14,19 @@ namespace WelmeVio.HyperVDocumentor.Persistance.RegistryConfigValueRetriever
                 // returns null; callers see the two cases differently.
                 if (subKey != null)
                 {
-                    string str = null;
-                    object obj = subKey.GetValue(parameter);
-                    if (obj == null)
+                    string valueText = null;
+                    object rawValue = subKey.GetValue(parameter);
+                    if (rawValue == null)
                     {
                         return null;
                     }
-                    str = obj.ToString();
+                    valueText = rawValue.ToString();
                     // Strips any run of characters other than letters, digits and whitespace at
                     // the end of the value, e.g. "Hyper-V 10.0\0\0" becomes "Hyper-V 10" because
                     // the dot and zero bytes trail.
                     Regex regex = new Regex("[^a-z0-9\\s]*$", RegexOptions.RightToLeft | RegexOptions.IgnoreCase);
-                    str = regex.Replace(str, "");
-                    return str;
+                    valueText = regex.Replace(valueText, "");
+                    return valueText;
                 }
             }
             return "";
