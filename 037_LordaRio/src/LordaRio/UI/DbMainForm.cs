@@ -227,9 +227,9 @@ namespace LordaRio.UI
 
                     case UGCommand.SelectTab:
                         {
-                            int num = (int)obj;
+                            int tabIndex = (int)obj;
 
-                            SelectTab(num);
+                            SelectTab(tabIndex);
                         }
                         break;
 

@@ -402,9 +402,9 @@ namespace LordaRio.UI.UserForms
 				if (mPublisher.ServerNodeGot != null) mPublisher.ServerNodeGot(r.ServerNode, ControlOwned.Destination.ToString());
 				if (mPublisher.MailboxNodeGot != null) mPublisher.MailboxNodeGot(r.MailboxNode, ControlOwned.Destination.ToString());
 				
-				var list = mPublisher.EsWrapper.GetSubLayer(r.MailboxNode.Description.obj_id);
-				if (list != null && list.Count > 0)
-					if (mPublisher.NodesGot != null) mPublisher.NodesGot(list, ControlOwned.Destination.ToString());
+				var subNodes = mPublisher.EsWrapper.GetSubLayer(r.MailboxNode.Description.obj_id);
+				if (subNodes != null && subNodes.Count > 0)
+					if (mPublisher.NodesGot != null) mPublisher.NodesGot(subNodes, ControlOwned.Destination.ToString());
 
 				ci.ConnectForm = this;
 
