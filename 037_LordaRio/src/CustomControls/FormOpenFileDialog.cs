@@ -136,29 +136,29 @@ namespace CustomControls
                 // Delegates are immutable, so each attempt builds a new combined list from a
                 // snapshot. The CompareExchange stores it only if the field still holds that
                 // snapshot, and otherwise the loop retries with the value another thread wrote.
-                var checkedChanged = _checkStateChanged;
-                CheckedChanged checkedChanged2;
+                var current = _checkStateChanged;
+                CheckedChanged snapshot;
                 do
                 {
-                    checkedChanged2 = checkedChanged;
-                    var value2 = (CheckedChanged)Delegate.Combine(checkedChanged2, value);
-                    checkedChanged = Interlocked.CompareExchange(ref _checkStateChanged, value2, checkedChanged2);
+                    snapshot = current;
+                    var updated = (CheckedChanged)Delegate.Combine(snapshot, value);
+                    current = Interlocked.CompareExchange(ref _checkStateChanged, updated, snapshot);
                 }
-                while (checkedChanged != checkedChanged2);
+                while (current != snapshot);
             }
             remove
             {
                 // Same retry loop for removal. Removing a handler that is not subscribed leaves
                 // the list unchanged, and removing the last one sets the field to null.
-                var checkedChanged = _checkStateChanged;
-                CheckedChanged checkedChanged2;
+                var current = _checkStateChanged;
+                CheckedChanged snapshot;
                 do
                 {
-                    checkedChanged2 = checkedChanged;
-                    var value2 = (CheckedChanged)Delegate.Remove(checkedChanged2, value);
-                    checkedChanged = Interlocked.CompareExchange(ref _checkStateChanged, value2, checkedChanged2);
+                    snapshot = current;
+                    var updated = (CheckedChanged)Delegate.Remove(snapshot, value);
+                    current = Interlocked.CompareExchange(ref _checkStateChanged, updated, snapshot);
                 }
-                while (checkedChanged != checkedChanged2);
+                while (current != snapshot);
             }
         }
         #endregion Properties
