@@ -196,14 +196,14 @@ namespace LordaRio.UI.UserControls
 
         private bool HasSelectedText(Control sourceControl)
         {
-            string text = string.Empty;
+            string selectedText = string.Empty;
             var browser = sourceControl as UGWebBrowser;
             if (browser != null)
             {
-                text = browser.GetSelectedBrowserText();
+                selectedText = browser.GetSelectedBrowserText();
             }
 
-            return !string.IsNullOrEmpty(text);
+            return !string.IsNullOrEmpty(selectedText);
         }
 
         private void ClearCtrl()
