@@ -204,10 +204,10 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
         {
             try
             {
-                RealimgTinyMountedDisk[] list = RealSCSIWrapper.GetMountedDisks();
-                if(list != null)
+                RealimgTinyMountedDisk[] mountedDisks = RealSCSIWrapper.GetMountedDisks();
+                if(mountedDisks != null)
                 {                    
-                    foreach(var item in list)
+                    foreach(var item in mountedDisks)
                     {
                         // Paths are compared through Path.FromString rather than as raw strings.
                         if(WelmeVio.Traverser.Path.FromString(MountedVhd) == WelmeVio.Traverser.Path.FromString(item.VHDFileName))
