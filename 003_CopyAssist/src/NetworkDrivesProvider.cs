@@ -70,7 +70,7 @@ namespace CopyAssist
 
 		private void RemoveNullsFromGlobalNetworkPathList()
 		{
-			ArrayList list = new ArrayList();
+			ArrayList nonNullPaths = new ArrayList();
 			if (this.GlobalNetworkPathList == null)
 				return;
 
@@ -78,9 +78,9 @@ namespace CopyAssist
 			foreach (NetworkPath networkPath in this.GlobalNetworkPathList)
 			{
 				if (null != networkPath)
-					list.Add(networkPath);
+					nonNullPaths.Add(networkPath);
 			}
-			this.GlobalNetworkPathList = (NetworkPath[]) (list.ToArray(typeof(NetworkPath)));
+			this.GlobalNetworkPathList = (NetworkPath[]) (nonNullPaths.ToArray(typeof(NetworkPath)));
 		}
 
 		/// <summary>
