@@ -117,17 +117,17 @@ namespace WelmeVio.BA.BackupVerification.Controls
             tableLayout.SuspendLayout();
 
             var limiters = ScopeLimiters;
-            var num = limiters.Count();
+            var limiterCount = limiters.Count();
 
             // The designer leaves row 0 for the checkbox and row 1 as a 100% filler. The filler
             // style is moved to the end so new auto-size rows sit between them. With two limiters,
             // the row count goes from 2 to 4.
-            tableLayout.RowCount += num;
+            tableLayout.RowCount += limiterCount;
 
             var rowStyle = tableLayout.RowStyles[1];
             tableLayout.RowStyles.RemoveAt(1);
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < limiterCount; i++)
                 tableLayout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             tableLayout.RowStyles.Add(rowStyle);
