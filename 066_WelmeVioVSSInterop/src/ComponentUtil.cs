@@ -215,11 +215,11 @@ namespace WelmeVio.VSSInterop
         public static bool IsHyperVGuest( IComponent component )
         {
             if ( component.WriterId != HyperVGuid ) return false;
-            var s = component.ComponentName;
-            if ( string.IsNullOrWhiteSpace( s ) ) return false;
+            var componentName = component.ComponentName;
+            if ( string.IsNullOrWhiteSpace( componentName ) ) return false;
             var bValidGuid = false;
             Guid g;
-            if( Guid.TryParse( s, out g ) ) bValidGuid = true;
+            if( Guid.TryParse( componentName, out g ) ) bValidGuid = true;
             return bValidGuid;
         }
 
@@ -257,10 +257,10 @@ namespace WelmeVio.VSSInterop
                 var sDisplayType = bOffline ? lsOfflineBackup : lsOnlineBackup;
 
                 // add hyper-v snapshot names too, sometimes ... crazy guid by itself doesn't mean much.
-                var i2 = component.ComponentName.LastIndexOf( " - " );
-                if ( i2 >= 0 )
+                var separatorIndex = component.ComponentName.LastIndexOf( " - " );
+                if ( separatorIndex >= 0 )
                 {
-                    var sSnapshot = component.ComponentName.Substring( i2 + 3 ); // snapshot name
+                    var sSnapshot = component.ComponentName.Substring( separatorIndex + 3 ); // snapshot name
                     // A suffix after the last " - " in the component name is appended only when it
                     // is exactly 3 characters. "x - abc" adds " - abc".
                     if ( sSnapshot.Length == 3 ) // only 3 letter snapshot names

@@ -69,12 +69,12 @@ namespace WelmeVio.VSSInterop
 
                 // Otherwise the path's volume root is resolved to its volume name, so drive-letter
                 // paths can match GUID-named volumes.
-                var s2 = Volume.GetVolumeName( path.VolumeRoot.LogicalPath );
+                var volumeName = Volume.GetVolumeName( path.VolumeRoot.LogicalPath );
 
-                if ( string.IsNullOrEmpty( s2 ) )
+                if ( string.IsNullOrEmpty( volumeName ) )
                     return false;
 
-                foreach ( Guid g2 in Path.FromString( s2 ).VolumeGuid )
+                foreach ( Guid g2 in Path.FromString( volumeName ).VolumeGuid )
                     return g2 == g;
             }
 
