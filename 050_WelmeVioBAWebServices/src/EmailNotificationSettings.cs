@@ -389,21 +389,21 @@ namespace WelmeVio.BA.WebServices
 			// Alerts from all sites
 			if ((multisiteContent & 1u) == 1u)
 			{
-				IHtml<TableRow> result1 = Html.group<TableRow>(
+				IHtml<TableRow> alertRows = Html.group<TableRow>(
 
 					from job in jobs
 					where (!job.Suspended) && ((job.LastFinishedRunStatus == BackupReportStatus.Errors) || (job.LastFinishedRunStatus == BackupReportStatus.MajorWarnings))
 					from tuple in service.LookupMachineForAnywhere(MachineId.UnsafeFromString(job.MachineId))
 					select GenerateAlertRowWithSite(job, tuple.Item2));
 
-				IElement<Any> result1b =
-					((IHtml)result1).IsEmpty
+				IElement<Any> alertsContent =
+					((IHtml)alertRows).IsEmpty
 					? Html.em(Html.text(lsNoAlerts))
 					: Html.Class
 					(
 						Html.table(Html.group(
 							AlertTableHeadingsWithSite()
-							, result1
+							, alertRows
 							))
 						.Attr("width", "100%")
 						.Attr("cellpadding", "5")
@@ -412,24 +412,24 @@ namespace WelmeVio.BA.WebServices
 					);
 				
 				IHtml alerts = GenerateH3Title(lsMultisiteAlerts);
-				alerts = Html.group(new[] { alerts, result1b, EmptyLine() });
+				alerts = Html.group(new[] { alerts, alertsContent, EmptyLine() });
 
 				// Non-contactable machines		
-				IHtml<TableRow> result2 = Html.group<TableRow>(
+				IHtml<TableRow> nonContactableRows = Html.group<TableRow>(
 
 					from id in nonContactableIDs
 					from tuple in service.LookupMachineForAnywhere(id)
 					orderby SiteIdToSiteName(service, tuple.Item2.SiteId), tuple.Item1.MachineName
 					select GenerateNonContactableMachineRow(tuple.Item1, tuple.Item2));
 
-				IElement<Any> result2b =
-					((IHtml) result2).IsEmpty
+				IElement<Any> nonContactableContent =
+					((IHtml) nonContactableRows).IsEmpty
 					? Html.em(Html.text(lsNoMachines))
 					: Html.Class
 					(
 						Html.table(Html.group(
 							NonContactableComputersTableHeadings()
-							, result2
+							, nonContactableRows
 							))
 						.Attr("width", "100%")
 						.Attr("cellpadding", "5")
@@ -439,7 +439,7 @@ namespace WelmeVio.BA.WebServices
 
 
 				IHtml nonContactable = GenerateH3Title(LocalizedEnums.ToString(LangEnum.Non_Contactable_Machines));
-				nonContactable = Html.group(new[] { nonContactable, result2b, EmptyLine() });
+				nonContactable = Html.group(new[] { nonContactable, nonContactableContent, EmptyLine() });
 
 				multisiteReports = Html.group(new[] { multisiteReports, alerts, nonContactable });
 			}
@@ -452,21 +452,21 @@ namespace WelmeVio.BA.WebServices
 			// Last status of all jobs
 			if ((multisiteContent & 4u) == 4u)
 			{
-				IHtml<TableRow> result3 = Html.group<TableRow>(
+				IHtml<TableRow> jobRows = Html.group<TableRow>(
 
 					from job in BackupJobsService.FilterJobs(BackupJobResponseFormat.Enabled, jobs)
 					from tuple in service.LookupMachineForAnywhere(MachineId.UnsafeFromString(job.MachineId))
 					orderby tuple.Item2.SiteName.ToString(), tuple.Item1.MachineName.ToString()
 					select GenerateJobRowWithSite(job, tuple.Item1, tuple.Item2));
 
-				IElement<Any> result3b =
-					((IHtml)result3).IsEmpty
+				IElement<Any> jobsContent =
+					((IHtml)jobRows).IsEmpty
 					? Html.em(Html.text(lsNoMachines))
 					: Html.Class
 					(
 						Html.table(Html.group(
 							   JobsTableHeadingsWithSite()
-							   , result3
+							   , jobRows
 							))
 						.Attr("width", "100%")
 						.Attr("cellpadding", "5")
@@ -476,7 +476,7 @@ namespace WelmeVio.BA.WebServices
 
 
 				IHtml lastStatus = GenerateH3Title(lsLastStatusOfAllJobs);
-				lastStatus = Html.group(new[] { lastStatus, result3b, EmptyLine() });
+				lastStatus = Html.group(new[] { lastStatus, jobsContent, EmptyLine() });
 
 				multisiteReports = Html.group(new[] { multisiteReports, lastStatus });
 			}
