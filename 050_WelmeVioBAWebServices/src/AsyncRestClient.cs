@@ -124,16 +124,16 @@ namespace WelmeVio.BA.WebServices
 
 			public void WriteTo(Stream stream)
 			{
-				var text = new StringBuilder();
+				var headerText = new StringBuilder();
 				if (Request != null)
 				{
 					foreach (var p in JObject.FromObject(Request).Properties().Where(p => p.Value.Type != JTokenType.Null && p.Value.Type != JTokenType.Object && p.Value.Type != JTokenType.Array))
 					{
-						text.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\r\n", Boundary, p.Name, Convert.ToString(((JValue)p.Value).Value, System.Globalization.CultureInfo.InvariantCulture));
+						headerText.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\r\n", Boundary, p.Name, Convert.ToString(((JValue)p.Value).Value, System.Globalization.CultureInfo.InvariantCulture));
 					}
 				}
-				text.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"file\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n", Boundary, File.Name, MimeType);
-				var head = Encoding.UTF8.GetBytes(text.ToString());
+				headerText.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"file\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n", Boundary, File.Name, MimeType);
+				var head = Encoding.UTF8.GetBytes(headerText.ToString());
 				stream.Write(head, 0, head.Length);
 				using (var content = File.OpenRead())
 				{
@@ -264,17 +264,17 @@ namespace WelmeVio.BA.WebServices
 
 		private static HttpResponse<T> Read<T>(HttpWebResponse response, RequestMachineStatusEventArgs args)
 		{
-			string text;
+			string responseBody;
 			using (var reader = new StreamReader(response.GetResponseStream()))
 			{
-				text = reader.ReadToEnd();
+				responseBody = reader.ReadToEnd();
 			}
 			var result = new HttpResponse<T>(response.StatusCode);
-			if (!string.IsNullOrWhiteSpace(text) && response.StatusCode != HttpStatusCode.NotModified)
+			if (!string.IsNullOrWhiteSpace(responseBody) && response.StatusCode != HttpStatusCode.NotModified)
 			{
 				try
 				{
-					var dto = JsonConvert.DeserializeObject<T>(text);
+					var dto = JsonConvert.DeserializeObject<T>(responseBody);
 					result.Response = dto;
 					args.ReadFrom(dto);
 				}
