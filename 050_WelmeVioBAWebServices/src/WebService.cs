@@ -665,9 +665,9 @@ namespace WelmeVio.BA.WebServices {
 
         // searches for machine
         public Maybe<Tup> LookupMachineForAnywhere(MachineId machineId) {
-            Maybe<MachineInfo> a = LookupMachine(machineId);
-            Maybe<Tup> b = a.SelectMany(mi => SiteInfo, (mi, si) => Tuple.Create(mi, si));
-            return (b + (() => LookupMachineForWAN(machineId)));
+            Maybe<MachineInfo> localMachine = LookupMachine(machineId);
+            Maybe<Tup> localMatch = localMachine.SelectMany(mi => SiteInfo, (mi, si) => Tuple.Create(mi, si));
+            return (localMatch + (() => LookupMachineForWAN(machineId)));
         }
         #endregion
 
