@@ -104,8 +104,7 @@ namespace PrineRexEBSAddIn
 			ListColumnCollection<EBSBackupJob> columns = this.CreateColumns();
 			// The same columns instance goes to the list provider and to the page content, so both
 			// see one column set.
-			PageContent content = PageContent.Create<EBSBackupJob>(new PrineRexEBSAddinListProvider(this, columns), columns, this.CreateGroupings(), this.CreateTasks(), this.GetDetails);
-			return content;
+			return PageContent.Create<EBSBackupJob>(new PrineRexEBSAddinListProvider(this, columns), columns, this.CreateGroupings(), this.CreateTasks(), this.GetDetails);
 		}
 
         protected override HelpTopicInfo CreateHelpTopicInfo()
