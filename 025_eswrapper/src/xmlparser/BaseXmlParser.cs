@@ -47,8 +47,7 @@ namespace eswrapper.xmlparser
         /// </summary>
         protected bool Is2007ES()
         {
-            bool res = verES == ExchangeVersionType.Exchange2007_SP1 || verES == ExchangeVersionType.Exchange2007;
-            return res;
+            return verES == ExchangeVersionType.Exchange2007_SP1 || verES == ExchangeVersionType.Exchange2007;
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace eswrapper.xmlparser
 
         public override XmlNode GetXml(ItemType item)
         {
-            XmlNode node = m_XmlDoc.CreateElement(m_parserTag);
-            return node;
+            return m_XmlDoc.CreateElement(m_parserTag);
         }
     }
 }
