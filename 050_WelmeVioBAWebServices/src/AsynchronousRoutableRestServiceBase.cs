@@ -172,8 +172,7 @@ namespace WelmeVio.BA.WebServices
 				if (request.ID == "QUERYALL")
 				{
 					IEnumerable<string> data = (from x in GetLastOperationKeys(request) select x.ToString()).ToList();
-					var response = new TResponse { AsyncIDs = data.ToList() };
-					return response;
+					return new TResponse { AsyncIDs = data.ToList() };
 				}
 				if (request.ID == "QUERY")
 				{
