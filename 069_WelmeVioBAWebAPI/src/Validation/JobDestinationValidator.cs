@@ -58,8 +58,7 @@ namespace WelmeVio.BA.WebAPI.Validation
                     {
                         NetworkPathValidator validator = new NetworkPathValidator();
                         List<string> validatorResponses = new List<string>();
-                        bool result = validator.Validate(destinationPath, string.Empty, validatorResponses);
-                        if (!result)
+                        if (!validator.Validate(destinationPath, string.Empty, validatorResponses))
                         {
                             return ValidationResult.Invalid(lsSelectDestination);
                         }
