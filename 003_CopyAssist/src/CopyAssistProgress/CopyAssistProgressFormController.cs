@@ -145,8 +145,7 @@ namespace CopyAssist.CopyAssistProgress
                 // run first. Later changes to the selections do not rebuild it.
                 if (root == null)
                 {
-                    var text = string.Format(lsRootItemText1, destinationFolder.LogicalPath);
-                    root = new ActivityCollection("root", text);
+                    root = new ActivityCollection("root", string.Format(lsRootItemText1, destinationFolder.LogicalPath));
 
                     // "-1" is the key for the destination-check step. Volume steps are keyed by
                     // LogicalPath, which StepCopy uses to look them up.
