@@ -668,9 +668,9 @@ namespace WelmeVio.Burner
 			rootDir.LongFilename = "\\";
 
 			ProcessInputTree( pDataCD.ImageType, rootDir, fname );
-			var x = pDataCD.SetImageLayout( rootDir, sortByFilename );
+			var layoutSet = pDataCD.SetImageLayout( rootDir, sortByFilename );
 			rootDir.Dispose();
-			return x;
+			return layoutSet;
 		}
 
 		private bool SetImageLayoutFromFile( SolteLin.Burner.DataDisc pDataCD, string fname, bool sortByFilename )
@@ -681,9 +681,9 @@ namespace WelmeVio.Burner
 			rootDir.LongFilename = "\\";
 			AddFileToLayout( fname, rootDir, pDataCD.ImageType );
 
-			var x = pDataCD.SetImageLayout( rootDir, sortByFilename );
+			var layoutSet = pDataCD.SetImageLayout( rootDir, sortByFilename );
 			rootDir.Dispose();
-			return x;
+			return layoutSet;
 		}
 
 		private bool SetImageLayoutFromFileList( SolteLin.Burner.DataDisc pDataCD, string[] fileList, bool sortByFilename )
@@ -696,9 +696,9 @@ namespace WelmeVio.Burner
 			{
 				AddFileToLayout( fileName, rootDir, pDataCD.ImageType );
 			}
-			var x = pDataCD.SetImageLayout( rootDir, sortByFilename );
+			var layoutSet = pDataCD.SetImageLayout( rootDir, sortByFilename );
 			rootDir.Dispose();
-			return x;
+			return layoutSet;
 		}
 
 		private string GetShortLogicalName( string sFullName )
