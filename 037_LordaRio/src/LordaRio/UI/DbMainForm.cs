@@ -569,8 +569,7 @@ namespace LordaRio.UI
                                         form.ShowIncorrectPasswordMsg();
                                     }
 
-                                    DialogResult result = form.ShowDialog(this);
-                                    if (result == DialogResult.OK)
+                                    if (form.ShowDialog(this) == DialogResult.OK)
                                     {
                                         _controller.PstPassword = form.Password;
                                         _controller.ReopenPasswordProtectionPstAfterClose = true;
