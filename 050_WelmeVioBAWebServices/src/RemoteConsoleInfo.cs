@@ -249,8 +249,7 @@ namespace WelmeVio.BA.WebServices
         {
             using (StreamWriter writer = new StreamWriter(fullFilePath, false))
             {
-                string data = SaveToRDP();
-                writer.Write(data);
+                writer.Write(SaveToRDP());
             }
         }
 
