@@ -861,8 +861,7 @@ namespace PrineRexRestore.Confirmation.Controls
 				form.EventArgs = args;
 
 				form.UpdateMailboxMatcher();
-				DialogResult result = form.ShowDialog(Owner);
-				args.Cancel = result == DialogResult.Cancel;
+				args.Cancel = form.ShowDialog(Owner) == DialogResult.Cancel;
 			}
 
 		}
