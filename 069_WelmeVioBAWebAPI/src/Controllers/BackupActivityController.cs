@@ -117,8 +117,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 // record can be identified, then reported as 500.
                 try
                 {
-                    var result = MapperHelper.Instance.Map<Activity>(mostRecentActivity, Url);
-                    return Ok(result);
+                    return Ok(MapperHelper.Instance.Map<Activity>(mostRecentActivity, Url));
                 }
                 catch (Exception ex)
                 {
@@ -181,8 +180,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 }
                 try
                 {
-                    var result = MapperHelper.Instance.Map<Activity>(mostRecentActivity, Url);
-                    return Ok(result);
+                    return Ok(MapperHelper.Instance.Map<Activity>(mostRecentActivity, Url));
                 }
                 catch (Exception ex)
                 {

@@ -279,8 +279,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 {
                     return Content(HttpStatusCode.BadRequest, OperationResult.Error(-1, $"Traverser for {key} not found, for catalogue {cataloguePath}", ""));
                 }
-                var node = PopulateFileCatalogueTraverser(traverser, catalogueId);
-                return Ok(node);
+                return Ok(PopulateFileCatalogueTraverser(traverser, catalogueId));
             }
             catch (Exception ex)
             {
@@ -409,8 +408,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
                 {
                     var children = component.Children.Select(c => MapperHelper.Map<TreeNode>(c, Url, catalogueId)).ToList();
                     var files = component.AllFiles.Select(file => MapperHelper.Map<TreeNode>(Path.FromString(file.Path) / new Path.Component(file.FileSpec),catalogueId)).ToList();
-                    var node = new TreeNodes { Children = children, Files = files };
-                    return Ok(node);
+                    return Ok(new TreeNodes { Children = children, Files = files });
 
                 }
 
