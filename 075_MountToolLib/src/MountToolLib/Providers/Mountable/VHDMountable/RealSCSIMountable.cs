@@ -325,8 +325,7 @@ namespace MountToolLib.Providers.Mountable.VHDMountable
                     {
                         Thread.Sleep(sleepValue);
                         sleepValue *= 2;
-                        var tmp = MountVHD(vhdFilePath, false);
-                        mountedDisk = tmp;
+                        mountedDisk = MountVHD(vhdFilePath, false);
                         break;
                     }
                     catch (Exception e)
