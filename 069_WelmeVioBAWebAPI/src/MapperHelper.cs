@@ -320,13 +320,13 @@ namespace WelmeVio.BA.WebAPI
             var sw = new Stopwatch();
             var results = new List<T>();
 
-            foreach (var o in objects)
+            foreach (var sample in objects)
             {
                 // A sample that fails to map is logged and skipped so warm-up never stops startup.
                 try
                 {
                     sw.Restart();
-                    var typedObj = Instance.Mapper.Map<T>(o);
+                    var typedObj = Instance.Mapper.Map<T>(sample);
                     EventLog.LogDebug(nameof(MapperHelper), $"Setup: sample {nameof(T)} mapping time = {sw.Elapsed.ToString(@"mm\:ss\.fff")}");
 
                     results.Add(typedObj);

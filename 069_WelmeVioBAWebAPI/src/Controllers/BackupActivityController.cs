@@ -314,11 +314,11 @@ namespace WelmeVio.BA.WebAPI.Controllers
                     // The build runs against a provider holding only this one report, while the
                     // lookup afterwards goes through the disk cache; the second lookup only finds
                     // a result if the build wrote where the disk cache looks.
-                    IHtmlReportCache htmlReportCache1 = new HtmlReportCache(singleReportProvider);
+                    IHtmlReportCache singleReportCache = new HtmlReportCache(singleReportProvider);
 
                     // The build runs synchronously on the request thread, so the request waits for
                     // the whole report to be generated before the path is looked up again.
-                    htmlReportCache1.GenerateHtmlReports(reportKey); // <= this is not a async method...
+                    singleReportCache.GenerateHtmlReports(reportKey); // <= this is not a async method...
 
                     // returns path to the Long Report.
                     resultPath = htmlReportCache.GetLatestCachedFileName(reportKey, HtmlReportType.Unsafe);
