@@ -161,14 +161,14 @@ namespace SettingsImporter
                         // The first line is the version compared against this install; a bad line
                         // throws and fails the version check.
                         result = new Version(sr.ReadLine());
-                        var str = sr.ReadLine();
+                        var displayVersionLine = sr.ReadLine();
                         // The optional second line is shown to the user only; a bad value becomes
                         // an all-zero Version rather than failing.
-                        if (!string.IsNullOrEmpty(str))
+                        if (!string.IsNullOrEmpty(displayVersionLine))
                         {
                             try
                             {
-                                settingsVersionForDisplay = new Version(str);
+                                settingsVersionForDisplay = new Version(displayVersionLine);
                             }
                             catch
                             {
