@@ -1367,7 +1367,7 @@ namespace eswrapper
                 }
                 else
                 {
-                    parentFolderId = (string)folder.FolderId.Id;
+                    parentFolderId = folder.FolderId.Id;
                 }
             }
             return parentFolderId;

@@ -1384,7 +1384,7 @@ namespace eswrapper
 
                 // entity is reused to hold the parent folder. If the parent is not cached, the
                 // item is already deleted but false is returned.
-                if (!GetInfoByObjId(((ObjId)objItem.Parent).EWSid, ref mailbox, ref entity))
+                if (!GetInfoByObjId(objItem.Parent.EWSid, ref mailbox, ref entity))
                 {
                     return false;
                 }
@@ -1509,7 +1509,7 @@ namespace eswrapper
                 }
                 // If the parent is not cached, the folder is already deleted but false is
                 // returned.
-                if (!GetInfoByObjId(((ObjId)objFolder.Parent).EWSid, ref mailbox, ref entity))
+                if (!GetInfoByObjId(objFolder.Parent.EWSid, ref mailbox, ref entity))
                 {
                     return false;
                 }
