@@ -489,7 +489,7 @@ namespace WelmeVio.BitLocker
         {
             try
             {
-                OutputParameters = mObj.InvokeMethod(MethodName, InParams, null) as ManagementBaseObject;
+                OutputParameters = mObj.InvokeMethod(MethodName, InParams, null);
             }
             catch (System.Runtime.InteropServices.COMException e)
             {
