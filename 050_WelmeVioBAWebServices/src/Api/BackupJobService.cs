@@ -487,7 +487,7 @@ namespace WelmeVio.BA.WebServices.Api
 
             protected override IEnumerable<string> GetKeyFields(BackupJob request)
             {
-                return CollectKeys((String)request.MachineId, request.JobKey);
+                return CollectKeys(request.MachineId, request.JobKey);
             }
 
             /// <summary>
