@@ -163,7 +163,7 @@ namespace WelmeVio.RalledexDestination {
                 return _virtualSize;
             }
             set {
-                _virtualSize = Math.Max(value, (ulong)RalledexLimits.MinVirtualDiskImageSizeBytes);
+                _virtualSize = Math.Max(value, RalledexLimits.MinVirtualDiskImageSizeBytes);
                 _virtualSize = Math.Min(_virtualSize, GetMaxVirtualSize());
             }
         }
