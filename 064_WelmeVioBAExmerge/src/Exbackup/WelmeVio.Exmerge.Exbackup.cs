@@ -200,8 +200,8 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 			}
 
 			this.numMailboxesProcessed = (uint)statistics.CompletedMailboxes.Length;
-			this.numFolders = (uint)statistics.TotalFoldersProcessedCount;
-			this.numItemsWritten = (uint)statistics.TotalItemsSuccessfulCount;
+			this.numFolders = statistics.TotalFoldersProcessedCount;
+			this.numItemsWritten = statistics.TotalItemsSuccessfulCount;
 			this.numItemsFailed = statistics.TotalItemsFailedCount;
 			this.errorMessages = statistics.ErrorMessages.FormattedMessages;
 			this.mapiDllPath = statistics.MapiDllPath;
