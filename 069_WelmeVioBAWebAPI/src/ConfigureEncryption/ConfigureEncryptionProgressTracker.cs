@@ -40,7 +40,7 @@ namespace WelmeVio.BA.WebAPI.ConfigureEncryption
                 {
                     // Example: parent 50, dependent 100 gives 45 + 10 = 55. The result is capped
                     // at 100 when inputs exceed 100, but negatives are not clamped.
-                    return new Models.ConfigureEncryptionProgress((int)Math.Min(Convert.ToInt32(
+                    return new Models.ConfigureEncryptionProgress(Math.Min(Convert.ToInt32(
                         percentInParentJob * ParentJobProgressWeight + percentInDependentJob * DependentJobProgressWeight), 100));
                 }
         }
