@@ -860,7 +860,7 @@ namespace LordaRio.UI
             workspaceDestination.InfoPanel.BringToFront();
             workspaceDestination.PreviewSplitter.SendToBack();
             splitPanel.Invalidate();
-            splitDBs.SplitterDistance = Size.Width - 240;
+            splitDBs.SplitterDistance = Size.Width - ClosedDestinationWidth;
             // Sent after the splitter distance is set, so the buttons receive the updated value.
             serviceButtons1.Notification(UGCommand.SplitterMoving, SplitDBsSplitterDistance);
             workspaceDestination.TreeSplitter.Panel2Collapsed = true;
