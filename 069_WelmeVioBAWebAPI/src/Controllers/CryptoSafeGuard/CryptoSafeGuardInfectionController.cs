@@ -82,7 +82,7 @@ namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
         [SwaggerOperation(Tags = new[] { "CryptoSafeGuard" })]
         [SwaggerResponse(HttpStatusCode.OK, "Returns CryptoSafeGuard infection files.", typeof(TreeNodes))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, "Returns an OperationResult object describing the action failure.", typeof(OperationResult))]
-        public IHttpActionResult GetInfectionFiles([FromUri]bool applyWhitelist = false, [FromUri]int maxFilesPerFolder = 500)
+        public IHttpActionResult GetInfectionFiles([FromUri]bool applyWhitelist = false, [FromUri]int maxFilesPerFolder = CryptoSafeGuardProfile.DefaultMaxFilesPerFolder)
         {
             // An empty directory stands for the root ("/"). This lets the root listing and the
             // per-directory route share one code path and the same defaults.
@@ -100,7 +100,7 @@ namespace WelmeVio.BA.WebAPI.Controllers.CryptoSafeGuard
         [SwaggerOperation(Tags = new[] { "CryptoSafeGuard" })]
         [SwaggerResponse(HttpStatusCode.OK, "Returns CryptoSafeGuard infection files for the specified directory.", typeof(TreeNodes))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, "Returns an OperationResult object describing the action failure.", typeof(OperationResult))]
-        public IHttpActionResult GetInfectionFiles(string directory, [FromUri]bool applyWhitelist = false, [FromUri]int maxFilesPerFolder = 500)
+        public IHttpActionResult GetInfectionFiles(string directory, [FromUri]bool applyWhitelist = false, [FromUri]int maxFilesPerFolder = CryptoSafeGuardProfile.DefaultMaxFilesPerFolder)
         {
             // Whitelisting is applied here, when entries are read. The per-folder file limit is
             // not applied here; it only reaches the mapping step below.
