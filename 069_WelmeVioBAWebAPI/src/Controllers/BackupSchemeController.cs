@@ -27,9 +27,7 @@ namespace WelmeVio.BA.WebAPI.Controllers
         private BackupScheme MkDailyScheme()
         {
 
-            var lResult = new BackupScheme();
-
-            return lResult;
+            return new BackupScheme();
         }
     }
 }
