@@ -475,9 +475,7 @@ namespace WelmeVio.BitLocker
         private static BitLockerErrorCode ExecuteMethod(ManagementObject mObj, string MethodName, object[] MethodParams, out ManagementBaseObject OutputParameters)
         {
             OutputParameters = (ManagementBaseObject)mObj.InvokeMethod(MethodName, MethodParams);
-            BitLockerErrorCode bitLockerErrorCode = (BitLockerErrorCode)OutputParameters["returnValue"];
-
-            return bitLockerErrorCode;
+            return (BitLockerErrorCode)OutputParameters["returnValue"];
         }
 
         /// <summary>
@@ -497,9 +495,7 @@ namespace WelmeVio.BitLocker
             }
             // returnValue is the HRESULT from the provider; S_OK means success and any other value
             // is passed back without change.
-            BitLockerErrorCode bitLockerErrorCode = (BitLockerErrorCode)OutputParameters["returnValue"];
-
-            return bitLockerErrorCode;
+            return (BitLockerErrorCode)OutputParameters["returnValue"];
         }
 
         private static ManagementBaseObject GetMethodInputParameters(ManagementObject mObj, string MethodName)
