@@ -521,12 +521,12 @@ namespace WelmeVio.BA.WebServices.Api
             monitor = DateTime.UtcNow;
             while (DateTime.UtcNow - monitor <= TimeSpan.FromMinutes(5) && theStatus[statusId].Step == InstallStep.Offline)
             {
-                foreach (var client2 in ws.LookupRestClient(hostMachineId))
+                foreach (var hostClient in ws.LookupRestClient(hostMachineId))
                 {
-                    client2.Timeout = TimeSpan.FromSeconds(5);
+                    hostClient.Timeout = TimeSpan.FromSeconds(5);
                     try
                     {
-                        var getTask = client2.Get<MachineInstallationResponse>(MachineInstallationService.Link("GET").Uri);
+                        var getTask = hostClient.Get<MachineInstallationResponse>(MachineInstallationService.Link("GET").Uri);
                         getTask.Wait();
                         theStatus[statusId].Step = InstallStep.Online;
                         break;
