@@ -547,12 +547,12 @@ namespace WelmeVio.BA.WebAPI.Controllers
                                         //
                                         // destination supports encryption
                                         //
-                                        bool passwordChangeSupported2;
-                                        isEncryptionPasswordChanged = IsEncryptionPasswordChanged(originalJobDestination, updatedJobEncryptedDestination, out passwordChangeSupported2);
+                                        bool dependentPasswordChangeSupported;
+                                        isEncryptionPasswordChanged = IsEncryptionPasswordChanged(originalJobDestination, updatedJobEncryptedDestination, out dependentPasswordChangeSupported);
                                         if (isEncryptionPasswordChanged)
                                         {
                                             isDependentEncryptionPasswordChanged_Succeeded = false;
-                                            if (passwordChangeSupported2)
+                                            if (dependentPasswordChangeSupported)
                                             {
                                                 //
                                                 // Password has been changed, and changing the password is supported.
@@ -751,12 +751,12 @@ namespace WelmeVio.BA.WebAPI.Controllers
             SetupVolumes2LocalBackupJobPrototype(prototype);
 
             // dependent
-            BackupJobPrototype prototype2 = new BackupJobPrototype();
-            prototype.DependentBackupJobPrototypes = new BackupJobPrototype[] { prototype2 };
-            SetupBackupJobPrototypeForEngine<WelmeVio.BA.CloudCity.CloudCityEngine>(prototype2);
+            BackupJobPrototype dependentPrototype = new BackupJobPrototype();
+            prototype.DependentBackupJobPrototypes = new BackupJobPrototype[] { dependentPrototype };
+            SetupBackupJobPrototypeForEngine<WelmeVio.BA.CloudCity.CloudCityEngine>(dependentPrototype);
 
             // Only this selection type is supporte by dependent jobs
-            prototype2.SupportedBackupSelectionTypes = new BackupSelectionTypeDescriptor[] { 
+            dependentPrototype.SupportedBackupSelectionTypes = new BackupSelectionTypeDescriptor[] { 
                 new BackupSelectionTypeDescriptor(BackupSelectionType.Job) 
             };
         }
