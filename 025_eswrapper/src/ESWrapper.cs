@@ -1072,14 +1072,14 @@ namespace eswrapper
                     if (rtfCompressed != null && sourceAen != null && Convert.ToBoolean((string)sourceAen.Item))
                     {
                         byte[] RTFC = Convert.FromBase64String((string)rtfCompressed.Item);
-                        Data rtfData2 = new Data();
+                        Data rtfData = new Data();
                         // The decompressed RTF is carried as base64 text in StringValue.
-                        rtfData2.StringValue = Convert.ToBase64String(LZFu.decode(RTFC));
-                        rtfData2.Type = ViewMode.Rtf;
-                        rtfData2.Caption =  "@@RtfBodyPreviewMsg@@";
+                        rtfData.StringValue = Convert.ToBase64String(LZFu.decode(RTFC));
+                        rtfData.Type = ViewMode.Rtf;
+                        rtfData.Caption =  "@@RtfBodyPreviewMsg@@";
                                                                                        
-                        data.Description.TypeView |= (int)rtfData2.Type;
-                        data.Views.Add(rtfData2);
+                        data.Description.TypeView |= (int)rtfData.Type;
+                        data.Views.Add(rtfData);
                     }
                     else
                     {
