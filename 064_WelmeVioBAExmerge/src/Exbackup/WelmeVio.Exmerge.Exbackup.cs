@@ -380,7 +380,7 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 						string completionCodeMessage = string.Format(lsCompletionCodeErrorFormat, compCodeInt);
 						singleMailboxFailureMessage = singleMailboxFailureMessage + "* " + completionCodeMessage;
 					}
-					BackupCondition errorBackupCondition2 = new BackupCondition(backupConditionSeverity, conditionEnum, singleMailboxFailureMessage, "ExbackupWrapper");
+					BackupCondition mailboxBackupCondition = new BackupCondition(backupConditionSeverity, conditionEnum, singleMailboxFailureMessage, "ExbackupWrapper");
 
 					if (thisMailboxFailure)
 					{
@@ -396,14 +396,14 @@ namespace WelmeVio.BA.Exmerge.Exbackup
 							mailboxError = true;
 							// When a specific condition was found and there is no completion code,
 							// the generic mailbox condition is dropped.
-							if (compCodeInt == 0 && errorBackupCondition2 != null) errorBackupCondition2 = null;
+							if (compCodeInt == 0 && mailboxBackupCondition != null) mailboxBackupCondition = null;
 							if (stopLooking) break;
 						}
 					}
 
-					if (errorBackupCondition2 != null)
+					if (mailboxBackupCondition != null)
 					{
-						base.AddCondition(errorBackupCondition2);
+						base.AddCondition(mailboxBackupCondition);
 						showBackupError = true;
 						mailboxError = true;
 					}
