@@ -337,7 +337,7 @@ namespace LordaRio.UI.UserForms
 		/// </summary>
 		public void ConnectToEs(object obj)
 		{
-			MethodInvoker mi1 = null;
+			MethodInvoker showDiagnosis = null;
 
 			try
 			{
@@ -429,7 +429,7 @@ namespace LordaRio.UI.UserForms
 			catch (Exception e)
 			{
 				Log(LogType.Error, "ConnectToES error: " + e.Message + "  " + e.StackTrace);
-				mi1 = mi1 ??
+				showDiagnosis = showDiagnosis ??
 					  (MethodInvoker)(() =>
 					  {
 						  // Runs on the UI thread. It restores the controls and cursor that
@@ -450,7 +450,7 @@ namespace LordaRio.UI.UserForms
 						  Cursor = Cursors.Default;
 						  Invalidate();
 					  });
-				var mi = mi1;
+				var mi = showDiagnosis;
 				try
 				{
 					if (InvokeRequired)
