@@ -462,18 +462,18 @@ namespace PrineRexEBSAddIn
 
 			if (!(job is EBSBackupJobError))
 			{
-                DetailGroup group2 = new DetailGroup(lsLatestReportGroupName);
+                DetailGroup reportGroup = new DetailGroup(lsLatestReportGroupName);
 				// When no report exists, a placeholder line is shown in place of the report text.
 				if (job.IsLastReportAvailable)
 				{
-                    group2.Add(lsHTMLReportNote);
-					group2.Add(job.LastPlainTextReport);
+                    reportGroup.Add(lsHTMLReportNote);
+					reportGroup.Add(job.LastPlainTextReport);
 				}
 				else
 				{
-                    group2.Add(lsNoReportAvailable);
+                    reportGroup.Add(lsNoReportAvailable);
 				}
-				column.Add(group2);
+				column.Add(reportGroup);
 			}
 
 			// All groups go into one detail column.
