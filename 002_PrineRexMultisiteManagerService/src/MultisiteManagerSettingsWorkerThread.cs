@@ -638,7 +638,7 @@ namespace PrineRexMultisiteManagerService
             }
             else if (!EndLoop) // a requested end is a normal stop, not a dead daemon
             {
-                string lastCommandInStatus1 = "Unable to determine";
+                string daemonStatus = "Unable to determine";
 
                 // Unable to tell, this could be a simple problem where we disposed of the instance while
                 // this thread's accessing its property
@@ -647,14 +647,14 @@ namespace PrineRexMultisiteManagerService
                 {
                     // Either daemon can already be disposed or null here; any exception is
                     // swallowed and the default text is kept.
-                    lastCommandInStatus1 = "Settings daemon: " + settingsCommandDaemon.GetStatus()
+                    daemonStatus = "Settings daemon: " + settingsCommandDaemon.GetStatus()
                                                 + "\nLogging daemon: " + standardLoggingCommandDaemon.GetStatus();
                 }
                 catch
                 {
                 }
 
-                LogEvent(EventLevel.Info, "Status of daemons", lastCommandInStatus1);
+                LogEvent(EventLevel.Info, "Status of daemons", daemonStatus);
 
                 // then one of the daemons died
                 LogError(ErrorLevel.Critical
