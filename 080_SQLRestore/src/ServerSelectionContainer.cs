@@ -614,7 +614,7 @@ namespace SQLRestore
 				{
 					foreach (Activity item in activity)
 					{
-						if (!(item.Key != backupFileName))
+						if (item.Key == backupFileName)
 						{
 							item.End(skipped ? ActivityStatus.Skipped : (restored ? ActivityStatus.Success : ActivityStatus.Error));
 							break;
