@@ -311,12 +311,12 @@ namespace SQLRestore
 			{
 				for (int i = 0; i < this.SQLRestorePairs.Length; i++)
 				{
-					SQLRestorePair sQLRestorePair = this.SQLRestorePairs[i];
-					string key = sQLRestorePair.InstanceName + sQLRestorePair.DatabaseName;
-					ActivityCollection activityCollection = this.root.AddActivityCollection(key, sQLRestorePair.DatabaseName);
-					string backupDatabaseText = string.Format(lsBackupDatabase01, sQLRestorePair.DatabaseName);
+					SQLRestorePair pair = this.SQLRestorePairs[i];
+					string key = pair.InstanceName + pair.DatabaseName;
+					ActivityCollection activityCollection = this.root.AddActivityCollection(key, pair.DatabaseName);
+					string backupDatabaseText = string.Format(lsBackupDatabase01, pair.DatabaseName);
 					activityCollection.AddActivityAtomic(backupDatabaseText, backupDatabaseText);
-					string[] files = sQLRestorePair.Files;
+					string[] files = pair.Files;
 					foreach (string file in files)
 					{
 						activityCollection.AddActivityAtomic(file, file);
@@ -402,13 +402,13 @@ namespace SQLRestore
 
         public void bw_BackupDoWork(object sender, IDesign.Threading.DoWorkEventArgs e)
 		{
-			if (!(e.Argument is SQLRestorePair sQLRestorePair))
+			if (!(e.Argument is SQLRestorePair pair))
 			{
 				return;
 			}
-			bool success = sQLRestorePair.Backup(this.auth);
-			string message = sQLRestorePair.ResultMessage;
-			e.Result = new ActionResults(sQLRestorePair, success ? RestoreResult.Success : RestoreResult.Failure, message);
+			bool success = pair.Backup(this.auth);
+			string message = pair.ResultMessage;
+			e.Result = new ActionResults(pair, success ? RestoreResult.Success : RestoreResult.Failure, message);
 		}
 
         /// <summary>
@@ -530,12 +530,12 @@ namespace SQLRestore
 		/// </summary>
 		private string AddNewMap(string directory)
 		{
-			SQLDirectory sQLDirectory = new SQLDirectory(this.capabilities);
-			sQLDirectory.DestinationPath = directory;
-			sQLDirectory.SetupRemoteBackups("Restore", this.GetRandomInt());
-			sQLDirectory.Actions.DestinationCheck(new DestinationCheckArgs(this.directoryLocation, BackupMode.Overwrite));
-			this.maps.Add(directory, sQLDirectory);
-			return sQLDirectory.RuntimeDirectory;
+			SQLDirectory sqlDirectory = new SQLDirectory(this.capabilities);
+			sqlDirectory.DestinationPath = directory;
+			sqlDirectory.SetupRemoteBackups("Restore", this.GetRandomInt());
+			sqlDirectory.Actions.DestinationCheck(new DestinationCheckArgs(this.directoryLocation, BackupMode.Overwrite));
+			this.maps.Add(directory, sqlDirectory);
+			return sqlDirectory.RuntimeDirectory;
 		}
 
 		private string RemapDirectory(string directory)
@@ -775,7 +775,7 @@ namespace SQLRestore
         /// </summary>
         public void bw_RestoreDoWork(object sender, IDesign.Threading.DoWorkEventArgs e)
 		{
-			if (!(e.Argument is SQLRestorePair sQLRestorePair))
+			if (!(e.Argument is SQLRestorePair pair))
 			{
 				return;
 			}
@@ -783,20 +783,20 @@ namespace SQLRestore
 			// The safety backup is taken before Restore because it is the only way back if the
 			// restore fails. When it fails, the restore still goes ahead and no revert is
 			// possible.
-			bool safetyBackupCreated = sQLRestorePair.BackupForRevertingChanges(this.auth, out fileName);
+			bool safetyBackupCreated = pair.BackupForRevertingChanges(this.auth, out fileName);
 			if (safetyBackupCreated)
 			{
 				this.AppendLog(string.Format(lsBackupForRevertingChangesCreated01, fileName));
 			}
-			this.OnBackupForRevertingChanges(sQLRestorePair, safetyBackupCreated ? ActivityStatus.Success : ActivityStatus.Error);
-			RestoreResult restoreResult = sQLRestorePair.Restore(this.auth);
-			string message = sQLRestorePair.ResultMessage;
+			this.OnBackupForRevertingChanges(pair, safetyBackupCreated ? ActivityStatus.Success : ActivityStatus.Error);
+			RestoreResult restoreResult = pair.Restore(this.auth);
+			string message = pair.ResultMessage;
 			// A revert is tried only when the restore failed and a safety backup exists. On any
 			// other result the revert step is marked Skipped.
 			if (restoreResult == RestoreResult.Failure && safetyBackupCreated)
 			{
-				bool reverted = sQLRestorePair.RevertChanges(this.auth, fileName);
-				this.OnRevertChanges(sQLRestorePair, reverted ? ActivityStatus.Success : ActivityStatus.Error);
+				bool reverted = pair.RevertChanges(this.auth, fileName);
+				this.OnRevertChanges(pair, reverted ? ActivityStatus.Success : ActivityStatus.Error);
 				// The safety backup file is deleted only after a successful revert. If the revert
 				// fails, the file is kept so the database can still be recovered by hand.
 				if (reverted)
@@ -812,7 +812,7 @@ namespace SQLRestore
 			}
 			else
 			{
-				this.OnRevertChanges(sQLRestorePair, ActivityStatus.Skipped);
+				this.OnRevertChanges(pair, ActivityStatus.Skipped);
 				try
 				{
 					// After a successful restore the safety backup is no longer needed. When the
@@ -824,7 +824,7 @@ namespace SQLRestore
 				{
 				}
 			}
-			e.Result = new ActionResults(sQLRestorePair, restoreResult, message);
+			e.Result = new ActionResults(pair, restoreResult, message);
 		}
 
         public IAsyncResult BeginInvoke(Delegate method, object[] args)
