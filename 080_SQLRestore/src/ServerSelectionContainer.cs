@@ -632,11 +632,11 @@ namespace SQLRestore
 				Activity activity = this.Activities[key];
 				if (activity != null && activity is ActivityCollection)
 				{
-					string key2 = string.Format(lsBackupDatabase01, pair.DatabaseName);
-					Activity activity2 = (activity as ActivityCollection)[key2];
-					if (activity2 != null)
+					string backupStepKey = string.Format(lsBackupDatabase01, pair.DatabaseName);
+					Activity backupStep = (activity as ActivityCollection)[backupStepKey];
+					if (backupStep != null)
 					{
-						activity2.End(activityStatus);
+						backupStep.End(activityStatus);
 					}
 				}
 			}
@@ -650,11 +650,10 @@ namespace SQLRestore
 				Activity activity = this.Activities[key];
 				if (activity != null && activity is ActivityCollection)
 				{
-					string lsRevertChanges = ServerSelectionContainer.lsRevertChanges;
-					Activity activity2 = (activity as ActivityCollection)[lsRevertChanges];
-					if (activity2 != null)
+					Activity revertStep = (activity as ActivityCollection)[lsRevertChanges];
+					if (revertStep != null)
 					{
-						activity2.End(activityStatus);
+						revertStep.End(activityStatus);
 					}
 				}
 			}
