@@ -361,11 +361,8 @@ namespace PrineRexRestore.Confirmation.Controls
 			{
 				if (!restoreComplete)
 				{
-					String text = lsText;
-					String title = lsCancelRestore;
-
 					DialogResult dr;
-					using (WarningPopup popup = new WarningPopup(text, title))
+					using (WarningPopup popup = new WarningPopup(lsText, lsCancelRestore))
 					{
 						dr = popup.ShowDialog(this);
 					}
