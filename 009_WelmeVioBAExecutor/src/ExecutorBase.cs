@@ -805,12 +805,12 @@ namespace WelmeVio.BA.Executor
         /// </summary>
         private string ConvertListToString(IEnumerable<string> list)
         {
-            var s = string.Empty;
+            var joined = string.Empty;
             foreach (var item in list)
             {
-                s = s + item + "   ";
+                joined = joined + item + "   ";
             }
-            return s;
+            return joined;
         }
 
         //convert guidString to Guid
