@@ -224,13 +224,13 @@ namespace WelmeVio.BA.WebServices.Api
 
                 // The history summary is tried first; only when it is missing and a key exists is
                 // the full execution fetched from the history service.
-                var s = HistoryCache.Instance.GetSummaryByKey(currentExecutionKey);
-                if (s != null)
+                var summary = HistoryCache.Instance.GetSummaryByKey(currentExecutionKey);
+                if (summary != null)
                 {
-                    durationAsLastFinished = s.Duration;
-                    startDateTimeAsLastFinished = s.StartDateTime;
-                    statusAsLastFinished = s.Status;
-                    conditionsAsLastFinished = s.Conditions.Select(BackupConditionHelper.MkBackupCondition).ToList();
+                    durationAsLastFinished = summary.Duration;
+                    startDateTimeAsLastFinished = summary.StartDateTime;
+                    statusAsLastFinished = summary.Status;
+                    conditionsAsLastFinished = summary.Conditions.Select(BackupConditionHelper.MkBackupCondition).ToList();
                 }
                 else if (currentExecutionKey != null)
                 {

@@ -189,13 +189,13 @@ namespace WelmeVio.BA.WebServices.SSDP
 			if (!this.ExtractValueAfterMarker (message, "USN: ", ' ', out usn)) {
 				return false;
 			}
-			string s;
-			if (this.ExtractValueAfterMarker (message, "REGSTATS: ", ' ', out s)) {
-				if (WelmeVio.Text.StringHelper.EqualWithInvariantCultureIgnoringCase(s, BAMMRegisrtationStatus.Provisional.ToString()))
+			string regStats;
+			if (this.ExtractValueAfterMarker (message, "REGSTATS: ", ' ', out regStats)) {
+				if (WelmeVio.Text.StringHelper.EqualWithInvariantCultureIgnoringCase(regStats, BAMMRegisrtationStatus.Provisional.ToString()))
 				{
 					regStat = BAMMRegisrtationStatus.Provisional;
 				}
-				else if (WelmeVio.Text.StringHelper.EqualWithInvariantCultureIgnoringCase(s, BAMMRegisrtationStatus.Registered.ToString()))
+				else if (WelmeVio.Text.StringHelper.EqualWithInvariantCultureIgnoringCase(regStats, BAMMRegisrtationStatus.Registered.ToString()))
 				{
 					regStat = BAMMRegisrtationStatus.Registered;
 				}
@@ -255,10 +255,10 @@ namespace WelmeVio.BA.WebServices.SSDP
 			{
 				return false;
 			}
-			string s = usn.Substring (ind + marker.Length).Trim ();
-			ind = s.IndexOf ("::");
+			string uuid = usn.Substring (ind + marker.Length).Trim ();
+			ind = uuid.IndexOf ("::");
 			if (ind > 0) {
-				id = s.Substring (0, ind);
+				id = uuid.Substring (0, ind);
 			}
 			return !string.IsNullOrEmpty (id);
 		}
