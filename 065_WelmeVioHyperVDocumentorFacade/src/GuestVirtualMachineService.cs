@@ -487,8 +487,7 @@ namespace WelmeVio.HyperVDocumentor.Facade
         public static void GenerateHostSecurityConfigurationReport(HostSecurityFile securityFile, StringBuilder hostSecurityConfigurationReport, XslCompiledTransform hostReportXslt)
         {
             XmlDocument vmXml = new XmlDocument();
-            string s = SerializeObject<HostSecurityFile>(securityFile);
-            vmXml.LoadXml(s);
+            vmXml.LoadXml(SerializeObject<HostSecurityFile>(securityFile));
             XmlWriterSettings writerSettings = new XmlWriterSettings();
             writerSettings.ConformanceLevel = ConformanceLevel.Auto;
             // ConformanceLevel.Auto allows fragment output. Each security file's transform is then
