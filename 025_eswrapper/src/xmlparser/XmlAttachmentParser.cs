@@ -36,12 +36,12 @@ namespace eswrapper.xmlparser
                 at.Name = GetNodeValueIfExist("Name", m_node);
                 at.ContentId = GetNodeValueIfExist("ContentId", m_node);
 
-                string tmp = "";
-                if (TryToGetNodeValue(ref tmp, "IsInline", m_node))
+                string nodeValue = "";
+                if (TryToGetNodeValue(ref nodeValue, "IsInline", m_node))
                 {
                     if (verES > ExchangeVersionType.Exchange2007_SP1)
                     {
-                        at.IsInline = (tmp == "0" ? false : true);
+                        at.IsInline = (nodeValue == "0" ? false : true);
                         at.IsInlineSpecified = true;
                     }
                 }
@@ -133,11 +133,11 @@ namespace eswrapper.xmlparser
             }
             
 
-            string tmp = "";
+            string nodeValue = "";
             //only for E2010 and higher
-            if (TryToGetNodeValue(ref tmp, "IsContactPhoto", node) && !Is2007ES())
+            if (TryToGetNodeValue(ref nodeValue, "IsContactPhoto", node) && !Is2007ES())
             {
-                bool iscontactphoto = Convert.ToBoolean(Convert.ToInt32(tmp));
+                bool iscontactphoto = Convert.ToBoolean(Convert.ToInt32(nodeValue));
                 at.IsContactPhoto = iscontactphoto;
                 at.IsContactPhotoSpecified = true;
             }

@@ -45,10 +45,10 @@ namespace eswrapper.xmlparser
             ms.BccRecipients = GetEmailAddresses("BccRecipients/EmailAddress");
             ms.ReplyTo = GetEmailAddresses("ReplyTo/EmailAddress");
 
-            string tmp = "";
-            if (TryToGetNodeValue(ref tmp, "IsRead", m_node))
+            string nodeValue = "";
+            if (TryToGetNodeValue(ref nodeValue, "IsRead", m_node))
             {
-                ms.IsRead = tmp == "1";
+                ms.IsRead = nodeValue == "1";
                 ms.IsReadSpecified = true;
             }
             return ParserError.OK;

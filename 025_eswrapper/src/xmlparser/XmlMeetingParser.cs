@@ -29,82 +29,82 @@ namespace eswrapper.xmlparser
             ms.ItemClass = m_classType;
 
             //for all other props, we need extended properties (client only)
-            string tmp = "";
+            string nodeValue = "";
 
             List<ExtendedPropertyType> expProps = new List<ExtendedPropertyType>();
 
-            if (TryToGetNodeValue(ref tmp, "Location", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "Location", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8208, MapiPropertyTypeType.String, tmp));
+                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8208, MapiPropertyTypeType.String, nodeValue));
             }
 
             #region REMINDER PROPERTIES
-            if (TryToGetNodeValue(ref tmp, "ConferenceType", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "ConferenceType", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8241, MapiPropertyTypeType.Long, tmp));
+                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8241, MapiPropertyTypeType.Long, nodeValue));
             }
-            if (TryToGetNodeValue(ref tmp, "ReminderIsSet", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "ReminderIsSet", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8503, MapiPropertyTypeType.Boolean, Convert.ToBoolean(Convert.ToInt32(tmp)).ToString().ToLower()));
+                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8503, MapiPropertyTypeType.Boolean, Convert.ToBoolean(Convert.ToInt32(nodeValue)).ToString().ToLower()));
             }
-            if (TryToGetNodeValue(ref tmp, "ReminderTime", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "ReminderTime", m_node))
             {
-                expProps.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x801D, MapiPropertyTypeType.String, DateTime.Parse(tmp, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                expProps.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x801D, MapiPropertyTypeType.String, DateTime.Parse(nodeValue, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             #endregion
 
             #region TIMING PROPERTIES
-            if (TryToGetNodeValue(ref tmp, "StartDate", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "StartDate", m_node))
             {
-                expProps.Add(CreateExtendedProperty(0x0060, MapiPropertyTypeType.SystemTime, DateTime.Parse(tmp, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                expProps.Add(CreateExtendedProperty(0x0060, MapiPropertyTypeType.SystemTime, DateTime.Parse(nodeValue, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
-            if (TryToGetNodeValue(ref tmp, "EndDate", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "EndDate", m_node))
             {
-                expProps.Add(CreateExtendedProperty(0x0061, MapiPropertyTypeType.SystemTime, DateTime.Parse(tmp, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                expProps.Add(CreateExtendedProperty(0x0061, MapiPropertyTypeType.SystemTime, DateTime.Parse(nodeValue, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
-            if (TryToGetNodeValue(ref tmp, "AppointmentStart", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "AppointmentStart", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820D, MapiPropertyTypeType.SystemTime, DateTime.Parse(tmp, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820D, MapiPropertyTypeType.SystemTime, DateTime.Parse(nodeValue, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
-            if (TryToGetNodeValue(ref tmp, "AppointmentEnd", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "AppointmentEnd", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820E, MapiPropertyTypeType.SystemTime, DateTime.Parse(tmp, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820E, MapiPropertyTypeType.SystemTime, DateTime.Parse(nodeValue, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
-            if (TryToGetNodeValue(ref tmp, "AppointmentState", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "AppointmentState", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8217, MapiPropertyTypeType.Integer, tmp));
+                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8217, MapiPropertyTypeType.Integer, nodeValue));
             }
-            if (TryToGetNodeValue(ref tmp, "Class", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "Class", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x85D8, MapiPropertyTypeType.String, tmp));
+                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x85D8, MapiPropertyTypeType.String, nodeValue));
             }
-            if (TryToGetNodeValue(ref tmp, "AppointmentMessageClass", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "AppointmentMessageClass", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x24, MapiPropertyTypeType.String, tmp));
+                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x24, MapiPropertyTypeType.String, nodeValue));
             }
-            if (TryToGetNodeValue(ref tmp, "TaskModeId", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "TaskModeId", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8518, MapiPropertyTypeType.Integer, tmp));
+                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8518, MapiPropertyTypeType.Integer, nodeValue));
             }
-            if (TryToGetNodeValue(ref tmp, "MeetingType", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "MeetingType", m_node))
             {
-                expProps.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x26, MapiPropertyTypeType.Integer, tmp));
+                expProps.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x26, MapiPropertyTypeType.Integer, nodeValue));
             }
-            if (TryToGetNodeValue(ref tmp, "CommonStart", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "CommonStart", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8516, MapiPropertyTypeType.SystemTime, DateTime.Parse(tmp, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8516, MapiPropertyTypeType.SystemTime, DateTime.Parse(nodeValue, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
-            if (TryToGetNodeValue(ref tmp, "CommonEnd", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "CommonEnd", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8517, MapiPropertyTypeType.SystemTime, DateTime.Parse(tmp, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                expProps.Add(CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 0x8517, MapiPropertyTypeType.SystemTime, DateTime.Parse(nodeValue, new CultureInfo("de-DE", false).DateTimeFormat).ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
-            if (TryToGetNodeValue(ref tmp, "Where", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "Where", m_node))
             {
-                expProps.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x0002, MapiPropertyTypeType.String, tmp));
+                expProps.Add(CreateExtendedProperty("6ED8DA90-450B-101B-98DA-00AA003F1305", 0x0002, MapiPropertyTypeType.String, nodeValue));
             }
-            if (TryToGetNodeValue(ref tmp, "IsAllDayEvent", m_node))
+            if (TryToGetNodeValue(ref nodeValue, "IsAllDayEvent", m_node))
             {
-                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8215, MapiPropertyTypeType.Boolean, tmp));
+                expProps.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x8215, MapiPropertyTypeType.Boolean, nodeValue));
             }
 
             #endregion
