@@ -1010,8 +1010,8 @@ namespace CloudTest
                 false);
 
             var factory = new CloudBackupManagerFactory();
-            var o = Observer.Create<string>(s => Console.WriteLine(DateTimeEx.UtcNow + "\t" + s));
-            factory.EventLog.Subscribe(o, cancellationToken);
+            var eventLogObserver = Observer.Create<string>(s => Console.WriteLine(DateTimeEx.UtcNow + "\t" + s));
+            factory.EventLog.Subscribe(eventLogObserver, cancellationToken);
             var attempt = 0;
             // Each attempt reuses the same container and options; only the password changes
             // between attempts.
