@@ -108,13 +108,13 @@ namespace ProtectorHelper
             // whose filters all failed.
             if (!result)
             {
-                Path path2 = Path.FromString(newPath);
-                string volumeName = Volume.GetVolumeName(path2.VolumeRoot.NormalPath);
+                Path parsedPath = Path.FromString(newPath);
+                string volumeName = Volume.GetVolumeName(parsedPath.VolumeRoot.NormalPath);
                 if (!String.IsNullOrEmpty(volumeName))
                 {
                     // The volume root is swapped for its volume name, so the filter keeps pointing
                     // at the volume even if its drive letter changes.
-                    newPath = path2.Reparent(path2.VolumeRoot, Path.FromString(volumeName)).NormalPath;
+                    newPath = parsedPath.Reparent(parsedPath.VolumeRoot, Path.FromString(volumeName)).NormalPath;
                 }
                 result = ProtectorWrapper.Protector.Instance.AddFilter(new ProtectorWrapper.ProtectorFilter { Flags = 0, Path = newPath, Whitelist = whitelist });
             }
