@@ -372,10 +372,10 @@ namespace WelmeVio.HyperVDocumentor.Business
             Regex regQ = new Regex("[0-9]+");
             // The snapshot node number is the first run of digits in the element name, for example
             // "node12" gives 12. Convert.ToInt16 throws OverflowException for numbers above 32767.
-            Match m1 = regQ.Match(current.Name);
-            if(m1.Success)
+            Match numberMatch = regQ.Match(current.Name);
+            if(numberMatch.Success)
             {
-                snapshotDef.SnapshotNodeNumber = Convert.ToInt16(m1.Value);
+                snapshotDef.SnapshotNodeNumber = Convert.ToInt16(numberMatch.Value);
             }
             else
             {
@@ -458,11 +458,11 @@ namespace WelmeVio.HyperVDocumentor.Business
             // Assumes every matched port element has a connection child. If it is missing, Value
             // is read on null and throws.
             string connection = current.SelectSingleNode("connection").Value;
-            Match m1 = regQ.Match(current.Name);
+            Match numberMatch = regQ.Match(current.Name);
             // If the element name has no digits, PortNumber keeps its default value.
-            if (m1.Success)
+            if (numberMatch.Success)
             {
-                serialPortDef.PortNumber = Convert.ToInt32(m1.Value);
+                serialPortDef.PortNumber = Convert.ToInt32(numberMatch.Value);
             }
 
             // An empty or whitespace-only connection means the port is not attached, so
@@ -615,10 +615,10 @@ namespace WelmeVio.HyperVDocumentor.Business
             // for example "controller1" gives 1. Other types keep the default ControllerNumber.
             if (storageControllerDef.Type == StorageControllerTypeEnum.IDE)
             {
-                Match m1 = regQ.Match(currentNode.Name);
-                if (m1.Success)
+                Match numberMatch = regQ.Match(currentNode.Name);
+                if (numberMatch.Success)
                 {
-                    storageControllerDef.ControllerNumber = Convert.ToInt32(m1.Value);
+                    storageControllerDef.ControllerNumber = Convert.ToInt32(numberMatch.Value);
                 }
             }
 
@@ -682,13 +682,13 @@ namespace WelmeVio.HyperVDocumentor.Business
                     // The channel is the first run of digits in the drive element name, for
                     // example "drive1" gives 1. It is required, so a name with no digits aborts
                     // the whole controller.
-                    Match m1 = regQ.Match(storageDriveIterator.Current.Name);
-                    if (!m1.Success)
+                    Match numberMatch = regQ.Match(storageDriveIterator.Current.Name);
+                    if (!numberMatch.Success)
                     {
                         throw new ApplicationException("Unable to extract drave channel number from it's name:" + storageDriveIterator.Current.Name);
                     }
 
-                    storageDefinition.ChannelLocation = Convert.ToInt32(m1.Value);
+                    storageDefinition.ChannelLocation = Convert.ToInt32(numberMatch.Value);
 
                     storageControllerDef.Definitions.Add(storageDefinition);
                 }
