@@ -573,9 +573,9 @@ namespace WelmeVio.BA.WebServices {
 
         public void AddTrustedCert(string cert) {
             if ( !IsTrustedCert(cert) ) {
-                TrustedCerts.Modify(list => {
-                    list.Add(cert);
-                    return list;
+                TrustedCerts.Modify(certs => {
+                    certs.Add(cert);
+                    return certs;
                 });
                 SaveAsync(true);
             }
@@ -583,9 +583,9 @@ namespace WelmeVio.BA.WebServices {
 
         public void RemoveTrustedCert(string cert) {
             if ( IsTrustedCert(cert) ) {
-                TrustedCerts.Modify(list => {
-                    list.Remove(cert);
-                    return list;
+                TrustedCerts.Modify(certs => {
+                    certs.Remove(cert);
+                    return certs;
                 });
                 SaveAsync(true);
             }
