@@ -435,7 +435,7 @@ namespace WelmeVio.VSSInterop {
 						foreach (string volume in volumeList) {
 							// Only the first existing group containing any of this component's
 							// volumes is used.
-							alreadyAdded = backupLists.FirstOrDefault(volumeList2 => volumeList2.Contains(volume, StringComparer.CurrentCultureIgnoreCase));
+							alreadyAdded = backupLists.FirstOrDefault(existingGroup => existingGroup.Contains(volume, StringComparer.CurrentCultureIgnoreCase));
 							// A single-volume component that is already present is neither merged
 							// nor added. Its group gets alreadyAdded, so no new list is created.
 							if (alreadyAdded != null && volumeList.Count > 1) { // When we find a match, we need to merge the lists, because
