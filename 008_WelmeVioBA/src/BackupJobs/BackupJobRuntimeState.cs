@@ -220,8 +220,7 @@ namespace WelmeVio.BA.BackupJobs
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public int GetNextJobSequence()
 		{
-			int result = this.nextJobSequence++;
-			return result;
+			return this.nextJobSequence++;
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
@@ -278,11 +277,11 @@ namespace WelmeVio.BA.BackupJobs
 			}
 			if (!viewOnly)
 			{
-				bool flag = this.IsJobRunning();
+				bool isJobRunning = this.IsJobRunning();
 				SortedList executions = this.GetExecutions(BackupExecutionStatus.Queued);
 				// When the job forbids a start while a peer is running, nothing is scheduled,
 				// including queued executions.
-				if (flag && this.job.SelfParallelExecutionOption == ParallelExecutionOption.Skip)
+				if (isJobRunning && this.job.SelfParallelExecutionOption == ParallelExecutionOption.Skip)
 				{
 					base.LogEvent(EventLevel.Debug, "Job " + this.Key + " not running queued as job is in progress");
 					return DateTime.MaxValue;
@@ -380,10 +379,9 @@ namespace WelmeVio.BA.BackupJobs
 				scheduleTime.ToString(DateTimeFormats.Formats.LongDateTime)
 			}));
 			BackupJobExecution backupJobExecution = null;
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
-			BackupJobExecution result;
+			bool isNewExecution = false;
+			bool statusChanged = false;
+			bool processStarted = false;
 			try
 			{
 				backupJobExecution = this.GetExecution(scheduleTime);
@@ -394,29 +392,28 @@ namespace WelmeVio.BA.BackupJobs
 					{
 						// The result is unused. The call only logs the job's backup times.
 						this.GetTimeToRun(scheduleTime.AddHours(-1.0));
-						result = null;
-						return result;
+						return null;
 					}
-					flag = true;
+					isNewExecution = true;
 				}
 				// The execution is queued when any of these hold: it is new and other executions
 				// are already queued, its dependencies are unmet, or a queued run of the same job
 				// has an equal or lower sequence.
-				bool flag4 = false;
+				bool mustQueue = false;
 				SortedList sortedList = null;
-				if (flag)
+				if (isNewExecution)
 				{
 					sortedList = this.GetExecutions(BackupExecutionStatus.Queued);
 					if (sortedList.Count > 0)
 					{
-						flag4 = true;
+						mustQueue = true;
 					}
 				}
-				if (!flag4 && !backupJobExecution.CheckDependencies(this))
+				if (!mustQueue && !backupJobExecution.CheckDependencies(this))
 				{
-					flag4 = true;
+					mustQueue = true;
 				}
-				if (!flag4)
+				if (!mustQueue)
 				{
 					if (sortedList == null)
 					{
@@ -426,19 +423,19 @@ namespace WelmeVio.BA.BackupJobs
 					{
 						if (backupJobExecution2.JobKey == backupJobExecution.JobKey && backupJobExecution2.JobSequence <= backupJobExecution.JobSequence)
 						{
-							flag4 = true;
+							mustQueue = true;
 							break;
 						}
 					}
 				}
 				// An execution that is already queued is left alone and not re-saved.
-				if (flag4)
+				if (mustQueue)
 				{
 					if (backupJobExecution.CurrentStatus != BackupExecutionStatus.Queued)
 					{
 						WelmeVio.Logging.EventLog.LogEvent(EventLevel.Info, "Job Server", string.Format("Queuing job '{0}' '{1}' for schedule time '{2}'", this.job.Name, backupJobExecution.Key, scheduleTime.ToString(DateTimeFormats.Formats.ShortDateTime)));
 						backupJobExecution.CurrentStatus = BackupExecutionStatus.Queued;
-						flag2 = true;
+						statusChanged = true;
 					}
 				}
 				else
@@ -451,22 +448,22 @@ namespace WelmeVio.BA.BackupJobs
 						scheduleTime.ToString(DateTimeFormats.Formats.ShortDateTime),
 						"'"
 					}));
-					bool flag5;
+					bool preventBackup;
 					BackupReportSection backupReport;
-					backupJobExecution.BackupEngine.PreExecutionConfigureByService(out flag5, out backupReport);
-					if (flag5)
+					backupJobExecution.BackupEngine.PreExecutionConfigureByService(out preventBackup, out backupReport);
+					if (preventBackup)
 					{
 						base.LogError(ErrorLevel.Critical, "EX04", "Engine pre-execution failed", (backupReport != null) ? backupReport.ToPlainText() : null);
 					}
 					bool requiresElevatedRights = backupJobExecution.BackupEngine.IsElevatedRightsRequired;
 					bool isHidden = this.job.IsExecuteHidden;
 					BackupJobRuntimeState.RunExecutionDontSave(backupJobExecution, requiresElevatedRights, isHidden);
-					flag2 = true;
-					flag3 = true;
+					statusChanged = true;
+					processStarted = true;
 				}
 				// Only a newly created execution updates the last action and joins the persisted
 				// key list.
-				if (flag)
+				if (isNewExecution)
 				{
 					backupJobExecution.SaveSettings();
 					// One second past the schedule time, so the next search from LastActionTime
@@ -498,12 +495,12 @@ namespace WelmeVio.BA.BackupJobs
 					// during the run.
 					this.oldCryptoSafeGuardJobStatus = ProductConfig.CryptoSafeGuardJobStatus;
 				}
-				else if (flag2)
+				else if (statusChanged)
 				{
 					backupJobExecution.SaveSettings();
 				}
 				// Dependencies are set only when a process was actually started.
-				if (flag3)
+				if (processStarted)
 				{
 					backupJobExecution.SetDependencies();
 				}
@@ -511,8 +508,7 @@ namespace WelmeVio.BA.BackupJobs
 			catch (Exception e)
 			{
 				base.LogUnhandledException("BJRS01", e);
-				result = null;
-				return result;
+				return null;
 			}
 			return backupJobExecution;
 		}
@@ -523,9 +519,9 @@ namespace WelmeVio.BA.BackupJobs
 			SBS08ConsoleIntegration sbs08ConsoleIntegration = new SBS08ConsoleIntegration();
 			if (sbs08ConsoleIntegration.Enabled)
 			{
-				byte b = sbs08ConsoleIntegration.FigureOutTemplateVersionForEvent(WindowsBackupEventsLogger.eventidBACKUP_START_EVENT);
+				byte templateVersion = sbs08ConsoleIntegration.FigureOutTemplateVersionForEvent(WindowsBackupEventsLogger.eventidBACKUP_START_EVENT);
 				bool isSharing = false;
-				sbs08ConsoleIntegration.LogBackupStartedEvent(b, isSharing);
+				sbs08ConsoleIntegration.LogBackupStartedEvent(templateVersion, isSharing);
 			}
 		}
 
@@ -656,32 +652,31 @@ namespace WelmeVio.BA.BackupJobs
 		/// </summary>
 		public void CheckExecutionIntegrity(bool removeQueuedExecutions)
 		{
-			bool flag = false;
+			bool nullKeysRemoved = false;
 			while (this.executionKeysList.Contains(null))
 			{
 				this.executionKeysList.Remove(null);
 				base.LogEvent(EventLevel.Warning, "An invalid (null) execution was removed from the runtime list");
-				flag = true;
+				nullKeysRemoved = true;
 			}
-			if (flag)
+			if (nullKeysRemoved)
 			{
 				this.SaveSettings();
 			}
 			Exception ex = null;
-			foreach (object obj in this.executionsTable.Values)
+			foreach (BackupJobExecution backupJobExecution in this.executionsTable.Values)
 			{
-				BackupJobExecution backupJobExecution = (BackupJobExecution)obj;
 				try
 				{
 					backupJobExecution.CheckExecutionIntegrity(removeQueuedExecutions);
 				}
-				catch (Exception ex2)
+				catch (Exception exception)
 				{
 					if (ex == null)
 					{
-						ex = ex2;
+						ex = exception;
 					}
-					base.LogUnhandledException("BJRS02", ex2);
+					base.LogUnhandledException("BJRS02", exception);
 				}
 			}
 			if (ex != null)
@@ -703,25 +698,21 @@ namespace WelmeVio.BA.BackupJobs
 			}
 			if (this.executionsTable == null)
 			{
-				Hashtable value = new Hashtable();
-				this.executionsTable = Hashtable.Synchronized(value);
+				this.executionsTable = Hashtable.Synchronized(new Hashtable());
 			}
 			if (this.executionsSorted == null)
 			{
-				SortedList value2 = new SortedList();
-				this.executionsSorted = SortedList.Synchronized(value2);
+				this.executionsSorted = SortedList.Synchronized(new SortedList());
 			}
 			if (this.executionKeysList == null)
 			{
-				ArrayList value3 = new ArrayList();
-				this.executionKeysList = ArrayList.Synchronized(value3);
+				this.executionKeysList = ArrayList.Synchronized(new ArrayList());
 			}
-			foreach (object obj in this.executionKeysList)
+			foreach (string executionKey in this.executionKeysList)
 			{
-				string text = (string)obj;
-				if (text != null)
+				if (executionKey != null)
 				{
-					this.AddExecution(text, false);
+					this.AddExecution(executionKey, false);
 				}
 			}
 		}
