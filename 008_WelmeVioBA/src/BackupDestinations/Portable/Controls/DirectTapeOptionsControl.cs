@@ -121,7 +121,7 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 			// when any exist.
 			if (!this.setting.IsBlank)
 			{
-				bool flag = false;
+				bool savedDriveFound = false;
 				for (int i = 0; i < this.cboDeviceName.Items.Count; i++)
 				{
 					// First pass wants both the name and the device number to match, so with two
@@ -129,11 +129,11 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 					if ((string)this.cboDeviceName.Items[i] == this.setting.DriveName && this.BuildSymbolicName(i) == this.setting.SymbolicName)
 					{
 						this.cboDeviceName.SelectedIndex = i;
-						flag = true;
+						savedDriveFound = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!savedDriveFound)
 				{
 					// Fallback matches on name only, for when the drive has moved to a different
 					// device number since the setting was saved.
@@ -142,14 +142,14 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 						if ((string)this.cboDeviceName.Items[j] == this.setting.DriveName)
 						{
 							this.cboDeviceName.SelectedIndex = j;
-							flag = true;
+							savedDriveFound = true;
 							break;
 						}
 					}
 				}
 				// Neither pass found the saved drive. The warning is deferred to the Load event,
 				// since a message box needs the control to be shown.
-				if (!flag)
+				if (!savedDriveFound)
 				{
 					this.noMatch = true;
 					base.HasChanged = true;
@@ -242,10 +242,8 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 			else
 			{
 				this.cboDeviceName.Items.Clear();
-				string[] array = tapeDriveNames;
-				for (int i = 0; i < array.Length; i++)
+				foreach (string name in tapeDriveNames)
 				{
-					string name = array[i];
 					this.cboDeviceName.Items.Add(name);
 				}
 			}
