@@ -65,13 +65,13 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls {
 			this.iscsi = iscsi;
 			// GetRawSize is read as bytes; converting to float keeps the TB figure to two decimals
 			// without integer truncation.
-			float num = (float)iscsi.GetRawSize();
+			float rawSize = (float)iscsi.GetRawSize();
 			// 2^40, so the label's "TB" means binary terabytes: a raw size of 3298534883328 bytes
 			// shows as 3.00 TB.
-			float num2 = 1099511627776f;
-			num /= num2;
+			float bytesPerTerabyte = 1099511627776f;
+			rawSize /= bytesPerTerabyte;
 
-			label1.Text = string.Format(ISCSIInitializeDialog.lslabel1, num);
+			label1.Text = string.Format(ISCSIInitializeDialog.lslabel1, rawSize);
 		}
 		#endregion
 
