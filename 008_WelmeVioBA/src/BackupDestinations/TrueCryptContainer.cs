@@ -478,8 +478,8 @@ namespace WelmeVio.BA.BackupDestinations
                     if (resultOfGetDiskStatistics != 0)
                     {
                         retval.Status = BackupReportStatus.Errors;
-                        Win32Exception ex2 = new Win32Exception(resultOfGetDiskStatistics);
-                        retval.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.CANNOT_CHECK_MEDIA_DUE_TO_SYSTEM_ERROR, ex2.Message));
+                        Win32Exception diskStatisticsError = new Win32Exception(resultOfGetDiskStatistics);
+                        retval.AddCondition(new BackupCondition(BackupConditionSeverity.Critical, BackupConditionEnum.CANNOT_CHECK_MEDIA_DUE_TO_SYSTEM_ERROR, diskStatisticsError.Message));
                         return retval;
                     }
 
