@@ -33,9 +33,9 @@ namespace WelmeVio.BA.BackupSchemes
       {
         // Returns the earliest stored time, since the collection is sorted; an empty set yields
         // midnight (a zero TimeSpan) rather than throwing.
-        TimeSpan[] array = backupTimes.ToArray();
-        if (array.Length > 0)
-          return array[0];
+        TimeSpan[] sortedTimes = backupTimes.ToArray();
+        if (sortedTimes.Length > 0)
+          return sortedTimes[0];
         return new TimeSpan();
       }
       set
