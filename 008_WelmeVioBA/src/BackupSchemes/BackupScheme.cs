@@ -380,13 +380,13 @@ namespace WelmeVio.BA.BackupSchemes
         {
             // SortedList values come out ordered by their DateTime keys, so the array is in
             // ascending time order. Callers rely on index 0 being the earliest run.
-            RuntimeInstance[] array = (RuntimeInstance[])new ArrayList(list.Values).ToArray(typeof(RuntimeInstance));
+            RuntimeInstance[] runtimeInstances = (RuntimeInstance[])new ArrayList(list.Values).ToArray(typeof(RuntimeInstance));
 
 			// Only a DailyBackupScheme has a logical day start; every other scheme uses midnight.
 			TimeSpan logicalDayStart = this is DailyBackupScheme ? ((DailyBackupScheme)this).LogicalDayStart : default(TimeSpan);
-			RuntimeInstance.UpdateIntraDayInfo(array, logicalDayStart);
+			RuntimeInstance.UpdateIntraDayInfo(runtimeInstances, logicalDayStart);
 
-            return array;
+            return runtimeInstances;
         }
 
 		private SortedList GetRuntimeInstancesForDay_Internal(DateTime day, bool runNowOnly)
@@ -656,7 +656,7 @@ namespace WelmeVio.BA.BackupSchemes
             // The window starts at midnight of the given date, so the match only succeeds when
             // dateTime equals an occurrence key exactly, including seconds.
             SortedList list = GetRuntimeInstancesForDay_Internal(dateTime.Date, runNowOnly);
-            RuntimeInstance[] array = riListToArray(list);
+            riListToArray(list);
             if (list.ContainsKey(dateTime))
             {
                 return (RuntimeInstance)list[dateTime];
