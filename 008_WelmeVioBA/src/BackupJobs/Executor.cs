@@ -691,9 +691,9 @@ namespace WelmeVio.BA.BackupJobs
 
 				if ( !purgeRegexs && cachedRegexs.ContainsKey( dictionaryName ) )
 				{
-					object[] array = (object[] ) cachedRegexs[ dictionaryName ];
-					r = (System.Text.RegularExpressions.Regex) array[0];
-					value = (string) array[1];
+					object[] cachedEntry = (object[] ) cachedRegexs[ dictionaryName ];
+					r = (System.Text.RegularExpressions.Regex) cachedEntry[0];
+					value = (string) cachedEntry[1];
 				}
 				else if( this.DisableCache)
 				{
@@ -714,8 +714,8 @@ namespace WelmeVio.BA.BackupJobs
 						System.Text.RegularExpressions.RegexOptions.CultureInvariant );
 					value = this[dictionaryName];
 
-					object[] array = new object[] { r, value };
-					cachedRegexs.Add( dictionaryName, array );
+					object[] cachedEntry = new object[] { r, value };
+					cachedRegexs.Add( dictionaryName, cachedEntry );
 				}
 				
 				// A key whose value is null leaves its placeholders in the text unchanged.
