@@ -230,8 +230,8 @@ namespace WelmeVio.BA.BackupReporting {
 				text.AppendFormat(lsMessageFailedTableHeader, new String(' ', maxNameLength - 7), new String(' ', id-8), new String('-', maxNameLength - 7), new String('-', id-8));
 				// The plain-text table shows at most 50 failed messages to match the "(max 50)"
 				// label; the XML output writes all of them.
-				int num = (failedMessagesNames.Count>50)?50:failedMessagesNames.Count;
-				for (int i=0;i<num;i++){					
+				int shownRowCount = (failedMessagesNames.Count>50)?50:failedMessagesNames.Count;
+				for (int i=0;i<shownRowCount;i++){					
 					text.AppendFormat(lsMessageFailedTableRow, failedMessagesNames[i].ToString().PadRight(maxNameLength), 
 						                           failedMessagesTitles[i].ToString().PadRight(id),
 						                           failedMessagesFolders[i].ToString());
