@@ -921,9 +921,9 @@ namespace WelmeVio.BA.BackupReporting
                     string path = "BackupReporting/" + resourceName;
                     return new FileStream(path, FileMode.Open);
                 }
-                catch (Exception e2)
+                catch (Exception fallbackException)
                 {
-                    WelmeVio.Logging.EventLog.UnsavedLog(e2.ToString());
+                    WelmeVio.Logging.EventLog.UnsavedLog(fallbackException.ToString());
                     return null;
                 }
             }
