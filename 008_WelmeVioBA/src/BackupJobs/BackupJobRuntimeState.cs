@@ -400,11 +400,11 @@ namespace WelmeVio.BA.BackupJobs
 				// are already queued, its dependencies are unmet, or a queued run of the same job
 				// has an equal or lower sequence.
 				bool mustQueue = false;
-				SortedList sortedList = null;
+				SortedList queuedExecutions = null;
 				if (isNewExecution)
 				{
-					sortedList = this.GetExecutions(BackupExecutionStatus.Queued);
-					if (sortedList.Count > 0)
+					queuedExecutions = this.GetExecutions(BackupExecutionStatus.Queued);
+					if (queuedExecutions.Count > 0)
 					{
 						mustQueue = true;
 					}
@@ -415,13 +415,13 @@ namespace WelmeVio.BA.BackupJobs
 				}
 				if (!mustQueue)
 				{
-					if (sortedList == null)
+					if (queuedExecutions == null)
 					{
-						sortedList = this.GetExecutions(BackupExecutionStatus.Queued);
+						queuedExecutions = this.GetExecutions(BackupExecutionStatus.Queued);
 					}
-					foreach (BackupJobExecution backupJobExecution2 in sortedList.GetValueList())
+					foreach (BackupJobExecution queuedExecution in queuedExecutions.GetValueList())
 					{
-						if (backupJobExecution2.JobKey == backupJobExecution.JobKey && backupJobExecution2.JobSequence <= backupJobExecution.JobSequence)
+						if (queuedExecution.JobKey == backupJobExecution.JobKey && queuedExecution.JobSequence <= backupJobExecution.JobSequence)
 						{
 							mustQueue = true;
 							break;
@@ -531,11 +531,11 @@ namespace WelmeVio.BA.BackupJobs
 		/// </summary>
 		public void CheckRunningExecutions(bool init)
 		{
-			ArrayList arrayList = null;
+			ArrayList executionsCopy = null;
 			lock (this.executionsTable.SyncRoot)
 			{
-				arrayList = new ArrayList(this.executionsTable.Values);
-				foreach (BackupJobExecution backupJobExecution in arrayList)
+				executionsCopy = new ArrayList(this.executionsTable.Values);
+				foreach (BackupJobExecution backupJobExecution in executionsCopy)
 				{
 					if (!(backupJobExecution == null) && !backupJobExecution.CheckExecution())
 					{
@@ -612,15 +612,15 @@ namespace WelmeVio.BA.BackupJobs
 		/// </summary>
 		public SortedList GetExecutions(BackupExecutionStatus status)
 		{
-			SortedList sortedList = new SortedList();
+			SortedList matchingExecutions = new SortedList();
 			foreach (BackupJobExecution backupJobExecution in this.executionsSorted.GetValueList())
 			{
 				if (backupJobExecution.CurrentStatus == status)
 				{
-					sortedList.Add(backupJobExecution.CreateDate, backupJobExecution);
+					matchingExecutions.Add(backupJobExecution.CreateDate, backupJobExecution);
 				}
 			}
-			return sortedList;
+			return matchingExecutions;
 		}
 
 		public IEnumerable<BackupJobExecution> GetExecutions()
