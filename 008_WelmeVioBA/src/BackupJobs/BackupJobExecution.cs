@@ -982,8 +982,7 @@ namespace WelmeVio.BA.BackupJobs
 
 		public bool IsReportCollationEnabled()
 		{
-			bool result = this.BackupJob?.Destination?.BackupScheme is ICanCollateReports scheme ? scheme.IsReportCollationEnabled : false;
-			return result;
+			return this.BackupJob?.Destination?.BackupScheme is ICanCollateReports scheme ? scheme.IsReportCollationEnabled : false;
 		}
 
 		/// <summary>
@@ -1036,7 +1035,7 @@ namespace WelmeVio.BA.BackupJobs
 
 		public ReplaceableVariable[] GetReplaceableVariables()
 		{
-			ArrayList dictionary = new ArrayList();
+			ArrayList variables = new ArrayList();
 
 			bool isExecDictInstance = this.isExecutionDictionaryInstance;
 
@@ -1045,31 +1044,31 @@ namespace WelmeVio.BA.BackupJobs
 			// execution's actual name.
 			string dynJobName = isExecDictInstance ? BackupJob.sJobName : this.jobName;
 
-			dictionary.Add(this.OnExecutionDictionaryChanged(
+			variables.Add(this.OnExecutionDictionaryChanged(
 				new ReplaceableVariable(
 				BackupJob.nComputerName,
 				BackupJob.dComputerName,
 				dynCompName)));
 
-			dictionary.Add(this.OnExecutionDictionaryChanged(
+			variables.Add(this.OnExecutionDictionaryChanged(
 				new ReplaceableVariable(
 				BackupJob.nJobName,
 				BackupJob.dJobName,
 				dynJobName)));
 
-			dictionary.Add(this.OnExecutionDictionaryChanged(
+			variables.Add(this.OnExecutionDictionaryChanged(
 				new ReplaceableVariable(
 				"EXECUTION_KEY",
 				"",
 				this.Key)));
 
-			dictionary.Add(this.OnExecutionDictionaryChanged(
+			variables.Add(this.OnExecutionDictionaryChanged(
 				new ReplaceableVariable(
 				"JOB_KEY",
 				"",
 				this.JobKey)));
 
-			return (ReplaceableVariable[])dictionary.ToArray(typeof(ReplaceableVariable));
+			return (ReplaceableVariable[])variables.ToArray(typeof(ReplaceableVariable));
 		}
 
 		ILogCategory ILoggable.LogCategory
