@@ -180,13 +180,13 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
             bool inList = false;
             foreach (string line in SplitLines(RunIscsiCli("ListTargets", "T")))
             {
-                string text = line.Trim();
-                if (text.StartsWith("Targets List", StringComparison.OrdinalIgnoreCase))
+                string trimmedLine = line.Trim();
+                if (trimmedLine.StartsWith("Targets List", StringComparison.OrdinalIgnoreCase))
                     inList = true;
-                else if (inList && text.StartsWith("The operation", StringComparison.OrdinalIgnoreCase))
+                else if (inList && trimmedLine.StartsWith("The operation", StringComparison.OrdinalIgnoreCase))
                     inList = false;
-                else if (inList && text.Length > 0)
-                    targets.Add(text);
+                else if (inList && trimmedLine.Length > 0)
+                    targets.Add(trimmedLine);
             }
             return targets;
         }
