@@ -112,8 +112,7 @@ namespace WelmeVio.BA.BackupDestinations
 
         public static ConnectionTester CreateConnectionTesterFromSettings()
         {
-            ConnectionTester result = new ConnectionTester();
-            return result;
+            return new ConnectionTester();
         }
         
         #region Methods
@@ -156,11 +155,9 @@ namespace WelmeVio.BA.BackupDestinations
             if (!this.HasInfoAboutStartedTestProcess)
                 return false;
 
-            bool result = false;
             // Running is inferred from the saved TestCompleted flag alone; the process itself is
             // not queried.
-            result = !this.TestCompleted;
-            return result;
+            return !this.TestCompleted;
         }
 
         public bool DoesTestTakesLongerThanAllowed()
@@ -173,8 +170,7 @@ namespace WelmeVio.BA.BackupDestinations
             TimeSpan difference = DateTimeEx.Now - TestStarted;
             // Only strictly more than 30 seconds counts; exactly 30 seconds is still within the
             // limit.
-            bool result = (difference > TestTimeoutValue) ? true : false;
-            return result;
+            return (difference > TestTimeoutValue) ? true : false;
         }
 
         public void SaveToFile()
