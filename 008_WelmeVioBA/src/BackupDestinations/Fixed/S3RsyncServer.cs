@@ -154,8 +154,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 
         protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
-            Controls.S3RsyncServerOptionsControl control = new Controls.S3RsyncServerOptionsControl(this);
-            return control;
+            return new Controls.S3RsyncServerOptionsControl(this);
         }
 
         public override string UI_DescriptionLong
