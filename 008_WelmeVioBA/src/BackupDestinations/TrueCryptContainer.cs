@@ -638,8 +638,7 @@ namespace WelmeVio.BA.BackupDestinations
 
             public ErrorCode UnmountTrueCryptVolume()
             {
-                ErrorCode code = wrapper.Dismount(driveLetter);
-                return code;
+                return wrapper.Dismount(driveLetter);
             }
 
             protected override MountResult DoMount(MountOptions options)
