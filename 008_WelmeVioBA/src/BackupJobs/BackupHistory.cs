@@ -423,8 +423,7 @@ namespace WelmeVio.BA.BackupJobs
         public BackupReport[] FetchLatestReports(string key, int max, bool addToCache)
         {
             List<ExecutionKey> executions = GetLatestExecutionKeys(key, max);
-            BackupReport[] result = GetReportsFromExecutionKeysList(executions, addToCache);
-            return result;
+            return GetReportsFromExecutionKeysList(executions, addToCache);
         }
 		#endregion
 
