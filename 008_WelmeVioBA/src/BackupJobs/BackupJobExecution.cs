@@ -1145,8 +1145,7 @@ namespace WelmeVio.BA.BackupJobs
 
 		public string FormatKey()
 		{
-			string key = "Job Execution ID: " + this.Key;
-			return key;
+			return "Job Execution ID: " + this.Key;
 		}
 
 		public override bool Equals(object obj)
