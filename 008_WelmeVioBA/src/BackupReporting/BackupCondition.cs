@@ -373,8 +373,7 @@ namespace WelmeVio.BA.BackupReporting
 			// Rewound after the flush so the reader starts at the condition element and not at the
 			// end of the stream.
 			loMS.Position = 0;
-			XmlTextReader lRet = new System.Xml.XmlTextReader( loMS );
-			return lRet;
+			return new System.Xml.XmlTextReader( loMS );
 		}
 
 
