@@ -80,8 +80,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.SQL
 
 		public override Control UI_GetViewControl()
 		{
-			UserControl uc = new ViewSQLBasic();
-			return uc;			
+			return new ViewSQLBasic();			
 		}
 
 		protected override void CustomiseScheduleInstance( ScheduleInstance si, string mediumLabel )
