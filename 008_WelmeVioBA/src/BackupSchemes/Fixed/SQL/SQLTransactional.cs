@@ -219,8 +219,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.SQL
 
 		public override Control UI_GetViewControl()
 		{
-			UserControl uc = new ViewSQLTransactional();
-			return uc;			
+			return new ViewSQLTransactional();			
 		}
 		
 		public override string UI_Name
