@@ -332,7 +332,7 @@ namespace WelmeVio.BA.BackupReporting
             {
                 // A size of exactly 1 equals TOO_SMALL_TO_TELL and is shown as the "< 10MB" text
                 // rather than as "1".
-                if (PreviousBackupsSizeOnMedium == 1)
+                if (PreviousBackupsSizeOnMedium == TOO_SMALL_TO_TELL)
                 {
                     txtB.AppendFormat(lsOldBackupSizeFormat, lsUnder10Meg);
                 }
@@ -373,7 +373,7 @@ namespace WelmeVio.BA.BackupReporting
             writer.WriteAttributeString("thisbackupsizeonmediumdesc", SimpleByteSizeFormatter.FormatSize(this.ThisBackupSizeOnMedium));
 
             writer.WriteAttributeString("oldbackupssizeonmedium", this.PreviousBackupsSizeOnMedium.ToString());
-            if (this.PreviousBackupsSizeOnMedium == 1)
+            if (this.PreviousBackupsSizeOnMedium == TOO_SMALL_TO_TELL)
             {
                 writer.WriteAttributeString("oldbackupssizeonmediumdesc", lsUnder10Meg);
             }
