@@ -490,7 +490,7 @@ namespace WelmeVio.BA.BackupReporting
             {
                 // A size of exactly 1 byte (TOO_SMALL_TO_TELL) is a marker for a size too small to
                 // measure, and is printed as the "< 10MB" text instead of a byte count.
-                if (this.PreviousBackupsSizeOnMedium == 1)
+                if (this.PreviousBackupsSizeOnMedium == TOO_SMALL_TO_TELL)
                 {
                     stringBuilder.AppendFormat (lsOldBackupSizeFormat, lsUnder10Meg);
                 }
@@ -528,7 +528,7 @@ namespace WelmeVio.BA.BackupReporting
             writer.WriteAttributeString ("oldbackupssizeonmedium", PreviousBackupsSizeOnMedium.ToString ());
             // The same 1-byte marker is applied to the XML description so the text and XML output
             // agree.
-            if (this.PreviousBackupsSizeOnMedium == 1)
+            if (this.PreviousBackupsSizeOnMedium == TOO_SMALL_TO_TELL)
             {
                 writer.WriteAttributeString ("oldbackupssizeonmediumdesc", lsUnder10Meg);
             }
