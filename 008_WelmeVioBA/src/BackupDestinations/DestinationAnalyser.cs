@@ -216,19 +216,19 @@ namespace WelmeVio.BA.BackupDestinations
         /// </summary>
         public void PerformAnalysis()
         {
-            string text = string.Empty;
+            string testDetails = string.Empty;
             IMachineNameJobKey machineNameJobKey = string.IsNullOrEmpty(jobKey) ? null : this;
             try
             {
-                report = test.TestConnection(ref text, medium, protectorAccess, machineNameJobKey);
+                report = test.TestConnection(ref testDetails, medium, protectorAccess, machineNameJobKey);
                 succeeded = report != null && report.Status >= BackupReportStatus.Success && report.Status < BackupReportStatus.Errors;
             }
             catch (Exception e)
             {
                 succeeded = false;
-                text = e.Message;
+                testDetails = e.Message;
             }
-            details = text;
+            details = testDetails;
             completed = true;
             SaveToFile();
         }
