@@ -378,9 +378,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
                 }
 
                 // An empty message appends nothing.
-                foreach (string str in message)
+                foreach (string line in message)
                 {
-                    this.rtfLog.AppendText(str + "\n", System.Drawing.Color.DarkBlue);
+                    this.rtfLog.AppendText(line + "\n", System.Drawing.Color.DarkBlue);
                 }
             }
             catch
