@@ -250,9 +250,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 			string aux = sftp.ListItem;
 			// Normalises CR/LF line endings so names split cleanly on '\n'.
 			aux = aux.Replace("\r\n", "\n").Replace("\r", "\n");
-			string[] list = aux.Split('\n');
+			string[] names = aux.Split('\n');
 
-			foreach (string s in list)
+			foreach (string s in names)
 			{
 				// Skips blank lines, names starting with "." and names ending in "/".
 				if (s.Length > 0 && !s.StartsWith(".") && !s.EndsWith("/"))
