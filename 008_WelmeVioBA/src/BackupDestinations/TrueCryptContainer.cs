@@ -243,10 +243,10 @@ namespace WelmeVio.BA.BackupDestinations
                     string chosenDriveLetter = "";
                     // The loop keeps overwriting, so the last free letter returned wins. If no
                     // letter is free, the result is ":\" and driveLetter later yields ':'.
-                    foreach (string str in Volume.GetFreeDriveLetters(Volume.DriveLetterTypes.AllLetters))
+                    foreach (string freeLetter in Volume.GetFreeDriveLetters(Volume.DriveLetterTypes.AllLetters))
                     {
-                        if (str == "A" || str == "B") continue; //Used for the floppy disks.
-                        chosenDriveLetter = str;
+                        if (freeLetter == "A" || freeLetter == "B") continue; //Used for the floppy disks.
+                        chosenDriveLetter = freeLetter;
                     }
                     mountPoint = Path.FromString(chosenDriveLetter + ":\\");
                 }
