@@ -189,16 +189,15 @@ namespace WelmeVio.BA.BackupJobs
                     // Run using CreateProcessWithLogonW and 'NETWORK_ONLY' flag. This allows a non-privileged user to specify
                     // login credentials that can validate them against servers on the domain to access UNC paths, yet not allow
                     // local elevation, etc.
-                    string arguments2 = string.Format("{0} {1} {2}", executable, this.Arguments, this.numPreviousNetOnlyCredentials + 1);
+                    string commandLine = string.Format("{0} {1} {2}", executable, this.Arguments, this.numPreviousNetOnlyCredentials + 1);
                     // Only the shortened form of the arguments is logged; the password is never
                     // written out.
                     WelmeVio.Logging.EventLog.LogDebug("Executor", string.Format("Running Executor via NetOnly, passing userDomain '{0}', userName '{1}', userPassword '***', command-line '{2} {3} {4}'", this.NetOnlyCredentials.Domain, this.NetOnlyCredentials.UserName, executable, this.ArgumentsForLogging, this.numPreviousNetOnlyCredentials + 1));
 
-                    int processID = WelmeVio.HelperApplications.StartProcess.CreateProcessWithNetOnly(arguments2, this.NetOnlyCredentials.Domain, this.NetOnlyCredentials.UserName, this.NetOnlyCredentials.Password);
+                    int processID = WelmeVio.HelperApplications.StartProcess.CreateProcessWithNetOnly(commandLine, this.NetOnlyCredentials.Domain, this.NetOnlyCredentials.UserName, this.NetOnlyCredentials.Password);
                     // GetProcessById throws if the new process has already exited; the catch below
                     // then records this as a start failure.
-                    Process process2 = Process.GetProcessById(processID);
-                    process = process2;
+                    process = Process.GetProcessById(processID);
                 }
                 else if (!string.IsNullOrEmpty(this.myUsername) && !string.IsNullOrEmpty(this.myDomain) && !string.IsNullOrEmpty(this.myPassword))
                 {
@@ -215,8 +214,7 @@ namespace WelmeVio.BA.BackupJobs
                     };
 
                     int processID = WelmeVio.HelperApplications.StartProcess.CreateProcessAsUser(executable, this.Arguments, this.myUsername, this.myPassword, this.myDomain, this.RequireElevatedRights, this.IsFullUserEnvironmentRequired, WELL_KNOWN_SID_TYPES);
-                    Process process2 = Process.GetProcessById(processID);
-                    process = process2;
+                    process = Process.GetProcessById(processID);
                 }
                 else
                 {
@@ -236,8 +234,7 @@ namespace WelmeVio.BA.BackupJobs
                         };
 
                         int processID = WelmeVio.HelperApplications.StartProcess.CreateProcessAsUser(executable, this.Arguments, userName, userPassword, userDomain, this.RequireElevatedRights, this.IsFullUserEnvironmentRequired, WELL_KNOWN_SID_TYPES);
-                        Process process2 = Process.GetProcessById(processID);
-                        process = process2;
+                        process = Process.GetProcessById(processID);
                     }
                     else
                     {
