@@ -732,10 +732,9 @@ namespace WelmeVio.BA.BackupJobs
 			// Read before SetLastCompletedExecution overwrites it, so the collator compares the
 			// previous completion with this one.
 			BackupJobExecution oldExecution = this.LastCompletedExecution;
-			BackupJobExecution backupJobExecution = execution;
 			try
 			{
-				this.SetLastCompletedExecution(backupJobExecution);
+				this.SetLastCompletedExecution(execution);
 				ExecutionReportCollator executionReportCollator = new ExecutionReportCollator();
 				executionReportCollator.SendReport += delegate(object sender, ExecutionEventArgs args)
 				{
@@ -749,14 +748,14 @@ namespace WelmeVio.BA.BackupJobs
 				{
 					BackupHistory.GetInstance().RemoveExecutionFromTable(args.Execution, true);
 				};
-				bool propertyAsBool = ConfigHelper.RegistryOnly.GetPropertyAsBool("", "TestSkipExecutorTerminateHtmlRegen", false);
+				bool skipHtmlRegen = ConfigHelper.RegistryOnly.GetPropertyAsBool("", "TestSkipExecutorTerminateHtmlRegen", false);
 				// A run that died with a report gets its HTML reports generated here. A registry
 				// flag can turn this off for tests.
-				if (!propertyAsBool && backupJobExecution.CurrentStatus == BackupExecutionStatus.Died && backupJobExecution.BackupReport != null)
+				if (!skipHtmlRegen && execution.CurrentStatus == BackupExecutionStatus.Died && execution.BackupReport != null)
 				{
-					new BackupReporting.ReportCache.HtmlReportCache(new SingleReportProvider(backupJobExecution.BackupReport)).GenerateHtmlReports(backupJobExecution.Key);
+					new BackupReporting.ReportCache.HtmlReportCache(new SingleReportProvider(execution.BackupReport)).GenerateHtmlReports(execution.Key);
 				}
-				executionReportCollator.CollateAndSendReports(oldExecution, backupJobExecution);
+				executionReportCollator.CollateAndSendReports(oldExecution, execution);
 				if (execution.BackupReport != null)
 				{
 					BackupReportStatus status = execution.BackupReport.Status;
@@ -772,14 +771,14 @@ namespace WelmeVio.BA.BackupJobs
 				// The status check below runs even if these throw.
 				try
 				{
-					BackupHistory.GetInstance().RegisterNewHistoricalExecution(backupJobExecution);
-					this.RemoveExecution(backupJobExecution.Key);
+					BackupHistory.GetInstance().RegisterNewHistoricalExecution(execution);
+					this.RemoveExecution(execution.Key);
 					this.SaveSettings();
 					BackupJobRuntimeState.LastExecutionChangedTimestamp = DateTimeEx.Now;
 					JobService.Instance.UpdateJob(this.BackupJob);
 					NotificationHandler.Instance.OnBackupHistoryUpdated();
 					InsomniaManager.Instance.BackupJobEnded(this.Key);
-					JobService.Instance.JobExecutionComplete(backupJobExecution);
+					JobService.Instance.JobExecutionComplete(execution);
 				}
 				finally
 				{
@@ -795,12 +794,12 @@ namespace WelmeVio.BA.BackupJobs
 
 		private void SetPendingMarketingAlerts(BackupJobExecution execution)
 		{
-			MarketingSettings instance = MarketingSettings.GetInstance();
-			instance.Load();
-			instance.SetCryptoSafeGuardMarketingAlertPending();
+			MarketingSettings marketingSettings = MarketingSettings.GetInstance();
+			marketingSettings.Load();
+			marketingSettings.SetCryptoSafeGuardMarketingAlertPending();
 			if (!Software.Software.Instance.IsKamino)
 			{
-				instance.SetGranularRestoreMarketingAlertPending(execution.BackupJob, false);
+				marketingSettings.SetGranularRestoreMarketingAlertPending(execution.BackupJob, false);
 			}
 		}
 
