@@ -137,9 +137,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
                         WindowsInfo.Instance.WindowsVersion != WindowsVersion.WindowsXP &&
                         WindowsInfo.Instance.WindowsVersion != WindowsVersion.Windows2000 ) )
                     {
-                        string message2 = string.Format( lsRSMNotInstalled, managementException.Message );
-                        EventLog.LogError( ErrorLevel.Error, thisLogCategory.Category, "TapeOptionsControl.StartDetect", message2, managementException );
-                        MessageBox.Show( message2 );
+                        string errorMessage = string.Format( lsRSMNotInstalled, managementException.Message );
+                        EventLog.LogError( ErrorLevel.Error, thisLogCategory.Category, "TapeOptionsControl.StartDetect", errorMessage, managementException );
+                        MessageBox.Show( errorMessage );
                         return false;
                     }
 
@@ -156,8 +156,8 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
             catch( Exception e )
             {
                 //  could be a problem with the WMI call - proceed and hope for the best
-                string message2 = string.Format( lsUnableToDetermineTheStatusOfTheRSMServiceFormat, e.Message );
-                EventLog.LogError( ErrorLevel.Error, thisLogCategory.Category, "TapeOptionsControl.StartDetect", message2, e );
+                string errorMessage = string.Format( lsUnableToDetermineTheStatusOfTheRSMServiceFormat, e.Message );
+                EventLog.LogError( ErrorLevel.Error, thisLogCategory.Category, "TapeOptionsControl.StartDetect", errorMessage, e );
                 // Detection goes ahead when the service status cannot be read.
                 return true;
             }
