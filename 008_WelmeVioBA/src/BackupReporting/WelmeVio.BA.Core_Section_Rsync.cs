@@ -206,8 +206,8 @@ namespace WelmeVio.BA.BackupReporting
 			}
 			try
 			{
-				CStyleMatch p2 = matchDecimalInt.Match(m.Value);
-				n += ulong.Parse(p2.Value);
+				CStyleMatch decimalMatch = matchDecimalInt.Match(m.Value);
+				n += ulong.Parse(decimalMatch.Value);
 			}
 			catch
 			{
