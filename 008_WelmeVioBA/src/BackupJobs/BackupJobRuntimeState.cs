@@ -305,23 +305,23 @@ namespace WelmeVio.BA.BackupJobs
 			// The search starts at now minus MaxLateTime, and never before the last action. For
 			// example, now 10:00 with MaxLateTime 1h gives 09:00, and a last action at 09:30 moves
 			// it to 09:30.
-			DateTime t = DateTimeEx.SafeSubtractFromNow(this.job.MaxLateTime);
-			if (this.job.LateExecutionsMustRun || t < this.LastActionTime)
+			DateTime searchStart = DateTimeEx.SafeSubtractFromNow(this.job.MaxLateTime);
+			if (this.job.LateExecutionsMustRun || searchStart < this.LastActionTime)
 			{
-				t = this.LastActionTime;
+				searchStart = this.LastActionTime;
 			}
 			// Pulls the start back to one second before the day's last scheduled run, so that run
 			// is still found even when the search start has passed it.
 			if (!this.LastActionIsLastForDay && this.LastActionLastForDayTime != DateTime.MaxValue)
 			{
-				DateTime t2 = this.LastActionLastForDayTime.AddSeconds(-1.0);
-				if (t > t2)
+				DateTime justBeforeLastForDay = this.LastActionLastForDayTime.AddSeconds(-1.0);
+				if (searchStart > justBeforeLastForDay)
 				{
-					t = t2;
+					searchStart = justBeforeLastForDay;
 				}
 			}
-			base.LogEvent(EventLevel.Debug, "Job " + this.Key + " - checking from: " + t.ToString("HH:mm:ss:ffff"));
-			return this.GetTimeToRun(t);
+			base.LogEvent(EventLevel.Debug, "Job " + this.Key + " - checking from: " + searchStart.ToString("HH:mm:ss:ffff"));
+			return this.GetTimeToRun(searchStart);
 		}
 
 		/// <summary>
