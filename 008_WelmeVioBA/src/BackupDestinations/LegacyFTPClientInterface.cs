@@ -179,9 +179,9 @@ namespace WelmeVio.BA.BackupDestinations
 							{
 								ftpClient.CreateFolder(path);
 							}
-							catch (FtpReplyException e1)
+							catch (FtpReplyException mkdirException)
 							{
-								errorString = createErrorString(FTPServer.lsUnableToMkdir, e1);
+								errorString = createErrorString(FTPServer.lsUnableToMkdir, mkdirException);
 								return false;
 							}
 
@@ -189,9 +189,9 @@ namespace WelmeVio.BA.BackupDestinations
 							{
 								ftpClient.ChangeCurrentFolder(path);
 							}
-							catch (FtpReplyException e1)
+							catch (FtpReplyException chdirException)
 							{
-								errorString = createErrorString(FTPServer.lsUnableToChdir, e1);
+								errorString = createErrorString(FTPServer.lsUnableToChdir, chdirException);
 								return false;
 							}
 						}
