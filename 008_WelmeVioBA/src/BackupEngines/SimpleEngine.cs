@@ -97,9 +97,7 @@ namespace WelmeVio.BA.BackupEngines
 
         public override SelectionsCollection CreateSelections()
         {
-            SelectionsCollection result = new SelectionsCollection();
-
-            return result;
+            return new SelectionsCollection();
         }
 
         private void Step1(bool skip)
