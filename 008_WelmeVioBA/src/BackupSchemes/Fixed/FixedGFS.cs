@@ -43,8 +43,7 @@ namespace WelmeVio.BA.BackupSchemes.Fixed
 		public override ExpandableSettingControl[] UI_GetDestinationControls( BackupDestination backupDestination )
 		{
 			// An empty array means no destination settings are shown for this scheme.
-			ExpandableSettingControl[] ret = new ExpandableSettingControl[ 0 ];			
-			return ret;
+			return new ExpandableSettingControl[ 0 ];
 		}
 		
 		public override Control UI_GetViewControl()
