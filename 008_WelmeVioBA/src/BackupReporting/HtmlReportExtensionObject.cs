@@ -285,7 +285,7 @@ namespace WelmeVio.BA.BackupReporting
       {
         BackupConditionSeverity severity = LocalizedEnums.Parse<BackupConditionSeverity>(severityAsString, true);
 
-        string str = GetConditionSummary( severityCounts, severity, includeIcons );
+        string severitySummary = GetConditionSummary( severityCounts, severity, includeIcons );
         
         if ( acc != null )
         {
@@ -294,7 +294,7 @@ namespace WelmeVio.BA.BackupReporting
           separator = ", ";
         }
         
-        acc = str;
+        acc = severitySummary;
       }
       
       if ( acc != null )
