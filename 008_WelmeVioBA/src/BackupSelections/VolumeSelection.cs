@@ -68,11 +68,11 @@ namespace WelmeVio.BA.BackupSelections {
             get {
                 // Uses the stored name, not VolumeName, then adds one trailing backslash and
                 // uppercases, e.g. "c:" becomes "C:\".
-                string str = ToString();
-                if (!str.EndsWith("\\")) {
-                    str += "\\";
+                string volumePath = ToString();
+                if (!volumePath.EndsWith("\\")) {
+                    volumePath += "\\";
                 }
-                var pi = new PathInfo(str.ToUpperInvariant());
+                var pi = new PathInfo(volumePath.ToUpperInvariant());
                 return new FileSelection(pi, true, true);
             }
         }
