@@ -351,8 +351,7 @@ namespace WelmeVio.BA.BackupSchemes
 		/// <returns></returns>
 		public RuntimeInstance[] GetRuntimeInstancesForDay(DateTime day, bool runNowOnly)
 		{
-			SortedList list = GetRuntimeInstancesForDay_Internal(day, runNowOnly);
-			return riListToArray(list);
+			return riListToArray(GetRuntimeInstancesForDay_Internal(day, runNowOnly));
 		}
 
 		/// <summary>
@@ -367,8 +366,7 @@ namespace WelmeVio.BA.BackupSchemes
 		/// <returns></returns>
 		public RuntimeInstance[] GetRuntimeInstancesForDay(DateTime day, bool includeDefaultSchedule, bool includeDisables, bool includeManualSchedule)
 		{
-			SortedList list = GetRuntimeInstancesForDay_Internal(day, includeDefaultSchedule, includeDisables, includeManualSchedule);
-			return riListToArray(list);
+			return riListToArray(GetRuntimeInstancesForDay_Internal(day, includeDefaultSchedule, includeDisables, includeManualSchedule));
 		}
 
 		/// <summary>
@@ -399,13 +397,13 @@ namespace WelmeVio.BA.BackupSchemes
 		private SortedList GetRuntimeInstancesForDay_Internal(DateTime day, bool includeDefaultSchedule, bool includeDisables, bool includeManualSchedule)
 		{
 			ArrayList disableOverrides = new ArrayList();
-			SortedList list = new SortedList();
+			SortedList runtimeInstances = new SortedList();
 			foreach (ManualOverride manualOverride in ManualOverrideCollection)
 			{
 				if (manualOverride is ScheduleOverride && includeManualSchedule)
 					{
 					ScheduleOverride scheduleOverride = (ScheduleOverride)manualOverride;
-					AddToRuntimeListForDay(day, list, scheduleOverride.ScheduleInstance,
+					AddToRuntimeListForDay(day, runtimeInstances, scheduleOverride.ScheduleInstance,
 						disableOverrides, scheduleOverride.RuntimeInstanceDateTime, true);
 				}
 				if (manualOverride is DisableOverride && includeDisables)
@@ -421,10 +419,10 @@ namespace WelmeVio.BA.BackupSchemes
 			{
 				foreach (ScheduleInstance scheduleInstance in ScheduleInstanceCollection)
 				{
-					AddToRuntimeListForDay(day, list, scheduleInstance, disableOverrides, DateTime.MinValue, false);
+					AddToRuntimeListForDay(day, runtimeInstances, scheduleInstance, disableOverrides, DateTime.MinValue, false);
 				}
 			}
-			return list;
+			return runtimeInstances;
 		}
 
         public DisableOverride[] GetDisableOverridesForDay(DateTime day)
@@ -655,11 +653,11 @@ namespace WelmeVio.BA.BackupSchemes
         {
             // The window starts at midnight of the given date, so the match only succeeds when
             // dateTime equals an occurrence key exactly, including seconds.
-            SortedList list = GetRuntimeInstancesForDay_Internal(dateTime.Date, runNowOnly);
-            riListToArray(list);
-            if (list.ContainsKey(dateTime))
+            SortedList runtimeInstances = GetRuntimeInstancesForDay_Internal(dateTime.Date, runNowOnly);
+            riListToArray(runtimeInstances);
+            if (runtimeInstances.ContainsKey(dateTime))
             {
-                return (RuntimeInstance)list[dateTime];
+                return (RuntimeInstance)runtimeInstances[dateTime];
             }
             return null;
         }
