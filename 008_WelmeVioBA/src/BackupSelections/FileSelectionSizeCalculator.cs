@@ -164,10 +164,9 @@ namespace WelmeVio.BA.BackupSelections
                 case 0:
                     return 0;
                 case 2:
-                    long size_temp2 = 0;
-                    size_temp2 = GetStateTwoSize(path, true);
-                    this.SizeCurrent += size_temp2;
-                    return size_temp2;
+                    long stateTwoSize = GetStateTwoSize(path, true);
+                    this.SizeCurrent += stateTwoSize;
+                    return stateTwoSize;
                 case 1:
                     long size_temp = 0;
                     // Example: a 100 GB root with 40 GB free gives rootSize 60; with 10 excluded,
@@ -214,14 +213,14 @@ namespace WelmeVio.BA.BackupSelections
         /// </summary>
         private long GetStateTwoSize(string path, bool isPositive)
         {
-            long size2 = 0;
+            long stateTwoSize = 0;
             this.stateTwoFolderProgressPositive = isPositive;
             if (WelmeVio.IO.PathHandler.isRoot(path) && !WelmeVio.IO.PathHandler.IsUNCPath(path))
             {
                 try
                 {
                     DriveInfo d = new DriveInfo(path);
-                    size2 = d.TotalSize - d.TotalFreeSpace;
+                    stateTwoSize = d.TotalSize - d.TotalFreeSpace;
                 }
                 catch
                 {
@@ -241,20 +240,20 @@ namespace WelmeVio.BA.BackupSelections
                         stateTwoFolderCalculator = new DirectorySizeCalculator(dir);
                         t.Elapsed += new ElapsedEventHandler(timer_Elapsed);
                         t.Start();
-                        size2 = stateTwoFolderCalculator.DirSize();
+                        stateTwoSize = stateTwoFolderCalculator.DirSize();
                     }
                     else
                     {
                         FileInfo fi = new FileInfo(path);
                         if (fi.Exists)
                         {
-                            size2 = fi.Length;
+                            stateTwoSize = fi.Length;
                         }
                     }
                 }
                 catch
                 {
-                    size2 = 0;
+                    stateTwoSize = 0;
                 }
                 finally
                 {
@@ -263,7 +262,7 @@ namespace WelmeVio.BA.BackupSelections
                     this.stateTwoFolderProgress = 0;
                 }
             }
-            return size2;
+            return stateTwoSize;
         }
 
         /// <summary>
