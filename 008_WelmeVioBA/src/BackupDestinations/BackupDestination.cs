@@ -522,8 +522,8 @@ namespace WelmeVio.BA.BackupDestinations
                 IBackupDestinationWithDestinationPath withPath = this as IBackupDestinationWithDestinationPath;
                 if (withPath == null || string.IsNullOrEmpty(withPath.DestinationPath))
                     return false;
-                string temp = System.IO.Path.GetTempPath().TrimEnd('\\', '/');
-                return withPath.DestinationPath.StartsWith(temp, StringComparison.OrdinalIgnoreCase);
+                string tempPath = System.IO.Path.GetTempPath().TrimEnd('\\', '/');
+                return withPath.DestinationPath.StartsWith(tempPath, StringComparison.OrdinalIgnoreCase);
             }
         }
         #endregion
