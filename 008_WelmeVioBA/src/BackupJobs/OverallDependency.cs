@@ -93,9 +93,9 @@ namespace WelmeVio.BA.BackupJobs
                             JobQueue.Instance.BackupEngineTypes.Intersect(dependentJob.BackupEngine.CompatibleEnginesForConcurrentBackup).Any()
                         )
                     {
-                        var val = CheckLaunchTimesGap;
-                        LogStatus(currentExecutionKey, val, val ? "Concurrent backup can start alongside concurrent backups" : "Concurrent backup not started alongside concurrent backups because launch times are too close");
-                        return val;
+                        var launchGapOk = CheckLaunchTimesGap;
+                        LogStatus(currentExecutionKey, launchGapOk, launchGapOk ? "Concurrent backup can start alongside concurrent backups" : "Concurrent backup not started alongside concurrent backups because launch times are too close");
+                        return launchGapOk;
                     }
                 }
             }
