@@ -278,7 +278,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
             {
                 // The bracketed words are replaced with localized text. The %…% variables are left
                 // for expansion.
-                string tmp = variable
+                string presetName = variable
                     .Replace("[WEEK]", DateTimeWords.Week)
                     .Replace("[MONTH]", DateTimeWords.Month)
                     .Replace("[QUARTER]", DateTimeWords.Quarter);
@@ -286,9 +286,9 @@ namespace WelmeVio.BA.BackupSchemes.Controls
                 // Each preset gets the extension appended, so the presets pass the extension check
                 // in ValidateMe. For example, "%YEAR%" with ".zip" becomes "%YEAR%.zip".
                 if (!String.IsNullOrWhiteSpace(this.backupFileExtension))
-                    tmp += this.backupFileExtension;
+                    presetName += this.backupFileExtension;
 
-                result.Add(tmp);
+                result.Add(presetName);
             }
             return result.ToArray();
         }
