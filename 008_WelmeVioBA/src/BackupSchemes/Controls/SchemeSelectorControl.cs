@@ -117,13 +117,13 @@ namespace WelmeVio.BA.BackupSchemes.Controls {
 		private void RepopulateMenu() {
 			// Item keys are list positions as strings, so "0" is always the first scheme.
 			menuItems = new ArrayList();
-			int val = 0;
+			int itemIndex = 0;
 			foreach (BackupScheme scheme in destination.GetBackupSchemes()) {
-				HeadingDescriptionMenuItem hdmi = new HeadingDescriptionMenuItem(scheme.UI_Name, scheme.UI_RecommendedFor, val.ToString());
+				HeadingDescriptionMenuItem hdmi = new HeadingDescriptionMenuItem(scheme.UI_Name, scheme.UI_RecommendedFor, itemIndex.ToString());
 				hdmi.Tag = scheme;
-				hdmi.TabStop = val == 0; //will be overriden whenever selected, but this at least sets it as the default starter.
+				hdmi.TabStop = itemIndex == 0; //will be overriden whenever selected, but this at least sets it as the default starter.
 				menuItems.Add(hdmi);
-				val++;
+				itemIndex++;
 			}
 
 			this.menuScheme.Clear();
