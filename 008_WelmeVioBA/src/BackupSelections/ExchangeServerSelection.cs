@@ -113,8 +113,8 @@ namespace WelmeVio.BA.BackupSelections {
 			// For an existing group of the same name only IsActive is copied over; the new
 			// object's logon and mailboxes are dropped.
 			if (StorageGroupSelections.Contains(storageSelection)) {
-				var temp = StorageGroupSelections[StorageGroupSelections.IndexOf(storageSelection)] as ExchangeStorageSelection;
-				temp.IsActive = storageSelection.IsActive;
+				var existingSelection = StorageGroupSelections[StorageGroupSelections.IndexOf(storageSelection)] as ExchangeStorageSelection;
+				existingSelection.IsActive = storageSelection.IsActive;
 			}
 			else {
 				StorageGroupSelections.Add(storageSelection);
