@@ -500,12 +500,12 @@ namespace WelmeVio.BA.BackupReporting
                 List<string> newDatabase = new List<string>(new string[] { sqlServer, database });
                 sqlDbs.Add(newDatabase);
             }
-            List<string[]> temp = new List<string[]>();
+            List<string[]> sqlDatabaseArrays = new List<string[]>();
             foreach (List<string> dbsPerInstance in sqlDbs)
             {
-                temp.Add(dbsPerInstance.ToArray());
+                sqlDatabaseArrays.Add(dbsPerInstance.ToArray());
             }
-            this.SqlDatabases = temp.ToArray();
+            this.SqlDatabases = sqlDatabaseArrays.ToArray();
         }
 
         public override string ShortName
