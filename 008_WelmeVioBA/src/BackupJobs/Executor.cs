@@ -732,12 +732,12 @@ namespace WelmeVio.BA.BackupJobs
 		#region Helper functions to determine what variables are available to users
 		public static ReplaceableVariable[] GetPreRuntimeInstanceVariablesForUI()
 		{
-			ArrayList list = new ArrayList();
+			ArrayList offeredVariables = new ArrayList();
 
-			list.AddRange( BackupJob.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
+			offeredVariables.AddRange( BackupJob.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
 
-			list.Sort();
-			return (ReplaceableVariable[]) list.ToArray( typeof(ReplaceableVariable) );
+			offeredVariables.Sort();
+			return (ReplaceableVariable[]) offeredVariables.ToArray( typeof(ReplaceableVariable) );
 		}
 
 		public static ReplaceableVariable[] GetPreBackupVariablesForUI()
@@ -747,20 +747,20 @@ namespace WelmeVio.BA.BackupJobs
 
 		public static ReplaceableVariable[] GetPreBackupVariablesForUI( bool forFileName )
 		{
-			ArrayList list = new ArrayList();
+			ArrayList offeredVariables = new ArrayList();
 
-			list.AddRange( BackupJob.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
-			list.AddRange( RuntimeInstance.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
-			list.AddRange( WelmeVio.BA.BackupDestinations.Portable.PortableMedium.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
+			offeredVariables.AddRange( BackupJob.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
+			offeredVariables.AddRange( RuntimeInstance.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
+			offeredVariables.AddRange( WelmeVio.BA.BackupDestinations.Portable.PortableMedium.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
 
-			// Iterates a clone because entries are removed from list inside the loop.
-			foreach (ReplaceableVariable variable in list.Clone() as ArrayList)
+			// Iterates a clone because entries are removed from offeredVariables inside the loop.
+			foreach (ReplaceableVariable variable in offeredVariables.Clone() as ArrayList)
 			{
 				// BACKUP_PATH is never offered. For file names, DATE, TIME, TIME_SHORT and
 				// BACKUP_FILENAME are also dropped.
 				if (variable.Variable == "BACKUP_PATH")
 				{
-					list.Remove( variable );
+					offeredVariables.Remove( variable );
 				}
 
 				if (forFileName)
@@ -770,43 +770,43 @@ namespace WelmeVio.BA.BackupJobs
 						(variable.Variable == "TIME_SHORT")||						
 						(variable.Variable == "BACKUP_FILENAME"))
 					{
-						list.Remove( variable );
+						offeredVariables.Remove( variable );
 					}
 				}
 			}
 
 			// ArrayList.Sort relies on ReplaceableVariable being comparable.
-			list.Sort();
-			return (ReplaceableVariable[]) list.ToArray( typeof(ReplaceableVariable) );
+			offeredVariables.Sort();
+			return (ReplaceableVariable[]) offeredVariables.ToArray( typeof(ReplaceableVariable) );
 		}
 
 		public static ReplaceableVariable[] GetPostBackupVariablesForUI( bool forFileName )
 		{
-			ArrayList list = new ArrayList();
+			ArrayList offeredVariables = new ArrayList();
 
 			// The unfiltered pre-backup list is used here, and the file-name filter below removes
 			// the same four names.
-			list.AddRange( GetPreBackupVariablesForUI() );
-			list.AddRange( BackupReport.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
-			list.Add( new ReplaceableVariable( BackupEngine.nBackupFilename, BackupEngine.dBackupFilename, BackupEngine.sBackupFilename ) );
+			offeredVariables.AddRange( GetPreBackupVariablesForUI() );
+			offeredVariables.AddRange( BackupReport.CreateExecutionDictionaryInstance().GetReplaceableVariables() );
+			offeredVariables.Add( new ReplaceableVariable( BackupEngine.nBackupFilename, BackupEngine.dBackupFilename, BackupEngine.sBackupFilename ) );
 
 			if (forFileName)
 			{
 				// filter out ones we know will change
-				foreach (ReplaceableVariable variable in list.Clone() as ArrayList)
+				foreach (ReplaceableVariable variable in offeredVariables.Clone() as ArrayList)
 				{
 					if ((variable.Variable == "DATE")||
 						(variable.Variable == "TIME")||
 						(variable.Variable == "TIME_SHORT")||
 						(variable.Variable == "BACKUP_FILENAME"))
 					{
-						list.Remove( variable );
+						offeredVariables.Remove( variable );
 					}
 				}
 			}
 
-			list.Sort();
-			return (ReplaceableVariable[]) list.ToArray( typeof(ReplaceableVariable) );
+			offeredVariables.Sort();
+			return (ReplaceableVariable[]) offeredVariables.ToArray( typeof(ReplaceableVariable) );
 		}
 		#endregion
 
