@@ -319,9 +319,9 @@ namespace WelmeVio.BA.BackupDestinations
 		public override FTPFileInfo[] ListFiles()
 		{
 			ArrayList returnValue = new ArrayList();
-			FtpItemInfoList list = ftpClient.GetFolderContents();
+			FtpItemInfoList folderContents = ftpClient.GetFolderContents();
 
-			foreach (FtpItemInfo info in list)
+			foreach (FtpItemInfo info in folderContents)
 			{
 				if (info.Type != FtpItemType.File) continue;
 				
