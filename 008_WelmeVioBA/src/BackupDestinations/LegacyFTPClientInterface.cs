@@ -312,9 +312,9 @@ namespace WelmeVio.BA.BackupDestinations
 		public override FTPFileInfo[] ListFiles()
 		{
 			System.Collections.ArrayList returnValue = new System.Collections.ArrayList();
-			FtpItemInfoList list = ftpClient.GetFolderContents();
+			FtpItemInfoList folderContents = ftpClient.GetFolderContents();
 
-			foreach (FtpItemInfo info in list)
+			foreach (FtpItemInfo info in folderContents)
 			{
 				if (info.Type != FtpItemType.File) continue;
 
