@@ -177,9 +177,9 @@ namespace WelmeVio.BA.BackupEngines
             {
                 // ArrayList boxes each enum value so the array can be typed as Enum[] for the
                 // popups.
-                ArrayList list = new ArrayList();
-                list.AddRange(this.BackupModes);
-                return (Enum[])list.ToArray(typeof(Enum));
+                ArrayList boxedModes = new ArrayList();
+                boxedModes.AddRange(this.BackupModes);
+                return (Enum[])boxedModes.ToArray(typeof(Enum));
             }
         }
         /// <summary>
@@ -189,9 +189,9 @@ namespace WelmeVio.BA.BackupEngines
         {
             get
             {
-                ArrayList list = new ArrayList();
-                list.AddRange(this.BackupMethods);
-                return (Enum[])list.ToArray(typeof(Enum));
+                ArrayList boxedMethods = new ArrayList();
+                boxedMethods.AddRange(this.BackupMethods);
+                return (Enum[])boxedMethods.ToArray(typeof(Enum));
             }
         }
 
