@@ -251,17 +251,17 @@ namespace WelmeVio.BA.BackupReporting
 
         public virtual ReplaceableVariable[] GetReplaceableVariables()
 		{
-            ArrayList list = new ArrayList();
+            ArrayList sectionVariables = new ArrayList();
 
 			foreach (BackupReportSection section in this.reportSections)
 			{
                 if (section is IExecutionDictionaryProvider)
 				{
-                    list.AddRange(((IExecutionDictionaryProvider)section).GetReplaceableVariables());
+                    sectionVariables.AddRange(((IExecutionDictionaryProvider)section).GetReplaceableVariables());
 				}
 			}
 
-            return (ReplaceableVariable[])list.ToArray(typeof(ReplaceableVariable));
+            return (ReplaceableVariable[])sectionVariables.ToArray(typeof(ReplaceableVariable));
 		}
 
         /// <summary>
