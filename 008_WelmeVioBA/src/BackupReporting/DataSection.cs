@@ -108,14 +108,14 @@ namespace WelmeVio.BA.BackupReporting
 		{
 			get
 			{
-				ArrayList list = new ArrayList();
+				ArrayList skippedFiles = new ArrayList();
 
 				foreach (SelectionSection section in reportSections)
 				{
-					list.AddRange(section.SkippedFiles);
+					skippedFiles.AddRange(section.SkippedFiles);
 				}
 
-				return list;
+				return skippedFiles;
 			}
 		}
 
