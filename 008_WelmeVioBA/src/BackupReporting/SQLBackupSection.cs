@@ -119,13 +119,13 @@ namespace WelmeVio.BA.BackupReporting
 			{
 				// Conditions from every database are merged with this section's own and duplicates
 				// removed.
-				List<BackupCondition> list = new List<BackupCondition>( base.Conditions );
+				List<BackupCondition> allConditions = new List<BackupCondition>( base.Conditions );
 				foreach( DatabaseBackupSection database in databases )
 				{
-					list.AddRange( database.Conditions );
+					allConditions.AddRange( database.Conditions );
 				}
 
-				return GetUniqueConditions( list );
+				return GetUniqueConditions( allConditions );
 			}
 		}
 	
