@@ -172,14 +172,14 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
         private static CheckedListBox CreateCheckedList(string name, string[] items, int columnWidth, int height)
         {
-            CheckedListBox list = new CheckedListBox();
-            list.Name = name;
-            list.CheckOnClick = true;
-            list.MultiColumn = true;
-            list.ColumnWidth = columnWidth;
-            list.Size = new Size(330, height);
-            list.Items.AddRange(items);
-            return list;
+            CheckedListBox checkedList = new CheckedListBox();
+            checkedList.Name = name;
+            checkedList.CheckOnClick = true;
+            checkedList.MultiColumn = true;
+            checkedList.ColumnWidth = columnWidth;
+            checkedList.Size = new Size(330, height);
+            checkedList.Items.AddRange(items);
+            return checkedList;
         }
 
         private void InitializeComponent(string[] monthNames)
