@@ -71,14 +71,14 @@ namespace WelmeVio.BA.BackupSelections
 					}
 				}
 			}
-			string[] list = new string[drives.Length];
+			string[] driveLetters = new string[drives.Length];
 			int i = 0;
 			foreach (char c in drives.ToCharArray())
 			{
-				list[i++] = c.ToString();
+				driveLetters[i++] = c.ToString();
 			}
 
-			return list;
+			return driveLetters;
 		}
 
 		/// <summary>
