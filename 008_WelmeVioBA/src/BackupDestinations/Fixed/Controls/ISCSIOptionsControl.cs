@@ -134,7 +134,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
         private void btnFindTargets_Click(object sender, EventArgs e)
         {
             // The search runs on a clone holding the entries, so the setting itself is kept.
-            var search = (ISCSI)SettingsBase.CloneLocal(setting);
+            var search = SettingsBase.CloneLocal(setting);
             SaveSettings(search);
             Cursor = Cursors.WaitCursor;
             try
@@ -159,7 +159,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
         {
             if (!ValidateMe())
                 return;
-            var test = (ISCSI)SettingsBase.CloneLocal(setting);
+            var test = SettingsBase.CloneLocal(setting);
             SaveSettings(test);
             using (var dialog = new ISCSITestDialog(test))
             {
