@@ -264,7 +264,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
         private ITestConnection connectionTesterControl1_GetTestConnectionObject()
         {
             // The test runs on a clone holding the unsaved entries, so the real setting is kept.
-            var cTestObject = SettingsBase.CloneLocal(setting) as NAS;
+            var cTestObject = SettingsBase.CloneLocal(setting);
             SaveSettings(cTestObject);
             return cTestObject;
         }
