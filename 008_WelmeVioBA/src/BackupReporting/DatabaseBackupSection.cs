@@ -194,7 +194,7 @@ namespace WelmeVio.BA.BackupReporting
 
 			if (firstBackup == null)
 			{
-				firstBackup = (DatabaseSubBackupSection)backup;
+				firstBackup = backup;
 			}
 		}
 		/// <summary>
