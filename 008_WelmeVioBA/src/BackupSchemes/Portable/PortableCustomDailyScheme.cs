@@ -674,7 +674,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable
                         {
                             for (int i = 0; i < 7; ++i)
                             {
-                                if ((bool)Schedule.BackupDays[i])
+                                if (Schedule.BackupDays[i])
                                 {
                                     weekdaySetting[i] = true;
                                 }
@@ -961,7 +961,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable
                         {
                             for (int i = 0; i < 7; ++i)
                             {
-                                if ((bool)Schedule.BackupDays[i])
+                                if (Schedule.BackupDays[i])
                                 {
                                     weekdaySetting[i] = true;
                                 }
