@@ -103,9 +103,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 
         protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
         {
-            LocalDirectoryOptionsControl options1 = new LocalDirectoryOptionsControl(this, options.ConnectionTesterInfo);
-            options1.SpaceDotValidationEnabled = options.SpaceDotValidationEnabled;
-            return options1;
+            LocalDirectoryOptionsControl optionsControl = new LocalDirectoryOptionsControl(this, options.ConnectionTesterInfo);
+            optionsControl.SpaceDotValidationEnabled = options.SpaceDotValidationEnabled;
+            return optionsControl;
         }
 
         public override string UI_Name
