@@ -284,11 +284,11 @@ namespace WelmeVio.BA.BackupDestinations.Portable
                 sw.Close();
                 fs.Close();
 
-                string ipath2 = Path.Combine(BasicPreferences.GetInstance().TemporaryWorkDirectory, "BADisc.ico");
+                string iconPath = Path.Combine(BasicPreferences.GetInstance().TemporaryWorkDirectory, "BADisc.ico");
                 // The icon file name must match the icon= entry in STR_Autorun.
-                MediumIcons.SaveIcoFile(ipath2, MediumIcons.MediumIconType.Disc);
+                MediumIcons.SaveIcoFile(iconPath, MediumIcons.MediumIconType.Disc);
 
-                return new string[] { ipath, ipath2 };
+                return new string[] { ipath, iconPath };
             }
 
             /// <summary>
