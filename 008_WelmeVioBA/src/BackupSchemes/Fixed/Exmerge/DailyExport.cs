@@ -90,19 +90,19 @@ namespace WelmeVio.BA.BackupSchemes.Fixed.Exmerge
 					string majorLabel = DaysOfWeek.Long.Get(i);
 					bool[] days = Scheduling.ScheduleGenerator.SingleDay(i);
 
-					Scheduling.Occurrence occurrence4;
-					occurrence4 = new Scheduling.Occurrences.Simple.WeekBasedOccurrenceWithTime(days, schedule.BackupTimes);
+					Scheduling.Occurrence occurrence;
+					occurrence = new Scheduling.Occurrences.Simple.WeekBasedOccurrenceWithTime(days, schedule.BackupTimes);
 					// Wraps the weekly occurrence so that the day shift from CalculateDayShift
 					// moves each run to the scheme's day boundary.
-					occurrence4 = new Scheduling.Occurrences.Simple.
-						DayShiftOccurrence(occurrence4, CalculateDayShift());
+					occurrence = new Scheduling.Occurrences.Simple.
+						DayShiftOccurrence(occurrence, CalculateDayShift());
 
 					// Merge mode with automatic method, so repeated daily exports add to the same
 					// location.
 					ScheduleInstance si = new ScheduleInstance(
 						ScheduleInstanceMajorType.DayOfWeek, i, majorLabel, string.Empty,
 						BackupMethod.Automatic, BackupMode.Merge, FrequencyType.Daily,
-						true, true, occurrence4, true, ReportAction.SendStandaloneReport);
+						true, true, occurrence, true, ReportAction.SendStandaloneReport);
 
 					// Each instance gets its own location object, so changing one day's medium
 					// does not affect the others.
