@@ -49,10 +49,10 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 
         protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
-            Controls.ISCSIOptionsControl options1 = new Controls.ISCSIOptionsControl(this);
-            options1.AutoSize = true;
-            ExpandableSettingControl control1 = options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination));
-            return new ExpandableSettingControl[] { control1 };
+            Controls.ISCSIOptionsControl optionsControl = new Controls.ISCSIOptionsControl(this);
+            optionsControl.AutoSize = true;
+            ExpandableSettingControl expandableControl = optionsControl.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination));
+            return new ExpandableSettingControl[] { expandableControl };
         }
 
         #region CActions class

@@ -74,9 +74,9 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
         protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
             List<ExpandableSettingControl> result = new List<ExpandableSettingControl>();
-            Controls.ISCSIOptionsControl options1 = new Controls.ISCSIOptionsControl(this);
-            options1.AutoSize = true;
-            result.Add(options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)));
+            Controls.ISCSIOptionsControl optionsControl = new Controls.ISCSIOptionsControl(this);
+            optionsControl.AutoSize = true;
+            result.Add(optionsControl.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)));
 
             if (options.DestinationUIContextKind == DestinationUIContextKind.Backup) //NOTE not for the wizard
                 result.Add(new LocalBackupCacheControl(this, WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.destination)));

@@ -146,10 +146,10 @@ namespace WelmeVio.BA.BackupDestinations.Fixed
 
         protected internal override ExpandableSettingControl[] UIGetDestinationControls(GetDestinationControlsOptions options)
         {
-            Controls.S3RsyncServerOptionsControl options1 = new Controls.S3RsyncServerOptionsControl(this);
-            ExpandableSettingControl control1 = options1.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.remoteHost));
-            control1.AutoSize = true;
-            return new ExpandableSettingControl[] { control1 };
+            Controls.S3RsyncServerOptionsControl optionsControl = new Controls.S3RsyncServerOptionsControl(this);
+            ExpandableSettingControl expandableControl = optionsControl.ToExpandableControl(WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Destination.remoteHost));
+            expandableControl.AutoSize = true;
+            return new ExpandableSettingControl[] { expandableControl };
         }
 
         protected internal override SettingContainer UIGetWizardControl(GetWizardControlOptions options)
