@@ -573,12 +573,12 @@ namespace WelmeVio.BA.BackupReporting
 				        writer.WriteAttributeString( "warningbool", "1" );
 
 				        // the amount of free space remaining before the warning threshold is exceeded
-				        ulong warningThreshold1 = (100 - MediaUsageWarningThreshold);
-				        writer.WriteAttributeString( "warningpercentrounded", string.Format( lsPercentRoundedFormat, warningThreshold1) );
+				        ulong freePercentAtWarning = (100 - MediaUsageWarningThreshold);
+				        writer.WriteAttributeString( "warningpercentrounded", string.Format( lsPercentRoundedFormat, freePercentAtWarning) );
 				        writer.WriteAttributeString( "freelesswarningbool", "1" );
 				        // This is the free space left before the warning triggers. Example: 35%
 				        // free and a threshold of 80 give 35 - 20 = 15.
-				        writer.WriteAttributeString( "freelesswarningpercentrounded", string.Format( lsPercentRoundedFormat, freePercentRounded - warningThreshold1) );
+				        writer.WriteAttributeString( "freelesswarningpercentrounded", string.Format( lsPercentRoundedFormat, freePercentRounded - freePercentAtWarning) );
 			        }
 		        }
 	        }
