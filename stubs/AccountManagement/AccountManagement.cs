@@ -2,7 +2,7 @@
 // domains' accounts and groups, which Mono doesn't have) and the Windows logon behind HttpListener's
 // integrated authentication (which Mono's HttpListener doesn't do). The directory knows the machine's
 // built-in Administrators group and the machine's accounts as its administrator lists them in
-// Accounts.txt beside the program (the service's folder, 056_PrineRexService/bin/Debug/net48), read at
+// Accounts.txt beside the program (the service's folder, src/PrineRexService/bin/Debug/net48), read at
 // each look-up, one account a line, passwords in plain text:
 //     DOMAIN\name:password:Administrators
 // (no DOMAIN\ is the machine's own name; the last field, Administrators or empty, tells whether the

@@ -1,5 +1,5 @@
 // Stand-in for Binary Magic's MCDB disc-writing control (BinaryMagic.MCDBControl), the second
-// burning engine 014_WelmeVioBurner's MagicBurner drives. Disc burners can't be had here: no drive
+// burning engine src/WelmeVio/Burner's MagicBurner drives. Disc burners can't be had here: no drive
 // letter selects a recorder, so no disc is erasable and a burn does not start. The members are the
 // ones MagicBurner calls.
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for the Essential Business Server console's object model
 // (Microsoft.EssentialBusinessServer.Console.ObjectModel), which hosts add-in pages such as
-// 001_PrineRexEBSAddIn's. The console can't be had: this holds what an add-in page gives it (its
+// src/PrineRexEBSAddIn's. The console can't be had: this holds what an add-in page gives it (its
 // list provider, columns, groupings, tasks and details) and does the console's part with them: it
 // polls the provider, reads each row's cells, icon, name and id, groups the rows, asks each task
 // whether it is shown for a row and runs it. The members are the ones the add-in calls, and the

@@ -1,5 +1,5 @@
 // Stand-in for the Exchange Web Services proxy types (the SOAP proxy generated from the EWS WSDL,
-// namespace eswrapper.ExchangeWebServices) that 025_eswrapper talks to Exchange through. Exchange can't be
+// namespace eswrapper.ExchangeWebServices) that src/eswrapper talks to Exchange through. Exchange can't be
 // had: these are plain data types with the members the eswrapper code reads and sets.
 using System;
 using System.Net;

@@ -1,4 +1,4 @@
-// Stand-in for the Lazarus native imaging engine (the C++ library that 048_Lazarus's C++/CLI wrapper,
+// Stand-in for the Lazarus native imaging engine (the C++ library that src/Lazarus's C++/CLI wrapper,
 // Lazarus.LazarusWrapper.Lazarus, calls through Module1): it images Windows volumes into VHDX files
 // through VSS snapshots and raw volume access, and reads, chains and merges those VHDX files.
 // None of that can be had here: the engine keeps its settings and its backup, restore and test-restore

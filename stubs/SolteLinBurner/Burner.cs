@@ -1,5 +1,5 @@
 // Stand-in for the SolteLin burning engine (SolteLin.Burner: Library, Engine, Device, DataDisc,
-// DataFile), the native disc-writing library behind 014_WelmeVioBurner. Disc burners can't be
+// DataFile), the native disc-writing library behind src/WelmeVio/Burner. Disc burners can't be
 // had here: the engine finds no recorder on this host, so a burner asked for a drive reports that
 // no drive has that letter. The members are the ones the burner calls.
 using System;
@@ -24,7 +24,7 @@ namespace SolteLin.Burner
 
 	public enum ImageType { Iso9660, Joliet, Udf }
 
-	// WriteMethod is the library's own enum, in 077_SolteLinBurner/src/VideoDVD.cs.
+	// WriteMethod is the library's own enum, in src/SolteLin/Burner/VideoDVD.cs.
 
 	public enum DeviceError { None, NoDevice, SystemError }
 

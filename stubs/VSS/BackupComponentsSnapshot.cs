@@ -1,7 +1,7 @@
 // Stand-in for the Volume Shadow Copy service wrapper (WelmeVio.VSSWrapper, a native wrapper of
 // Windows VSS that no registry serves and that needs Windows): a "snapshot" of a volume here is
 // the live volume itself. There are no writers, so the writer metadata is empty. It implements
-// the interop interfaces of 066_WelmeVioVSSInterop and so is compiled into the library.
+// the interop interfaces of src/WelmeVio/VSSInterop and so is compiled into the library.
 using System;
 using System.Collections.Generic;
 using System.Linq;

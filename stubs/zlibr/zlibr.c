@@ -1,6 +1,6 @@
 /*
  * Stands in for zlibr64/zlibr32, the product's own native deflate library that the zip code
- * (024_WelmeVioZip/src/ZLibWin32.cs) calls and that is not in the tree. Only the entry points
+ * (src/WelmeVio/Zip/ZLibWin32.cs) calls and that is not in the tree. Only the entry points
  * the zip pipeline calls are here: a deflate engine of one zlib stream per compressor thread,
  * done by the system's zlib. Each stream writes the zlib format (2-byte header, Adler-32
  * trailer), which ZipFile and ZLibDeflate strip to leave the raw deflate data a zip entry holds.

@@ -67,7 +67,7 @@ namespace WelmeVio.Tests.BAExecutor
 
 		private static string ExecutorFolder()
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(BAExecutorTests).Assembly.Location), "..", "..", "..", "..", "060_BAExecutorWinApp", "bin", "Debug", "net48"));
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(BAExecutorTests).Assembly.Location), "..", "..", "..", "..", "src", "BAExecutorWinApp", "bin", "Debug", "net48"));
 		}
 
 		/// <summary>

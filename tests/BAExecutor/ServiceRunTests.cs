@@ -188,7 +188,7 @@ namespace WelmeVio.Tests.BAExecutor
 
 		private static string ServiceFolder()
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ServiceRunTests).Assembly.Location), "..", "..", "..", "..", "056_PrineRexService", "bin", "Debug", "net48"));
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ServiceRunTests).Assembly.Location), "..", "..", "..", "..", "src", "PrineRexService", "bin", "Debug", "net48"));
 		}
 
 		/// <summary>

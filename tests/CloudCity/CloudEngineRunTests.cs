@@ -22,7 +22,7 @@ using Xunit;
 namespace WelmeVio.Tests.CloudCity
 {
 	/// <summary>
-	/// The executor beside the service (as tests/005_Engines runs it), for a cloud job: the job's
+	/// The executor beside the service (as tests/Engines runs it), for a cloud job: the job's
 	/// engine made by the engine factory for the cloud engine type, its destination the
 	/// S3-compatible one with its URL setting pointed at moto's S3 server on 127.0.0.1.
 	/// </summary>

@@ -102,7 +102,7 @@ namespace WelmeVio.Tests.CopyAssistTests
 
 		private static string ProgramPath()
 		{
-			return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(CopyAssistTests).Assembly.Location), "..", "..", "..", "..", "003_CopyAssist", "bin", "Debug", "net48", "CopyAssist.exe"));
+			return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(CopyAssistTests).Assembly.Location), "..", "..", "..", "..", "src", "CopyAssist", "bin", "Debug", "net48", "CopyAssist.exe"));
 		}
 
 		/// <summary>

@@ -90,11 +90,11 @@ namespace WelmeVio.Tests.LordaRioTests
 		{
 			// The test assembly's own place (xunit may run a shadow copy of it), in the tree's tests/bin.
 			string folder = Path.GetDirectoryName(new Uri(typeof(MainFormTests).Assembly.CodeBase).LocalPath);
-			while (!File.Exists(Path.Combine(folder, "037_LordaRio", "Product.xml")))
+			while (!File.Exists(Path.Combine(folder, "src", "LordaRio", "Product.xml")))
 			{
 				folder = Path.GetDirectoryName(folder);
 			}
-			return Path.Combine(folder, "037_LordaRio", "Product.xml");
+			return Path.Combine(folder, "src", "LordaRio", "Product.xml");
 		}
 
 		public void Dispose()

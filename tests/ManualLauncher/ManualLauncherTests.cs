@@ -59,7 +59,7 @@ namespace WelmeVio.Tests.ManualLauncher
 	{
 		private static string LauncherPath()
 		{
-			return Path.Combine(Path.GetDirectoryName(typeof(ManualLauncherTests).Assembly.Location), "..", "..", "..", "..", "043_PrineRexManualLauncher", "bin", "Debug", "net48", "PrineRexManualLauncher.exe");
+			return Path.Combine(Path.GetDirectoryName(typeof(ManualLauncherTests).Assembly.Location), "..", "..", "..", "..", "src", "PrineRexManualLauncher", "bin", "Debug", "net48", "PrineRexManualLauncher.exe");
 		}
 
 		/// <summary>

@@ -75,7 +75,7 @@ namespace WelmeVio.Tests.MultisiteManager
 
 		public MultisiteManagerFixture()
 		{
-			string servicePath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MultisiteManagerFixture).Assembly.Location), "..", "..", "..", "..", "002_PrineRexMultisiteManagerService", "bin", "Debug", "net48", "PrineRexMultisiteManagerService.exe"));
+			string servicePath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MultisiteManagerFixture).Assembly.Location), "..", "..", "..", "..", "src", "PrineRexMultisiteManagerService", "bin", "Debug", "net48", "PrineRexMultisiteManagerService.exe"));
 			domain = AppDomain.CreateDomain("MultisiteManager", null, AppDomain.CurrentDomain.SetupInformation);
 			host = (MultisiteManagerHost)domain.CreateInstanceAndUnwrap(typeof(MultisiteManagerHost).Assembly.FullName, typeof(MultisiteManagerHost).FullName);
 			int[] ports = host.Start(servicePath, DataPath);

@@ -31,7 +31,7 @@ namespace WelmeVio.Tests.Ransomware
 			File.WriteAllBytes(encrypted, bytes);
 
 			// The rule definition shipped with the detector, read without its signature check.
-			string definitionFile = Path.Combine(Path.GetDirectoryName(typeof(EntropyDetectionTests).Assembly.Location), "..", "..", "..", "..", "020_WelmeVioRansomware", "RuleDefinitions", "FileEntropy", "FileEntropy.xml");
+			string definitionFile = Path.Combine(Path.GetDirectoryName(typeof(EntropyDetectionTests).Assembly.Location), "..", "..", "..", "..", "src", "WelmeVio", "Ransomware", "RuleDefinitions", "FileEntropy", "FileEntropy.xml");
 			var definition = (FileEntropyRuleDefinition)new Deserializer<RuleDefinition>().Deserialize(definitionFile, typeof(FileEntropyRuleDefinition));
 			var logging = new ListLoggingFacade();
 			var runner = new RuleGroupRunner();

@@ -60,9 +60,9 @@ namespace WelmeVio.Tests.Ransomware
 		/// <summary>The detector of the shared kernel, reading the signed files in programFolder.</summary>
 		public static IRansomwareDetector Install(string programFolder)
 		{
-			string source = Path.Combine(Path.GetDirectoryName(typeof(SignedDetectorProgram).Assembly.Location), "..", "..", "..", "..", "020_WelmeVioRansomware");
+			string source = Path.Combine(Path.GetDirectoryName(typeof(SignedDetectorProgram).Assembly.Location), "..", "..", "..", "..", "src", "WelmeVio", "Ransomware");
 			var key = new RSACryptoServiceProvider(1024);
-			foreach (string file in Directory.GetFiles(source, "*.*", SearchOption.AllDirectories).Where(f => !f.Contains(Path.DirectorySeparatorChar + "src" + Path.DirectorySeparatorChar)))
+			foreach (string file in new[] { "Playlists", "RuleDefinitions", "Whitelists" }.SelectMany(d => Directory.GetFiles(Path.Combine(source, d), "*.*", SearchOption.AllDirectories)).Where(f => !f.EndsWith(".cs")))
 			{
 				string copy = Path.Combine(programFolder, file.Substring(source.Length + 1));
 				Directory.CreateDirectory(Path.GetDirectoryName(copy));

@@ -120,7 +120,7 @@ namespace WelmeVio.Tests.SettingsImporter
 	{
 		private static string ImporterPath()
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SettingsImporterTests).Assembly.Location), "..", "..", "..", "..", "079_SettingsImporter", "bin", "Debug", "net48", "SettingsImporter.exe"));
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SettingsImporterTests).Assembly.Location), "..", "..", "..", "..", "src", "SettingsImporter", "bin", "Debug", "net48", "SettingsImporter.exe"));
 		}
 
 		private static ImportingMachine Machine(string name, string dataPath)

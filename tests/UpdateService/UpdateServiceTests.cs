@@ -53,7 +53,7 @@ namespace WelmeVio.Tests.UpdateService
 	{
 		private static string ServicePath()
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(UpdateServiceTests).Assembly.Location), "..", "..", "..", "..", "026_PrineRexUpdateService", "bin", "Debug", "net48", "PrineRexUpdateService.exe"));
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(UpdateServiceTests).Assembly.Location), "..", "..", "..", "..", "src", "PrineRexUpdateService", "bin", "Debug", "net48", "PrineRexUpdateService.exe"));
 		}
 
 		/// <summary>
