@@ -95,7 +95,6 @@ namespace WelmeVio.ErrorHandling
             if (e == null)
                 return false;
 
-            Type type = e.GetType();
             // Exclusions only means everything not excluded is included. With no rules at all
             // nothing is included; otherwise only the listed types are. For example
             // New().Exclude<TimeoutException>() includes ArgumentException but not
@@ -111,18 +110,18 @@ namespace WelmeVio.ErrorHandling
             StringBuilder sb = new StringBuilder();
             sb.Append(string.Format("{0}: Inclusions = [", GetType().Name));
 
-            foreach (Type T in _inclusions)
+            foreach (Type type in _inclusions)
             {
                 // AppendLine puts each name on its own line, leaving a line break before the
                 // closing bracket.
-                sb.AppendLine(T.Name);
+                sb.AppendLine(type.Name);
             }
 
             sb.Append("] Exclusions = [");
 
-            foreach (Type T in _exclusions)
+            foreach (Type type in _exclusions)
             {
-                sb.AppendLine(T.Name);
+                sb.AppendLine(type.Name);
             }
 
             sb.Append("]");
