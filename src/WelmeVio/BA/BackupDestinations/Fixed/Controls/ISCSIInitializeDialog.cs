@@ -65,13 +65,13 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls {
 			this.iscsi = iscsi;
 			// GetRawSize is read as bytes; converting to float keeps the TB figure to two decimals
 			// without integer truncation.
-			float rawSize = (float)iscsi.GetRawSize();
+			float sizeInTerabytes = (float)iscsi.GetRawSize();
 			// 2^40, so the label's "TB" means binary terabytes: a raw size of 3298534883328 bytes
 			// shows as 3.00 TB.
 			float bytesPerTerabyte = 1099511627776f;
-			rawSize /= bytesPerTerabyte;
+			sizeInTerabytes /= bytesPerTerabyte;
 
-			label1.Text = string.Format(ISCSIInitializeDialog.lslabel1, rawSize);
+			label1.Text = string.Format(ISCSIInitializeDialog.lslabel1, sizeInTerabytes);
 		}
 		#endregion
 
