@@ -254,49 +254,39 @@ namespace WelmeVio.BA.EBS
             }
             public bool IsServerAvailable(string managementServer, string requestString)
             {
-                TcpClient client = null;
                 try
                 {
-                    client = new TcpClient();
-                    // The connect waits at most one second. A connection that is still pending or
-                    // was refused reads as Connected false.
-                    IAsyncResult iar = client.BeginConnect(managementServer, EBS_MGMT_SERVER_DETECTION_PORT, new AsyncCallback(EndConnect), client);
-                    iar.AsyncWaitHandle.WaitOne(1000, false);
-                    if (!client.Connected)
+                    using (TcpClient client = new TcpClient())
                     {
-                        return false;
+                        // The connect waits at most one second. A connection that is still pending or
+                        // was refused reads as Connected false.
+                        IAsyncResult iar = client.BeginConnect(managementServer, EBS_MGMT_SERVER_DETECTION_PORT, new AsyncCallback(EndConnect), client);
+                        iar.AsyncWaitHandle.WaitOne(1000, false);
+                        if (!client.Connected)
+                        {
+                            return false;
+                        }
+
+                        NetworkStream stream = client.GetStream();
+                        byte[] msg = Encoding.ASCII.GetBytes(requestString);
+                        stream.Write(msg, 0, msg.Length);
+
+                        byte[] buffer = new byte[100];
+                        int bytesRead = stream.Read(buffer, 0, 100);
+                        if (bytesRead <= 0)
+                        {
+                            return false;
+                        }
+
+                        string response = Encoding.ASCII.GetString(buffer, 0, bytesRead);
+                        // Only the exact reply counts. Any error is logged and returns false.
+                        return response == YES_STRING;
                     }
-
-                    NetworkStream stream = client.GetStream();
-                    byte[] msg = Encoding.ASCII.GetBytes(requestString);
-                    stream.Write(msg, 0, msg.Length);
-
-                    byte[] buffer = new byte[100];
-                    int bytesRead = stream.Read(buffer, 0, 100);
-                    if (bytesRead <= 0)
-                    {
-                        return false;
-                    }
-
-                    string response = Encoding.ASCII.GetString(buffer, 0, bytesRead);
-                    // Only the exact reply counts. Any error is logged and returns false.
-                    return response == YES_STRING;
                 }
                 catch (Exception exc)
                 {
                     WelmeVio.Logging.EventLog.AlternateLog("EBSDETECTCLIENT_IsServerAvailable", exc.ToString());
                     return false;
-                }
-                finally
-                {
-                    if (client != null)
-                    {
-                        try
-                        {
-                            client.Close();
-                        }
-                        catch { }
-                    }
                 }
             }
 
