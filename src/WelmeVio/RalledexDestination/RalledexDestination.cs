@@ -329,8 +329,8 @@ namespace WelmeVio.RalledexDestination {
         }
 
         /// <summary>
-        /// The copy leaves the original untouched; when enabled it gets its own CActions bound to
-        /// the copy rather than to this instance.
+        /// The copy leaves the original untouched; SetEnabled picks its actions (when enabled, its
+        /// own CActions bound to the copy rather than to this instance).
         /// </summary>
         public override IBackupDestinationForFileCatalogues WithInnerDestination(IBackupDestinationForFileCatalogues innerDestination) {
             BackupDestination inner = innerDestination as BackupDestination;
@@ -338,11 +338,7 @@ namespace WelmeVio.RalledexDestination {
             if (inner == null) {
                 throw new ApplicationException("RalledexDestination.WithInnerDestination: innerDestination is not a BackupDestination");
             }
-            RalledexDestination dest = new RalledexDestination(this,inner);
-            if (dest.Enabled) {
-                dest.myActions = new CActions(dest);
-            }
-            return dest;
+            return new RalledexDestination(this,inner);
         }
 
         /// <summary>
