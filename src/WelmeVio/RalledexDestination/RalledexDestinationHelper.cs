@@ -420,16 +420,14 @@ namespace WelmeVio.RalledexDestination
         }
 
         /// <summary>
-        /// Returns true only when mountPath was newly added. A volume already mounted there, or a
-        /// null volume, gives false.
+        /// Returns true when the volume answers at mountPath afterwards (already mounted there or
+        /// newly added); a null volume gives false.
         /// </summary>
         public bool MountVolume(WmiWin32Volume volume, string mountPath)
         {
-            bool result = false;
-
             if (volume == null)
             {
-                return result;
+                return false;
             }
 
             if (!volume.GetVolumeMountPoints().Any(mp => mp == mountPath))
@@ -451,10 +449,9 @@ namespace WelmeVio.RalledexDestination
                     LogError(ErrorLevel.Critical, "", string.Format("Cannot remove all mount points for disk {0} using DiskPart.", diskIndex), ex);
                 }
                 volume.AddMountPoint(mountPath);
-                result = true;
             }
 
-            return result;
+            return true;
         }
 
         /// <summary>
@@ -534,8 +531,7 @@ namespace WelmeVio.RalledexDestination
                 result = ConnectDiskImage(fsId, vdAttributes, out volume);
                 if (result)
                 {
-                    string wantedPath = mountPath;
-                    result = MountVolume(volume, wantedPath) || volume.GetVolumeMountPoints().Any(mp => mp == wantedPath);
+                    result = MountVolume(volume, mountPath);
                 }
                 // Rolls back the connect and attach when any later step fails. If that rollback
                 // throws, the catch blocks below handle it.
