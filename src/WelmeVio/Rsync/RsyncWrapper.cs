@@ -160,7 +160,8 @@ namespace WelmeVio.Rsync
 
         RsyncExitCode doSynchronise(ICygwinPath source, ICygwinPath destination, IEnumerable<Path> compareDest, bool isFile)
         {
-            setEnvironmentVariables(destination is Path ? source : destination);
+            var remotePath = destination is Path ? source : destination;
+            setEnvironmentVariables(remotePath);
 
             string cmd = options.LocalRsyncPath.IsEmpty ? "rsync.exe" : options.LocalRsyncPath.LogicalPath;
 
@@ -178,8 +179,7 @@ namespace WelmeVio.Rsync
                         return RsyncExitCode.Killed;
                     string[] args = getArgs(source, Maybe.Create(destination), compareDest, Maybe.Create(filterFilePath), isFile).ToArray();
 
-                    var pathForSshOpts = destination is Path ? source : destination;
-                    code = runRsyncProcess(pathForSshOpts, cmd, args);
+                    code = runRsyncProcess(remotePath, cmd, args);
                 }
                 finally
                 {
