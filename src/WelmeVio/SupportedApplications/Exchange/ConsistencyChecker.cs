@@ -184,18 +184,13 @@ namespace WelmeVio.SupportedApplications.Exchange
                     }
                 }
 
-                if (bestKey != null)
-                {
-                    filePath = volumeToSnapshot[bestKey] + filePath.Substring(bestKey.Length);
-                    snapshotPathList[i] = filePath;
-                }
-
                 if (bestKey == null)
                 {
                     // A file on a volume that was not captured stops the whole translation. The
                     // exception message is the file's path root.
                     throw new MissingVolumeException(Path.GetPathRoot(filePath));
                 }
+                snapshotPathList[i] = volumeToSnapshot[bestKey] + filePath.Substring(bestKey.Length);
             }
 
             return snapshotPathList;
