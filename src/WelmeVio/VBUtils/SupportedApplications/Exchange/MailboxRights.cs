@@ -139,10 +139,6 @@ namespace WelmeVio.VBUtils.SupportedApplications.Exchange
                                 return Result.errorSettingRights;
                         }
                     }
-                    catch (Exception)
-                    {
-                        return Result.errorSettingRights;
-                    }
                     // The rights change is committed to the directory only by this call; any
                     // failure here becomes errorSettingRights.
                     Interaction.CallByName(objUser, "SetInfo", CallType.Method);
