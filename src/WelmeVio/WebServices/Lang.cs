@@ -49,9 +49,8 @@ namespace WelmeVio.WebServices
 			{
 				var type = typeof( EnumType );
 
-				foreach ( object key in Enum.GetValues( type ) )
+				foreach ( EnumType value in Enum.GetValues( type ) )
 				{
-					var value = ( EnumType ) key;
 					var name = value.ToString();
 					if ( english )
 					{
