@@ -861,16 +861,11 @@ namespace WelmeVio.FileCatalogue.BackupManagement
 			// determine all the volumes backed up 
 			UpdateVolumesBackedUp(SelectedPaths);
 
-			// Update only adds these types from current content. Removing the apps or servers
-			// later leaves the flag set until it is turned off explicitly.
+			// Update only adds this type from current content. Removing the apps later leaves the
+			// flag set until it is turned off explicitly.
 			if (!vssAppsDict.IsEmpty())
 			{
 				SetBackupType(BackupContentType.VSSApplication, true);
-			}
-
-			if (!exchangeServerList.IsEmpty())
-			{
-				SetBackupType(BackupContentType.Mailbox, true);
 			}
 
 			// there is no reason to add more flags for these engine types
