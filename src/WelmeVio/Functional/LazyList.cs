@@ -272,13 +272,11 @@ namespace WelmeVio.Functional
         public U Foldl<U>(U seed, Func<T, U, U> f)
         {
             // Every cell is forced before a result is returned, so this never returns on an
-            // infinite list. Elements are visited in a loop, so stack depth stays constant.
-            var cell = Impl.Value;
+            // infinite list. Elements are visited by the enumerator, so stack depth stays constant.
             var u = seed;
-            while (cell != null)
+            foreach (var x in this)
             {
-                u = f(cell.head, u);
-                cell = cell.tail.Value;
+                u = f(x, u);
             }
             return u;
         }
