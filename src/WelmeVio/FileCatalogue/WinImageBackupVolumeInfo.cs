@@ -22,7 +22,7 @@ namespace WelmeVio.FileCatalogue
 
         public override string ToString()
         {
-            return "VolumeGUID {" + this.VolumeGUID.ToString() + "}, label '" + this.VolumeLabel + "' mounted at " + (this.DriveLetter != null ? this.DriveLetter.Drive : "(none)");
+            return "VolumeGUID {" + this.VolumeGUID.ToString() + "}, label '" + this.VolumeLabel + "' mounted at " + (this.MountedToDriveLetter ? this.DriveLetter.Drive : "(none)");
         }
 
         public bool MountedToDriveLetter {
