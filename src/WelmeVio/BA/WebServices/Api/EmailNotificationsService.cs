@@ -166,7 +166,7 @@ namespace WelmeVio.BA.WebServices.Api
             protected override System.Collections.Generic.IEnumerable<string> GetKeyFields(EmailNotifications request)
             {
                 // Cached entries are keyed by Scope and SiteId.
-                return CollectKeys(request.Scope).Concat(CollectKeys(request.SiteId));
+                return CollectKeys(request.Scope, request.SiteId);
             }
 
             public override Maybe<DateTime> LastModified(EmailNotifications request, bool forResponse)
