@@ -80,6 +80,12 @@ namespace WelmeVio.BA.WebAPI.Controllers
             // below.
             lock (_cultureFileLock)
             {
+            // A request that waited here for the same user finds what the one before it cached.
+            if (_cachedUserLocales.TryGetValue(user.Name.ToLower(), out userLocale))
+            {
+                return Ok(userLocale);
+            }
+
             var cultureInfoProcess = BAExecutorHelper.LaunchUsingTaskScheduler("cs", user.Name);
             cultureInfoProcess.EnableRaisingEvents = true;
 
