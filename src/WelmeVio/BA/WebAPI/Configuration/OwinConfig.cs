@@ -29,16 +29,7 @@ namespace WelmeVio.BA.WebAPI.Configuration {
         public void Configuration(IAppBuilder app) {
             DisableOwinTracing(app);
 
-      app.UseCors(new Microsoft.Owin.Cors.CorsOptions {
-        PolicyProvider = new Microsoft.Owin.Cors.CorsPolicyProvider {
-          PolicyResolver = request => System.Threading.Tasks.Task.FromResult(new System.Web.Cors.CorsPolicy {
-            AllowAnyOrigin = true,
-            AllowAnyHeader = true,
-            AllowAnyMethod = true,
-            SupportsCredentials = false
-          })
-        }
-      });
+      app.UseCors(SignalRConfig.AnyOriginWithoutCredentials);
             ConfigureAuth(app);
 
         SignalRConfig.ConfigureSignalR(app);

@@ -9,6 +9,13 @@ namespace WelmeVio.BA.WebAPI.Configuration
     public static class SignalRConfig
     {
         /// <summary>
+        /// CORS open to every origin, header and method, without credentials; the whole API and
+        /// the SignalR path use it.
+        /// </summary>
+        internal static readonly CorsOptions AnyOriginWithoutCredentials = new CorsOptions { PolicyProvider = new CorsPolicyProvider { PolicyResolver = request => System.Threading.Tasks.Task.FromResult(
+            new System.Web.Cors.CorsPolicy { AllowAnyOrigin = true, AllowAnyHeader = true, AllowAnyMethod = true, SupportsCredentials = false }) } };
+
+        /// <summary>
         /// Maps the notifications persistent connection onto the OWIN pipeline.
         /// </summary>
         public static void ConfigureSignalR(this IAppBuilder app)
@@ -31,8 +38,7 @@ namespace WelmeVio.BA.WebAPI.Configuration
             {
                 // CORS is opened to every origin under this path, without credentials, and must
                 // come before RunSignalR to apply.
-                map.UseCors(new CorsOptions { PolicyProvider = new CorsPolicyProvider { PolicyResolver = request => System.Threading.Tasks.Task.FromResult(
-                    new System.Web.Cors.CorsPolicy { AllowAnyOrigin = true, AllowAnyHeader = true, AllowAnyMethod = true, SupportsCredentials = false }) } });
+                map.UseCors(AnyOriginWithoutCredentials);
                 map.RunSignalR<T>(cc);
             });
         }
