@@ -46,16 +46,7 @@ namespace WelmeVio.ConfigTransfer.Web
             var httpResponse = await SendHttpRequest("create-package", requestJson);
             var responseJson = await httpResponse.Content.ReadAsStringAsync();
             var defaultResponse = new { encryption_key = string.Empty, error_code = string.Empty };
-            // The anonymous object only supplies the shape for deserialization; fields absent from
-            // the response keep these empty defaults.
-            var getEncryptionKeyResponse = defaultResponse;
-            try
-            {
-                getEncryptionKeyResponse = JsonConvert.DeserializeAnonymousType(responseJson, defaultResponse) ?? defaultResponse;
-            }
-            catch (JsonException) when (!httpResponse.IsSuccessStatusCode)
-            {
-            }
+            var getEncryptionKeyResponse = ParseResponse(httpResponse, responseJson, defaultResponse);
 
             // The body is read and parsed before the status check so that a failed response can
             // still report its error_code and be logged.
@@ -76,18 +67,28 @@ namespace WelmeVio.ConfigTransfer.Web
             var httpResponse = await SendHttpRequest("open-package", requestJson);
             var responseJson = await httpResponse.Content.ReadAsStringAsync();
             var defaultResponse = new { decryption_key = string.Empty, error_code = string.Empty };
-            var getDecryptionKeyResponse = defaultResponse;
-            try
-            {
-                getDecryptionKeyResponse = JsonConvert.DeserializeAnonymousType(responseJson, defaultResponse) ?? defaultResponse;
-            }
-            catch (JsonException) when (!httpResponse.IsSuccessStatusCode)
-            {
-            }
+            var getDecryptionKeyResponse = ParseResponse(httpResponse, responseJson, defaultResponse);
 
             ValidateHttpResponse(httpResponse, responseJson, getDecryptionKeyResponse.error_code);
 
             return getDecryptionKeyResponse.decryption_key;
+        }
+
+        /// <summary>
+        /// The anonymous default only supplies the shape for deserialization; fields absent from
+        /// the response keep its empty values. A body that is not JSON gives the default when the
+        /// status is a failure, which ValidateHttpResponse then reports.
+        /// </summary>
+        private static T ParseResponse<T>(HttpResponseMessage httpResponse, string responseJson, T defaultResponse)
+        {
+            try
+            {
+                return JsonConvert.DeserializeAnonymousType(responseJson, defaultResponse) ?? defaultResponse;
+            }
+            catch (JsonException) when (!httpResponse.IsSuccessStatusCode)
+            {
+                return defaultResponse;
+            }
         }
 
         /// <summary>
