@@ -313,7 +313,7 @@ namespace Lazarus.VMInstantBoot
                     // The trailing tab separates the X-Y-Z index from the description in the
                     // printed line.
                     var index =
-                        $"{computerIndex}-{x}-{z}\t";
+                        $"{computerIndex}-{parsedJobId}-{parsedRevision}\t";
                     var diskImageInfo =
                         $"{computerFolder.Name}-{backupArtefacts.BackupDetails.JobName}";
                     var backupDateTime =
