@@ -1,7 +1,6 @@
-using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Runtime.InteropServices;
+using WelmeVio.BA.EBS;
 
 namespace LordaRio.Resources
 {
@@ -11,9 +10,6 @@ namespace LordaRio.Resources
     /// </summary>
     public static class Images
     {
-        [DllImport("user32.dll")]
-        private static extern bool DestroyIcon(IntPtr hIcon);
-
         public static Icon CrossGrey
         {
             get { return Cross(Color.Gray); }
@@ -58,16 +54,7 @@ namespace LordaRio.Resources
                     g.DrawLine(pen, 1, 1, 8, 8);
                     g.DrawLine(pen, 1, 8, 8, 1);
                 }
-                IntPtr hIcon = bitmap.GetHicon();
-                using (Icon icon = Icon.FromHandle(hIcon))
-                {
-                    Icon copy = (Icon)icon.Clone();
-                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                    {
-                        DestroyIcon(hIcon);
-                    }
-                    return copy;
-                }
+                return IconEx.GetIconFromImage(bitmap);
             }
         }
     }
