@@ -145,11 +145,8 @@ namespace MountToolLib.Providers.Mountable
 
     public bool DoesStatusReflectReality()
     {
-      if (String.IsNullOrEmpty(this.ExposedPath) && this.IsMounted)
-        return false;
-
       if (String.IsNullOrEmpty(this.ExposedPath))
-        return true;
+        return !this.IsMounted;
 
       if (this.IsMounted)
         if (System.IO.Directory.Exists(this.ExposedPath) == false)
