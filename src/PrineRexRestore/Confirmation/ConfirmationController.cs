@@ -221,8 +221,6 @@ namespace PrineRexRestore.Confirmation
             switch (sourceUnavailableArgs.Problem)
             {
                 case CheckType.Both:
-                    passwordType = PasswordType.Destination;
-                    break;
                 case CheckType.Destination:
                     passwordType = PasswordType.Destination;
                     break;
