@@ -170,7 +170,7 @@ namespace WelmeVio.BA.BackupDestinations
             TimeSpan difference = DateTimeEx.Now - TestStarted;
             // Only strictly more than 30 seconds counts; exactly 30 seconds is still within the
             // limit.
-            return (difference > TestTimeoutValue) ? true : false;
+            return difference > TestTimeoutValue;
         }
 
         public void SaveToFile()
