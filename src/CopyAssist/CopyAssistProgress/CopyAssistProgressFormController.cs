@@ -504,6 +504,20 @@ namespace CopyAssist.CopyAssistProgress
                         this.repeatFailedReplication = true;
                     }
 
+                    // A fatal error above stops the replicator before the volume it was copying
+                    // and those after it end; they end here as errors, so the copy does not end
+                    // as a success. A cancel or a retry without shadow copies leaves them as they are.
+                    if (!progress.Cancelled && !this.repeatFailedReplication)
+                    {
+                        foreach (var kv in instructions.SourcePaths)
+                        {
+                            var act = activities[kv.Key.LogicalPath];
+                            if (act.HasEnded) { continue; }
+                            act.End(ActivityStatus.Error);
+                            if (ActivityStatus.Error > overallActivityStatus) { overallActivityStatus = ActivityStatus.Error; }
+                        }
+                    }
+
                     // Cancelling is turned off and every event is detached after each pass.
                     // Otherwise a retry would attach the same progress handlers a second time and
                     // count each file twice.
