@@ -27,9 +27,10 @@ namespace WelmeVio.Tests.CopyAssistTests
 
 		/// <summary>
 		/// Copies the folder as the Copy button does; answers the files the progress screen
-		/// counted, the errors and the destination check's status.
+		/// counted, the errors, the destination check's status and the copy's. With cancel, Cancel
+		/// is pressed as the first file is shown.
 		/// </summary>
-		public string Copy(string programPath, string source, string destination)
+		public string Copy(string programPath, string source, string destination, bool cancel = false)
 		{
 			FileSelections selections = controller.DirectoryPickerController.Selections.FileSelections;
 			selections.AddSelection(new FileSelection(new PathInfo(source), true, true));
@@ -37,9 +38,13 @@ namespace WelmeVio.Tests.CopyAssistTests
 
 			dynamic progress = Activator.CreateInstance(Assembly.LoadFrom(programPath).GetType("CopyAssist.CopyAssistProgress.CopyAssistProgressFormController"));
 			controller.SetupProgressController(progress);
+			object screen = progress.Progress;
+			var labelFile = (System.Windows.Forms.Label)Field(screen, "labelFile");
+			if (cancel)
+				labelFile.TextChanged += delegate { if (File.Exists(labelFile.Text)) screen.GetType().GetField("cancelled", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(screen, true); };
 			progress.DoActivities();
 			ActivityCollection activities = progress.Activities;
-			return String.Format("{0} copied, {1} errors, destination check {2}", progress.Progress.FilesCopied, progress.ErrorCount, activities["-1"].Status);
+			return String.Format("{0} copied, {1} errors, destination check {2}, copy {3}", progress.Progress.FilesCopied, progress.ErrorCount, activities["-1"].Status, activities.Status);
 		}
 
 		private static object Field(object o, string name)
@@ -123,7 +128,7 @@ namespace WelmeVio.Tests.CopyAssistTests
 			{
 				CopyAssistRunner copyAssist = (CopyAssistRunner)domain.CreateInstanceAndUnwrap(typeof(CopyAssistRunner).Assembly.FullName, typeof(CopyAssistRunner).FullName);
 				Assert.True(copyAssist.Start(ProgramPath(), new[] { "CopyAssist", "-ba" }));
-				Assert.Equal("2 copied, 0 errors, destination check Success", copyAssist.Copy(ProgramPath(), source, destination));
+				Assert.Equal("2 copied, 0 errors, destination check Success, copy Success", copyAssist.Copy(ProgramPath(), source, destination));
 
 				string[] copied = Directory.GetFiles(destination, "*.txt", SearchOption.AllDirectories);
 				Assert.Equal(2, copied.Length);
@@ -132,10 +137,13 @@ namespace WelmeVio.Tests.CopyAssistTests
 
 				File.WriteAllText(copiedA, "changed at the destination");
 				Write("source/docs/c.txt", "third");
-				Assert.Equal("1 copied, 0 errors, destination check Success", copyAssist.Copy(ProgramPath(), source, destination));
+				Assert.Equal("1 copied, 0 errors, destination check Success, copy Success", copyAssist.Copy(ProgramPath(), source, destination));
 
 				Assert.Equal("changed at the destination", File.ReadAllText(copiedA));
 				Assert.Equal(3, Directory.GetFiles(destination, "*.txt", SearchOption.AllDirectories).Length);
+
+				// A copy cancelled ends as cancelled, not as a success.
+				Assert.Equal("0 copied, 0 errors, destination check Success, copy Cancelled", copyAssist.Copy(ProgramPath(), source, System.IO.Path.Combine(root, "cancelled"), true));
 
 				// Through the window, another folder typed: only that folder is copied, not the one
 				// copied before.

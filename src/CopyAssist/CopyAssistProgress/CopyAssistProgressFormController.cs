@@ -547,6 +547,8 @@ namespace CopyAssist.CopyAssistProgress
                     return ActivityStatus.Warning;
                 case TreeReplicator.TaskOutcome.MajorWarnings:
                     return ActivityStatus.Warning;
+                case TreeReplicator.TaskOutcome.Cancelled:
+                    return ActivityStatus.Cancelled;
                 default:
                     // Unknown outcomes map to the enum's zero value, which does not raise the
                     // status.
