@@ -156,5 +156,19 @@ namespace WelmeVio.Tests.Destinations
 					File.Delete(share);
 			}
 		}
+
+		/// <summary>
+		/// The condition a disk destination's check adds for a medium it does not know: backed up
+		/// to anyway, it warns as a wrong medium does, unless it is to be done silently.
+		/// </summary>
+		[Fact]
+		public void AnUnrecognizedMediumBackedUpToAnywayWarnsUnlessSilently()
+		{
+			MediaCheckOptions options = new MediaCheckOptions();
+			options.UnrecognizedMediaAction = MediaCheckAction.BackupAnyway;
+			Assert.Equal(BackupConditionSeverity.MajorWarning, options.SeverityForUnrecognizedMedia);
+			options.UnrecognizedMediaAction = MediaCheckAction.BackupAnywaySilently;
+			Assert.Equal(BackupConditionSeverity.Information, options.SeverityForUnrecognizedMedia);
+		}
 	}
 }

@@ -46,10 +46,12 @@ namespace WelmeVio.BA.BackupDestinations
         {
             get
             {
-                // Unrecognized media is either ultra-critical when backup is refused, or
-                // information for every other action, with no warning level in between.
+                // As for wrong media: ultra-critical when backup is refused, a major warning when
+                // it goes ahead anyway, and information when it goes ahead silently.
                 if (UnrecognizedMediaAction == MediaCheckAction.DoNotBackup)
                     return BackupConditionSeverity.UltraCritical;
+                if (UnrecognizedMediaAction == MediaCheckAction.BackupAnyway)
+                    return BackupConditionSeverity.MajorWarning;
                 return BackupConditionSeverity.Information;
             }
         }
