@@ -86,6 +86,21 @@ namespace WelmeVio.Tests.BA.Selections
 		}
 
 		[Fact]
+		public void AJobMadeToBackUpAnotherJobKeepsItsSelectionsBesideTheJobSelection()
+		{
+			BackupJob job = new BackupJob();
+			job.BackupEngine = new SimpleEngine();
+			job.Selections.GetSelection<FileSelections>().AddSelection(new FileSelection(new PathInfo(Under("docs")), true, true));
+
+			job.UseBackupJobSelectionsCollection();
+			job.ParentJobKey = "parent";
+
+			Assert.IsType<BackupJobSelectionsCollection>(job.Selections);
+			Assert.Equal("parent", job.ParentJobKey);
+			Assert.True(job.Selections.GetSelection<FileSelections>().IsChecked(Under("docs/report.doc")));
+		}
+
+		[Fact]
 		public void AVolumeUnselectedWithRefreshedFiguresIsNoLongerCountedAndCanBeSelectedAgain()
 		{
 			VolumePickerController controller = new VolumePickerController(new VolumePickerDisplayProperties());

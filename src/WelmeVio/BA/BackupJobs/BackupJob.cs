@@ -1000,7 +1000,7 @@ namespace WelmeVio.BA.BackupJobs
 			
 			//If there is no existing BackupJobSelectionsCollection, wrap the old selections collection into a new BackupJobSelectionsCollection.
 			if (backupJobSelectionsCollection == null)
-				backupJobSelectionsCollection = new BackupJobSelectionsCollection();
+				backupJobSelectionsCollection = new BackupJobSelectionsCollection(Selections.GetSelections());
 			
 			//Every BackupJobSelectionsCollection needs at least one BackupJobSelection. Add it here if necessary.
 			if (backupJobSelectionsCollection.BackupJobSelections.NumSelections == 0)
