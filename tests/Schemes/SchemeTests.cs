@@ -4,9 +4,13 @@ using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines;
+using WelmeVio.BA.BackupEngines.FileCopy;
+using WelmeVio.BA.BackupEngines.Zip;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.BA.BackupSchemes.Controls;
 using WelmeVio.BA.BackupSchemes.Fixed.LocalDirectory;
+using WelmeVio.BA.BackupSchemes.Portable;
 using WelmeVio.BA.BackupSchemes.Portable.Disk;
 using WelmeVio.Scheduling;
 using WelmeVio.Settings;
@@ -122,6 +126,13 @@ namespace WelmeVio.Tests.BA.Schemes
 			// default name takes the engine's extension once.
 			DateTime next = scheme.GetNextRunDateTime(DateTime.Now, 7);
 			Assert.Equal("%WEEKDAYLONG%.bkf", scheme.GetRuntimeInstanceForDateTime(next, false).BackupPath);
+		}
+
+		[Fact]
+		public void ThePoolSizePanelLinksTheHelpOfItsOwnEngine()
+		{
+			Assert.Contains("zip-options", new DiskQuantitiesControl(new SchOptHardDrivePoolSize(), null, true).ToExpandableControl(new ZipEngineCapabilities()).HelpLink);
+			Assert.Contains("replication-options", new DiskQuantitiesControl(new SchOptHardDrivePoolSize(), null, true).ToExpandableControl(new FileCopyEngineCapabilities()).HelpLink);
 		}
 
 		[Fact]

@@ -89,7 +89,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
             if (enginecapabilities == "FileCopyEngineCapabilities") 
             {
-                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.zipOptions);
+                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.replicationOptions);
             }
 
             if (enginecapabilities == "WinImageEngineCapabilities")
@@ -99,7 +99,7 @@ namespace WelmeVio.BA.BackupSchemes.Controls
 
             if (enginecapabilities == "ZipEngineCapabilities")
             {
-                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.replicationOptions);
+                helpdict = WelmeVio.Help.HelpFactory.GetHelpDictionary().Get(WelmeVio.BA.Help.Keys.Manage.Main.zipOptions);
             }
 
 			return ExpandableSettingControl.Create(this, lsOptionsTitle, true, PositionPriority.SuperceedingOnly, helpdict);
