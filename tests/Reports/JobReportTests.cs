@@ -7,6 +7,7 @@ using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupReporting;
 using WelmeVio.BA.BackupReporting.ReportCache;
 using WelmeVio.BA.BackupSchemes;
+using WelmeVio.Preferences;
 using WelmeVio.Tests.SettingsTests;
 using Xunit;
 
@@ -69,6 +70,20 @@ namespace WelmeVio.Tests.Reports
 			Assert.Contains("Backup job: Nightly &lt;NAS&gt; &amp; co</h1>", html);
 			Assert.Contains("Unable to find the directory", html);
 			Assert.Contains("The drive or local directory does not exist", html);
+		}
+
+		[Fact]
+		public void AReportControlKeepingNoCacheRemovesTheShownReportsFileWhenTheNextIsShown()
+		{
+			BackupReport first = FailedRun(m_root, "First").BackupReport;
+			string firstFile = Path.Combine(BasicPreferences.GetInstance().ReportsPath, first.Key + ".Unsafe.html");
+			using (HTMLReportControl control = new HTMLReportControl { KeepReportInCache = false })
+			{
+				control.Report = first;
+				Assert.True(File.Exists(firstFile));
+				control.Report = FailedRun(m_root, "Second").BackupReport;
+				Assert.False(File.Exists(firstFile));
+			}
 		}
 	}
 }

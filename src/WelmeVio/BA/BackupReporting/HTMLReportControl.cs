@@ -41,10 +41,10 @@ namespace WelmeVio.BA.BackupReporting
                 // loading a file that is about to go away.
                 reportBrowser.Stop();
 
-                reportKey = value.Key;
-                // Cleanup runs after reportKey is replaced, so any cache removal uses the new
-                // report's key rather than the one being replaced.
+                // Cleanup runs before reportKey is replaced, so any cache removal uses the old
+                // report's key and the old report's cache.
                 this.Cleanup();
+                reportKey = value.Key;
                 filename = GetReportFilename(value, out isTempFile);
 
                 reportBrowser.Navigate(filename);
