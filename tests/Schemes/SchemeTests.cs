@@ -136,6 +136,21 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
+		public void APortableCustomSchemesFirstScheduledQuarterlyRunsInTheQuartersFirstMonth()
+		{
+			HardDrivePoolForFile destination = new HardDrivePoolForFile(new TestEngineCapabilities(), new SimpleEngine());
+			DiskFileBasedCustomDailyScheme scheme = destination.GetBackupSchemes().OfType<DiskFileBasedCustomDailyScheme>().Single();
+			destination.BackupScheme = scheme;
+			scheme.Schedule.BackupDays = new[] { true, true, true, true, true, true, true };
+			scheme.QuarterlySchedule.Options = SchOptQuarterlySchedule.ScheduledOptions.OnFirstScheduled;
+			scheme.QuarterlyRotationPool = 1;
+			scheme.CreateDefaultSchedule();
+
+			DateTime april = new DateTime(DateTime.Now.Year + 1, 4, 1);
+			Assert.Equal(FrequencyType.Quarterly, scheme.GetRuntimeInstanceForDateTime(scheme.GetNextRunDateTime(april, 7), false).FrequencyType);
+		}
+
+		[Fact]
 		public void AMonthlyArchiveOnTheLastFridayRunsOnTheLastFridayOfTheMonth()
 		{
 			// A pool destination offers it to engines with incremental backups.

@@ -936,7 +936,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable
                 case SchOptQuarterlySchedule.ScheduledOptions.OnLastScheduled:
                     {
                         bool startOfMonth = SchOptQuarterlySchedule.ScheduledOptions.OnFirstScheduled == QuarterlySchedule.Options;
-                        bool[] m = (startOfMonth) ? m2 : m2;
+                        bool[] m = (startOfMonth) ? m1 : m2;
 
                         // Create a set of weekday options to ensure monthly archives are taken on first defaultly scheduled backup of the month only
                         bool[] weekdaySetting = new bool[7];
