@@ -136,7 +136,7 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
-		public void APortableCustomSchemesFirstScheduledQuarterlyRunsInTheQuartersFirstMonth()
+		public void APortableCustomSchemesFirstScheduledQuarterlyAndYearlyRunInTheQuartersAndEachYearsFirstMonth()
 		{
 			HardDrivePoolForFile destination = new HardDrivePoolForFile(new TestEngineCapabilities(), new SimpleEngine());
 			DiskFileBasedCustomDailyScheme scheme = destination.GetBackupSchemes().OfType<DiskFileBasedCustomDailyScheme>().Single();
@@ -148,6 +148,12 @@ namespace WelmeVio.Tests.BA.Schemes
 
 			DateTime april = new DateTime(DateTime.Now.Year + 1, 4, 1);
 			Assert.Equal(FrequencyType.Quarterly, scheme.GetRuntimeInstanceForDateTime(scheme.GetNextRunDateTime(april, 7), false).FrequencyType);
+
+			// A single yearly runs every year, whatever the monthly pool.
+			scheme.YearlySchedule.Options = SchOptYearlySchedule.ScheduledOptions.OnFirstScheduledOfYear;
+			scheme.CreateDefaultSchedule();
+			DateTime[] januaries = { april.AddMonths(-3), april.AddMonths(9) };
+			Assert.All(januaries, january => Assert.Equal(FrequencyType.Yearly, scheme.GetRuntimeInstanceForDateTime(scheme.GetNextRunDateTime(january, 7), false).FrequencyType));
 		}
 
 		[Fact]

@@ -1077,7 +1077,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable
                                             QuarterlySchedule.Weeks,
                                             m,
                                             startDate,
-                                            MonthlyRotationPool, i,
+                                            QuarterlyRotationPool, i,
                                             schedule.BackupTimes,
                                             rotationmonths,
                                             QuarterlyRotationWeeks,
@@ -1310,7 +1310,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable
                                 for (int i = 0; i < YearlyRotationPool; ++i)
                                 {
                                     string n = YearlyRotationPool > 1 ? DateTimeWords.YearN(i + 1) : DateTimeWords.Year; //No plural - we need to ensure that the plural names of occurances are unique (ie just yearly if we're not rotating them)
-                                    Occurrence archiveMonthCycle = new ArchiveMonthCycleOccurrenceWithTime(weekdaySetting, m, startOfMonth, startDate, MonthlyRotationPool, i, Schedule.BackupTimes);
+                                    Occurrence archiveMonthCycle = new ArchiveMonthCycleOccurrenceWithTime(weekdaySetting, m, startOfMonth, startDate, YearlyRotationPool, i, Schedule.BackupTimes);
                                     archiveMonthCycle = new DayShiftOccurrence(archiveMonthCycle, CalculateDayShift());
 
                                     ScheduleInstance yearly = new ScheduleInstance(ScheduleInstanceMajorType.YearNumbered, i, n, n, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Yearly,
