@@ -53,8 +53,9 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPTreeView
             FolderItem item = this.folder.Items().Item(this.folder.Items().Count-1);
             Folder2 subfolder = (Folder2)(item.GetFolder);
  
-            // The child is level 1, and the root's full path becomes its network prefix.
-            this.Nodes.Add(new NetworkNeighbourhoodNode(traverser, subfolder, pathInfo.Fullpath, this.level + 1));
+            // The child is level 1 and takes the root's network key, which is empty: the
+            // neighbourhood is no linked share.
+            this.Nodes.Add(new NetworkNeighbourhoodNode(traverser, subfolder, pathInfo.NetworkPathKey, this.level + 1));
 
             this.Details = new string[] { this.Text, string.Empty, string.Empty, string.Empty };
 		}
