@@ -1,3 +1,4 @@
+using WelmeVio.BA.IO.RecoveryType;
 using WelmeVio.BA.WinImage;
 using Xunit;
 
@@ -17,6 +18,23 @@ namespace WelmeVio.Tests.WinImage
 			Assert.True(listed != labelled);
 			Assert.False(listed == null);
 			Assert.False(listed.Equals("11/17/2010-02:15"));
+		}
+	}
+
+	public class BareMetalRequiredVolumesInfoTests
+	{
+		[Fact]
+		public void TheRequiredVolumesFoundCanBeResetAndFoundAgain()
+		{
+			var info = new BareMetalRequiredVolumesInfo();
+			info.Value = new BareMetalRequiredVolumes(null, new[] { "System Reserved" });
+
+			info.Reset();
+			Assert.Equal(BareMetalVolumesInfoObjectState.None, info.State);
+			Assert.True(info.Value.IsEmpty);
+
+			info.Value = new BareMetalRequiredVolumes(null, new[] { "System Reserved" });
+			Assert.True(info.WaitForValueFiveMins());
 		}
 	}
 }

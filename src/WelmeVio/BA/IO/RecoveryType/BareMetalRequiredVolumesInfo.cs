@@ -13,7 +13,7 @@ namespace WelmeVio.BA.IO.RecoveryType
 
         public void Reset()
         {
-            Value = new BareMetalRequiredVolumes();
+            ResetValue(new BareMetalRequiredVolumes());
         }
 
         /// <summary>

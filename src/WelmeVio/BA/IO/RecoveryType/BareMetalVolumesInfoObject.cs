@@ -11,7 +11,7 @@ namespace WelmeVio.BA.IO.RecoveryType
 {
     /// <summary>
     /// A value set by one thread and awaited by others; it moves to Completed once and releases
-    /// waiters and queued handlers together.
+    /// waiters and queued handlers together (until a reset puts it back to unset).
     /// </summary>
     public class BareMetalVolumesInfoObject<T>
     {
@@ -92,6 +92,19 @@ namespace WelmeVio.BA.IO.RecoveryType
                 {
                     onValueSet.ForAll(h => h());
                 }
+            }
+        }
+
+        /// <summary>
+        /// Back to how the constructor left it: not set, holding initialValue, waiters blocked.
+        /// </summary>
+        protected void ResetValue(T initialValue)
+        {
+            lock (_syncLock)
+            {
+                _value = initialValue;
+                _state = BareMetalVolumesInfoObjectState.None;
+                _setEvent.Reset();
             }
         }
 
