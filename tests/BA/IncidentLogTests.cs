@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using WelmeVio.BA.WebServices;
 using WelmeVio.BA.WebServices.Incidents;
 using WelmeVio.Tests.SettingsTests;
 using Xunit;
@@ -36,6 +39,24 @@ namespace WelmeVio.Tests.BA
 
 			Assert.DoesNotContain(IncidentLog.GetUnsent().Incidents, i => i.TimeObject == incident.Item.TimeObject);
 			Assert.True(new Incident(incident.Item.TimeObject.Ticks).IsLogged);
+		}
+
+		[Fact]
+		public void AQueryToAUrlThatCarriesTheTimeZoneAlreadyIsSentToThatUrl()
+		{
+			string url = string.Format("http://127.0.0.1:{0}/log/", LocalServerProcess.FreePort());
+			using (HttpListener listener = new HttpListener())
+			{
+				listener.Prefixes.Add(url);
+				listener.Start();
+				Task<bool> post = Task.Run(() => { string response; return new WebQuery(url + "?timezone=+1", true).POST("a=b", out response); });
+				Task<HttpListenerContext> asked = listener.GetContextAsync();
+				Assert.True(asked.Wait(30000));
+				asked.Result.Response.Close();
+
+				Assert.Equal("/log/?timezone=+1", asked.Result.Request.RawUrl);
+				Assert.True(post.Result);
+			}
 		}
 	}
 }

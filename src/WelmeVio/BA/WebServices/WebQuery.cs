@@ -175,21 +175,19 @@ namespace WelmeVio.BA.WebServices
 
         /// <summary>
         /// Adds "timezone=&lt;offset&gt;" with &amp; when the URL already has a query, otherwise
-        /// with ?.
+        /// with ?; a query that already carries it (e.g. a redirect target's) is kept as it is.
         /// </summary>
         private string AddTimeZoneToUrl(string url)
         {
             bool urlHasParameters = url.Contains('?');
             string timeZoneParameter = $"{_timeZoneParam}{DateTimeEx.GetLocalZoneHoursModifier()}";
-            // If the URL already carries a timezone parameter, the else branch adds a second
-            // "?timezone=" part.
             if (urlHasParameters && !url.Contains(_timeZoneParam))
             {
                 return $"{url}&{timeZoneParameter}";
             }
             else
             {
-                return $"{url}?{timeZoneParameter}";
+                return urlHasParameters ? url : $"{url}?{timeZoneParameter}";
             }
         }
     }
