@@ -188,8 +188,7 @@ namespace WelmeVio.BA.BackupReporting
 		}
 
 		/// <summary>
-		/// Only the base state is restored here; none of this class's own fields are read back, so
-		/// they keep their default values.
+		/// The base restores every field that GetObjectData wrote, this class's own among them.
 		/// </summary>
 		public BackupCondition(
 	SerializationInfo info,

@@ -74,7 +74,6 @@ namespace WelmeVio.BA.BackupEngines.Exmerge
 		{
 			get
 			{
-				// The allowed mode list holds Normal, while DefaultBackupMode returns Full.
 				return new BackupSchemes.BackupMode[] { BackupMode.Overwrite };
 			}
 		}
