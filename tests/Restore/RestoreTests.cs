@@ -320,6 +320,41 @@ Path cataloguePath = m_backup.BackUp(false);
 			Assert.Contains(System.IO.Path.Combine(m_source, "notes.txt") + "\n       - The file was not restored.", section.ToPlainText());
 		}
 
+		/// <summary>A restorer whose backup the password does not open, reported as the rsync restorer reports it.</summary>
+		private class WrongPasswordRestorer : FileReplicationRestorer
+		{
+			public WrongPasswordRestorer(RestoreSelections selections) : base(selections, false) { }
+			protected override void DoRestore(IVssRestoreManager vssRestoreManager) { OnError(new PasswordError()); }
+		}
+
+		/// <summary>
+		/// The backup's password is wrong and the user answers Skip or Abort at the password prompt:
+		/// the restore ends as cancelled, not as succeeded.
+		/// </summary>
+		[Fact]
+		public void ARestoreWhosePasswordIsSkippedOrAbortedEndsCancelled()
+		{
+			Path cataloguePath = m_backup.BackUp(false);
+			RestorerFactory.RestorerFactoryMethod wrongPassword = (s, p, e) =>
+				s.Traverser.FileCatalogue.BACFilePath.LogicalPath == cataloguePath.LogicalPath ? new WrongPasswordRestorer(s) : null;
+			RestorerFactory.Instance.RegisterRestorerFactoryMethod(wrongPassword);
+			try
+			{
+				foreach (var answer in new[] { WelmeVio.BA.Restore.Sources.ResponseType.Skip, WelmeVio.BA.Restore.Sources.ResponseType.Abort })
+				{
+					RestoreObject restore = Pick(cataloguePath, Path.FromString(System.IO.Path.Combine(m_source, "notes.txt")));
+					restore.checkFailed += (sender, args) => args.Response = answer;
+					restore.reportItem += (sender, args) => { };
+					restore.Restore();
+					Assert.Equal(TreeReplicator.TaskOutcome.Cancelled, restore.Result);
+				}
+			}
+			finally
+			{
+				RestorerFactory.Instance.UnregisterRestorerFactoryMethod(wrongPassword);
+			}
+		}
+
 		private static RestoreObject Pick(Path cataloguePath, params Path[] paths)
 		{
 			var prompter = new CachingPasswordPrompter<CatalogueID>(new WelmeVio.Restore.Passwords.CataloguePasswordPrompter());

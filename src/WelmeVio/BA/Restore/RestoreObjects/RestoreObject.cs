@@ -653,10 +653,12 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 					passwordAttempt++;
 				} while (response == ResponseType.Retry);
 
-				// This is reached after Skip or Abort from the password prompt too, so result is
-				// overwritten with Success.
-				OnProgressUpdate(lsRestoreCompleted, true);
-				result = TreeReplicator.TaskOutcome.Succeeded;
+				// Skip or Abort at the password prompt has already set result to Cancelled.
+				if (response == ResponseType.None)
+				{
+					OnProgressUpdate(lsRestoreCompleted, true);
+					result = TreeReplicator.TaskOutcome.Succeeded;
+				}
 			}
 			catch (BootModeError e)
 			{
