@@ -111,8 +111,8 @@ namespace WelmeVio.Logging.ContextLogger {
 							mrm.ReturnValue = DumpCache();
 						} catch (Exception ex) {
 							mrm.Exception = ex;
-							msg = mrm;
 						}
+						msg = mrm;
 					break;
 					case "DumpToFile":
 						sb = DumpCache();
