@@ -38,6 +38,12 @@ namespace WelmeVio.SupportedApplications
                 Name = Entry.Name;
                 SchemaClassName = Entry.SchemaClassName;
             }
+            /// <summary>
+            /// An item without a value: no server, DN, name or class, and no entry is bound.
+            /// </summary>
+            protected LDAPItem()
+            {
+            }
 	    #endregion
 
         #region [Members]

@@ -6,10 +6,10 @@ namespace WelmeVio.SupportedApplications.Exchange
     public class ExchangeAdminGroup : LDAPItem
 	{
         /// <summary>
-        /// Passes null to LDAPItem; entries start without a value.
+        /// Starts as an LDAPItem without a value.
         /// </summary>
         public ExchangeAdminGroup()
-            : base(null)
+            : base()
         {
         }
     }

@@ -8,10 +8,10 @@ namespace WelmeVio.SupportedApplications.Exchange
     public class ExchangeMailbox : LDAPItem
 	{
         /// <summary>
-        /// Passes null to LDAPItem, so a new mailbox entry starts empty.
+        /// Starts as an LDAPItem without a value, so a new mailbox entry starts empty.
         /// </summary>
         public ExchangeMailbox()
-            : base(null)
+            : base()
         {
         }
     }

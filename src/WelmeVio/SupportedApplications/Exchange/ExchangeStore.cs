@@ -9,10 +9,10 @@ namespace WelmeVio.SupportedApplications.Exchange
 	public class ExchangeStore: LDAPItem
 	{
         /// <summary>
-        /// A null is passed to the base constructor because this type adds no state of its own.
+        /// Starts as an item without a value, as this type adds no state of its own.
         /// </summary>
         public ExchangeStore()
-			:base(null)
+			:base()
 		{
 		}
 	}
