@@ -17,6 +17,32 @@ namespace WelmeVio.Tests.Core
 			public override string ToString() { return JsonConvert.SerializeObject(this); }
 		}
 
+		public class Worker : PersistableRequestWorker<Worker, QueuedRequest>
+		{
+			protected override void Initialize() { _backlogFolder = Path.Combine(Path.GetTempPath(), "backlog-" + Guid.NewGuid().ToString("N")); }
+			protected override RequestProcessingResult ProcessItem(PersistableBacklogItem item) { return RequestProcessingResult.Success; }
+			public int RestartAndGetNewId() { LoadBacklog(); return GetNewId(); }
+		}
+
+		[Fact]
+		public void AfterARestartIdsGoOnAfterTheLastIdIssuedPastTheWrap()
+		{
+			// 999998 and 999999 were issued before the ids wrapped past MaxId, 3 and 4 after.
+			string folder = Worker.Instance.BacklogPath;
+			Directory.CreateDirectory(folder);
+			try
+			{
+				foreach (int id in new[] { 3, 4, 999998, 999999 })
+					File.WriteAllText(Path.Combine(folder, id + ".config"), string.Empty);
+
+				Assert.Equal(5, Worker.Instance.RestartAndGetNewId());
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
 		[Fact]
 		public void SavedItemDataComesBackAndATypeOutsideTheLibraryIsLoadedAgain()
 		{

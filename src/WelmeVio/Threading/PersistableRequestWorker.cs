@@ -123,7 +123,7 @@ namespace WelmeVio.Threading
 
         /// <summary>
         /// Rebuilds the queue from the files left on disk, in issue order, and sets the id counter
-        /// to continue after the highest id found.
+        /// to continue after the last id issued.
         /// </summary>
         protected void LoadBacklog()
         {
@@ -169,9 +169,6 @@ namespace WelmeVio.Threading
             // Numeric sort, so "10.config" comes after "9.config", unlike the file listing order.
             idList.Sort();
 
-            // Zero when the folder is empty, so ids restart at 1.
-            _nextId = idList.LastOrDefault();
-
             // Ids wrap around at MaxId, so the ids before a large gap were issued after the wrap
             // and are moved to the end to keep the processing order.
 
@@ -194,6 +191,9 @@ namespace WelmeVio.Threading
                     }
                 }
             }
+
+            // The last id issued, after any wrap; zero when the folder is empty, so ids restart at 1.
+            _nextId = idList.LastOrDefault();
 
             // A file that fails to load is logged and skipped but stays on disk, so it is tried
             // again on the next load.
