@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using WelmeVio.Threading;
@@ -19,9 +20,21 @@ namespace WelmeVio.Tests.Core
 
 		public class Worker : PersistableRequestWorker<Worker, QueuedRequest>
 		{
-			protected override void Initialize() { _backlogFolder = Path.Combine(Path.GetTempPath(), "backlog-" + Guid.NewGuid().ToString("N")); }
+			// A folder name under the data path, as workers give it.
+			protected override void Initialize() { _backlogFolder = "backlog-" + Guid.NewGuid().ToString("N"); }
+			// Never runs, so requests stay queued and saved as in a service stopped before processing them.
+			protected override bool OnStart() { return false; }
 			protected override RequestProcessingResult ProcessItem(PersistableBacklogItem item) { return RequestProcessingResult.Success; }
 			public int RestartAndGetNewId() { LoadBacklog(); return GetNewId(); }
+			public List<string> RestartAndGetQueuedPaths()
+			{
+				while (Dequeue() != null) { }
+				LoadBacklog();
+				var paths = new List<string>();
+				for (object item; (item = Dequeue()) != null; )
+					paths.Add(((QueuedRequest)((PersistableBacklogItem)item).Item).Path);
+				return paths;
+			}
 		}
 
 		[Fact]
@@ -36,6 +49,23 @@ namespace WelmeVio.Tests.Core
 					File.WriteAllText(Path.Combine(folder, id + ".config"), string.Empty);
 
 				Assert.Equal(5, Worker.Instance.RestartAndGetNewId());
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void RequestsSavedByTheWorkerAreQueuedAgainAfterARestart()
+		{
+			string folder = Worker.Instance.BacklogPath;
+			try
+			{
+				Worker.Instance.Request(new QueuedRequest { Path = "/data/b.txt", IsPersistable = true });
+				Worker.Instance.Request(new QueuedRequest { Path = "/data/c.txt", IsPersistable = true });
+
+				Assert.Equal(new[] { "/data/b.txt", "/data/c.txt" }, Worker.Instance.RestartAndGetQueuedPaths());
 			}
 			finally
 			{

@@ -250,7 +250,7 @@ namespace WelmeVio.Settings
 				SaveStoredSections(sectionName, sections, true);
 				return;
 			}
-			new AppConfigStore(directory).Save(GetDirectorySpecification(sectionName), SettingsSerializer.GetSectionElement(sections, sectionName));
+			GetDirectoryStore(directory, sectionName).Save(GetDirectorySpecification(sectionName), SettingsSerializer.GetSectionElement(sections, sectionName));
 		}
 
 		protected void SaveSettingsDirectToFile()
@@ -270,7 +270,7 @@ namespace WelmeVio.Settings
 			string sectionName = SettingsSerializer.GetLoadSectionName(this, FieldSetType.Normal);
 			try
 			{
-				XmlNode node = new AppConfigStore(directory).Load(GetDirectorySpecification(sectionName));
+				XmlNode node = GetDirectoryStore(directory, sectionName).Load(GetDirectorySpecification(sectionName));
 				if (node == null)
 					return false;
 				Hashtable sections = new Hashtable();
@@ -296,6 +296,17 @@ namespace WelmeVio.Settings
 		{
 			SectionStoreSpecification section = SettingsService.GetSpecification(sectionName);
 			return new SectionStoreSpecification(section.SectionName, section.SectionTypeName, section.IsEncrypted, section.StoreTypeName, string.Empty);
+		}
+
+		/// <summary>
+		/// The store of a directory the caller gives: a class kept in a single section store has
+		/// each section in a file of its own there, named by its key, as in its own store.
+		/// </summary>
+		static AppConfigStore GetDirectoryStore(string directory, string sectionName)
+		{
+			if (SettingsService.GetSpecification(sectionName).StoreTypeName == StoreType.SingleSectionStore.ToString())
+				return new SingleSectionStore(directory);
+			return new AppConfigStore(directory);
 		}
 
 		/// <summary>

@@ -72,7 +72,7 @@ namespace WelmeVio.Threading
             if (request != null)
             {
                 var id = GetNewId();
-                var persistableItem = new PersistableBacklogItem(id, request, BacklogFolder);
+                var persistableItem = new PersistableBacklogItem(id, request, BacklogPath);
                 Request(persistableItem);
             }
         }
@@ -201,7 +201,7 @@ namespace WelmeVio.Threading
             {
                 try
                 {
-                    var persistableItem = new PersistableBacklogItem(id, BacklogFolder);
+                    var persistableItem = new PersistableBacklogItem(id, BacklogPath);
                     reQueue.Enqueue(persistableItem);
                     this.LogDebug(
                         $"Item {persistableItem.GetType().Name}, Id: {persistableItem.Id} loaded from backlog.");

@@ -38,6 +38,14 @@ namespace WelmeVio.Serialization.Stores
       Init();
     }
 
+    /// <summary>
+    /// A store of its own for the sections kept in rootDirectory, each in a file of its own.
+    /// </summary>
+    public SingleSectionStore(string rootDirectory)
+      : base(rootDirectory)
+    {
+    }
+
     public SingleSectionStore(SerializationInfo info, StreamingContext context)
       : base(info, context)
     {
