@@ -26,6 +26,7 @@ namespace WelmeVio.Tests.Core
 			protected override bool OnStart() { return false; }
 			protected override RequestProcessingResult ProcessItem(PersistableBacklogItem item) { return RequestProcessingResult.Success; }
 			public int RestartAndGetNewId() { LoadBacklog(); return GetNewId(); }
+			public void Process(PersistableBacklogItem item) { ProcessRequest(item); }
 			public List<string> RestartAndGetQueuedPaths()
 			{
 				while (Dequeue() != null) { }
@@ -71,6 +72,13 @@ namespace WelmeVio.Tests.Core
 			{
 				Directory.Delete(folder, true);
 			}
+		}
+
+		[Fact]
+		public void AnItemThatDidNotLoadIsDroppedWithoutEndingTheWorker()
+		{
+			// A backlog file whose item type is gone loads with no item.
+			Worker.Instance.Process(new PersistableBacklogItem(8, (QueuedRequest)null));
 		}
 
 		[Fact]

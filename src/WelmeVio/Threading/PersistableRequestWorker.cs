@@ -374,7 +374,7 @@ namespace WelmeVio.Threading
                 else
                 {
                     var message =
-                        $"request.Item must be of type '{typeof(TItem).Name}' or derived, but it is '{persistableItem.Item.GetType().Name}'.";
+                        $"request.Item must be of type '{typeof(TItem).Name}' or derived, but it is '{persistableItem.Item?.GetType().Name}'.";
 
                     this.LogDebug(message);
                 }
