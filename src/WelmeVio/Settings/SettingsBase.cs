@@ -250,7 +250,8 @@ namespace WelmeVio.Settings
 				SaveStoredSections(sectionName, sections, true);
 				return;
 			}
-			GetDirectoryStore(directory, sectionName).Save(GetDirectorySpecification(sectionName), SettingsSerializer.GetSectionElement(sections, sectionName));
+			SectionStoreSpecification section = GetDirectorySpecification(sectionName);
+			GetDirectoryStore(directory, section).Save(section, SettingsSerializer.GetSectionElement(sections, sectionName));
 		}
 
 		protected void SaveSettingsDirectToFile()
@@ -270,7 +271,8 @@ namespace WelmeVio.Settings
 			string sectionName = SettingsSerializer.GetLoadSectionName(this, FieldSetType.Normal);
 			try
 			{
-				XmlNode node = GetDirectoryStore(directory, sectionName).Load(GetDirectorySpecification(sectionName));
+				SectionStoreSpecification section = GetDirectorySpecification(sectionName);
+				XmlNode node = GetDirectoryStore(directory, section).Load(section);
 				if (node == null)
 					return false;
 				Hashtable sections = new Hashtable();
@@ -302,9 +304,9 @@ namespace WelmeVio.Settings
 		/// The store of a directory the caller gives: a class kept in a single section store has
 		/// each section in a file of its own there, named by its key, as in its own store.
 		/// </summary>
-		static AppConfigStore GetDirectoryStore(string directory, string sectionName)
+		static AppConfigStore GetDirectoryStore(string directory, SectionStoreSpecification section)
 		{
-			if (SettingsService.GetSpecification(sectionName).StoreTypeName == StoreType.SingleSectionStore.ToString())
+			if (section.StoreTypeName == StoreType.SingleSectionStore.ToString())
 				return new SingleSectionStore(directory);
 			return new AppConfigStore(directory);
 		}
