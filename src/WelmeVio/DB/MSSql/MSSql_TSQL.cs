@@ -762,7 +762,7 @@ using BackupType = WelmeVio.DB.BackupType;
 						{
 							// These specific errors mean we are trying to restore the master database, which stops in single-user mode - the
 							// system is shut down as soon as the restore is done
-							if ((sqlex.Number == 233) || (sqlex.Number == -1073741819)) // An existing connection was forcibly closed by the remote host || The semaphore timeout period has expired. 0xc000013A
+							if (((sqlex.Number == 233) || (sqlex.Number == -1073741819)) && (retryCount > 0)) // An existing connection was forcibly closed by the remote host || The semaphore timeout period has expired. 0xc000013A
 							{
 								EventLog.LogDebug("MSSql_TSQL", "Server not ready for restore (\"transport error sending request\"), so waiting a bit before retrying");
 								Thread.Sleep(2000);
