@@ -1,13 +1,26 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
 using WelmeVio.Activities;
 using WelmeVio.Activities.RemoteWrappers;
+using WelmeVio.Serialization.UnRemoting;
 using Xunit;
 
 namespace WelmeVio.Tests.Core
 {
 	public class ActivityTests
 	{
+		[Serializable]
+		public class ContextBoundCounter : ContextBoundObject, IUnRemoteSerializable
+		{
+			public int Count;
+			public ContextBoundCounter() { }
+			public ContextBoundCounter(SerializationInfo info, StreamingContext context) { }
+			void IUnRemoteSerializable.GetObjectData(out string[] members, out object[] data) { UnRemoter.GetObjectData(this, out members, out data); }
+			void IUnRemoteSerializable.SetObjectData(MemberInfo[] members, object[] data) { UnRemoter.SetObjectData(this, members, data); }
+		}
+
 		[Fact]
 		public void ProgressAndFailureOfAChildReachTheListenerOnTheRoot()
 		{
@@ -89,6 +102,14 @@ namespace WelmeVio.Tests.Core
 				keys.Add(child.Key);
 
 			Assert.Equal(new[] { "scan", "copy" }, keys);
+		}
+
+		[Fact]
+		public void AContextBoundObjectWrittenByTheUnRemoterHelperIsReadBackWithItsState()
+		{
+			ContextBoundCounter copy = (ContextBoundCounter)UnRemoter.BinaryDeserialize(UnRemoter.BinarySerialize(new ContextBoundCounter { Count = 7 }));
+
+			Assert.Equal(7, copy.Count);
 		}
 	}
 }

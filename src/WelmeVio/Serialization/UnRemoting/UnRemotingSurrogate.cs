@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Serialization;
@@ -72,7 +73,15 @@ namespace WelmeVio.Serialization.UnRemoting
 
 					obj = ci.Invoke(new object[2]);
 
-					MemberInfo[] members = (MemberInfo[])info.GetValue("Members", typeof(MemberInfo[]));
+					string[] names = (string[])info.GetValue("Members", typeof(string[]));
+					List<MemberInfo> fields = new List<MemberInfo>(FormatterServices.GetSerializableMembers(type));
+					MemberInfo[] members = new MemberInfo[names.Length];
+					for (int i = 0; i < names.Length; i++)
+					{
+						string name = names[i];
+						members[i] = fields.Find(f => SettingsXmlFormatter.GetMemberName(f.Name) == name);
+						fields.Remove(members[i]);
+					}
 					object[] data = (object[])info.GetValue("Data", typeof(object[]));
 
 					((IUnRemoteSerializable)obj).SetObjectData(members, data);
