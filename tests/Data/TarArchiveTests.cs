@@ -64,5 +64,23 @@ namespace WelmeVio.Tests.Data
 			Assert.Equal(new string('c', 3000), File.ReadAllText(Path.Combine(restored, "catalogue.db")));
 			Assert.Equal("started\nfinished\n", File.ReadAllText(Path.Combine(restored, "logs", "run.log")));
 		}
+
+		[Fact]
+		public void DeletingAnItemRewritesTheTarWithoutIt()
+		{
+			// Removing an item that holds bytes rebuilds the archive through a commit file.
+			string tarPath = Path.Combine(m_root, "data.tar");
+			new DiskFolder(Path.Combine(m_root, "data")).CopyFilesTo(new TarArchive(new DiskFile(tarPath)), true, true);
+
+			new TarArchive(new DiskFile(tarPath)).GetFile("catalogue.db").Delete();
+
+			Process list = Process.Start(new ProcessStartInfo("tar", "-tf \"" + tarPath + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
+			string listing = list.StandardOutput.ReadToEnd();
+			list.WaitForExit();
+			Assert.Equal(0, list.ExitCode);
+			Assert.DoesNotContain("catalogue.db", listing);
+			Assert.Contains("run.log", listing);
+			Assert.Equal(new[] { "data", "data.tar" }, Directory.GetFileSystemEntries(m_root).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray());
+		}
 	}
 }

@@ -817,10 +817,10 @@ namespace WelmeVio.Data.Utils.Storage
 				long copySize = 0;
 				foreach (StorageItem item in oldItems.Values)
 					{
-					// The default state marks an unchanged item. Unchanged neighbours are merged
+					// An unassigned or up-to-date item is unchanged. Unchanged neighbours are merged
 					// into one copy. For example, items at 0 (size 10) and 10 (size 20) become a
 					// single 30-byte copy from offset 0.
-					if (item.State == default(StorageItemState))
+					if (item.State == default(StorageItemState) || item.State == StorageItemState.UpToDate)
 						{
 						// Start copying from the old item.
 						if (copySize == 0)

@@ -714,6 +714,7 @@ namespace WelmeVio.Data.Legacy.Utils.Storage
 					switch (item.State)
 					{
 						case StorageItemState.Unassigned:
+						case StorageItemState.UpToDate:
 							// Runs of consecutive unchanged items are copied as one block; the run
 							// starts at the first item's source offset.
 							if (copySize == 0)
