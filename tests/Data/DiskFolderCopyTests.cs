@@ -59,5 +59,21 @@ namespace WelmeVio.Tests.Data
 			source.CopyFilesTo(target, false, true, "a.txt");
 			Assert.Equal("changed", File.ReadAllText(Path.Combine(m_root, "out", "a.txt")));
 		}
+
+		[Fact]
+		public void ItemsDeletedThenCreatedAgainReadTheNewTimes()
+		{
+			// The same file and folder items, deleted and then created again.
+			DiskFile file = new DiskFile(Path.Combine(m_root, "src", "a.txt"));
+			file.Delete();
+			file.Create();
+			DiskFolder folder = new DiskFolder(Path.Combine(m_root, "made"));
+			folder.Create();
+			folder.Delete();
+			folder.Create();
+
+			Assert.Equal(File.GetLastWriteTime(file.FullName), file.LastWriteDateTime);
+			Assert.Equal(Directory.GetCreationTime(folder.FullName), folder.CreationDateTime);
+		}
 	}
 }

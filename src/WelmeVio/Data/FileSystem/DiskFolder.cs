@@ -709,18 +709,24 @@ namespace WelmeVio.Data.FileSystem
                     m_info.CreationTime = m_creationTime;
                     m_knowsCreationTime = true;
                 }
+                else
+                    m_knowsCreationTime = false;
 
                 if (m_lastWriteTime != DateTime.MinValue)
                 {
                     m_info.LastWriteTime = m_lastWriteTime;
                     m_knowsLastWriteTime = true;
                 }
+                else
+                    m_knowsLastWriteTime = false;
 
                 if (m_lastAccessTime != DateTime.MinValue)
                 {
                     m_info.LastAccessTime = m_lastAccessTime;
                     m_knowsLastAccessTime = true;
                 }
+                else
+                    m_knowsLastAccessTime = false;
 
                 // We set the attributes after the folder has been created
                 try
