@@ -116,6 +116,25 @@ namespace WelmeVio.Tests.WebTests
 			Assert.Contains("The job Nightly ended with 2 errors.", received);
 		}
 
+		[Fact]
+		public void AnHtmlMailWhoseImageTagIsNotXmlIsReportedAsNotSent()
+		{
+			MailServer server = Server(m_port);
+			MailRecipients recipients = new MailRecipients(new MailAddress("ops@example.com") { ContentType = MailContentType.HTML });
+			// Valid HTML, but the unquoted attribute value is not XML.
+			MailContent content = new MailContent { Subject = "Job Nightly", HTMLBody = "<html><body><img src=logo.png></body></html>" };
+
+			server.Connect();
+			try
+			{
+				Assert.False(server.SendMail(content, recipients));
+			}
+			finally
+			{
+				server.Disconnect();
+			}
+		}
+
 		private static Api.MailServerResponse Process(string verb, Api.MailServer request)
 		{
 			MethodInfo process = typeof(Api.MailServerService).GetMethod("Process" + verb, BindingFlags.Instance | BindingFlags.NonPublic);

@@ -296,8 +296,15 @@ namespace WelmeVio.Web.Mail.Wrappers
                             // off.
                             InlineImage[] images = new InlineImage[0];
                             string htmlBody = message.HTMLBody;
-                            if (message.ProcessHTMLImages)
-                                htmlBody = SetHTMLAndImages(htmlBody, message.InlineImageBasePath, out images);
+                            if (message.ProcessHTMLImages) {
+                                try {
+                                    htmlBody = SetHTMLAndImages(htmlBody, message.InlineImageBasePath, out images);
+                                }
+                                catch (XmlException e) {
+                                    EventLog.AlternateLog("MABRY", e.ToString());
+                                    return false;
+                                }
+                            }
                             
                             htmlPart.Body = htmlBody;
                             html.Parts.Add(htmlPart);
@@ -357,8 +364,8 @@ namespace WelmeVio.Web.Mail.Wrappers
                     if (!endWithSlash)
                         srcElem += "</img>";
 
-                    // Each tag must be valid XML on its own, or LoadXml throws and the whole send
-                    // fails.
+                    // Each tag must be valid XML on its own, or LoadXml throws and SendEmail logs it
+                    // and returns false.
                     xmlDoc.LoadXml(srcElem);
                     XmlAttribute srcAttr = xmlDoc.DocumentElement.Attributes["src"];
                     if (srcAttr != null)
