@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -132,6 +133,31 @@ namespace WelmeVio.Tests.WebTests
 			finally
 			{
 				server.Disconnect();
+			}
+		}
+
+		/// <summary>
+		/// An attachment's or inline image's file is read whole into the part's encoder (the type
+		/// that follows is looked up through Windows' urlmon, which is not here, so the read is
+		/// run alone).
+		/// </summary>
+		[Fact]
+		public void AnAttachedFileIsNotLeftOpenOnceItIsRead()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "welmevio-attachment-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(file, "The job log.");
+			try
+			{
+				Type attachment = typeof(WelmeVio.Web.Mail.Wrappers.MabryMailComponent).GetNestedType("MailAttachment", BindingFlags.NonPublic);
+				Assert.NotNull(attachment.GetMethod("GetBase64", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { file }));
+				// Opening the file for sole use fails while another handle is open on it.
+				using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+				{
+				}
+			}
+			finally
+			{
+				File.Delete(file);
 			}
 		}
 

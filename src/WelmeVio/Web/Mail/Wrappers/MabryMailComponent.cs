@@ -100,7 +100,7 @@ namespace WelmeVio.Web.Mail.Wrappers
                 }
                 while (bytesRead > 0);
 
-                fs.Flush();
+                fs.Close();
                 ms.Flush();
                 // The encoder reads from the current position; left at the end, it would see an
                 // empty stream.
