@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using WelmeVio.BA.BackupDestinations;
 using WelmeVio.BA.BackupDestinations.Fixed;
 using WelmeVio.BA.BackupEngines;
@@ -70,6 +71,18 @@ namespace WelmeVio.Tests.Reports
 			Assert.Contains("Backup job: Nightly &lt;NAS&gt; &amp; co</h1>", html);
 			Assert.Contains("Unable to find the directory", html);
 			Assert.Contains("The drive or local directory does not exist", html);
+		}
+
+		/// <summary>
+		/// The last step of a section's HTML: letters outside ASCII become entities, in attribute
+		/// values as in text.
+		/// </summary>
+		[Fact]
+		public void AnAccentedLetterInAnAttributeBecomesItsEntity()
+		{
+			string html = new EntityMapper().MapToISOEntities(new XmlTextReader(new StringReader("<td title=\"Café &amp; &quot;Bar&quot;\">Café</td>")), false);
+
+			Assert.Contains("<td title=\"Caf&eacute; &amp; &quot;Bar&quot;\">Caf&eacute;</td>", html);
 		}
 
 		[Fact]

@@ -76,8 +76,11 @@ namespace WelmeVio.BA.BackupReporting
 								reader.MoveToFirstAttribute();
 								do
 								{
-									writer.WriteAttributeString(reader.Prefix, reader.LocalName, reader.NamespaceURI,
-										MapToISOEntities(reader.Value));
+									// As for text, WriteRaw keeps the mapped "&name;"; the value's own '&',
+									// '<', '>' and '"' are escaped first.
+									writer.WriteStartAttribute(reader.Prefix, reader.LocalName, reader.NamespaceURI);
+									writer.WriteRaw(MapToISOEntities(reader.Value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;")));
+									writer.WriteEndAttribute();
 								} while (reader.MoveToNextAttribute());
 								// Moves back from the last attribute so that IsEmptyElement below
 								// reads the element itself.
