@@ -567,6 +567,15 @@ namespace WelmeVio.BA.WebServices {
             return false;
         }
 
+        public bool RejectProvisionalMachine(MachineId machineId) {
+            foreach ( var info in ProvisionalMachines.Modify(m => m.LookupAndRemove(machineId)) ) {
+                info.Tunnel.Get.Dispose();
+                SaveAsync(true);
+                return true;
+            }
+            return false;
+        }
+
         public bool IsTrustedCert(string cert) {
             return TrustedCerts.Value.Contains(cert);
         }

@@ -91,7 +91,7 @@ namespace WelmeVio.BA.WebServices.Api
 			}
 
 			// If the above failed, or if we are at the final site.
-			bool succ = request.ApproveMachine ? service.ApproveProvisionalMachine(mid) : true;
+			bool succ = request.ApproveMachine ? service.ApproveProvisionalMachine(mid) : service.RejectProvisionalMachine(mid);
 			if (succ)
 			{
 				return new ProvisionalMachineResponse();
