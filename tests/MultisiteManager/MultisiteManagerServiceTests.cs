@@ -204,6 +204,23 @@ namespace WelmeVio.Tests.MultisiteManager
 			}
 		}
 
+		/// <summary>
+		/// Job summaries of all machines (none here, as the manager keeps no job history): no
+		/// next-page link, whether a page is asked for or not.
+		/// </summary>
+		[Fact]
+		public void JobSummariesWithNoFurtherPageHaveNoNextPageLink()
+		{
+			foreach (string path in new[] { "/machines/all/jobsummaries", "/machines/all/jobsummaries/page/0" })
+			{
+				var summaries = manager.Send(HttpMethod.Get, path, Superuser);
+				Assert.Equal(HttpStatusCode.OK, summaries.StatusCode);
+				JObject body = JObject.Parse(summaries.Content.ReadAsStringAsync().Result);
+				Assert.Equal(0, (int)body["Total"]);
+				Assert.Null(body["NextPageLink"]);
+			}
+		}
+
 		static bool WaitForEnd(TcpTunnelClient client)
 		{
 			for (int i = 0; i < 200 && client.IsAlive; i++)

@@ -105,9 +105,10 @@ namespace WelmeVio.BA.WebServices.Api
                 request.FilterPages(activeSummaries).ToList();
             scheduleResponse.SiteId = WebService.Instance.SiteId;
             scheduleResponse.Total = activeSummaries.Count;
-            scheduleResponse.NextPageLink = Link(request.JobKey,
-                request.GetMachineId(), request.start + 1,
-                request.limit);
+            if (request.start.HasValue && new JobSummaries { start = request.start + 1, limit = request.limit }.FilterPages(activeSummaries).Any())
+                scheduleResponse.NextPageLink = Link(request.JobKey,
+                    request.GetMachineId(), request.start + 1,
+                    request.limit);
 
             return scheduleResponse;
         }
