@@ -3,6 +3,7 @@ using WelmeVio.BA.WebAPI.Models;
 using WelmeVio.RecoverAssist;
 using System;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Web.Http;
 using System.Web.Http.Description;
 
@@ -127,9 +128,11 @@ namespace WelmeVio.BA.WebAPI.Controllers
 
         private static bool Running { get; set; }
 
-        private void StartBuild(RecoverAssistBuildOptions options)
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        private static void StartBuild(RecoverAssistBuildOptions options)
         {
-            // Only one build may run at a time; a second request is rejected with 403.
+            // Only one build may run at a time; a second request is rejected with 403. Requests
+            // start one after another, so a second one sees the flag the first one set.
             if (Running) throw new RaException("Already running");
 
             try
