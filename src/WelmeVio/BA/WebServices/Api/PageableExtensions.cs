@@ -12,7 +12,7 @@ namespace WelmeVio.BA.WebServices.Api
             if (request.start.HasValue)
             {
                 var pageSize = request.limit ?? DefaultPageSize;
-                return responses.Skip(request.start.Value).Take(pageSize);
+                return responses.Skip(request.start.Value * pageSize).Take(pageSize);
             }
             return responses;
         }
