@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.EssentialBusinessServer.Console.ObjectModel;
 using PrineRexEBSAddIn;
@@ -90,6 +93,14 @@ namespace WelmeVio.Tests.EBSAddIn
 			content.Tasks.Single(t => t.Name == taskName).Run(job);
 			watcher.Join();
 			return shown;
+		}
+
+		/// <summary>
+		/// The rows a server registered at the given address lists: each row's kind and job name.
+		/// </summary>
+		public string[] JobsOfServerAt(string address)
+		{
+			return new EBSServerInstance(Guid.NewGuid(), "Registered server", IPAddress.Parse(address)).FetchJobs().Select(j => j.GetType().Name + ": " + j.JobName).ToArray();
 		}
 
 		public void Close()
@@ -190,6 +201,34 @@ namespace WelmeVio.Tests.EBSAddIn
 			{
 				console.Rows();
 				Assert.Equal("Failed to monitor this activity. The job may not have started yet, or it may have just finished.", console.RunTask("Monitor running job", name));
+			});
+		}
+
+		/// <summary>
+		/// A server registered with an address of its own is asked at that address on the add-in's
+		/// TCP channel (here a listener that hangs up, so the server's row is the error of not
+		/// reaching it), not the service on this machine over IPC.
+		/// </summary>
+		[Fact]
+		public void ARegisteredServerIsAskedAtItsAddressNotTheLocalService()
+		{
+			WithAddInAndAJob((console, name, key) =>
+			{
+				IPAddress address = Dns.GetHostAddresses("").First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+				TcpListener listener = new TcpListener(address, EBSRemoteTcpRemotingConfiguration.Instance.TcpChannelPort);
+				listener.Start();
+				try
+				{
+					Task<TcpClient> asked = listener.AcceptTcpClientAsync();
+					asked.ContinueWith(t => t.Result.Close(), TaskContinuationOptions.OnlyOnRanToCompletion);
+					string row = Assert.Single(console.JobsOfServerAt(address.ToString()));
+					Assert.StartsWith("EBSBackupJobError: ", row);
+					Assert.True(asked.IsCompleted);
+				}
+				finally
+				{
+					listener.Stop();
+				}
 			});
 		}
 	}

@@ -118,11 +118,15 @@ namespace WelmeVio.BA.EBS
         }
         /// <summary>
         /// Rebuilds the non-persisted proxy. It is needed both after construction and after
-        /// deserialization.
+        /// deserialization. The management server (loopback) is reached over IPC, and a
+        /// registered server at its preferred address over the add-in's TCP channel.
         /// </summary>
         private void Init()
         {
-            proxy = new FlexibleBADaemonProxy(new BADaemonCommandInvoker(new IpcConnectionSpecification()), false);
+            if (IPAddress.IsLoopback(preferredTCPServer))
+                proxy = new FlexibleBADaemonProxy(new BADaemonCommandInvoker(new IpcConnectionSpecification()), false);
+            else
+                proxy = new FlexibleBADaemonProxy(EBSRemoteTcpRemotingConfiguration.Instance.GetPreferredCommandInvoker(preferredTCPServer.ToString()), true);
         }
         /// <summary>
         /// Returns one entry per keyed job. If fetching fails, it returns only an error entry. If
