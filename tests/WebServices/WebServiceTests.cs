@@ -3,7 +3,9 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using Funq;
 using Newtonsoft.Json.Linq;
 using ServiceStack.ServiceInterface.Auth;
@@ -41,6 +43,9 @@ namespace WelmeVio.Tests.WebServices
 		protected override string GetLibFolder() { return Path.GetTempPath(); }
 
 		public override void SetupAdminAccount(string username, string password) { }
+
+		public int Saves;
+		public override void Save() { base.Save(); Interlocked.Increment(ref Saves); }
 
 		protected override AppHostBase CreateAppHost() { return new LoginAppHost(); }
 
@@ -207,6 +212,24 @@ namespace WelmeVio.Tests.WebServices
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.Equal("/index", response.Headers.Location.OriginalString);
 			}
+		}
+
+		/// <summary>
+		/// A save asked for without force a little under five minutes after the last one is put
+		/// off until five minutes have passed, not dropped.
+		/// </summary>
+		[Fact]
+		public void SaveAskedForTooSoonIsPutOffNotDropped()
+		{
+			web.Service.Save();
+			typeof(WebServiceBase).GetField("lastSaveTime", BindingFlags.Instance | BindingFlags.NonPublic)
+				.SetValue(web.Service, DateTime.Now - TimeSpan.FromMinutes(5) + TimeSpan.FromSeconds(1));
+			int saves = web.Service.Saves;
+
+			web.Service.SaveAsync(false);
+
+			Thread.Sleep(4000);
+			Assert.Equal(saves + 1, web.Service.Saves);
 		}
 	}
 }

@@ -399,6 +399,13 @@ namespace WelmeVio.WebServices
         private static readonly TimeSpan asyncSaveInterval = TimeSpan.FromMinutes(5);
 
         /// <summary>
+        /// Set while a save put off until the interval has passed waits to run.
+        /// </summary>
+        [NonSerialized]
+        [NonSetting]
+        private bool asyncSavePending;
+
+        /// <summary>
         /// Vestigial object used to help lock this object
         /// </summary>
         private object wsSync = new object();
@@ -470,19 +477,30 @@ namespace WelmeVio.WebServices
                         }
                     }
 
-                    // Else we only save if we can get the lock, and if it's been too long since the last save time
+                    // Else we only save if we can get the lock, at once if it's been too long since the last save time, else later
                     else
                     {
-                        // A non-forced save is skipped when another save holds the lock or when
-                        // the last save was five minutes or less ago, which throttles bursts of
+                        // A non-forced save is skipped when another save holds the lock, and put
+                        // off until five minutes after the last save when that was five minutes
+                        // or less ago (once for all calls meanwhile), which throttles bursts of
                         // saves to at most one per interval.
                         if (Monitor.TryEnter(this.asyncSaveObj))
                         {
                             try
                             {
-                                if ((DateTimeEx.Now - this.lastSaveTime) > WebServiceBase.asyncSaveInterval)
+                                TimeSpan sinceLastSave = DateTimeEx.Now - this.lastSaveTime;
+                                if (sinceLastSave > WebServiceBase.asyncSaveInterval)
                                 {
                                     this.Save();
+                                }
+                                else if (!this.asyncSavePending)
+                                {
+                                    this.asyncSavePending = true;
+                                    Task.Delay(WebServiceBase.asyncSaveInterval - sinceLastSave).ContinueWith(t =>
+                                    {
+                                        this.asyncSavePending = false;
+                                        this.SaveAsync(true);
+                                    });
                                 }
                             }
                             finally
