@@ -211,9 +211,7 @@ namespace PrineRexRestore.Confirmation.Controls
 
 		void configureMailboxRestoreButton_Click(object sender, EventArgs e)
 		{
-			controller.MailboxMatcherEvent += new EventHandler<MailboxMatcherEventArgs>(controller_MailboxMatcherHandler);
 			controller.RestoreObject.LaunchMailboxMatcher();
-			controller.MailboxMatcherEvent -= new EventHandler<MailboxMatcherEventArgs>(controller_MailboxMatcherHandler);
 		}
 
 		void SetRestoreMode(bool isRestoreMode)
