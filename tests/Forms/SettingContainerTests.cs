@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
 using Xunit;
@@ -83,6 +84,25 @@ namespace WelmeVio.Tests.FormsTests
 
 			Assert.True(low.Height < 80);
 			Assert.Equal(openHeight - 80, flow.Height);
+		}
+
+		[Fact]
+		public void SwitchedBannerButtonsPutOkRightOfCancel()
+		{
+			using (var form = new WelmeVio.Windows.Forms.Components.BannerForm.BannerForm { ButtonSelection = BannerFormType.OKCancel })
+			{
+				var field = typeof(WelmeVio.Windows.Forms.Components.BannerForm.BannerForm).GetField("okButton", BindingFlags.Instance | BindingFlags.NonPublic);
+				var ok = (Control)field.GetValue(form);
+				var cancel = (Control)field.DeclaringType.GetField("cancelButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+
+				form.OKCancelButtonsSwitched = true;
+				ok.Parent.PerformLayout();
+				Assert.True(ok.Left > cancel.Left);
+
+				form.OKCancelButtonsSwitched = false;
+				ok.Parent.PerformLayout();
+				Assert.True(ok.Left < cancel.Left);
+			}
 		}
 	}
 }

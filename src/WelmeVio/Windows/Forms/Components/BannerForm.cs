@@ -346,9 +346,9 @@ namespace WelmeVio.Windows.Forms.Components.BannerForm
                 // OK to index 0, the rightmost slot. SendToBack moves it to the last index, the
                 // leftmost slot.
                 if (oKCancelButtonsSwitched)
-                    okButton.SendToBack();
-                else
                     okButton.BringToFront();
+                else
+                    okButton.SendToBack();
             }
         }
 
