@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using WelmeVio.Windows.Forms.Components;
+using WelmeVio.Windows.Forms.Helpers;
 using Xunit;
 
 namespace WelmeVio.Tests.FormsTests
@@ -102,6 +103,18 @@ namespace WelmeVio.Tests.FormsTests
 				form.OKCancelButtonsSwitched = false;
 				ok.Parent.PerformLayout();
 				Assert.True(ok.Left < cancel.Left);
+			}
+		}
+
+		[Fact]
+		public void GrowOnlyComboBoxKeepsItsWidthForNarrowItems()
+		{
+			using (var comboBox = new ComboBox { Width = 300 })
+			{
+				comboBox.Items.AddRange(new object[] { "Guest 1", "Guest 2" });
+
+				Assert.Equal(0, ComboBoxFormatter.ResizeComboBox(comboBox, AutoSizeMode.GrowOnly));
+				Assert.Equal(300, comboBox.Width);
 			}
 		}
 	}

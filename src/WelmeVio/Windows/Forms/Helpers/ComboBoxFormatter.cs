@@ -15,8 +15,7 @@ namespace WelmeVio.Windows.Forms.Helpers
 		//drop down list has padding on its right, add this padding to the width of widest text.
 		public static int ResizeComboBox(ComboBox comboBox, bool growOnly)
 		{
-			// true maps to GrowAndShrink and false to GrowOnly.
-			return ResizeComboBox(comboBox, (growOnly) ? AutoSizeMode.GrowAndShrink : AutoSizeMode.GrowOnly);
+			return ResizeComboBox(comboBox, (growOnly) ? AutoSizeMode.GrowOnly : AutoSizeMode.GrowAndShrink);
 		}
 
 		/// <summary>
@@ -42,8 +41,8 @@ namespace WelmeVio.Windows.Forms.Helpers
 				widest = Math.Max(widest, wid_len);
 			}
 
-			//Resize in GrowOnly mode, or whenever the widest entry doesn't fit
-			if (autoSizeMode == AutoSizeMode.GrowOnly || widest > width)
+			//Resize in GrowAndShrink mode, or whenever the widest entry doesn't fit
+			if (autoSizeMode == AutoSizeMode.GrowAndShrink || widest > width)
 			{
 				// add 25 pixels of padding on the right hand side
 				widest = widest + 25;
@@ -54,7 +53,7 @@ namespace WelmeVio.Windows.Forms.Helpers
 			return widthExtra;
 		}
 
-		//default is GrowOnly - the way it's always functioned before this function was added
+		//default is GrowAndShrink - the way it's always functioned before this function was added
 		public static int ResizeComboBox(ComboBox comboBox)
 		{
 			return ResizeComboBox(comboBox, false);
