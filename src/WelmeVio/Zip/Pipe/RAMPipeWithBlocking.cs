@@ -22,6 +22,8 @@ namespace WelmeVio.Zip.Pipe
             this.defaultPipeLength = PipeConstants.DefaultRAMPipeLength;
             this.LastBlockDone = false;
             this.handShakeEvents = handShake;
+            // Blocks pass through buffer1; the empty stream is only there for the inherited Reset.
+            this.stream = System.IO.Stream.Null;
         }
 
         public override byte[] Read(int numberOfBytes, ref bool lastBlock)
@@ -70,6 +72,11 @@ namespace WelmeVio.Zip.Pipe
             }
             handShakeEvents.AcknowledgeEvent.Set();
             return retLen;
+        }
+
+        public override void Write(byte[] buffer)
+        {
+            Write(buffer, buffer.Length);
         }
 
         /// <summary>
