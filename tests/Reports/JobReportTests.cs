@@ -85,6 +85,20 @@ namespace WelmeVio.Tests.Reports
 			Assert.Contains("<td title=\"Caf&eacute; &amp; &quot;Bar&quot;\">Caf&eacute;</td>", html);
 		}
 
+		/// <summary>
+		/// With the DOCTYPE asked for, the declared entities give the mapped letters back when the
+		/// document is read.
+		/// </summary>
+		[Fact]
+		public void AMappedDocumentWithItsDoctypeReadsBackTheAccentedLetter()
+		{
+			string xml = new EntityMapper().MapToISOEntities(new XmlTextReader(new StringReader("<td>Café</td>")), true);
+
+			XmlDocument document = new XmlDocument();
+			document.LoadXml(xml);
+			Assert.Equal("Café", document.DocumentElement.InnerText);
+		}
+
 		[Fact]
 		public void AReportControlKeepingNoCacheRemovesTheShownReportsFileWhenTheNextIsShown()
 		{

@@ -179,10 +179,10 @@ namespace WelmeVio.BA.BackupReporting
 			if (retVal != null)
 			{
 				// Strips the '&' and ';'. For character 233, "&eacute;" gives key "eacute" with
-				// value "#233;", and numeric entries such as "&#349;" give the key "#349".
+				// value "&#233;", and numeric entries such as "&#349;" give the key "#349".
 				// ContainsKey keeps Hashtable.Add from throwing on a repeat.
 				string entityName = retVal.Substring(1, retVal.Length - 2);
-				string canonicalEntityName = "#" + ((int)c).ToString() + ";";
+				string canonicalEntityName = "&#" + ((int)c).ToString() + ";";
 				if (!usedEntities.ContainsKey(entityName))
 				{
 					usedEntities.Add(entityName, canonicalEntityName);
