@@ -100,6 +100,16 @@ namespace WelmeVio.Tests.Reports
 		}
 
 		[Fact]
+		public void AMappedDocumentWithItsDoctypeReadsBackALetterMappedToANumericReference()
+		{
+			string xml = new EntityMapper().MapToISOEntities(new XmlTextReader(new StringReader("<td>Caŝ</td>")), true);
+
+			XmlDocument document = new XmlDocument();
+			document.LoadXml(xml);
+			Assert.Equal("Caŝ", document.DocumentElement.InnerText);
+		}
+
+		[Fact]
 		public void AReportControlKeepingNoCacheRemovesTheShownReportsFileWhenTheNextIsShown()
 		{
 			BackupReport first = FailedRun(m_root, "First").BackupReport;

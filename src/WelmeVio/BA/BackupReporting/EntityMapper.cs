@@ -7,7 +7,7 @@ using System.Xml;
 namespace WelmeVio.BA.BackupReporting
 {
 	/// <summary>
-	/// Rewrites characters found in entityMap as entity references and records each entity used, so
+	/// Rewrites characters found in entityMap as entity references and records each named entity used, so
 	/// that an optional DOCTYPE can declare them. The record belongs to the instance, grows across
 	/// calls and is never cleared.
 	/// </summary>
@@ -179,11 +179,11 @@ namespace WelmeVio.BA.BackupReporting
 			if (retVal != null)
 			{
 				// Strips the '&' and ';'. For character 233, "&eacute;" gives key "eacute" with
-				// value "&#233;", and numeric entries such as "&#349;" give the key "#349".
-				// ContainsKey keeps Hashtable.Add from throwing on a repeat.
+				// value "&#233;". Numeric entries such as "&#349;" need no declaration and are not
+				// recorded. ContainsKey keeps Hashtable.Add from throwing on a repeat.
 				string entityName = retVal.Substring(1, retVal.Length - 2);
 				string canonicalEntityName = "&#" + ((int)c).ToString() + ";";
-				if (!usedEntities.ContainsKey(entityName))
+				if (!entityName.StartsWith("#") && !usedEntities.ContainsKey(entityName))
 				{
 					usedEntities.Add(entityName, canonicalEntityName);
 				}
