@@ -157,6 +157,29 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
+		public void APortableCustomSchemesSingleQuarterlyOnChosenWeeksGoesToItsOwnDriveNotTheMonthlys()
+		{
+			HardDrivePoolForFile destination = new HardDrivePoolForFile(new TestEngineCapabilities(), new SimpleEngine());
+			DiskFileBasedCustomDailyScheme scheme = destination.GetBackupSchemes().OfType<DiskFileBasedCustomDailyScheme>().Single();
+			destination.BackupScheme = scheme;
+			scheme.Schedule.BackupDays = new[] { true, true, true, true, true, true, true };
+			scheme.MonthlySchedule.Weeks = new[] { false, true, false, false, false };
+			scheme.MonthlySchedule.Weekdays = new[] { false, false, false, true, false, false, false };
+			scheme.MonthlyRotationPool = 1;
+			scheme.QuarterlySchedule.Options = SchOptQuarterlySchedule.ScheduledOptions.WeeksAndWeekdays;
+			scheme.QuarterlySchedule.Weeks = new[] { false, true, false, false, false };
+			scheme.QuarterlySchedule.Weekdays = new[] { false, false, false, true, false, false, false };
+			scheme.QuarterlyRotationPool = 1;
+			scheme.CreateDefaultSchedule();
+
+			DateTime april = new DateTime(DateTime.Now.Year + 1, 4, 1);
+			RuntimeInstance[] runs = Enumerable.Range(0, 61).SelectMany(d => scheme.GetRuntimeInstancesForDay(april.AddDays(d), false)).ToArray();
+			RuntimeInstance quarterly = runs.First(r => r.FrequencyType == FrequencyType.Quarterly);
+			RuntimeInstance monthly = runs.First(r => r.FrequencyType == FrequencyType.Monthly);
+			Assert.NotEqual(((PortableMedium)monthly.LinkedGenericMedium).Label, ((PortableMedium)quarterly.LinkedGenericMedium).Label);
+		}
+
+		[Fact]
 		public void AMonthlyArchiveOnTheLastFridayRunsOnTheLastFridayOfTheMonth()
 		{
 			// A pool destination offers it to engines with incremental backups.

@@ -1010,7 +1010,7 @@ namespace WelmeVio.BA.BackupSchemes.Portable
                                 // slot index is fixed at 0.
                                 if (QuarterlyRotationPool <= 1)
                                 {
-                                    string n = DateTimeWords.Month; //No plural - we need to ensure that the plural names of occurances are unique (ie just Quarterly if we're not rotating them)
+                                    string n = DateTimeWords.Quarter; //No plural - we need to ensure that the plural names of occurances are unique (ie just Quarterly if we're not rotating them)
                                     Occurrence weekdayQuarterly = new WeekBasedMonthlyWeekdayOccuranceWithTime(
                                         QuarterlySchedule.Weekdays,
                                         QuarterlySchedule.Weeks,
