@@ -180,6 +180,30 @@ namespace WelmeVio.Tests.BA.Schemes
 		}
 
 		[Fact]
+		public void APortableCustomSchemesSingleYearlyOnChosenDaysGoesToItsOwnDriveNotTheMonthlys()
+		{
+			HardDrivePoolForFile destination = new HardDrivePoolForFile(new TestEngineCapabilities(), new SimpleEngine());
+			DiskFileBasedCustomDailyScheme scheme = destination.GetBackupSchemes().OfType<DiskFileBasedCustomDailyScheme>().Single();
+			destination.BackupScheme = scheme;
+			scheme.Schedule.BackupDays = new[] { true, true, true, true, true, true, true };
+			scheme.MonthlySchedule.Weeks = new[] { false, true, false, false, false };
+			scheme.MonthlySchedule.Weekdays = new[] { false, false, false, true, false, false, false };
+			scheme.MonthlyRotationPool = 1;
+			scheme.YearlySchedule.Options = SchOptYearlySchedule.ScheduledOptions.MonthsAndDays;
+			scheme.YearlySchedule.Months = new[] { false, false, false, false, false, true, false, false, false, false, false, false };
+			bool[] days = new bool[32];
+			days[14] = true;
+			scheme.YearlySchedule.Days = days;
+			scheme.CreateDefaultSchedule();
+
+			DateTime may = new DateTime(DateTime.Now.Year + 1, 5, 1);
+			RuntimeInstance[] runs = Enumerable.Range(0, 61).SelectMany(d => scheme.GetRuntimeInstancesForDay(may.AddDays(d), false)).ToArray();
+			RuntimeInstance yearly = runs.First(r => r.FrequencyType == FrequencyType.Yearly);
+			RuntimeInstance monthly = runs.First(r => r.FrequencyType == FrequencyType.Monthly);
+			Assert.NotEqual(((PortableMedium)monthly.LinkedGenericMedium).Label, ((PortableMedium)yearly.LinkedGenericMedium).Label);
+		}
+
+		[Fact]
 		public void AMonthlyArchiveOnTheLastFridayRunsOnTheLastFridayOfTheMonth()
 		{
 			// A pool destination offers it to engines with incremental backups.

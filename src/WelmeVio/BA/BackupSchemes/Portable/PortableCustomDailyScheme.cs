@@ -1417,14 +1417,14 @@ namespace WelmeVio.BA.BackupSchemes.Portable
                                 // and its slot index is fixed at 0.
                                 if (YearlyRotationPool <= 1)
                                 {
-                                    string n = DateTimeWords.Month; //No plural - we need to ensure that the plural names of occurances are unique (ie just monthly if we're not rotating them)
+                                    string n = DateTimeWords.Year; //No plural - we need to ensure that the plural names of occurances are unique (ie just yearly if we're not rotating them)
                                     Occurrence monthlyBasedDay = new MonthlyBaseDayInMonthOccuranceWithTime(
                                         YearlySchedule.Days,
                                         YearlySchedule.Months,
                                         schedule.BackupTimes);
 
                                     monthlyBasedDay = new DayShiftOccurrence(monthlyBasedDay, CalculateDayShift());
-                                    ScheduleInstance monthly = new ScheduleInstance(ScheduleInstanceMajorType.YearStandalone, 0, n, n, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Yearly,
+                                    ScheduleInstance monthly = new ScheduleInstance(ScheduleInstanceMajorType.YearNumbered, 0, n, n, engineCapabilities.DefaultBackupMethod, engineCapabilities.DefaultBackupMode, FrequencyType.Yearly,
                                                                                         true, true, monthlyBasedDay, true, ReportAction.SendStandaloneReport);
                                     CustomiseScheduleInstance(monthly, n);
                                     snapshots.Add(monthly);
