@@ -1059,8 +1059,8 @@ namespace CloudTest
 
         /// <summary>
         /// A label of the form "machine/name/seq" is split into its three parts; any other shape,
-        /// including a label with one or two slashes, uses the configured machine name, the name
-        /// "1" and sequence 0.
+        /// including a label with one or two slashes, is the name itself, under the configured
+        /// machine name with sequence 0.
         /// </summary>
         private BackupIdentifier getBackupIdentifier(string backupLabel)
         {
@@ -1072,7 +1072,7 @@ namespace CloudTest
                 int.TryParse(split[2], out seq);
                 return BackupIdentifierFactory.Create(split[0], split[1], DateTimeEx.UtcNow, seq);
             }
-            return BackupIdentifierFactory.Create(MachineName, "1", DateTimeEx.UtcNow, seq);
+            return BackupIdentifierFactory.Create(MachineName, backupLabel, DateTimeEx.UtcNow, seq);
         }
 
         /// <summary>
