@@ -168,7 +168,7 @@ namespace WelmeVio.Burner
 
         private void SetMode()
         {
-            // In any mode other than Burn, the first session on the disc is imported at the root
+            // In any mode other than Burn, the latest session on the disc is imported at the root
             // so the new session keeps the existing files.
             if (this.Mode != BurnMode.Burn)
             {
@@ -177,7 +177,7 @@ namespace WelmeVio.Burner
                 int sessions = McdbController.SessionsOnDisc();
 
                 if (sessions > 0)//there has to be some sessions to import
-                    McdbController.ImportSession(0, "\\");
+                    McdbController.ImportSession(sessions - 1, "\\");
 
             }
         }
