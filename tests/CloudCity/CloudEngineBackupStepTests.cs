@@ -29,6 +29,14 @@ namespace WelmeVio.Tests.CloudCity
 	/// </summary>
 	public class CloudCityEngineBehindLicence : CloudCityEngine
 	{
+		/// <summary>The user's cancel of the run, joined to the job's cancellation.</summary>
+		public readonly CancellationTokenSource UserCancel = new CancellationTokenSource();
+
+		protected override CancellationToken JobCancellationToken
+		{
+			get { return CancellationTokenSource.CreateLinkedTokenSource(base.JobCancellationToken, UserCancel.Token).Token; }
+		}
+
 		public bool RunBackupStep(ActivityCollection root)
 		{
 			return StepPerformBackupImpl(root, StepCommand.RunStep);
@@ -124,6 +132,28 @@ namespace WelmeVio.Tests.CloudCity
 			Assert.Equal(big, File.ReadAllBytes(restored.Single(f => f.EndsWith("big.bin"))));
 			Assert.Equal("a letter, changed", File.ReadAllText(restored.Single(f => f.EndsWith("a.txt"))));
 		}
+		/// <summary>
+		/// The user cancels as the metadata files go up: the metadata step ends as cancelled and
+		/// the run reports no cloud error for it.
+		/// </summary>
+		[Fact]
+		public async Task TheBackupStep_CancelledDuringTheMetadataUpload_ReportsNoCloudError()
+		{
+			var source = Directory.CreateDirectory(Path.Combine(m_root, "documents")).FullName;
+			File.WriteAllText(Path.Combine(source, "a.txt"), "a file");
+			await new AmazonCloudFileProvider("AKIATESTKEY000000000", "test-secret", m_s3.Url, null, false).CreateContainerAsync("cc-cancel", CancellationToken.None);
+			var root = new ActivityCollection("root", "Cloud job");
+			var engine = SetUp(CloudDestinations.S3Compatible(m_s3.Url, "AKIATESTKEY000000000", "test-secret", "cc-cancel"), source, root);
+			var metadata = root["BackupMetadata"];
+			metadata.ActivityStatusChanged += delegate { if (metadata.Status == ActivityStatus.Executing) engine.UserCancel.Cancel(); };
+
+			engine.RunBackupStep(root);
+
+			var report = engine.BackupReportSections.OfType<CloudCitySection>().Single();
+			Assert.DoesNotContain(report.Conditions, c => c.Severity >= BackupConditionSeverity.Critical);
+			Assert.Equal(ActivityStatus.Cancelled, metadata.Status);
+		}
+
 		/// <summary>
 		/// A container that holds another job's backup is not reused: the second job's run ends
 		/// with the reuse condition before it uploads, and the container keeps the one backup.

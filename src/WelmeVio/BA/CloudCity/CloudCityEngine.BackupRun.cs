@@ -440,6 +440,11 @@ namespace WelmeVio.BA.CloudCity
                 // A metadata upload failure marks every copy as failed but is reported only as an
                 // Error, not Critical. The job keeps going to finalize.
                 _copyManager.Value.SetAllFailed();
+                // A cancel is not reported as a cloud error.
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
                 LoggingHelper.LogError(ex, "", ErrorLevel.NonCritical);
                 reportSection.AddCachedBackupException(ex,
                                               new BackupCondition(
