@@ -210,6 +210,37 @@ Path cataloguePath = m_backup.BackUp(false);
 		}
 
 		/// <summary>
+		/// A file stands where the backup's folder was, so the connection check fails, and the check
+		/// gets no answer, as from the console's handler for a connection check: the error this
+		/// throws in the background restore, before the copy starts, ends the restore as failed
+		/// with the error in its report.
+		/// </summary>
+		[Fact]
+		public void ABackgroundRestoreWhoseCheckThrowsEndsFailed()
+		{
+			Path cataloguePath = m_backup.BackUp(false);
+			Directory.Delete(m_backup.Target, true);
+			File.WriteAllText(m_backup.Target, "x");
+			// Alone, and in the set of restores the console's search tab gives.
+			var several = new RestoreObjects();
+			several.AddRestoreObject(Pick(cataloguePath, Path.FromString(System.IO.Path.Combine(m_source, "notes.txt"))));
+			foreach (IRestoreObject restore in new IRestoreObject[] { Pick(cataloguePath, Path.FromString(System.IO.Path.Combine(m_source, "notes.txt"))), several })
+			{
+				var report = new List<string>();
+				restore.checkFailed += (sender, args) => { };
+				restore.reportItem += (sender, e) => report.Add(e.String1);
+				using (var completed = new ManualResetEvent(false))
+				{
+					restore.runWorkerCompleted += (sender, e) => completed.Set();
+					restore.RestoreAsync();
+					Assert.True(completed.WaitOne(60000));
+				}
+				Assert.Equal(TreeReplicator.TaskOutcome.Failed, restore.Result);
+				Assert.Contains(report, line => line.StartsWith("Restore failed with exception"));
+			}
+		}
+
+		/// <summary>
 		/// A recovery as the web API starts it in the service (RecoveryController.StartRecovery and
 		/// DoRecovery): a RestoreProgressController without a window, set up with the picked
 		/// paths, run through its destination check, backup check and copy.

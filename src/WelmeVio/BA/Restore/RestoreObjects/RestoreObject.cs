@@ -43,7 +43,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		[LocalizedSetting, LocalizedSettingVerification(3)]
 		static string lsPasswordFailedAbort = "Password was incorrect.  User chose to {0} restore from {1} {2}";
 		[LocalizedSetting]
-		static string lsRestoreFailedWithException = "Restore failed with exception: ";
+		internal static string lsRestoreFailedWithException = "Restore failed with exception: ";
 		[LocalizedSetting]
 		static string lsRestoreFailed = "Failed";
 		[LocalizedSetting]
@@ -488,11 +488,21 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		}
 
 		/// <summary>
-		/// The overflow summary is sent before runWorkerCompleted, so it reaches listeners before
-		/// they treat the run as finished.
+		/// An error thrown outside PerformRestore (choosing, mounting or checking the location)
+		/// fails the restore. The overflow summary is sent before runWorkerCompleted, so it
+		/// reaches listeners before they treat the run as finished.
 		/// </summary>
 		void bg_RestoreCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
+			if (e.Error != null)
+			{
+				this.result = TreeReplicator.TaskOutcome.Failed;
+				OnReportItem(new ReportEventArgs(
+					lsRestoreFailedWithException,
+					e.Error.Message,
+					result,
+					category, ReportCategoryType.ErrorsWarnings));
+			}
 			if (numErrorsReceived > MAX_ERRORS_TO_REPORT)
 			{
 				OnReportItem(new ReportEventArgs(

@@ -247,6 +247,12 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 
         private void bg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // An error thrown by a child's Restore outside its own restore fails the whole run.
+            if (e.Error != null)
+            {
+                result = TaskOutcome.Failed;
+                OnReportItem(this, new ReportEventArgs(RestoreObject.lsRestoreFailedWithException, e.Error.Message, result, ReportCategoryType.ErrorsWarnings));
+            }
             if (runWorkerCompleted != null) runWorkerCompleted(sender, e); 
         }
 
