@@ -386,6 +386,23 @@ Path cataloguePath = m_backup.BackUp(false);
 			}
 		}
 
+		/// <summary>
+		/// A virtual machine rapidly recovered (VMRRManager.Recover) from an encrypted backup whose
+		/// password is not given: the backup can't be read, and the recovery fails with an error
+		/// instead of ending with an empty name and none.
+		/// </summary>
+		[Fact]
+		public void ARapidRecoveryFromABackupWhosePasswordIsNotGivenFails()
+		{
+			var info = m_backup.Instructions(WelmeVio.FileCatalogue.FileCatalogue.MediumType.Local, FileCopyStyleBackup.BackupName, new LocalDirectoryForDirectory(new EngineCapabilities(), new DummyEngine()));
+			info.BackupIsEncrypted = WelmeVio.Functional.Maybe<bool>.Just(true);
+			info.EncryptionPassword = "secret";
+			using (new FileCatalogueBuilderForSnapshot(info)) { }
+			string newGuestName;
+			Assert.Throws<ApplicationException>(() => WelmeVio.Restore.HyperV.VMRRManager.Default.Recover(new WelmeVio.FileCatalogue.FileCatalogue(info.CatalogueName, info.CatalogueDirectory),
+				Guid.NewGuid().ToString(), "Guest", null, System.IO.Path.Combine(m_root, "vmrr"), out newGuestName));
+		}
+
 		private static RestoreObject Pick(Path cataloguePath, params Path[] paths)
 		{
 			var prompter = new CachingPasswordPrompter<CatalogueID>(new WelmeVio.Restore.Passwords.CataloguePasswordPrompter());

@@ -504,6 +504,7 @@ namespace WelmeVio.Restore.HyperV
                 LogError(ErrorLevel.Error, "", "", ex);
                 if (ex is ApplicationException)
                     throw;
+                throw new ApplicationException(lsCannotCreateGuest, ex);
             }
             LogMethodEnd(catalogue == null ? "null" : catalogue.CatalogueFullPath.ToString(), guestId, guestName);
         }
