@@ -917,6 +917,7 @@ namespace WelmeVio.Restore.HyperV
             string serviceSID = string.Concat(lsNTVirtualMachinesDomainName, @"\", guestId.ToString("D").ToUpper());
 
             bool guestConfigurationRegistered = false;
+            bool guestConfigurationSymlinked = false;
             bool supportsImportSystemDefinition = false;
 
             try
@@ -988,15 +989,16 @@ namespace WelmeVio.Restore.HyperV
                 HyperVHelper.GrantFullControl(guestConfigurationSymlinkFile, lsNTVirtualMachinesGroupName);
 
                 guestConfigurationRegistered = true;
+                guestConfigurationSymlinked = true;
             }
 
             IEnumerable<string> guestPaths = GetGuestPaths(guestFilesMap.Values);
             guestPaths.ForAll(path => HyperVHelper.GrantFullControl(path, serviceSID));
             guestFilesMap.Values.ForAll(path => HyperVHelper.GrantFullControl(path, serviceSID));
 
-            // Without import support, Hyper-V picks up the newly symlinked configuration only
-            // after its management service restarts.
-            if (!supportsImportSystemDefinition)
+            // Hyper-V picks up a newly symlinked configuration (no import support, or the
+            // imported system failed validation) only after its management service restarts.
+            if (guestConfigurationSymlinked)
             {
                 HyperVHelper.RestartHyperVManagementService();
             }
