@@ -241,6 +241,24 @@ Path cataloguePath = m_backup.BackUp(false);
 		}
 
 		/// <summary>
+		/// The backup's folder was deleted after the backup: the check of the backup location
+		/// passes, but the picked file can't be read, so its task ends failed, and so does the
+		/// restore, as the restore report's last line shows.
+		/// </summary>
+		[Fact]
+		public void ARestoreWhoseBackupFolderIsGoneEndsFailed()
+		{
+			Path cataloguePath = m_backup.BackUp(false);
+			Directory.Delete(m_backup.Target, true);
+			RestoreObject restore = Pick(cataloguePath, Path.FromString(System.IO.Path.Combine(m_source, "notes.txt")));
+			var report = new List<ReportEventArgs>();
+			restore.reportItem += (sender, e) => report.Add(e);
+			restore.Restore();
+			Assert.Equal(TreeReplicator.TaskOutcome.Failed, restore.Result);
+			Assert.Equal(new Result(TreeReplicator.TaskOutcome.Failed).ResultType, report.Last().Result.ResultType);
+		}
+
+		/// <summary>
 		/// A recovery as the web API starts it in the service (RecoveryController.StartRecovery and
 		/// DoRecovery): a RestoreProgressController without a window, set up with the picked
 		/// paths, run through its destination check, backup check and copy.

@@ -134,6 +134,10 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		int numErrorsReceived = 0;
 		TreeReplicator.TaskOutcome result;
 		/// <summary>
+		/// The worst outcome of the tasks the restorer ended in its last pass.
+		/// </summary>
+		TreeReplicator.TaskOutcome tasksOutcome;
+		/// <summary>
 		/// Set by restorer_Error on a PasswordError and read after each restorer pass to decide
 		/// whether to prompt again.
 		/// </summary>
@@ -651,6 +655,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 				do
 				{
 					response = ResponseType.None;
+					tasksOutcome = TreeReplicator.TaskOutcome.Succeeded;
 					restorer.Restore();
 					if (failedDueToPassword)
 					{
@@ -667,7 +672,7 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 				if (response == ResponseType.None)
 				{
 					OnProgressUpdate(lsRestoreCompleted, true);
-					result = TreeReplicator.TaskOutcome.Succeeded;
+					result = tasksOutcome;
 				}
 			}
 			catch (BootModeError e)
@@ -1040,6 +1045,8 @@ namespace WelmeVio.BA.Restore.RestoreObjects
 		void restorer_EndTask(WelmeVio.Restore.RestoreTask x1, TreeReplicator.TaskOutcome x2)
 		{
 			OnReportItem(new ReportEventArgs(LocalizedEnums.ToString(x2), string.Empty, x2, category));
+			if (x2 > tasksOutcome)
+				tasksOutcome = x2;
 			OnEndTask(x1, x2);
 		}
 
