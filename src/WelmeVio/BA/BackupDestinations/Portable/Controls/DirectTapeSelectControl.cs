@@ -83,10 +83,11 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 				}
 			}
 
-			// With no previous selection, the first drive is picked whenever the list has any.
+			// With no previous selection, the first drive is picked whenever the list has any,
+			// unless the box holds a drive name (set through DriveName), which is kept.
 			if (selectedIndex == -1)
 			{
-				if (driveNameComboBox.Items.Count > 0)
+				if (driveNameComboBox.Items.Count > 0 && driveNameComboBox.Text.Length == 0)
 				{
 					driveNameComboBox.SelectedIndex = 0;
 				}
@@ -109,8 +110,9 @@ namespace WelmeVio.BA.BackupDestinations.Portable.Controls
 			}
 
 			// The symbolic name comes from the list position, not the drive text. With nothing
-			// selected the index is -1, which gives a tape-1 path.
-			this.SymbolicName = this.BuildSymbolicName(driveNameComboBox.SelectedIndex);
+			// selected the index is -1, which gives a tape-1 path; a kept drive name keeps its own.
+			if (driveNameComboBox.SelectedIndex != -1 || driveNameComboBox.Text.Length == 0)
+				this.SymbolicName = this.BuildSymbolicName(driveNameComboBox.SelectedIndex);
 		}
 
 		private String BuildSymbolicName(Int32 tapeDeviceNumber)
