@@ -4,6 +4,8 @@ using System.Linq;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.BA.BackupJobs;
 using WelmeVio.BA.BackupSelections;
+using WelmeVio.BA.IO.DirectoryPicker;
+using WelmeVio.BA.IO.DirectoryPicker.DPListView;
 using WelmeVio.BA.IO.DirectoryPicker.DPTreeView;
 using WelmeVio.BA.IO.VolumePicker;
 using WelmeVio.Replicator;
@@ -118,6 +120,37 @@ namespace WelmeVio.Tests.BA.Selections
 			controller.AddVolumeSelection(refreshed);
 			Assert.True(controller.IsVolumeSelected(refreshed));
 			Assert.Equal(35UL, controller.GetSelectedVolumeSize());
+		}
+
+		[Fact]
+		public void AFileTickedInTheListWhileTheNextFolderIsStillBeingListedIsSelected()
+		{
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var tree = new CustomTreeView();
+				var list = new DPListView();
+				form.Controls.Add(tree);
+				form.Controls.Add(list);
+				form.Show();
+				var controller = new DirectoryPickerController(new FilesystemTraverser(Path.FromString(root)), null);
+				tree.Controller = controller;
+				list.Controller = controller;
+				var old = new DirectoryNode(controller, new FilesystemTraverser(Path.FromString(Under("docs/old"))), new PathInfo(Under("docs/old")));
+				var photos = new DirectoryNode(controller, new FilesystemTraverser(Path.FromString(Under("photos"))), new PathInfo(Under("photos")));
+				tree.Nodes.Add(old);
+				tree.Nodes.Add(photos);
+				tree.SelectedNode = old;
+				for (int i = 0; i < 100 && list.Items.Count < 2; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+
+				// The list still shows the old folder's files until the photos arrive (they come
+				// through the message loop, which is not run here).
+				tree.SelectedNode = photos;
+				list.Items.Cast<System.Windows.Forms.ListViewItem>().Single(item => item.Text == "keep.doc").Checked = true;
+
+				bool selected = controller.Selections.FileSelections.IsChecked(Under("docs/old/keep.doc"));
+				for (int i = 0; i < 100 && !photos.FilePopulated; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+				Assert.True(selected);
+			}
 		}
 	}
 }

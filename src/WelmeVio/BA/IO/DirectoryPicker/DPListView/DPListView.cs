@@ -322,16 +322,15 @@ namespace WelmeVio.BA.IO.DirectoryPicker.DPListView {
         /// nodes.
         /// </summary>
         private void PopulateWith(AncestorNode selectedNode) {
-            isListening = false;
             bool hadHeadings = false;
 
-            // Returns early with isListening still false, so checks made by the user are ignored
-            // until a later populate completes.
+            // Returns early with the list as it was, still forwarding checks made by the user.
             if (selectedNode == null
                 || selectedNode.DirectoryNodes == null
                 || selectedNode.fileNodes == null) {
                     return;
             }
+            isListening = false;
 
             // Rather than clearing the whole lot, a smarter implementation would remove the ones that don't exist anymore and add the new ones
             this.Items.Clear();
