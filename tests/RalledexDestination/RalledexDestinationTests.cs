@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using WelmeVio.BA.BackupDestinations.Fixed;
+using WelmeVio.BA.BackupDestinations.Portable;
 using WelmeVio.BA.BackupEngines;
 using WelmeVio.Config;
 using WelmeVio.Ralledex;
@@ -173,6 +174,30 @@ namespace WelmeVio.Tests.RalledexDestinationTests
 			m_listener.Stop();
 			var notRunning = Assert.Throws<InvalidOperationException>(() => RalledexDestinationHelper.Default.AttachFileSystem(container, new FsAttributes { Password = "right" }));
 			Assert.Contains(RalledexErrorCodes.ErrorMessage("-17"), notRunning.Message);
+		}
+
+		/// <summary>
+		/// On a removable disk the layer is on by default; a user who switched it off finds it off
+		/// when the options are shown again.
+		/// </summary>
+		[Fact]
+		public void TheOptionsShownAgainKeepTheLayerTheUserSwitchedOff()
+		{
+			var destination = new RalledexDestination.RalledexDestination(new QuikStorDriveForImaging(new EngineCapabilities(), new DummyEngine()));
+			Assert.True(destination.Enabled);
+			using (var options = new RalledexDestinationOptionsControl(destination))
+			{
+				options.LoadMe();
+				options.Controls.Find("chkDeduplication", true).OfType<System.Windows.Forms.CheckBox>().Single().Checked = false;
+				options.SaveMe();
+			}
+
+			using (var options = new RalledexDestinationOptionsControl(destination))
+			{
+				options.LoadMe();
+				Assert.False(options.Controls.Find("chkDeduplication", true).OfType<System.Windows.Forms.CheckBox>().Single().Checked);
+			}
+			Assert.False(destination.Enabled);
 		}
 	}
 }

@@ -229,7 +229,7 @@ namespace WelmeVio.RalledexDestination
                 // This is applied only at the end of the method, after the lists are filled.
                 // Setting Checked raises chkDeduplication_CheckedChanged, which writes
                 // _dest.Enabled and marks the panel as changed.
-                deduplicationState = capability.SelectedByDefault || _dest.Enabled;
+                deduplicationState = _dest.Enabled;
 
                 // The current value is added when the capability does not list it. Without it,
                 // setting SelectedItem would find no match and the combo box would not show the
