@@ -130,7 +130,7 @@ namespace WelmeVio.BA.BackupDestinations.Fixed.Controls
                 this.iscsi.GetDiskVolume();
                 return true;
             }
-            catch { }
+            catch (System.IO.DirectoryNotFoundException) { }
 
             return false;
         }
